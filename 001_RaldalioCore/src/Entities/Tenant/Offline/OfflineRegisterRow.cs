@@ -1,0 +1,51 @@
+using System;
+
+namespace Raldalio.Core.Entities.Tenant.Offline;
+
+/// <summary>
+/// The cleanup register (03_OFFLINE_Q28): the second of the two databases
+/// (200_DATABASE_ARCHITECTURE.md appendix), STRICTLY ISOLATED — nothing
+/// joins into it and it joins into nothing. There is no createdDevice:
+/// the creating device is recorded only on the seed-list item the cleanup
+/// read, and never becomes an ongoing operational link.
+/// </summary>
+public class OfflineRegisterRow
+{
+    /// <summary>The copied item's own id.</summary>
+    public int SubjectId { get; set; }
+
+    /// <summary>
+    /// Section x gate class — the anonymous aggregate nobody names from
+    /// outside the engine (03_OFFLINE_Q28).
+    /// </summary>
+    public string Section { get; set; } = "";
+
+    /// <summary>
+    /// Together with Section it forms the aggregate the register groups copies by.
+    /// </summary>
+    public string GateClass { get; set; } = "";
+
+    /// <summary>
+    /// The bytes and the gate-bearing content of the copy (same Q28 item):
+    /// a re-seed is answered from here alone, and only bytes NEWER than this
+    /// answer may enrol the item again.
+    /// </summary>
+    public string RawHash { get; set; } = "";
+
+    /// <summary>
+    /// Held beside RawHash, so a changed byte layout with the same content still compares by
+    /// content.
+    /// </summary>
+    public string CanonicalHash { get; set; } = "";
+
+    /// <summary>
+    /// The copy format version the hashes were taken under.
+    /// </summary>
+    public int CopySchemaVersion { get; set; }
+
+    /// <summary>The generation that registered the copy; removal retires every row at or below it (03_OFFLINE_Q29).</summary>
+    public long Generation { get; set; }
+
+    /// <summary>The execution rules have no clock (03_OFFLINE_Q31): the timestamp stays provenance only.</summary>
+    public DateTime ChangedAt { get; set; }
+}

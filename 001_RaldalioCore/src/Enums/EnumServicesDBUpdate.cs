@@ -1,0 +1,145 @@
+using System;
+
+namespace Raldalio.Core.Enums
+{
+    /// <summary>
+    /// The shape a funder service is funded in. Order is storage - renumbering an existing member
+    /// changes what saved records mean.
+    /// </summary>
+    public enum ServiceCategory
+    {
+        /// <summary>
+        /// Standard is 0, so an unset category reads as Standard. New categories take 9 and up.
+        /// </summary>
+        Standard = 0,
+        SIL = 1,
+        QUAVAVAN = 2,
+        Residential = 3,
+        VHN = 4,
+        EGL = 5,
+        RPS = 6,
+        /// <summary>
+        /// The setup categories sit at 7 and 8, after the main categories, rather than beside the
+        /// ones they share a name with.
+        /// </summary>
+        SILSetup = 7,
+        QUAVAVANSetup = 8
+    }
+
+    /// <summary>
+    /// What a limit row does. Order is storage.
+    /// </summary>
+    public enum ServiceLimitType
+    {
+        /// <summary>
+        /// WeeklyHours is 0, so a limit row with no type set reads as WeeklyHours. Values are
+        /// contiguous; add new types at 14 and up.
+        /// </summary>
+        WeeklyHours = 0,
+        CoordinationHours = 1,
+        AnnualAllocation = 2,
+        Administration = 3,
+        Setup = 4,
+        Sleepover = 5,
+        DirectSupport = 6,
+        MaxMileage = 7,
+        Mileage = 8,
+        Consumables = 9,
+        PublicHolidays = 10,
+        CoordinationIncluded = 11,
+        Coordination = 12,
+        Accrual = 13
+    }
+
+    /// <summary>
+    /// The way a funder service is funded. Flags, because a service may move through more than one
+    /// way over its life.
+    /// </summary>
+    [Flags]
+    public enum ServicePurchase
+    {
+        /// <summary>
+        /// The bit with value 1 is never used. New members need an unused power of two, such as 32.
+        /// </summary>
+        None = 0,
+        DirectFundHolding = 2,
+        DirectSupport = 4,
+        FacilitatedBuying = 8,
+        FlexibleSupport = 16
+    }
+
+    /// <summary>
+    /// Where a service line is in its arc. Order is storage.
+    /// </summary>
+    public enum ServiceLineStatus
+    {
+        /// <summary>
+        /// Current is 0, so a line with no status set reads as current. AwaitingSA and PendingExit
+        /// were placed after OnHold, so numeric order is not lifecycle order.
+        /// </summary>
+        Current = 0,
+        Exited = 1,
+        OnHold = 2,
+        AwaitingSA = 3,
+        PendingExit = 4
+    }
+
+    /// <summary>Where a service claim stands.</summary>
+    public enum ServiceClaimStatus
+    {
+        /// <summary>
+        /// Pending is 0, the default. The numbers are stored, not ordered by lifecycle, so never
+        /// compare them with &lt; or &gt;.
+        /// </summary>
+        Pending = 0,
+        Processing = 1,
+        OnHold = 2,
+        Denied = 3,
+        Paid = 4,
+        Credit = 5,
+        Refunded = 6,
+        Future = 7,
+        PayInAdvance = 8,
+        Accrual = 9
+    }
+
+    /// <summary>How a service's funding is measured.</summary>
+    public enum ServiceFundingShape
+    {
+        /// <summary>
+        /// Hours is 0, so a service with no shape set is measured in hours.
+        /// </summary>
+        Hours = 0,
+        Allocation = 1,
+        Residential = 2
+    }
+
+    // How a reported overlap between two lines on the same Support was resolved.
+    public enum ServiceOverlapOutcome { Shortened = 1, Kept = 2, Deleted = 3 }
+
+    // Why a kept overlap is allowed to stand - the reason is part of the answer.
+    public enum ServiceOverlapKeepReason
+    {
+        /// <summary>
+        /// No member is 0, so a kept overlap with no reason set matches no member.
+        /// </summary>
+        NascIssuedBoth = 1,
+        DifferentSupports = 2,
+        ReplacedAndInvoiced = 3,
+        RecordedTwice = 4
+    }
+
+    /// <summary>
+    /// Which kind of NASC record this is.
+    /// </summary>
+    public enum ServiceDocumentType
+    {
+        /// <summary>
+        /// ServiceAuthorization is 0, so an unset document type reads as an authorization.
+        /// </summary>
+        ServiceAuthorization = 0,
+        ServiceRequest = 1,
+        ServiceHold = 2,
+        ServiceExit = 3
+    }
+}

@@ -1,0 +1,15 @@
+namespace Raldalio.Core.Enums;
+
+/// <summary>
+/// The action taken on a risk identified at a checkpoint, carried forward through to the next one.
+/// </summary>
+public enum MyPlanAssessmentRiskAction
+{
+    /// <summary>
+    /// New is zero, so an unset action reads as New.
+    /// </summary>
+    New = 0,
+    Updated = 1,
+    Resolved = 2,
+    NoChange = 3,
+}

@@ -1,0 +1,19 @@
+namespace Raldalio.Core.Enums;
+
+/// <summary>
+/// Lifecycle of an NDCA assessment. All fields remain editable after <see cref="Finalized"/> (a Finalized
+/// row can be reopened to Draft); finalising snapshots the linked plan and locks the plan-affecting
+/// decisions unless cascade-edited.
+/// </summary>
+public enum MyPlanAssessmentStatus
+{
+    /// <summary>
+    /// Values do not give the workflow order, because Returned is 4 but comes back to editing.
+    /// </summary>
+    Draft = 0,
+    Submitted = 1,
+    Reviewed = 2,
+    Finalized = 3,
+    /// <summary>Returned to be rewritten; re-edit and resubmit.</summary>
+    Returned = 4,
+}

@@ -1,0 +1,14 @@
+namespace Raldalio.Core.Enums;
+
+/// <summary>
+/// The type of an NDCA assessment. The forms are equivalent; the type drives the assessment's own framing.
+/// </summary>
+public enum MyPlanAssessmentType
+{
+    /// <summary>
+    /// Comprehensive is zero, so it is the type when none is set.
+    /// </summary>
+    Comprehensive = 0,
+    Checkpoint = 1,
+    AnnualReflection = 2,
+}

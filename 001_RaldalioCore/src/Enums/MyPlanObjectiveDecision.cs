@@ -1,0 +1,26 @@
+namespace Raldalio.Core.Enums;
+
+/// <summary>
+/// Decision recorded on a goal progress review
+/// (`docs/features/Planning/GoalsAndSupportNeeds.md` §8.3, `docs/features/Planning/AutomationTriggers.md` §1.2).
+/// Drives the matching status change on the objective: ContinueAsIs/CarryForward leave the parent goal
+/// Active; Adjust re-snapshots a new tier; Achieved transitions to Achieved with completion date;
+/// NoLongerRelevant/OnHold/Close transition accordingly.
+/// </summary>
+public enum MyPlanObjectiveDecision
+{
+    /// <summary>
+    /// ContinueAsIs is zero, so an unset decision leaves the goal as it is.
+    /// </summary>
+    ContinueAsIs = 0,
+    Adjust = 1,
+    Achieved = 2,
+    NoLongerRelevant = 3,
+    OnHold = 4,
+    CarryForward = 5,
+    Close = 6,
+    /// <summary>Target step-down review that decides to hold at the current level.</summary>
+    SteppedDown = 7,
+    /// <summary>"It didn't work this time" — closes the current attempt unmet; can be reattempted later.</summary>
+    NotAchieved = 8,
+}

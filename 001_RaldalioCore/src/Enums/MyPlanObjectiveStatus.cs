@@ -1,0 +1,20 @@
+namespace Raldalio.Core.Enums;
+
+/// <summary>
+/// Lifecycle states of an objective (`docs/features/Planning/GoalsAndSupportNeeds.md` §5.2).
+/// Closed stays for back-compat (existing data, `IsReviewDue` filter); NoLongerRelevant/OnHold carry the
+/// richer reasons produced by checkpoint outcomes. AutomationTriggers.md §1.1, §5.5.
+/// </summary>
+public enum MyPlanObjectiveStatus
+{
+    /// <summary>
+    /// Draft is zero, so a new objective starts as a draft.
+    /// </summary>
+    Draft = 0,
+    Active = 1,
+    Achieved = 2,
+    NotAchieved = 3,
+    OnHold = 4,
+    Closed = 5,
+    NoLongerRelevant = 6,
+}

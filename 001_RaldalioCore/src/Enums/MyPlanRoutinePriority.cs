@@ -1,0 +1,15 @@
+namespace Raldalio.Core.Enums;
+
+/// <summary>
+/// Priority of a recurring daily routine. Migrated to MyPlan_Routine_Priority
+/// (planning/data/Lookups.md §4.3).
+/// </summary>
+public enum MyPlanRoutinePriority
+{
+    /// <summary>
+    /// MustDo is zero and the most pressing, so a lower value means a higher priority.
+    /// </summary>
+    MustDo = 0,
+    ShouldDo = 1,
+    NiceToHave = 2,
+}

@@ -1,0 +1,14 @@
+namespace Raldalio.Core.Enums;
+
+public enum PaymentReviewStatus
+{
+    /// <summary>
+    /// PendingReview is zero, so a new payment starts there; the numbers do not follow workflow
+    /// order.
+    /// </summary>
+    PendingReview = 0,
+    AwaitingFinance = 1,
+    Returned = 2,
+    Approved = 3,
+    Reverification = 4
+}

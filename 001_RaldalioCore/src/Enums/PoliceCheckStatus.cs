@@ -1,0 +1,13 @@
+namespace Raldalio.Core.Enums;
+
+public enum PoliceCheckStatus
+{
+    /// <summary>
+    /// NotRequired is zero, so an unset check reads as not required.
+    /// </summary>
+    NotRequired = 0,
+    Pending = 1,
+    Current = 2,
+    Expired = 3,
+    Failed = 4
+}

@@ -1,0 +1,10 @@
+namespace Raldalio.Core.Mail;
+
+/// <summary>
+/// One file a mail message carries.
+/// </summary>
+public sealed record MailFileLine(
+    int Id,
+    int? MessageId,
+    int UploadedByUserId,
+    DateTime? ExpiresAt);

@@ -1,0 +1,14 @@
+namespace Raldalio.Core.Payroll;
+
+/// <summary>
+/// Shift is 0 and is the default line kind.
+/// </summary>
+public enum PayLineKind
+{
+    Shift = 0,
+    Cell = 1,
+    Mileage = 2,
+    Reimbursement = 3,
+    Travel = 4,
+    Arrears = 5,
+}

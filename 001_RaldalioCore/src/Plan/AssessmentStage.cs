@@ -1,0 +1,35 @@
+namespace Raldalio.Core.Plan;
+
+/// <summary>
+/// Where an assessment record stands, named for who holds it NOW (D80.5-D80.8,
+/// D80.14) — the one calculation every list and the two momentum bars reads.
+/// </summary>
+public enum AssessmentStage
+{
+    /// <summary>No record at all yet: the assessment is due (hollow dot, no record).</summary>
+    Due = 0,
+
+    /// <summary>With the writer: being written, or still writable.</summary>
+    InProgress = 1,
+
+    /// <summary>With the writer after their own "can't find my words" (D80.14).</summary>
+    Returned = 2,
+
+    /// <summary>With the lead or the compliance officer: sent to check, not yet approved (BD62.4.19.15).</summary>
+    WithReviewer = 3,
+
+    /// <summary>Checked but the record has not been published yet (D80.5) — the client is waiting.</summary>
+    Approved = 4,
+
+    /// <summary>Published to the client's device; the paper not yet signed (D80.5) — bar step 1 done.</summary>
+    NotPublished = 5,
+
+    /// <summary>Had, never updated; the paper not yet signed (D80.5) — published without signing declared.</summary>
+    NotSigned = 6,
+
+    /// <summary>Signed, but the client's agreement was never recorded as reached (D80.17, W26 S53-56).</summary>
+    ToFinalise = 7,
+
+    /// <summary>Published, and the client's agreement recorded reached — the arc's last stop.</summary>
+    AgreementFinalised = 8
+}

@@ -1,0 +1,12 @@
+namespace Raldalio.Core.Roster;
+
+/// <summary>
+/// This starts at 1. Requested is the first state.
+/// </summary>
+public enum AbsenceState : byte
+{
+    Requested = 1,
+    Approved = 2,
+    Declined = 3,
+    Cancelled = 4,
+}

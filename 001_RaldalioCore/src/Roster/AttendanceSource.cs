@@ -1,0 +1,17 @@
+namespace Raldalio.Core.Roster;
+
+/// <summary>
+/// Where an attendance fact came from.
+/// </summary>
+public enum AttendanceSource : byte
+{
+    /// <summary>
+    /// This starts at 1, so 0 names no source.
+    /// </summary>
+    Phone = 1,
+    /// <summary>The manager's own end-of-day step (7.25), and the note a Nothing-owed day writes.</summary>
+    ManagerEntry = 2,
+    Import = 3,
+    /// <summary>The Raldalio Skywire computer app (Diag-2D-6.3).</summary>
+    Computer = 4,
+}

@@ -1,0 +1,15 @@
+namespace Raldalio.Core.Roster;
+
+/// <summary>
+/// How a conflict rule bites when the arrangement window crosses it (part-2D Decisions D20.2(e),
+/// note N40.8). Personal blocks are always Warn in 2D's UI.
+/// </summary>
+public enum BlockEnforcement : byte
+{
+    /// <summary>
+    /// Values rise in strictness.
+    /// </summary>
+    Warn = 1,
+    Block = 2,
+    BlockWithOverride = 3,
+}

@@ -1,0 +1,19 @@
+namespace Raldalio.Core.Roster;
+
+/// <summary>
+/// How urgent a vacancy is, for the "Available" workers panel's announcement gate
+/// (BG5 point 6 / D28.7) and the report's three-tier sort. Weekdays, ascending —
+/// the first values occupy the slots where the original set's notifications sat
+/// (3900-3916 out), so no data row means anything new (Diag-S5-3.11).
+/// </summary>
+public enum CoverPriority : byte
+{
+    /// <summary>
+    /// Values rise with urgency, so sorting by value orders vacancies by priority.
+    /// </summary>
+    Low = 1,
+    Standard = 2,
+    High = 3,
+    /// <summary>Top of the set; carries a faster revisit cadence so the anyone-announcement can reach a critical vacancy (BG3.S5.5).</summary>
+    Critical = 4,
+}

@@ -1,0 +1,14 @@
+namespace Raldalio.Core.Roster;
+
+/// <summary>
+/// How far along a decided request's approval is (decision 5.34).
+/// </summary>
+public enum ExtraKmDecision : byte
+{
+    /// <summary>
+    /// This starts at 1, so 0 means not yet decided.
+    /// </summary>
+    Approved = 1,
+    Part = 2,
+    Declined = 3
+}

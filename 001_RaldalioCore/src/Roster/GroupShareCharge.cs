@@ -1,0 +1,15 @@
+namespace Raldalio.Core.Roster;
+
+/// <summary>
+/// How a share's travel is charged where the arrival could not be reproduced
+/// (decision 5.30).
+/// </summary>
+public enum GroupShareCharge : byte
+{
+    /// <summary>Reproduced from the shared arrival.</summary>
+    NextAppointment = 1,
+    /// <summary>Against the author's travel.</summary>
+    ToLine = 2,
+    /// <summary>Either the author's share valued nothing to charge, or there is no author — the divided arrival takes it (5.30).</summary>
+    NotCharged = 3
+}

@@ -1,0 +1,11 @@
+namespace Raldalio.Core.Roster;
+
+/// <summary>The rule the hours field passes to the group rule (decision 5.4).</summary>
+public enum GroupSplitMode : byte
+{
+    /// <summary>
+    /// These values match GroupShareSplit's Even and ByHours.
+    /// </summary>
+    Even = 1,
+    ByHours = 2
+}

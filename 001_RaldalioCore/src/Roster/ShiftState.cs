@@ -1,0 +1,15 @@
+namespace Raldalio.Core.Roster;
+
+/// <summary>
+/// A resolved per-instance shift state (2C's C_ShiftsByResource_N_state — a cached column 2D
+/// recomputes; NS survives only as RosterDecider's unlocked-phone answer).
+/// </summary>
+public enum ShiftState : byte
+{
+    /// <summary>
+    /// This starts at 1, so 0 names no state.
+    /// </summary>
+    Planned = 1,
+    Approved = 2,
+    Removed = 3,
+}

@@ -1,0 +1,11 @@
+namespace Raldalio.Core.Roster;
+
+/// <summary>How the row came about (vacancies PS17.12; D19.3's migration customers).</summary>
+public enum StaffingRestrictionSource : byte
+{
+    /// <summary>
+    /// This starts at 1, so 0 names no source.
+    /// </summary>
+    Migrated = 1,
+    Manager = 2,
+}

@@ -1,0 +1,11 @@
+namespace Raldalio.Core.Roster;
+
+/// <summary>What a supervision session is about — the client, the worker, or neither; decision 5.10.6.
+/// Stored 1-3 (5.33.3) — never renumber.</summary>
+public enum SupervisionAbout : byte
+{
+    /// <summary>
+    /// These are stored values and must not be renumbered.
+    /// </summary>
+    Client = 1, Staff = 2, General = 3,
+}

@@ -1,0 +1,11 @@
+namespace Raldalio.Core.Roster;
+
+public enum TravelFit : byte
+{
+    /// <summary>
+    /// This starts at 1, so 0 names no fit.
+    /// </summary>
+    Right = 1,
+    Spare = 2,
+    Tight = 3,
+}

@@ -1,0 +1,21 @@
+namespace Raldalio.Core.Roster
+{
+  /// <summary>
+  /// What happened that the clock alone does not say.
+  /// </summary>
+  public enum VisitOutcome : byte
+  {
+    /// <summary>
+    /// Numbering starts at 1, so a zero byte matches no outcome.
+    /// </summary>
+    EndedEarly = 1,
+    ClientNotHome = 2,
+    ClientRefused = 3,
+    CancelledWithNotice = 4,
+    CancelledShortNotice = 5,
+    CancelledRedeployed = 6,
+    StoodDown = 7,
+    NotDelivered = 8,
+    LeftEarly = 9
+  }
+}

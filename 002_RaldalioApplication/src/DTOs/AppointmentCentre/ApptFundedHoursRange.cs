@@ -1,0 +1,13 @@
+namespace Raldalio.Application.DTOs.AppointmentCentre;
+
+/// <summary>
+/// Which stretch funded hours are reported over: the period, or the week.
+/// </summary>
+public enum ApptFundedHoursRange : byte
+{
+    /// <summary>
+    /// There is no zero member; an unset value is neither of these.
+    /// </summary>
+    Period = 1,
+    Week = 2,
+}

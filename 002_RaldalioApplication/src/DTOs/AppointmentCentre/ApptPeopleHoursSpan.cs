@@ -1,0 +1,18 @@
+namespace Raldalio.Application.DTOs.AppointmentCentre;
+
+/// <summary>
+/// Which stretch of time the roster's staff hours are counted over.
+/// </summary>
+public enum ApptPeopleHoursSpan : byte
+{
+    /// <summary>The default span.</summary>
+    Default = 0,
+    /// <summary>
+    /// Default is 0, so an unset field falls to it and not to Day.
+    /// </summary>
+    Day = 1,
+    Week = 2,
+    ClaimPeriod = 3,
+    PayPeriod = 4,
+    Custom = 5,
+}

@@ -1,0 +1,12 @@
+namespace Raldalio.Application.DTOs.AppointmentCentre;
+
+public enum ApptPlaceKind : byte
+{
+    /// <summary>
+    /// Begins at 1, so a default of 0 is no kind of place.
+    /// </summary>
+    Home = 1,
+    Office = 2,
+    Saved = 3,
+    Other = 4,
+}

@@ -1,0 +1,32 @@
+using System;
+using ValraNix.DocumentStorage.Enums;
+
+namespace Raldalio.Application.DTOs.Documents;
+
+/// <summary>
+/// Lightweight document DTO for list views
+/// </summary>
+public record DocumentListDto(
+    Guid Id,
+    string EntityType,
+    string EntityId,
+    string Category,
+    string? SubCategory,
+    string OriginalFileName,
+    long FileSize,
+    string FileSizeFormatted,
+    string ContentType,
+    int VersionNumber,
+    DateTime UploadedAt,
+    Guid UploadedBy,
+    string? UploadedByName,
+    DocumentAccessLevel AccessLevel,
+    DateTime? ExpiresAt,
+    bool IsExpired,
+    string? Description,
+    // Verification fields
+    DateTime? VerifiedAt = null,
+    Guid? VerifiedBy = null,
+    string? VerifiedByName = null,
+    // Whether the current user is the one who uploaded (for "Filed by You" indicator)
+    bool FiledByYou = false);

@@ -1,0 +1,17 @@
+namespace Raldalio.Application.DTOs.Meetings;
+
+/// <summary>
+/// Where someone in the meeting dialog stands.
+/// </summary>
+public enum MeetingPersonState
+{
+    /// <summary>
+    /// Numbered from 1, so a default zero is not a valid state.
+    /// </summary>
+    Clear = 1,
+    ToCall = 2,
+    Settled = 3,
+    Excused = 4,
+    OnRoster = 5,
+    Away = 6
+}

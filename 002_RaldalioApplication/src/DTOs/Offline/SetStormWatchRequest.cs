@@ -1,0 +1,4 @@
+namespace Raldalio.Application.DTOs.Offline;
+
+/// <summary>SetStormWatchRequest.cs.</summary>
+public sealed record SetStormWatchRequest(DateTimeOffset? Until = null);

@@ -1,0 +1,4 @@
+namespace Raldalio.Application.DTOs.Offline;
+
+/// <summary>StormWatchDto.cs.</summary>
+public sealed record StormWatchDto(DateTime? UntilUtc);

@@ -1,0 +1,11 @@
+namespace Raldalio.Application.DTOs.Plan;
+
+public enum PlanRoutineDraftMode
+{
+    /// <summary>
+    /// Suggest is the default when no mode is set.
+    /// </summary>
+    Suggest,
+    Adjust,
+    Several
+}

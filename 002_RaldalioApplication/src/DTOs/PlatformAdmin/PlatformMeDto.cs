@@ -1,0 +1,6 @@
+namespace Raldalio.Application.DTOs.PlatformAdmin;
+
+/// <summary>
+/// Name and flag for the signed-in platform user.
+/// </summary>
+public sealed record PlatformMeDto(string Name, bool IsValraNix);

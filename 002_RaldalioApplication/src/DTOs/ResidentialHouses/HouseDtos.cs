@@ -1,0 +1,22 @@
+namespace Raldalio.Application.DTOs.ResidentialHouses;
+
+/// <summary>
+/// Banded is the default value of this enum.
+/// </summary>
+public enum HouseBandState
+{
+    Banded,
+    NoBand,
+    NotInForce,
+    NoLine
+}
+
+/// <summary>
+/// Off is first and so is the default mode.
+/// </summary>
+public enum HouseBriefingMode
+{
+    Off,
+    Notes,
+    Gated
+}

@@ -1,0 +1,17 @@
+namespace Raldalio.Application.DTOs.Services;
+
+public enum ClaimReviewAction
+{
+    /// <summary>
+    /// Clear is the default value of this enum.
+    /// </summary>
+    Clear,
+    Return
+}
+
+public enum PaymentReviewAction
+{
+    Approve,
+    Return,
+    SendToFinance
+}

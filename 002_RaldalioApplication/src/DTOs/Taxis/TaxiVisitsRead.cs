@@ -1,0 +1,12 @@
+namespace Raldalio.Application.DTOs.Taxis;
+
+public enum TaxiVisitsRead
+{
+    /// <summary>
+    /// Off is first and so is the default.
+    /// </summary>
+    Off,
+    Withheld,
+    Read,
+    OwnOnly
+}

@@ -1,0 +1,6 @@
+namespace Raldalio.Application.DTOs.Users;
+
+/// <summary>
+/// One ticked entry in the Disability/Health list.
+/// </summary>
+public record HealthEntryDto(int DisabilityId, string Name);

@@ -1,0 +1,1 @@
+namespace Raldalio.Application.DTOs.Users;

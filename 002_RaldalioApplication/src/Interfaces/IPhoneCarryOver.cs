@@ -1,0 +1,16 @@
+using Raldalio.Application.DTOs.Auth;
+
+namespace Raldalio.Application.Interfaces;
+
+/// <summary>
+/// Moving a phone that is already working onto a new one (Doctrine 2024 §54.11).
+/// The carried password, the refusal two people in one day are told to explain,
+/// and the service's details the new phone is to be shown (§54g 44.8).
+/// </summary>
+public interface IPhoneCarryOver
+{
+    /// <summary>No state. No error. Refusal is the phone answer, not a fault: the person
+    /// explains it themself rather than deleting anything.</summary>
+    Task<PhoneOutcome<PhoneSetupCodeResponse>> CarryOverAsync(int oldUserId, string oldDeviceId, string? address,
+        CancellationToken ct = default);
+}

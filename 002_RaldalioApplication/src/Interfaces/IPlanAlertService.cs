@@ -1,0 +1,40 @@
+using Raldalio.Application.DTOs.Plan;
+using Raldalio.Core.Enums;
+using Raldalio.Core.Plan;
+
+namespace Raldalio.Application.Interfaces;
+
+/// <summary>
+/// The proactive nudges of PLAN F4 -- freshness and report-to-plan (PLAN-PLAN-REVISE §7, rules 9-13).
+/// Guidance only: nothing here writes.
+/// </summary>
+public interface IPlanAlertService
+{
+    /// <summary>The role-aware to-do list (rule 13; §6.2).</summary>
+    Task<List<Application.DTOs.Manager.ManagerToDoListRowDto>> ToDoListRowsAsync(CancellationToken cancellationToken = default);
+
+    /// <summary>The specific durable alert behind a to-do row (FLOW-MP.md §4) -- its heading and
+    /// sub-list (which domain, which objective, which note, own plan or sub-plan). GOV-F2.</summary>
+    Task<PlanAlert> AlertAsync(
+        int clientId,
+        int objectiveId,
+        MyPlanAlertKind kind,
+        CancellationToken cancellationToken = default);
+
+    /// <summary>Dismiss or reaffirm an alert (rule 12). Refused where the note was KEPT (D15).
+    /// Returns the logged change wording, for the caller's audit line.</summary>
+    Task<string> DismissAsync(
+        int clientId,
+        DismissPlanAlertRequest request,
+        int userId,
+        CancellationToken cancellationToken = default);
+
+    /// <summary>The administrator's switches and cycle sizes (FRESH-2).</summary>
+    Task<PlanAlertSettingsDto> GetSettingsAsync(CancellationToken cancellationToken = default);
+
+    /// <summary>Save the switches and cycle sizes. Returns the logged change wording.</summary>
+    Task<string> UpdateSettingsAsync(
+        UpdatePlanAlertSettingsRequest request,
+        int userId,
+        CancellationToken cancellationToken = default);
+}

@@ -1,0 +1,17 @@
+using System.Net.Http.Json;
+using Raldalio.Application.DTOs.AppointmentCentre;
+using Raldalio.Application.DTOs.Medications;
+using Raldalio.Application.DTOs.ResidentialHouses;
+using Raldalio.Client.Auth;
+using Raldalio.Client.Clinical;
+using Raldalio.Client.People;
+using Raldalio.Core.Roster;
+using Raldalio.Core.Supports;
+
+namespace Raldalio.Client.Residential;
+
+public static partial class HouseFlows
+{
+    /// <summary>The kinds of field a sheet's form renders.</summary>
+    public enum Kind { Text, Area, Date, Time, Money, Number, Pick, Seg, Check, Toggle, Info, Warn, Reason, Person, File, Address }
+}

@@ -1,0 +1,9 @@
+global using System;
+global using Microsoft.AspNetCore.Components;
+global using Raldalio.Application.DTOs;
+global using EvtaRel.UI.Components;
+global using EvtaRel.UI.Services;
+global using EvtaRel.UI.Auth;
+global using Microsoft.JSInterop;
+global using Microsoft.AspNetCore.Components.Web;
+global using Raldalio.Client;

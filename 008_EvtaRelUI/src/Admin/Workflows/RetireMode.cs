@@ -1,0 +1,7 @@
+namespace EvtaRel.UI.Admin.Workflows;
+
+public enum RetireMode
+{
+    Retire,
+    Restore,
+}

@@ -1,0 +1,9 @@
+namespace EvtaRel.UI.AppFeedback;
+
+public enum FeedbackSendStepState
+{
+    Waiting,
+    Working,
+    Done,
+    Failed,
+}

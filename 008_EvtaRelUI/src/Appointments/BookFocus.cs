@@ -1,0 +1,7 @@
+namespace EvtaRel.UI.Appointments;
+
+public enum BookFocus
+{
+    None,
+    Staff,
+}

@@ -1,0 +1,8 @@
+namespace EvtaRel.UI.Appointments.Panel;
+
+public enum HoursSize
+{
+    Panel,
+    Rail,
+    Strip,
+}

@@ -1,0 +1,9 @@
+namespace EvtaRel.UI.Components;
+
+public enum GridFilterKind
+{
+    List,
+    Picker,
+    Range,
+    Band,
+}

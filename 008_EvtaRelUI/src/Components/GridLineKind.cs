@@ -1,0 +1,10 @@
+namespace EvtaRel.UI.Components;
+
+public enum GridLineKind
+{
+    Row,
+    Fold,
+    Member,
+    More,
+    Band,
+}

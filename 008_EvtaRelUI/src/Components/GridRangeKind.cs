@@ -1,0 +1,8 @@
+namespace EvtaRel.UI.Components;
+
+public enum GridRangeKind
+{
+    Date,
+    Number,
+    Time,
+}

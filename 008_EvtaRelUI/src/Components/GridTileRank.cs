@@ -1,0 +1,7 @@
+namespace EvtaRel.UI.Components;
+
+public enum GridTileRank
+{
+    Order,
+    Count,
+}

@@ -1,0 +1,12 @@
+namespace EvtaRel.UI.Components;
+
+public enum GridXlsxStyle
+{
+    Plain,
+    Header,
+    Group,
+    Title,
+    TwoPlaces,
+    GroupTwoPlaces,
+    Note,
+}

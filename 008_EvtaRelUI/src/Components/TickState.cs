@@ -1,0 +1,8 @@
+namespace EvtaRel.UI.Components;
+
+public enum TickState
+{
+    None,
+    Some,
+    All,
+}

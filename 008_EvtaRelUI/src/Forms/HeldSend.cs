@@ -1,0 +1,9 @@
+namespace EvtaRel.UI.Forms;
+
+public enum HeldSend
+{
+    None,
+    Saved,
+    NotReached,
+    Refused,
+}

@@ -1,0 +1,9 @@
+namespace EvtaRel.UI.Forms.Phone;
+
+public enum PfMode
+{
+    Write,
+    Read,
+    Waiting,
+    Hidden,
+}

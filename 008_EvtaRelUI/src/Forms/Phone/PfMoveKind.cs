@@ -1,0 +1,9 @@
+namespace EvtaRel.UI.Forms.Phone;
+
+public enum PfMoveKind
+{
+    Now,
+    Compose,
+    Confirm,
+    OnPc,
+}

@@ -1,0 +1,7 @@
+namespace EvtaRel.UI.Funding;
+
+public enum ClaimPaymentSection
+{
+    Decision,
+    Details,
+}

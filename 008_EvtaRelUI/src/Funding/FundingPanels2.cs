@@ -1,0 +1,147 @@
+using Raldalio.Application.DTOs;
+using Raldalio.Application.DTOs.Funding;
+using Raldalio.Client.Funding;
+using Raldalio.Client.ViewData;
+using Raldalio.Core.Enums;
+using Raldalio.Core.Funding;
+
+namespace EvtaRel.UI.Funding;
+
+/// <summary>
+/// One row of the Review feed — one OPEN STAGE in the business's own vocabulary:
+/// an open claim awaiting a bank book decision.
+/// </summary>
+public sealed class ReviewRow
+{
+    public FundingReviewRowDto Source { get; }
+    /// <summary>
+    /// Kind is part of the key because claims, payments and credits number independently, so
+    /// "claim:7" and "payment:7" stay distinct.
+    /// </summary>
+    public string Key => Source.Kind + ":" + Source.Id;
+    public int[] TeamIds => Source.TeamIds;
+    public bool IsClaim => Source.Kind == "claim";
+
+    public string Item { get; }
+    public string? ItemSub { get; }
+    /// Who entered the claim: the coordinator's name on a claim made on the
+    /// money page, "Schedule" on one generated from the contract weeks (the
+    /// payment row carries no id for it), "Not recorded" on a hand-inserted
+    /// one. Never a fiction — an unset person does not print as a person.
+    public string EnteredBy { get; }
+    public string Client { get; }
+    public string Payee { get; }
+    public string Amount { get; }
+    public string? AmountSub { get; }
+    public decimal AmountSort { get; }
+    public string Reason { get; }
+    public string? ReasonSub { get; }
+    public string? StatusSub { get; }
+    public FundingClaimRowDto? Claim { get; }
+    public string? ChecksLine { get; }
+    public string? ChecksTitle { get; }
+    public string Since { get; }
+    public int SinceSort { get; }
+
+    /// When it was received — the row's own timestamp, not the week it covers
+    /// (a v3.1 claim covers SEVERAL weeks). Null on the rare row recorded WITHOUT
+    /// one; shown blank rather than as a stamp nobody recorded (17 Dec 1549).
+    public DateTime? EnteredOn { get; }
+    public string Entered { get; }
+    public DateTime EnteredSort => EnteredOn ?? DateTime.MinValue;
+    public decimal? EnteredRange { get; }
+
+    public string Status { get; }
+    /// "Credit" — null on every ordinary claim (0039). The status column already
+    /// shows this, so the marker rides with it into the table's own search.
+    public string? CreditTag { get; }
+    public FundingTone Tone { get; }
+
+    /// <summary>
+    /// The ACTION's Amount (v6 m3aa). Defaults to the claim row's own
+    /// ExcludingGst, so every existing caller is unchanged; a split row passes
+    /// its TAKEN SHARE, because the action acts on a share and the heading
+    /// carries the figure the person clicked.
+    /// </summary>
+    public ReviewRow(FundingReviewRowDto source, FundingClaimRowDto? split = null)
+    {
+        Source = source;
+        // A passed split replaces the source's claim for every later read, including who entered
+        // it and when.
+        Claim = split ?? source.Claim;
+        Item = source.Item;
+        ItemSub = source.ItemSub;
+        Client = source.ClientName;
+        // A claim made on the money page TYPES its payee (m4c) — a credit note
+        // has none, it names the funder instead (m4e), so a note that names one
+        // is the credit's own and a claim id can never dereference it, since
+        // credit ids are OWN sequence (ADR-015 round 3 #11). A claim whose payee
+        // id names nothing now reads the master as "Not recorded" rather than
+        // borrowing the payment row's name.
+        var credit = source.Credit;
+        // The credit's name is used only when the row's payee is blank and the row is a credit;
+        // otherwise the row's own payee stands, even if blank.
+        Payee = !string.IsNullOrWhiteSpace(source.PayeeName) || credit is null
+            ? source.PayeeName
+            : credit.PayeeName ?? "Not recorded";
+        Amount = (split?.AmountExcludingGst ?? source.Amount) is { } amount
+            ? FundingText.Cents(amount)
+            : "—";
+        // On a SPLIT row the gross cannot appear under its own GST label — a
+        // coordinator reading the gross and its GST against a smaller claim
+        // would think the split had already happened.
+        AmountSub = split is null ? null : ClaimSplitFold.IrdLine(split);
+        // Rows with no amount sort as -1, below every real figure including zero.
+        AmountSort = split?.AmountExcludingGst ?? source.Amount ?? -1m;
+        Reason = source.Reason;
+        ReasonSub = source.ReasonNote;
+        // The coordinator named on the claim itself — a claim SENT (m4b) carries
+        // who entered it as its CreatedByName. A claim is an event (0034 §2.1);
+        // the claim's CreatedByName is its enterer; a schedule-made claim has
+        // none, a hand-inserted one no list row — two different "not recorded"s.
+        EnteredBy = Claim is { } cl
+            ? cl.CreatedByName ?? (cl.AutoGenerated ? "Schedule" : "Not recorded")
+            : source.Payment is { } submitted
+                ? submitted.SubmittedByName ?? "Not recorded"
+                : credit is not null ? "Generated" : "Not recorded";
+        Since = source.WaitingSince is { } q ? FundingText.Stamp(q) : "Not recorded";
+        // Rows with no waiting stamp sort as 0, below every recorded one.
+        SinceSort = source.WaitingSince is { } waited ? FundingText.Ordinal(waited) : 0;
+        // NULL WHEN UNRECORDED (17 Dec 1549) — a claim row always has one; on a
+        // payment row of unknown provenance it may not. A blank cell sorts last
+        // on its own and joins the Missing stamp, where the figure is absent too.
+        EnteredOn = Claim?.CreatedOn
+            ?? source.Payment?.SubmittedOn;
+        Entered = EnteredOn is { } stamped ? FundingText.Stamp(stamped) : "Not recorded";
+        EnteredRange = EnteredOn is { } recorded ? FundingText.EnteredRange(recorded) : null;
+        Status = source.StatusDisplay;
+        CreditTag = Claim is not null ? FundingText.CreditTag(Claim.IsCredit, Status) : null;
+        // A SENT-BACK ROW reads the claim at every
+        // surface — the row below carries admin's words. `SentBack` is the
+        // SOURCE'S pair, one definition with the pill column, never the queue's
+        // own tab token.
+        StatusSub = source.ClaimStatusDisplay is { } claimStatus ? "claim at " + claimStatus : null;
+        // The two checks read as an OBSERVATION beside the source's words (3.2).
+        // The table's search and sort do not reach it, and the amount's red
+        // outside the tolerance is the highlight that carries them.
+        ChecksLine = source.Claim is { } checksFor
+            ? QueueCheckRules.Line(checksFor.Payment.Checks) : null;
+        ChecksTitle = source.Claim is { } checkFor
+            ? QueueCheckRules.LineTitle(checkFor.Payment.Checks) : null;
+        // First match wins: sent back overrides credit, credit overrides the payment and claim
+        // tones, and a row with none takes the enum default.
+        Tone = source.SentBack ? FundingTone.Warning
+            : source.Credit is not null ? FundingTone.Credit
+            : source.Payment is { } payment ? FundingText.PaymentReviewTone(payment.ReviewStatus)
+            : source.Claim is { } claim ? FundingText.ClaimTone(claim.ReviewStatus, claim.Status)
+            : default;
+    }
+}
+
+/// <summary>
+/// A selected review item carrying whichever panel it reads — payment and claim
+/// row are UNRELATED records (Payment R-2 §6c) — plus the credit review when
+/// the item is a credit.
+/// </summary>
+public sealed record ReviewSelection(PaymentPanel? Payment, ClaimPanel? Claim,
+                                     FundingReviewRowDto? Credit = null);

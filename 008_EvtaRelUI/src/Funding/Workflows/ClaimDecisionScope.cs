@@ -1,0 +1,9 @@
+namespace EvtaRel.UI.Funding.Workflows;
+
+public enum ClaimDecisionScope
+{
+    Hold,
+    Deny,
+    Correct,
+    Advance,
+}

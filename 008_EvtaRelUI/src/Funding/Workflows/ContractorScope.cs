@@ -1,0 +1,7 @@
+namespace EvtaRel.UI.Funding.Workflows;
+
+public enum ContractorScope
+{
+    Identity,
+    Contact,
+}

@@ -1,0 +1,8 @@
+namespace EvtaRel.UI.Funding.Workflows;
+
+public enum ProviderScope
+{
+    Legal,
+    Bank,
+    Contact,
+}

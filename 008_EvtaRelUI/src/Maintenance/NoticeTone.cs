@@ -1,0 +1,9 @@
+namespace EvtaRel.UI.Maintenance;
+
+public enum NoticeTone
+{
+    Info,
+    Warning,
+    Error,
+    Success,
+}

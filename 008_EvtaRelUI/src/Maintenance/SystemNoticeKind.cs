@@ -1,0 +1,12 @@
+namespace EvtaRel.UI.Maintenance;
+
+public enum SystemNoticeKind
+{
+    BackUp,
+    SoftAhead,
+    SoftNow,
+    HardAhead,
+    Updating,
+    Countdown,
+    Locked,
+}

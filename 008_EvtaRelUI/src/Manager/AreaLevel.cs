@@ -1,0 +1,65 @@
+namespace EvtaRel.UI.Manager
+{
+    using System.Collections.Generic;
+    using EvtaRel.UI.Components;
+
+    /// <summary>
+    /// The shape one view of a count comes back in, and the shape the one way the page draws
+    /// it takes. The page holds one of these as the view the user is looking at, and replaces it
+    /// when the user goes deeper. <br/><br/>
+    /// This is what keeps the page free of a special case per count. A count whose view is a grid
+    /// is rows and columns; one whose view is a list is tiles. A count whose view is already
+    /// grouped is a set of chart bars and the same chart's key, not a table whose one column is a
+    /// bar. The page reads a count for what to draw, never for where it came from.
+    /// </summary>
+    public sealed record AreaLevel(
+        string Heading)
+    {
+        /// <summary>The words on the way back from this view.</summary>
+        public string Back { get; init; } = "Back to the chart";
+
+        /// <summary>The columns, where the count's view is a table. Empty where it is not.</summary>
+        public IReadOnlyList<AreaLevelColumn> Columns { get; init; } = [];
+
+        /// <summary>The rows, where the count's view is a table. Empty where it is not.</summary>
+        public IReadOnlyList<AreaLevelRow> Rows { get; init; } = [];
+
+        /// <summary>The tiles, where the count's view is a list. Empty where it is not.</summary>
+        public IReadOnlyList<AreaLevelTile> Tiles { get; init; } = [];
+
+        /// <summary>What a tile leads with, above it.</summary>
+        public string TilesLabel { get; init; } = "Show";
+
+        /// <summary>The bars, in the order they read, where the count's view is grouped.</summary>
+        public IReadOnlyList<DsChartBar> Breakdown { get; init; } = [];
+
+        /// <summary>The key over them, where the count's view is grouped.</summary>
+        public IReadOnlyList<DsChartKey> BreakdownKeys { get; init; } = [];
+
+        /// <summary>
+        /// The way out of what the count has opened, named for where it goes, or null where this
+        /// is the top.
+        /// </summary>
+        public string? WayOut { get; init; }
+
+        /// <summary>Where the way out leads.</summary>
+        public string? WayOutTo { get; init; }
+
+        /// <summary>
+        /// What the count's need is, where the label says what is there and not what it means.
+        /// Null where there is nothing to say.
+        /// </summary>
+        public string? Note { get; init; }
+
+        /// <summary>
+        /// What this population counts in, such as people or rooms — the noun said after a number.
+        /// </summary>
+        public string Noun { get; init; } = "rows";
+
+        /// <summary>
+        /// What it says where the view comes back with nothing in it, so an empty table is never a
+        /// bare heading over a border.
+        /// </summary>
+        public string Empty { get; init; } = "Nothing to show";
+    }
+}

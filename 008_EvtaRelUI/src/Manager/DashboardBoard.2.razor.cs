@@ -1,0 +1,5 @@
+namespace EvtaRel.UI.Manager;
+
+public partial class DashboardBoard
+{
+}

@@ -1,0 +1,8 @@
+namespace EvtaRel.UI.Manager;
+
+public enum JournalQueueTab
+{
+    Waiting,
+    Returned,
+    Approved,
+}

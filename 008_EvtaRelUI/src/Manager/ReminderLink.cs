@@ -1,0 +1,11 @@
+using System.Security.Claims;
+using EvtaRel.UI.Keys;
+using Raldalio.Application;
+using Raldalio.Core;
+using Raldalio.Client;
+using EvtaRel.UI.i18n;
+
+namespace EvtaRel.UI.Manager;
+
+/// <summary>A link shown on a reminder: a label, its kind and the route it goes to.</summary>
+public sealed record ReminderLink(string Label, string Kind, string Route);

@@ -1,0 +1,13 @@
+using System.Security.Claims;
+using EvtaRel.UI.Keys;
+using Raldalio.Application;
+using Raldalio.Core;
+using Raldalio.Client;
+using EvtaRel.UI.i18n;
+
+namespace EvtaRel.UI.Manager;
+
+/// <summary>
+/// One "when" option in the reminder picker: its display text and the tone it uses.
+/// </summary>
+public sealed record ReminderWhen(string Text, string Tone);

@@ -1,0 +1,13 @@
+namespace EvtaRel.UI.Platform;
+
+public enum FaultTab
+{
+    Now,
+    Failures,
+    Issues,
+    Speed,
+    Stalls,
+    Writes,
+    UnreadClaims,
+    Feedback,
+}

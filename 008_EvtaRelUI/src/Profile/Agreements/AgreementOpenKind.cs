@@ -1,0 +1,8 @@
+namespace EvtaRel.UI.Profile.Agreements;
+
+public enum AgreementOpenKind
+{
+    Generate,
+    Record,
+    List,
+}

@@ -1,0 +1,8 @@
+namespace EvtaRel.UI.Profile.Agreements;
+
+public enum HazardMode
+{
+    Confirm,
+    Do,
+    Read,
+}

@@ -1,0 +1,8 @@
+namespace EvtaRel.UI.Profile.Assessment.Controls;
+
+public enum AsmtFoldState
+{
+    Now,
+    Done,
+    Todo,
+}

@@ -1,0 +1,11 @@
+namespace EvtaRel.UI.Profile.Assessment;
+
+public enum DomainPage
+{
+    List,
+    Goal,
+    Path,
+    SupportNeed,
+    Routine,
+    Risk,
+}

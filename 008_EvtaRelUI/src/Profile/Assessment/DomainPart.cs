@@ -1,0 +1,7 @@
+namespace EvtaRel.UI.Profile.Assessment;
+
+public enum DomainPart
+{
+    Overview,
+    Running,
+}

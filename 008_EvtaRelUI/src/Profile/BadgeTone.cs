@@ -1,0 +1,9 @@
+namespace EvtaRel.UI.Profile;
+
+public enum BadgeTone
+{
+    Neutral,
+    Warning,
+    Error,
+    Success,
+}

@@ -1,0 +1,10 @@
+namespace EvtaRel.UI.Profile.Edit;
+
+public enum DraftKeeping
+{
+    Nothing,
+    Kept,
+    NotKept,
+    OnlyWhileOpen,
+    PartlyKept,
+}

@@ -1,0 +1,9 @@
+namespace EvtaRel.UI.Profile.Edit;
+
+public enum PayeeMode
+{
+    Searching,
+    Match,
+    New,
+    Self,
+}

@@ -1,0 +1,9 @@
+namespace EvtaRel.UI.Profile.Edit;
+
+public enum ProfileFailure
+{
+    None,
+    Refusal,
+    Fault,
+    Connectivity,
+}

@@ -1,0 +1,24 @@
+namespace EvtaRel.UI.Profile.Edit;
+
+#nullable disable
+
+partial class ProfileEditor
+{
+	/// <summary>
+	/// Wraps the pick field's Edited handler so the existing handler still runs first.
+	/// </summary>
+	private sealed class czo
+	{
+		public SelectField pick;
+		public ProfileEditor.czn asbe;
+		
+		public czo() { }
+		internal void asbf()
+		{
+			ProfileEditor.EditedRelay a = new();
+			a.owner = this;
+			a.inner = pick.Edited;
+			pick.Edited = a.OnEdited;
+		}
+	}
+}

@@ -1,0 +1,10 @@
+namespace EvtaRel.UI.Profile.Onboarding;
+
+public enum OnboardingFieldKind
+{
+    Text,
+    Area,
+    Date,
+    Choice,
+    Tick,
+}

@@ -1,0 +1,7 @@
+namespace EvtaRel.UI.Profile;
+
+public enum ReasonPrompt
+{
+    Open,
+    Save,
+}

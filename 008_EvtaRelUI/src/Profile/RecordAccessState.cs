@@ -1,0 +1,10 @@
+namespace EvtaRel.UI.Profile;
+
+public enum RecordAccessState
+{
+    Full,
+    Restricted,
+    Reason,
+    Ending,
+    Lapsed,
+}

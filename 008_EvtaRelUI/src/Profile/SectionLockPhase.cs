@@ -1,0 +1,9 @@
+namespace EvtaRel.UI.Profile;
+
+public enum SectionLockPhase
+{
+    Ask,
+    Waiting,
+    WaitingOther,
+    Declined,
+}

@@ -1,0 +1,11 @@
+namespace EvtaRel.UI.Services;
+
+public enum ClaimInvoiceStep
+{
+    Unopenable,
+    NoText,
+    NotAnInvoice,
+    WrongClient,
+    Ask,
+    Fill,
+}

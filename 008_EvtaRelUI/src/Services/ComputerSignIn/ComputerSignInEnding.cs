@@ -1,0 +1,13 @@
+namespace EvtaRel.UI.Services.ComputerSignIn;
+
+public enum ComputerSignInEnding
+{
+    /// <summary>
+    /// Starts at 1 so that 0 means no ending has been set yet.
+    /// </summary>
+    Done = 1,
+    Cancelled,
+    WrongPin,
+    Forgotten,
+    Stopped,
+}

@@ -1,0 +1,11 @@
+namespace EvtaRel.UI.Services.Connectivity;
+
+public enum ConnectionSide
+{
+    None,
+    NoNetwork,
+    CannotBeReached,
+    NotAnsweringInTime,
+    NotAnswering,
+    Maintenance,
+}

@@ -1,0 +1,9 @@
+namespace EvtaRel.UI.Services.Connectivity;
+
+public enum ConnectionStatus
+{
+    Online,
+    Slow,
+    NotConnected,
+    SignedOutByRaldalio,
+}

@@ -1,0 +1,8 @@
+namespace EvtaRel.UI.Services.Connectivity;
+
+public enum HeldWorkKind
+{
+    Assessment,
+    Note,
+    Changes,
+}

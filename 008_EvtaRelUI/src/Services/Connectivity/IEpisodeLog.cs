@@ -1,0 +1,6 @@
+namespace EvtaRel.UI.Services.Connectivity;
+
+public interface IEpisodeLog
+{
+    void Append(ConnectionEpisode episode);
+}

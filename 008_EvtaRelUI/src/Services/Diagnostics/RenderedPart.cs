@@ -1,0 +1,14 @@
+namespace EvtaRel.UI.Services.Diagnostics;
+
+public enum RenderedPart
+{
+    AppLayout,
+    DsShellRail,
+    DsDataGrid,
+    RosterPane,
+    TeamRows,
+    UserProfile,
+    PhoneLayout,
+    KitList,
+    KitListRow,
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace EvtaRel.UI.Services;
+
+public interface IDownloadSaver
+{
+    Task<string> SaveAsync(IReadOnlyList<(string, byte[])> files);
+}

@@ -1,0 +1,8 @@
+namespace EvtaRel.UI.Services;
+
+public enum MailboxState
+{
+    None,
+    Linked,
+    Expired,
+}

@@ -1,0 +1,8 @@
+namespace EvtaRel.UI.Services;
+
+public enum PlaceAnswer
+{
+    Opens,
+    Elsewhere,
+    Off,
+}

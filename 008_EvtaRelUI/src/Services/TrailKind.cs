@@ -1,0 +1,7 @@
+namespace EvtaRel.UI.Services;
+
+public enum TrailKind
+{
+    Person,
+    Place,
+}
