@@ -17,7 +17,7 @@ public static class CommsHistoryWords
             ? name
             : name + " (" + relationship + ")";
         // Anything that is not a text is worded as emailed.
-        var how = channel == CommsChannel.Text ? "texted" : "emailed";
+        var how = channel == CommsChannel.Sms ? "texted" : "emailed";
         var outcome = status switch
         {
             CommsMessageStatus.Delivered => ", delivered",

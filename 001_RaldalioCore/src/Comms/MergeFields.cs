@@ -125,13 +125,13 @@ public static partial class MergeFields
 
             // Only a non-empty gap gets a plain run, so two adjacent tokens produce no empty run
             // between them.
-            if (hit.Index > at) runs.Add(new MergeSegment(MergeSegmentKind.Plain, text[at..hit.Index]));
+            if (hit.Index > at) runs.Add(new MergeSegment(MergeSegmentKind.Text, text[at..hit.Index]));
             runs.Add(run);
             at = hit.Index + hit.Length;
         }
         // This also covers a message with no recognised tokens, which comes back as one plain run
         // holding the whole text.
-        if (at < text.Length) runs.Add(new MergeSegment(MergeSegmentKind.Plain, text[at..]));
+        if (at < text.Length) runs.Add(new MergeSegment(MergeSegmentKind.Text, text[at..]));
         return runs;
     }
 

@@ -2,17 +2,6 @@ using System.Collections.Generic;
 
 namespace Raldalio.Core.Funding;
 
-/// <summary>
-/// A line makes a bank row only when its route isn't Internal and its amount is non-zero; Bank and
-/// BankAndInternal both qualify, so zero totals never reach the bank.
-/// </summary>
-public enum DirectCreditRoute
-{
-    Bank,
-    Internal,
-    BankAndInternal
-}
-
 // The confirmation line for one grouped total.
 public sealed record DirectCreditLine(
     string Key,

@@ -123,7 +123,7 @@ public static class DirectCreditRules
                     + (h.PhonedOn is DateTime phoned
                         ? PaymentReviewRules.PhoneConfirmedMeta(h.PhonedBy, Ago((today.Date - phoned.Date).Days)) + "."
                         : "Check " + (line.BankAccount ?? "the account") + " against a bank deposit slip or statement from them, or phone them on the number already on their record. Not against the email that asked for the change: whoever sent it chose both."),
-                    line.Amount, DirectCreditFlagTone.Decision, "Payment details ›",
+                    line.Amount, DirectCreditFlagTone.Bad, "Payment details ›",
                     "Open " + line.PartyPaid + "'s payment information record, where the account and its history live", p));
             }
             if (h.NeverPaid)
@@ -133,7 +133,7 @@ public static class DirectCreditRules
                 DirectCreditLine? ird = lines.FirstOrDefault(l => l.Key == "ird:" + line.Key);
                 flags.Add(new DirectCreditFlag("First payment to " + line.PartyPaid, "No payment has tested this account."
                     + (ird is null ? string.Empty : " They asked to be paid in two parts, and the part paid to IRD in their name at their own rate is a second row — " + Money(ird.Amount) + " — so that split has never run for them either."),
-                    line.Amount, DirectCreditFlagTone.Attention, "Payment details ›", "Open " + line.PartyPaid + "'s payment information record", p));
+                    line.Amount, DirectCreditFlagTone.Warn, "Payment details ›", "Open " + line.PartyPaid + "'s payment information record", p));
             }
         }
 
@@ -152,7 +152,7 @@ public static class DirectCreditRules
                 return $"{row.First().PayeeName}, {string.Join(" and ", purposes)} {Money(sum)}{count}";
             });
             flags.Add(new DirectCreditFlag($"{those[0].ClientName} is on {rows.Count} rows", string.Join(" · ", kinds) + ". Read the invoices rather than the total.",
-                decimal.Round(those.Sum(c => c.Invoiced), 2), DirectCreditFlagTone.Review,
+                decimal.Round(those.Sum(c => c.Invoiced), 2), DirectCreditFlagTone.Plain,
                 "The client ›", "Open " + those[0].ClientName + "'s Funding tab", default, clientRun.Key));
         }
         return flags;

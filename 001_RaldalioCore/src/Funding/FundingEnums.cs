@@ -207,16 +207,6 @@ namespace Raldalio.Core.Funding
         NoRate = 4
     }
 
-    public enum ReductionOutcome
-    {
-        /// <summary>
-        /// Fits is 0. Ascending numbers follow worsening outcome.
-        /// </summary>
-        Fits = 0,
-        FitsIfMoved = 1,
-        Overspent = 2
-    }
-
     public enum RegionSource : byte
     {
         /// <summary>

@@ -373,8 +373,8 @@ public static class MailRules
                 // Without a reply, a person still on the thread is Asked and one who has left is
                 // Away.
                 who.Add(at < 0
-                    ? new MailAskedPerson(person, stillOn.Contains(person) ? MailAskedState.Asked : MailAskedState.Away)
-                    : new MailAskedPerson(person, MailAskedState.Replied, replies[at].Message.Id, IsPending(replies[at].Message, nowUtc), replies[at].Reply.Carried));
+                    ? new MailAskedPerson(person, stillOn.Contains(person) ? MailAskedState.Asked : MailAskedState.Done)
+                    : new MailAskedPerson(person, MailAskedState.Answered, replies[at].Message.Id, IsPending(replies[at].Message, nowUtc), replies[at].Reply.Carried));
             }
 
             var released = IsReleased(line, nowUtc);

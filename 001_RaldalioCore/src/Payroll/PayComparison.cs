@@ -68,7 +68,7 @@ public static class PayComparison
 
     /*Worked and travel lines are the ones that carry hours.*/
     public static bool CarriesHours(PayLine line) =>
-        line.Kind is PayLineKind.Worked or PayLineKind.Travel;
+        line.Kind is PayLineKind.Shift or PayLineKind.Travel;
 
     /*The window of a fortnight's run: the day after the fortnight's end, to fifteen
       days on. A pure date range: its test needs no database.*/

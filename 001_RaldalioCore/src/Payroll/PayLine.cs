@@ -1,17 +1,5 @@
 namespace Raldalio.Core.Payroll;
 
-/// <summary>A base payroll line's kind.</summary>
-public enum PayLineKind
-{
-    Shift,
-    Leave,
-    BreakPaid,
-    /// <summary>
-    /// Expense lines identify their source through ExpenseSource and ExpenseId rather than ShiftId.
-    /// </summary>
-    Expense,
-}
-
 /// <summary>A day-split internal payroll line.</summary>
 public sealed record PayLine
 {

@@ -79,7 +79,7 @@ public static class PayRunLedger
     /// numbers from the two stores never match. Any source other than Next counts as legacy.
     /// </summary>
     public static string ExpenseKey(PayExpenseSource source, int id) =>
-        (source == PayExpenseSource.Next ? "next:" : "legacy:") + id.ToString(System.Globalization.CultureInfo.InvariantCulture);
+        (source == PayExpenseSource.OtherMileage ? "next:" : "legacy:") + id.ToString(System.Globalization.CultureInfo.InvariantCulture);
 
     public static string Hash(byte[] bytes) => Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(bytes)).ToLowerInvariant();
 
@@ -90,7 +90,7 @@ public static class PayRunLedger
     public static Totals TotalsOf(IReadOnlyList<PayLine> lines) => new(
         lines.Count,
         lines.Where(l => l.ShiftId is not null).Select(l => l.StaffId).Distinct().Count(),
-        lines.Where(l => l.Kind is PayLineKind.Hours or PayLineKind.Travel).Sum(l => l.Total),
+        lines.Where(l => l.Kind is PayLineKind.Shift or PayLineKind.Travel).Sum(l => l.Total),
         lines.Where(l => l.Kind == PayLineKind.Mileage).Sum(l => l.Total),
         lines.Where(l => l.Kind == PayLineKind.Reimbursement).Sum(l => (decimal)l.Total));
 

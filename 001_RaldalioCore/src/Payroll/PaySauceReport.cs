@@ -265,7 +265,7 @@ public static class PaySauceReport
                 Name             = e.ClaimantId is null ? null : e.FirstName + " " + e.LastName,
                 StaffId          = e.ClaimantId,
                 Factor           = Reimbursement,
-                Total            = e.Source == PayExpenseSource.MileageClaim ? (float) e.Amount : (double) e.Amount,
+                Total            = e.Source == PayExpenseSource.OtherMileage ? (float) e.Amount : (double) e.Amount,
                 Kind             = PayLineKind.Reimbursement,
                 ExpenseSource    = e.Source,
                 ExpenseId        = e.Id,

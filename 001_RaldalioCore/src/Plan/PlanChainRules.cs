@@ -151,7 +151,7 @@ public static class PlanChainRules
 
         // An assessment that is due or overdue keeps the line asking for an
         // agreement; a current one reads as current.
-        return c.Clock != AssessmentClock.Current
+        return c.Clock != AssessmentClock.None
             ? new(ChainState.Ok, NotGenerated, NotGenerated)
             : new(ChainState.Ok, "Current", "Current");
     }

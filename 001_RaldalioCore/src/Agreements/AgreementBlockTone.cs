@@ -1,0 +1,11 @@
+namespace Raldalio.Core.Agreements;
+
+/// <summary>How a block of agreement text is shown.</summary>
+public enum AgreementBlockTone
+{
+    Body,
+    Label,
+    Meta,
+    Outcome,
+    Safeguards,
+}

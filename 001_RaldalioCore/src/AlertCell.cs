@@ -1,0 +1,10 @@
+namespace Raldalio.Core;
+
+/// <summary>Who one alert switch sends an alert to.</summary>
+public enum AlertCell
+{
+    Off,
+    On,
+    Leaders,
+    WholeTeam,
+}

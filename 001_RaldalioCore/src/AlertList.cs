@@ -1,0 +1,8 @@
+namespace Raldalio.Core;
+
+/// <summary>The list an alert kind lands on.</summary>
+public enum AlertList
+{
+    ToDoList,
+    Notification,
+}

@@ -1,0 +1,10 @@
+namespace Raldalio.Core;
+
+/// <summary>How an alert kind is routed.</summary>
+public enum AlertRoute
+{
+    Fixed,
+    Positions,
+    Leader,
+    Both,
+}

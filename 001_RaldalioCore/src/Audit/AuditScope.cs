@@ -1,0 +1,9 @@
+namespace Raldalio.Core.Audit;
+
+/// <summary>Which audit entries a list shows.</summary>
+public enum AuditScope
+{
+    Changes,
+    Attempts,
+    Both,
+}

@@ -1,0 +1,8 @@
+namespace Raldalio.Core.Comms;
+
+/// <summary>The channel a communication goes by.</summary>
+public enum CommsChannel
+{
+    Email,
+    Sms,
+}

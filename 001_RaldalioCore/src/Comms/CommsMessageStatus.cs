@@ -1,0 +1,15 @@
+namespace Raldalio.Core.Comms;
+
+/// <summary>Where one sent message stands.</summary>
+public enum CommsMessageStatus
+{
+    Queued,
+    Sent,
+    Delivered,
+    Bounced,
+    Complained,
+    Failed,
+    Skipped,
+    Cancelled,
+    SharedCopy,
+}

@@ -1,0 +1,10 @@
+namespace Raldalio.Core.Comms;
+
+/// <summary>What a run of merged letter text is: plain text, a filled merge field, a field with no value, or an image.</summary>
+public enum MergeSegmentKind
+{
+    Text,
+    Token,
+    Blank,
+    Image,
+}

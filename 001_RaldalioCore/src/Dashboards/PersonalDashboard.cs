@@ -1,0 +1,10 @@
+namespace Raldalio.Core;
+
+/// <summary>The personal dashboard a manager is given, by what they administer or hold.</summary>
+public enum PersonalDashboard
+{
+    Administrator,
+    GeneralManager,
+    ServiceManager,
+    AdminAssistant,
+}

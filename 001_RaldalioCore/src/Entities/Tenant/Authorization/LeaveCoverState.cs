@@ -1,0 +1,12 @@
+namespace Raldalio.Core.Entities.Tenant.Authorization;
+
+/// <summary>Where a leave cover stands on a day.</summary>
+public enum LeaveCoverState
+{
+    Asked,
+    Accepted,
+    Declined,
+    Lapsed,
+    EndedEarly,
+    Finished,
+}

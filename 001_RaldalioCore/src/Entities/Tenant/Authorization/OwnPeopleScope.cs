@@ -1,0 +1,9 @@
+namespace Raldalio.Core.Entities.Tenant.Authorization;
+
+/// <summary>Which people count as a viewer's own.</summary>
+public enum OwnPeopleScope
+{
+    Below,
+    Led,
+    Rank,
+}

@@ -1,0 +1,9 @@
+namespace Raldalio.Core.Entities.Tenant.Community;
+
+/// <summary>Where a host change request stands.</summary>
+public enum CommunityHostChangeStatus
+{
+    Pending,
+    Approved,
+    Declined,
+}

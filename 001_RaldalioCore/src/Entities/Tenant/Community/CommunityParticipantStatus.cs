@@ -1,0 +1,9 @@
+namespace Raldalio.Core.Entities.Tenant.Community;
+
+/// <summary>Where a participant stands.</summary>
+public enum CommunityParticipantStatus
+{
+    Active,
+    Suspended,
+    Removed,
+}

@@ -1,0 +1,12 @@
+namespace Raldalio.Core.Entities.Tenant.Consents;
+
+/// <summary>What a client consent records.</summary>
+public enum ConsentKind
+{
+    Self,
+    ParentOrGuardian,
+    AgencyRepresentative,
+    MediaUse,
+    Wish,
+    Restriction,
+}

@@ -1,0 +1,9 @@
+namespace Raldalio.Core.Entities.Tenant.FormsEngine;
+
+/// <summary>Where a form message stands.</summary>
+public enum FormMessageStatus
+{
+    Queued,
+    Sent,
+    Failed,
+}

@@ -1,0 +1,10 @@
+namespace Raldalio.Core.Enums;
+
+/// <summary>How severe an allergy is.</summary>
+public enum AllergySeverity
+{
+    Mild,
+    Moderate,
+    Severe,
+    LifeThreatening,
+}

@@ -1,0 +1,9 @@
+namespace Raldalio.Core.Enums;
+
+/// <summary>What a pattern request does.</summary>
+public enum AvailabilityRequestType
+{
+    Add,
+    Change,
+    End,
+}

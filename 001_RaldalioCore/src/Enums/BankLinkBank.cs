@@ -1,0 +1,14 @@
+namespace Raldalio.Core.Enums;
+
+/// <summary>The bank a bank link reads from.</summary>
+public enum BankLinkBank
+{
+    Other,
+    Anz,
+    Asb,
+    Bnz,
+    Kiwibank,
+    Westpac,
+    Tsb,
+    Cooperative,
+}

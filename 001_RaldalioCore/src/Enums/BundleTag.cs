@@ -1,0 +1,9 @@
+namespace Raldalio.Core.Enums;
+
+/// <summary>What a permission bundle gives.</summary>
+public enum BundleTag
+{
+    View,
+    Edit,
+    Manage,
+}

@@ -1,0 +1,10 @@
+namespace Raldalio.Core.Enums;
+
+/// <summary>Where a claim was when it was put on hold.</summary>
+public enum ClaimHoldStage
+{
+    Unknown,
+    BeforeReview,
+    Reviewer,
+    PaymentQueue,
+}

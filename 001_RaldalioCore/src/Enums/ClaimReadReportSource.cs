@@ -1,0 +1,8 @@
+namespace Raldalio.Core.Enums;
+
+/// <summary>Where a claim read report came from.</summary>
+public enum ClaimReadReportSource
+{
+    Claims,
+    Manual,
+}

@@ -1,0 +1,9 @@
+namespace Raldalio.Core.Enums;
+
+/// <summary>Where a claim read report stands.</summary>
+public enum ClaimReadReportStatus
+{
+    Open,
+    Fixed,
+    Dismissed,
+}

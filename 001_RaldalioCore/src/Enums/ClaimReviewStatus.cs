@@ -1,0 +1,14 @@
+namespace Raldalio.Core.Enums;
+
+/// <summary>Where a claim stands in review; None is not in review.</summary>
+public enum ClaimReviewStatus
+{
+    None,
+    PendingReview,
+    AwaitingFinance,
+    Returned,
+    Approved,
+    Reviewed,
+    Investigation,
+    OnHold,
+}

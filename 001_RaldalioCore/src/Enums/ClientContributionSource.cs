@@ -1,0 +1,9 @@
+namespace Raldalio.Core.Enums;
+
+/// <summary>Where a client contribution came from.</summary>
+public enum ClientContributionSource
+{
+    Manual,
+    RosterInvoice,
+    PaymentNotification,
+}

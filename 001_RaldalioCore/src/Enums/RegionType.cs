@@ -1,0 +1,8 @@
+namespace Raldalio.Core.Enums;
+
+/// <summary>Whether a region is a regional council or one the organisation made.</summary>
+public enum RegionType
+{
+    RegionalCouncil,
+    Custom,
+}

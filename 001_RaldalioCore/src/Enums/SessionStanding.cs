@@ -1,0 +1,11 @@
+namespace Raldalio.Core.Enums;
+
+/// <summary>Where a session stands.</summary>
+public enum SessionStanding
+{
+    Valid,
+    Absent,
+    Invalid,
+    Ended,
+    TimedOut,
+}

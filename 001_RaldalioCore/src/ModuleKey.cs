@@ -1,0 +1,37 @@
+namespace Raldalio.Core;
+
+/// <summary>The legacy module keys; the database keys are strings.</summary>
+public enum ModuleKey
+{
+    Appointments,
+    CoreUsers,
+    CoreRoster,
+    CoreAuth,
+    CoreTeams,
+    CoreRoles,
+    CoreLeave,
+    Services,
+    Projects,
+    Payroll,
+    Messaging,
+    Reporting,
+    Mobile,
+    Demo,
+    Goals,
+    Compliance,
+    Property,
+    Invoicing,
+    Forms,
+    SIL,
+    QUAVAVAN,
+    Residential,
+    AttendanceVerification,
+    GooglePlaces,
+    Documents,
+    StaffAppraisals,
+    MyPlan,
+    ServiceAgreements,
+    Notes,
+    Houses,
+    Medications,
+}

@@ -1,0 +1,10 @@
+namespace Raldalio.Core;
+
+/// <summary>Where a phone says it keeps its key.</summary>
+public enum PhoneKeyStorage
+{
+    Unknown,
+    Software,
+    Hardware,
+    StrongBox,
+}
