@@ -1,4 +1,4 @@
-using Raldalio.Core.Entities.Tenant.People;
+using Raldalio.Core.Entities.Tenant.Users;
 
 namespace Raldalio.Core;
 

@@ -1,0 +1,5 @@
+namespace Raldalio.Core.Entities.Master;
+
+public class UserFeatureFlag
+{
+}

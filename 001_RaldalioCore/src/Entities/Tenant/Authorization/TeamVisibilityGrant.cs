@@ -1,0 +1,5 @@
+namespace Raldalio.Core.Entities.Tenant.Authorization;
+
+public class TeamVisibilityGrant
+{
+}

@@ -1,0 +1,5 @@
+namespace Raldalio.Core.Entities.Tenant.Plan;
+
+public class PlanAssessmentObjective
+{
+}

@@ -1,0 +1,5 @@
+namespace Raldalio.Core.Mail;
+
+public class MailAlertSeat
+{
+}

@@ -1,0 +1,5 @@
+namespace Raldalio.Core;
+
+public class ToDoListReading
+{
+}

@@ -1,0 +1,5 @@
+namespace Raldalio.Core.Visibility;
+
+public class TeamTree
+{
+}
