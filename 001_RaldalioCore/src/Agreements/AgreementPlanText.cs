@@ -112,7 +112,7 @@ public static class AgreementPlanText
         foreach (var (assessment, rating) in
                  history.OrderBy(h => h.Assessment.DateCompleted ?? h.Assessment.DateCreated))
         {
-            var comprehensive = assessment.AssessmentType == PlanAssessmentType.Comprehensive;
+            var comprehensive = assessment.AssessmentType == MyPlanAssessmentType.Comprehensive;
             // Only non-comprehensive assessments advance the counter: Comprehensive, Review 1,
             // Review 2 and so on.
             var heading = comprehensive ? "Comprehensive Assessment" : $"Review {++review}";
@@ -203,7 +203,7 @@ public static class AgreementPlanText
     {
         var lines = new List<string> { "**" + (Text(n.TaskName) ?? "Routine") + "**" };
         var meta = new List<string>();
-        if (n.Priority == RoutinePriority.Essential) meta.Add("Must Do");
+        if (n.Priority == MyPlanRoutinePriority.MustDo) meta.Add("Must Do");
         if (Days(n.Days) is { Length: > 0 } d) meta.Add(d);
         if (Time(n.PreferredTime) is { Length: > 0 } t) meta.Add(t);
         if (n.FrequencyTimesPerPeriod is { } times && n.FrequencyPeriod is { } period)

@@ -1,5 +1,4 @@
 namespace Raldalio.Core.Mail;
 
-public class MailAlertOwed
-{
-}
+/// <summary>An alert a person is owed: for which line, and who sent it.</summary>
+public sealed record MailAlertOwed(int UserId, int LineId, int SenderUserId);

@@ -1,5 +1,4 @@
 namespace Raldalio.Core.Mail;
 
-public class MailAlertSeat
-{
-}
+/// <summary>A person's seat on a thread, and when they last read it.</summary>
+public sealed record MailAlertSeat(int UserId, DateTime? LastReadAt);

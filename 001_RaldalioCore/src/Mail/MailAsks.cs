@@ -19,6 +19,6 @@ public sealed record MailAsks(
 public readonly record struct MailAskedPerson(
     int UserId,
     MailAskedState State,
-    int? ReplyMessageId,
-    bool Pending,
-    bool Carried);
+    int? ReplyMessageId = null,
+    bool Pending = false,
+    bool Carried = false);

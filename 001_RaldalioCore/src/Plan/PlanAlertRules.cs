@@ -89,7 +89,7 @@ public static class PlanAlertRules
     /// </summary>
     public static DateTime? ReviewedOn(MyPlanAssessmentStatus status, DateTime? submitted, DateTime? completed, DateTime created)
         => submitted
-            ?? (status is MyPlanAssessmentStatus.Submitted or MyPlanAssessmentStatus.Decided or MyPlanAssessmentStatus.Accepted
+            ?? (status is MyPlanAssessmentStatus.Submitted or MyPlanAssessmentStatus.Reviewed or MyPlanAssessmentStatus.Finalized
                     ? completed ?? created
                     : null);
 

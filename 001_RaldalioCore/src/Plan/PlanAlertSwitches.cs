@@ -33,4 +33,7 @@ public sealed record PlanAlertSwitches(
 	/// parent's slider (the deal echo governs how loud, PR #887).
 	/// </summary>
 	public DateTime? EarliestOn => new[] { BarriersOn, StalledOn, NoJournalsOn, RiskConcernOn, RoutinesOn }.Where(d => d != null).Min();
+
+	/// <summary>Whether any switch is on.</summary>
+	public bool AnyOn => EarliestOn != null;
 }
