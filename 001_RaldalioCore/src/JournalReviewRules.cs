@@ -25,7 +25,7 @@ public static class JournalReviewRules
 
     /// <summary>The entries a reviewer can act on. A feeling is not something to sign off.</summary>
     public static bool IsReviewable(MyPlanJournalEntryType type) =>
-        type != MyPlanJournalEntryType.Mood && type != MyPlanJournalEntryType.Feeling;
+        type != MyPlanJournalEntryType.Reflection && type != MyPlanJournalEntryType.PersonsVoice;
 
     /// <summary>
     /// Approve's gate: an entry pending review or returned - or, when the reviewer asked to

@@ -5,3 +5,4 @@ namespace Raldalio.Core.Models { }
 namespace Raldalio.Core.Models.Payroll { }
 namespace Raldalio.Core.Cryptography { }
 namespace Raldalio.Core.Entities.Tenant.Employment { }
+namespace Raldalio.Core.Contracts { }

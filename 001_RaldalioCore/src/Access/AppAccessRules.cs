@@ -49,7 +49,7 @@ public static class AppAccessRules
     /// The kinds of user who count as client-side.
     /// </summary>
     public static bool IsClientSide(UserType kind)
-        => kind is UserType.Coordinator or UserType.Admin or UserType.Client;
+        => kind is UserType.ContactPerson or UserType.ServiceClient or UserType.Client;
 
     /// <summary>
     /// A raw number is cast with no range check. A value outside the enum is not one of the three

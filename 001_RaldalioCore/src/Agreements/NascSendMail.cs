@@ -1,6 +1,7 @@
 namespace Raldalio.Core.Agreements;
 
 using System.Text.RegularExpressions;
+using Raldalio.Core.Clauses;
 using Raldalio.Core.Enums;
 
 /// <summary>

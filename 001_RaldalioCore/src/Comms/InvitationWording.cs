@@ -272,7 +272,7 @@ public static partial class InvitationWording
     private static partial Regex PartPattern();
 }
 /// <summary>One run of letter source text and the run of style beneath it.</summary>
-public sealed record LetterSpan(MergeSegment Run, bool Bold, bool Italic);
+public sealed record LetterSpan(MergeSegment Run, bool Bold = false, bool Italic = false);
 
 /// <summary>One laid-out paragraph, bullet point, or numbered item of a letter.</summary>
 public sealed record LetterLine(

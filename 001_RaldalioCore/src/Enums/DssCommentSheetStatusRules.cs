@@ -8,10 +8,10 @@ namespace Raldalio.Core.Enums;
 /// </summary>
 public static class DssCommentSheetStatusRules
 {
-    /// <summary>True for <see cref="DssCommentSheetStatus.Final"/> and
-    /// <see cref="DssCommentSheetStatus.Launched"/> — both mean the sheet has left for sign-off.</summary>
+    /// <summary>True for <see cref="DssCommentSheetStatus.Submitted"/> and
+    /// <see cref="DssCommentSheetStatus.Resubmitted"/> — both mean the sheet has left for sign-off.</summary>
     public static bool IsSubmitted(this DssCommentSheetStatus status)
-        => status is DssCommentSheetStatus.Final or DssCommentSheetStatus.Launched;
+        => status is DssCommentSheetStatus.Submitted or DssCommentSheetStatus.Resubmitted;
 
     /// <summary>Nullable convenience for callers holding an unvalidated enum value.</summary>
     public static bool IsSubmitted(this DssCommentSheetStatus? status)

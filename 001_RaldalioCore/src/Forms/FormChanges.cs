@@ -80,7 +80,7 @@ public static class FormChanges
         return ChoicesOf(typeKey).Where(c => ticked.Contains(c.Key)).ToList();
     }
 
-    public static bool IsAddressLookup(FormFieldDef f) => f.Kind == FormFieldKind.Text && f.Maps == MapsAddress;
+    public static bool IsAddressLookup(FormFieldDef f) => f.Kind == FormFieldKind.ShortText && f.Maps == MapsAddress;
 
     // A relationship kept as its number, and read back; a key that names none is no relationship.
     public static string RelationshipKey(RelationshipType r) => ((int)r).ToString(System.Globalization.CultureInfo.InvariantCulture);

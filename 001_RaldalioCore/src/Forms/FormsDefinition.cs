@@ -90,7 +90,7 @@ public static class FormWeeks
     /// organisation.
     /// </summary>
     public static bool IsRecordPerson(FormWhoKind kind) =>
-           kind == FormWhoKind.CurrentClient
+           kind == FormWhoKind.Subject
         || kind == FormWhoKind.ClientsTeamLeader
         || kind == FormWhoKind.Named;
 

@@ -89,11 +89,11 @@ public static class SurveyRules
                                                                 : next with { Settings = next.Settings with { Start = stored.Settings.Start } };
 
     /// <summary>Kinds a survey can ask for: written answers, a choice, and Yes or No.</summary>
-    public static bool Asks(FormFieldKind kind) => kind is FormFieldKind.Text or FormFieldKind.LongText
+    public static bool Asks(FormFieldKind kind) => kind is FormFieldKind.ShortText or FormFieldKind.LongText
                                                        or FormFieldKind.OneChoice or FormFieldKind.YesNo;
 
     /// <summary>A written answer.</summary>
-    public static bool IsText(FormFieldKind kind) => kind is FormFieldKind.Text or FormFieldKind.LongText;
+    public static bool IsText(FormFieldKind kind) => kind is FormFieldKind.ShortText or FormFieldKind.LongText;
 
     /// <summary>The questions a survey asks, in the order it asks them, switched-off fields left out.</summary>
     public static IReadOnlyList<FormFieldDef> Questions(FormDefinitionBody body)

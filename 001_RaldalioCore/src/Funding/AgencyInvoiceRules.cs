@@ -31,10 +31,10 @@ public static partial class AgencyInvoiceRules
         // A line that is rostered but not invoiced, or invoiced by another claim, never locks,
         // whatever its resolution says. Any other line locks when it matched or its resolution
         // took the invoice's figures.
-        return state is not (AgencyLineState.RosteredNotInvoiced or AgencyLineState.InvoicedElsewhere)
+        return state is not (AgencyLineState.RosteredNotInvoiced or AgencyLineState.PossibleDuplicate)
             && (state is AgencyLineState.Matched
-                || resolution is AgencyLineResolution.TimesCorrected or AgencyLineResolution.Added or
-                                 AgencyLineResolution.AcceptedAsClaimed);
+                || resolution is AgencyLineResolution.Changed or AgencyLineResolution.Added or
+                                 AgencyLineResolution.Accepted);
     }
 
     /// <summary>"Invoiced: " and the agency, with the reference where there is one.</summary>

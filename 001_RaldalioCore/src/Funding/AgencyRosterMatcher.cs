@@ -42,7 +42,7 @@ public static class AgencyRosterMatcher
             // Leaving rows[i] null hands the line to the next pass.
             if (s == null) continue;
             used.Add(s.Key);
-            rows[i] = new(Same(line, s) ? AgencyLineState.Same : AgencyLineState.TimesDiffer, line, s);
+            rows[i] = new(Same(line, s) ? AgencyLineState.Matched : AgencyLineState.TimesDiffer, line, s);
         }
 
         // 2) same-day nearest

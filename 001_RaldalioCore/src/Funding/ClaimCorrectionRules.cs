@@ -64,7 +64,7 @@ public static class ClaimCorrectionRules
 
         // Credits and refunds are refused before the paid test, so their reason is never the
         // adjustment one.
-        if (claim.Status is ServiceClaimStatus.Credited or ServiceClaimStatus.Refunded)
+        if (claim.Status is ServiceClaimStatus.Credit or ServiceClaimStatus.Refunded)
         {
             return "A credit or a refund stays with the claim it was raised against.";
         }
@@ -107,7 +107,7 @@ public static class ClaimCorrectionRules
         && !claim.IRDClaim
         && claim.Status
             is not ServiceClaimStatus.Denied
-                and not ServiceClaimStatus.Credited
+                and not ServiceClaimStatus.Credit
                 and not ServiceClaimStatus.Refunded
         && IsPaid(claim);
 

@@ -104,7 +104,7 @@ public static class ClaimRules
     /// claim back and the cost line keeps the whole figure.
     /// </remarks>
     public static bool SplitsGst(bool payeeGstRegistered, InvoiceAddressedTo addressedTo) =>
-        payeeGstRegistered && addressedTo is InvoiceAddressedTo.HealthProvider or InvoiceAddressedTo.Provider;
+        payeeGstRegistered && addressedTo is InvoiceAddressedTo.Provider or InvoiceAddressedTo.Provider;
 
     /// <summary>
     /// What a newly recorded claim's status should be, before any reviewer has seen it.

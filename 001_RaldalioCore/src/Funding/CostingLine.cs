@@ -19,9 +19,9 @@ public sealed record CostingLine(
     decimal Rate = 0m)
 {
     /// <summary>
-    /// Every kind except Account is a support line.
+    /// Every kind except Expense is a support line.
     /// </summary>
-    public bool IsSupport => Kind != CostingLineKind.Account;
+    public bool IsSupport => Kind != CostingLineKind.Expense;
     public bool IsSleepover => CostingRules.IsSleepover(Kind);
 
     /// <summary>

@@ -23,7 +23,7 @@ public static class CreditApplyRules
     /// credit: nothing is being paid whose amount should come down.
     /// </summary>
     public static bool CanCarry(PaymentQueueState state) => state is
-        PaymentQueueState.Ready or PaymentQueueState.Waiting or
+        PaymentQueueState.Pending or PaymentQueueState.PendingReview or
         PaymentQueueState.Confirmed or PaymentQueueState.Future;
 
     /// <summary>

@@ -9,4 +9,4 @@ public sealed record DirectCreditFlag(
     string? Go,
     string? GoTitle,
     int? PaymentInformationId,
-    int? ServiceClientId);
+    int? ServiceClientId = null);

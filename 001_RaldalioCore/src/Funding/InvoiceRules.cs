@@ -185,7 +185,7 @@ public static class InvoiceRules
     /// Whether a disposition leaves the line waiting on a decision.
     /// </summary>
     public static bool IsDecision(InvoiceLineDisposition disposition) =>
-        disposition is InvoiceLineDisposition.LeftOut or InvoiceLineDisposition.LeftOutUnrecorded
+        disposition is InvoiceLineDisposition.LeftOutUnrecorded or InvoiceLineDisposition.OverFunding
             or InvoiceLineDisposition.BankedForTopUp;
 
     /// <summary>How a line's match result reads on a screen, and what it means.</summary>

@@ -48,7 +48,7 @@ public static class LockingRules
 	/// by rule rather than by a person.
 	/// </summary>
 	public static bool ByRule(ApprovalBasis? basis) =>
-		basis is ApprovalBasis.BySystem or ApprovalBasis.ByTap or ApprovalBasis.ByWorkers or ApprovalBasis.Contractor;
+		basis is ApprovalBasis.NothingDue or ApprovalBasis.CleanCheckOut or ApprovalBasis.WorkerConfirmed or ApprovalBasis.Contractor;
 
 	/// <summary>
 	/// What a shift is standing at right now. <paramref name="end"/> is the end of its

@@ -1,4 +1,5 @@
 using System;
+using Raldalio.Core.Enums;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -20,7 +21,7 @@ public static class PayCodeChecks
 	{
 		// A code with no type still counts where it pays mileage, a cell phone allowance or
 		// travel.
-		if (code is null || code.Type == PayCodeType.None && !code.Mileage && !code.CellPhoneAllowance && !code.Travel)
+		if (code is null || code.Type == PayrollCodeType.NotPaid && !code.Mileage && !code.CellPhoneAllowance && !code.Travel)
 			return (Standing.Missing, null);
 		if (!code.Active) return (Standing.Retired, null);
 
@@ -53,7 +54,7 @@ public static class PayCodeChecks
 			// shifts of staff not waged are all passed over.
 			if (native is not { Paid: true, Hours: > 0 } || !waged.Contains(shift.StaffId)) continue;
 
-			if (shift.TypeCode is null || shift.TypeCode.Type == PayCodeType.None)
+			if (shift.TypeCode is null || shift.TypeCode.Type == PayrollCodeType.NotPaid)
 			{
 				// A leave key that is present but unpaid is reported as nothing at all.
 				if (paidLeave.TryGetValue(native.Key, out var leave))

@@ -169,7 +169,7 @@ public static class PaySauceReport
                         var pc = shift.TypeCode;
                         // A visit that is unpaid, has no hours, or has no usable code produces no
                         // line, but its approved kilometres still count toward mileage.
-                        if (!native.Paid || native.Hours <= 0 || pc is null || pc.Type == Raldalio.Core.Enums.PayrollCodeType.None)
+                        if (!native.Paid || native.Hours <= 0 || pc is null || pc.Type == Raldalio.Core.Enums.PayrollCodeType.NotPaid)
                         {
                             totalMileage += shift.ApprovedKm;
                             continue;
@@ -192,7 +192,7 @@ public static class PaySauceReport
                     var fromServiceType = LegacyShiftFlags.Has(flags, 64L) && !LegacyShiftFlags.Has(flags, 262144L) && !LegacyShiftFlags.Has(flags, 512L);
                     var pc2 = fromServiceType ? shift.ServiceTypeCode : shift.TypeCode;
                     if (shift.Status != 2 || pc2 is null ||
-                        pc2.Type == Raldalio.Core.Enums.PayrollCodeType.None)
+                        pc2.Type == Raldalio.Core.Enums.PayrollCodeType.NotPaid)
                         continue;
                     // Covered hours are taken off the shift length. A shift fully covered by
                     // others pays no hours, only mileage if flag 32 is set.

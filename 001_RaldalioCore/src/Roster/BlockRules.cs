@@ -136,7 +136,7 @@ public static class BlockRules
     public static bool AppliesTo(BlockAppliesTo appliesTo, bool isClient)
     {
         return appliesTo == BlockAppliesTo.Both
-            || appliesTo == (isClient ? BlockAppliesTo.Client : BlockAppliesTo.Staff);
+            || appliesTo == (isClient ? BlockAppliesTo.Client : BlockAppliesTo.Worker);
     }
 
     /// <summary>What a block <em>does</em>, which is what decides whether a time counts against it.</summary>

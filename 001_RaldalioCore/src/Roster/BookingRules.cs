@@ -271,7 +271,7 @@ public static class BookingRules
 		// A gap under the minimum counts as too tight even when travel fits in it; a spare time of
 		// 0 to 4 minutes counts as just right.
 		return spare < 0 || gapMinutes < minimumGap
-			? TravelFit.TooTight
+			? TravelFit.Tight
 			: spare >= RoomGapMinutes ? TravelFit.Spare : TravelFit.Right;
 	}
 

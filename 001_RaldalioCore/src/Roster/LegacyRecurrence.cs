@@ -44,11 +44,11 @@ public static class LegacyRecurrence
         // otherwise it uses DayNumber.
         return type switch
         {
-            0 => new Rule(SeriesRuleType.CustomWeekdays, interval, weekDays, null, null, null, end, occurrenceCount),
+            0 => new Rule(SeriesRuleType.Daily, interval, weekDays, null, null, null, end, occurrenceCount),
             1 => new Rule(SeriesRuleType.Weekly, interval, weekDays, null, null, null, end, occurrenceCount),
             // every N months
-            2 when weekOfMonth > 0 => new Rule(SeriesRuleType.MonthlyByRelativeDay, interval, weekDays, null, (byte)weekOfMonth, null, end, occurrenceCount),
-            2 => new Rule(SeriesRuleType.Monthly, interval, 0, dayNumber > 0 ? (byte)dayNumber : null, null, null, end, occurrenceCount),
+            2 when weekOfMonth > 0 => new Rule(SeriesRuleType.MonthlyByWeekday, interval, weekDays, null, (byte)weekOfMonth, null, end, occurrenceCount),
+            2 => new Rule(SeriesRuleType.MonthlyByDate, interval, 0, dayNumber > 0 ? (byte)dayNumber : null, null, null, end, occurrenceCount),
             3 => new Rule(SeriesRuleType.Yearly, 1, 0, dayNumber > 0 ? (byte)dayNumber : null, null, month > 0 ? (byte)month : null, end, occurrenceCount),
             _ => null
         };

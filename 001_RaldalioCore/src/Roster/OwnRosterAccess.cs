@@ -22,16 +22,16 @@ public sealed record OwnRosterAccess(
 {
     /// <summary>Nobody of the practice may see who is in the roster.</summary>
     public static OwnRosterAccess Nobody(int clientId, int readerId) =>
-        new(clientId, readerId, OwnRosterReach.Nobody);
+        new(clientId, readerId, OwnRosterReach.None);
 
     /// <summary>Whether the open roster opens at all for them.</summary>
-    public bool LetIn => Reach != OwnRosterReach.Nobody;
+    public bool LetIn => Reach != OwnRosterReach.None;
 
     /// <summary>
     /// Whether they see a given contractor's name in the roster.
     /// </summary>
     public bool Sees(int contractorId) =>
-        Reach is OwnRosterReach.Owner or OwnRosterReach.SeesNames or OwnRosterReach.Helps ||
+        Reach is OwnRosterReach.Owner or OwnRosterReach.SeesAll or OwnRosterReach.Helps ||
         (Reach == OwnRosterReach.OwnWork && contractorId == ReaderId);
 
     /// <summary>Whether they see the bookings themselves.</summary>

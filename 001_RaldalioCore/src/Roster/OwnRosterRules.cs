@@ -41,7 +41,7 @@ public static class OwnRosterRules
     /// so the contractor's week and the client's week name the same people.
     /// </summary>
     public static bool SeesWeekCost(OwnRosterReach reach) =>
-        reach is OwnRosterReach.Owner or OwnRosterReach.SeesNames or OwnRosterReach.Helps;
+        reach is OwnRosterReach.Owner or OwnRosterReach.SeesAll or OwnRosterReach.Helps;
 
     /// <summary>
     /// The row a period shift is stored as among a client's concrete

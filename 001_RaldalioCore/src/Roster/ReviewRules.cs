@@ -204,7 +204,7 @@ public static class ReviewRules
         var stateful = mine.Where(e => !withdrawn.Contains(e.EventId))
             .OrderBy(AttendanceRules.Attendance.TimeOf).ToList();
         // Once the worker has arrived or departed, the live prediction has nothing left to say.
-        if (stateful.Any(e => e.Kind is AttendanceKind.Arrived or AttendanceKind.Departed))
+        if (stateful.Any(e => e.Kind is AttendanceKind.CheckIn or AttendanceKind.CheckOut))
             return LiveAttendance.None;
 
         if (stateful.Any(e => e.Kind == AttendanceKind.CannotCome))

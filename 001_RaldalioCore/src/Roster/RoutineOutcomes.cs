@@ -95,5 +95,5 @@ public static class RoutineOutcomes
 
     /// <summary>The Weekly-plan row's warn treatment: a high-priority routine has a not-done answer whose reason leaves its need unmet.</summary>
     public static bool Warns(Tally t, Raldalio.Core.Enums.MyPlanRoutinePriority priority)
-        => priority == Raldalio.Core.Enums.MyPlanRoutinePriority.High && t.NotDoneAnswers.Any(a => LeavesNeedUnmet(a.Reason));
+        => priority == Raldalio.Core.Enums.MyPlanRoutinePriority.MustDo && t.NotDoneAnswers.Any(a => LeavesNeedUnmet(a.Reason));
 }

@@ -87,7 +87,7 @@ public static class ServiceTypeCheckOut
     /// </summary>
     public static Rule Seed(ServiceCategory category, RosterSettings s)
         => Quavavan(category)
-            ? new Rule(s.CheckOutDocumentation, AttendanceDocumentNeed.Either, ThisShift, Routines: true)
+            ? new Rule(s.CheckOutDocumentation, AttendanceDocumentNeed.JournalOrNote, ThisShift, Routines: true)
             : new Rule(
                 s.CheckOutDocumentation,
                 AttendanceWindows.NeedOf(s.DocumentationKind, serviceSide: category == ServiceCategory.SIL),

@@ -196,7 +196,7 @@ public static class StaffReviewFinalDecision
 
     /// <summary>True while the record can still be changed by the manager.</summary>
     private static bool IsOpen(FormRecordState state)
-        => state is FormRecordState.Draft or FormRecordState.NeedChanges;
+        => state is FormRecordState.Draft or FormRecordState.Open;
 
     /// <summary>The day a date reads as on this screen and in the refusals.</summary>
     private static string Day(DateTime d) => d.ToString("d MMM yyyy", CultureInfo.InvariantCulture);

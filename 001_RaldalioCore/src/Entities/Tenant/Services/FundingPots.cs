@@ -1,3 +1,4 @@
+using Raldalio.Core.Enums;
 using Raldalio.Core.Funding;
 
 namespace Raldalio.Core.Entities.Tenant.Services;

@@ -91,7 +91,7 @@ namespace Raldalio.Core.Entities.Tenant.Services
         /// <summary>
         /// Compares against the local date, so a line ending today stays active until midnight.
         /// </summary>
-        public bool IsActive => Status == ServiceLineStatus.Active && EndDate >= DateTime.Today;
+        public bool IsActive => Status == ServiceLineStatus.Current && EndDate >= DateTime.Today;
 
         /// <summary>
         /// The document must span onDate inclusively, with times stripped. When documents overlap,

@@ -1,4 +1,4 @@
-namespace Raldalio.Core.Enums;
+namespace Raldalio.Core.Entities.Tenant.Services;
 
 /// <summary>The bank a bank link reads from.</summary>
 public enum BankLinkBank
