@@ -48,7 +48,7 @@ namespace Raldalio.Core.Entities.Tenant.Clients
         public virtual Region? Region { get; set; }
         public virtual District? District { get; set; }
         public Province Province { get; set; }
-        public Zone Zone { get; set; } = Zone.None;
+        public Zone Zone { get; set; } = Zone.North;
         public string? AddressLine1 { get; set; }
         public string? AddressLine2 { get; set; }
         public string? Suburb { get; set; }

@@ -64,7 +64,7 @@ public readonly record struct FundingPots
 		// Only funding-administration documents with a positive allocation have pots; anything
 		// else, including a null document, gives null rather than empty pots.
 		if (document == null
-				|| document.DocumentType != ServiceDocumentType.FundingAdministration
+				|| document.DocumentType != ServiceDocumentType.ServiceAuthorization
 				|| document.AnnualAllocation <= 0)
 		{
 			return null;
