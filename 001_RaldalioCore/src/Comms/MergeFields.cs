@@ -113,7 +113,7 @@ public static partial class MergeFields
             {
                 // Trimmed so that a value made only of spaces counts as missing and is shown as a
                 // blank.
-                var value = person is null ? "" : ValueOf(key, person, sender).Trim();
+                var value = person is null ? "" : ValueOf(key, person, sender)?.Trim() ?? "";
                 run = value.Length > 0
                     ? new MergeSegment(MergeSegmentKind.Token, value, field.Label)
                     : new MergeSegment(MergeSegmentKind.Blank, field.Label, field.Label);
