@@ -1,0 +1,150 @@
+// Stand-in for the Raldalio service, which is not in this repository. It answers the paths that
+// Raldalio.Client calls, in the client's envelope (ApiResponse<T>), on 127.0.0.1. Sign-in is real
+// against the accounts in accounts.json; the probes answer from the stand-in's own state; every
+// other path goes to an in-memory store that keeps what the client writes and gives it back on
+// reads at the same path, with an empty list or object where nothing was written yet.
+using System.Collections.Concurrent;
+using System.Security.Cryptography;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using Raldalio.Application.DTOs.Users;
+
+var builder = WebApplication.CreateBuilder(args);
+var app = builder.Build();
+
+var data = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "accounts.json")))!;
+var organisations = data["organisations"]!.AsArray();
+var accounts = data["accounts"]!.AsArray();
+var tickets = new ConcurrentDictionary<string, JsonNode>();            // login ticket -> account
+var sessions = new ConcurrentDictionary<Guid, (JsonNode Account, int TenantId)>();
+var store = new ConcurrentDictionary<string, JsonNode?>(StringComparer.OrdinalIgnoreCase);
+var json = new JsonSerializerOptions(JsonSerializerDefaults.Web);
+
+IResult Ok(JsonNode? body) => Results.Json(new JsonObject { ["isSuccess"] = true, ["data"] = body }, json);
+IResult Fail(int status, string message) =>
+    Results.Json(new JsonObject { ["isSuccess"] = false, ["message"] = message }, json, statusCode: status);
+
+JsonArray TenantsOf(JsonNode account) => new(organisations
+    .Where(o => account["organisations"]!.AsArray().Any(id => (int)id! == (int)o!["id"]!))
+    .Select(o => (JsonNode)new JsonObject
+    {
+        ["id"] = (int)o!["id"]!, ["name"] = (string)o["name"]!, ["signInCode"] = (string)o["signInCode"]!,
+    }).ToArray());
+
+(JsonNode Account, int TenantId)? SessionOf(HttpRequest request) =>
+    Guid.TryParse(request.Headers["X-Session-Id"], out var id) && sessions.TryGetValue(id, out var s) ? s : null;
+
+app.MapGet("/api/health", () => Results.Ok(new { status = "Healthy" }));
+app.MapGet("/api/maintenance/status", () => Results.Json(new { isInMaintenance = false }, json));
+app.MapGet("/api/connectivity", (HttpRequest r) => SessionOf(r) is null ? Fail(401, "Signed out") : Ok(new JsonObject { ["connected"] = true }));
+app.MapGet("/api/auth/validate", (HttpRequest r) => SessionOf(r) is null ? Fail(401, "Signed out") : Ok(true));
+
+app.MapPost("/api/auth/login", async (HttpRequest r) =>
+{
+    var body = (await JsonNode.ParseAsync(r.Body))!;
+    var name = (string?)body["username"] ?? (string?)body["email"];
+    var password = (string?)body["password"];
+    var account = accounts.FirstOrDefault(a => name is not null && password is not null
+        && (string.Equals((string)a!["username"]!, name, StringComparison.OrdinalIgnoreCase)
+            || string.Equals((string)a!["email"]!, name, StringComparison.OrdinalIgnoreCase))
+        && CryptographicOperations.FixedTimeEquals(
+            System.Text.Encoding.UTF8.GetBytes((string)a!["password"]!), System.Text.Encoding.UTF8.GetBytes(password)));
+    if (account is null)
+        return Results.Json(new { success = false, errorMessage = "That username and password do not match.", availableTenants = Array.Empty<object>() }, json, statusCode: 401);
+    var ticket = Convert.ToHexString(RandomNumberGenerator.GetBytes(24));
+    tickets[ticket] = account;
+    return Results.Json(new JsonObject
+    {
+        ["success"] = true, ["token"] = ticket, ["userAccountId"] = (string)account["userAccountId"]!,
+        ["email"] = (string)account["email"]!, ["availableTenants"] = TenantsOf(account),
+    }, json);
+});
+
+app.MapPost("/api/auth/select-tenant", async (HttpRequest r) =>
+{
+    var body = (await JsonNode.ParseAsync(r.Body))!;
+    var tenantId = (int?)body["tenantId"] ?? 0;
+    if (!tickets.TryGetValue(r.Headers["X-Login-Token"].ToString(), out var account)
+        || (string)account["userAccountId"]! != r.Headers["X-User-Id"].ToString())
+        return Results.Json(new { success = false, errorMessage = "Sign in again." }, json, statusCode: 401);
+    var tenant = TenantsOf(account).FirstOrDefault(t => (int)t!["id"]! == tenantId);
+    if (tenant is null)
+        return Results.Json(new { success = false, errorMessage = "This account is not in that organisation." }, json, statusCode: 403);
+    var sessionId = Guid.NewGuid();
+    sessions[sessionId] = (account, tenantId);
+    return Results.Json(new JsonObject
+    {
+        ["success"] = true, ["sessionId"] = sessionId, ["tenantId"] = tenantId, ["tenantName"] = (string)tenant["name"]!,
+        ["userId"] = (int)account["userId"]!, ["displayName"] = (string)account["name"]!, ["realOrganisation"] = true,
+    }, json);
+});
+
+app.MapPost("/api/auth/logout", (HttpRequest r) =>
+{
+    if (Guid.TryParse(r.Headers["X-Session-Id"], out var id)) sessions.TryRemove(id, out _);
+    return Ok(null);
+});
+
+app.MapGet("/api/users/me/permissions", (HttpRequest r) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    var a = s.Account;
+    var permissions = a["permissions"]!.AsArray().Select(p => (string)p!).ToList();
+    var dto = UserPermissionsDto.FromPermissions((int)a["userId"]!, (string)a["roleName"]!, (int)a["roleRank"]!,
+        permissions, (bool)a["isSuperAdmin"]!);
+    dto.SignedInAsName = (string)a["name"]!;
+    dto.AppointmentsOn = dto.MedicationsOn = dto.ReachesHouse = dto.ReadsPolicies = true;
+    return Ok(JsonSerializer.SerializeToNode(dto, json));
+});
+
+// Every other path: the store.
+app.Map("/api/{**rest}", async (HttpRequest r) =>
+{
+    if (SessionOf(r) is null) return Fail(401, "Signed out");
+    var path = r.Path.Value!.TrimEnd('/');
+    JsonNode? body = null;
+    if (r.ContentLength > 0 || r.Headers.TransferEncoding.Count > 0)
+    {
+        try { body = await JsonNode.ParseAsync(r.Body); } catch (JsonException) { body = null; }
+    }
+    switch (r.Method)
+    {
+        case "GET":
+            if (store.TryGetValue(path, out var kept)) return Ok(kept?.DeepClone());
+            // A record read by its id under a list that was written to.
+            var cut = path.LastIndexOf('/');
+            if (cut > 0 && store.TryGetValue(path[..cut], out var list) && list is JsonArray items)
+            {
+                var id = path[(cut + 1)..];
+                var item = items.FirstOrDefault(i => i is JsonObject o && o.TryGetPropertyValue("id", out var v) && v?.ToString() == id);
+                if (item is not null) return Ok(item.DeepClone());
+            }
+            return Ok(LooksLikeList(path) ? new JsonArray() : new JsonObject());
+        case "DELETE":
+            store.TryRemove(path, out _);
+            return Ok(null);
+        case "PUT":
+        case "PATCH":
+            store[path] = body?.DeepClone();
+            return Ok(body);
+        default: // POST: an item added to the list kept at a list's path, else the object kept there
+            if (!LooksLikeList(path)) { store[path] = body?.DeepClone(); return Ok(body); }
+            var kept2 = store.GetOrAdd(path, _ => new JsonArray()) as JsonArray;
+            if (kept2 is null) { store[path] = body?.DeepClone(); return Ok(body); }
+            if (body is JsonObject added && !added.ContainsKey("id")) added["id"] = kept2.Count + 1;
+            lock (kept2) kept2.Add(body?.DeepClone());
+            return Ok(body);
+    }
+});
+
+app.Run();
+
+// A path whose last word is a plural noun reads a list (api/servicelines, api/roles/3/users);
+// anything else reads one object (api/dashboard/me, api/clients/3/plan).
+static bool LooksLikeList(string path)
+{
+    var last = path.Split('/', StringSplitOptions.RemoveEmptyEntries)
+        .LastOrDefault(s => !int.TryParse(s, out _) && !Guid.TryParse(s, out _)) ?? "";
+    return last.EndsWith('s') && !last.EndsWith("ss") && !last.EndsWith("us")
+        && last is not ("settings" or "news" or "details" or "progress" or "access" or "status");
+}
