@@ -63,9 +63,9 @@ public sealed class ManageMembersWorkflow : TeamWorkflow
                 Abbr = WfWorkflow.Abbr(m.Name),
                 Role = m.RoleName ?? string.Empty,
                 State = m.IsTerminated ? RemoveRowState.Terminated
-                    : m.IsTeamLeader ? RemoveRowState.Leads
+                    : m.IsTeamLeader ? RemoveRowState.Leader
                     : m.TeamCount <= 1 ? RemoveRowState.OnlyTeam
-                    : RemoveRowState.SameAsBefore,
+                    : RemoveRowState.Member,
                 TeamCount = m.TeamCount,
                 IsTerminated = m.IsTerminated,
             })
