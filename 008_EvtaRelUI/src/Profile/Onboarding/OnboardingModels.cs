@@ -6,17 +6,6 @@ using System.Threading.Tasks;
 namespace EvtaRel.UI.Profile.Onboarding;
 
 /// <summary>
-/// How one field is asked for: a string, a flag, a date or one of a handful of words.
-/// </summary>
-public enum OnboardingFieldKind
-{
-    Text,
-    Check,
-    Date,
-    Choice
-}
-
-/// <summary>
 /// A single question on a first-run screen.
 /// </summary>
 /// <param name="Key">The key the value is stored under.</param>

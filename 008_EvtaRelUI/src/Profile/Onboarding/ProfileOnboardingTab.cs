@@ -442,9 +442,4 @@ public partial class ProfileOnboardingTab : ComponentBase, IDisposable
         foreach (var l in lines)
             values[l.Key] = OnboardingForm.Flag(l.Ticked);
     }
-
-    /// <summary>
-    /// A confirm the tab asks for before a write.
-    /// </summary>
-    private sealed record Ask(string Title, string Text, string ConfirmLabel, bool Danger, Func<Task> Then);
 }

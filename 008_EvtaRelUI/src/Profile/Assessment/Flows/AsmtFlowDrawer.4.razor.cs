@@ -316,5 +316,9 @@ public partial class AsmtFlowDrawer {
         Session.MarkChanged();
     }
 
+    /// <summary>
+    /// Wait defaults to false, so a group is only marked as waiting when a caller passes it
+    /// explicitly.
+    /// </summary>
     private sealed partial record Group(string Head, IReadOnlyList<string> Items, bool Wait = false);
 }

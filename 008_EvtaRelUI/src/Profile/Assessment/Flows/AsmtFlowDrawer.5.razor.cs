@@ -2,18 +2,13 @@ using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Components;
 using EvtaRel.UI.Profile.Assessment.Domain;
 using Raldalio.Application.DTOs.Plan;
-using EvtaRel.UI.Profile.Assessment.Domain.RoutineWalk;
+using static EvtaRel.UI.Profile.Assessment.Domain.RoutineWalk;
 using Raldalio.Core.Enums;
 
 namespace EvtaRel.UI.Profile.Assessment.Flows;
 
 public partial class AsmtFlowDrawer : ComponentBase, IAsyncDisposable
 {
-    /// <summary>
-    /// Wait defaults to false, so a group is only marked as waiting when a caller passes it
-    /// explicitly.
-    /// </summary>
-    private sealed record Group(string Head, IReadOnlyList<string> Items, bool Wait = false);
     private sealed record Choice(string Key, string Label, string Note, string Finish, string? Rule = null);
     /// <summary>
     /// From and Now are optional and stay null unless a caller supplies them; DefaultOn sets
