@@ -86,7 +86,6 @@ public partial class RosterPane : ComponentBase, IAsyncDisposable
     private bool _spareLayer = true; // the working layer: show/hide the lime stock-spare lozenges, same persistence
     private bool _openPending = true;
     private bool _measurePending = true;
-    private sealed partial record HeaderWords(string Label, string Prev, string Next, string Caption, bool Away);
 
     protected override async Task OnInitializedAsync()
     {

@@ -41,12 +41,6 @@ public partial class CommsMergePane : ComponentBase, IDisposable
     /// <summary>                 Counter so the same group picked again is still handed over.</summary>
     [Parameter] public int GroupSerial { get; set; }
 
-    /// <summary>                 The parameter values last acted on.</summary>
-    private int _appliedGroupsVersion;
-    private int _appliedLettersVersion;
-    private int _appliedGroupSerial;
-    private int _appliedSerial;
-
     /// <summary>                 Build a send-result file from the screen. Null until there is one.</summary>
     public CsvExport? BuildExport() => !_loading && _failure == null && _step == CommsComposeStep.People
         && HasSource ? _grid?.BuildExport(CommsExport.Title("merge")) : null;
@@ -90,7 +84,6 @@ public partial class CommsMergePane : ComponentBase, IDisposable
     /// checks more than once changes nothing. They run when the screen asks for them, and stay
     /// until a tick or the letter changes.
     /// </summary>
-    private (int, CheckState)? _check;
 
     private CheckState Check
     {

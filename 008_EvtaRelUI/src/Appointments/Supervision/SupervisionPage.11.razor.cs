@@ -17,10 +17,10 @@ public partial class SupervisionPage : ComponentBase, IDisposable
     }
 
     /// <summary>
-    /// Each time the parameters change, the page is fetched again for this key and this member of
-    /// staff. A fetch that fails leaves a problem message, not an exception.
+    /// The page is fetched again for this key and this member of staff. A fetch that fails leaves
+    /// a problem message, not an exception.
     /// </summary>
-    protected override async Task OnParametersSetAsync()
+    async Task LoadAsync()
     {
         try
         {

@@ -145,20 +145,6 @@ public partial class SupervisionPage : ComponentBase, IDisposable
             TimeSpan.FromSeconds(30), TimeSpan.FromSeconds(30));
     }
 
-    async Task LoadAsync()
-    {
-        try
-        {
-            Take(await Api.GetSupervisionAsync(Key, StaffOf(_page)));
-            _loadProblem = null;
-            RestoreDraft();
-        }
-        catch (Exception ex)
-        {
-            _loadProblem = ex.Message;
-        }
-    }
-
     // Re-read while the session is still moving.
     async Task PollAsync()
     {
