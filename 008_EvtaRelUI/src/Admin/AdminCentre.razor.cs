@@ -204,7 +204,7 @@ public class AdminCentre : ComponentBase, IDisposable
 
         if (AdminCentreRules.ShowAddPosition(_tab) && _holds("TENANT_ADMIN_MANAGE_ROLES"))
         {
-            if (_positionsView == PositionsView.Tree)
+            if (_positionsView == PositionsView.List)
             {
                 builder.OpenComponent<DsButtonPrimary>(9);
                 builder.AddComponentParameter(10, "Size", "band");
@@ -213,7 +213,7 @@ public class AdminCentre : ComponentBase, IDisposable
                 builder.AddComponentParameter(13, "data-tour", "admin-add-position");
                 builder.CloseComponent();
             }
-            else if (_positionsView is PositionsView.Ladder or PositionsView.Tiers)
+            else if (_positionsView is PositionsView.NoteTiers or PositionsView.ApprovalTiers)
             {
                 builder.OpenComponent<DsButtonPrimary>(14);
                 builder.AddComponentParameter(15, "Size", "band");
