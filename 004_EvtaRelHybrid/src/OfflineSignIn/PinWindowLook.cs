@@ -7,7 +7,7 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media;
-using HybridWebView = Microsoft.AspNetCore.Components.WebView.Wpf.BlazorWebView;
+using HybridWebView = EvtaRel.Hybrid.HybridWebView;
 
 namespace EvtaRel.Hybrid.OfflineSignIn;
 
