@@ -1,0 +1,128 @@
+namespace Raldalio.Application.DTOs.Agreements;
+
+public sealed class AgreementAssessmentChoiceDto
+{
+    public bool AssessmentId { get; set; }
+    public string Meta { get; set; } = string.Empty;
+    public string Name { get; set; } = string.Empty;
+}
+
+public sealed class AgreementBarDto
+{
+    public string Act { get; set; } = string.Empty;
+    public int AgreementId { get; set; }
+    public string HazardLine { get; set; } = string.Empty;
+    public string Line { get; set; } = string.Empty;
+    public int LineId { get; set; }
+    public string LineName { get; set; } = string.Empty;
+    public bool Show { get; set; }
+    public string Title { get; set; } = string.Empty;
+}
+
+public sealed class AgreementGoalChoiceDto
+{
+    public int GoalId { get; set; }
+    public string Group { get; set; } = string.Empty;
+    public string Meta { get; set; } = string.Empty;
+    public string Text { get; set; } = string.Empty;
+}
+
+public sealed class AgreementLabelValueDto
+{
+}
+
+public sealed class AgreementSignatureDto
+{
+    public int Id { get; set; }
+}
+
+public sealed class AgreementStaffSignerDto
+{
+    public string Name { get; set; } = string.Empty;
+    public int UserId { get; set; }
+}
+
+public sealed class LineAgreementRowDto
+{
+}
+
+public sealed class SaClauseHolderDto
+{
+}
+
+public sealed class SaClauseListDto
+{
+    public List<string> Category { get; set; } = new();
+    public int Id { get; set; }
+    public bool IsAbandoned { get; set; }
+    public string Key { get; set; } = string.Empty;
+    public List<string> Name { get; set; } = new();
+}
+
+public sealed class SaClauseSaveRequest
+{
+    public string Category { get; set; } = string.Empty;
+    public string Name { get; set; } = string.Empty;
+    public string Title { get; set; } = string.Empty;
+}
+
+public sealed class SaFieldDto
+{
+}
+
+public sealed class SaMailDraftDto
+{
+}
+
+public sealed class SaMailTokenDto
+{
+    public string Example { get; set; } = string.Empty;
+    public string Key { get; set; } = string.Empty;
+    public string Label { get; set; } = string.Empty;
+    public bool Resolved { get; set; }
+    public string Token { get; set; } = string.Empty;
+}
+
+public sealed class SaPlaceholderDto
+{
+    public string Example { get; set; } = string.Empty;
+    public string Key { get; set; } = string.Empty;
+    public string Resolved { get; set; } = string.Empty;
+}
+
+public sealed class SaPreviewChoiceDto
+{
+    public int ClientId { get; set; }
+    public string Meta { get; set; } = string.Empty;
+    public string Name { get; set; } = string.Empty;
+}
+
+public sealed class SaPrintOptionDto
+{
+}
+
+public sealed class SaResolvedTokenDto
+{
+}
+
+public sealed class SaSectionPrintRequest
+{
+    public string Fields { get; set; } = string.Empty;
+}
+
+public sealed class SaSendRequest
+{
+    public string Body { get; set; } = string.Empty;
+    public string Cc { get; set; } = string.Empty;
+    public string Subject { get; set; } = string.Empty;
+    public string? To { get; set; }
+}
+
+public sealed class SignAgreementRequest
+{
+    public string ImagePng { get; set; } = string.Empty;
+    public string Name { get; set; } = string.Empty;
+    public string Relationship { get; set; } = string.Empty;
+    public string Side { get; set; } = string.Empty;
+    public int SignerUserId { get; set; }
+}

@@ -1,0 +1,9 @@
+namespace Raldalio.Application.DTOs.Auth;
+
+public sealed class WebPushKeyDto
+{
+}
+
+public sealed class WebPushSubscriptionRequest
+{
+}

@@ -1,0 +1,62 @@
+namespace Raldalio.Application.DTOs.Comms;
+
+public sealed class ChangeCommsGroupRequest
+{
+    public string AddKeys { get; set; } = string.Empty;
+    public bool Cleared { get; set; }
+    public bool IsShared { get; set; }
+    public string LeaveOutKeys { get; set; } = string.Empty;
+    public string Name { get; set; } = string.Empty;
+    public string PutBackKeys { get; set; } = string.Empty;
+    public string RemoveKeys { get; set; } = string.Empty;
+    public string Rules { get; set; } = string.Empty;
+}
+
+public sealed class CommsDnsRecordDto
+{
+}
+
+public sealed class CommsFileContentDto
+{
+}
+
+public sealed class CommsFileDto
+{
+    public string Bytes { get; set; } = string.Empty;
+    public int Id { get; set; }
+}
+
+public sealed class CommsGroupFilterDto
+{
+    public List<string> LeftOut { get; set; } = new();
+    public List<string> Picks { get; set; } = new();
+    public List<string> Ranges { get; set; } = new();
+}
+
+public sealed class CommsOutlookCopyDto
+{
+}
+
+public sealed class CommsOutlookFileDto
+{
+}
+
+public sealed class CommsSignatureDto
+{
+    public bool Cleared { get; set; }
+    public bool Email { get; set; }
+    public bool ImageFileId { get; set; }
+    public string Name { get; set; } = string.Empty;
+    public bool Phone { get; set; }
+    public bool Position { get; set; }
+    public string Saved { get; set; } = string.Empty;
+    public string SignOff { get; set; } = string.Empty;
+}
+
+public sealed class SendCommsRequest
+{
+    public string Keys { get; set; } = string.Empty;
+    public int LetterId { get; set; }
+    public DateTime SendAt { get; set; }
+    public string ThroughOutlook { get; set; } = string.Empty;
+}

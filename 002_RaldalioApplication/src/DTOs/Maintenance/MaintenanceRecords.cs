@@ -1,0 +1,5 @@
+namespace Raldalio.Application.DTOs.Maintenance;
+
+public sealed class UpdateMaintenanceWindowRequest
+{
+}

@@ -1,0 +1,102 @@
+namespace Raldalio.Application.DTOs.Plan;
+
+public sealed class CaseloadFeedItemDto
+{
+    public string About { get; set; } = string.Empty;
+    public int AboutId { get; set; }
+    public bool AboutIsClient { get; set; }
+    public string Author { get; set; } = string.Empty;
+    public bool AuthorId { get; set; }
+    public string Body { get; set; } = string.Empty;
+    public string Category { get; set; } = string.Empty;
+    public string? Goal { get; set; }
+    public bool Id { get; set; }
+    public bool Kind { get; set; }
+    public List<int> PhotoIds { get; set; } = new();
+    public bool Pinned { get; set; }
+    public int? Status { get; set; }
+    public string? Title { get; set; }
+    public string Type { get; set; } = string.Empty;
+    public DateTime When { get; set; }
+}
+
+public sealed class CaseloadFeedOptionDto
+{
+    public string Label { get; set; } = string.Empty;
+}
+
+public sealed class CaseloadFeedQuery
+{
+    public DateTime From { get; set; }
+    public string Kind { get; set; } = string.Empty;
+    public string Scope { get; set; } = string.Empty;
+    public string Search { get; set; } = string.Empty;
+    public string To { get; set; } = string.Empty;
+}
+
+public sealed class CurrencyRowDto
+{
+}
+
+public sealed class PlanAboutMeDraftRequest
+{
+    public string Approved { get; set; } = string.Empty;
+    public int ServiceClientId { get; set; }
+}
+
+public sealed class PlanAssessmentBlockDto
+{
+    public string Body { get; set; } = string.Empty;
+    public string Code { get; set; } = string.Empty;
+    public int LifeDomainId { get; set; }
+    public bool ObjectiveKey { get; set; }
+    public string Place { get; set; } = string.Empty;
+    public bool RiskKey { get; set; }
+    public string Title { get; set; } = string.Empty;
+}
+
+public sealed class PlanAssessmentExtrasDto
+{
+    public DateTime? AssessmentDate { get; set; }
+    public string? CommunicationHelp { get; set; }
+    public List<string> CommunicationHelpers { get; set; } = new();
+    public List<string> Helpers { get; set; } = new();
+    public string? NotPresentReason { get; set; }
+    public List<string> Participants { get; set; } = new();
+    public string Presence { get; set; } = string.Empty;
+    public List<string> VoiceCapture { get; set; } = new();
+    public string WrittenAs { get; set; } = string.Empty;
+}
+
+public sealed class PlanDomainDraftRecordDto
+{
+}
+
+public sealed class PlanDomainDraftRequest
+{
+    public string Approved { get; set; } = string.Empty;
+    public int ServiceClientId { get; set; }
+}
+
+public sealed class PlanDomainDraftRiskDto
+{
+}
+
+public sealed class PlanNotesCoverageRowDto
+{
+}
+
+public sealed class PlanReviewPositionDto
+{
+}
+
+public sealed class PlanWriteUpDomainDto
+{
+    public string DomainName { get; set; } = string.Empty;
+    public string GetThereEmpty { get; set; } = string.Empty;
+    public int LifeDomainId { get; set; }
+    public string NotRated { get; set; } = string.Empty;
+    public string OthersSupporting { get; set; } = string.Empty;
+    public string RatingEmpty { get; set; } = string.Empty;
+    public string SupportEmpty { get; set; } = string.Empty;
+}

@@ -1,0 +1,5 @@
+namespace Raldalio.Application.DTOs.Screens;
+
+public sealed class PeopleAskDto
+{
+}

@@ -1,0 +1,9 @@
+namespace Raldalio.Application.DTOs.StaffExpenseClaims;
+
+public sealed class CreateStaffExpenseClaimRequest
+{
+}
+
+public sealed class UpdateStaffExpenseClaimRequest
+{
+}

@@ -1,0 +1,9 @@
+namespace Raldalio.Application.DTOs.StaffReviews;
+
+public sealed class StaffReviewEvidenceItemDto
+{
+}
+
+public sealed class StaffReviewSignatureDto
+{
+}

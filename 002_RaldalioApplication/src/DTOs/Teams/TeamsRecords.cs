@@ -1,0 +1,85 @@
+namespace Raldalio.Application.DTOs.Teams;
+
+public sealed class ArchiveTeamMemberDto
+{
+}
+
+public sealed class BatchUpdateMembersRequest
+{
+    public string MembersToAdd { get; set; } = string.Empty;
+    public string MembersToRemove { get; set; } = string.Empty;
+}
+
+public sealed class BatchUpdateMembersResult
+{
+}
+
+public sealed class CreateMembershipRequestDto
+{
+    public string Action { get; set; } = string.Empty;
+    public string Reason { get; set; } = string.Empty;
+    public int TargetUserId { get; set; }
+    public int TeamId { get; set; }
+}
+
+public sealed class MembershipRequestDetailDto
+{
+}
+
+public sealed class MembershipRequestListDto
+{
+    public string Action { get; set; } = string.Empty;
+    public string AskerName { get; set; } = string.Empty;
+    public int Days { get; set; }
+    public bool HasWarning { get; set; }
+    public int Id { get; set; }
+    public DateTime RequestedAt { get; set; }
+    public string RequestedByName { get; set; } = string.Empty;
+    public string? RoutedToName { get; set; }
+    public DateTime SentAt { get; set; }
+    public string Status { get; set; } = string.Empty;
+    public string SubjectKind { get; set; } = string.Empty;
+    public string SubjectName { get; set; } = string.Empty;
+    public string TargetUserName { get; set; } = string.Empty;
+    public string TeamName { get; set; } = string.Empty;
+    public string WarningMessage { get; set; } = string.Empty;
+    public string What { get; set; } = string.Empty;
+}
+
+public sealed class MembershipRequestStatsDto
+{
+    public bool PendingApprovals { get; set; }
+}
+
+public sealed class PrimaryTeamMemberDto
+{
+}
+
+public sealed class RestorePrimaryTeamCandidateDto
+{
+}
+
+public sealed class SystemTeamDto
+{
+    public List<string> Members { get; set; } = new();
+    public string Name { get; set; } = string.Empty;
+    public bool Ready { get; set; }
+    public bool Role { get; set; }
+}
+
+public sealed class SystemTeamPersonDto
+{
+    public string Name { get; set; } = string.Empty;
+    public int Position { get; set; }
+    public int UserId { get; set; }
+}
+
+public sealed class TeamMemberPreviewDto
+{
+}
+
+public sealed class TeamScopeDto
+{
+    public string MyTeam { get; set; } = string.Empty;
+    public string Teams { get; set; } = string.Empty;
+}
