@@ -75,7 +75,7 @@ public sealed class CopyUnreadableException : ApiException
         : base(
             sentence ?? (tryAgain ? TryAgainSentence : UnreadableSentence),
             statusCode: HttpStatusCode.ServiceUnavailable,
-            isTransient: false,
+            isRefusal: false,
             errorCode: code ?? (tryAgain ? TryAgainCode : UnreadableCode),
             innerException: innerException)
     {
