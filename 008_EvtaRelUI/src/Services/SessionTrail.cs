@@ -1,7 +1,7 @@
 namespace EvtaRel.UI.Services;
 
 /// What kind of name a trail entry shows.
-public enum TrailKind { Place, Doing, Person }
+public enum TrailKind { Place, Doing, Person, Page = Place, Record = Person }
 
 /// One opening the session has made. Key names "the same page again": an entry with the key
 /// of one already on the trail replaces it. Route is the full relative URL.

@@ -2,18 +2,6 @@ using System.Diagnostics;
 
 namespace EvtaRel.UI.Services.Diagnostics;
 
-/// <summary>The parts of the app that draw — each counted where it is
-/// actually re-rendered, rather than inferred from what it is asked
-/// for.</summary>
-public enum RenderedPart
-{
-    Workspace,
-    Sidebar,
-    Form,
-    Status,
-    ModalHost,
-}
-
 /// <summary>Where the renders go — counted as they happen, so the
 /// cost of them can be laid against the messages that caused
 /// them.</summary>

@@ -1,0 +1,17 @@
+namespace EvtaRel.UI.Services.OfflineSignIn;
+
+/// <summary>Why the offline copy on this computer is erased.</summary>
+public enum OfflineEraseReason
+{
+    Cleared,
+    Removed,
+    Withdrawn,
+    Barred,
+    Terminated,
+    Expired,
+    LostOrStolen,
+    WrongPins,
+    NoDeviceCheck,
+    Uninstall,
+    OfflineClearedOnUninstall,
+}

@@ -1,0 +1,11 @@
+namespace EvtaRel.UI.Services.OfflineSignIn;
+
+/// <summary>How setting a PIN went.</summary>
+public enum PinSetKind
+{
+    Set,
+    Made,
+    Mismatch,
+    Refused,
+    Failed,
+}

@@ -1,0 +1,8 @@
+namespace EvtaRel.UI.Updates;
+
+/// <summary>When an update is being offered.</summary>
+public enum UpdateMoment
+{
+    Launch,
+    RestartNow,
+}
