@@ -87,23 +87,6 @@ public partial class ProfileFundingTab : ComponentBase
         }
     }
 
-    /// <summary>
-    /// One authorisation's planned purchases, read once - drawn under its
-    /// chip when the statement column is switched to planned - `temp_purchaseplan`.
-    /// </summary>
-    private System.Threading.Tasks.Task LoadPlannedAsync(int lineId) => SimpleWork.DuringAsync(this, async () =>
-    {
-        var purchases = await Api.GetPlannedPurchasesForServiceLineAsync(lineId);
-        // The read is stored even when another chip is selected by the time it returns.
-        // Reselecting that chip can then draw it without asking again, and a late reply never
-        // overwrites the chip now shown.
-        _linePlanned[lineId] = purchases;
-        if (_selected?.LineId == lineId)
-        {
-            ShowPlanned(purchases);
-        }
-    }, "loading the planned purchases");
-
     private async System.Threading.Tasks.Task ReadPlannedAgainAsync(int lineId)
     {
         // a change changes the whole set, so the cached read is taken back

@@ -23,12 +23,6 @@ namespace EvtaRel.UI.Profile;
 /// </summary>
 public partial class ProfileFundingTab
 {
-    /// <summary>
-    /// This is set by the parent component before first render. The null! only silences the
-    /// nullable warning, so reading it earlier finds null.
-    /// </summary>
-    [Parameter] public ProfileServices Services { get; set; } = null!;
-
     // The ledger columns, listed once. Money (_ledgerColumnsNoBalance) drops Balance
     // because it carries the plan-versus-actual drawdown instead — one shared list would give
     // that pane a column it never shows.

@@ -49,10 +49,8 @@ public sealed partial class ProfileEditor
     public const string ClaimInvoiceCategory = "ClaimInvoice";
     public const string ClaimProofCategory = "ClaimProofOfPayment";
 
-    /// <summary>Who else spent the periods a claim covers, shared by every authorisation.</summary>
-    private readonly Dictionary<int, ServiceDocumentClaimsDto> _documentClaims = new();
     /// <summary>Set once the arrangements are known, which is the only honest time to say 'not on file'.</summary>
-    private IReadOnlyList<PaymentArrangementDto> _payments;
+    private IReadOnlyList<PaymentArrangementDto> _payments = Array.Empty<PaymentArrangementDto>();
     private bool _paymentsRead;
 
     /// <summary>What the client has agreed to, on the Consents card.</summary>
@@ -65,23 +63,13 @@ public sealed partial class ProfileEditor
     private CredentialFollowUp _credentialFollowUp;
     private FilesField _credentialFiles;
     private string _credentialCategory;
-    private CredentialDocumentRead _sittingRead;
-    /// <summary>The files being tried for one credential, skipped over until one reads.</summary>
-    private readonly List<string> _sittingFiles = new();
-    /// <summary>The name, date and number already typed when the files were tried, which win.</summary>
-    private readonly List<string> _sittingFilled = new();
-    private readonly List<NoteLine> _readNotes = new();
     private int? _creditRecorded;
     #endregion
-    private IRaldalioApiClient _api;
-    private readonly EvtaRel.UI.Services.IFileOpener _fileOpener;
-    private readonly EvtaRel.UI.Services.IDocumentTextReader _textReader;
-    private readonly ServiceAuthorisationImporter _importer;
+    private readonly IRaldalioApiClient _api = api;
     #region A user record (site user or service client)
 
     /// <summary>The tab an item was added from reads the whole record and edits one part of it.</summary>
     private UserDetailDto _user;
-    private string _scope;
     private Func<UpdateUserRequest, string> _apply;
     private Func<Task<string>> _commit;
 
@@ -104,7 +92,6 @@ public sealed partial class ProfileEditor
     private Func<string> _footnoteRead;
     private ProfileFailure _caught;
     private bool _caughtMayHaveLanded;
-    private string _saveLabel;
     private Func<string> _saveLabelRead;
     private bool _savesWithoutEdits;
     private Func<string> _confirmSave;

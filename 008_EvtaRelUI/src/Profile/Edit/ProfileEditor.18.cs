@@ -11,8 +11,6 @@ namespace EvtaRel.UI.Profile.Edit;
 
 public sealed partial class ProfileEditor
 {
-    public bool CanEditRecords { get; set; }
-
     internal static async Task<T?> OrNull<T>(Task<T?> read) where T : class { try { return await read; } catch { return null; } }
 
     internal static string? YesNoText(bool flag) { if (!flag) return "No"; return "Yes"; }

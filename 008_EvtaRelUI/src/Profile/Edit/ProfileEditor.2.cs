@@ -335,7 +335,6 @@ public sealed partial class ProfileEditor(
     /// The map holds, per service document, its claims.
     /// </summary>
     private readonly Dictionary<int, ServiceDocumentClaimsDto> _documentClaims = new();   // service document → its claims; absent from a lookup is a document with none
-    private PaymentArrangementDto[] _payments = Array.Empty<PaymentArrangementDto>();
     private CredentialDocumentRead? _sittingRead;
     private readonly List<string> _sittingFiles = new();
     private readonly List<string> _sittingFilled = new();

@@ -36,9 +36,6 @@ namespace EvtaRel.UI.Profile.Edit;
 
 public sealed partial class ProfileEditor
 {
-    /// <summary>The payee lookup, together with the fields for a new payee and the account they are paid into.</summary>
-    private sealed record PayeeForm(PayeeLookupField Lookup, NewParty Party, TextField AccountName, BankAccountField BankAccount);
-
     /// <summary>One row of the editable contacts grid.</summary>
     private sealed record ContactEntry(int? Id, TextField Value, SelectField Type, SelectField Primary, TextField Label);
 
@@ -246,7 +243,4 @@ public sealed partial class ProfileEditor
         public string? Matched { get; set; }
         public string? Added { get; set; }
     }
-
-    /// <summary>One row of the taxi cards grid: the number as it was entered, what its state is, and when that state began.</summary>
-    private sealed record TaxiCardEntry(TextField Number, SelectField State, DateField Since);
 }
