@@ -4,7 +4,6 @@ using Raldalio.Client;
 using Raldalio.Core.Agreements;
 using Raldalio.Core.Enums;
 using EvtaRel.UI.Components;
-using EvtaRel.UI.Templates;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;

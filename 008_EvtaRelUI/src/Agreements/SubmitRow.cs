@@ -1,7 +1,6 @@
 using System.Text.Json;
 using Raldalio.Application.DTOs.Agreements;
 using Raldalio.Client;
-using EvtaRel.UI.Templates;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;

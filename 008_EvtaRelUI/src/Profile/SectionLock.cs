@@ -18,7 +18,6 @@ namespace EvtaRel.UI.Profile;
 
 using System.Text.Json;
 using EvtaRel.UI.Components;
-using EvtaRel.UI.Core;
 using EvtaRel.UI.Services;
 using EvtaRel.UI.Services.Editors;
 using Microsoft.AspNetCore.Components;

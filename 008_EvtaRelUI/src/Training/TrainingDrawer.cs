@@ -1,11 +1,8 @@
 using Raldalio.Application.DTOs.Training;
-using EvtaRel.Extensions;
 using EvtaRel.UI.Services;
 using EvtaRel.UI.Services.Editors;
-using EvtaRel.UI.Shared;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
-using CommonField = EvtaRel.UI.Validation.Field;
 
 namespace EvtaRel.UI.Training;
 

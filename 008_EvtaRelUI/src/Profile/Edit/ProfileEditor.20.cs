@@ -6,7 +6,6 @@ using Raldalio.Application.DTOs.Services;
 using Raldalio.Client.Import;
 using Raldalio.Application.Reporting;
 using Raldalio.Client.Financial;
-using EvtaRel.UI.Logic;
 using Raldalio.Application.Tables.Old;
 using Raldalio.Application.DTOs;
 using Raldalio.Application.DTOs.Financial;

@@ -28,9 +28,6 @@ using EvtaRel.UI.Components;
 using EvtaRel.UI.Help;
 using EvtaRel.UI.Services;
 using EvtaRel.UI.Shell;
-using Raldalio.UI.Components.Search;
-using EvtaRel.UI.Wizards.Components;
-using Raldalio.UI.Document;
 
 namespace EvtaRel.UI.Profile.Edit;
 

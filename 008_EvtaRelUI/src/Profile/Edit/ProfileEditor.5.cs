@@ -7,7 +7,6 @@ using Raldalio.Client;
 using Raldalio.Client.Profile;
 using Raldalio.Core.Constants;
 using Raldalio.Core.Enums;
-using EvtaRel.UI.Documents;
 using EvtaRel.UI.Services.Drafts;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;

@@ -3,10 +3,6 @@ using Raldalio.Application.DTOs.Services;
 using Raldalio.Application.DTOs.Users;
 using Raldalio.Client;
 using Raldalio.Core.Enums;
-using EvtaRel.Client.Files;
-using EvtaRel.UI.Api;
-using EvtaRel.UI.Profile.Detail;
-using EvtaRel.UI.Profile.Edit.Cells;
 using EvtaRel.UI.Services;
 
 namespace EvtaRel.UI.Profile.Edit;

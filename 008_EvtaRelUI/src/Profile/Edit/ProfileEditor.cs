@@ -1,6 +1,3 @@
-using EvtaRel.UI.Requests;
-using EvtaRel.UI.Inspection.Upload;
-using EvtaRel.UI._Dialogs;
 using Raldalio.Application.DTOs.Services;
 using Raldalio.Client.Profile;
 using Raldalio.Core.Enums;

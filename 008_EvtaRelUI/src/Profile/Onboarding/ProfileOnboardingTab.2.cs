@@ -1,4 +1,3 @@
-using EvtaRel.Components.Pages.Residential;
 using Raldalio.Application.DTOs.Residential;
 using Raldalio.Application.DTOs.Core;
 using Raldalio.Client;

@@ -1,7 +1,4 @@
-using EvtaRel.UI.Assembly;
-using EvtaRel.UI.Components.Layout;
 using EvtaRel.UI.Services;
-using EvtaRel.UI.Shared;
 using Raldalio.Application.DTOs.Residential;
 using Raldalio.Client;
 using Raldalio.Client.Residential;

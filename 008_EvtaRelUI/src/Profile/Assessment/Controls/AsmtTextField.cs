@@ -1,7 +1,6 @@
 using Raldalio.Application.DTOs;
 using Raldalio.Client;
 using EvtaRel.UI.Components;
-using EvtaRel.UI.Profile.Assessment.Narrative;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;

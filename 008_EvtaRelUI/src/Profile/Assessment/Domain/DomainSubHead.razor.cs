@@ -1,7 +1,6 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using EvtaRel.UI.Profile.Assessment.Controls;
-using EvtaRel.UI.Profile.Assessment.RunResults;
 
 namespace EvtaRel.UI.Profile.Assessment.Domain;
 

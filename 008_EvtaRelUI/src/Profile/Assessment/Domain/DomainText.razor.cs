@@ -1,7 +1,6 @@
 using Raldalio.Client;
 using EvtaRel.UI.Components;
 using EvtaRel.UI.Profile.Assessment.Controls;
-using EvtaRel.UI.Profile.Assessment.RunResults;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 

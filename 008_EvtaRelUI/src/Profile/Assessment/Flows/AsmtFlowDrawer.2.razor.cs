@@ -5,7 +5,6 @@ using Microsoft.AspNetCore.Components;
 using Raldalio.Application.DTOs.Plan;
 using Raldalio.Core.Enums;
 using EvtaRel.UI.Profile.Assessment.Domain;
-using EvtaRel.UI.Profile.Assessment.Document;
 
 namespace EvtaRel.UI.Profile.Assessment.Flows;
 

@@ -7,7 +7,6 @@ using Raldalio.Core.Enums;
 using Raldalio.Core.Services;
 using EvtaRel.UI.Profile.Assessment.Controls;
 using EvtaRel.UI.Profile.Assessment.Domain;
-using EvtaRel.UI.Profile.Assessment.Domain.Journals;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Web;
