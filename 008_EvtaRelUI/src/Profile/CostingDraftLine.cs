@@ -1,5 +1,4 @@
 using Raldalio.Client;
-using Raldalio.Core.Cards;
 using Raldalio.Core.Enums;
 using Raldalio.Core.Funding;
 using Microsoft.AspNetCore.Components;

@@ -1,7 +1,6 @@
 using Raldalio.Application.DTOs.Services;
 using Raldalio.Application.DTOs.Users;
 using Raldalio.Client;
-using Raldalio.Core.Abstractions;
 using Raldalio.Core.Modules;
 using Raldalio.Client.Funding;
 using Raldalio.Client.Modules;

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Raldalio.Application.Common;
 using Raldalio.Application.DTOs.Services;
 
 namespace EvtaRel.UI.Profile;

@@ -1,4 +1,3 @@
-using Raldalio.Application.CoreModels;
 using Raldalio.Application.DTOs.Forms;
 using Raldalio.Application.DTOs.Notes;
 using Raldalio.Client;

@@ -2,7 +2,6 @@
 
 using ValraNix.DocumentStorage;
 using Raldalio.Application.DTOs.Training;
-using Raldalio.Client.Services;
 using Raldalio.Core.Training;
 using EvtaRel.UI.Services;
 using Microsoft.AspNetCore.Components;

@@ -1,4 +1,3 @@
-using Raldalio.Client.Services;
 
 namespace EvtaRel.UI.Profile.Assessment;
 

@@ -4,7 +4,6 @@ using System.Linq;
 using Raldalio.Application.DTOs.Plan;
 using Raldalio.Application.Plan;
 using Raldalio.Core.Enums;
-using Raldalio.Core.ObligationsDdd.Enums;
 using Raldalio.Core.Time;
 using EvtaRel.UI.Profile.Assessment.Controls;
 

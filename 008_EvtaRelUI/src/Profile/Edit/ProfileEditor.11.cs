@@ -3,12 +3,9 @@ using Raldalio.Application.DTOs.Notifications;
 using Raldalio.Application.DTOs.Services;
 using Raldalio.Application.DTOs.Users;
 using Raldalio.Client;
-using Raldalio.Client.Documents;
 using Raldalio.Client.Funding;
 using Raldalio.Client.Profile;
-using Raldalio.Client.Support;
 using Raldalio.Core.Enums;
-using Raldalio.Core.Support;
 
 
 namespace EvtaRel.UI.Profile.Edit;

@@ -4,7 +4,6 @@ using Raldalio.Application.DTOs.Services;
 using Raldalio.Client;
 using Raldalio.Client.Funding;
 using Raldalio.Client.Import;
-using Raldalio.Client.Settings;
 using Raldalio.Core.Enums;
 using Raldalio.Core.Funding;
 using EvtaRel.UI.Services;

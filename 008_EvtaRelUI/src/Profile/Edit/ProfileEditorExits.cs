@@ -1,16 +1,12 @@
 using Raldalio.Application.DTOs.Services;
-using Raldalio.Application.Helpers;
 using Raldalio.Client;
-using Raldalio.Client.Configuration;
 using Raldalio.Client.Funding;
 using Raldalio.Core.Services;
 using Raldalio.Core.Enums;
-using Raldalio.Core.Extensions;
 using Raldalio.Core.Time;
 using Raldalio.Application.DTOs.Common;
 using Raldalio.Application.DTOs.Users;
 using Raldalio.Application.DTOs.Addresses;
-using Raldalio.Client.Addresses;
 using Microsoft.AspNetCore.Components;
 using System;
 using System.Collections.Generic;

@@ -4,8 +4,6 @@ using System.Threading.Tasks;
 using Raldalio.Application.DTOs.Residential;
 using Raldalio.Client;
 using Raldalio.Client.Residential;
-using Raldalio.Client.Sites;
-using Raldalio.Client.Time;
 using Raldalio.Core.Enums;
 using Raldalio.Core.Time;
 using Microsoft.AspNetCore.Components;

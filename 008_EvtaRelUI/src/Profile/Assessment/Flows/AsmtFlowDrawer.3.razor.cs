@@ -2,7 +2,6 @@ using Raldalio.Application.DTOs.Maui;
 using Raldalio.Application.DTOs.Plan;
 using Raldalio.Application.Plan;
 using Raldalio.Application.Services;
-using Raldalio.Core.Client;
 using Raldalio.Core.Enums;
 using Raldalio.Core.Services;
 using EvtaRel.UI.Profile.Assessment.Controls;
