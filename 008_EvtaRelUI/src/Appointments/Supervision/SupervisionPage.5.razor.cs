@@ -11,8 +11,6 @@ using EvtaRel.UI.Shell;
 
 namespace EvtaRel.UI.Appointments.Supervision;
 
-[Route("/appointments/supervision/{Key}")]
-[Layout(typeof(AppLayout))]
 public partial class SupervisionPage : ComponentBase, IDisposable
 {
     /// <summary>

@@ -7,8 +7,6 @@ using Microsoft.AspNetCore.Components;
 
 namespace EvtaRel.UI.Appointments.Supervision;
 
-[Layout(typeof(AppLayout))]
-[Route("/appointments/supervision/{Key}")]
 public partial class SupervisionPage : IDisposable
 {
     [Inject] private IHostPlaces Places { get; set; } = default!;
