@@ -271,7 +271,7 @@ internal sealed class WindowsHelloKeys(ILogger<WindowsHelloKeys> logger) : IHell
 
                 // Only the written part is copied: a 2048-bit key gives 256 bytes out of the 512
                 // held.
-                return new HelloAnswer(HelloEnding.Said, [.. signature[..written]]);
+                return new HelloAnswer(HelloEnding.Done, [.. signature[..written]]);
             }
         }
     }
@@ -374,7 +374,7 @@ internal sealed class WindowsHelloKeys(ILogger<WindowsHelloKeys> logger) : IHell
         // Said.
         return spki is null
             ? Ended("read a Windows Hello key's public half", NCryptStatus.BadData)
-            : new HelloAnswer(HelloEnding.Said, spki);
+            : new HelloAnswer(HelloEnding.Done, spki);
     }
 
     /// <summary>
@@ -413,8 +413,8 @@ internal sealed class WindowsHelloKeys(ILogger<WindowsHelloKeys> logger) : IHell
         {
             unchecked((int)0x800704C7) or unchecked((int)0x80090036)
                 or unchecked((int)0x8010006E)
-                => HelloEnding.Declined,
-            _ when IsAbsent(status) => HelloEnding.Absent,
+                => HelloEnding.Cancelled,
+            _ when IsAbsent(status) => HelloEnding.KeyMissing,
             _ => HelloEnding.Failed
         };
     }
@@ -449,7 +449,7 @@ internal sealed class WindowsHelloKeys(ILogger<WindowsHelloKeys> logger) : IHell
             CryptographicBuffer.CopyToByteArray(
                 result.Credential.RetrievePublicKey(CryptographicPublicKeyBlobType.X509SubjectPublicKeyInfo),
                 out byte[] public_);
-            return new HelloAnswer(HelloEnding.Said, public_);
+            return new HelloAnswer(HelloEnding.Done, public_);
         }
         catch (Exception e) when (e is System.Runtime.InteropServices.COMException
                                   or InvalidOperationException or UnauthorizedAccessException)
@@ -482,7 +482,7 @@ internal sealed class WindowsHelloKeys(ILogger<WindowsHelloKeys> logger) : IHell
             }
 
             CryptographicBuffer.CopyToByteArray(signed.Result, out byte[] signature);
-            return new HelloAnswer(HelloEnding.Said, signature);
+            return new HelloAnswer(HelloEnding.Done, signature);
         }
         catch (Exception e) when (e is System.Runtime.InteropServices.COMException
                                   or InvalidOperationException or UnauthorizedAccessException)
@@ -495,8 +495,8 @@ internal sealed class WindowsHelloKeys(ILogger<WindowsHelloKeys> logger) : IHell
     private static HelloEnding EndingOf(KeyCredentialStatus status) => status switch
     {
         KeyCredentialStatus.UserCanceled or KeyCredentialStatus.UserPrefersPassword
-            => HelloEnding.Declined,
-        KeyCredentialStatus.NotFound => HelloEnding.Absent,
+            => HelloEnding.Cancelled,
+        KeyCredentialStatus.NotFound => HelloEnding.KeyMissing,
         _ => HelloEnding.Failed
     };
 
