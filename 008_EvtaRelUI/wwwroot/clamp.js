@@ -1,0 +1,10 @@
+// Clamped texts: which ones overflow their box.
+export function overflowing(root) {
+    return [...(root?.querySelectorAll('[data-clamp]') ?? [])].filter(e => e.scrollHeight > e.clientHeight + 1).map(e => e.dataset.clamp);
+}
+export function watch(root, relay) {
+    const ro = new ResizeObserver(() => relay?.invokeMethodAsync?.('Clamped', overflowing(root)).catch(() => { }));
+    if (root) ro.observe(root);
+    return { dispose: () => ro.disconnect() };
+}
+export function dispose() { }

@@ -1,0 +1,2 @@
+// Printing an invoice sheet.
+export { prepare, finish } from './plan-export.js';

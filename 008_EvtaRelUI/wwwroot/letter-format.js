@@ -1,0 +1,2 @@
+// The letter editor's body field.
+export { insertAtCaret, apply, bind } from './caret.js';

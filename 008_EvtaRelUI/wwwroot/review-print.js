@@ -1,0 +1,2 @@
+// Printing a staff review.
+export { prepare, finish, print } from './plan-export.js';

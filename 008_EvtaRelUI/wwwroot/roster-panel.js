@@ -1,0 +1,2 @@
+// The roster's side panel.
+export function dispose() { }

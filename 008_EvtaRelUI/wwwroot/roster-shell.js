@@ -1,0 +1,27 @@
+// Focus inside the roster's shell: menus, slide-outs and lists.
+export { walkList, focusIn } from './roster.js';
+const none = () => ({ dispose() { } });
+let opener = null;
+export function watch(root, self) { return none(); }
+export function focusBack(trigger, menu) { trigger?.focus(); }
+export function noteOpener() { opener = document.activeElement; }
+export function returnFocus(keys, away) {
+    for (const k of keys || []) { const el = document.querySelector(`[data-key="${CSS.escape(String(k))}"]`); if (el) { el.focus(); return; } }
+    opener?.focus();
+}
+export function focusAfterRemoval(scope, selector, index, fallbacks) {
+    const root = document.querySelector(scope) ?? document;
+    const items = root.querySelectorAll(selector);
+    const el = items[index] ?? items[index - 1];
+    if (el) { el.focus(); return 'inside'; }
+    for (const f of fallbacks || []) { const x = document.querySelector(f); if (x) { x.focus(); return 'fallback'; } }
+    return 'none';
+}
+export function hold() { return { top: document.scrollingElement.scrollTop }; }
+export function restore(held) { if (held) document.scrollingElement.scrollTop = held.top; }
+export function refresh() { }
+export function reveal(key) { document.querySelector(`[data-key="${CSS.escape(String(key))}"]`)?.scrollIntoView({ block: 'nearest' }); }
+export function strip(scroll, lens) { }
+export function toDay(day) { document.querySelector(`[data-day="${day}"]`)?.scrollIntoView({ block: 'start' }); }
+export function view(day) { toDay(day); }
+export function dispose() { }
