@@ -3,20 +3,12 @@ namespace Raldalio.Application.DTOs.Agreements;
 public sealed class AgreementAssessmentChoiceDto
 {
     public bool AssessmentId { get; set; }
-    public string Meta { get; set; } = string.Empty;
-    public string Name { get; set; } = string.Empty;
 }
 
 public sealed class AgreementBarDto
 {
-    public string Act { get; set; } = string.Empty;
-    public int AgreementId { get; set; }
-    public string HazardLine { get; set; } = string.Empty;
-    public string Line { get; set; } = string.Empty;
+    public int? AgreementId { get; set; }
     public int LineId { get; set; }
-    public string LineName { get; set; } = string.Empty;
-    public bool Show { get; set; }
-    public string Title { get; set; } = string.Empty;
 }
 
 public sealed class AgreementGoalChoiceDto
@@ -54,7 +46,6 @@ public sealed class SaClauseListDto
 {
     public List<string> Category { get; set; } = new();
     public int Id { get; set; }
-    public bool IsAbandoned { get; set; }
     public string Key { get; set; } = string.Empty;
     public List<string> Name { get; set; } = new();
 }
@@ -80,7 +71,6 @@ public sealed class SaMailTokenDto
     public string Key { get; set; } = string.Empty;
     public string Label { get; set; } = string.Empty;
     public bool Resolved { get; set; }
-    public string Token { get; set; } = string.Empty;
 }
 
 public sealed class SaPlaceholderDto
@@ -115,7 +105,7 @@ public sealed class SaSendRequest
     public string Body { get; set; } = string.Empty;
     public string Cc { get; set; } = string.Empty;
     public string Subject { get; set; } = string.Empty;
-    public string? To { get; set; }
+    public string To { get; set; } = string.Empty;
 }
 
 public sealed class SignAgreementRequest

@@ -28,13 +28,11 @@ public sealed class ApptPlannedTimeDto
 {
     public string End { get; set; } = string.Empty;
     public int Id { get; set; }
-    public bool IsClient { get; set; }
     public bool Mine { get; set; }
     public string Name { get; set; } = string.Empty;
     public string? Notes { get; set; }
     public string Start { get; set; } = string.Empty;
     public int? Version { get; set; }
-    public int WorkerId { get; set; }
 }
 
 public sealed class ApptRosterShareChoiceDto
@@ -43,8 +41,6 @@ public sealed class ApptRosterShareChoiceDto
 
 public sealed class ApptRosterShareDto
 {
-    public string Line { get; set; } = string.Empty;
-    public string Name { get; set; } = string.Empty;
     public int PersonId { get; set; }
     public int TeamId { get; set; }
 }
@@ -56,6 +52,6 @@ public sealed class ApptVisitPayQueryDto
 public sealed class PayrollApproveRequest
 {
     public string Choice { get; set; } = string.Empty;
-    public string Keys { get; set; } = string.Empty;
+    public List<string> Keys { get; set; } = new();
     public string Versions { get; set; } = string.Empty;
 }

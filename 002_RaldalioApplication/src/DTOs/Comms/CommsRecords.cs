@@ -3,7 +3,6 @@ namespace Raldalio.Application.DTOs.Comms;
 public sealed class ChangeCommsGroupRequest
 {
     public string AddKeys { get; set; } = string.Empty;
-    public bool Cleared { get; set; }
     public bool IsShared { get; set; }
     public string LeaveOutKeys { get; set; } = string.Empty;
     public string Name { get; set; } = string.Empty;
@@ -45,7 +44,7 @@ public sealed class CommsSignatureDto
 {
     public bool Cleared { get; set; }
     public bool Email { get; set; }
-    public bool ImageFileId { get; set; }
+    public int? ImageFileId { get; set; }
     public string Name { get; set; } = string.Empty;
     public bool Phone { get; set; }
     public bool Position { get; set; }
@@ -58,5 +57,5 @@ public sealed class SendCommsRequest
     public string Keys { get; set; } = string.Empty;
     public int LetterId { get; set; }
     public DateTime SendAt { get; set; }
-    public string ThroughOutlook { get; set; } = string.Empty;
+    public bool ThroughOutlook { get; set; }
 }

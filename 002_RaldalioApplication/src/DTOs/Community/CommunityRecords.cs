@@ -42,5 +42,4 @@ public sealed class PostCommunityFeedRequest
 
 public sealed class SaveCommunitySettingsRequest
 {
-    public string NewUsername { get; set; } = string.Empty;
 }

@@ -32,33 +32,23 @@ public sealed class MailFileContentDto
 
 public sealed class MailFileDto
 {
-    public List<int> AskedUserIds { get; set; } = new();
-    public bool AsksReply { get; set; }
-    public string? Body { get; set; }
     public string Bytes { get; set; } = string.Empty;
     public string ContentType { get; set; } = string.Empty;
     public DateTime? ExpiresAt { get; set; }
     public string FileName { get; set; } = string.Empty;
-    public int Files { get; set; }
     public int Height { get; set; }
     public int Id { get; set; }
-    public string Links { get; set; } = string.Empty;
-    public string Name { get; set; } = string.Empty;
-    public bool SendGone { get; set; }
-    public int SendId { get; set; }
-    public int Size { get; set; }
-    public string Start { get; set; } = string.Empty;
     public int Width { get; set; }
 }
 
 public sealed class MailGroupChoiceDto
 {
-    public bool Id { get; set; }
-    public bool Kind { get; set; }
+    public int Id { get; set; }
+    public string Kind { get; set; } = string.Empty;
     public string Name { get; set; } = string.Empty;
-    public string OfficeName { get; set; } = string.Empty;
-    public int People { get; set; }
-    public string Under { get; set; } = string.Empty;
+    public string? OfficeName { get; set; }
+    public string? People { get; set; }
+    public string? Under { get; set; }
     public int UserId { get; set; }
 }
 
@@ -68,18 +58,10 @@ public sealed class MailGroupPeopleDto
 
 public sealed class MailLinkDto
 {
-    public List<int> AskedUserIds { get; set; } = new();
-    public bool AsksReply { get; set; }
-    public string? Body { get; set; }
     public bool CanOpen { get; set; }
-    public string? Detail { get; set; }
-    public int Files { get; set; }
+    public string Detail { get; set; } = string.Empty;
     public string Kind { get; set; } = string.Empty;
-    public string Links { get; set; } = string.Empty;
     public string RecordKey { get; set; } = string.Empty;
-    public bool SendGone { get; set; }
-    public int SendId { get; set; }
-    public string Start { get; set; } = string.Empty;
     public string? Title { get; set; }
 }
 
@@ -96,10 +78,10 @@ public sealed class MailListDto
 
 public sealed class MailListRequest
 {
-    public string GathersSends { get; set; } = string.Empty;
+    public bool GathersSends { get; set; }
     public string Search { get; set; } = string.Empty;
-    public string Skip { get; set; } = string.Empty;
-    public string Take { get; set; } = string.Empty;
+    public int Skip { get; set; }
+    public int Take { get; set; }
     public string View { get; set; } = string.Empty;
 }
 
@@ -111,22 +93,11 @@ public sealed class MailOwnGroupRequest
 
 public sealed class MailPersonPickDto
 {
-    public string Band { get; set; } = string.Empty;
     public string FirstName { get; set; } = string.Empty;
-    public bool HasTyping { get; set; }
-    public bool Id { get; set; }
-    public string InManagers { get; set; } = string.Empty;
-    public int InStaff { get; set; }
     public bool IsClient { get; set; }
-    public bool IsYou { get; set; }
-    public bool Kind { get; set; }
     public string Name { get; set; } = string.Empty;
-    public string NotOffered { get; set; } = string.Empty;
-    public string OfficeName { get; set; } = string.Empty;
-    public int People { get; set; }
-    public bool Position { get; set; }
+    public int Position { get; set; }
     public int RoleId { get; set; }
-    public string Under { get; set; } = string.Empty;
     public int UserId { get; set; }
 }
 
@@ -143,7 +114,6 @@ public sealed class MailSendDto
 {
     public int Copies { get; set; }
     public DateTime CreatedAt { get; set; }
-    public string ForName { get; set; } = string.Empty;
     public int Messages { get; set; }
     public int SendId { get; set; }
     public bool StarterIsYou { get; set; }
@@ -158,7 +128,7 @@ public sealed class MailSendWriteRequest
 public sealed class MailSentDto
 {
     public DateTime ReleaseAt { get; set; }
-    public int SendId { get; set; }
+    public int? SendId { get; set; }
     public int ThreadId { get; set; }
 }
 
@@ -171,7 +141,7 @@ public sealed class MailStartRequest
     public string Links { get; set; } = string.Empty;
     public List<int> SeenByUserIds { get; set; } = new();
     public string SendKey { get; set; } = string.Empty;
-    public string Separate { get; set; } = string.Empty;
+    public bool Separate { get; set; }
     public string Subject { get; set; } = string.Empty;
     public List<int> ToUserIds { get; set; } = new();
 }
@@ -184,14 +154,14 @@ public sealed class MailTakenBackDto
     public int Files { get; set; }
     public string Links { get; set; } = string.Empty;
     public bool SendGone { get; set; }
-    public int SendId { get; set; }
-    public string Start { get; set; } = string.Empty;
+    public int? SendId { get; set; }
+    public string? Start { get; set; }
 }
 
 public sealed class MailThreadDto
 {
     public List<string> AsksYou { get; set; } = new();
-    public string ClientName { get; set; } = string.Empty;
+    public string? ClientName { get; set; }
     public int? FirstNewMessageId { get; set; }
     public DateTime FirstSentAt { get; set; }
     public int Id { get; set; }

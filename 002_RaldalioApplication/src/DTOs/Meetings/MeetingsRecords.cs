@@ -32,18 +32,17 @@ public sealed class JoinMeetingResponse
 
 public sealed class MeetingActionDto
 {
-    public bool CarriedInMeetingId { get; set; }
+    public int? CarriedInMeetingId { get; set; }
     public DateTime DoneAt { get; set; }
     public DateTime DueOn { get; set; }
     public int Id { get; set; }
-    public int ItemId { get; set; }
+    public int? ItemId { get; set; }
     public bool MayClose { get; set; }
     public int MeetingId { get; set; }
-    public string MeetingTitle { get; set; } = string.Empty;
-    public string Name { get; set; } = string.Empty;
+    public int Number { get; set; }
     public List<string> People { get; set; } = new();
     public string Ref { get; set; } = string.Empty;
-    public bool State { get; set; }
+    public string State { get; set; } = string.Empty;
     public string What { get; set; } = string.Empty;
 }
 
@@ -71,10 +70,10 @@ public sealed class MeetingAwardDto
 
 public sealed class MeetingCallRequest
 {
-    public string NoAnswer { get; set; } = string.Empty;
+    public bool NoAnswer { get; set; }
     public string Note { get; set; } = string.Empty;
     public string Outcome { get; set; } = string.Empty;
-    public string Reopen { get; set; } = string.Empty;
+    public bool Reopen { get; set; }
     public string ShiftKey { get; set; } = string.Empty;
     public string Version { get; set; } = string.Empty;
 }
@@ -87,21 +86,20 @@ public sealed class MeetingDealRequest
 public sealed class MeetingDeskStateDto
 {
     public List<string> Asks { get; set; } = new();
-    public List<string> CountByOption { get; set; } = new();
     public List<string> Items { get; set; } = new();
     public string JoinAddress { get; set; } = string.Empty;
     public string Lead { get; set; } = string.Empty;
-    public string Leader { get; set; } = string.Empty;
+    public string? Leader { get; set; }
     public int NotJoinedCount { get; set; }
     public string Notes { get; set; } = string.Empty;
     public int OpenAskCount { get; set; }
-    public bool Screen { get; set; }
+    public string Screen { get; set; } = string.Empty;
     public string ScreenAddress { get; set; } = string.Empty;
 }
 
 public sealed class MeetingForManagerDto
 {
-    public bool Done { get; set; }
+    public int Done { get; set; }
     public int Id { get; set; }
     public int MeetingId { get; set; }
     public int People { get; set; }
@@ -121,7 +119,7 @@ public sealed class MeetingNoteDto
     public DateTime CreatedAt { get; set; }
     public int Id { get; set; }
     public int ItemId { get; set; }
-    public DateTime ModifiedAt { get; set; }
+    public DateTime? ModifiedAt { get; set; }
     public string Text { get; set; } = string.Empty;
 }
 
@@ -146,21 +144,16 @@ public sealed class MeetingPlayStateDto
 
 public sealed class MeetingProposalDto
 {
-    public DateTime CreatedAt { get; set; }
     public string DecisionNote { get; set; } = string.Empty;
     public int Id { get; set; }
-    public string Name { get; set; } = string.Empty;
     public string State { get; set; } = string.Empty;
-    public string Text { get; set; } = string.Empty;
     public string Title { get; set; } = string.Empty;
-    public string Under { get; set; } = string.Empty;
-    public int UserId { get; set; }
     public string Why { get; set; } = string.Empty;
 }
 
 public sealed class MeetingReplaceRequest
 {
-    public string ShiftKeys { get; set; } = string.Empty;
+    public List<string> ShiftKeys { get; set; } = new();
 }
 
 public sealed class MeetingResultsDto
@@ -175,8 +168,7 @@ public sealed class MeetingResultsDto
     public int GuestCount { get; set; }
     public int InvitedCount { get; set; }
     public int JoinedCount { get; set; }
-    public List<string> Polls { get; set; } = new();
-    public string QuestionsAsked { get; set; } = string.Empty;
+    public int QuestionsAsked { get; set; }
     public List<string> Refresher { get; set; } = new();
     public List<string> Register { get; set; } = new();
     public string RightPercent { get; set; } = string.Empty;
@@ -186,7 +178,7 @@ public sealed class MeetingResultsDto
 
 public sealed class MeetingRosterDto
 {
-    public string Attempts { get; set; } = string.Empty;
+    public int Attempts { get; set; }
     public bool CanChangeRosters { get; set; }
     public bool CanChoose { get; set; }
     public string Clash { get; set; } = string.Empty;
@@ -194,13 +186,11 @@ public sealed class MeetingRosterDto
     public List<string> Clients { get; set; } = new();
     public int DriveFromVenueMinutes { get; set; }
     public int DriveToVenueMinutes { get; set; }
-    public bool End { get; set; }
-    public string EndBy { get; set; } = string.Empty;
+    public string End { get; set; } = string.Empty;
+    public string? EndBy { get; set; }
     public DateTime EndsAt { get; set; }
     public string HostName { get; set; } = string.Empty;
-    public int HostUserId { get; set; }
     public string KindName { get; set; } = string.Empty;
-    public List<string> LeftOut { get; set; } = new();
     public int MeetingId { get; set; }
     public List<string> Offices { get; set; } = new();
     public int OnRosterInAll { get; set; }
@@ -211,20 +201,17 @@ public sealed class MeetingRosterDto
     public string PlaceAddress { get; set; } = string.Empty;
     public int PlaceId { get; set; }
     public string PlaceName { get; set; } = string.Empty;
-    public string Problem { get; set; } = string.Empty;
     public string RoomCode { get; set; } = string.Empty;
-    public string Roster { get; set; } = string.Empty;
     public List<string> Rows { get; set; } = new();
     public bool SoleCover { get; set; }
-    public bool Start { get; set; }
-    public bool StartFrom { get; set; }
+    public string Start { get; set; } = string.Empty;
+    public string? StartFrom { get; set; }
     public DateTime StartsAt { get; set; }
     public string State { get; set; } = string.Empty;
     public string Status { get; set; } = string.Empty;
     public List<string> Teams { get; set; } = new();
     public string Title { get; set; } = string.Empty;
     public int ToCallInAll { get; set; }
-    public bool WorkerId { get; set; }
 }
 
 public sealed class MeetingRosterResultDto
@@ -242,12 +229,9 @@ public sealed class MeetingRunRequest
 
 public sealed class MeetingTableDto
 {
-    public string Hint { get; set; } = string.Empty;
     public int Id { get; set; }
-    public int JoinedCount { get; set; }
     public string? Name { get; set; }
     public int Number { get; set; }
-    public string Score { get; set; } = string.Empty;
 }
 
 public sealed class MeetingTokenRequest
@@ -290,7 +274,6 @@ public sealed class SaveItemMinutesRequest
 
 public sealed class SaveMeetingActionRequest
 {
-    public bool Approve { get; set; }
     public DateTime DueOn { get; set; }
     public int ItemId { get; set; }
     public List<int> UserIds { get; set; } = new();

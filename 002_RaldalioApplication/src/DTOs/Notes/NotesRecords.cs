@@ -9,16 +9,15 @@ public sealed class NoteTierOptionDto
 
 public sealed class PersonNoteDto
 {
-    public List<string> AuthorName { get; set; } = new();
+    public string AuthorName { get; set; } = string.Empty;
     public List<string> Body { get; set; } = new();
     public bool CanChange { get; set; }
-    public bool CategoryId { get; set; }
+    public int CategoryId { get; set; }
     public string CategoryName { get; set; } = string.Empty;
     public DateTime Date { get; set; }
     public string? EditedBy { get; set; }
     public int Id { get; set; }
     public bool IsWidest { get; set; }
-    public bool Notes { get; set; }
     public int TierId { get; set; }
     public string TierName { get; set; } = string.Empty;
     public List<string> Title { get; set; } = new();

@@ -6,12 +6,12 @@ public sealed class CaseloadFeedItemDto
     public int AboutId { get; set; }
     public bool AboutIsClient { get; set; }
     public string Author { get; set; } = string.Empty;
-    public bool AuthorId { get; set; }
+    public int AuthorId { get; set; }
     public string Body { get; set; } = string.Empty;
     public string Category { get; set; } = string.Empty;
     public string? Goal { get; set; }
-    public bool Id { get; set; }
-    public bool Kind { get; set; }
+    public int Id { get; set; }
+    public string Kind { get; set; } = string.Empty;
     public List<int> PhotoIds { get; set; } = new();
     public bool Pinned { get; set; }
     public int? Status { get; set; }
@@ -40,18 +40,16 @@ public sealed class CurrencyRowDto
 
 public sealed class PlanAboutMeDraftRequest
 {
-    public string Approved { get; set; } = string.Empty;
-    public int ServiceClientId { get; set; }
 }
 
 public sealed class PlanAssessmentBlockDto
 {
     public string Body { get; set; } = string.Empty;
     public string Code { get; set; } = string.Empty;
-    public int LifeDomainId { get; set; }
-    public bool ObjectiveKey { get; set; }
+    public int? LifeDomainId { get; set; }
+    public string? ObjectiveKey { get; set; }
     public string Place { get; set; } = string.Empty;
-    public bool RiskKey { get; set; }
+    public string? RiskKey { get; set; }
     public string Title { get; set; } = string.Empty;
 }
 
@@ -74,8 +72,6 @@ public sealed class PlanDomainDraftRecordDto
 
 public sealed class PlanDomainDraftRequest
 {
-    public string Approved { get; set; } = string.Empty;
-    public int ServiceClientId { get; set; }
 }
 
 public sealed class PlanDomainDraftRiskDto
@@ -95,7 +91,7 @@ public sealed class PlanWriteUpDomainDto
     public string DomainName { get; set; } = string.Empty;
     public string GetThereEmpty { get; set; } = string.Empty;
     public int LifeDomainId { get; set; }
-    public string NotRated { get; set; } = string.Empty;
+    public bool NotRated { get; set; }
     public string OthersSupporting { get; set; } = string.Empty;
     public string RatingEmpty { get; set; } = string.Empty;
     public string SupportEmpty { get; set; } = string.Empty;

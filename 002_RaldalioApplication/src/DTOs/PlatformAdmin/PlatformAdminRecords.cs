@@ -27,7 +27,7 @@ public sealed class ModuleSelectionDto
 public sealed class ModuleSwitchResultDto
 {
     public int CorrelationId { get; set; }
-    public string Data { get; set; } = string.Empty;
+    public string? Data { get; set; }
     public string ErrorCode { get; set; } = string.Empty;
     public string? Message { get; set; }
     public string Module { get; set; } = string.Empty;

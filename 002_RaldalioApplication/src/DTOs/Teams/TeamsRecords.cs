@@ -6,8 +6,8 @@ public sealed class ArchiveTeamMemberDto
 
 public sealed class BatchUpdateMembersRequest
 {
-    public string MembersToAdd { get; set; } = string.Empty;
-    public string MembersToRemove { get; set; } = string.Empty;
+    public List<string> MembersToAdd { get; set; } = new();
+    public List<string> MembersToRemove { get; set; } = new();
 }
 
 public sealed class BatchUpdateMembersResult
@@ -29,21 +29,15 @@ public sealed class MembershipRequestDetailDto
 public sealed class MembershipRequestListDto
 {
     public string Action { get; set; } = string.Empty;
-    public string AskerName { get; set; } = string.Empty;
-    public int Days { get; set; }
     public bool HasWarning { get; set; }
     public int Id { get; set; }
     public DateTime RequestedAt { get; set; }
     public string RequestedByName { get; set; } = string.Empty;
     public string? RoutedToName { get; set; }
-    public DateTime SentAt { get; set; }
     public string Status { get; set; } = string.Empty;
-    public string SubjectKind { get; set; } = string.Empty;
-    public string SubjectName { get; set; } = string.Empty;
     public string TargetUserName { get; set; } = string.Empty;
     public string TeamName { get; set; } = string.Empty;
     public string WarningMessage { get; set; } = string.Empty;
-    public string What { get; set; } = string.Empty;
 }
 
 public sealed class MembershipRequestStatsDto
@@ -70,7 +64,6 @@ public sealed class SystemTeamDto
 public sealed class SystemTeamPersonDto
 {
     public string Name { get; set; } = string.Empty;
-    public int Position { get; set; }
     public int UserId { get; set; }
 }
 
@@ -80,6 +73,6 @@ public sealed class TeamMemberPreviewDto
 
 public sealed class TeamScopeDto
 {
-    public string MyTeam { get; set; } = string.Empty;
+    public string? MyTeam { get; set; }
     public string Teams { get; set; } = string.Empty;
 }

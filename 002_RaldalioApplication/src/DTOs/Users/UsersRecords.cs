@@ -4,7 +4,7 @@ public sealed class OffboardingCheckDto
 {
     public bool ByHand { get; set; }
     public bool CanTick { get; set; }
-    public bool Key { get; set; }
+    public string Key { get; set; } = string.Empty;
     public string Line { get; set; } = string.Empty;
     public string Name { get; set; } = string.Empty;
     public string State { get; set; } = string.Empty;
@@ -17,5 +17,4 @@ public sealed class OffboardingFinishedEarlyDto
     public DateTime At { get; set; }
     public string ByName { get; set; } = string.Empty;
     public string Note { get; set; } = string.Empty;
-    public string Reason { get; set; } = string.Empty;
 }
