@@ -43,16 +43,6 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, Rald
         return (content, fileName);
     }
 
-    public async Task<GlobalSearchDto> SearchAsync(string term, int people, CancellationToken cancellationToken)
-    {
-        // The invariant culture keeps the people count in plain digits whatever the machine's
-        // locale; the term is escaped so characters like & or spaces cannot split the query.
-        var url = string.Create(CultureInfo.InvariantCulture, $"api/search?q={Uri.EscapeDataString(term)}&people={people}");
-        var request = CreateAuthenticatedRequest(HttpMethod.Get, url);
-        var response = await _httpClient.SendAsync(request, cancellationToken);
-        return await UnwrapApiResponseAsync<GlobalSearchDto>(response, "The search did not come back");
-    }
-
     /// <summary>
     /// Never throws: every failure is folded into an unsuccessful SelectTenantResponse so the
     /// sign-in screen can show its message.

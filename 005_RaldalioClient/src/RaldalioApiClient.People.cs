@@ -56,7 +56,7 @@ public partial class RaldalioApiClient
             body?.CorrelationId,
             fallbackMessage,
             body?.ErrorCode,
-            serverMessage: null);
+            module: null);
     }
 
     /// <summary>

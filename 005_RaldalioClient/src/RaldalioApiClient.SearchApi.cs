@@ -10,7 +10,7 @@ public partial class RaldalioApiClient
         string term, int people = 6, CancellationToken cancellationToken = default)
     {
         // Stale cache is refused so a search always shows current results.
-        var response = await SendCachedAsync(
+        var response = await SendCachedAsync<GlobalSearchDto>(
             HttpMethod.Get,
             $"api/screens/search?term={Uri.EscapeDataString(term)}&people={people}",
             null, "The search did not complete", allowStale: false,
