@@ -1,6 +1,4 @@
 using System.Text.RegularExpressions;
-using Raldalio.Core.Contracts;
-using EvtaRel.UI.Router;
 using EvtaRel.UI.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;

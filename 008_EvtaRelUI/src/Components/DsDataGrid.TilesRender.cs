@@ -1,5 +1,4 @@
 using Raldalio;
-using EvtaRel.UI.Models;
 using Microsoft.AspNetCore.Components.Rendering;
 
 namespace EvtaRel.UI.Components;

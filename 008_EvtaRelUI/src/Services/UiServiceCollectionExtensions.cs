@@ -13,7 +13,6 @@ using EvtaRel.UI.Services.Editors;
 using EvtaRel.UI.Services.OfflineSignIn;
 using EvtaRel.UI.Services.Offline;
 using EvtaRel.UI.Services.ComputerSignIn;
-using EvtaRel.UI.Services.Preferences;
 using EvtaRel.UI.Shell;
 using EvtaRel.UI.Forms;
 using EvtaRel.UI.Forms.Surveys;

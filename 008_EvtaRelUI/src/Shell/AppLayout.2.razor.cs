@@ -303,7 +303,7 @@ public partial class AppLayout : IAsyncDisposable
     {
         try
         {
-            await LoadRailAsync();
+            await LoadCentresAsync();
         }
         finally
         {

@@ -1,11 +1,8 @@
 using System;
-using EvtaRel.UI.Services.Auth;
 using EvtaRel.UI.Services.Offline;
-using EvtaRel.UI.Services.Offline.Persistence;
 using EvtaRel.UI.Services.Connectivity;
 using Raldalio.Client;
 using EvtaRel.UI.Services.Diagnostics;
-using EvtaRel.UI.Services.Offline.Items;
 using EvtaRel.UI.Services.Offline;
 using Raldalio.Client.Offline;
 using Raldalio.Client.Offline.Items;

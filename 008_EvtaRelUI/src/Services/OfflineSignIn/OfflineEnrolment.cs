@@ -3,7 +3,6 @@ using Raldalio.Client;
 using Raldalio.Client.Offline;
 using Raldalio.Core.Offline;
 using Raldalio.Core.Offline.Copy;
-using Raldalio.Core.Offline.Enrolment;
 using Raldalio.Core.Offline.Sealing;
 using Microsoft.Extensions.Logging;
 using System.Security.Cryptography;

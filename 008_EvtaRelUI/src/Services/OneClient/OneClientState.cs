@@ -1,7 +1,6 @@
 namespace EvtaRel.UI.Services.OneClient;
 
 using EvtaRel.UI.Components;
-using EvtaRel.UI.Services.Auth;
 using Raldalio.Application.DTOs.Auth;
 
 /// <summary>

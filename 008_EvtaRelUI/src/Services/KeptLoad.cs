@@ -1,0 +1,59 @@
+using Microsoft.Extensions.DependencyInjection;
+
+namespace EvtaRel.UI.Services;
+
+/// <summary>
+/// One screen's read through <see cref="KeptScreens"/>: the kept copy is shown first, marked
+/// <see cref="Updating"/>, then the live read replaces it and is kept for next time.
+/// </summary>
+public sealed class KeptLoad
+{
+    private KeptLoad(KeptScreens? kept) => Kept = kept;
+
+    /// <summary>The kept copies; null where the head registers none, and nothing is kept.</summary>
+    public KeptScreens? Kept { get; }
+
+    /// <summary>True while a kept copy is on screen and the live read has not come back.</summary>
+    public bool Updating { get; private set; }
+
+    public static KeptLoad For(IServiceProvider provider) => new(provider.GetService<KeptScreens>());
+
+    public Task<bool> RunAsync<T>(string key, Func<Task<T>> fetch, Action<T> onLoaded, Action? onFail = null)
+        => RunAsync(key, fetch, value => { onLoaded(value); return Task.CompletedTask; }, onFail);
+
+    /// <summary>
+    /// Hands the kept copy, if any, to <paramref name="onLoaded"/>, then the live one. True when
+    /// the live read came back. A failed live read with a kept copy on screen leaves the copy and
+    /// calls <paramref name="onFail"/>; without a copy the failure is thrown to the screen.
+    /// </summary>
+    public async Task<bool> RunAsync<T>(string key, Func<Task<T>> fetch, Func<T, Task> onLoaded, Action? onFail = null)
+    {
+        bool shown = false;
+        if (Kept is not null && Kept.TryGet(key, out T held))
+        {
+            Updating = true;
+            shown = true;
+            await onLoaded(held);
+        }
+        T live;
+        try
+        {
+            live = await fetch();
+        }
+        catch when (shown)
+        {
+            Updating = false;
+            onFail?.Invoke();
+            return false;
+        }
+        catch
+        {
+            Updating = false;
+            throw;
+        }
+        Updating = false;
+        Kept?.Keep(key, live);
+        await onLoaded(live);
+        return true;
+    }
+}
