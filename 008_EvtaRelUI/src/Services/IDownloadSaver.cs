@@ -5,5 +5,5 @@ namespace EvtaRel.UI.Services;
 
 public interface IDownloadSaver
 {
-    Task<string> SaveAsync(IReadOnlyList<(string, byte[])> files);
+    Task<string> SaveAsync(IReadOnlyList<(string FileName, byte[] Bytes)> files);
 }
