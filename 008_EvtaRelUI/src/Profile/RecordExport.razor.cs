@@ -1,11 +1,8 @@
-using Raldalio.Application.CoreModels;
 using Raldalio.Application.DTOs.Forms;
 using Raldalio.Application.DTOs.Notes;
 using Raldalio.Client;
 using Raldalio.Core;
-using EvtaRel.UI.Components.Controls;
 using EvtaRel.UI.Services;
-using EvtaRel.UI.Services.SignalR;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
