@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 
 using Raldalio.Application.DTOs.AppointmentCentre;
-using Raldalio.Application.DTOs.Core;
 using Raldalio.Client.Appointments;
 
 using EvtaRel.UI.Appointments;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Raldalio.Application.DTOs.Client;
 using Raldalio.Application.DTOs.Services;
 using EvtaRel.UI.Services;
 

@@ -1,8 +1,5 @@
 using Raldalio.Application.DTOs.Funding;
-using Raldalio.Application.DTOs.Geographic;
-using Raldalio.Application.DTOs.People;
 using Raldalio.Application.DTOs.Services;
-using Raldalio.Application.DTOs.Workforce;
 using Raldalio.Client;
 using Raldalio.Client.Funding;
 using Raldalio.Client.Modules;

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using global::EvtaRel.UI.Components;
 using Raldalio.Application.DTOs.MeetingPlaces;
-using Raldalio.Application.DTOs.TeamMembership;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;

@@ -1,8 +1,6 @@
 using System.Globalization;
 using System.Linq;
-using Raldalio.Application.DTOs.Clients;
 using Raldalio.Application.DTOs.Plan;
-using Raldalio.Application.DTOs.Referrals;
 using Raldalio.Application.DTOs.Roles;
 using Raldalio.Application.DTOs.Taxis;
 using Raldalio.Application.DTOs.Users;

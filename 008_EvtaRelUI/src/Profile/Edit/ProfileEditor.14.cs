@@ -1,5 +1,4 @@
 using System.Globalization;
-using Raldalio.Application.DTOs.Public;
 using Raldalio.Application.DTOs.Services;
 using Raldalio.Application.DTOs.Users;
 using Raldalio.Client;

@@ -1,5 +1,3 @@
-using Raldalio.Application.DTOs.Programs;
-using Raldalio.Application.DTOs.Users.HR;
 using Raldalio.Client;
 using Raldalio.Client.Profile;
 using Raldalio.Client.Funding;
@@ -19,7 +17,6 @@ using EvtaRel.UI.Services;
 using EvtaRel.UI.Services.Diagnostics;
 using EvtaRel.UI.Services.SaveStatus;
 using Microsoft.AspNetCore.Components.Forms;
-using Raldalio.Application.DTOs.Tickets;
 using QRCoder;
 
 namespace EvtaRel.UI.Profile.Edit;

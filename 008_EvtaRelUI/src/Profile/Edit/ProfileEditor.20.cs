@@ -5,7 +5,6 @@ using EvtaRel.UI.Services;
 using Raldalio.Application.DTOs.Services;
 using Raldalio.Client.Import;
 using Raldalio.Application.DTOs;
-using Raldalio.Application.DTOs.Financial;
 using Raldalio.Client;
 
 namespace EvtaRel.UI.Profile.Edit;

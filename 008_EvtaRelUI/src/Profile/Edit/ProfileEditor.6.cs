@@ -1,4 +1,3 @@
-using Raldalio.Application.DTOs.Lookups;
 using Raldalio.Application.DTOs.Services;
 using Raldalio.Application.DTOs.Users;
 using Raldalio.Client;

@@ -1,4 +1,3 @@
-using Raldalio.Application.DTOs.Communications;
 using Raldalio.Application.DTOs.Documents;
 using Raldalio.Application.DTOs.Funding;
 using Raldalio.Application.DTOs.Users;

@@ -5,7 +5,6 @@ using Raldalio.Core.Funding;
 using Raldalio.Core.Time;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
-using Raldalio.Application.DTOs.Enums;
 using EvtaRel.UI.Services;
 
 namespace EvtaRel.UI.Profile.Edit;

@@ -6,7 +6,6 @@ using Raldalio.Core.Enums;
 using Raldalio.Core.Time;
 using Raldalio.Application.DTOs.Common;
 using Raldalio.Application.DTOs.Users;
-using Raldalio.Application.DTOs.Addresses;
 using Microsoft.AspNetCore.Components;
 using System;
 using System.Collections.Generic;

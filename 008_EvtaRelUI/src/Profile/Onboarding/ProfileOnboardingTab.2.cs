@@ -1,5 +1,4 @@
 using Raldalio.Application.DTOs.Residential;
-using Raldalio.Application.DTOs.Core;
 using Raldalio.Client;
 using Raldalio.Client.Residential;
 using Raldalio.Core.Enums;

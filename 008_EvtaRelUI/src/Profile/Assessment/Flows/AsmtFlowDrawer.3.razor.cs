@@ -1,4 +1,3 @@
-using Raldalio.Application.DTOs.Maui;
 using Raldalio.Application.DTOs.Plan;
 using Raldalio.Application.Plan;
 using Raldalio.Application.Services;
