@@ -10,7 +10,7 @@ namespace EvtaRel.UI.Profile;
 public sealed record ServiceLineChip(int LineId, string Service, string Code, string Period, string Status,
     string ToneKey, int DocumentCount, string ChipTitle, bool IsLive, bool IsEarlier, string Rank,
     string FactsLabel, AuthorisationShape Shape, bool UsesFunding, int ServiceTypeId,
-    ServiceLineStatus LineStatus = ServiceLineStatus.Active, bool AwaitsExitApproval = false,
+    ServiceLineStatus LineStatus = ServiceLineStatus.Current, bool AwaitsExitApproval = false,
     int? ExitNoticeId = null, int? DeclinedExitId = null)
 {
     /// <summary>

@@ -49,7 +49,7 @@ public sealed partial class ProfileEditor
             if (line.EndDate.Year > 1900)
                 return "Exited · from the service exit of " + FundingText.Day(line.EndDate);
         }
-        else if (line.Status == ServiceLineStatus.Active && line.IsExitPending)
+        else if (line.Status == ServiceLineStatus.Current && line.IsExitPending)
         {
             return "Processing exit · waiting on the general manager";
         }
