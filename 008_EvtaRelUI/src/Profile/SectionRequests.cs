@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Raldalio.Application.DTOs.Roles;
-using RequestAccessButton = EvtaRel.UI.Components.RequestAccessButton;
 
 namespace EvtaRel.UI.Profile;
 
@@ -14,8 +13,8 @@ public sealed record SectionRequests(
     IReadOnlyList<RequestAccessButton.AccessDecider> Deciders,
     bool EveryDecider,
     string NoDeciders,
-    Waiting? Pending,
-    Refused? Declined)
+    SectionRequests.Waiting? Pending,
+    SectionRequests.Refused? Declined)
 {
     public IReadOnlyDictionary<string, string> Labels { get; init; } = new Dictionary<string, string>();
 
