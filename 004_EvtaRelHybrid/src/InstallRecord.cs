@@ -22,6 +22,15 @@ public sealed class InstallRecord
     private State? _state;
     private readonly Lock _gate = new();
 
+    /// <summary>The record of this copy, in its data folder, carried across from the former folder.</summary>
+    public InstallRecord(ILogger logger)
+        : this(logger, Path.Combine(LocalDataFolder.Root, FileName),
+            LocalDataFolder.LegacyRoot is { } legacy ? Path.Combine(legacy, FileName) : null)
+    {
+    }
+
+    internal const string FileName = "install-record.json";
+
     /// <summary>
     /// legacyFilePath may be null when there is no older location to carry across.
     /// </summary>
