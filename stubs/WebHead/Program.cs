@@ -1,0 +1,21 @@
+// The web head: a stand-in for the WPF shell (004), whose WebView2 host runs only on Windows. It
+// renders the same root component, EvtaRel.Hybrid.Routes, as interactive server components, with
+// the registrations App makes less the Windows classes, and serves the UI's static files.
+// ApiSettings:BaseUrl points it at the Raldalio service (stubs/RaldalioApi when tried here).
+using EvtaRel.UI.Services;
+using Raldalio.Client;
+using WebHead;
+
+var builder = WebApplication.CreateBuilder(args);
+builder.Services.AddRazorComponents().AddInteractiveServerComponents();
+// Circuit-scoped: one user's sign-in state per browser circuit, as AddEvtaRelUi's comment says a
+// web head needs.
+builder.Services.AddRaldalioApiClient(builder.Configuration, userAgent: "Raldalio-Web/1.0", stateLifetime: ServiceLifetime.Scoped);
+builder.Services.AddEvtaRelUi(ServiceLifetime.Scoped);
+
+var app = builder.Build();
+app.UseStaticFiles();
+app.UseAntiforgery();
+app.MapStaticAssets();
+app.MapRazorComponents<HostPage>().AddInteractiveServerRenderMode();
+app.Run();

@@ -1,0 +1,2 @@
+// The host page's shell script: the sidebar's scroll watch.
+export { rail } from '/_content/EvtaRel.UI/shell.js';
