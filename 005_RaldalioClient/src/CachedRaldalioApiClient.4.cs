@@ -190,7 +190,7 @@ public partial class CachedRaldalioApiClient : IRaldalioApiClient
     /// <summary>
     /// A null commit request goes through unchanged as the default.
     /// </summary>
-    public Task<(Application.DTOs.Funding.GenerationPassDto pass, string warnings)> CommitGenerationAsync(Core.Enums.GenerationKind kind, Application.DTOs.Funding.GenerationCommitRequest? commit = null)
+    public Task<(Application.DTOs.Funding.GenerationPassDto? Pass, string? Error)> CommitGenerationAsync(Core.Enums.GenerationKind kind, Application.DTOs.Funding.GenerationCommitRequest? commit = null)
         => _innerClient.CommitGenerationAsync(kind, commit);
 
     public Task<Application.DTOs.Funding.GenerationClaimDetailDto> GetSupportClaimDetailAsync(int serviceLineId)

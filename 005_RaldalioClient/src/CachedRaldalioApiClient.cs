@@ -54,7 +54,7 @@ public partial class CachedRaldalioApiClient : IRaldalioApiClient
     public Task<SetUpEmailResponse> SendSetUpEmailCodeAsync(SetUpEmailRequest request) => _innerClient.SendSetUpEmailCodeAsync(request);
     public Task<SetUpEmailCheckResponse> CheckSetUpEmailCodeAsync(SetUpEmailCheckRequest request) => _innerClient.CheckSetUpEmailCodeAsync(request);
     public Task<SetUpFinishResponse> FinishSetUpAsync(SetUpFinishRequest request) => _innerClient.FinishSetUpAsync(request);
-    public Task<SelectTenantResponse> SelectTenantAsync(Guid userAccountId, SelectTenantRequest request) => _innerClient.SelectTenantAsync(request, userAccountId);
+    public Task<SelectTenantResponse> SelectTenantAsync(Guid userAccountId, SelectTenantRequest request) => _innerClient.SelectTenantAsync(userAccountId, request);
     public Task LogoutAsync(Guid sessionId) => _innerClient.LogoutAsync(sessionId);
     public Task<bool> ValidateSessionAsync(Guid sessionId) => _innerClient.ValidateSessionAsync(sessionId);
 

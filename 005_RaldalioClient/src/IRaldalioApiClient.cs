@@ -410,7 +410,7 @@ public interface IRaldalioApiClient
     Task<List<Application.DTOs.Funding.EglInvoiceDto>> GetEglInvoicesAsync(int runId);
     Task<List<Application.DTOs.Funding.GenerationReadyDto>> GetGenerationReadinessAsync();
     Task<Application.DTOs.Funding.GenerationProposalDto> ProposeGenerationAsync(Core.Enums.GenerationKind kind);
-    Task<(Application.DTOs.Funding.GenerationPassDto pass, string warnings)> CommitGenerationAsync(Core.Enums.GenerationKind kind, Application.DTOs.Funding.GenerationCommitRequest? commit = null);
+    Task<(Application.DTOs.Funding.GenerationPassDto? Pass, string? Error)> CommitGenerationAsync(Core.Enums.GenerationKind kind, Application.DTOs.Funding.GenerationCommitRequest? commit = null);
     Task<Application.DTOs.Funding.GenerationClaimDetailDto> GetSupportClaimDetailAsync(int serviceLineId);
     Task<Application.DTOs.Funding.GenerationClaimDetailDto> GetCommittedClaimDetailAsync(int generationLineId);
     Task<Application.DTOs.Funding.GenerationLineDto?> GetClaimRunLineAsync(int serviceClaimId);

@@ -146,7 +146,7 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
         public bool IsDemo { get; set; }
     }
 
-    public async Task<(byte[] Content, string FileName, string ContentType)> DownloadDocumentAsync(Guid documentId)
+    public async Task<(byte[] Bytes, string FileName, string ContentType)> DownloadDocumentAsync(Guid documentId)
     {
         var request = CreateAuthenticatedRequest(HttpMethod.Get, $"api/documents/{documentId}/download");
         // Downloads get 300 seconds in place of the client's default timeout, because whole files
@@ -165,7 +165,7 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
         return (content, fileName, response.Content.Headers.ContentType?.MediaType ?? "application/octet-stream");
     }
 
-    public async Task<(byte[] Content, string FileName, string ContentType)> DownloadFormDocumentAsync(int id, Guid documentId)
+    public async Task<(byte[] Bytes, string FileName, string? ContentType)> DownloadFormDocumentAsync(int id, Guid documentId)
     {
         var request = CreateAuthenticatedRequest(HttpMethod.Get, $"api/forms/{id}/documents/{documentId}");
         request.Options.Set(HttpConfig.TimeoutOption, TimeSpan.FromSeconds(300));

@@ -47,7 +47,7 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, Rald
     /// Never throws: every failure is folded into an unsuccessful SelectTenantResponse so the
     /// sign-in screen can show its message.
     /// </summary>
-    public async Task<SelectTenantResponse> SelectTenantAsync(SelectTenantRequest request, Guid userAccountId)
+    public async Task<SelectTenantResponse> SelectTenantAsync(Guid userAccountId, SelectTenantRequest request)
     {
         try
         {

@@ -650,6 +650,13 @@ public partial class RaldalioApiClient
         return await UnwrapApiResponseAsync<ClientJournalPageDto>(response, "Failed to read the client journals");
     }
 
+    public async Task<CaseloadFeedDto> GetCaseloadFeedAsync(CaseloadFeedScope scope, int? clientId = null)
+    {
+        var message = CreateAuthenticatedRequest(HttpMethod.Get, "api/caseload/feed" + Q(("scope", scope), ("clientId", clientId)));
+        var response = await _httpClient.SendAsync(message);
+        return await UnwrapApiResponseAsync<CaseloadFeedDto>(response, "The caseload feed did not load");
+    }
+
     public async Task<List<CaseloadFeedItemDto>> GetNotesWrittenByAsync(int authorId, int take = 50)
     {
         var message = CreateAuthenticatedRequest(HttpMethod.Get, $"api/caseload/feed/notes-written-by/{authorId}" + Q(("take", take)));
