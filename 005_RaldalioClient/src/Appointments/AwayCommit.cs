@@ -1,0 +1,11 @@
+namespace Raldalio.Client.Appointments;
+
+/// <summary>The away commit values its users name.</summary>
+public enum AwayCommit
+{
+    Fix,
+    SaveOrCancel,
+    Save,
+    CheckAgain,
+    Checking,
+}

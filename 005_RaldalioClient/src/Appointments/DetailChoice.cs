@@ -1,0 +1,14 @@
+namespace Raldalio.Client.Appointments;
+
+/// <summary>The detail choice values its users name.</summary>
+public enum DetailChoice
+{
+    EndedEarly,
+    LeftEarly,
+    NotHome,
+    Refused,
+    DidNotAttend,
+    Completed,
+    Sick,
+    Cancelled,
+}

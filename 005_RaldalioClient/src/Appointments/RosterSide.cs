@@ -1,0 +1,10 @@
+namespace Raldalio.Client.Appointments;
+
+/// <summary>The roster side values its users name.</summary>
+public enum RosterSide
+{
+    Staff,
+    Client,
+    Place,
+    Admin,
+}

@@ -1,0 +1,9 @@
+namespace Raldalio.Client.Appointments;
+
+/// <summary>The series shape values its users name.</summary>
+public enum SeriesShape
+{
+    Line,
+    Stack,
+    Icon,
+}

@@ -1,0 +1,9 @@
+namespace Raldalio.Client.Appointments;
+
+/// <summary>The team view values its users name.</summary>
+public enum TeamView
+{
+    Week,
+    Calendar,
+    Team,
+}

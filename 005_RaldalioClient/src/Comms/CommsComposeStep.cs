@@ -1,0 +1,7 @@
+namespace Raldalio.Client.Comms;
+
+/// <summary>The comms compose step values its users name.</summary>
+public enum CommsComposeStep
+{
+    Check,
+}

@@ -1,0 +1,9 @@
+namespace Raldalio.Client.Import;
+
+/// <summary>The claim fit outcome values its users name.</summary>
+public enum ClaimFitOutcome
+{
+    NotUsable,
+    WrongClient,
+    Fits,
+}

@@ -1,0 +1,11 @@
+namespace Raldalio.Client.Import;
+
+/// <summary>The claim read stage values its users name.</summary>
+public enum ClaimReadStage
+{
+    Fixed,
+    Dismissed,
+    CannotRead,
+    NeedsAnswers,
+    WaitingForFix,
+}

@@ -1,0 +1,9 @@
+namespace Raldalio.Client.Modules;
+
+/// <summary>The route answer values its users name.</summary>
+public enum RouteAnswer
+{
+    Off,
+    Draw,
+    Wait,
+}

@@ -1,0 +1,8 @@
+namespace Raldalio.Client.Offline;
+
+/// <summary>The offline key use values its users name.</summary>
+public enum OfflineKeyUse
+{
+    ReadOnly,
+    ReadOrMake,
+}

@@ -1,0 +1,6 @@
+namespace Raldalio.Client.Offline;
+
+/// <summary>The copy erase reason values its users name.</summary>
+public enum CopyEraseReason
+{
+}

@@ -1,0 +1,23 @@
+namespace Raldalio.Client.Offline.Items;
+
+/// <summary>The outbox pass outcome values its users name.</summary>
+public enum OutboxPassOutcome
+{
+    Nothing,
+    ViewingAs,
+    Barred,
+    DoneForThisRun,
+    DailyCapReached,
+    AlreadyRunning,
+    Later,
+    Unreachable,
+    NotSignedIn,
+    NotReadNow,
+    UpdateToSend,
+    SignedOut,
+    Done,
+    CannotTell,
+    Unanswered,
+    Starting,
+    ServerDoesNotTakeNotes,
+}

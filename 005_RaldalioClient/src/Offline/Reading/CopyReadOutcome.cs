@@ -1,0 +1,9 @@
+namespace Raldalio.Client.Offline;
+
+/// <summary>The copy read outcome values its users name.</summary>
+public enum CopyReadOutcome
+{
+    Found,
+    Unreadable,
+    NotInCopy,
+}

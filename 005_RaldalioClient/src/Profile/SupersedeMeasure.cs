@@ -1,0 +1,10 @@
+namespace Raldalio.Client.Profile;
+
+/// <summary>The supersede measure values its users name.</summary>
+public enum SupersedeMeasure
+{
+    None,
+    WeeklyHours,
+    AnnualAllocation,
+    AnnualAmount,
+}

@@ -1,0 +1,10 @@
+namespace Raldalio.Client;
+
+/// <summary>The session check values its users name.</summary>
+public enum SessionCheck
+{
+    Unknown,
+    NoSession,
+    Ended,
+    Open,
+}

@@ -1,0 +1,9 @@
+namespace Raldalio.Client;
+
+/// <summary>The session over reason values its users name.</summary>
+public enum SessionOverReason
+{
+    Unknown,
+    Blocked,
+    Removed,
+}
