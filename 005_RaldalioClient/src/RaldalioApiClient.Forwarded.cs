@@ -5,23 +5,18 @@ using Raldalio.Application.DTOs.Access;
 
 using Raldalio.Application.DTOs.Admin;
 
-using Raldalio.Application.DTOs.AgencyViews;
 
 using Raldalio.Application.DTOs.Agreements;
 
-using Raldalio.Application.DTOs.Analytics;
 
-using Raldalio.Application.DTOs.ApiRequests;
 
 using Raldalio.Application.DTOs.AppointmentCentre;
 
 using Raldalio.Application.DTOs.Auth;
 
-using Raldalio.Application.DTOs.Chat;
 
 using Raldalio.Application.DTOs.ClientReviews;
 
-using Raldalio.Application.DTOs.ClientRoles;
 
 using Raldalio.Application.DTOs.Clients;
 
@@ -29,7 +24,6 @@ using Raldalio.Application.DTOs.Common;
 
 using Raldalio.Application.DTOs.Comms;
 
-using Raldalio.Application.DTOs.Communications;
 
 using Raldalio.Application.DTOs.Consents;
 
@@ -41,7 +35,6 @@ using Raldalio.Application.DTOs.Demo;
 
 using Raldalio.Application.DTOs.Documents;
 
-using Raldalio.Application.DTOs.Files;
 
 using Raldalio.Application.DTOs.Finance;
 
@@ -57,21 +50,16 @@ using Raldalio.Application.DTOs.Funding;
 
 using Raldalio.Application.DTOs.Geocoding;
 
-using Raldalio.Application.DTOs.Goals;
 
 using Raldalio.Application.DTOs.Governance;
 
-using Raldalio.Application.DTOs.Groups;
 
 using Raldalio.Application.DTOs.Impersonation;
 
-using Raldalio.Application.DTOs.IncidentForm;
 
 using Raldalio.Application.DTOs.Inductions;
 
-using Raldalio.Application.DTOs.Invoices;
 
-using Raldalio.Application.DTOs.KeyContact;
 
 using Raldalio.Application.DTOs.Leave;
 
@@ -95,11 +83,8 @@ using Raldalio.Application.DTOs.Notifications;
 
 using Raldalio.Application.DTOs.Offline;
 
-using Raldalio.Application.DTOs.Organisation;
 
-using Raldalio.Application.DTOs.Outcomes;
 
-using Raldalio.Application.DTOs.OutOfHours;
 
 using Raldalio.Application.DTOs.Payments;
 
@@ -109,17 +94,14 @@ using Raldalio.Application.DTOs.Pharmacies;
 
 using Raldalio.Application.DTOs.Plan;
 
-using Raldalio.Application.DTOs.Plans;
 
 using Raldalio.Application.DTOs.PlatformAdmin;
 
-using Raldalio.Application.DTOs.Pqr;
 
 using Raldalio.Application.DTOs.Property;
 
 using Raldalio.Application.DTOs.PublicHolidays;
 
-using Raldalio.Application.DTOs.Remits;
 
 using Raldalio.Application.DTOs.Reports;
 
@@ -129,7 +111,6 @@ using Raldalio.Application.DTOs.Roles;
 
 using Raldalio.Application.DTOs.Roster;
 
-using Raldalio.Application.DTOs.Rostering;
 
 using Raldalio.Application.DTOs.Screens;
 
@@ -139,7 +120,6 @@ using Raldalio.Application.DTOs.Services;
 
 using Raldalio.Application.DTOs.Staff;
 
-using Raldalio.Application.DTOs.StaffPage;
 
 using Raldalio.Application.DTOs.StaffReviews;
 
@@ -163,7 +143,6 @@ using Raldalio.Application.Interfaces;
 
 using Raldalio.Application.Services;
 
-using Raldalio.Client.Http;
 
 using Raldalio.Client.Models;
 
