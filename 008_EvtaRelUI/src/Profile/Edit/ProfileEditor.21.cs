@@ -5,40 +5,24 @@ using System.Linq;
 using System.Net.Http.Json;
 using System.Security.Cryptography;
 using ValraNix.DocumentStorage;
-using Raldalio.Application.DTOs.Client;
 using Raldalio.Application.DTOs.Consents;
-using Raldalio.Application.DTOs.Contacts;
-using Raldalio.Application.DTOs.ExternalAccess;
 using Raldalio.Application.DTOs.Funding;
 using Raldalio.Application.DTOs.Leave;
 using Raldalio.Application.DTOs.MeetingPlaces;
-using Raldalio.Application.DTOs.Service;
 using Raldalio.Application.DTOs.Services;
-using Raldalio.Application.DTOs.Staff;
-using Raldalio.Client.Documents;
-using Raldalio.Client.Enums;
 using Raldalio.Client.Funding;
-using Raldalio.Client.ExternalAccess;
 using Raldalio.Client.Import;
-using Raldalio.Client.Service;
-using Raldalio.Client.Staff;
 using Raldalio.Core.Enums;
 using Raldalio.Core.Funding;
 using EvtaRel.UI.Components;
 using EvtaRel.UI.Help;
 using EvtaRel.UI.Services;
 using EvtaRel.UI.Shell;
-using Raldalio.UI.Components.Search;
-using EvtaRel.UI.Wizards.Components;
-using Raldalio.UI.Document;
 
 namespace EvtaRel.UI.Profile.Edit;
 
 public sealed partial class ProfileEditor
 {
-    /// <summary>The payee lookup, together with the fields for a new payee and the account they are paid into.</summary>
-    private sealed record PayeeForm(PayeeLookupField Lookup, NewParty Party, TextField AccountName, BankAccountField BankAccount);
-
     /// <summary>One row of the editable contacts grid.</summary>
     private sealed record ContactEntry(int? Id, TextField Value, SelectField Type, SelectField Primary, TextField Label);
 
@@ -246,7 +230,4 @@ public sealed partial class ProfileEditor
         public string? Matched { get; set; }
         public string? Added { get; set; }
     }
-
-    /// <summary>One row of the taxi cards grid: the number as it was entered, what its state is, and when that state began.</summary>
-    private sealed record TaxiCardEntry(TextField Number, SelectField State, DateField Since);
 }

@@ -1,13 +1,10 @@
-using Raldalio.Application.DTOs.Maui;
 using Raldalio.Application.DTOs.Plan;
 using Raldalio.Application.Plan;
 using Raldalio.Application.Services;
-using Raldalio.Core.Client;
 using Raldalio.Core.Enums;
 using Raldalio.Core.Services;
 using EvtaRel.UI.Profile.Assessment.Controls;
 using EvtaRel.UI.Profile.Assessment.Domain;
-using EvtaRel.UI.Profile.Assessment.Domain.Journals;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Web;

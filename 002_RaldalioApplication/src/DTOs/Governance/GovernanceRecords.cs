@@ -1,0 +1,68 @@
+namespace Raldalio.Application.DTOs.Governance;
+
+public sealed class GovComplaintDto
+{
+    public string Area { get; set; } = string.Empty;
+    public DateTime EnrolledAt { get; set; }
+    public string Evidence { get; set; } = string.Empty;
+    public string Frequency { get; set; } = string.Empty;
+    public int Id { get; set; }
+    public string Issue { get; set; } = string.Empty;
+    public string Kind { get; set; } = string.Empty;
+    public string? LastDone { get; set; }
+    public string Name { get; set; } = string.Empty;
+    public string NextDue { get; set; } = string.Empty;
+    public string NextReview { get; set; } = string.Empty;
+    public bool Overdue { get; set; }
+    public string? Owner { get; set; }
+    public List<int> OwnerIds { get; set; } = new();
+    public string Received { get; set; } = string.Empty;
+    public string Reference { get; set; } = string.Empty;
+    public string Requirement { get; set; } = string.Empty;
+    public bool Resolved { get; set; }
+    public DateTime SentAt { get; set; }
+    public DateTime? Since { get; set; }
+    public string Standing { get; set; } = string.Empty;
+    public string Status { get; set; } = string.Empty;
+    public string Task { get; set; } = string.Empty;
+    public string Title { get; set; } = string.Empty;
+    public DateTime? Until { get; set; }
+    public string WrittenBy { get; set; } = string.Empty;
+}
+
+public sealed class GovContractServiceTypeDto
+{
+}
+
+public sealed class GovFileContentDto
+{
+    public string? ContentType { get; set; }
+    public string FileName { get; set; } = string.Empty;
+}
+
+public sealed class GovPriorityDto
+{
+}
+
+public sealed class GovUpdateRequest
+{
+    public DateTime OnDate { get; set; }
+    public int RecordId { get; set; }
+    public string State { get; set; } = string.Empty;
+    public string Text { get; set; } = string.Empty;
+}
+
+public sealed class SaveGovMeetingRequest
+{
+    public List<string> Apologies { get; set; } = new();
+    public List<string> Attending { get; set; } = new();
+    public int ChairId { get; set; }
+    public int ConfirmMeetingId { get; set; }
+    public List<string> Conflicts { get; set; } = new();
+    public DateTime Date { get; set; }
+    public string GeneralBusiness { get; set; } = string.Empty;
+    public int Id { get; set; }
+    public List<string> Items { get; set; } = new();
+    public List<string> Present { get; set; } = new();
+    public string Type { get; set; } = string.Empty;
+}

@@ -1,0 +1,92 @@
+namespace Raldalio.Application.DTOs.ResidentialHouses;
+
+public sealed class BriefingGateDto
+{
+}
+
+public sealed class FundReceiptFileDto
+{
+    public string Bytes { get; set; } = string.Empty;
+    public string ContentType { get; set; } = string.Empty;
+    public string FileName { get; set; } = string.Empty;
+}
+
+public sealed class HouseFileDto
+{
+}
+
+public sealed class HouseIncidentDto
+{
+    public int FormId { get; set; }
+    public bool Open { get; set; }
+}
+
+public sealed class HouseItemDto
+{
+    public string? AddedBy { get; set; }
+    public DateTime AddedOn { get; set; }
+    public string? BookedOn { get; set; }
+    public string? BookedStart { get; set; }
+    public string Category { get; set; } = string.Empty;
+    public int CategoryId { get; set; }
+    public string Condition { get; set; } = string.Empty;
+    public string? Description { get; set; }
+    public List<string> Events { get; set; } = new();
+    public bool FromLegacy { get; set; }
+    public int Id { get; set; }
+    public string Location { get; set; } = string.Empty;
+    public string Name { get; set; } = string.Empty;
+    public string Owner { get; set; } = string.Empty;
+    public bool OwnerLivesHere { get; set; }
+    public bool Removed { get; set; }
+    public string ReportedBy { get; set; } = string.Empty;
+    public DateTime ReportedOn { get; set; }
+    public string Severity { get; set; } = string.Empty;
+    public string Status { get; set; } = string.Empty;
+    public string TradespersonName { get; set; } = string.Empty;
+}
+
+public sealed class HouseTradeDto
+{
+    public string Company { get; set; } = string.Empty;
+    public string Contact { get; set; } = string.Empty;
+    public string Email { get; set; } = string.Empty;
+    public string EmergencyPhone { get; set; } = string.Empty;
+    public string? Notes { get; set; }
+    public string Phone { get; set; } = string.Empty;
+    public string Type { get; set; } = string.Empty;
+    public int TypeId { get; set; }
+}
+
+public sealed class PharmacyRowDto
+{
+    public string Address { get; set; } = string.Empty;
+    public string? Email { get; set; }
+    public string FirstName { get; set; } = string.Empty;
+    public int Id { get; set; }
+    public bool IsActive { get; set; }
+    public bool IsTest { get; set; }
+    public string LastName { get; set; } = string.Empty;
+    public bool LoginOn { get; set; }
+    public string LoginUsername { get; set; } = string.Empty;
+    public string Name { get; set; } = string.Empty;
+    public string? Phone { get; set; }
+}
+
+public sealed class PharmacySaveRequest
+{
+    public string Address { get; set; } = string.Empty;
+    public string Email { get; set; } = string.Empty;
+    public bool IsTest { get; set; }
+    public string Name { get; set; } = string.Empty;
+    public string Phone { get; set; } = string.Empty;
+}
+
+public sealed class SaveCodesRequest
+{
+    public List<string> Clear { get; set; } = new();
+}
+
+public sealed class SaveTradeRequest
+{
+}

@@ -1,0 +1,48 @@
+namespace Raldalio.Application.DTOs.Roles;
+
+public sealed class AccessDeciderDto
+{
+}
+
+public sealed class BandDefaultsDto
+{
+    public string AuthorityLevel { get; set; } = string.Empty;
+}
+
+public sealed class PermissionDto
+{
+}
+
+public sealed class PermissionSubjectDto
+{
+    public string AuthorityLevel { get; set; } = string.Empty;
+}
+
+public sealed class PermissionUsageDto
+{
+}
+
+public sealed class PositionRecordAccessDto
+{
+    public List<string> Held { get; set; } = new();
+    public List<string> Reason { get; set; } = new();
+    public List<string> Request { get; set; } = new();
+    public int RoleId { get; set; }
+    public string RoleName { get; set; } = string.Empty;
+}
+
+public sealed class ProfileSectionAccessDto
+{
+    public string Centre { get; set; } = string.Empty;
+    public string Key { get; set; } = string.Empty;
+    public string Label { get; set; } = string.Empty;
+    public string State { get; set; } = string.Empty;
+}
+
+public sealed class RoleUsageDto
+{
+}
+
+public sealed class WhoSeesWhatAreaDto
+{
+}
