@@ -17,7 +17,7 @@ public static class StartScreen
     /// <summary>
     /// Applies the screen name in <c>EVTAREL_SCREEN</c>, if it names a screen. Returns whether it did.
     /// </summary>
-    public static bool Apply(Window window, bool maximised)
+    public static bool Apply(Window window, bool maximised = false)
     {
         // If the variable is missing or names no positive number, nothing is changed and the
         // window opens as it would have.

@@ -471,7 +471,7 @@ public sealed class VelopackUpdateService : IUpdateService
         }
     }
 
-    public async Task<(bool Required, string? MinimumVersion)> CheckMinimumVersionAsync()
+    public async Task<(bool UpdateRequired, string Message)> CheckMinimumVersionAsync()
     {
         // An install that cannot update itself is not held to a minimum version.
         if (!CanSelfUpdate)
