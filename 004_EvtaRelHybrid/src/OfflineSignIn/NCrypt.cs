@@ -30,6 +30,9 @@ internal static class NCrypt
     public const string GestureRequiredProperty = "PinCacheIsGestureRequired";
     public const int HelloAskEveryTime = 0x00000001;
 
+    /// <summary>No flags: the call's default behaviour.</summary>
+    public const int NoFlags = 0;
+
     /// <summary>
     /// With this flag set, a call that would need to show UI, such as a PIN prompt, returns an
     /// error instead.
