@@ -4,12 +4,7 @@ using System.Text.Json;
 using EvtaRel.UI.Services;
 using Raldalio.Application.DTOs.Services;
 using Raldalio.Client.Import;
-using Raldalio.Application.Reporting;
-using Raldalio.Client.Financial;
-using EvtaRel.UI.Logic;
-using Raldalio.Application.Tables.Old;
 using Raldalio.Application.DTOs;
-using Raldalio.Application.DTOs.Financial;
 using Raldalio.Client;
 
 namespace EvtaRel.UI.Profile.Edit;

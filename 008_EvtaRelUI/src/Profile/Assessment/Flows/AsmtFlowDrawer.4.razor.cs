@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using EvtaRel.UI.Profile.Assessment.Views;
 using EvtaRel.UI.Profile.Assessment.Controls;
 using Raldalio.Application.DTOs.Plan;
-using EvtaRel.UI.Profile.MyPlan;
 using Raldalio.Application.Plan;
 using Raldalio.Core.Enums;
 using Microsoft.AspNetCore.Components;
@@ -316,5 +314,9 @@ public partial class AsmtFlowDrawer {
         Session.MarkChanged();
     }
 
+    /// <summary>
+    /// Wait defaults to false, so a group is only marked as waiting when a caller passes it
+    /// explicitly.
+    /// </summary>
     private sealed partial record Group(string Head, IReadOnlyList<string> Items, bool Wait = false);
 }
