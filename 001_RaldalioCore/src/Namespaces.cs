@@ -6,3 +6,6 @@ namespace Raldalio.Core.Models.Payroll { }
 namespace Raldalio.Core.Cryptography { }
 namespace Raldalio.Core.Entities.Tenant.Employment { }
 namespace Raldalio.Core.Contracts { }
+namespace Raldalio.Core.Constants { }
+namespace Raldalio.Core.AuthModules { }
+namespace Raldalio.Core.Push { }

@@ -56,7 +56,7 @@ public static class DashboardCards
         MyDashboard, "Your dashboard",
         "Your next shifts, your support team, your goals and your services, as your record shows them.",
         "My record", [DashboardSize.Content],
-        viewer: v => v.Client);
+        Allowed: v => v.Client);
     /// <summary>
     /// This card is shown only to a viewer for whom Client is true, the same test as the client's
     /// own dashboard. Its only size is Content, so it can only ever fill the content shape.
@@ -64,7 +64,7 @@ public static class DashboardCards
     public static readonly DashboardCardDef RolePageCard = new(
         RolePage, "Your manager dashboard",
         "The dashboard of your position, as it was, with its own views.",
-        "Dashboard", [DashboardSize.Content], viewer: v => v.Client);
+        "Dashboard", [DashboardSize.Content], Allowed: v => v.Client);
 
     /// <summary>
     /// Whether a card of that kind takes its kinds (<c>todo-dashboard-card-guide</c> — either
@@ -105,7 +105,7 @@ public static class DashboardCards
     private static DashboardCardDef Area(string id, string title, string line, string area,
         PersonalDashboard page, params string[] keys) => new(id, title, line, AreaGroup(page),
         [DashboardSize.Chart, DashboardSize.Content],
-        viewer: v => Reads(v, page) && keys.All(v.Holds))
+        Allowed: v => Reads(v, page) && keys.All(v.Holds))
     {
         PageArea = new RoleArea(page, area),
     };
@@ -169,7 +169,7 @@ public static class DashboardCards
     private static DashboardCardDef Figure(string id, string title, string line,
         PersonalDashboard page, string key, string? opens, params string[] keys) => new(
             id, title, line, AreaGroup(page), [DashboardSize.Figure, DashboardSize.Summary],
-            viewer: v => Reads(v, page) && keys.All(v.Holds))
+            Allowed: v => Reads(v, page) && keys.All(v.Holds))
     {
         PageFigure = new RoleFigure(page, key, opens),
         // The four figures into one row (manager-dashboard-flow-card-fix-guide) — three left
@@ -221,18 +221,18 @@ public static class DashboardCards
         MyDashboardCard,
         new(ToDoList, "To do list", "How much work is waiting for you in the To do list.",
             "To do list", [DashboardSize.Figure, DashboardSize.Summary],
-            viewer: v => v.Holds("TO_DO_LIST_VIEW")),
+            Allowed: v => v.Holds("TO_DO_LIST_VIEW")),
         new(ToDoListList, "To do list rows", "The work waiting for you in the To do list, every kind or only the kinds you choose.",
             "To do list", [DashboardSize.List, DashboardSize.Chart, DashboardSize.Content],
-            viewer: v => v.Holds("TO_DO_LIST_VIEW")),
+            Allowed: v => v.Holds("TO_DO_LIST_VIEW")),
         new(YourShift, "Your shift", "Check in or out of the shift you are on, when there is one.",
-            "Roster", [DashboardSize.Summary, DashboardSize.List], viewer: v => !v.Client),
+            "Roster", [DashboardSize.Summary, DashboardSize.List], Allowed: v => !v.Client),
         new(Reminders, "Your reminders", "Your own reminders, with Add, Done and Snooze.",
-            "Reminders", [DashboardSize.List, DashboardSize.Chart, DashboardSize.Content], viewer: _ => true),
+            "Reminders", [DashboardSize.List, DashboardSize.Chart, DashboardSize.Content], Allowed: _ => true),
         new(Broadcasts, "Broadcasts", "Messages to staff that are showing now.",
-            "Communications", [DashboardSize.List, DashboardSize.Chart], viewer: _ => true),
+            "Communications", [DashboardSize.List, DashboardSize.Chart], Allowed: _ => true),
         new(CriticalIncidents, "Critical incidents", "Open critical incident reports you can see.",
-            "Forms", [DashboardSize.List, DashboardSize.Chart], viewer: v => !v.Client),
+            "Forms", [DashboardSize.List, DashboardSize.Chart], Allowed: v => !v.Client),
         .. DashboardAreaCards.All,
         .. RoleFigures,
         .. RoleAreas,

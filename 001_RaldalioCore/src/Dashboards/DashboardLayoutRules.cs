@@ -179,8 +179,8 @@ public static class DashboardLayoutRules
         var def = DashboardCards.Find(card);
         return def is null ? [] : DashboardCards.Presses(
             def,
-            content: ContentCard(layout) is not null,
-            self: def.PageFigure?.Page == viewer);
+            contentCard: ContentCard(layout) is not null,
+            ownPage: def.PageFigure?.Page == viewer);
     }
 
     /// <summary>

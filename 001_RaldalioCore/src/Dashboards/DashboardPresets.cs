@@ -103,6 +103,13 @@ public static class DashboardPresets
 
     private static DashboardBox B(int x, int y, int w, int h) => new(x, y, w, h);
 
+    /// <summary>Whether a card fits an empty box: the box is at least as large as the card's first size needs.</summary>
+    public static bool Fits(DashboardCardDef card, DashboardCell box)
+    {
+        var (minW, minH) = DashboardCards.MinShape(card.Sizes[0]);
+        return box.W >= minW && box.H >= minH;
+    }
+
     /// <summary>Every ready-made layout, in the order they are offered.</summary>
     public static IReadOnlyList<DashboardPreset> All { get; } =
     [

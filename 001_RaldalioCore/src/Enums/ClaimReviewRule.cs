@@ -1,9 +1,9 @@
 namespace Raldalio.Core.Enums;
 
-/// <summary>Which claims to a payee are reviewed before payment.</summary>
+/// <summary>Which claims to a payee are reviewed before payment; EveryClaim, the default rule, is 0.</summary>
 public enum ClaimReviewRule
 {
-    OverLimit,
     EveryClaim,
+    OverLimit,
     NoFurtherReview,
 }

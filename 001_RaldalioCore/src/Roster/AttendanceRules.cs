@@ -18,10 +18,10 @@ public static class AttendanceRules
     public const string GpsIsWrong = "GPS is wrong";
 
     /// <summary>
-    /// Server, Anchored and Synced count as checked; Receipt and DeviceOnly do not.
+    /// BootCounter, Anchor and GpsTime count as checked; Receipt and DeviceOnly do not.
     /// </summary>
     private static bool Checked(ClockVerifiedBy? by)
-        => by is ClockVerifiedBy.Server or ClockVerifiedBy.Anchored or ClockVerifiedBy.Synced;
+        => by is ClockVerifiedBy.BootCounter or ClockVerifiedBy.Anchor or ClockVerifiedBy.GpsTime;
 
     public static string? NotClean(Attendance a, IReadOnlyCollection<Found> found,
         IEnumerable<ApptAttendanceEvent> live)
@@ -789,7 +789,7 @@ public static class AttendanceRules
         // arrival (give or take the slack) and no older than a week.
         if (anchoredUtc is { } a && a <= receivedUtc.AddMinutes(ClockSlackMinutes) && a >= receivedUtc.AddDays(-AnchorHeldDays))
         {
-            return new TapClock(a, ClockVerifiedBy.Anchored);
+            return new TapClock(a, ClockVerifiedBy.Anchor);
         }
 
         // Only a held tap is judged on its device clock; one reading more than the slack before

@@ -14,6 +14,16 @@ public static class NoticeRules
     /// </summary>
     public const string ServicePrefix = "ServiceNotice.";
 
+    /// <summary>The cancellation setting keys: each is the name of the <see cref="RosterSettings"/> value it holds.</summary>
+    public const string NoticeSuggestHoursKey = nameof(RosterSettings.NoticeSuggestHours);
+    public const string NoticeWorkingDaysKey = nameof(RosterSettings.NoticeWorkingDays);
+    public const string NoticeCutoffMinutesKey = nameof(RosterSettings.NoticeCutoffMinutes);
+    public const string HolidayNoticeOnKey = nameof(RosterSettings.HolidayNoticeOn);
+    public const string HolidayNoticeFromKey = nameof(RosterSettings.HolidayNoticeFrom);
+    public const string HolidayNoticeToKey = nameof(RosterSettings.HolidayNoticeTo);
+    public const string HolidayNoticeByKey = nameof(RosterSettings.HolidayNoticeBy);
+    public const string ServiceNoticeOnKey = nameof(RosterSettings.ServiceNoticeOn);
+
     /// <summary>Key for one service's terms: <c>ServiceNotice.12</c>.</summary>
     public static string ServiceKey(int serviceTypeId) =>
         ServicePrefix + serviceTypeId.ToString(CultureInfo.InvariantCulture);

@@ -5,4 +5,5 @@ public enum ComputerSignInKind
 {
     Windows,
     Pin,
+    WindowsHello = Windows,
 }

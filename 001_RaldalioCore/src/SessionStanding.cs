@@ -1,4 +1,4 @@
-namespace Raldalio.Core.Enums;
+namespace Raldalio.Core;
 
 /// <summary>Where a session stands.</summary>
 public enum SessionStanding

@@ -1,4 +1,4 @@
-namespace Raldalio.Core.Entities.Tenant.Authorization;
+namespace Raldalio.Core;
 
 /// <summary>Where a leave cover stands on a day.</summary>
 public enum LeaveCoverState
