@@ -157,8 +157,8 @@ namespace Raldalio.Core.Audit
         /// Whether a property is one of the ways a person is reached: email or mobile.
         /// </summary>
         public static bool IsContactDetail(string propertyName) =>
-            propertyName == nameof(Core.Entities.Client.Email)
-            || propertyName == nameof(Core.Entities.Client.MobilePhone);
+            propertyName == nameof(Core.Entities.Tenant.Users.Client.Email)
+            || propertyName == nameof(Core.Entities.Tenant.Users.Client.MobilePhone);
 
         /// <summary>
         /// The same question posed by the label a field carries, for edits where only the
@@ -166,16 +166,16 @@ namespace Raldalio.Core.Audit
         /// </summary>
         public static bool IsContactDetailLabel(string? label) =>
             label is not null
-            && (label == For(nameof(Core.Entities.Client.Email)).Label
-                || label == For(nameof(Core.Entities.Client.MobilePhone)).Label);
+            && (label == For(nameof(Core.Entities.Tenant.Users.Client.Email)).Label
+                || label == For(nameof(Core.Entities.Tenant.Users.Client.MobilePhone)).Label);
 
         /// <summary>
         /// Whether a property is written back on the screen as entered, rather than tidied
         /// into a list — notes, where the punctuation and the paragraphs are the point.
         /// </summary>
         public static bool IsVerbatim(string propertyName) =>
-            propertyName == nameof(Core.Entities.Client.AlertNote)
-            || propertyName == nameof(Core.Entities.Client.HealthNotes)
+            propertyName == nameof(Core.Entities.Tenant.Users.Client.AlertNote)
+            || propertyName == nameof(Core.Entities.Tenant.Users.Client.HealthNotes)
             || propertyName == "HRNotes";
 
         /// <summary>

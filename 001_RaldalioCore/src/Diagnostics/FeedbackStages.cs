@@ -8,20 +8,20 @@ namespace Raldalio.Core.Diagnostics
     {
         // Whether a stage is open.
         public static bool IsOpen(FeedbackStage stage)
-            => stage is FeedbackStage.NewlyMade or FeedbackStage.Considering
-                or FeedbackStage.Refused or FeedbackStage.Explanation;
+            => stage is FeedbackStage.New or FeedbackStage.Considering
+                or FeedbackStage.Planned or FeedbackStage.NeedsMoreInfo;
 
         // Whether a stage is closed.
         public static bool IsClosed(FeedbackStage stage)
-            => stage is FeedbackStage.Withdrawn or FeedbackStage.Done or FeedbackStage.RolledBack
-                or FeedbackStage.Refuted;
+            => stage is FeedbackStage.Withdrawn or FeedbackStage.Done or FeedbackStage.Duplicate
+                or FeedbackStage.WontDo;
 
         // The sender may change a report only while it is newly made and has not been answered.
         public static bool SenderMayChange(FeedbackStage stage, bool answered)
-            => stage == FeedbackStage.NewlyMade && !answered;
+            => stage == FeedbackStage.New && !answered;
 
         /// <summary>
-        /// Adding to a report is allowed at any open stage, including Refused and Explanation.
+        /// Adding to a report is allowed at any open stage, including Planned and NeedsMoreInfo.
         /// </summary>
         public static bool SenderMayAdd(FeedbackStage stage)
             => IsOpen(stage);

@@ -187,12 +187,12 @@ public static class FormRules
     {
         // Length is checked only for one-line and many-line text. For example, 55 characters with
         // a limit of 50 gives "5 characters over the limit of 50".
-        if (f.MaxLength is { } most && f.Kind is FormFieldKind.OneLine or FormFieldKind.ManyLines
+        if (f.MaxLength is { } most && f.Kind is FormFieldKind.ShortText or FormFieldKind.LongText
             && (v.Text?.Length ?? 0) > most)
             return $"{v.Text!.Length - most} characters over the limit of {most}. Shorten it to send.";
 
         // A blank answer is not checked against the format until the candidate has typed anything.
-        if (f.Format is { } shape && f.Kind is FormFieldKind.OneLine && !String.IsNullOrEmpty(v.Text) && !FitsFormat(shape, v.Text))
+        if (f.Format is { } shape && f.Kind is FormFieldKind.ShortText && !String.IsNullOrEmpty(v.Text) && !FitsFormat(shape, v.Text))
             return "Type it as " + shape + ".";
 
         // A rows field's own number and money columns have to hold numbers.
@@ -559,7 +559,7 @@ public static class FormRules
         || (f.Sensitive && CanBeSensitive(f.Kind));
 
     /// <summary>Which kinds may be marked sensitive at all</summary>
-    public static bool CanBeSensitive(FormFieldKind kind) => kind is FormFieldKind.OneLine or FormFieldKind.ManyLines;
+    public static bool CanBeSensitive(FormFieldKind kind) => kind is FormFieldKind.ShortText or FormFieldKind.LongText;
 
     /// <summary>The line of text an answered form is summarised into: the
     /// answers of every field marked as a detail, less any secret one, and the

@@ -107,7 +107,7 @@ public static class CostingRules
     /// <summary>The whole calculation.</summary>
     public static CostingResult WorkOut(CostingInput input)
     {
-        var inYear = input.Mode == CostingMode.InYear;
+        var inYear = input.Mode == CostingMode.WholeYear;
         // Negative weeks left are treated as none, so nothing recurring is charged against a span
         // that has already ended.
         var weeks = inYear ? WeeksInYear : Math.Max(0m, input.WeeksLeft);
@@ -139,9 +139,9 @@ public static class CostingRules
             spentRecurring, anyAmount, spentOurSupport,
             ours.Where(s => !s.IsSleepover).Sum(s => s.Hours),
             buffer, spare,
-            spare < 0 ? CostingVerdict.OverBudget
-                : spare < buffer ? CostingVerdict.NearlyAllUsed
-                : CostingVerdict.Spare,
+            spare < 0 ? CostingVerdict.Over
+                : spare < buffer ? CostingVerdict.Tight
+                : CostingVerdict.Within,
             ours.Where(s => s.IsSleepover).Sum(s => s.Hours));
     }
 
@@ -203,7 +203,7 @@ public static class CostingRules
             // update.
             var same = still.Name.Trim() == want.Name && still.Category == want.Category
                        && still.Amount == want.Amount && still.Frequency == want.Frequency;
-            plan.Add(new PlanCopyStep(same ? PlanCopyKind.Unchanged : PlanCopyKind.Update, still, want));
+            plan.Add(new PlanCopyStep(same ? PlanCopyKind.Same : PlanCopyKind.Change, still, want));
         }
 
         // Every active row that no wanted line claimed is stopped; its own values are carried as

@@ -86,7 +86,7 @@ public static class PaymentQueueRules
         if (status == ServiceClaimStatus.Processing || directCreditId != null)
             return PaymentQueueState.Confirmed;
 
-        if (status is ServiceClaimStatus.Confirmed or ServiceClaimStatus.PaymentSubmitted)
+        if (status is ServiceClaimStatus.Future or ServiceClaimStatus.PayInAdvance)
             return PaymentQueueState.Future;
 
         return review is ClaimReviewStatus.PendingReview or ClaimReviewStatus.Investigation
@@ -125,7 +125,7 @@ public static class PaymentQueueRules
     public static bool IsQueueConfirmable(PaymentQueueState state, ServiceClaimStatus status)
         => IsConfirmable(state, status)
            || (state == PaymentQueueState.Future
-               && status is ServiceClaimStatus.Confirmed or ServiceClaimStatus.PaymentSubmitted);
+               && status is ServiceClaimStatus.Future or ServiceClaimStatus.PayInAdvance);
 
     public static readonly IReadOnlyList<string> AdvanceReasons = new[]
     {
@@ -259,7 +259,7 @@ public static class PaymentQueueRules
     public static string ReturnsTo(ServiceClaimStatus? before, ClaimReviewStatus review) => before switch
     {
         ServiceClaimStatus.Processing => "Pending — the confirmation went with the hold",
-        ServiceClaimStatus.Confirmed or ServiceClaimStatus.PaymentSubmitted => "Future",
+        ServiceClaimStatus.Future or ServiceClaimStatus.PayInAdvance => "Future",
         _ => review is ClaimReviewStatus.PendingReview or ClaimReviewStatus.Investigation
                  or ClaimReviewStatus.OnHold
                  ? "Awaiting review"

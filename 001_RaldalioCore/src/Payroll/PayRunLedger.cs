@@ -45,12 +45,12 @@ public static class PayRunLedger
             if (s.Native is { } visit)
             {
                 // A visit this file pays for settles by its own key, whatever shift carried it.
-                var verdict = paidVisits.Contains(visit.Key) ? PaySourceVerdict.Settled
-                    : visit.Paid ? PaySourceVerdict.Paid
-                    : PaySourceVerdict.Remains;
+                var verdict = paidVisits.Contains(visit.Key) ? PaySourceVerdict.Lines
+                    : visit.Paid ? PaySourceVerdict.NoLine
+                    : PaySourceVerdict.NotPaid;
                 // Leave is only a change of kind; the verdict is worked out the same way. A shift
                 // id of zero or below is stored as null.
-                result.Add(new Source(leaveKeys.Contains(visit.Key) ? PaySourceKind.Leave : PaySourceKind.Appointment,
+                result.Add(new Source(leaveKeys.Contains(visit.Key) ? PaySourceKind.Leave : PaySourceKind.Shift,
                     visit.Key, s.Id > 0 ? s.Id : null, s.StaffId, s.Start, verdict));
             }
             else
@@ -59,7 +59,7 @@ public static class PayRunLedger
                 // has a line for that shift; it never comes out Remains.
                 result.Add(new Source(PaySourceKind.Pc3Appointment, s.Id.ToString(System.Globalization.CultureInfo.InvariantCulture),
                     s.Id, s.StaffId, s.Start,
-                    paidShifts.Contains(s.Id) ? PaySourceVerdict.Settled : PaySourceVerdict.Paid));
+                    paidShifts.Contains(s.Id) ? PaySourceVerdict.Lines : PaySourceVerdict.NoLine));
             }
         }
 
@@ -68,7 +68,7 @@ public static class PayRunLedger
             var key = ExpenseKey(e.Source, e.Id);
             // A claim with no claimant is recorded against staff 0.
             result.Add(new Source(PaySourceKind.Expense, key, null, e.ClaimantId ?? 0, null,
-                paidExpenses.Contains(key) ? PaySourceVerdict.Settled : PaySourceVerdict.Paid));
+                paidExpenses.Contains(key) ? PaySourceVerdict.Lines : PaySourceVerdict.NoLine));
         }
 
         return result;
