@@ -158,7 +158,7 @@ namespace Raldalio.Core.Audit
         /// </summary>
         public static bool IsContactDetail(string propertyName) =>
             propertyName == nameof(Core.Entities.Tenant.Users.Client.Email)
-            || propertyName == nameof(Core.Entities.Tenant.Users.Client.MobilePhone);
+            || propertyName == "MobilePhone";
 
         /// <summary>
         /// The same question posed by the label a field carries, for edits where only the
@@ -167,15 +167,15 @@ namespace Raldalio.Core.Audit
         public static bool IsContactDetailLabel(string? label) =>
             label is not null
             && (label == For(nameof(Core.Entities.Tenant.Users.Client.Email)).Label
-                || label == For(nameof(Core.Entities.Tenant.Users.Client.MobilePhone)).Label);
+                || label == For("MobilePhone").Label);
 
         /// <summary>
         /// Whether a property is written back on the screen as entered, rather than tidied
         /// into a list — notes, where the punctuation and the paragraphs are the point.
         /// </summary>
         public static bool IsVerbatim(string propertyName) =>
-            propertyName == nameof(Core.Entities.Tenant.Users.Client.AlertNote)
-            || propertyName == nameof(Core.Entities.Tenant.Users.Client.HealthNotes)
+            propertyName == nameof(Core.Entities.Tenant.Users.ServiceClient.AlertNote)
+            || propertyName == "HealthNotes"
             || propertyName == "HRNotes";
 
         /// <summary>

@@ -52,7 +52,7 @@ public sealed record FormDefinitionBody
         // Record equality compares list and dictionary references, not their contents. Two bodies
         // with equal items in separate lists are not equal.
         get => this.sections;
-        init
+        set
         {
             this.sections = value;
         }
@@ -73,7 +73,7 @@ public sealed record FormDefinitionBody
     public List<FormOutcomeDef> Outcomes
     {
         get => this.outcomes;
-        init
+        set
         {
             this.outcomes = value;
         }
@@ -100,7 +100,7 @@ public sealed record FormDefinitionBody
     public FormLevelsDef? Levels
     {
         get => this.levels;
-        init
+        set
         {
             this.levels = value;
         }
@@ -109,7 +109,7 @@ public sealed record FormDefinitionBody
     public FormSettingsDef Settings
     {
         get => this.settings;
-        init
+        set
         {
             this.settings = value;
         }
@@ -127,7 +127,7 @@ public sealed record FormDefinitionBody
     public List<FormMessageTemplateDef> Templates
     {
         get => this.templates;
-        init
+        set
         {
             this.templates = value;
         }

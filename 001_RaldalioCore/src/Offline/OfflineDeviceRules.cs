@@ -173,9 +173,9 @@ public static class OfflineDeviceRules
 
     /// <summary>Whether a narrowing's reason cuts open work off at once.</summary>
     public static bool NarrowsToNow(OfflineNarrowing? why) => why is
-        OfflineNarrowing.PermissionsChanged
-        or OfflineNarrowing.ResolutionRedirected
-        or OfflineNarrowing.ScopeChanged;
+        OfflineNarrowing.PositionChanged
+        or OfflineNarrowing.NamingEnded
+        or OfflineNarrowing.SettingsChanged;
 
     /// <summary>Whether a narrowing mark still stands: it was written and the
     /// device has not synced since it.</summary>
@@ -285,10 +285,10 @@ public static class OfflineDeviceRules
         return (human, false, refused);
     }
 
-    /// <summary>Whether the holder may turn their own machine off: Approved and
+    /// <summary>Whether the holder may turn their own machine off: Active and
     /// Suspended only - never a BARRED machine.</summary>
     public static bool HolderMayTurnOff(OfflineDeviceStatus status)
-        => status is OfflineDeviceStatus.Approved or OfflineDeviceStatus.Suspended;
+        => status is OfflineDeviceStatus.Active or OfflineDeviceStatus.Suspended;
 
     /// <summary>Whether the holder may declare their own machine lost. Every
     /// status except an administrator's BARRED with LostOrStolen.</summary>
