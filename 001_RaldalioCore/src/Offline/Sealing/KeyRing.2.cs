@@ -97,7 +97,7 @@ public sealed class KeyUnwrapException : CryptographicException
     /// <paramref name="failure"/> is not one the ring's open reads from a
     /// holder, which is any of <see cref="SealFailure.WrongKey"/>,
     /// <see cref="SealFailure.UnknownVersion"/>,
-    /// <see cref="SealFailure.UnknownKey"/> and
+    /// <see cref="SealFailure.KeyMissing"/> and
     /// <see cref="SealFailure.Unavailable"/>.
     /// </exception>
     public KeyUnwrapException(SealFailure failure, string message, Exception? inner = null)
@@ -106,7 +106,7 @@ public sealed class KeyUnwrapException : CryptographicException
         // Only the four refusals that Unwrap maps are allowed, so a holder cannot report Tampered
         // or Malformed under its own name.
         if (failure is not (SealFailure.WrongKey or SealFailure.UnknownVersion
-            or SealFailure.UnknownKey or SealFailure.Unavailable))
+            or SealFailure.KeyMissing or SealFailure.Unavailable))
         {
             throw new ArgumentOutOfRangeException(nameof(failure),
                 "Only the key holder's own refusals are thrown this way.");

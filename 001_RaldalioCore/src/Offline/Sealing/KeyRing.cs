@@ -249,7 +249,7 @@ public sealed class KeyRing : IContentKeySource, IDisposable
                     SealFailure? failureKind = unwrapped.Failure;
                     // These failures abort the whole open, and the ring built so far is disposed.
                     // Any other unwrap failure only sets that one wrap aside and the walk goes on.
-                    if (failureKind is SealFailure.WrongRecipient or SealFailure.NoMatchingPin
+                    if (failureKind is SealFailure.AuthorisationRefused or SealFailure.LockedOut
                         or SealFailure.Tampered or SealFailure.Unavailable)
                         return unwrapped.FailAs<KeyRingOpened>();
                     setAside.Add(ring.SetAside(wrap.Value.KeyId, unwrapped.Failure!.Value, wrapBytes));
