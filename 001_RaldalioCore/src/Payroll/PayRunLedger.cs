@@ -75,8 +75,8 @@ public static class PayRunLedger
     }
 
     /// <summary>
-    /// Example: legacy claim 42 gives "legacy:42" and Next claim 42 gives "next:42", so equal
-    /// numbers from the two stores never match. Any source other than Next counts as legacy.
+    /// Example: visit claim 42 gives "legacy:42" and mileage claim row 42 gives "next:42", so equal
+    /// numbers from the two stores never match. Any source other than OtherMileage counts as legacy.
     /// </summary>
     public static string ExpenseKey(PayExpenseSource source, int id) =>
         (source == PayExpenseSource.OtherMileage ? "next:" : "legacy:") + id.ToString(System.Globalization.CultureInfo.InvariantCulture);
