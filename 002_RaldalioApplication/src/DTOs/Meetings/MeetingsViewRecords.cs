@@ -1,0 +1,72 @@
+namespace Raldalio.Application.DTOs.Meetings;
+
+public sealed class MeetingAffectedClientDto
+{
+}
+
+public sealed class MeetingAffectedRowDto
+{
+    public string Answer { get; set; } = string.Empty;
+    public int Attempts { get; set; }
+    public bool CanRecord { get; set; }
+    public string Clash { get; set; } = string.Empty;
+    public int ClearInAll { get; set; }
+    public List<string> Clients { get; set; } = new();
+    public int DriveFromVenueMinutes { get; set; }
+    public int DriveToVenueMinutes { get; set; }
+    public string End { get; set; } = string.Empty;
+    public string? EndBy { get; set; }
+    public string KindColour { get; set; } = string.Empty;
+    public string KindName { get; set; } = string.Empty;
+    public bool MustCover { get; set; }
+    public string Note { get; set; } = string.Empty;
+    public int OnRosterInAll { get; set; }
+    public string Outcome { get; set; } = string.Empty;
+    public List<string> People { get; set; } = new();
+    public int PeopleInAll { get; set; }
+    public string PlaceName { get; set; } = string.Empty;
+    public string ShiftKey { get; set; } = string.Empty;
+    public bool SoleCover { get; set; }
+    public bool Start { get; set; }
+    public string? StartFrom { get; set; }
+    public string State { get; set; } = string.Empty;
+    public string? TeamName { get; set; }
+    public int ToCallInAll { get; set; }
+    public string Version { get; set; } = string.Empty;
+    public bool WorkerId { get; set; }
+    public string WorkerName { get; set; } = string.Empty;
+}
+
+public sealed class MeetingAttendeeDto
+{
+}
+
+public sealed class MeetingPersonDto
+{
+    public string AwayLabel { get; set; } = string.Empty;
+    public int InTheWay { get; set; }
+    public string Name { get; set; } = string.Empty;
+    public string Office { get; set; } = string.Empty;
+    public string State { get; set; } = string.Empty;
+    public string? Table { get; set; }
+    public int UserId { get; set; }
+}
+
+public sealed class MeetingRefresherDto
+{
+    public int AnsweredCount { get; set; }
+    public string? RightAnswer { get; set; }
+    public string RightPercent { get; set; } = string.Empty;
+    public string? Source { get; set; }
+    public string? Topic { get; set; }
+}
+
+public sealed class MeetingRegisterRowDto
+{
+}
+
+public sealed class MeetingTeamProgressDto
+{
+    public int InTheWay { get; set; }
+    public int ToCall { get; set; }
+}

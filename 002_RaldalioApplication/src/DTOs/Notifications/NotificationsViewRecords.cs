@@ -1,0 +1,5 @@
+namespace Raldalio.Application.DTOs.Notifications;
+
+public sealed class WebPushResultDto
+{
+}

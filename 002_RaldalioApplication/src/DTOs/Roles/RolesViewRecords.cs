@@ -1,0 +1,83 @@
+namespace Raldalio.Application.DTOs.Roles;
+
+public sealed class AlertWhereDto
+{
+}
+
+public sealed class BundleDto
+{
+    public string Domain { get; set; } = string.Empty;
+    public int Id { get; set; }
+    public bool IsPlatformOnly { get; set; }
+    public string Name { get; set; } = string.Empty;
+    public List<string> PermissionKeys { get; set; } = new();
+}
+
+public sealed class KeySetResultDto
+{
+}
+
+public sealed class MoveHoldersRequest
+{
+    public int ToRoleId { get; set; }
+    public List<int> UserIds { get; set; } = new();
+}
+
+public sealed class MyAlertSwitchesDto
+{
+    public string Locked { get; set; } = string.Empty;
+    public string Off { get; set; } = string.Empty;
+    public string WholeTeam { get; set; } = string.Empty;
+}
+
+public sealed class PositionBundlesDto
+{
+    public string AuthorityLevel { get; set; } = string.Empty;
+    public List<BundleDto> Bundles { get; set; } = new();
+    public List<string> EffectiveKeys { get; set; } = new();
+    public int HolderCount { get; set; }
+    public string Lines { get; set; } = string.Empty;
+    public int Rank { get; set; }
+    public int RoleId { get; set; }
+    public string RoleName { get; set; } = string.Empty;
+}
+
+public sealed class RoleUserDto
+{
+    public string Email { get; set; } = string.Empty;
+    public string FullName { get; set; } = string.Empty;
+    public bool IsActive { get; set; }
+    public int UserId { get; set; }
+}
+
+public sealed class SendAccessRequestRequest
+{
+    public int Days { get; set; }
+    public int DeciderUserId { get; set; }
+    public string Reason { get; set; } = string.Empty;
+    public List<string> SectionKeys { get; set; } = new();
+    public string WholeProfile { get; set; } = string.Empty;
+}
+
+public sealed class UpdateKeySetRequest
+{
+    public List<string> Keys { get; set; } = new();
+}
+
+public sealed class WhoSeesWhatPersonDto
+{
+    public string Leads { get; set; } = string.Empty;
+    public string MemberOf { get; set; } = string.Empty;
+    public string Reaches { get; set; } = string.Empty;
+    public List<string> Teams { get; set; } = new();
+}
+
+public sealed class WhoSeesWhatReachDto
+{
+    public List<string> Areas { get; set; } = new();
+    public string? Depth { get; set; }
+    public bool Everyone { get; set; }
+    public List<string> LacksKey { get; set; } = new();
+    public int People { get; set; }
+    public List<string> Teams { get; set; } = new();
+}

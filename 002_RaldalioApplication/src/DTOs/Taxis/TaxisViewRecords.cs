@@ -1,0 +1,13 @@
+namespace Raldalio.Application.DTOs.Taxis;
+
+public sealed class TaxiCompanyDto
+{
+    public int AccountNumber { get; set; }
+    public string BookingNotes { get; set; } = string.Empty;
+    public int ClientCount { get; set; }
+    public string Email { get; set; } = string.Empty;
+    public int Id { get; set; }
+    public bool IsActive { get; set; }
+    public string Name { get; set; } = string.Empty;
+    public string Phone { get; set; } = string.Empty;
+}

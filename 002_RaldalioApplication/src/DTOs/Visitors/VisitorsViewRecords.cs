@@ -1,0 +1,5 @@
+namespace Raldalio.Application.DTOs.Visitors;
+
+public sealed class VisitorKioskConnectRequest
+{
+}
