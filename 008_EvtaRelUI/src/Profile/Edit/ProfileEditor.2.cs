@@ -1,7 +1,4 @@
-using Raldalio.Application.DTOs.Programs;
-using Raldalio.Application.DTOs.Users.HR;
 using Raldalio.Client;
-using Raldalio.Client.Diagnostics;
 using Raldalio.Client.Profile;
 using Raldalio.Client.Funding;
 using Raldalio.Client.Import;
@@ -11,27 +8,15 @@ using Raldalio.Application.DTOs.Common;
 using Raldalio.Application.DTOs.MeetingPlaces;
 using Raldalio.Application.DTOs.Services;
 using Raldalio.Application.DTOs.Taxis;
-using Raldalio.Core.Consents;
-using Raldalio.Core.Emailing;
 using Raldalio.Core.Enums;
-using Raldalio.Core.Entities.Employers;
 using Raldalio.Core.Entities.Tenant.Consents;
-using Raldalio.Core.Localisation;
-using Raldalio.Core.Programme;
 using Raldalio.Core;
 using Raldalio.Core.Funding;
-using Raldalio.Core.Requests;
-using Raldalio.Core.RightToMoney;
 using Raldalio.Core.Time;
-using EvtaRel.UI.DataStructures;
 using EvtaRel.UI.Services;
 using EvtaRel.UI.Services.Diagnostics;
-using EvtaRel.UI.Services.Documents;
-using EvtaRel.UI.Services.Security;
 using EvtaRel.UI.Services.SaveStatus;
 using Microsoft.AspNetCore.Components.Forms;
-using Raldalio.Application.DTOs.Tickets;
-using Raldalio.Core.Tickets;
 using QRCoder;
 
 namespace EvtaRel.UI.Profile.Edit;
@@ -335,7 +320,6 @@ public sealed partial class ProfileEditor(
     /// The map holds, per service document, its claims.
     /// </summary>
     private readonly Dictionary<int, ServiceDocumentClaimsDto> _documentClaims = new();   // service document → its claims; absent from a lookup is a document with none
-    private PaymentArrangementDto[] _payments = Array.Empty<PaymentArrangementDto>();
     private CredentialDocumentRead? _sittingRead;
     private readonly List<string> _sittingFiles = new();
     private readonly List<string> _sittingFilled = new();

@@ -1,6 +1,3 @@
-using EvtaRel.UI.Requests;
-using EvtaRel.UI.Inspection.Upload;
-using EvtaRel.UI._Dialogs;
 using Raldalio.Application.DTOs.Services;
 using Raldalio.Client.Profile;
 using Raldalio.Core.Enums;
@@ -8,7 +5,6 @@ using Raldalio.Core.Funding;
 using Raldalio.Core.Time;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
-using Raldalio.Application.DTOs.Enums;
 using EvtaRel.UI.Services;
 
 namespace EvtaRel.UI.Profile.Edit;
