@@ -89,6 +89,7 @@ public interface IRaldalioApiClient
     Task<bool> MarkMailOpenedAsync(int threadId);
     Task<List<MailPersonPickDto>> FindMailPeopleAsync(string search, int? threadId = null);
     Task<List<MailPersonPickDto>> FindMailReadersAsync(string search, IReadOnlyCollection<int> clients);
+    Task<List<MailLinkDto>> ReadMailLinksAsync(List<MailLinkRequest> links);
     Task<MailAssistResultDto> AssistMailAsync(MailAssistRequest request);
     Task<MailPlanPeopleDto> GetMailPlanPeopleAsync(int clientId);
     Task<List<MailGroupChoiceDto>> GetMailGroupsAsync();
@@ -471,6 +472,10 @@ public interface IRaldalioApiClient
     Task<bool> DeletePayrollCodeAsync(int id);
     Task<List<StaffReviewListDto>> GetStaffReviewsForUserAsync(int userId);
     Task<List<ClientReviewListDto>> GetClientReviewsForClientAsync(int clientId);
+    Task<List<ServiceTypeReferenceDataDto>> GetServiceTypesReferenceDataAsync(bool includeInactive = false);
+    Task<ServiceTypeReferenceDataDto?> GetServiceTypeByIdAsync(int id);
+    Task<int?> CreateServiceTypeAsync(CreateServiceTypeRequest request);
+    Task<bool> UpdateServiceTypeAsync(int id, UpdateServiceTypeRequest request);
     Task<bool> DeleteServiceTypeAsync(int id);
     Task<List<AccessUserDto>> GetAccessUsersAsync();
     Task<bool> UpdateAccessLoginAsync(int userId, UpdateAccessLoginRequest request);
