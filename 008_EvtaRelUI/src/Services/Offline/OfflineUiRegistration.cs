@@ -23,7 +23,7 @@ public static class OfflineUiRegistration
     /// registered its own lasting stores, gate or readers first keeps them. Returns the same
     /// collection so calls can be chained.
     /// </summary>
-    public static IServiceCollection AddOfflineUi(IServiceCollection services)
+    public static IServiceCollection AddOfflineUi(this IServiceCollection services)
     {
         ArgumentNullException.ThrowIfNull(services);
         // Local keys and files kept in memory until a host supplies lasting ones.

@@ -24,7 +24,7 @@ public static class OfflineSittingServices
     /// <remarks>
     /// Off, nothing is registered.
     /// </remarks>
-    public static IServiceCollection AddOfflineSitting(IServiceCollection services,
+    public static IServiceCollection AddOfflineSitting(this IServiceCollection services,
         IConfiguration configuration)
     {
         // Both are checked before the switch is read, so a null argument throws even when offline
@@ -221,7 +221,7 @@ public static class OfflineSittingServices
     /// Registers the enrolment store read-only, for a surface that only displays
     /// enrolment state.
     /// </summary>
-    public static IServiceCollection AddEnrolmentsReadOnly(IServiceCollection services)
+    public static IServiceCollection AddEnrolmentsReadOnly(this IServiceCollection services)
     {
         ArgumentNullException.ThrowIfNull(services);
         // Wraps a full store for a read-only surface; it uses the static build version, since

@@ -26,6 +26,18 @@ public sealed class PinPromptAnswer : IDisposable
     }
 }
 
+/// <summary>
+/// Asks the person at the computer for a PIN, in a window of the host's own rather than the
+/// page, so the page never holds the PIN. No answer means closed, cancelled or no route.
+/// </summary>
+public interface IPinPrompt
+{
+    /// <summary>Whether the host can show the prompt at all.</summary>
+    bool IsAvailable { get; }
+
+    Task<PinPromptAnswer?> AskAsync(PinPromptRequest request, CancellationToken cancellationToken = default);
+}
+
 // when there is no route to the holder - no window, nothing mounted - the prompt
 // answers with nothing, and each caller says it out loud differently so it never
 // reads as a deliberate No
