@@ -445,12 +445,12 @@ public sealed partial class AreaCardReads
             .ToList();
 
         var expiring = lines
-            .Where(l => l.Status == ServiceLineStatus.Active
+            .Where(l => l.Status == ServiceLineStatus.Current
                 && ServiceExpiryRules.IsExpiring(l.DaysUntilExpiry))
             .OrderBy(l => l.DaysUntilExpiry);
 
         var unfunded = lines
-            .Where(l => l.Status is ServiceLineStatus.Active or ServiceLineStatus.OnHold
+            .Where(l => l.Status is ServiceLineStatus.Current or ServiceLineStatus.OnHold
                 && l.HasAuthorisation
                 && !l.IsCurrentlyFunded
                 && l.StartDate <= Today)
