@@ -51,7 +51,7 @@ public static class StaffReviewDueWords
     public static IReadOnlyList<StaffReviewDueRowDto> Urgent(IEnumerable<StaffReviewDueRowDto> rows) => rows.OrderBy(r => r.Rank).ThenBy(r => r.Name, StringComparer.OrdinalIgnoreCase).ToList();
 
     /// <summary>The chip's label; the final-review label is worded under the organisation's term.</summary>
-    public static string Label(string? filter, StaffPeriodTerm term = StaffPeriodTerm.Default) => filter switch
+    public static string Label(string? filter, StaffPeriodTerm term = StaffPeriodTerm.Probation) => filter switch
     {
         Final => StaffPeriodWords.Apply("Final probation reviews", term),
         Overdue => "Reviews overdue",
@@ -60,7 +60,7 @@ public static class StaffReviewDueWords
     };
 
     /// <summary>The page title for a chip filter.</summary>
-    public static string Title(string? filter, StaffPeriodTerm term = StaffPeriodTerm.Default) => filter switch
+    public static string Title(string? filter, StaffPeriodTerm term = StaffPeriodTerm.Probation) => filter switch
     {
         Soon => "Reviews due in 30 days",
         null or "" => "Staff reviews",
@@ -71,16 +71,16 @@ public static class StaffReviewDueWords
     public static string CardLabel(int n) => n == 1 ? "Staff review due" : "Staff reviews due";
 
     /// <summary>The page's subtitle: behind a filter, the people shown; otherwise the people you lead and how many are in probation, under the organisation's term.</summary>
-    public static string Sub(int shown, int all, int inProbation, string? filter, StaffPeriodTerm term = StaffPeriodTerm.Default) => !string.IsNullOrEmpty(filter)
+    public static string Sub(int shown, int all, int inProbation, string? filter, StaffPeriodTerm term = StaffPeriodTerm.Probation) => !string.IsNullOrEmpty(filter)
         ? People(shown) + ", most urgent first"
-        : StaffPeriodWords.Apply(People(all) + " in the teams you lead · " + inProbation.ToString("N0") + " in probation, ", term) + (term == StaffPeriodTerm.ProbationTrial ? "the 90 day review first" : "the final review first");
+        : StaffPeriodWords.Apply(People(all) + " in the teams you lead · " + inProbation.ToString("N0") + " in probation, ", term) + (term == StaffPeriodTerm.TrialPeriod ? "the 90 day review first" : "the final review first");
 
     /// <summary>Whether the row's probation word places it in the probation period.</summary>
     public static bool InPeriod(StaffReviewDueRowDto r)
     {
         // Normalising under the default term lets the match below hold whichever term the row's
         // word was written in.
-        var word = StaffPeriodWords.Apply(r.ProbationWord ?? "", StaffPeriodTerm.Default);
+        var word = StaffPeriodWords.Apply(r.ProbationWord ?? "", StaffPeriodTerm.Probation);
         // Only these three words count as in the period; a missing word becomes empty and never
         // matches.
         return word is "In probation" or "Extended" or "Ended, no decision";
