@@ -1,5 +1,5 @@
 using Raldalio.Application.DTOs.AppointmentCentre;
-using EvtaRel.UI.Components.DsTabBar;
+using static EvtaRel.UI.Components.DsTabBar;
 
 namespace EvtaRel.UI.Appointments;
 

@@ -3,7 +3,7 @@ using Raldalio.Client.Comms;
 using Raldalio.Core.Comms;
 using EvtaRel.UI.Services;
 using EvtaRel.UI.Services.Connectivity;
-using static EvtaRel.UI.Services.SaveStatus;
+using EvtaRel.UI.Services.SaveStatus;
 using Microsoft.AspNetCore.Components;
 
 namespace EvtaRel.UI.Comms;

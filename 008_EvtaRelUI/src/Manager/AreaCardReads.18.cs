@@ -225,18 +225,6 @@ public sealed partial class AreaCardReads
         };
     }
 
-    /// <summary>
-    /// Each course is one row per course id, with counts summed over the rows given. Name comes
-    /// from the first row of the group.
-    /// </summary>
-    private sealed record RequiredCourse(string Name, int Complete, int InProgress, int Expired, int NotStarted)
-    {
-        /// <summary>
-        /// The total is the sum of the four states. Every share in this file divides by it.
-        /// </summary>
-        public int Total => Complete + InProgress + Expired + NotStarted;
-    }
-
     private static DsChartColumn TrainingBar(IReadOnlyList<RequiredCourse> courses, string Label, bool Org = false)
     {
         // Outstanding means not started plus expired. In-progress assignments are neither complete

@@ -25,25 +25,6 @@ public sealed partial class AreaCardReads
     }
 
     /// <summary>
-    /// The cache holds the task, not its result, so callers asking for the same key within _ttl
-    /// await one shared load instead of each starting their own. A failed task stays cached like
-    /// any other until _ttl passes or Clear runs.
-    /// </summary>
-    private async Task<T> Shared<T>(string key, Func<Task<T>> read) where T : class
-    {
-        Task<object> asked;
-        lock (_reads)
-        {
-            var now = DateTime.UtcNow;
-            // An entry at least _ttl old is replaced under the lock, so only one caller starts the
-            // new load.
-            if (_reads.TryGetValue(key, out var cached) && now - cached.Item1 < _ttl) asked = cached.Item2;
-            else _reads[key] = (now, asked = GetOrLoad(read));
-        }
-        return (T)await asked;
-    }
-
-    /// <summary>
     /// Unauthorized, Forbidden and NotFound from the API are all treated as the user being refused
     /// the card.
     /// </summary>

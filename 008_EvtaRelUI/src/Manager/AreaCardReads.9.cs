@@ -177,22 +177,6 @@ public sealed partial class AreaCardReads {
 		$"/appointments?from={WeekPart(week)}&to={WeekPart(week.AddDays(6))}"
 		+ (TeamIdsNow is { Length: > 0 } teamIds ? "&team=" + string.Join(",", teamIds) : "");
 
-	/// <summary>The roster the office ran that week, and how each came out, from
-	/// the manager dashboard's own service instead of by asking the API for every
-	/// roster that week and every staff detail in it.</summary>
-	static async Task<AreaLevel> RosterCancellationsLevelAsync(IRaldalioApiClient api, DateTime week) {
-		// The week's Monday goes to the service as it is. The count, totals and machines all come
-		// from that one answer.
-		var figures = await api.GetRosterReviewAsync(week);
-
-		return figures is null
-			? new AreaLevel("", Unknown, false)
-			: new AreaLevel(N(figures.CancelledPunitive), figures.Count == 0
-				? "No roster was run that week."
-				: figures.CancelledPunitive + " of " + WeekRoster(figures.Rosters) + " cancelled punitively."
-				+ (figures.Rosters > 0 && figures.Machines > 0 ? " " + Other(figures.Machines, $"{figures.Machines} {(figures.Machines == 1 ? "person" : "people")} booked to run one.") : ""), figures.CancelledPunitive > 0);
-	}
-
 	/// <summary>
 	/// A payroll card's figure, its part, and the report to open when it is
 	/// opened. The service works out how far the run has gone, as of right now,

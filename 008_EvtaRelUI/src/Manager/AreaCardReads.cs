@@ -8,7 +8,6 @@ namespace EvtaRel.UI.Manager;
 public sealed partial class AreaCardReads
 {
     private const int ThreadsListed = 5;
-    private const string NoCoordinator = "No coordinator";
     private const double AnnualLeaveBuiltUpWeeks = 4d;
     private const int PeopleHistoryLimit = 60;
     private const string NoCaseload = "You have no caseload.";

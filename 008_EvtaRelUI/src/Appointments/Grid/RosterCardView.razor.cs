@@ -13,7 +13,7 @@ namespace EvtaRel.UI.Appointments.Grid;
 /// <c>data-key</c>, so grid chrome such as double-click to open works
 /// unchanged.
 /// </summary>
-public partial class RosterCardView
+public partial class RosterCardView : ComponentBase
 {
     protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
     {

@@ -1,6 +1,6 @@
 using Raldalio.Client;
 using Raldalio.Core.Roster;
-using EvtaRel.UI.Components.DsSegment;
+using static EvtaRel.UI.Components.DsSegment;
 using EvtaRel.UI.Services;
 using EvtaRel.UI.Shell;
 using Microsoft.AspNetCore.Components;
