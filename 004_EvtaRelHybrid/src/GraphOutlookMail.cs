@@ -18,7 +18,7 @@ public sealed class GraphOutlookMail(IMicrosoftMailbox mailbox, ILogger<GraphOut
     /// <summary>One shared client: building one per send leaves sockets in TIME_WAIT.</summary>
     private static readonly HttpClient Http = new() { Timeout = TimeSpan.FromSeconds(60) };
 
-    public bool Present => mailbox.Link.State != MailboxState.Absent;
+    public bool Present => mailbox.Link.State != MailboxState.None;
 
     /// <summary>
     /// An empty address list with a sentence means sending cannot start; on success the list holds
@@ -26,7 +26,7 @@ public sealed class GraphOutlookMail(IMicrosoftMailbox mailbox, ILogger<GraphOut
     /// </summary>
     public async Task<OutlookReady> CheckAsync()
     {
-        if (mailbox.Link.State == MailboxState.Absent)
+        if (mailbox.Link.State == MailboxState.None)
             return new OutlookReady([], "Link your Microsoft account first, in Settings › Linked accounts.");
         try
         {
@@ -39,7 +39,7 @@ public sealed class GraphOutlookMail(IMicrosoftMailbox mailbox, ILogger<GraphOut
         {
             return new OutlookReady([], e.Message);
         }
-        return new OutlookReady([mailbox.Link.Address ?? ""]);
+        return new OutlookReady([mailbox.Link.Address ?? ""], null);
     }
 
     public async Task<OutlookSendResult> SendAsync(OutlookEmail email)
@@ -73,7 +73,7 @@ public sealed class GraphOutlookMail(IMicrosoftMailbox mailbox, ILogger<GraphOut
             using (response)
             {
                 if (response.IsSuccessStatusCode)
-                    return new OutlookSendResult(true, mailbox.Link.Address);
+                    return new OutlookSendResult(true, mailbox.Link.Address, null);
                 // Microsoft caps sending and asks for a wait: one automatic retry, waiting at most a
                 // minute, then the problem is named as any other.
                 if (response.StatusCode == System.Net.HttpStatusCode.TooManyRequests && attempt == 0)

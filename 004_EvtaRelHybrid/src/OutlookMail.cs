@@ -83,7 +83,7 @@ public sealed class OutlookMail : IOutlookMail, IDisposable
 			}
 			return accounts.Count is 0
 				? new OutlookReady([], "Outlook has no email account set up on this computer.")
-				: new OutlookReady(accounts, Default: @default);
+				: new OutlookReady(accounts, null, Own: @default);
 		});
 		try
 		{
@@ -169,7 +169,7 @@ public sealed class OutlookMail : IOutlookMail, IDisposable
 						try { from = ((string?)mail.SendUsingAccount?.SmtpAddress)?.Trim(); } catch (COMException) { from = null; }
 					}
 					mail.Send();
-					return new OutlookSendResult(true, from);
+					return new OutlookSendResult(true, from, null);
 				}
 				finally
 				{
