@@ -129,7 +129,7 @@ internal static class OfflineHostRegistration
 
     private static void AddRolloutHost(IServiceCollection services, IConfiguration configuration)
     {
-        if (!OfflineModeRollout.FromAdmin(configuration))
+        if (!OfflineModeRolloutSettings.IsOn(configuration))
         {
             return;
         }
