@@ -1,5 +1,3 @@
-using Raldalio.Application.FundingModule.Services;
-
 namespace Raldalio.Application.Interfaces;
 
 /// <summary>

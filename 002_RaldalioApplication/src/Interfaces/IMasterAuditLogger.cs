@@ -1,5 +1,3 @@
-using Raldalio.Application.DTOs.Audit;
-
 namespace Raldalio.Application.Interfaces;
 
 /// <summary>

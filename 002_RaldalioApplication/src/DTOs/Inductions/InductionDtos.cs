@@ -1,5 +1,3 @@
-using Raldalio.Application.DTOs.People;
-
 namespace Raldalio.Application.DTOs.Inductions;
 
 /// <summary>

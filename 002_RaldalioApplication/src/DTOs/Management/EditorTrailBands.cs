@@ -1,6 +1,5 @@
 namespace Raldalio.Application.DTOs.Management;
 
-using Raldalio.Application.Quoting;
 
 /// <summary>
 /// How long a quote's editor sat open before it was saved.

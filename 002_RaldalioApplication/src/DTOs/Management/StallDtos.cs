@@ -1,5 +1,3 @@
-using Raldalio.Application.Abstractions;
-
 namespace Raldalio.Application.DTOs.Management;
 
 /// <summary>

@@ -1,5 +1,3 @@
-using Raldalio.Application.DTOs.Clients;
-
 namespace Raldalio.Application.DTOs.Plan;
 
 /// <summary>
