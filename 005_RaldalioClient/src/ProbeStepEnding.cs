@@ -8,4 +8,6 @@ public enum ProbeStepEnding
     NeverSent,
     NotAnswered,
     TransportFailed,
+    AnsweredResult,
+    NotAnsweredInTime,
 }

@@ -6,4 +6,5 @@ public enum ProbeVerdict
     Failed,
     Passed,
     SignedOut,
+    NotConnected,
 }

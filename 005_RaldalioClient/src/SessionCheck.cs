@@ -7,4 +7,6 @@ public enum SessionCheck
     NoSession,
     Ended,
     Open,
+    NotOurs,
+    StillOurs,
 }

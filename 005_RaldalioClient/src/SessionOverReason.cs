@@ -6,4 +6,7 @@ public enum SessionOverReason
     Unknown,
     Blocked,
     Removed,
+    Ended,
+    OpenedElsewhere,
+    Unspecified,
 }

@@ -5,4 +5,5 @@ public enum AdminActivityKind
 {
     Access,
     Configuration,
+    All,
 }

@@ -5,4 +5,5 @@ public enum TierLadder
 {
     Note,
     Approval,
+    Approvals,
 }

@@ -7,4 +7,6 @@ public enum FeedbackPreviewState
     NoChange,
     ChangedSince,
     Ready,
+    Since,
+    Same,
 }

@@ -14,4 +14,10 @@ public enum AttendanceStep
     NotGoing,
     Done,
     CheckOutNotYet,
+    Pending,
+    Late,
+    AwaitingRecord,
+    BeforeWindow,
+    DocumentsFirst,
+    AwaitingBrowser,
 }

@@ -3,9 +3,13 @@ namespace Raldalio.Client.Appointments;
 /// <summary>The away commit values its users name.</summary>
 public enum AwayCommit
 {
+    Nothing,
     Fix,
     SaveOrCancel,
     Save,
     CheckAgain,
     Checking,
+    ShowChecks,
+    Cancel,
+    Blocked,
 }

@@ -11,4 +11,12 @@ public enum DetailChoice
     Completed,
     Sick,
     Cancelled,
+    NoMileage,
+    ClientCancelled,
+    ClockTime,
+    PhoneCalled,
+    ManualEntry,
+    NoAttendance,
+    EarlyFinish,
+    Other,
 }

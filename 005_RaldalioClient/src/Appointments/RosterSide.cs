@@ -7,4 +7,12 @@ public enum RosterSide
     Client,
     Place,
     Admin,
+    Workers,
+    Worker,
+    ClientView,
+    Left,
+    Self,
+    Everyone,
+    Outside,
+    Primary,
 }

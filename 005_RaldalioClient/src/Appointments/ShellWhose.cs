@@ -3,8 +3,13 @@ namespace Raldalio.Client.Appointments;
 /// <summary>The shell whose values its users name.</summary>
 public enum ShellWhose
 {
+    None,
     Team,
     Client,
     Mine,
     Staff,
+    Person,
+    Card,
+    Org,
+    Teams,
 }

@@ -6,4 +6,7 @@ public enum ShellZoom
     None,
     Grid,
     Rows,
+    Time,
+    Width,
+    Team,
 }

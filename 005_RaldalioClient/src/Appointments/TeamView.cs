@@ -6,4 +6,7 @@ public enum TeamView
     Week,
     Calendar,
     Team,
+    LightUp,
+    ByPerson,
+    Day,
 }

@@ -6,4 +6,5 @@ public enum TimesheetRowAct
     Approve,
     Edit,
     Open,
+    LeaveForMakeUp,
 }

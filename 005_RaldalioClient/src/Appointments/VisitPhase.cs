@@ -15,4 +15,5 @@ public enum VisitPhase
     Proposed,
     Done,
     Completed,
+    CannotCome,
 }

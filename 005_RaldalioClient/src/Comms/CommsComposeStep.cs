@@ -4,4 +4,10 @@ namespace Raldalio.Client.Comms;
 public enum CommsComposeStep
 {
     Check,
+    People,
+    Pick,
+    Compose,
+    Letters,
+    Who,
+    Letter,
 }

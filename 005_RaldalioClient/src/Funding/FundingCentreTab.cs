@@ -10,4 +10,5 @@ public enum FundingCentreTab
     Contractors,
     Payments,
     History,
+    FundingDocumentSetup,
 }

@@ -6,4 +6,5 @@ public enum QueueBatchAct
     Confirm,
     TakeBack,
     Release,
+    Unconfirm,
 }

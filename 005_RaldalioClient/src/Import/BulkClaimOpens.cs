@@ -8,4 +8,7 @@ public enum BulkClaimOpens
     ChooseAuthorisation,
     Form,
     Funding,
+    Match,
+    Choose,
+    Client,
 }

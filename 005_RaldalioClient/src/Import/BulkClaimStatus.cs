@@ -13,4 +13,9 @@ public enum BulkClaimStatus
     CheckPayee,
     Ready,
     Added,
+    Ambiguous,
+    UnmatchedClient,
+    ReadyWithoutAuthorisation,
+    NeedsChoice,
+    WaitingForMatch,
 }

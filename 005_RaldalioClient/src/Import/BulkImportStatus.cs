@@ -12,4 +12,6 @@ public enum BulkImportStatus
     Reissue,
     NoMatchingLine,
     Overlaps,
+    NeedsReview,
+    NeedsNominating,
 }

@@ -7,4 +7,7 @@ public enum BulkRowOpens
     Profile,
     MatchClient,
     Drawer,
+    Line,
+    NominateClient,
+    Person,
 }

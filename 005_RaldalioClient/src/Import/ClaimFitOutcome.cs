@@ -6,4 +6,6 @@ public enum ClaimFitOutcome
     NotUsable,
     WrongClient,
     Fits,
+    NotAnInvoice,
+    OtherClient,
 }

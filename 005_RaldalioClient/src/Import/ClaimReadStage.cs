@@ -8,4 +8,11 @@ public enum ClaimReadStage
     CannotRead,
     NeedsAnswers,
     WaitingForFix,
+    NeedsAttention,
+    Failing,
+    Resolved,
+    Waiting,
+    Reported,
+    CatchUp,
+    Caught,
 }

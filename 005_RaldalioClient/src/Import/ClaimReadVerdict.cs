@@ -9,4 +9,5 @@ public enum ClaimReadVerdict
     Unchecked,
     Right,
     Wrong,
+    NotChecked,
 }

@@ -6,4 +6,8 @@ public enum RouteAnswer
     Off,
     Draw,
     Wait,
+    Ok,
+    Open,
+    Allowed,
+    Pending,
 }

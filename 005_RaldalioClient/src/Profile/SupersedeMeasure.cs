@@ -7,4 +7,7 @@ public enum SupersedeMeasure
     WeeklyHours,
     AnnualAllocation,
     AnnualAmount,
+    BankHours,
+    Hours,
+    Allocation,
 }

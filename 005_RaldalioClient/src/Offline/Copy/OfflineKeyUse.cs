@@ -5,4 +5,9 @@ public enum OfflineKeyUse
 {
     ReadOnly,
     ReadOrMake,
+    OpenCopy,
+    Operational,
+    Signing,
+    ReadOrCreate,
+    HoldsItems,
 }

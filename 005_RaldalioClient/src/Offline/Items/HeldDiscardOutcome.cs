@@ -7,4 +7,7 @@ public enum HeldDiscardOutcome
     BeingSent,
     Gone,
     Rewritten,
+    Failed,
+    Done,
+    Busy,
 }

@@ -11,4 +11,6 @@ public enum HeldItemState
     WaitingForRaldalio,
     Waiting,
     ReadyToSend,
+    Typed,
+    SetAside,
 }
