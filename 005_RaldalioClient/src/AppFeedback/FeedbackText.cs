@@ -107,7 +107,7 @@ public static class FeedbackText
     /// Their reports split in two: the ones still worth showing, those with a new answer first,
     /// then the ones closed and last answered (or sent) more than 30 days ago.
     /// </summary>
-    public static (IReadOnlyList<FeedbackSentDto> New, IReadOnlyList<FeedbackSentDto> Rest) ForSender(IReadOnlyList<FeedbackSentDto> mine, DateTime nowUtc)
+    public static (IReadOnlyList<FeedbackSentDto> New, IReadOnlyList<FeedbackSentDto> Older) ForSender(IReadOnlyList<FeedbackSentDto> mine, DateTime nowUtc)
     {
         var cutoff = nowUtc.AddDays(-30);
         // A report only drops to Older when all three hold: nothing new is unread, its stage is

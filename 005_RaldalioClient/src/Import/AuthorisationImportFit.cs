@@ -3,22 +3,6 @@ using System.Linq;
 
 namespace Raldalio.Client.Import;
 
-/// <summary>Whether an offered service authorisation can be imported into the editor as it is.</summary>
-public enum ImportFitOutcome
-{
-    /// <summary>It can; the matching line is carried with the result.</summary>
-    Fits,
-
-    /// <summary>It was read for another client.</summary>
-    WrongClient,
-
-    /// <summary>No line in it with a document is of the service type being edited.</summary>
-    WrongService,
-
-    /// <summary>It could not be read at all.</summary>
-    NotUsable
-}
-
 /// <summary>
 /// The question behind <see cref="ImportFitOutcome"/>: does this document belong to the client and service
 /// line it is being offered for?

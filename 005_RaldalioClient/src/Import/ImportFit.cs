@@ -26,6 +26,15 @@ public enum ImportFitOutcome
     /// program added or clipped afterwards — offered as "import anyway".
     /// </summary>
     Duplicate,
+
+    /// <summary>It was read for another client.</summary>
+    WrongClient,
+
+    /// <summary>No line in it with a document is of the service type being edited.</summary>
+    WrongService,
+
+    /// <summary>It could not be read at all.</summary>
+    NotUsable,
 }
 
 /// <summary>
