@@ -1,13 +1,10 @@
-using Raldalio.Application.DTOs.AgencyViews;
 using Raldalio.Application.DTOs.AppointmentCentre;
 using Raldalio.Application.DTOs.Forms;
 using Raldalio.Application.DTOs.Inductions;
-using Raldalio.Application.DTOs.IncidentForm;
 using Raldalio.Application.DTOs.Leave;
 using Raldalio.Application.DTOs.Mail;
 using Raldalio.Application.DTOs.Medications;
 using Raldalio.Application.DTOs.Offline;
-using Raldalio.Application.DTOs.Organisation;
 using Raldalio.Application.DTOs.Payroll;
 using Raldalio.Application.DTOs.Plan;
 using Raldalio.Application.DTOs.ResidentialHouses;

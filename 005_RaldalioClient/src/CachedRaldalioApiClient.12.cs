@@ -8,8 +8,6 @@ using Raldalio.Application.DTOs.Offline;
 using Raldalio.Application.DTOs.Payroll;
 using Raldalio.Application.DTOs.Pharmacies;
 using Raldalio.Application.DTOs.PlatformAdmin;
-using Raldalio.Application.DTOs.Plans;
-using Raldalio.Application.DTOs.Rostering;
 using Raldalio.Application.DTOs.ResidentialHouses;
 using Raldalio.Application.DTOs.Users;
 using Raldalio.Core.Access;

@@ -1,5 +1,4 @@
 using Raldalio.Core.Interfaces;
-using Raldalio.Client.Http;
 using Raldalio.Application.DTOs.Auth;
 using Raldalio.Application.DTOs.Consents;
 using Raldalio.Application.DTOs.Services;

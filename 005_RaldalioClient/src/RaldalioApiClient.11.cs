@@ -1,10 +1,8 @@
 using Raldalio.Client.Services;
 using Raldalio.Client.Offline.Items;
 using Raldalio.Application.DTOs.Roles;
-using Raldalio.Application.DTOs.Reward;
 using Raldalio.Application.DTOs.Plan;
 using Raldalio.Application.DTOs.Teams;
-using Raldalio.Application.DTOs.Upstream;
 using System.Net.Http.Json;
 
 namespace Raldalio.Client;

@@ -14,17 +14,10 @@ using Raldalio.Application.DTOs.Common;
 using Raldalio.Client.Offline;
 using Raldalio.Client.Offline.Items;
 
-using Raldalio.Application.DTOs.Activities;
-using Raldalio.Application.DTOs.Addresses;
 using Raldalio.Application.DTOs.Clients;
 using Raldalio.Application.DTOs.Notes;
-using Raldalio.Application.DTOs.Spells;
-using Raldalio.Application.DTOs.Surveys;
 using Raldalio.Application.DTOs.Timesheets;
-using Raldalio.Application.DTOs.Tasks;
-using Raldalio.Application.DTOs.Dictionaries;
 using Raldalio.Application.DTOs.Users;
-using Raldalio.Application.DTOs.ElectronicSignatures;
 #endregion
 
 public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IReceiptVerifier, IHeldNoteSender, IHeldJournalSender

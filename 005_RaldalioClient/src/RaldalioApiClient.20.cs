@@ -11,7 +11,6 @@ using Raldalio.Application.DTOs.TenantSettings;
 using Raldalio.Application.DTOs.Users;
 using Raldalio.Client.Offline;
 using Raldalio.Client.Offline.Items;
-using Raldalio.Client.Offline.Observation;
 using Raldalio.Client.Offline.Reading;
 using Microsoft.Extensions.Logging;
 

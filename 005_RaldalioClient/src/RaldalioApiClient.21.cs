@@ -10,7 +10,6 @@ using Serilog;
 using Raldalio.Application.DTOs.Common;
 using Raldalio.Application.DTOs.Dashboard;
 using Raldalio.Application.DTOs.Demo;
-using Raldalio.Application.DTOs.Identify;
 using Raldalio.Application.DTOs.Impersonation;
 using Raldalio.Client.Offline.Items;
 using Raldalio.Client.Offline.Reading;

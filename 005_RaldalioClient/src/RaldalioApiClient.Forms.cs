@@ -3,7 +3,6 @@ using System.Net;
 using System.Net.Http.Json;
 using Raldalio.Application.DTOs.Auth;
 using Raldalio.Application.DTOs.Forms;
-using Raldalio.Core.Exceptions;
 using Raldalio.Core.Forms;
 
 namespace Raldalio.Client;

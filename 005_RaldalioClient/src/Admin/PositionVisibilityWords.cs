@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Raldalio.Application.DTOs.Roles;
-using Raldalio.Client.Helpers;
 using Raldalio.Core;
 
 namespace Raldalio.Client.Admin;

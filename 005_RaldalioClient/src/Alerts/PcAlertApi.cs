@@ -1,4 +1,3 @@
-using Raldalio.Client.Api;
 using Raldalio.Application.DTOs.Notifications;
 
 namespace Raldalio.Client.Alerts;

@@ -2,7 +2,6 @@ namespace Raldalio.Client.Appointments;
 
 using System.Globalization;
 using Raldalio.Application.DTOs.AppointmentCentre;
-using Raldalio.Application.Scheduling;
 using Raldalio.Core.Roster;
 
 // The layout of the week calendar: where each pattern's interval sits down a day's column and

@@ -1,4 +1,3 @@
-using Raldalio.Application.Appointments;
 using Raldalio.Core;
 using Raldalio.Core.Appointments;
 using Raldalio.Core.Entities;

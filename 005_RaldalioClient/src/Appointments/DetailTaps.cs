@@ -1,5 +1,4 @@
 using Raldalio.Application.DTOs.AppointmentCentre;
-using Raldalio.Application.DTOs.RosterQuestions;
 using Raldalio.Client.Roster;
 using Raldalio.Core.Roster;
 

@@ -1,4 +1,3 @@
-using Raldalio.Application.Physical;
 
 namespace Raldalio.Client.Appointments;
 

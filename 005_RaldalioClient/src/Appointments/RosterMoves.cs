@@ -1,4 +1,3 @@
-using Raldalio.Client.I18n;
 
 namespace Raldalio.Client.Appointments;
 

@@ -1,6 +1,5 @@
 using Raldalio.Application.DTOs.Offline.Copy;
 using Raldalio.Core.Offline.Copy;
-using Raldalio.Core.Offline.Journal;
 using System.Collections.Immutable;
 
 namespace Raldalio.Client.Offline;

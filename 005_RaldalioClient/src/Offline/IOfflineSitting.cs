@@ -1,11 +1,8 @@
 using Raldalio.Application.DTOs.Auth;
 using Raldalio.Application.DTOs.Offline.Copy;
 using Raldalio.Application.Interfaces.Auth;
-using Raldalio.Core.Offline.Backoff;
 using Raldalio.Core.Offline.Copy;
-using Raldalio.Core.Offline.Journal;
 using Raldalio.Core.Offline.Sealing;
-using Raldalio.Core.Transience;
 using System.Diagnostics.CodeAnalysis;
 using System.Net.Http.Json;
 

@@ -3,7 +3,6 @@ using System.Text.Json.Serialization;
 using Raldalio.Application.DTOs.Offline;
 using Raldalio.Core.Offline;
 using Raldalio.Core.Offline.Copy;
-using Raldalio.Core.Offline.Pairing;
 
 namespace Raldalio.Client.Offline;
 

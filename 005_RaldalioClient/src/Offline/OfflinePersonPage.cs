@@ -1,7 +1,6 @@
 using System.Collections.Immutable;
 using Raldalio.Application.DTOs.Offline.Copy;
 using Raldalio.Core.Offline.Copy;
-using Raldalio.Core.Offline.Journal;
 
 namespace Raldalio.Client.Offline;
 

@@ -1,5 +1,4 @@
 using System.Text.Json;
-using Raldalio.Client.Http;
 
 namespace Raldalio.Client.Residential;
 

@@ -2,11 +2,7 @@ namespace Raldalio.Client.Residential;
 
 using Raldalio.Application.DTOs.ResidentialHouses;
 using Raldalio.Core.Houses;
-using Raldalio.Client.Households;
-using Raldalio.Client.Website;
 using Raldalio.Core.Cases;
-using Raldalio.Core.Courts;
-using Raldalio.Core.Locations;
 
 /// <summary>
 /// The operational forms of a house, written out as data.

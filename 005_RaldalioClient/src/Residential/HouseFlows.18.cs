@@ -3,10 +3,8 @@ using Raldalio.Application.DTOs.AppointmentCentre;
 using Raldalio.Application.DTOs.Medications;
 using Raldalio.Application.DTOs.ResidentialHouses;
 using Raldalio.Client.Auth;
-using Raldalio.Client.Clinical;
 using Raldalio.Client.People;
 using Raldalio.Core.Roster;
-using Raldalio.Core.Supports;
 
 namespace Raldalio.Client.Residential;
 

@@ -1,10 +1,8 @@
 using System.Globalization;
 using System.Web;
 
-using Raldalio.Application.DTOs.Billing;
 using Raldalio.Application.DTOs.ResidentialHouses;
 using Raldalio.Core.Houses;
-using Raldalio.Core.Materials;
 using Raldalio.Core.Roster;
 
 namespace Raldalio.Client.Residential;

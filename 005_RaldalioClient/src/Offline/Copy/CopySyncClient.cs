@@ -1,7 +1,6 @@
 using System.Net;
 using System.Net.Http.Headers;
 using System.Text.Json;
-using Raldalio.Client.Diagnostics;
 using Raldalio.Application.DTOs.Common;
 using Raldalio.Application.DTOs.Offline;
 using Raldalio.Core;

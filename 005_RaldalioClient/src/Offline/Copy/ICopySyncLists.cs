@@ -3,7 +3,6 @@ using Raldalio.Application.DTOs.Offline;
 using Raldalio.Application.Offline.Copy;
 using Raldalio.Core.Offline;
 using Raldalio.Core.Offline.Copy;
-using Raldalio.Core.Offline.Credentials;
 using Raldalio.Core.Offline.Sealing;
 using System.Security.Cryptography;
 

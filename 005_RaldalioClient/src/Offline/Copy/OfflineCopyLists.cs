@@ -2,7 +2,6 @@ using Raldalio.Application.DTOs.Offline;
 using Raldalio.Application.Offline.Copy;
 using Raldalio.Core.Offline;
 using Raldalio.Core.Offline.Copy;
-using Raldalio.Core.Offline.Credentials;
 using Raldalio.Core.Offline.Sealing;
 using Microsoft.Extensions.Logging;
 using System.Security.Cryptography;

@@ -1,4 +1,3 @@
-using Raldalio.Client.Offline.Caches;
 
 namespace Raldalio.Client.Offline.Items;
 

@@ -1,4 +1,3 @@
-using Raldalio.Client.Offline.Items.View;
 
 namespace Raldalio.Client.Offline.Items;
 

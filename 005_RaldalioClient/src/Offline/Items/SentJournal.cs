@@ -1,5 +1,4 @@
 using Raldalio.Core.Offline.Copy;
-using Raldalio.Core.Offline.Protection;
 using Raldalio.Core.Offline.Sealing;
 using Microsoft.Extensions.Logging;
 using System.Security.Cryptography;

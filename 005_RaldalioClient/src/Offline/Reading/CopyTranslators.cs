@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Raldalio.Application.DTOs.Account;
-using Raldalio.Application.DTOs.Identity;
 using Raldalio.Application.DTOs.MeetingPlaces;
 using Raldalio.Application.DTOs.Notes;
 using Raldalio.Application.DTOs.Offline.Copy;

@@ -1,7 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Net;
 using System.Text.Json;
-using Raldalio.Application.DTOs.Auth.Impersonation;
 using Raldalio.Application.DTOs.Common;
 using Raldalio.Application.DTOs.MeetingPlaces;
 using Raldalio.Application.DTOs.Notes;
