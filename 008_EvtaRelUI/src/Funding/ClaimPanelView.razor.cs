@@ -5,7 +5,6 @@ using Raldalio.Core.Enums;
 using Raldalio.Core.Funding;
 using EvtaRel.UI.Components;
 using EvtaRel.UI.Funding.Workflows;
-using EvtaRel.UI.Records;
 using EvtaRel.UI.Services;
 using EvtaRel.UI.Shell;
 using Microsoft.AspNetCore.Components;

@@ -2,7 +2,6 @@ using Raldalio.Application.DTOs.Funding;
 using Raldalio.Client;
 using Raldalio.Core.Enums;
 using EvtaRel.UI.Components;
-using EvtaRel.UI.Infrastructure;
 using Microsoft.AspNetCore.Components;
 using System;
 using System.Collections.Generic;

@@ -3,9 +3,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Raldalio.Application.DTOs.Payroll;
 using Raldalio.Client;
 using EvtaRel.UI.Components;
-using EvtaRel.UI.Models;
 using EvtaRel.UI.Services;
-using EvtaRel.UI.State;
 namespace EvtaRel.UI.Payroll
 {
 /// <summary>

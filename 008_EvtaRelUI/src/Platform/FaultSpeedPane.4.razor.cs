@@ -3,7 +3,6 @@ using Raldalio.Application.DTOs.Management;
 using ValraNix.DocumentStorage;
 using EvtaRel.UI.Admin;
 using EvtaRel.UI.Components;
-using EvtaRel.UI.Management;
 using Raldalio.Client;
 using Microsoft.AspNetCore.Components;
 

@@ -1,7 +1,6 @@
 using Raldalio.Application.Plan;
 using Raldalio.Core.Enums;
 using EvtaRel.UI.Components;
-using EvtaRel.UI.Pages.Agency;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;

@@ -1,4 +1,3 @@
-using EvtaRel.UI.Pages.Agency;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 

@@ -5,7 +5,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 
 using EvtaRel.UI.Components;
-using EvtaRel.UI.Components.Controls;
 
 namespace EvtaRel.UI.Forms.Designs.Tabs;
 
