@@ -1,4 +1,3 @@
-using Raldalio.Core.Models.Payroll;
 
 namespace Raldalio.Application.Interfaces;
 

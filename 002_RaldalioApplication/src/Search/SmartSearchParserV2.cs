@@ -1,5 +1,4 @@
 using Raldalio.Application.Services;
-using Raldalio.Core.AuthModules;
 using Raldalio.Core.Enums;
 using Raldalio.Core.People;
 using System.Text;

@@ -1,5 +1,4 @@
 using System.Text.Json.Serialization;
-using Raldalio.Core.Contracts;
 
 namespace Raldalio.Application.DTOs.Auth;
 

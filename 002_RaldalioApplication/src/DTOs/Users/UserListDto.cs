@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Raldalio.Core.Constants;
 using Raldalio.Core.Enums;
 using Raldalio.Core.Interfaces;
 using Raldalio.Core.People;
