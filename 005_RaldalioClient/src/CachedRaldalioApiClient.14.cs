@@ -1,21 +1,14 @@
 using Raldalio.Application.DTOs.Access;
 using Raldalio.Application.DTOs.Auth;
 using Raldalio.Application.DTOs.Common;
-using Raldalio.Application.DTOs.Finance;
-using Raldalio.Application.DTOs.Finance.BankingPortal;
-using Raldalio.Application.DTOs.Finance.Invoices;
-using Raldalio.Application.DTOs.Finance.Verification;
 using Raldalio.Application.DTOs.Forms;
 using TransactionDetailDto = Raldalio.Client.Models.Shared.Systemic.TransactionDetailDto;
 using Raldalio.Application.DTOs.Notes;
 using Raldalio.Application.DTOs.Notifications;
-using Raldalio.Application.DTOs.Reports;
 using Raldalio.Application.DTOs.Teams;
 using Raldalio.Application.DTOs.Tools.RaldalioCopies;
 using Raldalio.Application.DTOs.Updates;
 using Raldalio.Application.DTOs.Users;
-using Raldalio.Client.Models.Shared.DTOs.DailyNotes;
-using Raldalio.Client.Models.ViewModels.Clients;
 
 namespace Raldalio.Client;
 

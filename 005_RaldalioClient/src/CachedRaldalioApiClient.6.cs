@@ -5,7 +5,6 @@ using Raldalio.Application.DTOs.Agreements;
 using Raldalio.Application.DTOs.Management;
 using Raldalio.Application.DTOs.Notifications;
 using Raldalio.Application.DTOs.Manager;
-using Raldalio.Application.DTOs.Staff;
 using Raldalio.Application.DTOs.Services;
 using Raldalio.Application.DTOs.Access;
 using Raldalio.Application.DTOs.TenantSettings;

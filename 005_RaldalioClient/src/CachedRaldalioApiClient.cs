@@ -5,7 +5,6 @@ using Raldalio.Application.DTOs.Roles;
 using Raldalio.Application.DTOs.Users;
 using Raldalio.Application.DTOs.Dashboard.Charts;
 using Raldalio.Application.Interfaces;
-using Raldalio.Client.Models;
 using Raldalio.Core.Enums;
 using Raldalio.Core.Interfaces;
 using Raldalio.Core.People;

@@ -1,4 +1,3 @@
-using Raldalio.Client.Services;
 using Raldalio.Client.Offline.Items;
 using Raldalio.Application.DTOs.Roles;
 using Raldalio.Application.DTOs.Plan;

@@ -14,9 +14,7 @@ using Raldalio.Application.DTOs.Common;
 using Raldalio.Client.Offline;
 using Raldalio.Client.Offline.Items;
 
-using Raldalio.Application.DTOs.Clients;
 using Raldalio.Application.DTOs.Notes;
-using Raldalio.Application.DTOs.Timesheets;
 using Raldalio.Application.DTOs.Users;
 #endregion
 

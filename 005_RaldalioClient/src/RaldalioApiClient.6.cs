@@ -12,7 +12,6 @@ using Raldalio.Core.Enums.Bookings;
 using Raldalio.Core.Enums.Users;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
-using Diagnostics = Raldalio.Client.Services.ClientDiagnostics;
 using Polly;
 using Serilog;
 

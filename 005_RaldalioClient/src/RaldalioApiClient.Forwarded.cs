@@ -18,7 +18,6 @@ using Raldalio.Application.DTOs.Auth;
 using Raldalio.Application.DTOs.ClientReviews;
 
 
-using Raldalio.Application.DTOs.Clients;
 
 using Raldalio.Application.DTOs.Common;
 
@@ -36,13 +35,9 @@ using Raldalio.Application.DTOs.Demo;
 using Raldalio.Application.DTOs.Documents;
 
 
-using Raldalio.Application.DTOs.Finance;
 
-using Raldalio.Application.DTOs.Finance.BankingPortal;
 
-using Raldalio.Application.DTOs.Finance.Invoices;
 
-using Raldalio.Application.DTOs.Finance.Verification;
 
 using Raldalio.Application.DTOs.Forms;
 
@@ -103,7 +98,6 @@ using Raldalio.Application.DTOs.Property;
 using Raldalio.Application.DTOs.PublicHolidays;
 
 
-using Raldalio.Application.DTOs.Reports;
 
 using Raldalio.Application.DTOs.ResidentialHouses;
 
@@ -118,7 +112,6 @@ using Raldalio.Application.DTOs.Search;
 
 using Raldalio.Application.DTOs.Services;
 
-using Raldalio.Application.DTOs.Staff;
 
 
 using Raldalio.Application.DTOs.StaffReviews;
@@ -144,11 +137,8 @@ using Raldalio.Application.Interfaces;
 using Raldalio.Application.Services;
 
 
-using Raldalio.Client.Models;
 
-using Raldalio.Client.Models.Shared.DTOs.DailyNotes;
 
-using Raldalio.Client.Models.ViewModels.Clients;
 
 using Raldalio.Core.Access;
 

@@ -1,4 +1,3 @@
-using Raldalio.Client.Offline.Sittings;
 
 namespace Raldalio.Client.Offline.Reading;
 

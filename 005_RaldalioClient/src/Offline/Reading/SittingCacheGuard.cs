@@ -1,5 +1,3 @@
-using Raldalio.Client.Offline.Sittings;
-using Raldalio.Client.Offline.Sittings.Models;
 
 namespace Raldalio.Client.Offline.Reading;
 
