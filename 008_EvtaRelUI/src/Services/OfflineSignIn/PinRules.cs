@@ -24,12 +24,12 @@ public static class PinRules
         if (pin.Length > Length) return new PinVerdict(PinRefusal.TooLong);
 
         // the verdicts stay PinRefusal names so callers match on them
-        return PhonePinRules.Check(pin.ToString(), allowBlank: false) switch
+        return PhonePinRules.Check(pin.ToString()) switch
         {
             PhonePinVerdict.OneDigitRepeated => new PinVerdict(PinRefusal.OneDigitRepeated),
-            PhonePinVerdict.Run              => new PinVerdict(PinRefusal.Run),
+            PhonePinVerdict.CountsUpOrDown   => new PinVerdict(PinRefusal.Run),
             PhonePinVerdict.Common           => new PinVerdict(PinRefusal.Common),
-            PhonePinVerdict.NotDigits        => new PinVerdict(PinRefusal.NotDigits),
+            PhonePinVerdict.NotFiveDigits    => new PinVerdict(PinRefusal.NotDigits),
             _                                => new PinVerdict(PinRefusal.None)
         };
     }
@@ -45,7 +45,7 @@ public static class PinRules
         PinRefusal.TooShort or
             PinRefusal.TooLong   => $"A PIN is {Length} digits.",
         PinRefusal.OneDigitRepeated => PhonePinRules.Says(PhonePinVerdict.OneDigitRepeated),
-        PinRefusal.Run              => PhonePinRules.Says(PhonePinVerdict.Run),
+        PinRefusal.Run              => PhonePinRules.Says(PhonePinVerdict.CountsUpOrDown),
         PinRefusal.Common           => PhonePinRules.Says(PhonePinVerdict.Common),
         PinRefusal.RepeatedGroup    => "That PIN repeats a short group of digits. Choose a PIN that is harder to guess.",
         PinRefusal.HolderBirthDate  => "That PIN contains your date of birth. Choose a PIN that does not.",
