@@ -1,6 +1,7 @@
 using System.Text.Json;
 using Raldalio.Application.DTOs.Agreements;
 using Raldalio.Client;
+using Raldalio.Core;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
@@ -35,6 +36,29 @@ public sealed class SubmitRow
     public string SentSub { get; }
     public bool IsSent { get; }
     public int SentSort { get; }
+
+    /// <summary>The row as the inbox shows it: the dates as words, with their sort keys beside them.</summary>
+    public SubmitRow(SaSubmissionRowDto source)
+    {
+        Source = source;
+        Client = source.ClientName;
+        Reference = source.Reference;
+        ServiceLine = source.ServiceLine;
+        ServiceManager = source.ServiceManager;
+        Nasc = source.Nasc;
+        Status = source.Status;
+        StatusLine = $"Version {source.Version}";
+        IsSuperseded = !string.IsNullOrEmpty(source.SupersededBy);
+        SupersededBy = source.SupersededBy ?? string.Empty;
+        Signed = Day(source.SignedOn) ?? NotSigned;
+        SignedSort = Ordinal(source.SignedOn);
+        IsSent = source.SentOn is not null;
+        Sent = source.SentLabel;
+        SentSub = Day(source.SentOn) ?? string.Empty;
+        SentSort = Ordinal(source.SentOn);
+    }
+
+    private static string? Day(DateTime? value) => value?.ToString("d MMM yyyy", NzCulture.Nz);
 
     /// <summary>
     /// Packs a date into one sortable integer, year then month then day, so 3 March 2024 becomes
