@@ -1,15 +1,12 @@
 using Raldalio.Application.DTOs.AppointmentCentre;
 using Raldalio.Application.DTOs.Access;
 using Raldalio.Application.DTOs.Auth;
-using Raldalio.Application.DTOs.Clients;
 using Raldalio.Application.DTOs.Mobile;
 using Raldalio.Application.DTOs.Notes;
 using Raldalio.Application.DTOs.Offline;
 using Raldalio.Application.DTOs.Payroll;
 using Raldalio.Application.DTOs.Pharmacies;
 using Raldalio.Application.DTOs.PlatformAdmin;
-using Raldalio.Application.DTOs.Plans;
-using Raldalio.Application.DTOs.Rostering;
 using Raldalio.Application.DTOs.ResidentialHouses;
 using Raldalio.Application.DTOs.Users;
 using Raldalio.Core.Access;

@@ -1,36 +1,14 @@
 using Raldalio.Application.DTOs.Access;
-using Raldalio.Application.DTOs.Analytics;
-using Raldalio.Application.DTOs.ApiRequests;
 using Raldalio.Application.DTOs.Auth;
-using Raldalio.Application.DTOs.Chat;
-using Raldalio.Application.DTOs.ClientRoles;
 using Raldalio.Application.DTOs.Common;
-using Raldalio.Application.DTOs.Communications;
-using Raldalio.Application.DTOs.Files;
-using Raldalio.Application.DTOs.Finance;
-using Raldalio.Application.DTOs.Finance.BankingPortal;
-using Raldalio.Application.DTOs.Finance.Invoices;
-using Raldalio.Application.DTOs.Finance.Verification;
 using Raldalio.Application.DTOs.Forms;
-using Raldalio.Application.DTOs.Goals;
 using TransactionDetailDto = Raldalio.Client.Models.Shared.Systemic.TransactionDetailDto;
-using Raldalio.Application.DTOs.Groups;
-using Raldalio.Application.DTOs.Invoices;
-using Raldalio.Application.DTOs.KeyContact;
 using Raldalio.Application.DTOs.Notes;
 using Raldalio.Application.DTOs.Notifications;
-using Raldalio.Application.DTOs.Outcomes;
-using Raldalio.Application.DTOs.OutOfHours;
-using Raldalio.Application.DTOs.Pqr;
-using Raldalio.Application.DTOs.Remits;
-using Raldalio.Application.DTOs.Reports;
-using Raldalio.Application.DTOs.StaffPage;
 using Raldalio.Application.DTOs.Teams;
 using Raldalio.Application.DTOs.Tools.RaldalioCopies;
 using Raldalio.Application.DTOs.Updates;
 using Raldalio.Application.DTOs.Users;
-using Raldalio.Client.Models.Shared.DTOs.DailyNotes;
-using Raldalio.Client.Models.ViewModels.Clients;
 
 namespace Raldalio.Client;
 
