@@ -19,4 +19,10 @@ public sealed partial record SearchDatePredicates
     public DateTime? ReferredFrom { get; init; }
 
     public DateTime? ReferredTo { get; init; }
+
+    /// <summary>Whether any of the date bounds is set.</summary>
+    public bool HasAny =>
+        StartDateFrom.HasValue || StartDateTo.HasValue
+        || DateOfBirthFrom.HasValue || DateOfBirthTo.HasValue
+        || ReferredFrom.HasValue || ReferredTo.HasValue;
 }
