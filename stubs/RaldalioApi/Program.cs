@@ -16,7 +16,7 @@ var data = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory
 var organisations = data["organisations"]!.AsArray();
 var accounts = data["accounts"]!.AsArray();
 var tickets = new ConcurrentDictionary<string, JsonNode>();            // login ticket -> account
-var sessions = new ConcurrentDictionary<Guid, (JsonNode Account, int TenantId)>();
+var sessions = new ConcurrentDictionary<Guid, (JsonNode Account, string TenantId)>();
 var store = new ConcurrentDictionary<string, JsonNode?>(StringComparer.OrdinalIgnoreCase);
 var json = new JsonSerializerOptions(JsonSerializerDefaults.Web);
 
@@ -25,13 +25,14 @@ IResult Fail(int status, string message) =>
     Results.Json(new JsonObject { ["isSuccess"] = false, ["message"] = message }, json, statusCode: status);
 
 JsonArray TenantsOf(JsonNode account) => new(organisations
-    .Where(o => account["organisations"]!.AsArray().Any(id => (int)id! == (int)o!["id"]!))
+    .Where(o => account["organisations"]!.AsArray().Any(id => (string)id! == (string)o!["id"]!))
     .Select(o => (JsonNode)new JsonObject
     {
-        ["id"] = (int)o!["id"]!, ["name"] = (string)o["name"]!, ["signInCode"] = (string)o["signInCode"]!,
+        ["id"] = (string)o!["id"]!, ["name"] = (string)o["name"]!, ["typeName"] = (string)o["typeName"]!,
+        ["role"] = (string)account["roleName"]!, ["signInCode"] = (string)o["signInCode"]!,
     }).ToArray());
 
-(JsonNode Account, int TenantId)? SessionOf(HttpRequest request) =>
+(JsonNode Account, string TenantId)? SessionOf(HttpRequest request) =>
     Guid.TryParse(request.Headers["X-Session-Id"], out var id) && sessions.TryGetValue(id, out var s) ? s : null;
 
 app.MapGet("/api/health", () => Results.Ok(new { status = "Healthy" }));
@@ -63,11 +64,11 @@ app.MapPost("/api/auth/login", async (HttpRequest r) =>
 app.MapPost("/api/auth/select-tenant", async (HttpRequest r) =>
 {
     var body = (await JsonNode.ParseAsync(r.Body))!;
-    var tenantId = (int?)body["tenantId"] ?? 0;
+    var tenantId = (string?)body["tenantId"] ?? "";
     if (!tickets.TryGetValue(r.Headers["X-Login-Token"].ToString(), out var account)
         || (string)account["userAccountId"]! != r.Headers["X-User-Id"].ToString())
         return Results.Json(new { success = false, errorMessage = "Sign in again." }, json, statusCode: 401);
-    var tenant = TenantsOf(account).FirstOrDefault(t => (int)t!["id"]! == tenantId);
+    var tenant = TenantsOf(account).FirstOrDefault(t => string.Equals((string)t!["id"]!, tenantId, StringComparison.OrdinalIgnoreCase));
     if (tenant is null)
         return Results.Json(new { success = false, errorMessage = "This account is not in that organisation." }, json, statusCode: 403);
     var sessionId = Guid.NewGuid();
