@@ -1,4 +1,3 @@
-using Raldalio.Client.Components.Lists;
 
 namespace Raldalio.Client.Teams;
 

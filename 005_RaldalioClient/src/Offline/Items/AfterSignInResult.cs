@@ -1,0 +1,10 @@
+namespace Raldalio.Client.Offline.Items;
+
+/// <summary>What a step run after signing in says about going on.</summary>
+public enum AfterSignInResult
+{
+    Continue,
+    Proceed,
+    DidNotRun,
+    StartOver,
+}
