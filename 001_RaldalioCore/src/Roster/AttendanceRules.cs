@@ -262,7 +262,7 @@ public static class AttendanceRules
             // here.
             if (a.Any)
             {
-                found.Add(new Found(ShiftException.QualifiedNoCheck, "Checked in, but the shift was recorded as not going ahead"));
+                found.Add(new Found(ShiftException.AttendedDespiteOutcome, "Checked in, but the shift was recorded as not going ahead"));
             }
 
             return found;
@@ -287,7 +287,7 @@ public static class AttendanceRules
             // still be.
             if (!noTimePenalty && LateIn(start, own, s))
             {
-                found.Add(new Found(ShiftException.TheirTimeIn, $"Checked in {Minutes(mins)} late"));
+                found.Add(new Found(ShiftException.LateIn, $"Checked in {Minutes(mins)} late"));
             }
 
             if (measuresPlace)
@@ -311,23 +311,23 @@ public static class AttendanceRules
             {
                 // What the person said leaving is shown; a given reason
                 // takes the place of the early mark.
-                found.Add(new Found(ShiftException.StoppedEarly, $"Staff member said: {Plain(reason)}"));
+                found.Add(new Found(ShiftException.EarlyFinishReason, $"Staff member said: {Plain(reason)}"));
             }
             else if (!noTimePenalty && EarlyOut(end, own, s))
             {
-                found.Add(new Found(ShiftException.LeftEarly, $"Checked out {Minutes((int)Math.Round((end - stopped).TotalMinutes))} early"));
+                found.Add(new Found(ShiftException.EarlyOut, $"Checked out {Minutes((int)Math.Round((end - stopped).TotalMinutes))} early"));
             }
 
             // A late stay is marked even when there is no time penalty.
             if ((stopped - end).TotalMinutes > s.ReviewLateOutMinutes)
             {
-                found.Add(new Found(ShiftException.StayedLate, $"Checked out {Minutes((int)Math.Round((stopped - end).TotalMinutes))} after the end"));
+                found.Add(new Found(ShiftException.LateOut, $"Checked out {Minutes((int)Math.Round((stopped - end).TotalMinutes))} after the end"));
             }
 
             // Medication left unticked is flagged with whatever note was given.
             if (medicationTick && own.MedicationConfirmed == false)
             {
-                found.Add(new Found(ShiftException.MedicationNotConfirmed,
+                found.Add(new Found(ShiftException.MedicationNotTaken,
                     own.MedicationNote is { Length: > 0 } n ? $"Medication not confirmed. Staff member said: {Plain(n)}" : "Medication not confirmed, and no note was given"));
             }
         }
@@ -357,7 +357,7 @@ public static class AttendanceRules
 
         if (noIn && noOut)
         {
-            found.Add(new Found(ShiftException.NoBothTimes,
+            found.Add(new Found(ShiftException.NoAttendance,
                 a.MissedIn is { } w ? $"No check-in or check-out. {w}" : "No check-in or check-out"));
         }
         else if (noIn)
@@ -441,7 +441,7 @@ public static class AttendanceRules
     }
 
     private static bool NobodyNeeded(VisitOutcome? outcome) =>
-        outcome is >= VisitOutcome.DidNotGo and <= VisitOutcome.Unwell;
+        outcome is >= VisitOutcome.CancelledWithNotice and <= VisitOutcome.NotDelivered;
 
     /// <summary>
     /// A fix needs both coordinates, and 0,0 together is taken as none.
@@ -487,12 +487,12 @@ public static class AttendanceRules
     {
         if (SaidUnwell(a))
         {
-            return VisitOutcome.CarerLeft;
+            return VisitOutcome.LeftEarly;
         }
 
         if (AttendanceWindows.StaffLeft(a.EarlyReason))
         {
-            return VisitOutcome.CarerLeft;
+            return VisitOutcome.LeftEarly;
         }
 
         // Only a reason with no plain reading here is searched for words; matching is on lower
@@ -500,12 +500,12 @@ public static class AttendanceRules
         var r = (a.EarlyReason ?? "").ToLowerInvariant();
         if (r.Contains("not home"))
         {
-            return VisitOutcome.NoReply;
+            return VisitOutcome.ClientNotHome;
         }
 
         if (r.Contains("refused"))
         {
-            return VisitOutcome.Declined;
+            return VisitOutcome.ClientRefused;
         }
 
         if (r.Contains("ended") || r.Contains("early"))
@@ -812,7 +812,7 @@ public static class AttendanceRules
         // A check-in before the window opens is marked by its minutes before the start.
         if (a.In is { } i && Attendance.TimeOf(i) < start.AddMinutes(-s.CheckInOpensMinutes))
         {
-            found.Add(new Found(ShiftException.TappedWithTheEnd, $"Checked in {Minutes((int)Math.Round((start - Attendance.TimeOf(i)).TotalMinutes))} before the start"));
+            found.Add(new Found(ShiftException.EarlyIn, $"Checked in {Minutes((int)Math.Round((start - Attendance.TimeOf(i)).TotalMinutes))} before the start"));
         }
 
         var mockIn = Mocked(a.In) || Mocked(a.InFix);
@@ -826,7 +826,7 @@ public static class AttendanceRules
         var noClockOut = Unchecked(a.Out);
         if (noClockIn || noClockOut)
         {
-            found.Add(new Found(ShiftException.TheirTimeUnchecked, $"The {Ends(noClockIn, noClockOut)} time is from the phone's own clock: it was sent later and could not be checked"));
+            found.Add(new Found(ShiftException.ClockUnverified, $"The {Ends(noClockIn, noClockOut)} time is from the phone's own clock: it was sent later and could not be checked"));
         }
     }
 

@@ -1,0 +1,42 @@
+namespace Raldalio.Core.Roster;
+
+/// <summary>
+/// The attendance words and place checks that the check-in and check-out rules share:
+/// the stored missed check-in reasons in plain words, whether a reason says the staff
+/// member had to leave, and how far a fix lies from a place.
+/// </summary>
+public static class AttendanceWindows
+{
+    /// <summary>A stored missed check-in reason in the staff member's words; null for "Other"
+    /// and for a reason not listed, which the caller says as it was given.</summary>
+    public static string? MissedInWords(string? reason) => reason?.Trim() switch
+    {
+        "Forgot To Check In" => "I forgot to check in",
+        "Phone Not Working" => "My phone or Raldalio was not working",
+        "Arrived After Check-In Closed" => "I got there after check-in had closed",
+        _ => null,
+    };
+
+    /// <summary>Whether the early-finish reason is the staff member having to leave.</summary>
+    public static bool StaffLeft(string? reason) =>
+        string.Equals(reason?.Trim(), "Staff Had To Leave", StringComparison.OrdinalIgnoreCase);
+
+    /// <summary>A fix needs both coordinates, and 0,0 together is taken as none.</summary>
+    public static bool HasFix(decimal? latitude, decimal? longitude) =>
+        latitude is not null && longitude is not null && (latitude != 0 || longitude != 0);
+
+    /// <summary>The great-circle distance in whole metres between two fixes; null when either is missing.</summary>
+    public static int? DistanceMetres(decimal? latitude, decimal? longitude, decimal? otherLatitude, decimal? otherLongitude)
+    {
+        if (!HasFix(latitude, longitude) || !HasFix(otherLatitude, otherLongitude))
+        {
+            return null;
+        }
+
+        static double Rad(decimal? d) => (double)d!.Value * Math.PI / 180;
+        var dLat = Rad(otherLatitude) - Rad(latitude);
+        var dLng = Rad(otherLongitude) - Rad(longitude);
+        var h = Math.Pow(Math.Sin(dLat / 2), 2) + Math.Cos(Rad(latitude)) * Math.Cos(Rad(otherLatitude)) * Math.Pow(Math.Sin(dLng / 2), 2);
+        return (int)Math.Round(2 * 6371000 * Math.Asin(Math.Min(1, Math.Sqrt(h))));
+    }
+}
