@@ -39,4 +39,22 @@ public static class AttendanceWindows
         var h = Math.Pow(Math.Sin(dLat / 2), 2) + Math.Cos(Rad(latitude)) * Math.Cos(Rad(otherLatitude)) * Math.Pow(Math.Sin(dLng / 2), 2);
         return (int)Math.Round(2 * 6371000 * Math.Asin(Math.Min(1, Math.Sqrt(h))));
     }
+
+    /// <summary>What a check-out asks to be written under the organisation's documentation kind:
+    /// a journal entry on the service side (SIL) and a note elsewhere for the SIL-else-note kind.</summary>
+    public static AttendanceDocumentNeed NeedOf(AttendanceDocumentKind kind, bool serviceSide) => kind switch
+    {
+        AttendanceDocumentKind.JournalForSilElseNote => serviceSide ? AttendanceDocumentNeed.Journal : AttendanceDocumentNeed.Note,
+        AttendanceDocumentKind.Journal => AttendanceDocumentNeed.Journal,
+        AttendanceDocumentKind.Note => AttendanceDocumentNeed.Note,
+        _ => AttendanceDocumentNeed.JournalOrNote,
+    };
+
+    /// <summary>The need in words: "journal entry", "note", or "journal entry or note".</summary>
+    public static string NeedWords(AttendanceDocumentNeed need) => need switch
+    {
+        AttendanceDocumentNeed.Journal => "journal entry",
+        AttendanceDocumentNeed.Note => "note",
+        _ => "journal entry or note",
+    };
 }

@@ -200,7 +200,7 @@ public static class BlockRules
     public static (byte Days, int Interval)? WeeklyRule(ApptSeriesVersion v)
     {
         // A stored interval of 0 or less is read as 1.
-        var interval = Math.Max(1, v.Interval);
+        var interval = Math.Max(1, (int)v.Interval);
         var days = WeekDays(v.WeekDays);
         var eachDay = SeriesRules.Bit(v.AnchorDate.DayOfWeek);
         switch (v.RuleType)

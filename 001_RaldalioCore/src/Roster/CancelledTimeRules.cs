@@ -36,7 +36,7 @@ public static partial class CancelledTimeRules
 
     /// <summary>Whether this outcome means nobody went to the visit.</summary>
     public static bool NobodyWent(VisitOutcome? o)
-        => o is >= VisitOutcome.Cancelled and <= VisitOutcome.NotRostered;
+        => o is >= VisitOutcome.CancelledWithNotice and <= VisitOutcome.NotDelivered;
 
     /// <summary>The paid spans of a day's shifts, keyed by shift.</summary>
     public static IReadOnlyList<PaidTime> PaidTimes(IEnumerable<DayShift> day)
@@ -184,7 +184,7 @@ public static partial class CancelledTimeRules
     {
         // A shift that pays its own time can only be covered by shifts where nobody went, not by
         // another paid shift that still goes ahead.
-        if (!PaysOwnTime(s)) return paid;
+        if (!PaysItsTime(s.Outcome)) return paid;
         var nobodyWent = day.Where(d => !d.GoesAhead).Select(d => d.Key).ToHashSet(StringComparer.Ordinal);
         return paid.Where(p => nobodyWent.Contains(p.Key)).ToList();
     }

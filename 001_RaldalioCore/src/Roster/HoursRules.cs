@@ -346,7 +346,7 @@ public static class HoursRules
             // unclaimed.
             if (Counted(v, now) is not var (d, r, b)
                 || d + r + b <= 0) continue;
-            var reason = v.Unclaimed ?? UnclaimedReason.NotInvoiced;
+            var reason = v.Unclaimed ?? UnclaimedReason.MarkedNotClaimed;
             // The kind is kept only for kinds not claimed. Every other reason folds into one row.
             var key = (reason, reason == UnclaimedReason.TypeNotClaimed ? v.Kind ?? "Shift" : null);
             var cur = by.GetValueOrDefault(key);
@@ -408,9 +408,9 @@ public static class HoursRules
     /// Why hours were not claimed: taken as holiday, a kind that is not claimed, or not
     /// invoiced. Null where they were claimed.
     public static UnclaimedReason? UnclaimedWhy(bool holidayTaken, bool kindBillable, bool notBilled) =>
-        holidayTaken ? UnclaimedReason.OnLeave
+        holidayTaken ? UnclaimedReason.PublicHolidayTaken
         : !kindBillable ? UnclaimedReason.TypeNotClaimed
-        : notBilled ? UnclaimedReason.NotInvoiced
+        : notBilled ? UnclaimedReason.MarkedNotClaimed
         : null;
 
     /// <summary>

@@ -64,7 +64,7 @@ public static class ImportRules
         // of 09:30–11:00 leaves 09:00–09:30 uncovered, so a tombstone is still added.
         if (occurrence is { } o && !(deleted && rowStart <= o.Start && rowEnd >= o.End))
         {
-            rows.Add(new(o.Start, o.End, AbsenceState.Tombstone, true));
+            rows.Add(new(o.Start, o.End, AbsenceState.Cancelled, true));
         }
 
         return rows;

@@ -54,8 +54,8 @@ namespace Raldalio.Core.Roster
 		/// </summary>
 		public static bool Gone(VisitOutcome? shift, IReadOnlyList<VisitOutcome?> clients)
 		{
-			bool G(VisitOutcome? o) => o is >= VisitOutcome.Cancelled and <= VisitOutcome.WontOpen;
-			// A spell counts as gone when its own outcome is in the Cancelled..WontOpen range,
+			bool G(VisitOutcome? o) => o is >= VisitOutcome.ClientNotHome and <= VisitOutcome.NotDelivered;
+			// A spell counts as gone when its own outcome is in the ClientNotHome..NotDelivered range,
 			// when every client outcome is, or when it was refused ahead. An empty client list
 			// never makes it gone on its own.
 			if (!G(shift) && !(clients.Count > 0 && clients.All(G)) && !OutcomeRules.RefusedAhead(shift, clients.Count)) return false;
@@ -245,7 +245,7 @@ namespace Raldalio.Core.Roster
 					Stop? v = byKey.GetValueOrDefault(leg.Key), p = leg.FromKey is {} fk ? byKey.GetValueOrDefault(fk) : null;
 					// If either end is a pool car, the car's kilometres are not paid as private car.
 					if (v?.PoolCar == true || p?.PoolCar == true) legs[i] = leg with { NetKm = 0, DeductionKm = 0, PoolCar = true };
-					else if (v?.Km?.Method is KmMethod.ClientNotPresent or KmMethod.CarUsesUsed) legs[i] = leg with { NetKm = 0 };
+					else if (v?.Km?.Method is KmMethod.NoMileage) legs[i] = leg with { NetKm = 0 };
 				}
 			}
 		}

@@ -100,8 +100,8 @@ public static class RoutineRules
     public static (DateTime Start, DateTime End)? Span(
         MyPlanPreferredTime when, MyPlanPreferredTime? until, DateTime date)
         => RoutineWindows.Hours(when, until) is { } span
-            ? (date.Date.AddHours(span.Start),
-                date.Date.AddHours(span.End))
+            ? (date.Date.AddHours(span.From),
+                date.Date.AddHours(span.To))
             : null;
 
     public static (DateTime Start, DateTime End)? Span(Routine r, DateTime date)
@@ -147,7 +147,7 @@ public static class RoutineRules
     public static bool ForRoutines(
         WorkCategory? category, ShiftState state,
         VisitOutcome? shiftOutcome, VisitOutcome? clientOutcome)
-        => category is WorkCategory.Care or WorkCategory.Sitter
+        => category is WorkCategory.Support or WorkCategory.Sleepover
             && state != ShiftState.Removed
             && WentAhead(shiftOutcome) && WentAhead(clientOutcome);
 
@@ -184,7 +184,7 @@ public static class RoutineRules
             .Select(r => (r.When, r.Last))
             .Distinct()
             .OrderBy(k => k.When == MyPlanPreferredTime.AsNeeded)
-            .ThenBy(k => (int)k.When).ThenBy(k => RoutineWindows.Hours(k.When, k.Last)?.End ?? 0))
+            .ThenBy(k => (int)k.When).ThenBy(k => RoutineWindows.Hours(k.When, k.Last)?.To ?? 0))
         {
             var due = today.Where(r => r.When == when && r.Last == last).ToList();
             var label = RoutineWindows.Label(when, last);
@@ -255,8 +255,8 @@ public static class RoutineRules
         // Once the window is open the routine is due by its end;
         // before that it is covered later.
         return now >= start
-            ? (RoutineItemState.HasVisit, end, next)
-            : (RoutineItemState.CoverLater, null, next);
+            ? (RoutineItemState.Due, end, next)
+            : (RoutineItemState.Planned, null, next);
     }
 
     /// <summary>How many of the day's timed routines are in each state.</summary>
@@ -325,11 +325,11 @@ public static class RoutineRules
     {
         var items = overlapped.SelectMany(w => w.Items).ToList();
         if (items.Count == 0) return null;
-        var toDo = items.Where(i => i.State is RoutineItemState.CoverLater
-            or RoutineItemState.HasVisit).ToList();
+        var toDo = items.Where(i => i.State is RoutineItemState.Planned
+            or RoutineItemState.Due).ToList();
         // Must-do items still open now or with no cover count; ones covered later do not.
         var mustOpen = items.Any(i => i.Routine.Priority == MyPlanRoutinePriority.MustDo
-            && i.State is RoutineItemState.HasVisit or RoutineItemState.NotCovered);
+            && i.State is RoutineItemState.Due or RoutineItemState.NotCovered);
         return new(items.Count, toDo.Count, mustOpen, toDo);
     }
 
@@ -362,7 +362,7 @@ public static class RoutineRules
         var all = states.ToList();
         var parts = new List<string>();
         void Add(int n, string words) { if (n > 0) parts.Add($"{n} {words}"); }
-        Add(all.Count(s => s is RoutineItemState.CoverLater or RoutineItemState.HasVisit), "to do");
+        Add(all.Count(s => s is RoutineItemState.Planned or RoutineItemState.Due), "to do");
         Add(all.Count(s => s == RoutineItemState.NotCovered), "not covered");
         Add(all.Count(s => s == RoutineItemState.Done), "done");
         Add(all.Count(s => s == RoutineItemState.NotDone), "not done");

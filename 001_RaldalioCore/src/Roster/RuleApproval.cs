@@ -12,7 +12,7 @@ public static class RuleApproval
 {
 	/// <summary>An outcome under which nobody was needed.</summary>
 	public static bool NobodyNeeded(VisitOutcome? o) =>
-		o is VisitOutcome.Done or VisitOutcome.Late or VisitOutcome.TooLate or VisitOutcome.Extended or VisitOutcome.Reopened;
+		o is >= VisitOutcome.CancelledWithNotice and <= VisitOutcome.NotDelivered;
 
 	/// <summary>
 	/// Nobody goes: the shift's own outcome needed nobody, every one of its clients needed

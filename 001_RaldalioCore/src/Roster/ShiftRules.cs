@@ -158,16 +158,16 @@ public static class ShiftRules
         => Math.Max(0, travelMinutes - s.TravelCapMinutes);
 
     /// <summary>Whether the client is charged for a visit's outcome: not when the organisation
-    /// cancelled it, and not when it was cancelled with notice, redeployed, not delivered or declined.</summary>
+    /// cancelled it, and not when it was cancelled with notice, redeployed or not delivered.</summary>
     public static bool OutcomeCharges(VisitOutcome? outcome, ApptCancelledBy? by)
         => !OrganisationCancelled(outcome, by)
             && outcome is not (VisitOutcome.CancelledWithNotice or VisitOutcome.CancelledRedeployed
-                or VisitOutcome.NotDelivered or VisitOutcome.Declined);
+                or VisitOutcome.NotDelivered);
 
-    /// <summary>When the organisation took the shift away: cancelled or travel-disqualified, with the
+    /// <summary>When the organisation took the shift away: cancelled, with the
     /// organisation as who cancelled.</summary>
     public static bool OrganisationCancelled(VisitOutcome? outcome, ApptCancelledBy? by)
-        => by == ApptCancelledBy.Organisation && outcome is (VisitOutcome.Cancelled or VisitOutcome.TravelDisqualified);
+        => by == ApptCancelledBy.Organisation && OutcomeRules.IsCancellation(outcome);
 
     /// <summary>Whether the worker is paid for one visit's outcome: not when it was cancelled with
     /// notice, redeployed, or not delivered.</summary>
