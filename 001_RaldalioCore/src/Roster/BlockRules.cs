@@ -125,11 +125,11 @@ public static class BlockRules
 
     /// <summary>
     /// The zones that survive a window being offered: what you'd still ask
-    /// them for. Unavailable, Lunch and OutboundAway are subtracted; the rest are kept.
+    /// them for. Unavailable, Lunch and Reserved are subtracted; the rest are kept.
     /// </summary>
     public static bool KeepsFromOffers(AbsenceZone zone)
     {
-        return zone is not (AbsenceZone.Unavailable or AbsenceZone.Lunch or AbsenceZone.OutboundAway);
+        return zone is not (AbsenceZone.Unavailable or AbsenceZone.Lunch or AbsenceZone.Reserved);
     }
 
     /// <summary>Whether a block against only one side counts for a given person.</summary>
