@@ -125,7 +125,7 @@ public static class LeaveRecalculation
             watch.Add("Accrual taken off under the earlier rule (a week of unpaid leave free each year) is given back: each break is tested on its own.");
 
         return new RecalcChange(
-            LeaveBalanceType.ANNUAL,
+            LeaveBalanceType.AL4W,
             current,
             outstanding,
             notAccrued >= .0005
@@ -179,7 +179,7 @@ public static class LeaveRecalculation
                 notes.Add("The start date carries a time of day (" + start.ToString("h:mm tt", CultureInfo.InvariantCulture).ToLowerInvariant() +
                     "), so the run counted the first anniversary as short of a year.");
             notes.Add(Figure(move) + " weeks were accrued then (up to 4 weeks move).");
-            changes.Add(new RecalcChange(LeaveBalanceType.ANNUAL, -move, move,
+            changes.Add(new RecalcChange(LeaveBalanceType.AL4W, -move, move,
                 due == anniversary
                     ? string.Create(CultureInfo.InvariantCulture, $"Annual Leave Rollover caught up ({anniversary:yyyy-MM-dd})")
                     : string.Create(CultureInfo.InvariantCulture, $"Annual Leave Rollover caught up ({anniversary:yyyy-MM-dd}, moved to {due:yyyy-MM-dd} for unpaid leave)"),
@@ -261,7 +261,7 @@ public static class LeaveRecalculation
             var notes = new List<string> { h.Evidence };
             var state = h.Finding is HolidayFinding.Owed or HolidayFinding.PatternYes
                 ? RecalcState.Ready : RecalcState.ToDecide;
-            if (h.Finding is HolidayFinding.NotWorked or HolidayFinding.NotTheirDay)
+            if (h.Finding is HolidayFinding.PatternYes or HolidayFinding.PatternNo)
                 notes.Add("Not marked Worked or not their day: an alternative day is owed only if the holiday was " +
                     "otherwise their working day (s12, s56). Tick it to add the day.");
             // A day added by hand on or after the holiday may already be this day, so the change
@@ -284,7 +284,7 @@ public static class LeaveRecalculation
 
     /// <summary>
     /// One decision per holiday: any employee who marked it Worked owes the day;
-    /// where every decision is Leave or Off nothing is owed; otherwise the work
+    /// where every decision is Taken nothing is owed; otherwise the work
     /// pattern decides.
     /// </summary>
     public static HolidayFinding FindingOf(IEnumerable<Raldalio.Core.Roster.HolidayDecision?> decisions, int patternCount)
@@ -293,7 +293,7 @@ public static class LeaveRecalculation
         // One Worked mark is enough for the day to be owed, whatever the others say.
         if (all.Any(d => d == Raldalio.Core.Roster.HolidayDecision.Worked)) return HolidayFinding.Owed;
         // An empty list never gives NotOwed, so it falls through to the pattern.
-        if (all.Count > 0 && all.All(d => d is Raldalio.Core.Roster.HolidayDecision.Leave or Raldalio.Core.Roster.HolidayDecision.Off))
+        if (all.Count > 0 && all.All(d => d is Raldalio.Core.Roster.HolidayDecision.Taken))
             return HolidayFinding.NotOwed;
         // The pattern says yes when patternCount is 7 or more, since 7 × 2 = 14 > 13 and 6 × 2 =
         // 12 does not pass.

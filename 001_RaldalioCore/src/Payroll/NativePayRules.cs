@@ -24,8 +24,7 @@ public static class NativePayRules
     /// True when a visit's outcome means the provider needed the client covered and nobody worked.
     /// </summary>
     public static bool NobodyNeeded(VisitOutcome? o) => o is
-        VisitOutcome.StoodDown or VisitOutcome.BookingCancelled or VisitOutcome.ClientCancelled
-            or VisitOutcome.ClientUnwell or VisitOutcome.NoServices;
+        >= VisitOutcome.CancelledWithNotice and <= VisitOutcome.NotDelivered;
 
     public sealed record Client(int? ServiceLineId, VisitOutcome? Outcome, bool NotPaid, bool NotBilled);
 
@@ -127,12 +126,12 @@ public static class NativePayRules
         var (codeId, fromService) = CodeOf(v, kind, holiday, key => setting(key, v.Start), serviceTypeCode);
         // A visit counts as paid only when it is both approved and marked paid.
         var p = new NativePay(
-            Identity: v.Key,
-            PaidVisit: v.Approved && v.Paid,
-            PaidHours: v.PaidHours,
-            PayCodeFromService: fromService,
-            HolidayEarned: AlternativeDays.Earns(v, holiday),
-            Sleepover: holiday is not null && kind?.Category == WorkCategory.Sleepover);
+            Key: v.Key,
+            Paid: v.Approved && v.Paid,
+            Hours: v.PaidHours,
+            CodeFromServiceType: fromService,
+            Bank: AlternativeDays.Earns(v, holiday),
+            HolidaySleepover: holiday is not null && kind?.Category == WorkCategory.Sleepover);
         // A visit with no shift is written with shift id 0. Travel distance is zeroed unless the
         // visit is approved.
         return new PayShift(v.ShiftId ?? 0, v.WorkerId, v.Start, v.End, 2, 0,
@@ -146,12 +145,12 @@ public static class NativePayRules
         var workedHours = (l.End - l.Start).TotalHours;
         // A zero or multi-day span is not paid.
         var p = new NativePay(
-            Identity: l.Key,
-            PaidVisit: workedHours is > 0 and <= LeaveMaxHours,
-            PaidHours: workedHours,
-            PayCodeFromService: false,
-            HolidayEarned: false,
-            Sleepover: false);
+            Key: l.Key,
+            Paid: workedHours is > 0 and <= LeaveMaxHours,
+            Hours: workedHours,
+            CodeFromServiceType: false,
+            Bank: false,
+            HolidaySleepover: false);
         // The leave code is looked up by leave type as at the leave's start. No travel distance or
         // minutes are carried.
         return new PayShift(0, l.WorkerId, l.Start, l.End, 2, 0,

@@ -82,7 +82,7 @@ public static partial class PublicHolidayVisits
 
         // The by-rule prefix is added only when ByRule holds, and it chooses the sleepover or
         // house-shift wording.
-        return (ByRule(v, kind, holidays) ? sleepover ? "Worked by rule, as a sleepover into a holiday. "
+        return (NativePayRules.WorkedByRule(kind) ? sleepover ? "Worked by rule, as a sleepover into a holiday. "
             : "Worked by rule, as a house shift: residential works through holidays. " : "")
             + pays + alternative;
     }
