@@ -14,4 +14,4 @@ public readonly record struct ClaimPairKey(
     DateTime End);
 
 /// <summary>One claim, as the question sees it.</summary>
-public sealed record ClaimPairMember(int ClaimId, ClaimPairKey Key, bool IrdClaim);
+public sealed record ClaimPairMember(int ClaimId, ClaimPairKey? Key, bool IrdClaim);

@@ -70,7 +70,7 @@ public static class SupportProjection
         var appointments = counted.Select(v => new RosterAppointment(v.Start, v.End, v.Attributes,
             v.Km, v.StaffIsServiceLeader, v.CoveredHours));
 
-        var work = SupportRoster.ToWork(SupportRoster.Fold(appointments, publicHolidays));
+        var work = SupportRoster.ToWork(SupportRoster.Fold(appointments, publicHolidays), 1);
 
         // The same breakdown the worker's worksheet renders, so the projection can never drift from
         // the bill. The gated amount is its total: an empty breakdown when the week is unclaimable.

@@ -80,7 +80,7 @@ public static class ContractorEditRules
         // reported even when the form is otherwise valid.
         return heldBy is { Length: > 0 }
             ? $"This IRD number belongs to {heldBy}. Two contractors cannot hold one number."
-            : IrdNumberRules.Refusal(ird);
+            : IrdNumberRules.Refusal(ird, null);
     }
 
     /// <summary>A typed email that cannot be one — the form's own check, before the post. </summary>

@@ -184,7 +184,7 @@ public static class ModuleRules
         /// </summary>
         public Catalogue(IReadOnlyList<ModuleDefinition> modules)
             => _byKey = modules
-                .SelectMany(m => m.OldKeys.Select(old => (old, m)).Prepend((m.Key, m)))
+                .SelectMany(m => m.OldKeys.Select(old => (old, m)).Prepend((old: m.Key, m)))
                 .GroupBy(x => x.old, StringComparer.OrdinalIgnoreCase)
                 .ToDictionary(g => g.Key, g => g.First().m, StringComparer.OrdinalIgnoreCase);
 

@@ -96,7 +96,7 @@ public static class ComingUpRules
         {
             // NextOccurrence never returns a date before today, so Days is never negative.
             var at = NextOccurrence(born, t);
-            events.Add(new ComingUpEvent(ComingUpKind.Birthday, at, (at - t).Days));
+            events.Add(new ComingUpEvent(ComingUpKind.Birthday, at, (at - t).Days, at.Year - born.Year));
         }
 
         // Only a start strictly before today counts. Someone starting today has no anniversary,

@@ -108,18 +108,18 @@ public static class FunderResultFile
             // Row counts parsed records from 1, preamble included. A quoted cell holding a line
             // break makes it differ from the physical line in the file.
             p.Rows.Add(new FunderResultRow(
-                Row: i + 1,
+                RowNumber: i + 1,
                 LineId: int.TryParse(Cell(lineId, row), NumberStyles.Integer, CultureInfo.InvariantCulture, out var id)
                     ? id : null,
                 Nhi: Cell(nhi, row),
-                FunderName: Cell(funderName, row) is { Length: > 0 } n ? n : null,
+                Name: Cell(funderName, row) is { Length: > 0 } n ? n : null,
                 Start: Date(Cell(start, row)),
                 End: Date(Cell(end, row)),
                 Units: Money(Cell(units, row)),
                 Claimed: Money(Cell(claimed, row)),
                 Status: Cell(status, row),
-                Code: Cell(errorCode, row) is { Length: > 0 } cd ? cd : null,
-                Paid: Money(Cell(amountPaid, row))));
+                ErrorCode: Cell(errorCode, row) is { Length: > 0 } cd ? cd : null,
+                AmountPaid: Money(Cell(amountPaid, row))));
         }
 
         // This is reached only when a header was found, so the file has a header but every later
