@@ -73,7 +73,7 @@ public static class AssessmentChainRules
         if (status is MyPlanAssessmentStatus.Finalized) return null;
         // Only a Reviewed row gets this far. It counts as published once any live pack is signed,
         // otherwise as not published, and that includes the case of no packs at all.
-        return chain.Any(a => a.Status == SaDocumentStatus.Signed) ? AssessmentStage.Published : AssessmentStage.NotPublished;
+        return chain.Any(a => a.Status == SaDocumentStatus.Signed) ? AssessmentStage.ToFinalise : AssessmentStage.NotPublished;
     }
 
     /// <summary>Whether a row standing at this step has dealt with every (assessment-until) end date the

@@ -78,9 +78,9 @@ public static class TrainingRules
         => existing switch
         {
             null => TrainingRecordMove.New,
-            TrainingStageCode.InProgress => finished ? TrainingRecordMove.MoveToFinished : TrainingRecordMove.Update,
-            TrainingStageCode.CertificateToCome => finished ? TrainingRecordMove.MarkComplete : TrainingRecordMove.Update,
-            _ => finished && renews ? TrainingRecordMove.StartRenewal : TrainingRecordMove.Update,
+            TrainingStageCode.InProgress => finished ? TrainingRecordMove.Finish : TrainingRecordMove.Keep,
+            TrainingStageCode.CertificateToCome => finished ? TrainingRecordMove.Finish : TrainingRecordMove.Keep,
+            _ => finished && renews ? TrainingRecordMove.Renew : TrainingRecordMove.Keep,
         };
 
     /// <summary>
