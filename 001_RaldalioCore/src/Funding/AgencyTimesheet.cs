@@ -44,8 +44,8 @@ public sealed record AgencyMatchRow(
     AgencyRosterShift DuplicateOf = null)
 {
     /// <summary>A line that wants correcting before it is paid.</summary>
-    public bool Differs => State is AgencyLineState.HoursDiffer
-        or AgencyLineState.RateDiffers or AgencyLineState.Duplicate;
+    public bool Differs => State is AgencyLineState.TimesDiffer
+        or AgencyLineState.DifferentDay or AgencyLineState.PossibleDuplicate;
 }
 
 /// <summary>
@@ -65,7 +65,7 @@ public sealed record AgencyMatch(
 
     /// <summary>Lines that found a shift but not the same hours nor rate.</summary>
     public int Differ => Lines.Count(l =>
-        l.State is AgencyLineState.HoursDiffer or AgencyLineState.RateDiffers);
+        l.State is AgencyLineState.TimesDiffer or AgencyLineState.DifferentDay);
 
     /// <summary>Lines with no shift under them at all.</summary>
     public int NotOnRoster => Lines.Count(l => l.State == AgencyLineState.NotOnRoster);
