@@ -245,13 +245,13 @@ public static class MeetingRules
         if (shiftEnd <= meetingStart)
         {
             var endBy = meetingStart.AddMinutes(-driveToVenue);
-            return new MeetingWay(shiftEnd > endBy ? MeetingClash.SpillsIntoShift : MeetingClash.Clear, endBy, null);
+            return new MeetingWay(shiftEnd > endBy ? MeetingClash.RunsInto : MeetingClash.Clear, endBy, null);
         }
 
         // Here the shift is wholly after the meeting. It may start only once the drive back is
         // done.
         var startFrom = meetingEnd.AddMinutes(driveFromVenue);
-        return new MeetingWay(shiftStart < startFrom ? MeetingClash.SpillsIntoMeeting : MeetingClash.Clear, null, startFrom);
+        return new MeetingWay(shiftStart < startFrom ? MeetingClash.StartsTooSoon : MeetingClash.Clear, null, startFrom);
     }
 
     /// <summary>
@@ -300,11 +300,11 @@ public static class MeetingRules
     /// </summary>
     public static bool KeepsAway(AbsenceZone zone, AbsenceState state)
     {
-        // Leave keeps someone away only once approved. Sickness, absence and break do so in any
+        // Leave keeps someone away only once approved. Unavailable, reserved and lunch blocks do so in any
         // state, and any other zone never does.
         return zone == AbsenceZone.Leave
             ? state == AbsenceState.Approved
-            : zone is AbsenceZone.Sickness or AbsenceZone.Absence or AbsenceZone.Break;
+            : zone is AbsenceZone.Unavailable or AbsenceZone.Reserved or AbsenceZone.Lunch;
     }
 
     /// <summary>
@@ -312,7 +312,7 @@ public static class MeetingRules
     /// </summary>
     public static bool HasQuestions(MeetingItemKind kind)
     {
-        return kind is MeetingItemKind.Quiz or MeetingItemKind.ClosestNumber;
+        return kind is MeetingItemKind.Quiz or MeetingItemKind.Poll;
     }
 
     /// <summary>The kinds shown as a slide: all that carry no questions.</summary>
