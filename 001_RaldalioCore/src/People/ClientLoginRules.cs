@@ -143,7 +143,7 @@ public static class ClientLoginRules
 
     /// <summary>Whether a login of this kind is allowed to name this person.</summary>
     public static bool ActsForClient(ClientLoginKind kind, int personId, int clientId) =>
-        kind is ClientLoginKind.Staff or ClientLoginKind.Ringholder && personId != clientId;
+        kind is ClientLoginKind.Primary or ClientLoginKind.Contractor && personId != clientId;
 
     /// <summary>
     /// Whether a login of this kind takes its person's own marked ticks, its
