@@ -3,7 +3,7 @@ using Raldalio.Core.Plan;
 using Raldalio.Core.Agreements;
 using Raldalio.Core.Enums;
 using Raldalio.Core.StaffReviews;
-
+using Raldalio.Core.Entities.Tenant.Users;
 
 
 

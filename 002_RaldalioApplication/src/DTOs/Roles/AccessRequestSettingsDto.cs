@@ -29,7 +29,7 @@ public class AccessRequestSettingsDto
 
     public List<int> AllLengths { get; set; } = new();
 
-    public ReasonAccessLength ReasonLength { get; set; } = ReasonAccessLength.EndOfDay;
+    public ReasonAccessLength ReasonLength { get; set; } = ReasonAccessLength.RestOfDay;
 
     /// <summary>
     /// Defaults to 24, the same as in the seed.
@@ -58,7 +58,7 @@ public class AccessRequestSettingsSeedDto
 
     public int Length { get; set; } = 7;
 
-    public ReasonAccessLength ReasonLength { get; set; } = ReasonAccessLength.EndOfDay;
+    public ReasonAccessLength ReasonLength { get; set; } = ReasonAccessLength.RestOfDay;
 
     public int EndOfDayHour { get; set; } = 24;
 }

@@ -230,7 +230,7 @@ public record UserAlertDto(
     public string AlertTypeName => AlertType switch
     {
         AlertType.Medical => "Medical",
-        AlertType.Behavioral => "Behavioral",
+        AlertType.Behavioural => "Behavioral",
         AlertType.ContactRestriction => "Contact Restriction",
         AlertType.Safety => "Safety",
         AlertType.Deescalation => "De-escalation",
