@@ -77,8 +77,8 @@ public class ServiceDocumentListDto
     /// in the estimate while the one beside it does not (P63b).
     /// </summary>
     public bool IsAddedInError =>
-        DocumentType == ServiceDocumentType.Exit &&
-        ReasonForExit == Raldalio.Core.Enums.ReasonForExit.CancellationAddedInError;
+        DocumentType == ServiceDocumentType.ServiceExit &&
+        ReasonForExit == Raldalio.Core.Enums.ReasonForExit.AddedInError;
 
     public string? EnteredByName { get; set; }
 
@@ -157,9 +157,9 @@ public class ServiceDocumentListDto
     /// one is never hourly even with WeeklyHours set.
     /// </summary>
     public bool IsHourlyAuthorisation =>
-        DocumentType == ServiceDocumentType.ServiceAuthorisation && !IsResidential;
+        DocumentType == ServiceDocumentType.ServiceAuthorization && !IsResidential;
 
-    public bool IsExit => DocumentType == ServiceDocumentType.Exit;
+    public bool IsExit => DocumentType == ServiceDocumentType.ServiceExit;
 
     /// <summary>
     /// Defaults to true, so a row built without setting it reads as having a received date.
@@ -174,10 +174,10 @@ public class ServiceDocumentListDto
     /// </summary>
     public string DocumentTypeDisplay => DocumentType switch
     {
-        ServiceDocumentType.ServiceAuthorisation => "Service authorisation",
+        ServiceDocumentType.ServiceAuthorization => "Service authorisation",
         ServiceDocumentType.ServiceRequest => "Request",
-        ServiceDocumentType.Hold => "Hold",
-        ServiceDocumentType.Exit => "Exit",
+        ServiceDocumentType.ServiceHold => "Hold",
+        ServiceDocumentType.ServiceExit => "Exit",
         _ => DocumentType.ToString()
     };
 

@@ -52,8 +52,8 @@ public class ServiceLineListDto
         ServiceLineStatus.Current => "Current",
         ServiceLineStatus.Exited => "Exited",
         ServiceLineStatus.OnHold => "On hold",
-        ServiceLineStatus.AwaitingServiceAuthorisation => "Awaiting service authorisation",
-        ServiceLineStatus.ProcessingExit => "Processing exit",
+        ServiceLineStatus.AwaitingSA => "Awaiting service authorisation",
+        ServiceLineStatus.PendingExit => "Processing exit",
         _ => Status.ToString()
     };
 
@@ -475,9 +475,9 @@ public static class ClaimStatusText
         ServiceClaimStatus.Pending => "Pending",
         ServiceClaimStatus.Processing => "Processing",
         ServiceClaimStatus.OnHold => "On hold",
-        ServiceClaimStatus.DeniedCaptain => "Denied",
+        ServiceClaimStatus.Denied => "Denied",
         ServiceClaimStatus.Paid => "Paid",
-        ServiceClaimStatus.CreditIssued => "Credit",
+        ServiceClaimStatus.Credit => "Credit",
         ServiceClaimStatus.Refunded => "Refunded",
         ServiceClaimStatus.Future => "Future",
         ServiceClaimStatus.PayInAdvance => "Pay in advance",
@@ -494,7 +494,7 @@ public static class FundingPurposeText
     /// </summary>
     public static string Label(FundingPurpose purpose) => purpose switch
     {
-        FundingPurpose.None => "Not set",
+        FundingPurpose.PleaseSelect => "Not set",
         FundingPurpose.Support => "Support",
         FundingPurpose.Administration => "Administration",
         FundingPurpose.Cleaning => "Cleaning",
@@ -525,10 +525,10 @@ public static class PaymentTypeText
     /// </summary>
     public static string Label(PaymentInformationType type) => type switch
     {
-        PaymentInformationType.Default => "Default account",
-        PaymentInformationType.Reimbursement => "Reimbursement account",
-        PaymentInformationType.Contractor => "Contractor account",
-        PaymentInformationType.Provider => "Provider account",
+        PaymentInformationType.DefaultAccount => "Default account",
+        PaymentInformationType.ReimbursementAccount => "Reimbursement account",
+        PaymentInformationType.ContractorAccount => "Contractor account",
+        PaymentInformationType.ProviderAccount => "Provider account",
         _ => type.ToString()
     };
 }
@@ -541,8 +541,8 @@ public static class PurchaseText
     public static string Category(PurchaseCategory category) => category switch
     {
         PurchaseCategory.DirectSupport => "Direct support",
-        PurchaseCategory.OneToOne => "One to one support",
-        PurchaseCategory.ThirdParty => "Third-party service",
+        PurchaseCategory.OneToOneSupport => "One to one support",
+        PurchaseCategory.ThirdPartyService => "Third-party service",
         PurchaseCategory.Transport => "Transport",
         PurchaseCategory.Equipment => "Equipment",
         PurchaseCategory.Leisure => "Leisure",
