@@ -366,7 +366,7 @@ namespace Raldalio.Application.DTOs.Plan
         /// </summary>
         public bool HasAssessmentInProgress =>
             Draft != null
-            || History.Any(r => r.Status == MyPlanAssessmentStatus.Submitted || r.Status == MyPlanAssessmentStatus.WithReviewer);
+            || History.Any(r => r.Status == MyPlanAssessmentStatus.Submitted || r.Status == MyPlanAssessmentStatus.Reviewed);
 
         public List<PlanReviewDto> History { get; set; } = new();
         public List<PlanDomainDto> Domains { get; set; } = new();
@@ -421,7 +421,7 @@ namespace Raldalio.Application.DTOs.Plan
         /// date, so setting Livened clears it even if Status is unchanged.
         /// </summary>
         public bool ReviewedNotLivened =>
-            Status == MyPlanAssessmentStatus.WithReviewer && !Livened.HasValue;
+            Status == MyPlanAssessmentStatus.Reviewed && !Livened.HasValue;
 
         public string ContactMethodDisplay { get; set; }
 
