@@ -1,4 +1,4 @@
-using Raldalio.Core.Payroll.LockingRules;
+using static Raldalio.Core.Payroll.LockingRules;
 
 namespace Raldalio.Application.Interfaces;
 

@@ -1,5 +1,5 @@
 using Raldalio.Core.Roster;
-using Raldalio.Core.Roster.ReviewRules;
+using static Raldalio.Core.Roster.ReviewRules;
 
 namespace Raldalio.Application.DTOs.AppointmentCentre;
 
