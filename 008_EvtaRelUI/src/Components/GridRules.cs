@@ -388,7 +388,7 @@ public static class GridRules
                     lines.Add(new(GridLineKind.Member, member, key, null, 0));
                 // The overflow line holds the count past the cap. It is added whenever the fold is
                 // larger than the cap, even when the fold shows all.
-                if (members.Count > shownPerFold) lines.Add(new(GridLineKind.Overflow, default!, key, null, members.Count - shownPerFold));
+                if (members.Count > shownPerFold) lines.Add(new(GridLineKind.More, default!, key, null, members.Count - shownPerFold));
             }
         }
         return lines;

@@ -306,12 +306,12 @@ public sealed class ViewAsState
     private async Task<string> UnreachedAsync(ConnectivityException ex)
     {
         // Nothing was sent, so nothing can have started.
-        if (ex.Kind == ConnectivityKind.BeforeSend)
+        if (ex.Kind == ConnectivityKind.NotSent)
         {
             return Unreachable;
         }
 
-        if (ex.Kind is ConnectivityKind.AfterSend or ConnectivityKind.UnconfirmedOutcome)
+        if (ex.Kind == ConnectivityKind.OutcomeUnknown)
         {
             return ex.Message;
         }
