@@ -446,5 +446,9 @@ public partial class DsDataGrid<TRow> : ComponentBase, IAsyncDisposable
         public bool? Groupable { get; init; }
         public bool OwnsHeader { get; init; }
         public GridRangeKind RangeKind { get; init; }
+        public Func<TRow, decimal?> RangeValue { get; init; }
+        public bool PanelFirst { get; init; }
+        public bool ServerFilter { get; init; }
+        public string Section { get; init; }
     }
 }
