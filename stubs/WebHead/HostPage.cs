@@ -1,3 +1,4 @@
+// The host page component for the web head (stubs/WebHead), a stand-in for the WPF shell.
 using EvtaRel.Hybrid;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
