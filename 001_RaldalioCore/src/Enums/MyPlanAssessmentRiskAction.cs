@@ -12,4 +12,8 @@ public enum MyPlanAssessmentRiskAction
     Updated = 1,
     Resolved = 2,
     NoChange = 3,
+    /// <summary>
+    /// A risk that arrives without an action is kept as it stands: the same as NoChange.
+    /// </summary>
+    Keep = NoChange,
 }

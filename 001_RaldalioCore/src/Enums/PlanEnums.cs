@@ -17,7 +17,11 @@ public enum PlanDomainCoverage
     /// </summary>
     NotUsed = 0,
     Optional = 1,
-    Required = 2
+    Required = 2,
+    /// <summary>
+    /// Not ruled on yet: a ruling starts here until someone reviews it.
+    /// </summary>
+    TbcAwaitingReview = 3
 }
 
 public enum PlanJournalFeedbackType
