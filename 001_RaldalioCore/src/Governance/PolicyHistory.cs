@@ -378,6 +378,49 @@ public static partial class PolicyHistory
         return row;
     }
 
+    // Cells to columns. Assigned cells line up with the header by position when there are as many; otherwise
+    // each cell goes to the next column whose kind it reads as (a version, a date, a name), and the changes
+    // or another column take what is left. Null when a cell fits no column.
+    private static Dictionary<Col, string>? Fit(List<string> cells, IReadOnlyList<Col> cols, bool assigned)
+    {
+        var row = new Dictionary<Col, string>();
+        if (assigned && cells.Count == cols.Count)
+        {
+            for (var k = 0; k < cols.Count; k++)
+                if (cells[k].Length > 0 && cols[k] != Col.Other)
+                    row[cols[k]] = cells[k];
+            return row;
+        }
+        var at = 0;
+        foreach (var cell in cells.Select(c => c.Trim()).Where(c => c.Length > 0))
+        {
+            var k = at;
+            while (k < cols.Count && !Reads(cell, cols[k])) k++;
+            if (k == cols.Count)
+            {
+                if (!row.ContainsKey(Col.Changes) || !cols.Contains(Col.Changes)) return null;
+                row[Col.Changes] += " " + cell;
+                continue;
+            }
+            if (cols[k] != Col.Other) row[cols[k]] = cell;
+            at = k + 1;
+        }
+        return row;
+    }
+
+    private static bool Reads(string cell, Col col) => col switch
+    {
+        Col.Version => VersionToken().IsMatch(cell),
+        Col.Date => WholeDay(cell),
+        Col.By or Col.ApprovedBy => IsName(cell),
+        _ => true
+    };
+
+    // A row starts on a version or a date that reads as one: the columns rows are ordered by.
+    private static bool Starts(Dictionary<Col, string> row) =>
+        (row.TryGetValue(Col.Version, out var v) && VersionToken().IsMatch(v.Trim()))
+        || (row.TryGetValue(Col.Date, out var d) && Day(d) != null);
+
     // The whole line is a cell of the lead column's kind.
     private static bool Whole(string text, Col lead) => lead switch
     {

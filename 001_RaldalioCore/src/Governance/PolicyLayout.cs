@@ -101,7 +101,7 @@ public static partial class PolicyLayout {
             // The first pattern that matches wins. A sub-number is tried before a bullet, and both
             // before the heading checks.
             PolicyBlockKind? mark = SubNumber().IsMatch(text) ? PolicyBlockKind.Clause
-                : Bullet().IsMatch(text) ? PolicyBlockKind.Item
+                : Bullet().IsMatch(text) ? PolicyBlockKind.Bullet
                 : HeadNumber().IsMatch(text) && IsShort(text) ? PolicyBlockKind.Heading
                 : IsShort(text) && Capitals(text) ? PolicyBlockKind.Heading
                 : null;
@@ -203,6 +203,17 @@ public static partial class PolicyLayout {
         if (named.Success && Month(named.Groups["m"].Value) is { } m)
             return Make(I(named.Groups["y"]), m, named.Groups["d"].Success ? I(named.Groups["d"]) : 1);
         return null;
+    }
+
+    /// <summary>
+    /// Who approved, as a label's value gives it: the dates and the punctuation round them taken off.
+    /// Null when no words are left, or more than a name's worth.
+    /// </summary>
+    public static string Approver(string value) {
+        var said = NamedDay().Replace(SlashDay().Replace(IsoDay().Replace(value ?? "", " "), " "), " ");
+        said = string.Join(' ', said.Split((char[])null, StringSplitOptions.RemoveEmptyEntries))
+            .Trim(' ', ',', ';', ':', '.', '-', '–', '—', '(', ')');
+        return said.Length == 0 || said.Length > PolicyHistory.ApprovedByMax || !said.Any(char.IsLetter) ? null : said;
     }
 
     /// <summary>
