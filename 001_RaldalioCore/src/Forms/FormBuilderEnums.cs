@@ -102,7 +102,15 @@ public enum FormWhoKind
     Subject = 7,
     Tier = 8,
     /// <summary>A person by their name.</summary>
-    Named = 9
+    Named = 9,
+    /// <summary>A group: those who teach the person the form is about.</summary>
+    Teacher = 10,
+    /// <summary>A group: those the person the form is about teaches.</summary>
+    Student = 11,
+    /// <summary>The record's owner, held in PositionIds.</summary>
+    Owner = 12,
+    /// <summary>The person the record is assigned to, held in PositionIds.</summary>
+    Assignee = 13
 }
 
 /// <summary>What the person moving a form on may do with it.</summary>
@@ -136,7 +144,11 @@ public enum FormOutcomeReach
     Cancel = 3,
     System = 4,
     /// <summary>A saved step on a cadence form.</summary>
-    Submit = 5
+    Submit = 5,
+    /// <summary>Signed by the person it was sent to.</summary>
+    Sign = 6,
+    /// <summary>Sent on to the person it is for.</summary>
+    Send = 7
 }
 
 /// <summary>Sizing of a text line on a rendered field.</summary>

@@ -14,7 +14,7 @@ public static class FormCopy
     public static bool CanCopy(FormDefinitionBody body)
     {
         // Other start kinds are not copyable; callers check here before calling Of.
-        return body.Settings.Start is FormStart.Convert or FormStart.Form or FormStart.Offer;
+        return body.Settings.Start is FormStart.Staff or FormStart.SendStaff or FormStart.Induction;
     }
 
     /// <summary>

@@ -8,7 +8,11 @@ namespace Raldalio.Core.Forms;
 /// <param name="Word">The stored word.</param>
 /// <param name="Meaning">What the word means.</param>
 /// <param name="Score">Optional numeric weight.</param>
-public sealed record FormRatingDef(string Key, string Word, string Meaning, int? Score);
+public sealed record FormRatingDef(string Key, string Word, string Meaning, int? Score = null)
+{
+    /// <summary>A mark with no score is off: it records that nothing could be rated.</summary>
+    [System.Text.Json.Serialization.JsonIgnore] public bool Off => Score is null;
+}
 
 /// <summary>A form section's score: the section to total and a singular Label to introduce it.</summary>
 /// <param name="Section">The section field whose total is the score.</param>

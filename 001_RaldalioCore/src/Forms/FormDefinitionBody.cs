@@ -11,19 +11,19 @@ public sealed record FormDefinitionBody
     /// The init setters store the caller's list as is, so the record and the caller share one list.
     /// A with-expression copies only the reference, so the copy shares these lists too.
     /// </summary>
-    private readonly List<FormSectionDef> sections = [];
+    private List<FormSectionDef> sections = [];
 
     private readonly List<FormStepDef> steps = [];
 
-    private readonly List<FormOutcomeDef> outcomes = [];
+    private List<FormOutcomeDef> outcomes = [];
 
     private readonly List<FormSuggestionDef> suggestions = [];
 
     private readonly List<FormLinkDef> links = [];
 
-    private readonly FormLevelsDef? levels;
+    private FormLevelsDef? levels;
 
-    private readonly FormSettingsDef settings = new();
+    private FormSettingsDef settings = new();
 
     /// <summary>
     /// This has no initializer, so it stays null unless an initializer sets Sending, even though
@@ -31,7 +31,7 @@ public sealed record FormDefinitionBody
     /// </summary>
     private readonly FormSendingDef sending;
 
-    private readonly List<FormMessageTemplateDef> templates = [];
+    private List<FormMessageTemplateDef> templates = [];
 
     private readonly FormQuizDef? quiz;
 

@@ -63,11 +63,11 @@ public static class FormLocks
             var called = Called(f);
             // Quiz, Info and Hazard fields are exempt because they have their own text, checked
             // elsewhere or not needed.
-            if (string.IsNullOrWhiteSpace(f.Label) && f.Kind is not (FormFieldKind.Quiz or FormFieldKind.Info or FormFieldKind.Hazard))
+            if (string.IsNullOrWhiteSpace(f.Label) && f.Kind is not (FormFieldKind.Quiz or FormFieldKind.FixedText or FormFieldKind.Hazard))
                 Add("Every question needs a label.", f.Key);
             // A list whose choices come from elsewhere has none until the form
             // is shown, so it counts as having them.
-            if (f.Kind is FormFieldKind.RadioList or FormFieldKind.CheckList && f.Options.Count == 0 && f.OptionsList == null)
+            if (f.Kind is FormFieldKind.OneChoice or FormFieldKind.SeveralChoices && f.Options.Count == 0 && f.OptionsList == null)
                 Add($"{called} needs at least one choice.", f.Key);
             if (f.Kind == FormFieldKind.Rows && f.Sub.Count == 0)
                 Add($"{called} needs at least one column.", f.Key);
@@ -86,9 +86,9 @@ public static class FormLocks
                 Add(Gone(called, "is shown", missingKey, published,
                     "Change when it is shown"), f.Key);
 
-            // A Frequency or Rate field with no scale fails just as one naming a scale the form
+            // A Rating field with no scale fails just as one naming a scale the form
             // lacks.
-            if (f.Kind is FormFieldKind.Frequency or FormFieldKind.Rate
+            if (f.Kind is FormFieldKind.Rating
                 && (f.Scale == null || !next.Scales.ContainsKey(f.Scale)))
                 Add($"{called} is marked on a scale that is not on this form.", f.Key);
 

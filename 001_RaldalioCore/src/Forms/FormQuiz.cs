@@ -25,6 +25,10 @@ public static partial class FormQuiz
     public static bool Passed(FormFieldDef q, FormValue? v) =>
         v is { Keys.Count: > 0 } && (IsRight(q, v.Keys) || v.Flag == true);
 
+    /// <summary>Right when the picks are exactly the question's correct answers, in any order.</summary>
+    public static bool IsRight(FormFieldDef q, IEnumerable<string>? keys) =>
+        q.Quiz is { Correct.Count: > 0 } quiz && (keys ?? []).ToHashSet(StringComparer.Ordinal).SetEquals(quiz.Correct);
+
     public static int WrongTries(FormValue? v) => v?.Rows.Count ?? 0;
 
     public static bool RightFirstTime(FormFieldDef q, FormValue? v) =>

@@ -48,28 +48,28 @@ public static partial class SystemForms
                 [
                     Rate("ana1", "Supporting the person's choices, goals and aspirations",
                         "Finds out what matters to the person, supports choice and control, encourages ambition, and helps turn goals and aspirations into practical actions.",
-                        proof: "Support plans, progress toward goals, examples of new opportunities, and feedback from the person and whānau.",
-                        scale: "appr", role: null, crit: false, area: "sa1"),
+                        evidence: "Support plans, progress toward goals, examples of new opportunities, and feedback from the person and whānau.",
+                        scale: "appr", role: null, critical: false, self: "sa1"),
                     Rate("ana2", "Respecting rights, dignity, culture and identity",
                         "Protects privacy, dignity and rights. Provides support that respects the person's identity, values, tikanga, language, culture and communication needs.",
-                        proof: "Feedback, observed practice, privacy and consent decisions, and examples of culturally respectful support.",
-                        scale: "appr", role: null, crit: false, area: "sa2"),
+                        evidence: "Feedback, observed practice, privacy and consent decisions, and examples of culturally respectful support.",
+                        scale: "appr", role: null, critical: false, self: "sa2"),
                     Rate("ana3", "Keeping people safe and reporting concerns",
                         "Notices changes, risks, hazards, possible abuse or neglect, and incidents. Acts promptly, follows support plans and reports concerns to the right person.",
-                        proof: "Incident and hazard records, examples of reporting concerns, health and safety observations, and current training.",
-                        scale: "appr", role: null, crit: true, area: "sa3"),
+                        evidence: "Incident and hazard records, examples of reporting concerns, health and safety observations, and current training.",
+                        scale: "appr", role: null, critical: true, self: "sa3"),
                     Rate("ana4", "Communication and accurate record keeping",
                         "Communicates clearly and respectfully. Records accurate, useful and timely information about progress, concerns and follow up actions.",
-                        proof: "Progress notes, handovers, reports and communication with the person, whānau, colleagues, Manager and office.",
-                        scale: "appr", role: null, crit: false, area: "sa4"),
+                        evidence: "Progress notes, handovers, reports and communication with the person, whānau, colleagues, Manager and office.",
+                        scale: "appr", role: null, critical: false, self: "sa4"),
                     Rate("ana5", "Being professional, reliable and responsible",
                         "Follows policies and role boundaries, protects confidential information, is dependable, manages time well, takes responsibility for actions and uses feedback to improve.",
-                        proof: "Attendance, records, supervision, following policies, completed actions and examples of learning from feedback.",
-                        scale: "appr", role: null, crit: true, area: "sa5"),
+                        evidence: "Attendance, records, supervision, following policies, completed actions and examples of learning from feedback.",
+                        scale: "appr", role: null, critical: true, self: "sa5"),
                     Rate("ana6", "Teamwork, positive attitude and adapting to change",
                         "Is respectful, compassionate and calm. Shares information, contributes positively, adapts to change and asks for help before a situation becomes unsafe.",
-                        proof: "Feedback and observed examples of teamwork, attitude and adapting to change across the review period.",
-                        scale: "appr", role: null, crit: false, area: "sa6")
+                        evidence: "Feedback and observed examples of teamwork, attitude and adapting to change across the review period.",
+                        scale: "appr", role: null, critical: false, self: "sa6")
                 ]
             },
             new()
@@ -79,36 +79,36 @@ public static partial class SystemForms
                 [
                     Rate("anr1", "Supporting health and wellbeing",
                         "Supports healthy eating, physical activity, health appointments and health checks. Notices changes in physical or emotional wellbeing and takes the right action promptly.",
-                        proof: "Health plans, appointments, observations, reports of changes or concerns, feedback and examples of healthy routines including a balanced diet and exercise.",
-                        scale: "appr", role: Residential, crit: true, area: "sar7"),
+                        evidence: "Health plans, appointments, observations, reports of changes or concerns, feedback and examples of healthy routines including a balanced diet and exercise.",
+                        scale: "appr", role: Residential, critical: true, self: "sar7"),
                     Rate("anr2", "Supporting community participation and relationships",
                         "Supports the person to take part in meaningful community activities, build natural relationships and have valued roles based on their choices.",
-                        proof: "Community goals, connections, feedback and examples of increased belonging, confidence or independence.",
-                        scale: "appr", role: Residential, crit: false, area: "sar8"),
+                        evidence: "Community goals, connections, feedback and examples of increased belonging, confidence or independence.",
+                        scale: "appr", role: Residential, critical: false, self: "sar8"),
                     Rate("anr3", "Safe medication support",
                         "Keeps medication training and competency current. Follows the medication plan and procedures for checking, giving or prompting medication, recording, storage, PRN medication and reporting concerns or errors.",
-                        proof: "Medication competency and refresher training records, medication records, checks, observed practice, errors or incidents and follow up actions.",
-                        scale: "appr", role: Residential, crit: true, area: "sar9"),
+                        evidence: "Medication competency and refresher training records, medication records, checks, observed practice, errors or incidents and follow up actions.",
+                        scale: "appr", role: Residential, critical: true, self: "sar9"),
                     Rate("anr4", "Supporting daily living and providing consistent support",
                         "Supports personal care, independence and household routines. Uses agreed positive behaviour strategies and completes clear and useful shift handovers.",
-                        proof: "Observed practice, support records, handovers, household checks, feedback and learning from incidents.",
-                        scale: "appr", role: Residential, crit: true, area: "sar10"),
+                        evidence: "Observed practice, support records, handovers, household checks, feedback and learning from incidents.",
+                        scale: "appr", role: Residential, critical: true, self: "sar10"),
                     Rate("anc1", "Supporting community participation and goals",
                         "Supports the person to take part in valued community opportunities, build natural relationships and make practical progress toward their goals without creating dependence.",
-                        proof: "Progress toward goals, community connections, feedback and examples of increased confidence or independence.",
-                        scale: "appr", role: Community, crit: false, area: "sac7"),
+                        evidence: "Progress toward goals, community connections, feedback and examples of increased confidence or independence.",
+                        scale: "appr", role: Community, critical: false, self: "sac7"),
                     Rate("anc2", "Working alone, planning sessions and responding to changing risks",
                         "Plans each support session, uses time well and stays alert to changes in the person, environment or situation. Follows check in and emergency procedures, takes safe action and reports concerns promptly.",
-                        proof: "Session notes, risk checks, check in records, incident learning and examples of responding safely when circumstances changed.",
-                        scale: "appr", role: Community, crit: true, area: "sac8"),
+                        evidence: "Session notes, risk checks, check in records, incident learning and examples of responding safely when circumstances changed.",
+                        scale: "appr", role: Community, critical: true, self: "sac8"),
                     Rate("anc3", "Supporting independent travel and community access",
                         "Encourages and teaches the person to travel and access the community as independently as possible. Supports journey planning, public transport use, reading timetables, staying safe and asking for help. Staff do not transport people in personal vehicles.",
-                        proof: "Examples of greater confidence or independence with journey planning, accessing public transport, safety planning and progress toward community participation goals.",
-                        scale: "appr", role: Community, crit: true, area: "sac9"),
+                        evidence: "Examples of greater confidence or independence with journey planning, accessing public transport, safety planning and progress toward community participation goals.",
+                        scale: "appr", role: Community, critical: true, self: "sac9"),
                     Rate("anc4", "Supporting independent money handling and financial safety",
                         "Encourages and teaches the person to manage their own purchasing wherever possible. Supports budgeting, making payments and checking change. Staff do not manage the person's money. If approved, cash handling is required, staff follow organisational procedures and obtain and retain receipts.",
-                        proof: "Examples of increased financial independence and budgeting support for clients, retaining receipts where appropriate and compliance with organisational procedures.",
-                        scale: "appr", role: Community, crit: true, area: "sac10"),
+                        evidence: "Examples of increased financial independence and budgeting support for clients, retaining receipts where appropriate and compliance with organisational procedures.",
+                        scale: "appr", role: Community, critical: true, self: "sac10"),
                     new()
                     {
                         Key = "ans", Label = "Summary", Kind = FormFieldKind.Score,
@@ -287,15 +287,15 @@ public static partial class SystemForms
     /// no service could match. A non-empty list becomes a match on the InductionServices field
     /// against those services.
     /// </summary>
-    internal static FormCondition? dax(string[] services) =>
+    internal static FormCondition? Evaluate(string[] services) =>
         services.Length == 0 ? null : Is(InductionServices, services);
 
     /// One induction activity, shown only for the services it is for.
-    private static FormFieldDef daz(IndActivity a, string step) => new()
+    private static FormFieldDef Activity(IndActivity a, string step) => new()
     {
         Key = a.Key, Label = a.Title, Kind = FormFieldKind.Rating, Scale = "ind",
         Standard = a.Good, Evidence = a.Learning, Critical = a.Critical,
-        Required = step, When = dax(a.For),
+        Required = step, When = Evaluate(a.For),
         Areas = InductionAreas.TryGetValue(a.Key, out var ar) ? [.. ar] : []
     };
 
@@ -303,11 +303,11 @@ public static partial class SystemForms
     /// Names who the induction activity is done with. Buddy activities use "your buddy", and all
     /// others fall to "your service manager".
     /// </summary>
-    private static string dba(IndActivity a) => a.Buddy ? "your buddy" : "your service manager";
+    private static string Descriptor(IndActivity a) => a.Buddy ? "your buddy" : "your service manager";
 
     /// A self assessment line: an own-work rating optioned to a service when
     /// one is named.
     internal static FormFieldDef dbb(string key, string label, string standard,
         string? role = null) =>
-        Rate(key, label, standard, scale: "appr", role: role);
+        Rate(key, label, standard, evidence: null!, scale: "appr", role: role);
 }
