@@ -53,10 +53,10 @@ public sealed record HelpReader(
     private static readonly IReadOnlyDictionary<string, PersonalDashboard> Dashboards =
         new Dictionary<string, PersonalDashboard>
         {
-            ["dashboard-admin"] = PersonalDashboard.Admin,
+            ["dashboard-admin"] = PersonalDashboard.Administrator,
             ["dashboard-gm"] = PersonalDashboard.GeneralManager,
-            ["dashboard-manager"] = PersonalDashboard.Manager,
-            ["dashboard-assistant"] = PersonalDashboard.Assistant,
+            ["dashboard-manager"] = PersonalDashboard.ServiceManager,
+            ["dashboard-assistant"] = PersonalDashboard.AdminAssistant,
         };
 
     /// <summary>The words that describe the reader themselves.</summary>
@@ -237,7 +237,7 @@ public sealed record HelpReader(
 
     /// <summary>The dashboard the reader would be shown; none for a client.</summary>
     private PersonalDashboard? Dashboard =>
-        Administrator ? PersonalDashboard.Admin :
+        Administrator ? PersonalDashboard.Administrator :
         GeneralManager ? PersonalDashboard.GeneralManager :
         Client ? null :
         ManagerRules.DashboardFor(false, false, 0, HoldsOn);

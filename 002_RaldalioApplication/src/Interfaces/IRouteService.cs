@@ -1,4 +1,4 @@
-using Raldalio.Core.Roster.JourneyRules;
+using static Raldalio.Core.Roster.JourneyRules;
 
 namespace Raldalio.Application.Interfaces;
 

@@ -1,4 +1,4 @@
-using Raldalio.Core.Payroll.NativePayRules;
+using static Raldalio.Core.Payroll.NativePayRules;
 
 namespace Raldalio.Application.Interfaces;
 

@@ -97,7 +97,7 @@ public static class PlanCoverageRules
     {
         // Required and optional both count as needed; only not-needed domains are left out of the
         // count.
-        var needed = coverage.Count(c => c != PlanDomainCoverage.NotNeeded);
+        var needed = coverage.Count(c => c != PlanDomainCoverage.NotUsed);
         var required = coverage.Count(c => c == PlanDomainCoverage.Required);
         var parts = new[]
         {

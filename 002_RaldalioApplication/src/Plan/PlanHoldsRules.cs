@@ -29,9 +29,9 @@ public static class PlanHoldsRules
 
         /// <summary>Holds at least one part of the plan at all.</summary>
         public bool HoldsAny =>
-            Goals != PlanDomainCoverage.Off ||
-            SupportNeeds != PlanDomainCoverage.Off ||
-            Risks != PlanDomainCoverage.Off;
+            Goals != PlanDomainCoverage.NotUsed ||
+            SupportNeeds != PlanDomainCoverage.NotUsed ||
+            Risks != PlanDomainCoverage.NotUsed;
 
         /// <summary>The hold it has over one part of the plan.</summary>
         public PlanDomainCoverage Of(Kind kind) => kind switch
@@ -42,10 +42,10 @@ public static class PlanHoldsRules
         };
 
         /// <summary>Whether this body of support is concerned with that part of the plan at all.</summary>
-        public bool Takes(Kind kind) => Of(kind) != PlanDomainCoverage.Off;
+        public bool Takes(Kind kind) => Of(kind) != PlanDomainCoverage.NotUsed;
 
         /// <summary>Whether that part of the plan must be recorded before one of this support is commissioned.</summary>
-        public bool Requires(Kind kind) => Of(kind) == PlanDomainCoverage.RequiredIfCommissioned;
+        public bool Requires(Kind kind) => Of(kind) == PlanDomainCoverage.Required;
     }
 
     /// <summary>The parts of a plan a body of support may hold.</summary>
@@ -72,21 +72,21 @@ public static class PlanHoldsRules
 
     /// <summary>Holds nothing — no plan entry at all, from any department taken alone.</summary>
     public static readonly Holds Nothing = new(
-        PlanDomainCoverage.Off,
-        PlanDomainCoverage.Off,
-        PlanDomainCoverage.Off);
+        PlanDomainCoverage.NotUsed,
+        PlanDomainCoverage.NotUsed,
+        PlanDomainCoverage.NotUsed);
 
     /// <summary>
     /// The hold a department stands to start with, before anyone has set its holds
     /// to any service type.
     /// </summary>
     public static Holds SeedFor(ServiceCategory category) =>
-        category is ServiceCategory.Accommodation or ServiceCategory.Overnight
+        category is ServiceCategory.Residential or ServiceCategory.SIL
             ? new Holds(
-                PlanDomainCoverage.RequiredIfCommissioned,
-                PlanDomainCoverage.Off,
+                PlanDomainCoverage.Required,
+                PlanDomainCoverage.NotUsed,
                 PlanDomainCoverage.Optional)
-            : new Holds(PlanDomainCoverage.Optional, PlanDomainCoverage.RequiredIfCommissioned, PlanDomainCoverage.Optional);
+            : new Holds(PlanDomainCoverage.Optional, PlanDomainCoverage.Required, PlanDomainCoverage.Optional);
 
     /// <summary>
     /// The hold a department stands for, per part of the plan — where one is set, and

@@ -30,7 +30,7 @@ public static class PlanRoutineGauge
         mustDo
             ? MyPlanRoutinePriority.MustDo
             : was == MyPlanRoutinePriority.MustDo
-                ? MyPlanRoutinePriority.Optional
+                ? MyPlanRoutinePriority.NiceToHave
                 : was;
 
     /// <summary>
@@ -72,7 +72,7 @@ public static class PlanRoutineGauge
     /// </summary>
     public static string MustDoWords(MyPlanPreferredTime time) => time switch
     {
-        MyPlanPreferredTime.WhenNeeded =>
+        MyPlanPreferredTime.AsNeeded =>
             "Critical. Every miss tells the client's team leader straight away, with a pop-up. With no set time it must be done once on each of its days; a day that ends without it is a miss.",
         _ => "Critical. Every miss tells the client's team leader straight away, with a pop-up.",
     };

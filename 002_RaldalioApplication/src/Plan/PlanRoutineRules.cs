@@ -26,7 +26,7 @@ public static class PlanRoutineRules
         // The 20 ceiling matches the cap in PlanRoutineGauge.OutOf, and a task with no set time is
         // counted by TimesFor instead.
         var scored = priority != MyPlanRoutinePriority.MustDo
-            && time != MyPlanPreferredTime.WhenNeeded
+            && time != MyPlanPreferredTime.AsNeeded
             && outOf is > 0 and <= 20
             && done is > 0;
         // A score above its out-of drops the whole gauge rather than capping it, so 12 of 10
@@ -40,7 +40,7 @@ public static class PlanRoutineRules
     /// </summary>
     public static int? TimesFor(MyPlanRoutinePriority priority, MyPlanPreferredTime time, int? times)
         => priority != MyPlanRoutinePriority.MustDo
-           && time == MyPlanPreferredTime.WhenNeeded
+           && time == MyPlanPreferredTime.AsNeeded
            && times is > 0 and <= 31
             ? times
             : null;
@@ -94,17 +94,17 @@ public static class PlanRoutineRules
 
     /// <summary>
     /// What a request may actually record: choosing every window is no window
-    /// at all, so it is recorded as <see cref="MyPlanPreferredTime.WhenNeeded"/>.
+    /// at all, so it is recorded as <see cref="MyPlanPreferredTime.AsNeeded"/>.
     /// </summary>
     public static (MyPlanPreferredTime, MyPlanPreferredTime?) WindowsFor(
         MyPlanPreferredTime time, MyPlanPreferredTime? until)
     {
         // A pair that cannot be normalised is kept as sent. Only a pair that covers every window
-        // becomes WhenNeeded.
+        // becomes AsNeeded.
         var normal = RoutineWindows.Normal(time, until);
         return normal is null || RoutineWindows.Ticked(time, normal).Count != RoutineWindows.Order.Count
             ? (time, normal)
-            : (MyPlanPreferredTime.WhenNeeded, null);
+            : (MyPlanPreferredTime.AsNeeded, null);
     }
 
     /// <summary>

@@ -78,7 +78,7 @@ public static class PlanSupportTypes
 
         // This kind is refused even though the enum still holds it, so older assessments can still
         // be read.
-        if (type == MyPlanAssessmentType.AnnualReflections)
+        if (type == MyPlanAssessmentType.AnnualReflection)
         {
             return "Annual reflections are no longer started. The yearly review is a comprehensive assessment.";
         }
@@ -158,10 +158,10 @@ public static class PlanSupportTypes
     public static ServicePurchase PurchaseOf(string key)
         => key switch
         {
-            Direct => ServicePurchase.Direct,
-            Flexible => ServicePurchase.Flexible,
-            Facilitated => ServicePurchase.Facilitated,
-            FundHolding => ServicePurchase.FundHolding,
+            Direct => ServicePurchase.DirectSupport,
+            Flexible => ServicePurchase.FlexibleSupport,
+            Facilitated => ServicePurchase.FacilitatedBuying,
+            FundHolding => ServicePurchase.DirectFundHolding,
             _ => ServicePurchase.None,
         };
 

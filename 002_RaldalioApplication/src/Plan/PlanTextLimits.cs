@@ -23,7 +23,7 @@ public static class PlanTextLimits
         foreach (var objective in assessment.Objectives)
         {
             // Any objective type that is not a support need is named as a goal.
-            var kind = objective.ObjectiveType == Raldalio.Core.Enums.MyPlanObjectiveType.SupportNeeds
+            var kind = objective.ObjectiveType == Raldalio.Core.Enums.MyPlanObjectiveType.SupportNeed
                 ? "a support need" : "a goal";
             if (TooLong(objective.Statement, Statement, kind) is { } s)
             {

@@ -119,7 +119,7 @@ public sealed partial class SmartSearchParserV2
     // suffix = phrase comes after the noun ("police checks expiring soon").
     private static readonly (string verb, PoliceCheckStanding standing, bool allowSuffix)[] PoliceCheckWords =
     [
-        ("expiring soon",  PoliceCheckStanding.AttentionNeeded, true),
+        ("expiring soon",  PoliceCheckStanding.Expiring,        true),
         ("out of date",    PoliceCheckStanding.Expired,         true),
         ("up to date",     PoliceCheckStanding.Current,         true),
         ("in date",        PoliceCheckStanding.Current,         true),
@@ -128,8 +128,8 @@ public sealed partial class SmartSearchParserV2
         ("without",        PoliceCheckStanding.Missing,         false),
         ("no",             PoliceCheckStanding.Missing,         false),
         ("missing",        PoliceCheckStanding.Missing,         true),
-        ("expiring",       PoliceCheckStanding.AttentionNeeded, true),
-        ("due",            PoliceCheckStanding.AttentionNeeded, true),
+        ("expiring",       PoliceCheckStanding.Expiring,        true),
+        ("due",            PoliceCheckStanding.Expiring,        true),
         ("expired",        PoliceCheckStanding.Expired,         true),
         ("lapsed",         PoliceCheckStanding.Expired,         true),
         ("current",        PoliceCheckStanding.Current,         true),

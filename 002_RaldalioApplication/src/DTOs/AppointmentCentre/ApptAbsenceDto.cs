@@ -1,5 +1,6 @@
 using Raldalio.Core.Houses;
 using Raldalio.Core.Roster;
+using AbsenceState = Raldalio.Core.Roster.AbsenceState;
 
 namespace Raldalio.Application.DTOs.AppointmentCentre;
 

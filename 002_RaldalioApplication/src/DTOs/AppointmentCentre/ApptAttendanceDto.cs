@@ -134,9 +134,9 @@ public sealed class ApptAttendanceEventDto
     public string Key { get; set; } = "";
     public AttendanceKind Kind { get; set; }
     /// <summary>
-    /// Defaults to Device when nothing else is set.
+    /// Defaults to Phone when nothing else is set.
     /// </summary>
-    public AttendanceSource Source { get; set; } = AttendanceSource.Device;
+    public AttendanceSource Source { get; set; } = AttendanceSource.Phone;
     public DateTime DeviceAt { get; set; }
     public DateTime? VerifiedAt { get; set; }
     public DateTime ReceivedAt { get; set; }

@@ -76,7 +76,7 @@ public sealed class ApptBookStaffDto
 {
     /// <summary>Null is an open seat.</summary>
     public int? WorkerId { get; set; }
-    public BookingRole Role { get; set; } = BookingRole.Support;
+    public BookingRole Role { get; set; } = BookingRole.Second;
     public bool Billable { get; set; } = true;
 }
 

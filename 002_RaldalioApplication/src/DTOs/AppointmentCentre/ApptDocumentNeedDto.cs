@@ -13,7 +13,7 @@ public sealed class ApptDocumentNeedDto
     public AttendanceDocumentNeed Needs { get; set; }
     public string NeedsWords { get; set; } = "";
 
-    public AttendanceDocumentation When { get; set; } = AttendanceDocumentation.PerShift;
+    public AttendanceDocumentation When { get; set; } = AttendanceDocumentation.BeforeCheckOut;
 
     public bool Sil { get; set; }
     /// <summary>

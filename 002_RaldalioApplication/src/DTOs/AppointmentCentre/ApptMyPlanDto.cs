@@ -192,10 +192,10 @@ public sealed class ApptSpareDto
     public int Minutes { get; set; }
     public int TravelMinutes { get; set; }
     /// <summary>
-    /// Fit starts as TravelFit.Unknown, not as the enum's zero value, so an unset gap shows an
-    /// explicit unknown fit.
+    /// Fit starts as the enum's zero value, which names no fit, so an unset gap shows an
+    /// unknown fit.
     /// </summary>
-    public TravelFit Fit { get; set; } = TravelFit.Unknown;
+    public TravelFit Fit { get; set; }
     public DateTime CouldStart { get; set; }
     public DateTime NextStart { get; set; }
     public int GapMinutes { get; set; }

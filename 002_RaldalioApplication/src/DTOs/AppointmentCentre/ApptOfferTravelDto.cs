@@ -110,9 +110,9 @@ public sealed class ApptOpenShiftDto
 {
     public string? PriorityBadge { get; set; }
     /// <summary>
-    /// Normal is the default, so a shift built without a priority is never treated as urgent.
+    /// Standard is the default, so a shift built without a priority is never treated as urgent.
     /// </summary>
-    public CoverPriority Priority { get; set; } = CoverPriority.Normal;
+    public CoverPriority Priority { get; set; } = CoverPriority.Standard;
     public DateTime Start { get; set; }
     public DateTime End { get; set; }
     /// <summary>

@@ -815,9 +815,9 @@ public sealed class ApptGroupCreateRequest
     public string? Name { get; set; }
     public bool OneCheckIn { get; set; }
     /// <summary>
-    /// Defaults to Visits, so a create body without Kind makes a visit group.
+    /// Defaults to JoinedShift, so a create body without Kind makes a joined shift.
     /// </summary>
-    public ApptGroupKind Kind { get; set; } = ApptGroupKind.Visits;
+    public ApptGroupKind Kind { get; set; } = ApptGroupKind.JoinedShift;
 
     // Whether the members travel as several runs - false, the default, is one ride chaining
     // the legs - with the travel read left off the group's own row, a member that carries its

@@ -52,9 +52,9 @@ public sealed class ApptLegDto
 {
     public string Key { get; set; } = "";
     /// <summary>
-    /// Defaults to a leg between two stops; home legs also set FromHome or ToHome.
+    /// Defaults to a drive between two stops; home legs also set FromHome or ToHome.
     /// </summary>
-    public JourneyRules.LegKind Kind { get; set; } = JourneyRules.LegKind.Between;
+    public JourneyRules.LegKind Kind { get; set; } = JourneyRules.LegKind.Drive;
     public bool FromHome { get; set; }
     public bool ToHome { get; set; }
     public decimal? Km { get; set; }

@@ -141,7 +141,7 @@ public sealed class ApptKmDecideRequest
     /// </summary>
     [Required] public string Key { get; set; } = "";
     public int Version { get; set; }
-    [Required] public KmMethod Method { get; set; } = KmMethod.PoolCar;
+    [Required] public KmMethod Method { get; set; } = KmMethod.Direct;
     public decimal? ManualKm { get; set; }
 
     /// <summary>
@@ -182,10 +182,10 @@ public sealed class ApptKmOptionsDto
     public string Key { get; set; } = "";
     public int Version { get; set; }
     /// <summary>
-    /// Decided tells a stored method apart from the PoolCar default a new shift starts with.
+    /// Decided tells a stored method apart from the Direct default a new shift starts with.
     /// </summary>
     public bool Decided { get; set; }
-    public KmMethod Method { get; set; } = KmMethod.PoolCar;
+    public KmMethod Method { get; set; } = KmMethod.Direct;
     public bool PoolCar { get; set; }
     public string AltTapId { get; set; }
     public string AltAddress { get; set; }
@@ -266,9 +266,9 @@ public sealed class ApptSetOutcomeRequest
 {
     public string Key { get; set; } = "";
     /// <summary>
-    /// Outcome defaults to a cancellation with insufficient notice when the request leaves it out.
+    /// Outcome defaults to a cancellation at short notice when the request leaves it out.
     /// </summary>
-    public VisitOutcome Outcome { get; set; } = VisitOutcome.CancelledInsufficientNotice;
+    public VisitOutcome Outcome { get; set; } = VisitOutcome.CancelledShortNotice;
     public int Version { get; set; }
     public ApptCancelledBy? CancelledBy { get; set; }
     public DateTime? ToldAt { get; set; }
@@ -318,9 +318,9 @@ public sealed class ApptSetPriorityRequest
 {
     public string Key { get; set; } = "";
     /// <summary>
-    /// Defaults to Urgent when no priority is sent.
+    /// Defaults to Critical when no priority is sent.
     /// </summary>
-    public CoverPriority Priority { get; set; } = CoverPriority.Urgent;
+    public CoverPriority Priority { get; set; } = CoverPriority.Critical;
     public int Version { get; set; }
 }
 

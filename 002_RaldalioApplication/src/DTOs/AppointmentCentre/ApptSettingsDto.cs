@@ -26,6 +26,6 @@ public sealed class ApptSettingsDto
     public int DurationStepMinutes { get; set; }
     public int StartStepMinutes { get; set; }
     public GroupTravelCap GroupTravelCap { get; set; } = GroupTravelCap.NoCap;
-    public GroupShareSplit GroupShareSplit { get; set; } = GroupShareSplit.ByHoursWorked;
-    public GroupShareCharge GroupShareCharge { get; set; } = GroupShareCharge.OnlyClientsGettingTravel;
+    public GroupShareSplit GroupShareSplit { get; set; } = GroupShareSplit.ByHours;
+    public GroupShareCharge GroupShareCharge { get; set; } = GroupShareCharge.NextAppointment;
 }

@@ -233,17 +233,17 @@ public sealed class ApptSupervisionNoteRequest
 {
     public string Key { get; set; } = "";
     /// <summary>
-    /// Defaults to None, so a request that omits the subject is about nothing in particular rather
+    /// Defaults to General, so a request that omits the subject is about nothing in particular rather
     /// than the enum's first member.
     /// </summary>
-    public SupervisionAbout About { get; set; } = SupervisionAbout.None;
+    public SupervisionAbout About { get; set; } = SupervisionAbout.General;
     public int? AboutId { get; set; }
     public string Title { get; set; }
     public string Body { get; set; } = "";
     /// <summary>
-    /// Defaults to Record when the field is not sent.
+    /// Defaults to SupervisionOnly when the field is not sent.
     /// </summary>
-    public SupervisionSaveAs SaveAs { get; set; } = SupervisionSaveAs.Record;
+    public SupervisionSaveAs SaveAs { get; set; } = SupervisionSaveAs.SupervisionOnly;
     /// <summary>
     /// Nullable so an unset value is distinct from the enum's first member.
     /// </summary>

@@ -137,8 +137,8 @@ public class PlanDraftRoutineDto
     /// If the JSON leaves these out, the routine defaults to anytime on every day rather than to
     /// the enums' zero values.
     /// </summary>
-    public MyPlanPreferredTime PreferredTime { get; set; } = MyPlanPreferredTime.Anytime;
-    public MyPlanDaysOfWeek Days { get; set; } = MyPlanDaysOfWeek.EveryDay;
+    public MyPlanPreferredTime PreferredTime { get; set; } = MyPlanPreferredTime.AsNeeded;
+    public MyPlanDaysOfWeek Days { get; set; } = MyPlanDaysOfWeek.Daily;
     /// <summary>
     /// No default is set, so Priority falls to the enum's zero member when it is omitted.
     /// </summary>
