@@ -42,9 +42,9 @@ public static class NzPublicHolidayCalculator
             Name: $"New Year's Day {year}",
             Date: newYear,
             Type: PublicHolidayType.NewYearsDay,
-            ObservedOnAlternateDay: true,
+            IsMondayized: true,
             IsRecurring: true,
-            AreaName: null));
+            RegionName: null));
 
         // Day after NY: if it collides with New Year's observed date, shift +1.
         var dayAfter = NzHolidayDates.Mondayise(On(PublicHolidayType.DayAfterNewYearsDay));
@@ -55,52 +55,50 @@ public static class NzPublicHolidayCalculator
             Name: $"Day After New Year's Day {year}",
             Date: dayAfter,
             Type: PublicHolidayType.DayAfterNewYearsDay,
-            ObservedOnAlternateDay: true,
+            IsMondayized: true,
             IsRecurring: true,
-            AreaName: null));
+            RegionName: null));
 
         holidays.Add(new(
             Name: $"Waitangi Day {year}",
             Date: NzHolidayDates.Mondayise(On(PublicHolidayType.WaitangiDay)),
             Type: PublicHolidayType.WaitangiDay,
-            ObservedOnAlternateDay: true,
+            IsMondayized: true,
             IsRecurring: true,
-            AreaName: null));
+            RegionName: null));
 
         // Easter-based days are taken as calculated and are never Mondayised.
         holidays.Add(new(
             Name: $"Good Friday {year}",
             Date: On(PublicHolidayType.GoodFriday),
             Type: PublicHolidayType.GoodFriday,
-            ObservedOnAlternateDay: false,
+            IsMondayized: false,
             IsRecurring: true,
-            AreaName: null));
+            RegionName: null));
 
         holidays.Add(new(
             Name: $"Easter Monday {year}",
             Date: On(PublicHolidayType.EasterMonday),
             Type: PublicHolidayType.EasterMonday,
-            ObservedOnAlternateDay: false,
+            IsMondayized: false,
             IsRecurring: true,
-            AreaName: null));
+            RegionName: null));
 
         holidays.Add(new(
             Name: $"Anzac Day {year}",
             Date: NzHolidayDates.Mondayise(On(PublicHolidayType.AnzacDay)),
             Type: PublicHolidayType.AnzacDay,
-            ObservedOnAlternateDay: true,
+            IsMondayized: true,
             IsRecurring: true,
-            AreaName: null));
+            RegionName: null));
 
-        // The enum member keeps its QueensBirthday name while the label reads King's Birthday;
-        // stored rows match on the type, not on the name.
         holidays.Add(new(
             Name: $"King's Birthday {year}",
-            Date: On(PublicHolidayType.QueensBirthday),
-            Type: PublicHolidayType.QueensBirthday,
-            ObservedOnAlternateDay: false,
+            Date: On(PublicHolidayType.KingsBirthday),
+            Type: PublicHolidayType.KingsBirthday,
+            IsMondayized: false,
             IsRecurring: true,
-            AreaName: null));
+            RegionName: null));
 
         // Matariki: only added for years where a date is known.
         var matariki = NzHolidayDates.Matariki(year);
@@ -111,18 +109,18 @@ public static class NzPublicHolidayCalculator
                 Name: $"Matariki {year}",
                 Date: matariki.Value,
                 Type: PublicHolidayType.Matariki,
-                ObservedOnAlternateDay: false,
+                IsMondayized: false,
                 IsRecurring: true,
-                AreaName: null));
+                RegionName: null));
         }
 
         holidays.Add(new(
             Name: $"Labour Day {year}",
             Date: On(PublicHolidayType.LabourDay),
             Type: PublicHolidayType.LabourDay,
-            ObservedOnAlternateDay: false,
+            IsMondayized: false,
             IsRecurring: true,
-            AreaName: null));
+            RegionName: null));
 
         // This observed date is the lower bound used for Boxing Day below.
         var christmas = NzHolidayDates.Mondayise(On(PublicHolidayType.ChristmasDay));
@@ -130,9 +128,9 @@ public static class NzPublicHolidayCalculator
             Name: $"Christmas Day {year}",
             Date: christmas,
             Type: PublicHolidayType.ChristmasDay,
-            ObservedOnAlternateDay: true,
+            IsMondayized: true,
             IsRecurring: true,
-            AreaName: null));
+            RegionName: null));
 
         // Boxing Day: if it collides with Christmas's observed date, shift past it.
         var boxing = NzHolidayDates.Mondayise(On(PublicHolidayType.BoxingDay));
@@ -144,9 +142,9 @@ public static class NzPublicHolidayCalculator
             Name: $"Boxing Day {year}",
             Date: boxing,
             Type: PublicHolidayType.BoxingDay,
-            ObservedOnAlternateDay: true,
+            IsMondayized: true,
             IsRecurring: true,
-            AreaName: null));
+            RegionName: null));
 
         // Rows come back in calendar insertion order and are not sorted by date afterwards.
         return holidays;
@@ -154,7 +152,7 @@ public static class NzPublicHolidayCalculator
 
     /// <summary>
     /// Returns the list of regional anniversary days for a given year.
-    /// ObservedOnAlternateDay = false on every row.
+    /// IsMondayized = false on every row.
     /// </summary>
     public static List<GeneratedHolidayDto> GetRegionalAnniversaries(int year)
     {
@@ -167,9 +165,9 @@ public static class NzPublicHolidayCalculator
                 Name: $"{band.Name} {year}",
                 Date: date,
                 Type: band.Type,
-                ObservedOnAlternateDay: false,
+                IsMondayized: false,
                 IsRecurring: true,
-                AreaName: band.AreaName);
+                RegionName: band.AreaName);
         }).ToList();
     }
 
@@ -180,18 +178,18 @@ public static class NzPublicHolidayCalculator
     /// </summary>
     private static readonly (string Name, PublicHolidayType Type, string AreaName)[] Anniversaries =
     {
-        ("Auckland Anniversary Day",           PublicHolidayType.AucklandAnniversaryDay,         "Auckland"),
-        ("Wellington Anniversary Day",         PublicHolidayType.WellingtonAnniversaryDay,       "Wellington"),
-        ("Nelson Anniversary Day",             PublicHolidayType.NelsonAnniversaryDay,           "Nelson"),
-        ("Taranaki Anniversary Day",           PublicHolidayType.TaranakiAnniversaryDay,         "Taranaki"),
-        ("Otago Anniversary Day",              PublicHolidayType.OtagoAnniversaryDay,            "Otago"),
-        ("Southland Anniversary Day",          PublicHolidayType.SouthlandAnniversaryDay,        "Southland"),
-        ("Hawke's Bay Anniversary Day",        PublicHolidayType.HawkesBayAnniversaryDay,        "Hawke's Bay"),
-        ("Marlborough Anniversary Day",        PublicHolidayType.MarlboroughAnniversaryDay,      "Marlborough"),
-        ("Canterbury (South) Anniversary Day", PublicHolidayType.CanterburyAnniversaryDayNorth,  "Canterbury"),
-        ("Canterbury Anniversary Day",         PublicHolidayType.CanterburyAnniversaryDaySouth,  "Canterbury"),
-        ("Chatham Islands Anniversary Day",    PublicHolidayType.ChathamIslandsAnniversaryDay,   "Chatham Islands"),
-        ("Westland Anniversary Day",           PublicHolidayType.WestlandAnniversaryDay,         "West Coast"),
+        ("Auckland Anniversary Day",           PublicHolidayType.AucklandAnniversary,         "Auckland"),
+        ("Wellington Anniversary Day",         PublicHolidayType.WellingtonAnniversary,       "Wellington"),
+        ("Nelson Anniversary Day",             PublicHolidayType.NelsonAnniversary,           "Nelson"),
+        ("Taranaki Anniversary Day",           PublicHolidayType.TaranakiAnniversary,         "Taranaki"),
+        ("Otago Anniversary Day",              PublicHolidayType.OtagoAnniversary,            "Otago"),
+        ("Southland Anniversary Day",          PublicHolidayType.SouthlandAnniversary,        "Southland"),
+        ("Hawke's Bay Anniversary Day",        PublicHolidayType.HawkesBayAnniversary,        "Hawke's Bay"),
+        ("Marlborough Anniversary Day",        PublicHolidayType.MarlboroughAnniversary,      "Marlborough"),
+        ("Canterbury (South) Anniversary Day", PublicHolidayType.CanterburySouthAnniversary, "Canterbury"),
+        ("Canterbury Anniversary Day",         PublicHolidayType.CanterburyAnniversary, "Canterbury"),
+        ("Chatham Islands Anniversary Day",    PublicHolidayType.ChathamIslandsAnniversary,   "Chatham Islands"),
+        ("Westland Anniversary Day",           PublicHolidayType.WestlandAnniversary,         "West Coast"),
     };
 
     /// <summary>

@@ -19,7 +19,7 @@ public static class CommsPrimaryCopy
     /// email.
     /// </summary>
     public static bool ReachesPrimary(Stored.CommsPersonDto client)
-        => client is { Kind: CommsRecipientKind.Person, PrimaryContactId: not null }
+        => client is { Kind: CommsRecipientKind.Client, PrimaryContactId: not null }
            && !client.DeclinesEmail
            && (!string.IsNullOrWhiteSpace(client.EmailOf)
                || !string.IsNullOrWhiteSpace(client.AlsoToEmail));

@@ -9,6 +9,7 @@ public sealed class NoteTierOptionDto
 
 public sealed class PersonNoteDto
 {
+    public int AuthorId { get; set; }
     public string AuthorName { get; set; } = string.Empty;
     public List<string> Body { get; set; } = new();
     public bool CanChange { get; set; }

@@ -53,11 +53,11 @@ public class CreatePublicHolidayRequest
     public DateTime Date { get; set; }
 
     /// <summary>
-    /// Required cannot catch an omitted value on a non-nullable enum; leaving it out gives National
+    /// Required cannot catch an omitted value on a non-nullable enum; leaving it out gives FixedDate
     /// from the initializer.
     /// </summary>
     [Required]
-    public PublicHolidayType Type { get; set; } = PublicHolidayType.National;
+    public PublicHolidayType Type { get; set; } = PublicHolidayType.FixedDate;
 
     public bool IsMondayized { get; set; }
 
@@ -86,7 +86,7 @@ public class UpdatePublicHolidayRequest
 
     /// <summary>
     /// Unlike create there is no initializer, so an omitted type binds to the enum's zero value,
-    /// not necessarily National.
+    /// None.
     /// </summary>
     [Required]
     public PublicHolidayType Type { get; set; }

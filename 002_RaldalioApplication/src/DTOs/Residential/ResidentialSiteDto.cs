@@ -63,7 +63,7 @@ public class SaveResidentialSiteRequest
     public string? ShortCode { get; set; }
     public ResidentialRegion Region { get; set; }
     public SiteStatus Status { get; set; } = SiteStatus.Active;
-    public SiteCertificationStatus CertificationStatus { get; set; } = SiteCertificationStatus.Uncertified;
+    public SiteCertificationStatus CertificationStatus { get; set; } = SiteCertificationStatus.NotCertified;
     /// <summary>
     /// Capacity, TotalRooms and ClientRooms are separate inputs; no relation among them is enforced
     /// in this shape.

@@ -28,5 +28,5 @@ public class SaveSiteNoteRequest
     /// <summary>
     /// New notes default to staff-only visibility when the caller does not set ViewLevel.
     /// </summary>
-    public SiteNoteViewLevel ViewLevel { get; set; } = SiteNoteViewLevel.Staffonly;
+    public SiteNoteViewLevel ViewLevel { get; set; } = SiteNoteViewLevel.AllStaff;
 }

@@ -38,9 +38,9 @@ public class SaveSitePropertyMaintenanceRequest
     public string Title { get; set; } = string.Empty;
     public string? Description { get; set; }
     /// <summary>
-    /// Priority defaults to Normal when the caller leaves it unset.
+    /// Priority defaults to Medium when the caller leaves it unset.
     /// </summary>
-    public MaintenancePriority Priority { get; set; } = MaintenancePriority.Normal;
+    public MaintenancePriority Priority { get; set; } = MaintenancePriority.Medium;
     /// <summary>
     /// Status is taken from the caller here, unlike CompletedDate and ActualCost.
     /// </summary>

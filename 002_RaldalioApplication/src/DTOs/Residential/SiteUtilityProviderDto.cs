@@ -22,11 +22,11 @@ public class SiteUtilityProviderDto
     public bool IsActive { get; set; }
 
     /// <summary>
-    /// True only for DirectDebit and AccountAllocation; any other method, including ones added
+    /// True only for DirectDebit and AutomaticPayment; any other method, including ones added
     /// later, counts as paid by hand.
     /// </summary>
     public bool IsAutoPaid => PaymentMethod is ResidentialPaymentMethod.DirectDebit
-                                            or ResidentialPaymentMethod.AccountAllocation;
+                                            or ResidentialPaymentMethod.AutomaticPayment;
 }
 
 public class SaveSiteUtilityProviderRequest

@@ -819,9 +819,9 @@ public sealed class HouseFundSummaryDto
     public decimal? Remaining { get; set; }
 
     /// <summary>
-    /// Defaults to Period, so a fund never sent with a frequency still reads as Period.
+    /// Defaults to Weekly, so a fund never sent with a frequency still reads as Weekly.
     /// </summary>
-    public HouseFundFrequency Frequency { get; set; } = HouseFundFrequency.Period;
+    public HouseFundFrequency Frequency { get; set; } = HouseFundFrequency.Weekly;
     public DateTime? NextTopUp { get; set; }
     public DateTime? LastSpend { get; set; }
     public DateTime? Latest { get; set; }
@@ -852,7 +852,7 @@ public sealed class HouseFundDto
     public decimal Allocated { get; set; }
     public bool On { get; set; }
 
-    public HouseFundFrequency Frequency { get; set; } = HouseFundFrequency.Period;
+    public HouseFundFrequency Frequency { get; set; } = HouseFundFrequency.Weekly;
     public DateTime? NextTopUp { get; set; }
     public DateTime? PeriodStart { get; set; }
     public bool Stopped { get; set; }

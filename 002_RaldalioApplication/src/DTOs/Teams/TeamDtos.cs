@@ -109,9 +109,9 @@ public class CreateTeamRequest
     /// </summary>
     public int TeamLeaderId { get; set; }
     /// <summary>
-    /// Staff is the default, so a request that omits the type makes a staff team.
+    /// Reporting is the default, so a request that omits the type makes a reporting team.
     /// </summary>
-    public TeamType TeamType { get; set; } = TeamType.Staff;
+    public TeamType TeamType { get; set; } = TeamType.Reporting;
     public int SortOrder { get; set; }
     public string? IconId { get; set; }
     public string? BadgeInitials { get; set; }

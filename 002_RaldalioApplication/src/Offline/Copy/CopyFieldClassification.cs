@@ -97,7 +97,7 @@ public static class CopyFieldClassification
         // section and gate on top. For this one member the date of birth is read from the
         // information section under the HR-record gate, not with the plain identity fields above.
         rules.AddRange(Mirror(detail, typeof(CopyIdentity), nameof(UserDetailDto.DateOfBirth)).Select(rule => rule with
-        { Section = CopyFieldGates.Information, Gate = CopyFieldGates.HrRecord }));
+        { Section = Raldalio.Core.Offline.Copy.CopySections.Information, Gate = CopyFieldGates.HrRecord }));
 
         // Informed assents already copied, plus the display facts the page reads from the same record.
         rules.AddRange(Mirror(detail, typeof(CopyInformation),

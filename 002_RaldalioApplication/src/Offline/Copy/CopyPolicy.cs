@@ -26,4 +26,5 @@ public static class CopyFieldGates
 {
     public const string HrRecord = "hr-record";
     public const string ContactDetails = "contact-details";
+    public const string ProfileNumbers = "profile-numbers";
 }
