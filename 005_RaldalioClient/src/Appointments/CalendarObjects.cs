@@ -1,5 +1,4 @@
 using Raldalio.Core;
-using Raldalio.Core.Appointments;
 using Raldalio.Core.Entities;
 using Raldalio.Core.Roster;
 

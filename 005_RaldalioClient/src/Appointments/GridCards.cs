@@ -1,5 +1,4 @@
 using Raldalio.Application.DTOs.AppointmentCentre;
-using Raldalio.Client.Components.Pages.Appointments;
 
 namespace Raldalio.Client.Appointments;
 

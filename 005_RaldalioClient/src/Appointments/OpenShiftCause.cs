@@ -1,4 +1,3 @@
-using Raldalio.Application.ViewModels.Client;
 using Raldalio.Core.Roster;
 
 namespace Raldalio.Client.Appointments;

@@ -1,5 +1,4 @@
 using System.Globalization;
-using Raldalio.Core.Domain.Care;
 
 namespace Raldalio.Client.Appointments;
 

@@ -1,5 +1,4 @@
 using Raldalio.Application.DTOs.Services;
-using Raldalio.Client.Clients;
 using Raldalio.Client.Profile;
 using Raldalio.Core;
 using Raldalio.Core.Time;

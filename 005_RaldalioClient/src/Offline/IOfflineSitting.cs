@@ -1,6 +1,5 @@
 using Raldalio.Application.DTOs.Auth;
 using Raldalio.Application.DTOs.Offline.Copy;
-using Raldalio.Application.Interfaces.Auth;
 using Raldalio.Core.Offline.Copy;
 using Raldalio.Core.Offline.Sealing;
 using System.Diagnostics.CodeAnalysis;

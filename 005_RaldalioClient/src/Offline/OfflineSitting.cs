@@ -2,7 +2,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Net.Http.Json;
 using Raldalio.Application.DTOs.Auth;
 using Raldalio.Application.DTOs.Offline.Copy;
-using Raldalio.Application.Interfaces.Auth;
 using Raldalio.Core.Offline.Copy;
 using Raldalio.Core.Offline.Sealing;
 

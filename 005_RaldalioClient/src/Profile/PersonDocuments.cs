@@ -1,5 +1,4 @@
 using Raldalio.Application.DTOs.Documents;
-using Raldalio.Client.Lists;
 using Raldalio.Core.Documents;
 using Raldalio.Core.Time;
 

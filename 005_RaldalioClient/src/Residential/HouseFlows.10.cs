@@ -2,7 +2,6 @@ namespace Raldalio.Client.Residential;
 
 using Raldalio.Application.DTOs.ResidentialHouses;
 using Raldalio.Core.Houses;
-using Raldalio.Core.Cases;
 
 /// <summary>
 /// The operational forms of a house, written out as data.

@@ -2,7 +2,6 @@ using System.Net.Http.Json;
 using Raldalio.Application.DTOs.AppointmentCentre;
 using Raldalio.Application.DTOs.Medications;
 using Raldalio.Application.DTOs.ResidentialHouses;
-using Raldalio.Client.Auth;
 using Raldalio.Client.People;
 using Raldalio.Core.Roster;
 

@@ -1,7 +1,6 @@
 using Raldalio.Application.DTOs.ResidentialHouses;
 using Raldalio.Core.Houses;
 using Raldalio.Core.Time;
-using Raldalio.Residential.Houses;
 
 namespace Raldalio.Client.Residential;
 

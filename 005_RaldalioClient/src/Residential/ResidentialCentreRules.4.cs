@@ -4,7 +4,6 @@ using Raldalio.Application.DTOs.Medications;
 using Raldalio.Application.DTOs.ResidentialHouses;
 using Raldalio.Application.DTOs.Taxis;
 using Raldalio.Core;
-using Raldalio.Core.AppointmentCentre;
 using Raldalio.Core.Enums;
 using Raldalio.Core.Houses;
 using Raldalio.Core.Medications;

@@ -1,4 +1,4 @@
-namespace Raldalio.Client.Offline.Copy;
+namespace Raldalio.Client.Offline;
 
 /// <summary>The power source values its users name.</summary>
 public enum PowerSource

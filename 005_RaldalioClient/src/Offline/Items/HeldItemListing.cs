@@ -1,4 +1,3 @@
-using Raldalio.Core.Sync.Antiquities;
 
 namespace Raldalio.Client.Offline.Items;
 

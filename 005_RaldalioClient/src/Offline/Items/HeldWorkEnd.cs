@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Raldalio.Client.Offline.Held;
 using Raldalio.Core.Offline;
 using Raldalio.Core.Offline.Sealing;
 using Microsoft.Extensions.Logging;

@@ -1,5 +1,4 @@
 using Microsoft.Extensions.Logging;
-using Raldalio.Client.Offline.Held;
 using Raldalio.Core.Offline;
 using Raldalio.Core.Offline.Sealing;
 using System;

@@ -1,4 +1,3 @@
-using Raldalio.Client.Offline.Held;
 using Raldalio.Core.Offline;
 
 namespace Raldalio.Client.Offline.Items;
