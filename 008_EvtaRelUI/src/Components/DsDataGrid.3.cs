@@ -16,8 +16,11 @@ namespace EvtaRel.UI.Components;
 
 public partial class DsDataGrid<TRow> : ComponentBase, IAsyncDisposable
 {
-    private sealed partial class XlsxExport
+    private sealed partial class XlsxExport(List<IReadOnlyList<GridXlsxCell>> sheet, List<GridExportPart<TRow>> parts, bool grouped, int headRow)
     {
+        internal readonly List<IReadOnlyList<GridXlsxCell>> sheet = sheet;
+        internal readonly List<GridExportPart<TRow>> parts = parts;
+
         /// <summary>
         /// Builds one totals row over the given rows, one cell per export part. Column 0 always
         /// carries the label; a column with neither a total nor a sum left stays an empty
@@ -122,14 +125,14 @@ public partial class DsDataGrid<TRow> : ComponentBase, IAsyncDisposable
                     grouping.export.Band($"    {grouping.second.Label}: {inner.Key} ({inner.Value.Count})", inner.Value, () =>
                     {
                         foreach (var row in inner.Value)
-                            grouping.export.sheet.Add(grouping.export.parts.Select(p => CellOf(p, row)).ToList());
+                            grouping.export.sheet.Add(grouping.export.parts.Select(p => ExportCell(p, row)).ToList());
                     });
                 }
             }
             else
             {
                 foreach (var row in bucket.Value)
-                    grouping.export.sheet.Add(grouping.export.parts.Select(p => CellOf(p, row)).ToList());
+                    grouping.export.sheet.Add(grouping.export.parts.Select(p => ExportCell(p, row)).ToList());
             }
         }
     }

@@ -396,7 +396,7 @@ public partial class DsDataGrid<TRow> : ComponentBase, IAsyncDisposable
                 if (Fields.Any(f => f.Key == key))
                     _picks[key] = values.ToList();
             }
-            foreach (var key in saved.LeftOut ?? Array.Empty<string>())
+            foreach (var key in saved.LeftOut ?? [])
             {
                 if (CanLeaveOut(key))
                     _leftOut.Add(key);

@@ -298,7 +298,7 @@ public partial class DsDataGrid<TRow> : ComponentBase, IAsyncDisposable
                     column.FilterKind ?? (column.Filter ? GridFilterKind.List : null), column.Groupable, true,
                     RangeKind: column.RangeKind, RangeValue: column.RangeValue,
                     PanelFirst: column.PanelFirst, ServerFilter: column.ServerFilter,
-                    FilterSection: column.FilterSection));
+                    Section: column.FilterSection));
                 // A sub-field is added only when the column has both its description and its value
                 // function; it never carries a sort value and is marked as not declared.
                 if (column.SubField is { } sub && column.Sub is { } line)

@@ -479,6 +479,11 @@ public partial class DsDataGrid<TRow> : ComponentBase, IAsyncDisposable
         // For example, with the title, note, blank and header rows this is 4, and the first data
         // row is row 5.
         int headRow = sheet.Count;   // rows above the first data row
+        var export = new XlsxExport(sheet, parts, !string.IsNullOrEmpty(_group), headRow);
+        // A band's body runs only under a second grouping; otherwise the band's rows are written flat.
+        void AddBucket(string label, List<TRow> bucket, Action? inner) => export.Band(label, bucket,
+            inner is not null && Group2Field is not null ? inner : () => bucket.ForEach(row => sheet.Add(parts.Select(p => ExportCell(p, row)).ToList())));
+        List<GridXlsxCell> DrawSummaryRow(string label, IReadOnlyList<TRow> of, int first, int last) => export.TotalsRow(label, of, first, last);
 
         if (!string.IsNullOrEmpty(_group))
         {
@@ -490,7 +495,7 @@ public partial class DsDataGrid<TRow> : ComponentBase, IAsyncDisposable
                 {
                     // Runs inside each first-key bucket, so the second key's subtotals nest under
                     // the first; it runs only where AddBucket calls it.
-                    GroupBuckets(bucket.Value, second!).ForEach(b => AddBucket($"{second!.Label}: {b.Key} ({b.Value.Count})", b.Value, null));
+                    BucketsOf(bucket.Value, second!).ForEach(b => AddBucket($"{second!.Label}: {b.Key} ({b.Value.Count})", b.Value, null));
                 });
             }
         }
@@ -505,7 +510,7 @@ public partial class DsDataGrid<TRow> : ComponentBase, IAsyncDisposable
         // The total spans from the first data row to the last row before the blank spacer.
         sheet.Add(DrawSummaryRow("Total", rows, headRow + 1, top));
 
-        List<int> figures = parts.Select((p, i) => p.Sum ? i : -1).ToList();
+        List<int> figures = parts.Select((p, i) => export.ColumnWidth(p, i)).ToList();
 
         // Only an ungrouped sheet passes its last data row; a grouped one passes 0.
         return GridXlsx.Write(sheetName, sheet, headRow, figures, string.IsNullOrEmpty(_group) ? top : 0);

@@ -49,7 +49,7 @@ public partial class DsDataGrid<TRow> : ComponentBase, IAsyncDisposable
     /// <summary>Per column: the exact values checked in its filter.</summary>
     readonly Dictionary<string, List<string>> _picks = new();
 
-    readonly Dictionary<string, (string, string)> _ranges = new();
+    readonly Dictionary<string, (string From, string To)> _ranges = new();
     string _typed = string.Empty;
 
     string _panel = string.Empty;

@@ -271,7 +271,7 @@ public partial class DsDataGrid<TRow> : ComponentBase, IAsyncDisposable
 	/// <summary>The value rows the sheet offers for one column: picked values rank first, then the
 	/// most frequent; an idle list shows eight with the rest behind their tally, while a search
 	/// or an opened list shows them all.</summary>
-	private (List<(string Value, int Rows)> Visible, int Hidden, string Term, int Total) SheetOptions(Field column, string sheetTerm)
+	private (List<(string Value, int Count)> Options, int Overflow, string Find, int TotalMatching) SheetOptions(Field column, string sheetTerm)
 	{
 		var picker = PickerQuery(column.Key).Trim();
 		// A term that names the column's label picks the section, not its values, so the list is
@@ -281,7 +281,7 @@ public partial class DsDataGrid<TRow> : ComponentBase, IAsyncDisposable
 			: LabelHit(column, sheetTerm) ? string.Empty : sheetTerm;
 		var applied = Picked(column.Key);
 		var options = OptionsFor(column);
-		var ranked = options.OrderByDescending(o => applied.Contains(o.Value)).ThenByDescending(o => o.Rows)
+		var ranked = options.OrderByDescending(o => applied.Contains(o.Value)).ThenByDescending(o => o.Count)
 			.Where(o => term.Length == 0 || o.Value.Contains(term, StringComparison.OrdinalIgnoreCase))
 			.ToList();
 		if (_openAll.Contains(column.Key) || term.Length > 0 || ranked.Count <= 8)

@@ -29,7 +29,7 @@ public partial class DsDataGrid<TRow> : ComponentBase, IAsyncDisposable
     public const int LongListRows = 150;
     private int _foldsVersion;
     private List<GridLine<TRow>>? _lines;
-    private (List<TRow>, int) _linesOf;
+    private (List<TRow> Rows, int Version) _linesOf;
     private IReadOnlyList<GridColumn<TRow>>? _fieldsOf;
     private List<Field>? _fields;
     private IReadOnlyList<GridColumn<TRow>>? _drawnOf;

@@ -14,7 +14,7 @@ public partial class DsDataGrid<TRow>
         var tabs = SheetTabs();
         // A remembered tab that is no longer offered falls back to the first tab offered. This
         // needs SheetTabs to return at least one tab, or tabs[0] throws.
-        var tab = tabs.Any(t => t.Id == _sheetTab) ? _sheetTab : tabs[0].Id;
+        var tab = tabs.Any(t => t.Key == _sheetTab) ? _sheetTab : tabs[0].Key;
         __builder.OpenElement(781, "dialog");
         __builder.AddAttribute(782, "class", "dsg-shw");
         __builder.AddAttribute(783, "aria-label", "Filter and arrange " + ListWord + "");

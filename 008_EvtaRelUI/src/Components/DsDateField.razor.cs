@@ -216,6 +216,15 @@ public partial class DsDateField<TValue> : ComponentBase, IAsyncDisposable
         await OnValidityChanged.InvokeAsync(!_bad);
     }
 
+    // The day a bound value holds: an ISO (or typed) string, a DateTime or a DateOnly.
+    private DateTime? Read(TValue? value) => value switch
+    {
+        string text => DatePickRules.FromIso(text, TodayOf),
+        DateTime day => day.Date,
+        DateOnly day => day.ToDateTime(TimeOnly.MinValue),
+        _ => null,
+    };
+
     private static TValue? Write(DateTime? day)
     {
         var type = System.Nullable.GetUnderlyingType(typeof(TValue)) ?? typeof(TValue);

@@ -796,7 +796,7 @@ public class DsDatePicker : ComponentBase, IAsyncDisposable
         // is not too long. This covers a press that raced a render of the disabled button.
         if (!Ready) return;
         if (!Range) { await OnPick.InvokeAsync(_from!.Value); return; }
-        var (f, t, narrowed) = DatePickRules.Commit(_from!.Value, _to!.Value);
+        var (f, t, narrowed) = DatePickRules.Commit(_from!.Value, _to!.Value, MaxDays);
         // When Commit changes the ends, the boxes and grid are set to them before they are
         // reported, so the page and the picker agree.
         if (narrowed) { Set(Side.From, f); Set(Side.To, t); Show(t); }

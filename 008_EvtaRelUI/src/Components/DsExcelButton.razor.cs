@@ -138,7 +138,7 @@ else
         var bytes = await Build();
 
         var scopedName = string.IsNullOrWhiteSpace(ExportScope) ? FileName : $"{ExportScope} - {FileName}";
-        await Downloads.SaveAsync(new Download<(string Name, byte[] Bytes)>(
+        await Downloads.SaveAsync(new SaveRequest<(string FileName, byte[] Bytes)>(
             (GridXlsx.FileName(scopedName), bytes)));
 
         // One export, one record, listed under the page's name. A caller whose download is

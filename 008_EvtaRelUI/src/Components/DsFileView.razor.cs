@@ -359,6 +359,20 @@ public partial class DsFileView : ComponentBase, IAsyncDisposable
         builder.AddMarkupContent(31, "\n    ");
     };
 
+    /// <summary>A new frame is up: the one it replaced is handed back to the browser.</summary>
+    private void HangOn(string made)
+    {
+        if (_stale is not { } old || old == made || _module is not { } module) return;
+        _stale = null;
+        _ = RevokeAsync(module, old);
+    }
+
+    private static async Task RevokeAsync(IJSObjectReference module, string made)
+    {
+        try { await module.InvokeVoidAsync("revoke", made); }
+        catch (Exception error) when (error is InvalidOperationException or JSException or TaskCanceledException or JSDisconnectedException) { }
+    }
+
     private enum Shown { Nothing, Picture, Pdf }
 
     public async ValueTask DisposeAsync()

@@ -246,6 +246,26 @@ public partial class DsTour : ComponentBase, IAsyncDisposable
             .ToList();
     }
 
+    /// <summary>Opens the tour on the first step whose part is showing, noting what had focus so
+    /// that it gets it back when the tour ends. A tour with no step showing does not open.</summary>
+    public async Task StartAsync()
+    {
+        if (_open) return;
+        var module = await ModuleAsync();
+        if (module is null) return;
+        try { _order = await ComingAsync(module, 0); }
+        catch (Exception e) when (e is JSException or InvalidOperationException or TaskCanceledException) { return; }
+        if (_order.Count == 0) return;
+        _opener ??= new SurfaceOpener(Js);
+        await _opener.OpenedAsync();
+        _index = 0;
+        _cameBack = false;
+        _giveBack = false;
+        _open = true;
+        _place = true;
+        StateHasChanged();
+    }
+
     /// <summary>Starts the tour once tour.js says the steps' parts have been drawn, unless the caller no longer wants it by then.</summary>
     public async Task<bool> StartWhenDrawnAsync(int waitMs = 15000, Func<bool>? wanted = null)
     {

@@ -174,6 +174,11 @@ public sealed class GridColumn<TRow>
     public bool FilterOnly { get; init; }
 
     /// <summary>
+    /// The column is exported even when it is hidden from the grid.
+    /// </summary>
+    public bool ExportAlways { get; init; }
+
+    /// <summary>
     /// Filter panel section the column is listed under.
     /// </summary>
     public string? FilterSection { get; init; }

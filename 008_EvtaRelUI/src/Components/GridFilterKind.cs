@@ -6,4 +6,6 @@ public enum GridFilterKind
     Picker,
     Range,
     Band,
+    Text,
+    Date,
 }

@@ -156,6 +156,17 @@ public static class GridRules
         => selected.Contains(key) ? selected.Where(k => !Equals(k, key)).ToList()
            : [.. selected, key];
 
+    // Ticking the head box: when every row in the pool is already selected they all come off,
+    // otherwise the ones missing are added.
+    public static List<object> ToggleAll(IReadOnlyCollection<object> selected, IReadOnlyList<object> pool)
+        => pool.Count > 0 && pool.All(selected.Contains) ? selected.Where(k => !pool.Contains(k)).ToList()
+           : [.. selected, .. pool.Where(k => !selected.Contains(k))];
+
+    // A label as it reads mid-sentence: its first letter lowered, unless it opens an acronym.
+    public static string Lower(string label)
+        => label is { Length: > 0 } && !(label.Length > 1 && char.IsUpper(label[1]))
+            ? char.ToLowerInvariant(label[0]) + label[1..] : label;
+
     // What a filter's summary says it holds: values joined by commas when included, by "or"
     // after "not" when left out.
 

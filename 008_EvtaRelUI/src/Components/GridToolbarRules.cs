@@ -139,7 +139,7 @@ public static class GridToolbarRules
     /// Tiles that fit before the more menu has to take the rest: the page's own number, else
     /// six on a full toolbar and five otherwise.
     /// </summary>
-    public static int Max<TRow>(GridTiles<TRow> tiles, GridToolbar toolbar)
+    public static int Max<TRow>(GridTiles<TRow> tiles, GridToolbar? toolbar)
         => tiles.Max ?? (toolbar == GridToolbar.Full ? 6 : 5);
 
     /// <summary>Whether there is anything the more menu would open to show.</summary>
@@ -164,7 +164,7 @@ public static class GridToolbarRules
     /// is already chosen by the strip, so repeating it below would draw the control twice;
     /// on a full toolbar the scopes are left out too.
     /// </summary>
-    public static bool OfferedInFilter(string key, string tileColumn, IReadOnlyCollection<string> scopes, GridToolbar toolbar)
+    public static bool OfferedInFilter(string key, string tileColumn, IReadOnlyCollection<string> scopes, GridToolbar? toolbar)
         => key != tileColumn && (toolbar != GridToolbar.Full || !scopes.Contains(key));
 
     /// <summary>

@@ -9,4 +9,9 @@ public enum GridXlsxStyle
     TwoPlaces,
     GroupTwoPlaces,
     Note,
+    Money,
+    MoneyBold,
+    MoneyTwoPlace,
+    MoneyTwoPlaceBold,
+    Money2 = MoneyTwoPlace,
 }
