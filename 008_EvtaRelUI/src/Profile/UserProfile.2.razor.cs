@@ -359,7 +359,7 @@ public partial class UserProfile : ComponentBase, IDisposable
     {
         // A held export is used only when it was handed for this same client, so a request left
         // over from another record falls through to a fresh request of this kind.
-        var request = _exports.TryGetValue(kind, out var hold) && hold.ClientId == Id ? hold.Request : null;
+        var request = _exports.TryGetValue(kind, out var hold) && hold.Person == Id ? hold.Request : null;
         if (kind == RecordExportKind.Sheet && _fundingSelection is { } selection)
         {
             var wanted = FundingExportSheets.Source(selection.Pane, selection.Reading, selection.DocumentId);

@@ -274,10 +274,10 @@ public partial class UserProfile : ComponentBase, IDisposable
             FixFunding = OpenFix,
             ReturnFromFile = ReturnFromFileAsync,
             Reload = () => LoadAsync(),
-            OpenHazard = (o) => _hazardOpen = o,
-            OpenTraining = (o) => _trainingOpen = o,
-            Shown = r => _lastRecordExport = r,
-            Export = r => _exportRequest = r,
+            OpenHazard = OpenHazard,
+            OpenTraining = OpenTraining,
+            Shown = RememberExport,
+            Export = OpenExport,
 
             Requests = () => _aboutScope is null ? null
                 : new SectionRequests(_aboutScope,
