@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using Raldalio.Application.DTOs.AppointmentCentre;
 using Raldalio.Client;
 using Raldalio.Client.Appointments;
-using Raldalio.Client.Document.Preview;
 using Raldalio.Core;
 using Raldalio.Core.Roster;
 using Microsoft.AspNetCore.Components;

@@ -7,7 +7,6 @@ using Raldalio.Application.DTOs.AppointmentCentre;
 using Raldalio.Application.DTOs.Users;
 using Raldalio.Client;
 using Raldalio.Client.Appointments;
-using Raldalio.Core.Appointments;
 using Raldalio.Core.Roster;
 using EvtaRel.UI.Appointments.Grid;
 using Microsoft.AspNetCore.Components;

@@ -1,8 +1,6 @@
 using Raldalio.Application.DTOs.Comms;
 using Raldalio.Client.Comms;
 using Raldalio.Client.Export;
-using Raldalio.Client.OutlookMail;
-using Raldalio.Client.Services;
 using Raldalio.Core.Comms;
 using EvtaRel.UI.Services;
 using Microsoft.AspNetCore.Components;

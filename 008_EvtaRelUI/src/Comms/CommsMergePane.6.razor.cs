@@ -6,7 +6,6 @@ using EvtaRel.UI.Components;
 using EvtaRel.UI.Services;
 using EvtaRel.UI.Services.Connectivity;
 using EvtaRel.UI.Services.Editors;
-using EvtaRel.UI.Services.Events;
 using EvtaRel.UI.Services.SaveStatus;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;

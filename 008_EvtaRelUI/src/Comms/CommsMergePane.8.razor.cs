@@ -1,9 +1,6 @@
-using Raldalio.Application.Common;
 using Raldalio.Application.DTOs;
 using Raldalio.Application.DTOs.Comms;
-using EvtaRel.UI.Services.ClientApi;
 using EvtaRel.UI.Services.SaveStatus;
-using EvtaRel.UI.Services.UI;
 using Microsoft.AspNetCore.Components;
 using System.Collections.Concurrent;
 

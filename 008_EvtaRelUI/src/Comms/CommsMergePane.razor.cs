@@ -1,15 +1,7 @@
-using Raldalio.Application.Comms;
-using Raldalio.Application.Comms.Merge;
-using Raldalio.Application.Comms.Primary;
 using Raldalio.Application.DTOs.Comms;
-using Raldalio.Application.Stamps;
 using Raldalio.Client.Comms;
-using Raldalio.Core.Ambient;
 using Raldalio.Core.Comms;
-using Raldalio.Core.Stamps;
 using EvtaRel.UI.Components;
-using EvtaRel.UI.Components.Drawers;
-using EvtaRel.UI.Components.Panes;
 using EvtaRel.UI.Services;
 using Microsoft.AspNetCore.Components;
 using QRCoder;

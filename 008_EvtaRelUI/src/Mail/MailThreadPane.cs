@@ -3,7 +3,6 @@ using EvtaRel.UI.Components;
 using EvtaRel.UI.Services;
 using EvtaRel.UI.Services.Connectivity;
 using Raldalio.Application.DTOs.Mail;
-using Raldalio.Application.Enums;
 using Raldalio.Core.Mail;
 using Raldalio.Core.Time;
 using Microsoft.AspNetCore.Components;

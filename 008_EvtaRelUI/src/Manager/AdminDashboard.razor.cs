@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Raldalio.Application.DTOs.Claims;
 using Raldalio.Application.DTOs.Funding;
 using Raldalio.Application.DTOs.Manager;
 using Raldalio.Client;

@@ -1,11 +1,7 @@
 using Raldalio.Application.DTOs;
-using Raldalio.Application.DTOs.Assets;
 using Raldalio.Application.DTOs.Common;
-using Raldalio.Application.DTOs.Communications;
 using Raldalio.Application.DTOs.Documents;
 using Raldalio.Application.DTOs.Forms;
-using Raldalio.Application.DTOs.Rostering;
-using Raldalio.Application.DTOs.Safeguarding;
 using Raldalio.Application.DTOs.Services;
 using Raldalio.Application.DTOs.Training;
 using Raldalio.Application.DTOs.Users;

@@ -1,4 +1,3 @@
-using Raldalio.Application.DTOs.FinanceAdmin;
 using Raldalio.Application.DTOs.Manager;
 using Raldalio.Application.DTOs.ResidentialHouses;
 using Raldalio.Application.DTOs.Services;
@@ -7,7 +6,6 @@ using Raldalio.Core.Agreements;
 using Raldalio.Core.Plan;
 using EvtaRel.UI.Components;
 using EvtaRel.UI.Profile;
-using EvtaRel.UI.VisitorBook;
 
 namespace EvtaRel.UI.Manager;
 

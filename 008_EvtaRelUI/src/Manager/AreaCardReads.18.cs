@@ -4,14 +4,11 @@ using Raldalio.Application.DTOs.Forms;
 using Raldalio.Application.DTOs.Funding;
 using Raldalio.Application.DTOs.Property;
 using Raldalio.Client.Comms;
-using Raldalio.Client.Dashboard;
 using Raldalio.Client.Funding;
-using Raldalio.Client.Tasks;
 using Raldalio.Core.Comms;
 using Raldalio.Core.Enums;
 using Raldalio.Core.Forms;
 using Raldalio.Core.Funding;
-using Raldalio.Core.Tasks;
 using Raldalio.Core.Time;
 using EvtaRel.UI.Components;
 

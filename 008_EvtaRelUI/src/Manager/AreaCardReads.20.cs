@@ -1,6 +1,4 @@
-using Raldalio.Application.DTOs.Authorization;
 using Raldalio.Application.DTOs.Dashboard;
-using Raldalio.Application.DTOs.Directory;
 using Raldalio.Application.DTOs.Documents;
 using Raldalio.Application.DTOs.Funding;
 using Raldalio.Application.DTOs.Plan;

@@ -3,11 +3,8 @@ using Raldalio.Application.DTOs.Forms;
 using Raldalio.Application.DTOs.Leave;
 using Raldalio.Application.DTOs.StaffReviews;
 using Raldalio.Application.DTOs.Users;
-using Raldalio.Application.Features.Forms.FormTypeEngine;
 using Raldalio.Client;
-using EvtaRel.UI.Api;
 using EvtaRel.UI.Components;
-using EvtaRel.UI.States;
 
 namespace EvtaRel.UI.Manager;
 

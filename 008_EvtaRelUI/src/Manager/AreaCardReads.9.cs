@@ -3,7 +3,6 @@ using Raldalio.Application.DTOs;
 using Raldalio.Application.DTOs.Forms;
 using Raldalio.Application.DTOs.Management;
 using Raldalio.Application.DTOs.Payroll;
-using Raldalio.Application.DTOs.Staffing;
 using Raldalio.Client;
 using Raldalio.Client.AppFeedback;
 using Raldalio.Core.Dashboards;

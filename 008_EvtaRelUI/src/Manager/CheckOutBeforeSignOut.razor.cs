@@ -1,4 +1,3 @@
-using EvtaRel.Client.Models;
 using EvtaRel.UI.Components;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

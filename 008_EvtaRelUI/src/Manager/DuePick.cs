@@ -1,9 +1,7 @@
 using System.Security.Claims;
-using EvtaRel.UI.Keys;
 using Raldalio.Application;
 using Raldalio.Core;
 using Raldalio.Client;
-using EvtaRel.UI.i18n;
 
 namespace EvtaRel.UI.Manager;
 

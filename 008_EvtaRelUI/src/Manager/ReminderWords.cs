@@ -1,5 +1,6 @@
 using Raldalio.Application.DTOs.Manager;
 using Raldalio.Core;
+using Raldalio.Core.Entities.Tenant.Users;
 using EvtaRel.UI.Components;
 
 namespace EvtaRel.UI.Manager;

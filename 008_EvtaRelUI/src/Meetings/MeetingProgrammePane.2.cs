@@ -2,17 +2,12 @@ using System.Net.Http.Json;
 using Raldalio.Application.DTOs.Documents;
 using Raldalio.Application.DTOs.Meetings;
 using Raldalio.Client;
-using Raldalio.Client.Services;
 using Raldalio.Core.Enums;
-using Raldalio.Core.Extensions;
 using Raldalio.Core.Meetings;
-using EvtaRel.UI.Backup;
 using EvtaRel.UI.Components;
-using EvtaRel.UI.Files;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.JSInterop;
-using Raldalio.Core.Meetings.SlideRendering;
 
 namespace EvtaRel.UI.Meetings;
 

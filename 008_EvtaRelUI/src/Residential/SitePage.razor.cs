@@ -3,7 +3,6 @@ using Raldalio.Application.DTOs.ResidentialHouses;
 using Raldalio.Client;
 using Raldalio.Client.Residential;
 using Raldalio.Core.Houses;
-using Raldalio.Core.Security;
 using EvtaRel.UI.Components;
 using EvtaRel.UI.Services;
 using Microsoft.AspNetCore.Components;

@@ -7,7 +7,7 @@ using EvtaRel.UI.Services.Editors;
 using Raldalio.Application.DTOs.AppointmentCentre;
 using Raldalio.Client;
 using Raldalio.Client.Appointments;
-using Raldalio.Client.Appointments.AttendanceFlow;
+using static Raldalio.Client.Appointments.AttendanceFlow;
 using Raldalio.Core.Roster;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

@@ -1,5 +1,4 @@
 using EvtaRel.UI.Components;
-using EvtaRel.UI.Models.Client;
 using Raldalio.Application.DTOs.AppointmentCentre;
 using Raldalio.Client.Appointments;
 using Raldalio.Core.Roster;

@@ -1,7 +1,7 @@
 namespace EvtaRel.UI.Appointments.Grid;
 
 using Raldalio.Client.Appointments;
-using Raldalio.Client.Appointments.RosterLayout;
+using static Raldalio.Client.Appointments.RosterLayout;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 

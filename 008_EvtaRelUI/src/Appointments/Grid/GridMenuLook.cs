@@ -1,5 +1,4 @@
 using Raldalio.Client.Appointments;
-using Raldalio.Client.Appointments.RosterCorrection;
 
 namespace EvtaRel.UI.Appointments.Grid;
 

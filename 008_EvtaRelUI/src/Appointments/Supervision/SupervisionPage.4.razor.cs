@@ -1,5 +1,4 @@
 using Raldalio.Application.DTOs.AppointmentCentre;
-using Raldalio.Application.DTOs.Roster;
 using Raldalio.Client;
 using Raldalio.Client.Appointments;
 using Raldalio.Core.Roster;

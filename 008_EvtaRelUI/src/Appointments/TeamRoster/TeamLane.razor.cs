@@ -1,7 +1,7 @@
 using System.Threading.Tasks;
 
 using Raldalio.Client.Appointments;
-using Raldalio.Client.Appointments.RosterCardModel;
+using static Raldalio.Client.Appointments.RosterCardModel;
 
 using Microsoft.AspNetCore.Components;
 using Microsoft.JSInterop;

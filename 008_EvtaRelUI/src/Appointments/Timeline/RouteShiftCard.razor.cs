@@ -1,6 +1,5 @@
 using Raldalio.Application.DTOs.AppointmentCentre;
 using Raldalio.Client.Appointments;
-using Raldalio.Client.Appointments.ViewKernel;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;

@@ -4,12 +4,10 @@ using Raldalio.Client;
 using Raldalio.Client.Appointments;
 using Raldalio.Core.Roster;
 using EvtaRel.UI.Components;
-using EvtaRel.UI.Components.Flow;
 using EvtaRel.UI.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
-using Raldalio.Core.Extensions;
 
 namespace EvtaRel.UI.Appointments.Timeline;
 
