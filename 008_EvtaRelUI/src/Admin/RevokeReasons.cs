@@ -1,4 +1,3 @@
-using Raldalio.Application.Security;
 
 namespace EvtaRel.UI.Admin;
 

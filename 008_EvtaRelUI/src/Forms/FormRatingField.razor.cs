@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Raldalio.Client.Services;
 using Raldalio.Core.Forms;
 using EvtaRel.UI.Components;
 using Microsoft.AspNetCore.Components;

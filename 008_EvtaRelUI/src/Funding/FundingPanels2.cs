@@ -1,7 +1,6 @@
 using Raldalio.Application.DTOs;
 using Raldalio.Application.DTOs.Funding;
 using Raldalio.Client.Funding;
-using Raldalio.Client.ViewData;
 using Raldalio.Core.Enums;
 using Raldalio.Core.Funding;
 

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Raldalio.Application.DTOs.Governance;
 using Raldalio.Client;
-using Raldalio.Client.Contracts;
 using Raldalio.Client.Export;
 using Raldalio.Client.Governance;
 using Raldalio.Client.Modules;

@@ -4,7 +4,6 @@ using Raldalio.Application.DTOs.AppointmentCentre;
 using Raldalio.Application.DTOs.Payroll;
 using Raldalio.Application.DTOs.Users;
 using Raldalio.Client;
-using Raldalio.Core.Expenses;
 using Raldalio.Core.Payroll;
 using Raldalio.Core.Time;
 using EvtaRel.UI.Services;

@@ -1,4 +1,3 @@
-using Raldalio.Application.DTOs.Hosting;
 using Raldalio.Application.DTOs.Management;
 using ValraNix.DocumentStorage;
 using EvtaRel.UI.Admin;

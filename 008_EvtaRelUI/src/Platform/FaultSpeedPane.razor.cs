@@ -1,5 +1,4 @@
 using Raldalio.Application.DTOs.Management;
-using Raldalio.Application.Entities;
 using EvtaRel.UI.Components;
 using EvtaRel.UI.Services;
 using Microsoft.AspNetCore.Components;

@@ -4,7 +4,6 @@ using Microsoft.AspNetCore.Components.Web;
 using EvtaRel.UI.Components;
 using EvtaRel.UI.Forms.Designs.Controls;
 using Raldalio.Client.Forms.Designs;
-using Raldalio.Client.Forms.Rendering;
 using Raldalio.Core.Forms;
 
 namespace EvtaRel.UI.Forms.Designs.Tabs;
