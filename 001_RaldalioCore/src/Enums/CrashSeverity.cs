@@ -7,5 +7,7 @@ public enum CrashSeverity
 {
     Diagnostic = 0,
     Error = 1,
-    Crash = 2
+    Crash = 2,
+    /// <summary>A problem caught and reported: the same level as Error.</summary>
+    Problem = Error
 }

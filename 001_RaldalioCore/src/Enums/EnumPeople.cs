@@ -106,8 +106,10 @@ namespace Raldalio.Core.Enums
         Normal = 1,
         Impersonation = 2,
         API = 3,
+        /// <summary>Signed in from the web.</summary>
+        Web = 4,
         /// <summary>
-        /// 4-9 are unused between the open kinds and the ended kinds.
+        /// 5-9 are unused between the open kinds and the ended kinds.
         /// </summary>
         TimedOut = 10,
         Forced = 11

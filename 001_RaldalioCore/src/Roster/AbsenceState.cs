@@ -9,4 +9,6 @@ public enum AbsenceState : byte
     Approved = 2,
     Declined = 3,
     Cancelled = 4,
+    /// <summary>An ordinary absence entered as it stands rather than asked for: it is in force, as an approved one is.</summary>
+    Absence = Approved,
 }

@@ -16,4 +16,6 @@ public enum SealFailure
     LockedOut = 9,
     KeyMissing = 10,
     Unavailable = 11,
+    /// <summary>Written in a newer schema than this build reads; the file is left alone.</summary>
+    NewerSchema = 12,
 }

@@ -58,4 +58,13 @@ public enum ReminderRepeat
 
     /// <summary>The movable dates a local body fixes - the rates instalment days (options Part 24.16.1).</summary>
     LocalBodyDate = 7,
+
+    /// <summary>Every three months.</summary>
+    Quarterly = 8,
+
+    /// <summary>Every fourteen days.</summary>
+    Fortnightly = 9,
+
+    /// <summary>Every twenty-eight days.</summary>
+    FourWeekly = 10,
 }
