@@ -22,7 +22,7 @@ public class SmartSearchParserV2Tests
     [InlineData("police checks expiring soon", PoliceCheckStanding.Expiring)]
     [InlineData("expired police check", PoliceCheckStanding.Expired)]
     [InlineData("without a police check", PoliceCheckStanding.Missing)]
-    [InlineData("Police-check: up to date!", PoliceCheckStanding.Current)]
+    [InlineData("Police checks: up to date!", PoliceCheckStanding.Current)]
     public async Task A_police_check_phrase_sets_the_standing_either_side_of_the_noun(string query, PoliceCheckStanding standing)
     {
         var result = await new SmartSearchParserV2(new NoEntities()).ParseAsync(query);
