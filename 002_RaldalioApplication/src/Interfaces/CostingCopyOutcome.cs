@@ -16,8 +16,8 @@ public sealed record CostingCopyOutcome(
     public Raldalio.Application.DTOs.Services.CostingCopyResultDto Counts => new()
     {
         Added = Steps.Count(s => s.Step.Kind == PlanCopyKind.Add),
-        Changed = Steps.Count(s => s.Step.Kind == PlanCopyKind.Update),
-        Stopped = Steps.Count(s => s.Step.Kind == PlanCopyKind.EndRecord),
-        Unchanged = Steps.Count(s => s.Step.Kind == PlanCopyKind.NoChange),
+        Changed = Steps.Count(s => s.Step.Kind == PlanCopyKind.Change),
+        Stopped = Steps.Count(s => s.Step.Kind == PlanCopyKind.Stop),
+        Unchanged = Steps.Count(s => s.Step.Kind == PlanCopyKind.Same),
     };
 }

@@ -24,7 +24,7 @@ public sealed record FormRecordDto
     /// The list row this record extends. Client handling lives on it, so the same client fields
     /// reach both the list and this by-id read, and it is never null.
     /// </summary>
-    public FormListRowDto Row { get; init; } = new();
+    public FormListRowDto Row { get; init; } = new() { Id = 0, Reference = "", AuthorId = 0 };
     /// <summary>The edit token at the read — send it back on the next save; a stale one conflicts.</summary>
     public int Version { get; init; }
     /// <summary>The frozen stage layers (form-specific first) the editor renders and the profile folds in buckets.</summary>
