@@ -9,5 +9,8 @@ public enum PayrollApproveChoice : byte
     AsRostered = 2,
     ToCheckOut = 3,
     SuggestedOrAcceptedInPc3 = 4,
-    ForPay = 5
+    ForPay = 5,
+    WholeShift = 6,
+    ThoseShown = 7,
+    LateUnlocked = 8
 }
