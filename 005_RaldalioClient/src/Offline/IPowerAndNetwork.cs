@@ -11,4 +11,7 @@ public interface IPowerAndNetwork
 
     /// <summary>The network went up (<c>true</c>) or down.</summary>
     event Action<bool> NetworkChanged;
+
+    /// <summary>The network in use now is metered: the background refresh keeps its turn small.</summary>
+    bool Metered { get; }
 }

@@ -4,7 +4,7 @@ namespace Raldalio.Client.Offline;
 /// The one account on this computer whose offline copy and held work are meant: an
 /// organisation and a user account within it.
 /// </summary>
-public sealed record OfflineAccount(Guid TenantId, Guid AccountId)
+public readonly record struct OfflineAccount(Guid TenantId, Guid AccountId)
 {
     /// <summary>Both ids are known; nothing is read or written for an account that is not.</summary>
     public bool IsComplete => TenantId != Guid.Empty && AccountId != Guid.Empty;

@@ -847,7 +847,7 @@ public sealed partial class HeldItemStore
                 return new HeldItemListed(entry, note.Succeeded ? note.Value : null, null);
             }).ToList(),
             Faults: read.Faults,
-            Kept: 0);
+            Unread: 0);
     }
 
     /// <summary>What is said to a hand about the held work its contact still has waiting.</summary>
@@ -1347,7 +1347,7 @@ public sealed partial class HeldItemStore
                     Read: true,
                     Items: Array.Empty<HeldItemEntry>(),
                     Faults: paths.Select(path => new HeldItemFault(path.Path, HeldItemFaultKind.NotNow, Words.NoLocalKey)).ToList(),
-                    Unread: null);
+                    Why: null);
             }
 
             var items = new List<HeldItemEntry>(paths.Count);
@@ -1370,7 +1370,7 @@ public sealed partial class HeldItemStore
                 Read: true,
                 Items: items.OrderBy(entry => entry.Sequence).ToList(),
                 Faults: faults,
-                Unread: null);
+                Why: null);
         }
         finally
         {

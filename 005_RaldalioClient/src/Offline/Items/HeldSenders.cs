@@ -20,6 +20,9 @@ public enum HeldSendEnding
 public interface IHeldNoteSender
 {
     Task<HeldSendAnswer> SendHeldNoteAddAsync(HeldNoteSend send, CancellationToken cancellationToken = default);
+
+    /// <summary>Asks whether the server takes held work now, and for which families (the outbox's gate).</summary>
+    Task<HeldCapabilitiesRead> ReadHeldWorkCapabilitiesAsync(CancellationToken cancellationToken = default);
 }
 
 /// <summary>Sends a held journal entry under its own request id.</summary>
