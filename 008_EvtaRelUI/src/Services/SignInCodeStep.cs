@@ -53,7 +53,7 @@ namespace EvtaRel.UI.Services
         /// <summary>The channel that is not the one already sent.</summary>
         public PasswordResetChannel OtherChannel =>
             SentTo?.StartsWith("texted", StringComparison.OrdinalIgnoreCase) == true
-                ? PasswordResetChannel.Email : PasswordResetChannel.Sms;
+                ? PasswordResetChannel.Email : PasswordResetChannel.Text;
 
         public string OtherChannelLabel => OtherChannel == PasswordResetChannel.Email ? "Email me a code instead" : "Text me a code instead";
 

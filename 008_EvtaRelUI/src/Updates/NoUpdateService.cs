@@ -64,6 +64,6 @@ public sealed class NoUpdateService : IUpdateService
     public Task<string?> GetReleaseNotesAsync(string version) => Task.FromResult<string?>(null);
 
     /// <inheritdoc/>
-    public Task<(bool OlderThanMinimum, string? RequiredVersion)> CheckMinimumVersionAsync() =>
+    public Task<(bool UpdateRequired, string Message)> CheckMinimumVersionAsync() =>
         Task.FromResult<(bool, string?)>((false, null));
 }

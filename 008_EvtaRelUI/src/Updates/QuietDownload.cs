@@ -127,6 +127,6 @@ public sealed class QuietDownload
     private async Task<bool> RequiredAsync()
     {
         var minimum = await _updates.CheckMinimumVersionAsync().ConfigureAwait(false);
-        return minimum.OlderThanMinimum;
+        return minimum.UpdateRequired;
     }
 }

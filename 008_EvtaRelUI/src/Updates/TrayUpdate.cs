@@ -163,7 +163,7 @@ public sealed class TrayUpdate
         {
             var minimum = await _updates.CheckMinimumVersionAsync()
                 .WaitAsync(left).ConfigureAwait(false);
-            return minimum.OlderThanMinimum;
+            return minimum.UpdateRequired;
         }
         catch (TimeoutException)
         {

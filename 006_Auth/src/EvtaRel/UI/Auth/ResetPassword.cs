@@ -70,7 +70,7 @@ namespace EvtaRel.UI.Auth
             builder.OpenElement(12, "div");
             builder.AddAttribute(13, "class", "auth-card");
             // Only one branch is emitted per render, chosen by F.Now. Done shows only the
-            // confirmation. How shows the status line and the request form. Any other step shows
+            // confirmation. Ask shows the status line and the request form. Any other step shows
             // the status line and the code-and-password form.
             if (F.Now == ResetPasswordFlow.Step.Done)
             {
@@ -80,7 +80,7 @@ namespace EvtaRel.UI.Auth
             {
                 RenderWhy(builder);
 
-                if (F.Now == ResetPasswordFlow.Step.How)
+                if (F.Now == ResetPasswordFlow.Step.Ask)
                 {
                     RenderAsk(builder);
                 }
@@ -196,7 +196,7 @@ namespace EvtaRel.UI.Auth
             builder.OpenComponent<DsButtonTextPrimary>(59);
             builder.AddComponentParameter(60, "Label", "Text me a code instead");
             builder.AddComponentParameter(61, "Disabled", !F.CanAsk);
-            builder.AddComponentParameter(62, "OnClick", EventCallback.Factory.Create(this, new Func<Task>(() => F.AskAsync(PasswordResetChannel.Sms))));
+            builder.AddComponentParameter(62, "OnClick", EventCallback.Factory.Create(this, new Func<Task>(() => F.AskAsync(PasswordResetChannel.Text))));
             builder.CloseComponent();
             builder.AddMarkupContent(63, " ");
             builder.OpenComponent<DsButtonTextPrimary>(64);
@@ -306,14 +306,14 @@ namespace EvtaRel.UI.Auth
             builder.AddAttribute(141, "class", "auth-row sp-cancel");
             // Only one channel switch is shown: the channel opposite to the one in OtherChannel's
             // logic. Any value other than Sms falls through to the email option.
-            if (F.OtherChannel == PasswordResetChannel.Sms)
+            if (F.OtherChannel == PasswordResetChannel.Text)
             {
                 builder.OpenComponent<DsButtonTextPrimary>(142);
                 builder.AddComponentParameter(143, "Label", "Text me a code instead");
                 // These switches are disabled only by Busy, not by CanAsk, because the name was
                 // already accepted to reach this step.
                 builder.AddComponentParameter(144, "Disabled", F.Busy);
-                builder.AddComponentParameter(145, "OnClick", EventCallback.Factory.Create(this, new Func<Task>(() => F.AskAsync(PasswordResetChannel.Sms))));
+                builder.AddComponentParameter(145, "OnClick", EventCallback.Factory.Create(this, new Func<Task>(() => F.AskAsync(PasswordResetChannel.Text))));
                 builder.CloseComponent();
             }
             else
