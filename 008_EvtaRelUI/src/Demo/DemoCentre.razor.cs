@@ -47,7 +47,7 @@ public class DemoCentre : ComponentBase
         }
     }
 
-    private string MetaLine => DemoCentreRules.Tabs.FirstOrDefault(t => t.Key == _tab).Meta ?? string.Empty;
+    private string MetaLine => DemoCentreRules.Tabs.FirstOrDefault(t => t.Key == _tab).Help ?? string.Empty;
 
     protected override void BuildRenderTree(RenderTreeBuilder __builder)
     {

@@ -213,14 +213,14 @@ namespace EvtaRel.UI.Profile
         /// read leave balances, or who is that employee.
         /// </summary>
         public bool ShowsLeaveTab(Raldalio.Core.Enums.UserType kind, int recordId)
-            => kind == Raldalio.Core.Enums.UserType.Employee
+            => kind == Raldalio.Core.Enums.UserType.Staff
             && (LeaveBalancesAccess || ViewerUserId == recordId);
 
         /// <summary>
         /// Whether an employee views their own balances without the leave-balance access.
         /// </summary>
         public bool ShowsOwnLeaveBalances(Raldalio.Core.Enums.UserType kind, int recordId)
-            => kind == Raldalio.Core.Enums.UserType.Employee
+            => kind == Raldalio.Core.Enums.UserType.Staff
                 && ViewerUserId == recordId && !LeaveBalancesAccess;
 
         // The route is the same for every viewer, and the permissions argument is not read.
@@ -246,7 +246,7 @@ namespace EvtaRel.UI.Profile
             // record being viewed. A record of neither type leaves both false.
             var isAdministrator = permissions.IsAdministrator;
             var isClient = user.UserType == Raldalio.Core.Enums.UserType.ClientData;
-            var isEmployee = user.UserType == Raldalio.Core.Enums.UserType.Employee;
+            var isEmployee = user.UserType == Raldalio.Core.Enums.UserType.Staff;
             // Ownership is a plain id match between the viewer and the record.
             var isOwn = permissions.UserId == user.Id;
             var set = Raldalio.Client.Modules.ModuleSurfaces.SetOf(permissions);
@@ -405,7 +405,7 @@ namespace EvtaRel.UI.Profile
             // or permission.
             if (!Raldalio.Client.Modules.ModuleSurfaces.ProfileTabOn("supervisions", Raldalio.Client.Modules.ModuleSurfaces.SetOf(permissions))
                 || permissions.IsClient
-                || user.UserType != Raldalio.Core.Enums.UserType.Employee)
+                || user.UserType != Raldalio.Core.Enums.UserType.Staff)
             {
                 return false;
             }
@@ -450,7 +450,7 @@ namespace EvtaRel.UI.Profile
             // records. Other record types never show it.
             return user.UserType switch
             {
-                Raldalio.Core.Enums.UserType.Employee => isOwn || !rostered,
+                Raldalio.Core.Enums.UserType.Staff => isOwn || !rostered,
                 Raldalio.Core.Enums.UserType.ClientData => !isOwn,
                 _ => false,
             };
@@ -465,7 +465,7 @@ namespace EvtaRel.UI.Profile
             // The section is looked up by name. A Find that returns null makes NotesAccess false.
             return user.UserType switch
             {
-                Raldalio.Core.Enums.UserType.Employee => Raldalio.Core.RecordSections.Find("staffnotes"),
+                Raldalio.Core.Enums.UserType.Staff => Raldalio.Core.RecordSections.Find("staffnotes"),
                 Raldalio.Core.Enums.UserType.ClientData => Raldalio.Core.RecordSections.Find("notes"),
                 _ => null,
             };

@@ -22,6 +22,9 @@ public static partial class VisitorArrivalRules
     /// </summary>
     public static int? Entry(NotificationFeedItemDto item) => NotificationKinds.VisitorArrivedEntry(item.Route);
 
+    /// <summary>Whether a notification is a visitor arrival: its route points at an entry.</summary>
+    public static bool IsArrival(NotificationFeedItemDto item) => Entry(item) is not null;
+
     /// <summary>
     /// These are consts, so their values are copied into any assembly that uses them when that
     /// assembly is compiled.

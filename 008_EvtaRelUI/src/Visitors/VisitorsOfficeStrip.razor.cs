@@ -58,7 +58,7 @@ public class VisitorsOfficeStrip : ComponentBase
         {
             // Every count, including the "All" total, comes from the AtOffice subset of OnSite,
             // not from OnSite as a whole.
-            IReadOnlyList<VisitorLogEntryDto> atOffice = VisitorsCentreRules.AtOffice(OnSite);
+            IReadOnlyList<VisitorLogEntryDto> atOffice = VisitorsCentreRules.AtOffice(OnSite, null);
             List<DsSegmentScope.Segment> segments = new()
             {
                 new DsSegmentScope.Segment("all", "All offices", atOffice.Count),

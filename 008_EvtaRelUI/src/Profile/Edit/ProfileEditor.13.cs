@@ -126,7 +126,7 @@ public sealed partial class ProfileEditor
     /// <summary>Raise a termination. A request against an employee, not a change to them, so nothing about the employee changes until someone in Payroll confirms it.</summary>
     private bool BuildTermination(UserDetailDto user)
     {
-        if (user.UserType != UserType.Employee) { return false; }
+        if (user.UserType != UserType.Staff) { return false; }
 
         Eyebrow = "Request";
         SaveLabel = "Request termination";
