@@ -444,7 +444,7 @@ public partial class CommsMergePane : ComponentBase, IDisposable
     /// The count shown is how many have left the queue: with 10 in total and 3 still queued, it
     /// reports 7 of 10. A missing step line is shown as empty.
     /// </summary>
-    private static void Report(SaveStatus.SaveJobHandle job, CommsSendResultDto now, int total,
+    private static void Report(Services.SaveStatus.SaveJobHandle job, CommsSendResultDto now, int total,
         CommsChannel channel) =>
         job.Report(CommsLetterRules.JobProgress(now, total),
             CommsLetterRules.JobCount(total - now.Queued, total, channel),

@@ -105,7 +105,7 @@ public class MailAddPeopleDrawer : ComponentBase
             __builder2.AddAttribute(14, "class", "dfield");
             __builder2.OpenComponent<global::EvtaRel.UI.Mail.MailPeoplePick>(15);
             __builder2.AddComponentParameter(16, "Chosen", (object?)(_chosen));
-            __builder2.AddComponentParameter(17, "ChosenChanged", (object?)global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, (global::Microsoft.AspNetCore.Components.EventCallback<global::System.Collections.Generic.List<global::Raldalio.Application.DTOs.Mail.MailPersonPickDto>>)(Choose)));
+            __builder2.AddComponentParameter(17, "ChosenChanged", (object?)global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<global::System.Collections.Generic.List<global::Raldalio.Application.DTOs.Mail.MailPersonPickDto>>(this, Choose));
             __builder2.AddComponentParameter(18, "ThreadId", (object?)(Thread.Id));
             __builder2.AddComponentParameter(19, "OnThread", (object?)(Thread.People.Count));
             __builder2.AddComponentParameter(20, "Tall", (object?)(true));

@@ -131,7 +131,7 @@ public static class MailLine
         var fromHere = rows.FindIndex(r => r.NewFromHere);
         // With no separator nothing is marked; if the last new message sits above it, the loop
         // runs no times.
-        for (var end = rows.FindLastIndex(r => r.Item is { Kind: "message", IsNew: true }), i = fromHere;
+        for (int end = rows.FindLastIndex(r => r.Item is { Kind: "message", IsNew: true }), i = fromHere;
              fromHere >= 0 && i <= end; i++)
         {
             rows[i].New = true;

@@ -381,7 +381,7 @@ public partial class MailNewDrawer : IAsyncDisposable
         List<MailLinkDto>? offered;
         try
         {
-            offered = await Api.ReadMailLinksAsync([.. asked.Select(l => new MailLinkRequest { Kind = l.kind, RecordKey = l.id })]);
+            offered = await Api.ReadMailLinksAsync([.. asked.Select(l => new MailLinkRequest { Kind = l.Kind, RecordKey = l.Key })]);
             // A newer read has taken over.
             if (read != _pageReads) return;
             // Kept in the order it was asked for, so what is on the screen reads down it (§3.6).
@@ -390,8 +390,8 @@ public partial class MailNewDrawer : IAsyncDisposable
             // match exactly, both trimmed. Asked records with no openable, titled answer drop out,
             // links already on the draft are skipped, and at most four are offered.
             _onPage = [.. asked.Select(a => open.FirstOrDefault(l =>
-                    string.Equals(l.Kind?.Trim(), a.kind, StringComparison.OrdinalIgnoreCase)
-                    && string.Equals(l.RecordKey?.Trim(), a.id, StringComparison.Ordinal)))
+                    string.Equals(l.Kind?.Trim(), a.Kind, StringComparison.OrdinalIgnoreCase)
+                    && string.Equals(l.RecordKey?.Trim(), a.Key, StringComparison.Ordinal)))
                 .OfType<MailLinkDto>()
                 .Where(l => !_draft.HasLink(l.Kind, l.RecordKey))
                 .Take(4)];

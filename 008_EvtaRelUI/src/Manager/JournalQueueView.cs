@@ -148,13 +148,13 @@ public static class JournalQueueView
         => tab == JournalQueueTab.Approved
             ? "Approved " + JournalReviewRules.AgeLabel(Math.Max(
                 0, (today.Date - (r.ApprovedAt ?? r.Since).Date).Days))
-            : JournalQueueWords.Age(r.Since, today, returned: tab == JournalQueueTab.Returned);
+            : JournalQueueWords.Age(r.Since, today, onReturned: tab == JournalQueueTab.Returned);
 
     /// <summary>
     /// Only the awaiting tab can show a row as late; returned and approved rows never do.
     /// </summary>
     public static bool Late(JournalQueueRowDto r, DateTime today, JournalQueueTab tab)
-        => tab == JournalQueueTab.Awaiting && JournalQueueWords.IsLate(r.Since, today);
+        => tab == JournalQueueTab.Waiting && JournalQueueWords.IsLate(r.Since, today);
 
     public static string EmptyTitle(JournalQueueTab tab, bool narrowed, string author)
     {

@@ -13,7 +13,7 @@ public sealed record AdminTile(
     string Sub,
     bool Warn,
     string Title,
-    string Route);
+    string Route = "");
 
 /// <summary>
 /// One segment of a flow's compact status bar: a key, the count it stands for, its width on

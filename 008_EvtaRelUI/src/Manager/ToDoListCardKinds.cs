@@ -39,7 +39,7 @@ public static class ToDoListCardKinds
         kinds.AddRange((chosen ?? Array.Empty<string>()).Where(k => !kinds.Contains(k)));
         // Kinds with work sort ahead of empty ones; within each group the order built above holds,
         // since the sort is stable on IndexOf.
-        return kinds.Select(k => (k, Count: counts.GetValueOrDefault(k))).OrderBy(k => k.Count <= 0 ? 1 : 0).ThenBy(k => kinds.IndexOf(k.Kind)).ToList();
+        return kinds.Select(k => (Kind: k, Count: counts.GetValueOrDefault(k))).OrderBy(k => k.Count <= 0 ? 1 : 0).ThenBy(k => kinds.IndexOf(k.Kind)).ToList();
     }
 
     /// <summary>The card's own heading: the kind it shows alone, the shared words for "To do list" when it shows more than one.</summary>

@@ -501,7 +501,7 @@ public static class ToDoListRows
     /// </summary>
     public static bool Announces(ToDoListRow row) => row.What != CheckOut && AssessmentToDoListRows.Arrives(row);
 
-    public static string VisitRoute(string key, bool checkIn) => "/appointments?visit=" + Uri.EscapeDataString(key) + "&attend=" + (checkIn ? "in" : "out");
+    public static string VisitRoute(string key, bool checkIn = false) => "/appointments?visit=" + Uri.EscapeDataString(key) + "&attend=" + (checkIn ? "in" : "out");
 
     public static string VisitWhen(DateTime start, DateTime end, DateTime today) =>
         $"{VisitDay(start, today)} {Raldalio.Client.Appointments.RosterView.Clock(start)} – {Raldalio.Client.Appointments.RosterView.Clock(end)}";
