@@ -7,4 +7,6 @@ public enum AlertCell
     On,
     Leaders,
     WholeTeam,
+    Lead = Leaders,
+    Team = WholeTeam
 }

@@ -5,4 +5,6 @@ public enum AlertList
 {
     ToDoList,
     Notification,
+    ToDo = ToDoList,
+    Notifications = Notification
 }

@@ -7,4 +7,7 @@ public enum AlertRoute
     Positions,
     Leader,
     Both,
+    Off = 4,
+    Organisation = 5,
+    TeamLeaders = Leader
 }

@@ -9,4 +9,5 @@ public enum LeaveCoverState
     Lapsed,
     EndedEarly,
     Finished,
+    Ended = Finished
 }

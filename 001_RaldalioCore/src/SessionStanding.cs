@@ -8,4 +8,6 @@ public enum SessionStanding
     Invalid,
     Ended,
     TimedOut,
+    Blocked = 5,
+    Removed = 6
 }

@@ -6,4 +6,10 @@ public enum AgreementChase
     NotPublished,
     NotSigned,
     ToFinalise,
+    Draft = NotPublished,
+    Unpublished = NotPublished,
+    Published = NotSigned,
+    Unsigned = NotSigned,
+    BothSigned = ToFinalise,
+    NotFinalised = ToFinalise
 }

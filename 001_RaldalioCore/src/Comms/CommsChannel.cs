@@ -5,4 +5,7 @@ public enum CommsChannel
 {
     Email,
     Sms,
+    Text = Sms,
+    Mobile = Sms,
+    Letter = 2
 }

@@ -5,4 +5,5 @@ public enum CommsGroupKind
 {
     Picked,
     Filter,
+    List = 2
 }

@@ -12,4 +12,8 @@ public enum CommsMessageStatus
     Skipped,
     Cancelled,
     SharedCopy,
+    Invalid = 9,
+    Scheduled = 10,
+    Unchanged = 11,
+    Unsubscribed = 12
 }

@@ -6,4 +6,5 @@ public enum CommsRecipientKind
     Client,
     Staff,
     Contact,
+    NextOfKin = 3
 }

@@ -8,4 +8,5 @@ public enum LetterLineKind
     Bullet,
     Numbered,
     Button,
+    Plain = Paragraph
 }

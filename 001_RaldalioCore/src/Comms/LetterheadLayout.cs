@@ -6,4 +6,6 @@ public enum LetterheadLayout
     Band,
     Centred,
     Slip,
+    Centre = Centred,
+    BarTitle = Band
 }

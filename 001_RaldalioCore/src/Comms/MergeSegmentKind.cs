@@ -7,4 +7,6 @@ public enum MergeSegmentKind
     Token,
     Blank,
     Image,
+    Field = Token,
+    MissingField = Blank
 }

@@ -11,4 +11,6 @@ public enum DashboardPress
     Beside,
     Window,
     Screen,
+    Open = 8,
+    Page = 9
 }

@@ -8,4 +8,9 @@ public enum DashboardSize
     List,
     Chart,
     Content,
+    Box = 5,
+    Large = 6,
+    Plate = 7,
+    Small = 8,
+    Wide = 9
 }

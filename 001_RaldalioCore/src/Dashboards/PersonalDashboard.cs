@@ -7,4 +7,8 @@ public enum PersonalDashboard
     GeneralManager,
     ServiceManager,
     AdminAssistant,
+    Admin = Administrator,
+    GM = GeneralManager,
+    Assistant = AdminAssistant,
+    SupplyMaster = 4
 }

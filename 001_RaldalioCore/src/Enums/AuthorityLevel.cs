@@ -20,4 +20,15 @@ public enum AuthorityLevel
     GeneralManager = SeniorManagement,
     SystemAdmin = 8,
     SuperAdmin = SystemAdmin,
+    Support = Staff,
+    L4_SupportWorker = Staff,
+    Member = Staff,
+    Leader = Supervisor,
+    TeamLead = Supervisor,
+    Manager = Management,
+    Administration = HrAdmin,
+    Administrator = SystemAdmin,
+    Executive = SeniorManagement,
+    Strategic = SeniorManagement,
+    Unspecified = -1
 }

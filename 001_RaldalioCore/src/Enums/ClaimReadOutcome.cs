@@ -9,4 +9,5 @@ public enum ClaimReadOutcome
     Unopenable,
     NotAnInvoice,
     WrongClient,
+    Garbled = 6
 }

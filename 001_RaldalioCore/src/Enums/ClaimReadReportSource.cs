@@ -5,4 +5,5 @@ public enum ClaimReadReportSource
 {
     Claims,
     Manual,
+    Captured = 2
 }

@@ -6,4 +6,5 @@ public enum ClaimReviewPeriod
     Fortnight,
     Week,
     Month,
+    Monthly = Month
 }

@@ -6,4 +6,6 @@ public enum ClaimReviewRule
     EveryClaim,
     OverLimit,
     NoFurtherReview,
+    LimitThreshold = OverLimit,
+    RandomOnly = 3
 }

@@ -11,4 +11,7 @@ public enum ClaimReviewStatus
     Reviewed,
     Investigation,
     OnHold,
+    Passed = Approved,
+    Failed = 8,
+    InProgress = 9
 }

@@ -9,7 +9,8 @@ public enum DssCommentSheetStatus
     Generated = 1,
     Edited = 2,
     Submitted = 3,
-    Resubmitted = 4
+    Resubmitted = 4,
+    Acknowledged = 5
 }
 
 /// <summary>

@@ -241,7 +241,9 @@ namespace Raldalio.Core.Enums
         OnHold = 3,
         Suspended = 4,
         Training = 5,
-        Terminated = 100
+        Terminated = 100,
+        NotActive = 101,
+        Discharged = 102
     }
 
     public enum UserType

@@ -176,7 +176,8 @@ namespace Raldalio.Core.Enums
         Draft = 0,
         Published = 1,
         Signed = 2,
-        Superseded = 3
+        Superseded = 3,
+        AwaitingSignature = Published
     }
 
     public enum SaHoursStatus

@@ -81,7 +81,15 @@ namespace Raldalio.Core.Enums
         Exited = 1,
         OnHold = 2,
         AwaitingSA = 3,
-        PendingExit = 4
+        PendingExit = 4,
+        Active = Current,
+        Ended = Exited,
+        ExitPending = PendingExit,
+        Closed = 5,
+        Cancelled = 6,
+        ExitNotSent = 7,
+        ExitProcessed = 8,
+        Finished = 9
     }
 
     /// <summary>Where a service claim stands.</summary>
@@ -100,7 +108,16 @@ namespace Raldalio.Core.Enums
         Refunded = 6,
         Future = 7,
         PayInAdvance = 8,
-        Accrual = 9
+        Accrual = 9,
+        Hold = OnHold,
+        Credited = Credit,
+        Cancelled = 10,
+        Changed = 11,
+        DidNotAttend = 12,
+        Partial = 13,
+        ToCreate = 14,
+        ToSend = 15,
+        Unpaid = 16
     }
 
     /// <summary>How a service's funding is measured.</summary>
@@ -140,6 +157,8 @@ namespace Raldalio.Core.Enums
         ServiceAuthorization = 0,
         ServiceRequest = 1,
         ServiceHold = 2,
-        ServiceExit = 3
+        ServiceExit = 3,
+        ServiceAuthorisation = ServiceAuthorization,
+        Suspension = ServiceHold
     }
 }

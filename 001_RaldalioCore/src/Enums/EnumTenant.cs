@@ -19,7 +19,8 @@ namespace Raldalio.Core.Enums
         Provisioning = 0,
         Active = 1,
         Suspended = 2,
-        Archived = 3
+        Archived = 3,
+        Pending = Provisioning
     }
 
     public enum TenantTypeId

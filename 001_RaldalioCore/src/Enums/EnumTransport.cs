@@ -17,13 +17,16 @@ namespace Raldalio.Core.Enums
         /// </summary>
         NotYet = 0,
         ByPhone = 1,
-        Online = 2
+        Online = 2,
+        NotOneYet = NotYet
     }
 
     public enum TaxiTripPart
     {
         There = 1,
-        Back = 2
+        Back = 2,
+        Onward = There,
+        Return = Back
     }
 
     public enum TaxiVehicle
@@ -40,7 +43,9 @@ namespace Raldalio.Core.Enums
         InUse = 0,
         Lost = 1,
         Cancelled = 2,
-        HandedBack = 3
+        HandedBack = 3,
+        Active = InUse,
+        Returned = HandedBack
     }
 
     public enum TransportCardRequestStatus

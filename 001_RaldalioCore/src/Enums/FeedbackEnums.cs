@@ -7,7 +7,8 @@ public enum FeedbackKind
 {
     Bug = 1,
     Idea = 2,
-    Question = 3
+    Question = 3,
+    AskRaldalio = 4
 }
 
 /// <summary>
@@ -35,7 +36,8 @@ public enum FeedbackStage
     WontDo = 4,
     Duplicate = 5,
     Considering = 6,
-    Withdrawn = 7
+    Withdrawn = 7,
+    Dismissed = 8
 }
 
 /// <summary>

@@ -24,5 +24,6 @@ public enum FundingPurpose
     Aids = 16,
     Accrual = 17,
     CounsellingPsychology = 18,
-    PhysicalTherapyFitness = 19
+    PhysicalTherapyFitness = 19,
+    EntireAgreement = 20
 }

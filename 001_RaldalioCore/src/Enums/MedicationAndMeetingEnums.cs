@@ -133,7 +133,12 @@ public enum MeetingCallOutcome
     Moved = 2,
     Shortened = 3,
     Kept = 4,
-    Replaced = 5
+    Replaced = 5,
+    Move = Moved,
+    Shorten = Shortened,
+    ReplacedByMeeting = Replaced,
+    ExcusedKeepingShift = Kept,
+    PutUpForCover = 6
 }
 
 /// <summary>
@@ -151,7 +156,11 @@ public enum MeetingItemKind
     Guide = 4,
     TryIt = 5,
     Topic = 6,
-    MattersArising = 7
+    MattersArising = 7,
+    TryItNow = TryIt,
+    TopicAgenda = Topic,
+    OpenItems = MattersArising,
+    Game = 8
 }
 
 public enum MeetingOwnScore
@@ -179,7 +188,9 @@ public enum MeetingPhase
     Reveal = 3,
     Scores = 4,
     Podium = 5,
-    Ended = 6
+    Ended = 6,
+    Finished = Ended,
+    Connected = 7
 }
 
 /// <summary>
@@ -210,7 +221,9 @@ public enum MeetingQuestionKind
 {
     MultipleChoice = 0,
     TrueFalse = 1,
-    ClosestNumber = 2
+    ClosestNumber = 2,
+    Estimate = ClosestNumber,
+    BestAnswer = 3
 }
 
 /// <summary>
@@ -223,7 +236,8 @@ public enum MeetingSlideBackground
     Dark = 2,
     Sky = 3,
     Sand = 4,
-    Leaf = 5
+    Leaf = 5,
+    White = Plain
 }
 
 public enum MeetingSlideFont
@@ -234,7 +248,8 @@ public enum MeetingSlideFont
     Raldalio = 0,
     Clear = 1,
     Serif = 2,
-    Rounded = 3
+    Rounded = 3,
+    Open_Sans = 4
 }
 
 public enum MeetingSlideLayout
@@ -249,7 +264,10 @@ public enum MeetingSlideLayout
     Section = 4,
     Welcome = 5,
     Agenda = 6,
-    ThankYou = 7
+    ThankYou = 7,
+    Anchor = 8,
+    HeadlineCentre = 9,
+    Picture = 10
 }
 
 public enum MeetingSlidePattern
@@ -262,7 +280,8 @@ public enum MeetingSlidePattern
     Waves = 2,
     Dots = 3,
     Diagonals = 4,
-    Bubbles = 5
+    Bubbles = 5,
+    Dot = Dots
 }
 
 /// <summary>
@@ -292,7 +311,8 @@ public enum MeetingStatus
     /// Open is the only status that lets people rejoin.
     /// </summary>
     Open = 1,
-    Ended = 2
+    Ended = 2,
+    InProgress = 3
 }
 
 public enum MeetingType

@@ -8,5 +8,12 @@ public enum ModuleCategory
     WorkType = 0,
     Feature = 1,
     Core = 2,
-    ServiceType = 3
+    ServiceType = 3,
+    AlwaysOn = Core,
+    Work = WorkType,
+    FollowsServiceTypes = ServiceType,
+    Facilitator = 4,
+    Reach = 5,
+    RequiresServices = 6,
+    Shared = 7
 }

@@ -11,4 +11,7 @@ public enum MyPlanAssessmentType
     Comprehensive = 0,
     Checkpoint = 1,
     AnnualReflection = 2,
+    AnnualChecklistForSupport = 3,
+    InPersonSupportPlanReview = 4,
+    Uncategorised = 5
 }

@@ -23,4 +23,8 @@ public enum MyPlanObjectiveDecision
     SteppedDown = 7,
     /// <summary>"It didn't work this time" — closes the current attempt unmet; can be reattempted later.</summary>
     NotAchieved = 8,
+    Continue = ContinueAsIs,
+    Revised = Adjust,
+    Discontinued = NoLongerRelevant,
+    Cancelled = 9
 }

@@ -17,4 +17,7 @@ public enum MyPlanObjectiveStatus
     OnHold = 4,
     Closed = 5,
     NoLongerRelevant = 6,
+    Pending = Draft,
+    Cancelled = 7,
+    ReviewToBeUpdated = 8
 }

@@ -8,6 +8,7 @@ public enum OnboardingDocumentReceiptStatus
     Outstanding = 1,
     Received = 2,
     NotApplicable = 3,
+    NotReceived = Outstanding
 }
 
 public enum OnboardingDocumentType
@@ -66,6 +67,9 @@ public enum OnboardingEntryDecisionStatus
     Ready = 2,
     Delayed = 3,
     Conditional = 4,
+    ReadyForEntry = Ready,
+    EntryDelayed = Delayed,
+    ConditionalEntryApproved = Conditional
 }
 
 public enum OnboardingHealthInfoStatus
@@ -90,6 +94,7 @@ public enum OnboardingInfoConfirmedStatus
     /// </summary>
     ToConfirm = 1,
     Confirmed = 2,
+    Unknown = 0
 }
 
 public enum OnboardingKeyPersonRole
@@ -106,6 +111,8 @@ public enum OnboardingKeyPersonRole
     Specialist = 7,
     DayService = 8,
     Other = 9,
+    Family = FamilyWhanau,
+    NamedAdvocate = Advocate
 }
 
 public enum OnboardingObservationArea
@@ -137,6 +144,7 @@ public enum OnboardingPlanDueStatus
     InProgress = 2,
     ReadyForReview = 3,
     Overdue = 4,
+    Completed = 5
 }
 
 /// <summary>
@@ -152,6 +160,7 @@ public enum OnboardingPlanPublishedStatus
     NotPublished = 1,
     Published = 2,
     EntryRecordClosed = 3,
+    EntryRecordOnly = 4
 }
 
 /// <summary>
@@ -177,6 +186,7 @@ public enum OnboardingReviewStatus
     NotDue = 1,
     Due = 2,
     Complete = 3,
+    Completed = Complete
 }
 
 /// <summary>
@@ -193,6 +203,11 @@ public enum OnboardingSelfCareArea
     MobilityTransfers = 4,
     LaundryCleaningHousehold = 5,
     MoneyShoppingBelongings = 6,
+    ActivitiesOfDailyLiving = PersonalCareDressingGrooming,
+    NutritionMealsAndTextures = EatingDrinkingMealPrep,
+    ContinenceAndToileting = ToiletingContinence,
+    MobilityAndTransfers = MobilityTransfers,
+    CleaningLaundryAndHouseholdManagement = LaundryCleaningHousehold
 }
 
 /// <summary>

@@ -10,5 +10,12 @@ public enum PaymentReviewStatus
     AwaitingFinance = 1,
     Returned = 2,
     Approved = 3,
-    Reverification = 4
+    Reverification = 4,
+    Pending = PendingReview,
+    OnHold = 5,
+    Correct = 6,
+    NotApplicable = 7,
+    Written = 8,
+    AccountChanged = 9,
+    Questioned = 10
 }

@@ -15,5 +15,6 @@ public enum ReasonForExit
     NotTheRightService = 7,
     CancelledByClient = 8,
     TransferringService = 9,
-    AddedInError = 10
+    AddedInError = 10,
+    Error = AddedInError
 }

@@ -36,7 +36,9 @@ public enum FormRecordState
     WaitingOnActions = 2,
     Closed = 3,
     /// <summary>Pulled back by the profile holder or the applicant while submitted. Terminal.</summary>
-    Withdrawn = 4
+    Withdrawn = 4,
+    Approved = 5,
+    Rejected = 6
 }
 
 /// <summary>Which way a form ended where the form's own path decides it.</summary>

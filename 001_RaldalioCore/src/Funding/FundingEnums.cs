@@ -65,7 +65,8 @@ namespace Raldalio.Core.Funding
         Changed = 1,
         Added = 2,
         Accepted = 3,
-        LeftForNext = 4
+        LeftForNext = 4,
+        Left = LeftForNext
     }
 
     public enum AgencyLineState
@@ -78,7 +79,11 @@ namespace Raldalio.Core.Funding
         DifferentDay = 3,
         NotOnRoster = 4,
         RosteredNotInvoiced = 5,
-        PossibleDuplicate = 6
+        PossibleDuplicate = 6,
+        DayDiffers = DifferentDay,
+        Duplicate = PossibleDuplicate,
+        InvoiceOnly = NotOnRoster,
+        Missed = RosteredNotInvoiced
     }
 
     public enum AgencyManualAnswer
@@ -204,7 +209,10 @@ namespace Raldalio.Core.Funding
         NotScheduled = 1,
         NoFunderSchedule = 2,
         NoRegion = 3,
-        NoRate = 4
+        NoRate = 4,
+        NoFunderCard = NoFunderSchedule,
+        NoCell = 5,
+        SelfFunded = 6
     }
 
     public enum RegionSource : byte

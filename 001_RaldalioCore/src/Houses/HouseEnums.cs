@@ -24,7 +24,8 @@ namespace Raldalio.Core.Houses
     /// Mirrors SiteCertificationStatus value for value, so casts between the two stay correct only
     /// while both keep these numbers.
     /// </summary>
-    public enum HouseCertificationStatus : byte { NotCertified = 1, Pending = 2, Certified = 3, Expired = 4 }
+    public enum HouseCertificationStatus : byte { NotCertified = 1, Pending = 2, Certified = 3, Expired = 4,
+    NotRequired = 5 }
 
     /// <summary>
     /// Reversal and Correction are their own origins, so a reversing entry stays tellable from a

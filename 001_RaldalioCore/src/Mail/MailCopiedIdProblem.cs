@@ -8,4 +8,5 @@ public enum MailCopiedIdProblem
     None = 0,
     NotShape = 1,
     NotOnOffer = 2,
+    NotLinkable = NotOnOffer
 }

@@ -12,4 +12,5 @@ public enum DoseStatus : byte
     NotAvailable = 4,
     Missed = 5,
     EnteredInError = 6,
+    Given = Administered
 }

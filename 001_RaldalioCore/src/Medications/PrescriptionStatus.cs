@@ -8,4 +8,5 @@ public enum PrescriptionStatus : byte
     Active = 1,
     Superseded = 2,
     Ended = 3,
+    Replaced = Superseded
 }

@@ -8,4 +8,6 @@ public enum SupplyPeriod : byte
     Weekly = 1,
     Fortnightly = 2,
     Monthly = 3,
+    WeeklyPack = Weekly,
+    FortnightlyPack = Fortnightly
 }

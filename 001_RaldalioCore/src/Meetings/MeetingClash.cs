@@ -9,4 +9,7 @@ public enum MeetingClash
     Covers = 1,
     RunsInto = 2,
     StartsTooSoon = 3,
+    Contains = Covers,
+    Cut = RunsInto,
+    Driven = StartsTooSoon
 }

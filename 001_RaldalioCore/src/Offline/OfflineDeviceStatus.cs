@@ -25,4 +25,6 @@ public enum OfflineDeviceStatus
 
     /// <summary>Refused outright: a lost or stolen phone, withdrawn by the administrator and not wanted back. Ends the organisation's accounts on it (activation refuses); locked copies on the disk still open with the key.</summary>
     Barred = 4,
+    Registered = Active,
+    SyncSucceeded = 5
 }

@@ -31,5 +31,12 @@ public enum AssessmentStage
     ToFinalise = 7,
 
     /// <summary>Published, and the client's agreement recorded reached — the arc's last stop.</summary>
-    AgreementFinalised = 8
+    AgreementFinalised = 8,
+    AssessmentDue = Due,
+    Submitted = WithReviewer,
+    ReadyToPublish = Approved,
+    AwaitingPersonSignature = NotPublished,
+    AwaitingProviderSignature = NotSigned,
+    ReadyToFinalise = ToFinalise,
+    AgreementUnpublished = 9
 }

@@ -13,5 +13,8 @@ public enum ChainState
     /// </summary>
     Ok = 0,
     Soon = 1,
-    Late = 2
+    Late = 2,
+    Done = Ok,
+    AttentionSoon = Soon,
+    Overdue = Late
 }

@@ -13,4 +13,5 @@ public enum AbsenceKind : byte
     /// </summary>
     Leave = 1,
     Block = 2,
+    Holiday = Leave
 }

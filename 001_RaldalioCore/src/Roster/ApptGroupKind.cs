@@ -7,4 +7,6 @@ public enum ApptGroupKind : byte
 {
     JoinedShift = 1,
     TravelGroup = 2,
+    Join = JoinedShift,
+    Travel = TravelGroup
 }

@@ -23,4 +23,9 @@ public enum ClientHoursStatus : byte
     Ended = 6,
     /// <summary>There is an authorisation in force but no hours record for it — carried with no fabricated total, never averaged (D12.3, A 90).</summary>
     InForceNoHours = 7,
+    NotAuthTime = NoAuthorisation,
+    UnderPlanned = Short,
+    NoContract = 8,
+    NotPlanned = 9,
+    InForce = 10
 }

@@ -11,5 +11,7 @@ public enum GroupShareCharge : byte
     /// <summary>Against the author's travel.</summary>
     ToLine = 2,
     /// <summary>Either the author's share valued nothing to charge, or there is no author — the divided arrival takes it (5.30).</summary>
-    NotCharged = 3
+    NotCharged = 3,
+    None = NotCharged,
+    InsideVisit = 4
 }

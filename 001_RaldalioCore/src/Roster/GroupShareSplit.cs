@@ -8,4 +8,5 @@ public enum GroupShareSplit : byte
     Even = 1,
     ByHours = 2,
     ByHand = 3,
+    BySet = 4
 }

@@ -11,5 +11,7 @@ public enum GroupTravelCap : byte
     /// <summary>Each client's share is what is charged.</summary>
     PerClientShare = 2,
     /// <summary>No cap at all.</summary>
-    NoCap = 3
+    NoCap = 3,
+    Never = NoCap,
+    PerClient = PerClientShare
 }

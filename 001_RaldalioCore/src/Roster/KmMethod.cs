@@ -19,4 +19,7 @@ public enum KmMethod : byte
     /// </summary>
     AltAddress = 3, NoMileage = 4,
     Manual = 5,
+    Alt = AltAddress,
+    Other = Manual,
+    Likely = 6
 }

@@ -18,4 +18,8 @@ public enum OffReason : byte
     ManagerMoved = 3,
     ClientAsked = 4,
     StaffMeeting = 5,
+    SickLeave = Sick,
+    StaffCannotCome = CannotCome,
+    PlainChange = 6,
+    Other = 7
 }

@@ -28,5 +28,6 @@ public enum OpenReason : byte
     ManagerMoved = 10,
     /// <summary>The phone conversion's sibling reasons (cost ticket 6 point 4, Diag-HANDOVER-2).</summary>
     ClientAsked = 11,
-    StaffMeeting = 12
+    StaffMeeting = 12,
+    OffSick = 13
 }

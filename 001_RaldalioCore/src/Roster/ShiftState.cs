@@ -12,4 +12,5 @@ public enum ShiftState : byte
     Planned = 1,
     Approved = 2,
     Removed = 3,
+    Added = 4
 }

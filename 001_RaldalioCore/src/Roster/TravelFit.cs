@@ -8,4 +8,6 @@ public enum TravelFit : byte
     Right = 1,
     Spare = 2,
     Tight = 3,
+    OnTime = Right,
+    TooTight = 4
 }

@@ -16,6 +16,23 @@ namespace Raldalio.Core.Roster
     CancelledRedeployed = 6,
     StoodDown = 7,
     NotDelivered = 8,
-    LeftEarly = 9
+    LeftEarly = 9,
+    Billed = 10,
+    Cancelled = 11,
+    CancelledRearrange = 12,
+    ClientAbsent = 13,
+    ClientMovedOut = 14,
+    ClientServiceAlsoEnded = 15,
+    DidNotAttend = 16,
+    LateCancellation = 17,
+    LateCancellationPaid = 18,
+    NotHappen = 19,
+    OrgCancelledPaid = 20,
+    OrgCancelledUnpaid = 21,
+    ProvisionalPay = 22,
+    ShiftCancelledEarly = 23,
+    StaffEndedEarly = 24,
+    WorkerDidntTurnUp = 25,
+    WorkerIndisposed = 26
   }
 }

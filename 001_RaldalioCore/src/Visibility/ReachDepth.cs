@@ -13,6 +13,9 @@ namespace Raldalio.Core.Visibility
     WorkedWith = 0,
     TheirTeams = 1,
     OneBelow = 2,
-    AllBelow = 3
+    AllBelow = 3,
+    Own = TheirTeams,
+    Below = OneBelow,
+    All = AllBelow
   }
 }

@@ -6,4 +6,6 @@ public enum OwnPeopleScope
     Below,
     Led,
     Rank,
+    BelowOwn = Below,
+    Subtree = 3
 }

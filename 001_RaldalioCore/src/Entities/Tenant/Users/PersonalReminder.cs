@@ -67,4 +67,5 @@ public enum ReminderRepeat
 
     /// <summary>Every twenty-eight days.</summary>
     FourWeekly = 10,
+    None = Never
 }

@@ -6,4 +6,5 @@ public enum VisitorMobileAsk
     Never,
     Optional,
     Required,
+    Ask = Optional
 }
