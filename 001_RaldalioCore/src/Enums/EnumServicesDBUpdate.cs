@@ -100,7 +100,13 @@ namespace Raldalio.Core.Enums
         Refunded = 6,
         Future = 7,
         PayInAdvance = 8,
-        Accrual = 9
+        Accrual = 9,
+        /// <summary>Turned down by the funder for good (unlike Denied, which may be put right).</summary>
+        Rejected = 10,
+        /// <summary>Replaced by a corrected claim.</summary>
+        Corrected = 11,
+        /// <summary>Divided into claims of its own.</summary>
+        Split = 12
     }
 
     /// <summary>How a service's funding is measured.</summary>

@@ -12,4 +12,6 @@ public enum MyPlanRoutinePriority
     MustDo = 0,
     ShouldDo = 1,
     NiceToHave = 2,
+    /// <summary>Not used by this agency: it sets no target, so nothing falls short of it.</summary>
+    NotUsed = 3,
 }

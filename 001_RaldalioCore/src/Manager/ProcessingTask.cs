@@ -8,7 +8,7 @@ namespace Raldalio.Core.Manager
         string Key, string Title, string What, string Cadence, string Opens, string Route,
         Func<DateTime, ProcessingPeriod, DateTime> DueFor, int StepDays,
         Func<DateTime, string> CycleKeyOf, int Months = 1, bool Derives = false,
-        IReadOnlyList<DayOfWeek> Days = null)
+        IReadOnlyList<DayOfWeek> Days = null, int PayWeek = 1, bool AutoMark = true)
     {
         public DateTime Step(DateTime due, int by)
         {

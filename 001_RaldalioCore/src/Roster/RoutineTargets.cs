@@ -35,7 +35,7 @@ public static partial class RoutineTargets
 	public static Shortfall Judge(RoutineRules.Routine routine, Target target,
 		IReadOnlyCollection<RoutineMisses.Mark> marks, DateTime countFrom, DateTime now)
 	{
-		if (target is null || !target.IsSet || routine.Priority == RoutineStandard.NotUsed)
+		if (target is null || !target.IsSet || routine.Priority == MyPlanRoutinePriority.NotUsed)
 		{
 			return null;
 		}
@@ -121,6 +121,9 @@ public static partial class RoutineTargets
 	{
 		/// <summary>A gauge — a bar to look back across, rather than a count within a period.</summary>
 		public bool IsGauge => OutOf is > 0 and <= MaxOutOf && Done > 0 && Done <= OutOf;
+
+		/// <summary>Set when it reads as a gauge, or as a count of times a period.</summary>
+		public bool IsSet => IsGauge || (Times > 0 && Per is not null);
 	}
 
 	/// <summary>Which routine, where, and for what it is short of.</summary>

@@ -16,6 +16,14 @@ namespace Raldalio.Core.Roster
     CancelledRedeployed = 6,
     StoodDown = 7,
     NotDelivered = 8,
-    LeftEarly = 9
+    LeftEarly = 9,
+    /// <summary>The worker took a longer break than planned.</summary>
+    ExtendedBreak = 10,
+    /// <summary>The worker's transport broke down on the way.</summary>
+    BrokeDown = 11,
+    /// <summary>The worker stayed on past the visit's end.</summary>
+    WorkedLate = 12,
+    /// <summary>The visit ran longer than it was booked for.</summary>
+    WorkTooLong = 13
   }
 }

@@ -97,8 +97,11 @@ public sealed record InvoiceDraftLine
 /// <summary>
 /// A cross-cutting alert raised when some money remains unaccounted for on the invoice being drafted.
 /// </summary>
-public sealed record InvoiceDraftAlert(int? ClientId, string What, string Why, decimal? Amount)
+public sealed record InvoiceDraftAlert(int? ClientId, string What, string Why, decimal? Amount = null)
 {
+    /// <summary>The hours the alert is about, where it is about hours rather than money.</summary>
+    public decimal? HoursAffected { get; init; }
+
     /// <summary>The doc this alert concerns — null for household-level alerts.</summary>
     public int? ServiceDocumentId { get; init; }
 

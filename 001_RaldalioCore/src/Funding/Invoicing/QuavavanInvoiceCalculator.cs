@@ -400,7 +400,7 @@ public static class QuavavanInvoiceCalculator
             .ToList();
         var invoiced = counted
             .GroupBy(l => l.ClientId)
-            .ToDictionary(g => g.Key, g => Math.Round(g.Sum(l => l.Claims.Sum(c => (double)c.Amount)), 2));
+            .ToDictionary(g => g.Key, g => Math.Round(g.Sum(l => l.Claims.Sum(c => (double)c.ServiceItems)), 2));
         var names = counted.GroupBy(l => l.ClientId).ToDictionary(g => g.Key, g => g.First().ClientName ?? string.Empty);
         var paid = paidNotInvoiced.GroupBy(p => p.ClientId)
             .ToDictionary(g => g.Key, g => Math.Round(g.Sum(p => p.Amount), 2));
