@@ -276,7 +276,7 @@ public static partial class AgreementDocumentReader
     }
 
     private static bool IsFirstGeneration(SaSectionType type) =>
-        type is SaSectionType.None or SaSectionType.TemplateAfterPlan;
+        type is SaSectionType.TemplateBeforePlan or SaSectionType.TemplateAfterPlan;
 
     /// <summary>
     /// A first-generation row: rows under one title share one heading, and
@@ -848,7 +848,7 @@ public static partial class AgreementDocumentReader
             }
 
             Flush();
-            blocks.Add(new(false, text));
+            blocks.Add(new(false, text, []));
         }
 
         Flush();

@@ -1,0 +1,38 @@
+using Raldalio.Core.Enums;
+
+namespace Raldalio.Core.Agreements;
+
+/// <summary>
+/// How a client agreement's plan sections read: which print once per life domain, and which goal group a
+/// goal section shows.
+/// </summary>
+public static class ClientAgreementRules
+{
+    /// <summary>A section printed once for each life domain, under that domain's heading.</summary>
+    public static bool IsDomainSlot(SaSectionType type) => type is SaSectionType.DomainStrengths
+        or SaSectionType.DomainOutcomes or SaSectionType.DomainOutcomeProgress or SaSectionType.DomainSupportNeeds
+        or SaSectionType.DomainRisks or SaSectionType.DomainActiveGoals or SaSectionType.DomainCompletedGoals
+        or SaSectionType.DomainNewGoals or SaSectionType.DomainAchievedGoals or SaSectionType.DomainEndedGoals;
+
+    /// <summary>The one goal group a section shows; null for a section of several groups, or none.</summary>
+    public static AgreementGoalGroup? GroupOfSection(SaSectionType type) => GroupsOf(type) is [var only] ? only : null;
+
+    /// <summary>Every goal group a section shows: completed goals are those achieved and those stopped.</summary>
+    public static IReadOnlyList<AgreementGoalGroup> GroupsOf(SaSectionType type) => type switch
+    {
+        SaSectionType.ActiveGoals or SaSectionType.DomainActiveGoals
+            or SaSectionType.NewGoals or SaSectionType.DomainNewGoals => [AgreementGoalGroup.Current],
+        SaSectionType.AchievedGoals or SaSectionType.DomainAchievedGoals => [AgreementGoalGroup.Achieved],
+        SaSectionType.EndedGoals or SaSectionType.DomainEndedGoals => [AgreementGoalGroup.Stopped],
+        SaSectionType.CompletedGoals or SaSectionType.DomainCompletedGoals => [AgreementGoalGroup.Achieved, AgreementGoalGroup.Stopped],
+        _ => [],
+    };
+
+    /// <summary>The heading a goal group prints under.</summary>
+    public static string GroupTitle(AgreementGoalGroup group) => group switch
+    {
+        AgreementGoalGroup.Achieved => "Achieved goals",
+        AgreementGoalGroup.Stopped => "Goals no longer being worked on",
+        _ => "Active goals",
+    };
+}
