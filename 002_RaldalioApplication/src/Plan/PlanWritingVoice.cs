@@ -61,10 +61,10 @@ namespace Raldalio.Application.Plan
             }
         }
 
-        /// <summary>Which Setup card a support card's voice hangs off. A strength follows the
+        /// <summary>Which Setup card a support card's voice hangs off. A support need follows the
         /// support needs' voice; everything else follows the goals' voice.</summary>
         public static Part PartOf(MyPlanObjectiveType type) =>
-            type == MyPlanObjectiveType.Strength ? Part.SupportNeed : Part.Goal;
+            type == MyPlanObjectiveType.SupportNeed ? Part.SupportNeed : Part.Goal;
 
         /// <summary>The plain name a section's voice is heard by. These words appear in the
         /// heading and in the setup line next to it.</summary>

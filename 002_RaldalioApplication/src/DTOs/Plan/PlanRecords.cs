@@ -55,15 +55,26 @@ public sealed class PlanAssessmentBlockDto
 
 public sealed class PlanAssessmentExtrasDto
 {
+    public List<string> AboutMeUnchanged { get; set; } = new();
+    public Dictionary<string, int> AboutMeUsed { get; set; } = new();
+    public List<string> Answered { get; set; } = new();
     public DateTime? AssessmentDate { get; set; }
     public string? CommunicationHelp { get; set; }
     public List<string> CommunicationHelpers { get; set; } = new();
+    public string? ConversationNotes { get; set; }
+    public DateTime? ConversationNotesWrittenAt { get; set; }
+    public Dictionary<string, PlanAssessmentGmNoteDto> GmNotes { get; set; } = new();
     public List<string> Helpers { get; set; } = new();
+    public string? NotesForApprover { get; set; }
     public string? NotPresentReason { get; set; }
+    public Dictionary<string, PlanAssessmentObjectiveExtrasDto> ObjectiveExtras { get; set; } = new();
     public List<string> Participants { get; set; } = new();
     public string Presence { get; set; } = string.Empty;
+    public string? PreviousSupportType { get; set; }
+    public string SupportType { get; set; } = string.Empty;
     public List<string> VoiceCapture { get; set; } = new();
-    public string WrittenAs { get; set; } = string.Empty;
+    public PlanWriteUpDraftStateDto? WriteUpDraft { get; set; }
+    public PlanWritingVoiceDto? WrittenAs { get; set; }
 }
 
 public sealed class PlanDomainDraftRecordDto
