@@ -27,12 +27,12 @@ public sealed class CallHealthHandler : DelegatingHandler
             // If no attempt was recorded, no outcome is reported for a returned response.
             if (tries.Value > 0)
                 Tell(response.StatusCode >= System.Net.HttpStatusCode.InternalServerError
-                    ? CallEnd.ServerError : CallEnd.Success, started, tries.Value);
+                    ? CallEnd.ServerError : CallEnd.Answered, started, tries.Value);
             return response;
         }
-        catch (ConnectivityException ex) when (ex.Kind <= ConnectivityKind.ServerDown)
+        catch (ConnectivityException ex) when (ex.Kind <= ConnectivityKind.OutcomeUnknown)
         {
-            Tell(ex.TimedOut ? CallEnd.TimedOut : CallEnd.GatewayError, started, tries.Value);
+            Tell(ex.TimedOut ? CallEnd.TimedOut : CallEnd.ServerError, started, tries.Value);
             throw;
         }
         catch (HttpRequestException)

@@ -32,21 +32,21 @@ ProbeStep step = await StepAsync(ProbeRung.Health, "api/health", false, cancella
 steps.Add(step);
 TellGate(step);
 if (!step.Succeeded)
-{return new ProbeLadderResult(ProbeVerdict.Failed, steps, fellBack: false);}
+{return new ProbeLadderResult(ProbeVerdict.Failed, steps, FellBack: false);}
 // A gate holding the screen turn reports failure even though health succeeded, flagged as held so
 // callers can tell it apart.
 if (_gate?.Holds(ReturnTurn.Screen) == true)
-{return new ProbeLadderResult(ProbeVerdict.Failed, steps, fellBack: false)
+{return new ProbeLadderResult(ProbeVerdict.Failed, steps, FellBack: false)
 {HeldForReturn = true
 };}
 if (!_session.SessionId.HasValue)
-{return new ProbeLadderResult(ProbeVerdict.Passed, steps, fellBack: false);}
+{return new ProbeLadderResult(ProbeVerdict.Passed, steps, FellBack: false);}
 ProbeStep connectivityStep = await StepAsync(ProbeRung.Connectivity, "api/connectivity", withSession: true, cancellationToken);
 steps.Add(connectivityStep);
 if (connectivityStep.Maintenance)
-{return new ProbeLadderResult(ProbeVerdict.Failed, steps, fellBack: false);}
+{return new ProbeLadderResult(ProbeVerdict.Failed, steps, FellBack: false);}
 if (connectivityStep.Succeeded)
-{return new ProbeLadderResult(ProbeVerdict.Passed, steps, fellBack: false);}
+{return new ProbeLadderResult(ProbeVerdict.Passed, steps, FellBack: false);}
 // A 404 from connectivity is taken to mean the endpoint is absent, so the ladder falls back to
 // validate plus feed.
 if (connectivityStep.AnsweredWith(404))
@@ -54,8 +54,8 @@ if (connectivityStep.AnsweredWith(404))
 // A 401 from connectivity is not trusted alone; validate must also answer 401 before the verdict
 // is signed out.
 if (connectivityStep.AnsweredWith(401))
-{return await ConfirmAsync(steps, fellBack: false, cancellationToken);}
-return new ProbeLadderResult(ProbeVerdict.Failed, steps, fellBack: false);}
+{return await ConfirmAsync(steps, FellBack: false, cancellationToken);}
+return new ProbeLadderResult(ProbeVerdict.Failed, steps, FellBack: false);}
 
 public Task<ProbeStep> HealthAsync(CancellationToken cancellationToken = default)
 {return StepAsync(ProbeRung.Health, "api/health", withSession: false, cancellationToken);}
@@ -96,15 +96,15 @@ private async Task<ProbeLadderResult> FallBackAsync(List<ProbeStep> steps, Cance
 {ProbeStep validate = await StepAsync(ProbeRung.Validate, "api/auth/validate", withSession: true, cancellationToken);
 steps.Add(validate);
 if (validate.AnsweredWith(401))
-{return new ProbeLadderResult(ProbeVerdict.SignedOut, steps, fellBack: true);}
+{return new ProbeLadderResult(ProbeVerdict.SignedOut, steps, FellBack: true);}
 if (!validate.Succeeded)
-{return new ProbeLadderResult(ProbeVerdict.Failed, steps, fellBack: true);}
+{return new ProbeLadderResult(ProbeVerdict.Failed, steps, FellBack: true);}
 ProbeStep feedStep = await StepAsync(ProbeRung.Feed, "api/notifications/feed", withSession: true, cancellationToken);
 steps.Add(feedStep);
 // A 401 from the feed still passes, since validate has already confirmed the session.
 if (!feedStep.Succeeded && !feedStep.AnsweredWith(401))
-{return new ProbeLadderResult(ProbeVerdict.Failed, steps, fellBack: true);}
-return new ProbeLadderResult(ProbeVerdict.Passed, steps, fellBack: true);}
+{return new ProbeLadderResult(ProbeVerdict.Failed, steps, FellBack: true);}
+return new ProbeLadderResult(ProbeVerdict.Passed, steps, FellBack: true);}
 
 private async Task<ProbeLadderResult> ConfirmAsync(List<ProbeStep> steps, bool fellBack, CancellationToken cancellationToken)
 {ProbeStep validate = await StepAsync(ProbeRung.Validate, "api/auth/validate", withSession: true, cancellationToken);

@@ -292,6 +292,14 @@ public static class CommsGroupEngine
     public const string RuleSkipped = "Nothing picked, so this rule is skipped.";
     public const string AgeNote = "years, either end can be left open. People with no date of birth are not found.";
 
+    /// <summary>
+    /// A rule counts when it names a known field and has something picked: a bound for the age
+    /// range, a value for the others. The rest are skipped (<see cref="RuleSkipped"/>).
+    /// </summary>
+    static bool RuleOn(CommsGroupRuleDto rule)
+        => Field(rule.Field) is { } field
+           && (field.IsRange ? rule.Min is not null || rule.Max is not null : rule.Values.Count > 0);
+
     static string Part(CommsGroupRuleDto rule)
     {
         // Only called on rules RuleOn kept; the null-forgiving assumes those rules name a known

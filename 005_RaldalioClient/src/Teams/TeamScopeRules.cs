@@ -78,6 +78,17 @@ public static class TeamScopeRules
         canSeeAll || next.Count > 0 ? next : teamKeys;
 
     /// <summary>
+    /// The selection that counts: the chosen keys still on offer, normalised as a new choice
+    /// would be (<see cref="Normalise"/>).
+    /// </summary>
+    public static IReadOnlyList<string> Effective(IReadOnlyList<string> selected, IReadOnlyList<string> teamKeys, bool canSeeAll) =>
+        Normalise([.. selected.Where(teamKeys.Contains)], teamKeys, canSeeAll);
+
+    /// <summary>Whether two scopes hold the same teams, in whatever order.</summary>
+    public static bool Same(IReadOnlyList<string> a, IReadOnlyList<string> b) =>
+        a.Count == b.Count && a.ToHashSet(StringComparer.Ordinal).SetEquals(b);
+
+    /// <summary>
     /// What the selector reads: the catch-all label (or <i>My teams</i>) for everything,
     /// a team's name for one team, and a count otherwise.
     /// </summary>

@@ -9,7 +9,17 @@ public enum TeamsTab
     Setup,
     Roster,
     Coverage,
-    Cover
+    Cover,
+
+    // The tabs TeamCentreRules builds and the Teams centre shows, in its own order.
+    Teams,
+    Requests,
+    Access,
+    History,
+    Archived,
+
+    /// <summary>The name the Teams centre reads for <see cref="Teams"/>, its hierarchy and detail.</summary>
+    Hierarchy = Teams,
 }
 
 /// <summary>One pill on the Teams section's tab bar — its key, route segment, label, icon, hint and tone.</summary>
