@@ -208,7 +208,7 @@ public static class OfflineSittingServices
             TimeProvider.System,
             null,
             logger: sp.GetService<ILogger<OfflineSitting>>(),
-            heldSessionEnd: sp.GetRequiredService<IHeldSessionEnd>()));
+            heldSession: sp.GetRequiredService<IHeldSessionEnd>()));
 
         // Forwards the interface to the same singleton, so both names share one sitting and its
         // state.
