@@ -17,13 +17,30 @@ namespace Raldalio.Core.Roster
     StoodDown = 7,
     NotDelivered = 8,
     LeftEarly = 9,
+    Billed = 10,
+    Cancelled = 11,
+    CancelledRearrange = 12,
+    ClientAbsent = 13,
+    ClientMovedOut = 14,
+    ClientServiceAlsoEnded = 15,
+    DidNotAttend = 16,
+    LateCancellation = 17,
+    LateCancellationPaid = 18,
+    NotHappen = 19,
+    OrgCancelledPaid = 20,
+    OrgCancelledUnpaid = 21,
+    ProvisionalPay = 22,
+    ShiftCancelledEarly = 23,
+    StaffEndedEarly = 24,
+    WorkerDidntTurnUp = 25,
+    WorkerIndisposed = 26,
     /// <summary>The worker took a longer break than planned.</summary>
-    ExtendedBreak = 10,
+    ExtendedBreak = 27,
     /// <summary>The worker's transport broke down on the way.</summary>
-    BrokeDown = 11,
+    BrokeDown = 28,
     /// <summary>The worker stayed on past the visit's end.</summary>
-    WorkedLate = 12,
+    WorkedLate = 29,
     /// <summary>The visit ran longer than it was booked for.</summary>
-    WorkTooLong = 13
+    WorkTooLong = 30
   }
 }
