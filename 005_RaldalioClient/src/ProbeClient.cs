@@ -54,7 +54,7 @@ if (connectivityStep.AnsweredWith(404))
 // A 401 from connectivity is not trusted alone; validate must also answer 401 before the verdict
 // is signed out.
 if (connectivityStep.AnsweredWith(401))
-{return await ConfirmAsync(steps, FellBack: false, cancellationToken);}
+{return await ConfirmAsync(steps, fellBack: false, cancellationToken);}
 return new ProbeLadderResult(ProbeVerdict.Failed, steps, FellBack: false);}
 
 public Task<ProbeStep> HealthAsync(CancellationToken cancellationToken = default)
