@@ -81,7 +81,15 @@ namespace Raldalio.Core.Enums
         Exited = 1,
         OnHold = 2,
         AwaitingSA = 3,
-        PendingExit = 4
+        PendingExit = 4,
+        Active = Current,
+        Ended = Exited,
+        ExitPending = PendingExit,
+        Closed = 5,
+        Cancelled = 6,
+        ExitNotSent = 7,
+        ExitProcessed = 8,
+        Finished = 9
     }
 
     /// <summary>Where a service claim stands.</summary>
@@ -100,7 +108,22 @@ namespace Raldalio.Core.Enums
         Refunded = 6,
         Future = 7,
         PayInAdvance = 8,
-        Accrual = 9
+        Accrual = 9,
+        /// <summary>Turned down by the funder for good (unlike Denied, which may be put right).</summary>
+        Rejected = 10,
+        /// <summary>Replaced by a corrected claim.</summary>
+        Corrected = 11,
+        /// <summary>Divided into claims of its own.</summary>
+        Split = 12,
+        Hold = OnHold,
+        Credited = Credit,
+        Cancelled = 13,
+        Changed = 14,
+        DidNotAttend = 15,
+        Partial = 16,
+        ToCreate = 17,
+        ToSend = 18,
+        Unpaid = 19
     }
 
     /// <summary>How a service's funding is measured.</summary>
@@ -140,6 +163,8 @@ namespace Raldalio.Core.Enums
         ServiceAuthorization = 0,
         ServiceRequest = 1,
         ServiceHold = 2,
-        ServiceExit = 3
+        ServiceExit = 3,
+        ServiceAuthorisation = ServiceAuthorization,
+        Suspension = ServiceHold
     }
 }
