@@ -2,7 +2,6 @@ using Raldalio.Application.DTOs.Access;
 using Raldalio.Application.DTOs.Auth;
 using Raldalio.Application.DTOs.Common;
 using Raldalio.Application.DTOs.Forms;
-using TransactionDetailDto = Raldalio.Client.Models.Shared.Systemic.TransactionDetailDto;
 using Raldalio.Application.DTOs.Notes;
 using Raldalio.Application.DTOs.Notifications;
 using Raldalio.Application.DTOs.Teams;

@@ -28,7 +28,6 @@ using Raldalio.Application.DTOs.Offline;
 using Raldalio.Application.DTOs.Training;
 using Raldalio.Application.DTOs.Updates;
 using Raldalio.Client.Offline.Items;
-using Raldalio.Client.Workspace.Orders;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;

@@ -164,7 +164,6 @@ using System.Collections.Generic;
 
 using System.Net.Http.Json;
 
-using TransactionDetailDto = Raldalio.Client.Models.Shared.Systemic.TransactionDetailDto;
 
 
 namespace Raldalio.Client;
