@@ -1,3 +1,4 @@
+using Raldalio.Application.DTOs.AppointmentCentre;
 using Raldalio.Application.DTOs.Payroll;
 
 namespace Raldalio.Application.Interfaces;
