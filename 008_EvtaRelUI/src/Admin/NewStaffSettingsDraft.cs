@@ -94,6 +94,20 @@ public sealed partial class NewStaffSettingsDraft
         }
     }
 
+    /// <summary>Whether one app's tick is an edit not yet saved.</summary>
+    public bool Changed(string app) => app switch
+    {
+        "Phone" => _phone is not null,
+        "Pc" => _pc is not null,
+        "Web" => _web is not null,
+        _ => _terminal is not null
+    };
+
+    /// <summary>Whether any of the four apps is ticked differently from what is saved.</summary>
+    public bool AppsChanged => _phone is not null || _pc is not null || _web is not null || _terminal is not null;
+
+    public bool WorkPhonesChanged => _workPhones is not null;
+
     /// <summary>Whether the text in the box has anything in it other than the saved domains.</summary>
     public bool DomainsChanged => _domains is not null;
 

@@ -23,6 +23,9 @@ public sealed class OffboardingSettingsDraft
 
     public int Months => _months ?? Saved.ClaimsWindowMonths;
 
+    /// <summary>Whether the months are an edit not yet saved.</summary>
+    public bool MonthsChanged => _months is not null;
+
     /// <summary>
     /// Setting the saved value again clears the edit instead of storing it.
     /// </summary>

@@ -73,7 +73,7 @@ public class OfflineComputersView : ComponentBase, IDisposable
     /// Ascending status uses StatusOrder, which the status column labels "waiting first", so the
     /// computers needing a decision open at the top.
     /// </summary>
-    private static readonly GridSort _initialSort = new("status", Desc: false);
+    private static readonly GridSort _initialSort = new("status", Descending: false);
     private IReadOnlyList<GridColumn<OfflineComputerRow>> _columns = Array.Empty<GridColumn<OfflineComputerRow>>();
 
     /// <summary>What the empty state SAYS. The distinction matters: "nobody has

@@ -32,6 +32,9 @@ public sealed partial class ResidentialSettingsDraft(BriefingLookbackDto saved)
     public int NotesDays => _notesDays ?? Saved.HouseNotes;
     public int NewStarterDays => _newStarterDays ?? Saved.NewStarterDays;
 
+    public bool NotesChanged => _notesDays is not null;
+    public bool NewStarterChanged => _newStarterDays is not null;
+
     public void SetNotesDays(int days) => _notesDays = days == Saved.HouseNotes ? null : days;
 
     public void SetNewStarterDays(int days) => _newStarterDays = days == Saved.NewStarterDays ? null : days;

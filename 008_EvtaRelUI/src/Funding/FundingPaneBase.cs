@@ -100,7 +100,7 @@ public abstract partial class FundingPaneBase<TRow, TPanel> : ComponentBase, Sys
     {
         // The scope is compared by value, so a new list with the same teams neither closes the
         // panel nor refreshes.
-        if (!SameScope(_appliedScope, Scope))
+        if (!Raldalio.Client.Teams.TeamScopeRules.Same(_appliedScope, Scope))
         {
             _appliedScope = Scope;
             ClosePanel();

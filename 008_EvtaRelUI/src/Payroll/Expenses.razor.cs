@@ -39,7 +39,7 @@ public class PayrollExpensesPane : ComponentBase, IDisposable
     private string? _failure;
     private bool _hidden;
     private GridLoading? _loading = new("Reading the expense claims");
-    private static readonly GridSort _initialSort = new("submitted", Desc: true);
+    private static readonly GridSort _initialSort = new("submitted", Descending: true);
     /// <summary>What the grid says about itself when it shows every claim.</summary>
     private const string GridNote = "Each claim with the staff member who made it, what it comes to and where it stands. Waiting for approval names the manager it waits on. To be paid goes on the next pay run, and is paid when the run is closed.";
 

@@ -208,7 +208,7 @@ public class PayrollComparisonPane : ComponentBase, IDisposable
     /// The grid opens with the largest absolute difference first, so the biggest swings either way
     /// come to the top.
     /// </summary>
-    private static readonly GridSort _initialSort = new("difference", descending: true);
+    private static readonly GridSort _initialSort = new("difference", Descending: true);
 
     private IReadOnlyList<PayComparisonRowDto> Rows => _data?.Rows ?? [];
 

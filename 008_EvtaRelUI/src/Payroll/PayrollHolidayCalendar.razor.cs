@@ -15,7 +15,7 @@ namespace EvtaRel.UI.Payroll;
 /// for the years shown. Only the organisation's own days open for change.</summary>
 public class PayrollHolidayCalendar : ComponentBase, IDisposable
 {
-    private static readonly GridSort _sort = new("date");
+    private static readonly GridSort _sort = new("date", false);
     private static readonly GridCountNoun _noun = new("public holiday", "public holidays");
 
     private const string Priced = "priced", Missing = "missing", Regional = "regional";

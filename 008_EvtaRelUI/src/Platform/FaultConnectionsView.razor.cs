@@ -17,8 +17,8 @@ public class FaultConnectionsView : ComponentBase
     private static readonly Func<SpeedMonthRow<ConnectionRow>, object> _monthKey =
         r => (object)$"{r.Month:yyyy-MM}|{r.Row.Computer}|{r.Row.Network}";
 
-    private static readonly GridSort _byFailed = new("failed", descending: true);
-    private static readonly GridSort _byMonth = new("month", descending: true);
+    private static readonly GridSort _byFailed = new("failed", Descending: true);
+    private static readonly GridSort _byMonth = new("month", Descending: true);
 
     private readonly IReadOnlyList<GridColumn<ConnectionRow>> _columns;
     private readonly IReadOnlyList<GridColumn<SpeedMonthRow<ConnectionRow>>> _monthColumns;

@@ -39,7 +39,7 @@ public class FaultStallsPane : ComponentBase, IDisposable
     private long? _opened;
     private GridLoading? _loading = new("Reading the stalls");
 
-    private static readonly GridSort _byStart = new("when", Desc: true);
+    private static readonly GridSort _byStart = new("when", Descending: true);
     private static readonly Func<StallRow, object> _rowKey = r => r.Id;
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)

@@ -19,7 +19,7 @@ public class FdStepDrawer : ComponentBase
     /// Working copy of the step; edits go here and reach the editor only through Save, so Close
     /// drops them.
     /// </summary>
-    private FormStep _st = new();
+    private FormStepDef _st = new();
     private HashSet<string> _fills = new();
     private string _unit = "hours";
     private List<FormStepAction> _actions = new();
