@@ -53,9 +53,9 @@ public sealed class PropertyCentreDto
 public sealed class VehicleServiceSettingsDto
 {
     /// <summary>
-    /// EitherHorizon, 1000 km and 30 days are what a payload without these fields binds to.
+    /// Either, 1000 km and 30 days are what a payload without these fields binds to.
     /// </summary>
-    public VehicleServiceRule Rule { get; set; } = VehicleServiceRule.EitherHorizon;
+    public VehicleServiceRule Rule { get; set; } = VehicleServiceRule.Either;
     public int WarnKm { get; set; } = 1000;
     public int WarnDays { get; set; } = 30;
 
