@@ -109,21 +109,21 @@ namespace Raldalio.Core.Enums
         Future = 7,
         PayInAdvance = 8,
         Accrual = 9,
-        /// <summary>Turned down by the funder for good (unlike Denied, which may be put right).</summary>
-        Rejected = 10,
-        /// <summary>Replaced by a corrected claim.</summary>
-        Corrected = 11,
-        /// <summary>Divided into claims of its own.</summary>
-        Split = 12,
         Hold = OnHold,
         Credited = Credit,
-        Cancelled = 13,
-        Changed = 14,
-        DidNotAttend = 15,
-        Partial = 16,
-        ToCreate = 17,
-        ToSend = 18,
-        Unpaid = 19
+        Cancelled = 10,
+        Changed = 11,
+        DidNotAttend = 12,
+        Partial = 13,
+        ToCreate = 14,
+        ToSend = 15,
+        Unpaid = 16,
+        /// <summary>Turned down by the funder for good (unlike Denied, which may be put right).</summary>
+        Rejected = 17,
+        /// <summary>Replaced by a corrected claim.</summary>
+        Corrected = 18,
+        /// <summary>Divided into claims of its own.</summary>
+        Split = 19
     }
 
     /// <summary>How a service's funding is measured.</summary>
