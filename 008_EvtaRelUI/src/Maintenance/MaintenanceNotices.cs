@@ -45,7 +45,7 @@ public static class MaintenanceNotices
         // In maintenance, App mode always shows the locked notice, even over an update in
         // progress; any other mode lets an update-in-progress notice take precedence over the soft
         // notice.
-        if (status.IsInMaintenance) return status.Mode == MaintenanceMode.App ? Locked(status, nowUtc, reason) : updating ?? SoftNow(status, nowUtc, reason);
+        if (status.IsInMaintenance) return status.Mode == MaintenanceMode.Hard ? Locked(status, nowUtc, reason) : updating ?? SoftNow(status, nowUtc, reason);
 
         // Without both a start and a mode there is no window to announce; only an update in
         // progress can still be said.
@@ -60,7 +60,7 @@ public static class MaintenanceNotices
 
         // Near enough, and the change drops every session: the notice is a
         // countdown to the moment, ahead of any update-in-progress notice.
-        if (mode == MaintenanceMode.App && status.ForceDisconnect &&
+        if (mode == MaintenanceMode.Hard && status.ForceDisconnect &&
             start - nowUtc <= CountdownLength)
             return Countdown(start, nowUtc, reason);
 
@@ -69,7 +69,7 @@ public static class MaintenanceNotices
         if (updating is not null) return updating;
 
         // Any mode other than App is treated as soft here.
-        return mode == MaintenanceMode.App
+        return mode == MaintenanceMode.Hard
             ? HardAhead(status, start, nowUtc, reason)
             : SoftAhead(status, start, reason);
     }
@@ -145,7 +145,7 @@ public static class MaintenanceNotices
 
     // — Soft, ahead. Work continues through it.
     private static SystemNotice SoftAhead(MaintenanceStatusDto s, DateTime start, string? reason) => new(
-        SystemNoticeKind.Scheduled, NoticeTone.Info, "Scheduled",
+        SystemNoticeKind.SoftAhead, NoticeTone.Info, "Scheduled",
         s.ScheduledEndUtc is { } end ? NoticeTime.Window(start, end) + "." : NoticeTime.DayAndClock(start) + ".",
         "You can keep working through it. Anything you have not saved will be kept.",
         reason, "What happens");
@@ -159,7 +159,7 @@ public static class MaintenanceNotices
 
     // — App: hard, ahead.
     private static SystemNotice HardAhead(MaintenanceStatusDto s, DateTime start, DateTime nowUtc, string? reason) => new(
-        SystemNoticeKind.Hard, NoticeTone.Error, "Going offline",
+        SystemNoticeKind.HardAhead, NoticeTone.Error, "Going offline",
         $"{NoticeTime.DayAndClock(start)}, in {NoticeTime.Remaining(start, nowUtc)}.",
         s.ScheduledEndUtc is { } end ? "The app will be unavailable until about " + NoticeTime.Clock(end) + ". Finish and save what you are doing before then."
                                      : "The app will be unavailable. Finish and save what you are doing before then.",

@@ -112,7 +112,7 @@ public static class LockCoverRules
         !Answers(status) || unansweredWhileAnswering < TriesWhileAnswering;
 
     public static bool Answers(ConnectionStatus status) =>
-        status is ConnectionStatus.Connected or ConnectionStatus.Checking;
+        status is ConnectionStatus.Online;
 
     /// <summary>
     /// Operator precedence makes this read (passwordKept &amp;&amp; typedFor == now &amp;&amp; now

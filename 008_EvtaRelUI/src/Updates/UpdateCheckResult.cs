@@ -3,7 +3,7 @@ namespace EvtaRel.UI.Updates;
 /// <summary>
 /// What one check of the update service found, and the sentence that tells the user.
 /// </summary>
-public sealed record UpdateCheckResult(UpdateCheckOutcome Outcome, string? Version)
+public sealed record UpdateCheckResult(UpdateCheckOutcome Outcome, string? Version = null)
 {
     /// <summary>The answer as a sentence for the user.</summary>
     public string Sentence(string currentVersion) => Outcome switch

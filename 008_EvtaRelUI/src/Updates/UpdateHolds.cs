@@ -5,6 +5,7 @@ using EvtaRel.UI.Services.Editors;
 using EvtaRel.UI.Services.Offline;
 using global::Raldalio.Client;
 using global::Raldalio.Client.Offline;
+using global::Raldalio.Client.Offline.Items;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 

@@ -112,7 +112,7 @@ public sealed class OutageBanner : IDisposable
             var wake = status == ConnectionStatus.NotConnected && untilShown > TimeSpan.Zero ? untilShown : Timeout.InfiniteTimeSpan;
             // Only a real reconnect starts a new outage; a brief check or a planned stop keeps the
             // say-once spent.
-            if (status == ConnectionStatus.Connected)
+            if (status == ConnectionStatus.Online)
             {
                 _announcedThisOutage = false;
                 _announcementDue = false;

@@ -105,7 +105,7 @@ public sealed class PlannedOutage : IDisposable
                 else if (PlannedOutageRules.Covering(_said, now) is { } said) window = said;
                 else if (PlannedOutageRules.Covering(_last, now) is { } remembered) window = remembered;
             }
-            else if (status is ConnectionStatus.Connected or ConnectionStatus.Connecting)
+            else if (status is ConnectionStatus.Online)
             {
                 // Cleared only on Connected or Connecting, so any other status keeps the earlier
                 // statement for the next loss.

@@ -34,7 +34,7 @@ public static class PlannedOutageRules
     {
         // Only a planned status counts; any other mode, or no status at all, is never read as a
         // planned outage.
-        if (last is null || last.Mode != MaintenanceMode.Planned) return null;
+        if (last is null || last.Mode != MaintenanceMode.Hard) return null;
         // In force either because Raldalio says it is in maintenance now, or because the scheduled
         // start has passed.
         if (!(last.IsInMaintenance || last.ScheduledStartUtc is { } start && Utc(start) <= nowUtc)) return null;
@@ -54,7 +54,7 @@ public static class PlannedOutageRules
     /// What Raldalio said itself, as a planned maintenance status, so one place reads it.
     /// </summary>
     public static MaintenanceStatusDto SaidByRaldalio(DateTime? endsUtc)
-        => new(true, MaintenanceMode.Planned, null, null,
+        => new(true, MaintenanceMode.Hard, null, null,
             endsUtc is { } end ? Utc(end) : null, null, false, null, null);
 
     /// <summary>How the end reads on the page: today's time, tomorrow's time, or a day and a time.</summary>
