@@ -148,7 +148,7 @@ public sealed class MaintenanceMonitor : IDisposable
     /// </summary>
     /// <remarks>Static and side-effect free: it is a definition, not an entry point.</remarks>
     public static bool HardWindowRuns(MaintenanceStatusDto? status) =>
-        status is not null and { IsInMaintenance: true, Mode: MaintenanceMode.HardMaintenance };
+        status is not null and { IsInMaintenance: true, Mode: MaintenanceMode.Hard };
 
     /// <summary>
     /// Hides the all-clear banner for the rest of this session. Only an all-clear can be
@@ -159,7 +159,7 @@ public sealed class MaintenanceMonitor : IDisposable
         lock (_gate)
         {
             // Any notice other than an all-clear stays, so a warning can't be dismissed.
-            if (Notice is not { Kind: MaintenanceNoticeKind.AllClear }) return;
+            if (Notice is not { Kind: SystemNoticeKind.BackUp }) return;
             _allClearDismissed = true;
             Notice = null;
         }
@@ -292,7 +292,7 @@ public sealed class MaintenanceMonitor : IDisposable
 
         // Once the worker has closed the all-clear it stays closed; any other notice
         // makes a later all-clear showable again.
-        if (derived is { Kind: MaintenanceNoticeKind.AllClear })
+        if (derived is { Kind: SystemNoticeKind.BackUp })
         {
             if (_allClearDismissed) return false;
         }

@@ -68,7 +68,7 @@ public sealed class QuitUpdate
             {
                 // No minimum or waiting count is passed here, unlike the tray; the exit relies on
                 // the hold's own reading.
-                var hold = await _holds.CheckAsync().ConfigureAwait(false);
+                var hold = await _holds.CheckAsync(required: false).ConfigureAwait(false);
                 if (hold.Holds)
                 {
                     _logger?.LogInformation("Closing: not installing {Version}, held for {Reason} ({Count}); the next launch decides",
