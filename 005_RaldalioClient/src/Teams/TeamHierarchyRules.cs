@@ -190,7 +190,7 @@ public static class TeamHierarchyRules
             // A filter ignores collapse entirely: a match deep inside a collapsed team
             // must show, and the chevron of its collapsed parent must say so.
             var expanded = filtering || !collapsed.Contains(row.Id);
-            connected.Add(new VisibleTeamNode(row, Expanded: expanded, IsLast: last));
+            connected.Add(new VisibleTeamNode(row, IsExpanded: expanded, IsLastChild: last));
         }
 
         return connected;
