@@ -1,4 +1,3 @@
-using Raldalio.Core.Push;
 
 namespace Raldalio.Application.Interfaces
 {
