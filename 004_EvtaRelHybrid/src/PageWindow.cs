@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using Raldalio.Client.Routing;
 using EvtaRel.UI.Services;
 using EvtaRel.UI.Shell;
 using EvtaRel.UI.Shell.Interop;

@@ -1,5 +1,4 @@
 using System.Windows;
-using Raldalio.Client.Routing;
 using EvtaRel.UI.Services;
 using EvtaRel.UI.Shell;
 using EvtaRel.UI.Shell.Interop;

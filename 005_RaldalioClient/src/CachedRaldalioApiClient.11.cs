@@ -9,8 +9,6 @@ using Raldalio.Application.DTOs.Payroll;
 using Raldalio.Application.DTOs.Plan;
 using Raldalio.Application.DTOs.ResidentialHouses;
 using Raldalio.Application.DTOs.Users;
-using Raldalio.Application.DTOs.Roster;
-using Raldalio.Application.Features.Organisation.Queries;
 using Raldalio.Application.Services;
 using Raldalio.Core.Payroll;
 using Microsoft.Extensions.Caching.Memory;

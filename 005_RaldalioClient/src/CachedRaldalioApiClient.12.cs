@@ -1,7 +1,6 @@
 using Raldalio.Application.DTOs.AppointmentCentre;
 using Raldalio.Application.DTOs.Access;
 using Raldalio.Application.DTOs.Auth;
-using Raldalio.Application.DTOs.Mobile;
 using Raldalio.Application.DTOs.Notes;
 using Raldalio.Application.DTOs.Offline;
 using Raldalio.Application.DTOs.Payroll;

@@ -5,7 +5,6 @@ using Raldalio.Application.DTOs.Forms;
 using Raldalio.Application.DTOs.Notes;
 using Raldalio.Application.DTOs.Notifications;
 using Raldalio.Application.DTOs.Teams;
-using Raldalio.Application.DTOs.Tools.RaldalioCopies;
 using Raldalio.Application.DTOs.Updates;
 using Raldalio.Application.DTOs.Users;
 

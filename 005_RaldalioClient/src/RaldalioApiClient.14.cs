@@ -15,7 +15,6 @@ using Raldalio.Client.Offline.Items;
 using Polly;
 using Polly.Retry;
 using Serilog;
-using Raldalio.Application.DTOs.Journal;
 using Raldalio.Application.DTOs.Taxis;
 
 namespace Raldalio.Client;

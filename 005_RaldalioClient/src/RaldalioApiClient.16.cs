@@ -6,7 +6,6 @@ using Raldalio.Application.DTOs.Management;
 using Raldalio.Application.DTOs.Services;
 using Raldalio.Application.Help;
 using Raldalio.Application.Interfaces;
-using Raldalio.Application.Community;
 
 namespace Raldalio.Client;
 

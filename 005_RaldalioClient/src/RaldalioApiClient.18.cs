@@ -8,10 +8,8 @@ using Raldalio.Application.DTOs.Users;
 using Raldalio.Application.DTOs.Services;
 using Raldalio.Application.DTOs.Teams;
 using Raldalio.Application.DTOs.Roles;
-using Raldalio.Application.DTOs.Scheduling;
 using System.Net.Http.Headers;
 using System.Text;
-using Raldalio.Application.Auth;
 
 namespace Raldalio.Client;
 

@@ -4,11 +4,8 @@ using System.Net.Http.Json;
 using System.Net.Http.Headers;
 using System.Text.Json;
 using Raldalio.Application.DTOs;
-using Raldalio.Application.DTOs.Person;
-using Raldalio.Application.Features.Reports.Dtos;
 using Raldalio.Client.ApiContracts;
 using Raldalio.Client.Offline.Items;
-using Raldalio.Client.Offline.Storage;
 using Raldalio.Core.Entities;
 
 namespace Raldalio.Client;

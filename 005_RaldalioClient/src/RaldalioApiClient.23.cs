@@ -1,15 +1,7 @@
 using Raldalio.Core.Interfaces;
 using Raldalio.Application.DTOs;
-using Raldalio.Application.DTOs.ClientProfile.Forms;
 using Raldalio.Application.DTOs.Documents;
-using Raldalio.Application.DTOs.Permissions;
 using Raldalio.Application.DTOs.Community;
-using Raldalio.Application.DTOs.Community.Governance;
-using Raldalio.Application.DTOs.Community.Notes;
-using Raldalio.Application.DTOs.Community.Tasks;
-using Raldalio.Application.DTOs.Community.Timesheets;
-using Raldalio.Application.DTOs.Community.Compliance;
-using Raldalio.Application.Helpers;
 using Microsoft.Extensions.Configuration;
 using Raldalio.Client.Offline;
 using Raldalio.Client.Offline.Items;

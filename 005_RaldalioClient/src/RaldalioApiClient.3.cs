@@ -12,7 +12,6 @@ using System.Threading.Tasks;
 using Raldalio.Core.Interfaces;
 using Raldalio.Client.Offline.Items;
 using Raldalio.Application.DTOs;
-using Raldalio.Application.DTOs.Visit;
 using Raldalio.Application.DTOs.Meetings;
 using Raldalio.Application.DTOs.AppointmentCentre;
 

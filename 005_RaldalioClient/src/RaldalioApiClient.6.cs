@@ -1,15 +1,12 @@
 using System.Collections.Concurrent;
 using System.Net.Http.Json;
 using System.Text.Json;
-using Raldalio.Application.Common.Exceptions;
 using Raldalio.Application.DTOs;
 using Raldalio.Application.DTOs.Auth;
 using Raldalio.Application.DTOs.Community;
 using Raldalio.Application.DTOs.Dashboard;
 using Raldalio.Application.DTOs.Documents;
 using Raldalio.Application.DTOs.Mail;
-using Raldalio.Core.Enums.Bookings;
-using Raldalio.Core.Enums.Users;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 using Polly;

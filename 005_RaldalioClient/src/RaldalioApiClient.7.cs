@@ -1,12 +1,9 @@
 using System.Globalization;
 using System.Net.Http.Json;
 using System.Text.Json;
-using Raldalio.Application.DTOs.Appointments;
 using Raldalio.Application.DTOs.Auth;
-using Raldalio.Application.DTOs.Catalogue;
 using Raldalio.Application.DTOs.Community;
 using Raldalio.Application.DTOs.Governance;
-using Raldalio.Application.DTOs.Pharmacy;
 using Raldalio.Application.DTOs.Services;
 using Raldalio.Client.Offline.Items;
 

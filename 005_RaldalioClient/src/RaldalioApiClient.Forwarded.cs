@@ -70,7 +70,6 @@ using Raldalio.Application.DTOs.Medications;
 
 using Raldalio.Application.DTOs.MeetingPlaces;
 
-using Raldalio.Application.DTOs.Mobile;
 
 using Raldalio.Application.DTOs.Notes;
 
@@ -103,7 +102,6 @@ using Raldalio.Application.DTOs.ResidentialHouses;
 
 using Raldalio.Application.DTOs.Roles;
 
-using Raldalio.Application.DTOs.Roster;
 
 
 using Raldalio.Application.DTOs.Screens;
@@ -122,7 +120,6 @@ using Raldalio.Application.DTOs.Teams;
 
 using Raldalio.Application.DTOs.TenantSettings;
 
-using Raldalio.Application.DTOs.Tools.RaldalioCopies;
 
 using Raldalio.Application.DTOs.Updates;
 
@@ -130,7 +127,6 @@ using Raldalio.Application.DTOs.Users;
 
 using Raldalio.Application.DTOs.Writing;
 
-using Raldalio.Application.Features.Organisation.Queries;
 
 using Raldalio.Application.Interfaces;
 

@@ -1,5 +1,4 @@
 using Raldalio.Application.DTOs.Offline;
-using Raldalio.Core.Entities.Documents;
 
 namespace Raldalio.Application.Interfaces;
 

@@ -1,5 +1,4 @@
 using Raldalio.Application.DTOs.AppointmentCentre;
-using Raldalio.Client.Roster;
 using Raldalio.Core.Roster;
 
 namespace Raldalio.Client.Appointments;

@@ -1,5 +1,4 @@
 using Raldalio.Application.DTOs.ResidentialHouses;
-using Raldalio.Client.Console.Surfaces;
 using Raldalio.Core.Houses;
 
 namespace Raldalio.Client.Residential;

@@ -1,6 +1,5 @@
 using Raldalio.Application.DTOs.AppointmentCentre;
 using Raldalio.Client;
-using Raldalio.Client.Appointments.TypePreview;
 using Raldalio.Core;
 using Raldalio.Core.Entities.Tenant.Roster;
 using Raldalio.Core.Roster;

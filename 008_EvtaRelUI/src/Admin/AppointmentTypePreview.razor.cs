@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Raldalio.Client.Appointments;
-using Raldalio.Client.Appointments.RosterLayout;
 using EvtaRel.UI.Appointments.Grid;
 using EvtaRel.UI.Components;
 using EvtaRel.UI.Services;

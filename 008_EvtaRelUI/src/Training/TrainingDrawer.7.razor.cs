@@ -1,7 +1,6 @@
 using EvtaRel.UI.State;
 using EvtaRel.UI.Staff;
 using Raldalio.Application.DTOs.Training;
-using Raldalio.Client.Training;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Web;
