@@ -17,7 +17,14 @@ public static partial class SystemForms
     /// A hazard question for induction. For lists the services it applies to, and an empty For
     /// means no service restriction.
     /// </summary>
-    private sealed record IndQuestion(string Key, string Section, string Text, params string[] For);
+    private sealed record IndQuestion(string Key, string Section, string Text, params string[] For)
+    {
+        /// The induction's shape: Who names the services, as For does.
+        public IndQuestion(string Key, string Section, string Text, IReadOnlyList<string> Who)
+            : this(Key, Section, Text, For: Who.ToArray()) { }
+
+        public string[] Who => For;
+    }
 
     private sealed partial record IndActivity(string Key, string Title, string Learning, string Good,
         bool Critical, bool Buddy, params string[] For);

@@ -123,15 +123,36 @@ public static partial class SystemForms
         /// Learning is appended after the descriptor in the starter's read-only paragraph for the
         /// activity.
         /// </summary>
-        public string Learning { get; init; }
+        public string Learning { get; init; } = Learning;
 
-        public string Good { get; init; }
+        public string Good { get; init; } = Good;
 
-        public bool Critical { get; init; }
+        public bool Critical { get; init; } = Critical;
 
-        public bool Buddy { get; init; }
+        public bool Buddy { get; init; } = Buddy;
 
-        public string[]? For { get; init; }
+        public string[]? For { get; init; } = For;
+
+        /// <summary>
+        /// The induction's shape: the aspect is the title, the detail what is learnt, what is
+        /// observed what counts as good; Induction marks a critical activity and Reflect one the
+        /// buddy checks on shift.
+        /// </summary>
+        public IndActivity(string Key, string Aspect, string Detail, string Observe,
+            string[]? Who = null, bool Induction = false, bool Reflect = false)
+            : this(Key, Aspect, Detail, Observe, Induction, Reflect, Who ?? []) { }
+
+        public string Aspect => Title;
+
+        public string Detail => Learning;
+
+        public string Observe => Good;
+
+        public bool Induction => Critical;
+
+        public bool Reflect => Buddy;
+
+        public string[]? Who => For;
     }
 
     /// <summary>
@@ -144,5 +165,34 @@ public static partial class SystemForms
         IndQuestion[] Questions,
         IndActivity[] Activities,
         string[] Policies,
-        bool Readiness = false);
+        bool Readiness = false)
+    {
+        /// <summary>
+        /// The induction's shape: the topics the week covers, and OutOfScope where the week ends
+        /// with the review of what is still out of the starter's scope, the readiness choice.
+        /// </summary>
+        public IndWeek(string Key, string Name, IndQuestion[] Questions, string[] Topics,
+            bool OutOfScope, IndActivity[] Activities)
+            : this(Key, Name, Questions, Activities, [], OutOfScope) => this.Topics = Topics;
+
+        public string[] Topics { get; init; } = [];
+
+        public bool OutOfScope => Readiness;
+    }
+
+    /// <summary>
+    /// The sections of one induction week as Build gives them, with the topics the week covers
+    /// shown first to the new starter.
+    /// </summary>
+    private static IEnumerable<FormSectionDef> InductionWeekSections(IndWeek w)
+    {
+        var sections = Build(w).ToList();
+        if (w.Topics.Length > 0)
+            sections[0].Fields.Insert(0, new FormFieldDef
+            {
+                Key = $"{w.Key}-topics", Label = "This week covers", Kind = FormFieldKind.FixedText,
+                Paragraphs = [.. w.Topics],
+            });
+        return sections;
+    }
 }
