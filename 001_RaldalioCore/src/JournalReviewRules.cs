@@ -20,6 +20,9 @@ public static class JournalReviewRules
     /// <summary>An entry a reviewer has held back from the client and their family.</summary>
     public const int HeldBack = 4;
 
+    /// <summary>An entry waiting on review: the feed's name for <see cref="PendingReview"/>.</summary>
+    public const int UnderReview = PendingReview;
+
     /// <summary>How many days a pending entry waits before it counts as late.</summary>
     public const int LateAfterDays = 10;
 
@@ -44,6 +47,9 @@ public static class JournalReviewRules
     /// <summary>Hold back's gate: an entry pending review, returned or approved, not a draft or one already held back.</summary>
     public static bool CanHoldBack(int status) =>
         status is PendingReview or Returned or Approved;
+
+    /// <summary>A milestone counts as done once it carries the date it was completed.</summary>
+    public static bool MilestoneDone(IDoneMilestone milestone) => milestone.Completed is not null;
 
     /// <summary>
     /// Only a Celebration ticks its named milestone when approved. For any other type the milestone

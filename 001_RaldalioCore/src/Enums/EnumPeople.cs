@@ -148,7 +148,9 @@ namespace Raldalio.Core.Enums
         /// No member is 0, so default(TeamType) names no team type.
         /// </summary>
         Reporting = 1,
-        Coordination = 2
+        Coordination = 2,
+        /// <summary>A client's own team: the people who support that one client.</summary>
+        Client = 3
     }
 
     public enum TerminationWithdrawalReason

@@ -16,4 +16,7 @@ public enum MyPlanAssessmentRiskAction
     /// A risk that arrives without an action is kept as it stands: the same as NoChange.
     /// </summary>
     Keep = NoChange,
+    Unchanged = NoChange,
+    /// <summary>A risk dropped at the checkpoint: it is resolved.</summary>
+    Drop = Resolved,
 }

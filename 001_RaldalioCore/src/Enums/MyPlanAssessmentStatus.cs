@@ -16,4 +16,12 @@ public enum MyPlanAssessmentStatus
     Finalized = 3,
     /// <summary>Returned to be rewritten; re-edit and resubmit.</summary>
     Returned = 4,
+    UnderReview = Submitted,
+    Finalised = Finalized,
+    Completed = Finalized,
+    Rejected = Returned,
+    Modified = Reviewed,
+    /// <summary>A finalised assessment reopened for changes: a draft again, apart from the plan it
+    /// finalised.</summary>
+    Drifted = 5,
 }

@@ -13,5 +13,7 @@ public enum MyPlanAssessmentType
     AnnualReflection = 2,
     AnnualChecklistForSupport = 3,
     InPersonSupportPlanReview = 4,
-    Uncategorised = 5
+    Uncategorised = 5,
+    /// <summary>An ongoing review between comprehensive assessments: a checkpoint.</summary>
+    Ongoing = Checkpoint
 }

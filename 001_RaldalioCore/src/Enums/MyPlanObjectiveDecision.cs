@@ -26,5 +26,15 @@ public enum MyPlanObjectiveDecision
     Continue = ContinueAsIs,
     Revised = Adjust,
     Discontinued = NoLongerRelevant,
-    Cancelled = 9
+    Cancelled = 9,
+    /// <summary>No decision recorded: the goal is left as it is.</summary>
+    None = ContinueAsIs,
+    End = Close,
+    Complete = Achieved,
+    Hold = OnHold,
+    Amended = Adjust,
+    /// <summary>Ends the goal and rolls its support over into the next plan.</summary>
+    SupportROL = 10,
+    /// <summary>Ends the goal as a goal: the support it names is permanent.</summary>
+    Permanent = 11
 }

@@ -19,5 +19,10 @@ public enum MyPlanObjectiveStatus
     NoLongerRelevant = 6,
     Pending = Draft,
     Cancelled = 7,
-    ReviewToBeUpdated = 8
+    ReviewToBeUpdated = 8,
+    Ended = Cancelled,
+    /// <summary>Ended with its support rolled over into the next plan.</summary>
+    EndedWithROL = 9,
+    Completed = Achieved,
+    Hold = OnHold
 }

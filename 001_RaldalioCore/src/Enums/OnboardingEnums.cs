@@ -51,6 +51,24 @@ public enum OnboardingDocumentType
     /// </summary>
     EmergencyAfterHoursContacts = 44,
     PersonalPropertyInventory = 45,
+
+    AllocationOrFunding = ServiceAllocationFunding,
+    ReferralInformation = ReferralTransitionInfo,
+    GpDetails = GpDetailsHealthSummary,
+    MedicationList = MedicationListRecord,
+    ConditionInstructions = ConditionSpecificSupport,
+    AllergyInformation = AllergiesAdverseReactions,
+    ImmunisationInformation = ImmunisationInfo,
+    RiskInformation = CurrentRisksSafetyInfo,
+    MentalWellbeingPlan = MentalWellbeingCrisisPlan,
+    IncidentHistory = RecentIncidentInfo,
+    SafeguardingInformation = SafeguardingConcerns,
+    RestrictivePracticeDocumentation = RestrictivePracticeDocs,
+    LegalAuthority = WelfareGuardianEpoaPppr,
+    CourtOrCompulsoryCare = CourtOrders,
+    ConsentAndInformationSharing = ConsentInfoSharing,
+    FinancialManagementArrangement = FinancialManagementRss,
+    EmergencyContactInformation = EmergencyAfterHoursContacts,
 }
 
 /// <summary>
@@ -94,7 +112,7 @@ public enum OnboardingInfoConfirmedStatus
     /// </summary>
     ToConfirm = 1,
     Confirmed = 2,
-    Unknown = 0
+    Unknown = ToConfirm
 }
 
 public enum OnboardingKeyPersonRole
@@ -144,7 +162,7 @@ public enum OnboardingPlanDueStatus
     InProgress = 2,
     ReadyForReview = 3,
     Overdue = 4,
-    Completed = 5
+    Completed = ReadyForReview
 }
 
 /// <summary>
@@ -160,7 +178,7 @@ public enum OnboardingPlanPublishedStatus
     NotPublished = 1,
     Published = 2,
     EntryRecordClosed = 3,
-    EntryRecordOnly = 4
+    EntryRecordOnly = EntryRecordClosed
 }
 
 /// <summary>

@@ -21,7 +21,8 @@ public enum PlanDomainCoverage
     /// <summary>
     /// Not ruled on yet: a ruling starts here until someone reviews it.
     /// </summary>
-    TbcAwaitingReview = 3
+    TbcAwaitingReview = 3,
+    None = NotUsed
 }
 
 public enum PlanJournalFeedbackType

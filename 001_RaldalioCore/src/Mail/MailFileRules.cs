@@ -55,6 +55,9 @@ public static class MailFileRules
     public const string Accept = "";
     public const string AcceptMedia = "*/*";
 
+    /// <summary>What the attach field's picker is given: <see cref="Accept"/>.</summary>
+    public const string PickerAccept = Accept;
+
     public const string Jpeg = "image/jpeg";
     public const string Png = "image/png";
     const string Gif = "image/gif";

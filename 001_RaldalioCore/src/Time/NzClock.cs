@@ -57,4 +57,7 @@ public static class NzClock
     /// <summary>The New Zealand date a stored value reads as — a UTC or local value converted, an unspecified one taken as it stands.</summary>
     public static DateTime ToNzDate(DateTime value)
         => value.Kind != DateTimeKind.Unspecified ? FromUtc(value.ToUniversalTime()).Date : value.Date;
+
+    /// <summary>The New Zealand date a stored value reads as (<see cref="ToNzDate"/>), as a date alone.</summary>
+    public static System.DateOnly DateOnly(DateTime value) => System.DateOnly.FromDateTime(ToNzDate(value));
 }

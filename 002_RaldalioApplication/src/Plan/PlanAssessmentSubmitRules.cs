@@ -555,7 +555,7 @@ public static class PlanAssessmentSubmitRules
         foreach (var d in assessment.Domains.Where(d => d.IsRated).OrderBy(d => d.SortOrder))
         {
             // Only the others need describing, not this service.
-            var sources = d.SupportSource & ~MyPlanDomainSupportSource.OurService;
+            var sources = d.SupportSource & ~MyPlanDomainSupportSource.VelneRex;
             if (sources == MyPlanDomainSupportSource.None) continue;
             // Whitespace alone does not count as a description.
             if (!string.IsNullOrWhiteSpace(d.SupportDetails)) continue;
@@ -596,7 +596,7 @@ public static class PlanAssessmentSubmitRules
                                     .OrderBy(d => d.SortOrder))
         {
             // Only a domain this service is part of supporting.
-            if (!d.SupportSource.HasFlag(MyPlanDomainSupportSource.OurService))
+            if (!d.SupportSource.HasFlag(MyPlanDomainSupportSource.VelneRex))
                 continue;
 
             var inDomain = assessment.Objectives
@@ -790,13 +790,13 @@ public static class PlanAssessmentSubmitRules
     /// </summary>
     public static readonly IReadOnlyList<(string Key, string Label, MyPlanAboutMeSectionType Section)> AboutMeSections =
     [
-        ("like",    "What people like about me",          MyPlanAboutMeSectionType.LikeAboutMe),
-        ("matters", "What matters to me",                 MyPlanAboutMeSectionType.WhatMatter),
-        ("support", "How best to support me",             MyPlanAboutMeSectionType.HowBestSupport),
+        ("like",    "What people like about me",          MyPlanAboutMeSectionType.WhatPeopleLikeAboutMe),
+        ("matters", "What matters to me",                 MyPlanAboutMeSectionType.WhatMattersToMe),
+        ("support", "How best to support me",             MyPlanAboutMeSectionType.HowBestToSupportMe),
         ("comms",   "Communication",                      MyPlanAboutMeSectionType.Communication),
-        ("culture", "Culture, faith and identity",        MyPlanAboutMeSectionType.CultureFaith),
+        ("culture", "Culture, faith and identity",        MyPlanAboutMeSectionType.CultureFaithIdentity),
         ("people",  "Important people",                   MyPlanAboutMeSectionType.ImportantPeople),
-        ("struggle","How to know when I'm struggling",    MyPlanAboutMeSectionType.StruggleCues),
+        ("struggle","How to know when I'm struggling",    MyPlanAboutMeSectionType.HowToKnowWhenImStruggling),
     ];
 
     /// <summary>
@@ -861,9 +861,9 @@ public static class PlanAssessmentSubmitRules
     static string SourceWords(MyPlanDomainSupportSource sources)
     {
         List<string> words = [];
-        if (sources.HasFlag(MyPlanDomainSupportSource.OtherAgency)) words.Add("Another service");
+        if (sources.HasFlag(MyPlanDomainSupportSource.AnotherProvider)) words.Add("Another service");
         if (sources.HasFlag(MyPlanDomainSupportSource.Family))      words.Add("Family");
-        if (sources.HasFlag(MyPlanDomainSupportSource.SelfManaging)) words.Add("Self managing");
+        if (sources.HasFlag(MyPlanDomainSupportSource.SelfSufficient)) words.Add("Self managing");
         return JoinWords(words);
     }
 

@@ -88,7 +88,7 @@ public class HoldBackJournalResultDto
     public string? IncidentRefused { get; set; }
 }
 
-public class JournalMilestoneDto : IPathMilestone
+public class JournalMilestoneDto : IPathMilestone, Raldalio.Core.IDoneMilestone
 {
     public string Text { get; set; } = string.Empty;
     public DateTime? Completed { get; set; }
