@@ -8,7 +8,16 @@ public enum FeedbackKind
     Bug = 1,
     Idea = 2,
     Question = 3,
-    AskRaldalio = 4
+    AskRaldalio = 4,
+    NotWorking = Bug,
+    BugReport = Bug,
+    ReportProblem = Bug,
+    ThingsNotWorking = Bug,
+    IdeaSuggestion = Idea,
+    SuggestFeature = Idea,
+    Suggestion = Idea,
+    HowTo = Question,
+    Assistance = AskRaldalio
 }
 
 /// <summary>
@@ -37,7 +46,21 @@ public enum FeedbackStage
     Duplicate = 5,
     Considering = 6,
     Withdrawn = 7,
-    Dismissed = 8
+    Dismissed = 8,
+    /// <summary>The team answered and the sender is to read it.</summary>
+    Answered = 9,
+    /// <summary>Checked, and nothing to fix.</summary>
+    CheckedNoFix = 10,
+    NeedInfo = NeedsMoreInfo,
+    WaitingForSender = NeedsMoreInfo,
+    Declined = WontDo,
+    NotGoingAhead = WontDo,
+    WillNotFix = WontDo,
+    SameAsAnother = Duplicate,
+    NewHere = New,
+    Actioned = Done,
+    Replied = Answered,
+    SeenByDeveloper = Considering
 }
 
 /// <summary>
@@ -47,7 +70,10 @@ public enum FeedbackHowOften
 {
     EveryTime = 1,
     Sometimes = 2,
-    NotTriedAgain = 3
+    NotTriedAgain = 3,
+    AlwaysHappens = EveryTime,
+    SometimesIntermittent = Sometimes,
+    HappenedOnce = NotTriedAgain
 }
 
 /// <summary>
@@ -57,7 +83,9 @@ public enum FeedbackImpact
 {
     CannotWork = 1,
     FoundAWayRound = 2,
-    SlowsMeDown = 3
+    SlowsMeDown = 3,
+    FoundWayRound = FoundAWayRound,
+    Slows = SlowsMeDown
 }
 
 /// <summary>
@@ -70,7 +98,14 @@ public enum FeedbackNoteKind
     Changed = 3,
     Withdrawn = 4,
     SentAgain = 5,
-    StillHappening = 6
+    StillHappening = 6,
+    DeveloperChanged = 7,
+    DeveloperRecurred = 8,
+    DeveloperRepeated = 9,
+    DeveloperWithdrawn = 10,
+    Sent = Added,
+    Answered = Answer,
+    Edited = Changed
 }
 
 /// <summary>
@@ -81,7 +116,13 @@ public enum FeedbackWentWrong
     WrongThing = 1,
     WillNotLet = 2,
     Missing = 3,
-    HardToRead = 4
+    HardToRead = 4,
+    /// <summary>Not sure what went wrong.</summary>
+    Unsure = 5,
+    NotRight = WrongThing,
+    WontDo = WillNotLet,
+    MissingBlocked = Missing,
+    CantSee = HardToRead
 }
 
 /// <summary>
@@ -102,5 +143,6 @@ public enum FeedbackWithdrawReason
     SortedItself = 1,
     NotNeeded = 2,
     SentByMistake = 3,
-    Other = 4
+    Other = 4,
+    Mistake = SentByMistake
 }

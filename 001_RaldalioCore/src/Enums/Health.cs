@@ -7,7 +7,9 @@ public enum HealthEntryCard
     /// Values start at 1; zero means no pathway.
     /// </summary>
     Condition = 1,
-    MentalHealth = 2
+    MentalHealth = 2,
+    Diagnoses = Condition,
+    Mental = MentalHealth
 }
 
 /// <summary>

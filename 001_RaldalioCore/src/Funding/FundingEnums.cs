@@ -93,7 +93,8 @@ namespace Raldalio.Core.Funding
         /// </summary>
         None = 0,
         Matches = 1,
-        DoesNotMatch = 2
+        DoesNotMatch = 2,
+        Unanswered = None
     }
 
     public enum CheckTier

@@ -10,4 +10,8 @@ public enum ApptFundedHoursRange : byte
     /// </summary>
     Period = 1,
     Week = 2,
+    /// <summary>The one day asked about.</summary>
+    Day = 3,
+    /// <summary>The funding period starting before the date.</summary>
+    Starting = Period,
 }

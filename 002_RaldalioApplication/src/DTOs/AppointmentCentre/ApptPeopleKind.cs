@@ -10,4 +10,6 @@ public enum ApptPeopleKind : byte
     /// </summary>
     Staff = 2,
     Client = 3,
+    All = Any,
+    Workers = Staff,
 }

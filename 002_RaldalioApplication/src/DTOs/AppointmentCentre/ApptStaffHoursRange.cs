@@ -7,4 +7,8 @@ public enum ApptStaffHoursRange : byte
     /// </summary>
     Fortnight = 1,
     Week = 2,
+    /// <summary>The one day asked about.</summary>
+    Day = 3,
+    /// <summary>The pay fortnight ending with the date.</summary>
+    Ending = Fortnight,
 }

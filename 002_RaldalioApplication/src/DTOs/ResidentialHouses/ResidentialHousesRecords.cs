@@ -6,7 +6,7 @@ public sealed class BriefingGateDto
 
 public sealed class FundReceiptFileDto
 {
-    public string Bytes { get; set; } = string.Empty;
+    public byte[] Bytes { get; set; } = [];
     public string ContentType { get; set; } = string.Empty;
     public string FileName { get; set; } = string.Empty;
 }

@@ -6,8 +6,8 @@ public sealed class ArchiveTeamMemberDto
 
 public sealed class BatchUpdateMembersRequest
 {
-    public List<string> MembersToAdd { get; set; } = new();
-    public List<string> MembersToRemove { get; set; } = new();
+    public List<int> MembersToAdd { get; set; } = new();
+    public List<int> MembersToRemove { get; set; } = new();
 }
 
 public sealed class BatchUpdateMembersResult

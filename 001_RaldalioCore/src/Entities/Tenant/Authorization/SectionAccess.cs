@@ -7,4 +7,8 @@ public enum SectionAccess
     Absent,
     Request,
     Reason,
+    /// <summary>The offline copy holds the section and the viewer may read it.</summary>
+    Readable,
+    /// <summary>The offline copy's viewer does not hold the section.</summary>
+    Hidden,
 }
