@@ -9,5 +9,15 @@ public enum HelpWalk
     None,
     Real,
     Practice,
-    Tour
+    Tour,
+    /// <summary>The show around the screen, where nothing is changed.</summary>
+    Show = Tour,
+    /// <summary>A walk made for real, on the reader's own work.</summary>
+    Interviewing = Real,
+    /// <summary>A training walk, on a practice record removed at the end.</summary>
+    Training = Practice,
+    /// <summary>A tour of what the screen has already got: no tabs are pressed for it.</summary>
+    Got = Tour,
+    /// <summary>No walk named: the steps go as they match.</summary>
+    Match = None
 }
