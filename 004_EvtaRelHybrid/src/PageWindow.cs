@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using EvtaRel.UI.Services;
 using EvtaRel.UI.Shell;
-using EvtaRel.UI.Shell.Interop;
 using Microsoft.AspNetCore.Components.WebView.WindowsForms;
 
 namespace EvtaRel.Hybrid;

@@ -1,7 +1,6 @@
 using System.Windows;
 using EvtaRel.UI.Services;
 using EvtaRel.UI.Shell;
-using EvtaRel.UI.Shell.Interop;
 using Microsoft.AspNetCore.Components.WebView.WindowsForms;
 
 namespace EvtaRel.Hybrid;
