@@ -92,7 +92,8 @@ internal sealed class WindowsLockSignals : ISittingLockSignals, IDisposable
 
     private void OnSessionSwitch(object sender, SessionSwitchEventArgs e)
     {
-        if (LockSignalGate.Locks(e.Reason))
+        // The UI names the Windows session changes alike, without the Windows type.
+        if (Enum.TryParse(e.Reason.ToString(), out WindowsSessionChange change) && LockSignalGate.Locks(change))
             Raise(SittingLockReason.SignedOut, _gate.Signal(SittingLockReason.SignedOut));
     }
 
