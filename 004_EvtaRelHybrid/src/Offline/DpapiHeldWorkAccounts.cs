@@ -167,8 +167,8 @@ public sealed partial class DpapiHeldWorkAccounts : IHeldWorkAccounts
         var (outcome, body) = OfflineEnrolmentIndexFormat.Read(bytes);
         return outcome switch
         {
-            OfflineReadOutcome.Loaded => (LoadOutcome.Found, body!),
-            OfflineReadOutcome.Damaged => (LoadOutcome.Failed, null),
+            OfflineReadOutcome.Found => (LoadOutcome.Found, body!),
+            OfflineReadOutcome.Failed => (LoadOutcome.Failed, null),
             _ => (LoadOutcome.NeverOpens, null),
         };
     }

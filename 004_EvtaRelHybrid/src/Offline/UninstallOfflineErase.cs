@@ -145,7 +145,7 @@ internal sealed class UninstallOfflineErase
         var enrolled = index.Outcome == OfflineReadOutcome.Found
             ? index.Accounts.Where(a => a.IsComplete).Distinct().ToList()
             : [];
-        if (index.Outcome == OfflineReadOutcome.Unreadable)
+        if (index.Outcome == OfflineReadOutcome.Failed)
         {
             result.IndexUnread = true;
         }
