@@ -126,6 +126,8 @@ public sealed class App : Application
         services.AddSingleton<IDesktopAlerts, WindowsToastAlerts>();
         services.AddSingleton<IDocumentTextReader, WindowsDocumentTextReader>();
         services.AddSingleton<IWindowsNetwork, WindowsNetwork>();
+        services.AddSingleton<EvtaRel.UI.Services.Drafts.IDraftFile>(
+            new FileDraftStore(Path.Combine(LocalDataFolder.Root, "drafts")));
         AddMail(services, configuration);
         // The shell window, which exists by the time the first component asks for it.
         services.AddSingleton(_ => (IWindowHost)Current.MainWindow);
