@@ -78,5 +78,5 @@ public static partial class HouseFlows
         IReadOnlyList<HouseChoiceDto>? Loose = null,
         ApptHouseRosterDto? Roster = null,
         ApptResidentTimeDto? ResidentTime = null,
-        (DateTime, DateTime)? ResidentSpan = null);
+        (DateTime Start, DateTime End)? ResidentSpan = null);
 }

@@ -50,39 +50,7 @@ public static partial class HouseFlows
     /// <param name="Roster">The house's appointment roster, or <c>null</c> when absent.</param>
     /// <param name="ResidentTime">The resident's appointment time, or <c>null</c> when absent.</param>
     /// <param name="ResidentSpan">The resident's span as start and end, or <c>null</c> when none.</param>
-    public sealed record Ctx(
-        HouseDto House,
-        ResidentRowDto? Resident,
-        FormerResidentDto? Former,
-        RoomRowDto? Room,
-        AbsenceRowDto? Absence,
-        StintRowDto? Stint,
-        HouseNotesDto? Notes,
-        HouseNoteDto? Note,
-        HouseBriefingDto? Briefing,
-        HouseFundDto? Fund,
-        FundEntryDto? Entry,
-        FundReceiptDto? Receipt,
-        HousePropertyDto? Property,
-        HouseSafetyDto? Safety,
-        HouseItemDto? Item,
-        bool Belonging,
-        MaintenanceTaskDto? Task,
-        HouseUtilityDto? Utility,
-        HouseTradeDto? Trade,
-        HazardDto? Hazard,
-        int? SubId,
-        FireLogDto? FireLog,
-        DamageReportDto? Damage,
-        PlaceBoardDto? Board,
-        BoardResidentDto? MedResident,
-        BoardLineDto? MedLine,
-        MedicationRound? MedRound,
-        SiteDto? Site,
-        IReadOnlyList<HouseChoiceDto> Loose,
-        ApptHouseRosterDto? Roster,
-        ApptResidentTimeDto? ResidentTime,
-        (DateTime Start, DateTime End)? ResidentSpan);
+    public sealed partial record Ctx;
 
     /// <summary>
     /// One action offered for a house: a flow key and the words shown for it.
@@ -96,5 +64,5 @@ public static partial class HouseFlows
     /// A titled block of body text: a title, an optional count, its lines and the
     /// text used when there are none.
     /// </summary>
-    public sealed record Section(string Title, string? Count, IReadOnlyList<Line> Lines, string? Empty = null);
+    public sealed partial record Section(string Title, string? Count, IReadOnlyList<Line> Lines, string? Empty = null);
 }

@@ -16,10 +16,9 @@ public static partial class HouseFlows
     public sealed partial record Section
     {
         /// <summary>
-        /// Text for the muted note the section shows in place of rows when it has no lines. The
-        /// property must be set by whoever builds the section, since nothing here gives it a value.
+        /// Text for the muted note the section shows in place of rows when it has no lines.
         /// </summary>
-        public string Empty { get; init; }
+        public string? Empty { get; init; } = Empty;
 
         /// <summary>
         /// Lets a section be unpacked by position into title, count, lines and empty note. The

@@ -101,7 +101,7 @@ public static partial class ResidentialCentreRules
         var events = new List<Event>();
 
         // The medicine rounds come off the board.
-        if (board is not null) events.AddRange(RoundEvents(board));
+        if (board is not null) events.AddRange(DueRoundsNow(board));
 
         if (roster is not null) events.AddRange(HandoverEvents(h, roster, now));
 

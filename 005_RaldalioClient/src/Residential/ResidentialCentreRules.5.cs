@@ -10,7 +10,7 @@ namespace Raldalio.Client.Residential;
 public static partial class ResidentialCentreRules
 {
     /// <summary>One captioned value in the hero band.</summary>
-    public sealed partial record PaneCell(string Pane, string Value, string Fact, string Tone);
+    public sealed partial record PaneCell;
 
     /// <summary>One person who lives here, for the living-with line.</summary>
     public sealed record LivingLine(string Initials, string Name, string? Line, string? Flag, bool FlagWarn, int? ProfileId = null);

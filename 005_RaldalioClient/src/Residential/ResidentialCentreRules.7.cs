@@ -24,5 +24,5 @@ public static partial class ResidentialCentreRules
     public sealed record TodayItem(string Time, string Title, string Sub, bool Past, bool Shift = false)
         : TodayEntry;
 
-    private sealed partial record Event(int? Minute, bool Fixed, TodayEntry Entry);
+    public sealed partial record Event(int? Minute, bool Fixed, TodayEntry Entry);
 }
