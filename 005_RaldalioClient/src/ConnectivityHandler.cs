@@ -210,7 +210,7 @@ public sealed class ConnectivityHandler : DelegatingHandler
             // the connection never opened.
             var never = SendRules.NeverSent(ex);
             throw Failed(request, RequestEnding.TransportFailed,
-                new ConnectivityException(read || never ? ConnectivityKind.NotSent : ConnectivityKind.MayHaveRun,
+                new ConnectivityException(read || never ? ConnectivityKind.NotSent : ConnectivityKind.OutcomeUnknown,
                                           read, ex), neverSent: never);
         }
         catch (OperationCanceledException ex) when (RanOutOfTime(request))
@@ -224,7 +224,7 @@ public sealed class ConnectivityHandler : DelegatingHandler
             // change may have run.
             var kind = read || response.StatusCode == HttpStatusCode.ServiceUnavailable
                      ? ConnectivityKind.NotSent
-                     : ConnectivityKind.MayHaveRun;
+                     : ConnectivityKind.OutcomeUnknown;
             // Captured before Dispose so the report still carries the status code.
             var code = (int)response.StatusCode;
             response.Dispose();
@@ -261,7 +261,7 @@ public sealed class ConnectivityHandler : DelegatingHandler
         {
             response.Dispose();
             throw Failed(request, RequestEnding.TransportFailed,
-                new ConnectivityException(read ? ConnectivityKind.NotSent : ConnectivityKind.MayHaveRun, read, ex));
+                new ConnectivityException(read ? ConnectivityKind.NotSent : ConnectivityKind.OutcomeUnknown, read, ex));
         }
         catch (OperationCanceledException ex) when (RanOutOfTime(request))
         {
@@ -326,7 +326,7 @@ public sealed class ConnectivityHandler : DelegatingHandler
     /// <see cref="TaskCanceledException"/> wrapping a <see cref="TimeoutException"/>.
     /// </summary>
     private static ConnectivityException OutOfTime(bool read, OperationCanceledException ex) =>
-        new(read ? ConnectivityKind.NotSent : ConnectivityKind.MayHaveRun, read,
+        new(read ? ConnectivityKind.NotSent : ConnectivityKind.OutcomeUnknown, read,
             new TaskCanceledException("Raldalio did not answer within the request's time limit.",
                 new TimeoutException(ex.Message, ex)),
             true);

@@ -31,7 +31,7 @@ public static class PhoneCallReading
         if (status is >= 200 and < 300)
         {
             return Value<T>(body) is { } value
-                ? new PhoneCall<T>(PhoneCallEnding.Done, status, value)
+                ? new PhoneCall<T>(PhoneCallEnding.Done, status, value, null, null)
                 : PhoneCall<T>.NotChecked(status);
         }
 

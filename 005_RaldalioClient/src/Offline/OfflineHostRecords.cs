@@ -72,6 +72,56 @@ public static class OfflineHostRecords
     }
 
     /// <summary>
+    /// Applies <paramref name="change"/> to one under the records lock: the change gets the record
+    /// kept, or null when none is kept or none opens, and gives back the record to keep, or null to
+    /// keep nothing. Gives back what was kept, or null when nothing was.
+    /// </summary>
+    /// <remarks>
+    /// A record that could not be read now but may open later is left as it is, never written over.
+    /// </remarks>
+    public static async Task<T?> UpdateAsync<T>(
+        IOfflineFiles files, IOfflineLocalKeys keys, OfflineAccount account, OfflineHostRecordFile file,
+        string writerVersion, Func<T?, T?> change, CancellationToken cancellationToken = default)
+        where T : class
+    {
+        ArgumentNullException.ThrowIfNull(files);
+        ArgumentNullException.ThrowIfNull(keys);
+        ArgumentNullException.ThrowIfNull(file);
+        ArgumentNullException.ThrowIfNull(change);
+
+        using var held = await files.TryLockAsync(
+            account, OfflineLock.Records, OfflineLocks.DiskWait, cancellationToken).ConfigureAwait(false);
+        if (held is null)
+        {
+            return null;
+        }
+
+        var read = await ReadAsync<T>(files, keys, account, file, cancellationToken).ConfigureAwait(false);
+        if (read.Outcome == OfflineReadOutcome.Failed)
+        {
+            return null;
+        }
+
+        var next = change(read.Value);
+        var scope = await ScopeAsync(keys, account, cancellationToken).ConfigureAwait(false);
+        if (next is null || scope is null)
+        {
+            return null;
+        }
+
+        using var key = await keys.LocalKeyAsync(account, OfflineKeyUse.ReadOrMake, cancellationToken).ConfigureAwait(false);
+        if (key is null)
+        {
+            return null;
+        }
+
+        var bytes = SealedEnvelope.Seal(
+            SealedDocument.Create(file.Kind, file.Schema, writerVersion, next), key, scope.Value.At(file.Path));
+        var write = await files.WriteAsync(account, file.Path, bytes, cancellationToken).ConfigureAwait(false);
+        return write.Kept ? next : null;
+    }
+
+    /// <summary>
     /// The scope a host record's own body is sealed under. None for an
     /// incomplete account or when this computer's offline id cannot be read.
     /// </summary>

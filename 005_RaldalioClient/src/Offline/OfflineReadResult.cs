@@ -5,6 +5,12 @@ public enum OfflineReadOutcome
     Found = 1,
     Absent,
     Failed,
+    /// <summary>Files were present and one was not the record it claimed to be.</summary>
+    Forgery,
+    Loaded = Found,
+    CouldNotRead = Failed,
+    Unreadable = Failed,
+    Damaged = Failed,
 }
 
 /// <summary>

@@ -25,9 +25,9 @@ public sealed class MoveHoldersRequest
 
 public sealed class MyAlertSwitchesDto
 {
-    public string Locked { get; set; } = string.Empty;
-    public string Off { get; set; } = string.Empty;
-    public string WholeTeam { get; set; } = string.Empty;
+    public List<string> Locked { get; set; } = new();
+    public List<string> Off { get; set; } = new();
+    public List<string> WholeTeam { get; set; } = new();
 }
 
 public sealed class PositionBundlesDto

@@ -59,10 +59,9 @@ public static class CopyListRules
     public static OfflineRecentRecord Record(OfflineRecentRecord current, string name, DateTime nowUtc)
     {
         ArgumentNullException.ThrowIfNull(current);
-        OfflineRecentRecord moved = new();
         // The open goes to the front and any earlier open of the same name is dropped, so each
         // name appears once.
-        moved.Opens = [.. new[] { new CopyRecentOpen(name, nowUtc) }, .. current.Opens.Where(open => open.Name != name)];
+        OfflineRecentRecord moved = new() { Opens = [.. new[] { new CopyRecentOpen(name, nowUtc) }, .. current.Opens.Where(open => open.Name != name)] };
         return Kept(moved, nowUtc);
     }
 
