@@ -16,6 +16,44 @@ public enum CopyRefreshEnding
 
     /// <summary>The network was not to be had.</summary>
     Offline,
+
+    /// <summary>The copy was committed; the outcome says whether it was acknowledged.</summary>
+    Committed = Done,
+
+    /// <summary>The service is busy or in maintenance: try again after the outcome's wait.</summary>
+    Busy,
+
+    /// <summary>A server fault, a timeout or a transport failure.</summary>
+    Failed,
+
+    /// <summary>Offline copies are switched off for the organisation.</summary>
+    Off,
+
+    /// <summary>The service no longer takes this computer's PIN key.</summary>
+    StalePinKey,
+
+    /// <summary>The service does not hold the account's naming key.</summary>
+    NamingKeyMissing,
+
+    /// <summary>This build cannot read the copy the service makes.</summary>
+    ReaderTooOld,
+
+    /// <summary>The copy's format is not the one this build writes.</summary>
+    FormatMismatch,
+
+    /// <summary>The service refused, with its code.</summary>
+    Refused,
+
+    /// <summary>What the refresh brought could not be kept on this computer.</summary>
+    NotKept,
+
+    // The names the settings page reads.
+    Passed = Done,
+    Switched = Off,
+    Reissue = StalePinKey,
+    Gone = NamingKeyMissing,
+    TooOld = ReaderTooOld,
+    Locked = FormatMismatch,
 }
 
 /// <summary>Why a refresh did not run.</summary>
@@ -35,6 +73,63 @@ public enum CopyRefreshSkip
 
     /// <summary>A refresh was already running for the copy and was awaited.</summary>
     WaitedOnExisting,
+
+    /// <summary>A refresh was already running for the copy; this one did not start.</summary>
+    AlreadyRunning,
+
+    /// <summary>Offline copies are off.</summary>
+    CopyOff,
+
+    /// <summary>The copy was erased while the refresh ran.</summary>
+    Erased,
+
+    /// <summary>Too little free disk for the copy.</summary>
+    LowDisk,
+
+    /// <summary>The account's naming key changed under the refresh.</summary>
+    NamingKeyChanged,
+
+    /// <summary>This computer's device key could not be had.</summary>
+    NoDeviceKey,
+
+    /// <summary>The PIN key could not be had.</summary>
+    NoPinKey,
+
+    /// <summary>The computer's enrolment is not active.</summary>
+    NotActive,
+
+    /// <summary>The account is not enrolled on this computer.</summary>
+    NotEnrolled,
+
+    /// <summary>A session is present, so a signed refresh does not run.</summary>
+    NotThisSession,
+
+    /// <summary>The PIN key waits to be replaced at the next registration.</summary>
+    PinKeyReplacePending,
+
+    /// <summary>Inside the quiet band, when no refresh runs.</summary>
+    QuietBand,
+
+    /// <summary>What the refresh needed could not be read.</summary>
+    ReadFailed,
+
+    /// <summary>The computer's enrolment was revoked.</summary>
+    Revoked,
+
+    /// <summary>Asked to stand aside.</summary>
+    StoodAside,
+
+    /// <summary>The profile being viewed is not this computer's own.</summary>
+    ViewingAs,
+
+    /// <summary>The offline copy is open.</summary>
+    Open,
+
+    // The names the settings page reads.
+    Concurrent = AlreadyRunning,
+    NotApproved = NotActive,
+    FreeSpace = LowDisk,
+    Superseded = PinKeyReplacePending,
 }
 
 /// <summary>
@@ -45,7 +140,7 @@ public sealed record CopyRefreshOutcome(
     CopyRefreshEnding Ending,
     CopyRefreshSkip Skip = CopyRefreshSkip.None,
     string? Code = null,
-    TimeSpan? Wait = null,
+    TimeSpan? RetryAfter = null,
     int Generation = 0,
     bool Acknowledged = false,
     int People = 0)
