@@ -14,6 +14,7 @@ public sealed class GrantWorkflow : TeamWorkflow
 {
     private readonly IRaldalioApiClient _api;
     private readonly VisibilityGrantDto? _replacing;
+    private readonly (int? Viewer, int? Target, string Reason, bool Descendants) _start;
 
     public GrantWorkflow(IRaldalioApiClient api, IReadOnlyList<TeamOption> teams, int? viewerTeamId, VisibilityGrantDto? replacing = null)
     {
@@ -27,6 +28,7 @@ public sealed class GrantWorkflow : TeamWorkflow
         Reason = replacing?.Reason ?? string.Empty;
         // A new grant defaults to including the teams under the target.
         IncludeDescendants = replacing?.IncludeDescendants ?? true;
+        _start = (ViewerId, TargetId, Reason, IncludeDescendants);
         Subtitle = replacing is null ? null : $"Replacing: {replacing.FromTeamName} can see {replacing.ToTeamName}";
 
         // The workflow is still built, but it opens with a Failure that explains why one side of
@@ -106,6 +108,9 @@ public sealed class GrantWorkflow : TeamWorkflow
         3 => Reason.Trim().Length > 0,
         _ => Viewer is not null && Target is not null,
     };
+
+    // Anything moved from where the workflow opened (empty, or the grant being replaced).
+    public override bool IsDirty => (ViewerId, TargetId, Reason, IncludeDescendants) != _start;
 
     public override string DiscardLine => "Nothing has been granted. Your choices haven't been saved.";
 
