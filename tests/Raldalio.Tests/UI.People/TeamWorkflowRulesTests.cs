@@ -1,0 +1,47 @@
+using EvtaRel.UI.Teams.Workflows;
+using Raldalio.Application.DTOs.Teams;
+using Raldalio.Client.Teams;
+
+namespace Raldalio.Tests.UI.People;
+
+public class TeamWorkflowRulesTests
+{
+    private static TeamNode Node(int id, int? parent) =>
+        new(id, "T" + id, "T", 0, parent, null, 1, 1, 0, false, false, null);
+
+    private static TeamOption Option(int id) => new(id, "T" + id, "T", null, 1, 1, 0, false, 2);
+
+    [Fact]
+    public void A_team_cannot_move_under_itself_or_its_branch_even_in_a_damaged_tree()
+    {
+        // 4 and 1 point at each other: the walk must still end.
+        var rows = new[] { Node(1, 4), Node(2, 1), Node(3, 2), Node(4, 1), Node(5, null) };
+        Assert.Equal([1, 2, 3, 4], MoveTeamRules.TeamAndBelow(1, rows).Order());
+    }
+
+    [Fact]
+    public async Task A_grant_needs_two_different_teams_and_a_reason()
+    {
+        var flow = new GrantWorkflow(null!, [Option(1), Option(2)], viewerTeamId: 1);
+        Assert.True(flow.CanNext);
+        await flow.NextAsync();
+        flow.SetTarget(1);
+        Assert.False(flow.CanNext);
+        flow.SetTarget(2);
+        await flow.NextAsync();
+        Assert.False(flow.CanNext);
+        flow.SetReason("  ");
+        Assert.False(flow.CanNext);
+        flow.SetReason("Cover for leave");
+        Assert.True(flow.CanNext);
+    }
+
+    [Fact]
+    public void A_replacement_across_an_unseen_team_opens_with_a_failure()
+    {
+        var old = new VisibilityGrantDto { Id = 9, FromTeamName = "A", ToTeamName = "Hidden", ToTeamId = 7, Reason = "r" };
+        var flow = new GrantWorkflow(null!, [Option(1)], viewerTeamId: 1, replacing: old);
+        Assert.Null(flow.TargetId);
+        Assert.NotNull(flow.Failure);
+    }
+}
