@@ -545,6 +545,6 @@ public partial class CachedRaldalioApiClient : IRaldalioApiClient
         => _innerClient.GetFundedAuthorisationAsync(serviceDocumentId);
 
     // An adjustment is a ledger movement; forwarded as is.
-    public Task<(string lines, string adjusted)> CreateAdjustmentAsync(CreateAdjustmentRequest request)
+    public Task<(string? ReferenceNumber, string? Refusal)> CreateAdjustmentAsync(CreateAdjustmentRequest request)
         => _innerClient.CreateAdjustmentAsync(request);
 }

@@ -8,11 +8,11 @@ public partial class CachedRaldalioApiClient : IRaldalioApiClient
     /// Reads and writes from here down delegate directly, so everything they return reflects the
     /// server at the moment of the call.
     /// </summary>
-    public Task<(string number, string kind)> ReverseAdjustmentAsync(int adjustmentId, Application.DTOs.Funding.ReverseAdjustmentRequest request) => _innerClient.ReverseAdjustmentAsync(adjustmentId, request);
+    public Task<(string? ReferenceNumber, string? Refusal)> ReverseAdjustmentAsync(int adjustmentId, Application.DTOs.Funding.ReverseAdjustmentRequest request) => _innerClient.ReverseAdjustmentAsync(adjustmentId, request);
 
     public Task<string> MoveClaimAsync(int claimId, Application.DTOs.Funding.MoveClaimRequest request) => _innerClient.MoveClaimAsync(claimId, request);
 
-    public Task<(string number, string kind)> CreateReceiptAsync(Application.DTOs.Funding.CreateReceiptRequest request) => _innerClient.CreateReceiptAsync(request);
+    public Task<(string? ReferenceNumber, string? Refusal)> CreateReceiptAsync(Application.DTOs.Funding.CreateReceiptRequest request) => _innerClient.CreateReceiptAsync(request);
 
     public Task<Application.DTOs.Funding.ClientDepositDto> GetDepositAsync(int clientId) => _innerClient.GetDepositAsync(clientId);
 
@@ -46,7 +46,7 @@ public partial class CachedRaldalioApiClient : IRaldalioApiClient
     /// The picture is optional and goes through as null when absent; the returned flag is taken
     /// from the server and not checked against MayMarkFeedbackUrgentAsync here.
     /// </summary>
-    public Task<(int id, bool urgentLimitReached)> SendFeedbackAsync(Application.DTOs.Management.SendFeedbackRequest feedback, byte[]? picture)
+    public Task<(int Id, bool PictureSent)> SendFeedbackAsync(Application.DTOs.Management.SendFeedbackRequest feedback, byte[]? picture)
         => _innerClient.SendFeedbackAsync(feedback, picture);
 
     public Task<List<Application.DTOs.Management.FeedbackSentDto>> GetMyFeedbackAsync() => _innerClient.GetMyFeedbackAsync();
@@ -84,7 +84,7 @@ public partial class CachedRaldalioApiClient : IRaldalioApiClient
     public Task<Application.DTOs.Management.FeedbackMineDto> ChangeMyFeedbackAsync(int reportId, Application.DTOs.Management.ChangeFeedbackRequest change)
         => _innerClient.ChangeMyFeedbackAsync(reportId, change);
 
-    public Task<(int id, bool urgentLimitReached)> AddToMyFeedbackAsync(int reportId, Application.DTOs.Management.AddFeedbackNoteRequest note, byte[]? picture, bool stillHappening = false)
+    public Task<(int NoteId, bool PictureSent)> AddToMyFeedbackAsync(int reportId, Application.DTOs.Management.AddFeedbackNoteRequest note, byte[]? picture, bool stillHappening = false)
         => _innerClient.AddToMyFeedbackAsync(reportId, note, picture, stillHappening);
 
     public Task<Application.DTOs.Management.FeedbackMineDto> WithdrawMyFeedbackAsync(int reportId, Application.DTOs.Management.WithdrawFeedbackRequest withdraw)
@@ -126,61 +126,61 @@ public partial class CachedRaldalioApiClient : IRaldalioApiClient
     /// The invoice-run calls return the updated run along with a warnings string built by the
     /// server; this class neither inspects nor caches either part.
     /// </summary>
-    public Task<(Application.DTOs.Funding.InvoiceRunDetailDto run, string warnings)> GenerateInvoiceRunAsync(Application.DTOs.Funding.InvoiceGenerateRequest request)
+    public Task<(Application.DTOs.Funding.InvoiceRunDetailDto? Run, string? Error)> GenerateInvoiceRunAsync(Application.DTOs.Funding.InvoiceGenerateRequest request)
         => _innerClient.GenerateInvoiceRunAsync(request);
 
-    public Task<(Application.DTOs.Funding.InvoiceRunDetailDto run, string warnings)> InvoiceRunAsync(int runId) => _innerClient.InvoiceRunAsync(runId);
+    public Task<(Application.DTOs.Funding.InvoiceRunDetailDto? Run, string? Error)> InvoiceRunAsync(int runId) => _innerClient.InvoiceRunAsync(runId);
 
-    public Task<(Application.DTOs.Funding.InvoiceRunDetailDto run, string warnings)> TopUpInvoiceRunAsync(int runId, Application.DTOs.Funding.InvoiceTopUpRequest request)
+    public Task<(Application.DTOs.Funding.InvoiceRunDetailDto? Run, string? Error)> TopUpInvoiceRunAsync(int runId, Application.DTOs.Funding.InvoiceTopUpRequest request)
         => _innerClient.TopUpInvoiceRunAsync(runId, request);
 
-    public Task<(Application.DTOs.Funding.InvoiceRunDetailDto run, string warnings)> CatchUpInvoiceRunAsync(int runId, Application.DTOs.Funding.InvoiceCatchUpRequest request)
+    public Task<(Application.DTOs.Funding.InvoiceRunDetailDto? Run, string? Error)> CatchUpInvoiceRunAsync(int runId, Application.DTOs.Funding.InvoiceCatchUpRequest request)
         => _innerClient.CatchUpInvoiceRunAsync(runId, request);
 
     public Task<string> DiscardInvoiceDraftAsync(int runId) => _innerClient.DiscardInvoiceDraftAsync(runId);
 
-    public Task<(Application.DTOs.Funding.InvoiceRunDetailDto run, string warnings)> ExcludeInvoiceLineAsync(int lineId, string? reason)
+    public Task<(Application.DTOs.Funding.InvoiceRunDetailDto? Run, string? Error)> ExcludeInvoiceLineAsync(int lineId, string? reason)
         => _innerClient.ExcludeInvoiceLineAsync(lineId, reason);
 
-    public Task<(Application.DTOs.Funding.InvoiceRunDetailDto run, string warnings)> BankInvoiceLineForTopUpAsync(int lineId, bool bank)
+    public Task<(Application.DTOs.Funding.InvoiceRunDetailDto? Run, string? Error)> BankInvoiceLineForTopUpAsync(int lineId, bool bank)
         => _innerClient.BankInvoiceLineForTopUpAsync(lineId, bank);
 
-    public Task<(Application.DTOs.Funding.InvoiceRunDetailDto run, string warnings)> AddInvoiceLineToInvoiceAsync(int lineId, bool add)
+    public Task<(Application.DTOs.Funding.InvoiceRunDetailDto? Run, string? Error)> AddInvoiceLineToInvoiceAsync(int lineId, bool add)
         => _innerClient.AddInvoiceLineToInvoiceAsync(lineId, add);
 
-    public Task<(Application.DTOs.Funding.InvoiceRunDetailDto run, string warnings)> MoveEndedServiceShiftsAsync(int alertId)
+    public Task<(Application.DTOs.Funding.InvoiceRunDetailDto? Run, string? Error)> MoveEndedServiceShiftsAsync(int alertId)
         => _innerClient.MoveEndedServiceShiftsAsync(alertId);
 
-    public Task<(Application.DTOs.Funding.InvoiceRunDetailDto run, string warnings)> WriteOffBankedHoursAsync(int lineId) => _innerClient.WriteOffBankedHoursAsync(lineId);
+    public Task<(Application.DTOs.Funding.InvoiceRunDetailDto? Run, string? Error)> WriteOffBankedHoursAsync(int lineId) => _innerClient.WriteOffBankedHoursAsync(lineId);
 
-    public Task<(Application.DTOs.Funding.InvoiceRunDetailDto run, string warnings)> PutBackInvoiceLineAsync(int lineId)
+    public Task<(Application.DTOs.Funding.InvoiceRunDetailDto? Run, string? Error)> PutBackInvoiceLineAsync(int lineId)
         => _innerClient.PutBackInvoiceLineAsync(lineId);
 
-    public Task<(Application.DTOs.Funding.InvoiceRunDetailDto run, string warnings)> WriteOffInvoiceLineAsync(int lineId)
+    public Task<(Application.DTOs.Funding.InvoiceRunDetailDto? Run, string? Error)> WriteOffInvoiceLineAsync(int lineId)
         => _innerClient.WriteOffInvoiceLineAsync(lineId);
 
     public Task<List<Application.DTOs.Funding.InvoiceExportFileDto>> ExportInvoiceRunAsync(int runId) => _innerClient.ExportInvoiceRunAsync(runId);
 
     public Task<List<Application.DTOs.Funding.EglInvoiceDto>> GetEglInvoicesAsync(int runId) => _innerClient.GetEglInvoicesAsync(runId);
 
-    public Task<(Application.DTOs.Funding.InvoiceRunTimesheetDto timesheet, string warnings)> GetInvoiceRunTimesheetAsync(int runId)
+    public Task<(Application.DTOs.Funding.InvoiceRunTimesheetDto? Timesheet, string? Error)> GetInvoiceRunTimesheetAsync(int runId)
         => _innerClient.GetInvoiceRunTimesheetAsync(runId);
 
-    public Task<(Application.DTOs.Funding.FunderFilePreviewDto preview, string warnings)> PreviewFunderFileAsync(Application.DTOs.Funding.FunderFileRequest request)
+    public Task<(Application.DTOs.Funding.FunderFilePreviewDto? Preview, string? Error)> PreviewFunderFileAsync(Application.DTOs.Funding.FunderFileRequest request)
         => _innerClient.PreviewFunderFileAsync(request);
 
-    public Task<(Application.DTOs.Funding.InvoiceRunDetailDto run, string warnings)> ApplyFunderFileAsync(Application.DTOs.Funding.FunderFileRequest request)
+    public Task<(Application.DTOs.Funding.InvoiceRunDetailDto? Run, string? Error)> ApplyFunderFileAsync(Application.DTOs.Funding.FunderFileRequest request)
         => _innerClient.ApplyFunderFileAsync(request);
 
-    public Task<(Application.DTOs.Funding.InvoiceRunDetailDto run, string warnings)> SetInvoiceLineRouteAsync(int lineId, Core.Enums.RejectionRoute? route)
+    public Task<(Application.DTOs.Funding.InvoiceRunDetailDto? Run, string? Error)> SetInvoiceLineRouteAsync(int lineId, Core.Enums.RejectionRoute? route)
         => _innerClient.SetInvoiceLineRouteAsync(lineId, route);
 
-    public Task<(Application.DTOs.Funding.InvoiceRunDetailDto run, string warnings)> ReinvoiceRunAsync(int runId, Application.DTOs.Funding.InvoiceReinvoiceRequest request) => _innerClient.ReinvoiceRunAsync(runId, request);
+    public Task<(Application.DTOs.Funding.InvoiceRunDetailDto? Run, string? Error)> ReinvoiceRunAsync(int runId, Application.DTOs.Funding.InvoiceReinvoiceRequest request) => _innerClient.ReinvoiceRunAsync(runId, request);
 
-    public Task<(Application.DTOs.Funding.InvoiceRunDetailDto run, string warnings)> SetInvoiceLineDatesAsync(int lineId, Application.DTOs.Funding.InvoiceLineDatesRequest request)
+    public Task<(Application.DTOs.Funding.InvoiceRunDetailDto? Run, string? Error)> SetInvoiceLineDatesAsync(int lineId, Application.DTOs.Funding.InvoiceLineDatesRequest request)
         => _innerClient.SetInvoiceLineDatesAsync(lineId, request);
 
-    public Task<(Application.DTOs.Funding.InvoiceRunDetailDto run, string warnings)> SetInvoiceLineAmountAsync(int lineId, Application.DTOs.Funding.InvoiceLineAmountRequest request) => _innerClient.SetInvoiceLineAmountAsync(lineId, request);
+    public Task<(Application.DTOs.Funding.InvoiceRunDetailDto? Run, string? Error)> SetInvoiceLineAmountAsync(int lineId, Application.DTOs.Funding.InvoiceLineAmountRequest request) => _innerClient.SetInvoiceLineAmountAsync(lineId, request);
 
     public Task<List<Application.DTOs.Funding.GenerationReadyDto>> GetGenerationReadinessAsync() => _innerClient.GetGenerationReadinessAsync();
 

@@ -1,6 +1,5 @@
 using Raldalio.Application.DTOs;
 using Raldalio.Application.DTOs.AppointmentCentre;
-using Raldalio.Core.Models;
 using Microsoft.Extensions.Caching.Distributed;
 using Microsoft.Extensions.Logging;
 using System.Diagnostics.CodeAnalysis;

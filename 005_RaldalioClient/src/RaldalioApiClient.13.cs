@@ -13,8 +13,6 @@ using Raldalio.Application.DTOs.Services;
 using Raldalio.Application.DTOs.Writing;
 using Raldalio.Client.Offline.Items;
 using Raldalio.Client.Offline;
-using LiveTimesheetReportRequest = Raldalio.Application.DTOs.Timesheets.LiveTimesheetReportRequest;
-using TimesheetReportRequest = Raldalio.Application.DTOs.Timesheets.TimesheetReportRequest;
 
 namespace Raldalio.Client;
 
@@ -246,8 +244,8 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
         // take-back message.
         var fallback = act switch
         {
-            PlanReviewHoldAct.Start => "Failed to start the review",
-            PlanReviewHoldAct.Return => "Failed to hand the assessment back",
+            PlanReviewHoldAct.StartReview => "Failed to start the review",
+            PlanReviewHoldAct.HandBack => "Failed to hand the assessment back",
             _ => "Failed to take the assessment back",
         };
         return await UnwrapApiResponseAsync<PlanAssessmentDto>(response, fallback);
@@ -495,6 +493,10 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
         var response = await _httpClient.SendAsync(request);
         return await UnwrapApiResponseAsync<T>(response, failure);
     }
+
+    /// <summary>Sends a request with no body to the given route and unwraps the typed result.</summary>
+    private Task<T> SendJsonAsync<T>(HttpMethod method, string url, string failure)
+        => SendJsonAsync<T>(method, url, null, failure);
 
     /// <summary>
     /// Sends a request to the given route, with the body as JSON, and checks the answer.

@@ -132,7 +132,7 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
             ?? throw new HttpRequestException("Failed to retrieve user preferences");
         // Only this read passes its result through MarkIfCopyAnswer; the update below returns the
         // body as read.
-        return response.MarkIfCopyAnswer(result);
+        return CopyProvenanceMarks.MarkIfCopyAnswer(response, result);
     }
 
     public async Task<UserPreferencesDto> UpdateUserPreferencesAsync(UpdateUserPreferencesRequest preferencesRequest)

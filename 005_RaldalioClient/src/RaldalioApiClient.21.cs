@@ -313,7 +313,7 @@ namespace Raldalio.Client
 
             // Data passes through MarkIfCopyAnswer before it is returned. Any extra handling of
             // the result belongs there, not in the individual endpoint methods.
-            return response.MarkIfCopyAnswer(apiResponse.Data);
+            return CopyProvenanceMarks.MarkIfCopyAnswer(response, apiResponse.Data);
         }
 
         /// <summary>

@@ -183,7 +183,7 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
             ? null
             : await UnwrapApiResponseAsync<LeaveCashOutPreviewDto>(response, "The leave balance did not load");
     }
-    private async Task<HttpResponseMessage> MailPostAsync(string url, object? body, bool sameHoweverOften)
+    private async Task<HttpResponseMessage> MailPostAsync(string url, object? body, bool sameHoweverOften = false)
     {
         using var request = CreateAuthenticatedRequest(HttpMethod.Post, url);
         // A null body becomes an empty JSON object, so every mail POST carries a JSON body, "{}"
@@ -201,8 +201,8 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
         return await _httpClient.SendAsync(request);
     }
 
-    private async Task<T?> MailWriteAsync<T>(string url, object? body, bool sameHoweverOften,
-        string failure) where T : class
+    private async Task<T?> MailWriteAsync<T>(string url, object? body,
+        string failure, bool sameHoweverOften = false) where T : class
     {
         var response = await MailPostAsync(url, body, sameHoweverOften);
         // A 404 comes back as null instead of going through UnwrapApiResponseAsync. A missing
@@ -212,7 +212,7 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
             : await UnwrapApiResponseAsync<T>(response, failure);
     }
 
-    private async Task<bool> MailDoAsync(string url, bool sameHoweverOften, string failure)
+    private async Task<bool> MailDoAsync(string url, string failure, bool sameHoweverOften = false)
     {
         var response = await MailPostAsync(url, null, sameHoweverOften);
         // The && stops at a 404, so the body is not read and the result is false. On any other
@@ -281,8 +281,8 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
     public Task<bool> MarkMailOpenedAsync(int threadId)
     {
         // Passes true because marking a thread opened twice leaves the same state as once.
-        return MailDoAsync($"api/mail/threads/{threadId}/opened", true,
-            "Failed to record that you opened the thread");
+        return MailDoAsync($"api/mail/threads/{threadId}/opened", sameHoweverOften: true,
+            failure: "Failed to record that you opened the thread");
     }
 
     /// <summary>

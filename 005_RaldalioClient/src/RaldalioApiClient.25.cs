@@ -126,9 +126,9 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
         {
             request.SendKey = Guid.NewGuid();
         }
-        // timeoutCode is set on every send-type call here; what it changes is decided inside
+        // sameHoweverOften is set on every send-type call here; what it changes is decided inside
         // MailPostAsync and MailWriteAsync.
-        var response = await MailPostAsync("api/mail/threads", request, timeoutCode: true);
+        var response = await MailPostAsync("api/mail/threads", request, sameHoweverOften: true);
         return await UnwrapApiResponseAsync<MailSentDto>(response, "Failed to send");
     }
 
@@ -141,31 +141,31 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
             request.SendKey = Guid.NewGuid();
         }
         return MailWriteAsync<MailSentDto>($"api/mail/threads/{threadId}/messages", request,
-            timeoutCode: true, failure: "Failed to send");
+            sameHoweverOften: true, failure: "Failed to send");
     }
 
     public Task<MailSentDto> SendMailNowAsync(int messageId) =>
         MailWriteAsync<MailSentDto>($"api/mail/messages/{messageId}/send-now", null,
-            timeoutCode: true, failure: "Failed to send it now");
+            sameHoweverOften: true, failure: "Failed to send it now");
 
     public Task<MailTakenBackDto> TakeMailBackAsync(int messageId) =>
         MailWriteAsync<MailTakenBackDto>($"api/mail/messages/{messageId}/take-back", null,
-            timeoutCode: true, failure: "Failed to take it back");
+            sameHoweverOften: true, failure: "Failed to take it back");
 
     public Task<MailAskStopDto> StopMailAskAsync(int messageId) =>
         MailWriteAsync<MailAskStopDto>($"api/mail/messages/{messageId}/stop-asking", null,
-            timeoutCode: true, failure: "Failed to stop asking");
+            sameHoweverOften: true, failure: "Failed to stop asking");
 
     public Task<MailThreadDto> AddMailPeopleAsync(int threadId, MailAddPeopleRequest request) =>
         MailWriteAsync<MailThreadDto>($"api/mail/threads/{threadId}/people", request,
             failure: "Failed to add them");
 
     public Task<bool> PutMailAwayAsync(int threadId) =>
-        MailDoAsync($"api/mail/threads/{threadId}/put-away", timeoutCode: true,
+        MailDoAsync($"api/mail/threads/{threadId}/put-away", sameHoweverOften: true,
             failure: "Failed to put the thread away");
 
     public Task<bool> BringMailBackAsync(int threadId) =>
-        MailDoAsync($"api/mail/threads/{threadId}/bring-back", timeoutCode: true,
+        MailDoAsync($"api/mail/threads/{threadId}/bring-back", sameHoweverOften: true,
             failure: "Failed to bring the thread back");
 
     public Task<bool> LeaveMailThreadAsync(int threadId) =>
@@ -193,24 +193,24 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
             request.SendKey = Guid.NewGuid();
         }
         return MailWriteAsync<MailSentDto>($"api/mail/sends/{sendId}/messages", request,
-            timeoutCode: true, failure: "Failed to send");
+            sameHoweverOften: true, failure: "Failed to send");
     }
 
     public Task<bool> PutMailSendAwayAsync(int sendId) =>
-        MailDoAsync($"api/mail/sends/{sendId}/put-away", timeoutCode: true,
+        MailDoAsync($"api/mail/sends/{sendId}/put-away", sameHoweverOften: true,
             failure: "Failed to put these threads away");
 
     public Task<bool> BringMailSendBackAsync(int sendId) =>
-        MailDoAsync($"api/mail/sends/{sendId}/bring-back", timeoutCode: true,
+        MailDoAsync($"api/mail/sends/{sendId}/bring-back", sameHoweverOften: true,
             failure: "Failed to bring these threads back");
 
     public Task<bool> MarkMailSendReadAsync(int sendId) =>
-        MailDoAsync($"api/mail/sends/{sendId}/read", timeoutCode: true,
+        MailDoAsync($"api/mail/sends/{sendId}/read", sameHoweverOften: true,
             failure: "Failed to mark these threads as read");
 
     public Task<MailSendDto> StopMailSendAsksAsync(int sendId) =>
         MailWriteAsync<MailSendDto>($"api/mail/sends/{sendId}/stop-asking", null,
-            timeoutCode: true, failure: "Failed to stop asking");
+            sameHoweverOften: true, failure: "Failed to stop asking");
 
     /// <summary>
     /// The signed-in user's own Skywire settings.
@@ -409,7 +409,7 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
             // short machine word a server wrote about its own decision — not a password,
             // nor stack text.
             var reason = await RefusalCodeAsync(response);
-            throw new ApiException("Raldalio did not say what it can take.", null, response.StatusCode, refusalCode: reason);
+            throw new ApiException("Raldalio did not say what it can take.", null, response.StatusCode, errorCode: reason);
         }
         finally
         {
@@ -460,7 +460,7 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
                 "Raldalio did not say whether offline mode is on.",
                 null,
                 response.StatusCode,
-                refusalCode: reason);
+                errorCode: reason);
         }
         finally
         {

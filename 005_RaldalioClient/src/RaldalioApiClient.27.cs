@@ -197,11 +197,11 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
         }
         catch (ConnectivityException ex)
         {
-            // A timeout takes precedence over the connectivity kind. Only CannotConnect says that
+            // A timeout takes precedence over the connectivity kind. Only NotSent says that
             // nothing was sent.
             var message = ex.TimedOut
                 ? "It did not answer in time. Try again in a moment."
-                : ex.Kind == ConnectivityKind.CannotConnect
+                : ex.Kind == ConnectivityKind.NotSent
                     ? "Nothing was sent. Try again in a moment."
                     : "Try again in a moment.";
             return new LoginResponse(false, null, null, null, message, null, false, true, false, null);

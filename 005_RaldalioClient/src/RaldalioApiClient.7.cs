@@ -358,7 +358,7 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
             // cannot pass for a refusal from the password rules.
             if ((int)response.StatusCode >= 500)
                 return new ChangePasswordResponse(false,
-                    PasswordServerFault, false, null, wasNotSent: true);
+                    PasswordServerFault, false, null, IsConnectionError: true);
 
             ChangePasswordResponse? result = null;
             try
@@ -390,20 +390,20 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
                 reached.Kind == ConnectivityKind.OutcomeUnknown
                     ? PasswordMayBeInPlace(request, reached.TimedOut)
                     : PasswordNotChanged,
-                false, null, wasNotSent: true);
+                false, null, IsConnectionError: true);
         }
         catch (Polly.CircuitBreaker.BrokenCircuitException)
         {
             // An open circuit means the request was never sent, so the old password still stands.
             return new ChangePasswordResponse(false, PasswordNotChanged,
-                false, null, wasNotSent: true);
+                false, null, IsConnectionError: true);
         }
         catch (HttpRequestException)
         {
             // A request that never reached the server: the courier that found
             // no computer, or a connection that refused to be made.
             return new ChangePasswordResponse(false, PasswordNotChanged,
-                false, null, wasNotSent: true);
+                false, null, IsConnectionError: true);
         }
         catch (TaskCanceledException)
         {
@@ -411,14 +411,14 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
             // the new password may be in place. It uses the cut-short wording, not the timed-out
             // one.
             return new ChangePasswordResponse(false,
-                PasswordMayBeInPlace(request, false), false, null, wasNotSent: true);
+                PasswordMayBeInPlace(request, false), false, null, IsConnectionError: true);
         }
         catch
         {
             // Any other failure is treated as outcome unknown, the cautious choice. Telling the
             // user nothing changed could leave them locked out.
             return new ChangePasswordResponse(false,
-                PasswordMayBeInPlace(request), false, null, wasNotSent: true);
+                PasswordMayBeInPlace(request), false, null, IsConnectionError: true);
         }
     }
 

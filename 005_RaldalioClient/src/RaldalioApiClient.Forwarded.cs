@@ -146,7 +146,6 @@ using Raldalio.Core.Enums;
 
 using Raldalio.Core.Interfaces;
 
-using Raldalio.Core.Models;
 
 using Raldalio.Core.Payroll;
 

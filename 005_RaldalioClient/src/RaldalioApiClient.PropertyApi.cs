@@ -139,4 +139,8 @@ public partial class RaldalioApiClient
         PropertyTidySaveRequest request)
         => SendJsonAsync<PropertyWriteResultDto>(
             HttpMethod.Post, "api/property/tidy", request, "Tidy up was not saved");
+
+    /// <summary>A route with its id filled in.</summary>
+    private static string At(string format, int id) =>
+        string.Format(System.Globalization.CultureInfo.InvariantCulture, format, id);
 }

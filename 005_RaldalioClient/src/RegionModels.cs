@@ -31,3 +31,16 @@ public class CreateRegionRequest
     public string? Description { get; set; }
     public int DisplayOrder { get; set; } = 100;
 }
+
+/// <summary>
+/// Request model for updating an existing region.
+/// </summary>
+public class UpdateRegionRequest
+{
+    public string Name { get; set; } = string.Empty;
+    public string Code { get; set; } = string.Empty;
+    public RegionType Type { get; set; } = RegionType.Custom;
+    public string? Description { get; set; }
+    public int DisplayOrder { get; set; }
+    public bool IsActive { get; set; } = true;
+}
