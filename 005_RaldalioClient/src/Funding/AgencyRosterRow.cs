@@ -18,7 +18,7 @@ public sealed class AgencyRosterRow
             && match.Differs
             && match.Shift is { } shift && match.Line is { } line
             && match.State != AgencyLineState.InvoiceOnly
-            && AgencyInvoiceRules.MayChange(editable: true, shift.End, line.End, now);
+            && AgencyInvoiceRules.MayChange(agencyShift: true, shift.End, line.End, now);
         // Adding only applies to a line with no roster shift, once that line's end allows it.
         CanAdd = match is not null
             && match.State == AgencyLineState.InvoiceOnly

@@ -36,7 +36,7 @@ public static class ClaimImportFit
         // Client first — an invoice not for her is not something the other findings are worth giving.
         if (billNhi != null && billNhi != ownNhi)
         {
-            return new ClaimInvoiceFit(ClaimFitOutcome.WrongClient, clientName: parsed.ClientName, nhiNumber: parsed.NhiNumber);
+            return new ClaimInvoiceFit(ClaimFitOutcome.WrongClient, OtherClientName: parsed.ClientName, OtherClientNhi: parsed.NhiNumber);
         }
 
         List<List<string>> knownNames = [.. clientNames.Where(n => !string.IsNullOrWhiteSpace(n)).Select(NameWords).Where(t => t.Count > 0)];
@@ -58,7 +58,7 @@ public static class ClaimImportFit
                 !knownNames.Any(known =>
                     NameOnPage(known, [.. onPage]) || NameOnPage(onPage, [.. known])))
             {
-                return new ClaimInvoiceFit(ClaimFitOutcome.WrongClient, clientName: parsed.ClientName);
+                return new ClaimInvoiceFit(ClaimFitOutcome.WrongClient, OtherClientName: parsed.ClientName);
             }
         }
 
@@ -81,12 +81,12 @@ public static class ClaimImportFit
 
         return new ClaimInvoiceFit(
             ClaimFitOutcome.Fits,
-            warnings: warnings,
-            payeeIndex: payeeIndex,
-            payeeMatch: payeeMatch,
-            payeeName: payeeIndex is null ? payeeName : null,
-            purposeLabel: purposeLabel ?? (invoicedPurposes.Count == 1 ? invoicedPurposes[0] : null),
-            recordedPurpose: purposeLabel != null);
+            Warnings: warnings,
+            MatchedPayeeIndex: payeeIndex,
+            PayeeMatchedBy: payeeMatch,
+            UnmatchedPayeeName: payeeIndex is null ? payeeName : null,
+            MatchedPurpose: purposeLabel ?? (invoicedPurposes.Count == 1 ? invoicedPurposes[0] : null),
+            PurposeFromPayee: purposeLabel != null);
     }
 
     /// <summary>

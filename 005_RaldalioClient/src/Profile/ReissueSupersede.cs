@@ -128,7 +128,7 @@ public static class ReissueSupersede
         {
             // Same start: rewritten in place to the new period and figure, so no separate
             // authorisation is added.
-            edits.Add(new SupersedeEdit(other, start, end, hours, inPlace: true) { Measure = measure });
+            edits.Add(new SupersedeEdit(other, start, end, hours, InPlace: true) { Measure = measure });
         }
 
         // A new authorisation is added only when none started on the new start day to be
@@ -145,7 +145,7 @@ public static class ReissueSupersede
             {
                 // Keeps its own figure; only the end moves, e.g. a new start of 1 Jul gives an end
                 // of 30 Jun.
-                edits.Add(new SupersedeEdit(other2, other2.StartDate.Date, start.AddDays(-1), FigureOf(measure, other2), inPlace: false) { Measure = measure });
+                edits.Add(new SupersedeEdit(other2, other2.StartDate.Date, start.AddDays(-1), FigureOf(measure, other2), InPlace: false) { Measure = measure });
             }
         }
 

@@ -103,7 +103,7 @@ public static partial class DssPaymentNotificationPdf
                 // the boundary stays as it was.
                 if (row.Words.Any(w => w.Text == "Surname"))
                 {
-                    if (firstName is not null)
+                    if (firstName.Text is not null)
                     {
                         // Four points left of the "First" heading, so first names set slightly
                         // left of the heading still fall on its side.

@@ -90,7 +90,7 @@ public static class FormFieldTree
         {
             var ends = FormFieldTraits.RuleValues(parent);
             // A field with no answers to list is never treated as covered by every answer.
-            if (ends is { Count: > 0 } && ends.All(v => w.Values.Contains(v.Value))) return true;
+            if (ends is { Count: > 0 } && ends.All(v => w.Values.Contains(v.Key))) return true;
         }
         return false;
     }
@@ -195,7 +195,7 @@ public static class FormFieldTree
                 }
                 if (!w.Any && FormFieldTraits.RuleValues(above) is { Count: > 0 } ends)
                 {
-                    var gone = w.Values.Where(v => ends.All(x => x.Value != v)).ToList();
+                    var gone = w.Values.Where(v => ends.All(x => x.Key != v)).ToList();
                     // The count check keeps a rule with no values from counting as entirely gone.
                     if (gone.Count == w.Values.Count && gone.Count > 0)
                     {
