@@ -601,14 +601,14 @@ public sealed partial class CopyRefresher : ICopyRefresh, ICopySignedRefresh
             }
 
             var request = new CopySyncRequest(
-                Version: 1,
                 CopyFormat: 1,
-                HeldGeneration: run.Committed.Generation,
+                CopySchema: 1,
+                CommittedGeneration: run.Committed.Generation,
                 PinKeyId: run.PinKey.Id.ToString(),
                 NamingKeyId: run.NamingKeyId,
                 PendingWraps: run.PendingWraps,
                 Mode: run.Mode,
-                Held: run.Held.ToWire(),
+                Manifest: run.Held.ToWire(),
                 Picks: run.Picks,
                 Recent: run.Recent,
                 ResumeToken: resume);

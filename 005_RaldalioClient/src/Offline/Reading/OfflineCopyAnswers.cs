@@ -97,7 +97,7 @@ public sealed class OfflineCopyAnswers : IOfflineAnswers
         // No readable copy for the sitting and the viewer means the request goes to the server at
         // once.
         var copy = ReadableCopy.Of(_sitting, _viewingAs)
-                   ?? throw CopyReadFailures.NeedsConnection(fellBackOfflineImmediately: true);
+                   ?? throw CopyReadFailures.NeedsConnection(isRead: true);
 
         var answer = await ReadAsync(request, route, people, copy, cancellationToken).ConfigureAwait(false);
 
@@ -110,7 +110,7 @@ public sealed class OfflineCopyAnswers : IOfflineAnswers
 
         // Read out of a copy that was replaced partway through, so the answer is dropped.
         answer.Dispose();
-        throw CopyReadFailures.NeedsConnection(fellBackOfflineImmediately: true);
+        throw CopyReadFailures.NeedsConnection(isRead: true);
     }
 
     private async Task<HttpResponseMessage> ReadAsync(
@@ -133,7 +133,7 @@ public sealed class OfflineCopyAnswers : IOfflineAnswers
                 OfflineCopyRead.Plan => Enveloped(request,
                     CopyTranslators.Plan(await BundleAsync(copy, route.Id, ct).ConfigureAwait(false))),
                 OfflineCopyRead.People => Enveloped(request, await PeopleAsync(copy,
-                    people ?? throw CopyReadFailures.NeedsConnection(fellBackOfflineImmediately: true),
+                    people ?? throw CopyReadFailures.NeedsConnection(isRead: true),
                     ct).ConfigureAwait(false)),
                 OfflineCopyRead.Permissions => Enveloped(request,
                     CopyTranslators.Permissions(await HolderAsync(copy, ct).ConfigureAwait(false))),
@@ -153,7 +153,7 @@ public sealed class OfflineCopyAnswers : IOfflineAnswers
                     CopyTranslators.LockMinutes(await HolderAsync(copy, ct).ConfigureAwait(false))),
                 // OfflineRouteTable.TryMatch only hands back a route in the table above, so this is
                 // unreachable unless the two drift; the request then needs the connection.
-                _ => throw CopyReadFailures.NeedsConnection(fellBackOfflineImmediately: true),
+                _ => throw CopyReadFailures.NeedsConnection(isRead: true),
             };
         }
         // A copy replaced while it is being read has its handle disposed; the request then needs the
@@ -163,7 +163,7 @@ public sealed class OfflineCopyAnswers : IOfflineAnswers
         {
             // A disposed handle means the copy was swapped mid-read, which is a need for the
             // connection, not a broken copy.
-            throw CopyReadFailures.NeedsConnection(fellBackOfflineImmediately: true);
+            throw CopyReadFailures.NeedsConnection(isRead: true);
         }
         catch (Exception ex) when (ex is not ApiException and not OperationCanceledException)
         {
