@@ -9,8 +9,9 @@ public enum HeldItemState
     Expired,
     WaitingForHand,
     WaitingForRaldalio,
-    Waiting,
-    ReadyToSend,
     Typed,
     SetAside,
+    /// <summary>A new record and one whose send failed short of NeedsYou: held, to be sent.</summary>
+    Waiting = Held,
+    ReadyToSend = Held,
 }
