@@ -296,8 +296,7 @@ public sealed class NavigationTracker
         // Opening a screen must not wait on the load timer.
         if (_loads is not null)
         {
-            // Discarded so the report below is not held up by the load timer.
-            _ = _loads.Arrived(screen);
+            _loads.Arrived(screen);
         }
         // Sends the new screen, the one left, and how long was spent there, in milliseconds or
         // null.

@@ -36,7 +36,7 @@ public sealed class SessionTrail
     public bool Viewing => _ownWhileViewing is not null;
 
     /// Every entry, most recent first.
-    public IReadOnlyList<TrailEntry> Since(string currentRoute)
+    public IReadOnlyList<TrailEntry> Since(string? currentRoute = null)
         => _entries.OrderByDescending(e => e.At).ToList();
 
     public void Record(TrailEntry entry)

@@ -271,7 +271,7 @@ namespace EvtaRel.UI.Session
             // and for a pause, but false for an answer that was accepted or never checked.
             return answer switch
             {
-                UnlockAnswer.Accepted => new(answer, null, null, Gave: false, Spends: spends),
+                UnlockAnswer.Accepted => new(answer, null, null, ClearPassword: false, SpendsATry: spends),
 
                 UnlockAnswer.NotChecked => new(
                     answer,
@@ -279,8 +279,8 @@ namespace EvtaRel.UI.Session
                     response.IsConnectionError
                         ? "The server did not answer, so nothing was tried. This does not count as a try."
                         : "The server did not check the password. This does not count as a try.",
-                    Gave: false,
-                    Spends: spends),
+                    ClearPassword: false,
+                    SpendsATry: spends),
 
                 // The server's own words, not a paraphrase: it is the one that knows
                 // why the door is closed and roughly how long it will stay closed, and
@@ -289,10 +289,10 @@ namespace EvtaRel.UI.Session
                     answer,
                     "Sign-in is paused.",
                     PausedSay(response.ErrorMessage),
-                    Gave: true,
-                    Spends: spends),
+                    ClearPassword: true,
+                    SpendsATry: spends),
 
-                _ => new(answer, "Wrong password.", null, Gave: true, Spends: spends),
+                _ => new(answer, "Wrong password.", null, ClearPassword: true, SpendsATry: spends),
             };
         }
 

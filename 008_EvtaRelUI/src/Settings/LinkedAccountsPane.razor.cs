@@ -44,7 +44,7 @@ public class LinkedAccountsPane : ComponentBase, IDisposable
                 page.AddComponentParameter(12, "Figure", MailboxWords.Now(link.State));
                 // A not-linked account has no address to show, so the generic account description
                 // takes its place.
-                page.AddComponentParameter(13, "Sub", link.State == MailboxState.NotLinked ? "Your work Microsoft 365 account" : link.Address);
+                page.AddComponentParameter(13, "Sub", link.State == MailboxState.None ? "Your work Microsoft 365 account" : link.Address);
                 page.AddAttribute(14, "About", (RenderFragment)(about =>
                 {
                     about.AddMarkupContent(15, "<p>You sign in on Microsoft's own page, in your browser, so Raldalio never sees your password.</p>\r\n            ");
@@ -76,9 +76,9 @@ public class LinkedAccountsPane : ComponentBase, IDisposable
     private void RenderAccount(RenderTreeBuilder b, MailboxLink link)
     {
         b.AddMarkupContent(18, "<h3 class=\"set-grouplabel\">Account</h3>");
-        // Any state other than NotLinked or Linked falls to the final branch, the expired view
+        // Any state other than None or Linked falls to the final branch, the expired view
         // with "Sign in again".
-        if (link.State == MailboxState.NotLinked)
+        if (link.State == MailboxState.None)
         {
             b.OpenElement(19, "div");
             b.AddAttribute(20, "class", "set-row");

@@ -2,6 +2,7 @@
 
 using System;
 using EvtaRel.UI.Services.Connectivity;
+using EvtaRel.UI.Services.Diagnostics;
 
 namespace EvtaRel.UI.Settings;
 
@@ -24,8 +25,8 @@ public static class ProblemWords
     public static string? WhyNotSent(string? sendFailure, bool goes, bool awaitsSignIn) =>
         !goes ? null : sendFailure switch
         {
-            nameof(MutationFailure.NotConnected) => GoesWhenRaldalioAnswers,
-            nameof(MutationFailure.NoSession) when awaitsSignIn => GoesOnceYouSignIn,
+            nameof(ReportSendFailure.NotConnected) => GoesWhenRaldalioAnswers,
+            nameof(ReportSendFailure.NoSession) when awaitsSignIn => GoesOnceYouSignIn,
             _ => null,
         };
 

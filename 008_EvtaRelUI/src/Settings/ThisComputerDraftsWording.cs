@@ -98,7 +98,7 @@ public static class ThisComputerDraftsWording
 
     /// <summary>The bulk confirmation, naming how many drafts are discarded.</summary>
     public static string ConfirmDiscardAll(System.Collections.Generic.IReadOnlyCollection<DraftEntry> drafts) =>
-        drafts.Any(DraftInventory.DiscardCostsUnsent)
+        drafts.Any(d => d.Scope?.FormId is not null)
             ? $"Discard all {drafts.Count} drafts? Nothing typed in them can be brought back, and the form answers among them will never be sent."
             : $"Discard all {drafts.Count} drafts? Nothing typed in them can be brought back.";
 

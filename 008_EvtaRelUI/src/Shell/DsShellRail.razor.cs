@@ -1309,9 +1309,9 @@ public class DsShellRail : ComponentBase, IAsyncDisposable
         // The script module and the scroll watcher need the rendered nav box. That is why they are
         // set up only after the first render and never again.
         _shell = await Js.InvokeAsync<IJSObjectReference>("import", "./js/shell.js");
-        _dismiss = new PopoverDismiss(_shell);
-        _itemDismiss = new PopoverDismiss(_shell);
-        _flyoutDismiss = new PopoverDismiss(_shell);
+        _dismiss = new PopoverDismiss(Js, () => InvokeAsync(() => { _menuOpen = false; StateHasChanged(); }));
+        _itemDismiss = new PopoverDismiss(Js, () => InvokeAsync(() => { CloseItemMenu(); StateHasChanged(); }));
+        _flyoutDismiss = new PopoverDismiss(Js, () => InvokeAsync(() => { _flyout = null; StateHasChanged(); }));
         // The watcher is given the navbox element captured during rendering. It shows and hides
         // the up and down scroll marks.
         _scrollWatch = await _shell.InvokeAsync<IJSObjectReference>("rail.watch", _navBox);

@@ -129,6 +129,15 @@ public partial class ViewAsPicker : ComponentBase
     private int PositionRank =>
         _detail?.Rank ?? _summary?.Rank ?? ViewerRank;
 
+    /// <summary>Whether the picker opened on a position given already, so none is asked for.</summary>
+    private bool FromRecord => Preselect is not null;
+
+    /// <summary>Next waits for a position on the position question; every other step may go on.</summary>
+    private bool CanGoOn => Current != Step.WhichPosition || _roleId is not null;
+
+    /// <summary>A step behind is always open; one ahead only once a position is chosen.</summary>
+    private bool CanJump(int n) => n >= 1 && n <= Steps.Count && (n <= _step || _roleId is not null);
+
     /// <summary>Whether the person route is offered on this position.</summary>
     private bool PersonOffered =>
         ViewAsRules.IsPersonOfferedOnPosition(CanPerson, PositionRank, ViewerRank);
@@ -162,7 +171,7 @@ public partial class ViewAsPicker : ComponentBase
                 AuthorityOption.For(_detail.AuthorityLevel).Label,
                 _detail.HolderCount)
             : _summary is not null
-                ? ViewAsRules.PositionSubtitle(_summary.RoleName, _summary.Rank).Replace(" · 0 people hold it.", ".")
+                ? ViewAsRules.PositionSubtitle(_summary.RoleName, _summary.Rank, null, 0).Replace(" · 0 people hold it.", ".")
                 : "See the app as somebody holding a position sees it.";
 
     /// <summary>The question list: Who is asked only on the person route.</summary>

@@ -131,7 +131,7 @@ public class WhatsNew : ComponentBase
         {
             // The same word from the countdown is sent when marking seen, so the server pairs the
             // acknowledgement with this sheet.
-            var sheet = await Api.GetWhatsNewAsync(WhatsNewRules.Word(WhatsNewSheet.Countdown));
+            var sheet = await Api.GetWhatsNewAsync(WhatsNewRules.Word(WhatsNewSheet.Pc));
             var reading = HelpReader.From(await Api.GetCurrentUserPermissionsAsync());
 
             // A value that will not parse simply shows every line.
@@ -139,7 +139,7 @@ public class WhatsNew : ComponentBase
 
             // Lines are filtered by the user's permissions before anything counts as fresh, so a
             // hidden screen never triggers the note.
-            return new Mine(WhatsNewRules.For(reading, sheet.Lines, WhatsNewSheet.Countdown, recorded), sheet.Seen, sheet.Since);
+            return new Mine(WhatsNewRules.For(reading, sheet.Lines, WhatsNewSheet.Pc, recorded), sheet.Seen, sheet.Since);
         }
         catch (Exception)
         {
@@ -186,7 +186,7 @@ public class WhatsNew : ComponentBase
         if (ids.Count == 0) return;
 
         // A lost acknowledgement only means the note comes back once more, which is the safe direction.
-        try { await Api.MarkWhatsNewSeenAsync(new WhatsNewSeenRequest(WhatsNewRules.Word(WhatsNewSheet.Countdown), ids)); }
+        try { await Api.MarkWhatsNewSeenAsync(new WhatsNewSeenRequest(WhatsNewRules.Word(WhatsNewSheet.Pc), ids)); }
         catch (Exception) { }
     }
 

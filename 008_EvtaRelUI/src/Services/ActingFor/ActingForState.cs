@@ -22,6 +22,9 @@ public sealed class ActingForState
     public int? ClientId { get; private set; }
     public string? ClientName { get; private set; }
 
+    /// <summary>Whether a client is being acted for now.</summary>
+    public bool IsOn => ClientId is not null;
+
     /// <summary>Whose name is on the actions, when a nominee acts rather than the client themselves.</summary>
     public string? SignedInAs { get; private set; }
 

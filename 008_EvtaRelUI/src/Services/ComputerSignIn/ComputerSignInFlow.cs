@@ -524,7 +524,7 @@ public sealed class ComputerSignInFlow
     /// The same digit rules as the phone PIN apply, without the filter step.
     /// </summary>
     internal static string? CheckPin(ReadOnlySpan<char> pin) =>
-        PhonePinRules.Says(PhonePinRules.Check(new string(pin), requireFilter: false));
+        PhonePinRules.Says(PhonePinRules.Check(new string(pin)));
 
     /// <summary>
     /// The current session's account, tenant and user name, when a recent password sign-in

@@ -142,7 +142,7 @@ public static class ComputerSignInOffers
     /// their password sign-in is still fresh.
     /// </summary>
     public static bool CanSetUpNow(DateTime? passwordSignedInAtUtc, DateTime nowUtc)
-        => ComputerSignInRules.PasswordIsFresh(passwordSignedInAtUtc, nowUtc);
+        => PhoneDeviceRules.PasswordIsFresh(passwordSignedInAtUtc, nowUtc);
 
     /// <summary>
     /// The person running the app holds the module for signing in on this device.

@@ -39,7 +39,7 @@ public static class OfflineNoticeWords
         if (moment.Reason == OfflineReason.Maintenance) return PlannedOutageRules.Lead(moment.Planned ?? new PlannedWindow(null), (moment.NowUtc).UtcDateTime);
         // Only these three sides are named; any other side gets the plain words, never a guessed
         // cause.
-        return moment.Side is ConnectionSide.Network or ConnectionSide.Intermediary or ConnectionSide.Raldalio ? ConnectionWords.For(moment.Side) + "." : CannotBeReached;
+        return moment.Side is ConnectionSide.NoNetwork or ConnectionSide.NotAnsweringInTime or ConnectionSide.NotAnswering ? ConnectionWords.For(moment.Side) + "." : CannotBeReached;
     }
 
     /// <summary>When Raldalio was last thought to answer, as one sentence. Nothing when the instant

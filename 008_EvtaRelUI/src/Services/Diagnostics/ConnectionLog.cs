@@ -29,6 +29,9 @@ public sealed class ConnectionLog : ScreenCountLog<ConnectionEntry, ConnectionBa
         _session = session;
     }
 
+    /// <summary>Whether figures can be counted now: only with a session and a tenant.</summary>
+    public bool Counting => _session.SessionId is not null && _session.TenantId is not null;
+
     /// <summary>Counts one set of finished calls into its day.</summary>
     public void Record(ConnectionEntry entry) => Count(entry);
 
@@ -40,7 +43,7 @@ public sealed class ConnectionLog : ScreenCountLog<ConnectionEntry, ConnectionBa
 
     protected override ConnectionBatch Close(Guid batchId, DateTime fromUtc, DateTime toUtc,
         IReadOnlyList<ConnectionEntry> screens) =>
-        new(batchId, fromUtc, toUtc, ClientKind: "desktop", AppVersion, _installId, screens);
+        new(batchId, fromUtc, toUtc, App, AppVersion, _installId, screens);
 
     protected override DateTime ToUtcOf(ConnectionBatch batch) => batch.ToUtc;
     protected override Task<bool> SendBatchAsync(IRaldalioApiClient api, ConnectionBatch batch) => api.SendConnectionsAsync(batch);
@@ -84,16 +87,16 @@ public sealed class ConnectionMeter(ConnectionLog log, TimeProvider? clock = nul
         {
             // Only calls that crossed the wire feed the bands, the total and the slowest figures.
             // Network errors and timeouts count only as calls and failures.
-            var measured = end is CallEnd.Ok or CallEnd.ServerAnswered;   // they crossed the wire, and that is all they are given to say
+            var measured = end is CallEnd.Answered or CallEnd.ServerError;   // they crossed the wire, and that is all they are given to say
             if (measured)
                 _bands[ScreenLoadBands.Of(ms)]++;
             _counts = _counts with
             {
                 Calls = _counts.Calls + 1,
-                Failed = _counts.Failed + (end != CallEnd.Ok ? 1 : 0),
+                Failed = _counts.Failed + (end != CallEnd.Answered ? 1 : 0),
                 NetworkErrors = _counts.NetworkErrors + (end == CallEnd.NetworkError ? 1 : 0),
                 Timeouts = _counts.Timeouts + (end == CallEnd.TimedOut ? 1 : 0),
-                ServerErrors = _counts.ServerErrors + (end == CallEnd.ServerAnswered ? 1 : 0),
+                ServerErrors = _counts.ServerErrors + (end == CallEnd.ServerError ? 1 : 0),
                 Retries = _counts.Retries + Math.Max(0, tries - 1),
                 RoundTripMs = _counts.RoundTripMs + (measured ? ms : 0),
                 SlowestMs = measured ? Math.Max(_counts.SlowestMs, ms) : _counts.SlowestMs,

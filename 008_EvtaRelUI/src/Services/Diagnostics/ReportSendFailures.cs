@@ -67,8 +67,8 @@ public static class ReportSendFailures
     public static ReportSendFailure KindOf(Exception exception) => exception switch
     {
         ConnectivityException { TimedOut: true } => ReportSendFailure.TimedOut,
-        ConnectivityException { Kind: ConnectivityKind.Cut } => ReportSendFailure.CutOff,
-        ConnectivityException { Kind: ConnectivityKind.Unreachable or ConnectivityKind.Server } =>
+        ConnectivityException { Kind: ConnectivityKind.OutcomeUnknown } => ReportSendFailure.CutOff,
+        ConnectivityException { Kind: ConnectivityKind.NotSent or ConnectivityKind.NeedsConnection } =>
             ReportSendFailure.NotConnected,
         ConnectivityException => ReportSendFailure.NotConnected,
 

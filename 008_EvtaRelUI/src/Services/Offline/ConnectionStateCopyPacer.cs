@@ -10,7 +10,7 @@ using EvtaRel.UI.Services.Connectivity;
 /// it returns the moment the state is one the refresh may go in, rather than asking the network itself.
 /// </summary>
 /// <remarks>
-/// Goes when the state is <see cref="ConnectionStatus.Unknown"/> or signed out by the server. A wait
+/// Goes when the state is <see cref="ConnectionStatus.Online"/> or signed out by the server. A wait
 /// nobody ends finishes on <see cref="MaxWait"/>, so a person who never connects again is never pinned
 /// to the screen.
 /// </remarks>
@@ -32,7 +32,7 @@ public sealed class ConnectionStateCopyPacer : ICopyRefreshPacer
 
     /// <summary>The pure condition, public so a test names it without subscribing to anything.</summary>
     public static bool MayGo(ConnectionStatus status) =>
-        status == ConnectionStatus.Unknown || status == ConnectionStatus.SignedOutByRaldalio;
+        status == ConnectionStatus.Online || status == ConnectionStatus.SignedOutByRaldalio;
 
     /// <summary>Returns once the state is one the refresh may ask, or after <see cref="MaxWait"/>.</summary>
     public async Task WaitForTurnAsync(CancellationToken cancellationToken = default)

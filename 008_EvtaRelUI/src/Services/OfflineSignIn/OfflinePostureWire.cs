@@ -1,4 +1,5 @@
 using Raldalio.Application.DTOs.Offline;
+using Raldalio.Core.Offline;
 
 namespace EvtaRel.UI.Services.OfflineSignIn;
 

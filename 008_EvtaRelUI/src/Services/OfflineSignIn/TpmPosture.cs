@@ -1,3 +1,5 @@
+using Raldalio.Core.Offline;
+
 namespace EvtaRel.UI.Services.OfflineSignIn;
 
 /// <summary>

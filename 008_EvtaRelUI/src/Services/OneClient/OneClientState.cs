@@ -18,6 +18,9 @@ public sealed class OneClientState
 
     public int? ClientId { get; private set; }
 
+    /// <summary>Whether a client is held now.</summary>
+    public bool IsOn => ClientId is not null;
+
     /// <summary>
     /// The held client's name, kept so the banner can say who is One Client. <see cref="Hold"/> takes
     /// a name when one is known; a caller holding without a name still holds, and a held name is never
