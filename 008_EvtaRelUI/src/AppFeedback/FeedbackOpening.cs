@@ -16,6 +16,9 @@ public sealed record FeedbackOpening(FeedbackKind? Kind = null, int? Conversatio
     /// <summary>Feedback on an assistant conversation: its id, its messages counted as two per turn, and its first question.</summary>
     public static FeedbackOpening FromConversation(int conversationId, int turns, string? firstQuestion) => new(null, conversationId, turns * 2, firstQuestion);
 
+    /// <summary>Whether the feedback follows an assistant (Ask) conversation.</summary>
+    public bool FromAsk => ConversationId is not null;
+
     /// <summary>Whether this opening asks for a card.</summary>
     public bool ForCard { get; init; }
 
