@@ -666,7 +666,8 @@ public sealed class MailDrafts
         /// <summary>Who gets their own message and who gets one copy, exactly as the server and the
         /// separate sending read it.</summary>
         public (IReadOnlyList<int> Starting, IReadOnlyList<int> Copied) SendPeople()
-            => MailRules.SendPeople(To.Select(p => p.UserId), SeenBy.Select(p => p.UserId));
+            // The draft holds no sender; 0 is no one's id, and the server leaves the sender out itself.
+            => MailRules.SendPeople(To.Select(p => p.UserId), SeenBy.Select(p => p.UserId), 0);
     }
 
     /// <summary>

@@ -9,7 +9,7 @@ namespace EvtaRel.UI.Manager;
 /// A quick-pick on the due-date editor. A pick without a date matches an empty
 /// due date; otherwise the day part of the date and the "by" flag must match.
 /// </summary>
-public sealed record DuePick(string Label, DateTime? Date, bool By) {
+public sealed record DuePick(string Label, DateTime? Date, bool By = false) {
 	public bool IsPicked(DateTime? date, bool by) {
 		// With no date on the pick, only an empty due date matches, whatever the "by" flag says.
 		if (Date is not { } d)

@@ -246,9 +246,9 @@ public static class ReminderWords
         {
             new DuePick("Today", today),
             new DuePick("Tomorrow", today.AddDays(1)),
-            new DuePick("This week", ReminderRules.ThisWeek(today), Ending: true),
+            new DuePick("This week", ReminderRules.ThisWeek(today), By: true),
             new DuePick("Next week", today.AddDays(7)),
-            new DuePick("This month", ReminderRules.ThisMonth(today), Ending: true),
+            new DuePick("This month", ReminderRules.ThisMonth(today), By: true),
             new DuePick(NoDate, null),
         };
     }

@@ -12,6 +12,7 @@ using Raldalio.Application.DTOs.Users;
 using Raldalio.Client;
 using Raldalio.Core;
 using Raldalio.Core.Enums;
+using Raldalio.Core.Entities.Tenant.Users;
 using Raldalio.Core.Time;
 
 namespace EvtaRel.UI.Manager;
