@@ -142,6 +142,14 @@ public sealed class TestPersonWorkflow : AdminWorkflow
         Step == 1 && (FirstName.Trim().Length > 0 || LastName.Trim().Length > 0 || Mailbox.Trim().Length > 0);
     public override string DiscardLine => "No test person has been made.";
 
+    /// <summary>
+    /// The first step goes on once the names it needs, a readable mailbox and, for Family, the
+    /// client are given.
+    /// </summary>
+    public override bool CanNext => !IsBusy && (Step != 1 ||
+        (FirstName.Trim().Length > 0 && (IsAgency || LastName.Trim().Length > 0)
+         && MailboxError == null && (!NeedsClient || ClientId != null)));
+
     public MakeTestPersonResultDto Result { get; private set; }
 
     protected override async Task<bool> LeavingStepAsync()

@@ -87,6 +87,13 @@ public sealed class DssItemWorkflow(
             : "Only the wording and whether it is processed can change. Once you change the wording it is kept, and the sheet says if the records change after.";
 
     public override bool CanNext => !ReadOnly && Problem == null;
+    /// <summary>
+    /// An item on the sheet is dirty when its wording or processed mark moved; a new one once
+    /// anything was typed or picked.
+    /// </summary>
+    public override bool IsDirty => !ReadOnly && (existing != null
+        ? Description != (existing.Description ?? "") || Processed != existing.Processed
+        : ClientId != null || Description.Length > 0 || EndDate.Length > 0);
     public override string DiscardLine => IsNew ? "This item has not been added." : "Your changes to this item have not been saved.";
 
     protected override async Task FinishAsync()

@@ -118,6 +118,14 @@ public sealed class InvoiceRunWorkflow(IRaldalioApiClient api, SaveStatusState? 
     public override string Rule => "Nothing is generated until you press Generate, and nothing is invoiced until you press Invoice on the run.";
     public override string DiscardLine => "No run has been generated.";
 
+    /// <summary>
+    /// Generate opens once a stream has been read without a refusal, with the number it requires
+    /// and no number already in use.
+    /// </summary>
+    public override bool CanNext => !Loading && Setup is { Refusal: null } setup
+        && (!setup.NumberRequired || Number.Length > 0)
+        && Clash?.Clash != true;
+
     /// <summary>Normalises the number — trimmed, blank left blank — and asks whether it is taken.</summary>
     public async Task SetNumberAsync(string value)
     {
