@@ -1,4 +1,4 @@
-namespace Raldalio.Client.Offline.Items;
+namespace Raldalio.Client.Offline;
 
 /// <summary>What a step run after signing in says about going on.</summary>
 public enum AfterSignInResult

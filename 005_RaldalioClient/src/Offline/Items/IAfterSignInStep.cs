@@ -1,6 +1,6 @@
 
 
-namespace Raldalio.Client.Offline.Items;
+namespace Raldalio.Client.Offline;
 
 /// <summary>What its users ask of HeldItemsStep and the other implementations.</summary>
 public interface IAfterSignInStep

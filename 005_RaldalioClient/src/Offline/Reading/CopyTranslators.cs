@@ -10,6 +10,7 @@ using Raldalio.Application.DTOs.TenantSettings;
 using Raldalio.Application.DTOs.Users;
 using Raldalio.Application.Offline.Copy;
 using Raldalio.Core;
+using Raldalio.Core.Entities.Tenant.Authorization;
 using Raldalio.Core.Enums;
 using Raldalio.Core.Offline.Copy;
 using Raldalio.Core.People;
