@@ -260,8 +260,8 @@ public static class CopyTranslators
             holder.RoleName,
             holder.RoleRank,
             holder.Keys.ToList(),
-            canOwnRosteredShift: false,
-            canIssue: null);
+            isSuperAdmin: false,
+            administers: null);
         // Every action flag is off because nothing done in a copy can be sent back.
         dto.DecidesAccessRequests = false;
         dto.ReachesHouse = false;

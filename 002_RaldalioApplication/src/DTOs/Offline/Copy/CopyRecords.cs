@@ -24,26 +24,49 @@ public sealed class CopyMeetingPlace
 
 public sealed class CopyNotes
 {
+    public IReadOnlyList<CopyNote> Notes { get; init; } = [];
 }
 
 public sealed class CopyReferenceDisability
 {
+    public int Id { get; init; }
+    public string Name { get; init; } = string.Empty;
+    public Raldalio.Core.Enums.DisabilityType Type { get; init; }
+    public string? Description { get; init; }
+    public int DisplayOrder { get; init; }
+    public bool IsActive { get; init; }
+    public string? TypeName { get; init; }
 }
 
 public sealed class CopyReferenceEthnicity
 {
+    public int Id { get; init; }
+    public string Name { get; init; } = string.Empty;
+    public int Type { get; init; }
 }
 
 public sealed class CopyReferenceLanguage
 {
+    public int Id { get; init; }
+    public string Name { get; init; } = string.Empty;
+    public string? ISO639Code { get; init; }
+    public int DisplayOrder { get; init; }
+    public bool IsActive { get; init; }
 }
 
 public sealed class CopyReferencePosition
 {
+    public int Id { get; init; }
+    public string RoleName { get; init; } = string.Empty;
+    public Raldalio.Core.Enums.AuthorityLevel AuthorityLevel { get; init; }
 }
 
 public sealed class CopyReferenceRegion
 {
+    public int Id { get; init; }
+    public string Name { get; init; } = string.Empty;
+    public string Code { get; init; } = string.Empty;
+    public int DisplayOrder { get; init; }
 }
 
 public sealed class CopyReferenceTeam
