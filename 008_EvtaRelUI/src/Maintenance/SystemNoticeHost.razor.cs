@@ -475,7 +475,7 @@ public class SystemNoticeHost : ComponentBase, IDisposable
     private void BandAction(SystemNotice band)
     {
         // An "available" notice's action dismisses it. Every other band's action opens the detail.
-        if (band.Kind == SystemNoticeKind.Available)
+        if (band.Kind == SystemNoticeKind.BackUp)
         {
             Monitor.DismissNotice();
             return;

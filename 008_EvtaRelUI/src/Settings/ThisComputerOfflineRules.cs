@@ -49,13 +49,13 @@ public static class ThisComputerOfflineRules
     /// suspended computer.
     /// </summary>
     public static bool ShowsCopy(bool copyOn, OfflineDeviceStatus status)
-        => copyOn && status is OfflineDeviceStatus.Approved
+        => copyOn && status is OfflineDeviceStatus.Active
             or OfflineDeviceStatus.Suspended;
 
     /// <summary>Whether the page offers syncing the offline copy by hand.</summary>
     /// <remarks>Only an approved computer syncs.</remarks>
     public static bool OffersSyncNow(bool copyOn, OfflineDeviceStatus status)
-        => copyOn && status == OfflineDeviceStatus.Approved;
+        => copyOn && status == OfflineDeviceStatus.Active;
 
     /// <summary>Whether the page offers removing the PIN, the copy and the record.</summary>
     /// <remarks>A barred computer's record is not in the computer's hands to remove.</remarks>

@@ -176,9 +176,9 @@ public static class ThisComputerOfflineWording
         => status switch
         {
             OfflineDeviceStatus.Pending => "Waiting for approval",
-            OfflineDeviceStatus.Approved => "Approved",
+            OfflineDeviceStatus.Active => "Approved",
             OfflineDeviceStatus.Suspended => "Suspended",
-            OfflineDeviceStatus.Revoked => "Turned off",
+            OfflineDeviceStatus.Withdrawn => "Turned off",
             OfflineDeviceStatus.Barred => "Barred",
             _ => "Not known",
         };
@@ -189,9 +189,9 @@ public static class ThisComputerOfflineWording
         var what = status switch
         {
             OfflineDeviceStatus.Pending => "Another administrator, or the privacy officer, needs to approve it before the offline copy is made.",
-            OfflineDeviceStatus.Approved => "You can sign in on this computer with your PIN when Raldalio cannot be reached.",
+            OfflineDeviceStatus.Active => "You can sign in on this computer with your PIN when Raldalio cannot be reached.",
             OfflineDeviceStatus.Suspended => "Offline sign-in is off here until you next sign in with your password.",
-            OfflineDeviceStatus.Revoked => "Offline access is turned off on this computer and its offline copy is removed. It needs approving again before it works.",
+            OfflineDeviceStatus.Withdrawn => "Offline access is turned off on this computer and its offline copy is removed. It needs approving again before it works.",
             OfflineDeviceStatus.Barred => "Offline sign-in is off on this computer, and its offline copy and PIN are erased. Only an administrator can restore it.",
             _ => "Raldalio has not said where this computer stands.",
         };
@@ -218,25 +218,25 @@ public static class ThisComputerOfflineWording
         return parsed switch
         {
             OfflineStatusReason.Restored => "An administrator restored it.",
-            OfflineStatusReason.Revoked => "An administrator turned it off.",
-            OfflineStatusReason.Declined => "You turned it off.",
-            OfflineStatusReason.KeyHeldOff => "You no longer have Use offline access.",
-            OfflineStatusReason.Suspended => "An administrator suspended it.",
-            OfflineStatusReason.Reinstated => "It came back on when you signed in.",
-            OfflineStatusReason.Lost => "It was reported lost or stolen.",
-            OfflineStatusReason.Barred => "An administrator barred it.",
-            OfflineStatusReason.AccessDenied => "Your sign-in is switched off.",
-            OfflineStatusReason.NotMemberOfOrganisation => "You are no longer a member of this organisation.",
-            OfflineStatusReason.OrganisationSuspended => "The organisation is not active.",
-            OfflineStatusReason.NoUserRecord => "Your sign-in has no record in this organisation.",
-            OfflineStatusReason.RecordInactive => "Your record is deactivated.",
-            OfflineStatusReason.EmploymentEnded => "A termination is recorded for you.",
+            OfflineStatusReason.TurnedOffByAdministrator => "An administrator turned it off.",
+            OfflineStatusReason.TurnedOffByHolder => "You turned it off.",
+            OfflineStatusReason.KeyRemoved => "You no longer have Use offline access.",
+            OfflineStatusReason.SuspendedByAdministrator => "An administrator suspended it.",
+            OfflineStatusReason.ResumedAtSignIn => "It came back on when you signed in.",
+            OfflineStatusReason.LostOrStolen => "It was reported lost or stolen.",
+            OfflineStatusReason.BarredByAdministrator => "An administrator barred it.",
+            OfflineStatusReason.AccountSwitchedOff => "Your sign-in is switched off.",
+            OfflineStatusReason.MembershipRemoved => "You are no longer a member of this organisation.",
+            OfflineStatusReason.OrganisationInactive => "The organisation is not active.",
+            OfflineStatusReason.NoProfile => "Your sign-in has no record in this organisation.",
+            OfflineStatusReason.Deactivated => "Your record is deactivated.",
+            OfflineStatusReason.Terminated => "A termination is recorded for you.",
             OfflineStatusReason.TerminationDatePassed => "Your termination date has passed.",
-            OfflineStatusReason.UserDisabled => "Your sign-in is on hold.",
-            OfflineStatusReason.DesktopDisabled => "Your desktop access is off.",
-            OfflineStatusReason.ValraNixUser => "A Brightwater platform account cannot use offline access.",
-            OfflineStatusReason.OfflineAccessDisabled => "Offline access is switched off for the organisation.",
-            OfflineStatusReason.PhoneLost => "The phone was taken off Raldalio.",
+            OfflineStatusReason.SignInHeld => "Your sign-in is on hold.",
+            OfflineStatusReason.DesktopAccessOff => "Your desktop access is off.",
+            OfflineStatusReason.PlatformAccount => "A Brightwater platform account cannot use offline access.",
+            OfflineStatusReason.OfflineSwitchedOff => "Offline access is switched off for the organisation.",
+            OfflineStatusReason.PhoneTakenOff => "The phone was taken off Raldalio.",
             _ => null,
         };
     }

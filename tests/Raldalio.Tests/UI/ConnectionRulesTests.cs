@@ -27,4 +27,11 @@ public class ConnectionRulesTests
         Assert.False(ConnectionCaptionRules.For(ConnectionStatus.Slow, ConnectionSide.None).OffersTryNow);
         Assert.Null(ConnectionCaptionRules.For(ConnectionStatus.Online, ConnectionSide.None));
     }
+
+    [Theory]
+    [InlineData(ConnectionSide.NoNetwork, "This computer has no network.")]
+    [InlineData(ConnectionSide.NotAnswering, "Raldalio is not answering.")]
+    [InlineData(ConnectionSide.None, OfflineNoticeWords.CannotBeReached)]
+    public void The_offline_notice_names_the_side_only_where_it_is_known(ConnectionSide side, string lead)
+        => Assert.Equal(lead, OfflineNoticeWords.Lead(new OfflineMoment(OfflineReason.NotAnswering, false, side, null, null, null, false, Since)));
 }

@@ -42,7 +42,7 @@ public static class ConnectivityServiceCollectionExtensions
                 TimeProvider.System,
                 Random.Shared,
                 logger: sp.GetService<ILogger<ConnectionMonitor>>(),
-                station: sp.GetService<SignInApp>()?.Name.ToLowerInvariant());
+                app: sp.GetService<SignInApp>()?.Name.ToLowerInvariant());
 
             // A session ended here clears what the monitor holds for it at once.
             if (sp.GetService<AuthFlow>() is AuthFlow auth)
@@ -101,7 +101,7 @@ public static class ConnectivityServiceCollectionExtensions
                 sp.GetRequiredService<ConnectionScreens>(),
                 TimeProvider.System,
                 logger: sp.GetService<ILogger<HeldWorkWatch>>(),
-                rows: sp.GetService<IHeldWorkRows>() is { } rows
+                itemLines: sp.GetService<IHeldWorkRows>() is { } rows
                     ? () => [.. System.Linq.Enumerable.Select(rows.Rows,
                         r => new HeldItemLines(r.Item.ItemId, r.Whose, r.Detail, r.FirstLine))]
                     : null,
@@ -137,7 +137,7 @@ public static class ConnectivityServiceCollectionExtensions
                 TimeProvider.System,
                 logger: sp.GetService<ILogger<OutageBanner>>(),
                 planned: sp.GetRequiredService<PlannedOutage>(),
-                waitsFor: sp.GetRequiredService<OfflineLookSwitch>().WaitsFor);
+                showAfter: sp.GetRequiredService<OfflineLookSwitch>().WaitsFor);
         });
 
         // A ClosedOfflineSitting stands in when no IOfflineSitting is registered, so the look

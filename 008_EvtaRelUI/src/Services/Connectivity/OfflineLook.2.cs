@@ -97,7 +97,7 @@ public sealed partial class OfflineLook : IDisposable
         // DateTimeOffset.MinValue counts as no known time, so the notice never claims Raldalio
         // stopped answering at the minimum date.
         var notAnsweringSince = status == ConnectionStatus.NotConnected && _connection.Since > DateTimeOffset.MinValue ? _connection.Since : (DateTimeOffset?)null;
-        var sitting = _sitting.Phase != SittingPhase.None;
+        var sitting = _sitting.Phase != OfflineSittingPhase.None;
         return new OfflineMoment(Reason: Reason, InSitting: sitting, Side: side, Planned: planned, NotAnsweringSince: notAnsweringSince, CopyMadeUtc: sitting ? _sitting.AsOf?.BuiltAtUtc : null, KeepsTyping: _banner.KeepsTyping, NowUtc: now);
     }
 
@@ -112,6 +112,29 @@ public sealed partial class OfflineLook : IDisposable
         Recompute(signedOut: true);
     }
     private void Recompute() => Recompute(signedOut: false);
+
+    /// <summary>Works the look out again from its parts, and says so when its shape changed. A good
+    /// ending makes the next outage's notice due again.</summary>
+    private void Recompute(bool signedOut)
+    {
+        var status = _connection.Status;
+        var inSitting = _sitting.Phase != OfflineSittingPhase.None;
+        var planned = _planned.Current is not null || _connection.Side == ConnectionSide.Maintenance;
+        var signedIn = !signedOut && (_session?.SessionId is not null || _auth?.UserAccountId is not null);
+        bool changed;
+        lock (_gate)
+        {
+            if (_disposed) return;
+            var wears = OfflineLookRules.Wears(inSitting, On, signedIn, status,
+                minutePassed: _banner.Sentence is not null, planned, woreIt: _wears);
+            var reason = OfflineLookRules.Reason(_connection.Side, planned);
+            if (OfflineLookRules.OutageOver(inSitting, status)) _shownThisOutage = false;
+            changed = wears != _wears || reason != _reason;
+            _wears = wears;
+            _reason = reason;
+        }
+        if (changed) Raise();
+    }
 
     private void Raise()
     {

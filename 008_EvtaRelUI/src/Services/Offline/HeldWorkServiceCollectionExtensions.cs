@@ -104,7 +104,7 @@ public static class HeldWorkServiceCollectionExtensions
             TimeProvider.System,
             logger: sp.GetService<ILogger<Outbox>>(),
             journal: sp.GetRequiredService<SentJournal>(),
-            receipts: sp.GetRequiredService<SentJournalEpochWatch>()));
+            epochWatch: sp.GetRequiredService<SentJournalEpochWatch>()));
         // ICopyMetaStore is optional and may be passed as null.
         services.AddSingleton(sp => new HeldWork(
             sp.GetRequiredService<HeldItemStore>(),

@@ -326,7 +326,7 @@ public sealed class OfflinePin
         PinTryRecord fromDisk = _store.Read(account);
         // The store wins only with a higher sequence; an equal or lower one means a lost or stale
         // write, and memory is kept.
-        if (_remembered.TryGetValue(account, out PinTryRecord? remembered) && fromDisk.Sequence <= remembered.Sequence)
+        if (_remembered.TryGetValue(account, out PinTryRecord remembered) && fromDisk.Sequence <= remembered.Sequence)
             return remembered;
         // Adopting the store's record keeps later sequences above it.
         _remembered[account] = fromDisk; // a restart, or a newer count was written elsewhere

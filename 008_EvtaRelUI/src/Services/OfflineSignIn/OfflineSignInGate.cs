@@ -117,7 +117,7 @@ public sealed class OfflineSignInGate : IOfflineSignInGate
             // so no PIN can be offered from what stays on disk.
             case DeviceCheckEnding.Answered when check.Status is OfflineDeviceStatus.Suspended
                                                      or OfflineDeviceStatus.Retired
-                                                     or OfflineDeviceStatus.Revoked:
+                                                     or OfflineDeviceStatus.Withdrawn:
                 await _housekeeping.RunAsync(account, cancellationToken).ConfigureAwait(false);
                 return new OfflineSignInDecision(OfflineSignInChoice.Off,
                                                  "Offline sign-in is off on this computer. Sign in online to see why.",
@@ -159,7 +159,7 @@ public sealed class OfflineSignInGate : IOfflineSignInGate
         {
             return new OfflineSignInDecision(OfflineSignInChoice.Off,
                                              "Offline sign-in is off on this computer. Sign in online to see why.",
-                                             account, null, null, OfflineDeviceStatus.Revoked,
+                                             account, null, null, OfflineDeviceStatus.Withdrawn,
                                              SittingRefusal.None, check.Ending);
         }
 
