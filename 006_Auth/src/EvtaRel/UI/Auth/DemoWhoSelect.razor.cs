@@ -136,7 +136,7 @@ public class DemoWhoSelect : ComponentBase
         _busy = true; _hasError = false;
 
         // A null result means the switch worked; anything else keeps the visitor here.
-        var error = await ViewAs.StartAsPersonAsync(role.PersonId, role.RoleId, interactive: true);
+        var error = await ViewAs.StartAsPersonAsync(role.PersonId, role.RoleId, allowWrites: true);
         if (error == null)
         {
             Nav.NavigateTo("/people");

@@ -289,7 +289,7 @@ public class SignInOffer : ComponentBase
             var result = await run(CancellationToken.None);
             switch (result.Ending)
             {
-                case ComputerSignInEnding.Remembered:
+                case ComputerSignInEnding.Done:
                     // Once a sentence is set here, the page swaps all choices for a single
                     // Continue button and the sentence takes the place of the header text.
                     _done = result.Sentence;
@@ -302,7 +302,7 @@ public class SignInOffer : ComponentBase
 
                 // Only Windows Hello treats a decline as final. Declines from the PIN or Passkey
                 // fall to the default case, show their sentence and stay on offer.
-                case ComputerSignInEnding.Declined when what == Busy.Hello:
+                case ComputerSignInEnding.Stopped when what == Busy.Hello:
                     _problem = result.Sentence;
 
                     // Windows Hello asks once. A second go only leaves the page standing on
