@@ -791,7 +791,7 @@ public sealed partial class ProfileEditor
             "Expires",
             current?.ExpiresAt,
             required: false,
-            note: "Leave it empty to keep the alert showing. On this day it stops showing.");
+            hint: "Leave it empty to keep the alert showing. On this day it stops showing.");
 
         Items.Add(new FieldRow(kind));
         Items.Add(new FieldRow(headline));

@@ -15,6 +15,9 @@ namespace EvtaRel.UI.Profile.Edit;
 /// </summary>
 public sealed class BankAccountField : EditField
 {
+    public BankAccountField(string label, string? value = null, bool required = false)
+        : base(label, required) => Value = value ?? string.Empty;
+
     private bool _padded;
     private int _dropped;
     private bool _typed;
@@ -136,6 +139,9 @@ public sealed class SecretField : EditField
 /// </summary>
 public sealed class AreaField : EditField
 {
+    public AreaField(string label, string? value = null, string? hint = null, bool required = false, string? tag = null)
+        : base(label, required, tag, hint) => Value = value ?? string.Empty;
+
     public string Value { get; private set; } = string.Empty;
     public bool Big { get; init; }
 
@@ -153,6 +159,10 @@ public sealed class AreaField : EditField
 /// </summary>
 public sealed class DateField : EditField
 {
+    /// <summary>The date is held as yyyy-MM-dd, the one form <see cref="TryParse"/> reads.</summary>
+    public DateField(string label, DateTime? value = null, bool required = false, string? hint = null)
+        : base(label, required, hint: hint) => Value = value?.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) ?? string.Empty;
+
     public string Value { get; private set; } = string.Empty;
     public override string Raw => Value;
     public void Set(string? value) { Value = value ?? string.Empty; RaiseEdited(); }
@@ -529,9 +539,9 @@ public sealed class DerivedField(string label, Func<string> read, string? hint =
 /// <summary>
 /// A fixed line of text. <see cref="When"/>, if set, decides whether it is shown.
 /// </summary>
-public sealed class NoteLine(string text, string? tone = null) : EditItem
+public sealed class NoteLine(string text, string? tone = null, Func<bool>? When = null) : EditItem
 {
-    public Func<bool>? When { get; init; }
+    public Func<bool>? When { get; init; } = When;
     public string Text { get; } = text;
     public string? Tone { get; } = tone;
 }

@@ -95,7 +95,7 @@ public sealed partial class ProfileEditor
             SelfTypes.Select(Raldalio.Core.Funding.PaymentTypeRules.Label).ToList(),
             Raldalio.Core.Funding.PaymentTypeRules.Label(record != null && SelfTypes.Contains(record.Type) ? record.Type : PaymentInformationType.Directly),
             required: true,
-            help: "The main account expenses paid for are reimbursed into. One per client.", modeGated: true);
+            hint: "The main account expenses paid for are reimbursed into. One per client.", modeGated: true);
         var bureauType = new LockedField("Type", Raldalio.Core.Funding.PaymentTypeRules.Label(PaymentInformationType.PayrollBureau));
         var bureauPurpose = new LockedField("Type", "Payroll bureau account");
         var purposes = Enum.GetValues<FundingPurpose>().Where(p => p != FundingPurpose.NotSet).ToList();
@@ -105,13 +105,13 @@ public sealed partial class ProfileEditor
                 ? Raldalio.Application.DTOs.Services.FundingPurposeText.Label(record.FundingPurpose)
                 : null,
             required: true,
-            help: "Prefills the purpose on a claim paid to this payee.", modeGated: false);
+            hint: "Prefills the purpose on a claim paid to this payee.", modeGated: false);
         var bureauHint = new LockedField("Funding purpose",
             Raldalio.Application.DTOs.Services.FundingPurposeText.Label(FundingPurpose.BureauPaymentFee),
             "What a payroll bureau is paid for. It is the only purpose this type takes.");
         var state = new SelectField("State", new[] { "Active", "Archived" },
             record?.IsArchived == true ? "Archived" : "Active",
-            help: "An archived payee is not offered on a new claim. Claims already paid to them stay where they are.",
+            hint: "An archived payee is not offered on a new claim. Claims already paid to them stay where they are.",
             modeGated: true);
         var statusRow = new LockedField("Status", record == null ? string.Empty : PaymentStatusLine(record));
         var stateRow = new LockedField("State", record?.IsArchived == true ? "Archived" : "Active");
@@ -139,13 +139,13 @@ public sealed partial class ProfileEditor
         var ownBehalf = ViewerUserId is { } v && user.Id == v;
         var direct = new SelectField("Paid direct", new[] { "Yes", PrimaryNo },
             record == null || record.PayDirect ? "Yes" : PrimaryNo,
-            help: Raldalio.Client.Profile.ClientFundingRules.PaidDirectHint(ownBehalf), modeGated: true);
+            hint: Raldalio.Client.Profile.ClientFundingRules.PaidDirectHint(ownBehalf), modeGated: true);
         var directRead = new LockedField("Paid direct",
             Raldalio.Client.Profile.ClientFundingRules.PaidDirectRead(record == null || record.PayDirect, ownBehalf));
 
         var gstClaimed = new SelectField("GST claimed", new[] { PrimaryNo, "Yes" },
             record?.GSTRegistered == true ? "Yes" : PrimaryNo,
-            help: "A manager asks Finance from the Review tab; they answer it there.",
+            hint: "A manager asks Finance from the Review tab; they answer it there.",
             modeGated: true);
         Func<bool> showGst = () => chosen() && isContractor();
         Func<bool> showDirect = () => chosen() && !isContractor();
@@ -169,7 +169,7 @@ public sealed partial class ProfileEditor
 
         var invoiceAsReference = new SelectField("Use the invoice number as the reference", new[] { PrimaryNo, "Yes" },
             record?.UseInvoiceNumberAsReference == true ? "Yes" : PrimaryNo,
-            help: "Yes means a claim’s Reference field is the invoice number and nothing else goes in it.",
+            hint: "Yes means a claim’s Reference field is the invoice number and nothing else goes in it.",
             modeGated: false);
         Func<bool> invref = () => invoiceAsReference.Value == "Yes";
         var invrefRead = new LockedField("Reference", "Each claim's invoice number");
@@ -209,7 +209,7 @@ public sealed partial class ProfileEditor
         var reviewRule = new SelectField("Review",
             isNew ? RecordedApproved : UntilApproved,
             record?.ReviewRule switch { ClaimReviewRule.AboveLimit => "Claims over a limit", ClaimReviewRule.NoFurtherReview when !isNew => "No further review", _ => "Every claim" },
-            help: isNew ? Raldalio.Core.Funding.PaymentReviewRules.NewReviewRuleHint(ApprovesPayeesOnEntry) : null,
+            hint: isNew ? Raldalio.Core.Funding.PaymentReviewRules.NewReviewRuleHint(ApprovesPayeesOnEntry) : null,
             modeGated: true);
         var reviewLimit = new TextField("Limit", record?.ReviewLimit is { } lim ? lim.ToString("0.##") : null,
             required: true, help: "Total per period before a claim is held for review. Splitting an invoice does not get under it.");
@@ -230,7 +230,7 @@ public sealed partial class ProfileEditor
 
         var payIrd = NeverOfflineField.From(
             new SelectField("Split payment for tax", new[] { PrimaryNo, "Yes" }, record?.PayIRD == true ? "Yes" : PrimaryNo,
-                help: "Part of each invoice is paid to IRD on the contractor’s behalf, the rest to them.", modeGated: true),
+                hint: "Part of each invoice is paid to IRD on the contractor’s behalf, the rest to them.", modeGated: true),
             typeof(PaymentArrangementDto), nameof(PaymentArrangementDto.PayIRD));
         // A zero percentage shows as empty, so the required field has to be filled again.
         var percentage = NeverOfflineField.From(

@@ -33,7 +33,7 @@ public sealed partial class ProfileEditor
 
         var name = new TextField("Name", contact?.Name, required: true);
         var relationship = new SelectField("Relationship", RelationshipOptions.Select(r => r.Display()).ToList(),
-            current: contact?.Relationship is { } r && r != RelationshipType.PreferNotToSay ? r.Display() : null,
+            selected: contact?.Relationship is { } r && r != RelationshipType.PreferNotToSay ? r.Display() : null,
             required: true);
         var relationshipOther = new TextField("Relationship, in words", contact?.RelationshipOther,
             hint: "Only used by the three \"Other\" relationships.");
@@ -41,11 +41,11 @@ public sealed partial class ProfileEditor
         var work = new TextField("Work phone", contact?.WorkPhone);
         var home = new TextField("Home phone", contact?.HomePhone);
         var email = new TextField("Email", contact?.Email);
-        var emergency = new SelectField("Emergency contact", YesNo, current: contact?.IsEmergencyContact == true ? "Yes" : PrimaryNo,
+        var emergency = new SelectField("Emergency contact", YesNo, selected: contact?.IsEmergencyContact == true ? "Yes" : PrimaryNo,
             hint: "One per person, family only.");
-        var primaryContact = new SelectField("Primary contact", YesNo, current: contact?.IsPrimaryContact == true ? "Yes" : PrimaryNo,
+        var primaryContact = new SelectField("Primary contact", YesNo, selected: contact?.IsPrimaryContact == true ? "Yes" : PrimaryNo,
             hint: "Calls and email for this client route through them.");
-        var epa = new SelectField("Decision-making authority", YesNo, current: contact?.HasDecisionMakingAuthority == true ? "Yes" : PrimaryNo);
+        var epa = new SelectField("Decision-making authority", YesNo, selected: contact?.HasDecisionMakingAuthority == true ? "Yes" : PrimaryNo);
         var notes = new AreaField("Notes", contact?.Notes);
 
         SelectField? mailMerges = null;
@@ -57,7 +57,7 @@ public sealed partial class ProfileEditor
             mailMerges = new SelectField(
                 "Mail merges",
                 Raldalio.Core.Comms.MailMergeChoice.All.ToArray(),
-                current: isNew ? "Wanted" : merges);
+                selected: isNew ? "Wanted" : merges);
             mailMerges.AsSegments = true;
         }
 
@@ -257,7 +257,7 @@ public sealed partial class ProfileEditor
         var current = previous is { IsActive: true, IsSystemTeam: false } ? previous.Name : null;
 
         return new ReturningTeam(
-            new SelectField("Primary team", teams.Select(t => t.Name).ToList(), current: current, required: true,
+            new SelectField("Primary team", teams.Select(t => t.Name).ToList(), selected: current, required: true,
                 hint: previous == null ? noPreviousHint
                     : current == null ? archivedHint(previous.Name)
                     : previousHint),
@@ -343,7 +343,7 @@ public sealed partial class ProfileEditor
 
         Items.Add(new GroupHead("The service"));
         var fromType = offered.FirstOrDefault(t => t.Id == from.ServiceTypeId);
-        var type = new SelectField("Service type", offered.Select(TypeLabel).ToList(), current: fromType == null ? null : TypeLabel(fromType),
+        var type = new SelectField("Service type", offered.Select(TypeLabel).ToList(), selected: fromType == null ? null : TypeLabel(fromType),
             required: true, hint: "From the line that ended. Change it if this referral is for a different service.");
 
         Items.Add(new FieldRow(type));
@@ -351,7 +351,7 @@ public sealed partial class ProfileEditor
 
         var nascs = _nascs!.ToList();
         var fromNasc = nascs.FirstOrDefault(n => n.Id == from.NascId);
-        var nasc = new SelectField("NASC", nascs.Select(NascLabel).ToList(), current: fromNasc == null ? null : NascLabel(fromNasc), required: true);
+        var nasc = new SelectField("NASC", nascs.Select(NascLabel).ToList(), selected: fromNasc == null ? null : NascLabel(fromNasc), required: true);
         var coordinator = new TextField("NASC coordinator", from.NascCoordinator, hint: "The named person at the NASC. Free text — they are not a user of this system.");
         var email = new TextField("NASC email", from.NascEmail, hint: "Overrides the NASC's own address, for this line only.");
         var referral = new DateField("Referral date", required: true, hint: "When this referral arrived. The only field the last line cannot answer.");

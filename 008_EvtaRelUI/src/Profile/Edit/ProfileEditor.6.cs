@@ -89,7 +89,7 @@ public sealed partial class ProfileEditor
             if (IsAdministrator) transferNames.Add(NewLineLabel(successorType));
 
             transferTo = new SelectField("Transferring to", transferNames, transferNames[0],
-                help: IsAdministrator
+                hint: IsAdministrator
                     ? "The line the support continues on. A new line starts the day after this one ends."
                     : "The line the support continues on.");
             Items.Add(new FieldRow(transferTo, null) { When = () => branch.SelectedIndex == 1 });

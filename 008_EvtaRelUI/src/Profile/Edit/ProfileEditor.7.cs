@@ -233,7 +233,7 @@ public sealed partial class ProfileEditor
             + " by where it was added, not by the entry.");
 
         var picker = new SelectField("Disability", offered.Select(d => d.Name).ToList(),
-            held?.Name, mandatory: true);
+            held?.Name, required: true);
         var type = new GlossField("Type", picker, name => offered.FirstOrDefault(d => d.Name == name)?.Type, "Follows what you pick above");
         var plain = new GlossField("Plain English", picker, name => offered.FirstOrDefault(d => d.Name == name)?.PlainEnglish, "Follows what you pick above");
 
@@ -241,7 +241,7 @@ public sealed partial class ProfileEditor
         // starts unanswered.
         var primary = existingId is { } id && client.PrimaryDisabilityId == id;
         var primaryField = new SelectField("Primary",
-            new[] { PrimaryNo, PrimaryYes }, adding ? null : primary ? PrimaryYes : PrimaryNo, mandatory: true,
+            new[] { PrimaryNo, PrimaryYes }, adding ? null : primary ? PrimaryYes : PrimaryNo, required: true,
             note: client.PrimaryDisabilityId is not null && !primary
                 ? "Marking this primary unmarks " + client.PrimaryDisabilityName + ", which is primary now."
                 : null);
@@ -311,7 +311,7 @@ public sealed partial class ProfileEditor
                 : "Adding here puts it on Medical conditions, not Disabilities.");
 
         var picker = new SelectField("Condition", offered.Select(d => d.Name).ToList(),
-            disability?.Name, mandatory: true);
+            disability?.Name, required: true);
         var plain = new GlossField("Plain English", picker, name => offered.FirstOrDefault(d => d.Name == name)?.PlainEnglish, "Follows what you pick above");
 
         Items.Add(new FieldRow(picker));
@@ -343,7 +343,7 @@ public sealed partial class ProfileEditor
         SetHead("Allergies", "No allergy recorded.");
 
         var choice = new SelectField("Allergies",
-            new[] { "None known", "Not recorded" }, "None known", mandatory: true);
+            new[] { "None known", "Not recorded" }, "None known", required: true);
 
         Items.Add(new FieldRow(choice));
 
@@ -375,7 +375,7 @@ public sealed partial class ProfileEditor
         var detail = new TextField("Detail", held?.Detail, false);
         var severity = new SelectField("Severity",
             SeverityValues.Select(ClientHealthRules.SeverityLabel).ToList(),
-            held is null ? null : ClientHealthRules.SeverityLabel(held.Severity), mandatory: true);
+            held is null ? null : ClientHealthRules.SeverityLabel(held.Severity), required: true);
 
         Items.Add(new FieldRow(allergen));
         Items.Add(new FieldRow(detail));

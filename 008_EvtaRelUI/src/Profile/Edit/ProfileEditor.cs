@@ -41,7 +41,7 @@ public sealed partial class ProfileEditor
             label: "Kind",
             options: Raldalio.Client.Profile.ConsentRules.Kinds
                 .Select(Raldalio.Client.Profile.ConsentRules.KindLabel).ToList(),
-            value: consent == null ? null : Raldalio.Client.Profile.ConsentRules.KindLabel(consent.Kind),
+            selected: consent == null ? null : Raldalio.Client.Profile.ConsentRules.KindLabel(consent.Kind),
             required: true,
             note: null) { AsSegments = true };
 
@@ -49,7 +49,7 @@ public sealed partial class ProfileEditor
             label: "Used for",
             options: Raldalio.Client.Profile.ConsentRules.MediaUses
                 .Select(Raldalio.Client.Profile.ConsentRules.MediaUseLabel).ToList(),
-            value: consent?.MediaUse == null ? null
+            selected: consent?.MediaUse == null ? null
                 : Raldalio.Client.Profile.ConsentRules.MediaUseLabel(consent.MediaUse.Value),
             required: true, note: null);
 
@@ -264,7 +264,7 @@ public sealed partial class ProfileEditor
         var payee = new SelectField(
             label: "Paid to",
             options: labels,
-            value: preselect >= 0 ? labels[preselect] : null,
+            selected: preselect >= 0 ? labels[preselect] : null,
             required: true,
             note: null, placeholder: readOnly ? null : "The person or business being paid.");
         // NotSet is never offered. An administration-fee claim may only have the Administration
@@ -279,7 +279,7 @@ public sealed partial class ProfileEditor
         var purpose = new SelectField(
             label: "Funding purpose",
             options: purposeLabels,
-            value: claim?.FundingPurpose is { } chosen and not Raldalio.Core.Enums.FundingPurpose.NotSet
+            selected: claim?.FundingPurpose is { } chosen and not Raldalio.Core.Enums.FundingPurpose.NotSet
                 ? Raldalio.Application.DTOs.Services.FundingPurposeText.Label(chosen)
                 : null,
             required: true,
@@ -367,7 +367,7 @@ public sealed partial class ProfileEditor
         var addressedTo = new SelectField(
             label: "Addressed to",
             options: addressedChoices,
-            value: claim is { InvoiceAddressedTo: not Raldalio.Core.Enums.InvoiceAddressedTo.NotSet } c
+            selected: claim is { InvoiceAddressedTo: not Raldalio.Core.Enums.InvoiceAddressedTo.NotSet } c
                 ? Raldalio.Core.Funding.ClaimRoutingRules.AddressedToLabelFor(c.InvoiceAddressedTo, ReadsOwnRecord)
                 : null,
             required: true,

@@ -15,7 +15,7 @@ public abstract class EditItem;
 /// </summary>
 public sealed class GroupHead : EditItem
 {
-    public GroupHead(string label, Action? remove = null) { Label = label; Remove = remove; }
+    public GroupHead(string label, Action? remove = null, Func<bool>? When = null) { Label = label; Remove = remove; this.When = When; }
 
     /// <summary>While this returns false, the head is not shown.</summary>
     public Func<bool>? When { get; init; }
@@ -93,7 +93,7 @@ public sealed class FieldRow : EditItem
     /// <summary>
     /// Right is optional; a row with only Left is still valid.
     /// </summary>
-    public FieldRow(EditItem left, EditItem? right = null) { Left = left; Right = right; }
+    public FieldRow(EditItem left, EditItem? right = null, Func<bool>? When = null) { Left = left; Right = right; this.When = When; }
 
     /// <summary>While this returns false, the pair is not shown.</summary>
     public Func<bool>? When { get; init; }
@@ -177,7 +177,7 @@ public sealed class GlossField : EditItem
 
 public abstract class EditField : EditItem
 {
-    protected EditField(string label, bool required, string? tag, string? hint)
+    protected EditField(string label, bool required = false, string? tag = null, string? hint = null)
     {
         Label = label;
         Required = required;
