@@ -124,5 +124,5 @@ public class AgreementBar : ComponentBase, IDisposable
     }
 
     private Task OpenAsync(AgreementBarDto bar) => OnOpen.InvokeAsync(
-        new AgreementOpen(bar.LineId, bar.AgreementId, bar.AgreementId is null ? AgreementOpenKind.Open : AgreementOpenKind.View));
+        new AgreementOpen(bar.LineId, bar.AgreementId, bar.AgreementId is null ? AgreementOpenKind.Generate : AgreementOpenKind.Record));
 }

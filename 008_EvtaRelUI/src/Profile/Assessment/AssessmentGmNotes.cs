@@ -62,7 +62,7 @@ public static class AssessmentGmNotes
                 var noun = o.ObjectiveType == GuidanceObjectiveType.Goal ? "goal" : "support need";
                 Take(PlanGmNotes.RecordKey(o.Key), RecordWhere(domain.Name, o.Statement, noun), RecordShort(o.Statement, noun),
                      new(AssessmentStep.Domain, null, domain.LifeDomainId, DomainPart.Running,
-                         o.ObjectiveType == GuidanceObjectiveType.Goal ? DomainPage.Goal : DomainPage.Need, o.Key, null));
+                         o.ObjectiveType == GuidanceObjectiveType.Goal ? DomainPage.Goal : DomainPage.SupportNeed, o.Key, null));
             }
 
             foreach (var r in s.Assessment.Risks.Where(r => r.LifeDomainId == domain.LifeDomainId))

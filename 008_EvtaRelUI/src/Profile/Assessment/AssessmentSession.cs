@@ -178,7 +178,7 @@ public sealed class AssessmentSession : IAsyncDisposable
         "domain" when block.LifeDomainId is { } domainId &&
             block.ObjectiveKey is { } key && Objective(key) is { } objective =>
             new AssessmentPlace(AssessmentStep.Domain, null, domainId, DomainPart.Running,
-                objective.ObjectiveType == MyPlanObjectiveType.Desire ? DomainPage.Desire : DomainPage.Need,
+                objective.ObjectiveType == MyPlanObjectiveType.Desire ? DomainPage.Goal : DomainPage.SupportNeed,
                 EditKey: key),
         "domain" when block.LifeDomainId is { } domainId &&
             block.RiskKey is { } riskKey =>

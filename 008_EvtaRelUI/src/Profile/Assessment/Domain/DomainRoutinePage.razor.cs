@@ -316,7 +316,7 @@ public class DomainRoutinePage : ComponentBase
         builder.AddComponentParameter(128, "Key", "task");
         builder.AddComponentParameter(129, "Label", "The task");
         builder.AddComponentParameter(130, "Icon", Glyph("time"));
-        builder.AddComponentParameter(131, "State", open == "task" ? AsmtFoldState.Open
+        builder.AddComponentParameter(131, "State", open == "task" ? AsmtFoldState.Now
             : atTask ? AsmtFoldState.Done
             : AsmtFoldState.Todo);
         builder.AddComponentParameter(132, "Ask", "What the task is, the window it can be done in, and on which days");
@@ -649,7 +649,7 @@ public class DomainRoutinePage : ComponentBase
         builder.AddComponentParameter(336, "Key", "how");
         builder.AddComponentParameter(337, "Label", "What staff do");
         builder.AddComponentParameter(338, "Icon", Glyph("note"));
-        builder.AddComponentParameter(339, "State", open == "how" ? AsmtFoldState.Open
+        builder.AddComponentParameter(339, "State", open == "how" ? AsmtFoldState.Now
             : atHow ? AsmtFoldState.Done
             : AsmtFoldState.Todo);
         builder.AddComponentParameter(340, "Ask", "Nothing written for staff yet");
