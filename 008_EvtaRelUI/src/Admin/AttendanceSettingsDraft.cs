@@ -176,6 +176,7 @@ public sealed class AttendanceSettingsDraft
     public DateTime Earliest => Saved.EarliestFrom.Date;
     /// <summary>The date the changes start on: the one chosen, else the earliest.</summary>
     public DateTime From => _from ?? Earliest;
+    public bool FromChosen => _from is not null;
     /// <summary>
     /// Null means "the earliest". SetFrom stores null when the chosen day equals Earliest, so after
     /// a save or re-read, From follows the new earliest day.

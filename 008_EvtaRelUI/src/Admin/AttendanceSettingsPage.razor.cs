@@ -29,6 +29,12 @@ public sealed class SupervisionSettingsDraft(ApptSupervisionSettingsDto saved)
     public SupervisionNotesUntil NotesUntil => _notes ?? Saved.NotesUntil;
     public SupervisionNoTap NoTap => _noTap ?? Saved.NoTap;
 
+    public bool CloseChanged => _close is not null;
+    public bool StepChanged => _step is not null;
+    public bool MaxChanged => _max is not null;
+    public bool NotesChanged => _notes is not null;
+    public bool NoTapChanged => _noTap is not null;
+
     /// <summary>
     /// Setting a field back to its saved value clears the draft entry rather than storing a no-op
     /// change.
@@ -189,6 +195,7 @@ public sealed class TravelSettingsDraft(ApptTravelSettingsDto saved)
     public DateTime Earliest => Saved.EarliestFrom.Date;
 
     public DateTime From => _from ?? Earliest;
+    public bool FromChosen => _from is not null;
 
     /// <summary>
     /// Picking the earliest day stores null, so From follows Earliest if it moves after a reload.

@@ -193,6 +193,7 @@ public sealed class CancellationSettingsDraft
 
     /// <summary>The day the change starts on, defaulting to the earliest one allowed.</summary>
     public DateTime From => _from ?? Earliest;
+    public bool FromChosen => _from is not null;
 
     /// <summary>Sets the day, or puts it back to the earliest one allowed when asked.</summary>
     public void SetFrom(DateTime? day) => _from = day is { } d && d.Date != Earliest ? d.Date : null;

@@ -25,6 +25,7 @@ public sealed class OffboardingSettingsDraft
 
     /// <summary>Whether the months are an edit not yet saved.</summary>
     public bool MonthsChanged => _months is not null;
+    public int Changes => MonthsChanged ? 1 : 0;
 
     /// <summary>
     /// Setting the saved value again clears the edit instead of storing it.

@@ -192,6 +192,14 @@ namespace EvtaRel.UI.Admin
         public bool CodeSelf => _codeSelf ?? Saved.CodeSelf;
         public bool PasswordOn => _passwordOn ?? Saved.PasswordOn;
 
+        public bool CodesOnChanged => _codesOn is not null;
+        public bool CodeHoursChanged => _codeHours is not null;
+        public bool CodeEmailChanged => _codeEmail is not null;
+        public bool CodeTextChanged => _codeText is not null;
+        public bool CodeQrChanged => _codeQr is not null;
+        public bool CodeSelfChanged => _codeSelf is not null;
+        public bool PasswordOnChanged => _passwordOn is not null;
+
         public IReadOnlyList<int> HourChoices =>
             Saved.HourChoices is { Length: > 0 } choices ? choices : PhoneSetupCodeRules.HourChoices;
 
@@ -295,6 +303,28 @@ namespace EvtaRel.UI.Admin
         public void SetBarrierThreshold(int count) => _barrierThreshold = count == Saved.BarrierThreshold ? null : count;
         public void SetStalledWeeks(int weeks) => _stalledWeeks = weeks == Saved.StalledWeeks ? null : weeks;
         public void SetNoJournalsWeeks(int weeks) => _noJournalsWeeks = weeks == Saved.NoJournalsWeeks ? null : weeks;
+
+        // The switches: on while the saved row says since when, unless moved here.
+        public bool BarriersOn => _barriers ?? Saved.BarriersOnSince != null;
+        public bool StalledOn => _stalled ?? Saved.StalledOnSince != null;
+        public bool NoJournalsOn => _noJournals ?? Saved.NoJournalsOnSince != null;
+        public bool RiskConcernOn => _riskConcern ?? Saved.RiskConcernOnSince != null;
+        public bool RoutinesOn => _routines ?? Saved.RoutinesOnSince != null;
+
+        public void SetBarriers(bool on) => _barriers = on == (Saved.BarriersOnSince != null) ? null : on;
+        public void SetStalled(bool on) => _stalled = on == (Saved.StalledOnSince != null) ? null : on;
+        public void SetNoJournals(bool on) => _noJournals = on == (Saved.NoJournalsOnSince != null) ? null : on;
+        public void SetRiskConcern(bool on) => _riskConcern = on == (Saved.RiskConcernOnSince != null) ? null : on;
+        public void SetRoutines(bool on) => _routines = on == (Saved.RoutinesOnSince != null) ? null : on;
+
+        public bool BarriersChanged => _barriers is not null;
+        public bool StalledChanged => _stalled is not null;
+        public bool NoJournalsChanged => _noJournals is not null;
+        public bool RiskConcernChanged => _riskConcern is not null;
+        public bool RoutinesChanged => _routines is not null;
+        public bool BarrierThresholdChanged => _barrierThreshold is not null;
+        public bool StalledWeeksChanged => _stalledWeeks is not null;
+        public bool NoJournalsWeeksChanged => _noJournalsWeeks is not null;
         public void Discard()
         {
             _barriers = _stalled = _noJournals = _riskConcern = _routines = null;

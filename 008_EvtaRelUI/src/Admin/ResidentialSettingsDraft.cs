@@ -34,6 +34,7 @@ public sealed partial class ResidentialSettingsDraft(BriefingLookbackDto saved)
 
     public bool NotesChanged => _notesDays is not null;
     public bool NewStarterChanged => _newStarterDays is not null;
+    public int Changes => (NotesChanged ? 1 : 0) + (NewStarterChanged ? 1 : 0);
 
     public void SetNotesDays(int days) => _notesDays = days == Saved.HouseNotes ? null : days;
 

@@ -43,6 +43,9 @@ public sealed partial class CommsSetupDraft
     // Where a staff member's reply goes: on their signature, or nowhere, in which case each email ends with the notice.
     CommsReplies? _replies;
     public CommsReplies Replies => _replies ?? Saved.Replies;
+    /// <summary>The sender is saved as one: its name, address and where replies go.</summary>
+    public bool SenderChanged => _fromName is not null || _fromAddress is not null || _replies is not null;
+    public bool RepliesChanged => _replies is not null;
 
     // The text account's key and secret. Left blank, an account already saved stays as it is; blank with "clear" ticked removes it.
     string? _textKey, _textSecret;
@@ -393,6 +396,10 @@ public sealed class LeaveSettingsDraft
     bool? _hold;
     public void SetKeepBack(int halfWeeks) => _keepBack = halfWeeks == Saved.KeepBackHalfWeeks ? null : halfWeeks;
     public void SetHold(bool hold) => _hold = hold == Saved.AnniversaryHold ? null : hold;
+    public bool KeepBackChanged => _keepBack is not null;
+    public bool HoldChanged => _hold is not null;
+    public int Changes => (KeepBackChanged ? 1 : 0) + (HoldChanged ? 1 : 0);
+    public bool FromChosen => _from is not null;
 
     /// <summary>The earliest day a change can start from, as the server gives it.</summary>
     public DateTime Earliest => Saved.EarliestFrom.Date;

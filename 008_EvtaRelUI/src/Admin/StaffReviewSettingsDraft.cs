@@ -52,6 +52,13 @@ public sealed class StaffReviewSettingsDraft(StaffReviewSettingsDto saved)
     /// <summary>Whether a position's answer is waiting to be saved.</summary>
     public bool SetChanged(StaffReviewPositionDto p) => _sets.ContainsKey(p.RoleId);
 
+    public bool ProbationChanged => _probation is not null;
+    public bool LeadChanged => _lead is not null;
+    public bool TermChanged => _term is not null;
+
+    /// <summary>How many answers wait to be saved: each setting, and each position's set.</summary>
+    public int Changes => (ProbationChanged ? 1 : 0) + (LeadChanged ? 1 : 0) + (TermChanged ? 1 : 0) + _sets.Count;
+
     /// <summary>Sets a position's answer. Choosing the saved one takes any change back.</summary>
     public void SetSet(StaffReviewPositionDto p, string key)
     {

@@ -94,6 +94,7 @@ public partial class FormField : ComponentBase
         : null;
 
     private int TextLength => Value?.Text?.Length ?? 0;
+    private bool Counted => PfRules.Counted(Field);
     private bool Over => Counted && TextLength > Field.MaxLength;
 
     /// <summary>

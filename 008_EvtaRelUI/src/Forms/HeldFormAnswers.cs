@@ -149,8 +149,8 @@ public sealed class HeldFormAnswers : IDisposable
             // Copies are passed so the request never shares a dictionary with the held record.
             var result = await _api.SaveFormAnswersAsync(formId, new SaveFormAnswersRequest(
                 new Dictionary<string, FormValue>(held.Answers),
-                ExpectedVersion: null,
-                Force: false,
+                null,
+                false,
                 Loaded: new Dictionary<string, FormValue>(held.Loaded)));
             if (!result.Ok) return (HeldSend.Refused, result.Message);
             // Only a set unchanged since it was read is let go, so answers typed during the send
@@ -213,10 +213,10 @@ public sealed class HeldFormAnswers : IDisposable
         // The status is recorded before any send, so a later change compares against this one even
         // while a sweep runs.
         _last = now;
-        // Only a move into Online from Broken or Offline starts a sweep; any other move to Online,
+        // Only a move into Online from NotConnected starts a sweep; any other move to Online,
         // or a repeated Online, sends nothing.
         if (now == ConnectionStatus.Online
-            && before is ConnectionStatus.Broken or ConnectionStatus.Offline)
+            && before is ConnectionStatus.NotConnected)
             _ = SendAllAsync();
     }
 

@@ -464,7 +464,7 @@ public class GenerationProposalView : ComponentBase, IDisposable
 
     /// <summary>The claims over the service authorisation — named, so a capped claim
     /// is never silent.</summary>
-    private IReadOnlyList<GenerationLineDto> OverRows => Kept.Where(l => l.IsOver).ToList();
+    private IReadOnlyList<GenerationLineDto> OverRows => Kept.Where(l => l.OverBy != null).ToList();
     /// <summary>
     /// The N0 format adds group separators, so 1234 lines read as "1,234 claims".
     /// </summary>

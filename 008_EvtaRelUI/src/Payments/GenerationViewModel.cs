@@ -180,6 +180,8 @@ public sealed class GenerationLineRow
     public int EarlierWeeks { get; }
     public int Appointments { get; }
     public string OverSub { get; }
+    /// <summary>Over the service authorisation: the line carries an over-by amount.</summary>
+    public bool IsOver => Source.OverBy != null;
     public string ServiceLine { get; }
     public string Workings { get; }
     public string Amount { get; }

@@ -167,7 +167,7 @@ public static class LockingWords
     /// </summary>
     public static string PayLabel(PayrollApproveChoice choice) => choice switch
     {
-        PayrollApproveChoice.PayToCheckOut => "Pay to check-out",
+        PayrollApproveChoice.ToCheckOut => "Pay to check-out",
         _ => "Pay as rostered",
     };
 
@@ -175,18 +175,18 @@ public static class LockingWords
 
     public static string PayBody(PayrollLockingRowDto r, PayrollApproveChoice choice) =>
         $"{r.StaffName}'s shift on {Day(r.Start)}, {RosterView.Clock(r.Start)} to {RosterView.Clock(r.End)}, " +
-        (choice == PayrollApproveChoice.PayToCheckOut
+        (choice == PayrollApproveChoice.ToCheckOut
             ? "is approved and paid from its start to the quarter hour before the check-out (as rostered when the check-out is after the end). "
             : $"is approved and paid as rostered, {RosterView.HoursText(r.PaidHours)}. ") +
         "Its History names you and says it was approved from payroll. The decision can be changed in Variance review until the fortnight's file is made.";
 
     public static string Done(int approved, IReadOnlyList<string> refused,
-        PayrollApproveChoice choice = PayrollApproveChoice.Approve)
+        PayrollApproveChoice choice = PayrollApproveChoice.AsSuggested)
     {
         var manner = choice switch
         {
-            PayrollApproveChoice.PayAsRostered => "paid as rostered",
-            PayrollApproveChoice.PayToCheckOut => "paid to the check-out",
+            PayrollApproveChoice.AsRostered => "paid as rostered",
+            PayrollApproveChoice.ToCheckOut => "paid to the check-out",
             PayrollApproveChoice.ThoseShown => "approved",
             _ => "approved as suggested",
         };

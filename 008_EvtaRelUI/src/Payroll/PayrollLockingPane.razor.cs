@@ -343,8 +343,8 @@ public partial class PayrollLockingPane : ComponentBase, IDisposable
         [
             new("Open the shift", () => { OpenFromMenuAsync(r); }),
         ];
-        if (r.CanPayAsRostered) its.Add(new(LockingWords.PayLabel(PayrollApproveChoice.PayAsRostered), () => Pay(r, PayrollApproveChoice.PayAsRostered)));
-        if (r.CanPayToCheckOut) its.Add(new(LockingWords.PayLabel(PayrollApproveChoice.PayToCheckOut), () => Pay(r, PayrollApproveChoice.PayToCheckOut)));
+        if (r.CanPayAsRostered) its.Add(new(LockingWords.PayLabel(PayrollApproveChoice.AsRostered), () => Pay(r, PayrollApproveChoice.AsRostered)));
+        if (r.CanPayToCheckOut) its.Add(new(LockingWords.PayLabel(PayrollApproveChoice.ToCheckOut), () => Pay(r, PayrollApproveChoice.ToCheckOut)));
         return its;
     }
 
@@ -391,7 +391,7 @@ public partial class PayrollLockingPane : ComponentBase, IDisposable
         // A question that was closed or empty approves nothing.
         if (_asking is not { Count: > 0 } quick) return;
         // Shifts rostered together are approved whole; otherwise the shifts are approved as suggested.
-        PayrollApproveChoice choice = quick.Any(r => r.RosteredTogether) ? PayrollApproveChoice.WholeShift : PayrollApproveChoice.Suggested;
+        PayrollApproveChoice choice = quick.Any(r => r.RosteredTogether) ? PayrollApproveChoice.WholeShift : PayrollApproveChoice.AsSuggested;
         _busy = true;
         try
         {

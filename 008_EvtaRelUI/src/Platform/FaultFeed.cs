@@ -209,7 +209,7 @@ public sealed class FaultFeed
         text.AppendLine($"Signature    {row.Signature ?? "— (none: this report could not be grouped)"}");
         text.AppendLine($"State        {(row.Back ? "BACK — marked fixed in this version or an earlier one, and it fired again" : row.NewSignature ? $"NEW — no report of this signature on file from before the last {24} hours" : "Known — this signature has fired before")}");
         text.AppendLine();
-        text.Append(FaultCopy.Report(report));
+        text.Append(FaultCopy.Report(report, showProvider: true));
         return text.ToString();
     }
 

@@ -221,6 +221,11 @@ public static partial class PfRules
             ? $"Needed by {body.Step(gate)?.Name ?? gate}"
             : null;
 
+    /// <summary>A field whose length is counted: one-line or many-line text with a limit, as
+    /// FormRules.Limit checks it.</summary>
+    public static bool Counted(FormFieldDef f) =>
+        f.MaxLength is not null && f.Kind is FormFieldKind.ShortText or FormFieldKind.LongText;
+
     /// <summary>Over a counted field's limit.</summary>
     public static bool Over(FormFieldDef f, FormValue? v) =>
         Counted(f) && (v?.Text?.Length ?? 0) > f.MaxLength;

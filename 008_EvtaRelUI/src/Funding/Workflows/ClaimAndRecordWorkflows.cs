@@ -36,6 +36,9 @@ public sealed partial class ClaimDecisionWorkflow : WfWorkflow
     /// </summary>
     string PaidTo => (Claim.IrdClaim ? "IRD — " : string.Empty) + (Claim.PayeeName ?? "no payee recorded");
 
+    /// <summary>One half of an IRD pair: the other half is decided and corrected with it.</summary>
+    public bool IsPair => Claim.PairClaimId != null;
+
     public override string Eyebrow => Scope switch
     {
         ClaimDecisionScope.Hold => "Hold a claim",

@@ -30,7 +30,7 @@ public class ProviderEditBody : ComponentBase
     {
         // The identity panel depends only on the scope and ignores Step, so it looks the same at
         // every step.
-        if (Flow.Scope == ProviderScope.Identity)
+        if (Flow.Scope == ProviderScope.Legal)
         {
             builder.OpenElement(0, "div");
             builder.AddAttribute(1, "class", "wf-sc");

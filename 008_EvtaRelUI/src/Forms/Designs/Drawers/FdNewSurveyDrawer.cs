@@ -57,8 +57,7 @@ public class FdNewSurveyDrawer : ComponentBase
     private FdFoot Foot => new(
         "It starts as a draft only you and other form designers can see. Nobody can send it until it is published.",
         "Create the draft",
-        CanSave: _name.Trim().Length > 0 && !Taken,
-        Done: null)
+        CanSave: _name.Trim().Length > 0 && !Taken)
     { Busy = _busy, Failure = _failure };
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
