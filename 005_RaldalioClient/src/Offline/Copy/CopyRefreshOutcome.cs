@@ -17,9 +17,6 @@ public enum CopyRefreshEnding
     /// <summary>The network was not to be had.</summary>
     Offline,
 
-    /// <summary>The copy was committed; the outcome says whether it was acknowledged.</summary>
-    Committed = Done,
-
     /// <summary>The service is busy or in maintenance: try again after the outcome's wait.</summary>
     Busy,
 
@@ -46,6 +43,9 @@ public enum CopyRefreshEnding
 
     /// <summary>What the refresh brought could not be kept on this computer.</summary>
     NotKept,
+
+    /// <summary>The copy was committed; the outcome says whether it was acknowledged.</summary>
+    Committed = Done,
 
     // The names the settings page reads.
     Passed = Done,

@@ -1,4 +1,4 @@
-namespace Raldalio.Client;
+namespace Raldalio.Client.Offline;
 
 /// <summary>The offline sitting phase values its users name.</summary>
 public enum OfflineSittingPhase
