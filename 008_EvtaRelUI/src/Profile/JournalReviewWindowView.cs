@@ -412,7 +412,7 @@ public class JournalReviewWindowView : ComponentBase, IDisposable
         var target = next switch
         {
             FocusTo.Title => _title,
-            _ => Footer == JournalReviewFooter.Pending ? _approve
+            _ => Footer == JournalReviewFooter.Decide ? _approve
                : Footer == JournalReviewFooter.Outcome ? _undo
                : _say,
         };

@@ -38,7 +38,7 @@ public sealed class PayeeLookupField : EditItem {
         CanCreate = true;
     }
 
-    public override string Label => "Payee";
+    public string Label => "Payee";
 
     /// <summary>
     /// What is being set up. Choosing may be refused — a payee is always one kind, and the carried
