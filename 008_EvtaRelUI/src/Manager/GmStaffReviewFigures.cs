@@ -115,11 +115,11 @@ public static class GmStaffReviewFigures
     public static GmDrill Drill(GmReviewRow row, IReadOnlyList<StaffReviewDueRowDto> inScope, DateTime today, StaffPeriodTerm term = StaffPeriodTerm.Probation)
         => new(
             Key: "staff:" + row.Key,
-            Subject: row.SupportManager,
+            SupportManager: row.SupportManager,
             Sub: row.Team + " · " + StaffReviewDueWords.People(row.Staff),
             Sections: Sections(inScope.Where(r => KeyOf(r) == row.Key), today, term),
-            Empty: StaffPeriodWords.Apply("Every review is on time: nothing overdue, no final probation review next, nothing due in 30 days.", term),
-            Route: PeopleReviews);
+            EmptyNote: StaffPeriodWords.Apply("Every review is on time: nothing overdue, no final probation review next, nothing due in 30 days.", term),
+            CaseloadLabel: PeopleReviews);
 
     // MARK: - Private
 

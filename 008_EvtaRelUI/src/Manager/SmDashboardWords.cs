@@ -63,6 +63,23 @@ public static partial class SmDashboardWords
         DateTime today) => clients.Where(c => Matches(c, f, today)).OrderBy(
             c => PlanChainRules.UrgencyKey(Facts(c), today)).ThenBy(c => c.Name).ToList();
 
+    // Whether a client's plan record is out of date in the way the filter names: All is any light
+    // that is not clear, and an agreement step filter is the client's own chase step.
+    private static bool Matches(SmClientDto c, PlanFilter f, DateTime today)
+    {
+        var facts = Facts(c);
+        return f switch
+        {
+            PlanFilter.All => PlanChainRules.Outstanding(facts, today),
+            PlanFilter.AssessmentsOverdue => PlanChainRules.Assessment(facts, today).State == ChainState.Overdue,
+            PlanFilter.AssessmentsDue => PlanChainRules.Assessment(facts, today).State == ChainState.AttentionSoon,
+            PlanFilter.Authorisations => PlanChainRules.Authorisation(facts, today).State > ChainState.Done,
+            PlanFilter.Agreements => PlanChainRules.Agreement(facts, today).State > ChainState.Done,
+            PlanFilter.YearlyReviews => PlanChainRules.YearlyReview(facts, today).State > ChainState.Done,
+            _ => StepOf(f) is { } step && c.AgreementStep == step,
+        };
+    }
+
     /// <summary>
     /// The longer wording describing every kind of trouble is used only for the unfiltered view.
     /// </summary>

@@ -27,7 +27,7 @@ public class BookOffReason : ComponentBase
     /// them.
     /// </summary>
     IReadOnlyList<(OffReason? Reason, string Label)> Offered =>
-        OffSickRules.Reasons.Where(r => OffersSick || r.Reason != OffReason.SickLeave).Select(r => ((OffReason?)r.Reason, r.Label)).ToList();
+        OffSickRules.Reasons.Where(r => OffersSick || r.reason != OffReason.SickLeave).Select(r => ((OffReason?)r.reason, r.label)).ToList();
 
     // What the pick means for this book-off, said plainly so the reason is chosen on purpose.
     string Line => Value switch

@@ -205,7 +205,7 @@ public partial class OwnInvoicePanel : ComponentBase, IDisposable
             // which reports it.
             if (await Api.GetOwnInvoicePdfAsync(_invoice.Id) is { } pdf)
             {
-                await Files.OpenAsync(pdf.FileName, "application/pdf", pdf.Content);
+                await Files.OpenAsync(pdf.FileName, "application/pdf", pdf.Bytes);
             }
         }
         catch (Exception ex)
