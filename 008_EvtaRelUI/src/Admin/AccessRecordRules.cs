@@ -81,9 +81,9 @@ public static class AccessRecordRules
         // holds.
         var fields = new List<AccessField>
         {
-            AccessField.Of("Sign-in name", s.Username, copy: true, mono: true),
+            AccessField.Of("Sign-in name", s.Username, copyable: true, mono: true),
             AccessField.Of("Desktop access", s.PCActive ? "Enabled" : "Disabled",
-                           why: s.PCActive ? null : "Cannot sign in", emphasis: true),
+                           tag: s.PCActive ? null : "Cannot sign in", tagWarns: true),
             PhoneApp(s),
             AccessField.Of("Web", s.WebAccess ? "Enabled" : "Disabled"),
             AccessField.Of("Site terminal", s.TerminalAccess ? "Enabled" : "Disabled"),
@@ -91,8 +91,8 @@ public static class AccessRecordRules
         // Adds nothing unless a held-since date is known, so a record that was never rehired has
         // no Sign-in row.
         fields.AddRange(HeldSignIn(s));
-        fields.Add(AccessField.Of("Email", s.Email, copy: true));
-        fields.Add(AccessField.Of("Phone", s.Phone, copy: true));
+        fields.Add(AccessField.Of("Email", s.Email, copyable: true));
+        fields.Add(AccessField.Of("Phone", s.Phone, copyable: true));
         fields.Add(AccessField.Of("Last desktop sign-in", LoginRow.When(s.LastPcLogin), mono: true));
         // Adds nothing when the phone app is off, so the limit and PIN rows sit between the last
         // desktop sign-in and the test record only for records with phone access.
@@ -100,8 +100,8 @@ public static class AccessRecordRules
         // Marked with emphasis and a reason only when it is a test record; an ordinary record
         // shows a plain "No".
         fields.Add(AccessField.Of("Test record", s.IsTestUser ? "Yes" : "No",
-                                  why: s.IsTestUser ? "Excluded from reports" : null, emphasis: true));
-        fields.Add(AccessField.Of("Desktop version", s.PcVersion, mono: true, copy: true));
+                                  tag: s.IsTestUser ? "Excluded from reports" : null, tagWarns: true));
+        fields.Add(AccessField.Of("Desktop version", s.PcVersion, mono: true, copyable: true));
         return fields;
     }
 
@@ -114,7 +114,7 @@ public static class AccessRecordRules
         // Reads as the count against the cap, e.g. 2 phones with a limit of 3 gives "2 of 3".
         var limit = AccessField.Of("Phone limit", $"{s.PhoneCount} of {s.MobileLimit}", mono: true);
         var pin = s.SimplePin
-            ? new[] { AccessField.Of("Simple PIN", "Allowed", why: "Any five digits", emphasis: true) }
+            ? new[] { AccessField.Of("Simple PIN", "Allowed", tag: "Any five digits", tagWarns: true) }
             : Array.Empty<AccessField>();
         // The limit row always comes first, followed by the Simple PIN row only when a simple PIN
         // is allowed.
@@ -139,7 +139,7 @@ public static class AccessRecordRules
     /// </summary>
     private static AccessField[] HeldSignIn(AccessUserDto s)
         => s.SignInHeldSince is { } since
-            ? [AccessField.Of("Sign-in", $"Held since {LoginRow.HeldOn(since)}", why: "Rehired", emphasis: true)] : [];
+            ? [AccessField.Of("Sign-in", $"Held since {LoginRow.HeldOn(since)}", tag: "Rehired", tagWarns: true)] : [];
 
     /// <summary>
     /// OutrankedLine only speaks when the clerk holds at least one of these rights, so a clerk who

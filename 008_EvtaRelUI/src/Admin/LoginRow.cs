@@ -44,6 +44,9 @@ public sealed partial record LoginRow(
 
     public int[] TeamIds => AccessTeams.Of(Source.TeamIds, Source.TeamId);
 
+    /// <summary>A desktop sign-in held, waiting on someone to release it.</summary>
+    public bool IsSignInHeld => Source.SignInHeldSince is not null;
+
     /// <summary>
     /// The row's flags, led by a chip for a terminated person or for a desktop
     /// sign-in that has been held. Only the held one warns: that is a login
