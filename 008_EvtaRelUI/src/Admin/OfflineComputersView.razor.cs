@@ -447,7 +447,7 @@ public class OfflineComputersView : ComponentBase, IDisposable
                 await Api.SuspendOfflineDeviceAsync(row.Id, reason);
                 break;
             case OfflineComputerAction.LostOrStolen:
-                await Api.BarOfflineDeviceAsync(row.Id, reason, barred: true);
+                await Api.BarOfflineDeviceAsync(row.Id, reason, lostOrStolen: true);
                 break;
             case OfflineComputerAction.Restore:
                 await Api.RestoreOfflineDeviceAsync(row.Id, reason);

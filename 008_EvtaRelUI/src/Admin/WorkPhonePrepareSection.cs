@@ -307,7 +307,7 @@ public class WorkPhonePrepareSection : ComponentBase
 
             // When ExpiresAt is missing, the card is given UtcNow only to satisfy its constructor.
             // _madeExpires on the next line stays null, so no expiry line is shown.
-            _made = new PhoneSetupCodeCard(r.Code, r.ExpiresAt ?? DateTime.UtcNow, r.QrText);
+            _made = new PhoneSetupCodeCard(r.Code, r.ExpiresAt ?? DateTime.UtcNow, r.QrText, Email: null, Mobile: null);
             _madeExpires = r.ExpiresAt;
             _keyGoesTo = r.KeyGoesTo;
             // A QR that fails to build still leaves the typed code usable. It is dropped here so

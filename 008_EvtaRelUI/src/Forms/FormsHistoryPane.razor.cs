@@ -121,7 +121,7 @@ public class FormsHistoryPane : ComponentBase, IDisposable
     private static readonly GridTiles<FormHistoryRowDto> _tiles = new()
     {
         Column = "area", Order = new[] { "Forms", "Designs" },
-        Labels = new() { ["Forms"] = "On filed forms", ["Designs"] = "On designs" }
+        Labels = new Dictionary<string, string> { ["Forms"] = "On filed forms", ["Designs"] = "On designs" }
     };
     /// <summary>
     /// Sorted on the "when" column; the flag is presumably descending, which gives the newest-first

@@ -78,7 +78,7 @@ public partial class FaultSpeedPane : ComponentBase, IDisposable
     /// The applications a reading can be narrowed to.
     /// </summary>
     private static IReadOnlyList<DsSegment.Option> AppOptions =>
-        Apps.Select(a => new DsSegment.Option(a.Key ?? "", a.Name)).ToList();
+        Apps.Select(a => new DsSegment.Option(a.Key ?? "", a.Label)).ToList();
 
     /// <summary>A delay in whole seconds, as the segmented control carries it — no double in a value.</summary>
     private static string SlowKey(TimeSpan delay) => ((int)delay.TotalSeconds).ToString();

@@ -211,6 +211,6 @@ public sealed class ReferenceAddWorkflow : AdminWorkflow
             return;
         }
 
-        Done();
+        Done(null);
     }
 }

@@ -84,9 +84,9 @@ public sealed class ReferenceSuccessorWorkflow : AdminWorkflow
                 _value.Id, _value.Name,
                 _value.SuccessorId, Wanted,
                 _value.SuccessorName, WantedValue?.Name,
-                exists:          WantedValue is not null,
-                wantedRetired:   WantedValue?.IsRetired ?? false,
-                hasBeenChosen:   _value.SuccessorUses);
+                WantedExists:    WantedValue is not null,
+                WantedIsRetired: WantedValue?.IsRetired ?? false,
+                ExitsWritten:    _value.SuccessorUses);
 
             // Passed by ref; Refuse may read or update the change it is given.
             return ServiceTransferPairRules.Refuse(ref change);

@@ -171,7 +171,7 @@ public sealed class TestPersonWorkflow : AdminWorkflow
             if (!made.Made) { Failure = made.Says; return false; }
 
             Result = made;
-            Wrote();
+            Wrote(made.UserId);
             return true;
         }
         catch (Exception ex)
