@@ -97,9 +97,6 @@ public partial class PreferencesPane : ComponentBase, IDisposable
     [Inject]
     private AuthFlow Auth { get; set; } = default!;
 
-    /// <summary>Whose tours these are: the signed-in account, as the tours on the pages name it.</summary>
-    private string? TourPerson => Auth.UserAccountId?.ToString("N");
-
     [Inject]
     private MailUnread Unread { get; set; } = default!;
 
