@@ -10,6 +10,7 @@ using Raldalio.Application.DTOs.TenantSettings;
 using Raldalio.Application.DTOs.Users;
 using Raldalio.Application.Offline.Copy;
 using Raldalio.Core;
+using Raldalio.Core.Entities.Tenant.Authorization;
 using Raldalio.Core.Enums;
 using Raldalio.Core.Offline.Copy;
 using Raldalio.Core.People;
@@ -259,8 +260,8 @@ public static class CopyTranslators
             holder.RoleName,
             holder.RoleRank,
             holder.Keys.ToList(),
-            canOwnRosteredShift: false,
-            canIssue: null);
+            isSuperAdmin: false,
+            administers: null);
         // Every action flag is off because nothing done in a copy can be sent back.
         dto.DecidesAccessRequests = false;
         dto.ReachesHouse = false;
