@@ -7,8 +7,7 @@ public enum OnboardingDocumentReceiptStatus
     /// </summary>
     Outstanding = 1,
     Received = 2,
-    NotApplicable = 3,
-    NotReceived = Outstanding
+    NotApplicable = 3
 }
 
 public enum OnboardingDocumentType
@@ -128,9 +127,7 @@ public enum OnboardingKeyPersonRole
     Pharmacy = 6,
     Specialist = 7,
     DayService = 8,
-    Other = 9,
-    Family = FamilyWhanau,
-    NamedAdvocate = Advocate
+    Other = 9
 }
 
 public enum OnboardingObservationArea

@@ -309,9 +309,9 @@ public static class OnboardingRules
     /// </summary>
     public static string RoleWord(OnboardingKeyPersonRole r) => r switch
     {
-        OnboardingKeyPersonRole.Family          => "Family or whānau",
+        OnboardingKeyPersonRole.FamilyWhanau    => "Family or whānau",
         OnboardingKeyPersonRole.WelfareGuardian => "Welfare guardian",
-        OnboardingKeyPersonRole.NamedAdvocate   => "Advocate",
+        OnboardingKeyPersonRole.Advocate        => "Advocate",
         OnboardingKeyPersonRole.Nasc            => "NASC",
         OnboardingKeyPersonRole.Gp              => "GP",
         OnboardingKeyPersonRole.Pharmacy        => "Pharmacy",
@@ -453,7 +453,7 @@ public static class OnboardingRules
 
     /// <summary>How many of the checklist documents are still outstanding.</summary>
     public static int OutstandingDocuments(OnboardingRecordDto r)
-        => r.DocumentChecklist.Count(d => d.Status == OnboardingDocumentReceiptStatus.NotReceived);
+        => r.DocumentChecklist.Count(d => d.Status == OnboardingDocumentReceiptStatus.Outstanding);
 
     /// <summary>
     /// How many transition reviews are due. My Plan counts as one of them once
