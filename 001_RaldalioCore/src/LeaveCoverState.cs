@@ -9,5 +9,5 @@ public enum LeaveCoverState
     Lapsed,
     EndedEarly,
     Finished,
-    Ended = Finished
+    Ended = EndedEarly
 }
