@@ -23,6 +23,7 @@ public enum AuthorityLevel
     Support = Staff,
     L4_SupportWorker = Staff,
     Member = Staff,
+    Regular = Staff,
     Leader = Supervisor,
     TeamLead = Supervisor,
     Manager = Management,

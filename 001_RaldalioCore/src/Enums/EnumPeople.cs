@@ -259,6 +259,7 @@ namespace Raldalio.Core.Enums
         ContactPerson = 3,
         Contractor = 4,
         Client = 5,
-        Pharmacy = 6
+        Pharmacy = 6,
+        Business = 7
     }
 }
