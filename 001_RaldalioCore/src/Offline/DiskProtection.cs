@@ -9,4 +9,7 @@ public enum DiskProtection
     On = 1,
     Off = 2,
     Suspended = 3,
+
+    /// <summary>BitLocker is still encrypting the disk.</summary>
+    Encrypting = 4,
 }

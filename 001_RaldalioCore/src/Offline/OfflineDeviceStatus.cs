@@ -26,5 +26,20 @@ public enum OfflineDeviceStatus
     /// <summary>Refused outright: a lost or stolen phone, withdrawn by the administrator and not wanted back. Ends the organisation's accounts on it (activation refuses); locked copies on the disk still open with the key.</summary>
     Barred = 4,
     Registered = Active,
-    SyncSucceeded = 5
+    SyncSucceeded = 5,
+
+    /// <summary>The device's key was moved to another holder: the next sign-in starts over.</summary>
+    ReAssociated = 6,
+
+    /// <summary>Approved, and still making its first offline copy.</summary>
+    Installing = 7,
+    Ready = Active,
+    Approved = Active,
+    AwaitingApproval = Pending,
+    EnrollmentRequested = Pending,
+    TurnedOff = Withdrawn,
+    Revoked = Withdrawn,
+    Retired = Withdrawn,
+    Terminated = Withdrawn,
+    Rejected = Barred
 }

@@ -6,4 +6,5 @@ public enum ComputerSignInKind
     Windows,
     Pin,
     WindowsHello = Windows,
+    Biometric = Windows,
 }
