@@ -7,5 +7,7 @@ public enum ClaimReviewRule
     OverLimit,
     NoFurtherReview,
     LimitThreshold = OverLimit,
-    RandomOnly = 3
+    RandomOnly = 3,
+    AllClaims = EveryClaim,
+    Unlimited = NoFurtherReview,
 }

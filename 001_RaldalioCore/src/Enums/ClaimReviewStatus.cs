@@ -13,5 +13,7 @@ public enum ClaimReviewStatus
     OnHold,
     Passed = Approved,
     Failed = 8,
-    InProgress = 9
+    InProgress = 9,
+    FinanceReview = AwaitingFinance,
+    NeedsReview = PendingReview,
 }

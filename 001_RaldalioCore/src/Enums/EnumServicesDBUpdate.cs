@@ -123,7 +123,11 @@ namespace Raldalio.Core.Enums
         /// <summary>Replaced by a corrected claim.</summary>
         Corrected = 18,
         /// <summary>Divided into claims of its own.</summary>
-        Split = 19
+        Split = 19,
+        Accepted = 20,
+        PaidInRepayment = 21,
+        PreReviewed = 22,
+        Stopped = 23,
     }
 
     /// <summary>How a service's funding is measured.</summary>

@@ -7,5 +7,6 @@ public enum FeedItemType
 {
     SiteNote = 1,
     Hazard = 2,
-    Incident = 3
+    Incident = 3,
+    Note = SiteNote,
 }

@@ -30,5 +30,7 @@ public enum InvoiceMatchResult
     /// The file recorded the payment as returned or not cleared. Never treated as paid, and
     /// it marks only the one invoice that could be matched, so a run of zeros never appears.
     /// </summary>
-    Rejected = 4
+    Rejected = 4,
+    Paid = Matched,
+    Part = PaidDifferently,
 }

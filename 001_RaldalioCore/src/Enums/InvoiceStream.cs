@@ -8,5 +8,7 @@ public enum InvoiceStream
     Quavavan = 1,
     Egl = 2,
     Ffs = 3,
-    Sil = 4
+    Sil = 4,
+    CoreSupports = 5,
+    DisabilitySupports = 6,
 }

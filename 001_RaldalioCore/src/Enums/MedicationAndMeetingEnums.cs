@@ -108,7 +108,8 @@ public enum MeetingActionState
     /// Open is zero, so a new row starts as open.
     /// </summary>
     Open = 0,
-    Done = 1
+    Done = 1,
+    Arising = Open,
 }
 
 /// <summary>
@@ -160,7 +161,14 @@ public enum MeetingItemKind
     TryItNow = TryIt,
     TopicAgenda = Topic,
     OpenItems = MattersArising,
-    Game = 8
+    Game = 8,
+    Discussion = Topic,
+    OpenMatters = MattersArising,
+    Quickfire = Quiz,
+    Try = TryIt,
+    TryOut = TryIt,
+    Help = Guide,
+    Decision = Poll,
 }
 
 public enum MeetingOwnScore
@@ -189,8 +197,13 @@ public enum MeetingPhase
     Scores = 4,
     Podium = 5,
     Ended = 6,
-    Finished = Ended,
-    Connected = 7
+    Finished = Podium,
+    Connected = 7,
+    Admitting = Lobby,
+    Item = Slide,
+    QuestionOpen = Question,
+    QuestionClosed = Reveal,
+    Scoreboard = Scores,
 }
 
 /// <summary>
@@ -211,7 +224,9 @@ public enum MeetingProposalState
     Waiting = 0,
     Approved = 1,
     Declined = 2,
-    Withdrawn = 3
+    Withdrawn = 3,
+    Adopted = Approved,
+    Pending = Waiting,
 }
 
 /// <summary>
@@ -223,7 +238,8 @@ public enum MeetingQuestionKind
     TrueFalse = 1,
     ClosestNumber = 2,
     Estimate = ClosestNumber,
-    BestAnswer = 3
+    BestAnswer = 3,
+    Closest = ClosestNumber,
 }
 
 /// <summary>
@@ -267,7 +283,8 @@ public enum MeetingSlideLayout
     ThankYou = 7,
     Anchor = 8,
     HeadlineCentre = 9,
-    Picture = 10
+    Picture = 10,
+    ApologiesMessages = 11,
 }
 
 public enum MeetingSlidePattern
@@ -299,7 +316,9 @@ public enum MeetingTeamsBy
     Random = 2,
 
     /// <summary>The people take a team on their phone once they have their own code.</summary>
-    PeopleChoose = 3
+    PeopleChoose = 3,
+    Pick = PeopleChoose,
+    Site = RaldalioTeam,
 }
 
 public enum MeetingStatus
@@ -312,7 +331,9 @@ public enum MeetingStatus
     /// </summary>
     Open = 1,
     Ended = 2,
-    InProgress = 3
+    InProgress = 3,
+    Live = InProgress,
+    Running = InProgress,
 }
 
 public enum MeetingType

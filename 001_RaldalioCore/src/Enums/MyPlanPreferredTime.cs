@@ -16,4 +16,7 @@ public enum MyPlanPreferredTime
     Evening = 4,
     Night = 5,
     AsNeeded = 6,
+    LateNight = Night,
+    Anytime = 7,
+    Any = Anytime,
 }

@@ -14,4 +14,7 @@ public enum MyPlanRoutinePriority
     NiceToHave = 2,
     /// <summary>Not used by this agency: it sets no target, so nothing falls short of it.</summary>
     NotUsed = 3,
+    Required = MustDo,
+    MustOpen = MustDo,
+    EveryMark = 4,
 }

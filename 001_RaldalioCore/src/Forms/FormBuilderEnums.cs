@@ -21,7 +21,20 @@ public enum FormStart
     /// <summary>Runs on a cycle, when the work is due.</summary>
     Cadence = 5,
     /// <summary>Carries a job offer to a candidate.</summary>
-    Induction = 6
+    Induction = 6,
+    Filed = Staff,
+    Sent = SendStaff,
+    SentToNoLogin = NoLogin,
+    Asked = Survey,
+    OnClient = Agreement,
+    Scheduled = Cadence,
+    NewStaffWeek = Induction,
+    AfterNew = 7,
+    AfterChanged = 8,
+    AfterCompleted = 9,
+    Bulk = 10,
+    Candidate = 11,
+    Client = 12,
 }
 
 /// <summary>How a form record stands.</summary>
@@ -38,7 +51,10 @@ public enum FormRecordState
     /// <summary>Pulled back by the profile holder or the applicant while submitted. Terminal.</summary>
     Withdrawn = 4,
     Approved = 5,
-    Rejected = 6
+    Rejected = 6,
+    AtWorker = WaitingOnActions,
+    AwaitingSignOff = Open,
+    None = 7,
 }
 
 /// <summary>Which way a form ended where the form's own path decides it.</summary>
@@ -55,7 +71,11 @@ public enum FormResult
     Declined = 2,
     /// <summary>The applicant pulled their own application back. Distinct from a recruiter declining and from a profile holder cancelling.</summary>
     Withdrawn = 3,
-    Cancelled = 4
+    Cancelled = 4,
+    Approved = Done,
+    Closed = Done,
+    AgreementAccepted = 5,
+    Acceptance = AgreementAccepted,
 }
 
 /// <summary>
@@ -112,7 +132,21 @@ public enum FormWhoKind
     /// <summary>The record's owner, held in PositionIds.</summary>
     Owner = 12,
     /// <summary>The person the record is assigned to, held in PositionIds.</summary>
-    Assignee = 13
+    Assignee = 13,
+    Manager = AuthorsManager,
+    ManagerOfSubject = ClientsTeamLeader,
+    PatientNamed = Subject,
+    RecordPerson = Subject,
+    Position = Positions,
+    PositionHolders = Named,
+    Respondent = Author,
+    SeniorManagement = SeniorManagementBand,
+    TierAndUp = Tier,
+    ClientTier = 14,
+    Managers = 15,
+    ManagersByPositions = 16,
+    NamedPositions = 17,
+    Whole = 18,
 }
 
 /// <summary>What the person moving a form on may do with it.</summary>
@@ -131,7 +165,8 @@ public enum FormDecision
     /// <summary>Sent back to the applicant carrying a list of additional actions.</summary>
     SendBackWithActions = 6,
     /// <summary>Handing actions to the applicant rather than the whole fields back.</summary>
-    GiveOut = 7
+    GiveOut = 7,
+    SendBackAndSuggestOutcome = 8,
 }
 
 /// <summary>What a person can do to a form right now.</summary>
@@ -150,7 +185,13 @@ public enum FormOutcomeReach
     /// <summary>Signed by the person it was sent to.</summary>
     Sign = 6,
     /// <summary>Sent on to the person it is for.</summary>
-    Send = 7
+    Send = 7,
+    ApprovedAt = Approve,
+    DeclinedAt = Decline,
+    WithdrawnByAuthor = Withdraw,
+    CancellationApproved = Cancel,
+    SystemCloses = System,
+    Filed = Submit,
 }
 
 /// <summary>Sizing of a text line on a rendered field.</summary>
@@ -162,7 +203,9 @@ public enum FormTextSize
     Short = 0,
     Medium = 1,
     /// <summary>Fills the rest of the line.</summary>
-    Fill = 2
+    Fill = 2,
+    Full = Fill,
+    Small = Medium,
 }
 
 /// <summary>What a field in a form can be.</summary>
@@ -206,7 +249,38 @@ public enum FormFieldKind
     /// <summary>One to five stars.</summary>
     Rating = 22,
     /// <summary>How it went, as a number out of a named high.</summary>
-    Score = 23
+    Score = 23,
+    Text = ShortText,
+    Textarea = LongText,
+    Integer = Number,
+    Decimal = Number,
+    Switch = YesNo,
+    Choice = OneChoice,
+    RadioGroup = OneChoice,
+    Select = OneChoice,
+    Exact = SeveralChoices,
+    Checkbox = SeveralChoices,
+    Address = MeetingPlace,
+    Files = Documents,
+    FileUpload = Documents,
+    Group = Rows,
+    Table = Rows,
+    Note = FixedText,
+    Statement = FixedText,
+    Acceptance = Acknowledgement,
+    Acknowledge = Acknowledgement,
+    Caused = Hazard,
+    Caught = Consequences,
+    Worked = SystemPart,
+    Practice = Quiz,
+    Age = 24,
+    Counter = 25,
+    Email = 26,
+    Heading = 27,
+    Phone = 28,
+    RiskMatrix = 29,
+    Signature = 30,
+    Paragraph = 31,
 }
 
 /// <summary>What a profile may do with a form tab.</summary>
@@ -262,5 +336,6 @@ public enum SurveyChannel
     /// <summary>Worked on the person's own To do list.</summary>
     ToDoList = 0,
     /// <summary>A link copied out to go through email or text.</summary>
-    Link = 1
+    Link = 1,
+    InBox = ToDoList,
 }

@@ -30,7 +30,13 @@ namespace Raldalio.Core.Funding
         /// <summary>Exactly matches one debit in the core ledger.</summary>
         Internal = 2,
         /// <summary>It is going to IRD, not to somebody with an account.</summary>
-        Ird = 3
+        Ird = 3,
+        Client = ClientsAccount,
+        ClientAccount = ClientsAccount,
+        DirectToOtherParty = PayeeDirect,
+        Payee = PayeeDirect,
+        InlandRevenue = Ird,
+        InternationalTransfer = 4,
     }
 
     /// <summary>How strongly a direct credit flag is shown.</summary>
@@ -187,7 +193,13 @@ namespace Raldalio.Core.Funding
         Denied = 5,
         Paid = 6,
         Future = 7,
-        Credit = 8
+        Credit = 8,
+        AwaitingReview = PendingReview,
+        NeedsReview = PendingReview,
+        Held = OnHold,
+        NotPayable = Denied,
+        Scheduled = Future,
+        Queued = Pending,
     }
 
     public enum PlanCopyKind

@@ -11,5 +11,6 @@ namespace Raldalio.Core.Governance
         JobOffer = 3,
         EmploymentAgreement = 4,
         Resource = 5,
+        Report = 6,
     }
 }

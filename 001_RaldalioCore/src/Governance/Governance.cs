@@ -29,6 +29,11 @@ namespace Raldalio.Core.Governance
         /// Byte backing: registers may run up to 255.
         /// </summary>
         Contracts   = 11, // Finance tab contractor contracts
+        Document = Documents,
+        Risk = Risks,
+        Policies = Documents,
+        PlanHeader = PlanWhole,
+        PlanActions = 12,
     }
 
     /// <summary>Severity — drives derived row colour. Low · Medium · High · Extreme (the 4-step ladder).</summary>
@@ -54,6 +59,8 @@ namespace Raldalio.Core.Governance
         OnTrack    = 2,
         AtRisk     = 3,
         Complete   = 4,
+        Done = Complete,
+        Working = Underway,
     }
 
     /// <summary>Compliance-item state.</summary>
@@ -65,6 +72,7 @@ namespace Raldalio.Core.Governance
         Current = 0,  // future-dated (or no stored date); shows a calm next-due date
         Due     = 1,  // due now; the completion enquiry shows here
         Overdue = 2,  // past date
+        DueSoon = 3,
     }
 
     /// <summary>Visibility dimension - who may read a register row.</summary>

@@ -17,7 +17,8 @@ namespace Raldalio.Core.Houses
         Disposed = 4,
         Other = 5,
         Removed = 6,
-        ReturnedToUse = 7
+        ReturnedToUse = 7,
+        Repair = Repaired,
     }
 
     /// <summary>
@@ -43,6 +44,9 @@ namespace Raldalio.Core.Houses
         /// </summary>
         Planned = 1,
         Away = 2,
-        Returned = 3
+        Returned = 3,
+        Active = Away,
+        Closed = Returned,
+        Overdue = 4,
     }
 }

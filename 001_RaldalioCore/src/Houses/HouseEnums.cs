@@ -18,22 +18,26 @@ namespace Raldalio.Core.Houses
     /// <summary>
     /// Same names and numbers as SiteStatus, but a separate byte-backed type.
     /// </summary>
-    public enum HouseStatus : byte { Active = 1, Inactive = 2, Closed = 3 }
+    public enum HouseStatus : byte { Active = 1, Inactive = 2, Closed = 3,
+    Sold = Closed, }
 
     /// <summary>
     /// Mirrors SiteCertificationStatus value for value, so casts between the two stay correct only
     /// while both keep these numbers.
     /// </summary>
     public enum HouseCertificationStatus : byte { NotCertified = 1, Pending = 2, Certified = 3, Expired = 4,
-    NotRequired = 5 }
+    NotRequired = 5,
+    Provisional = 6, }
 
     /// <summary>
     /// Reversal and Correction are their own origins, so a reversing entry stays tellable from a
     /// hand-made one.
     /// </summary>
-    public enum HouseFundEntryOrigin : byte { Manual = 1, ScheduledTopUp = 2, Reversal = 3, Correction = 4, LegacyLinked = 5 }
+    public enum HouseFundEntryOrigin : byte { Manual = 1, ScheduledTopUp = 2, Reversal = 3, Correction = 4, LegacyLinked = 5,
+    TopUp = ScheduledTopUp, }
 
-    public enum HouseFundEntryType : byte { Allocation = 1, Expense = 2, Adjustment = 3 }
+    public enum HouseFundEntryType : byte { Allocation = 1, Expense = 2, Adjustment = 3,
+    MoneyIn = Allocation, }
 
     /// <summary>
     /// Same numbers as RentFrequency, but a separate type.
@@ -59,7 +63,8 @@ namespace Raldalio.Core.Houses
 
     public enum HazardStatus : byte { Open = 1, Closed = 2 }
 
-    public enum HazardReviewKind : byte { Review = 1, RatingEdit = 2, Reopen = 3 }
+    public enum HazardReviewKind : byte { Review = 1, RatingEdit = 2, Reopen = 3,
+    ReRate = RatingEdit, }
 
     public enum PharmacyRequestStatus
     {

@@ -12,7 +12,9 @@ namespace Raldalio.Core.Houses
         Upcoming = 1,
         InProgress = 2,
         Completed = 3,
-        Cancelled = 4
+        Cancelled = 4,
+        NotStarted = Upcoming,
+        Open = Upcoming,
     }
 
     /// <summary>
@@ -28,7 +30,8 @@ namespace Raldalio.Core.Houses
         Overdue = 3,
         InProgress = 4,
         Completed = 5,
-        Cancelled = 6
+        Cancelled = 6,
+        Done = Completed,
     }
 
     /// <summary>Whether a completion is real or set by hand.</summary>
@@ -38,7 +41,8 @@ namespace Raldalio.Core.Houses
         /// No member is 0; SetByHand marks a completion entered without the work being recorded.
         /// </summary>
         Completed = 1,
-        SetByHand = 2
+        SetByHand = 2,
+        Adjusted = SetByHand,
     }
 
     /// <summary>How often an item repeats.</summary>

@@ -9,7 +9,11 @@ public enum PlacementState : byte
     MovingIn = 1,
     Current = 2,
     CurrentPlannedExit = 3,
-    Ended = 4
+    Ended = 4,
+    Arranged = MovingIn,
+    Incoming = MovingIn,
+    Exited = Ended,
+    Away = 5,
 }
 
 /// <summary>How often a resident's rent falls due.</summary>

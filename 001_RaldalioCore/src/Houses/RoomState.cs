@@ -15,4 +15,8 @@ public enum RoomState : byte
     Maintenance = 3,
     /// <summary>Held for something — someone expected, or reserved for another use.</summary>
     Reserved = 4,
+    Vacant = Available,
+    OutOfService = Maintenance,
+    OutOfUse = Maintenance,
+    Cleaning = 5,
 }

@@ -16,4 +16,6 @@ public enum StintState : byte
     Ending = 3,
     /// <summary>Done — never shown, because you never supported from somewhere you had already left.</summary>
     Ended = 4,
+    Upcoming = Starting,
+    Removed = Ended,
 }

@@ -26,4 +26,13 @@ public enum AbsenceZone : byte
     /// <summary>Available, but the worker is asking for more work — could cover for someone (part-4 5B register row 11, BG3.S5.2).</summary>
     CouldCover = 8,
     NotOffered = 9,
+    ApprovedLeave = Leave,
+    PendingLeave = LeaveAsked,
+    Avoid = Reserved,
+    OfferedCover = CouldCover,
+    OutsideHours = NotOffered,
+    Other = Unavailable,
+    Leaving = 10,
+    Mandatory = 11,
+    Optional = 12,
 }

@@ -8,5 +8,6 @@ public enum ApptGroupKind : byte
     JoinedShift = 1,
     TravelGroup = 2,
     Join = JoinedShift,
-    Travel = TravelGroup
+    Travel = TravelGroup,
+    ConsecutivePair = JoinedShift,
 }

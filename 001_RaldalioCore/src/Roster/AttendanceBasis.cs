@@ -10,4 +10,7 @@ public enum AttendanceBasis : byte
     ManagerObserved = 3,
     DeviceFault = 4,
     NotConfirmed = 5,
+    Mine = 6,
+    Documented = 7,
+    Recorded = 8,
 }

@@ -8,4 +8,6 @@ public enum AttendanceDocumentNeed : byte
     Journal = 1,
     Note = 2,
     JournalOrNote = 3,
+    EntriesOnly = Journal,
+    NoteOnly = Note,
 }

@@ -8,4 +8,6 @@ public enum AttendanceDocumentation : byte
     NotRequired = 1,
     LaterAllowed = 2,
     BeforeCheckOut = 3,
+    DuringApp = BeforeCheckOut,
+    ForIssue = 4,
 }

@@ -15,4 +15,10 @@ public enum AttendanceKind : byte
     RunningLate = 8,
     CannotCome = 9,
     MissedCheckOutFix = 10,
+    Amendment = Details,
+    BackgroundFix = MissedCheckOutFix,
+    PartialLocation = BetterFix,
+    Retraction = Withdraw,
+    Running = RunningLate,
+    Unable = CannotCome,
 }

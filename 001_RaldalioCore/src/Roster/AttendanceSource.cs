@@ -14,4 +14,6 @@ public enum AttendanceSource : byte
     Import = 3,
     /// <summary>The Raldalio Skywire computer app (Diag-2D-6.3).</summary>
     Computer = 4,
+    Desktop = Computer,
+    Backfilled = ManagerEntry,
 }

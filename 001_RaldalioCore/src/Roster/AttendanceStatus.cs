@@ -38,4 +38,9 @@ public enum AttendanceStatus : byte
     NoCheckInNeeded = 8,
     /// <summary>A correction withdrew the only record there was (D81.7.4).</summary>
     Removed = 9,
+    Cancelled = NotGoingAhead,
+    Declined = Removed,
+    ForgotToCheckOut = NoCheckOut,
+    Signed = NoCheckInNeeded,
+    TellWhenLeft = 10,
 }

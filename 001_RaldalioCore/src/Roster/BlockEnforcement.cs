@@ -12,4 +12,8 @@ public enum BlockEnforcement : byte
     Warn = 1,
     Block = 2,
     BlockWithOverride = 3,
+    AutoDecline = 4,
+    Booked = 5,
+    BreakBarrier = 6,
+    HardSlot = 7,
 }

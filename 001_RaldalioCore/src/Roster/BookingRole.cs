@@ -13,4 +13,10 @@ public enum BookingRole : byte
     Second = 2,
     /// <summary>Working with me, no facilitation — no Lead/Second obligation, no Assignment wall check (stage 2B decision, Diag-CW-19).</summary>
     Buddy = 3,
+    Primary = Lead,
+    Support = Second,
+    Break = 4,
+    Carry = 5,
+    Staff = 6,
+    Supervisor = 7,
 }

@@ -27,5 +27,8 @@ public enum ClientHoursStatus : byte
     UnderPlanned = Short,
     NoContract = 8,
     NotPlanned = 9,
-    InForce = 10
+    InForce = 10,
+    AuthorisationEnded = Ended,
+    NoLine = NoAuthorisation,
+    Future = 11,
 }

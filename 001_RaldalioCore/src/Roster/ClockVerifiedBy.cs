@@ -18,4 +18,5 @@ public enum ClockVerifiedBy : byte
     DeviceOnly = 4,
     /// <summary>Online: the receipt the network-clock anchor supplied (D81.12, D81.26.12.6).</summary>
     Receipt = 5,
+    ServerClock = 6,
 }

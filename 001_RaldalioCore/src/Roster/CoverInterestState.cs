@@ -11,4 +11,6 @@ public enum CoverInterestState : byte
     Lapsed = 4,
     Filled = 5,
     Withdrawn = 6,
+    Accepted = Interested,
+    NoResponse = Lapsed,
 }

@@ -16,4 +16,6 @@ public enum CoverPriority : byte
     High = 3,
     /// <summary>Top of the set; carries a faster revisit cadence so the anyone-announcement can reach a critical vacancy (BG3.S5.5).</summary>
     Critical = 4,
+    Normal = Standard,
+    Urgent = Critical,
 }

@@ -10,5 +10,9 @@ public enum ExtraKmDecision : byte
     /// </summary>
     Approved = 1,
     Part = 2,
-    Declined = 3
+    Declined = 3,
+    Full = Approved,
+    None = Declined,
+    Partial = Part,
+    All = Approved,
 }

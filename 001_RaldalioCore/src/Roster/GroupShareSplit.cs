@@ -8,5 +8,6 @@ public enum GroupShareSplit : byte
     Even = 1,
     ByHours = 2,
     ByHand = 3,
-    BySet = 4
+    BySet = 4,
+    Manual = ByHand,
 }

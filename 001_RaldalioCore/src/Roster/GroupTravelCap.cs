@@ -13,5 +13,7 @@ public enum GroupTravelCap : byte
     /// <summary>No cap at all.</summary>
     NoCap = 3,
     Never = NoCap,
-    PerClient = PerClientShare
+    PerClient = PerClientShare,
+    EachClient = PerClientShare,
+    None = NoCap,
 }

@@ -364,7 +364,10 @@ namespace Raldalio.Core.Roster
 			return all;
 		}
 
-		public enum LegKind : byte { Drive = 1, Extra = 2, Manual = 3 }
+		public enum LegKind : byte { Drive = 1, Extra = 2, Manual = 3,
+    Travel = Drive,
+    Breakdown = Extra,
+    Shift = 4, }
 
 		/// <summary>
 		/// What each stop of each split is for (<see cref="Share"/>): the split's drive kilometres,

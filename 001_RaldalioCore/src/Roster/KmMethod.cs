@@ -21,5 +21,7 @@ public enum KmMethod : byte
     Manual = 5,
     Alt = AltAddress,
     Other = Manual,
-    Likely = 6
+    Likely = 6,
+    HomeBack = HomeAndBack,
+    NoMiles = NoMileage,
 }

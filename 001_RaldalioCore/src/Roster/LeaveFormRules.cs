@@ -170,7 +170,9 @@ public static class LeaveFormRules
         HolidayTaken = 3,
         Rest = 4,
         ByHand = 5,
-        Worked = 6
+        Worked = 6,
+        Covered = OpenSeat,
+        Taken = HolidayTaken,
     }
 
     public enum Restore

@@ -151,6 +151,7 @@ public static class ReviewRules
         Open = 2,
         PayStarted = 3,
         Closing = 4,
+        Closed = 5,
     }
 
     /// <param name="fence">The database's next payroll decision, from

@@ -16,4 +16,10 @@ public enum RoutineItemState : byte
     Done = 6,
     /// <summary>Did not get to it (closed note 4, H 204; part-4 V23.10.3 replay-3 parts K and L, D90.7) — an honest worker's untouched Done box lands here, never done.</summary>
     NotDone = 7,
+    At_Risk = NotCovered,
+    Uncovered = NotCovered,
+    Not_Recorded = NotRecorded,
+    Unrecorded = NotRecorded,
+    Prn = AsNeeded,
+    Undone = Due,
 }

@@ -13,4 +13,5 @@ public enum RoutineMissKind : byte
     NotAnswered = 2,
     /// <summary>Logged in and nothing worked for.</summary>
     NoShift = 3,
+    Unanswered = NotAnswered,
 }

@@ -12,4 +12,6 @@ public enum RoutineWindowState : byte
     NoVisit = 3,
     /// <summary>Whatever the case, the day has moved on, so the visit is no longer one to count (Part 3-A, D69.3). Its meaning — what is closed against, and whether the roster's own interpretation may settle a still-open visit — is D69.6's; the enumerated cases are D69.4.</summary>
     Closed = 4,
+    Open_Now = OpenNow,
+    No_Cover_Rostered = NoVisit,
 }

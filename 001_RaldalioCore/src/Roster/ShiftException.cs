@@ -41,4 +41,9 @@ public enum ShiftException : byte
     RoutineMissed = 19,
     /// <summary>The must-do's miss (D87.1.9), OR-ed with the no-medications-record-today miss (2B.5.3 N4); no percentage rides an exception.</summary>
     MustDoMissed = 20,
+    MissedCheckOut = NoCheckOut,
+    NoShow = NoAttendance,
+    RoutineNotDone = RoutineMissed,
+    MustRoutineNotDone = MustDoMissed,
+    RefusedSupport = 21,
 }

@@ -12,5 +12,15 @@ public enum ShiftState : byte
     Planned = 1,
     Approved = 2,
     Removed = 3,
-    Added = 4
+    Added = 4,
+    Cancelled = Removed,
+    Deleted = Removed,
+    Completed = Approved,
+    Confirmed = Approved,
+    Delivered = Approved,
+    Done = Approved,
+    Worked = Approved,
+    Scheduled = Planned,
+    Upcoming = Planned,
+    Disputed = 5,
 }

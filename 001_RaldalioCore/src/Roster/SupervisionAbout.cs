@@ -8,4 +8,6 @@ public enum SupervisionAbout : byte
     /// These are stored values and must not be renumbered.
     /// </summary>
     Client = 1, Staff = 2, General = 3,
+    OwnPerformance = Staff,
+    ServiceUser = Client,
 }

@@ -10,4 +10,5 @@ public enum SupervisionActionState : byte
     Done = 2,
     CarryOn = 3,
     Dropped = 4,
+    Carried = CarryOn,
 }

@@ -8,4 +8,7 @@ public enum SupervisionReadBy : byte
     Managers = 1,
     ManagersAndStaff = 2,
     ManagersStaffAndClient = 3,
+    Supervisor = Managers,
+    Staff = ManagersAndStaff,
+    StaffAndClient = ManagersStaffAndClient,
 }

@@ -8,4 +8,6 @@ public enum SupervisionSaveAs : byte
     SupervisionOnly = 1,
     ClientNote = 2,
     StaffNote = 3,
+    Client = ClientNote,
+    Staff = StaffNote,
 }

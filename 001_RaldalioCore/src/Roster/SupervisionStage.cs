@@ -17,4 +17,13 @@ public enum SupervisionStage : byte
     Cancelled = 10,
     Waiting = 11,
     NotStarted = 12,
+    Running = Open,
+    KeptGoing = Extended,
+    Closed = ChangesClosed,
+    Ambiguous = NotTapped,
+    CannotEnd = NotStarted,
+    Done = Finished,
+    NotGoingAhead = DidNotHappen,
+    Ended = 13,
+    Tentative = 14,
 }

@@ -9,5 +9,8 @@ public enum TravelFit : byte
     Spare = 2,
     Tight = 3,
     OnTime = Right,
-    TooTight = 4
+    TooTight = 4,
+    Road = Right,
+    Loose = Spare,
+    Long = TooTight,
 }

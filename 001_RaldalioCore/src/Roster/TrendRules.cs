@@ -192,11 +192,16 @@ public static class TrendRules
     }
 
     /// <summary>How a worker stands.</summary>
-    public enum Standing : byte { Fine, NeedsLook, TooFew }
+    public enum Standing : byte { Fine, NeedsLook, TooFew,
+    Concerning = NeedsLook,
+    Thin = TooFew, }
 
     /// <summary>Which way a measure went.</summary>
     public enum Direction : byte { Steady, Worse, Better }
 
     /// <summary>What is measured.</summary>
-    public enum Measure : byte { LateIn = 1, LeavingEarly, LeavingLate, MissedTaps, ClientSaid, FarAway }
+    public enum Measure : byte { LateIn = 1, LeavingEarly, LeavingLate, MissedTaps, ClientSaid, FarAway,
+    LeftEarly = LeavingEarly,
+    OverEnded = LeavingLate,
+    Rating = ClientSaid, }
 }

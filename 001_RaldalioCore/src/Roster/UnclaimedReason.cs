@@ -10,6 +10,7 @@ namespace Raldalio.Core.Roster
     /// </summary>
     PublicHolidayTaken = 1,
     TypeNotClaimed = 2,
-    MarkedNotClaimed = 3
+    MarkedNotClaimed = 3,
+    SupportTypeNotClaimed = TypeNotClaimed,
   }
 }

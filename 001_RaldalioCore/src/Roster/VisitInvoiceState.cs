@@ -13,6 +13,8 @@ namespace Raldalio.Core.Roster
     InInvoiceRun = 4,
     ToInvoice = 3,
     NotYet = 2,
-    NotCharged = 1
+    NotCharged = 1,
+    NotClaimed = NotCharged,
+    ReadyToInvoice = ToInvoice,
   }
 }

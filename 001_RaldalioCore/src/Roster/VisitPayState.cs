@@ -16,6 +16,10 @@ namespace Raldalio.Core.Roster
     NotPaid = 6,
     PaidCancelledLate = 7,
     Leave = 8,
-    Paid = 9
+    Paid = 9,
+    AwaitingReview = ToCheck,
+    ReadyForRun = ReadyForPay,
+    Withheld = NotPaid,
+    LateCancelled = PaidCancelledLate,
   }
 }

@@ -6,7 +6,8 @@ namespace Raldalio.Core.Roster
   public enum WorkCheckIn : byte
   {
     None = 1,
-    Phone = 2
+    Phone = 2,
+    Attended = 3,
   }
   public enum WorkCategory : byte
   {
@@ -16,13 +17,17 @@ namespace Raldalio.Core.Roster
     Review = 4, // Reviewing
     StaffTime = 5, // Staff time without anyone
     Supervision = 6, // Supervision
-    Meeting = 7 // A staff meeting
+    Meeting = 7, // A staff meeting
+    Office = 8,
+    Placeholder = 9,
   }
   public enum WorkClientRule : byte
   {
     None = 1,
     Optional = 2,
-    Required = 3
+    Required = 3,
+    ForbidClient = None,
+    RequireClient = Required,
   }
   /// <summary>
   /// What happens to the unrostered work when the worker is on leave.
@@ -48,6 +53,10 @@ namespace Raldalio.Core.Roster
   {
     None = 1,
     Routed = 2,
-    ClaimedOnly = 3
+    ClaimedOnly = 3,
+    Omit = None,
+    DeductHomeLeg = 4,
+    Office = 5,
+    Unresolved = 6,
   }
 }

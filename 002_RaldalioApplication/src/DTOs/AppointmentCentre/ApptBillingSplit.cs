@@ -10,4 +10,6 @@ public enum ApptBillingSplit : byte
 
     /// <summary>Divided by hand.</summary>
     ByHand = 2,
+    Shared = Even,
+    PerClient = ByHand,
 }

@@ -72,4 +72,15 @@ public enum ApptCheckCode : byte
 
     /// Something on the Outlook calendar already has the time.
     Outlook = 26,
+    ClientHoursExceeded = ClientHours,
+    WorkerAlreadyWorking = Clash,
+    WorkerAbsent = Leave,
+    CancelledSeat = 27,
+    ClientRoster = 28,
+    FamilyAlreadyWorking = 29,
+    InThisCareReceiver = 30,
+    SwapNoSeat = 31,
+    TravelFromBeforeEnded = 32,
+    TravelToAfterStarts = 33,
+    WorkersLocationUnknown = 34,
 }

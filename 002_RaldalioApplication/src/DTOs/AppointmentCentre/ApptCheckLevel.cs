@@ -21,4 +21,7 @@ public enum ApptCheckLevel : byte
     /// Will not save at all. Fix the inputs and put the request in again.
     /// </summary>
     Refuse = 4,
+    Conflict = Refuse,
+    Warning = Warn,
+    Needed = NeedsReason,
 }

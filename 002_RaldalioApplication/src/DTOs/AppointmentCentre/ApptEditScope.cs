@@ -13,4 +13,7 @@ public enum ApptEditScope : byte
 
     /// <summary>Every one through the leave.</summary>
     ThroughLeave = 3,
+    ThisOccurrence = ThisVisit,
+    ThisAndAfter = FromDate,
+    AllEvents = 4,
 }

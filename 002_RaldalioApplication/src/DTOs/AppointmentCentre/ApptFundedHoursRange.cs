@@ -14,4 +14,5 @@ public enum ApptFundedHoursRange : byte
     Day = 3,
     /// <summary>The funding period starting before the date.</summary>
     Starting = Period,
+    LastWeek = Week,
 }

@@ -20,4 +20,13 @@ public enum ApptHoursItemKind : byte
     PublicHolidayWorked = 10,
     Mileage = 11,
     NotGoneAhead = 12,
+    BelowGuaranteed = GuaranteeShortfall,
+    CancelledNotice = CancelledWithNotice,
+    ClientAbsentUnpaid = NotGoneAhead,
+    HighMileage = KmOverLimit,
+    LateCancellation = CancelledShortNotice,
+    LongShift = LongDay,
+    PhWorked = PublicHolidayWorked,
+    Sleepover = Sleepovers,
+    AbsenceNoContact = 13,
 }

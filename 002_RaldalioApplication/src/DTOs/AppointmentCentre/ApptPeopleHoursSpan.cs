@@ -15,4 +15,6 @@ public enum ApptPeopleHoursSpan : byte
     ClaimPeriod = 3,
     PayPeriod = 4,
     Custom = 5,
+    FortnightFromDate = 6,
+    Month4 = ClaimPeriod,
 }

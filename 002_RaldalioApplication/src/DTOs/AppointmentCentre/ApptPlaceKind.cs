@@ -9,4 +9,6 @@ public enum ApptPlaceKind : byte
     Office = 2,
     Saved = 3,
     Other = 4,
+    DwellingChild = 5,
+    NonDwellingChild = 6,
 }

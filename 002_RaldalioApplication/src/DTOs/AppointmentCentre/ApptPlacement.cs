@@ -8,4 +8,5 @@ public enum ApptPlacement : byte
 
     /// <summary>Asked for: an answer owed, or declined.</summary>
     Offered = 2,
+    Walk = 3,
 }

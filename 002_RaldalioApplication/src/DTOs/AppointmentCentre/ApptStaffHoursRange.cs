@@ -11,4 +11,5 @@ public enum ApptStaffHoursRange : byte
     Day = 3,
     /// <summary>The pay fortnight ending with the date.</summary>
     Ending = Fortnight,
+    LastWeek = Week,
 }

@@ -11,4 +11,8 @@ public enum ApptTravelSide : byte
 
     /// <summary>For the first one of the day.</summary>
     FirstOfDay = 3,
+    Before = FromPrevious,
+    After = ToNext,
+    Next = ToNext,
+    Start = FirstOfDay,
 }

@@ -14,7 +14,10 @@ public enum FundingPaceStatus
     OnTrack,
     Overspending,
     Underspending,
-    AuthorisationEnded
+    AuthorisationEnded,
+    Behind = Overspending,
+    Underspend = Underspending,
+    Closed = AuthorisationEnded,
 }
 
 /// <summary>
@@ -31,4 +34,5 @@ public enum FundingStatus
 }
 
 /// <summary>Whether a projection found work on the run or on the roster.</summary>
-public enum ProjectedSource { ClaimRun, Roster }
+public enum ProjectedSource { ClaimRun, Roster,
+    Scheduled = Roster, }

@@ -13,5 +13,10 @@ public enum MeetingPersonState
     Settled = 3,
     Excused = 4,
     OnRoster = 5,
-    Away = 6
+    Away = 6,
+    Covered = Settled,
+    OnRota = OnRoster,
+    StillNeedsRota = ToCall,
+    Booked = 7,
+    Overridden = 8,
 }

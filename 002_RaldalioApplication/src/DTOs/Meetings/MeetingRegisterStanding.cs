@@ -16,5 +16,9 @@ public enum MeetingRegisterStanding
     DidNotCome = 3,
     Excused = 4,
     WalkIn = 5,
-    Away = 6
+    Away = 6,
+    Attended = Came,
+    CoveredAnother = Followed,
+    NotAttended = DidNotCome,
+    WalkedIn = WalkIn,
 }

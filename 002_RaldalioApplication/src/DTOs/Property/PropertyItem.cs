@@ -11,7 +11,13 @@ public enum PropertyStatus
     Issued,
     Repairing,
     Lost,
-    Disposed
+    Disposed,
+    InMaintenance = Repairing,
+    LostStatus = Lost,
+    Out = Issued,
+    Retired = Disposed,
+    Scrapped = Disposed,
+    Returned = InStore,
 }
 
 /// <summary>
@@ -34,7 +40,8 @@ public enum PropertyBookingState
     Booked,
     PickedUp,
     Returned,
-    Cancelled
+    Cancelled,
+    Out = PickedUp,
 }
 
 /// <summary>

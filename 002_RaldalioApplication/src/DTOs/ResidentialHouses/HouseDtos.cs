@@ -8,7 +8,9 @@ public enum HouseBandState
     Banded,
     NoBand,
     NotInForce,
-    NoLine
+    NoLine,
+    LapsedAuth = NotInForce,
+    Unbanded = NoBand,
 }
 
 /// <summary>

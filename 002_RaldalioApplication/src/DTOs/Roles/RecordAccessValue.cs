@@ -7,5 +7,6 @@ public enum RecordAccessValue
 {
     Open,
     Reason,
-    Request
+    Request,
+    None = 3,
 }

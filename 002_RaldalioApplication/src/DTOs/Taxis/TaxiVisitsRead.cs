@@ -8,5 +8,7 @@ public enum TaxiVisitsRead
     Off,
     Withheld,
     Read,
-    OwnOnly
+    OwnOnly,
+    Checked = Read,
+    NothingBooked = 4,
 }
