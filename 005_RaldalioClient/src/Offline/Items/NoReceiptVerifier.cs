@@ -31,7 +31,7 @@ public sealed class NoReceiptVerifier : IReceiptVerifier
 /// The verify answer on the non-throwing path. A read that proved nothing returns
 /// <see cref="None"/> rather than throwing; <see cref="Of"/> wraps a body that was answered.
 /// </summary>
-public sealed record ReceiptsVerifyRead(
+public sealed partial record ReceiptsVerifyRead(
     ReceiptsVerifyOutcome Outcome,
     ReceiptsVerifyResponse? Value)
 {

@@ -92,10 +92,10 @@ public sealed class SentJournalEpochWatch
             var read2 = await _verifier.VerifyReceiptsAsync(chunk, session, cancellationToken).ConfigureAwait(false);
             // Any call that is not answered stops the whole check before anything is written.
             // Items already put back stay waiting, and the next check asks again.
-            if (read2.Outcome != ReceiptsVerifyOutcome.Answered)
+            if (read2.Status != VerifyReceiptsStatus.Answered)
                 return EpochWatchResult.NotNow;
-            foreach (var verdict in read2.Value!.Receipts)
-                (string.Equals(verdict.State, "Found", StringComparison.Ordinal) ? found : missing).Add(verdict.Key);
+            foreach (var (key, verdict) in read2.Statuses)
+                (string.Equals(verdict.State, "Found", StringComparison.Ordinal) ? found : missing).Add(key);
         }
 
         // A held item under a request the API does not have goes back to waiting, and
