@@ -244,6 +244,44 @@ public static partial class GovernanceCentreRules
         _ => r.ToString(),
     };
 
+    /// <summary>
+    /// What the overview lists under "Needs attention": requirements due or overdue, documents
+    /// past review, contracts ending, and (for the Board) overdue Board actions. Each register
+    /// shows only to a viewer who may open its tab; Order is days to the date, most pressing first.
+    /// </summary>
+    public static IReadOnlyList<AttentionRow> Attention(GovIndex g)
+    {
+        var rows = new List<AttentionRow>();
+        string When(DateTime d) => g.DaysTo(d) < 0 ? "Overdue since " + GovIndex.Day(d) : "Due " + GovIndex.Day(d);
+        if (g.Viewer.CanView)
+        {
+            foreach (var c in g.Centre.Compliance)
+            {
+                var s = g.State(c);
+                if (s == ComplianceState.Current) continue;
+                rows.Add(new("c" + c.Id, "Compliance", c.Requirement, s == ComplianceState.Overdue ? "Overdue" : "Due soon",
+                    ToneOf(s), g.Names(c.OwnerIds), When(c.NextDue), g.DaysTo(c.NextDue), new(ComplianceTarget, c.Id)));
+            }
+            foreach (var d in g.Centre.Documents.Where(g.ReviewOverdue))
+                rows.Add(new("d" + d.Id, "Document", d.Title, "Review overdue", Tone.Error, g.OwnerOf(d),
+                    When(d.NextReview!.Value), g.DaysTo(d.NextReview!.Value), new(DocumentTarget, d.Id)));
+            foreach (var c in g.Centre.Contracts)
+            {
+                var s = ContractState(g, c);
+                if (!s.Ending) continue;
+                rows.Add(new("k" + c.Id, "Contract", c.Name, s.Word, s.Tone == "error" ? Tone.Error : Tone.Warn, c.Funder,
+                    (s.DaysToEnd < 0 ? "Ended " : "Ends ") + GovIndex.Day(c.End), s.DaysToEnd, new(ContractTarget, c.Id)));
+            }
+        }
+        if (g.Board)
+            foreach (var a in g.Centre.Actions.Where(g.Overdue))
+                rows.Add(new("a" + a.Id, "Board action", a.What, "Overdue", Tone.Error, g.Names(a.OwnerIds),
+                    When(a.Due), g.DaysTo(a.Due), new(ActionTarget, a.Id)));
+        return rows.OrderBy(r => r.Order).ToList();
+    }
+
+    private const string ComplianceTarget = "compliance", DocumentTarget = "document", ContractTarget = "contract", ActionTarget = "action";
+
     /// <summary>One row under "Needs attention", with the date.</summary>
     public sealed record AttentionRow(string Id, string What, string Item, string State,
         Tone Tone, string Owner, string When, int Order, GovTarget Target);
