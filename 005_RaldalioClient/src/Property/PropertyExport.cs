@@ -1,4 +1,5 @@
 using Raldalio.Application.DTOs.Property;
+using Raldalio.Core.Property;
 using Raldalio.Client.Export;
 
 namespace Raldalio.Client.Property;
