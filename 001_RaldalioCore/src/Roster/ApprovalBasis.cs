@@ -13,4 +13,5 @@ public enum ApprovalBasis : byte
     PayrollAsRostered = 6,
     Contractor = 7,
     Imported = 9,
+    Corrected = ManagerReview,
 }

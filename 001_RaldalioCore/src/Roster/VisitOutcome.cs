@@ -75,5 +75,6 @@ namespace Raldalio.Core.Roster
     ReplacedReserve = 42,
     TurnedAway = 43,
     Unsuccessful = 44,
+    CarerBailed = WorkerDidntTurnUp,
   }
 }

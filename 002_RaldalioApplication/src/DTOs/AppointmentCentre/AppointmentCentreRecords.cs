@@ -2,6 +2,11 @@ namespace Raldalio.Application.DTOs.AppointmentCentre;
 
 public sealed class ApptCarBookingDto
 {
+    public DateTime Start { get; set; }
+    public DateTime End { get; set; }
+    public bool AllDay { get; set; }
+    /// <summary>Who booked it, as the band names them.</summary>
+    public string? Who { get; set; }
 }
 
 public sealed class ApptCorrectTimesRequest
@@ -16,8 +21,8 @@ public sealed class ApptCorrectTimesRequest
 public sealed class ApptInsteadDto
 {
     public bool Claimed { get; set; }
-    public string End { get; set; } = string.Empty;
-    public string Start { get; set; } = string.Empty;
+    public DateTime End { get; set; }
+    public DateTime Start { get; set; }
     public string Title { get; set; } = string.Empty;
     public bool WentThere { get; set; }
     public string Words { get; set; } = string.Empty;
@@ -26,13 +31,15 @@ public sealed class ApptInsteadDto
 
 public sealed class ApptPlannedTimeDto
 {
-    public string End { get; set; } = string.Empty;
+    public DateTime End { get; set; }
     public int Id { get; set; }
     public bool Mine { get; set; }
     public string Name { get; set; } = string.Empty;
     public string? Notes { get; set; }
-    public string Start { get; set; } = string.Empty;
+    public DateTime Start { get; set; }
     public int? Version { get; set; }
+    /// <summary>The worker the held hour belongs to.</summary>
+    public int? WorkerId { get; set; }
 }
 
 public sealed class ApptRosterShareChoiceDto

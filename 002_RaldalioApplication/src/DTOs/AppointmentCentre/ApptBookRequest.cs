@@ -78,6 +78,8 @@ public sealed class ApptBookStaffDto
     public int? WorkerId { get; set; }
     public BookingRole Role { get; set; } = BookingRole.Second;
     public bool Billable { get; set; } = true;
+    /// <summary>The staff member attends the visit, not only holds the seat.</summary>
+    public bool Attends { get; set; } = true;
 }
 
 /// <summary>One client on a visit, and when they are with it. Null times mean the whole visit.</summary>

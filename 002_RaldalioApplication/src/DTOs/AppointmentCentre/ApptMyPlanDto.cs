@@ -186,6 +186,8 @@ public sealed class ApptPcNoteDto
 public sealed class ApptSpareDto
 {
     public string Key { get; set; } = "";
+    /// <summary>The spare time has been explained, so it is not drawn as a band.</summary>
+    public bool Explained { get; set; }
     public int WorkerId { get; set; }
     public DateTime From { get; set; }
     public DateTime To { get; set; }

@@ -68,6 +68,11 @@ namespace Raldalio.Application.DTOs.Mail
         public int SentFiles { get; set; }
         public DateTime? FirstSentAt { get; set; }
         public MailThreadSendDto? Send { get; set; }
+        public bool Closed { get; set; }
+        /// <summary>Put away from your list; AwayIdle when it was put away for being idle.</summary>
+        public bool Away { get; set; }
+        public bool AwayIdle { get; set; }
+        public bool CanAddPeople { get; set; }
     }
 
     /// <summary>
@@ -89,7 +94,7 @@ namespace Raldalio.Application.DTOs.Mail
         public DateTime? ReleaseAt { get; set; }
         public bool AsksReply { get; set; }
         public MailAskedDto? Asked { get; set; }
-        public List<int> RepliesTo { get; set; } = new();
+        public List<MailReplyToDto> RepliesTo { get; set; } = new();
         public List<MailFileDto>? Files { get; set; }
         public List<MailLinkDto>? Links { get; set; }
         public List<MailOpenDto> Opens { get; set; } = new();
@@ -100,9 +105,23 @@ namespace Raldalio.Application.DTOs.Mail
         public bool ByIsYou { get; set; }
     }
 
+    /// <summary>A message this one replies to: stated by the writer, or carried over as taken.</summary>
+    public sealed class MailReplyToDto
+    {
+        public int AskMessageId { get; set; }
+        public bool Carried { get; set; }
+        public bool AskerIsYou { get; set; }
+        public string? AskerName { get; set; }
+    }
+
     /// <summary>Who a message asked for a reply, and where each of them stands.</summary>
     public sealed class MailAskedDto
     {
+        /// <summary>You are asked and have not replied.</summary>
+        public bool AsksYou { get; set; }
+        /// <summary>You asked, and may stop asking.</summary>
+        public bool CanStop { get; set; }
+        public bool Hook { get; set; }
         public List<MailAskedPersonDto> People { get; set; } = new();
         public DateTime? StoppedAt { get; set; }
         public string? StoppedByName { get; set; }
@@ -117,6 +136,9 @@ namespace Raldalio.Application.DTOs.Mail
         public string Name { get; set; } = string.Empty;
         public bool IsYou { get; set; }
         public string State { get; set; } = "asked";
+        /// <summary>Your own reply, written and not sent yet.</summary>
+        public bool Pending { get; set; }
+        public DateTime? At { get; set; }
     }
 
     /// <summary>A message that asks you for a reply.</summary>
@@ -176,6 +198,7 @@ namespace Raldalio.Application.DTOs.Mail
     {
         public Guid SendKey { get; set; }
         public string Body { get; set; } = string.Empty;
+        public bool AsksReply { get; set; }
         public List<int> FileIds { get; set; } = new();
         public List<MailLinkRequest> Links { get; set; } = new();
     }
@@ -207,6 +230,9 @@ namespace Raldalio.Application.DTOs.Mail
         public MailSendStartDto? Start { get; set; }
         public int? SendId { get; set; }
         public bool SendGone { get; set; }
+        public List<int> RepliesTo { get; set; } = new();
+        public int? ThreadId { get; set; }
+        public bool ThreadGone { get; set; }
     }
 
     /// <summary>The start of a thread, as it was, so it can be written again.</summary>
