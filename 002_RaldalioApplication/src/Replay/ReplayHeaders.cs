@@ -48,6 +48,19 @@ public static class ReplayHeaders
     /// </summary>
     public const string KeptOn = "X-Raldalio-Kept-On";
 
+    /// <summary>On a verify answer: the server lost track of the session.</summary>
+    public const string Drift = "X-Raldalio-Drift";
+
+    /// <summary>On a verify answer: the server dropped its receipts.</summary>
+    public const string Dropped = "X-Raldalio-Dropped";
+
+    /// <summary>On a verify answer: the server answered from a snapshot.</summary>
+    public const string Snapshot = "X-Raldalio-Snapshot";
+
+    /// <summary>The first value of a response header, trimmed; null when it is absent or blank.</summary>
+    public static string? Header(System.Net.Http.Headers.HttpResponseHeaders headers, string name) =>
+        headers.TryGetValues(name, out var values) && values.FirstOrDefault()?.Trim() is { Length: > 0 } value ? value : null;
+
     /// <summary>How long an attempt's key may be.</summary>
     public const int MaxKeyLength = 36;
 

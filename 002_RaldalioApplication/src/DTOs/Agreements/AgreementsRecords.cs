@@ -3,12 +3,21 @@ namespace Raldalio.Application.DTOs.Agreements;
 public sealed class AgreementAssessmentChoiceDto
 {
     public bool AssessmentId { get; set; }
+    public string Name { get; set; } = string.Empty;
+    public string Meta { get; set; } = string.Empty;
 }
 
 public sealed class AgreementBarDto
 {
     public int? AgreementId { get; set; }
     public int LineId { get; set; }
+    public bool Show { get; set; }
+    public string Title { get; set; } = string.Empty;
+    public string LineName { get; set; } = string.Empty;
+    public string Line { get; set; } = string.Empty;
+    public string? HazardLine { get; set; }
+    /// <summary>What to do next, as the bar words it; empty when nothing is owed.</summary>
+    public string Act { get; set; } = string.Empty;
 }
 
 public sealed class AgreementGoalChoiceDto
@@ -26,6 +35,11 @@ public sealed class AgreementLabelValueDto
 public sealed class AgreementSignatureDto
 {
     public int Id { get; set; }
+    public string Name { get; set; } = string.Empty;
+    public string Role { get; set; } = string.Empty;
+    /// <summary>When and how the signature was captured, in words.</summary>
+    public string Captured { get; set; } = string.Empty;
+    public bool HasInk { get; set; }
 }
 
 public sealed class AgreementStaffSignerDto

@@ -38,6 +38,8 @@ public sealed class ApptHoursBucketDto
 {
     public DateTime From { get; set; }
     public DateTime To { get; set; }
+    public DateTime DayFrom { get; set; }
+    public DateTime DayTo { get; set; }
 }
 
 /// <summary>One service line with everything working for the chosen period.</summary>

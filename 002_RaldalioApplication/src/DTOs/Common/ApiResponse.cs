@@ -21,6 +21,14 @@ public record ApiResponse<T>(
     /// </summary>
     [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
     public string? Module { get; init; }
+
+    /// <summary>The body's "error" text, where an error answer gives one.</summary>
+    [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
+    public string? Error { get; init; }
+
+    /// <summary>The problem an error answer names beside its message.</summary>
+    [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
+    public ApiProblem? Problem { get; init; }
 }
 
 /// <summary>

@@ -30,6 +30,8 @@ public sealed class CommsGroupFilterDto
     public List<string> LeftOut { get; set; } = new();
     public List<string> Picks { get; set; } = new();
     public List<string> Ranges { get; set; } = new();
+    /// <summary>The search typed over the tiles.</summary>
+    public string? Query { get; set; }
 }
 
 public sealed class CommsOutlookCopyDto

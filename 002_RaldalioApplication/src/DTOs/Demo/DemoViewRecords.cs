@@ -28,4 +28,14 @@ public sealed class DemoScenarioDto
     public string Centre { get; set; } = string.Empty;
     public string Name { get; set; } = string.Empty;
     public string Route { get; set; } = string.Empty;
+    public string Key { get; set; } = string.Empty;
+    public string? Line { get; set; }
+    public List<DemoScenarioRecordDto> Records { get; set; } = new();
+}
+
+/// <summary>A record a demo scenario touches; Route is null where it has no page.</summary>
+public sealed class DemoScenarioRecordDto
+{
+    public string Name { get; set; } = string.Empty;
+    public string? Route { get; set; }
 }

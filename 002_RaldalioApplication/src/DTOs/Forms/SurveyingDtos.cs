@@ -75,4 +75,8 @@ public sealed record SurveyDesignDto
 public sealed record SurveyTeamDto(int Id, string Name);
 
 /// <summary>@catalog One person the survey can go to.</summary>
-public sealed record SurveyPersonDto(int Id, string Name, Raldalio.Core.Forms.SurveyAudience Kind, List<int> TeamIds);
+public sealed record SurveyPersonDto(int Id, string Name, Raldalio.Core.Forms.SurveyAudience Kind, List<int> TeamIds)
+{
+    /// <summary>The person's own team: the first of their teams, none as 0.</summary>
+    public int TeamId => TeamIds.FirstOrDefault();
+}

@@ -38,10 +38,12 @@ public sealed class GovFileContentDto
 {
     public string? ContentType { get; set; }
     public string FileName { get; set; } = string.Empty;
+    public string Base64 { get; set; } = string.Empty;
 }
 
 public sealed class GovPriorityDto
 {
+    public List<GovPlanActionDto> Actions { get; set; } = new();
 }
 
 public sealed class GovUpdateRequest

@@ -56,6 +56,7 @@ public sealed class MeetingAnswerRequest
 
 public sealed class MeetingApologyDto
 {
+    public string Name { get; set; } = string.Empty;
 }
 
 public sealed class MeetingAskRequest

@@ -347,6 +347,8 @@ public sealed class ResidentRowDto
     /// <summary>Other teams they have their own staff in (0116). The move dialog asks
     /// about these by name.</summary>
     public List<HouseChoiceDto> OtherTeams { get; set; } = new();
+    /// <summary>The resident's client id, as the centre's lists name a resident.</summary>
+    [System.Text.Json.Serialization.JsonIgnore] public int Id => ClientId;
 }
 
 /// <summary>One checklist item on a resident's card (0115).</summary>

@@ -13,6 +13,10 @@ public sealed class FundReceiptFileDto
 
 public sealed class HouseFileDto
 {
+    public int Id { get; set; }
+    public string FileName { get; set; } = string.Empty;
+    public DateTime UploadedAt { get; set; }
+    public string? UploadedBy { get; set; }
 }
 
 public sealed class HouseIncidentDto
@@ -44,6 +48,11 @@ public sealed class HouseItemDto
     public string Severity { get; set; } = string.Empty;
     public string Status { get; set; } = string.Empty;
     public string TradespersonName { get; set; } = string.Empty;
+    /// <summary>The resident a belonging is theirs; null for the house's own assets.</summary>
+    public int? ClientId { get; set; }
+    public Raldalio.Core.Houses.AssetEventType? LatestEvent { get; set; }
+    public DateTime? RemovedAt { get; set; }
+    public decimal? Value { get; set; }
 }
 
 public sealed class HouseTradeDto
@@ -56,6 +65,7 @@ public sealed class HouseTradeDto
     public string Phone { get; set; } = string.Empty;
     public string Type { get; set; } = string.Empty;
     public int TypeId { get; set; }
+    public int Id { get; set; }
 }
 
 public sealed class PharmacyRowDto

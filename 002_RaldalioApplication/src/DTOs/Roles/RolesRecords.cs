@@ -2,11 +2,16 @@ namespace Raldalio.Application.DTOs.Roles;
 
 public sealed class AccessDeciderDto
 {
+    public int UserId { get; set; }
+    public string Name { get; set; } = string.Empty;
+    public string? Position { get; set; }
 }
 
 public sealed class BandDefaultsDto
 {
     public string AuthorityLevel { get; set; } = string.Empty;
+    public List<string> Keys { get; set; } = new();
+    public bool CanEdit { get; set; }
 }
 
 public sealed class PermissionDto
@@ -16,6 +21,7 @@ public sealed class PermissionDto
 public sealed class PermissionSubjectDto
 {
     public string AuthorityLevel { get; set; } = string.Empty;
+    public int Rank { get; set; }
 }
 
 public sealed class PermissionUsageDto

@@ -11,6 +11,9 @@ public sealed class BundleDto
     public bool IsPlatformOnly { get; set; }
     public string Name { get; set; } = string.Empty;
     public List<string> PermissionKeys { get; set; } = new();
+    /// <summary>How many positions hold the bundle.</summary>
+    public int HeldByPositions { get; set; }
+    public int SortOrder { get; set; }
 }
 
 public sealed class KeySetResultDto
@@ -80,4 +83,5 @@ public sealed class WhoSeesWhatReachDto
     public List<string> LacksKey { get; set; } = new();
     public int People { get; set; }
     public List<string> Teams { get; set; } = new();
+    public string Label { get; set; } = string.Empty;
 }

@@ -184,6 +184,7 @@ public class ServiceDocumentListDto
     public bool IsEditable { get; set; }
 
     public bool IsWithinDeleteWindow { get; set; }
+    public bool IsDeclined => DeclinedAt is not null;
 }
 
 /// <summary>

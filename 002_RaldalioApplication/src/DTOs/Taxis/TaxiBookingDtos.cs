@@ -85,6 +85,8 @@ public class TaxiBookingDto
     /// <summary>The pattern it came from, when it was booked as one
     /// of a repeating run.</summary>
     public TaxiBookingRepeatDto? Repeat { get; set; }
+    /// <summary>The names the booking was made under, as the taxi company wrote them.</summary>
+    public List<string> Names { get; set; } = new();
 }
 
 /// <summary>

@@ -10,4 +10,6 @@ public sealed class TaxiCompanyDto
     public bool IsActive { get; set; }
     public string Name { get; set; } = string.Empty;
     public string Phone { get; set; } = string.Empty;
+    public DateTime? ArchivedAt { get; set; }
+    public string? ArchivedByName { get; set; }
 }

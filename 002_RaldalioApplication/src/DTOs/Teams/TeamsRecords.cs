@@ -2,6 +2,11 @@ namespace Raldalio.Application.DTOs.Teams;
 
 public sealed class ArchiveTeamMemberDto
 {
+    public int UserId { get; set; }
+    public string Name { get; set; } = string.Empty;
+    public string? Initials { get; set; }
+    public string? RoleName { get; set; }
+    public bool IsLeader { get; set; }
 }
 
 public sealed class BatchUpdateMembersRequest
@@ -12,6 +17,7 @@ public sealed class BatchUpdateMembersRequest
 
 public sealed class BatchUpdateMembersResult
 {
+    public List<string> Errors { get; set; } = new();
 }
 
 public sealed class CreateMembershipRequestDto
@@ -47,10 +53,21 @@ public sealed class MembershipRequestStatsDto
 
 public sealed class PrimaryTeamMemberDto
 {
+    public int UserId { get; set; }
+    public string Name { get; set; } = string.Empty;
+    public string? Initials { get; set; }
+    public string? RoleName { get; set; }
+    public bool IsLeader { get; set; }
 }
 
 public sealed class RestorePrimaryTeamCandidateDto
 {
+    public int UserId { get; set; }
+    public string Name { get; set; } = string.Empty;
+    public string? Initials { get; set; }
+    public string? RoleName { get; set; }
+    public string? CurrentPrimaryTeamName { get; set; }
+    public bool WasPreviousPrimaryTeam { get; set; }
 }
 
 public sealed class SystemTeamDto
@@ -59,16 +76,27 @@ public sealed class SystemTeamDto
     public string Name { get; set; } = string.Empty;
     public bool Ready { get; set; }
     public bool Role { get; set; }
+    public string Badge { get; set; } = string.Empty;
+    public bool CanChange { get; set; }
+    /// <summary>What the team is for, in a few words.</summary>
+    public string Job { get; set; } = string.Empty;
 }
 
 public sealed class SystemTeamPersonDto
 {
     public string Name { get; set; } = string.Empty;
     public int UserId { get; set; }
+    public string? Position { get; set; }
 }
 
 public sealed class TeamMemberPreviewDto
 {
+    public int UserId { get; set; }
+    public string Name { get; set; } = string.Empty;
+    public string? Initials { get; set; }
+    public string? RoleName { get; set; }
+    public bool IsLeader { get; set; }
+    public bool IsTerminated { get; set; }
 }
 
 public sealed class TeamScopeDto

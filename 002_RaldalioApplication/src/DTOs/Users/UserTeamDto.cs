@@ -9,4 +9,6 @@ public class UserTeamDto
     public string TeamName { get; set; } = string.Empty;
     public DateTime JoinedAt { get; set; }
     public bool IsPrimaryTeam { get; set; }
+    [System.Text.Json.Serialization.JsonIgnore] public bool IsPrimary => IsPrimaryTeam;
+    public string? TeamDescription { get; set; }
 }

@@ -17,4 +17,5 @@ public sealed class OffboardingFinishedEarlyDto
     public DateTime At { get; set; }
     public string ByName { get; set; } = string.Empty;
     public string Note { get; set; } = string.Empty;
+    public string Reason { get; set; } = string.Empty;
 }

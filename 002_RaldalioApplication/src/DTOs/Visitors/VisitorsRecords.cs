@@ -30,4 +30,6 @@ public sealed class VisitorOfficeDto
     public int ReceptionUserId { get; set; }
     public DateTime? ReminderAt { get; set; }
     public string WelcomeLine { get; set; } = string.Empty;
+    public int HostCount { get; set; }
+    public int OnSiteCount { get; set; }
 }
