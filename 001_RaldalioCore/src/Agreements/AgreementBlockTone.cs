@@ -8,4 +8,7 @@ public enum AgreementBlockTone
     Meta,
     Outcome,
     Safeguards,
+    Muted = Meta,
+    Safeguard = Safeguards,
+    Pair = 5,
 }

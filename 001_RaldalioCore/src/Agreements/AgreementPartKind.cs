@@ -9,4 +9,6 @@ public enum AgreementPartKind
     Group,
     Clause,
     Loose,
+    Other = Loose,
+    Service = 6,
 }

@@ -7,4 +7,5 @@ public enum SaSectionKind
     PartHeader,
     Plan,
     Structure,
+    SectionClause = Clause,
 }

@@ -6,4 +6,5 @@ public enum AuditScope
     Changes,
     Attempts,
     Both,
+    All = Both,
 }

@@ -12,4 +12,5 @@ public enum AdjustmentMovement
     WriteOff,
     AccrualToFunding,
     FundingToAccrual,
+    WrongService = WrongFundingType,
 }

@@ -31,5 +31,6 @@ public enum AuthorityLevel
     Administrator = SystemAdmin,
     Executive = SeniorManagement,
     Strategic = SeniorManagement,
-    Unspecified = -1
+    Unspecified = -1,
+    Broker = 9,
 }

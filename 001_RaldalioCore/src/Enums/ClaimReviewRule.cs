@@ -10,4 +10,7 @@ public enum ClaimReviewRule
     RandomOnly = 3,
     AllClaims = EveryClaim,
     Unlimited = NoFurtherReview,
+    AboveLimit = OverLimit,
+    MoreThan = OverLimit,
+    LetEverythingThrough = NoFurtherReview,
 }

@@ -16,4 +16,6 @@ public enum ClaimReviewStatus
     InProgress = 9,
     FinanceReview = AwaitingFinance,
     NeedsReview = PendingReview,
+    ManualReview = PendingReview,
+    NotInReview = None,
 }

@@ -6,4 +6,5 @@ public enum ClientContributionSource
     Manual,
     RosterInvoice,
     PaymentNotification,
+    Dss = 3,
 }

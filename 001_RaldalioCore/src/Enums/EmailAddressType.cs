@@ -8,5 +8,6 @@ public enum EmailAddressType
     Personal = 1,
     Work = 2,
     Secondary = 3,
-    Other = 4
+    Other = 4,
+    WorkEmail = Work,
 }

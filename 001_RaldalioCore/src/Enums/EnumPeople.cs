@@ -33,7 +33,8 @@ namespace Raldalio.Core.Enums
         /// <summary>
         /// 26-89 are unused and can hold further professional roles.
         /// </summary>
-        Other = 90
+        Other = 90,
+        PreferNotToSay = 91,
     }
 
     public enum Title
@@ -245,7 +246,11 @@ namespace Raldalio.Core.Enums
         Training = 5,
         Terminated = 100,
         NotActive = 101,
-        Discharged = 102
+        Discharged = 102,
+        Left = Terminated,
+        Ended = Terminated,
+        ServiceEnded = Discharged,
+        SeparatedAdmin = NotActive,
     }
 
     public enum UserType
@@ -260,6 +265,8 @@ namespace Raldalio.Core.Enums
         Contractor = 4,
         Client = 5,
         Pharmacy = 6,
-        Business = 7
+        Business = 7,
+        ClientData = Client,
+        Contact = ContactPerson,
     }
 }

@@ -152,7 +152,9 @@ namespace Raldalio.Core.Enums
         /// </summary>
         Person   = 0,
         Provider = 1,
-        Extra    = 2
+        Extra    = 2,
+        Client = Person,
+        Staff = Extra,
     }
 
     public enum SaAgreementType

@@ -48,7 +48,12 @@ namespace Raldalio.Core.Enums
         PublicHolidays = 10,
         CoordinationIncluded = 11,
         Coordination = 12,
-        Accrual = 13
+        Accrual = 13,
+        AdminPercentage = Administration,
+        SetupFee = Setup,
+        SleepoverRate = Sleepover,
+        HourlyRate = 14,
+        UntilClientAccess = 15,
     }
 
     /// <summary>
@@ -89,7 +94,10 @@ namespace Raldalio.Core.Enums
         Cancelled = 6,
         ExitNotSent = 7,
         ExitProcessed = 8,
-        Finished = 9
+        Finished = 9,
+        AwaitingAuthorisation = AwaitingSA,
+        Completed = Finished,
+        Approved = 10,
     }
 
     /// <summary>Where a service claim stands.</summary>
@@ -128,6 +136,10 @@ namespace Raldalio.Core.Enums
         PaidInRepayment = 21,
         PreReviewed = 22,
         Stopped = 23,
+        AwaitingApproval = 24,
+        History = 25,
+        Withheld = 26,
+        PaymentSubmitted = 27,
     }
 
     /// <summary>How a service's funding is measured.</summary>
@@ -142,7 +154,8 @@ namespace Raldalio.Core.Enums
     }
 
     // How a reported overlap between two lines on the same Support was resolved.
-    public enum ServiceOverlapOutcome { Shortened = 1, Kept = 2, Deleted = 3 }
+    public enum ServiceOverlapOutcome { Shortened = 1, Kept = 2, Deleted = 3,
+    Neither = Kept, }
 
     // Why a kept overlap is allowed to stand - the reason is part of the answer.
     public enum ServiceOverlapKeepReason
@@ -169,6 +182,8 @@ namespace Raldalio.Core.Enums
         ServiceHold = 2,
         ServiceExit = 3,
         ServiceAuthorisation = ServiceAuthorization,
-        Suspension = ServiceHold
+        Suspension = ServiceHold,
+        Authorisation = ServiceAuthorization,
+        DateOfExit = ServiceExit,
     }
 }

@@ -7,5 +7,6 @@ public enum Frequency
 {
     Hourly = 0,
     Weekly = 1,
-    Fortnightly = 2
+    Fortnightly = 2,
+    NotSet = 3,
 }

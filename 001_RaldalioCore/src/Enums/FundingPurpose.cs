@@ -25,5 +25,7 @@ public enum FundingPurpose
     Accrual = 17,
     CounsellingPsychology = 18,
     PhysicalTherapyFitness = 19,
-    EntireAgreement = 20
+    EntireAgreement = 20,
+    BureauPaymentFee = 21,
+    CoveragePayInAddition = 22,
 }

@@ -10,5 +10,6 @@ public enum ImmigrationStatus
     WorkVisa = 2,
     StudentVisa = 3,
     PartnerVisa = 4,
-    Other = 5
+    Other = 5,
+    NzCitizen = Citizen,
 }

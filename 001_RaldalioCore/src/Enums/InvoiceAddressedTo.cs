@@ -13,4 +13,6 @@ public enum InvoiceAddressedTo
     Client = 1,
     Provider = 2,
     SomeoneElse = 3,
+    NotSet = NotRecorded,
+    Unknown = NotRecorded,
 }

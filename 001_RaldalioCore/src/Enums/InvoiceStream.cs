@@ -11,4 +11,5 @@ public enum InvoiceStream
     Sil = 4,
     CoreSupports = 5,
     DisabilitySupports = 6,
+    Support = 7,
 }

@@ -11,4 +11,8 @@ public enum LedgerMovementKind
     Credit = 3,
     WriteOff = 4,
     Projected = 6,
+    Refund = 7,
+    Exchange = 8,
+    Investment = 9,
+    OneSided = 10,
 }

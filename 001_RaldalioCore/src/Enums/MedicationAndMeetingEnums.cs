@@ -213,7 +213,8 @@ public enum MeetingPlaceAddressType : byte
 {
     Home = 0,
     Work = 1,
-    Other = 2
+    Other = 2,
+    Resident = 3,
 }
 
 /// <summary>

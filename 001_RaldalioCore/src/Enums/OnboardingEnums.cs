@@ -86,7 +86,10 @@ public enum OnboardingEntryDecisionStatus
     Conditional = 4,
     ReadyForEntry = Ready,
     EntryDelayed = Delayed,
-    ConditionalEntryApproved = Conditional
+    ConditionalEntryApproved = Conditional,
+    ConditionalEntry = Conditional,
+    NotDone = NotSet,
+    NotStarted = NotSet,
 }
 
 public enum OnboardingHealthInfoStatus
@@ -159,7 +162,9 @@ public enum OnboardingPlanDueStatus
     InProgress = 2,
     ReadyForReview = 3,
     Overdue = 4,
-    Completed = ReadyForReview
+    Completed = ReadyForReview,
+    AdvisedAndSaved = 5,
+    DocumentSaved = 6,
 }
 
 /// <summary>
@@ -175,7 +180,9 @@ public enum OnboardingPlanPublishedStatus
     NotPublished = 1,
     Published = 2,
     EntryRecordClosed = 3,
-    EntryRecordOnly = EntryRecordClosed
+    EntryRecordOnly = EntryRecordClosed,
+    Completed = EntryRecordClosed,
+    Open = NotPublished,
 }
 
 /// <summary>
@@ -238,4 +245,6 @@ public enum OnboardingActivityPreference
     Change = 2,
     Stop = 3,
     ToConfirm = 4,
+    None = 5,
+    StopChange = 6,
 }

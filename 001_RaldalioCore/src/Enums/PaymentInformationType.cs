@@ -9,4 +9,10 @@ public enum PaymentInformationType
     ReimbursementAccount = 1,
     ContractorAccount = 2,
     ProviderAccount = 3,
+    Standard = DefaultAccount,
+    Directly = ReimbursementAccount,
+    ContractorFacilitated = ContractorAccount,
+    Provider = ProviderAccount,
+    PayrollBureau = 4,
+    NotSet = 5,
 }

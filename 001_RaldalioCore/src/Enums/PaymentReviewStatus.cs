@@ -17,5 +17,9 @@ public enum PaymentReviewStatus
     NotApplicable = 7,
     Written = 8,
     AccountChanged = 9,
-    Questioned = 10
+    Questioned = 10,
+    Confirmed = Approved,
+    FinanceReview = AwaitingFinance,
+    NotRequired = NotApplicable,
+    PaymentReverificationRequest = Reverification,
 }

@@ -9,5 +9,8 @@ public enum PoliceCheckStatus
     Pending = 1,
     Current = 2,
     Expired = 3,
-    Failed = 4
+    Failed = 4,
+    Flagged = Failed,
+    Cleared = Current,
+    WithConditions = 5,
 }

@@ -19,5 +19,7 @@ public enum PurchaseCategory
     Respite = 11,
     SelfCare = 12,
     Cleaning = 13,
-    GardenMaintenance = 14
+    GardenMaintenance = 14,
+    AlcoholAndDrugs = 15,
+    Sleepover = 16,
 }

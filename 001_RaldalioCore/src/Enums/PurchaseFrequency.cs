@@ -10,5 +10,6 @@ public enum PurchaseFrequency
     Monthly = 2,
     Quarterly = 3,
     Annually = 4,
-    OneOff = 5
+    OneOff = 5,
+    WeeklyHours = 6,
 }

@@ -16,5 +16,6 @@ public enum ReasonForExit
     CancelledByClient = 8,
     TransferringService = 9,
     AddedInError = 10,
-    Error = AddedInError
+    Error = AddedInError,
+    CreatedInError = AddedInError,
 }

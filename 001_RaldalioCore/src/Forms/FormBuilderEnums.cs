@@ -281,6 +281,7 @@ public enum FormFieldKind
     RiskMatrix = 29,
     Signature = 30,
     Paragraph = 31,
+    Photo = 32,
 }
 
 /// <summary>What a profile may do with a form tab.</summary>

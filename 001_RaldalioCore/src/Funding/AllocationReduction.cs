@@ -29,6 +29,7 @@ public enum ReductionOutcome
     FitsIfMoved,
     /// <summary>More than a dated move puts in order.</summary>
     Refused,
+    Accepted = Fits,
 }
 
 public sealed record AllocationReductionResult(ReductionOutcome Outcome, FundingPots Pots,

@@ -119,7 +119,11 @@ namespace Raldalio.Core.Funding
         OurSupport = 1,
         Contractor = 2,
         OurSleepover = 3,
-        ContractorSleepover = 4
+        ContractorSleepover = 4,
+        Ours = OurSupport,
+        Staff = OurSupport,
+        Support = OurSupport,
+        Sleepover = OurSleepover,
     }
 
     public enum CostingMode
@@ -129,7 +133,9 @@ namespace Raldalio.Core.Funding
         /// </summary>
         WholeYear = 0,
         RestOfAuthorisation = 1,
-        SetWeeks = 2
+        SetWeeks = 2,
+        BuildUp = 3,
+        Live = 4,
     }
 
     public enum CostingVerdict
@@ -139,7 +145,8 @@ namespace Raldalio.Core.Funding
         /// </summary>
         Within = 0,
         Tight = 1,
-        Over = 2
+        Over = 2,
+        WithinReserve = 3,
     }
 
     public enum FunderRateUnit : byte
@@ -210,7 +217,8 @@ namespace Raldalio.Core.Funding
         Add = 0,
         Change = 1,
         Stop = 2,
-        Same = 3
+        Same = 3,
+        Unchanged = Same,
     }
 
     public enum RateMiss : byte
@@ -246,6 +254,7 @@ namespace Raldalio.Core.Funding
         NoFee = 0,
         NotChargedYet = 1,
         Charged = 2,
-        NotDue = 3
+        NotDue = 3,
+        InUse = Charged,
     }
 }

@@ -9,4 +9,5 @@ public enum MedicineReviewState : byte
     Due = 2,
     UpToDate = 3,
     NotReviewed = 4,
+    Unreviewed = NotReviewed,
 }

@@ -8,4 +8,5 @@ public enum OffboardingCheckState
     Open = 0,
     Done = 1,
     NotNeeded = 2,
+    Pending = Open,
 }

@@ -31,4 +31,8 @@ public enum ClientHoursStatus : byte
     AuthorisationEnded = Ended,
     NoLine = NoAuthorisation,
     Future = 11,
+    NoAllocation = InForceNoHours,
+    NobodyFree = 12,
+    ShortRosteredBoth = 13,
+    WantsCover = 14,
 }

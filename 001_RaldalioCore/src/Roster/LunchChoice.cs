@@ -12,4 +12,8 @@ public enum LunchChoice : byte
     WithClient = 1,
     /// <summary>Break — both stay and the worker's own (unpaid) break applies.</summary>
     OwnBreak = 2,
+    Paid = WithClient,
+    Unpaid = OwnBreak,
+    One = 3,
+    Two = 4,
 }

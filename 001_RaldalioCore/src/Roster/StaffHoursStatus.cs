@@ -14,4 +14,5 @@ public enum StaffHoursStatus : byte
     /// Values run Under, OnTarget, Over, so sorting by value follows the hours.
     /// </summary>
     Over = 3,
+    UnderRosteredBoth = 4,
 }

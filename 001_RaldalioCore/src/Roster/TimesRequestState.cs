@@ -9,4 +9,5 @@ public enum TimesRequestState : byte
     Answered = 2,
     Accepted = 3,
     Cancelled = 4,
+    Open = Asked,
 }

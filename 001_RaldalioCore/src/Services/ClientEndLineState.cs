@@ -7,6 +7,7 @@ namespace Raldalio.Core.Services
     /// </summary>
     Running = 0,
     AwaitingApproval = 1,
-    Ended = 2
+    Ended = 2,
+    Pending = AwaitingApproval,
   }
 }

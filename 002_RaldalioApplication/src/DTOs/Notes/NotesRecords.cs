@@ -11,7 +11,7 @@ public sealed class PersonNoteDto
 {
     public int AuthorId { get; set; }
     public string AuthorName { get; set; } = string.Empty;
-    public List<string> Body { get; set; } = new();
+    public string Body { get; set; } = string.Empty;
     public bool CanChange { get; set; }
     public int CategoryId { get; set; }
     public string CategoryName { get; set; } = string.Empty;
@@ -21,5 +21,5 @@ public sealed class PersonNoteDto
     public bool IsWidest { get; set; }
     public int TierId { get; set; }
     public string TierName { get; set; } = string.Empty;
-    public List<string> Title { get; set; } = new();
+    public string Title { get; set; } = string.Empty;
 }

@@ -43,6 +43,8 @@ public sealed class ProfileSectionAccessDto
     public string Key { get; set; } = string.Empty;
     public string Label { get; set; } = string.Empty;
     public string State { get; set; } = string.Empty;
+    /// <summary>Whose records the section reaches among the viewer's own people: "led", "below" or "rank".</summary>
+    public string OwnPeople { get; set; } = string.Empty;
 }
 
 public sealed class RoleUsageDto

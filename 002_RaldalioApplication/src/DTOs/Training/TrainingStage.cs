@@ -14,5 +14,13 @@ public enum TrainingStage
 
     InProgress,
 
-    Complete
+    Complete,
+    Active = InProgress,
+    Expected = InProgress,
+    AwaitingCertificate = CertificateToCome,
+    CertificateRequired = CertificateToCome,
+    Completed = Complete,
+    Done = Complete,
+    Certified = Complete,
+    OnlineTraining = 3,
 }

@@ -10,5 +10,8 @@ public enum TrainingTidyJob
     Names,
     Duplicates,
     Unnamed,
-    Qualifications
+    Qualifications,
+    ProviderConsolidation = Names,
+    NoCourse = Unnamed,
+    Review = 4,
 }

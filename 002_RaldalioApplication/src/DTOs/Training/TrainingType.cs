@@ -9,5 +9,13 @@ public enum TrainingType
     Sector,
     Online,
     Workshop,
-    FirstAid
+    FirstAid,
+    Qualification = Sector,
+    Certificate = Sector,
+    None = Sector,
+    Digital = Online,
+    V40P41 = FirstAid,
+    TrainingCourse = Workshop,
+    ExamRequirement = 4,
+    AolaTol = 5,
 }

@@ -7,4 +7,5 @@ public enum ReasonAccessLength
     ThirtyMinutes,
     OneHour,
     UntilSignedOut,
+    UntilEndOfDay = RestOfDay,
 }

@@ -7,8 +7,8 @@ namespace Raldalio.Application.DTOs.Offline.Copy;
 public sealed record CopyNote
 {
     public int Id { get; init; }
-    public List<string> Title { get; init; } = new();
-    public List<string> Body { get; init; } = new();
+    public string Title { get; init; } = string.Empty;
+    public string Body { get; init; } = string.Empty;
     public DateTime Date { get; init; }
     public int AuthorId { get; init; }
     public string AuthorName { get; init; } = string.Empty;
