@@ -33,6 +33,10 @@ public static partial class AttendanceVerdicts
             a.OutAt != null && a.OutMetres > t.ReviewFarMetres, t.ReviewFarMetres);
     }
 
+    // Whether the server sent its own verdicts: it names the allowed distance, or flags something.
+    static bool Sent(ApptAttendanceDto a) =>
+        a.FarMetres is not null || a.InLate || a.OutEarly || a.InFar || a.OutFar;
+
     // ' · over 250 m', or nothing where there is no distance to say.
     public static string OverWords(int? farMetres) => farMetres is { } m ? $" · over {m} m" : "";
 

@@ -63,6 +63,9 @@ public sealed record LayoutFunding(string Service, double Used, double Authorise
     /// given.
     /// </summary>
     public double? LeftToCover { get; init; }
+
+    /// <summary>More used than authorised.</summary>
+    public bool Over => Used > Authorised;
 };
 #endregion
 

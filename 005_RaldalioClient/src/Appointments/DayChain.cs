@@ -15,7 +15,13 @@ public static class DayChain
     public enum RowKind { Home, Leg, Visit, Ghost, Away, Space }
 
     /// <summary>What the rail stone says.</summary>
-    public enum Node { None, Home, Stop, Review, Ghost, Leave }
+    public enum Node
+    {
+        None, Home, Stop, Review, Ghost, Leave, Client,
+        // other names the strip and the cards use: a stop reached, a visit that is not one,
+        // a shift to review
+        Arrive = Stop, Km = Stop, Work = Client, Warn = Review, Rev = Review,
+    }
 
     /// <summary>One step down the page. The head and the tail are the home endpoints, and
     /// every leg sits just above the stop it reaches.</summary>
@@ -43,7 +49,9 @@ public static class DayChain
         public bool Grow { get; init; }
     }
 
-    public enum CellTone { None, Warn, Muted }
+    /// <summary>Risk is a reading still to come on a running shift; Alert and Empty are other
+    /// names of Warn and Muted.</summary>
+    public enum CellTone { None, Warn, Muted, Risk, Alert = Warn, Empty = Muted }
 
     /// <summary>The chain, its tip, the words the figures slot into, and the net km per
     /// stop key.</summary>
@@ -53,6 +61,15 @@ public static class DayChain
         IReadOnlyDictionary<string, decimal> KmByStop);
 
     public sealed record Cell(string Label, string Value, string? Sub, CellTone Tone);
+
+    /// <summary>One shift's own check-in and check-out cells.</summary>
+    public static (Cell In, Cell Out) Cells(ApptShiftDetailDto s, string kindName, DateTime now)
+    {
+        var started = s.Card.Start <= now;
+        var d0 = s.Card.Start.Date;
+        return (TimelineShift.ShiftCell(s, kindName, "Check-in", s.Attendance?.InAt, started, now, kindName, d0),
+            TimelineShift.ShiftCell(s, kindName, "Check-out", s.Attendance?.OutAt, started, now, kindName, d0));
+    }
 
     /// <summary>One shaded piece of the 06:00–24:00 line: the drive or travel into a stop,
     /// or the drive home after the last one.</summary>

@@ -127,7 +127,7 @@ public static class DetailFoot
             // Cover is offered only for a slot still ahead of now. A shift that has ended or been
             // cleared never shows the act.
             if (r.CanFindCover && !d2.Cleared && d2.End > now)         // a slot that has gone is not covered (FS-CHG-006)
-                act.list.Add(new DetailFootItem(DetailFootAct.FindCover, "Find cover", null, primary: true));
+                act.list.Add(new DetailFootItem(DetailFootAct.FindCover, "Find cover", null, Primary: true));
         }
         else if (!split && DetailHold.UnderWay(d, cutoffMinutes, now))
         {
@@ -206,7 +206,7 @@ public static class DetailFoot
             // button added at the end is the only emphasised act.
             for (var i = 0; i < act.list.Count; i++)
                 if (act.list[i].Primary) act.list[i] = act.list[i] with { Primary = false };
-            act.list.Add(new DetailFootItem(DetailFootAct.ReviewStaffSide, DetailFoot.ReviewLabel, null, primary: true));
+            act.list.Add(new DetailFootItem(DetailFootAct.ReviewStaffSide, DetailFoot.ReviewLabel, null, Primary: true));
         }
 
         // Each act added from here on is inserted at index 0. The last one inserted therefore

@@ -250,7 +250,7 @@ public static class DetailReview
     {
         null => "Pick what happened",
         DetailChoice.Sick => "Record sick leave",
-        var c => "Approve · " + Label(c),
+        DetailChoice c => "Approve · " + Label(c),
     };
 
     /// <summary>

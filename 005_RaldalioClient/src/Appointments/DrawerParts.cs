@@ -66,7 +66,7 @@ public static class DrawerParts
         var c = b.Clients.FirstOrDefault(x => x.ClientId == clientId);
         if (c is not null)
         {
-            (c.Start, c.End) = whole && b.Clients.Count == 1 ? (null, null) : (start, end);
+            (c.Start, c.End) = whole && b.Clients.Count == 1 ? ((DateTime?)null, (DateTime?)null) : (start, end);
             // A missing type keeps the client's current one rather than clearing it.
             c.ClientShiftTypeId = typeId ?? c.ClientShiftTypeId;
             return;

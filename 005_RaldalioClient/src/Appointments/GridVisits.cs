@@ -128,6 +128,12 @@ public static partial class GridVisits
         return layout;
     }
 
+    /// <summary>A worker's paid shift on a public holiday, still going ahead, whose worked-or-taken
+    /// decision is not made yet.</summary>
+    static bool HolidayUndecided(ApptShiftCardDto s, LayoutVisit row, ApptKindDto? kind, IReadOnlySet<DateTime>? holidays) =>
+        holidays is not null && holidays.Contains(s.Start.Date) && s.Holiday is null
+        && s.WorkerId is not null && !row.IsLeave && !row.AllCancelled && (kind?.Paid ?? true);
+
     /// <summary>The calendar days on which public holidays fall; Mondayised observed days
     /// are left out.</summary>
     public static IReadOnlySet<DateTime> HolidayDays(IEnumerable<ApptHolidayDto>? holidays)

@@ -623,12 +623,18 @@ public static class RosterCardModel
     /// <summary>A band in the head's distance bar, fractions of the drawn span: one shift's span and colour.</summary>
     public sealed record Bar(double From, double To, string KindColour);
 
-    public enum CardKind { Visit, SharedShift, JoinedShift, Run, Overlap, Story, Tail, Together, Stack }
+    /// <summary>Shift, Single, Span, Accepted, Pending, Assigned and Transport are other names
+    /// the packing, hover, moves and ghosts read for the one-visit card.</summary>
+    public enum CardKind
+    {
+        Visit, SharedShift, JoinedShift, Run, Overlap, Story, Tail, Together, Stack,
+        Shift = Visit, Single = Visit, Span = Visit, Accepted = Visit, Pending = Visit, Assigned = Visit, Transport = Visit,
+    }
 
     public enum WordTone { None, Warn, Error, Link }
 
     /// <summary>A card's own edge tone.</summary>
-    public enum BoxTone { None, Warn, Error, Open, Void }
+    public enum BoxTone { None, Warn, Error, Open, Void, Attn }
 
     public enum SeriesMark { None, OneOff, Series, Changed }
 

@@ -47,7 +47,7 @@ public static class RosterHover
                 {
                     v.Leave ?? RosterCardModel.OtherParty(v, ctx),
                     v.IsLeave ? null : v.KindName,
-                    v.IsLeave ? null : RosterCardModel.StateWord(v, ctx).word
+                    v.IsLeave ? null : RosterCardModel.StateWord(v, ctx).Word
                 }.Where(x => !string.IsNullOrEmpty(x))))).ToList();
 
         // A Together card uses its title and colour for the head. Stack cards count c.Count and

@@ -141,7 +141,7 @@ public static class RosterLayout
             .Select(d =>
             {
                 // Count-only cap: 3 cards legible per day cell, +N for the rest.
-                var items = RosterGroups.Fold(d, visits, ctx, month: true).Select(i => i.Content).ToList();
+                var items = RosterGroups.Fold(d, visits, ctx, startingHere: true).Select(i => i.Content).ToList();
                 // A cell is outside the month when its month differs from the anchor's, and today
                 // only when it matches the date of now; zones are read for the client side only
                 // when the context is on that side.

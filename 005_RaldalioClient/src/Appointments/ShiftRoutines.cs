@@ -101,6 +101,23 @@ public static partial class ShiftRoutines
             .ToList();
     }
 
+    // One check as a row: done, not done or not answered, with its mark and words; the client is
+    // named beside the routine when the checks span several.
+    private static ShiftRoutineRow Row( ApptShiftRoutineDto c, bool several )
+    {
+        var state = c.Miss is null ? "done" : c.Miss == RoutineMissKind.Unanswered ? "unanswered" : "notdone";
+        return new ShiftRoutineRow(
+            state,
+            c.Miss is null ? "✓" : "▲",
+            state switch { "done" => c.DoneElsewhere ? "Done elsewhere" : "Done", "unanswered" => "Not answered", _ => "Missed" },
+            several ? c.Routine + " · " + c.ClientName : c.Routine,
+            PriorityWords( c.Priority ),
+            c.Priority == MyPlanRoutinePriority.MustDo,
+            Window( c ),
+            c.Miss is null ? c.Note ?? "" : ReasonOf( c ),
+            c.Miss is not null );
+    }
+
     // The word for a line's own priority, as the plan says it.
     public static string PriorityWords( MyPlanRoutinePriority p ) => MyPlanDisplay.Badge( p );
 

@@ -333,7 +333,7 @@ public static class TimelineShift
 
     /// <summary>A shift's own in/out cell — "Not needed" when the shift takes no check-in, a dash
     /// before it starts, and a missing reading once it has started reads as on now or none.</summary>
-    private static DayChain.Cell ShiftCell(ApptShiftDetailDto member, string kindName, string side,
+    internal static DayChain.Cell ShiftCell(ApptShiftDetailDto member, string kindName, string side,
         DateTime? at, bool started, DateTime now, string? ownWords, DateTime d0,
         bool onNow = false)
     {

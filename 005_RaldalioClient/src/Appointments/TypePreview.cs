@@ -170,6 +170,34 @@ public static partial class TypePreview
         };
     }
 
+    /// <summary>A worker's shift of this kind on the fixed day, between two hours: with the first
+    /// person, or the second for a card <paramref name="tint"/>ed beside it, or the third for
+    /// <paramref name="consent"/>. A kind that takes no client has none and shows its own name.</summary>
+    private static LayoutVisit At(Facts f, double from, double to, bool tint = false, bool consent = false)
+    {
+        var who = People[consent ? 2 : tint ? 1 : 0];
+        var start = Day.AddHours(from);
+        var end = Day.AddHours(to);
+        var client = f.Clients != WorkClientRule.None;
+        return new LayoutVisit
+        {
+            Key = $"s-{f.KindId}-{who.Id}-{from}-{to}",
+            Start = start,
+            End = end,
+            WorkerId = 1,
+            WorkerName = "Jo Harris",
+            Title = client ? who.Name : f.Name,
+            Clients = client ? [new LayoutClient { Id = who.Id, Name = who.Name, Service = f.Name }] : [],
+            KindName = f.Name,
+            KindColour = f.Colour,
+            Sleepover = f.Category == WorkCategory.Sleepover,
+            Place = client ? who.Street : null,
+            Suburb = client ? who.Suburb : null,
+            Paid = f.Paid,
+            Phase = end <= Now ? VisitPhase.Finished : start <= Now ? VisitPhase.Confirmed : VisitPhase.Planned,
+        };
+    }
+
     private static Stage One(Facts f, string key, Group group, string title, string why, LayoutVisit v) =>
         Many(f, key, group, title, why, [v]);
 

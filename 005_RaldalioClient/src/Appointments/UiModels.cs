@@ -178,7 +178,7 @@ public static class DetailCancel
         => organisation ? "Why the organisation cancelled" : "What the client or family said";
 }
 
-public sealed record DetailFootItem(DetailFootAct Act, string Label, string Why, bool Primary);
+public sealed record DetailFootItem(DetailFootAct Act, string Label, string? Why, bool Primary = false);
 /// <summary>The kilometre choices as they go to the server: which manual figure and which extra-mileage decision.</summary>
 public static class DetailFenceKm
 {
