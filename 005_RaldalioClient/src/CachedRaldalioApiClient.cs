@@ -97,10 +97,12 @@ public partial class CachedRaldalioApiClient : IRaldalioApiClient
         string? comingUp = null,
         IEnumerable<int>? districtIds = null,
         IEnumerable<AuthorityLevel>? authorityLevels = null,
-        IEnumerable<PoliceCheckStanding>? policeChecks = null)
+        IEnumerable<PoliceCheckStanding>? policeChecks = null,
+        string? nhiNumber = null)
     {
         // Only cache unfiltered first page
         if (userTypes == null && roleIds == null && isActive == null && positions == null
+            && string.IsNullOrEmpty(nhiNumber)
             && policeChecks == null && primaryTeamLeaders == null
             && string.IsNullOrEmpty(comingUp)
             && districtIds == null && authorityLevels == null
@@ -134,7 +136,7 @@ public partial class CachedRaldalioApiClient : IRaldalioApiClient
             languageIds, supervisorId, assignedToId, filterByCurrentUserTeam, employmentType,
             hireDateFrom, hireDateTo, teamIds, sortBy, sortDescending, page, pageSize,
             dateOfBirthFrom, dateOfBirthTo, referredFrom, referredTo, disabilityIds,
-            positions, primaryTeamLeaders, comingUp, districtIds, authorityLevels, policeChecks);
+            positions, primaryTeamLeaders, comingUp, districtIds, authorityLevels, policeChecks, nhiNumber);
     }
 
     /// <inheritdoc />

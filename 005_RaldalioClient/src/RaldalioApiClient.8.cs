@@ -194,7 +194,8 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
         string? comingUp = null,
         IEnumerable<int>? districtIds = null,
         IEnumerable<AuthorityLevel>? authorityLevels = null,
-        IEnumerable<Raldalio.Core.People.PoliceCheckStanding>? policeChecks = null)
+        IEnumerable<Raldalio.Core.People.PoliceCheckStanding>? policeChecks = null,
+        string? nhiNumber = null)
     {
         // The filters are built in the same order as ExportUsersAsync builds them. The list and
         // its export therefore send the same filter keys, except for the authority levels and
@@ -220,6 +221,8 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
         // The indexer replaces any existing value, so page and pageSize appear exactly once. They
         // are added only here and not in UsersQuery, which is why the export request carries no
         // paging.
+        if (!string.IsNullOrWhiteSpace(nhiNumber))
+            query["nhiNumber"] = nhiNumber.Trim();
         query["page"] = page.ToString();
         query["pageSize"] = pageSize.ToString();
 

@@ -39,7 +39,7 @@ public static class ReissueMove
         System.DateTime newEnd,
         int exceptIndex) =>
         System.Linq.Enumerable.FirstOrDefault<PageService>(services,
-            service => service.Index != exceptIndex && service.LineId == lineId && System.DateTime.TryParseExact(Text.Trim(service.End), "yyyy-MM-dd", En, DateTimeStyles.None, out System.DateTime end) && end.Date == newEnd.Date);
+            service => service.Index != exceptIndex && service.ExistingLine?.Id == lineId && service.End is System.DateTime end && end.Date == newEnd.Date);
 
     /// <summary>Works out whether the claims left outside the new service authorisation can be offered a home.</summary>
     public static OverspendClaims Question(
@@ -113,7 +113,7 @@ public static class ReissueMove
                 Money(total, cents: true),
                 rows,
                 more + "Nothing is loaded from this page",
-                actionable: false) { Tone = "bad" };
+                Administrator: false) { Tone = "bad" };
         }
 
         // From here the move fits, so the user is asked to supersede the authorisation in force.
@@ -138,7 +138,7 @@ public static class ReissueMove
         // sentence.
         return new OverspendClaims(question, statement, detail, msg, Money(total, cents: true), rows,
             more + "Recorded on " + (string.IsNullOrWhiteSpace(firstName) ? "the client" : firstName.Trim()) + "'s history, with the change on each claim",
-            actionable: false)
+            Administrator: false)
         {
             // The confirm wording repeats the count, so the button names exactly what moves.
             Tone = "info",
