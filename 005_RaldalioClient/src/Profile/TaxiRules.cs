@@ -407,7 +407,7 @@ public static class TaxiRules
                     string.Join(", ", new[] { p.AddressLine1, p.Suburb, p.City }.Where(s => !string.IsNullOrWhiteSpace(s))));
                 // Parts is null only when every field is blank. The fallback still returns a place
                 // that carries the title.
-                return (option, Parts(p.DisplayTitle, p.AddressLine1, p.Suburb, p.City, p.PostCode)
+                return (Option: option, Place: Parts(p.DisplayTitle, p.AddressLine1, p.Suburb, p.City, p.PostCode)
                                ?? new TaxiPlaceDto { Name = p.DisplayTitle });
             })
             .DistinctBy(p => p.Option)
