@@ -16,8 +16,8 @@ public static class PaymentsText
 
     public static string BankPaymentStatus(DirectCreditStatus status) => status switch
     {
-        DirectCreditStatus.Draft => "Draft",
-        DirectCreditStatus.Exported => "Exported",
+        DirectCreditStatus.Open => "Draft",
+        DirectCreditStatus.FileMade => "Exported",
         _ => "Paid"
     };
 
@@ -233,8 +233,8 @@ public static class PaymentsText
     /// <summary>The next step for a direct credit, where one is left.</summary>
     public static string? NextAction(DirectCreditStatus status) => status switch
     {
-        DirectCreditStatus.Draft => "Make the bank file",
-        DirectCreditStatus.Exported => "Run it",
+        DirectCreditStatus.Open => "Make the bank file",
+        DirectCreditStatus.FileMade => "Run it",
         _ => null
     };
 
@@ -279,9 +279,9 @@ public static class PaymentsText
 
     public static string LadderFoot(DirectCreditRowDto record) => record.Status switch
     {
-        DirectCreditStatus.Paid =>
+        DirectCreditStatus.Run =>
             $"Every claim on it carries {FundingText.Day(record.RanOn ?? record.OpenedOn)} as its paid date, written by {record.RanByName ?? "whoever ran it"}, and none of them is in the queue any more. Its payment advices are ready to send.",
-        DirectCreditStatus.Exported =>
+        DirectCreditStatus.FileMade =>
             "The file has been made and nothing is paid yet. Running it is the act that marks the claims Paid — and if a claim has been confirmed or taken back since, make the file again first, because the bank gets the file and not this screen.",
         _ =>
             "What is on it is what the queue has confirmed. To take a claim off, take its confirmation back in the queue; to add one, confirm it there.",

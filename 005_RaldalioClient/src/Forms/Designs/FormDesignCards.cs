@@ -105,7 +105,7 @@ public static class FormDesignCards
         // Held forms return after the fixed facts, so the client, cancellation and suggestion bits
         // never appear for them.
         if (b.IsHeld) { bits.AddRange(["Kept on the client's profile, Services", "One current per client home address", HeldPublishRule]); return string.Join(" · ", bits); }
-        if (b.Settings.Client != FormClientRule.None) bits.Add("About a client");
+        if (b.Settings.Client != FormClientRule.Never) bits.Add("About a client");
         if (b.Settings.Cancellation) bits.Add("Cancellation");
         if (b.Suggestions.Count > 0) bits.Add("Suggested actions");
         return string.Join(" · ", bits);

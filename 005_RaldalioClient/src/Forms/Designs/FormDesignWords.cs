@@ -177,8 +177,8 @@ public static class FormDesignWords
         FormDecision.Decline => "Decline",
         FormDecision.HandOn => "Hand on",
         FormDecision.Acknowledge => "Acknowledge",
-        FormDecision.SendBackToFill => "Send back with actions",
-        FormDecision.Assign => "Give out actions",
+        FormDecision.SendBackWithActions => "Send back with actions",
+        FormDecision.GiveOut => "Give out actions",
         _ => d.ToString(),
     };
 

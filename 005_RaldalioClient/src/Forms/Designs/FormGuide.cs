@@ -96,7 +96,7 @@ public static class FormGuide
                     b.Settings.Privacy switch
                     {
                         SurveyPrivacy.Named => "Named",
-                        SurveyPrivacy.Chooses => "They choose",
+                        SurveyPrivacy.Choose => "They choose",
                         _ => "Anonymous",
                     },
                     true,
@@ -112,7 +112,7 @@ public static class FormGuide
             // Only acknowledgements that are on count; one counts as linked once its policy id is
             // not blank.
             var linked = b.AllFields().Where(f => f.Kind == FormFieldKind.Acknowledge && !f.Off).ToList();
-            var read = linked.Count(f => !string.IsNullOrWhiteSpace(f.Policy?.Id));
+            var read = linked.Count(f => f.PolicyId is not null);
             return
             [
                 new FormGuideStage(
