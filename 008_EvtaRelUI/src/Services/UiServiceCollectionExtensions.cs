@@ -335,10 +335,10 @@ public static class UiServiceCollectionExtensions
             var arrivals = new VisitorArrivals(
                 feed,
                 sp.GetRequiredService<IRaldalioApiClient>(),
-                arm: () => viewAs.IsActive,
+                viewingAs: () => viewAs.IsActive,
                 // Off while the register is open too, which is when it writes: what the confirmation
                 // closes down is the only picture this desk has of those timetables (BIZAPP-9112)
-                hold: () => locks.IsCovered);
+                covered: () => locks.IsCovered);
             // Uncovered is called each time the lock monitor changes and the register is no longer
             // covered, which can be more than once per unlock.
             locks.Changed += () =>
@@ -565,7 +565,7 @@ public static class UiServiceCollectionExtensions
             sp.GetRequiredService<ISessionStorage>(),
             sp.GetService<IConnectionState>(),
             sp.GetService<Microsoft.Extensions.Logging.ILogger<HeldFormAnswers>>(),
-            viewAsActive: () => sp.GetService<UI.Services.ViewAs.ViewAsState>()?.IsActive == true), lifetime));
+            paused: () => sp.GetService<UI.Services.ViewAs.ViewAsState>()?.IsActive == true), lifetime));
         // Extension registrations whose lifetimes are their own, not the lifetime argument.
         services.AddOfflineSignIn();
         services.AddOfflineUi();

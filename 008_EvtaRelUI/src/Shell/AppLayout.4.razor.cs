@@ -29,9 +29,15 @@ public partial class AppLayout : LayoutComponentBase, IAsyncDisposable
     [Inject] private EvtaRel.UI.Services.OfflineSignIn.OfflineSignInFlow Offline { get; set; } = null!;
 
     // Refresh the count of pharmacy requests waiting.
-    private async Task oah() => await PharmacyWaiting.RefreshAsync(Api, _levelZero);
+    private async Task RefreshPharmacyWaitingAsync() => await PharmacyWaiting.RefreshAsync(Api, _levelZero);
     // Refresh the unread mail count.
-    private async Task oai() => await MailUnread.RefreshAsync(Api, _levelZero);
+    private async Task RefreshMailUnreadAsync() => await MailUnread.RefreshAsync(Api, _levelZero);
+    private Task RefreshToDoListAsync() => ToDoListCount.RefreshAsync(Api, _levelZero);
+    private Task RefreshFormsOwedAsync() => FormsOwed.RefreshAsync(Api, _levelZero);
+    private Task RefreshPersonalPinsAsync() => Pins.LoadAsync(Api);
+    // The viewer's own record on the rail: its tabs for a client, the bare link otherwise.
+    private Task RefreshMyRecordAsync() => MyRecord.LoadAsync(Api, _ownUserId, _readerIsClient);
+    private int _ownUserId;
 
     private void OnViewAsChanged() => InvokeAsync(async () =>
     {

@@ -9,7 +9,7 @@ public partial class AppLayout : LayoutComponentBase, IAsyncDisposable
     /// <summary>
     /// Maps a shortcut command key to its action; keys not listed here fall through and do nothing.
     /// </summary>
-    private async Task FeedbackAsync(string key)
+    private async Task ActFromPalette(string key)
     {
         switch (key)
         {

@@ -42,7 +42,7 @@ public partial class AppLayout : LayoutComponentBase, IAsyncDisposable
             catch (Exception)
             { await Task.Delay(1500); me = await Api.GetCurrentUserPermissionsAsync(); }
             // Clearing the unread flag here means a later failed refresh no longer hides the rail.
-            _modules = ModuleSurfaces.SetOf(me); _modulesUnread = false; _readerIsClient = me.IsClient;
+            _modules = ModuleSurfaces.SetOf(me); _modulesUnread = false; _readerIsClient = me.IsClient; _ownUserId = me.UserId;
             _canViewAs = ViewAsRules.IsOffered(me.RoleRank, me.Permissions);
             _canViewAsPerson = ViewAsRules.IsPersonOffered(me.RoleRank, me.Permissions);
             _viewerRank = me.RoleRank;
@@ -149,8 +149,7 @@ public partial class AppLayout : LayoutComponentBase, IAsyncDisposable
                 // Cleared before opening, so a second read does not open the feedback screen
                 // again.
                 _feedbackOwed = false;
-                FromOpeningAsync(() => OpenScreen.Open(FeedbackScreen, PopOut.AccountPartition,
-                    ("onOpen", nameof(FeedbackScreen.OnNewsOpenedAsync))));
+                FromOpeningAsync(async () => await FeedbackNew.RefreshAsync(Api, await opening));
             }
             if (OwnRecordOnRail)
                 FromOpeningAsync(() => RefreshMyRecordAsync());

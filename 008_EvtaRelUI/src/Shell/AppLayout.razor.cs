@@ -103,7 +103,7 @@ public partial class AppLayout : LayoutComponentBase, IAsyncDisposable
 
     private bool _leaving;
 
-    private RenderMeter? _renderMeter;
+    private RenderMeter _renderMeter;
 
     private ToDoListRow? _signOutShift;
 }

@@ -135,7 +135,7 @@ public sealed class DeviceCheckClient
     /// </summary>
     public async Task<DeviceCheckOutcome> CheckAsync(
         OfflineEnrolmentRecord enrolment,
-        bool withSession,
+        bool withSession = false,
         CancellationToken cancellationToken = default)
     {
         // ActAsync only acts on an Answered outcome that says to erase. Every other ending passes
@@ -560,7 +560,7 @@ public sealed class DeviceCheckClient
                 UsableUntilCapUtc = outcome.UsableUntilCapUtc,
             };
             // The check record is replaced whole by this answer. Any earlier content is ignored.
-            if (await OfflineHostRecords.UpdateAsync(_files, _keys, account, OfflineCheckRecord.File, _build.Version, _ => answer, cancellationToken).ConfigureAwait(false) is null)
+            if (await OfflineHostRecords.UpdateAsync<OfflineCheckRecord>(_files, _keys, account, OfflineCheckRecord.File, _build.Version, _ => answer, cancellationToken).ConfigureAwait(false) is null)
             {
                 _logger?.LogDebug("The device check's floors were not kept on this computer");
             }

@@ -228,7 +228,7 @@ public sealed class DeviceCheckSchedule : IDisposable
                 // Checked before each device, so a sitting that opens part-way stops the rest of
                 // the list.
                 if (SittingBusy()) return;
-                var outcome = await _checks.AskAsync(enrolment, raldalioActsAfterSignIn: false).ConfigureAwait(false);
+                var outcome = await _checks.AskAsync(enrolment, withSession: false).ConfigureAwait(false);
                 //Tell the sends when the answer moved the device into or out of re-association.
                 if (outcome is { Ending: DeviceCheckEnding.Answered } and { Status: { } s }
                     && (s is OfflineDeviceStatus.ReAssociated) != (enrolment.Status is OfflineDeviceStatus.ReAssociated))

@@ -100,7 +100,7 @@ public sealed class DeviceCheckStep : IAfterSignInStep
         var index = await _index.AddAsync(account, cancellationToken).ConfigureAwait(false);
         if (!index.Kept) _logger?.LogInformation("The index of offline enrolments was not kept ({Why})", index.Why);
 
-        var outcome = await _checks.CheckAsync(read.Value, raldalioActsAfterSignIn: true, cancellationToken).ConfigureAwait(false);
+        var outcome = await _checks.CheckAsync(read.Value, withSession: true, cancellationToken).ConfigureAwait(false);
         // The first try has already been made, so counting starts at 2. With Attempts = 3 that
         // gives at most two retries, and only a NotComplete ending retries.
         for (var attempt = 2; outcome.Ending == DeviceCheckEnding.NotComplete && attempt <= Attempts; attempt++)
@@ -108,7 +108,7 @@ public sealed class DeviceCheckStep : IAfterSignInStep
             //The wait is a minute when the failure was outside the stall band, or - when it was inside - until just past the
             //stall clears plus a draw over the following minute (see WaitBeforeNextTry).
             await Task.Delay(WaitBeforeNextTry(_clock.GetUtcNow(), _random()), _clock, cancellationToken).ConfigureAwait(false);
-            outcome = await _checks.CheckAsync(read.Value, raldalioActsAfterSignIn: true, cancellationToken).ConfigureAwait(false);
+            outcome = await _checks.CheckAsync(read.Value, withSession: true, cancellationToken).ConfigureAwait(false);
         }
         if (outcome.Ending == DeviceCheckEnding.NotComplete)
         {

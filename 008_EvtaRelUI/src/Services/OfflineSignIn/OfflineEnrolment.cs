@@ -112,7 +112,7 @@ public sealed class OfflineEnrolment
                 EnrolEnding.CouldNotRead,
                 "The offline copy could not be read just now. Try again.");
 
-        var alreadyHeld = await OfflineHostRecords.ReadAsync(
+        var alreadyHeld = await OfflineHostRecords.ReadAsync<OfflinePendingRegistration>(
             _files, _keys, account, OfflinePendingRegistration.File, cancellationToken).ConfigureAwait(false);
         // The same holds for the pending request: an unreadable one stops here instead of being
         // replaced, so a request the register may already hold is not followed by a different one.
@@ -127,14 +127,14 @@ public sealed class OfflineEnrolment
         // result.
         var set = await _offlinePin.SetAsync(new VaultAccount(account.TenantId, account.AccountId), pin, repeated, holder, cancellationToken).ConfigureAwait(false);
         if (set.Kind != PinSetKind.Set || set.PublicKey is null)
-            return new EnrolOutcome(EnrolEnding.PinNotSet, set.Sentence, Set: set);
+            return new EnrolOutcome(EnrolEnding.PinNotSet, set.Sentence, Pin: set);
 
         // The device key — the public half travels, the private never.
         var vault = await _vault.EnsureDeviceKeyAsync(cancellationToken).ConfigureAwait(false);
         if (!vault.Succeeded || vault.Value is null)
             return new EnrolOutcome(
                 EnrolEnding.NoDeviceKey,
-                "This computer's security chip could not make its key, so offline access cannot be set up here.", Set: set);
+                "This computer's security chip could not make its key, so offline access cannot be set up here.", Pin: set);
 
         string deviceKeyId;
         string pinKeyId;
@@ -147,7 +147,7 @@ public sealed class OfflineEnrolment
         {
             return new EnrolOutcome(
                 EnrolEnding.NoDeviceKey,
-                "This computer's security chip could not make its key, so offline access cannot be set up here.", Set: set);
+                "This computer's security chip could not make its key, so offline access cannot be set up here.", Pin: set);
         }
 
         var namingKey = await _keys.NamingKeyAsync(account, OfflineKeyUse.Operational, cancellationToken).ConfigureAwait(false);
@@ -156,7 +156,7 @@ public sealed class OfflineEnrolment
         if (namingKey is null)
             return new EnrolOutcome(
                 EnrolEnding.NotKept,
-                "This computer was registered, but the record of it was not kept on this computer. Try again.", Set: set);
+                "This computer was registered, but the record of it was not kept on this computer. Try again.", Pin: set);
 
         OfflinePendingRegistration pending;
         string namingKeyId;
@@ -220,7 +220,7 @@ public sealed class OfflineEnrolment
             // The register may have answered after all; the kept request stays, so the next try sends the same request.
             return new EnrolOutcome(
                 EnrolEnding.NotComplete,
-                "Raldalio did not answer in time, so this computer may or may not be registered. Try again when Raldalio answers.", Set: set, DetailCode: delivered.Code);
+                "Raldalio did not answer in time, so this computer may or may not be registered. Try again when Raldalio answers.", Pin: set, Code: delivered.Code);
         }
         // Offline access is off at the register; the kept request is set aside.
         if (delivered.Ending == DeviceCallEnding.Off)
@@ -228,7 +228,7 @@ public sealed class OfflineEnrolment
             await ForgetUnansweredAsync(account, cancellationToken).ConfigureAwait(false);
             return new EnrolOutcome(
                 EnrolEnding.Off,
-                "Offline access is not available.", Set: set);
+                "Offline access is not available.", Pin: set);
         }
         // A refusal or a broken answer — the register's message where it gave one, otherwise a sentence of the client's own.
         if (!delivered.Succeeded)
@@ -237,8 +237,8 @@ public sealed class OfflineEnrolment
             return new EnrolOutcome(
                 EnrolEnding.Refused,
                 string.IsNullOrWhiteSpace(delivered.Message) ? "Offline access could not be set up on this computer." : delivered.Message,
-                Set: set,
-                DetailCode: delivered.Code);
+                Pin: set,
+                Code: delivered.Code);
         }
         var response = delivered.Value!;
         // The one clock is the register's — written into the record as the registration time.
@@ -260,7 +260,7 @@ public sealed class OfflineEnrolment
             _logger?.LogWarning("This computer was registered for offline access, but its enrolment was not kept ({Why})", kept.Why);
             return new EnrolOutcome(
                 EnrolEnding.NotKept,
-                "This computer was registered, but the record of it was not kept on this computer. Try again.", Record: record, Set: set);
+                "This computer was registered, but the record of it was not kept on this computer. Try again.", Record: record, Pin: set);
         }
         // The pending record is forgotten only after the enrolment is written; if the write failed
         // it stays, and the next try finds no enrolment and sends the same request again.
@@ -277,7 +277,7 @@ public sealed class OfflineEnrolment
         _logger?.LogInformation("This computer is registered for offline access and waits for approval (PIN key confirmed: {Confirmed})", pendingChange);
         return new EnrolOutcome(
             EnrolEnding.Enrolled,
-            "This computer is registered for offline access. An administrator needs to approve it before the offline copy is made.", holderRecord, Set: set, ConfirmationDeferred: pendingChange);
+            "This computer is registered for offline access. An administrator needs to approve it before the offline copy is made.", holderRecord, Pin: set, PinKeyConfirmed: pendingChange);
     }
 
     /// <summary>Send the enrolment, sending it again after the wait on an outcome that may have registered without an answer — up to <see cref="Attempts"/> in all.</summary>

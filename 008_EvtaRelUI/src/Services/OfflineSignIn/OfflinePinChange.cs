@@ -96,7 +96,7 @@ public sealed class OfflinePinChange
         // If the PIN step does not end in Set, nothing after it runs: the copy is not reset and no
         // mark is made, and its own outcome is passed back.
         PinSetOutcome setOutcome = await _offlinePin.SetAsync(new VaultAccount(account.TenantId, account.AccountId), pin, repeated, holder, cancellationToken).ConfigureAwait(false);
-        if (setOutcome.Kind != PinSetEnding.Set)
+        if (setOutcome.Kind != PinSetKind.Set)
             return new PinChangeOutcome(PinChangeEnding.PinNotSet, setOutcome.Sentence, setOutcome);
 
         // Copies committed under the old PIN key cannot be opened under the new one, so they are reset

@@ -154,7 +154,7 @@ public sealed class OfflineSignInFlow
         // The tenant list holds only the copy's own tenant, with empty strings for the fields the
         // copy does not provide.
         _auth.Authenticated(account.AccountId, username.Trim(), [new TenantDto(account.TenantId, name.TenantName, string.Empty, string.Empty, IsBuyer: false)]);
-        _auth.EnteredTenant(name.TenantName, isChild: false);
+        _auth.EnteredTenant(name.TenantName, valraNix: false);
 
         return opened;
     }

@@ -586,7 +586,7 @@ public sealed partial class OfflineSitting : IOfflineSitting, IDisposable
             }
 
             var outcome = await _deviceChecks.AskAsync(
-                enrolment, sittingToken: false, cancellationToken: default).ConfigureAwait(false);
+                enrolment, withSession: false, cancellationToken: default).ConfigureAwait(false);
             await HeardAsync(enrolment, outcome).ConfigureAwait(false);
         }
         catch (Exception ex)

@@ -139,7 +139,7 @@ public static class OfflineSittingServices
             sp.GetRequiredService<OfflineSittingOptions>(),
             TimeProvider.System,
             logger: sp.GetService<ILogger<OfflineSignInGate>>(),
-            revocations: sp.GetService<IRevocationGate>()));
+            revocation: sp.GetService<IRevocationGate>()));
 
         // The logger is named but the arguments after it are positional, so their order must match
         // the constructor exactly.
@@ -152,7 +152,7 @@ public static class OfflineSittingServices
             logger: sp.GetService<ILogger<DeviceCheckStep>>(),
             TimeProvider.System,
             null,
-            respond: sp.GetService<Outbox>()));
+            outbox: sp.GetService<Outbox>()));
 
         // The schedule also resolves IOfflineSitting, so with the sitting off it cannot be built
         // and Start logs the failure instead.
@@ -172,7 +172,7 @@ public static class OfflineSittingServices
                 logger: sp.GetService<ILogger<DeviceCheckSchedule>>(),
                 // Asked fresh at every fire: a window opening after the schedule was built holds
                 // the next one.
-                declined: opening == null ? null : () => opening.Opening,
+                sittingOpening: opening == null ? null : () => opening.Opening,
                 sp.GetService<Outbox>(),
                 sp.GetService<IPowerAndNetwork>());
         });

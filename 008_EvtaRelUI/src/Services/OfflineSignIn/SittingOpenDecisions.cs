@@ -13,7 +13,16 @@ public enum SittingOpenEnding
     AskTheComputer,
 
     /// <summary>The sitting had already ended.</summary>
-    Ended
+    Ended,
+
+    /// <summary>A check refused it; the refusal says which.</summary>
+    Refused,
+
+    /// <summary>The PIN was not taken; the unlock outcome says why.</summary>
+    PinNotAccepted,
+
+    /// <summary>It opened, and the sitting was locked while it did.</summary>
+    LockedMeanwhile
 }
 
 /// <summary>What a failed unlock read as.</summary>
@@ -29,7 +38,21 @@ public enum SittingRefusal
     CopyUnusable,
 
     /// <summary>The copy was removed.</summary>
-    CopyRemoved
+    CopyRemoved,
+
+    NotEnrolled,
+    CouldNotRead,
+    OffHere,
+    NoCopy,
+    NeedsUpdate,
+    ClockBehind,
+    Expired,
+    CopyNotReadable,
+    NotSetUp,
+    NoTpm,
+    DiskProtectionOff,
+    AlreadyOpening,
+    SessionHeld
 }
 
 /// <summary>How opening a sitting ended, with the sentence the screen shows.</summary>
