@@ -89,8 +89,8 @@ public sealed class MissingPane : ComponentBase, IDisposable
     };
 
     // by state, then by person
-    private static readonly GridSort _initialSort = new("state");
-    private static readonly GridSort _initialThen = new("name");
+    private static readonly GridSort _initialSort = new("state", false);
+    private static readonly GridSort _initialThen = new("name", false);
     private static readonly GridCountNoun _countNoun = new("item", "items");
 
     /// <summary>The quick filter's value: null is the whole grid, else a

@@ -202,8 +202,7 @@ public class ReviewsPane : ComponentBase, IDisposable
                     _loading = null;
                     Apply();
                 },
-                () => { _loading = null; StateHasChanged(); },
-                null);
+                () => { _loading = null; StateHasChanged(); });
         }
         catch (Exception ex)
         {

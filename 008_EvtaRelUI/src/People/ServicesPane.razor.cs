@@ -157,11 +157,13 @@ public class ServicesPane : ComponentBase, IDisposable
                     _all = lines.Select(l => new ServiceLineRow(l)).ToList();
                     Apply();
                 },
-                onFinished: () =>
+                onFail: () =>
                 {
                     _loading = null;
                     StateHasChanged();
                 });
+            _loading = null;
+            StateHasChanged();
         }
         catch (Exception ex)
         {
@@ -192,8 +194,8 @@ public class ServicesPane : ComponentBase, IDisposable
         var ended   = inScope.Count(r => r.HasEnded);
         _scopes = new List<DsSegmentScope.Segment>
         {
-            new("current",    "Current", Number: current),
-            new("terminated", "Ended",   Number: ended),
+            new("current",    "Current", Count: current),
+            new("terminated", "Ended",   Count: ended),
         };
         // Rows are always cut from the scoped list using the current/ended toggle. Changing either
         // the scope or the team therefore needs Apply to run again.

@@ -1,5 +1,6 @@
 using System.Globalization;
 using Raldalio.Application.DTOs.Access;
+using Raldalio.Core.People;
 using Raldalio.Core.Time;
 
 namespace EvtaRel.UI.Profile;

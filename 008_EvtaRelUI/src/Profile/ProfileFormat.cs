@@ -21,14 +21,14 @@ internal static class ProfileFormat
     /// empty, so a known row is exactly "it has a value".
     /// </summary>
     public static ProfileField Field(string label, string? value) =>
-        new(label, Text(value), Known: value?.Length > 0);
+        new(label, Text(value), IsRecorded: value?.Length > 0);
 
     /// <summary>
     /// An expected field nothing is recorded against — the gap cell the
     /// legacy grid shows to prompt a fill rather than hiding an empty slot.
     /// </summary>
     public static ProfileField Gap(string label) =>
-        new(label, NotRecorded, Known: false, Gap: true);
+        new(label, NotRecorded, IsRecorded: false, IsSchemaGap: true);
 
     /// <summary>The value, or <see cref="NotRecorded"/> when it is empty.</summary>
     public static string Text(string? value) =>

@@ -45,7 +45,7 @@ public sealed record ProfileHumanResources(
 
         var employment = new List<ProfileField>
         {
-            new("Staff ID", ProfileFormat.Text(staff.EmployeeId), EmptyValueIs: staff.EmployeeId is { Length: > 0 }, Status: "Assigned on creation"),
+            new("Staff ID", ProfileFormat.Text(staff.EmployeeId), IsRecorded: staff.EmployeeId is { Length: > 0 }, Status: "Assigned on creation"),
             ProfileFormat.Field("Role", user.RoleName),
             ProfileFormat.Field("Employment type",
                 staff.EmploymentType is { } type ? ProfileFormat.Humanize(type.ToString()) : null),
@@ -53,8 +53,8 @@ public sealed record ProfileHumanResources(
                 staff.PayBasis is { } basis ? ProfileFormat.Humanize(basis.ToString()) : null),
 
             staff.AvailableHours is { } hours and > 0
-                ? new ProfileField("Expected hours", $"{hours:0.#} per week", EmptyValueIs: true)
-                : new ProfileField("Expected hours", "Not recorded", EmptyValueIs: false),
+                ? new ProfileField("Expected hours", $"{hours:0.#} per week", IsRecorded: true)
+                : new ProfileField("Expected hours", "Not recorded", IsRecorded: false),
 
             ProfileFormat.Field("Start date",
                 (ProfileFormat.RealDate(staff.StartDate) ?? ProfileFormat.RealDate(user.StartDate)) is { } start
@@ -71,7 +71,7 @@ public sealed record ProfileHumanResources(
             var at = employment.FindIndex(f => f.Label == "Start date") + 1;
             // The termination rows go straight after Start date. If the Start date row were ever
             // removed, FindIndex would return -1 and the rows would be inserted at the top.
-            employment.Insert(at, new ProfileField("Last day", ProfileFormat.Day(lastDay), EmptyValueIs: true,
+            employment.Insert(at, new ProfileField("Last day", ProfileFormat.Day(lastDay), IsRecorded: true,
                 Status: user.Status == Raldalio.Core.Enums.UserStatus.Terminated ? "Terminated" : "Termination requested, not yet approved"));
             employment.Insert(at + 1, ProfileFormat.Field("Reason for leaving", user.TerminationReason));
         }
@@ -86,9 +86,9 @@ public sealed record ProfileHumanResources(
             var at = employment.FindIndex(f => f.Label == "Expected hours") + 1;
             employment.Insert(at, staff.GuaranteedHours is { } guaranteed
                 ? guaranteed == 0
-                    ? new ProfileField("Guaranteed hours", "None", EmptyValueIs: true)
-                    : new ProfileField("Guaranteed hours", $"{guaranteed:0.#} per week", EmptyValueIs: true)
-                : new ProfileField("Guaranteed hours", "Not recorded", EmptyValueIs: false));
+                    ? new ProfileField("Guaranteed hours", "None", IsRecorded: true)
+                    : new ProfileField("Guaranteed hours", $"{guaranteed:0.#} per week", IsRecorded: true)
+                : new ProfileField("Guaranteed hours", "Not recorded", IsRecorded: false));
         }
 
         // ---- Right to work ----------------------------------------------------------------------
@@ -161,7 +161,7 @@ public sealed record ProfileHumanResources(
                 new CredentialCell(ProfileFormat.Field("Checked", ProfileFormat.RealDate(staff.PoliceCheckDate) is { } checkedOn ? ProfileFormat.Day(checkedOn) : null)),
                 new CredentialCell(policeExpiry is { } installed ? ProfileFormat.Field("Expires", ProfileFormat.Day(installed))
                     : policeStatus is PoliceCheckStatus.Current or PoliceCheckStatus.Expired
-                        ? new ProfileField("Expires", "No check date", EmptyValueIs: false)
+                        ? new ProfileField("Expires", "No check date", IsRecorded: false)
                         : ProfileFormat.Field("Expires", null)),
             ],
             "PoliceCheck")
@@ -211,9 +211,9 @@ public sealed record ProfileHumanResources(
             return new CredentialCard(
                 "Immigration status", RightToWork.Label(status!.Value), BadgeTone.Success, "credVisa",
                 [
-                    new CredentialCell(new ProfileField("Residence", RightToWork.Label(status.Value), EmptyValueIs: true)),
-                    new CredentialCell(new ProfileField("", "", EmptyValueIs: true)),
-                    new CredentialCell(new ProfileField("Can work until", "No end date", EmptyValueIs: true)),
+                    new CredentialCell(new ProfileField("Residence", RightToWork.Label(status.Value), IsRecorded: true)),
+                    new CredentialCell(new ProfileField("", "", IsRecorded: true)),
+                    new CredentialCell(new ProfileField("Can work until", "No end date", IsRecorded: true)),
                 ],
                 contentClass)
             { Sub = "Immigration NZ" };

@@ -6,4 +6,5 @@ public enum SectionLockPhase
     Waiting,
     WaitingOther,
     Declined,
+    Approved,
 }

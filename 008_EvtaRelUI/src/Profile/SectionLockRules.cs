@@ -19,6 +19,17 @@ public static partial class SectionLockRules
     public static SectionLockPhase Phase(string sectionKey, SectionRequests requests) =>
         Phase(new[] { sectionKey }, requests);
 
+    /// <summary>
+    /// The open request holds these sections (waiting) or others (waiting on another request);
+    /// with none open, a refusal that named any of them reads declined, and the rest can be asked.
+    /// </summary>
+    public static SectionLockPhase Phase(IReadOnlyCollection<string> sectionKeys, SectionRequests requests) =>
+        requests.Pending is { } pending
+            ? (sectionKeys.Any(pending.SectionKeys.Contains) ? SectionLockPhase.Waiting : SectionLockPhase.WaitingOther)
+            : requests.Declined is { } refused && sectionKeys.Any(refused.SectionKeys.Contains)
+                ? SectionLockPhase.Declined
+                : SectionLockPhase.Ask;
+
     /// <summary>Whether any of these sections is gated on a reason rather than an approval.</summary>
     public static bool OnReason(IReadOnlyCollection<string> sectionKeys, SectionRequests requests) =>
         requests is not null && sectionKeys.Any(requests.ReasonLocked.Contains);

@@ -36,7 +36,7 @@ public class ArchivedPane : ComponentBase, IDisposable
     /// This sort opens the grid newest first by the "when" column, and that column sorts on
     /// ArchivedSort.
     /// </summary>
-    static readonly GridSort _initialSort = new("when", Desc: true);
+    static readonly GridSort _initialSort = new("when", Descending: true);
 
     /// <summary>
     /// KeptLoad is created lazily from the provider, on first use in a render or a load.
@@ -150,8 +150,8 @@ public class ArchivedPane : ComponentBase, IDisposable
         {
             await Kept.RunAsync(
                 "teams.archived",
-                produce: () => Api.GetArchivedTeamsAsync(),
-                apply: async archived =>
+                fetch: () => Api.GetArchivedTeamsAsync(),
+                onLoaded: async archived =>
                 {
                     // This runs only when a fetch has produced data, which marks the source fresh
                     // for the tracker.

@@ -22,7 +22,7 @@ public static class TrainingAttachRun
                 // Names the person only when this row's record exists although its attach failed.
                 var recordedFor = marks.IsRecorded ? person(row) : null;
                 // Both wordings are built now because the marks and count are only known here.
-                throw new PartlyAttachedException(done, rows.Count, recordedFor, TrainingWords.PartlyAttached(done, rows.Count, recordedFor, ex, otherVerb: false, marks.InUpload), TrainingWords.PartlyAttached(done, rows.Count, recordedFor, ex, otherVerb: true, marks.InUpload), ex);
+                throw new PartlyAttachedException(done, rows.Count, recordedFor, TrainingWords.PartlyAttached(done, rows.Count, recordedFor, ex, other: false, marks.InUpload), TrainingWords.PartlyAttached(done, rows.Count, recordedFor, ex, other: true, marks.InUpload), ex);
             }
             done++;
         }
