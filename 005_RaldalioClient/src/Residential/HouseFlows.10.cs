@@ -25,7 +25,7 @@ public static partial class HouseFlows
                     var also = HouseFlows.AlsoFields(h);
                     return new(
                         id, "Raise a hazard", "At " + h.Name, "Raise hazard",
-                        Fields: [.. HouseFlows.HazardFields(s, null, h, creating: true), .. also],
+                        Fields: [.. HouseFlows.HazardFields(s, null, h, raise: true), .. also],
                         Success: "Hazard raised");
                 }
 
@@ -36,7 +36,7 @@ public static partial class HouseFlows
                     // Passes the hazard's current houses so the extra fields start from what is
                     // already linked; raising a new hazard has none to pass.
                     var also = HouseFlows.AlsoFields(h, ed.Houses);
-                    var fields = HouseFlows.HazardFields(s, ed, h, creating: false);
+                    var fields = HouseFlows.HazardFields(s, ed, h, raise: false);
                     // The extra fields go after the hazard's own fields, and the warning is added
                     // last so it shows below every input.
                     fields.AddRange(also);

@@ -30,7 +30,35 @@ public static partial class HouseFlows
         string? Source = null,
         bool Half = false,
         string? Accept = null,
-        bool AllRequired = false);
+        bool AllRequired = false,
+        // The other names the sheets give the same inputs, and the display flags they set.
+        bool Req = false, string? Init = null, string? current = null,
+        IReadOnlyList<Option>? Opts = null, IReadOnlyList<Option>? options = null, IReadOnlyList<Option>? Choices = null,
+        string? Help = null, string? Hint = null, string? note = null, string? help = null, string? Rule = null,
+        string? placeholder = null, string? Watermark = null, string? Ph = null,
+        (string, string)? WhenParent = null, (string, string)? ShowWhen = null, (string, string)? when = null,
+        (string, string)? Cond = null, (string, string)? only = null,
+        string? color = null, string? Opt = null,
+        IReadOnlyList<(string, string)>? Defs = null, IReadOnlyList<(string, string)>? rows = null,
+        IReadOnlyList<(string, string)>? Pairs = null, IReadOnlyList<(string, string)>? Facts = null,
+        string? Parent = null, string? RefSource = null, string? accept = null,
+        bool Mono = false, bool Optional = false, bool optional = false, bool ShowWhenChoice = false,
+        bool IsNullable = false, bool live = false, bool Snug = false, bool SaveOnBlur = false, bool Quarter = false)
+    {
+        public bool Required { get; init; } = Required || Req;
+        public string? Value { get; init; } = Value ?? Init ?? current;
+        public IReadOnlyList<Option>? Options { get; init; } = Options ?? Opts ?? options ?? Choices;
+        // A sheet that gives both a hint and help shows the help under the input and the hint in it.
+        public string? Note { get; init; } = Note ?? note ?? help ?? Help ?? Rule ?? Hint;
+        public string? Placeholder { get; init; } = Placeholder ?? placeholder ?? Watermark ?? Ph ?? (Help is not null ? Hint : null);
+        public (string, string)? When { get; init; } = When ?? WhenParent ?? ShowWhen ?? when ?? Cond ?? only;
+        public string? Tone { get; init; } = Tone ?? color ?? Opt;
+        public IReadOnlyList<(string, string)>? Rows { get; init; } = Rows ?? Defs ?? rows ?? Pairs ?? Facts;
+        public string? Source { get; init; } = Source ?? Parent ?? RefSource;
+        public string? Accept { get; init; } = Accept ?? accept;
+        /// <summary>The input may be left empty whatever the rest of the sheet holds.</summary>
+        public bool Optional { get; init; } = Optional || optional;
+    }
 
     /// <summary>
     /// One staff action as data. Done falls back to "Saved" when no other text is given. Danger and
@@ -44,7 +72,17 @@ public static partial class HouseFlows
         IReadOnlyList<Field> Fields,
         bool Danger = false,
         string Done = "Saved",
-        bool Blocked = false);
+        bool Blocked = false,
+        // The other names the sheets give the same words and marks.
+        string? Success = null, string? notice = null, string? WhenDone = null,
+        bool danger = false, bool Destructive = false, bool Delete = false, bool block = false,
+        /// <summary>The sheet offers its one button alone, with no cancel beside it.</summary>
+        bool SoleButton = false)
+    {
+        public bool Danger { get; init; } = Danger || danger || Destructive || Delete;
+        public string Done { get; init; } = Success ?? notice ?? WhenDone ?? Done;
+        public bool Blocked { get; init; } = Blocked || block;
+    }
 
     public sealed partial record Ctx(
         HouseDto House,

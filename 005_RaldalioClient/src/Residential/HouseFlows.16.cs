@@ -58,7 +58,8 @@ public static partial class HouseFlows
     /// <param name="Flow">The flow key.</param>
     /// <param name="Label">The words shown for the action.</param>
     /// <param name="Danger">The action is marked as dangerous.</param>
-    public sealed record Act(string Flow, string Label, bool Danger = false);
+    /// <param name="Like">The mark the fund entry sets on its Reverse step.</param>
+    public sealed record Act(string Flow, string Label, bool Danger = false, bool Like = false);
 
     /// <summary>
     /// A titled block of body text: a title, an optional count, its lines and the

@@ -10,7 +10,10 @@ public static partial class HouseFlows
     public sealed record Record(string Eyebrow, string Title,
         IReadOnlyList<(string Label, string Value)> Facts, IReadOnlyList<Act> Acts,
         IReadOnlyList<ChecklistTickDto>? Checklist = null, IReadOnlyList<Section>? Sections = null,
-        int? ProfileId = null, string ProfileLabel = "Open profile");
+        int? ProfileId = null, string ProfileLabel = "Open profile", string? Heading = null, string? OpenContext = null)
+    {
+        public string ProfileLabel { get; init; } = Heading ?? OpenContext ?? ProfileLabel;
+    }
 
     /// <summary>A grouped block: a heading, then its lines and, when there are none, one muted note.</summary>
     public sealed partial record Section
@@ -34,7 +37,15 @@ public static partial class HouseFlows
     }
 
     /// <summary>One row: a title with an optional tone word, an optional sub-line, and named action chips.</summary>
-    public sealed record Line(string Title, string? Sub, IReadOnlyList<LineAct> Acts, int? FileId = null, string? Tone = null);
+    public sealed record Line(string Title, string? Sub, IReadOnlyList<LineAct>? Acts = null, int? FileId = null, string? Tone = null,
+        int? Id = null, string? Flag = null)
+    {
+        /// <summary>A row built without chips has none.</summary>
+        public IReadOnlyList<LineAct> Acts { get; init; } = Acts ?? [];
+        /// <summary>The file the row opens; some rows name it as their id.</summary>
+        public int? FileId { get; init; } = FileId ?? Id;
+        public string? Tone { get; init; } = Tone ?? Flag;
+    }
 
     /// <summary>A named chip on a row.</summary>
     public sealed record LineAct(string Flow, string Label, int Id, bool Danger = false);

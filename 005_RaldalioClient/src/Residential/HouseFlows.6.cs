@@ -33,9 +33,9 @@ public static partial class HouseFlows
             : [];
         return new Record(
             Title: "House at " + Code(h),
-            Kind: "House layout",
-            Fields: [],
-            Actions: actions,
+            Eyebrow: "House layout",
+            Facts: [],
+            Acts: actions,
             Sections: [ new Section("Layout", floorPlans.Count > 0 ? "1" : "None", floorPlans, "No layout attached.") ]);
     }
 
@@ -91,8 +91,8 @@ public static partial class HouseFlows
                 return new Spec(
                     Id: MedDose,
                     Title: $"Record a dose · {(line.IsPrn ? "as needed" : c.MedRound is { } r1 && line.Slots.Any(s => s.Round is not null) ? MedicationRules.RoundWord(r1).ToLowerInvariant() + " round" : "today")}",
-                    Subject: $"{r.Name} · {line.Name} {line.Dosage}",
-                    ActionLabel: "Save dose",
+                    Eyebrow: $"{r.Name} · {line.Name} {line.Dosage}",
+                    Commit: "Save dose",
                     Fields: fields,
                     Done: "Dose saved");
             }
@@ -102,8 +102,8 @@ public static partial class HouseFlows
                 return new Spec(
                     Id: id,
                     Title: "Second check",
-                    Subject: $"{r.Name} · {line.Name}",
-                    ActionLabel: "Check line",
+                    Eyebrow: $"{r.Name} · {line.Name}",
+                    Commit: "Check line",
                     Fields:
                     [
                         // The label against the order, which is what a second pair of eyes does.
@@ -111,17 +111,17 @@ public static partial class HouseFlows
                         new("file", Kind.Note, "Compare it with the prescription itself. Prescription files come into Raldalio NEXT with the move; until then use the copy in the medication folder.", false, Tone: "info"),
                         new("compared", Kind.Check, "I have compared this line with the prescription", true),
                     ],
-                    false,
+                    Danger: false,
                     Done: "Line checked",
-                    !line.CanCheck);
+                    Blocked: !line.CanCheck);
             // Received defaults to the board's day. Tablet counts are optional, so a supply can be
             // recorded before anyone has counted.
             case MedSupply:
                 return new Spec(
                     Id: id,
                     Title: "Record a supply",
-                    Subject: $"{r.Name} · {line.Name}",
-                    ActionLabel: "Save supply",
+                    Eyebrow: $"{r.Name} · {line.Name}",
+                    Commit: "Save supply",
                     Done: "Supply saved",
                     Fields:
                     [

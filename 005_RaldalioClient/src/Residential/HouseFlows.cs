@@ -301,10 +301,10 @@ public static partial class HouseFlows
     /// </summary>
     private static readonly IReadOnlyList<Option> PaymentMethods = new[] { new Option("DD", "Debit card"), new Option("EFTPOS", "EFTPOS"), new Option("Cash", "Cash"), new Option("Other", "Other") };
     /// <summary>
-    /// Likelihood and consequence choices follow the hazard rule's own lists and order. Value and
-    /// label are the same word.
+    /// Likelihood and consequence choices follow the risk levels in order: the value is the level's
+    /// number, as the sheet saves it, and the label is the hazard rule's word for it.
     /// </summary>
-    private static readonly IReadOnlyList<Option> Likelihoods = ResidentialHazardRule.Likelihoods.Select(w => new Option(w, w)).ToList();
-    private static readonly IReadOnlyList<Option> Consequences = ResidentialHazardRule.Consequences.Select(w => new Option(w, w)).ToList();
+    private static readonly IReadOnlyList<Option> Likelihoods = Enum.GetValues<RiskLevel>().Select(r => new Option(((int)r).ToString(Inv), PropertyRules.LikelihoodWord(r))).ToList();
+    private static readonly IReadOnlyList<Option> Consequences = Enum.GetValues<RiskLevel>().Select(r => new Option(((int)r).ToString(Inv), PropertyRules.ConsequenceWord(r))).ToList();
 
 }

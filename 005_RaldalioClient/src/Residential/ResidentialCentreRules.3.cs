@@ -62,12 +62,12 @@ public static partial class ResidentialCentreRules
     {
         // Fixing and colour are judged only among open reports, so closed damage never colours the
         // cell.
-        var open = p.Damage.Where(Raldalio.Core.Houses.DamageRules.IsOpen).ToList();
-        var fixing = open.Count(Raldalio.Core.Houses.DamageRules.IsFixing);
-        var yellow = open.Any(Raldalio.Core.Houses.DamageRules.IsYellow);
+        var open = p.Damage.Where(d => Raldalio.Core.Houses.DamageRules.IsOpen(d.Status)).ToList();
+        var fixing = open.Count(d => d.BookedOn is not null);
+        var yellow = open.Any(d => Raldalio.Core.Houses.DamageRules.SeverityTone(d.Severity) == "warn");
         // Red beats amber: any red report makes the cell "error", whether or not yellow ones
         // exist.
-        return new PaneCell(PaneDamage, open.Count.ToString(Nz), open.Count == 0 ? "Nothing open" : fixing > 0 ? $"{fixing} booked" : "None booked", open.Any(Raldalio.Core.Houses.DamageRules.IsRed) ? "error" : yellow ? "warn" : null);
+        return new PaneCell(PaneDamage, open.Count.ToString(Nz), open.Count == 0 ? "Nothing open" : fixing > 0 ? $"{fixing} booked" : "None booked", open.Any(d => Raldalio.Core.Houses.DamageRules.SeverityTone(d.Severity) == "error") ? "error" : yellow ? "warn" : null);
     }
 
     // ── Safety centre ─────────────────────────────────────────────────────────────────────────

@@ -21,7 +21,7 @@ namespace Raldalio.Client.Residential
             string Tone,
             bool CanRecord,
             string Sub,
-            string SubTone,
+            string? SubTone = null,
             string Action = "Record");
 
         // One thing that did not happen, with the legally required reason.
