@@ -145,7 +145,7 @@ public static partial class ClientFundingLedger
     /// </summary>
     public static bool IsSettled(ServiceClaimListDto c)
         => c.Status is ServiceClaimStatus.Stopped
-            or ServiceClaimStatus.Settled or ServiceClaimStatus.PaidInRepayment;
+            or ServiceClaimStatus.Paid or ServiceClaimStatus.PaidInRepayment;
 
     /// <summary>
     /// The period a row covers — one day when its dates coincide, otherwise the
