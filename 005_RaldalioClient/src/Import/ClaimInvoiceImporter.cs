@@ -108,6 +108,44 @@ public static class ClaimPrefillRules
   public static PrefillOutcome None() => NoFile;
 
   /// <summary>
+  /// What a dropped invoice fills on the claim form, field by field, as the seed fills it: the
+  /// purpose and payee from the match, the rest from the page. No reading gives the empty
+  /// outcome; a page that is not an invoice, or that fits another client, fills nothing. A payee
+  /// on the page that matches none is named, with whether one may be added here.
+  /// </summary>
+  public static PrefillOutcome Read(ClaimInvoicePdf parsed, ClaimInvoiceFit fit, bool mayAddPayee, bool ownRecord)
+  {
+    if (parsed is null) return NoFile;
+    if (!parsed.IsInvoice || fit is null || fit.Outcome != ClaimFitOutcome.Fits)
+      return new(PrefillState.Unreadable, Array.Empty<string>(), Array.Empty<string>(), Array.Empty<string>(), null);
+
+    var filled = new List<string>();
+    var missing = new List<string>();
+    void Field(string field, bool value) => (value ? filled : missing).Add(field);
+    Field(FundingPurpose, fit.MatchedPurpose is not null);
+    Field(PaidTo, fit.MatchedPayeeIndex is not null);
+    Field(From, parsed.PeriodStart is not null);
+    Field(To, parsed.PeriodEnd is not null);
+    Field(AmountAsInvoiced, parsed.Total is not null);
+    Field(InvoiceNumber, !string.IsNullOrWhiteSpace(parsed.Reference));
+    Field(AddressedTo, ClientNamedOnPage(fit));
+    Field(BankAccountOnInvoice, !string.IsNullOrWhiteSpace(parsed.BankAccount));
+
+    var notes = new List<string>(fit.Warnings ?? Array.Empty<string>());
+    if (fit.MatchedPayeeIndex is null && !string.IsNullOrWhiteSpace(fit.UnmatchedPayeeName))
+      notes.Add(mayAddPayee
+        ? $"{fit.UnmatchedPayeeName.Trim()} is not paid from {(ownRecord ? "your" : "this client's")} funding yet. Add them as a payee, or pick who is paid."
+        : $"{fit.UnmatchedPayeeName.Trim()} is not paid from {(ownRecord ? "your" : "this client's")} funding yet. Pick who is paid, or ask for them to be added.");
+    if (parsed.PeriodIsInvoiceDate && parsed.PeriodStart is not null)
+      notes.Add("The invoice gives one date, so it is read as the period. Check the dates.");
+
+    var state = filled.Count == 0 ? PrefillState.Unreadable
+      : fit.NeedsAnswer ? PrefillState.Attention
+      : missing.Count == 0 ? PrefillState.Read : PrefillState.Partial;
+    return new(state, filled, missing, Array.Empty<string>(), notes);
+  }
+
+  /// <summary>
   /// True only for a clean fit: any warning means the client was not plainly named, even though the
   /// outcome is still Fits.
   /// </summary>

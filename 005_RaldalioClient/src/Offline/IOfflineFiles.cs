@@ -99,6 +99,8 @@ public enum OfflineLock
     Outbox,
     Records,
     Refresh,
+    /// <summary>The sitting's name for the lock the key ring is written under, the copy's.</summary>
+    Disk = Copy,
 }
 
 public static class OfflineLocks

@@ -83,6 +83,13 @@ public static class NotificationChoiceRules
         => choice.Switches ? [] : choice.Kinds.Where(k => !OwnSwitchKinds.Contains(k)).ToList();
 
     /// <summary>
+    /// The rows a choice without the switches still lets the adult switch for themselves: the
+    /// own-switch kinds it offers, which ToldOnly leaves out. Empty when it holds the switches.
+    /// </summary>
+    public static IReadOnlyList<string> OwnSwitches(NotificationChoice choice)
+        => choice.Switches ? [] : choice.Kinds.Where(k => OwnSwitchKinds.Contains(k)).ToList();
+
+    /// <summary>
     /// What an account can be told, and whether it holds the switches. A client is offered
     /// only when the card carries the switches, with mail when they hold the client mailbox.
     /// </summary>
