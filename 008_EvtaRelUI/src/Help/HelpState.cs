@@ -131,6 +131,9 @@ public sealed partial class HelpState
     /// </summary>
     public int? RecordHere => _askedScreen is not null ? null : _tracker?.RecordOpen;
 
+    /// <summary>The reader as they stand on the page the help is about: on a record, their own or not.</summary>
+    public HelpReader ReaderHere => Reader with { OnOwnRecord = OnOwnRecord, OnARecord = RecordHere is not null };
+
     /// <summary>
     /// The address a walk of this guide starts at, with the record open here put in where
     /// the start is about a record.

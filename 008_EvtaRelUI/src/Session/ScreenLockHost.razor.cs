@@ -742,11 +742,11 @@ namespace EvtaRel.UI.Session
             try
             {
                 var response = await Api.LoginAsync(new LoginRequest(
-                    TenantName: null,
-                    RememberPassword: false,
+                    Email: null,
+                    DevMode: false,
                     Username: who.UserName,
                     Password: _password,
-                    DeviceToken: null));
+                    UserAgent: null));
                 var outcome = Monitor.Answer(response, DateTime.UtcNow);
                 if (outcome.Answer == UnlockAnswer.Accepted)
                 {

@@ -151,9 +151,9 @@ public partial class ThisComputerOffline : IDisposable
         // While an offline sitting is in any phase but None, this panel stays hidden.
         var showing = _account is not null && Sitting.Phase == OfflineSittingPhase.None;
 
-        // online is passed as true because this only runs from a live session.
+        // The key is passed as held here; it is read from the permissions just below.
         if (!ThisComputerOfflineRules.Shows(
-                _vaultOn, Prompt.IsAvailable, online: true, ViewAs.IsActive || ViewingAs.IsViewingAs, showing))
+                _vaultOn, Prompt.IsAvailable, holdsKey: true, ViewAs.IsActive || ViewingAs.IsViewingAs, showing))
         {
             return;
         }
@@ -164,7 +164,7 @@ public partial class ThisComputerOffline : IDisposable
             var permissions = await Api.GetCurrentUserPermissionsAsync();
             // Both a missing key and a failed permission read return with _shown still false, so
             // nothing renders and no freshness source is registered.
-            if (!ThisComputerOfflineRules.HoldsKey(permissions, key: null))
+            if (!ThisComputerOfflineRules.HoldsKey(permissions, owners: null))
             {
                 return;
             }

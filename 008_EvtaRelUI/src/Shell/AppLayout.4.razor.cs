@@ -35,6 +35,8 @@ public partial class AppLayout : LayoutComponentBase, IAsyncDisposable
     private Task RefreshToDoListAsync() => ToDoListCount.RefreshAsync(Api, _levelZero);
     private Task RefreshFormsOwedAsync() => FormsOwed.RefreshAsync(Api, _levelZero);
     private Task RefreshPersonalPinsAsync() => Pins.LoadAsync(Api);
+    // Sends the form answers held back while the service could not take them.
+    private Task AwardFirstFormAsync() => HeldForms.SendAllAsync();
     // The viewer's own record on the rail: its tabs for a client, the bare link otherwise.
     private Task RefreshMyRecordAsync() => MyRecord.LoadAsync(Api, _ownUserId, _readerIsClient);
     private int _ownUserId;

@@ -150,7 +150,7 @@ public sealed class DeviceCheckSchedule : IDisposable
     {
         // Offline turns ask nothing, but the timer is re-armed either way so the watch keeps
         // running.
-        if (_connection.Status is ConnectionStatus.Online or ConnectionStatus.LimitedOnline) Pass("every-15-minutes");
+        if (_connection.Status is ConnectionStatus.Online or ConnectionStatus.Slow) Pass("every-15-minutes");
         lock (_gate)
         {
             // Re-armed under the lock so a timer that Dispose has just released is not changed.
