@@ -161,9 +161,9 @@ public class ProfileDocumentsTab : ComponentBase, IDisposable
     /// Newest uploads first, with file name breaking ties between uploads at the same time.
     /// </summary>
     private static readonly GridSort _initialSort =
-        new("date", descending: true);
+        new("date", Descending: true);
     private static readonly GridSort _initialThen =
-        new("name", descending: false);
+        new("name", Descending: false);
 
     // Tiles by document kind, in this order.
     private static readonly GridTiles<PersonDocumentRow> _tiles = new()

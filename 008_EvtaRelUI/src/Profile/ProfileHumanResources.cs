@@ -45,7 +45,7 @@ public sealed record ProfileHumanResources(
 
         var employment = new List<ProfileField>
         {
-            new("Staff ID", ProfileFormat.Text(staff.EmployeeId), IsRecorded: staff.EmployeeId is { Length: > 0 }, Status: "Assigned on creation"),
+            new("Staff ID", ProfileFormat.Text(staff.EmployeeId), IsRecorded: staff.EmployeeId is { Length: > 0 }, Hint: "Assigned on creation"),
             ProfileFormat.Field("Role", user.RoleName),
             ProfileFormat.Field("Employment type",
                 staff.EmploymentType is { } type ? ProfileFormat.Humanize(type.ToString()) : null),
@@ -72,7 +72,7 @@ public sealed record ProfileHumanResources(
             // The termination rows go straight after Start date. If the Start date row were ever
             // removed, FindIndex would return -1 and the rows would be inserted at the top.
             employment.Insert(at, new ProfileField("Last day", ProfileFormat.Day(lastDay), IsRecorded: true,
-                Status: user.Status == Raldalio.Core.Enums.UserStatus.Terminated ? "Terminated" : "Termination requested, not yet approved"));
+                Hint: user.Status == Raldalio.Core.Enums.UserStatus.Terminated ? "Terminated" : "Termination requested, not yet approved"));
             employment.Insert(at + 1, ProfileFormat.Field("Reason for leaving", user.TerminationReason));
         }
 

@@ -62,7 +62,7 @@ public sealed record PropertyCardModel(
             // Row actions are withheld from a leaving person's card, where everything is due back
             // rather than issued.
             return new PropertyCardRow(r.ItemId, r.Kind, r.Ident, meta, due, tone,
-                Actions: change && !leaving, ReportAllowed: !card.IsOwn);
+                CanReturn: change && !leaving, CanOpen: !card.IsOwn);
         }).ToList();
         // Only requested or booked bookings still running today or later show, soonest first. Only
         // a requested booking can be acted on, and only when the server allows it.

@@ -311,7 +311,7 @@ public class AccessPane : ComponentBase, IDisposable
                 // Every grant in the organisation. One organisation's rows,
                 // so no paging decision.
                 fetch: () => Api.GetAllVisibilityGrantsAsync(),
-                render: async grants =>
+                onLoaded: async grants =>
                 {
                     // Marks the freshness source as loaded each time rendered data arrives,
                     // whether through a page load or a refresh from the pill.
@@ -376,12 +376,12 @@ public class AccessPane : ComponentBase, IDisposable
     public Raldalio.Client.Export.CsvExport BuildExport() => CoverOn
         ? new Raldalio.Client.Export.CsvExport(
             "Leave cover",
-            subtitle: $"{CoverRows.Count} covers · read-only; the manager on leave ends a cover early",
-            columns: new[] { "Team", "Manager away", "Covered by", "Position", "Dates", "Days", "Asked by", "Asked", "State", "Detail" },
-            rows: CoverRows.Select(r => (IReadOnlyList<string>)new[] { r.Team, r.ManagerAway, r.CoveredBy, r.CoverRole, r.Dates, r.Days, r.AskedBy, r.AskedWhen, r.State, r.Sub }).ToList())
+            Footer: $"{CoverRows.Count} covers · read-only; the manager on leave ends a cover early",
+            Header: new[] { "Team", "Manager away", "Covered by", "Position", "Dates", "Days", "Asked by", "Asked", "State", "Detail" },
+            Rows: CoverRows.Select(r => (IReadOnlyList<string>)new[] { r.Team, r.ManagerAway, r.CoveredBy, r.CoverRole, r.Dates, r.Days, r.AskedBy, r.AskedWhen, r.State, r.Sub }).ToList())
         : new Raldalio.Client.Export.CsvExport(
             "Visibility grants",
-            subtitle: $"{_rows.Count} active grants · every team already sees its own branch, so these are the reaches across branches",
-            columns: new[] { "Viewing team", "Can see", "Reason", "Scope", "Granted", "By" },
-            rows: _rows.Select(r => (IReadOnlyList<string>)new[] { r.ViewingTeam, r.CanSee, r.Reason, r.Scope, r.Granted, r.By }).ToList());
+            Footer: $"{_rows.Count} active grants · every team already sees its own branch, so these are the reaches across branches",
+            Header: new[] { "Viewing team", "Can see", "Reason", "Scope", "Granted", "By" },
+            Rows: _rows.Select(r => (IReadOnlyList<string>)new[] { r.ViewingTeam, r.CanSee, r.Reason, r.Scope, r.Granted, r.By }).ToList());
 }

@@ -175,7 +175,7 @@ public class ArchivedPane : ComponentBase, IDisposable
                     // matches what the grid shows.
                     await CountChanged.InvokeAsync(_rows.Count);
                 },
-                clearLoading: () => { _loading = null; StateHasChanged(); });
+                onFail: () => { _loading = null; StateHasChanged(); });
         }
         catch (Exception ex) { _rows = []; _failure = ex.ToUserMessage(); }
         finally { _loading = null; }

@@ -656,8 +656,8 @@ public class TeamDetailRail : ComponentBase, IDisposable
             await Kept.RunAsync(KeptScreens.Key("teams.detail", id),
                 async () => await Api.GetTeamByIdAsync(id)
                             ?? throw new KeyNotFoundException(),
-                onFresh: detail => { _freshnessSource?.Loaded(); if (_loaded.Team == id) _detail = TeamDetail.From(detail, Model!); },
-                onChanged: StateHasChanged);
+                onLoaded: detail => { _freshnessSource?.Loaded(); if (_loaded.Team == id) _detail = TeamDetail.From(detail, Model!); },
+                onFail: StateHasChanged);
         }
         catch (KeyNotFoundException)
         {

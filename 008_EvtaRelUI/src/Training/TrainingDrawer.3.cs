@@ -63,11 +63,11 @@ public partial class TrainingDrawer : ComponentBase, IDisposable
             __builder2.AddAttribute(138, "class", "dfield half");
             __builder2.AddMarkupContent(139, "<span class=\"dlab\">Started on</span>\r\n                                ");
             // Both date fields pass Iso(Today) alongside the value. Each change is parsed with
-            // ParseDate and written back to its field, so the typed text itself is never kept.
+            // Parse and written back to its field, so the typed text itself is never kept.
             __Blazor.EvtaRel.UI.Training.TrainingDrawer.TypeInference.CreateDsDateField_0(__builder2, 140, 141,
                 Iso(_fixStart), 142,
                 Iso(Today), 143, Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.ChangeEventArgs>(this,
-                    v => _fixStart = ParseDate(v.Value)));
+                    v => _fixStart = Parse(v.Value)));
             __builder2.CloseElement();
             // A record still in progress has no finish date, so the correction form shows only the
             // start date for it.
@@ -79,7 +79,7 @@ public partial class TrainingDrawer : ComponentBase, IDisposable
                 __Blazor.EvtaRel.UI.Training.TrainingDrawer.TypeInference.CreateDsDateField_1(__builder2, 147, 148,
                     Iso(_fixFinish), 149,
                     Iso(Today), 150, Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.ChangeEventArgs>(this,
-                        v => _fixFinish = ParseDate(v.Value)));
+                        v => _fixFinish = Parse(v.Value)));
                 __builder2.CloseElement();
             }
             __builder2.OpenElement(151, "button");
@@ -110,7 +110,7 @@ public partial class TrainingDrawer : ComponentBase, IDisposable
             __Blazor.EvtaRel.UI.Training.TrainingDrawer.TypeInference.CreateDsDateField_2(__builder2, 163, 164,
                 Iso(_finDate), 165,
                 Iso(Today), 166, Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.ChangeEventArgs>(this,
-                    v => _finDate = ParseDate(v.Value)));
+                    v => _finDate = Parse(v.Value)));
             __builder2.CloseElement();
         }
         // Correcting is offered only when no new certificate is waiting in _recFile. This keeps a

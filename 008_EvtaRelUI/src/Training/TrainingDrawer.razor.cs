@@ -335,7 +335,7 @@ public partial class TrainingDrawer : ComponentBase, IDisposable
                     // for viewers who cannot change.
                     builder.AddComponentParameter(110, "Enabled", Viewer.CanChange && !_correcting);
                     builder.AddComponentParameter(111, "data-drop-line", "Drop to attach the certificate");
-                    builder.AddAttribute(112, "ChildContent", (RenderFragment)(inner => RecordBody(inner, current)));
+                    builder.AddAttribute(112, "ChildContent", (RenderFragment)(inner => StepsView(inner, current)));
                     builder.CloseComponent();
                     break;
                 }
@@ -346,7 +346,7 @@ public partial class TrainingDrawer : ComponentBase, IDisposable
                     builder.OpenComponent<DsFileDrop>(271);
                     builder.AddComponentParameter(272, "Class", "dbody tr-body");
                     builder.AddComponentParameter(273, "data-drop-line", "Drop to read the certificates");
-                    builder.AddAttribute(274, "ChildContent", (RenderFragment)(inner => AttachBody(inner, plans)));
+                    builder.AddAttribute(274, "ChildContent", (RenderFragment)(inner => AttachCertificatesView(inner, plans)));
                     builder.CloseComponent();
                     break;
                 }

@@ -176,6 +176,24 @@ public static class OffboardingWords
                ", in Former staff and clients. A late claim is then entered by one of them.";
     }
 
+    /// <summary>
+    /// The strip over the checks: left, the checks, the claims window, finished. A stage is done,
+    /// the one under way is now, and the rest are next.
+    /// </summary>
+    public static IReadOnlyList<Stage> Stages(OffboardingDto d)
+    {
+        var checksDone = ToDo(d) == 0;
+        var windowShut = d.Checks.All(c => c.Key != "claims-window" || c.State == OffboardingCheckState.Done);
+        var finished = d.FinishedAt is not null;
+        return
+        [
+            new("Left", Short(d.LeftOn), "done"),
+            new("Checks", $"{Done(d)} of {d.Checks.Count}", finished || checksDone ? "done" : "now"),
+            new("Claims window", "Closes " + Short(d.ClaimsWindowCloses), finished || windowShut ? "done" : checksDone ? "now" : "next"),
+            new("Finished", d.FinishedAt is { } at ? Short(NzClock.ToNz(at)) : "Not yet", finished ? "done" : "next"),
+        ];
+    }
+
     /// <summary>One dot on the strip: its name, what it says, and its state.</summary>
     public sealed record Stage(string Name, string Words, string State);
 }

@@ -211,7 +211,7 @@ public partial class ProfileOnboardingTab
     /// <summary>
     /// Passing null builds an "Add" form; an existing routine row is edited in place by its Id.
     /// </summary>
-    private OnboardingForm RoutineForm(OnboardingRoutineScheduleItemDto? s) => new()
+    private OnboardingForm RoutineForm(OnboardingRoutineScheduleItemDto? s = null) => new()
     {
         Title = s is null ? "Add a routine" : s.TimeOfDay ?? "Routine", Kicker = "Routine and support schedule",
         Fields = [
@@ -267,7 +267,7 @@ public partial class ProfileOnboardingTab
     /// Passing null builds an "Add" form; an existing activity or relationship is edited in place
     /// by its Id.
     /// </summary>
-    private OnboardingForm ActivityForm(OnboardingActivityDto? x) => new()
+    private OnboardingForm ActivityForm(OnboardingActivityDto? x = null) => new()
     {
         Title = x is null ? "Add an activity or relationship" : x.ActivityRelationship ?? "Activity",
         Kicker = "Activities and relationships",

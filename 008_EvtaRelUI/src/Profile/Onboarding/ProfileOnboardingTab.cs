@@ -114,7 +114,7 @@ public partial class ProfileOnboardingTab : ComponentBase, IDisposable
                 "documents" => new DsSegmentScope.Segment(s.Key, s.Label, Tally(OnboardingRules.OutstandingDocuments(r)), Tone: "warn"),
                 "reviews" => new DsSegmentScope.Segment(s.Key, s.Label, Tally(OnboardingRules.ReviewsDue(r, today)), Tone: "warn"),
                 "publish" => new DsSegmentScope.Segment(s.Key, s.Label,
-                    Meta: OnboardingRules.IsPublished(r!) ? "Published" : $"{OnboardingRules.TickedCount(r)}/{OnboardingRules.PublishChecks.Count}"),
+                    CountText: OnboardingRules.IsPublished(r!) ? "Published" : $"{OnboardingRules.TickedCount(r)}/{OnboardingRules.PublishChecks.Count}"),
                 _ => new DsSegmentScope.Segment(s.Key, s.Label),
             })
             .ToList();

@@ -485,7 +485,7 @@ public partial class ProfileOnboardingTab : ComponentBase, IDisposable
     /// These are the per-row edit and remove buttons. When the row may not be changed, the whole
     /// group is omitted, not disabled.
     /// </summary>
-    RenderFragment RowActs(bool can, string name, Func<OnboardingForm> edit, Func<Task>? remove) => __builder =>
+    RenderFragment RowActs(bool can, string name, Func<OnboardingForm> edit, Func<Task>? remove = null) => __builder =>
     {
         if (!can) return;
         __builder.OpenElement(220, "span");

@@ -103,6 +103,6 @@ public sealed class CoverEndWorkflow : TeamWorkflow
     {
         // A null last day asks for the cover to end now or be withdrawn; the chosen day is sent
         // only when ending on a date.
-        if (await RunAsync(() => _api.EndLeaveCoverAsync(Cover.Id, EndOnDate ? LastDay : null))) { Done(); }
+        if (await RunAsync(() => _api.EndLeaveCoverAsync(Cover.Id, EndOnDate ? LastDay : null))) { Done(null); }
     }
 }

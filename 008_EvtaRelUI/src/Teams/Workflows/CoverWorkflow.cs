@@ -253,6 +253,6 @@ public sealed class CoverWorkflow : TeamWorkflow
             ToDate = to,
             Teams = Chosen.Select(c => new LeaveCoverAskTeam(c.Team.TeamId, c.Leader.UserId)).ToList(),
         })))
-        { Done(); }
+        { Done(null); }
     }
 }
