@@ -18,6 +18,19 @@ public sealed class MoveTeamWorkflow : TeamWorkflow
     /// <summary>The choice meaning the top level, to tell it apart from "nothing picked yet".</summary>
     public const string TopLevel = "top";
 
+    public MoveTeamWorkflow(IRaldalioApiClient api, TeamDetailDto team, IReadOnlyList<TeamNode> rows)
+    {
+        _api = api; _team = team;
+        Subtitle = team.Name;
+        NowLine = team.ParentTeamName is { } parent
+            ? $"{team.Name} sits under {parent} now."
+            : $"{team.Name} is a top-level team now.";
+        // A team cannot sit under itself or a team under it.
+        var branch = MoveTeamRules.TeamAndBelow(team.Id, rows);
+        Targets = rows.Where(r => !branch.Contains(r.Id)).Select(r => TeamOption.From(r, rows)).ToList();
+        TopLevelOffered = team.ParentTeamId is not null;
+    }
+
     public override string Title => "Move team";
 
     public override IReadOnlyList<string> StepNames => ["Where it goes", "What changes"];
