@@ -113,6 +113,69 @@ public partial class TrainingDrawer : ComponentBase, IDisposable
         Reset(courseId, finished);
     }
 
+    /// <summary>Back to the person the panel came from.</summary>
+    private void Back() => Nav(TrainingDrawerMode.Person, null, null, null);
+
+    /// <summary>Logging training for the person on show, with the way back to them.</summary>
+    private void StartRecord(int personId) => Nav(TrainingDrawerMode.Bulk, null, null, personId, person: personId);
+
+    /// <summary>Logging the next level for the person, with that course chosen.</summary>
+    private void RecordLevel(int personId, TrainingCourseDto course) =>
+        Nav(TrainingDrawerMode.Bulk, null, course.Id, personId, person: personId);
+
+    /// <summary>One of the person's records, with the way back to them.</summary>
+    private void OpenRecord(TrainingRecordDto record) => Nav(TrainingDrawerMode.Record, record, null, _person);
+
+    /// <summary>
+    /// A record's progress: started, finished, certificate in. Each step is done or still to
+    /// come, and On marks the step the record stands at.
+    /// </summary>
+    private static IEnumerable<Step> Steps(TrainingRecordDto rec)
+    {
+        var finished = rec.Stage != TrainingStage.InProgress;
+        var certified = rec.Stage == TrainingStage.Complete;
+        yield return new("Started", rec.StartedOn is { } s ? TrainingWords.Day(s) : string.Empty, "done", !finished);
+        yield return new("Finished", rec.FinishedOn is { } f ? TrainingWords.Day(f) : string.Empty, finished ? "done" : "next", finished && !certified);
+        yield return new("Certificate", certified ? TrainingWords.Stage(rec.Stage) : string.Empty, certified ? "done" : "next", certified);
+    }
+
+    /// <summary>Logging the next level for the open record's person, finished or only started.</summary>
+    private void RecordNext(bool complete)
+    {
+        if (_record is not { } rec
+            || TrainingWords.NextLevel(Records.Where(r => r.UserId == rec.UserId), Courses) is not { } next) return;
+        Nav(TrainingDrawerMode.Bulk, null, next.Course.Id, rec.UserId, complete, rec.UserId);
+    }
+
+    /// <summary>Logging the record's course again for its person: the renewal, a new record.</summary>
+    private void StartFor(TrainingRecordDto rec, int courseId, bool record) =>
+        Nav(TrainingDrawerMode.Bulk, null, courseId, rec.UserId, finished: record, person: rec.UserId);
+
+    /// <summary>The course a correction moves the record to.</summary>
+    private void FixOnCourse(string value) => _fixCourseId = int.TryParse(value, out var id) ? id : null;
+
+    /// <summary>
+    /// The certificate for the open record, kept to save with it and read; a record still in
+    /// progress takes the finish date the certificate gives, unless that lies in the future.
+    /// </summary>
+    private async Task PickRecordFileAsync(InputFileChangeEventArgs e)
+    {
+        _failure = null;
+        if (await ReadAsync(e.File) is not { } file) return;
+        _recFile = file;
+        _recRead = null;
+        _recDateRead = false;
+        var read = await ReadCertificateAsync(file);
+        if (!ReferenceEquals(_recFile, file)) return; // another file replaced this one while it was read
+        _recRead = read;
+        if (_record is { Stage: TrainingStage.InProgress } && read is { Read: true, NotCertificate: false }
+            && (read.CompletedOn ?? read.IssuedOn) is { } date && date.Date <= Today)
+        {
+            _finDate = date.Date;
+            _recDateRead = true;
+        }
+    }
+
     /// <summary>The job as it stands: empty, then the choice carried in and, for one person, the file already attached.</summary>
     private void Reset(int? courseId = null, bool finished = true)
     {

@@ -20,6 +20,16 @@ public class TeamWorkflowRulesTests
     }
 
     [Fact]
+    public void Moving_a_team_offers_only_teams_outside_its_branch()
+    {
+        var rows = new[] { Node(1, null), Node(2, 1), Node(3, 2), Node(5, null) };
+        var team = new TeamDetailDto { Id = 2, Name = "T2", ParentTeamId = 1, ParentTeamName = "T1" };
+        var flow = new MoveTeamWorkflow(null!, team, rows);
+        Assert.Equal([1, 5], flow.Targets.Select(t => t.Id));
+        Assert.True(flow.TopLevelOffered);
+    }
+
+    [Fact]
     public async Task A_grant_needs_two_different_teams_and_a_reason()
     {
         var flow = new GrantWorkflow(null!, [Option(1), Option(2)], viewerTeamId: 1);
