@@ -31,6 +31,6 @@ public static class ApprovalsToDoListRows
 
         return new ToDoListRow(key, "Shifts to approve", 0, dto.ClientName, "Your staff", dto.TeamIds, chaseWord, result,
             submittedBy, dto.SubmittedOn, FundingText.Stamp(dto.SubmittedOn), ApprovalChaseWords.ToDoListWhy(overdue), age,
-            ToDoListRows.AgeLabel(age, overdue), overdue, Path: "/appointments?review=team");
+            ToDoListRows.AgeLabel(age, overdue), overdue, Route: "/appointments?review=team");
     }
 }

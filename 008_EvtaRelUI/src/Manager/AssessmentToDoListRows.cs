@@ -95,7 +95,7 @@ namespace EvtaRel.UI.Manager
             var dueOn = dto.AssessmentDueOn;
             return new ToDoListRow(key, what, clientId, client, group, teams, record, why, who, raised,
                 received, detail, waiting, label, showAge, route,
-                AssessmentStage: stage, DueOn: dueOn);
+                AssessmentStage: stage, AssessmentDueOn: dueOn);
         }
 
         /// <summary>

@@ -76,29 +76,29 @@ public static class FeedbackToDoListRows
         var viewedAbout = string.IsNullOrWhiteSpace(dto.ClientName) ? "The client" : dto.ClientName;
 
         return new ToDoListRow(
-            DedupeKey: dedupeKey,
+            Key: dedupeKey,
             What: what,
             ClientId: dto.ClientId,
             Client: string.IsNullOrWhiteSpace(dto.ClientName)
                 ? "A client"
                 : dto.ClientName,
-            PrimaryTeamName: dto.PrimaryTeamName ?? string.Empty,
+            Team: dto.PrimaryTeamName ?? string.Empty,
             TeamIds: dto.TeamIds,
-            WhenText: visitWhen,
-            ServiceAndWorker: service,
-            ViewedAboutClient: viewedAbout,
-            DetectedOn: dto.SubmittedOn,
-            Funding: Raldalio.Client.Funding.FundingText.Stamp(dto.SubmittedOn),
+            Record: visitWhen,
+            RecordSub: service,
+            Who: viewedAbout,
+            Since: dto.SubmittedOn,
+            SinceLabel: Raldalio.Client.Funding.FundingText.Stamp(dto.SubmittedOn),
             Why: Why(what, lines),
-            Age: age,
+            AgeDays: age,
             AgeLabel: ToDoListRows.AgeLabel(age, false),
-            FromWaiting: false,
-            LeadershipRoute: UrgentToDoListRows.VisitRoute(visitKey),
-            SourceKind: dto.Kind,
-            SourceRef: reference,
-            UrgentLines: lines,
+            Urgent: false,
+            Route: UrgentToDoListRows.VisitRoute(visitKey),
+            FollowUpKind: dto.Kind,
+            FollowUpRef: reference,
+            Lines: lines,
             FeedbackVisitKey: visitKey,
-            MarksNextDueOn: dto.SubmittedOn);
+            AddedOn: dto.SubmittedOn);
     }
 
     /// <summary>

@@ -31,17 +31,16 @@ public static class HolidayToDoListRows
             Client: dto.ClientName,
             Team: dto.PrimaryTeamName ?? string.Empty,
             TeamIds: dto.TeamIds,
-            Line: $"{dto.ServiceName ?? "Public holiday"} · {on:ddd d MMM}",
-            Sub: Sub(dto),
-            Chip: "Must cover",
-            SubmittedOn: dto.SubmittedOn,
-            Stamp: FundingText.Stamp(dto.SubmittedOn),
+            Record: $"{dto.ServiceName ?? "Public holiday"} · {on:ddd d MMM}",
+            RecordSub: Sub(dto),
+            Who: "Must cover",
+            Since: dto.SubmittedOn,
+            SinceLabel: FundingText.Stamp(dto.SubmittedOn),
             Why: Why(daysLeft),
             AgeDays: age,
             AgeLabel: ToDoListRows.AgeLabel(age, urgent),
             Urgent: urgent,
-            Route: $"/appointments?holiday={on:yyyy-MM-dd}",
-            HolidayDateOn: dto.SubmittedOn);
+            Route: $"/appointments?holiday={on:yyyy-MM-dd}");
     }
 
     /// <summary>"N h of M h short", with missing hours read as none.</summary>

@@ -49,18 +49,18 @@ public static class InductionToDoListRows
 
         return new ToDoListRow(
             Key: $"induction:{dto.InductionId}:{dto.InductionRecordId}:{dto.InductionTurn}", What: what, ClientId: dto.ClientId,
-            NickName: stampedAsMine ? "You" : dto.ClientName,
-            PrimaryTeamName: dto.PrimaryTeamName ?? string.Empty, TeamIds: dto.TeamIds,
-            Title: dto.InductionWeekName is { Length: > 0 } name ? $"{week} · {name}" : week, Sub: Sub(dto),
-            From: stampedAsMine ? dto.FormFrom ?? dto.SubmittedByName ?? "Raldalio" : dto.ClientName,
-            FromOn: dto.SubmittedOn, FromStamp: FundingText.Stamp(dto.SubmittedOn), Why: Why(dto),
-            Age: age, AgeText: ToDoListRows.AgeLabel(age, late),
-            Late: late,
+            Client: stampedAsMine ? "You" : dto.ClientName,
+            Team: dto.PrimaryTeamName ?? string.Empty, TeamIds: dto.TeamIds,
+            Record: dto.InductionWeekName is { Length: > 0 } name ? $"{week} · {name}" : week, RecordSub: Sub(dto),
+            Who: stampedAsMine ? dto.FormFrom ?? dto.SubmittedByName ?? "Raldalio" : dto.ClientName,
+            Since: dto.SubmittedOn, SinceLabel: FundingText.Stamp(dto.SubmittedOn), Why: Why(dto),
+            AgeDays: age, AgeLabel: ToDoListRows.AgeLabel(age, late),
+            Urgent: late,
             // A row with a record opens its form; one without opens the person's HR tab.
-            OpDestination: dto.InductionRecordId is { } form
+            Route: dto.InductionRecordId is { } form
                 ? $"/forms?form={form}"
                 : $"/people/{dto.ClientId}?tab=hr",
-            Actor: "Staff", YourStage: true);
+            AboutKind: "Staff");
     }
 
     /// The row's second line for the induction's current turn.

@@ -27,18 +27,16 @@ public static class OffboardingToDoListRows
             Team: dto.PrimaryTeamName ?? string.Empty,
             TeamIds: dto.TeamIds,
             Record: dto.OffboardingIsClient ? "Client who has left" : "Staff member who has left",
-            Time: "Left " + FundingText.Day(dto.SubmittedOn),
-            Author: "Raldalio",
-            Written: dto.SubmittedOn,
-            WrittenLabel: FundingText.Stamp(dto.SubmittedOn),
+            RecordSub: "Left " + FundingText.Day(dto.SubmittedOn),
+            Who: "Raldalio",
+            Since: dto.SubmittedOn,
+            SinceLabel: FundingText.Stamp(dto.SubmittedOn),
             Why: Why(dto),
-            Age: age,
+            AgeDays: age,
             AgeLabel: ToDoListRows.AgeLabel(age),
-            Cleared: false,
+            Urgent: false,
             Route: $"/people/{dto.ClientId}?tab=offboarding",
-            CaseId: null,
-            EpisodeId: null,
-            TileCaption: dto.OffboardingIsClient ? "Client" : "Staff");
+            AboutKind: dto.OffboardingIsClient ? "Client" : "Staff");
     }
 
     /// <summary>What is still outstanding on the offboarding checklist, if anything.</summary>

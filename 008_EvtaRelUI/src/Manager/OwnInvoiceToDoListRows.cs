@@ -38,16 +38,16 @@ public static class OwnInvoiceToDoListRows
             Team: "Your own roster",
             TeamIds: dto.TeamIds,
             Record: Record(dto),
-            Time: dto.ServiceName,
-            Author: string.IsNullOrEmpty(dto.SubmittedByName) ? "Your contractor" : dto.SubmittedByName!,
-            Written: dto.SubmittedOn,
-            WrittenLabel: Raldalio.Client.Funding.FundingText.Stamp(dto.SubmittedOn),
+            RecordSub: dto.ServiceName,
+            Who: string.IsNullOrEmpty(dto.SubmittedByName) ? "Your contractor" : dto.SubmittedByName!,
+            Since: dto.SubmittedOn,
+            SinceLabel: Raldalio.Client.Funding.FundingText.Stamp(dto.SubmittedOn),
             Why: approved ? ClaimWhy : ApproveWhy,
-            Age: age,
+            AgeDays: age,
             AgeLabel: ToDoListRows.AgeLabel(age),
-            Cleared: false,
+            Urgent: false,
             Route: Route(dto.ClientId),
-            TileCaption: "Client",
+            AboutKind: "Client",
             OwnInvoiceId: dto.OwnInvoiceId);
     }
 

@@ -33,16 +33,16 @@ public static class PharmacyToDoListRows
             Team: dto.ServiceName ?? string.Empty,
             TeamIds: dto.TeamIds,
             Record: Record(dto.SubmittedByName),
-            Time: null,
-            Author: dto.ServiceName ?? "Pharmacy",
-            Written: dto.SubmittedOn,
-            WrittenLabel: Raldalio.Client.Funding.FundingText.Stamp(dto.SubmittedOn),
+            RecordSub: null,
+            Who: dto.ServiceName ?? "Pharmacy",
+            Since: dto.SubmittedOn,
+            SinceLabel: Raldalio.Client.Funding.FundingText.Stamp(dto.SubmittedOn),
             Why: Why,
-            Age: age,
+            AgeDays: age,
             AgeLabel: ToDoListRows.AgeLabel(age),
-            Cleared: false,
+            Urgent: false,
             Route: Route,
-            TileCaption: "Pharmacy");
+            AboutKind: "Pharmacy");
     }
 
     /// <summary>

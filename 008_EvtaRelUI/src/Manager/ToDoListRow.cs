@@ -49,4 +49,7 @@ public sealed record ToDoListRow(
     /// <summary>When it was added to the to-do list. Falls back to the date the thing
     /// is about when none is stamped.</summary>
     public DateTime Added => AddedOn ?? Since;
+
+    /// <summary>The urgent summary the row was raised with, kept to tell a dismissed row from a changed one.</summary>
+    public string? DismissToken { get; init; }
 }

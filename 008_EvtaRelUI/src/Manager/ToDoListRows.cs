@@ -1670,7 +1670,7 @@ public static class ToDoListRows
         };
     }
 
-    public static string AgeLabel(int days, bool urgent)
+    public static string AgeLabel(int days, bool urgent = false)
     {
         // For example, 0 reads "Today", 1 reads "1 day" and 5 with urgent reads "5 days · urgent".
         var age = days == 0 ? "Today" : days == 1 ? "1 day" : days + " days";
