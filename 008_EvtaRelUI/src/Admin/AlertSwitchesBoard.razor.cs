@@ -135,7 +135,7 @@ public partial class AlertSwitchesBoard : ComponentBase, IDisposable
     private static string LookOf(AlertKind kind, AlertCell value) => value switch
     {
         AlertCell.Off => "off",
-        AlertCell.Whole when kind.List == AlertList.ToDoList => "lead",
+        AlertCell.WholeTeam when kind.List == AlertList.ToDoList => "lead",
         AlertCell.Team => "team",
         _ => "on",
     };

@@ -64,7 +64,7 @@ public partial class LoginsPane : ComponentBase, IDisposable
     /// <summary>
     /// `asc: false` means the grid opens sorted on the person column in descending order.
     /// </summary>
-    private static readonly GridSort _initialSort = new("person", asc: false);
+    private static readonly GridSort _initialSort = new("person", Descending: true);
 
     /// <summary>
     /// Order fixes the sequence of the account tiles. Attention marks the one state that needs
@@ -273,8 +273,8 @@ public partial class LoginsPane : ComponentBase, IDisposable
     /// <summary>What the grid's download writes: one line per login shown.</summary>
     public CsvExport BuildExport() => new(
         Title: "Logins",
-        Scope: $"{_rows.Count:N0} logins · {_note}",
-        Columns: ["Person", "Position", "Sign-in name", "Account", "Last sent", "For client", "Desktop", "Phone app", "Phones", "Last desktop", "Markers"],
+        Footer: $"{_rows.Count:N0} logins · {_note}",
+        Header: ["Person", "Position", "Sign-in name", "Account", "Last sent", "For client", "Desktop", "Phone app", "Phones", "Last desktop", "Markers"],
         Rows: _rows.Select(r => (IReadOnlyList<string>)[r.Person, r.Position, r.SignInName, r.Account, r.LastSent, r.ForClient, r.Desktop, r.Phone, r.Phones, r.LastDesktop, r.Markers]).ToList());
 
     protected override void OnInitialized()

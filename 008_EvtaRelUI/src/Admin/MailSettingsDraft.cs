@@ -170,7 +170,7 @@ public sealed class MailSettingsDraft
         + _groups.Count(g => GroupIsNew(g) || GroupChanged(g))
         + Saved.Groups.Count(s => _groups.All(g => g.Id != s.Id))
         + (TakesChanged(MailOfficeKind.Managers) ? 1 : 0)
-        + (TakesChanged(MailOfficeKind.OfficeStaff) ? 1 : 0)
+        + (TakesChanged(MailOfficeKind.Staff) ? 1 : 0)
         + Saved.OfficeGroups.Count(OfferedChanged);
 
     public string? AddBranch(int? teamId, string name)
@@ -405,7 +405,7 @@ public sealed class MailSettingsDraft
             People = g.People.ToList(),
         }).ToList();
         _managers = SavedTakes(MailOfficeKind.Managers);
-        _officeStaff = SavedTakes(MailOfficeKind.OfficeStaff);
+        _officeStaff = SavedTakes(MailOfficeKind.Staff);
         _off = Saved.OfficeGroups.Where(g => !g.Offered)
             .Select(g => (g.OfficeId, g.Kind)).ToHashSet();
     }
@@ -432,7 +432,7 @@ public sealed class MailSettingsDraft
             }).ToList()
             : null,
         ManagerRoleIds = TakesChanged(MailOfficeKind.Managers) ? _managers.ToList() : null,
-        StaffRoleIds = TakesChanged(MailOfficeKind.OfficeStaff) ? _officeStaff.ToList() : null,
+        StaffRoleIds = TakesChanged(MailOfficeKind.Staff) ? _officeStaff.ToList() : null,
         OfficeGroupsOff = Saved.OfficeGroups.Any(OfferedChanged)
             ? _off.Select(o => new MailOfficeGroupKey { OfficeId = o.OfficeId, Kind = o.Kind }).ToList()
             : null,

@@ -121,7 +121,7 @@ public class OfflineComputersView : ComponentBase, IDisposable
         new(
             Label: "Show turned off and barred",
             On: _showStopped,
-            OnChange: EventCallback.Factory.Create(this, ToggleStopped),
+            OnToggle: EventCallback.Factory.Create(this, ToggleStopped),
             Count: _all.Count(r => r.Hidden),
             Title: "Computers whose offline sign-in was turned off, refused, or barred"),
     };

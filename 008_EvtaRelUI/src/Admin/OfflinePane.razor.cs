@@ -76,10 +76,10 @@ public partial class OfflinePane : ComponentBase, IDisposable
         {
             var tabs = new List<DsSegmentScope.Segment>(3);
             if (ShowsTasks)
-                tabs.Add(new(TasksView, "What works offline", Mark: _tickChanges > 0 ? $"{_tickChanges} unsaved" : null));
+                tabs.Add(new(TasksView, "What works offline", Flag: _tickChanges > 0 ? $"{_tickChanges} unsaved" : null));
             tabs.Add(new(ComputersView, "Computers",
-                Mark: _waiting is > 0 ? $"{_waiting} waiting" : null));
-            tabs.Add(new(SettingsView, "Settings", Mark: SettingsChanges > 0 ? $"{SettingsChanges} unsaved" : null));
+                Flag: _waiting is > 0 ? $"{_waiting} waiting" : null));
+            tabs.Add(new(SettingsView, "Settings", Flag: SettingsChanges > 0 ? $"{SettingsChanges} unsaved" : null));
             return tabs;
         }
     }

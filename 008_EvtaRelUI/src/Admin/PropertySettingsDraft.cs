@@ -44,6 +44,10 @@ public sealed partial class PropertySettingsDraft(PropertySettingsDto saved)
 
     public void SetWarnDays(int days) => _warnDays = days == Saved.Service.WarnDays ? null : days;
 
+    private bool RuleChanged => _rule != null;
+    private bool WarnKmChanged => _warnKm != null;
+    private bool WarnDaysChanged => _warnDays != null;
+
     /// <summary>
     /// The numbers the screen offers: the fixed choices, plus the current setting when it
     /// was set to something else, so the screen always shows it rather than snapping to

@@ -481,23 +481,23 @@ public class RateLimitsPanel : ComponentBase, IDisposable
     /// </summary>
     static string Per(RateKind kind) => kind.Unit switch
     {
-        RateUnit.Fixed => kind.Per,
-        RateUnit.Percentage => kind.Per,
-        RateUnit.HoursAbsolute => "hours " + kind.Per,
+        RateUnit.Money => kind.Per,
+        RateUnit.Percent => kind.Per,
+        RateUnit.Hours => "hours " + kind.Per,
         _ => "km " + kind.Per,
     };
 
     /// <summary>What the rate means and its unit, never its limits.</summary>
     static string Unit(RateKind kind) => kind.Unit switch
     {
-        RateUnit.Fixed => "Dollars " + kind.Per + ", excluding GST.",
-        RateUnit.Percentage => "A percentage " + kind.Per + ".",
-        RateUnit.HoursAbsolute => "Hours " + kind.Per + ".",
+        RateUnit.Money => "Dollars " + kind.Per + ", excluding GST.",
+        RateUnit.Percent => "A percentage " + kind.Per + ".",
+        RateUnit.Hours => "Hours " + kind.Per + ".",
         _ => "Kilometres " + kind.Per + ".",
     };
 
     /// <summary>The placeholder, in the rate's own units.</summary>
-    static string Placeholder(RateKind kind) => kind.Unit == RateUnit.Fixed ? "0.00" : "0";
+    static string Placeholder(RateKind kind) => kind.Unit == RateUnit.Money ? "0.00" : "0";
 
     /// <summary>Renders a decimal for a box, with nothing where there is no limit.</summary>
     static string Typed(RateKind kind, decimal? value) =>
@@ -543,7 +543,7 @@ public class RateLimitsPanel : ComponentBase, IDisposable
 
         // Zero is not counted, except for a percentage, where it is a real rate.
         var outside = _values.Count(v =>
-            (v != 0 || kind.Unit == RateUnit.Percentage) && (v < lo || v > hi));
+            (v != 0 || kind.Unit == RateUnit.Percent) && (v < lo || v > hi));
 
         if (outside == 0) return null;
         var unit = kind.Label.ToLowerInvariant();

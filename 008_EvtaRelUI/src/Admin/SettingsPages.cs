@@ -96,7 +96,7 @@ public sealed partial class CommsSetupDraft
     }
 
     /// <summary>What the reply setting means, shown beneath it.</summary>
-    public string RepliesCaption => Replies == CommsReplies.NotMonitored
+    public string RepliesCaption => Replies == CommsReplies.NoReply
         ? $"There is no reply address, and each email ends like this: {Saved.NoReplyNotice} The phone and email are the sender's signature's, and the letterhead's phone stands in when the signature has none."
         : "A reply goes to the email on the sender's own signature.";
 

@@ -62,8 +62,8 @@ public class SupervisionSettingsSection : ComponentBase
              Draft.NotesChanged, !(Draft.NotesUntil == SupervisionSettingsDraft.Seeds.SupervisionNotesUntil),
         new[]
         {
-            (Option: "Changes close", Selected: Draft.NotesUntil == SupervisionNotesUntil.Close,
-             Pick: new Action(() => Draft.SetNotes(SupervisionNotesUntil.Close))),
+            (Option: "Changes close", Selected: Draft.NotesUntil == SupervisionNotesUntil.ChangesClose,
+             Pick: new Action(() => Draft.SetNotes(SupervisionNotesUntil.ChangesClose))),
             (Option: "The end of the day", Selected: Draft.NotesUntil == SupervisionNotesUntil.EndOfDay,
              Pick: new Action(() => Draft.SetNotes(SupervisionNotesUntil.EndOfDay))),
             (Option: "24 h after the end", Selected: Draft.NotesUntil == SupervisionNotesUntil.DayAfter,
@@ -76,10 +76,10 @@ public class SupervisionSettingsSection : ComponentBase
              Draft.NoTapChanged, !(Draft.NoTap == SupervisionSettingsDraft.Seeds.SupervisionNoTap),
         new[]
         {
-            (Option: "It lapses: nothing is paid or claimed", Selected: Draft.NoTap == SupervisionNoTap.Lapse,
-             Pick: new Action(() => Draft.SetNoTap(SupervisionNoTap.Lapse))),
-            (Option: "The manager says whether it happened, which never opens the page for changes", Selected: Draft.NoTap == SupervisionNoTap.ManagerSaysDone,
-             Pick: new Action(() => Draft.SetNoTap(SupervisionNoTap.ManagerSaysDone))),
+            (Option: "It lapses: nothing is paid or claimed", Selected: Draft.NoTap == SupervisionNoTap.Lapses,
+             Pick: new Action(() => Draft.SetNoTap(SupervisionNoTap.Lapses))),
+            (Option: "The manager says whether it happened, which never opens the page for changes", Selected: Draft.NoTap == SupervisionNoTap.ManagerSays,
+             Pick: new Action(() => Draft.SetNoTap(SupervisionNoTap.ManagerSays))),
         }
         ));
     }

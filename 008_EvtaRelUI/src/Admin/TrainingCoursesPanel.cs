@@ -422,7 +422,7 @@ namespace EvtaRel.UI.Admin
         {
           Key = "done", Label = "Completed", Width = "100px", Align = "end", Mono = true, Noun = "completed count",
           Value = c => c.Completed == 0 ? "None" : c.Completed.ToString("N0"),
-          SortValue = c => c.Completed, SortLabels = ("fewest first", "most first"), Render = c => CountCell(c, global::Raldalio.Application.DTOs.Training.TrainingStage.Completed),
+          SortValue = c => c.Completed, SortLabels = ("fewest first", "most first"), Render = c => CountCell(c, global::Raldalio.Application.DTOs.Training.TrainingStage.Complete),
         },
         new global::EvtaRel.UI.Components.GridColumn<global::Raldalio.Application.DTOs.Training.TrainingCourseDto>
         {
@@ -439,7 +439,7 @@ namespace EvtaRel.UI.Admin
     private RenderFragment CountCell(global::Raldalio.Application.DTOs.Training.TrainingCourseDto c,
       global::Raldalio.Application.DTOs.Training.TrainingStage stage) => b =>
     {
-      var count = stage == global::Raldalio.Application.DTOs.Training.TrainingStage.Completed ? c.Completed : c.InProgress;
+      var count = stage == global::Raldalio.Application.DTOs.Training.TrainingStage.Complete ? c.Completed : c.InProgress;
       // A zero count is plain text, never a link. Counts become buttons only when the loaded data
       // allows opening people.
       if (count == 0)

@@ -52,7 +52,7 @@ public static partial class FormStepStrip
         }
         // Without a loop round, "Actions" is added only when the form is on hold or has an action
         // that must be done.
-        if (!looped && (row.State == FormRecordState.OnHold || r.Actions.Any(a => a.MustBeDone)))
+        if (!looped && (row.State == FormRecordState.WaitingOnActions || r.Actions.Any(a => a.MustBeDone)))
             items.Add(("Actions", "#actions"));
         // The end position is always last, so a stage naming no item falls on it.
         items.Add((EndLabel(row), "#end"));
@@ -110,7 +110,7 @@ public static partial class FormStepStrip
         // A draft or a null stage starts on the first position, and so does "_author", which
         // WordNow shows as "Returned".
         if (row.State == FormRecordState.Draft || r.StageKey is null or "_author") return 0;
-        if (row.State == FormRecordState.OnHold) return Index(items, "#actions");
+        if (row.State == FormRecordState.WaitingOnActions) return Index(items, "#actions");
         if (looped)
         {
             if (r.StageKey == loop.Key) return Index(items, "#final");

@@ -56,7 +56,7 @@ public static class FormThreadWords
             FormRecordState.Draft => r.SentLink is { } draft ? new ThreadStatus("With " + draft.Name + " to fill in", "warn")
                 : new ThreadStatus("Draft", ""),
             FormRecordState.Open when ToGiveOut(r) && r.RoundBy is { } roundBy => new ThreadStatus("Sent back by " + roundBy, "warn"),
-            FormRecordState.Actions => new ThreadStatus("Waiting on actions", "warn"),
+            FormRecordState.WaitingOnActions => new ThreadStatus("Waiting on actions", "warn"),
             FormRecordState.Closed when f.Result == FormResult.Approved && r.LeaveFirstLastDay is not null => new ThreadStatus(f.Status + " · ended early", "good"),
             FormRecordState.Closed => new ThreadStatus(f.Status, f.Result == FormResult.Approved ? "good" : "bad"),
             FormRecordState.Withdrawn => new ThreadStatus("Withdrawn", ""),
@@ -204,7 +204,7 @@ public static class FormThreadWords
                 buttons);
         }
 
-        if (f.State == FormRecordState.Actions)
+        if (f.State == FormRecordState.WaitingOnActions)
         {
             var required = r.Actions.Where(a => a.DoneAt is null && a.MustBeDone).ToList();
             var own = r.Actions.FirstOrDefault(a => a.DoneAt is null && a.IsMine);
@@ -280,7 +280,7 @@ public static class FormThreadWords
                 FormDecision.Ask => new ThreadButton(ThreadAct.Ask, "Ask someone"),
                 FormDecision.HandOn => new ThreadButton(ThreadAct.HandOn, "Hand on"),
                 FormDecision.SendBackWithActions => new ThreadButton(ThreadAct.SendBackWithActions, "Send back with actions"),
-                FormDecision.MoreActions => new ThreadButton(ThreadAct.MoreActions, "More actions"),
+                FormDecision.SendBackWithActions => new ThreadButton(ThreadAct.MoreActions, "More actions"),
                 _ => new ThreadButton(ThreadAct.Decline, "Decline", "d"),
             });
         }

@@ -167,7 +167,7 @@ public class ClaimReviewBlock : ComponentBase, IDisposable
     /// already being prepared. Both parts must hold.
     /// </summary>
     private bool ManagerOwes =>
-        Panel.ReviewStatus is ClaimReviewStatus.NotReviewed or ClaimReviewStatus.Held
+        Panel.ReviewStatus is ClaimReviewStatus.PendingReview or ClaimReviewStatus.OnHold
         && Panel.Source.Payment.State != PaymentQueueState.Preparing;
 
     private void Toggle(string key)

@@ -21,7 +21,7 @@ namespace EvtaRel.UI.Funding
     {
         private DsDataGrid<ContractorRow>? _grid;
 
-        private static readonly GridSort _initialSort = new("name");
+        private static readonly GridSort _initialSort = new("name", false);
         private static readonly IReadOnlyList<GridColumn<ContractorRow>> _columns = new[]
         {
             new GridColumn<ContractorRow>

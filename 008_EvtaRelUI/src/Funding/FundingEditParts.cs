@@ -32,6 +32,7 @@ public class FundingFieldList : ComponentBase
             // empty.
             __builder.AddAttribute(10, "data-mono", field.Mono ? "1" : null);
             __builder.AddAttribute(11, "data-answer", field.IsAnswer ? "1" : null);
+            __builder.AddAttribute(11, "data-copy", field.Copyable);
             __builder.AddContent(12, field.Value);
             __builder.CloseElement();
             var when = field.When;

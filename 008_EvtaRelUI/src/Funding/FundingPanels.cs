@@ -153,9 +153,9 @@ public sealed class ClaimPanel
                     ClaimInvoiceStatus.Invoiced => "Invoiced · no invoice on record",
                     _ => "Not invoiced yet",
                 };
-                // Muted marks a state line rather than a recorded date, so it reads differently
+                // IsAnswer marks a state line rather than a recorded date, so it reads differently
                 // from a real stamp.
-                yield return new PanelField("Date invoiced", onIt, Muted: true);
+                yield return new PanelField("Date invoiced", onIt, IsAnswer: true);
             }
         }
 
@@ -177,7 +177,7 @@ public sealed class ClaimPanel
                         : p.Route == DirectCreditRoute.ProviderDirectly
                             ? "None · paid to the provider itself"
                             : c.DatePaid is null ? "Not on one yet" : "Paid · no direct credit on record",
-                    Muted: true);
+                    IsAnswer: true);
         }
     }
 

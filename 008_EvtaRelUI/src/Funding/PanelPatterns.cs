@@ -5,7 +5,7 @@ namespace EvtaRel.UI.Funding;
 /// <summary>
 /// One labelled reading in a panel.
 /// </summary>
-public sealed record PanelField(string Label, string Value, bool Mono = false, bool IsAnswer = false, string? When = null)
+public sealed record PanelField(string Label, string Value, bool Mono = false, bool IsAnswer = false, string? When = null, string? Copyable = null)
 {
     /// <summary>
     /// A reading, trimmed; a blank or absent one reads as "Not recorded".

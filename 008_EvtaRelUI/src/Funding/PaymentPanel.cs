@@ -87,20 +87,20 @@ namespace EvtaRel.UI.Funding
 			//    frequency and the paid-direct tick belong to this client's
 			//    arrangement with the provider, so they are scoped to the client.
 			var arrangement = new List<CorrectableField>();
-			// Rows built with Field: null have no correction key, so they cannot be corrected
+			// Rows built with Key: null have no correction key, so they cannot be corrected
 			// here. The keyed rows are the corrections scoped to the client.
 			if (p.Description is { Length: > 0 } description)
-				arrangement.Add(new CorrectableField(new PanelField("Description", description), Field: null, Value: ""));
+				arrangement.Add(new CorrectableField(new PanelField("Description", description), Key: null, Raw: ""));
 			// The payee kind is shown only when it has text and this is not a self-reimbursement.
 			// Otherwise the arrangement's own type is shown.
 			arrangement.Add(new CorrectableField(
 				new PanelField("Type",
 					p.PayeeKindDisplay is { Length: > 0 } kind && !p.IsSelfReimbursement ? kind : p.TypeDisplay),
-				Field: null, Value: ""));
+				Key: null, Raw: ""));
 			// The review rule is listed only once the record is out of review. While it is in
 			// review, the rule is still a proposal, held in ProposedRule.
 			if (!InReviewStatus(p.ReviewStatus))
-				arrangement.Add(new CorrectableField(new PanelField("Claims reviewed", p.ReviewRuleDisplay), Field: null, Value: ""));
+				arrangement.Add(new CorrectableField(new PanelField("Claims reviewed", p.ReviewRuleDisplay), Key: null, Raw: ""));
 
 			arrangement.Add(new CorrectableField(
 				new PanelField("Funding purpose", p.PurposeDisplay),
@@ -116,12 +116,12 @@ namespace EvtaRel.UI.Funding
 				FrequencyKey, p.Frequency.ToString()));
 			arrangement.Add(new CorrectableField(
 				new PanelField("Paid direct", p.PayDirect ? "Yes" : "No — the client pays first"),
-				Field: null, Value: ""));
+				Key: null, Raw: ""));
 			arrangement.Add(new CorrectableField(
 				new PanelField("GST claimed", GstClaimedValue(p)),
-				Field: null, Value: ""));
+				Key: null, Raw: ""));
 			arrangement.Add(new CorrectableField(new PanelField("Record id", p.Id.ToString(), Mono: true),
-				Field: null, Value: ""));
+				Key: null, Raw: ""));
 			Arrangement = arrangement;
 
 			// -- The bank account the payment goes to. Scoped to the client too:
@@ -130,13 +130,13 @@ namespace EvtaRel.UI.Funding
 			{
 				new CorrectableField(PanelField.Of("Account name", p.BankAccountName),
 					AccountNameKey, p.BankAccountName ?? string.Empty),
-				new CorrectableField(PanelField.Of("Bank account", p.BankAccount, Mono: true),
+				new CorrectableField(PanelField.Of("Bank account", p.BankAccount, mono: true),
 					AccountKey, p.BankAccount ?? string.Empty),
-				new CorrectableField(PanelField.Of("Particulars", p.Particulars, Mono: true),
+				new CorrectableField(PanelField.Of("Particulars", p.Particulars, mono: true),
 					ParticularsKey, p.Particulars ?? string.Empty),
-				new CorrectableField(PanelField.Of("Code", p.Code, Mono: true),
+				new CorrectableField(PanelField.Of("Code", p.Code, mono: true),
 					CodeKey, p.Code ?? string.Empty),
-				new CorrectableField(PanelField.Of("Reference", p.Reference, Mono: true),
+				new CorrectableField(PanelField.Of("Reference", p.Reference, mono: true),
 					ReferenceKey, p.Reference ?? string.Empty),
 			};
 
@@ -232,8 +232,8 @@ namespace EvtaRel.UI.Funding
 				new PanelField("Portion to IRD",
 					p.IrdPercentage > 0 ? p.IrdPercentage.ToString("0.##") + "%" : "Not recorded",
 					p.IrdPercentage > 0, p.IrdPercentage <= 0),
-				PanelField.Of("Code", p.IrdCode, Mono: true),
-				PanelField.Of("Particulars", p.IrdParticulars, Mono: true),
+				PanelField.Of("Code", p.IrdCode, mono: true),
+				PanelField.Of("Particulars", p.IrdParticulars, mono: true),
 			};
 
 			// -- Payee record ----------------------------------------------
@@ -285,11 +285,11 @@ namespace EvtaRel.UI.Funding
 					new CorrectableField(PanelField.Of("Company name", r.CompanyName ?? r.OwnName),
 						CompanyNameKey, r.CompanyName ?? r.OwnName),
 					new CorrectableField(PanelField.Of("Contact", contact), FirstNameKey, contact),
-					new CorrectableField(PanelField.Of("Phone", r.Phone, Mono: true),
+					new CorrectableField(PanelField.Of("Phone", r.Phone, mono: true),
 						PhoneKey, r.Phone ?? string.Empty),
 					new CorrectableField(PanelField.Of("Email", r.Email),
 						EmailKey, r.Email ?? string.Empty),
-					new CorrectableField(PanelField.Of("IRD number", ird, Mono: true)),
+					new CorrectableField(PanelField.Of("IRD number", ird, mono: true)),
 					new CorrectableField(new PanelField("GST claimed", gstClaimed ? "Yes" : "No")),
 				];
 			return
@@ -297,11 +297,11 @@ namespace EvtaRel.UI.Funding
 				new CorrectableField(new PanelField("Kind", "Family or individual")),
 				new CorrectableField(PanelField.Of("Name", contact.Length > 0 ? contact : r.OwnName),
 					FirstNameKey, contact.Length > 0 ? contact : r.OwnName),
-				new CorrectableField(PanelField.Of("Phone", r.Phone, Mono: true),
+				new CorrectableField(PanelField.Of("Phone", r.Phone, mono: true),
 					PhoneKey, r.Phone ?? string.Empty),
 				new CorrectableField(PanelField.Of("Email", r.Email),
 					EmailKey, r.Email ?? string.Empty),
-				new CorrectableField(PanelField.Of("IRD number", ird, Mono: true)),
+				new CorrectableField(PanelField.Of("IRD number", ird, mono: true)),
 				new CorrectableField(new PanelField("GST claimed", gstClaimed ? "Yes" : "No")),
 				new CorrectableField(r.PermittedAsContractor is { } permitted
 					? new PanelField("Permitted to work in NZ as a contractor", permitted ? "Yes" : "No")

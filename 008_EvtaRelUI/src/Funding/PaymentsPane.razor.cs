@@ -21,7 +21,7 @@ public class PaymentsPane : FundingPaneBase<PaymentRow, PaymentPanel>
     /// <summary>
     /// Sorting starts on the "client" column, so this key must match a Key in _columns.
     /// </summary>
-    private static readonly GridSort _initialSort = new("client");
+    private static readonly GridSort _initialSort = new("client", false);
 
     /// <summary>
     /// Static and shared by every instance. Sorting, filtering and grouping refer to columns by

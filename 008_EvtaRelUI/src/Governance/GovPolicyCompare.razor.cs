@@ -151,7 +151,7 @@ public class GovPolicyCompare : ComponentBase
         {
             // Only the changed blocks are listed beside the text; unchanged ones stay in the text
             // alone.
-            var changed = diff.Where(d => d.Change != PolicyChange.Unchanged).ToList();
+            var changed = diff.Where(d => d.Change != PolicyChange.Same).ToList();
 
             builder.OpenElement(82, "div");
             builder.AddAttribute(83, "class", "gvm-card");

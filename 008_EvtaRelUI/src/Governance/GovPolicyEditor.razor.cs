@@ -988,7 +988,7 @@ public partial class GovPolicyEditor : ComponentBase, IAsyncDisposable
             return;
         }
         _writing = what;
-        var inShort = what == GovPolicyWriteWhat.Summary;
+        var inShort = what == GovPolicyWriteWhat.InShort;
         if (inShort)
         {
             _summaryNote = null;
@@ -1101,7 +1101,7 @@ public partial class GovPolicyEditor : ComponentBase, IAsyncDisposable
         var numbers = PolicyText.Numbers(_blocks, _numbered);
         // The number is read after the change, so a new or rewritten clause shows its number as it
         // is now; a removed piece shows none.
-        var at = s.Action == GovPolicyEditAction.Remove ? -1 : _blocks.FindIndex(b => b.Id == _lastApplied);
+        var at = s.Action == GovPolicyEditAction.Delete ? -1 : _blocks.FindIndex(b => b.Id == _lastApplied);
         var number = at >= 0 ? numbers[at] : "";
         // A trailing full stop is trimmed so the line ends with exactly one, for example "Adds a
         // leave rule (3.2)."
@@ -1137,7 +1137,7 @@ public partial class GovPolicyEditor : ComponentBase, IAsyncDisposable
                 _blocks[at] = _blocks[at] with { Kind = Enum.IsDefined(s.Kind) ? s.Kind : _blocks[at].Kind, Text = s.Text };
                 _lastApplied = _blocks[at].Id;
                 return null;
-            case GovPolicyEditAction.Add:
+            case GovPolicyEditAction.InsertAfter:
                 // An empty BlockId means an Add goes to the very top: at is -1, so it is inserted
                 // at 0.
                 if (s.BlockId.Length > 0 && at < 0)
@@ -1148,7 +1148,7 @@ public partial class GovPolicyEditor : ComponentBase, IAsyncDisposable
                 _blocks.Insert(at + 1, added);
                 _lastApplied = added.Id;
                 return null;
-            case GovPolicyEditAction.Remove:
+            case GovPolicyEditAction.Delete:
                 if (at < 0)
                 {
                     return "That piece is no longer in the draft.";

@@ -71,13 +71,13 @@ public class GovPolicyText : ComponentBase
                 var d = diff[i];
                 // With ChangesOnly off, unchanged blocks fall through to DiffBlock and print
                 // plainly, with no mark.
-                if (d.Change == PolicyChange.Unchanged && ChangesOnly)
+                if (d.Change == PolicyChange.Same && ChangesOnly)
                 {
                     same++;
                     // A run ends at the last block or just before a block that moved. For
                     // Unchanged, Unchanged, Added, Unchanged this writes "2 unchanged pieces", the
                     // Added block, then "1 unchanged piece".
-                    var runEnds = i == diff.Count - 1 || diff[i + 1].Change != PolicyChange.Unchanged;
+                    var runEnds = i == diff.Count - 1 || diff[i + 1].Change != PolicyChange.Same;
                     if (runEnds)
                     {
                         builder.OpenElement(6, "p");

@@ -82,7 +82,7 @@ public partial class DirectCreditRecordView : ComponentBase
     /// </summary>
     private FundingTone StatusTone => Record.Record.Status switch
     {
-        DirectCreditStatus.Ran => FundingTone.Attention,
+        DirectCreditStatus.Run => FundingTone.Attention,
         DirectCreditStatus.FileMade => FundingTone.Active,
         _ => FundingTone.Neutral,
     };
@@ -112,7 +112,7 @@ public partial class DirectCreditRecordView : ComponentBase
             return
             [
                 new("1", PaymentsText.BankPaymentStatus(DirectCreditStatus.Open),
-                    d.Status == DirectCreditStatus.Ran
+                    d.Status == DirectCreditStatus.Run
                         ? $"Held {FundingText.Plural(claims, "claim", "claims")} when it ran"
                         : d.Status == DirectCreditStatus.FileMade
                             ? $"{FundingText.Plural(claims, "claim", "claims")} on it when the file was made"
@@ -122,9 +122,9 @@ public partial class DirectCreditRecordView : ComponentBase
                     d.FileMadeOn is DateTime made ? FundingText.Stamp(made) + " · " + FundingText.Or(d.FileMadeByName)
                         + (DirectCreditRules.FileWords(d.FileName) is { } what ? " · " + what : string.Empty) : "The bank file has not been made",
                     d.Status != DirectCreditStatus.Open),
-                new("3", PaymentsText.BankPaymentStatus(DirectCreditStatus.Ran),
+                new("3", PaymentsText.BankPaymentStatus(DirectCreditStatus.Run),
                     d.RanOn is DateTime ran ? FundingText.Stamp(ran) + " · " + FundingText.Or(d.RanByName) : "Nothing is paid until it is run",
-                    d.Status == DirectCreditStatus.Ran),
+                    d.Status == DirectCreditStatus.Run),
             ];
         }
     }
@@ -259,7 +259,7 @@ public partial class DirectCreditRecordView : ComponentBase
         "The account the file debits is the provider's, held in configuration — not typed in here, and the file cannot be made until it is recorded there. The file belongs to this direct credit: making it again makes the same rows from whatever is on it at the time, and changes nothing about the record.";
 
     private string AdviceLine => PaymentsText.AdviceLine(Record.PartiesPaid.Count, Record.PartiesWithoutEmail.Count,
-        Record.Record.Status == DirectCreditStatus.Ran, Record.Record.RemittancesSent);
+        Record.Record.Status == DirectCreditStatus.Run, Record.Record.RemittancesSent);
 
     /// <summary>
     /// Only the first 12 parties without email are listed; the rest show as a count.
@@ -375,15 +375,15 @@ public partial class DirectCreditRecordView : ComponentBase
     /// </summary>
     private static string ToneKey(DirectCreditFlagTone tone) => tone switch
     {
-        DirectCreditFlagTone.Blocked => "bad",
-        DirectCreditFlagTone.Hold => "warn",
+        DirectCreditFlagTone.Bad => "bad",
+        DirectCreditFlagTone.Warn => "warn",
         _ => "plain",
     };
 
     private static string Glyph(DirectCreditFlagTone tone) => tone switch
     {
-        DirectCreditFlagTone.Blocked => "▲",
-        DirectCreditFlagTone.Hold => "◆",
+        DirectCreditFlagTone.Bad => "▲",
+        DirectCreditFlagTone.Warn => "◆",
         _ => "●",
     };
 

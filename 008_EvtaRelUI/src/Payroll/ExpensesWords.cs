@@ -12,7 +12,7 @@ public static class ExpensesWords
 
     public static string Tile(PayrollExpenseStanding s) => s switch
     {
-        PayrollExpenseStanding.Waiting => WaitingTile,
+        PayrollExpenseStanding.WaitingForApproval => WaitingTile,
         PayrollExpenseStanding.Approved => ToBePaidTile,
         PayrollExpenseStanding.Paid => PaidTile,
         PayrollExpenseStanding.Declined => DeclinedTile,
@@ -21,7 +21,7 @@ public static class ExpensesWords
 
     public static string Tone(PayrollExpenseStanding s) => s switch
     {
-        PayrollExpenseStanding.Waiting => "warn",
+        PayrollExpenseStanding.WaitingForApproval => "warn",
         PayrollExpenseStanding.Approved => "info",
         PayrollExpenseStanding.Paid => "good",
         PayrollExpenseStanding.Declined => "bad",

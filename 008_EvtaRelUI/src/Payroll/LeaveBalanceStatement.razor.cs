@@ -59,7 +59,7 @@ namespace EvtaRel.UI.Payroll {
                 .Select(t => new DsSegment.Option(t.ToString(), LeaveBalanceView.NameOf(t))).ToList();
 
         /// <summary>The balance on screen, and the one the next adjustment changes.</summary>
-        private LeaveBalanceType _type = LeaveBalanceType.Annual;
+        private LeaveBalanceType _type = LeaveBalanceType.AL4W;
 
         /// <summary>The words the ledger on screen could not be read with, or null.</summary>
         private string? _ledgerFailure;
@@ -209,7 +209,7 @@ namespace EvtaRel.UI.Payroll {
             // The third of the windows worked out from the watermark and Today is the day booked
             // leave is counted to.
             DateTime bookedTo = LeaveBalanceView.Windows(card.Watermark, Today).Item3;
-            bool showsHours = card.Type == LeaveBalanceType.Annual;
+            bool showsHours = card.Type == LeaveBalanceType.AL4W;
             string? InHours(double value) => showsHours ? LeaveBalanceWords.Hours(value, Person.AverageHours) : null;
             string InHoursThen(double value) => showsHours ? LeaveBalanceWords.Hours(value, Person.AverageHours) + " · " : "";
             string name = LeaveBalanceView.NameOf(card.Type);

@@ -110,7 +110,7 @@ namespace EvtaRel.UI.Payroll
         {
             // Alternative leave is never banked, so it reads as what it is rather than waiting for a rollover date it has
             // no balance row to hold.
-            if (!(c.BalanceId.HasValue && c.Type != LeaveBalanceType.Alternative && c.RolloverDate is { } date)) return Under(c);
+            if (!(c.BalanceId.HasValue && c.Type != LeaveBalanceType.ALTHOL && c.RolloverDate is { } date)) return Under(c);
             // This is reached only for an annual or sick balance that has a row and a rollover
             // date.
             return Under(c) + " · rolls over " + Day(date);
@@ -151,7 +151,7 @@ namespace EvtaRel.UI.Payroll
             if (card.RolloverDate is { } date) return Day(date);
             // With no date, annual and sick leave point at the missing start date, while
             // alternative leave never rolls over at all.
-            return card.Type != LeaveBalanceType.Alternative ? "No start date recorded" : "Does not roll over";   // alternative leave never banks
+            return card.Type != LeaveBalanceType.ALTHOL ? "No start date recorded" : "Does not roll over";   // alternative leave never banks
         }
 
         /// <summary>

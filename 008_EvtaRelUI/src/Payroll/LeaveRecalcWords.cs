@@ -48,8 +48,8 @@ namespace EvtaRel.UI.Payroll
         {
             var rs = rows.ToList();
             // Rows that are ready are not counted here; only rows still waiting on a person are.
-            int decide = rs.Count(r => r.State == RecalcState.NeedsChoice);
-            int check = rs.Count(r => r.State == RecalcState.NeedsCheck);
+            int decide = rs.Count(r => r.State == RecalcState.ToDecide);
+            int check = rs.Count(r => r.State == RecalcState.CheckFirst);
             var parts = new List<string>();
             if (decide > 0) parts.Add($"{decide} to decide");
             if (check > 0) parts.Add($"{check} to check first");
@@ -85,15 +85,15 @@ namespace EvtaRel.UI.Payroll
         {
             switch (r.Type)
             {
-                case LeaveBalanceType.Annual:
+                case LeaveBalanceType.AL4W:
                     // The wording of the description is matched exactly, so the two outcomes that
                     // share this text are then told apart by their direction.
                     if (r.Description.StartsWith("Recalculated under the Holidays Act s16", System.StringComparison.Ordinal))
                         return Moves(r) < 0 ? "unpaid leave over a week not accrued on" : "accrual given back";
                     return "an annual leave rollover not given";
-                case LeaveBalanceType.Sick:
+                case LeaveBalanceType.SICK:
                     return "a sick leave anniversary not given";
-                case LeaveBalanceType.Alternative:
+                case LeaveBalanceType.ALTHOL:
                     // Entitled has two causes and the direction says which, so it is read rather than guessed.
                     if (Moves(r) < 0) return "alternative days credited for no holiday";
                     // The holiday's name and year are taken from the end of the description; if it
@@ -119,7 +119,7 @@ namespace EvtaRel.UI.Payroll
         public static string State(RecalcState s) => s switch
         {
             RecalcState.Ready => "Ready",
-            RecalcState.NeedsChoice => "To decide",
+            RecalcState.ToDecide => "To decide",
             _ => "Check first",
         };
 
@@ -152,9 +152,9 @@ namespace EvtaRel.UI.Payroll
         /// </summary>
         public static bool Shows(string kind, LeaveRecalcStaffDto p, LeaveRecalculatedDto data) => kind switch
         {
-            "annual" => p.Balances.Any(b => b.Type == LeaveBalanceType.Annual),
-            "sick" => p.Balances.Any(b => b.Type == LeaveBalanceType.Sick),
-            "alternative" => p.Balances.Any(b => b.Type == LeaveBalanceType.Alternative),
+            "annual" => p.Balances.Any(b => b.Type == LeaveBalanceType.AL4W),
+            "sick" => p.Balances.Any(b => b.Type == LeaveBalanceType.SICK),
+            "alternative" => p.Balances.Any(b => b.Type == LeaveBalanceType.ALTHOL),
             "decide" => data.Rows.Any(r => r.UserId == p.UserId && r.State != RecalcState.Ready),
             _ => true,
         };

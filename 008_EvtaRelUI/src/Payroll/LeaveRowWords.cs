@@ -29,7 +29,7 @@ namespace EvtaRel.UI.Payroll
         /// </summary>
         public static bool IsRollover(PayrollLeaveAdjustmentDto r)
             => r.Entitlement && r.EarnedAdjustment > 0 &&
-               r.Type is LeaveBalanceType.Annual or LeaveBalanceType.Sick;
+               r.Type is LeaveBalanceType.AL4W or LeaveBalanceType.SICK;
 
         /// <summary>The tile a row is grouped under.</summary>
         public static string Tile(PayrollLeaveAdjustmentDto r)
@@ -48,7 +48,7 @@ namespace EvtaRel.UI.Payroll
             // Anything other than a rollover is either a grant, which reads as added, or leave
             // taken.
             if (!IsRollover(r)) return r.Entitlement ? "Added" : r.UseAccrued ? "Taken, using accrued leave" : "Taken in these dates";
-            return r.Type == LeaveBalanceType.Sick ? "Sick leave grant" : Rollover;
+            return r.Type == LeaveBalanceType.SICK ? "Sick leave grant" : Rollover;
         }
 
         /// <summary>
@@ -59,14 +59,14 @@ namespace EvtaRel.UI.Payroll
         {
             // Annual leave always speaks for the Accrued ledger, because the split is the whole point of that balance.
             // Other leave with nothing accrued says it is annual leave only instead.
-            if (r.Type == LeaveBalanceType.Annual || r.AccruedOpeningBalance != 0 || r.AccruedAdjustment != 0)
-                return Line(r.AccruedOpeningBalance, r.AccruedAdjustment, r.Type, IsRollover(r) && r.Type == LeaveBalanceType.Annual ? "to Entitled" : null);
+            if (r.Type == LeaveBalanceType.AL4W || r.AccruedOpeningBalance != 0 || r.AccruedAdjustment != 0)
+                return Line(r.AccruedOpeningBalance, r.AccruedAdjustment, r.Type, IsRollover(r) && r.Type == LeaveBalanceType.AL4W ? "to Entitled" : null);
             return "Annual leave only";
         }
 
         /// <summary>What the Entitled ledger did, for the sub-line under its number.</summary>
         public static string EntitledSub(PayrollLeaveAdjustmentDto r)
-            => Line(r.EarnedOpeningBalance, r.EarnedAdjustment, r.Type, IsRollover(r) && r.Type == LeaveBalanceType.Annual ? "from Accrued" : null);
+            => Line(r.EarnedOpeningBalance, r.EarnedAdjustment, r.Type, IsRollover(r) && r.Type == LeaveBalanceType.AL4W ? "from Accrued" : null);
 
         /// <summary>One ledger's movement: what it was, then what came off it or went on it, or that nothing happened.</summary>
         private static string Line(double was, double change, LeaveBalanceType type, string moved)
@@ -82,7 +82,7 @@ namespace EvtaRel.UI.Payroll
         /// <summary>
         /// The singular is used only when the value is exactly 1.
         /// </summary>
-        private static string Unit(LeaveBalanceType type, double v) => type == LeaveBalanceType.Annual ? (v == 1 ? "week" : "weeks") : (v == 1 ? "day" : "days");
+        private static string Unit(LeaveBalanceType type, double v) => type == LeaveBalanceType.AL4W ? (v == 1 ? "week" : "weeks") : (v == 1 ? "day" : "days");
 
         public static string Figure(double v)
         {

@@ -13,16 +13,16 @@ namespace EvtaRel.UI.Payroll
         public static IReadOnlyList<string> Payout(LeaveBalanceStaffDto person)
         {
             var lines = new List<string>();
-            foreach (LeaveBalanceType type in new[] { LeaveBalanceType.Annual, LeaveBalanceType.Alternative })
+            foreach (LeaveBalanceType type in new[] { LeaveBalanceType.AL4W, LeaveBalanceType.ALTHOL })
             {
                 // What is owed is what is held and not yet taken, never below nothing.
                 LeaveBalanceCardDto card = person.Cards.FirstOrDefault(c => c.Type == type);
                 // A missing card, or more taken than held, is paid out as zero.
                 double owed = card is null ? 0 : Math.Max(0, card.Total - card.Taken);
-                string name = type == LeaveBalanceType.Annual ? "Annual leave" : "Alternative leave";
+                string name = type == LeaveBalanceType.AL4W ? "Annual leave" : "Alternative leave";
                 // The hours estimate is added only for annual leave when something is owed and
                 // there is a known average week, so it is never shown as zero hours.
-                string hours = type == LeaveBalanceType.Annual && owed > 0 && person.AverageHours > 0
+                string hours = type == LeaveBalanceType.AL4W && owed > 0 && person.AverageHours > 0
                     ? ", " + LeaveBalanceWords.Hours(owed, person.AverageHours).ToLowerInvariant()
                     : "";
                 lines.Add(name + " " + LeaveBalanceWords.Amount(type, owed) + hours);

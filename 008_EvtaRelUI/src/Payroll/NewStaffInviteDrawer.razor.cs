@@ -606,7 +606,7 @@ public partial class NewStaffInviteDrawer : ComponentBase, IDisposable
                 b.CloseElement();
                 b.CloseElement();
                 break;
-            case EmploymentField.HoursPerWeek:
+            case EmploymentField.HoursAWeek:
                 b.OpenElement(210, "label");
                 b.AddAttribute(211, "class", "ns-f");
                 b.AddMarkupContent(212, "<span>Hours a week</span>");

@@ -1,5 +1,6 @@
 using System.Globalization;
 using Raldalio.Application.DTOs.Payroll;
+using Raldalio.Core;
 using Raldalio.Core.Payroll;
 using Raldalio.Client.Funding;
 

@@ -142,13 +142,13 @@ public class PayrollHolidayCalendar : ComponentBase, IDisposable
     /// <summary>Which calendar tile a day falls in.</summary>
     private static string CalendarOf(HolidayCalendarDayDto d) =>
         d.Priced ? Priced
-        : d.Kind == HolidayCalendarKind.RegionalAnniversaryDay ? Regional
+        : d.Kind == HolidayCalendarKind.Regional ? Regional
         : Missing;
 
     private static string KindWords(HolidayCalendarDayDto d) => d.Kind switch
     {
-        HolidayCalendarKind.RegionalAnniversaryDay => "Regional anniversary",
-        HolidayCalendarKind.OrganisationHoliday => d.Recurring ? "This organisation's, every year" : "This organisation's",
+        HolidayCalendarKind.Regional => "Regional anniversary",
+        HolidayCalendarKind.Own => d.Recurring ? "This organisation's, every year" : "This organisation's",
         _ => "National",
     };
 
@@ -414,7 +414,7 @@ public class PayrollHolidayCalendar : ComponentBase, IDisposable
             _freshnessSource?.Loaded();
             // Counts the national holidays the calendar has no row for.
             await MissingChanged.InvokeAsync(
-                _data.Days.Count(d => d.Kind == HolidayCalendarKind.NationalPublicHoliday && !d.Priced));
+                _data.Days.Count(d => d.Kind == HolidayCalendarKind.National && !d.Priced));
         }
         catch (Exception ex) { _loadFailure = ex.ToUserMessage(); }
         finally { _loading = null; }
@@ -454,7 +454,7 @@ public class PayrollHolidayCalendar : ComponentBase, IDisposable
     private void Open(HolidayCalendarDayDto day)
     {
         // Only the organisation's own days open for change.
-        if (day.Kind == HolidayCalendarKind.OrganisationHoliday && day.RowId is not null)
+        if (day.Kind == HolidayCalendarKind.Own && day.RowId is not null)
             OpenWith(day);
     }
 

@@ -71,8 +71,8 @@ public class PayrollLeaveBalancesPane : ComponentBase, IDisposable
             Key = "name", FilterSection = "Who", Label = "Staff member", Width = "minmax(200px,1fr)", Noun = "staff member",
             Value = r => r.Name, Sub = r => r.EmploymentStartDate is { } joined ? $"Started {LeaveBalanceWords.Day(joined)}" : "No start date recorded",
         },
-        Balance(LeaveBalanceType.Annual, "annual"),
-        Balance(LeaveBalanceType.Sick, "sick"),
+        Balance(LeaveBalanceType.AL4W, "annual"),
+        Balance(LeaveBalanceType.SICK, "sick"),
         Balance(LeaveBalanceType.AlternativeHours, "alternative"),
         new()
         {

@@ -237,9 +237,9 @@ public partial class PayrollLeaveRecalculated : ComponentBase, IDisposable
 			Tone = "name", Value = p => p.Name,
 			Sub = p => (p.EmploymentStartDate is { } d ? $"Started {LeaveBalanceWords.Day(d)}" : "No start date recorded")
 				+ (p.IsSalary ? " · salaried" : "") },
-		Leave(LeaveBalanceType.Annual, "annual"),
-		Leave(LeaveBalanceType.Sick, "sick"),
-		Leave(LeaveBalanceType.Alternative, "alternative"),
+		Leave(LeaveBalanceType.AL4W, "annual"),
+		Leave(LeaveBalanceType.SICK, "sick"),
+		Leave(LeaveBalanceType.ALTHOL, "alternative"),
 		new() { Key = "why", Label = "Why", Width = "minmax(280px,1.8fr)", Noun = "reason",
 			Value = p => _data is null ? "" : LeaveRecalcWords.Why(_data.Rows.Where(r => r.UserId == p.UserId)) },
 	};

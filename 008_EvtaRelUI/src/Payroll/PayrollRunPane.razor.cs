@@ -850,7 +850,7 @@ public partial class PayrollRunPane : ComponentBase
                 if (State.LeaveRows is { } rows)
                 {
                     figures.Add(new DsFigures.Figure("Rows", rows.Count.ToString("N0", Nz),
-                        $"annual {rows.Count(r => r.Row.Type == LeaveBalanceType.Annual):N0} · sick {rows.Count(r => r.Row.Type == LeaveBalanceType.Sick):N0} · alternative {rows.Count(r => r.Row.Type == LeaveBalanceType.Alternative):N0}"));
+                        $"annual {rows.Count(r => r.Row.Type == LeaveBalanceType.AL4W):N0} · sick {rows.Count(r => r.Row.Type == LeaveBalanceType.SICK):N0} · alternative {rows.Count(r => r.Row.Type == LeaveBalanceType.ALTHOL):N0}"));
                     var notEnough = rows.Where(r => r.Row.NotEnoughLeave).ToList();
                     figures.Add(notEnough.Count != 0
                         ? new DsFigures.Figure("Not enough leave", notEnough.Count.ToString("N0", Nz), $"rows · {notEnough.Select(r => r.Row.UserId).Distinct().Count():N0} people", Tone: "warn")
@@ -991,7 +991,7 @@ public partial class PayrollRunPane : ComponentBase
         // chooser above.
         if (!CanRun || State.LeaveBusy || State.LeaveProcessedAt is not null) return [];
         var acts = new List<GridMenuItem>();
-        var annual = r.Row.Type == LeaveBalanceType.Annual && !r.Row.Entitlement;
+        var annual = r.Row.Type == LeaveBalanceType.AL4W && !r.Row.Entitlement;
         // A balance already using accrued leave offers to stop. Otherwise, use is offered only for
         // an uncovered annual row that has accrued leave to draw on.
         if (annual && State.UseAccrued.ContainsKey(r.Row.LeaveBalanceId))
@@ -1533,9 +1533,9 @@ public partial class PayrollRunPane : ComponentBase
 
     private static string LeaveType(LeaveBalanceType t) => t switch
     {
-        LeaveBalanceType.Annual => "Annual leave · weeks",
-        LeaveBalanceType.Alternative => "Alternative leave · days",
-        LeaveBalanceType.Sick => "Sick leave · days",
+        LeaveBalanceType.AL4W => "Annual leave · weeks",
+        LeaveBalanceType.ALTHOL => "Alternative leave · days",
+        LeaveBalanceType.SICK => "Sick leave · days",
         _ => t.ToString()
     };
 

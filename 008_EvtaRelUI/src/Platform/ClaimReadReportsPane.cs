@@ -34,7 +34,7 @@ public class ClaimReadReportsPane : ComponentBase, IDisposable
 
     private KeptLoad? _kept;
 
-    private static readonly GridSort _initialSort = new("reported", descending: true);
+    private static readonly GridSort _initialSort = new("reported", Descending: true);
 
     private static readonly GridTiles<ClaimReadReportRow> _tiles = new()
     {

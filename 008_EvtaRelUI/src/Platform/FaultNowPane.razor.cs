@@ -197,7 +197,7 @@ public class FaultNowPane : ComponentBase, IDisposable
                     ServerMark mark = placed.Mark;
                     // Only stall and failure marks lead anywhere. Data-go lets styling tell them
                     // apart, and ActivateAsync ignores clicks on the other kinds.
-                    bool opens = mark.Kind is ServerMarkKind.Stall or ServerMarkKind.Failure;
+                    bool opens = mark.Kind is ServerMarkKind.Stall or ServerMarkKind.Spike;
                     builder.OpenElement(86, "button");
                     builder.AddAttribute(87, "type", "button");
                     builder.AddAttribute(88, "class", "fsv-mk");
@@ -596,7 +596,7 @@ public class FaultNowPane : ComponentBase, IDisposable
             + $"or {f.StallConcurrentSlowQueries} slow queries at once");
         yield return new Fact(
             "Connections visible", ServerRules.ScopeSentence(f.ProcessList),
-            f.ProcessList == ProcessListScope.AnotherUser
+            f.ProcessList == ProcessListScope.Limited
                 ? "A blocker in the old system or the mobile API cannot be named"
                 : null);
         yield return new Fact(
@@ -616,7 +616,7 @@ public class FaultNowPane : ComponentBase, IDisposable
     private static string StripMeta(NowReading r)
     {
         int stalls = r.Marks.Count(m => m.Kind == ServerMarkKind.Stall);
-        int restarts = r.Marks.Count(m => m.Kind == ServerMarkKind.ApiStarted);
+        int restarts = r.Marks.Count(m => m.Kind == ServerMarkKind.Start);
         int deploys = r.Marks.Count(m => m.Kind == ServerMarkKind.Deploy);
 
         var parts = new List<string>();
@@ -712,7 +712,7 @@ public class FaultNowPane : ComponentBase, IDisposable
     private static string KindKey(ServerMarkKind kind) => kind switch
     {
         ServerMarkKind.Stall => "stall",
-        ServerMarkKind.Failure => "spike",
+        ServerMarkKind.Spike => "spike",
         ServerMarkKind.Deploy => "deploy",
         _ => "start",
     };
@@ -721,7 +721,7 @@ public class FaultNowPane : ComponentBase, IDisposable
     {
         if (mark.Kind == ServerMarkKind.Stall)
             await OnOpenStall.InvokeAsync(mark.StallId);
-        else if (mark.Kind == ServerMarkKind.Failure)
+        else if (mark.Kind == ServerMarkKind.Spike)
             await OnOpenFailures.InvokeAsync();
     }
 }

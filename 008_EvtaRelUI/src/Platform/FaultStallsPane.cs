@@ -53,7 +53,7 @@ public class FaultStallsPane : ComponentBase, IDisposable
             builder.AddAttribute(3, "class", "fsv-card");
             // The strip warns that holders outside this API's own connections were not visible, so
             // a blank blocker is not read as no blocker.
-            if (rec.ProcessList == ProcessListScope.OwnConnections)
+            if (rec.ProcessList == ProcessListScope.Limited)
             {
                 builder.OpenElement(4, "div");
                 builder.AddAttribute(5, "class", "fsv-warnstrip");

@@ -204,13 +204,13 @@ public static class ServerRules
     /// <summary>How the previous run of the process ended.</summary>
     public static string PreviousStop(ProcessStopKind kind) => kind switch
     {
-        ProcessStopKind.Clean or ProcessStopKind.Air => "Clean stop before it",
-        ProcessStopKind.Crashed => "Did not stop cleanly",
+        ProcessStopKind.Clean or ProcessStopKind.Recycled => "Clean stop before it",
+        ProcessStopKind.Unclean => "Did not stop cleanly",
         _ => "First start on record",
     };
 
     /// <summary>A crash next to a proper stop is the thing to notice. Nothing is said to a first start.</summary>
-    public static bool PreviousStopIsAbnormal(ProcessStopKind kind) => kind == ProcessStopKind.Crashed;
+    public static bool PreviousStopIsAbnormal(ProcessStopKind kind) => kind == ProcessStopKind.Unclean;
 
     // ======================= a stall's anatomy =======================
 
@@ -225,7 +225,7 @@ public static class ServerRules
         {
             // "Nothing held it" is said only when every app was visible and at least one snapshot
             // was taken; otherwise the blank is not a fact about the stall.
-            return scope != ProcessListScope.SelfOnly && stall.SnapshotCount != 0
+            return scope != ProcessListScope.Limited && stall.SnapshotCount != 0
                 ? "Nothing held it"
                 : "Not visible from here";
         }
@@ -271,8 +271,8 @@ public static class ServerRules
     /// </summary>
     public static string ScopeSentence(ProcessListScope scope) => scope switch
     {
-        ProcessListScope.AllApps => "Every app on the server",
-        ProcessListScope.SelfOnly => "This API only",
+        ProcessListScope.Full => "Every app on the server",
+        ProcessListScope.Limited => "This API only",
         _ => "Not read yet",
     };
 

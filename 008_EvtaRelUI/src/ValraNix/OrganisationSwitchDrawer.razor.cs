@@ -408,14 +408,14 @@ public class OrganisationSwitchDrawer : ComponentBase
             switch (result.Status)
             {
                 case ModuleSwitchStatus.Switched:
-                case ModuleSwitchStatus.AlreadyInThatState:
+                case ModuleSwitchStatus.NothingToChange:
                     // Cleared before the callback so the drawer is not dirty when the parent
                     // closes it.
                     _reason = string.Empty;
                     await OnSwitched.InvokeAsync(result);
                     return;
 
-                case ModuleSwitchStatus.ConfirmationRequired:
+                case ModuleSwitchStatus.OlderVersionsOpen:
                     // Older installs turned up between reading the drawer and committing. Ask again,
                     // rather than report a failure somebody could do nothing about.
                     _olderAnswered = true;

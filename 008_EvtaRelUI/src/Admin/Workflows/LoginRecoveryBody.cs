@@ -109,14 +109,14 @@ public class LoginRecoveryBody : ComponentBase
             __builder.AddMarkupContent(46, " ");
 
             // By text
-            var bySms = Flow.Channel == PasswordResetChannel.Sms;
+            var bySms = Flow.Channel == PasswordResetChannel.Text;
             __builder.OpenElement(47, "button");
             __builder.AddAttribute(48, "type", "button");
             __builder.AddAttribute(49, "class", "wf-tog");
             __builder.AddAttribute(50, "data-on", bySms ? "1" : "0");
             __builder.AddAttribute(51, "aria-pressed", bySms ? "true" : "false");
             __builder.AddAttribute(52, "onclick",
-                EventCallback.Factory.Create<MouseEventArgs>(this, () => Flow.Choose(PasswordResetChannel.Sms)));
+                EventCallback.Factory.Create<MouseEventArgs>(this, () => Flow.Choose(PasswordResetChannel.Text)));
             __builder.AddMarkupContent(53, "<span class=\"wf-chk\"></span> ");
             __builder.AddMarkupContent(54, "<span class=\"wf-pn\"><span class=\"wf-ot\">By text</span> "
                 + "<span class=\"wf-od\">The backup. To the first mobile on their profile.</span></span>");

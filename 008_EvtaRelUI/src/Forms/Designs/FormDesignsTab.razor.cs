@@ -43,7 +43,7 @@ public class FormDesignsTab : ComponentBase, IDisposable
     private FreshnessSource? _freshnessSource;
 
     // The list reading, kept here so it survives opening and closing an editor.
-    private FormDesignList.ListReading _reading = new();
+    private FormDesignList.ListReading _reading = new(null, Raldalio.Client.Forms.Designs.FormDesignSort.MostFiled);
 
     /// <summary>
     /// The branches are exclusive and ordered: a failure wins over everything, then loading, then

@@ -671,7 +671,7 @@ public class PfCompose : ComponentBase, IDisposable
         // word each, in the words the bar used.
         if (act == ThreadAct.Discard)
             return new FormActShape("Discard this draft", "Discard draft", string.Empty, string.Empty,
-                NoteRequired: false, NotePlaceholder: null, PersonRequired: false, Danger: true);
+                NoteRequired: false, PersonLabel: null, PersonRequired: false, Danger: true);
         var shape = FormActShape.Of(act);
         shape = act switch
         {

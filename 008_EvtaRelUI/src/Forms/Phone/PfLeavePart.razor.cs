@@ -509,7 +509,7 @@ public class PfLeavePart : ComponentBase
                 __builder.OpenElement(170, "span");
                 // Summary ledger lines use the value style so they stand out from the lines that
                 // add to them.
-                __builder.AddAttribute(171, "class", l1.Kind == LedgerKind.Summary ? "pf-value" : "pf-meta");
+                __builder.AddAttribute(171, "class", l1.Kind == LedgerKind.Total ? "pf-value" : "pf-meta");
                 __builder.AddContent(172, PfLeaveRules.LedgerAmount(l1, balance.Type));
                 __builder.CloseElement();
                 __builder.CloseElement();

@@ -275,9 +275,9 @@ public static class PfLeaveRules
         => int.TryParse(optionKey, NumberStyles.None, CultureInfo.InvariantCulture, out var code)
             ? code switch
             {
-                1 => LeaveBalanceType.Annual,
-                2 => LeaveBalanceType.Sick,
-                7 => LeaveBalanceType.Alternative,
+                1 => LeaveBalanceType.AL4W,
+                2 => LeaveBalanceType.SICK,
+                7 => LeaveBalanceType.ALTHOL,
                 _ => (LeaveBalanceType?)null,
             }
             : null;
@@ -573,8 +573,8 @@ public static class PfLeaveRules
     public static string LedgerAmount(LeaveLedgerLineDto line, LeaveBalanceType type)
         => line.Kind switch
         {
-            LedgerKind.Taken => "− " + LeaveRequestRules.BalanceWords(type, Math.Abs(line.Amount)),
-            LedgerKind.Restored => "+ " + LeaveRequestRules.BalanceWords(type, Math.Abs(line.Amount)),
+            LedgerKind.Less => "− " + LeaveRequestRules.BalanceWords(type, Math.Abs(line.Amount)),
+            LedgerKind.More => "+ " + LeaveRequestRules.BalanceWords(type, Math.Abs(line.Amount)),
             _ => LeaveRequestRules.BalanceWords(type, line.Amount),
         };
 

@@ -81,7 +81,7 @@ public class PfSurveyRun : ComponentBase, IDisposable
 
     /// <summary>The privacy note on the opening page: its heading, then its text.</summary>
     public static (string Label, string Text) Privacy(SurveyPrivacy privacy, string tenant)
-        => privacy == SurveyPrivacy.ChosenAtEnd
+        => privacy == SurveyPrivacy.Choose
             ? ("You choose whether we know it is you", "At the end you can give your name, or keep your answers anonymous.")
             : SurveyRules.PrivacyNotice(privacy, tenant);
 
@@ -433,7 +433,7 @@ public class PfSurveyRun : ComponentBase, IDisposable
         if (_at < Asked.Count - 1) { Go(Step.Question, _at + 1); return; }
         // The name page appears only for ChosenAtEnd. Under any other privacy setting _gaveName
         // stays null when the answers are sent.
-        if (Invite.Privacy == SurveyPrivacy.ChosenAtEnd) { Go(Step.Name); return; }
+        if (Invite.Privacy == SurveyPrivacy.Choose) { Go(Step.Name); return; }
         await SendAsync();
     }
 

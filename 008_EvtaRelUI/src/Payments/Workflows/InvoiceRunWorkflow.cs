@@ -140,7 +140,7 @@ public sealed class InvoiceRunWorkflow(IRaldalioApiClient api, SaveStatusState? 
 
         try
         {
-            Clash = await api.CheckInvoiceNumberAsync(Number);
+            Clash = await api.CheckInvoiceNumberAsync(Number, null);
         }
         catch
         {

@@ -30,7 +30,7 @@ public class FdNewSurveyDrawer : ComponentBase
     /// </summary>
     private static readonly IReadOnlyList<(string Value, string Label)> ToOptions =
     [
-        ((nameof(SurveyAudience.Client)), "Clients"),
+        ((nameof(SurveyAudience.Clients)), "Clients"),
         ((nameof(SurveyAudience.Staff)), "Staff")
     ];
 
