@@ -473,7 +473,7 @@ public class ClientLoginSection : ComponentBase, System.IDisposable
         // The text "nothing ticked yet" appears only for kinds 2 and 4 when no ticks are set;
         // other kinds show nothing in that place.
         if (r.TickLabels.Count > 0) parts.Add(string.Join(", ", r.TickLabels));
-        else if (r.Kind is 2 or 4)
+        else if (r.Kind is Raldalio.Core.People.ClientLoginKind.Family or Raldalio.Core.People.ClientLoginKind.Client)
             parts.Add("nothing ticked yet");
         return string.Join(" · ", parts);
     }
