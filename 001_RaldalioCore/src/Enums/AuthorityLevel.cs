@@ -33,4 +33,5 @@ public enum AuthorityLevel
     Strategic = SeniorManagement,
     Unspecified = -1,
     Broker = 9,
+    Everything = SystemAdmin,
 }

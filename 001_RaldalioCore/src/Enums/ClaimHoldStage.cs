@@ -7,4 +7,7 @@ public enum ClaimHoldStage
     BeforeReview,
     Reviewer,
     PaymentQueue,
+    Migrated = 4,
+    SentBack = 5,
+    SentBackByPayments = 6,
 }

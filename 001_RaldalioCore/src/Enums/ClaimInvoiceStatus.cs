@@ -6,4 +6,5 @@ public enum ClaimInvoiceStatus
     NotInvoiced,
     Invoiced,
     Excluded,
+    Pending = NotInvoiced,
 }

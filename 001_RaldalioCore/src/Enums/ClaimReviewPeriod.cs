@@ -6,5 +6,6 @@ public enum ClaimReviewPeriod
     Fortnight,
     Week,
     Month,
-    Monthly = Month
+    Monthly = Month,
+    PerQuarter = 3,
 }

@@ -18,4 +18,6 @@ public enum ClaimReviewStatus
     NeedsReview = PendingReview,
     ManualReview = PendingReview,
     NotInReview = None,
+    Confirmed = Approved,
+    Pending = PendingReview,
 }

@@ -13,5 +13,6 @@ public enum DirectCreditStatus
     /// </summary>
     Open = 0,
     FileMade = 1,
-    Run = 2
+    Run = 2,
+    BankedOut = 3,
 }

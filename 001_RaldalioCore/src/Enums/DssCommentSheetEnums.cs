@@ -25,7 +25,8 @@ public enum DssEventType
     FundingChange = 4,
     TemporaryAbsence = 5,
     PaymentNotification = 6,
-    NoChange = 7
+    NoChange = 7,
+    CommentSheetItem = 8,
 }
 
 /// <summary>

@@ -230,7 +230,9 @@ namespace Raldalio.Core.Enums
         NotToBeSentChanged = 32,
         OffboardingChanged = 33,
         StaffReviewRecordedOnPaper = 34,
-        SignInContactChanged = 35
+        SignInContactChanged = 35,
+        AdminExport = DataExported,
+        Suspended = Deactivated,
     }
 
     public enum UserStatus
@@ -251,6 +253,7 @@ namespace Raldalio.Core.Enums
         Ended = Terminated,
         ServiceEnded = Discharged,
         SeparatedAdmin = NotActive,
+        ReservedName = 103,
     }
 
     public enum UserType

@@ -70,7 +70,8 @@ namespace Raldalio.Core.Enums
         DirectFundHolding = 2,
         DirectSupport = 4,
         FacilitatedBuying = 8,
-        FlexibleSupport = 16
+        FlexibleSupport = 16,
+        Enhanced = 32,
     }
 
     /// <summary>
@@ -140,6 +141,8 @@ namespace Raldalio.Core.Enums
         History = 25,
         Withheld = 26,
         PaymentSubmitted = 27,
+        Proposed = 28,
+        Acknowledged = 29,
     }
 
     /// <summary>How a service's funding is measured.</summary>

@@ -28,4 +28,6 @@ public enum FundingPurpose
     EntireAgreement = 20,
     BureauPaymentFee = 21,
     CoveragePayInAddition = 22,
+    InfrastructureSetup = 23,
+    JointNegotiation = 24,
 }

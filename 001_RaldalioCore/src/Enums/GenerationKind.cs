@@ -7,5 +7,7 @@ public enum GenerationKind
 {
     AdminFee = 1,
     Support = 2,
-    SetupFee = 3
+    SetupFee = 3,
+    FormerFamilySupport = 4,
+    Weekly = 5,
 }

@@ -30,4 +30,5 @@ public enum InvoiceLineDisposition
     OverFunding = 8,
 
     BankedForTopUp = 9,
+    AutoInvoicing = 10,
 }

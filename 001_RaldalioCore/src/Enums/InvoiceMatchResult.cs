@@ -33,4 +33,6 @@ public enum InvoiceMatchResult
     Rejected = 4,
     Paid = Matched,
     Part = PaidDifferently,
+    InFile = Matched,
+    PaidDifferent = PaidDifferently,
 }

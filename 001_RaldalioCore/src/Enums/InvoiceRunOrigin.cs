@@ -12,5 +12,9 @@ public enum InvoiceRunOrigin
     Raised = 1,
 
     /// <summary>The submitted PC3 report's figures are the lines. The settlement record; carries its source-report link.</summary>
-    Pc3Report = 2
+    Pc3Report = 2,
+    Reported = Pc3Report,
+    Report = Pc3Report,
+    Generated = Raised,
+    Online = 3,
 }

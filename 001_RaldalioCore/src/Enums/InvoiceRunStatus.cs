@@ -15,5 +15,11 @@ public enum InvoiceRunStatus
     PartiallyReconciled = 3,
 
     /// <summary>Every line matched and paid.</summary>
-    Reconciled = 4
+    Reconciled = 4,
+    Draft = Generated,
+    Issued = Invoiced,
+    PartiallyPaid = PartiallyReconciled,
+    Calculated = 5,
+    Cancelled = 6,
+    TakenBack = 7,
 }

@@ -12,4 +12,12 @@ public enum InvoiceStream
     CoreSupports = 5,
     DisabilitySupports = 6,
     Support = 7,
+    KeyCommunities = 8,
+    Nzno = 9,
+    Duplicates = 10,
+    JobSeeker = 11,
+    NationalProgramme = 12,
+    PrivateClient = 13,
+    Residential = 14,
+    SILReceive = 15,
 }

@@ -22,4 +22,10 @@ public enum PaymentReviewStatus
     FinanceReview = AwaitingFinance,
     NotRequired = NotApplicable,
     PaymentReverificationRequest = Reverification,
+    AwaitingRecheck = Reverification,
+    AccountReview = AccountChanged,
+    AwaitingReview = PendingReview,
+    PendingFinance = AwaitingFinance,
+    Rejected = Returned,
+    AwaitingGst = 11,
 }

@@ -22,7 +22,8 @@ public enum PlanDomainCoverage
     /// Not ruled on yet: a ruling starts here until someone reviews it.
     /// </summary>
     TbcAwaitingReview = 3,
-    None = NotUsed
+    None = NotUsed,
+    HideAlways = 4,
 }
 
 public enum PlanJournalFeedbackType

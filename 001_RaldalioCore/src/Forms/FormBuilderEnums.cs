@@ -55,6 +55,10 @@ public enum FormRecordState
     AtWorker = WaitingOnActions,
     AwaitingSignOff = Open,
     None = 7,
+    Completed = Closed,
+    Submitted = Open,
+    Declined = Rejected,
+    InReview = 8,
 }
 
 /// <summary>Which way a form ended where the form's own path decides it.</summary>
@@ -167,6 +171,10 @@ public enum FormDecision
     /// <summary>Handing actions to the applicant rather than the whole fields back.</summary>
     GiveOut = 7,
     SendBackAndSuggestOutcome = 8,
+    Issues = 9,
+    ConfigLoop = 10,
+    Loop = 11,
+    Loops = 12,
 }
 
 /// <summary>What a person can do to a form right now.</summary>
@@ -206,6 +214,7 @@ public enum FormTextSize
     Fill = 2,
     Full = Fill,
     Small = Medium,
+    Long = Fill,
 }
 
 /// <summary>What a field in a form can be.</summary>
@@ -282,6 +291,25 @@ public enum FormFieldKind
     Signature = 30,
     Paragraph = 31,
     Photo = 32,
+    Place = MeetingPlace,
+    ClientEntity = Client,
+    ClientRef = Client,
+    Ack = Acknowledgement,
+    Dropdown = OneChoice,
+    Paragraphs = FixedText,
+    Entity = Person,
+    System = SystemPart,
+    CheckList = SeveralChoices,
+    DateAndTime = DateTime,
+    Pick = OneChoice,
+    RatingScale = Rating,
+    TimeOn = Time,
+    Grid = Rows,
+    Sheet = 33,
+    Policy = 34,
+    Codes = 35,
+    Criterion = 36,
+    Chips = 37,
 }
 
 /// <summary>What a profile may do with a form tab.</summary>
@@ -339,4 +367,5 @@ public enum SurveyChannel
     /// <summary>A link copied out to go through email or text.</summary>
     Link = 1,
     InBox = ToDoList,
+    Email = 2,
 }

@@ -19,6 +19,8 @@ public static class InvoiceRules
         NoShifts,
         NotBilled,
         Other,
+        UnlockedShifts = 4,
+        UnpaidShifts = 5,
     }
 
     /// <summary>

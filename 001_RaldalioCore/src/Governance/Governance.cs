@@ -88,6 +88,7 @@ namespace Raldalio.Core.Governance
         Staff            = 2,
         Contractors      = 4,
         Clients          = 8,
+        Governance = 16,
     }
 
     /// <summary>Generated policy-document audience choice. Maps to the actor-specific reader flags.</summary>
@@ -121,6 +122,7 @@ namespace Raldalio.Core.Governance
         /// </summary>
         Draft    = 0,
         Approved = 1, // editing an Approved meeting's resolutions triggers the record-correction notice
+        Abandoned = 2,
     }
 
     public enum GovActionStatus : byte

@@ -8,4 +8,7 @@ public enum LeaveBalanceType
     AL4W = 0,
     ALTHOL = 1,
     SICK = 2,
+    ShiftWorkAnnual = AL4W,
+    Holiday = ALTHOL,
+    PublicHoliday = ALTHOL,
 }

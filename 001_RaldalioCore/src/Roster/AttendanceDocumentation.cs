@@ -10,4 +10,5 @@ public enum AttendanceDocumentation : byte
     BeforeCheckOut = 3,
     DuringApp = BeforeCheckOut,
     ForIssue = 4,
+    Quiet = 5,
 }

@@ -15,4 +15,5 @@ public enum HolidayDecision : byte
     /// <summary>Worked despite it not being a working day in the roster's view (5.3A-2 resolution; same genuine fact as <see cref="Worked"/>, flags the pay-claim mismatch).</summary>
     WorkedNotWorkingDay = 3,
     Paid = Taken,
+    NotTheirDay = 4,
 }

@@ -152,6 +152,7 @@ public static class ReviewRules
         PayStarted = 3,
         Closing = 4,
         Closed = 5,
+        FileMade = 6,
     }
 
     /// <param name="fence">The database's next payroll decision, from

@@ -26,6 +26,7 @@ namespace Raldalio.Core.StaffReviews
   public enum StaffPeriodTerm
   {
     Probation = 0,
-    TrialPeriod = 1
+    TrialPeriod = 1,
+    Short = 2,
   }
 }

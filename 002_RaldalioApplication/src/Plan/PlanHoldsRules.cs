@@ -58,7 +58,9 @@ public static class PlanHoldsRules
         /// the Risk branch. A new kind has to be added to Kinds and to each switch, or it will read
         /// as a risk.
         /// </summary>
-        Risk
+        Risk,
+        Goals = Goal,
+        SupportNeeds = SupportNeed,
     }
 
     /// <summary>Every kind there is, in what the pages read.</summary>

@@ -12,5 +12,7 @@ public enum PayrollExpenseStanding
     ToBePaid,
     Paid,
     Declined,
-    Other
+    Other,
+    Approved = ToBePaid,
+    UnderReview = WaitingForApproval,
 }

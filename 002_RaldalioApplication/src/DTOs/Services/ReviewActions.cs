@@ -6,7 +6,8 @@ public enum ClaimReviewAction
     /// Clear is the default value of this enum.
     /// </summary>
     Clear,
-    Return
+    Return,
+    Approve = Clear,
 }
 
 public enum PaymentReviewAction

@@ -18,4 +18,6 @@ public enum TrainingType
     TrainingCourse = Workshop,
     ExamRequirement = 4,
     AolaTol = 5,
+    Course = Workshop,
+    Both = 6,
 }
