@@ -105,7 +105,8 @@ public enum FeedbackNoteKind
     DeveloperWithdrawn = 10,
     Sent = Added,
     Answered = Answer,
-    Edited = Changed
+    Edited = Changed,
+    Sent2 = SentAgain,
 }
 
 /// <summary>

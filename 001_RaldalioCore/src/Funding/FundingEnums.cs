@@ -72,7 +72,9 @@ namespace Raldalio.Core.Funding
         Added = 2,
         Accepted = 3,
         LeftForNext = 4,
-        Left = LeftForNext
+        Left = LeftForNext,
+        Undecided = Open,
+        NotYet = LeftForNext,
     }
 
     public enum AgencyLineState
@@ -89,7 +91,10 @@ namespace Raldalio.Core.Funding
         DayDiffers = DifferentDay,
         Duplicate = PossibleDuplicate,
         InvoiceOnly = NotOnRoster,
-        Missed = RosteredNotInvoiced
+        Missed = RosteredNotInvoiced,
+        DiffersFromRoster = TimesDiffer,
+        NoRosteredShift = DifferentDay,
+        NotRostered = NotOnRoster,
     }
 
     public enum AgencyManualAnswer

@@ -87,6 +87,43 @@ public static class VehicleServiceRules
         return PropertyRules.DaysFrom(today, at);
     }
 
+    /// <summary>
+    /// The next service of a vehicle against today: by kilometres, by months, or whichever
+    /// comes first, as the rule reads. Null when the record gives nothing to count from.
+    /// </summary>
+    public static VehicleServiceDue? Next(VehicleServiceRecord record, VehicleServiceWarn warn, DateTime today)
+    {
+        int? nextKm = UsesKm(record.Rule) && record.EveryKm is > 0 && record.LastKm is { } lastKm
+            ? lastKm + record.EveryKm.Value : null;
+        int? kmLeft = nextKm - (record.OdometerKm ?? record.LastKm);
+        DateTime? dueDate = UsesTime(record.Rule) && record.EveryMonths is > 0 && record.LastAt is { } lastAt
+            ? lastAt.Date.AddMonths(record.EveryMonths.Value) : record.LegacyDue?.Date;
+        if (nextKm is null && dueDate is null) return null;
+
+        (string Word, string Tone)? byKm = kmLeft switch
+        {
+            null => null,
+            < 0 => ($"Overdue by {Km(-kmLeft.Value)}", "error"),
+            0 => ("Due now", "warn"),
+            _ => ($"Due in {Km(kmLeft.Value)}", kmLeft <= warn.Km ? "warn" : ""),
+        };
+        (string Word, string Tone)? byTime = dueDate is { } due ? TimeWord(today, due, warn.Days) : null;
+        // The stronger tone answers; with equal tones, whichever comes first (a hundred
+        // kilometres a day, as Order reads it).
+        bool useTime = byKm is null
+            || (byTime is not null && (Rank(byTime.Value.Tone) > Rank(byKm.Value.Tone)
+                || (Rank(byTime.Value.Tone) == Rank(byKm.Value.Tone)
+                    && PropertyRules.DaysFrom(today, dueDate!.Value) <= (kmLeft ?? 0) / 100)));
+        var (word, tone) = useTime ? byTime!.Value : byKm!.Value;
+        var line = string.Join(" or ", new[]
+        {
+            nextKm is { } at ? $"at {Km(at)}" : null,
+            dueDate is { } on ? $"on {PropertyRules.Day(on)}" : null,
+        }.Where(s => s is not null));
+        return new VehicleServiceDue(word, tone, "Next " + line, EveryLine(record.Rule, record.EveryKm, record.EveryMonths) ?? "",
+            nextKm, kmLeft, dueDate, useTime);
+    }
+
     /// <summary>The time said in words — the far case drops to a span, as the
     /// rest of the app does.</summary>
     private static (string, string) TimeWord(DateTime today, DateTime due, int warnDays)
