@@ -45,10 +45,10 @@ public sealed class CommsOutlookFileDto
 public sealed class CommsSignatureDto
 {
     public bool Cleared { get; set; }
-    public bool Email { get; set; }
+    public string? Email { get; set; }
     public int? ImageFileId { get; set; }
     public string Name { get; set; } = string.Empty;
-    public bool Phone { get; set; }
+    public string? Phone { get; set; }
     public bool Position { get; set; }
     public string Saved { get; set; } = string.Empty;
     public string SignOff { get; set; } = string.Empty;

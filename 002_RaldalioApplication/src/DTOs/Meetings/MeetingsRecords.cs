@@ -3,13 +3,13 @@ namespace Raldalio.Application.DTOs.Meetings;
 public sealed class ApologiesRequest
 {
     public string Note { get; set; } = string.Empty;
-    public string Send { get; set; } = string.Empty;
+    public bool Send { get; set; }
 }
 
 public sealed class ArisingRequest
 {
     public bool Done { get; set; }
-    public DateTime NewDueOn { get; set; }
+    public DateTime? NewDueOn { get; set; }
 }
 
 public sealed class DecideProposalRequest
@@ -48,8 +48,8 @@ public sealed class MeetingActionDto
 
 public sealed class MeetingAnswerRequest
 {
-    public int Number { get; set; }
-    public int OptionIndex { get; set; }
+    public decimal? Number { get; set; }
+    public int? OptionIndex { get; set; }
     public int QuestionId { get; set; }
     public string Token { get; set; } = string.Empty;
 }
@@ -81,7 +81,7 @@ public sealed class MeetingCallRequest
 
 public sealed class MeetingDealRequest
 {
-    public string Random { get; set; } = string.Empty;
+    public bool Random { get; set; }
 }
 
 public sealed class MeetingDeskStateDto
@@ -131,7 +131,7 @@ public sealed class MeetingPeopleRequest
 public sealed class MeetingPickTableRequest
 {
     public string TableName { get; set; } = string.Empty;
-    public int TableNumber { get; set; }
+    public int? TableNumber { get; set; }
     public string Token { get; set; } = string.Empty;
 }
 
@@ -223,8 +223,8 @@ public sealed class MeetingRunRequest
 {
     public string Action { get; set; } = string.Empty;
     public int AskId { get; set; }
-    public int ItemId { get; set; }
-    public int TableId { get; set; }
+    public int? ItemId { get; set; }
+    public int? TableId { get; set; }
     public string Text { get; set; } = string.Empty;
 }
 
@@ -283,7 +283,7 @@ public sealed class SaveMeetingActionRequest
 
 public sealed class SaveMeetingNoteRequest
 {
-    public int ItemId { get; set; }
+    public int? ItemId { get; set; }
     public int MeetingId { get; set; }
     public string Text { get; set; } = string.Empty;
 }

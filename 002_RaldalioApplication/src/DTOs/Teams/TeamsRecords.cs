@@ -101,6 +101,15 @@ public sealed class TeamMemberPreviewDto
 
 public sealed class TeamScopeDto
 {
-    public string? MyTeam { get; set; }
-    public string Teams { get; set; } = string.Empty;
+    public TeamScopeEntryDto? MyTeam { get; set; }
+    public List<TeamScopeEntryDto> Teams { get; set; } = new();
+}
+
+/// <summary>One entry of the team menu: a team, or the caller's whole team, with the teams it covers.</summary>
+public sealed class TeamScopeEntryDto
+{
+    public int Id { get; set; }
+    public string Name { get; set; } = string.Empty;
+    public int MemberCount { get; set; }
+    public List<int> TeamIds { get; set; } = new();
 }

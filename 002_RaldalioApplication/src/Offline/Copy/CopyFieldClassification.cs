@@ -284,6 +284,8 @@ public static class CopyFieldClassification
         rules.AddRange(Mirror(team, typeof(CopyTeam), nameof(UserTeamDto.TeamId), nameof(UserTeamDto.TeamName),
             nameof(UserTeamDto.IsPrimaryTeam)));
         rules.Add(Withheld(team, nameof(UserTeamDto.JoinedAt), "When they joined: not shown offline."));
+        rules.Add(Withheld(team, nameof(UserTeamDto.IsPrimary), "Read from IsPrimaryTeam, which is copied."));
+        rules.Add(Withheld(team, nameof(UserTeamDto.TeamDescription), "The team's description: not shown offline."));
 
         // -- Client alerts.
         var alert = typeof(UserAlertDto);
