@@ -116,10 +116,10 @@ public static class DetailWords
     /// <summary>Where a confirmation came from — shown under check-in and check-out.</summary>
     public static string Basis(AttendanceBasis b) => b switch
     {
-        AttendanceBasis.Phone    => "Staff member phoned",
-        AttendanceBasis.Client   => "Client confirmed",
-        AttendanceBasis.Supervision  => "Manager observed",
-        AttendanceBasis.Device      => "Device fault",
+        AttendanceBasis.WorkerPhoned    => "Staff member phoned",
+        AttendanceBasis.ClientConfirmed   => "Client confirmed",
+        AttendanceBasis.ManagerObserved  => "Manager observed",
+        AttendanceBasis.DeviceFault      => "Device fault",
         _                        => "Not confirmed",
     };
 

@@ -111,7 +111,7 @@ public static class DrawerChecks
     public static int? ReasonPerson(ApptCheckDto c) => c.Code == ApptCheckCode.InThisCareReceiver ? null : c.PersonId;
 
     /// <summary>The reason owed or answered for (<paramref name="code"/>, <paramref name="personId"/>) — the person row wins over the wildcard.</summary>
-    public static string? ReasonOf(IReadOnlyList<ApptOverrideDto> overrides, ApptCheckCode code, int? personId) =>
+    public static string? ReasonOf(IReadOnlyList<ApptOverrideDto> overrides, ApptCheckCode code, int? personId = null) =>
         (overrides.FirstOrDefault(o => o.Code == code && o.PersonId == personId)
          ?? overrides.FirstOrDefault(o => o.Code == code && o.PersonId is null))?.Reason;
 
