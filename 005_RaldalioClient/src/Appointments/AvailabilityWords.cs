@@ -27,6 +27,10 @@ public static class AvailabilityWords
         _ => "unav",
     };
 
+    /// <summary>The line under a person's name: a client, or the staff member's position.</summary>
+    public static string PersonSub(ApptAvailabilityDto person) =>
+        person.IsClient ? "Client" : string.IsNullOrWhiteSpace(person.Position) ? "Staff member" : person.Position;
+
     /// <summary>A zone's name.</summary>
     public static string ZoneWord(AbsenceZone zone) => zone switch
     {

@@ -11,7 +11,13 @@ namespace Raldalio.Client.Appointments;
 /// </summary>
 public static class TimelineRoute
 {
-    public enum RowKind { Home, Leg, Visit, Shift, Continues, Ghost, Away, Space }
+    /// <remarks>Event, Travel (the run row pointing back), LeaveRow and Gap are the names the day
+    /// chart paints them under.</remarks>
+    public enum RowKind
+    {
+        Home, Leg, Visit, Shift, Continues, Ghost, Away, Space,
+        Event = Visit, Travel = Continues, LeaveRow = Away, Gap = Space,
+    }
 
     /// <summary>One row of a day bar: its role, what it renders, and, where it
     /// is a live node, where it sits on the day in percent, so the row is placed

@@ -8,7 +8,8 @@ namespace Raldalio.Client.Appointments;
 /// </summary>
 public static class TimelineShift
 {
-    public enum Kind { Shared, Joined }
+    /// <remarks>Clients is the shared card's other name: its members are clients.</remarks>
+    public enum Kind { Shared, Joined, Clients = Shared }
 
     public sealed record Card(
         Kind Kind,
