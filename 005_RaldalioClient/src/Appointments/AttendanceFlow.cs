@@ -182,7 +182,7 @@ public static class AttendanceFlow
                        : $"Checked in {RosterView.Clock(clock)}";
 
         // Added after the time to check in had gone: there is nothing to check in to.
-        if (now >= ask.CheckInMissedAt && AttendanceWindows.BookedAfter(ask.BookedAt, ask.CheckInMissedAt, now))
+        if (now >= ask.CheckInMissedAt && OutcomeRules.BookedAfter(ask.CheckInMissedAt, ask.BookedAt))
             return AddedAfterCheckIn;
 
         // Missed is told before the opening time is looked at, since the missed time always comes

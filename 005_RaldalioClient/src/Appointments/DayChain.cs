@@ -543,9 +543,9 @@ public static class DayChain
     public static (string Title, string Sub) GhostWords(ApptShiftCardDto g) => g.OpenReason switch
     {
         OpenReason.Leave => ("On leave", "Taken by leave · open for cover"),
-        OpenReason.NoShow => ("Open shift", "Could not come · open for cover"),
-        OpenReason.OffShift => ("Open shift", "Came off it · open for cover"),
-        OpenReason.DidNotAttend => ("Open shift", "Did not attend · open for cover"),
+        OpenReason.CannotCome => ("Open shift", "Could not come · open for cover"),
+        OpenReason.WorkerRemoved => ("Open shift", "Came off it · open for cover"),
+        OpenReason.NoShow => ("Open shift", "Did not attend · open for cover"),
         OpenReason.Handover => ("Open shift", "Handed over · open for cover"),
         OpenReason.SupportStopped => ("Open shift", "Left · open for cover"),
         _ => ("Open shift", "Open for cover"),

@@ -52,7 +52,7 @@ public static class LayoutVisits
             WorkerId = s.WorkerId,
             WorkerName = s.WorkerName,
             VacatedName = gap ? s.VacatedWorkerName : null,
-            VacatedLeft = gap && s.OpenReason == OpenReason.WorkerLeft,
+            VacatedLeft = gap && s.OpenReason == OpenReason.Termination,
             // Only from a leave or a training day - not from a request left to
             // resolve, which says somebody is still on it.
             WorkerAway = gap && !s.OpenLapsed
@@ -163,7 +163,7 @@ public static class LayoutVisits
     {
         Kind = a.IsClient ? ZoneKind.ClientAway
             : a.Kind == AbsenceKind.Leave ? ZoneKind.Leave
-            : a.Enforcement is BlockEnforcement.HardBlock or BlockEnforcement.AutoDecline
+            : a.Enforcement is BlockEnforcement.Block or BlockEnforcement.AutoDecline
                 ? ZoneKind.Unavailable
                 // Lunch is recognised by its label.
                 : string.Equals(a.Label.Trim(), "Lunch", StringComparison.OrdinalIgnoreCase)

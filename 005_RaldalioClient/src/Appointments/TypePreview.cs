@@ -246,10 +246,10 @@ public static partial class TypePreview
         if (v.WorkerId is not null)
         {
             // When the shift has no outcome of its own, the first client's outcome stands in for
-            // it, so a late cancellation set on clients still counts as driven. onVisit passes the
+            // it, so a late cancellation set on clients still counts as driven. clientsLeft passes the
             // number of clients.
             var km = OutcomeRules.KmWords(
-                f.Km, start: !gone, drove: (v.Outcome ?? outcomes.FirstOrDefault()) == VisitOutcome.CancelledShort, onVisit: v.Clients.Count);
+                f.Km, goesAhead: !gone, shortNotice: (v.Outcome ?? outcomes.FirstOrDefault()) == VisitOutcome.CancelledShort, clientsLeft: v.Clients.Count);
             if (km is not null)
             {
                 money.Add(km);
