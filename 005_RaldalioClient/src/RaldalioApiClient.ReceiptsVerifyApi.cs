@@ -34,28 +34,121 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient,
         try
         {
             // A throw that HeldLost does not classify escapes to the caller; only losing the
-            // server becomes a read that proved nothing.
+            // server becomes a status.
             response = await _httpClient.SendAsync(request, cancellationToken)
                 .ConfigureAwait(false);
         }
-        catch (Exception ex) when (HeldLost(ex) is not null)
+        catch (Exception ex) when (HeldLost(ex) is { } ending)
         {
-            return ReceiptsVerifyRead.None;
+            // NotSent means the keys never reached the server, so asking again is plain; Unknown
+            // means the ask may have landed.
+            return new ReceiptsVerifyRead
+            {
+                Status = ending == HeldSendEnding.NotSent ? VerifyReceiptsStatus.NotReached : VerifyReceiptsStatus.Unknown,
+                Message = ex.Message,
+            };
         }
 
         using (response)
         {
-            // Every failure, and an answer that cannot be read, proves nothing: the keys are
-            // asked about again on the next check.
-            if (!response.IsSuccessStatusCode)
+            if (response.IsSuccessStatusCode)
             {
-                return ReceiptsVerifyRead.None;
+                // The server's own clock is preferred so ReadUtc lines up with server-side times;
+                // the local clock is used only when the header is absent.
+                var date = response.Headers.Date ?? DateTimeOffset.UtcNow;
+                var body = await response.Content.ReadAsByteArrayAsync(cancellationToken)
+                    .ConfigureAwait(false);
+                try
+                {
+                    // A body with no data reads as an empty map, so an answered ask can still
+                    // report no keys at all.
+                    var answer = new ReceiptsVerifyRead
+                    {
+                        Status = VerifyReceiptsStatus.Answered,
+                        Statuses = System.Text.Json.JsonSerializer
+                            .Deserialize<ApiResponse<Dictionary<string, ReceiptVerdictDto>>>(body, _jsonOptions)?.Data
+                            ?? new Dictionary<string, ReceiptVerdictDto>(),
+                    };
+                    // With no session there is no drift to check and the answer stands on the date
+                    // alone.
+                    if (sessionId == Guid.Empty)
+                    {
+                        answer.ReadUtc = date.ToUniversalTime();
+                    }
+                    else
+                    {
+                        var versions = response.Headers.TryGetValues("X-Version", out var tags)
+                            ? tags.FirstOrDefault() : null;
+                        // Any non-null drift text means the server lost track of this session, and
+                        // that outranks the statuses just read.
+                        var drift = Raldalio.Application.Replay.SessionDrift.Evaluate(
+                            Raldalio.Application.Replay.ReplayHeaders.Header(
+                                response.Headers, Raldalio.Application.Replay.ReplayHeaders.Drift),
+                            Raldalio.Application.Replay.ReplayHeaders.Header(
+                                response.Headers, Raldalio.Application.Replay.ReplayHeaders.Dropped),
+                            Raldalio.Application.Replay.ReplayHeaders.Header(
+                                response.Headers, Raldalio.Application.Replay.ReplayHeaders.Snapshot),
+                            versions is null ? null : $"X-Version={versions}");
+                        // DriftMissed is returned without ReadUtc, so a caller cannot treat this
+                        // answer as a point in time.
+                        if (drift is not null)
+                        {
+                            answer.Status = VerifyReceiptsStatus.DriftMissed;
+                            answer.Message = drift;
+                            return answer;
+                        }
+                        answer.ReadUtc = date.ToUniversalTime();
+                    }
+                    return answer;
+                }
+                catch (Exception ex) when (ex is System.Text.Json.JsonException or NotSupportedException)
+                {
+                    return new ReceiptsVerifyRead
+                    {
+                        Status = VerifyReceiptsStatus.Unknown,
+                        Message = Messages.Delivery.AnswerFailed(),
+                    };
+                }
             }
-            var body = await response.Content.ReadAsByteArrayAsync(cancellationToken)
-                .ConfigureAwait(false);
-            return HeldEnvelope<ReceiptsVerifyResponse>(body)?.Data is { } answer
-                ? ReceiptsVerifyRead.Of(answer)
-                : ReceiptsVerifyRead.None;
+
+            // Every failure path falls to Unknown unless the server names the retired window
+            // exactly.
+            string? retiredWindow = null;
+            string message;
+            var retired = false;
+            try
+            {
+                var problem = await response.Content.ReadFromJsonAsync<ApiResponse<object>>(_jsonOptions,
+                    cancellationToken).ConfigureAwait(false);
+                message = (problem!.Error ?? problem.Problem?.Title
+                    ?? Messages.Delivery.AnswerMissed()).Trim();
+                // Retired needs all three: a 410, the problem type, and the Retired retry outcome;
+                // any one missing leaves Unknown.
+                retired = (int)response.StatusCode == 410 && problem.Problem is
+                {
+                    Type: "https://raldalio.example/problem/replay-window-retired",
+                    RetryOutcome: Raldalio.Application.Replay.ReplayRetryOutcome.Retired,
+                };
+                // A retired-at time on a 410 replaces the server's message with the local notice,
+                // even when retired is false.
+                if (problem.Problem?.RetiredAt is { } retiredAt
+                    && (int)response.StatusCode == 410)
+                {
+                    var (_, formatted) = Raldalio.Application.Common.FriendlyTime.Split(
+                        retiredAt.ToString("O", CultureInfo.InvariantCulture));
+                    retiredWindow = Messages.Settings.ReplayRetiredNoticeOne(formatted);
+                }
+            }
+            catch (Exception ex) when (ex is System.Text.Json.JsonException or NotSupportedException or HttpRequestException)
+            {
+                // An unreadable error body still yields Unknown, never a throw.
+                message = Messages.Delivery.AnswerMissed();
+            }
+            return new ReceiptsVerifyRead
+            {
+                Status = retired ? VerifyReceiptsStatus.Retired : VerifyReceiptsStatus.Unknown,
+                Message = retiredWindow ?? message,
+            };
         }
     }
 

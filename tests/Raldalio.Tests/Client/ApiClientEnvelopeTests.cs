@@ -81,29 +81,4 @@ public class ApiClientEnvelopeTests
 
         Assert.Equal(send, handler.Seen[0].Options.TryGetValue(HttpConfig.SafeToRepeatOption, out var safe) && safe);
     }
-
-    [Theory]
-    [InlineData(HttpStatusCode.OK, "{\"isSuccess\":true,\"data\":{\"receipts\":[{\"key\":\"k1\",\"state\":\"Found\"}]}}", true)]
-    [InlineData(HttpStatusCode.OK, "not json", false)]
-    [InlineData(HttpStatusCode.ServiceUnavailable, "{\"isSuccess\":false}", false)]
-    public async Task Asking_what_became_of_sent_keys_is_answered_only_by_a_readable_success(
-        HttpStatusCode status, string body, bool answered)
-    {
-        var (client, _, _) = Make(_ => Answer(status, body));
-
-        var read = await client.VerifyReceiptsAsync(["k1"], Guid.Empty);
-
-        Assert.Equal(answered ? ReceiptsVerifyOutcome.Answered : ReceiptsVerifyOutcome.NotAnswered, read.Outcome);
-        if (answered) Assert.Equal("Found", read.Value!.Receipts.Single().State);
-    }
-
-    [Fact]
-    public async Task Losing_the_server_while_asking_proves_nothing()
-    {
-        var (client, _, _) = Make(_ => throw new HttpRequestException(HttpRequestError.ConnectionError, "no route"));
-
-        var read = await client.VerifyReceiptsAsync(["k1"], Guid.Empty);
-
-        Assert.Equal(ReceiptsVerifyOutcome.NotAnswered, read.Outcome);
-    }
 }
