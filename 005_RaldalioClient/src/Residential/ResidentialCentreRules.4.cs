@@ -151,7 +151,7 @@ public static partial class ResidentialCentreRules
         // day give two entries.
         foreach (var a in h.Absences.Where(a => living.Contains(a.ClientId)))
         {
-            if (a.StartDate.Date == h.Today.Date && a.State != AbsenceState.Cancelled)
+            if (a.StartDate.Date == h.Today.Date && a.State != Raldalio.Core.Houses.AbsenceState.Cancelled)
             {
                 var time = Minutes(a.StartTime);
                 events.Add(new(time, false, new TodayItem(
