@@ -46,7 +46,7 @@ public static partial class CredentialDocumentParser
         return Named(text) with
         {
             Category = HrCredentialFiles.PoliceCheck,
-            Reference = Value(text, @"(?:request|vetting|reference)\s*(?:id|no\.?|number|reference)?", @"[A-Z0-9][A-Z0-9\-/]{4,}"),
+            Reference = Value(text, @"(?:request|vetting|reference)\s*(?:id|no\.?|number|reference)?", Numbered + @"[A-Z0-9][A-Z0-9\-/]{4,}"),
             Outcome = clear ? PoliceCheckStatus.Current : null,
             Checked = Date(text, "date of result", "result date", "date completed", "completed", "date processed", "date issued", "date"),
             Notes = released ? ["The vetting result releases information. Read it before you set the outcome."] : [],
@@ -72,7 +72,7 @@ public static partial class CredentialDocumentParser
         {
             Category = HrCredentialFiles.DriverLicence,
             Reference = LicenceNumber().Match(text) is { Success: true } number ? number.Value.ToUpperInvariant()
-                : Value(text, @"licence\s*(?:no\.?|number)|5a", @"[A-Z0-9]{5,}"),
+                : Value(text, @"licence\s*(?:no\.?|number)|5a", Numbered + @"[A-Z0-9]{5,}"),
             LicenceClass = licence,
             Issued = Date(text, "date of issue", "issue date", "issued", "4a"),
             Expires = Date(text, "date of expiry", "expiry date", "expiry", "expires", "valid until", "valid to", "4b"),
@@ -91,7 +91,7 @@ public static partial class CredentialDocumentParser
         return Named(text) with
         {
             Category = HrCredentialFiles.WorkVisa,
-            Reference = Value(text, @"passport\s*(?:no\.?|number)", @"[A-Z0-9]{6,9}"),
+            Reference = Value(text, @"passport\s*(?:no\.?|number)", Numbered + @"[A-Z0-9]{6,9}"),
             ImmigrationStatus = status,
             Checked = Date(text, "date of enquiry", "enquiry date", "date of search", "checked"),
             Issued = Date(text, "date of issue", "issue date", "approved", "issued"),
@@ -125,8 +125,8 @@ public static partial class CredentialDocumentParser
             Category = HrCredentialFiles.Passport,
             DocumentType = birth ? IdentityDocumentType.BirthCertificate : passport ? IdentityDocumentType.Passport : null,
             Reference = birth
-                ? Value(text, @"registration\s*(?:no\.?|number)", @"\d{4}/\d+|[A-Z0-9/\-]{4,}")
-                : Value(text, @"passport\s*(?:no\.?|number)|document\s*(?:no\.?|number)", @"[A-Z0-9]{6,9}"),
+                ? Value(text, @"registration\s*(?:no\.?|number)", @"\d{4}/\d+|" + Numbered + @"[A-Z0-9/\-]{4,}")
+                : Value(text, @"passport\s*(?:no\.?|number)|document\s*(?:no\.?|number)", Numbered + @"[A-Z0-9]{6,9}"),
             Country = CountryCode(Value(text, birth ? "country of birth" : "issuing (?:state|country|authority)|nationality", @"[A-Za-z][A-Za-z .'\-]+")),
             Issued = Date(text, "date of issue", "issue date", "issued", "date of registration"),
             Expires = birth ? null : Date(text, "date of expiry", "expiry date", "expiry", "expires"),
@@ -146,6 +146,9 @@ public static partial class CredentialDocumentParser
         GivenNames = Value(text, @"given names?|first names?|forenames?", NamePattern),
         DateOfBirth = Date(text, "date of birth", "dob", "born"),
     };
+
+    /// <summary>A number holds at least one digit, so the word after a label is never taken for one.</summary>
+    private const string Numbered = @"(?=[A-Z\-/]*\d)";
 
     private const string NamePattern = @"[A-Za-zÀ-ÿ][A-Za-zÀ-ÿ '\-]*";
 
