@@ -140,6 +140,35 @@ public static partial class ClientFundingLedger
     }
 
     /// <summary>
+    /// A claim as a ledger line: its own amount with the IRD line paired to it added in, the
+    /// paired part kept as the IRD part, and where the money went. A credit note reads as a credit;
+    /// a denied claim is declined and moves nothing.
+    /// </summary>
+    private static LedgerMovement AsClaim(ServiceClaimListDto c, ServiceClaimListDto? ird)
+        => new(
+            $"cl{c.Id}",
+            c.Status == ServiceClaimStatus.Credit ? LedgerMovementKind.Credit : LedgerMovementKind.Claim,
+            c.Date,
+            c.Date,
+            false,
+            c.PayeeName ?? string.Empty,
+            false,
+            c.PurposeDisplay,
+            FundingPeriod(c),
+            c.Amount + (ird?.Amount ?? 0m),
+            c.Gst + (ird?.Gst ?? 0m),
+            c.GstUnsplit,
+            c.StatusDisplay,
+            IsSettled(c),
+            c.Reference,
+            c.Notes,
+            c.Id,
+            PaidInto(c, ird is not null),
+            null,
+            ird?.Amount ?? 0m,
+            c.Status == ServiceClaimStatus.Denied);
+
+    /// <summary>
     /// Settled means the claim has gone through: stopped, settled, or paid in
     /// repayment. Any other status is still in train.
     /// </summary>
