@@ -38,7 +38,7 @@ public sealed class PopoverDismiss : IAsyncDisposable
     /// run is still in flight, a new call only records the wanted state, and
     /// the running worker converges on it.
     /// </summary>
-    public Task SyncAsync(bool open, ElementReference menu, ElementReference trigger)
+    public Task SyncAsync(bool open, ElementReference menu = default, ElementReference trigger = default)
     {
         if (_disposed)
             return Task.CompletedTask;
