@@ -1014,9 +1014,9 @@ public sealed partial class OfflineSitting : IOfflineSitting, IDisposable
     {
         try
         {
-            // The Disk lock keeps other writers away from the ring while it is moved; a lock that
+            // The copy lock keeps other writers away from the ring while it is moved; a lock that
             // cannot be taken in DiskWait leaves the ring where it is.
-            using (var held = await _files.TryLockAsync(account, OfflineLock.Disk,
+            using (var held = await _files.TryLockAsync(account, OfflineLock.Copy,
                 OfflineLocks.DiskWait, cancellationToken).ConfigureAwait(false))
             {
                 if (held is null)
