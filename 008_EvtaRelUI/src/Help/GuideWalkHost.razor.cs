@@ -108,7 +108,7 @@ public partial class GuideWalkHost : ComponentBase, IDisposable
     /// <summary>Turns a guide step into a tour step, and says what ends the beat.</summary>
     public static DsTour.Step StepOf(HelpStep s, HelpWalk walk = HelpWalk.Match) => new(
         HelpStep.Selector(s.Target), s.Title, s.Body,
-        Aria: walk == HelpWalk.Got ? HelpStep.Selector(s.Target) : null,
+        Needs: walk == HelpWalk.Got ? HelpStep.Selector(s.Target) : null,
         When: WhenOf(s.Done));
 
     /// <summary>
