@@ -54,7 +54,7 @@ public class YourFeedbackPane : ComponentBase, IDisposable
     /// <summary>
     /// Sent is ascending by default, so the oldest report comes first.
     /// </summary>
-    private static readonly GridSort _initialSort = new("sent", ascending: true);
+    private static readonly GridSort _initialSort = new("sent", Descending: false);
     private static readonly GridTiles<YourFeedbackRow> _tiles = new()
     {
         Column = "scope",
@@ -248,7 +248,7 @@ public class YourFeedbackPane : ComponentBase, IDisposable
         try
         {
             if (quiet)
-                Kept.Kept?.Forget("settings.my-feedback");
+                Kept.Kept?.Invalidate("settings.my-feedback");
             await Kept.RunAsync("settings.my-feedback",
                 load: () => Api.GetMyFeedbackAsync(),
                 use: mine =>
