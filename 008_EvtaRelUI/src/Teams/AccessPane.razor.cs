@@ -327,7 +327,7 @@ public class AccessPane : ComponentBase, IDisposable
                         g)).ToList();
                     await CountChanged.InvokeAsync(_rows.Count);
                 },
-                settled: () => { _loading = null; StateHasChanged(); });
+                onFail: () => { _loading = null; StateHasChanged(); });
         }
         catch (Exception ex)
         {
