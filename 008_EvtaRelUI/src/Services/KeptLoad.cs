@@ -16,10 +16,22 @@ public sealed class KeptLoad
     /// <summary>True while a kept copy is on screen and the live read has not come back.</summary>
     public bool Updating { get; private set; }
 
+    /// <summary>True when the latest read put a kept copy on screen before the live one.</summary>
+    public bool ShownKept { get; private set; }
+
     public static KeptLoad For(IServiceProvider provider) => new(provider.GetService<KeptScreens>());
 
     public Task<bool> RunAsync<T>(string key, Func<Task<T>> fetch, Action<T> onLoaded, Action? onFail = null)
         => RunAsync(key, fetch, value => { onLoaded(value); return Task.CompletedTask; }, onFail);
+
+    /// <summary>The same, with <paramref name="changed"/> (the redraw) after each copy is applied.</summary>
+    public Task<bool> RunAsync<T>(string key, Func<Task<T>> fetch, Action<T> onLoaded, Action changed, Action? onFail)
+        => RunAsync(key, fetch, value => { onLoaded(value); changed(); return Task.CompletedTask; }, onFail);
+
+    /// <summary>Applies the kept copy, then the live one, redrawing after each; a failed live read
+    /// with a copy on screen keeps the copy.</summary>
+    public Task<bool> ShowAsync<T>(string key, Func<Task<T>> fetch, Action<T> apply, Action changed)
+        => RunAsync(key, fetch, apply, changed, null);
 
     /// <summary>
     /// Hands the kept copy, if any, to <paramref name="onLoaded"/>, then the live one. True when
@@ -29,10 +41,12 @@ public sealed class KeptLoad
     public async Task<bool> RunAsync<T>(string key, Func<Task<T>> fetch, Func<T, Task> onLoaded, Action? onFail = null)
     {
         bool shown = false;
+        ShownKept = false;
         if (Kept is not null && Kept.TryGet(key, out T held))
         {
             Updating = true;
             shown = true;
+            ShownKept = true;
             await onLoaded(held);
         }
         T live;
