@@ -524,6 +524,9 @@ public partial class MailNewDrawer : IAsyncDisposable
     {
         public string Subject => Was.Subject;
 
+        /// <summary>Whether it went as one thread for each person.</summary>
+        public bool Each => Was.Separate;
+
         /// <summary>
         /// When it goes, read as UTC so every machine makes the same decision about it; the
         /// server is what actually acts on it (audit 2026-05-12-4).
