@@ -186,7 +186,7 @@ public static class PollTurns
     /// <summary>
     /// Runs the caller's read in the background, unless polls are paused.
     /// </summary>
-    public static Task WhenReachableAsync(IConnectionState connection, Func<Task> read)
+    public static Task WhenReachableAsync(this IConnectionState connection, Func<Task> read)
         => connection.PausesPolls ? Task.CompletedTask : Behind(read);
 
     /// <summary>
