@@ -272,8 +272,8 @@ public partial class ClaimPaymentBlock : ComponentBase, IDisposable
         ? new[]
         {
             new PanelField("Reason", P.HoldReason is { Length: > 0 } reason ? reason : "Held in the old app"),
-            new PanelField("Returns to", "Not recorded — releasing puts it at Pending", Emph: true),
-            new PanelField("Look again", "Not set", Emph: true),
+            new PanelField("Returns to", "Not recorded — releasing puts it at Pending", IsAnswer: true),
+            new PanelField("Look again", "Not set", IsAnswer: true),
         }
         : new[]
         {
@@ -281,7 +281,7 @@ public partial class ClaimPaymentBlock : ComponentBase, IDisposable
             new PanelField("Sent back to", "Funding › Review"),
             new PanelField("Returns to", PaymentQueueRules.ReturnsTo(P.HeldAtStatus, Panel.Source.ReviewStatus)),
             new PanelField("Look again", P.HoldLookAgainOn is { } d ? FundingText.Day(d) : "No date set",
-                Emph: P.HoldLookAgainOn is null),
+                IsAnswer: P.HoldLookAgainOn is null),
         };
 
     private IReadOnlyList<PanelField> DenyFields => new[]

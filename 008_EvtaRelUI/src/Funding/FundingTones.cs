@@ -12,7 +12,7 @@ public static class FundingTones
     {
         FundingTone.Success => "good",
         FundingTone.Warning => "warn",
-        FundingTone.Danger => "bad",
+        FundingTone.Bad => "bad",
         FundingTone.Neutral => "muted",
         FundingTone.Credit => "info",
         _ => null

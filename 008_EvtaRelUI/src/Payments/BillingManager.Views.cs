@@ -29,7 +29,7 @@ public partial class InvoiceRunRecordView : ComponentBase, IDisposable
             // The answer is toned "good" when the funder is on track, "warn" when a decision is
             // still pending, and otherwise gets no tone; a null attribute value leaves data-tone
             // off the element.
-            __b.OpenElement(657, "span"); __b.AddAttribute(658, "class", "dsg-v"); __b.AddAttribute(659, "data-tone", row.FunderTone == FundingTone.OnTrack ? "good" : row.ToDecide ? "warn" : null); __b.AddAttribute(660, "title", row.Funder); __b.AddContent(661, row.Funder); __b.CloseElement();
+            __b.OpenElement(657, "span"); __b.AddAttribute(658, "class", "dsg-v"); __b.AddAttribute(659, "data-tone", row.FunderTone == FundingTone.Good ? "good" : row.ToDecide ? "warn" : null); __b.AddAttribute(660, "title", row.Funder); __b.AddContent(661, row.Funder); __b.CloseElement();
             // The second line renders only when there is sub-text, so the row stays single-line
             // otherwise. This relies on FunderSub never being null.
             if (row.FunderSub.Length > 0) { __b.OpenElement(662, "span"); __b.AddAttribute(663, "class", "dsg-k"); __b.AddAttribute(664, "title", row.FunderSub); __b.AddContent(665, row.FunderSub); __b.CloseElement(); }

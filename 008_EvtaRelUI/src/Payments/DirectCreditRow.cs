@@ -28,7 +28,7 @@ public sealed class DirectCreditRow
         {
             DirectCreditStatus.Open => FundingTone.Open,
             DirectCreditStatus.BankedOut => FundingTone.Action,
-            _ => FundingTone.Off,
+            _ => FundingTone.Muted,
         };
 
         Lines = source.Lines.ToString("N0");
