@@ -27,7 +27,7 @@ public sealed class GenerationPassRow
         // caution tone; a rolled one reads as created in the good tone.
         WatermarkHeld = !source.WatermarkRolled;
         Status = WatermarkHeld ? "Created, not marked" : "Created";
-        Tone = WatermarkHeld ? FundingTone.Caution : FundingTone.Good;
+        Tone = WatermarkHeld ? FundingTone.Warn : FundingTone.Good;
 
         var claims = source.ClaimCount;
         Claims = claims.ToString("N0");

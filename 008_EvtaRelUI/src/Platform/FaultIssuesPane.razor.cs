@@ -304,7 +304,7 @@ public class FaultIssuesPane : ComponentBase, IDisposable
                 // A quiet load comes after something changed on the server, so the kept answer is
                 // dropped first; otherwise RunAsync would replay the stale queue instead of
                 // fetching.
-                Kept.Kept?.Forget(key);
+                Kept.Kept?.Invalidate(key);
             }
 
             await Kept.RunAsync(
