@@ -284,7 +284,7 @@ public static class CopyFieldClassification
         rules.AddRange(Mirror(team, typeof(CopyTeam), nameof(UserTeamDto.TeamId), nameof(UserTeamDto.TeamName),
             nameof(UserTeamDto.IsPrimaryTeam)));
         rules.Add(Withheld(team, nameof(UserTeamDto.JoinedAt), "When they joined: not shown offline."));
-        rules.Add(Withheld(team, nameof(UserTeamDto.IsPrimary), "Read from IsPrimaryTeam, which is copied."));
+        rules.Add(Withheld(team, nameof(UserTeamDto.IsPrimary), "Another name of IsPrimaryTeam, which the copy carries."));
         rules.Add(Withheld(team, nameof(UserTeamDto.TeamDescription), "The team's description: not shown offline."));
 
         // -- Client alerts.
