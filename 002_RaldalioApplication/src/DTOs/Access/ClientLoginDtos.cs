@@ -43,7 +43,7 @@ public sealed class ClientLoginRowDto
     public int Id { get; set; }
     public string Name { get; set; } = "";
     public int PersonId { get; set; }
-    public int Kind { get; set; }
+    public Raldalio.Core.People.ClientLoginKind Kind { get; set; }
     public string KindLabel { get; set; } = "";
     public uint Ticks { get; set; }
     public List<string> TickLabels { get; set; } = new();
