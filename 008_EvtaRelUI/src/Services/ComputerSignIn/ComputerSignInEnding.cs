@@ -10,4 +10,9 @@ public enum ComputerSignInEnding
     WrongPin,
     Forgotten,
     Stopped,
+
+    // The sign-in page's names: a session opened, the stored way proved stale, nothing offered.
+    Opened = Done,
+    SendAway = Forgotten,
+    NotOffered = Cancelled,
 }
