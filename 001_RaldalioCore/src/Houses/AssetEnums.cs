@@ -48,5 +48,7 @@ namespace Raldalio.Core.Houses
         Active = Away,
         Closed = Returned,
         Overdue = 4,
+        /// <summary>A planned leave called off before it began.</summary>
+        Cancelled = 5,
     }
 }

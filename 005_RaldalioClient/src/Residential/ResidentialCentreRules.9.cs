@@ -34,7 +34,7 @@ public static partial class ResidentialCentreRules
 
             // One entry per due line, null where nothing is entered yet, so remaining plus
             // recorded always equals due.Count.
-            var calls = due.Select(p => DoseAt(b, p.l, round)).ToList();
+            var calls = due.Select(p => DoseAt(b, p.l, round.Round)).ToList();
             var remaining = calls.Count(d => d is null);
             var recorded = calls.Count(d => d is not null);
             var phase = PhaseOf(b, round.Round);

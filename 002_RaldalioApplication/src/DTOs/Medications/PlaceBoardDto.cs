@@ -42,6 +42,16 @@ public sealed class BoardRoundDto
     /// </summary>
     public TimeSpan From { get; set; }
     public TimeSpan To { get; set; }
+    /// <summary>Which of a line's slots fall inside this round.</summary>
+    [System.Text.Json.Serialization.JsonIgnore]
+    public BoardRoundWindow Window => new(Round);
+}
+
+/// <summary>A round as the slots booked into it.</summary>
+public sealed record BoardRoundWindow(MedicationRound Round)
+{
+    /// <summary>Whether a slot is booked into this round; a slot with no round is in none.</summary>
+    public bool IsNow(BoardSlotDto slot) => slot.Round == Round;
 }
 
 public sealed class BoardResidentDto

@@ -42,7 +42,7 @@ public sealed class MeetingActionDto
     public int Number { get; set; }
     public List<string> People { get; set; } = new();
     public string Ref { get; set; } = string.Empty;
-    public string State { get; set; } = string.Empty;
+    public Raldalio.Core.Enums.MeetingActionState State { get; set; }
     public string What { get; set; } = string.Empty;
 }
 
@@ -104,7 +104,7 @@ public sealed class MeetingForManagerDto
     public int Id { get; set; }
     public int MeetingId { get; set; }
     public int People { get; set; }
-    public string ToCall { get; set; } = string.Empty;
+    public int ToCall { get; set; }
 }
 
 public sealed class MeetingLiveDto
@@ -147,7 +147,8 @@ public sealed class MeetingProposalDto
 {
     public string DecisionNote { get; set; } = string.Empty;
     public int Id { get; set; }
-    public string State { get; set; } = string.Empty;
+    public string Name { get; set; } = string.Empty;
+    public Raldalio.Core.Enums.MeetingProposalState State { get; set; }
     public string Title { get; set; } = string.Empty;
     public string Why { get; set; } = string.Empty;
 }
@@ -196,21 +197,21 @@ public sealed class MeetingRosterDto
     public List<string> Offices { get; set; } = new();
     public int OnRosterInAll { get; set; }
     public string Outcome { get; set; } = string.Empty;
-    public List<string> People { get; set; } = new();
+    public List<MeetingPersonDto> People { get; set; } = new();
     public int PeopleInAll { get; set; }
     public string Place { get; set; } = string.Empty;
     public string PlaceAddress { get; set; } = string.Empty;
     public int PlaceId { get; set; }
     public string PlaceName { get; set; } = string.Empty;
     public string RoomCode { get; set; } = string.Empty;
-    public List<string> Rows { get; set; } = new();
+    public List<MeetingAffectedRowDto> Rows { get; set; } = new();
     public bool SoleCover { get; set; }
     public string Start { get; set; } = string.Empty;
     public string? StartFrom { get; set; }
     public DateTime StartsAt { get; set; }
     public string State { get; set; } = string.Empty;
     public string Status { get; set; } = string.Empty;
-    public List<string> Teams { get; set; } = new();
+    public List<MeetingTeamProgressDto> Teams { get; set; } = new();
     public string Title { get; set; } = string.Empty;
     public int ToCallInAll { get; set; }
 }

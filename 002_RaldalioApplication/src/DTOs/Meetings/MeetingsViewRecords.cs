@@ -2,6 +2,11 @@ namespace Raldalio.Application.DTOs.Meetings;
 
 public sealed class MeetingAffectedClientDto
 {
+    public int ClientId { get; set; }
+    public string Name { get; set; } = string.Empty;
+    public string? CallName { get; set; }
+    public string? CallLabel { get; set; }
+    public string? Phone { get; set; }
 }
 
 public sealed class MeetingAffectedRowDto
@@ -9,31 +14,31 @@ public sealed class MeetingAffectedRowDto
     public string Answer { get; set; } = string.Empty;
     public int Attempts { get; set; }
     public bool CanRecord { get; set; }
-    public string Clash { get; set; } = string.Empty;
+    public Raldalio.Core.Meetings.MeetingClash Clash { get; set; }
     public int ClearInAll { get; set; }
-    public List<string> Clients { get; set; } = new();
+    public List<MeetingAffectedClientDto> Clients { get; set; } = new();
     public int DriveFromVenueMinutes { get; set; }
     public int DriveToVenueMinutes { get; set; }
-    public string End { get; set; } = string.Empty;
-    public string? EndBy { get; set; }
+    public DateTime End { get; set; }
+    public DateTime? EndBy { get; set; }
     public string KindColour { get; set; } = string.Empty;
     public string KindName { get; set; } = string.Empty;
     public bool MustCover { get; set; }
     public string Note { get; set; } = string.Empty;
     public int OnRosterInAll { get; set; }
-    public string Outcome { get; set; } = string.Empty;
+    public Raldalio.Core.Enums.MeetingCallOutcome Outcome { get; set; }
     public List<string> People { get; set; } = new();
     public int PeopleInAll { get; set; }
     public string PlaceName { get; set; } = string.Empty;
     public string ShiftKey { get; set; } = string.Empty;
     public bool SoleCover { get; set; }
-    public bool Start { get; set; }
-    public string? StartFrom { get; set; }
-    public string State { get; set; } = string.Empty;
+    public DateTime Start { get; set; }
+    public DateTime? StartFrom { get; set; }
+    public Raldalio.Core.Enums.MeetingCallState State { get; set; }
     public string? TeamName { get; set; }
     public int ToCallInAll { get; set; }
     public string Version { get; set; } = string.Empty;
-    public bool WorkerId { get; set; }
+    public int WorkerId { get; set; }
     public string WorkerName { get; set; } = string.Empty;
 }
 
@@ -47,7 +52,7 @@ public sealed class MeetingPersonDto
     public int InTheWay { get; set; }
     public string Name { get; set; } = string.Empty;
     public string Office { get; set; } = string.Empty;
-    public string State { get; set; } = string.Empty;
+    public MeetingPersonState State { get; set; }
     public string? Table { get; set; }
     public int UserId { get; set; }
 }

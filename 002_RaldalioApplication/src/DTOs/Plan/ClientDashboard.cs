@@ -395,6 +395,8 @@ namespace Raldalio.Application.DTOs.Plan
 
         public MyPlanAssessmentType Type { get; set; }
         public MyPlanAssessmentStatus Status { get; set; }
+        /// <summary>The plan's first review, made when the plan was written.</summary>
+        public bool IsInitial { get; set; }
         public string TypeDisplay { get; set; } = string.Empty;
         public string StatusDisplay { get; set; } = string.Empty;
 

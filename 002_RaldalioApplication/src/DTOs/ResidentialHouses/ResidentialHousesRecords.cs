@@ -35,7 +35,7 @@ public sealed class HouseItemDto
     public int CategoryId { get; set; }
     public string Condition { get; set; } = string.Empty;
     public string? Description { get; set; }
-    public List<string> Events { get; set; } = new();
+    public List<ItemEventDto> Events { get; set; } = new();
     public bool FromLegacy { get; set; }
     public int Id { get; set; }
     public string Location { get; set; } = string.Empty;

@@ -349,7 +349,7 @@ public static class CopyFieldClassification
         var review = typeof(PlanReviewDto);
         rules.AddRange(Mirror(review, typeof(CopyPlanReview), nameof(PlanReviewDto.Id), nameof(PlanReviewDto.Date),
             nameof(PlanReviewDto.Short), nameof(PlanReviewDto.Type), nameof(PlanReviewDto.TypeDisplay),
-            nameof(PlanReviewDto.Status), nameof(PlanReviewDto.StatusDisplay), nameof(PlanReviewDto.AuthorName),
+            nameof(PlanReviewDto.Status), nameof(PlanReviewDto.IsInitial), nameof(PlanReviewDto.StatusDisplay), nameof(PlanReviewDto.AuthorName),
             nameof(PlanReviewDto.ReviewerName), nameof(PlanReviewDto.ReviewComment), nameof(PlanReviewDto.InReviewByName),
             nameof(PlanReviewDto.InReviewById), nameof(PlanReviewDto.InReviewSince), nameof(PlanReviewDto.ParticipationLevel),
             nameof(PlanReviewDto.ParticipationDisplay), nameof(PlanReviewDto.Created), nameof(PlanReviewDto.Submitted),

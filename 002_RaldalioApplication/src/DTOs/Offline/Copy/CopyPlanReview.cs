@@ -14,6 +14,7 @@ public sealed record CopyPlanReview
     public MyPlanAssessmentType Type { get; init; }
     public string TypeDisplay { get; init; } = string.Empty;
     public MyPlanAssessmentStatus Status { get; init; }
+    public bool IsInitial { get; init; }
     public string StatusDisplay { get; init; } = string.Empty;
 
     public string? AuthorName { get; init; }
