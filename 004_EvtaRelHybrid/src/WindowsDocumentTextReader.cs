@@ -136,7 +136,7 @@ public sealed class WindowsDocumentTextReader(ILogger<WindowsDocumentTextReader>
             }
             // When OCR finds nothing readable either, the original read is returned rather than
             // empty pages.
-            return PolicyFileText.HasText(pages) ? new PolicyFileRead(pages, SignedBuyerName: null, Ocr: true) : text;
+            return PolicyFileText.HasText(pages) ? new PolicyFileRead(pages, Problem: null, Scanned: true) : text;
         }
         catch (Exception ex)
         {

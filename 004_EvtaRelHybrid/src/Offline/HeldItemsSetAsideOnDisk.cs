@@ -48,7 +48,7 @@ public sealed class HeldItemsSetAsideOnDisk : IHeldItemsSetAside
                 {
                     // Only names of the held-item shape are counted; other files, such as
                     // set-aside keys and their notes, are skipped.
-                    if (HeldSetAsideNames.TryItem(Path.GetFileName(path), ref moved))
+                    if (HeldSetAsideNames.TryItem(Path.GetFileName(path), out moved))
                     {
                         times.Add(moved);
                     }

@@ -55,7 +55,7 @@ internal static class OfflineHostRegistration
         if (CopyStoreSettings.Registered(configuration))
         {
             services.AddRaldalioCopySyncClient(configuration, ClientVersion.UserAgent,
-                configureHttpClient: http => http.AddHttpMessageHandler(ClientVersion.Handler));
+                configureHttp: http => http.AddHttpMessageHandler(ClientVersion.Handler));
             services.AddSingleton<ICopyRefreshPacer, ConnectionStateCopyPacer>();
             services.AddOfflineCopyStore(new CopyStoreOptions(ClientVersion.Current));
             // The host's eraser also removes the copy's files even where no copy was decrypted.
@@ -108,7 +108,7 @@ internal static class OfflineHostRegistration
         }
 
         services.AddRaldalioDeviceClient(configuration, ClientVersion.UserAgent,
-            configureHttpClient: http => http.AddHttpMessageHandler(ClientVersion.Handler));
+            configureHttp: http => http.AddHttpMessageHandler(ClientVersion.Handler));
         services.AddSingleton(new OfflineBuild(ClientVersion.Current));
         services.AddOfflineSitting(configuration);
         if (OfflineSittingSettings.CaptureExclusion(configuration))
