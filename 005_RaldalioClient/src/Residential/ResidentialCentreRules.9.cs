@@ -48,7 +48,7 @@ public static partial class ResidentialCentreRules
                 Phase.Now => ("warn", "On now"),
                 _ => ("next", "Due"),
             };
-            var tally = RoundTally(calls, due.Count, phase == Phase.Now);
+            var tally = RoundTally(calls.OfType<BoardDoseDto>(), due.Count, phase == Phase.Now);
             // Rounds still to come skip the tally and show only the count due and the closing
             // time.
             var when = phase switch

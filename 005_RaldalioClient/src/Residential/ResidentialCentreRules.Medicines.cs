@@ -25,6 +25,32 @@ public static partial class ResidentialCentreRules
         return b.Now >= to ? Phase.Past : b.Now >= from ? Phase.Now : Phase.Later;
     }
 
+    /// <summary>A round's standard window in words, as "8:00am to 10:00am".</summary>
+    public static string WindowWord(MedicationRound round)
+    {
+        var w = MedicationRules.WindowOf(round);
+        return $"{MedicationRules.Clock(w.From)} to {MedicationRules.Clock(w.To)}";
+    }
+
+    /// <summary>The board's round bar: one cell a round, with its window, where it stands (read
+    /// as <see cref="DueRoundsNow"/> reads it) and whether it is on now.</summary>
+    public static IReadOnlyList<RoundCell> RoundBar(PlaceBoardDto b) =>
+        [.. b.Rounds.Select(round =>
+        {
+            var due = b.Residents.Where(r => !r.Away || !b.CanRecord)
+                .SelectMany(r => r.Lines.Where(l => l.Slots.Any(round.Window.IsNow))).ToList();
+            var recorded = due.Count(l => DoseAt(b, l, round.Round) is not null);
+            var (state, tone) = PhaseOf(b, round.Round) switch
+            {
+                _ when due.Count == 0 => ("Nothing due", "muted"),
+                Phase.Past => recorded < due.Count ? ("Still due", "warn") : ("Done", "past"),
+                Phase.Now => ($"{recorded} of {due.Count} entered", recorded > 0 ? "warn" : "cur"),
+                _ => ($"{due.Count} due", "next"),
+            };
+            return new RoundCell(round.Round, round.Label,
+                $"{MedicationRules.Clock(round.From)} to {MedicationRules.Clock(round.To)}", state, tone, b.NowRound == round.Round);
+        })];
+
     /// <summary>Why a dose on record was not given, for the statuses that need a reason; null otherwise.</summary>
     private static string? WhyWord(BoardDoseDto? call) =>
         call is { } d && MedicationRules.NeedsReason(d.Status)
