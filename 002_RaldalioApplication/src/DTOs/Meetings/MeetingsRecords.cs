@@ -40,10 +40,14 @@ public sealed class MeetingActionDto
     public bool MayClose { get; set; }
     public int MeetingId { get; set; }
     public int Number { get; set; }
-    public List<string> People { get; set; } = new();
+    public List<MeetingRunnerDto> People { get; set; } = new();
     public string Ref { get; set; } = string.Empty;
     public Raldalio.Core.Enums.MeetingActionState State { get; set; }
     public string What { get; set; } = string.Empty;
+    public string? ItemWords { get; set; }
+    public string GivenBy { get; set; } = string.Empty;
+    public string MeetingTitle { get; set; } = string.Empty;
+    public DateTime MeetingStartsAt { get; set; }
 }
 
 public sealed class MeetingAnswerRequest
@@ -151,6 +155,11 @@ public sealed class MeetingProposalDto
     public Raldalio.Core.Enums.MeetingProposalState State { get; set; }
     public string Title { get; set; } = string.Empty;
     public string Why { get; set; } = string.Empty;
+    public int UserId { get; set; }
+    public DateTime CreatedAt { get; set; }
+    public int? ItemId { get; set; }
+    public int? PlannedMinutes { get; set; }
+    public bool WithSlide { get; set; }
 }
 
 public sealed class MeetingReplaceRequest

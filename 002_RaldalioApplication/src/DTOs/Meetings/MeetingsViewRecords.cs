@@ -39,6 +39,7 @@ public sealed class MeetingAffectedRowDto
     public int ToCallInAll { get; set; }
     public string Version { get; set; } = string.Empty;
     public int WorkerId { get; set; }
+    public int[] TeamIds { get; set; } = [];
     public string WorkerName { get; set; } = string.Empty;
 }
 
@@ -55,6 +56,7 @@ public sealed class MeetingPersonDto
     public MeetingPersonState State { get; set; }
     public string? Table { get; set; }
     public int UserId { get; set; }
+    public int[] TeamIds { get; set; } = [];
 }
 
 public sealed class MeetingRefresherDto
