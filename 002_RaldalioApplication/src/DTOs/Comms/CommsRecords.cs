@@ -2,13 +2,15 @@ namespace Raldalio.Application.DTOs.Comms;
 
 public sealed class ChangeCommsGroupRequest
 {
-    public string AddKeys { get; set; } = string.Empty;
-    public bool IsShared { get; set; }
-    public string LeaveOutKeys { get; set; } = string.Empty;
-    public string Name { get; set; } = string.Empty;
-    public string PutBackKeys { get; set; } = string.Empty;
-    public string RemoveKeys { get; set; } = string.Empty;
-    public string Rules { get; set; } = string.Empty;
+    public List<string> AddKeys { get; set; } = new();
+    /// <summary>Null when the sharing is unchanged.</summary>
+    public bool? IsShared { get; set; }
+    public List<string> LeaveOutKeys { get; set; } = new();
+    /// <summary>Null when the name is unchanged.</summary>
+    public string? Name { get; set; }
+    public List<string> PutBackKeys { get; set; } = new();
+    public List<string> RemoveKeys { get; set; } = new();
+    public CommsGroupRulesDto? Rules { get; set; }
 }
 
 public sealed class CommsDnsRecordDto
@@ -28,8 +30,10 @@ public sealed class CommsFileDto
 public sealed class CommsGroupFilterDto
 {
     public List<string> LeftOut { get; set; } = new();
-    public List<string> Picks { get; set; } = new();
-    public List<string> Ranges { get; set; } = new();
+    /// <summary>The tiles picked, by column.</summary>
+    public Dictionary<string, List<string>> Picks { get; set; } = new();
+    /// <summary>The range typed, by column.</summary>
+    public Dictionary<string, CommsGroupRangeDto> Ranges { get; set; } = new();
     /// <summary>The search typed over the tiles.</summary>
     public string? Query { get; set; }
 }

@@ -22,6 +22,10 @@ public sealed class PermissionSubjectDto
 {
     public string AuthorityLevel { get; set; } = string.Empty;
     public int Rank { get; set; }
+    public int RoleId { get; set; }
+    public string RoleName { get; set; } = string.Empty;
+    public int HolderCount { get; set; }
+    public List<string> Keys { get; set; } = new();
 }
 
 public sealed class PermissionUsageDto

@@ -69,19 +69,20 @@ public sealed class UpdateKeySetRequest
 
 public sealed class WhoSeesWhatPersonDto
 {
-    public string Leads { get; set; } = string.Empty;
-    public string MemberOf { get; set; } = string.Empty;
-    public string Reaches { get; set; } = string.Empty;
-    public List<string> Teams { get; set; } = new();
+    public List<string> Leads { get; set; } = new();
+    public List<string> MemberOf { get; set; } = new();
+    public List<WhoSeesWhatReachDto> Reaches { get; set; } = new();
+    public List<WhoSeesWhatTeamDto> Teams { get; set; } = new();
 }
 
 public sealed class WhoSeesWhatReachDto
 {
     public List<string> Areas { get; set; } = new();
-    public string? Depth { get; set; }
+    public int? Depth { get; set; }
     public bool Everyone { get; set; }
     public List<string> LacksKey { get; set; } = new();
     public int People { get; set; }
-    public List<string> Teams { get; set; } = new();
+    /// <summary>Team id to the ReachWhy name it is reached for.</summary>
+    public Dictionary<int, string> Teams { get; set; } = new();
     public string Label { get; set; } = string.Empty;
 }
