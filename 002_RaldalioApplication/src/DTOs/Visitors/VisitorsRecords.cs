@@ -29,7 +29,7 @@ public sealed class VisitorOfficeDto
     public List<int> HostRoleIds { get; set; } = new();
     public int Id { get; set; }
     public bool IsActive { get; set; }
-    public List<string> Kiosks { get; set; } = new();
+    public List<VisitorKioskDto> Kiosks { get; set; } = new();
     public string Name { get; set; } = string.Empty;
     public string ReceptionName { get; set; } = string.Empty;
     public int? ReceptionUserId { get; set; }

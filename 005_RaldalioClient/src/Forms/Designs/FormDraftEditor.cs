@@ -23,6 +23,9 @@ public sealed class FormDraftEditor
     /// <summary>Opens a design ready to edit.</summary>
     public FormDraftEditor(FormDesignDto design) => Load(design);
 
+    /// <summary>Opens a design with the type as the list of types last saw it.</summary>
+    public FormDraftEditor(FormDesignDto design, FormTypeSummaryDto type) : this(design with { Type = type }) { }
+
     /// <summary>Changes that have not been saved.</summary>
     public bool IsDirty { get; private set; }
 
