@@ -87,4 +87,12 @@ public static partial class ClaimFileReading
         return fromText is not null && fromText.HasText && DetailsFound(fromRows) <= DetailsFound(fromText)
              ? fromText : fromRows;
     }
+
+    /// <summary>How many of the invoice's details a reading recognised: the ones a claim is filled from.</summary>
+    private static int DetailsFound(ClaimInvoicePdf reading)
+        => new object?[]
+        {
+            reading.Reference, reading.Total, reading.PeriodStart, reading.PeriodEnd, reading.PayeeName,
+            reading.GstNumber, reading.ClientName, reading.NhiNumber, reading.BankAccount
+        }.Count(v => v is not null && (v is not string s || !string.IsNullOrWhiteSpace(s)));
 }

@@ -134,13 +134,13 @@ public static class ClaimInvoiceImport
         // Null comes back only when neither the PDF text nor the scan produced a reading. The file
         // is then kept as it is, with nothing filled.
         if (parsed is null)
-            return new ClaimInvoiceRead(fileName, ClaimInvoiceStep.Unopenable, null, null, Unopenable, ClaimReadOutcome.Failed);
+            return new ClaimInvoiceRead(fileName, ClaimInvoiceStep.Unopenable, null, null, Unopenable, ClaimReadOutcome.Unopenable);
 
         // The reader's own rejection reason, when it gives one, is said in place of the stock
         // line. The same holds for a file that is not an invoice.
         if (!parsed.HasText)
             return new ClaimInvoiceRead(fileName, ClaimInvoiceStep.NoText, parsed, null,
-                parsed.RejectionReason ?? NothingRead, ClaimReadOutcome.NothingReadOut);
+                parsed.RejectionReason ?? NothingRead, ClaimReadOutcome.NeedsOcr);
 
         // The fit is decided only once there is text, so every step after this one carries it.
         var fit = ClaimImportFit.Decide(parsed, clientNames, clientNhi, payees, purposeLabels);
@@ -153,7 +153,7 @@ public static class ClaimInvoiceImport
         {
             case ClaimFitOutcome.NotAnInvoice:
                 return new ClaimInvoiceRead(fileName, ClaimInvoiceStep.NotAnInvoice, parsed, fit,
-                    parsed.RejectionReason ?? NotAnInvoice, ClaimReadOutcome.NotRecognised);
+                    parsed.RejectionReason ?? NotAnInvoice, ClaimReadOutcome.NotAnInvoice);
             case ClaimFitOutcome.OtherClient:
                 return new ClaimInvoiceRead(fileName, ClaimInvoiceStep.WrongClient, parsed, fit,
                     WrongClientLine(fit), ClaimReadOutcome.WrongClient);

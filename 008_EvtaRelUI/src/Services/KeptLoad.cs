@@ -71,3 +71,20 @@ public sealed class KeptLoad
         return true;
     }
 }
+
+/// <summary>The named form of <see cref="KeptLoad.RunAsync{T}(string, Func{Task{T}}, Func{T, Task}, Action?)"/>
+/// (load, use, done, paint), kept apart so that a null onFail still picks one overload.</summary>
+public static class KeptLoadNamed
+{
+    /// <summary>The same, with <paramref name="use"/> for each copy, <paramref name="done"/> once a copy is on
+    /// screen, and <paramref name="paint"/> for the live copy alone.</summary>
+    public static Task<bool> RunAsync<T>(this KeptLoad kept, string key, Func<Task<T>> load, Action<T> use, Action done, Action<T> paint)
+        => kept.RunAsync(key, load, value =>
+        {
+            bool live = !kept.Updating;
+            use(value);
+            done();
+            if (live) paint(value);
+            return Task.CompletedTask;
+        });
+}

@@ -863,7 +863,7 @@ public class YourFeedbackRecord : ComponentBase, IAsyncDisposable
 		await Do(async () =>
 		{
 			(int id, _)
-				= await Api.AddToMyFeedbackAsync(ReportId, NoteFor(words, _addKey.For(FeedbackKind.ThingsNotWorking, null, words)));
+				= await Api.AddToMyFeedbackAsync(ReportId, NoteFor(words, _addKey.For(FeedbackKind.ThingsNotWorking, null, words)), null);
 			// Sent is called only after the note call returns. A press that timed out therefore
 			// reaches For again before Sent, with the same words.
 			_addKey.Sent();
@@ -888,7 +888,7 @@ public class YourFeedbackRecord : ComponentBase, IAsyncDisposable
 		List<string> missed = [];
 		await Do(async () =>
 		{
-			(int id, _) = await Api.AddToMyFeedbackAsync(ReportId, NoteFor(words, _stillKey.For(FeedbackKind.ThingsNotWorking, "still", words)), reopen: true);
+			(int id, _) = await Api.AddToMyFeedbackAsync(ReportId, NoteFor(words, _stillKey.For(FeedbackKind.ThingsNotWorking, "still", words)), null, stillHappening: true);
 			_stillKey.Sent();
 			if (files.Count > 0) missed = await FeedbackNoteFiles.SendAsync(Api, id, files);
 			_stillFiles.Clear();
