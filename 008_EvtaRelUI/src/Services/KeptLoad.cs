@@ -87,4 +87,13 @@ public static class KeptLoadNamed
             if (live) paint(value);
             return Task.CompletedTask;
         });
+
+    /// <summary>The same with an awaited <paramref name="apply"/>, and <paramref name="changed"/> (the redraw)
+    /// after each copy is applied.</summary>
+    public static Task<bool> RunAsync<T>(this KeptLoad kept, string key, Func<Task<T>> fetch, Func<T, Task> apply, Action changed)
+        => kept.RunAsync(key, fetch, async value =>
+        {
+            await apply(value);
+            changed();
+        });
 }
