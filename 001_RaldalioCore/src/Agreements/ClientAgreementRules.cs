@@ -35,4 +35,10 @@ public static class ClientAgreementRules
         AgreementGoalGroup.Stopped => "Goals no longer being worked on",
         _ => "Active goals",
     };
+
+    /// <summary>The link to a line's earlier agreements, given as a count only.</summary>
+    public static string Earlier(int count) => count == 1 ? "1 earlier agreement" : $"{count} earlier agreements";
+
+    /// <summary>The link to a line's superseded agreements, given as a count only.</summary>
+    public static string Superseded(int count) => count == 1 ? "1 superseded agreement" : $"{count} superseded agreements";
 }

@@ -22,4 +22,5 @@ public enum PurchaseCategory
     GardenMaintenance = 14,
     AlcoholAndDrugs = 15,
     Sleepover = 16,
+    Misc = Other,
 }

@@ -12,4 +12,5 @@ public enum PurchaseFrequency
     Annually = 4,
     OneOff = 5,
     WeeklyHours = 6,
+    Once = OneOff,
 }

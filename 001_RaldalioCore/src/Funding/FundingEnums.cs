@@ -180,7 +180,9 @@ namespace Raldalio.Core.Funding
         Empty = 0,
         Incomplete = 1,
         Invalid = 2,
-        Valid = 3
+        Valid = 3,
+        TooShort = Incomplete,
+        Wrong = Invalid
     }
 
     public enum LedgerViewer

@@ -78,7 +78,7 @@ public class ProfileFunderBillingPane : ComponentBase, IDisposable
     };
 
     // The newest invoice first.
-    static readonly GridSort _initialSort = new("ref", descending: true);
+    static readonly GridSort _initialSort = new("ref", Descending: true);
 
     IReadOnlyList<FunderBillingLineDto> _rows = Array.Empty<FunderBillingLineDto>();
     /// <summary>

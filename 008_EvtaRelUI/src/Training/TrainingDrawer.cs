@@ -332,7 +332,7 @@ public partial class TrainingDrawer : ComponentBase, IDisposable
     /// </summary>
     private List<TrainingPick.Item> FormCourseItems =>
         FormType is { } type
-            ? [.. CourseItems.Where(c => CourseOf(int.Parse(c.Id))?.Type == type)]
+            ? [.. CourseItems.Where(c => CourseOf(int.Parse(c.Value))?.Type == type)]
             : CourseItems;
 
     /// <summary>What a type is called in the words of its pick prompt.</summary>

@@ -11,4 +11,7 @@ public enum TaxiVisitsRead
     OwnOnly,
     Checked = Read,
     NothingBooked = 4,
+    AsRecorded = Read,
+    Partially = OwnOnly,
+    Unavailable = Off,
 }

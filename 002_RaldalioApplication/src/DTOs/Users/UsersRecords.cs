@@ -7,7 +7,7 @@ public sealed class OffboardingCheckDto
     public string Key { get; set; } = string.Empty;
     public string Line { get; set; } = string.Empty;
     public string Name { get; set; } = string.Empty;
-    public string State { get; set; } = string.Empty;
+    public Raldalio.Core.People.OffboardingCheckState State { get; set; }
     public DateTime? TickedAt { get; set; }
     public string TickedByName { get; set; } = string.Empty;
 }

@@ -5,4 +5,6 @@ public enum AgreementOpenKind
     Generate,
     Record,
     List,
+    /// <summary>Straight into generating: the cell whose agreement is still to be generated.</summary>
+    Immediate = Generate,
 }

@@ -249,7 +249,7 @@ public class PlanRoutinesCard : ComponentBase
                     // An any-time routine with a times-per-period target is summed over the week
                     // up to Now. Every other routine is summed over its last ten answers, matching
                     // the ten marks drawn above.
-                    __builder.AddContent(58, routine.When != MyPlanPreferredTime.AnyTime || routine.TargetTimes is null
+                    __builder.AddContent(58, routine.When != MyPlanPreferredTime.Anytime || routine.TargetTimes is null
                         ? RoutineHistory.LastWords(o.Timeline, 10)
                         : RoutineHistory.WeekWords(o.Timeline, Now));
                     __builder.CloseElement();

@@ -21,4 +21,7 @@ public static class FormFingerprint
     /// </summary>
     public static string Of(object? form) =>
         form is null ? "" : JsonSerializer.Serialize(form, form.GetType(), Options);
+
+    /// <summary>The fingerprint of a form held in several fields: each part in turn.</summary>
+    public static string Of(params object?[] parts) => JsonSerializer.Serialize(parts, Options);
 }
