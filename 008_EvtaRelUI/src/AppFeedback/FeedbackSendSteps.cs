@@ -77,6 +77,21 @@ public static class FeedbackFormRules
     public static bool PictureByDefault(FeedbackKind? picked, FeedbackOpening opening)
         => KindAtSend(picked, opening) != FeedbackKind.Suggestion;
 
+    /// <summary>What the form gathered and marked, sent with the report: whether the kind was
+    /// picked, the expected words of a report, the records on the screen, the marks, and the Ask
+    /// conversation it follows.</summary>
+    public static FeedbackDetails Details(FeedbackKind? picked, FeedbackOpening opening, string expected,
+        IReadOnlyList<FeedbackRecordRef> records, IReadOnlyList<FeedbackBox> highlights, int hidden) => new()
+    {
+        Gathered = true,
+        KindPicked = picked is not null,
+        Expected = AsksExpected(picked, opening) && !string.IsNullOrWhiteSpace(expected) ? expected.Trim() : null,
+        Records = records.ToList(),
+        Highlights = highlights.ToList(),
+        HiddenAreas = hidden,
+        AskConversationId = opening.ConversationId,
+    };
+
     /// <summary>Words are needed unless the form was opened from Ask.</summary>
     public static bool CanSend(string words, FeedbackOpening opening)
         => opening.FromAsk || !string.IsNullOrWhiteSpace(words);

@@ -478,7 +478,7 @@ public class SendFeedbackForm : ComponentBase, IAsyncDisposable
         }
 
         // Urgent appears only once the server has allowed it.
-        if (FeedbackText.OffersUrgent(_mayUrgent))
+        if (FeedbackText.OffersUrgent(_mayUrgent, adding: false))
         {
             builder.OpenElement(70, "div");
             builder.AddAttribute(71, "class", "dfield");
@@ -1411,7 +1411,7 @@ public class SendFeedbackForm : ComponentBase, IAsyncDisposable
             Facts = facts,
             Steps = steps.Concat(clicks).OrderBy(s => s.At).ToList(),
             SendKey = _sendKey.For(kind, _from.ConversationId?.ToString(), words),
-            Urgent = _urgent && FeedbackText.OffersUrgent(_mayUrgent),
+            Urgent = _urgent && FeedbackText.OffersUrgent(_mayUrgent, adding: false),
         };
 
         // Any earlier send still waiting is cancelled before this one gets its own token. Two
@@ -1513,7 +1513,7 @@ public class SendFeedbackForm : ComponentBase, IAsyncDisposable
         while (id is null)
         {
             cancel.ThrowIfCancellationRequested();
-            try { id = (await Api.SendFeedbackAsync(request)).Item1; }
+            try { id = (await Api.SendFeedbackAsync(request, null)).Item1; }
             catch (ConnectivityException)
             {
                 // Only the first connectivity failure switches to waiting and re-renders. Later
@@ -1529,7 +1529,7 @@ public class SendFeedbackForm : ComponentBase, IAsyncDisposable
                 // Retries come every 5 seconds when the connection claims to be up, and every 15
                 // when it does not. Cancelling the token ends the delay with
                 // OperationCanceledException.
-                await Task.Delay(TimeSpan.FromSeconds(Connection.Status == ConnectionStatus.Connected ? 5 : 15), cancel);
+                await Task.Delay(TimeSpan.FromSeconds(Connection.Status == ConnectionStatus.Online ? 5 : 15), cancel);
             }
         }
         return id.Value;
