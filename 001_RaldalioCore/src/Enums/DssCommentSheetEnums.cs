@@ -27,6 +27,7 @@ public enum DssEventType
     PaymentNotification = 6,
     NoChange = 7,
     CommentSheetItem = 8,
+    Away = TemporaryAbsence,
 }
 
 /// <summary>

@@ -269,6 +269,8 @@ namespace Raldalio.Core.Enums
         Client = 5,
         Pharmacy = 6,
         Business = 7,
+        /// <summary>A client's guardian, linked as a client.</summary>
+        ClientGuardian = 8,
         ClientData = Client,
         Contact = ContactPerson,
     }

@@ -37,6 +37,9 @@ namespace Raldalio.Core.Funding
         Payee = PayeeDirect,
         InlandRevenue = Ird,
         InternationalTransfer = 4,
+        /// <summary>Withheld: no bank row and no file owed.</summary>
+        Withheld = 5,
+        DirectToIrd = Ird,
     }
 
     /// <summary>How strongly a direct credit flag is shown.</summary>
@@ -212,6 +215,7 @@ namespace Raldalio.Core.Funding
         NotPayable = Denied,
         Scheduled = Future,
         Queued = Pending,
+        ReviewCorrected = Future,
     }
 
     public enum PlanCopyKind

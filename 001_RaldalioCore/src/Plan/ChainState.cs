@@ -16,5 +16,7 @@ public enum ChainState
     Late = 2,
     Done = Ok,
     AttentionSoon = Soon,
-    Overdue = Late
+    Overdue = Late,
+    /// <summary>No step to show: the cell stays uncoloured.</summary>
+    None = 3
 }

@@ -16,4 +16,6 @@ public enum HolidayDecision : byte
     WorkedNotWorkingDay = 3,
     Paid = Taken,
     NotTheirDay = 4,
+    /// <summary>The shift is absorbed by the holiday taken.</summary>
+    Absorbed = Taken,
 }

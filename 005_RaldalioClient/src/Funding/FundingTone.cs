@@ -15,4 +15,8 @@ public enum FundingTone
     Info,
     Credit,
     Attention,
+    Active,
+    Open,
+    Readiness,
+    Action = Attention,
 }

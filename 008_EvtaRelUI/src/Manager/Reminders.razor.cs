@@ -517,7 +517,7 @@ public class Reminders : ComponentBase, IDisposable
                 body.CloseElement();
             }
             body.CloseElement();
-            if (e.Repeat == ReminderRepeat.EveryMonths)
+            if (e.Repeat == ReminderRepeat.EveryNMonths)
             {
                 body.OpenElement(258, "select");
                 body.AddAttribute(259, "class", "rmin");
@@ -863,7 +863,7 @@ public class Reminders : ComponentBase, IDisposable
             DueBy = r.Date != null && r.By,
             DueTime = r.Date == null ? null : r.Time,
             Repeat = r.Date == null ? ReminderRepeat.Never : r.Repeat,
-            RepeatMonths = r.Date != null && r.Repeat == ReminderRepeat.EveryMonths ? r.EveryMonths : null,
+            RepeatMonths = r.Date != null && r.Repeat == ReminderRepeat.EveryNMonths ? r.EveryMonths : null,
             LinkRoute = r.Link?.Route,
             LinkLabel = r.Link?.Label,
             LinkKind = r.Link?.Kind,

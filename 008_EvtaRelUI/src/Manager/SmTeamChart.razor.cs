@@ -3,7 +3,7 @@ using EvtaRel.UI.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
-using static SmDashboardWords;
+using static EvtaRel.UI.Manager.SmDashboardWords;
 
 namespace EvtaRel.UI.Manager;
 

@@ -1,7 +1,7 @@
 using EvtaRel.UI.Components;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
-using SmDashboardWords;
+using static EvtaRel.UI.Manager.SmDashboardWords;
 
 namespace EvtaRel.UI.Manager;
 

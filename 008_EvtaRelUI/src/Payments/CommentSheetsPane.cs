@@ -1116,7 +1116,7 @@ public class CommentSheetsPane : ComponentBase, IDisposable
         // Workflow events can arrive outside the render cycle, so each one marshals through
         // InvokeAsync. The `_ =` discards are fire-and-forget.
         flow.Changed += () => _ = InvokeAsync(StateHasChanged);
-        flow.Saved += _ => _ = InvokeAsync(async () =>
+        flow.Saved += saved => _ = InvokeAsync(async () =>
         {
             // After a save the whole area is reloaded, so tallies, needs and house counts match
             // the server and not a local edit.

@@ -2,6 +2,7 @@
 
 using Raldalio.Application.DTOs.Funding;
 using Raldalio.Core;
+using Raldalio.Client.Funding;
 
 namespace EvtaRel.UI.Payments;
 

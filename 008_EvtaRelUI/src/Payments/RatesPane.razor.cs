@@ -330,7 +330,7 @@ public class RatesPane : ComponentBase, IDisposable
         flow.Changed += StateHasChanged;
         // The reload task is discarded on purpose so the save handler does not wait; errors from
         // it end up in _failure through LoadAsync.
-        flow.Saved += _ => _ = ReloadAsync();
+        flow.Saved += saved => _ = ReloadAsync();
         flow.Closed += () =>
         {
             _workflow = null;

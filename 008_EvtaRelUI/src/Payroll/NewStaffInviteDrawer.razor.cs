@@ -90,6 +90,10 @@ public partial class NewStaffInviteDrawer : ComponentBase, IDisposable
         // A time without a day names no final moment at all.
         && !(_stopsOn is null && _stopsAt is not null);
 
+    /// <summary>Something typed or attached that closing the drawer would lose.</summary>
+    private bool HoldsTyping => _name.Trim().Length > 0 || _mobile.Trim().Length > 0
+        || _email.Trim().Length > 0 || _files.Count > 0;
+
     protected override async Task OnInitializedAsync()
     {
         try

@@ -38,6 +38,9 @@ public sealed partial class PayRunState
 
     public DateTime? FileMadeAt { get; private set; }
 
+    /// <summary>A file was made in this session.</summary>
+    public bool FileMade => FileMadeAt is not null;
+
     public int FileLineCount { get; private set; }
 
     public bool MakingFile { get; private set; }
@@ -362,6 +365,9 @@ public sealed partial class PayRunState
 
     private DateTime? _closedAt;
 
+    /// <summary>A close time is known, from this session or from the period.</summary>
+    public bool Closed => ClosedAt is not null;
+
     /// <summary>Why the payroll lock cannot move past this run, if it cannot.</summary>
     public string? CloseRefusal => Period is { } period
         && !(period.PayrollLockDate is { } locked && locked.Date >= period.Fortnight.End.Date)
@@ -638,7 +644,7 @@ public sealed partial class PayRunState
 
             try
             {
-                await files.SaveAsync(new NamedFile(name, bytes));
+                await files.SaveAsync([(name, bytes)]);
             }
             catch (SaveCancelledException)
             {
@@ -729,7 +735,7 @@ public sealed partial class PayRunState
         {
             var (bytes, name) = await api.GetPayRunHistoryFileAsync(id);
 
-            await files.SaveAsync(new NamedFile(name, bytes));
+            await files.SaveAsync([(name, bytes)]);
         }
         catch (SaveCancelledException)
         {
@@ -875,7 +881,7 @@ public sealed partial class PayRunState
     /// </summary>
     private static List<int> ReimbursementIds(PayRunLinesDto? lines)
         => lines?.Lines
-            .Where(l => l.ExpenseId is not null && l.PayCode == ExpenseConstants.Reimbursement)
+            .Where(l => l.ExpenseId is not null && l.Factor == PaySauceReport.Reimbursement)
             .Select(l => l.ExpenseId!.Value).Distinct().ToList() ?? [];
 
     /// <summary>

@@ -275,7 +275,7 @@ public class PayrollChangesPane : ComponentBase, IDisposable
                             __builder.AddMarkupContent(122, "\r\n                                ");
                             __builder.OpenElement(123, "p");
                             __builder.AddAttribute(124, "class", "pay-withdraw-says");
-                            __builder.AddContent(125, TerminationPrompt.Body(row, confirm: false));
+                            __builder.AddContent(125, TerminationPrompt.Body(row, confirming: false));
                             __builder.CloseElement();
                             __builder.AddMarkupContent(126, "\r\n                                ");
                             __builder.OpenElement(127, "div");
@@ -399,9 +399,9 @@ public class PayrollChangesPane : ComponentBase, IDisposable
     }
 
     /// <summary>What the confirmation dialog asks, read from whichever row it is asking about.</summary>
-    private string AskTitle => _asking is { } r ? TerminationPrompt.Title(r, confirm: true) : string.Empty;
-    private string AskBody => _asking is { } r ? TerminationPrompt.Body(r, confirm: true) : string.Empty;
-    private string AskLabel => TerminationPrompt.Label(confirm: true);
+    private string AskTitle => _asking is { } r ? TerminationPrompt.Title(r, confirming: true) : string.Empty;
+    private string AskBody => _asking is { } r ? TerminationPrompt.Body(r, confirming: true) : string.Empty;
+    private string AskLabel => TerminationPrompt.Label(confirming: true);
 
     /// <summary>Asks before ending a post. Confirming is the consequential act; withdrawing is not,
     /// because nothing has been ended yet.</summary>

@@ -73,7 +73,7 @@ public class PayrollLeaveBalancesPane : ComponentBase, IDisposable
         },
         Balance(LeaveBalanceType.AL4W, "annual"),
         Balance(LeaveBalanceType.SICK, "sick"),
-        Balance(LeaveBalanceType.AlternativeHours, "alternative"),
+        Balance(LeaveBalanceType.ALTHOL, "alternative"),
         new()
         {
             Key = "week", Label = "Average week", Width = "140px", Align = "end", Mono = true, Tone = "muted", Noun = "average week",

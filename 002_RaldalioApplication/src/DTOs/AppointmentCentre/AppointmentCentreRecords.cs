@@ -58,7 +58,8 @@ public sealed class ApptVisitPayQueryDto
 
 public sealed class PayrollApproveRequest
 {
-    public string Choice { get; set; } = string.Empty;
+    public Raldalio.Application.DTOs.Payroll.PayrollApproveChoice Choice { get; set; }
     public List<string> Keys { get; set; } = new();
-    public string Versions { get; set; } = string.Empty;
+    /// <summary>The versions the screen last read, by shift key.</summary>
+    public Dictionary<string, int>? Versions { get; set; }
 }

@@ -373,6 +373,8 @@ public class InvoiceAlertDto
     public string What { get; set; } = string.Empty;
     public string? Why { get; set; }
     public decimal? Amount { get; set; }
+    /// <summary>A serious alert: its group comes first.</summary>
+    public bool Serious { get; set; }
     public int? ServiceDocumentId { get; set; }
     /// <summary>
     /// Null while nothing has been chosen for the alert. MoveTo and MoveHours only carry meaning

@@ -2,9 +2,10 @@ namespace Raldalio.Application.DTOs.Payroll;
 
 public sealed class PayrollHolidayDecideRequest
 {
-    public string Decision { get; set; } = string.Empty;
+    public Raldalio.Core.Roster.HolidayDecision? Decision { get; set; }
     public List<string> Keys { get; set; } = new();
-    public string Versions { get; set; } = string.Empty;
+    /// <summary>The version each key was read at, by key.</summary>
+    public Dictionary<string, int> Versions { get; set; } = new();
 }
 
 public sealed class PayrollHolidayDecideResultDto
@@ -16,4 +17,8 @@ public sealed class PayrollHolidayDecideResultDto
 
 public sealed class PayrollLockingFortnightDto
 {
+    public DateTime Start { get; set; }
+    public string Label { get; set; } = string.Empty;
+    public string State { get; set; } = string.Empty;
+    public DateTime PayDay { get; set; }
 }

@@ -32,7 +32,10 @@ public class HolidayCalendarDayDto
 public enum HolidayCalendarKind
 {
     Statutory,
-    Company
+    Company,
+    RegionalAnniversaryDay,
+    NationalPublicHoliday = Statutory,
+    OrganisationHoliday = Company
 }
 
 /// <summary>

@@ -120,7 +120,7 @@ public sealed class DssItemWorkflow(
 
             // Done is reached only when the call succeeds; a failure stays on the dialog as
             // reported by RunAsync.
-            if (await RunAsync(() => api.AddAreaDssItemAsync(request))) Done();
+            if (await RunAsync(() => api.AddAreaDssItemAsync(request))) Done(null);
         }
         else
         {
