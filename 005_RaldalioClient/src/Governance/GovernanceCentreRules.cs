@@ -306,7 +306,7 @@ public static partial class GovernanceCentreRules
     public sealed record GovTarget(string Kind, long Id);
 
     /// <summary>The colour a badge or row carries.</summary>
-    public enum Tone { None, Warn, Error, Ok, Muted }
+    public enum Tone { None, Warn, Error, Ok, Muted, Ink = None, Bad = Error, Good = Ok, Notice = Warn, Quiet = Muted }
 
     /// <summary>
     /// The order here is the order the tabs are shown in, and Pick's fallback takes the first
