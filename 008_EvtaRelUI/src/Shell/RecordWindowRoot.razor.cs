@@ -401,7 +401,7 @@ public partial class RecordWindowRoot : ComponentBase, IAsyncDisposable
 
     private RouteAnswer RecordHere => ModuleRouteGuard.ForRecord(
         Current.Kind, _modules, ModulesUnreadNow(),
-        popoutFrom: Current.Record is WorkflowWindowRecord w ? w.PoppedFrom :
+        from: Current.Record is WorkflowWindowRecord w ? w.PoppedFrom :
             Current.Record is ProfileEditWindowRecord e ? e.PoppedFrom :
             Current.Record is FileWindowRecord p ? p.PoppedFrom :
             null);
