@@ -151,6 +151,12 @@ public enum FormWhoKind
     ManagersByPositions = 16,
     NamedPositions = 17,
     Whole = 18,
+    /// <summary>A group: the team of the person the form is about.</summary>
+    Team = 19,
+    /// <summary>The old group choice for everyone in the team; shown as Team.</summary>
+    Everyone = 20,
+    /// <summary>Whoever holds the form now moves it on; offered only while it is the current choice.</summary>
+    MoveOwner = 21,
 }
 
 /// <summary>What the person moving a form on may do with it.</summary>
