@@ -7,4 +7,7 @@ public enum AuditScope
     Attempts,
     Both,
     All = Both,
+    ChangesOnly = Changes,
+    AttemptsOnly = Attempts,
+    ChangesAndAttempts = Both,
 }

@@ -24,4 +24,8 @@ public enum MyPlanAssessmentStatus
     /// <summary>A finalised assessment reopened for changes: a draft again, apart from the plan it
     /// finalised.</summary>
     Drifted = 5,
+    /// <summary>Waiting for a decision: the submitted version.</summary>
+    Pending = Submitted,
+    /// <summary>Not yet submitted: the draft.</summary>
+    Incomplete = Draft,
 }

@@ -15,7 +15,7 @@ namespace EvtaRel.UI.Profile;
 /// </summary>
 public class ProfileHistoryTab : ComponentBase, IDisposable
 {
-    private static readonly GridSort _initialSort = new("when", ascending: false);
+    private static readonly GridSort _initialSort = new("when", Descending: true);
 
     private List<PersonHistoryRow> _all = new();
     private List<PersonHistoryRow> _rows = new();

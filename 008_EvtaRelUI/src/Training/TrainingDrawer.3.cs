@@ -174,7 +174,7 @@ public partial class TrainingDrawer : ComponentBase, IDisposable
                 __builder2.AddAttribute(200, "type", "button");
                 __builder2.AddAttribute(201, "class", "dlink");
                 __builder2.AddAttribute(202, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this,
-                    () => OpenDocumentAsync(file)));
+                    () => OpenCertificateAsync(file)));
                 __builder2.AddContent(203, "Open");
                 __builder2.CloseElement();
                 // Replace uses the same PickRecordFileAsync as a first attach. Once a file is
