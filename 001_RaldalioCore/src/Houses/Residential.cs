@@ -50,7 +50,8 @@ public enum ResidentialAbsenceKind : byte
     CommunityTrial = 3,
     HospitalOrFacility = 4,
     Prison = 5,
-    Other = 6
+    Other = 6,
+    Holiday = HolidayLeave,
 }
 
 /// <summary>What a file attached to a house is.</summary>

@@ -11,4 +11,5 @@ public enum AbsenceState : byte
     Cancelled = 4,
     /// <summary>An ordinary absence entered as it stands rather than asked for: it is in force, as an approved one is.</summary>
     Absence = Approved,
+    Pending = Requested,
 }

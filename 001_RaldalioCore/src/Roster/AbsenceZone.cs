@@ -35,4 +35,7 @@ public enum AbsenceZone : byte
     Leaving = 10,
     Mandatory = 11,
     Optional = 12,
+    Availability = Available,
+    AvailabilityHold = CouldCover,
+    Break = Lunch,
 }

@@ -7,4 +7,5 @@ public enum ApptCancelledBy : byte
     Client = 1,
     /// <summary>The organisation — rostered by mistake, or work that fell through for another reason.</summary>
     Organisation = 2,
+    Office = Organisation,
 }

@@ -10,4 +10,5 @@ public enum ApptGroupKind : byte
     Join = JoinedShift,
     Travel = TravelGroup,
     ConsecutivePair = JoinedShift,
+    Cascade = JoinedShift,
 }

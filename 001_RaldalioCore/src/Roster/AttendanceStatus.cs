@@ -43,4 +43,5 @@ public enum AttendanceStatus : byte
     ForgotToCheckOut = NoCheckOut,
     Signed = NoCheckInNeeded,
     TellWhenLeft = 10,
+    Left = CheckedOut,
 }

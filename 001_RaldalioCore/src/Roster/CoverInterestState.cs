@@ -13,4 +13,5 @@ public enum CoverInterestState : byte
     Withdrawn = 6,
     Accepted = Interested,
     NoResponse = Lapsed,
+    RefusedOrBusy = Declined,
 }

@@ -10,4 +10,5 @@ public enum GroupShareSplit : byte
     ByHand = 3,
     BySet = 4,
     Manual = ByHand,
+    Uneven = ByHand,
 }

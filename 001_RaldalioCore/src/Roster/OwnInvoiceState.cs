@@ -16,4 +16,8 @@ public enum OwnInvoiceState : byte
     /// <summary>Paid and on the claim (5H6B, part-4 V23.10.3 replay-3 parts K and L, D90.7) — a
     /// manager marks it from Approved once it is claimed.</summary>
     Claimed = 4,
+    AwaitingApproval = Sent,
+    Issued = Sent,
+    ReturnedForEdit = SentBack,
+    Returned = SentBack,
 }

@@ -18,4 +18,10 @@ public enum OwnRosterReach : byte
     OwnWork = 3,
     /// <summary>Facilitator with Buddy — the order he gave to work it out (carried, 1959-1996).</summary>
     Helps = 4,
+    /// <summary>A roster shared to look at: all of it, changing none.</summary>
+    ShareView = SeesAll,
+    /// <summary>A roster shared to book and change on.</summary>
+    ShareWrite = Helps,
+    /// <summary>A contractor: their own shifts only.</summary>
+    Contractor = OwnWork,
 }

@@ -56,6 +56,9 @@ public static class OwnRosterRules
             ? id
             : null;
 
+    /// <summary>Whether a key is an own-roster shift's (see <see cref="OwnShiftId"/>).</summary>
+    public static bool IsOwnKey(string? key) => OwnShiftId(key) is not null;
+
     /// <summary>
     /// The shift type a booking is filed under, named by the contractor or
     /// Support where they named none.

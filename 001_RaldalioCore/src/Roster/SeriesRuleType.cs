@@ -20,4 +20,5 @@ public enum SeriesRuleType : byte
     /// <summary>By day — the same place in the week each cycle.</summary>
     MonthlyByWeekday = 4,
     Yearly = 5,
+    WeeklyOnDays = Weekly,
 }

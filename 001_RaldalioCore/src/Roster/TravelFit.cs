@@ -13,4 +13,7 @@ public enum TravelFit : byte
     Road = Right,
     Loose = Spare,
     Long = TooTight,
+    Good = Right,
+    Bad = TooTight,
+    Through = Tight,
 }

@@ -185,7 +185,7 @@ public static class TrendRules
     };
 
     /// <summary>The limits that count a measure as one to look at.</summary>
-    public sealed record Limits(int Times, int Percent, int MinShifts, bool CountFar)
+    public sealed record Limits(int Times, int Percent, int MinShifts, bool CountFar = false)
     {
         /// <summary>The limits a set of settings hold.</summary>
         public static Limits Of(RosterSettings s) => new(s.TrendTimes, s.TrendPercent, s.TrendMinShifts, s.TrendCountFar);
@@ -194,7 +194,9 @@ public static class TrendRules
     /// <summary>How a worker stands.</summary>
     public enum Standing : byte { Fine, NeedsLook, TooFew,
     Concerning = NeedsLook,
-    Thin = TooFew, }
+    Thin = TooFew,
+    Worse = NeedsLook,
+    Better = Fine, }
 
     /// <summary>Which way a measure went.</summary>
     public enum Direction : byte { Steady, Worse, Better }
@@ -203,5 +205,8 @@ public static class TrendRules
     public enum Measure : byte { LateIn = 1, LeavingEarly, LeavingLate, MissedTaps, ClientSaid, FarAway,
     LeftEarly = LeavingEarly,
     OverEnded = LeavingLate,
-    Rating = ClientSaid, }
+    Rating = ClientSaid,
+    Times = LateIn,
+    ClientTrend = ClientSaid,
+    FarShifts = FarAway, }
 }

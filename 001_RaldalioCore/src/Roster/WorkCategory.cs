@@ -8,6 +8,8 @@ namespace Raldalio.Core.Roster
     None = 1,
     Phone = 2,
     Attended = 3,
+    Required = Attended,
+    NoCheckIn = None,
   }
   public enum WorkCategory : byte
   {
@@ -20,6 +22,7 @@ namespace Raldalio.Core.Roster
     Meeting = 7, // A staff meeting
     Office = 8,
     Placeholder = 9,
+    Overnight = Sleepover,
   }
   public enum WorkClientRule : byte
   {

@@ -24,7 +24,9 @@ public static class CoverBoard
     /// <summary>The next fortnight.</summary>
     Next14,
     /// <summary>Everything open, however far off.</summary>
-    All
+    All,
+    /// <summary>The next seven days, under the name the pane starts on.</summary>
+    Week = Next7,
   }
 
   /// <summary>The ranges in the order the toggle shows them, with the words each goes by.</summary>
@@ -49,7 +51,7 @@ public static class CoverBoard
 
   /// <summary>The answers with the words a worker is shown, unanswered and already withdrawn being
   /// not an answer at all. In the order the colleagues read them.</summary>
-  public static readonly IReadOnlyList<(CoverInterestState State, string Words)> Answers =
+  public static readonly IReadOnlyList<(CoverInterestState State, string Text)> Answers =
   [
     (CoverInterestState.Accepted, OfferState(CoverInterestState.Accepted).Text),
     (CoverInterestState.Offered, OfferState(CoverInterestState.Offered).Text),
@@ -157,7 +159,7 @@ public static class CoverBoard
   public static string Why(ApptShiftCardDto seat) => seat.OpenWhy is { Length: > 0 } w ? w : "Not yet filled";
 
   /// <summary>Colour of a chip or a text, mapped to the words the stylesheet colours.</summary>
-  public enum Tone { None, Ok, Warn, Muted }
+  public enum Tone { None, Ok, Warn, Muted, Quiet = Muted }
   /// <summary>
   /// Tone.None gives no key, so the caller adds no colour class at all.
   /// </summary>

@@ -92,7 +92,7 @@ public static class DrawerRepeats
         });
 
     /// <summary>How a repeat ends, in the order the drawer offers it. A new shift is not offered to be the last.</summary>
-    public static IReadOnlyList<(Ending ending, string label)> Endings(bool isNew, string noun = "shift") => isNew
+    public static IReadOnlyList<(Ending Ending, string Label)> Endings(bool isNew, string noun = "shift") => isNew
         ? [(Ending.Never, "Keeps going"), (Ending.OnDate, "On a date"), (Ending.AfterCount, Of("After a number of shifts", noun))]
         : [(Ending.Never, "Keeps going"), (Ending.ThisShift, Of("This is the last shift", noun)), (Ending.OnDate, "On a date"), (Ending.AfterCount, Of("After a number of shifts", noun))];
 

@@ -29,6 +29,7 @@ public static class GridCards
         Popup, // a card that opens through the popup
         Shift, // a whole shared shift
         Visit, // anything else
+        Menu = Popup,
     }
 
     /// <summary>

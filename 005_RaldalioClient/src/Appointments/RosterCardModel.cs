@@ -627,7 +627,7 @@ public static class RosterCardModel
     /// the packing, hover, moves and ghosts read for the one-visit card.</summary>
     public enum CardKind
     {
-        Visit, SharedShift, JoinedShift, Run, Overlap, Story, Tail, Together, Stack,
+        Visit, SharedShift, JoinedShift, Run, Overlap, Story, Tail, Together, Stack, Lesson, Clients, Exited, Placement,
         Shift = Visit, Single = Visit, Span = Visit, Accepted = Visit, Pending = Visit, Assigned = Visit, Transport = Visit,
     }
 
@@ -640,7 +640,7 @@ public static class RosterCardModel
 
     public enum GhostFit { None, Full, OneLine, Chip }
 
-    public enum LifeMark { None, Review, Missed, Approved, Paid, NotPaid }
+    public enum LifeMark { None, Review, Missed, Approved, Paid, NotPaid, Done = Approved }
 
     public sealed record Content
     {

@@ -25,6 +25,8 @@ public static class RosterKey
         Card,
         Band,
         Rail,
+        Ruler = Band,
+        Availability = Rail,
     }
 
     /// <summary>The key entry for an id; the caller passes a known one.</summary>

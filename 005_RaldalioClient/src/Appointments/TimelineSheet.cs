@@ -12,6 +12,8 @@ public static class TimelineSheet
         Worker,
         Client,
         All,
+        OneWorker = Worker,
+        OneClient = Client,
     }
 
     public const string ReviewToCheck = "Awaiting review";
@@ -357,6 +359,8 @@ public static class TimelineSheet
         Label,
         Warn,
         Accent,
+        Caution = Warn,
+        Namer = Accent,
     }
 
     static Line LeaveLine(ApptAbsenceDto leave, DateTime d,

@@ -51,7 +51,7 @@ public static class PropertyCarViews
         : choice with { Range = PropertyCarRange.Week };
 
     /// <summary>The bare page: the cars view, one day, the caller's own office.</summary>
-    public static PropertyCarChoice Default(int? ownOffice) =>
+    public static PropertyCarChoice Default(int? ownOffice = null) =>
         new(PropertyCarView.Cars, PropertyCarRange.Day, ownOffice);
 
     /// <summary>

@@ -31,7 +31,7 @@ public static class AppointmentTabs
         // still shows "0" here, unlike Holidays.
         if (viewer.IsLeader)
             tabs.Add(new(Cover, "Cover", counts?.CoverOpen.ToString(), "seat", false, false, CoverNote(counts),
-                Critical: counts?.CoverCritical == true));
+                Warn: counts?.CoverCritical == true));
         // Insert(0) puts Hours before My roster. The badge only shows for a positive hoursOver, so
         // null or 0 gives no badge and no note.
         if (hours && viewer.IsLeader)
@@ -39,7 +39,7 @@ public static class AppointmentTabs
                 Note: hoursOver is > 0 ? "Client lines and staff over their hours" : null));
         if (viewer.CanReview)
             tabs.Add(new(Review, "Variance review", counts?.ReviewToCheck.ToString(), "check",
-                Critical: counts?.ReviewToCheck > 0));
+                Warn: counts?.ReviewToCheck > 0));
         if (viewer.CanReview) tabs.Add(new(Trends, "Trends", null, "chart"));
         if (ShowsTimesheets(viewer)) tabs.Add(new(Timesheets, "Timesheets", null, "form"));
         // The badge, note and Critical flag appear only when HolidaysShort is above zero, so a
@@ -47,7 +47,7 @@ public static class AppointmentTabs
         if (viewer.IsLeader)
             tabs.Add(new(Holidays, "Public holidays", counts?.HolidaysShort is > 0 ? counts.HolidaysShort.ToString() : null,
                 "calendar", Note: counts?.HolidaysShort > 0 ? "Must-cover clients short on a public holiday in the next six weeks" : null,
-                Critical: counts?.HolidaysShort > 0));
+                Warn: counts?.HolidaysShort > 0));
         if (viewer.IsLeader) tabs.Add(new(History, "History", null, "clock"));
         return tabs;
     }

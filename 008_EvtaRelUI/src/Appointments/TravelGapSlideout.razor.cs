@@ -241,7 +241,7 @@ public partial class TravelGapSlideout
     // To the shift on the other side, in its own slideout, as any shift
     // on the roster opens: this is how to inspect it before moving it.
     private Task OpenShiftAsync(string key) =>
-        OnSlide.InvokeAsync(RosterSlides.Visit(key, visitStart: VisitStart.None));
+        OnSlide.InvokeAsync(RosterSlides.Visit(key, openOn: VisitStart.None));
 
     // The previous or next gap the day still needs, the same slideout
     // reloaded with its key. The route's slide seam: the URL carries the

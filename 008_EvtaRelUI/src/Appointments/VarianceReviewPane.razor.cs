@@ -828,7 +828,7 @@ public class VarianceReviewPane : ComponentBase, IAsyncDisposable
     /// The shift opened in the page's slider.
     Task OpenAsync(string key)
         => OnSlide.InvokeAsync(new VisitSlide(
-            key, FocusVisitId: null, VisitStart.None,
+            key, AsClientId: null, VisitStart.None,
             FocusClientId: _sel == key ? _focusClient : null));
 
     /// The detail asked again for the same shift.
@@ -927,7 +927,7 @@ public class VarianceReviewPane : ComponentBase, IAsyncDisposable
 
     // -- the jump ------------------------------------------------------------
 
-    IReadOnlyList<ApptShiftCardDto> Jumps => TimelineScroll.Jumps(_jumpList, viewInverted: false);
+    IReadOnlyList<ApptShiftCardDto> Jumps => TimelineScroll.Jumps(_jumpList, variances: false);
 
     ApptShiftCardDto? Jump(int dir)
     {

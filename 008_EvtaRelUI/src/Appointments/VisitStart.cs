@@ -14,4 +14,5 @@ public enum VisitStart
     ChangePlace,
     NotGoneAhead,
     CorrectTimes,
+    Default = None,
 }

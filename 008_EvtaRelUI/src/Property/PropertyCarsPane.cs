@@ -393,7 +393,7 @@ public class PropertyCarsPane : ComponentBase, IDisposable
         .ToList();
 
     private Task Open(PropertyBookingDto b) =>
-        OnOpen.InvokeAsync(new PropFrame("booking", BookingId: b.Id));
+        OnOpen.InvokeAsync(new PropFrame("booking", Booking: b.Id));
 
     private async Task MoveAsync(int by)
     {
@@ -504,14 +504,14 @@ public class PropertyCarsPane : ComponentBase, IDisposable
         var (car, day) = at;
         // A day outside the booking window, or one where the car stands blocked, opens nothing.
         if (!Bookable(day) || PropertyBookingRules.Standing(car, day).Blocked) return Task.CompletedTask;
-        return OnOpen.InvokeAsync(new PropFrame("book", CarItemId: car.Id, BookingStart: day == Index.Today ? null : day.AddHours(9)));
+        return OnOpen.InvokeAsync(new PropFrame("book", CarId: car.Id, At: day == Index.Today ? null : day.AddHours(9)));
     }
 
     /// <summary>A moment in the week view - the hour opens the form there.</summary>
     private Task BookAtAsync(DateTime at)
     {
         if (!Bookable(at.Date)) return Task.CompletedTask;
-        return OnOpen.InvokeAsync(new PropFrame("book", BookingStart: at > Raldalio.Core.Time.NzClock.Now ? at : null));
+        return OnOpen.InvokeAsync(new PropFrame("book", At: at > Raldalio.Core.Time.NzClock.Now ? at : null));
     }
 
     /// <summary>

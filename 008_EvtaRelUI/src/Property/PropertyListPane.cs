@@ -205,11 +205,11 @@ public class PropertyListPane : ComponentBase
     /// A holder row with no user id opens its first item, so such a row must hold at least one
     /// item.
     /// </summary>
-    private Task OpenHolder(PropertyHolderRow r) => r.UserId is { } uid ? OnOpen.InvokeAsync(new PropFrame("holder", UserId: uid)) : Open(r.Items[0].Id);
+    private Task OpenHolder(PropertyHolderRow r) => r.UserId is { } uid ? OnOpen.InvokeAsync(new PropFrame("holder", Holder: uid)) : Open(r.Items[0].Id);
     /// <summary>
     /// A need tied to a booking opens that booking; any other need opens its item.
     /// </summary>
-    private Task OpenNeed(PropertyAttentionRow r) => r.Need.BookingId is { } booking ? OnOpen.InvokeAsync(new PropFrame("booking", BookingId: booking)) : Open(r.Item.Id);
+    private Task OpenNeed(PropertyAttentionRow r) => r.Need.BookingId is { } booking ? OnOpen.InvokeAsync(new PropFrame("booking", Booking: booking)) : Open(r.Item.Id);
     /// <summary>
     /// All spans and day counts on one render use the index's date, so every row is measured
     /// against the same day.

@@ -11,11 +11,11 @@ public sealed class ApptCarBookingDto
 
 public sealed class ApptCorrectTimesRequest
 {
-    public string End { get; set; } = string.Empty;
+    public DateTime End { get; set; }
     public string Key { get; set; } = string.Empty;
     public string Reason { get; set; } = string.Empty;
-    public string Start { get; set; } = string.Empty;
-    public string Version { get; set; } = string.Empty;
+    public DateTime Start { get; set; }
+    public int Version { get; set; }
 }
 
 public sealed class ApptInsteadDto
@@ -33,6 +33,8 @@ public sealed class ApptPlannedTimeDto
 {
     public DateTime End { get; set; }
     public int Id { get; set; }
+    /// <summary>Whether the time sits on a roster shared with the viewer.</summary>
+    public bool OnSharedRoster { get; set; }
     public bool Mine { get; set; }
     public string Name { get; set; } = string.Empty;
     public string? Notes { get; set; }
@@ -54,6 +56,12 @@ public sealed class ApptRosterShareDto
 
 public sealed class ApptVisitPayQueryDto
 {
+    /// <summary>The pay query's form record.</summary>
+    public int FormRecordId { get; set; }
+    /// <summary>The form's reference; null while it is a draft.</summary>
+    public string? Reference { get; set; }
+    /// <summary>Where the query stands, in words.</summary>
+    public string State { get; set; } = string.Empty;
 }
 
 public sealed class PayrollApproveRequest

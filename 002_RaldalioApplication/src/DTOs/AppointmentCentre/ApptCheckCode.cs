@@ -83,4 +83,13 @@ public enum ApptCheckCode : byte
     TravelFromBeforeEnded = 32,
     TravelToAfterStarts = 33,
     WorkersLocationUnknown = 34,
+    Overlap = Clash,
+    AlreadyBooked = WorkerAlreadyWorking,
+    OnLeave = Leave,
+    OutsideAvailability = Block,
+    AssignedStaffMember = Staff,
+    SupervisionNotAssigned = 35,
+    SupervisionNotChosen = 36,
+    QualificationMissing = 37,
+    FullSaveNeeded = 38,
 }

@@ -24,4 +24,11 @@ public enum ApptCheckLevel : byte
     Conflict = Refuse,
     Warning = Warn,
     Needed = NeedsReason,
+    Clear = Ok,
+    Soft = NeedsReason,
+    Owed = NeedsReason,
+    Hard = Refuse,
+    Error = Refuse,
+    Block = Refuse,
+    Clash = Refuse,
 }

@@ -16,4 +16,9 @@ public enum ApptEditScope : byte
     ThisOccurrence = ThisVisit,
     ThisAndAfter = FromDate,
     AllEvents = 4,
+    This = ThisVisit,
+    ThisShift = ThisVisit,
+    From = FromDate,
+    Through = ThroughLeave,
+    Series = AllEvents,
 }

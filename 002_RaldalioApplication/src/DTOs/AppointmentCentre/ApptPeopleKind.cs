@@ -12,4 +12,6 @@ public enum ApptPeopleKind : byte
     Client = 3,
     All = Any,
     Workers = Staff,
+    Both = Any,
+    Clients = Client,
 }

@@ -9,4 +9,5 @@ public enum ApptPlacement : byte
     /// <summary>Asked for: an answer owed, or declined.</summary>
     Offered = 2,
     Walk = 3,
+    Offer = Offered,
 }

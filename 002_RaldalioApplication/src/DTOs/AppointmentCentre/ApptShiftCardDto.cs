@@ -16,6 +16,9 @@ public sealed class ApptShiftCardDto
     public int? ShiftId { get; set; }
 
     public int? SeriesId { get; set; }
+
+    /// <summary>Whether the visit belongs to a series.</summary>
+    public bool IsSeries => SeriesId is not null;
     public DateTime? OccurrenceDate { get; set; }
     public int CoveredMinutes { get; set; }
     public string? Invoiced { get; set; }

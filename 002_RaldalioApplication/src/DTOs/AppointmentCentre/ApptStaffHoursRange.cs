@@ -12,4 +12,6 @@ public enum ApptStaffHoursRange : byte
     /// <summary>The pay fortnight ending with the date.</summary>
     Ending = Fortnight,
     LastWeek = Week,
+    RosterFortnight = Fortnight,
+    Period = Fortnight,
 }

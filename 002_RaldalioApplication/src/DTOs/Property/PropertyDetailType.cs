@@ -8,5 +8,7 @@ public enum PropertyDetailType
     Words,
     Date,
     Number,
-    YesNo
+    YesNo,
+    Text = Words,
+    Flag = YesNo,
 }

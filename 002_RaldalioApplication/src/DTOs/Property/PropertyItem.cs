@@ -18,6 +18,7 @@ public enum PropertyStatus
     Retired = Disposed,
     Scrapped = Disposed,
     Returned = InStore,
+    Repair = Repairing,
 }
 
 /// <summary>
@@ -29,7 +30,8 @@ public enum PropertyStatusAct
     BackFromRepair,
     Dispose,
     Found,
-    Move
+    Move,
+    BackInStore = BackFromRepair,
 }
 
 /// <summary>
@@ -42,6 +44,7 @@ public enum PropertyBookingState
     Returned,
     Cancelled,
     Out = PickedUp,
+    Pending = Booked,
 }
 
 /// <summary>

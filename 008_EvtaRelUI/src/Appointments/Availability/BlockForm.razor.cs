@@ -117,7 +117,7 @@ public class BlockForm : ComponentBase, IDisposable
             // reason, is kept as an option under its stored label. It is built as a required
             // cannot-work reason applying to both, so it stays pickable and shown.
             if (_reasonId != 0 && list.All(r => r.Id != _reasonId) && Centre.BlockReasons.All(r => r.Id != _reasonId) && _reasonLabel is { } label)
-                list.Add(new ApptBlockReasonDto { Id = _reasonId, Name = label, Zone = BlockRules.Zone(BlockEnforcement.Required, BlockAppliesTo.Both, label, BlockReasonKind.CannotWork) });
+                list.Add(new ApptBlockReasonDto { Id = _reasonId, Name = label, Zone = BlockRules.Zone(BlockEnforcement.Block, BlockAppliesTo.Both, label, BlockReasonKind.Unavailable) });
             return list;
         }
     }

@@ -102,7 +102,7 @@ public partial class CoverOffers : ComponentBase, IAsyncDisposable
             __builder.OpenElement(26, "span");
             __builder.AddAttribute(27, "class", "acv-k acv-ost");
             __builder.AddAttribute(28, "data-t", CoverBoard.ToneKey(state.Tone));
-            __builder.AddContent(29, state.Words);
+            __builder.AddContent(29, state.Text);
             __builder.CloseElement();
             __builder.AddMarkupContent(30, "\r\n            ");
             __builder.OpenElement(31, "span");
@@ -175,14 +175,14 @@ public partial class CoverOffers : ComponentBase, IAsyncDisposable
         if (stepOff && ! _focusProblem && ! _focusNow)
         {
             _focus ??= new CoverFocus(Js);
-            await _focus.FirstAsync(first: true, "acv-offers-head");
+            await _focus.FirstAsync(onlyIfLost: true, "acv-offers-head");
         }
 
         if (_focusProblem)
         {
             _focusProblem = false;
             _focus ??= new CoverFocus(Js);
-            await _focus.FirstAsync(first: true, "acv-offers-problem", "acv-offers-head");
+            await _focus.FirstAsync(onlyIfLost: true, "acv-offers-problem", "acv-offers-head");
             // The problem alert wins over any data focus this pass; the heading is the fallback if
             // the alert was not drawn.
             return;
@@ -194,7 +194,7 @@ public partial class CoverOffers : ComponentBase, IAsyncDisposable
 
         _focusNow = false;
         _focus ??= new CoverFocus(Js);
-        await _focus.FirstAsync(first: true, "acv-offers-head");
+        await _focus.FirstAsync(onlyIfLost: true, "acv-offers-head");
     }
     private async Task WithdrawAsync(Raldalio.Application.DTOs.AppointmentCentre.ApptOfferDto offer)
     {

@@ -343,7 +343,7 @@ public partial class CoverSeatDetail : ComponentBase, IAsyncDisposable
                 }
                 if (bulk is not null && bulk.Give)
                 {
-                    __builder.OpenComponent<EvtaRel.UI.Appointments.CoverTab.NotifyNote>(154);
+                    __builder.OpenComponent<EvtaRel.UI.Appointments.NotifyNote>(154);
                     __builder.AddComponentParameter(155, "Centre", (object?)(Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Raldalio.Application.DTOs.AppointmentCentre.ApptCentreDto>(Centre)));
                     __builder.CloseComponent();
                 }

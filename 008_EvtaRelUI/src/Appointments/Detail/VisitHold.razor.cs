@@ -1,4 +1,5 @@
 using Raldalio.Application.DTOs.AppointmentCentre;
+using Raldalio.Client.Appointments;
 using Micro = Microsoft.AspNetCore.Components;
 
 namespace EvtaRel.UI.Appointments.Detail;

@@ -295,13 +295,13 @@ public class VisitRemoveForm : ComponentBase, IDisposable
         __builder.AddMarkupContent(51, "\r\n    ");
         __builder.OpenElement(52, "div");
         __builder.AddAttribute(53, "class", "avd-facts");
-        __builder.OpenComponent<global::EvtaRel.UI.Appointments.Detail.NoNoticeTick>(54);
+        __builder.OpenComponent<global::EvtaRel.UI.Appointments.NoNoticeTick>(54);
         __builder.AddComponentParameter(55, "Show", (bool)(Centre?.Viewer.CanChange ?? false));
         __builder.AddComponentParameter(56, "Value", (bool)(_noNotice));
         __builder.AddComponentParameter(57, "ValueChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<bool>(this, __value => _noNotice = __value));
         __builder.CloseComponent();
         __builder.AddMarkupContent(58, "\r\n        ");
-        __builder.OpenComponent<global::EvtaRel.UI.Appointments.Detail.NotifyNote>(59);
+        __builder.OpenComponent<global::EvtaRel.UI.Appointments.NotifyNote>(59);
         __builder.AddComponentParameter(60, "Centre", (global::Raldalio.Application.DTOs.AppointmentCentre.ApptCentreDto?)(Centre));
         __builder.CloseComponent();
         __builder.AddMarkupContent(61, "\r\n        ");

@@ -334,7 +334,7 @@ public class GroupDialog : ComponentBase, IAsyncDisposable
                 builder.AddAttribute(152, "value");
                 builder.AddContent(153, DrawerGroups.Follows(DrawerGroups.SplitOption(Centre.Settings.GroupShareSplit)));
                 builder.CloseElement();
-                foreach (var split in Enum.GetValues<GroupShareSplit>())
+                foreach (var split in Enum.GetValues<GroupShareSplit>().Distinct())
                 {
                     builder.OpenElement(154, "option");
                     builder.AddAttribute(155, "value", (int)split);

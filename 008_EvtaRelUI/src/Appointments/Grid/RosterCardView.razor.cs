@@ -490,9 +490,9 @@ public partial class RosterCardView : ComponentBase
         return OnContext.InvokeAsync(new RosterMenuRequest(
             c.Key, default(System.DateTime?), default(int?),
             e.ClientX, e.ClientY, who, when,
-            CanComplete: c.Kind == CM.CardKind.Placement && Context.Side == RosterSide.Outside,
-            Whole: c.Members.Count == 1 && c.Members[0].IsOpen,
-            OpenAsClient: c.OpenAsClient ? Context.ClientId : null));
+            SharedShift: c.Kind == CM.CardKind.Placement && Context.Side == RosterSide.Outside,
+            OpenSeat: c.Members.Count == 1 && c.Members[0].IsOpen,
+            AsClientId: c.OpenAsClient ? Context.ClientId : null));
     }
 
     /// <summary>

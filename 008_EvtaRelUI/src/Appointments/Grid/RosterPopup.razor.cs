@@ -135,7 +135,7 @@ public partial class RosterPopup : ComponentBase, IAsyncDisposable
         var (head, sub) = GridCards.MenuHead(visit, Context);
         await CloseAsync(restoreFocus: true);
         await OnContext.InvokeAsync(new RosterMenuRequest(visit.Key, null, null, e.ClientX, e.ClientY, head, sub,
-            Preselected: false, IsOpen: visit.IsOpen, p.OpenAsClient ? Context.ClientId : null));
+            SharedShift: false, OpenSeat: visit.IsOpen, p.OpenAsClient ? Context.ClientId : null));
     }
 
     private async Task CloseAsync(bool restoreFocus)

@@ -45,7 +45,7 @@ public static class OwnRosterAsks
     {
         VisitSlide visit when visit.OpenOn == VisitStart.Cancel
             && OwnRosterRules.OwnShiftId(visit.Key) is { } cancelled
-            => new OwnShiftSlide(cancelled, CreateOnly: true),
+            => new OwnShiftSlide(cancelled, AskCancel: true),
         VisitSlide visit when OwnRosterRules.OwnShiftId(visit.Key) is { } shift
             => new OwnShiftSlide(shift),
         BookSlide { Seed: { Key: { } changed, Copy: false } }

@@ -32,5 +32,5 @@ public partial class PropBookingView : ComponentBase
     /// still name it.
     /// </summary>
     Task Push(string mode) =>
-        OnPush.InvokeAsync(new PropFrame(mode, Booking?.CarItemId, BookingId: BookingId));
+        OnPush.InvokeAsync(new PropFrame(mode, Booking?.CarItemId, Booking: BookingId));
 }

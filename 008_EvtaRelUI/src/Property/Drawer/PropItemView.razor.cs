@@ -228,7 +228,7 @@ public class PropItemView : ComponentBase, IDisposable
                 __builder.OpenElement(16, "button");
                 __builder.AddAttribute(17, "type", "button");
                 __builder.AddAttribute(18, "class", "pd-slink");
-                __builder.AddAttribute(19, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => Push(new PropFrame("holder", HolderId: holder))));
+                __builder.AddAttribute(19, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => Push(new PropFrame("holder", Holder: holder))));
                 __builder.AddMarkupContent(20, "\r\n                    What ");
                 __builder.AddContent(21, FirstName(Index.PersonName(holder)));
                 __builder.AddMarkupContent(22, " holds\r\n                ");

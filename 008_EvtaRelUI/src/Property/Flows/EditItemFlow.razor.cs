@@ -1,5 +1,6 @@
 using EvtaRel.UI.Components;
 using Raldalio.Application.DTOs.Property;
+using Microsoft.AspNetCore.Components;
 
 namespace EvtaRel.UI.Property.Flows;
 
