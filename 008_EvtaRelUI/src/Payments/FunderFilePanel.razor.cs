@@ -54,6 +54,9 @@ public partial class FunderFilePanel : ComponentBase
     /// <summary>Fires when the reader backs out.</summary>
     [Parameter] public EventCallback OnCancel { get; set; }
 
+    /// <summary>Opened from one invoice run, whose answer it records.</summary>
+    private bool InRun => RunId is not null;
+
     [Inject] private IRaldalioApiClient Api { get; set; } = default!;
 
     private string DropSub => InRun

@@ -159,6 +159,9 @@ public partial class PayrollPayRatesPane : ComponentBase, IDisposable
     /// An empty box is never dirty, so clearing it and closing asks nothing. Retyping the held
     /// rate, as 23.5 for 23.50, is not dirty either, because the decimals compare equal.
     /// </summary>
+    /// <summary>What is typed is a rate that can be set.</summary>
+    private bool RateValid => RateTyped is not null;
+
     private bool RateDirty => _editing is { } r && CanSet(r) && _rateText.Length > 0 && RateTyped != r.Rate;
 
     private async Task SaveRateAsync()
