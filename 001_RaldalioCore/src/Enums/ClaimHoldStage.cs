@@ -10,4 +10,5 @@ public enum ClaimHoldStage
     Migrated = 4,
     SentBack = 5,
     SentBackByPayments = 6,
+    None = Unknown,
 }

@@ -20,4 +20,6 @@ public enum ClaimReviewStatus
     NotInReview = None,
     Confirmed = Approved,
     Pending = PendingReview,
+    PendingPay = AwaitingFinance,
+    Cleared = Approved,
 }

@@ -233,6 +233,8 @@ namespace Raldalio.Core.Enums
         SignInContactChanged = 35,
         AdminExport = DataExported,
         Suspended = Deactivated,
+        Reinstated = Reactivated,
+        PositionChanged = RoleChanged,
     }
 
     public enum UserStatus

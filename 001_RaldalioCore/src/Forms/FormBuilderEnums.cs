@@ -175,6 +175,8 @@ public enum FormDecision
     ConfigLoop = 10,
     Loop = 11,
     Loops = 12,
+    MoreActions = 13,
+    Sign = Acknowledge,
 }
 
 /// <summary>What a person can do to a form right now.</summary>

@@ -75,6 +75,7 @@ namespace Raldalio.Core.Funding
         Left = LeftForNext,
         Undecided = Open,
         NotYet = LeftForNext,
+        None = Open,
     }
 
     public enum AgencyLineState
@@ -105,7 +106,8 @@ namespace Raldalio.Core.Funding
         None = 0,
         Matches = 1,
         DoesNotMatch = 2,
-        Unanswered = None
+        Unanswered = None,
+        Differs = DoesNotMatch,
     }
 
     public enum CheckTier

@@ -34,6 +34,15 @@ namespace Raldalio.Core.Governance
         Policies = Documents,
         PlanHeader = PlanWhole,
         PlanActions = 12,
+        Policy = Documents,
+        Standard = Compliance,
+        LongTerm = PlanActions,
+        PlanAction = PlanActions,
+        Financial = Finance,
+        Contract = Contracts,
+        General = PlanWhole,
+        /// <summary>A framework requirement, read by its clause rather than one record.</summary>
+        Requirement = 13,
     }
 
     /// <summary>Severity — drives derived row colour. Low · Medium · High · Extreme (the 4-step ladder).</summary>
@@ -61,6 +70,7 @@ namespace Raldalio.Core.Governance
         Complete   = 4,
         Done = Complete,
         Working = Underway,
+        Missed = 5,
     }
 
     /// <summary>Compliance-item state.</summary>
@@ -123,6 +133,8 @@ namespace Raldalio.Core.Governance
         Draft    = 0,
         Approved = 1, // editing an Approved meeting's resolutions triggers the record-correction notice
         Abandoned = 2,
+        Held = Approved,
+        Confirmed = Approved,
     }
 
     public enum GovActionStatus : byte
@@ -132,6 +144,7 @@ namespace Raldalio.Core.Governance
         /// </summary>
         Open     = 0,
         Complete = 1,
+        Completed = Complete,
     }
 
     public enum GovAttendance : byte
@@ -163,6 +176,7 @@ namespace Raldalio.Core.Governance
         /// </summary>
         Entered        = 0,
         CarriedFromPc3 = 1,
+        Migrated = CarriedFromPc3,
     }
 
     /// <summary>What a block of a policy document is.</summary>
@@ -208,5 +222,7 @@ namespace Raldalio.Core.Governance
         PageFurniture = 2,
         LeftOut       = 3,
         Changed       = 4,
+        Matched       = Kept,
+        Furniture     = PageFurniture,
     }
 }

@@ -345,7 +345,10 @@ public static class GovernanceRules
         /// <summary>
         /// Saving needs only the text and the full import; no approver is asked for.
         /// </summary>
-        NotApprovedYet
+        NotApprovedYet,
+        None = NotPicked,
+        Yes = AlreadyApproved,
+        No = NotApprovedYet,
     }
 
     /// <summary>Whether an import can be saved. When the Board has already approved

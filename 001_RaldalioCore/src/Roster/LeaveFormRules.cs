@@ -173,6 +173,9 @@ public static class LeaveFormRules
         Worked = 6,
         Covered = OpenSeat,
         Taken = HolidayTaken,
+        Covering = OpenSeat,
+        /// <summary>The hours the worker keeps on a split shift: not leave.</summary>
+        Keeps = 7,
     }
 
     public enum Restore

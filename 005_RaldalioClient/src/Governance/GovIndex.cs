@@ -171,6 +171,8 @@ public sealed class GovIndex
     public static string ArchivedLine(GovDocumentDto d) =>
         $"{(d.ArchivedOn is { } day ? "Archived " + Day(day) : "Archived")} · {(!string.IsNullOrEmpty(d.ReplacedByTitle) ? "replaced by " + d.ReplacedByTitle : d.ReplacedById is null ? "not replaced" : "replaced")}" +
         $" · {d.Versions.Count(v => !v.FromHistory) switch { 1 => "1 version", var n => n.ToString(Nz) + " versions" }}";
+    /// <summary>Whether the document is filed away: only the Archived list carries ArchivedOn.</summary>
+    public static bool IsArchived(GovDocumentDto d) => d.ArchivedOn is not null;
     /// <summary>The live policies that could be named as replacing this document.</summary>
     public IReadOnlyList<GovDocumentDto> Replacements(GovDocumentDto d) =>
         Centre.Documents.Where(x => x.Id != d.Id && x.Kind == GovDocumentKind.Policy && (d.BoardOnly || !x.BoardOnly)).ToList();

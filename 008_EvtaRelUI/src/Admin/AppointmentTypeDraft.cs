@@ -608,7 +608,7 @@ public sealed class AppointmentTypeDraft
     /// <summary>
     /// A blank name previews as "New type" instead of empty text.
     /// </summary>
-    public Facts Facts => new(Saved.Id, _now.Name.Trim().Length == 0 ? "New type" : _now.Name.Trim(), _now.Colour,
+    public Raldalio.Client.Appointments.TypePreview.Facts Facts => new(Saved.Id, _now.Name.Trim().Length == 0 ? "New type" : _now.Name.Trim(), _now.Colour,
         // A type that works like nothing yet is previewed as a sleep-over.
         _now.Category is WorkCategory.NotBooked ? WorkCategory.SleepOver : _now.Category,
         _now.Paid,

@@ -462,7 +462,7 @@ public sealed class MailSettingsDraft
     /// structure.
     /// </summary>
     private TeamTree Tree() => new(
-        Saved.Teams.Select(t => new TeamNode(t.Id, t.ParentId, null, true)));
+        Saved.Teams.Select(t => new TeamTree.Node(t.Id, t.ParentId, true, null)));
 
     /// <summary>
     /// For example, the names Deputy, Lead and Nurse give "Deputy, Lead and Nurse are in the band

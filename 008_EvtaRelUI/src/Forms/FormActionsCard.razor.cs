@@ -120,4 +120,6 @@ public partial class FormActionsCard : ComponentBase
 
         builder.CloseElement();
     }
+
+    private static bool IsDone(FormActionDto a) => a.DoneAt is not null;
 }

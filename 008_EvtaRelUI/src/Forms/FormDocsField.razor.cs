@@ -76,7 +76,7 @@ public partial class FormDocsField
         var remaining = (Value?.Documents ?? new List<Guid>()).Where(d => d != id).ToList();
         // Removing the last file sets the value to null instead of an empty list; when Value is
         // null the list is empty and null is sent.
-        return Changed.InvokeAsync(remaining.Count == 0 ? null : Value!.Value with { Documents = remaining });
+        return Changed.InvokeAsync(remaining.Count == 0 ? null : Value! with { Documents = remaining });
     }
 
     private async Task OpenAsync(FormDocumentDto doc)

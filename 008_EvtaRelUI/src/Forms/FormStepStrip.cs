@@ -72,6 +72,10 @@ public static partial class FormStepStrip
             : k == at ? new StripStep(i.Label, Now, word) : new StripStep(i.Label, Next, "")).ToList();
     }
 
+    /// <summary>A position of a finished record: passed over when skipped, else done.</summary>
+    private static StripStep Ended((string Label, string Key) i, FormRecordDto r) =>
+        Passed(r, i.Key) ? new StripStep(i.Label, Next, Skipped) : new StripStep(i.Label, Done, "Done");
+
     /// <summary>A step the form moved past without it: optional, unfilled, and with
     /// no answer in its section — so it reads "Skipped" rather than "Done".</summary>
     private static bool Passed(FormRecordDto r, string key)

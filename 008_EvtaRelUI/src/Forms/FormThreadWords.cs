@@ -280,7 +280,7 @@ public static class FormThreadWords
                 FormDecision.Ask => new ThreadButton(ThreadAct.Ask, "Ask someone"),
                 FormDecision.HandOn => new ThreadButton(ThreadAct.HandOn, "Hand on"),
                 FormDecision.SendBackWithActions => new ThreadButton(ThreadAct.SendBackWithActions, "Send back with actions"),
-                FormDecision.SendBackWithActions => new ThreadButton(ThreadAct.MoreActions, "More actions"),
+                FormDecision.MoreActions => new ThreadButton(ThreadAct.MoreActions, "More actions"),
                 _ => new ThreadButton(ThreadAct.Decline, "Decline", "d"),
             });
         }

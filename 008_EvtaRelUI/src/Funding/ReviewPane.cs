@@ -183,8 +183,8 @@ public class ReviewPane : FundingPaneBase<ReviewRow, ReviewSelection>
         var rows = await Api.GetFundingReviewQueueAsync();
         var claims = ClaimSplitFold.Fold(rows.Where(r => r.Claim != null).Select(r => r.Claim));
         var absorbed = ClaimSplitFold.Absorbed(claims);
-        // ToDictionary throws if two folded claims with a split status share an ID.
-        var split = claims.Where(c => c.SplitStatus != null).ToDictionary(c => c.Id);
+        // ToDictionary throws if two folded claims share an ID.
+        var split = claims.Where(c => c.IrdPartRow != null).ToDictionary(c => c.Id);
         return rows
             .Where(r => r.Claim == null || !absorbed.Contains(r.Claim.Id))
             .Select(r => new ReviewRow(r, r.Claim != null && split.TryGetValue(r.Claim.Id, out var p) ? p : null))

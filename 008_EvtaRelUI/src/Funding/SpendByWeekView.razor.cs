@@ -311,10 +311,10 @@ public class SpendByWeekView : ComponentBase
             XlsxSheet.Money<SpendWeek>("Paid", w => w.Paid),
             XlsxSheet.Money<SpendWeek>("Claimed, not paid yet", w => w.NotPaid),
             XlsxSheet.Money<SpendWeek>("Not claimed yet", w => w.Projected),
-            XlsxSheet.Money<SpendWeek>("Weekly share", _ => share, totals: false),
-            XlsxSheet.Money<SpendWeek>("Over the share", w => w.Spent > share ? w.Spent - share : 0M, totals: false),
-            XlsxSheet.Money<SpendWeek>("Spent, added up", w => running[w.Index], totals: false),
-            XlsxSheet.Money<SpendWeek>("Allowed so far", w => share * (w.Index + 1), totals: false),
+            XlsxSheet.Money<SpendWeek>("Weekly share", _ => share, total: false),
+            XlsxSheet.Money<SpendWeek>("Over the share", w => w.Spent > share ? w.Spent - share : 0M, total: false),
+            XlsxSheet.Money<SpendWeek>("Spent, added up", w => running[w.Index], total: false),
+            XlsxSheet.Money<SpendWeek>("Allowed so far", w => share * (w.Index + 1), total: false),
             XlsxSheet.Column<SpendWeek>("Week started", w => w.Reached ? "Yes" : "No"),
             XlsxSheet.Column<SpendWeek>("Claims", w => w.Claims.Count)
         };

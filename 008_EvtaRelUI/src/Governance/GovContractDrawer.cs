@@ -1077,7 +1077,7 @@ public class GovContractDrawer : ComponentBase, IDisposable
         public List<int> Types = new() { 0 };
         public DateTime? Start;
         public DateTime? End;
-        public ContractPer Per = ContractPer.PerWeek;
+        public ContractPer Per = ContractPer.Hour;
 
         /// <summary>
         /// With exactly one funder to choose from, it is preselected; otherwise the picker starts

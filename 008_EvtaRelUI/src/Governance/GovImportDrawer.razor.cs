@@ -536,7 +536,7 @@ public class GovImportDrawer : ComponentBase, IDisposable
                 boardOnly: row.Match?.BoardOnly ?? false,
                 fileName: row.FileName,
                 contentType: row.ContentType.Length > 0 ? row.ContentType : ContentTypeOf(row.FileName),
-                data: row.Bytes!);
+                content: row.Bytes!);
             if (upload.File is null)
             {
                 Fail(row, upload.Problem ?? "The file was not uploaded.");
@@ -666,7 +666,7 @@ public class GovImportDrawer : ComponentBase, IDisposable
     private static string Summary(Row row)
     {
         var blocks = row.Layout?.Blocks ?? [];
-        var titles = blocks.Count(b => b.Kind == PolicyBlockKind.Title);
+        var titles = blocks.Count(b => b.Kind == PolicyBlockKind.Heading);
         var clauses = blocks.Count(b => b.Kind == PolicyBlockKind.Clause);
         var revisions = row.Layout?.History.Count ?? 0;
         // The counts are singular at exactly 1. For example, "3 pages · 2 headings, 14 clauses".

@@ -42,6 +42,12 @@ public partial class GovPolicyEditor : ComponentBase, IAsyncDisposable
     private bool _checksTicked;
     private string _view = StepWrite;
     private bool _startedEmpty;
+
+    /// <summary>A draft loaded with no text offers the ways to start it.</summary>
+    private bool Starting => _startedEmpty;
+
+    /// <summary>Approved by a Board decision, or by a named approver on a given day.</summary>
+    private bool CanApprove => GovernanceRules.CanApproveVersion(_decisionItemId != 0, _approvedBy.Length > 0, _approvedOn is not null);
     private string _start = StartWrite;
     private string? _focus;
     private (string id, int place)? _focusAfter;

@@ -848,7 +848,7 @@ public class GovPolicyView : ComponentBase
         if (d.Draft is not null) return (steps, 0);
         // Index 3 is Live, shown when an approved version waits for its in-force date.
         if (waiting is not null) return (steps, 3);
-        if (Index.InForce(d) is not null || d.Kind == GovDocumentKind.Document) return null;
+        if (Index.InForce(d) is not null || d.Kind == GovDocumentKind.GovernanceDocument) return null;
         return (steps, 0);
     }
 

@@ -13,6 +13,9 @@ public sealed class ChangeCommsGroupRequest
 
 public sealed class CommsDnsRecordDto
 {
+    public string Type { get; set; } = string.Empty;
+    public string Name { get; set; } = string.Empty;
+    public string Value { get; set; } = string.Empty;
 }
 
 public sealed class CommsFileContentDto

@@ -32,6 +32,9 @@ public sealed class GovComplaintDto
 
 public sealed class GovContractServiceTypeDto
 {
+    public int Id { get; set; }
+    public string Code { get; set; } = string.Empty;
+    public string Name { get; set; } = string.Empty;
 }
 
 public sealed class GovFileContentDto
@@ -43,12 +46,14 @@ public sealed class GovFileContentDto
 
 public sealed class GovPriorityDto
 {
+    public int Id { get; set; }
+    public string Name { get; set; } = string.Empty;
     public List<GovPlanActionDto> Actions { get; set; } = new();
 }
 
 public sealed class GovUpdateRequest
 {
-    public DateTime OnDate { get; set; }
+    public DateTime? OnDate { get; set; }
     public int RecordId { get; set; }
     public string State { get; set; } = string.Empty;
     public string Text { get; set; } = string.Empty;

@@ -33,6 +33,8 @@ public sealed class ModuleSwitchResultDto
     public string Module { get; set; } = string.Empty;
     public List<string> Refusals { get; set; } = new();
     public List<string> Warnings { get; set; } = new();
+    public ModuleSwitchStatus Status { get; set; }
+    public OlderInstallsDto? OlderInstalls { get; set; }
 }
 
 public sealed class TenantActivityLogDto

@@ -14,6 +14,8 @@ public sealed class BundleDto
     /// <summary>How many positions hold the bundle.</summary>
     public int HeldByPositions { get; set; }
     public int SortOrder { get; set; }
+    /// <summary>What the bundle is for, in a line.</summary>
+    public string Intent { get; set; } = string.Empty;
 }
 
 public sealed class KeySetResultDto
@@ -39,7 +41,7 @@ public sealed class PositionBundlesDto
     public List<BundleDto> Bundles { get; set; } = new();
     public List<string> EffectiveKeys { get; set; } = new();
     public int HolderCount { get; set; }
-    public string Lines { get; set; } = string.Empty;
+    public Dictionary<string, PermissionLineDto> Lines { get; set; } = new();
     public int Rank { get; set; }
     public int RoleId { get; set; }
     public string RoleName { get; set; } = string.Empty;

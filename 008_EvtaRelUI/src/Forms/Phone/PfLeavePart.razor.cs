@@ -596,7 +596,7 @@ public class PfLeavePart : ComponentBase
     LeavePreviewDto? p1 = Preview;
     // An advance is offered only for annual leave, and only when an advance already has words or
     // one can be asked for.
-    if (p1 != null && b.Type == LedgerType.Annual)
+    if (p1 != null && b.Type == Raldalio.Core.Payroll.LeaveBalanceType.ShiftWorkAnnual)
     {
         if (p1.AdvanceWords != null || p1.CanAskAdvance)
         {

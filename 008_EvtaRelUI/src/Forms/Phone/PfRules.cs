@@ -321,7 +321,7 @@ public static partial class PfRules
     /// yes/no as Yes or No.</summary>
     public static string ReadWords(FormFieldDef f, FormValue v) => f.Kind switch
     {
-        FormFieldKind.TimeOnly => TimeWords(v.Time) ?? "",
+        FormFieldKind.Time => TimeWords(v.Time) ?? "",
         FormFieldKind.DateAndTime => v.Date is { } d
             ? Date(d) + (TimeWords(v.Time) is { } t ? ", " + t : "")
             : TimeWords(v.Time) ?? "",

@@ -52,4 +52,7 @@ public static partial class PfRules
     public static (IReadOnlyList<ThreadButton> Buttons, IReadOnlyList<string> Moves) MovesOf(FormRecordDto r, ThreadBar bar) => IsStaffReview(r)
         ? (Array.Empty<ThreadButton>(), r.Row.State == FormRecordState.Closed ? Array.Empty<string>() : new[] { ReviewOnPcWords })
         : Split(bar);
+
+    /// <summary>A form tied to a staff review, which the phone only shows.</summary>
+    private static bool IsStaffReview(FormRecordDto r) => r.Row.StaffReviewId is not null;
 }

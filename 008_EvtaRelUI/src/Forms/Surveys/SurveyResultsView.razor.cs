@@ -230,7 +230,7 @@ public partial class SurveyResultsView
         var subtitle = $"{r.Send.Reference} · {SurveyRules.AnsweredLine(r.Send.Channel, r.Send.Answered, r.Send.SentTo)} answered · {SurveyRules.PrivacyWord(r.Send.Privacy)}";
         return Task.FromResult(XlsxSheet.Build(
             title: r.Send.Title,
-            subtitle: subtitle,
+            shown: subtitle,
             sheetName: "Answers",
             columns: columns,
             rows: rows));

@@ -21,7 +21,7 @@ public class SurveysPane : ComponentBase, IDisposable
 {
     /// <summary>The channel choices in the send drawer's "How it reaches them" control, derived once from the presentation facts.</summary>
     private static readonly IReadOnlyList<DsSegment.Option> ChannelOptions = SurveyListRules.Channels
-        .Select(c => new DsSegment.Option(c.Channel.ToString(), c.Label))
+        .Select(c => new DsSegment.Option(c.Value.ToString(), c.Label))
         .ToList();
 
     private readonly List<GridColumn<SurveySendRowDto>> _columns = new()
