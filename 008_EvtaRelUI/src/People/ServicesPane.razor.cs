@@ -333,7 +333,6 @@ public class ServicesPane : ComponentBase, IDisposable
         ServiceLineStatus.Approved    => "warn",
         ServiceLineStatus.PendingExit => "warn",
         ServiceLineStatus.Exited      => "muted",
-        ServiceLineStatus.Ended       => "muted",
         _ => "neutral",
     };
 

@@ -1004,7 +1004,7 @@ public class RequestsPane : ComponentBase, IDisposable
         _decisionFailure = null;
         try
         {
-            await Api.ApproveMembershipRequestAsync(request.Id);
+            await Api.ApproveMembershipRequestAsync(request.Id, null);
             // Approving reloads all three queues from the server instead of editing _pending
             // locally, so status, count and export follow what the server now holds.
             await LoadAsync();

@@ -177,7 +177,7 @@ public class VisitorStaffPick : ComponentBase
 
             // Only active employees are searched, capped at eight suggestions.
             var page = await Api.GetUsersAsync(
-                types: [UserType.Staff],
+                userTypes: [UserType.Staff],
                 isActive: true,
                 search: _term.Trim(),
                 pageSize: 8);

@@ -69,14 +69,26 @@ public sealed class SaClauseSaveRequest
     public string Category { get; set; } = string.Empty;
     public string Name { get; set; } = string.Empty;
     public string Title { get; set; } = string.Empty;
+    /// <summary>The clause's wording.</summary>
+    public string Content { get; set; } = string.Empty;
 }
 
 public sealed class SaFieldDto
 {
+    public string Label { get; set; } = string.Empty;
+    public string Value { get; set; } = string.Empty;
 }
 
 public sealed class SaMailDraftDto
 {
+    public string To { get; set; } = string.Empty;
+    public string Cc { get; set; } = string.Empty;
+    public string Subject { get; set; } = string.Empty;
+    public string Body { get; set; } = string.Empty;
+    /// <summary>What the email was prefilled from, said under its heading.</summary>
+    public string? Prefill { get; set; }
+    public string? AttachmentName { get; set; }
+    public string? AttachmentNote { get; set; }
 }
 
 public sealed class SaMailTokenDto
@@ -85,6 +97,10 @@ public sealed class SaMailTokenDto
     public string Key { get; set; } = string.Empty;
     public string Label { get; set; } = string.Empty;
     public bool Resolved { get; set; }
+    /// <summary>The group the token is listed under.</summary>
+    public string Group { get; set; } = string.Empty;
+    /// <summary>The placeholder as it is written into the wording.</summary>
+    public string Token { get; set; } = string.Empty;
 }
 
 public sealed class SaPlaceholderDto
@@ -103,6 +119,9 @@ public sealed class SaPreviewChoiceDto
 
 public sealed class SaPrintOptionDto
 {
+    public string Key { get; set; } = string.Empty;
+    public string Label { get; set; } = string.Empty;
+    public bool On { get; set; }
 }
 
 public sealed class SaResolvedTokenDto
@@ -111,7 +130,8 @@ public sealed class SaResolvedTokenDto
 
 public sealed class SaSectionPrintRequest
 {
-    public string Fields { get; set; } = string.Empty;
+    /// <summary>The keys of the print options ticked on.</summary>
+    public List<string> Fields { get; set; } = new();
 }
 
 public sealed class SaSendRequest

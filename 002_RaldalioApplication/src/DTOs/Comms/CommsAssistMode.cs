@@ -12,4 +12,6 @@ public enum CommsAssistMode : byte
     Check = 0,
     Adjust = 1,
     Draft = 2,
+    /// <summary>A proofread is a check.</summary>
+    Proofread = Check,
 }

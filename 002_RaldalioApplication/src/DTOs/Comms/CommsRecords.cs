@@ -17,12 +17,16 @@ public sealed class CommsDnsRecordDto
 
 public sealed class CommsFileContentDto
 {
+    public string ContentType { get; set; } = string.Empty;
+    public string Base64 { get; set; } = string.Empty;
 }
 
 public sealed class CommsFileDto
 {
-    public string Bytes { get; set; } = string.Empty;
+    public long Bytes { get; set; }
     public int Id { get; set; }
+    public string ContentType { get; set; } = string.Empty;
+    public string FileName { get; set; } = string.Empty;
 }
 
 public sealed class CommsGroupFilterDto
@@ -49,7 +53,7 @@ public sealed class CommsSignatureDto
     public int? ImageFileId { get; set; }
     public string Name { get; set; } = string.Empty;
     public string? Phone { get; set; }
-    public bool Position { get; set; }
+    public string? Position { get; set; }
     public string Saved { get; set; } = string.Empty;
     public string SignOff { get; set; } = string.Empty;
 }

@@ -261,6 +261,8 @@ namespace Raldalio.Application.DTOs.Mail
         public bool YouAreFor { get; set; }
         public string ForName { get; set; } = string.Empty;
         public DateTime CreatedAt { get; set; }
+        /// <summary>How many of the copies are not read yet.</summary>
+        public int UnreadCopies { get; set; }
     }
 
     public sealed class MailSendDto
@@ -341,6 +343,8 @@ namespace Raldalio.Application.DTOs.Mail
         public int Id { get; set; }
         public string Name { get; set; } = string.Empty;
         public List<MailPersonPickDto> People { get; set; } = new();
+        /// <summary>How many of the group the server left out.</summary>
+        public int LeftOut { get; set; }
     }
 
     public sealed class MailOwnGroupRequest
@@ -354,6 +358,9 @@ namespace Raldalio.Application.DTOs.Mail
     public sealed class MailPlanPeopleDto
     {
         public int ClientId { get; set; }
+        public string ClientName { get; set; } = string.Empty;
+        /// <summary>Whether the client is the caller's own.</summary>
+        public bool Yours { get; set; }
         public List<MailPlanPersonDto> People { get; set; } = new();
     }
 
@@ -422,5 +429,7 @@ namespace Raldalio.Application.DTOs.Mail
     {
         public string Body { get; set; } = string.Empty;
         public string? Note { get; set; }
+        /// <summary>Why nothing was written, when the assistant could not.</summary>
+        public string? Problem { get; set; }
     }
 }

@@ -2,7 +2,7 @@ namespace Raldalio.Application.DTOs.Taxis;
 
 public sealed class TaxiCompanyDto
 {
-    public int AccountNumber { get; set; }
+    public string? AccountNumber { get; set; }
     public string BookingNotes { get; set; } = string.Empty;
     public int ClientCount { get; set; }
     public string Email { get; set; } = string.Empty;

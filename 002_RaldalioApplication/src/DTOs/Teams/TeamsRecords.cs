@@ -1,3 +1,5 @@
+using Raldalio.Core.Enums;
+
 namespace Raldalio.Application.DTOs.Teams;
 
 public sealed class ArchiveTeamMemberDto
@@ -22,7 +24,7 @@ public sealed class BatchUpdateMembersResult
 
 public sealed class CreateMembershipRequestDto
 {
-    public string Action { get; set; } = string.Empty;
+    public RequestAction Action { get; set; }
     public string Reason { get; set; } = string.Empty;
     public int TargetUserId { get; set; }
     public int TeamId { get; set; }
@@ -34,13 +36,13 @@ public sealed class MembershipRequestDetailDto
 
 public sealed class MembershipRequestListDto
 {
-    public string Action { get; set; } = string.Empty;
+    public RequestAction Action { get; set; }
     public bool HasWarning { get; set; }
-    public int Id { get; set; }
+    public Guid Id { get; set; }
     public DateTime RequestedAt { get; set; }
     public string RequestedByName { get; set; } = string.Empty;
     public string? RoutedToName { get; set; }
-    public string Status { get; set; } = string.Empty;
+    public RequestStatus Status { get; set; }
     public string TargetUserName { get; set; } = string.Empty;
     public string TeamName { get; set; } = string.Empty;
     public string WarningMessage { get; set; } = string.Empty;
@@ -48,7 +50,8 @@ public sealed class MembershipRequestListDto
 
 public sealed class MembershipRequestStatsDto
 {
-    public bool PendingApprovals { get; set; }
+    /// <summary>How many requests wait on the caller's approval.</summary>
+    public int PendingApprovals { get; set; }
 }
 
 public sealed class PrimaryTeamMemberDto
@@ -72,10 +75,10 @@ public sealed class RestorePrimaryTeamCandidateDto
 
 public sealed class SystemTeamDto
 {
-    public List<string> Members { get; set; } = new();
+    public List<SystemTeamPersonDto> Members { get; set; } = new();
     public string Name { get; set; } = string.Empty;
     public bool Ready { get; set; }
-    public bool Role { get; set; }
+    public int Role { get; set; }
     public string Badge { get; set; } = string.Empty;
     public bool CanChange { get; set; }
     /// <summary>What the team is for, in a few words.</summary>

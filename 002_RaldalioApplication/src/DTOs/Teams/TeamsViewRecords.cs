@@ -4,9 +4,12 @@ public sealed class LeaveCoverAskRequest
 {
     public DateTime FromDate { get; set; }
     public int ManagerUserId { get; set; }
-    public List<string> Teams { get; set; } = new();
+    public List<LeaveCoverAskTeam> Teams { get; set; } = new();
     public DateTime ToDate { get; set; }
 }
+
+/// <summary>One team the leave is covered in, and who covers it.</summary>
+public sealed record LeaveCoverAskTeam(int TeamId, int CoverUserId);
 
 public sealed class LeaveCoverKindDto
 {

@@ -315,7 +315,7 @@ public sealed class ComposeTeamWorkflow : TeamWorkflow
         {
             var page = await _api.GetUsersAsync(userTypes: [UserType.Standard, UserType.StatsOnly], isActive: true,
                 sortBy: "name", pageSize: 200);
-            _allLeaders = page.Items.Select(p => new LeaderOption(p.Id, p.FullName, p.FullName.Abbr(), p.RoleName))
+            _allLeaders = page.Items.Select(p => new LeaderOption(p.Id, p.FullName, WfWorkflow.Abbr(p.FullName), p.RoleName))
                 .OrderBy(p => p.Name, StringComparer.OrdinalIgnoreCase).ToList();
 
             // The source team's leader is the starting point rather than an arbitrary pick.
@@ -400,7 +400,7 @@ public sealed class ComposeTeamWorkflow : TeamWorkflow
         _allMembers = members.OrderBy(m => m.Name, StringComparer.OrdinalIgnoreCase)
             .Select(m => new ComposeMember
             {
-                UserId = m.UserId, Name = m.Name, Abbr = m.Name.Abbr(), Role = m.RoleName ?? string.Empty,
+                UserId = m.UserId, Name = m.Name, Abbr = WfWorkflow.Abbr(m.Name), Role = m.RoleName ?? string.Empty,
                 IsClient = _model.IsClientRole(m.RoleName), IsTerminated = m.IsTerminated,
                 PrimaryHere = m.PrimaryTeamId == source.Id,
             }).ToList();
@@ -648,7 +648,7 @@ public sealed class ComposeTeamWorkflow : TeamWorkflow
             });
             done.Add(Name.Trim() + " was created.");
         }
-        catch (Exception ex) when (ex is ConnectivityException { Kind: ConnectivityKind.Response } lost)
+        catch (Exception ex) when (ex is ConnectivityException { Kind: ConnectivityKind.OutcomeUnknown } lost)
         {
             // The request went out but its answer was lost, so the team may exist. Saying "nothing
             // happened" here could lead to a duplicate team on retry, so the message asks the user

@@ -176,11 +176,8 @@ public sealed class RequestWorkflow : TeamWorkflow
             if (IsAdd)
             {
                 // One page of 200, searched client-side.
-                var all = await _api.GetUsersAsync(userTypes: null, zipDistrictIds: null, includeInactive: true,
-                    status: null, searchTerm: null, returningToWork: null, districtIds: null, gender: null,
-                    countryIds: null, minAge: null, maxAge: null, modernSlavery: false, nationalityCountryId: null,
-                    createdFrom: null, createdTo: null, qualificationIds: null, sortBy: "name", sortDescending: false,
-                    pageNumber: 1, pageSize: 200);
+                var all = await _api.GetUsersAsync(isActive: null, sortBy: "name", sortDescending: false,
+                    page: 1, pageSize: 200);
 
                 _allPeople = all.Items
                     .Select(p => new AccessPerson(p.Id, p.FullName, WfWorkflow.Abbr(p.FullName), p.RoleName,
