@@ -37,6 +37,9 @@ namespace Raldalio.Core.Funding
         Payee = PayeeDirect,
         InlandRevenue = Ird,
         InternationalTransfer = 4,
+        /// <summary>Withheld: no bank row and no file owed.</summary>
+        Withheld = 5,
+        DirectToIrd = Ird,
     }
 
     /// <summary>How strongly a direct credit flag is shown.</summary>
@@ -180,7 +183,9 @@ namespace Raldalio.Core.Funding
         Empty = 0,
         Incomplete = 1,
         Invalid = 2,
-        Valid = 3
+        Valid = 3,
+        TooShort = Incomplete,
+        Wrong = Invalid
     }
 
     public enum LedgerViewer
@@ -212,6 +217,7 @@ namespace Raldalio.Core.Funding
         NotPayable = Denied,
         Scheduled = Future,
         Queued = Pending,
+        ReviewCorrected = Future,
     }
 
     public enum PlanCopyKind
