@@ -33,5 +33,7 @@ public enum AuthorityLevel
     Strategic = SeniorManagement,
     Unspecified = -1,
     Broker = 9,
+    /// <summary>A position that reaches across organisations.</summary>
+    CrossTenant = 10,
     Everything = SystemAdmin,
 }

@@ -287,7 +287,7 @@ public class CommsUndeliverablePane : ComponentBase, IDisposable
         {
             Key = "fix", Label = "", Width = "140px", Sortable = false, Groupable = false,
             Value = _ => "",
-            Render = r => r.State != CommsUndeliverableState.Open ? __b => { } : __b =>
+            Render = r => r.State != CommsUndeliverableState.ToFix ? __b => { } : __b =>
             {
                 __b.OpenElement(0, "button");
                 __b.AddAttribute(1, "type", "button");
