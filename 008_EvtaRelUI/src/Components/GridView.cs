@@ -34,4 +34,4 @@ public sealed record GridSubField(string Key, string Label, string Noun = null, 
 
 public sealed record GridSumPart<TRow>(string Label, Func<TRow, decimal> Value);
 public sealed record GridOption(string Value, int Count);
-public sealed record GridSort(string Key, bool Descending);
+public sealed record GridSort(string Key, bool Descending = false);
