@@ -78,6 +78,7 @@ namespace Raldalio.Core.Funding
         Left = LeftForNext,
         Undecided = Open,
         NotYet = LeftForNext,
+        None = Open,
     }
 
     public enum AgencyLineState
@@ -108,7 +109,8 @@ namespace Raldalio.Core.Funding
         None = 0,
         Matches = 1,
         DoesNotMatch = 2,
-        Unanswered = None
+        Unanswered = None,
+        Differs = DoesNotMatch,
     }
 
     public enum CheckTier
