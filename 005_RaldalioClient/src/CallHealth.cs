@@ -103,4 +103,10 @@ public enum ConnectivityKind
     /// There is no cached copy either, so nothing can be shown until the server answers.
     /// </summary>
     NeedsConnection,
+
+    /// <summary>The outcome is not known: the other name of <see cref="OutcomeUnknown"/>.</summary>
+    Unknown = OutcomeUnknown,
+
+    /// <summary>The request may have landed: the other name of <see cref="OutcomeUnknown"/>.</summary>
+    MayHaveLanded = OutcomeUnknown,
 }

@@ -99,6 +99,8 @@ namespace Raldalio.Core.Enums
         AwaitingAuthorisation = AwaitingSA,
         Completed = Finished,
         Approved = 10,
+        /// <summary>A submitted exit notice waiting on approval: the other name of <see cref="PendingExit"/>.</summary>
+        ExitSubmitted = PendingExit,
     }
 
     /// <summary>Where a service claim stands.</summary>

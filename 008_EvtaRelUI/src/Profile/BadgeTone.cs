@@ -6,4 +6,5 @@ public enum BadgeTone
     Warning,
     Error,
     Success,
+    Attention = Warning,
 }

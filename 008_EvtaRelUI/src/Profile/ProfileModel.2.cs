@@ -356,7 +356,7 @@ public sealed class ProfileModel
                 var disabilities = await LoadDisabilityListAsync(api);
                 health = ProfileHealth.Build(
                     d, disabilities,
-                    mentalHealthVisible: access.MentalHealthAccess,
+                    mentalHealthAccess: access.MentalHealthAccess,
                     mentalHealthLocked: access.IsLocked("mental"));
             }
         }
@@ -394,8 +394,8 @@ public sealed class ProfileModel
             && services is { LoadFailure: null }
             ? ClientServiceEndRules.Assess(
                 [.. services.Source.Select(ClientServicesRules.EndLine)],
-                noticeHolds: true,
-                ceasedOn: user.Status == UserStatus.Terminated
+                isClient: true,
+                endedOn: user.Status == UserStatus.Terminated
                     ? user.TerminationDate ?? user.TerminatedAt
                     : null,
                 NzClock.Today)

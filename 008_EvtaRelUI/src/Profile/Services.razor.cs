@@ -82,7 +82,7 @@ public sealed record ProfileServices(
             return new ServiceBarChip(
                 id, line.Service, line.Period, line.Status + " · " + line.Code, line.Status,
                 picked, "Ended service", tooltip,
-                IsLive: false);
+                Current: false);
         }
 
         // Blank status, rank or code parts are dropped, so no stray " · " separators appear; with
@@ -91,7 +91,7 @@ public sealed record ProfileServices(
             .Where(s => !string.IsNullOrWhiteSpace(s)));
         return new ServiceBarChip(
             id, line.Service, line.Period, meta, line.Status, picked, null, tooltip,
-            IsLive: true);
+            Current: true);
     }
 
     public bool Refused { get; init; }
@@ -128,7 +128,7 @@ public sealed record ProfileServices(
                 line.UsesFunding,
                 line.ServiceTypeId,
                 line.Status,
-                ClientServicesRules.ExitWaits(line),
+                line.IsExitPending,
                 line.ExitNoticeId,
                 line.DeclinedExitId);
         })
