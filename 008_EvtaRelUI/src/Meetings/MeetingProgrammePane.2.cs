@@ -110,5 +110,5 @@ public partial class MeetingProgrammePane : ComponentBase, IDisposable
     /// <summary>
     /// Turns the edited points back into the stored single-string form.
     /// </summary>
-    static string JoinPoints(List<Pt> xs) => MeetingSlides.JoinPointLines(LinesOf(xs));
+    static string? JoinPoints(List<Pt> xs) => MeetingSlides.JoinPointLines(LinesOf(xs));
 }

@@ -381,9 +381,9 @@ public partial class MeetingProgrammePane : ComponentBase, IDisposable
     {
         MeetingItemKind.Slide => f.Layout switch
         {
-            MeetingSlideLayout.Points => tfq(f.Points),
+            MeetingSlideLayout.Points => JoinPoints(f.Points),
             MeetingSlideLayout.TwoColumns => string.IsNullOrWhiteSpace(f.LeftHead) && string.IsNullOrWhiteSpace(f.RightHead)
-                && tfq(f.LeftPoints) is null && tfq(f.RightPoints) is null
+                && JoinPoints(f.LeftPoints) is null && JoinPoints(f.RightPoints) is null
                 ? null
                 : Raldalio.Core.Meetings.MeetingSlides.JoinColumns(
                     new Column(f.LeftHead, Raldalio.Core.Meetings.MeetingSlides.Group(LinesOf(f.LeftPoints))),

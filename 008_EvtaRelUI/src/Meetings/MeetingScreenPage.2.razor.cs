@@ -49,7 +49,7 @@ public partial class MeetingScreenPage : IAsyncDisposable
             catch { /* Without the join address the screen still shows the meeting. */ }
             // Feed hints land on their own threads; InvokeAsync moves the read onto the renderer,
             // and the returned task is discarded so the feed is never held up by a read.
-            _feed.Changed += _ => _ = InvokeAsync(ReadAsync);
+            _feed.Changed += v => _ = InvokeAsync(ReadAsync);
             _ = _feed.StartAsync(Endpoint.BaseUrl, state.RoomCode, _gone.Token);
         }
 
