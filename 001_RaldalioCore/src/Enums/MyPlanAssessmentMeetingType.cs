@@ -13,4 +13,8 @@ public enum MyPlanAssessmentMeetingType
     GoalReviewMeeting = 2,
     FinalPlanDiscussion = 3,
     Other = 99,
+    InitialPlanning = InitialPlanningDiscussion,
+    InitialReview = InitialReviewDiscussion,
+    Review = GoalReviewMeeting,
+    FinalPlanning = FinalPlanDiscussion
 }

@@ -28,4 +28,6 @@ public enum MyPlanAssessmentStatus
     Pending = Submitted,
     /// <summary>Not yet submitted: the draft.</summary>
     Incomplete = Draft,
+    Approved = Reviewed,
+    Done = Finalized
 }

@@ -15,5 +15,6 @@ public enum MyPlanAssessmentType
     InPersonSupportPlanReview = 4,
     Uncategorised = 5,
     /// <summary>An ongoing review between comprehensive assessments: a checkpoint.</summary>
-    Ongoing = Checkpoint
+    Ongoing = Checkpoint,
+    Review = AnnualReflection
 }

@@ -36,5 +36,8 @@ public enum MyPlanObjectiveDecision
     /// <summary>Ends the goal and rolls its support over into the next plan.</summary>
     SupportROL = 10,
     /// <summary>Ends the goal as a goal: the support it names is permanent.</summary>
-    Permanent = 11
+    Permanent = 11,
+    DeclinedByParticipant = Cancelled,
+    ChangedWithApproval = Adjust,
+    ChangedByPlanManager = Adjust
 }

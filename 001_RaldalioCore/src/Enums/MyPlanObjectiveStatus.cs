@@ -24,5 +24,9 @@ public enum MyPlanObjectiveStatus
     /// <summary>Ended with its support rolled over into the next plan.</summary>
     EndedWithROL = 9,
     Completed = Achieved,
-    Hold = OnHold
+    Hold = OnHold,
+    ClosedAchieved = Achieved,
+    ClosedNotAchieved = NotAchieved,
+    ClosedCancelled = Cancelled,
+    ClosedRolledOver = EndedWithROL
 }

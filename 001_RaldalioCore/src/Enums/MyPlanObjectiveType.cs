@@ -13,4 +13,5 @@ public enum MyPlanObjectiveType
     Goal = 0,
     SupportNeed = 1,
     MedicationTracking = 2,
+    Objective = Goal
 }
