@@ -48,12 +48,12 @@ public static class MeetingProperRules
 
     /// <summary>
     /// The warning when the items' planned minutes run past the meeting's end, or null when they
-    /// fit. A meeting with no end runs <see cref="MeetingRules.DefaultLengthMinutes"/>.
+    /// fit. The meeting's length is the one <see cref="MeetingRules.EndFor"/> gives.
     /// </summary>
     public static string? AgendaOverLength(IEnumerable<int?> plannedMinutes, DateTime startsAt, DateTime? endsAt)
     {
         var planned = plannedMinutes.Sum(m => m ?? 0);
-        var length = endsAt is { } e ? (int)Math.Round((e - startsAt).TotalMinutes) : MeetingRules.DefaultLengthMinutes;
+        var length = (int)Math.Round((MeetingRules.EndFor(startsAt, endsAt) - startsAt).TotalMinutes);
         return planned <= length
             ? null
             : $"The items add up to {planned} min, {planned - length} min more than the meeting's {length} min";

@@ -70,13 +70,7 @@ public static class ServiceOverlapWords
         ? [ServiceOverlapKeepReason.RecordedTwice]
         : [ServiceOverlapKeepReason.NascIssuedBoth, ServiceOverlapKeepReason.DifferentSupports, ServiceOverlapKeepReason.ReplacedAndInvoiced];
 
-    public static string ReasonLabel(ServiceOverlapKeepReason r) => r switch
-    {
-        ServiceOverlapKeepReason.NascIssuedBoth => "The NASC issued both",
-        ServiceOverlapKeepReason.DifferentSupports => "They cover different supports",
-        ServiceOverlapKeepReason.ReplacedAndInvoiced => "The earlier one was replaced and is already invoiced",
-        _ => "It is one document recorded twice on purpose",
-    };
+    public static string ReasonLabel(ServiceOverlapKeepReason r) => Raldalio.Core.Services.ServiceOverlapRules.ReasonLabel(r);
 
     public static string Footer(string personFirst) => string.IsNullOrWhiteSpace(personFirst)
         ? "The change is kept in the record's history."
