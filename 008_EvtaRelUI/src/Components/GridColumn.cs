@@ -118,9 +118,10 @@ public sealed class GridColumn<TRow>
     public bool HiddenAtFirst { get; init; }
 
     /// <summary>The record-id column: numeric ids sort by value, anything else by its text.</summary>
-    public static GridColumn<TRow> RecordId(Func<TRow, object> id, string label = "ID", bool sortable = true) => new()
+    public static GridColumn<TRow> RecordId(Func<TRow, object> id, string label = "ID", bool sortable = true, bool idFilter = false) => new()
     {
         Sortable = sortable,
+        FilterKind = idFilter ? GridFilterKind.Text : null,
         Key = RecordIdKey,
         Label = label,
         Width = "minmax(64px,max-content)",

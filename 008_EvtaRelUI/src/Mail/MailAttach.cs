@@ -323,7 +323,7 @@ public class MailAttach : ComponentBase, IAsyncDisposable
                         continue;
                     }
                     // Not taken by the draft: the upload is let go of on the server without waiting.
-                    _ = MailDrafts.RemoveUnsentAsync(Api, new { Id = added.Id });
+                    _ = MailDrafts.RemoveUnsentAsync(Api, new[] { added.Id });
                 }
                 catch (Exception ex)
                 {
@@ -370,7 +370,7 @@ public class MailAttach : ComponentBase, IAsyncDisposable
 
         // The keyboard move is set up before this await, so the render that follows the click uses
         // it without waiting on the server.
-        await MailDrafts.RemoveUnsentAsync(Api, new { Id = file.Id });
+        await MailDrafts.RemoveUnsentAsync(Api, new[] { file.Id });
     }
 
     protected override async Task OnAfterRenderAsync(bool firstRender)

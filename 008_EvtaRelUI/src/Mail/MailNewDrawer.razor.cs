@@ -238,7 +238,7 @@ public partial class MailNewDrawer : IAsyncDisposable
             // restored directly.
             if (result.SendId is not null)
             {
-                if (Drafts.PutBack(result) is not PutBack.Absent)
+                if (Drafts.PutBack(result) is not MailDrafts.Returned.WriteToAll)
                     Drafts.StartFrom(begun.Was.To, begun.Was.Subject, result);
                 if (result is { SendGone: true, SendId: { } gone })
                     _ = MailDrafts.RemoveUnsentAsync(Api, Drafts.DropUnsentSend(gone));
@@ -246,7 +246,7 @@ public partial class MailNewDrawer : IAsyncDisposable
             else
             {
                 Drafts.StartFrom(begun.Was.To, begun.Was.Subject, result);
-                if (result.ThreadGone) _ = MailDrafts.RemoveUnsentAsync(Api, Drafts.DropUnsent(result.ThreadId));
+                if (result.ThreadGone) _ = MailDrafts.RemoveUnsentAsync(Api, Drafts.DropUnsent(result.ThreadId ?? 0));
             }
             // Stopped before _begun is cleared so the release timer cannot fire on a hold that is
             // gone.
@@ -410,7 +410,7 @@ public partial class MailNewDrawer : IAsyncDisposable
     {
         _assist = false;
         _draft.Body = body;
-        _ = _writer?.FocusEnd();   // so she can read it over and adjust it
+        _writer?.FocusEnd();   // so she can read it over and adjust it
     }
 
     private List<int> ClientsChosen =>
@@ -501,9 +501,9 @@ public partial class MailNewDrawer : IAsyncDisposable
     private static readonly IReadOnlyList<DsSegment.Option> RepliesChoices =
     [
         new(Everyone, "Everyone on the thread",
-            Informer: "One thread. Everyone reads every reply."),
+            Title: "One thread. Everyone reads every reply."),
         new(MeOnly, "Me only",
-            Informer: "Each person gets their own thread with you. Nobody else reads their reply."),
+            Title: "Each person gets their own thread with you. Nobody else reads their reply."),
     ];
 
     /// <summary>
@@ -512,9 +512,9 @@ public partial class MailNewDrawer : IAsyncDisposable
     /// </summary>
     private static readonly IReadOnlyList<DsSegment.Option> RepliesHeld =
     [
-        new(Everyone, "Everyone on the thread", Informer: "One thread. Everyone reads every reply.", Locked: true),
+        new(Everyone, "Everyone on the thread", Title: "One thread. Everyone reads every reply.", Disabled: true),
         new(MeOnly, "Me only",
-            Informer: "Each person gets their own thread with you. Nobody else reads their reply."),
+            Title: "Each person gets their own thread with you. Nobody else reads their reply."),
     ];
 
     /// <summary>

@@ -1129,11 +1129,11 @@ public class MailThreadPane : ComponentBase, IAsyncDisposable
         // The tracker for the previous thread is let go before the new one starts, so only the
         // shown thread reports its freshness.
         _freshnessSource?.Dispose();
-        _freshnessSource = Freshness?.Track($"thread:{ThreadId}");
+        _freshnessSource = Freshness?.Register(() => LoadAsync());
         // Previews belong to one thread. The old set is cleared and a fresh one is made, so
         // pictures from the thread left behind are not kept.
         _previews?.Clear();
-        _previews = new MailFilePreviews(Js, Api);
+        _previews = new MailFilePreviews(id => Api.OpenMailFilePreviewAsync(id)!);
         _headFailure = null;
 
         await LoadAsync();

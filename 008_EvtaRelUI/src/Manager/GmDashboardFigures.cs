@@ -259,9 +259,9 @@ public static class GmDashboardFigures
                     Overdue: overdue.Count,
                     LongestPastDeadline: overdue.Count == 0 ? 0 : overdue[0].DaysPastDeadline,
                     LongestPastDeadlineClient: overdue.Count == 0 ? string.Empty : Named(overdue[0]),
-                    Draft: GmChaseCount.Of(g, AgreementChase.Draft, today ?? Raldalio.Core.Time.NzClock.Today),
-                    Published: GmChaseCount.Of(g, AgreementChase.Published, today ?? Raldalio.Core.Time.NzClock.Today),
-                    BothSigned: GmChaseCount.Of(g, AgreementChase.BothSigned, today ?? Raldalio.Core.Time.NzClock.Today),
+                    NotPublished: GmChaseCount.Of(g, AgreementChase.Draft, today ?? Raldalio.Core.Time.NzClock.Today),
+                    NotSigned: GmChaseCount.Of(g, AgreementChase.Published, today ?? Raldalio.Core.Time.NzClock.Today),
+                    ToFinalise: GmChaseCount.Of(g, AgreementChase.BothSigned, today ?? Raldalio.Core.Time.NzClock.Today),
                     Submitted: g.Sum(c => c.Submitted));
             })
             .OrderByDescending(r => r.Overdue).ThenByDescending(r => r.LongestPastDeadline).ThenBy(r => r.SupportManager, StringComparer.OrdinalIgnoreCase)
@@ -303,10 +303,10 @@ public static class GmDashboardFigures
             r.Key, r.SupportManager,
             $"{r.Team} · {r.Clients:N0} {(r.Clients == 1 ? "client" : "clients")}",
             ChartKeys.Where(k => Of(r, k.Key) > 0).Select(k => new GmChartSegment(
-                Key: k.Key, Label: k.Label, Count: Of(r, k.Key),
-                Scale: Math.Clamp((int)Math.Round((double)Of(r, k.Key) / scale * 20.0), 1, 20),
-                Tooltip: $"{Of(r, k.Key):N0} {k.Label.ToLowerInvariant()}",
-                Click: k.Key == "submitted"
+                Key: k.Key, Label: k.Label, Number: Of(r, k.Key),
+                Width: Math.Clamp((int)Math.Round((double)Of(r, k.Key) / scale * 20.0), 1, 20),
+                Title: $"{Of(r, k.Key):N0} {k.Label.ToLowerInvariant()}",
+                Section: k.Key == "submitted"
                     ? null
                     // The agreement segment opens the first step that has any.
                     : k.Key == "agree"
@@ -315,11 +315,11 @@ public static class GmDashboardFigures
             // The right-hand figure per row, so a shared scale never takes a
             // bar out of width it has earned - and a full-width bar can be a
             // perfectly small team.
-            WorstLine: r.Overdue == 0 ? "None overdue" : r.LongestPastDeadline == 1 ? "1 day" : $"{r.LongestPastDeadline:N0} days",
-            WorstClient: r.Overdue == 0 ? string.Empty : r.LongestPastDeadlineClient,
-            Flag: r.Overdue > 0 && r.LongestPastDeadline >= 60, // two months: past the point anyone should need telling about
-            Quiet: r.Overdue == 0,   // the tile never warms on zero, so the row doesn't either
-            Click: $"Show {r.SupportManager}'s clients")).ToList();
+            Oldest: r.Overdue == 0 ? "None overdue" : r.LongestPastDeadline == 1 ? "1 day" : $"{r.LongestPastDeadline:N0} days",
+            OldestClient: r.Overdue == 0 ? string.Empty : r.LongestPastDeadlineClient,
+            Late: r.Overdue > 0 && r.LongestPastDeadline >= 60, // two months: past the point anyone should need telling about
+            NoneOverdue: r.Overdue == 0,   // the tile never warms on zero, so the row doesn't either
+            Title: $"Show {r.SupportManager}'s clients")).ToList();
     }
 
     // A row's count for one chart series.

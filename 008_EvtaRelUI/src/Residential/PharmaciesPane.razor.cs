@@ -132,7 +132,7 @@ public class PharmaciesPane : ComponentBase, IDisposable
     private static IReadOnlyList<DsSegmentScope.Segment> Segments(PharmaciesCentreDto c) =>
     [
         new(PharmacyListPane, "Pharmacies", c.Pharmacies.Count),
-        new(RequestsPane, "Account requests", c.Requests.Count, Hint: c.Requests.Count > 0
+        new(RequestsPane, "Account requests", c.Requests.Count, Flag: c.Requests.Count > 0
             ? $"{c.Requests.Count} waiting" : null),
         new(PeoplePane, "People", c.People.Count),
         new(ClientsPane, "Clients served", c.Clients.Count),
@@ -512,7 +512,7 @@ public class PharmaciesPane : ComponentBase, IDisposable
 
     // Names
 
-    private static string Person(string first, string last) => PersonNames.Of(first, last);
+    private static string Person(string first, string last) => PersonNames.Of(first, last, null, null, null, null);
 
     private static string Name(PharmacyRequestDto? r) => r is null ? "" : Person(r.FirstName, r.LastName);
 
