@@ -40,6 +40,13 @@ namespace Raldalio.Core.Funding
         /// <summary>Withheld: no bank row and no file owed.</summary>
         Withheld = 5,
         DirectToIrd = Ird,
+        /// <summary>Paid to the provider itself: no bank row, never on a direct credit.</summary>
+        PaidDirect = Internal,
+        ProviderDirectly = Internal,
+        /// <summary>The route that owes no document (see PaymentsBatchRules' "Nothing attached").</summary>
+        ClaimOnly = InternationalTransfer,
+        IrdPart = Ird,
+        ClientArrangement = ClientsAccount,
     }
 
     /// <summary>How strongly a direct credit flag is shown.</summary>
@@ -220,6 +227,18 @@ namespace Raldalio.Core.Funding
         Scheduled = Future,
         Queued = Pending,
         ReviewCorrected = Future,
+        Waiting = Pending,
+        InReview = PendingReview,
+        /// <summary>Its period has not ended (or it was asked for ahead of its service).</summary>
+        OffPeriod = Future,
+        AdvanceRequested = Future,
+        Advance = Future,
+        /// <summary>On a direct credit, so its payment is being prepared.</summary>
+        Preparing = Confirmed,
+        PaidWithinCap = Paid,
+        Credited = Credit,
+        /// <summary>Only entered, not yet asked for anything: the state a pay-in-advance starts from.</summary>
+        InfoOnly = Pending,
     }
 
     public enum PlanCopyKind

@@ -112,6 +112,10 @@ public sealed class AgencyRosterCheckState
     /// never counted here.
     /// </summary>
     public int OpenDifferences => Lines.Count(r => r.Open);
+
+    /// <summary>Whether a saved line's state counts against the claim: the states a match row
+    /// reads as differing.</summary>
+    public static bool CountsAgainst(AgencyLineState state) => new AgencyMatchRow(state, null!, null!).Differs;
     /// <summary>
     /// Extras are left out, so leaving a shift for the next invoice never counts as dealt with.
     /// </summary>

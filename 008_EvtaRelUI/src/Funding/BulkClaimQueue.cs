@@ -193,13 +193,13 @@ public sealed class BulkClaimQueue
             // Only service clients, searched by the printed name - those on record and those whose name is
             // reserved - and kept only where the name agrees.
             PagedResult<UserListDto> similar = await _api.GetUsersAsync(
-                userType: new[] { UserType.ServiceClient },
-                searchText: name);
+                userTypes: new[] { UserType.ServiceClient },
+                search: name);
 
             PagedResult<UserListDto> reserved = await _api.GetUsersAsync(
-                userType: new[] { UserType.ServiceClient },
+                userTypes: new[] { UserType.ServiceClient },
                 status: UserStatus.ReservedName,
-                searchText: name);
+                search: name);
 
             // Both searches can return the same person, so a client found in both counts once. The
             // names-agree check drops loose search hits, so a partial match does not make a row
@@ -255,7 +255,7 @@ public sealed class BulkClaimQueue
                 "The matched client's record could not be opened. It may have been removed, or your account cannot see it.");
         }
 
-        string clientName = user.ShownName();
+        string clientName = user.FullName;
         string? clientNhi = user.ServiceClientDetails?.NHINumber;
 
         if (!_payees.TryGetValue(clientId, out IReadOnlyList<PaymentArrangementDto>? payees))
@@ -335,9 +335,9 @@ public sealed class BulkClaimQueue
 
         // Matches is always 1 here, because only a single settled client reaches this point.
         BulkClaimStatus status = BulkClaimRules.Classify(
-            matches: 1,
-            authorisationsCovering: covering.Count,
-            payeeKnown: payee is not null,
+            clients: 1,
+            authorisations: covering.Count,
+            payeeMatched: payee is not null,
             alreadyClaimed: alreadyClaimed);
 
         // Note starts empty because the no-authorisation note needs row.Period, which can only be

@@ -837,6 +837,29 @@ public partial class ClaimPaymentBlock : ComponentBase, IDisposable
         b.CloseElement();
     }
 
+    /// <summary>
+    /// The three steps in order: entered (always done), confirmed for a direct credit, and paid.
+    /// </summary>
+    private IReadOnlyList<Rung> Rungs
+    {
+        get
+        {
+            var s = Panel.Source;
+            bool paid = P.State == PaymentQueueState.Paid || s.DatePaid is not null;
+            bool confirmed = paid || P.State == PaymentQueueState.Confirmed || P.ConfirmedOn is not null;
+            return
+            [
+                new("1", "Entered", FundingText.Stamp(s.CreatedOn) + " · " + FundingText.Or(s.CreatedByName), true),
+                new("2", "Confirmed", P.ConfirmedOn is DateTime on
+                    ? FundingText.Stamp(on) + " · " + FundingText.Or(P.ConfirmedByName)
+                    : confirmed ? "Confirmed" : "Not confirmed yet", confirmed),
+                new("3", "Paid", s.DatePaid is DateTime when
+                    ? FundingText.Stamp(when) + (P.DirectCreditReference is { Length: > 0 } r ? " · " + r : string.Empty)
+                    : "Nothing is paid until its direct credit is run", paid),
+            ];
+        }
+    }
+
     private void BuildProgress(RenderTreeBuilder b)
     {
         b.OpenElement(261, "div");

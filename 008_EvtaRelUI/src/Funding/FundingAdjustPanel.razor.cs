@@ -654,7 +654,7 @@ public partial class FundingAdjustPanel : ComponentBase, IDisposable
     /// remainder and that credit. Otherwise it is the plain remainder.
     /// </summary>
     private decimal Holds(FundedAuthorisationDto paying) => CarriesRunCredit
-        ? AdjustmentRules.CarryOnLimit(paying.Remaining, RunCredit)
+        ? AdjustmentRules.CarryOnLimit(paying.Remaining, RunCredit, paying.CarriedOnBelowZero)
         : paying.Remaining;
 
     // Read when the form opens and when the window is next in focus
@@ -1019,11 +1019,11 @@ public partial class FundingAdjustPanel : ComponentBase, IDisposable
             builder.AddAttribute(44, "role", "status");
             builder.OpenElement(45, "span");
             builder.AddAttribute(46, "class", "fadj-stop-t");
-            builder.AddContent(47, refusal.StopTitle);
+            builder.AddContent(47, refusal.Title);
             builder.CloseElement();
             builder.OpenElement(48, "span");
             builder.AddAttribute(49, "class", "fadj-hint");
-            builder.AddContent(50, refusal.StopBody);
+            builder.AddContent(50, refusal.Why + " " + refusal.Next);
             builder.CloseElement();
             builder.CloseElement();
         }
@@ -1434,7 +1434,7 @@ public partial class FundingAdjustPanel : ComponentBase, IDisposable
                        ?? $"Puts back what {ReverseOf!.Reference} moved. Both entries stay on the record.";
             }
             if (_counterpartyFailure is not null) return "Waiting for the other service authorisations";
-            if (_refusal is { } refusal) return refusal.FooterStatus;
+            if (_refusal is { } refusal) return refusal.State;
             if (AdjustmentRules.NeedsCounterparty(_movement) && _counterparty is null)
                 return AdjustmentRules.CrossesClients(_movement) ? "Choose the other client" : "Choose the other service authorisation";
             if (ClaimPickerShown && _claim is null) return "Choose the claim";
@@ -1457,6 +1457,23 @@ public partial class FundingAdjustPanel : ComponentBase, IDisposable
                    ?? (IsAccrualMovement ? "Posted as an accrual claim on the period. Never a payment." : "Balances to zero across both legs. Never a payment.");
         }
     }
+
+    /// <summary>
+    /// The form posts only once nothing FooterStatus names blocks it: a subject, a long enough
+    /// reason, and figures that pass.
+    /// </summary>
+    private bool CanPost =>
+        _posted is null && _subject is not null && AdjustmentRules.ReasonStatus(_reason) is null
+        && (IsMove
+            ? MoveTarget is not null && !MoveTooMuch
+            : IsReverse
+              || (_counterpartyFailure is null && _refusal is null
+                  && !(AdjustmentRules.NeedsCounterparty(_movement) && _counterparty is null)
+                  && !(ClaimPickerShown && _claim is null)
+                  && _amount > 0
+                  && !(IsAccrualMovement && (_accrualFailure is not null || _accrualHeld is null))
+                  && !(IsDepositMovement && (_depositFailure is not null || _depositHeld is null))
+                  && !TooMuch && !AccrualTooMuch && !DepositTooMuch));
 
     private string PostLabel =>
         IsMove ? "Move the claim" : IsReverse ? "Reverse the adjustment" : "Post the adjustment";

@@ -272,7 +272,7 @@ public class PaymentDocumentScreen : ComponentBase, IAsyncDisposable
             else (bytes, fileName, _) = await Api.DownloadDocumentAsync(Row.DocumentId);
             // If the server gave no file name, the document's name is used so the saved copy is
             // never nameless.
-            await Downloads.SaveAsync(new BinaryFileDownload(string.IsNullOrWhiteSpace(fileName) ? Row.Name : fileName, bytes));
+            await Downloads.SaveAsync(new[] { (string.IsNullOrWhiteSpace(fileName) ? Row.Name : fileName, bytes) });
         }
         catch (SaveCancelledException) { } // The user put the save dialog away.
         catch (Exception ex) { _failure = ex.ToUserMessage(); }

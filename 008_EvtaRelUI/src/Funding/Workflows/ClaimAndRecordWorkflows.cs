@@ -4,6 +4,7 @@ using Raldalio.Client;
 using Raldalio.Client.Funding;
 using Raldalio.Core.Enums;
 using Raldalio.Core.Funding;
+using Raldalio.Core.Hcss;
 using EvtaRel.UI.Components;
 
 namespace EvtaRel.UI.Funding.Workflows;
@@ -126,7 +127,7 @@ public sealed partial class ClaimDecisionWorkflow : WfWorkflow
     /// offered, and the rest are in label order, not enum order.
     /// </summary>
     public static IReadOnlyList<FundingPurpose> Purposes { get; } = Enum.GetValues<FundingPurpose>()
-        .Where(p => p != FundingPurpose.None && p != FundingPurpose.InfrastructureSetup)
+        .Where(p => p != FundingPurpose.PleaseSelect && p != FundingPurpose.InfrastructureSetup)
         .OrderBy(p => FundingPurposeText.Label(p)).ToList();
 
     public string CorrectionFoot => "The amount, the payee and the invoice number are not corrected here — they come off the invoice, and a wrong one of those is a denial and a new claim." + (IsPair ? " This claim and its IRD claim carry the same period, so both are corrected." : string.Empty);

@@ -27,7 +27,7 @@ public class ContractorEditBody : ComponentBase
         // The identity scope renders its own section and returns early; the contact and address
         // section below is only reached for every other scope, so the two sets of fields never
         // show together.
-        if (Flow.Scope == ContractorEditScope.Identity)
+        if (Flow.Scope == ContractorScope.Identity)
         {
             builder.OpenElement(0, "div");
             builder.AddAttribute(1, "class", "wf-sc");
