@@ -8,11 +8,13 @@ public static class TrainingAttachRun
     {
         // Counts rows that finished, so on a failure it equals the index of the failing row.
         var done = 0;
+        // Owners whose new course has been made, shared by every row of the run.
+        var saved = new HashSet<object>(ReferenceEqualityComparer.Instance);
         foreach (var row in rows)
         {
             // Fresh marks per row, so a row's Recorded or Uploading state never carries into the
             // next row.
-            var marks = new TrainingAttachMarks();
+            var marks = new TrainingAttachMarks(saved);
             try
             {
                 await attach(row, marks);
@@ -31,8 +33,10 @@ public static class TrainingAttachRun
 }
 
 /// <summary>What an attach run's callbacks say about their own progress.</summary>
-public sealed class TrainingAttachMarks
+public sealed class TrainingAttachMarks(ISet<object>? saved = null)
 {
+    readonly ISet<object> _saved = saved ?? new HashSet<object>(ReferenceEqualityComparer.Instance);
+
     public bool IsRecorded { get; private set; }
 
     public bool InUpload { get; private set; }
@@ -45,4 +49,29 @@ public sealed class TrainingAttachMarks
 
     /// <summary>The upload landed.</summary>
     public void Uploaded() => InUpload = false;
+
+    /// <summary>The owner row whose course this row is being recorded on, while the scope lasts.</summary>
+    public object? Working { get; private set; }
+
+    /// <summary>Notes that this row is being recorded on <paramref name="owner"/>'s course until the scope ends.</summary>
+    public IDisposable At(object? owner)
+    {
+        Working = owner;
+        return new Scope(this);
+    }
+
+    /// <summary>This row's record is made, and so is <paramref name="owner"/>'s course.</summary>
+    public void MarkSaved(object? owner)
+    {
+        Recorded();
+        if (owner is not null) _saved.Add(owner);
+    }
+
+    /// <summary>Whether an earlier row of the run has made <paramref name="owner"/>'s course.</summary>
+    public bool OwnerSaved(object? owner) => owner is not null && _saved.Contains(owner);
+
+    sealed class Scope(TrainingAttachMarks marks) : IDisposable
+    {
+        public void Dispose() => marks.Working = null;
+    }
 }

@@ -346,7 +346,7 @@ public partial class TrainingDrawer : ComponentBase, IDisposable
 
     public sealed record PendingFile(string Name, string ContentType, byte[] Bytes);
 
-    sealed class AttachRow
+    sealed partial class AttachRow
     {
         public required PendingFile File { get; init; }
         public int? UserId { get; set; }

@@ -198,6 +198,15 @@ public sealed class AttachTrainingCertificateRequest
     /// True when the certificate covers only part of the course.
     /// </summary>
     public bool PartOnly { get; set; }
+
+    /// <summary>What was set by hand rather than read, for the record's verification history.</summary>
+    public List<string> Changes { get; set; } = [];
+
+    /// <summary>
+    /// True when a hand-picked course already stood on the person's file, so the certificate goes
+    /// on that record; null when the course was not picked by hand.
+    /// </summary>
+    public bool? Duplicate { get; set; }
 }
 
 /// <summary>A named file to be read as a certificate.</summary>
