@@ -4,4 +4,5 @@ public enum GridToolbar
 {
     Compact,
     Full,
+    Minimal = Compact,
 }

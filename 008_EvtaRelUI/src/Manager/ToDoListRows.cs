@@ -668,6 +668,9 @@ public static class ToDoListRows
     }
 
     /// <summary>The Action pill's tooltip, so the pill says nothing and the "why" names the row instead.</summary>
+    /// <summary>A plan alert that names its goal and kind can be dismissed from the list.</summary>
+    public static bool Dismisses(ToDoListRow row) => row.What == PlanAlert && row is { AlertObjectiveId: not null, AlertKind: not null };
+
     public static string DismissName(ToDoListRow row) => "Dismiss: " + AlertPhrase(row);
 
     /// <summary>The confirming question.</summary>
