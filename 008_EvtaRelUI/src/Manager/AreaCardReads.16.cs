@@ -21,12 +21,6 @@ public sealed partial class AreaCardReads
     private static readonly AsyncLocal<IReadOnlySet<int>?> s_teams = new();
 
     /// <summary>
-    /// Reads are shared by key so cards that need the same data, such as the staff and client hours
-    /// cards, share one request.
-    /// </summary>
-    private readonly Dictionary<string, (DateTime At, Task<object?> Shared)> _reads = new();
-
-    /// <summary>
     /// A shared read is kept for one minute.
     /// </summary>
     private static readonly TimeSpan Keep = TimeSpan.FromMinutes(1);

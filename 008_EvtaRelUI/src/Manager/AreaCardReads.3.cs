@@ -19,11 +19,6 @@ public sealed partial class AreaCardReads
         return new AreaRow(row.Subject, line, row.Unread || row.AsksYou);
     }
 
-    public void Clear()
-    {
-        lock (_reads) _reads.Clear();
-    }
-
     /// <summary>
     /// Unauthorized, Forbidden and NotFound from the API are all treated as the user being refused
     /// the card.

@@ -5,6 +5,16 @@ namespace EvtaRel.UI.Manager
 {
     public sealed partial class AreaCardReads
     {
+        /// <summary>
+        /// Reads are shared by key so cards that need the same data, such as the staff and client hours
+        /// cards, share one request.
+        /// </summary>
+        private readonly Dictionary<string, (DateTime At, Task<object?> Shared)> _reads = new();
+
+        public void Clear()
+        {
+            lock (_reads) _reads.Clear();
+        }
     }
 
     /// <summary>
