@@ -164,7 +164,7 @@ public sealed partial class AreaCardReads
             ? bar.Line : $"{bar.LineName}. {bar.Line}";
         // Go is set only when the worker himself must sign. A bar waiting to be countersigned
         // shows "Signing" without it.
-        return new AreaFigure(toSign ? "To sign" : "Signing", line, Go: toSign);
+        return new AreaFigure(toSign ? "To sign" : "Signing", line, Warn: toSign);
     }
 
     /// <summary>
@@ -177,17 +177,17 @@ public sealed partial class AreaCardReads
         "roster-my-open-shifts" => RosterMyOpenShiftsAsync(api),
         "roster-my-timesheet" => RosterMyTimesheetAsync(api),
         "roster-my-availability" => RosterMyAvailabilityAsync(api),
-        "roster-today" => RosterTodayAsync(api),
+        "roster-today" => RosterAreaAsync(api),
         "roster-open-shifts" => RosterOpenShiftsAsync(api),
         "roster-cover-asked" => RosterCoverAskedAsync(api),
         "roster-staff-away" => RosterStaffAwayAsync(api),
         "roster-variance-to-check" => RosterVarianceAsync(api),
         "roster-leave-cover" => RosterLeaveCoverAsync(api),
-        "roster-holiday-cover" => RosterHolidayCoverAsync(api),
+        "roster-holiday-cover" => HolidaysAsync(api),
         "roster-staff-hours" => RosterStaffHoursAsync(api),
         "roster-client-hours-over" => RosterClientHoursOverAsync(api),
         "roster-changes" => RosterChangesAsync(api),
-        "roster-hours-planned" => RosterHoursPlannedAsync(api),
+        "roster-hours-planned" => HoursReadAsync(api),
         "roster-client-hours" => RosterClientHoursAsync(api),
         "roster-hours-trend" => RosterHoursTrendAsync(api),
         "roster-hours-by-kind" => RosterHoursByKindAsync(api),
@@ -227,7 +227,7 @@ public sealed partial class AreaCardReads
             Rows = next.Select(s => new AreaRow(RosterBits.Times(s.Start, s.End),
                 RosterBits.Join([s.Missed ? "Not checked in" : s.CannotCome ? "You cannot come" : null,
                                  RosterBits.Who(s), s.PlaceSuburb]),
-                Attend: s.Missed || s.CannotCome)).ToList(),
+                Warn: s.Missed || s.CannotCome)).ToList(),
             Empty = "No shift is booked in the next two weeks."
         };
     }

@@ -30,10 +30,10 @@ public sealed partial class AreaCardReads
 
         return new AreaFigure(
             Number: N(open.Count),
-            Proof: open.Count == 0
+            Line: open.Count == 0
                 ? "No hazard report is open."
                 : Plural(open.Count, "hazard report", "hazard reports") + " still open.",
-            NeedsAttention: overdue > 0)
+            Warn: overdue > 0)
         {
             Counts =
             [
@@ -41,10 +41,10 @@ public sealed partial class AreaCardReads
                 new AreaCount("overdue", N(overdue), overdue > 0),
             ],
             Rows = open.Select(f => new AreaRow(
-                Text: string.IsNullOrWhiteSpace(f.Detail) ? CommsFormName(f) : f.Detail,
-                Proof: $"Reported by {f.AuthorName} {CommsDaysAgo(f.SubmittedAt ?? f.ModifiedAt)}"
+                Title: string.IsNullOrWhiteSpace(f.Detail) ? CommsFormName(f) : f.Detail,
+                Note: $"Reported by {f.AuthorName} {CommsDaysAgo(f.SubmittedAt ?? f.ModifiedAt)}"
                        + (f.WaitingOn is { } at ? $" · with {at}" : ""),
-                NeedsAttention: f.Overdue)).ToList(),
+                Warn: f.Overdue)).ToList(),
             Empty = "No hazard report is open.",
         };
     }
@@ -70,10 +70,10 @@ public sealed partial class AreaCardReads
         var overdue = open.Count(f => f.Overdue);
         return new AreaFigure(
             Number: N(open.Count),
-            Proof: open.Count == 0
+            Line: open.Count == 0
                 ? "No staff injury is open."
                 : Plural(open.Count, "accident form", "accident forms") + " open.",
-            NeedsAttention: overdue > 0)
+            Warn: overdue > 0)
         {
             Counts =
             [
@@ -87,9 +87,9 @@ public sealed partial class AreaCardReads
                 .OrderByDescending(CommsFormOpen)
                 .ThenByDescending(f => f.SubmittedAt ?? f.ModifiedAt)
                 .Select(f => new AreaRow(
-                    Text: $"{(string.IsNullOrWhiteSpace(f.Detail) ? f.TypeName : f.Detail)} · {f.AuthorName}",
-                    Proof: (f.SubmittedAt is { } day ? $"{Day(day)} · " : "") + (f.WaitingOn ?? f.Status),
-                    NeedsAttention: f.Overdue))
+                    Title: $"{(string.IsNullOrWhiteSpace(f.Detail) ? f.TypeName : f.Detail)} · {f.AuthorName}",
+                    Note: (f.SubmittedAt is { } day ? $"{Day(day)} · " : "") + (f.WaitingOn ?? f.Status),
+                    Warn: f.Overdue))
                 .ToList(),
 
             Empty = "No staff injury is open.",
@@ -112,10 +112,10 @@ public sealed partial class AreaCardReads
 
         return new AreaFigure(
             Number: N(open.Count),
-            Proof: open.Count == 0
+            Line: open.Count == 0
                 ? "No complaint is open."
                 : Plural(open.Count, "complaint", "complaints") + " still open.",
-            NeedsAttention: overdue > 0)
+            Warn: overdue > 0)
         {
             Counts =
             [
@@ -123,10 +123,10 @@ public sealed partial class AreaCardReads
                 new AreaCount("overdue", N(overdue), overdue > 0),
             ],
             Rows = open.Select(f => new AreaRow(
-                Text: f.ClientName is { Length: > 0 } at ? $"About {at}" : CommsFormName(f),
-                Proof: (f.SubmittedAt is { } sent ? $"Received {Day(sent)}" : "Not yet sent")
+                Title: f.ClientName is { Length: > 0 } at ? $"About {at}" : CommsFormName(f),
+                Note: (f.SubmittedAt is { } sent ? $"Received {Day(sent)}" : "Not yet sent")
                        + (f.WaitingOn is { } on ? $" · with {on}" : ""),
-                NeedsAttention: f.Overdue)).ToList(),
+                Warn: f.Overdue)).ToList(),
             Empty = "No complaint is open.",
         };
     }
@@ -161,10 +161,10 @@ public sealed partial class AreaCardReads
 
         return new AreaFigure(
             Number: N(open.Count),
-            Proof: open.Count == 0
+            Line: open.Count == 0
                 ? "None of your forms is still open."
                 : Plural(open.Count, "form", "forms") + " of yours not yet closed.",
-            NeedsAttention: awaiting > 0)
+            Warn: awaiting > 0)
         {
             Counts =
             [
@@ -174,11 +174,11 @@ public sealed partial class AreaCardReads
             ],
             Rows = open.Concat(recent)
                 .Select(f => new AreaRow(
-                    Text: CommsFormName(f),
-                    Proof: f.State == Raldalio.Core.Forms.FormRecordState.Draft
+                    Title: CommsFormName(f),
+                    Note: f.State == Raldalio.Core.Forms.FormRecordState.Draft
                         ? "Not sent yet"
                         : $"{f.Status}{(f.WaitingOn is { } on ? $" · with {on}" : "")}",
-                    NeedsAttention: CommsFormOpen(f) && f.OnYou))
+                    Warn: CommsFormOpen(f) && f.OnYou))
                 .ToList(),
             Empty = mine.Count == 0
                 ? "You have not filed a form."
@@ -219,10 +219,10 @@ public sealed partial class AreaCardReads
 
         return new AreaFigure(
             Number: N(recent.Count),
-            Proof: recent.Count == 0
+            Line: recent.Count == 0
                 ? "Nothing sent in the last 30 days."
                 : Plural(recent.Count, "mail merge", "mail merges") + " sent in the last 30 days.",
-            NeedsAttention: failed > 0)
+            Warn: failed > 0)
         {
             Counts = new AreaCount[]
             {
@@ -230,12 +230,12 @@ public sealed partial class AreaCardReads
                 new("failed", N(failed), failed > 0),
             },
             Rows = recent.Select(s => new AreaRow(
-                Text: s.LetterName,
-                Proof: $"{CommsCentreRules.ChannelWord(s.Channel)}"
+                Title: s.LetterName,
+                Note: $"{CommsCentreRules.ChannelWord(s.Channel)}"
                        + $" · {Plural(s.People, "person", "people")}"
                        + $" · {AreaRules.SendSavedWelcome(s.StartedAt ?? s.ScheduledFor!.Value, s.StartedAt, s.Finished, Raldalio.Core.Time.NzClock.Now)}"
                        + (s.Failed > 0 ? $" · {s.Failed} not delivered" : ""),
-                NeedsAttention: s.Failed > 0)).ToList(),
+                Warn: s.Failed > 0)).ToList(),
             Empty = "Nothing sent in the last 30 days.",
         };
     }
@@ -267,10 +267,10 @@ public sealed partial class AreaCardReads
 
         return new AreaFigure(
             Number: N(recent.Count),
-            Proof: recent.Count == 0
+            Line: recent.Count == 0
                 ? "Everything sent in the last 30 days has arrived."
                 : Plural(recent.Count, "message", "messages") + " did not arrive in the last 30 days.",
-            NeedsAttention: recent.Count > 0)
+            Warn: recent.Count > 0)
         {
             Counts =
             [
@@ -280,10 +280,10 @@ public sealed partial class AreaCardReads
             ],
             Rows = recent.Select(u =>
                 new AreaRow(
-                    Text: u.Relationship is { Length: > 0 } hat ? $"{u.Name} · {hat}" : u.Name,
-                    Proof: string.Join(" · ", new[] { u.Problem, u.ToAddress, u.Reference }
+                    Title: u.Relationship is { Length: > 0 } hat ? $"{u.Name} · {hat}" : u.Name,
+                    Note: string.Join(" · ", new[] { u.Problem, u.ToAddress, u.Reference }
                         .Where(p => !string.IsNullOrWhiteSpace(p))),
-                    NeedsAttention: true)).ToList(),
+                    Warn: true)).ToList(),
             Empty = "Everything sent in the last 30 days has arrived.",
         };
     }
@@ -306,21 +306,21 @@ public sealed partial class AreaCardReads
         // read when the list is non-empty.
         return new AreaFigure(
             Number: N(booked.Count),
-            Proof: booked.Count == 0
+            Line: booked.Count == 0
                 ? "No send is booked."
                 : "The next goes " + Raldalio.Core.Time.NzStamp.ToStamp(booked[0].ScheduledFor!.Value, "ddd d MMM") + ".",
-            NeedsAttention: false)
+            Warn: false)
         {
             Counts = new AreaCount[]
             {
                 new("booked", N(booked.Count), false),
             },
             Rows = booked.Select(s => new AreaRow(
-                Text: s.LetterName,
-                Proof: $"{CommsCentreRules.ChannelWord(s.Channel)}"
+                Title: s.LetterName,
+                Note: $"{CommsCentreRules.ChannelWord(s.Channel)}"
                        + $" · {Plural(s.People, "person", "people")}"
                        + $" · goes {Raldalio.Core.Time.NzStamp.ToStamp(s.ScheduledFor!.Value, "ddd d MMM")}",
-                NeedsAttention: false)).ToList(),
+                Warn: false)).ToList(),
             Empty = "No send is booked.",
         };
     }
@@ -349,7 +349,7 @@ public sealed partial class AreaCardReads
         // When both are zero, all.All tells "no threads at all" apart from "nothing to do".
         return new AreaFigure(
             Number: N(newest),
-            Proof: newest == 0 && waiting == 0
+            Line: newest == 0 && waiting == 0
                 ? (all.All == 0 ? "You have no threads yet." : "Nothing new, and nothing waiting on you.")
                 : newest > 0 && waiting == 0
                     ? Plural(newest, "thread has", "threads have") + " something new."
@@ -357,7 +357,7 @@ public sealed partial class AreaCardReads
                         ? Plural(waiting, "thread is", "threads are") + " waiting on you."
                         : Plural(newest, "thread has", "threads have") + " something new. " +
                         Plural(waiting, "is", "are") + " waiting on you.",
-            NeedsAttention: newest > 0)
+            Warn: newest > 0)
         {
             Counts =
             [

@@ -29,16 +29,16 @@ public sealed partial class AreaCardReads
             .ToList();
 
         return new AreaFigure(
-            value: N(missed.Count),
-            label: missed.Count == 0
+            Number: N(missed.Count),
+            Line: missed.Count == 0
                 ? "No form is past its target."
                 : Plural(missed.Count, "form", "forms") + " past their target.",
-            emphasised: missed.Count > 0)
+            Warn: missed.Count > 0)
         {
             Counts =
             [
-                new AreaCount("overdue", N(missed.Count), emphasised: missed.Count > 0),
-                .. byWaiting.Select(g => new AreaCount(g.Key, N(g.Count()), emphasised: false)),
+                new AreaCount("overdue", N(missed.Count), Warn: missed.Count > 0),
+                .. byWaiting.Select(g => new AreaCount(g.Key, N(g.Count()), Warn: false)),
             ],
             Rows = missed.Select(f => new AreaRow(
                 CommsFormName(f),
@@ -78,16 +78,16 @@ public sealed partial class AreaCardReads
             .OrderByDescending(x => x.Count()).FirstOrDefault();
 
         return new AreaFigure(
-            value: N(thisWeek.Count),
-            label: thisWeek.Count == 0 ? "Nobody asked anything in the last 7 days." : "Questions asked in the last 7 days.",
-            emphasised: notHelpful > 0)
+            Number: N(thisWeek.Count),
+            Line: thisWeek.Count == 0 ? "Nobody asked anything in the last 7 days." : "Questions asked in the last 7 days.",
+            Warn: notHelpful > 0)
         {
             Counts =
             [
-                new AreaCount("people", N(thisWeek.Select(r => r.SentById).Distinct().Count()), emphasised: false),
-                new AreaCount("not helpful", N(notHelpful), emphasised: notHelpful > 0),
+                new AreaCount("people", N(thisWeek.Select(r => r.SentById).Distinct().Count()), Warn: false),
+                new AreaCount("not helpful", N(notHelpful), Warn: notHelpful > 0),
                 .. (areaAsked != null
-                    ? new[] { new AreaCount($"on {areaAsked.Key}", N(areaAsked.Count()), emphasised: false) }
+                    ? new[] { new AreaCount($"on {areaAsked.Key}", N(areaAsked.Count()), Warn: false) }
                     : Array.Empty<AreaCount>()),
             ],
             Rows = live.Take(12).Select(QuestionRow).ToList(),
@@ -115,18 +115,18 @@ public sealed partial class AreaCardReads
         // The row filter only reads newest[0] while it walks source. newest is empty only when
         // source is empty, so the filter never runs on an empty list.
         return new AreaFigure(
-            value: N(inNewest),
-            label: newest.Count == 0
+            Number: N(inNewest),
+            Line: newest.Count == 0
                 ? "No report is marked done in a version yet."
                 : $"{Plural(inNewest, "report", "reports")} done in version {newest[0]}.",
-            emphasised: false)
+            Warn: false)
         {
             Counts =
             [
                 .. (newest.Count > 0
-                    ? new[] { new AreaCount($"done in {newest[0]}", N(inNewest), emphasised: false) }
+                    ? new[] { new AreaCount($"done in {newest[0]}", N(inNewest), Warn: false) }
                     : Array.Empty<AreaCount>()),
-                new AreaCount("done in all", N(done.Count), emphasised: false),
+                new AreaCount("done in all", N(done.Count), Warn: false),
             ],
             Rows = source
                 .Where(x => x.V == newest[0])

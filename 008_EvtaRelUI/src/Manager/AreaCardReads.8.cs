@@ -107,19 +107,19 @@ public sealed partial class AreaCardReads
         // alone leave it calm.
         return new AreaFigure(N(unread),
             issues.Count == 0 ? "Every failure from this app is reviewed." : $"Not yet reviewed, in {Plural(issues.Count, "issue", "issues")}, from this app.",
-            hot: issues.Any(i => i.IsNew || i.BackOn != null))
+            Warn: issues.Any(i => i.IsNew || i.BackOn != null))
         {
             Counts =
             [
-                new AreaCount("unread", N(unread), hot: unread > 0),
+                new AreaCount("unread", N(unread), Warn: unread > 0),
                 new AreaCount("issues", N(issues.Count)),
                 new AreaCount("people", N(issues.Sum(i => i.People))),
-                new AreaCount("new", N(fresh), hot: fresh > 0)
+                new AreaCount("new", N(fresh), Warn: fresh > 0)
             ],
             Rows = issues.Select(i => new AreaRow(i.ExceptionType ?? i.Signature,
                 $"{N(i.Unreviewed)} unread · {Plural(i.People, "person", "people")} · last {NzClock.ToNz(i.LastSeen):ddd h:mmtt}"
                 + (i.BackOn != null ? " · back after a fix in " + i.BackOn : ""),
-                hot: i.IsNew || i.BackOn != null)).ToList(),
+                Warn: i.IsNew || i.BackOn != null)).ToList(),
             Empty = "Every failure from this app is reviewed."
         };
     }
@@ -144,16 +144,16 @@ public sealed partial class AreaCardReads
         // "12.3 s".
         return new AreaFigure(worst == null ? "–" : $"{worst.P95Ms / 1000.0:0.0} s",
             worst == null ? "No route has had enough calls to measure yet." : "The slowest at the 95th percentile over 7 days: " + worst.Route + ".",
-            hot: overTen > 0)
+            Warn: overTen > 0)
         {
             Counts =
             [
-                new AreaCount("past Very slow", N(overTen), hot: overTen > 0),
+                new AreaCount("past Very slow", N(overTen), Warn: overTen > 0),
                 new AreaCount("calls", N(reading.Routes.Sum(r => r.Calls)))
             ],
             Rows = routes.Take(12).Select(r => new AreaRow(r.Route,
                 $"p95 {N(r.P95Ms)} ms · {Plural(r.Calls, "call", "calls")} · {Plural(r.Errors, "error", "errors")}",
-                hot: r.P95Ms >= 30000)).ToList(),
+                Warn: r.P95Ms >= 30000)).ToList(),
             Empty = "No route has had enough calls to measure yet."
         };
     }
@@ -179,7 +179,7 @@ public sealed partial class AreaCardReads
             ],
             Rows = screens.Select(s => new AreaRow(s.Screen,
                 $"{Plural(s.Freezes, "freeze", "freezes")} · longest {s.FreezeLongestMs / 1000.0:0.0} s · opened {Plural(s.Visits, "time", "times")}",
-                hot: s.FreezeLongestMs >= 2000)).ToList(),
+                Warn: s.FreezeLongestMs >= 2000)).ToList(),
             Empty = "No screen froze in the last 7 days."
         };
     }

@@ -197,8 +197,8 @@ public sealed partial class AreaCardReads {
 			"payroll-pay-queries" => PayrollPayQueriesAsync(api),
 			"expenses-to-approve" => FormsToApproveAsync(api, "expense"),
 			"pay-queries-to-approve" => FormsToApproveAsync(api, "payquery"),
-			"my-pay-queries" => MyPayQueriesAsync(api),
-			"my-expenses" => MyExpensesAsync(api),
+			"my-pay-queries" => PayQueriesAsync(api),
+			"my-expenses" => ExpenseClaimsAsync(api),
 			_ => null
 		};
 

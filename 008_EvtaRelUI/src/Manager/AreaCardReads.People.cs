@@ -97,7 +97,7 @@ Task<AreaFigure> ReadPlans(string card, Raldalio.Client.IRaldalioApiClient api) 
     "agreements-to-chase" => AgreementsToChaseAsync(api),
     "staff-not-writing" => StaffNotWritingAsync(api),
     "journals-to-review" => JournalsToReviewAsync(api),
-    "caseload-feed" => CaseloadFeedAsync(api),
+    "caseload-feed" => WhatsBeenWrittenAsync(api),
     "client-rate-shift" => ClientRateShiftAsync(api),
     "client-services" => ClientServicesAsync(api),
     "plans-by-manager" => PlansByManagerAsync(api),

@@ -74,7 +74,7 @@ public sealed partial class AreaCardReads
         "to-do-list-new" => ToDoListNewAsync(api),
         "to-do-list-with-reviewer" => ToDoListWithReviewerAsync(api),
         "forms-open" => FormsOpenAsync(api),
-        "forms-overdue" => FormsOverdueAsync(api),
+        "forms-overdue" => MissedAtRiskAsync(api),
         "forms-incidents" => FormsIncidentsAsync(api),
         "forms-hazards" => FormsHazardsAsync(api),
         "forms-staff-injuries" => FormsStaffInjuriesAsync(api),
