@@ -19,11 +19,6 @@ public sealed partial class AreaCardReads
         return new AreaRow(row.Subject, line, row.Unread || row.AsksYou);
     }
 
-    public void Clear()
-    {
-        lock (_reads) _reads.Clear();
-    }
-
     /// <summary>
     /// Unauthorized, Forbidden and NotFound from the API are all treated as the user being refused
     /// the card.
@@ -96,28 +91,28 @@ public sealed partial class AreaCardReads
         "support-claims" => SupportClaimsAsync(api),
         "payments-on-hold" => OnHoldAsync(api),
         "invoicing" => InvoicingAsync(api),
-        "property-attention" => PropertyAttentionAsync(api, fleet: false),
-        "fleet-dates" => PropertyAttentionAsync(api, fleet: true),
-        "property-out" => PropertyByStatusAsync(api, PropertyStatus.Out),
-        "property-in-store" => PropertyByStatusAsync(api, PropertyStatus.InStore),
-        "pool-cars-today" => PoolCarsAsync(api),
-        "property-mine" => PropertyMineAsync(api),
+        "property-attention" => FacilitiesAsync(api, fleet: false),
+        "fleet-dates" => FacilitiesAsync(api, fleet: true),
+        "property-out" => StockAsync(api, PropertyStatus.Out),
+        "property-in-store" => StockAsync(api, PropertyStatus.InStore),
+        "pool-cars-today" => VehiclesAsync(api),
+        "property-mine" => SignedOutToMeAsync(api),
         "pay-run" => PayRunAsync(api),
         "payroll-waiting" => PayrollWaitingAsync(api),
         "my-approvals" => MyApprovalsAsync(api),
         "funding-review" => FundingReviewAsync(api),
         "funding-underspending" => UnderspendingAsync(api),
         "forms-on-you" => FormsOnYouAsync(api),
-        "visitors-on-site" => VisitorsAsync(api),
+        "visitors-on-site" => VisitorsOnSiteAreaAsync(api),
         "houses-attention" => HousesAttentionAsync(api),
         "beds-filled" => BedsAsync(api),
         "reviews-due" => ReviewsDueAsync(api),
         "credentials-expiring" => CredentialsAsync(api),
-        "roster-cover" => RosterCoverAsync(api),
+        "roster-cover" => CoverReadAsync(api),
         "governance-attention" => GovernanceAsync(api),
         "my-leave" => MyLeaveAsync(api),
         "my-hours" => MyHoursAsync(api),
-        "my-hours-fortnights" => MyHoursFortnightsAsync(api),
+        "my-hours-fortnights" => HoursAsync(api),
         "my-review" => MyReviewAsync(api),
         "client-week" or "client-team" or "client-goals" or "client-journals" or "client-visits" => ClientAsync(card, api),
         _ => ReadRoles(card, api) ?? ReadComms(card, api) ?? ReadPeople(card, api) ?? ReadRoster(card, api) ?? ReadFunding(card, api) ?? ReadPayroll(card, api) ?? ReadPlans(card, api) ?? ReadResidential(card, api) ?? ReadGovernance(card, api) ?? throw new ArgumentOutOfRangeException(nameof(card), card, "Not an area card")
