@@ -109,4 +109,5 @@ public enum ConnectivityKind
 
     /// <summary>The request may have landed: the other name of <see cref="OutcomeUnknown"/>.</summary>
     MayHaveLanded = OutcomeUnknown,
+    UncertainOutcome = OutcomeUnknown,
 }

@@ -275,5 +275,12 @@ namespace Raldalio.Core.Enums
         ClientGuardian = 8,
         ClientData = Client,
         Contact = ContactPerson,
+        // The names the teams and meetings pickers go by.
+        Standard = Staff,
+        RaldalioStaff = Staff,
+        Parent = ClientGuardian,
+        /// <summary>Counted in the figures, never rostered.</summary>
+        StatsOnly = 9,
+        Volunteer = 10,
     }
 }

@@ -122,7 +122,10 @@ public enum MeetingCallState
     /// </summary>
     ToCall = 1,
     Done = 2,
-    Excused = 3
+    Excused = 3,
+    /// <summary>The shift stays as it is.</summary>
+    Keep = 4,
+    Covered = Done,
 }
 
 /// <summary>
@@ -139,7 +142,8 @@ public enum MeetingCallOutcome
     Shorten = Shortened,
     ReplacedByMeeting = Replaced,
     ExcusedKeepingShift = Kept,
-    PutUpForCover = 6
+    PutUpForCover = 6,
+    Cover = PutUpForCover,
 }
 
 /// <summary>
@@ -169,6 +173,19 @@ public enum MeetingItemKind
     TryOut = TryIt,
     Help = Guide,
     Decision = Poll,
+    // The programme's further kinds.
+    Actions = 9,
+    Carryover = 10,
+    Demo = 11,
+    Event = 12,
+    Goal = 13,
+    Page = 14,
+    PartnerShow = 15,
+    PartnerShowcase = 16,
+    Question = 17,
+    Timer = 18,
+    TryScreen = 19,
+    YouTubeVideo = 20,
 }
 
 public enum MeetingOwnScore
@@ -177,7 +194,12 @@ public enum MeetingOwnScore
     /// OwnPhoneOnly is zero, so it is the value when nothing is set.
     /// </summary>
     OwnPhoneOnly = 0,
-    NotKept = 1
+    NotKept = 1,
+    // The names the meeting's settings go by.
+    OnHisPhone = OwnPhoneOnly,
+    OnPhone = OwnPhoneOnly,
+    Shown = OwnPhoneOnly,
+    OnTheScreenOnly = NotKept,
 }
 
 /// <summary>
@@ -228,6 +250,12 @@ public enum MeetingProposalState
     Withdrawn = 3,
     Adopted = Approved,
     Pending = Waiting,
+    /// <summary>Sent back to the proposer for more.</summary>
+    NeedsInfo = 4,
+    // The names the agenda and programme go by.
+    Proposed = Waiting,
+    New = Waiting,
+    Decided = Approved,
 }
 
 /// <summary>
@@ -241,6 +269,7 @@ public enum MeetingQuestionKind
     Estimate = ClosestNumber,
     BestAnswer = 3,
     Closest = ClosestNumber,
+    FreeText = 4,
 }
 
 /// <summary>
@@ -286,6 +315,16 @@ public enum MeetingSlideLayout
     HeadlineCentre = 9,
     Picture = 10,
     ApologiesMessages = 11,
+    // The slide editor's further layouts.
+    BigNumber = 12,
+    Cover = 13,
+    Fill = 14,
+    LargeText = 15,
+    Minutes = 16,
+    Prayer = 17,
+    Quiet = 18,
+    Quote = 19,
+    TwoColumn = 20,
 }
 
 public enum MeetingSlidePattern
@@ -299,7 +338,9 @@ public enum MeetingSlidePattern
     Dots = 3,
     Diagonals = 4,
     Bubbles = 5,
-    Dot = Dots
+    Dot = Dots,
+    ContourLines = 6,
+    DotGrid = 7,
 }
 
 /// <summary>
@@ -320,6 +361,12 @@ public enum MeetingTeamsBy
     PeopleChoose = 3,
     Pick = PeopleChoose,
     Site = RaldalioTeam,
+    /// <summary>People join a table by its code.</summary>
+    Code = 4,
+    // The names the meeting drawer goes by.
+    Organisation = RaldalioTeam,
+    Balance = Random,
+    Self = PeopleChoose,
 }
 
 public enum MeetingStatus
@@ -335,6 +382,16 @@ public enum MeetingStatus
     InProgress = 3,
     Live = InProgress,
     Running = InProgress,
+    /// <summary>Called off.</summary>
+    Cancelled = 4,
+    // The names the meetings screens go by.
+    Organising = Open,
+    Scheduled = Open,
+    Past = Ended,
+    Completed = Ended,
+    Closed = Ended,
+    Finished = Ended,
+    Complete = Ended,
 }
 
 public enum MeetingType
@@ -349,4 +406,5 @@ public enum MeetingType
     /// This type carries no description here.
     /// </summary>
     TeamMeeting = 1,
+    Team = TeamMeeting,
 }

@@ -19,6 +19,7 @@ namespace Raldalio.Core.Houses
         Removed = 6,
         ReturnedToUse = 7,
         Repair = Repaired,
+        Restored = ReturnedToUse,
     }
 
     /// <summary>

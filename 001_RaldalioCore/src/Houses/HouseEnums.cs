@@ -34,10 +34,15 @@ namespace Raldalio.Core.Houses
     /// hand-made one.
     /// </summary>
     public enum HouseFundEntryOrigin : byte { Manual = 1, ScheduledTopUp = 2, Reversal = 3, Correction = 4, LegacyLinked = 5,
-    TopUp = ScheduledTopUp, }
+    TopUp = ScheduledTopUp,
+    /// <summary>Taken at the site's money terminal.</summary>
+    SiteTerminal = 6,
+}
 
     public enum HouseFundEntryType : byte { Allocation = 1, Expense = 2, Adjustment = 3,
-    MoneyIn = Allocation, }
+    MoneyIn = Allocation,
+    Deposit = Allocation,
+}
 
     /// <summary>
     /// Same numbers as RentFrequency, but a separate type.
@@ -143,7 +148,8 @@ namespace Raldalio.Core.Houses
         /// </summary>
         Inspection = 1,
         Drill = 2,
-        AlarmActivation = 3
+        AlarmActivation = 3,
+        AlarmTest = AlarmActivation,
     }
 
     /// <summary>Damage status: resolution lifecycle of a reported damage incident.</summary>

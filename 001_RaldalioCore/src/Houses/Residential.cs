@@ -14,6 +14,7 @@ public enum PlacementState : byte
     Incoming = MovingIn,
     Exited = Ended,
     Away = 5,
+    PendingEntry = MovingIn,
 }
 
 /// <summary>How often a resident's rent falls due.</summary>

@@ -12,5 +12,6 @@ public enum RoomAvailability : byte
     /// <summary>Work is needed on it.</summary>
     Maintenance = 2,
     /// <summary>Held for something — someone expected, or reserved for another use.</summary>
-    Reserved = 3
+    Reserved = 3,
+    Vacant = Available,
 }

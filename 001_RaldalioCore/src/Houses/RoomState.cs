@@ -19,4 +19,5 @@ public enum RoomState : byte
     OutOfService = Maintenance,
     OutOfUse = Maintenance,
     Cleaning = 5,
+    Vacated = Available,
 }

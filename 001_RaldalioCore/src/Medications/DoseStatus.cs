@@ -12,5 +12,12 @@ public enum DoseStatus : byte
     NotAvailable = 4,
     Missed = 5,
     EnteredInError = 6,
-    Given = Administered
+    Given = Administered,
+    // Where a dose stands in the round.
+    Due = 7,
+    Late = 8,
+    Locked = 9,
+    DoubleDose = 10,
+    Overdue = 11,
+    Taken = Administered,
 }

@@ -12,4 +12,5 @@ public enum AbsenceState : byte
     /// <summary>An ordinary absence entered as it stands rather than asked for: it is in force, as an approved one is.</summary>
     Absence = Approved,
     Pending = Requested,
+    Proposed = Requested,
 }

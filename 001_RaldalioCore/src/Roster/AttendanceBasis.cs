@@ -13,4 +13,16 @@ public enum AttendanceBasis : byte
     Mine = 6,
     Documented = 7,
     Recorded = 8,
+    // How the approver knows, as the visit's decision lists it.
+    Received = 9,
+    Server = 10,
+    Observed = ManagerObserved,
+    ClockTime = 11,
+    IpadScan = 12,
+    QrScan = 13,
+    Sms = 14,
+    Sign = 15,
+    Kiosk = 16,
+    Other = 17,
+    Nothing = NotConfirmed,
 }

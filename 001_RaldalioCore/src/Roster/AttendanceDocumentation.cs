@@ -11,4 +11,5 @@ public enum AttendanceDocumentation : byte
     DuringApp = BeforeCheckOut,
     ForIssue = 4,
     Quiet = 5,
+    NotAsked = NotRequired,
 }

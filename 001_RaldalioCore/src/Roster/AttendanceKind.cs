@@ -21,4 +21,8 @@ public enum AttendanceKind : byte
     Retraction = Withdraw,
     Running = RunningLate,
     Unable = CannotCome,
+    // The names the visit's check form goes by.
+    Late = RunningLate,
+    CannotComeToWork = CannotCome,
+    WithdrawAttendance = Withdraw,
 }

@@ -16,4 +16,5 @@ public enum BlockEnforcement : byte
     Booked = 5,
     BreakBarrier = 6,
     HardSlot = 7,
+    WarnOnBook = Warn,
 }

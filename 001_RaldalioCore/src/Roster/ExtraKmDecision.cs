@@ -15,4 +15,7 @@ public enum ExtraKmDecision : byte
     None = Declined,
     Partial = Part,
     All = Approved,
+    Approve = Approved,
+    ApprovePartial = Part,
+    Decline = Declined,
 }

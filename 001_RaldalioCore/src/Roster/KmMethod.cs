@@ -24,4 +24,7 @@ public enum KmMethod : byte
     Likely = 6,
     HomeBack = HomeAndBack,
     NoMiles = NoMileage,
+    RouteCalculated = Direct,
+    ManualEntry = Manual,
+    Park = HomeAndBack,
 }

@@ -21,5 +21,7 @@ public enum OffReason : byte
     SickLeave = Sick,
     StaffCannotCome = CannotCome,
     PlainChange = 6,
-    Other = 7
+    Other = 7,
+    /// <summary>On leave.</summary>
+    Leave = 8,
 }

@@ -153,6 +153,10 @@ public static class ReviewRules
         Closing = 4,
         Closed = 5,
         FileMade = 6,
+        // The names the timesheet chips go by.
+        Approved = PayStarted,
+        Finalised = Closed,
+        Pending = NotWorkedYet,
     }
 
     /// <param name="fence">The database's next payroll decision, from

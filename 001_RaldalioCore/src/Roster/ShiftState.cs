@@ -23,4 +23,6 @@ public enum ShiftState : byte
     Scheduled = Planned,
     Upcoming = Planned,
     Disputed = 5,
+    /// <summary>Offered to a worker who has not yet taken it.</summary>
+    Proposed = 6,
 }

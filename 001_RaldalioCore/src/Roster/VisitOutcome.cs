@@ -76,5 +76,13 @@ namespace Raldalio.Core.Roster
     TurnedAway = 43,
     Unsuccessful = 44,
     CarerBailed = WorkerDidntTurnUp,
+    WorkedActive = 45,
+    DidNotAccessProps = 46,
+    ClientCut = 47,
+    DidNotServeFull = 48,
+    WorkerAbsentProceed = 49,
+    ClientHospital = ClientHospitalised,
+    Notice = CancelledWithNotice,
+    NotWorked = NotDelivered,
   }
 }

@@ -23,7 +23,9 @@ namespace Raldalio.Core.Roster
     Office = 8,
     Placeholder = 9,
     Overnight = Sleepover,
-  }
+    Sleeping = Sleepover,
+    Response = Sleepover,
+}
   public enum WorkClientRule : byte
   {
     None = 1,

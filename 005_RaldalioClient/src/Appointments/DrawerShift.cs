@@ -255,6 +255,8 @@ public static class DrawerShift
         /// <summary>
         /// ServerAct maps Review and Decide to no endpoint, and both cancel acts to the same one.
         /// </summary>
-        CancelOne, CancelShift, Edit, Restore, Review, AddNote, Extend, Remove, Decide
+        CancelOne, CancelShift, Edit, Restore, Review, AddNote, Extend, Remove, Decide,
+        // The names the shift drawer's switch goes by.
+        Assign = CancelOne, Book = Edit, AddClient = AddNote, RecordWork = Decide, RemoveClient = CancelShift
     }
 }

@@ -631,7 +631,7 @@ public static class RosterCardModel
         Shift = Visit, Single = Visit, Span = Visit, Accepted = Visit, Pending = Visit, Assigned = Visit, Transport = Visit,
     }
 
-    public enum WordTone { None, Warn, Error, Link }
+    public enum WordTone { None, Warn, Error, Link, Done, Attention = Warn, Quiet = None }
 
     /// <summary>A card's own edge tone.</summary>
     public enum BoxTone { None, Warn, Error, Open, Void, Attn }

@@ -620,7 +620,8 @@ public static class HouseRosterRules
         One,
 
         /// <summary>Two or more awake.</summary>
-        Two
+        Two,
+        Awake1 = One, Awake2 = Two, SleepOver = Asleep
     }
 
     /// <summary>One of a day's cards and the lane it was packed into.</summary>
@@ -661,6 +662,7 @@ public static class HouseRosterRules
         Away,
 
         /// <summary>Already on a shift or busy over it.</summary>
-        On
+        On,
+        Rostered = On, Overtime = RunsOn
     }
 }

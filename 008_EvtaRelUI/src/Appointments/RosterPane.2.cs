@@ -28,7 +28,7 @@ public partial class RosterPane : ComponentBase, IAsyncDisposable
             return;
         }
 
-        var who = _visits.FirstOrDefault(v => Sheets.KeyOf(v) == key) is { } visit
+        var who = _visits.FirstOrDefault(v => v.Key == key) is { } visit
             ? RosterCardModel.OtherParty(visit, _ctx)
             : "the shift";
         var s = decision == HolidayDecision.Worked ? "worked" : "taken";
@@ -114,17 +114,17 @@ public partial class RosterPane : ComponentBase, IAsyncDisposable
             IReadOnlyList<ApptPersonDto>? sheets = null;
             // Seeding is tried in order: the teams passed in, then the last stored picks, then all
             // home teams. Each step runs only while still unseeded.
-            if (Whose == ShellWhose.Teams && !_seeded && SeedTeams is { Count: > 0 } seedIds)
+            if (Whose == ShellWhose.Team && !_seeded && SeedTeams is { Count: > 0 } seedIds)
             {
                 await SeedFromTeamsAsync(seedIds, rf, rt);
             }
 
-            if (Whose == ShellWhose.Teams && !_seeded)
+            if (Whose == ShellWhose.Team && !_seeded)
             {
                 await SeedFromLastAsync();
             }
 
-            if (Whose == ShellWhose.Teams && !_seeded && Centre.Viewer.HomeTeamIds is { Count: > 1 } homeIds)
+            if (Whose == ShellWhose.Team && !_seeded && Centre.Viewer.HomeTeamIds is { Count: > 1 } homeIds)
             {
                 // An own-site user who is on several teams: all of their teams,
                 // not just the first one up the list.
@@ -139,7 +139,7 @@ public partial class RosterPane : ComponentBase, IAsyncDisposable
             }
 
             ApptRosterDto data;
-            if (Whose == ShellWhose.Teams && !_seeded)
+            if (Whose == ShellWhose.Team && !_seeded)
             {
                 // With no home team there is nothing to seed from, so an empty roster for the
                 // window stands in and still seeds with no people.
@@ -166,7 +166,7 @@ public partial class RosterPane : ComponentBase, IAsyncDisposable
                 _people = ShellPeople.Starting(sheets).ToList();
                 _title = Centre.Teams.FirstOrDefault(t => t.Id == HomeTeamId)?.Name ?? "Team roster";
             }
-            else if (Whose == ShellWhose.Teams)
+            else if (Whose == ShellWhose.Team)
             {
                 // Rows are keyed by id, so a duplicate id in the response makes ToDictionary throw
                 // and lands in the failure note.
@@ -220,7 +220,7 @@ public partial class RosterPane : ComponentBase, IAsyncDisposable
             return;
         }
 
-        var who = _visits.FirstOrDefault(v => Sheets.KeyOf(v) == key) is { } visit
+        var who = _visits.FirstOrDefault(v => v.Key == key) is { } visit
             ? RosterCardModel.OtherParty(visit, _ctx)
             : "the booking";
         _moveSeq++;

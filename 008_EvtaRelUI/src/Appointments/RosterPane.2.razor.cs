@@ -63,8 +63,8 @@ public partial class RosterPane
    private EvtaRel.UI.Appointments.Grid.GridMenuItems.Grouping MenuGrouping =>
       !Grouping ? null
          : new EvtaRel.UI.Appointments.Grid.GridMenuItems.Grouping(
-            InCardMenu: _menu?.Key is string k && _picked.Any(c => c.Key == k),
-            DoneLabel: EvtaRel.UI.Appointments.Grid.RosterPickBar.DoneWhy(_picked));
+            Picked: _menu?.Key is string k && _picked.Any(c => c.Key == k),
+            DoneWhy: EvtaRel.UI.Appointments.Grid.RosterPickBar.DoneWhy(_picked));
 
    /// <summary>The step the roster is taken in, in minutes.</summary>
    private int StepMinutes => Centre.Settings.DurationStepMinutes <= 0 ? 15 : Centre.Settings.DurationStepMinutes;
@@ -177,7 +177,7 @@ public partial class RosterPane
       // The card is moved here before any save, so a failed or refused save must call PutBack to
       // rebuild the cards from the last read roster.
       _visits = _visits.Select(v => v.Key == m.Key ? v with { Start = m.Start, End = m.End } : v).ToList();
-      _moveNote = new RosterMoveBar.MoveNote("Moving " + title + "…", Working: true, Warned: false, null);
+      _moveNote = new RosterMoveBar.MoveNote("Moving " + title + "…", Busy: true, Failed: false, null);
       StateHasChanged();
       // Own shifts take their own path with a check before the save; every other key goes through
       // RosterMoveSave.
@@ -418,7 +418,7 @@ public partial class RosterPane
       // Removing sick leave shares the move stamp, so a drag made meanwhile makes this answer
       // stale.
       int seq = ++_moveSeq;
-      _moveNote = new RosterMoveBar.MoveNote("Removing the sick leave…", Working: true, Warned: false, null);
+      _moveNote = new RosterMoveBar.MoveNote("Removing the sick leave…", Busy: true, Failed: false, null);
       StateHasChanged();
       try
       {
@@ -454,7 +454,7 @@ public partial class RosterPane
    {
       (string key, string title) = (r.Key, r.Title);
       int seq = ++_moveSeq;
-      _moveNote = new RosterMoveBar.MoveNote("Approving " + title + "…", Working: true, Warned: false, null);
+      _moveNote = new RosterMoveBar.MoveNote("Approving " + title + "…", Busy: true, Failed: false, null);
       StateHasChanged();
       try
       {
@@ -467,12 +467,12 @@ public partial class RosterPane
          (Raldalio.Client.Appointments.ApproveOne.Next next, string line) = Raldalio.Client.Appointments.ApproveOne.Of(result, title);
          // Only a visit that is gone counts as warned; a changed one opens the visit and an
          // approved one reads the roster again.
-         _moveNote = new RosterMoveBar.MoveNote(line, Working: false, Warned: next is Raldalio.Client.Appointments.ApproveOne.Next.Gone, null);
-         if (next is Raldalio.Client.Appointments.ApproveOne.Next.Changed)
+         _moveNote = new RosterMoveBar.MoveNote(line, Busy: false, Failed: next is Raldalio.Client.Appointments.ApproveOne.Next.Refused, null);
+         if (next is Raldalio.Client.Appointments.ApproveOne.Next.Decide)
          {
             await SlideAsync(RosterSlides.Visit(key, r.AsClientId, VisitStart.None));
          }
-         else if (next is Raldalio.Client.Appointments.ApproveOne.Next.Approved)
+         else if (next is Raldalio.Client.Appointments.ApproveOne.Next.Done)
          {
             await ReadAfterMoveAsync();
          }

@@ -100,6 +100,15 @@ public partial class RosterPane : ComponentBase, IAsyncDisposable
     /// <summary>The person or client opened, else the worker themselves.</summary>
     private int Person => ClientId ?? PersonId ?? Me;
 
+    /// <summary>True when the roster opened is a client's.</summary>
+    private bool IsClientRoster => ClientId is not null;
+
+    /// <summary>True while the timeline or the team lanes are zoomed away from their fit.</summary>
+    private bool IsZoomed => _zoomQp is not null || _hourPx is not null;
+
+    /// <summary>Reads the shown stretch of the roster.</summary>
+    private Task LoadAsync() => OnViewChangedAsync();
+
     /// <summary>Whose, by settling what was asked for: the whole team, a person's shifts, or a client's care.</summary>
     private ShellWhose Whose => Team ? ShellWhose.Team : IsClientRoster ? ShellWhose.Client : Person == Me ? ShellWhose.Mine : ShellWhose.Person;
 

@@ -24,16 +24,16 @@ namespace EvtaRel.UI.Appointments
         {
             // The cell menu closes first so it is gone whichever branch returns.
             _menu = null;
-            if (r.Act is RosterAct.OpenRoster or RosterAct.OpenRosterWeek)
+            if (r.Act is RosterAct.GoToRoster or RosterAct.PopOutRoster)
             {
                 // An open-roster request without a person is dropped rather than passed to the
                 // slide rules.
                 if (r.PersonId is { } personId) OpenRoster(r, personId);
                 return;
             }
-            if ((r.Act is RosterAct.ApprovePending or RosterAct.DeletePending) && r.Key is { } pendingKey)
+            if ((r.Act is RosterAct.SendNow or RosterAct.DeletePending) && r.Key is { } pendingKey)
             {
-                await PendingActAsync(pendingKey, r.Act == RosterAct.DeletePending);
+                await Act(pendingKey, r.Act == RosterAct.DeletePending);
                 return;
             }
             if (r.Act == RosterAct.Approve && r.Key is { } approveKey)
@@ -67,12 +67,12 @@ namespace EvtaRel.UI.Appointments
             }
             if ((r.Act is RosterAct.WorkDuringLeave or RosterAct.WorkSeriesDuringLeave) && r.Key is { } leaveKey)
             {
-                await WorkDuringLeaveAsync(leaveKey, r.Act == RosterAct.WorkSeriesDuringLeave);
+                await GiveBackAsync(leaveKey, r.Act == RosterAct.WorkSeriesDuringLeave);
                 return;
             }
-            if ((r.Act is RosterAct.HolidayWorked or RosterAct.HolidayInLieu) && r.Key is { } holidayKey)
+            if ((r.Act is RosterAct.HolidayWorked or RosterAct.HolidayTaken) && r.Key is { } holidayKey)
             {
-                await HolidayActAsync(holidayKey, r.Act == RosterAct.HolidayWorked ? HolidayDecision.Worked : HolidayDecision.InLieu);
+                await MarkHolidayAsync(holidayKey, r.Act == RosterAct.HolidayWorked ? HolidayDecision.Worked : HolidayDecision.Taken);
                 return;
             }
 
@@ -92,7 +92,7 @@ namespace EvtaRel.UI.Appointments
             }
             if (outcome.EndGroup is { } end)
             {
-                if (end == RosterSlides.GroupEnd.Commit) await GroupAsync();
+                if (end == RosterSlides.GroupEnd.Done) await GroupAsync();
                 else StopGrouping();
                 return;
             }

@@ -17,13 +17,13 @@ public partial class RosterPane
     {
         var shift = _roster?.Shifts.FirstOrDefault(s => s.Key == key);
         if (shift is null) return;
-        var visit = _visits.FirstOrDefault(v => v.Shift.Key == key);
+        var visit = _visits.FirstOrDefault(v => v.Key == key);
         var name = visit is null ? "the shift" : RosterCardModel.OtherParty(visit, _ctx);
         // Each give-back takes a new sequence number, and a later one makes this result stale.
         var mine = ++_moveSeq;
         _moveNote = new RosterMoveBar.MoveNote(series
             ? $"Giving every shift of {name}'s repeat back from the leave…"
-            : $"Giving {name} back from the leave…", Running: true);
+            : $"Giving {name} back from the leave…", Busy: true);
         StateHasChanged();
         try
         {
@@ -36,7 +36,7 @@ public partial class RosterPane
                 ? new RosterMoveBar.MoveNote(series && done.Note is { } note
                     ? $"Worked during the leave, {name}: {note}"
                     : $"Worked during the leave: {name} is a normal shift again, and the rest of the leave stays")
-                : new RosterMoveBar.MoveNote($"Not changed: {done.Problem}", Error: true);
+                : new RosterMoveBar.MoveNote($"Not changed: {done.Problem}", Failed: true);
             await ReadAfterMoveAsync();
         }
         catch (Exception ex)
@@ -44,7 +44,7 @@ public partial class RosterPane
             // A stale failure is dropped like a stale success, and the roster is not read again
             // after a failure.
             if (mine != _moveSeq) return;
-            _moveNote = new RosterMoveBar.MoveNote($"Not changed: {ex.ToUserMessage()}", Error: true);
+            _moveNote = new RosterMoveBar.MoveNote($"Not changed: {ex.ToUserMessage()}", Failed: true);
         }
     }
 }

@@ -171,11 +171,11 @@ public partial class RosterPane : ComponentBase, IAsyncDisposable
         Whose switch
         {
             ShellWhose.Team => teamPeople.Count > 0
-                ? Api.GetRosterAsync(from, to, ApptRosterScope.TheseOnly, null, teamPeople.ToArray(), null, includeCars: true)
+                ? Api.GetRosterAsync(from, to, ApptRosterScope.TheseOnly, null, teamPeople.ToArray(), null, cannotCome: true)
                 : Task.FromResult(new ApptRosterDto { From = from, To = to }),
-            ShellWhose.Org => Api.GetRosterAsync(from, to, ApptRosterScope.WholeManaged, includeCars: true),
+            ShellWhose.Org => Api.GetRosterAsync(from, to, ApptRosterScope.WholeManaged, null, null, null, cannotCome: true),
             ShellWhose.Client => Api.GetRosterAsync(from, to, ApptRosterScope.TheseOnly, null, new[] { Person }, ClientId),
-            _ => Api.GetRosterAsync(from, to, ApptRosterScope.TheseOnly, null, new[] { Person }, includeCars: true),
+            _ => Api.GetRosterAsync(from, to, ApptRosterScope.TheseOnly, null, new[] { Person }, null, cannotCome: true),
         };
 
     /// <summary>Warms the acts of the roster's shifts that are not on an own roster.</summary>

@@ -149,24 +149,27 @@ public class PropertyListPane : ComponentBase
     {
         // The tiles use the fixed "_kind" column with an empty per-row value; offered kinds,
         // labels, counts and order all come from Kinds.
-        var g = new GridTiles<T> { Column = "_kind", Value = _ => string.Empty, Label = "Kind", AllLabel = "All kinds" };
-        g.Offered = Kinds.Offered;
-        g.Labels = Kinds.Labels;
-        g.Counts = Kinds.Counts;
-        g.Order = Kinds.Order;
-        // Tiles are ranked by their counts.
-        g.Rank = GridTileRank.Count;
-        // An empty Picked value means no kind is picked, so the "All kinds" tile is shown as
-        // selected.
-        g.Picked = Lens.KindId is { } id ? PropertyKindBar.Key(id) : string.Empty;
-        // The tile value is turned back into a kind id; what KindOf returns for the all-kinds tile
-        // is what OnPickKind receives.
-        g.OnChange = v => OnPickKind.InvokeAsync(PropertyKindBar.KindOf(v));
         // The callback is copied into a local so the action uses the value read at build time;
         // with no OnAddKind there is no "+ New kind" action.
         var add = OnAddKind;
-        g.MoreActions = add is null ? null : new[] { new GridTileAction("+ New kind", () => add.Value.InvokeAsync()) };
-        g.Noun = "a kind";
+        var g = new GridTiles<T>
+        {
+            Column = "_kind", Value = _ => string.Empty, Label = "Kind", AllLabel = "All kinds",
+            Offered = Kinds.Offered,
+            Labels = Kinds.Labels,
+            Counts = Kinds.Counts,
+            Order = Kinds.Order,
+            // Tiles are ranked by their counts.
+            Rank = GridTileRank.Count,
+            // An empty Picked value means no kind is picked, so the "All kinds" tile is shown as
+            // selected.
+            Picked = Lens.KindId is { } id ? PropertyKindBar.Key(id) : string.Empty,
+            // The tile value is turned back into a kind id; what KindOf returns for the all-kinds
+            // tile is what OnPickKind receives.
+            OnChange = v => OnPickKind.InvokeAsync(PropertyKindBar.KindOf(v)),
+            MoreActions = add is null ? null : new[] { new GridTileAction("+ New kind", () => add.Value.InvokeAsync()) },
+            Noun = "a kind",
+        };
         return g;
     }
 

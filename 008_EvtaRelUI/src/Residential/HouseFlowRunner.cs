@@ -167,7 +167,7 @@ public static class HouseFlowRunner
                     Status = S("status") == "Inactive" ? HouseStatus.Inactive : HouseStatus.Active,
                     Certification = S("cert") switch {
                         "Certified" => HouseCertificationStatus.Certified,
-                        "Provisional" => HouseCertificationStatus.ProvisionalFull,
+                        "Provisional" => HouseCertificationStatus.Provisional,
                         _ => HouseCertificationStatus.NotCertified },
                     CertificationExpiry = Dt("certExpiry"),
                     ModifiedAt = c.House.ModifiedAt

@@ -27,6 +27,8 @@ public sealed class ApptInsteadDto
     public bool WentThere { get; set; }
     public string Words { get; set; } = string.Empty;
     public string WorkerName { get; set; } = string.Empty;
+    public string Key { get; set; } = string.Empty;
+    public string? KindName { get; set; }
 }
 
 public sealed class ApptPlannedTimeDto

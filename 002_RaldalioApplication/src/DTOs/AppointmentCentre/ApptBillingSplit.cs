@@ -12,4 +12,5 @@ public enum ApptBillingSplit : byte
     ByHand = 2,
     Shared = Even,
     PerClient = ByHand,
+    HandWritten = ByHand,
 }

@@ -13,4 +13,7 @@ public enum ApptClientTime : byte
 
     /// <summary>Kept, and not charged.</summary>
     KeepNotCharged = 3,
+    GoToOthers = GiveToOthers,
+    MoveForward = EndEarlier,
+    Ground = KeepNotCharged,
 }

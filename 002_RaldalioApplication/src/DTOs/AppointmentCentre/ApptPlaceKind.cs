@@ -11,4 +11,7 @@ public enum ApptPlaceKind : byte
     Other = 4,
     DwellingChild = 5,
     NonDwellingChild = 6,
+    House = 7,
+    CareSite = 8,
+    Activity = 9,
 }

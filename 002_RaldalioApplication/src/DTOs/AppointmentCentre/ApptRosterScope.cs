@@ -11,4 +11,11 @@ public enum ApptRosterScope : byte
 
     /// <summary>Around chosen people.</summary>
     People = 3,
+
+    /// <summary>Everyone the reader manages.</summary>
+    WholeManaged = 4,
+
+    // The names the roster's readers go by.
+    TheseOnly = People,
+    Clients = People,
 }

@@ -19,4 +19,8 @@ public enum MeetingPersonState
     StillNeedsRota = ToCall,
     Booked = 7,
     Overridden = 8,
+    /// <summary>Their shift is called off for the meeting.</summary>
+    CalledOff = 9,
+    Rostered = OnRoster,
+    Unchanged = Clear,
 }

@@ -781,4 +781,7 @@ public sealed class PropertyTidyAnswer
     public bool? IsPool { get; set; }
 
     public string? Value { get; set; }
+
+    /// <summary>Whether anything has been answered on the row.</summary>
+    public bool Given => OfficeId is not null || IsPool is not null || !string.IsNullOrEmpty(Value);
 }

@@ -15,4 +15,13 @@ public enum PropertyTidyJob
     Cars,
     Holders,
     Duplicates,
+    /// <summary>Pool or assigned.</summary>
+    Pool,
+    Reassign,
+    // The names the tidy tab goes by.
+    Office = Offices,
+    Car = Cars,
+    Duplicate = Duplicates,
+    Assign = People,
+    Settle = Holders,
 }

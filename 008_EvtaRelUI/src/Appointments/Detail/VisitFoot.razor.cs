@@ -63,6 +63,13 @@ public partial class VisitFoot : ComponentBase, IDisposable
     private bool _busy;
     private Held? _held;
     private ApptShiftDetailDto Shown => _held?.On ?? Detail!;
+
+    /// <summary>The foot's acts for the shift shown, as far as the host can carry them out; the
+    /// corrections are an overseer's.</summary>
+    private IReadOnlyList<DetailFootItem>? Acts => Detail is null ? null : DetailFoot.Acts(Shown,
+        new DetailFootReader(OnSlide.HasDelegate, OnReview.HasDelegate, OnFindCover.HasDelegate,
+            CanExtend: OnSlide.HasDelegate, CanPutRight: OnStart.HasDelegate && Centre?.Viewer.CanReview == true),
+        DetailHold.Cutoff(Centre), Centre?.Now ?? DateTime.Now);
     private bool CanApproveNow => DetailReview.CanApprove(Shown, Review!.Choice, Review.Basis, Review.Cut,
         Review.Told(Shown.Card.Start), Review.CancelReason) && !WaitsForTick;
 

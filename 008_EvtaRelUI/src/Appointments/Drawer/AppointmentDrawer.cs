@@ -2134,4 +2134,15 @@ public partial class AppointmentDrawer : ComponentBase, IAsyncDisposable
 
     private bool IsEmptyOrViewer(ApptBookStaffDto s) =>
         !s.WorkerId.HasValue || s.WorkerId == Centre.Viewer.UserId;
+
+    private static bool IsStaffed(ApptBookStaffDto s) => s.WorkerId.HasValue;
+
+    private static bool IsLead(ApptBookStaffDto s) => s.Role == BookingRole.Lead;
+
+    /// <summary>Whether the lead row already has a worker, so a suggestion swaps them.</summary>
+    private bool HasLead => _booking?.Staff.Any(s => IsLead(s) && IsStaffed(s)) ?? false;
+
+    /// <summary>Whether a client row carries times, a type or a place of its own.</summary>
+    private static bool HasPartTimes(ApptBookClientDto c) =>
+        c.Start.HasValue || c.End.HasValue || c.ClientShiftTypeId.HasValue || c.PlaceId.HasValue;
 }

@@ -439,12 +439,12 @@ public class BookWhere : ComponentBase, IAsyncDisposable
     private DrawerPlace.Office? DefaultOffice =>
         Booking.PlaceId == null && string.IsNullOrWhiteSpace(Booking.PlaceAddress)
         && !AtHouse && !HomeType && (StaffOnly || OfficeType)
-            ? DrawerPlace.DefaultOffice(Booking.Staff.FirstOrDefault(w => w.Lead)?.WorkerId, Choices)
+            ? DrawerPlace.DefaultOffice(Booking.Staff.FirstOrDefault(w => w.Role == Raldalio.Core.Roster.BookingRole.Lead)?.WorkerId, Choices)
             : null;
 
     /// <summary>The lead's home, where their shift leads with it.</summary>
     private DrawerPlace.Home? LeadHome =>
-        DrawerPlace.DefaultHome(Booking.Staff.FirstOrDefault(w => w.Lead)?.WorkerId, Choices);
+        DrawerPlace.DefaultHome(Booking.Staff.FirstOrDefault(w => w.Role == Raldalio.Core.Roster.BookingRole.Lead)?.WorkerId, Choices);
 
     /// <summary>The shift starts at the lead's home and has no separate finish.</summary>
     private bool AtLeadHome => LeadHome is { } h && Current?.Id == h.PlaceId && Booking.EndPlaceId == null;

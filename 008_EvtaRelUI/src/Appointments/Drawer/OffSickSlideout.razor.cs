@@ -35,7 +35,7 @@ public class OffSickSlideout : ComponentBase
     /// </summary>
     private static IReadOnlyList<(Span, string)> SpanChoices(OffSickSlide r, bool salaried)
     {
-        var hours = (Span.Hours, "From " + SeriesRules.Clock(OffSickRules.FromTime(r.From, 1).time));
+        var hours = (Span.Hours, "From " + SeriesRules.Clock(OffSickRules.FromTime(r.From, 1).start));
         if (r.Key is null && salaried)
             return [(Span.Day, "Full day"), (Span.Half, "Half day"), hours, (Span.More, "More days")];
 

@@ -543,7 +543,7 @@ public class PlannedDrawer : ComponentBase, IAsyncDisposable
         _failure = null;
         try
         {
-            ApptWriteResultDto result = await Api.SavePlannedAsync(new ApptPlannedSaveRequest
+            var result = await Api.SavePlannedAsync(new ApptPlannedSaveRequest
             {
                 Id = _view == View.Edit ? _block?.Id : null,
                 Version = _block?.Version ?? 0,
@@ -591,10 +591,10 @@ public class PlannedDrawer : ComponentBase, IAsyncDisposable
         _failure = null;
         try
         {
-            ApptWriteResultDto result = await Api.RemovePlannedAsync(new ApptPlannedRemoveRequest
+            var result = await Api.RemovePlannedAsync(new ApptPlannedRemoveRequest
             {
                 Id = block.Id,
-                Version = block.Version,
+                Version = block.Version ?? 0,
             });
             if (result.Problem is { } refused)
             {
@@ -630,7 +630,7 @@ public class PlannedDrawer : ComponentBase, IAsyncDisposable
             ApptPlannedRecordResultDto result = await Api.RecordPlannedAsync(new ApptPlannedRecordRequest
             {
                 Id = block.Id,
-                Version = block.Version,
+                Version = block.Version ?? 0,
                 PlaceId = OwnOffice is null ? _officeId : null,
                 KindId = _kindId,
                 Notes = _recordNotes,

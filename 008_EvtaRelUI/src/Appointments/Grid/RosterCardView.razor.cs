@@ -199,11 +199,11 @@ public partial class RosterCardView : ComponentBase
 
             // The Chip form is drawn only in the one-line branch and the Name and Word forms only
             // here, so a Chip ghost on a multi-line card draws nothing.
-            if (f.Ghost is GhostFit.Name or GhostFit.Word)
+            if (f.Ghost is CM.GhostFit.OneLine or CM.GhostFit.Full)
             {
                 __builder.OpenElement(95, "span");
                 __builder.AddAttribute(96, "class", "rgd-gh");
-                __builder.AddAttribute(97, "data-one", Flag(f.Ghost == GhostFit.Name));
+                __builder.AddAttribute(97, "data-one", Flag(f.Ghost == CM.GhostFit.OneLine));
                 __builder.AddAttribute(98, "data-roomy", Flag(f.GhostRoomy));
                 __builder.AddAttribute(99, "title", GhostTip);
                 __builder.AddAttribute(100, "aria-hidden", "true");
@@ -216,7 +216,7 @@ public partial class RosterCardView : ComponentBase
                 __builder.OpenElement(103, "b");
                 __builder.AddContent(104, c.GhostName);
                 __builder.CloseElement();
-                if (f.Ghost == GhostFit.Word)
+                if (f.Ghost == CM.GhostFit.Full)
                 {
                     __builder.OpenElement(105, "span");
                     __builder.AddContent(106, c.GhostWord);
@@ -273,7 +273,7 @@ public partial class RosterCardView : ComponentBase
 
             // On a one-line card the ghost is a small chip carrying the first
             // name; clicking it opens the story like the pill.
-            if (f.Ghost == GhostFit.Chip)
+            if (f.Ghost == CM.GhostFit.Chip)
             {
                 __builder.OpenElement(131, "span");
                 __builder.AddAttribute(132, "class", "rgd-gh");

@@ -58,6 +58,13 @@ public partial class OwnShiftDrawer : ComponentBase, IDisposable
 
     private string Title => IsEdit ? "Change shift" : "New shift";
 
+    /// <summary>True when the drawer changes a kept shift rather than booking a new one.</summary>
+    private bool IsEdit => Request?.ShiftId is not null;
+
+    /// <summary>Saving waits for the choices, a contractor and any save already under way; a
+    /// booking already kept is not sent twice.</summary>
+    private bool CanSave => !_busy && _choices is not null && _contractorId > 0 && _saved is null;
+
     /// <summary>The shift starts on the day at the time given.</summary>
     private DateTime Start => _day.Date + _from;
 

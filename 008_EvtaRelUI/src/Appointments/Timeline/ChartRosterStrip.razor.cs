@@ -327,8 +327,10 @@ public class ChartRosterStrip : ComponentBase, IAsyncDisposable
             builder.OpenElement(97, "b");
             builder.AddContent(98, head);
             builder.CloseElement();
-            foreach (var (text, paid) in meta)
+            foreach (var text in meta)
             {
+                // The service line carries the card's paid mark.
+                var paid = card.Paid && text == card.Service;
                 builder.OpenElement(99, "span");
                 builder.AddAttribute(100, "class", "kd");
                 builder.AddAttribute(101, "data-p", On(paid));

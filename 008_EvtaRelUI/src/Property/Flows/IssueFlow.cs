@@ -353,6 +353,9 @@ public partial class IssueFlow : PropFlowBase
     /// </summary>
     private string DoneLabel => _picked.Count switch { 0 => "Issue", 1 => "Issue 1 item", var n => $"Issue {n} items" };
 
+    /// <summary>Something picked, an office, and a person unless it goes to the office alone.</summary>
+    private bool CanIssue => _picked.Count > 0 && _officeId > 0 && (_officeOnly || _personId is not null);
+
     private Task IssueAsync() => RunAsync(() => Api.IssuePropertyAsync(new IssuePropertyRequest
     {
         ItemIds = _picked.ToList(),

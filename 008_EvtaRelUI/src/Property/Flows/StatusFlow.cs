@@ -220,7 +220,11 @@ public class StatusFlow : PropFlowBase
         __builder.AddAttribute(41, "class", "pf-fld");
         __builder.AddMarkupContent(42, "<span class=\"pf-lbl\">Date</span>\r\n                ");
         // ParseDate is given the current date, so input it cannot read keeps the date already set.
-        __Blazor.EvtaRel.UI.Property.Flows.StatusFlow.TypeInference.CreateDsDateField_0(__builder, 43, 44, "pf-inp", 45, DateValue(_date), 46, EventCallback.Factory.Create<ChangeEventArgs>(this, e => _date = ParseDate(e.Value, _date)));
+        __builder.OpenComponent<DsDateField<string>>(43);
+        __builder.AddComponentParameter(44, "Class", "pf-inp");
+        __builder.AddComponentParameter(45, "Value", DateValue(_date));
+        __builder.AddComponentParameter(46, "OnChange", EventCallback.Factory.Create<ChangeEventArgs>(this, e => _date = ParseDate(e.Value, _date)));
+        __builder.CloseComponent();
         __builder.CloseElement();
         // Cost is asked only when an item comes back into store.
         if (Act == PropertyStatusAct.BackInStore)
