@@ -5,5 +5,7 @@ public enum ClaimReadReportSource
 {
     Claims,
     Manual,
-    Captured = 2
+    Captured = 2,
+    // A file handed in on the reports tab.
+    Handed = Manual
 }

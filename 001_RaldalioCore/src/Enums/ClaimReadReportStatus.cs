@@ -6,4 +6,7 @@ public enum ClaimReadReportStatus
     Open,
     Fixed,
     Dismissed,
+    // The names the report screen reads: an open report, and one closed as fixed.
+    None = Open,
+    Closed = Fixed,
 }

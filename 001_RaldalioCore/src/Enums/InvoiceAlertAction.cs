@@ -29,4 +29,15 @@ public enum InvoiceAlertAction
     /// Unlike the other actions, this one carries no description here.
     /// </summary>
     MoveToLiveService = 4,
+
+    /// <summary>A warning that a line was left off the invoice on purpose.</summary>
+    Excluded = 5,
+
+    /// <summary>A warning that a line waits for a later invoice.</summary>
+    Deferred = 6,
+
+    // The names the invoice run screen reads.
+    CarryBeyondCap = CarryOn,
+    ResolveTopUped = BankForTopUp,
+    MoveEndedServiceShifts = MoveToLiveService,
 }

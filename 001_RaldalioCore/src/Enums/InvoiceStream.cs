@@ -20,4 +20,5 @@ public enum InvoiceStream
     PrivateClient = 13,
     Residential = 14,
     SILReceive = 15,
+    RepCare1500 = 16,
 }

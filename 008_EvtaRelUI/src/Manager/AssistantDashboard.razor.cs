@@ -22,7 +22,7 @@ namespace EvtaRel.UI.Manager;
 public class AssistantDashboard : ComponentBase, IDisposable
 {
     [Inject] private IRecordPopout Popout { get; set; } = default!;
-    [Inject] private ViewAs.ViewAsState ViewAs { get; set; } = default!;
+    [Inject] private Services.ViewAs.ViewAsState ViewAs { get; set; } = default!;
     [Inject] private IRaldalioApiClient Api { get; set; } = default!;
     [Inject] private NavigationManager Nav { get; set; } = default!;
     [Inject] private AuthFlow Auth { get; set; } = default!;

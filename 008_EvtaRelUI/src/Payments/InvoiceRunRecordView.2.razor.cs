@@ -101,7 +101,7 @@ public partial class InvoiceRunRecordView : ComponentBase, IDisposable
                 break;
             case Confirm.Dates:
                 if (_datesLine is { } dates)
-                    await ActAsync(() => Api.SetInvoiceLineDatesAsync(dates.Source.Id, _datesStart, _datesEnd));
+                    await ActAsync(() => Api.SetInvoiceLineDatesAsync(dates.Source.Id, new InvoiceLineDatesRequest { Start = _datesStart, End = _datesEnd }));
                 break;
             case Confirm.Amount:
                 if (_amountLine is { } line)
@@ -112,12 +112,12 @@ public partial class InvoiceRunRecordView : ComponentBase, IDisposable
                     if (!decimal.TryParse(_amountText, NumberStyles.Number, CultureInfo.InvariantCulture, out var amount))
                         _actError = "Type the amount as a number, such as 4910.00.";
                     else
-                        await ActAsync(() => Api.SetInvoiceLineAmountAsync(line.Source.Id, amount, _amountReason));
+                        await ActAsync(() => Api.SetInvoiceLineAmountAsync(line.Source.Id, new InvoiceLineAmountRequest { Amount = amount, Reason = _amountReason }));
                 }
                 break;
             case Confirm.WriteOffBank:
                 if (_writeOffBankLine is { } banked)
-                    await ActAsync(() => Api.WriteOffBankedInvoiceLineAsync(banked.Id));
+                    await ActAsync(() => Api.WriteOffBankedHoursAsync(banked.Id));
                 break;
             case Confirm.Discard:
                 // A discard returns no run, so it is handled here instead of in ActAsync, and
@@ -392,7 +392,7 @@ public partial class InvoiceRunRecordView : ComponentBase, IDisposable
                     await module.InvokeVoidAsync("prepare", _eglViews[invoice.ClientId].Element);
                     // A file locked by a reader that has it open is skipped and reported,
                     // rather than stopping the others.
-                    try { saved.Add(await PdfExport.SavePdfAsync(name, formatted: true)); }
+                    try { saved.Add(await PdfExport.SavePdfAsync(name)); }
                     catch (IOException) { unsaved.Add(name); }
                 }
             }
@@ -437,7 +437,7 @@ public partial class InvoiceRunRecordView : ComponentBase, IDisposable
             items.Add(new GridMenuItem("Put back on the invoice", () => _ = InvokeAsync(() => ActAsync(() => Api.PutBackInvoiceLineAsync(row.Id)))));
         if (row.Source.CanBankForTopUp)
         {
-            items.Add(new GridMenuItem("Add to this invoice", () => _ = InvokeAsync(() => AddAsync(row.Source, addToInvoice: true))));
+            items.Add(new GridMenuItem("Add to this invoice", () => _ = InvokeAsync(() => AddAsync(row.Source, add: true))));
             items.Add(new GridMenuItem("Bank for a later invoice", () => _ = InvokeAsync(() => BankAsync(row.Source, bank: true))));
         }
         if (row.Source.CanUnbank)

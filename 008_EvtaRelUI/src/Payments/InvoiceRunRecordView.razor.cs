@@ -56,7 +56,7 @@ public partial class InvoiceRunRecordView
     // --------------------------------------------------- the header's right edge
 
     private decimal BankingHours =>
-        Record!.LeftOut.Where(l => l.Disposition == InvoiceLineDisposition.Banked).Sum(l => l.Volume);
+        Record!.LeftOut.Where(l => l.Disposition == InvoiceLineDisposition.BankedForTopUp).Sum(l => l.Volume);
 
     /// <summary>
     /// The draft wording says "to invoice", and once the run is no longer a draft it says
@@ -376,6 +376,9 @@ public partial class InvoiceRunRecordView
     /// every action gated on IsDraft disappears once it is invoiced or was imported.
     /// </summary>
     private bool IsDraft => Run.Origin == InvoiceRunOrigin.Online && Run.Status == InvoiceRunStatus.Calculated;
+
+    // A re-invoice run names the run whose rejected lines it sends again.
+    private bool IsReinvoice => Run.ReinvoiceOfRunId is not null;
 
     // The banked hours on this run's lines, invoiced with them. Only on SIL; a session run has no
     // banked hours at all.

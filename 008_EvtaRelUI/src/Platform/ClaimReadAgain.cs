@@ -23,7 +23,7 @@ public static class ClaimReadAgain
         if (report.DocumentId is not { } version)
             throw new InvalidOperationException("There is no stored file to read again.");
 
-        var (bytes, _) = await api.DownloadDocumentAsync(version);
+        var (bytes, _, _) = await api.DownloadDocumentAsync(version);
         // A null name list becomes empty, so the reader always gets a collection.
         var read = await ClaimFileReading.ReadAsync(ocr, ourNames ?? [], report.FileName, bytes);
         // Only a read taken as an invoice yields values; anything else judges against null.

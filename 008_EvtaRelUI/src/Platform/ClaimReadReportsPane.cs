@@ -402,7 +402,7 @@ public class ClaimReadReportsPane : ComponentBase, IDisposable
 
                 try
                 {
-                    var (reread, _) = await ClaimReadAgain.RunAsync(Api, report, TextReader,
+                    var (reread, _, _) = await ClaimReadAgain.RunAsync(Api, report, TextReader,
                         ClaimFileReading.OurNames(Auth.TenantName));
 
                     if (reread.Status == ClaimReadReportStatus.Fixed) fixedNow++; else wrong++;
@@ -501,7 +501,7 @@ public class ClaimReadReportsPane : ComponentBase, IDisposable
 
                 try
                 {
-                    var (bytes, _) = await Api.DownloadDocumentAsync(docId);
+                    var (bytes, _, _) = await Api.DownloadDocumentAsync(docId);
                     entries.Add(new(report, bytes, null));
                 }
                 catch (Exception e)

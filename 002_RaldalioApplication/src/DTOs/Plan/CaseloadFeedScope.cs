@@ -17,5 +17,10 @@ public enum CaseloadFeedScope
     Mine,
     All,
     Client,
-    Own
+    Own,
+    /// <summary>The page was read with no people to be about.</summary>
+    None,
+    // The names the caseload feed reads: the default list, and the whole caseload it widens to.
+    List = Mine,
+    Caseload = All,
 }

@@ -23,15 +23,29 @@ public sealed class CaseloadFeedItemDto
 public sealed class CaseloadFeedOptionDto
 {
     public string Label { get; set; } = string.Empty;
+    /// <summary>What a pick of this option sends back: an id, or the server's word.</summary>
+    public string? Value { get; set; }
+    public int Count { get; set; }
 }
 
 public sealed class CaseloadFeedQuery
 {
-    public DateTime From { get; set; }
-    public string Kind { get; set; } = string.Empty;
-    public string Scope { get; set; } = string.Empty;
-    public string Search { get; set; } = string.Empty;
-    public string To { get; set; } = string.Empty;
+    public DateTime? From { get; set; }
+    public string? Kind { get; set; }
+    public CaseloadFeedScope Scope { get; set; }
+    public string? Search { get; set; }
+    public DateTime? To { get; set; }
+    public List<int> AuthorIds { get; set; } = new();
+    public List<int> AboutIds { get; set; } = new();
+    public List<int> GoalIds { get; set; } = new();
+    public List<string> Categories { get; set; } = new();
+    public List<string> Review { get; set; } = new();
+    public bool? Pinned { get; set; }
+    /// <summary>The cursor of the page before; null for the first page.</summary>
+    public string? After { get; set; }
+    public int Take { get; set; }
+    /// <summary>Whether the counts and options come back with this page.</summary>
+    public bool Counts { get; set; }
 }
 
 public sealed class CurrencyRowDto
