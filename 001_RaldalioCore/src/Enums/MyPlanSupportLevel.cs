@@ -13,4 +13,9 @@ public enum MyPlanSupportLevel
     FullAssistance = 2,
     PreferenceOnly = 3,
     PersonManaged = 4,
+
+    /// <summary>The assessment's words for the middle level: staff are there while they do it.</summary>
+    Moderate = Supervised,
+    SomeSupport = Supervised,
+    Participates = Supervised,
 }
