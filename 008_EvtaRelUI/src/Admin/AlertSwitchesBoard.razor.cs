@@ -60,8 +60,8 @@ public partial class AlertSwitchesBoard : ComponentBase, IDisposable
     /// <summary>The columns of the people picker.</summary>
     private static readonly IReadOnlyList<GridColumn<AsPerson>> _peopleColumns =
     [
-        new(x => x.Name),
-        new(x => x.Position)
+        new() { Key = "name", Label = "Name", Value = x => x.Name },
+        new() { Key = "position", Label = "Position", Value = x => x.Position }
     ];
 
     private Raldalio.Client.Admin.AlertSwitchesDraft? _draft;

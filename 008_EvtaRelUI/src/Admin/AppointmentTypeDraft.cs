@@ -93,7 +93,7 @@ public sealed class AppointmentTypeDraft
 
     /// <summary>True once what the type works like has been chosen (or was given when it was made).
     /// Unchosen, it is worth nothing — there is nothing to say of it yet.</summary>
-    public bool HasBehaviour => !IsNew || _now.Category != WorkCategory.NotBooked;
+    public bool HasBehaviour => !IsNew || _now.Category != (WorkCategory)0;
 
     // — What is decided on the spot, and always applies at once —
 
@@ -471,6 +471,9 @@ public sealed class AppointmentTypeDraft
     /// <summary>The day the dated changes take effect: the day asked for, or <see cref="Earliest"/>,
     /// the first day payroll is open.</summary>
     public DateTime From => _from ?? Earliest;
+
+    /// <summary>Whether a day other than the earliest was chosen.</summary>
+    public bool FromChosen => _from is not null;
     /// <summary>
     /// A day equal to Earliest is stored as null, so From keeps following Earliest when the
     /// settings are read again and payroll's first open day moves on. Picking 3 Mar while Earliest
@@ -610,7 +613,7 @@ public sealed class AppointmentTypeDraft
     /// </summary>
     public Raldalio.Client.Appointments.TypePreview.Facts Facts => new(Saved.Id, _now.Name.Trim().Length == 0 ? "New type" : _now.Name.Trim(), _now.Colour,
         // A type that works like nothing yet is previewed as a sleep-over.
-        _now.Category is WorkCategory.NotBooked ? WorkCategory.SleepOver : _now.Category,
+        _now.Category is (WorkCategory)0 ? WorkCategory.Sleepover : _now.Category,
         _now.Paid,
         CanClaim && _now.Billable,
         _now.CheckIn,
@@ -669,16 +672,16 @@ public sealed class AppointmentTypeDraft
 
     public static string ClientsWord(WorkClientRule r) => r switch
     {
-        WorkClientRule.MustHave => "Needs a client",
+        WorkClientRule.Required => "Needs a client",
         WorkClientRule.Optional => "Client optional",
         _ => "No client",
     };
-    public static string LeaveWord(WorkOnLeave l) => l == WorkOnLeave.StaysBooked ? "Opens for cover" : "Comes off";
-    public static string PayFromWord(WorkPayCodeFrom f) => f == WorkPayCodeFrom.Client ? "Client's funding" : "Its own code";
+    public static string LeaveWord(WorkOnLeave l) => l == WorkOnLeave.OpensForCover ? "Opens for cover" : "Comes off";
+    public static string PayFromWord(WorkPayCodeFrom f) => f == WorkPayCodeFrom.Funding ? "Client's funding" : "Its own code";
     public static string CheckInWord(WorkCheckIn c) => c == WorkCheckIn.Phone ? "By phone" : "None";
     public static string KmWord(WorkKmPolicy k) => k switch
     {
-        WorkKmPolicy.RouteDriven => "Route driven",
+        WorkKmPolicy.Routed => "Route driven",
         WorkKmPolicy.ClaimedOnly => "Only what is claimed",
         _ => "None",
     };
@@ -692,13 +695,13 @@ public sealed class AppointmentTypeDraft
         // with no code.
         var parts = new List<string>
         {
-            !t.Paid ? "not paid" : t.PayFrom == WorkPayCodeFrom.Client ? "paid under the funding's code"
+            !t.Paid ? "not paid" : t.PayFrom == WorkPayCodeFrom.Funding ? "paid under the funding's code"
                   : t.PayCode > 0 ? "paid under " + codeName(t.PayCode) : "paid, no pay code",
             t.Billable ? "claimed" : "not claimed",
             t.CheckIn == WorkCheckIn.Phone ? "checks in by phone" : "no check-in",
             t.Km switch
             {
-                WorkKmPolicy.RouteDriven => "route km",
+                WorkKmPolicy.Routed => "route km",
                 WorkKmPolicy.ClaimedOnly => "claimed km only",
                 _ => "no km",
             }
@@ -766,7 +769,7 @@ public sealed class AppointmentTypeDraft
             ? "A supervision is booked for the staff member and the supervisor, with no client."
             : _now.ClientRule switch
             {
-                WorkClientRule.MustHave => "Booked for a client, on their service line. It cannot be booked without one.",
+                WorkClientRule.Required => "Booked for a client, on their service line. It cannot be booked without one.",
                 WorkClientRule.Optional => "Booked with a client or without one.",
                 _ => "Never booked for a client: time the staff member spends on something else.",
             },
@@ -815,15 +818,15 @@ public sealed class AppointmentTypeDraft
                 ? "From its day on, the staff member on it, or a manager, can say it did not go ahead: it stays on the roster and is not paid or claimed. On its day they can also correct its times inside the time booked. Before its day it is removed with no reason asked."
                 : "Once its day has come, what happened is put right in Variance review, or by changing the decision.",
 
-        Field.OnLeave => _now.OnLeave == WorkOnLeave.StaysBooked
+        Field.OnLeave => _now.OnLeave == WorkOnLeave.OpensForCover
             ? "When the staff member takes leave over a shift, it stays booked, open for someone else to cover."
             : "When the staff member takes leave over a shift, it comes off the roster.",
 
         Field.Paid => _now.Paid ? "Its shifts are paid to the staff member." : "Its shifts are not paid. They show on the roster and the timesheet, and nothing goes to payroll.",
-        Field.PayFrom => _now.PayFrom == WorkPayCodeFrom.Client
+        Field.PayFrom => _now.PayFrom == WorkPayCodeFrom.Funding
             ? "Each shift is paid under the pay code its client's funding carries, so one type can pay differently for different clients."
             : "Every shift is paid under the one code below, whoever the client is.",
-        Field.PayCode => _now.PayFrom == WorkPayCodeFrom.Client
+        Field.PayCode => _now.PayFrom == WorkPayCodeFrom.Funding
             ? _now.PayCode <= 0
                 ? "None. A shift with no funded client, such as a supervision or a staff meeting, has no code, so it cannot be sent to payroll. Choose the code it is paid under then."
                 : $"A shift with no funded client, such as a supervision, goes to PaySauce under {CodeName(_now.PayCode)}. Funded shifts take their funding's code."
@@ -853,7 +856,7 @@ public sealed class AppointmentTypeDraft
 
         Field.Km => _now.Km switch
         {
-            WorkKmPolicy.RouteDriven => "Mileage is worked out from the day's drives between shifts.",
+            WorkKmPolicy.Routed => "Mileage is worked out from the day's drives between shifts.",
             WorkKmPolicy.ClaimedOnly => "Only the km the staff member claims on the shift are paid.",
             _ => "No mileage is paid for it.",
         },

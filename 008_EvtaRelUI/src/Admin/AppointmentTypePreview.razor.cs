@@ -122,7 +122,7 @@ public class AppointmentTypePreview : ComponentBase
         foreach (var stage in _stages.Where(s => s.Group == _group))
         {
             // Placements are worked out only for stages in the chosen group, once per render.
-            IReadOnlyList<PlacedCard> cards = TypePreview.Cards(stage, _ctx);
+            IReadOnlyList<RosterLayout.PlacedCard> cards = TypePreview.Cards(stage, _ctx);
 
             builder.OpenElement(29, "figure");
             builder.AddAttribute(30, "class", "aty-tile");

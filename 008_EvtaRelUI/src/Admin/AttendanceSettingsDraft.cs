@@ -315,9 +315,9 @@ public sealed class AttendanceSettingsDraft
 
     /// <summary>The type's row, with the drafted facts over its own.</summary>
     public ServiceTypeCheckOut.Rule DraftedRule(ApptServiceTypeCheckOutDto t) => new(
-        (AttendanceDocumentation)(byte)Value(ServiceTypeCheckOut.Key(ServiceTypeCheckOut.Fact.Documentation, t.ServiceTypeId)),
-        (AttendanceDocumentNeed)(byte)Value(ServiceTypeCheckOut.Key(ServiceTypeCheckOut.Fact.Count, t.ServiceTypeId)),
-        Value(ServiceTypeCheckOut.Key(ServiceTypeCheckOut.Fact.Window, t.ServiceTypeId)),
+        (AttendanceDocumentation)(byte)Value(ServiceTypeCheckOut.Key(ServiceTypeCheckOut.Fact.DocumentWhen, t.ServiceTypeId)),
+        (AttendanceDocumentNeed)(byte)Value(ServiceTypeCheckOut.Key(ServiceTypeCheckOut.Fact.DocumentKind, t.ServiceTypeId)),
+        Value(ServiceTypeCheckOut.Key(ServiceTypeCheckOut.Fact.DocumentDays, t.ServiceTypeId)),
         Value(ServiceTypeCheckOut.Key(ServiceTypeCheckOut.Fact.Routines, t.ServiceTypeId)) != 0);
 
     /// <summary>Whether any of the type's facts is drafted.</summary>
@@ -328,16 +328,16 @@ public sealed class AttendanceSettingsDraft
     /// <summary>The choices a service type's fact offers.</summary>
     public static IReadOnlyList<(int Value, string Name)> TypeChoices(ServiceTypeCheckOut.Fact fact) => fact switch
     {
-        ServiceTypeCheckOut.Fact.Documentation => [
+        ServiceTypeCheckOut.Fact.DocumentWhen => [
             (3, "Before check-out"),
             (2, "After check-out allowed"),
             (1, "Not required"),
         ],
-        ServiceTypeCheckOut.Fact.Count =>
+        ServiceTypeCheckOut.Fact.DocumentKind =>
         [
             (2, "A note"), (1, "A journal entry"), (3, "Either")
         ],
-        ServiceTypeCheckOut.Fact.Window =>
+        ServiceTypeCheckOut.Fact.DocumentDays =>
         [
             .. new (int Value, string Name)[] { (0, "Written this shift") },
             .. Enumerable.Range(1, 31).Select(d => (d, d == 1 ? "In the last day" : $"In the last {d} days")),
@@ -352,9 +352,9 @@ public sealed class AttendanceSettingsDraft
     /// </summary>
     public static string FactName(ServiceTypeCheckOut.Fact fact) => fact switch
     {
-        ServiceTypeCheckOut.Fact.Documentation => "When it is needed",
-        ServiceTypeCheckOut.Fact.Count => "What counts",
-        ServiceTypeCheckOut.Fact.Window => "How recent",
+        ServiceTypeCheckOut.Fact.DocumentWhen => "When it is needed",
+        ServiceTypeCheckOut.Fact.DocumentKind => "What counts",
+        ServiceTypeCheckOut.Fact.DocumentDays => "How recent",
         _ => "Routines at check-out",
     };
 

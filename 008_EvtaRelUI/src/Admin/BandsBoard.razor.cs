@@ -93,8 +93,7 @@ public partial class BandsBoard : IDisposable
                 _rows.Select(b => new DsPickList.Item(
                     b.AuthorityLevel, b.Label, b.Defaults.ToString(),
                     BandBoardRules.SideLine(b), BandBoardRules.StartsLine(b),
-                    BandToken(b))).ToList(),
-                NoHead: true),
+                    BandToken(b))).ToList()),
             new DsPickList.Group("Positions no longer on these defaults",
                 row is null
                     ? Array.Empty<DsPickList.Item>()
@@ -102,9 +101,8 @@ public partial class BandsBoard : IDisposable
                         "p:" + d.RoleId,
                         d.Name,
                         BandBoardRules.ShortDelta(d),
-                        Aside: null,
-                        Line: BandBoardRules.DeltaLine(d) + ". Open its permissions")).ToList(),
-                TrailHead: row is null ? null : BandBoardRules.DifferNote(row)),
+                        Sub: BandBoardRules.DeltaLine(d) + ". Open its permissions")).ToList(),
+                Title: row is null ? null : BandBoardRules.DifferNote(row)),
         };
         return bands;
     }

@@ -267,15 +267,15 @@ public sealed class OfflineSettingsDraft
     /// <returns>The name a key is shown under, where it has one; the key itself otherwise.</returns>
     public static string NameOf(string key) => key switch
     {
-        OfflineSwitches.Mode.Key           => ModeName,
-        ReplaySwitches.NoteReceipts.Key    => "Notes sent once",
-        OfflineSwitches.Enabled.Key        => "Offline sign-in",
-        OfflineCopySwitches.Copy.Key       => "Offline copy",
-        OfflineCopySwitches.Recent.Key     => "People opened recently",
-        OfflineCopySwitches.Picks.Key      => "People chosen to keep",
-        OfflineCopySwitches.Background.Key => "Copy updated while the app is closed",
-        OfflineCopySwitches.Phone.Key      => "Phone copy",
-        ReplaySwitches.JournalReplay.Key   => "Journal entries kept on a phone",
+        _ when key == OfflineSwitches.Mode.Key           => ModeName,
+        _ when key == ReplaySwitches.NoteReceipts.Key    => "Notes sent once",
+        _ when key == OfflineSwitches.Enabled.Key        => "Offline sign-in",
+        _ when key == OfflineCopySwitches.Copy.Key       => "Offline copy",
+        _ when key == OfflineCopySwitches.CopyRecent.Key     => "People opened recently",
+        _ when key == OfflineCopySwitches.CopyPicks.Key      => "People chosen to keep",
+        _ when key == OfflineCopySwitches.CopyBackground.Key => "Copy updated while the app is closed",
+        _ when key == OfflineCopySwitches.Phone.Key      => "Phone copy",
+        _ when key == ReplaySwitches.JournalReplay.Key   => "Journal entries kept on a phone",
         _                                  => key,
     };
 
@@ -283,12 +283,12 @@ public sealed class OfflineSettingsDraft
     /// <param name="row">The switch.</param>
     public static string CaptionOf(OfflineSwitchDto row) => row.Key switch
     {
-        OfflineSwitches.Mode.Key        => ModeCaption,
-        ReplaySwitches.NoteReceipts.Key => NotesCaption,
-        OfflineSwitches.Enabled.Key     => SignInCaption,
-        OfflineCopySwitches.Copy.Key    => CopyCaption,
-        OfflineCopySwitches.Phone.Key   => PhoneCopyCaption,
-        ReplaySwitches.JournalReplay.Key => JournalsCaption,
+        _ when row.Key == OfflineSwitches.Mode.Key        => ModeCaption,
+        _ when row.Key == ReplaySwitches.NoteReceipts.Key => NotesCaption,
+        _ when row.Key == OfflineSwitches.Enabled.Key     => SignInCaption,
+        _ when row.Key == OfflineCopySwitches.Copy.Key    => CopyCaption,
+        _ when row.Key == OfflineCopySwitches.Phone.Key   => PhoneCopyCaption,
+        _ when row.Key == ReplaySwitches.JournalReplay.Key => JournalsCaption,
         _                               => row.Says,
     };
 

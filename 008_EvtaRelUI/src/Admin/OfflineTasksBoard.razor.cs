@@ -1,5 +1,6 @@
 using Raldalio.Client;
 using Raldalio.Client.Admin;
+using Raldalio.Application.DTOs.Roles;
 using EvtaRel.UI.Components;
 using EvtaRel.UI.Services;
 using EvtaRel.UI.Services.Editors;

@@ -18,9 +18,9 @@ public sealed class OutlookCalendarSettingsDraft
         + "every few minutes, also while the app is closed, once your organisation's "
         + "Microsoft administrator has approved Raldalio.";
 
-    public static readonly IReadOnlyList<OutlookShiftDetail> Details = OutlookCalendarRules.ShiftDetails;
+    public static readonly IReadOnlyList<OutlookShiftDetail> Details = Enum.GetValues<OutlookShiftDetail>();
 
-    public static readonly IReadOnlyList<OutlookOthersSee> Others = OutlookCalendarRules.OthersSee;
+    public static readonly IReadOnlyList<OutlookOthersSee> Others = Enum.GetValues<OutlookOthersSee>();
 
     public OutlookCalendarSettingsDraft(OutlookCalendarSettingsDto? saved)
     {

@@ -184,7 +184,7 @@ public partial class PositionsPane : ComponentBase, IDisposable
                     ? [new DsSegmentScope.Segment("Dashboards", "Dashboards")]
                     : Array.Empty<DsSegmentScope.Segment>(),
             ],
-        new("Requests", "Requests", Waiting: _waiting is > 0 ? $"{_waiting} waiting" : null),
+        new("Requests", "Requests", Count: _waiting is > 0 ? _waiting : null, CountNote: "waiting"),
     ];
 
     /// Switches the level. Leaving permissions and bands drops the open
@@ -500,7 +500,7 @@ public partial class PositionsPane : ComponentBase, IDisposable
     }
 
     private void BuildStrip() =>
-        _headcount = PositionPaneRules.Strip(_all, _catalogue).Headcount;
+        _headcount = PositionPaneRules.Strip(_all, _catalogue).People;
 
     private void SetSearch(string value)
     {

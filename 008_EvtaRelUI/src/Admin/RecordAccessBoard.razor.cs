@@ -433,7 +433,7 @@ public class RecordAccessBoard : ComponentBase, IDisposable
     private static readonly IReadOnlyList<DsPick.Group> ScopeChoices =
     [
         new(null, [.. RecordAccessDraft.ScopeOptions.Select(o =>
-            new DsPick.Option(o.Scope.ToString(), o.Label))])
+            new DsPick.Option(o.Value.ToString(), o.Name))])
     ];
 
     /// <summary>

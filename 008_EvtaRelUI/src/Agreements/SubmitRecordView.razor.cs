@@ -78,10 +78,10 @@ public class SubmitRecordView : ComponentBase, IDisposable
         // reference has been captured during rendering.
         Hub?.Register(new ExportHub.Document(
             this,
-            Subject: () => "Service agreement",
-            Print: () => { OpenPrintable(); return Task.FromResult<string?>(null); },
-            PrintNote: "The agreement open below, as a document to print or save",
-            Root: () => _root));
+            Label: () => "Service agreement",
+            Open: () => { OpenPrintable(); return Task.FromResult<string?>(null); },
+            Title: "The agreement open below, as a document to print or save",
+            Anchor: () => _root));
     }
 
     /// <summary>

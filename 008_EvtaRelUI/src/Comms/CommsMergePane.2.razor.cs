@@ -207,7 +207,7 @@ public partial class CommsMergePane : ComponentBase, IDisposable
             // more stop requests.
             builder.AddAttribute(70, "disabled", _stopping);
             builder.AddAttribute(71, "title", "Nothing that has not gone yet will go");
-            builder.AddAttribute(72, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => StopAsync(stopId)));
+            builder.AddAttribute(72, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => StopSendAsync(stopId)));
             builder.AddContent(73, _stopping ? "Stopping…" : "Stop sending");
             builder.CloseElement();
         }
@@ -624,7 +624,7 @@ public partial class CommsMergePane : ComponentBase, IDisposable
         // their members, and not in picking mode. GoneLine returns null when there is nothing to
         // report.
         if (!_picking
-            && _source is { Kind: CommsGroupKind.FixedPeople } saved
+            && _source is { Kind: CommsGroupKind.Picked } saved
             && _groupPeople is { } members
             && CommsGroupRules.GoneLine(saved.Name, members.Left, members.NotOnYourList) is { } goneLine)
         {

@@ -393,6 +393,12 @@ public partial class CommsMergePane : ComponentBase, IDisposable
         }
     }
 
+    /// <summary>
+    /// Whether a client's primary contact is sent the client's own letter: by email they are
+    /// (see CommsPrimaryCopy), so Primary contact is not offered as an extra.
+    /// </summary>
+    private bool PrimaryGetsClientsLetter => Letter?.Channel == CommsChannel.Email;
+
     // Unsubscribed and the trackers freed.
     public void Dispose()
     {

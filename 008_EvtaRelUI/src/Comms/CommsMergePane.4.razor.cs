@@ -5,6 +5,7 @@ using Raldalio.Client.Comms;
 using Raldalio.Core.Comms;
 using Raldalio.Core.Time;
 using Microsoft.AspNetCore.Components;
+using Microsoft.JSInterop;
 
 namespace EvtaRel.UI.Comms;
 

@@ -249,7 +249,7 @@ public partial class CommsMergePane : ComponentBase, IDisposable
             // Following progress is started without awaiting it, so the pane becomes usable again
             // straight away.
             if (done is { Queued: > 0, SendId: not null })
-                FollowAsync(done, letter.Name, letter.Channel);
+                _ = WatchSendAsync(done, letter.Name, letter.Channel);
         }
         catch (Exception e) { _sendProblem = e.Message; }
         finally { _sending = false; }

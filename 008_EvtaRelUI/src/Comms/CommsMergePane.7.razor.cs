@@ -68,6 +68,12 @@ public partial class CommsMergePane : ComponentBase, IDisposable
                 Viewer.CanSeeSent ? new Action(OpenSentFromPopup) : null);
     }
 
+    /// <summary>
+    /// A send is followed while its job notice is open, or while this pane is still open on it.
+    /// </summary>
+    private bool KeepPolling(int sendId, Services.SaveStatus.SaveJobHandle job) =>
+        job.IsLive || (!_disposed && _done?.SendId == sendId);
+
     private async Task RefreshDoneAsync(int sendId)
     {
         try

@@ -213,7 +213,7 @@ public partial class CommsMergePane : ComponentBase, IDisposable
     private bool? _primaryGetsClientsLetter;
 
     /// <summary>The grid's column checkboxes.</summary>
-    private GridFilterSet _filters = [];
+    private GridFilterSet _filters = GridFilterSet.None;
 
     /// <summary>The pane's own add - a new group named in this box,
     /// saved, and made the pane's source.</summary>

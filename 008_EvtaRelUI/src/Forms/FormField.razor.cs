@@ -3,6 +3,7 @@ using Raldalio.Client;
 using Raldalio.Core.Enums;
 using Raldalio.Core.Forms;
 using EvtaRel.UI.Forms.Phone;
+using EvtaRel.UI.Forms.Parts;
 using EvtaRel.UI.Components;
 using Raldalio.Client.Forms.Designs;
 using Microsoft.AspNetCore.Components;

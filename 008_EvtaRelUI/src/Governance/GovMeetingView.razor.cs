@@ -1396,6 +1396,8 @@ public partial class GovMeetingView : ComponentBase, IDisposable
         finally { _busy = false; }
     }
 
+    private void SetDate(ChangeEventArgs e) => _d.Date = Date(e);
+
     // The date field speaks ISO.
     private static DateTime? Date(ChangeEventArgs e) =>
         DateTime.TryParseExact(e.Value?.ToString(), "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture,

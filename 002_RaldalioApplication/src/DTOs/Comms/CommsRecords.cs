@@ -45,12 +45,22 @@ public sealed class CommsGroupFilterDto
     public string? Query { get; set; }
 }
 
+/// <summary>One person's copy of a letter, to be handed to Outlook.</summary>
 public sealed class CommsOutlookCopyDto
 {
+    public int MessageId { get; set; }
+    public string Name { get; set; } = string.Empty;
+    public string To { get; set; } = string.Empty;
+    public string Subject { get; set; } = string.Empty;
+    public string Html { get; set; } = string.Empty;
 }
 
+/// <summary>A file sent with every Outlook copy: inline (with its content id) or attached.</summary>
 public sealed class CommsOutlookFileDto
 {
+    public string FileName { get; set; } = string.Empty;
+    public byte[] Content { get; set; } = [];
+    public string? ContentId { get; set; }
 }
 
 public sealed class CommsSignatureDto
@@ -67,8 +77,10 @@ public sealed class CommsSignatureDto
 
 public sealed class SendCommsRequest
 {
-    public string Keys { get; set; } = string.Empty;
+    /// <summary>The keys of the people ticked to send to.</summary>
+    public List<string> Keys { get; set; } = new();
     public int LetterId { get; set; }
-    public DateTime SendAt { get; set; }
+    /// <summary>The booked time; null sends now.</summary>
+    public DateTime? SendAt { get; set; }
     public bool ThroughOutlook { get; set; }
 }

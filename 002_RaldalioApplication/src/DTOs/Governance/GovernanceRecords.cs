@@ -61,15 +61,17 @@ public sealed class GovUpdateRequest
 
 public sealed class SaveGovMeetingRequest
 {
-    public List<string> Apologies { get; set; } = new();
-    public List<string> Attending { get; set; } = new();
-    public int ChairId { get; set; }
-    public int ConfirmMeetingId { get; set; }
-    public List<string> Conflicts { get; set; } = new();
+    public List<int> Apologies { get; set; } = new();
+    public List<int> Attending { get; set; } = new();
+    public int? ChairId { get; set; }
+    /// <summary>The earlier draft meeting these minutes confirm; null when none.</summary>
+    public int? ConfirmMeetingId { get; set; }
+    public List<GovConflictDto> Conflicts { get; set; } = new();
     public DateTime Date { get; set; }
     public string GeneralBusiness { get; set; } = string.Empty;
-    public int Id { get; set; }
-    public List<string> Items { get; set; } = new();
-    public List<string> Present { get; set; } = new();
-    public string Type { get; set; } = string.Empty;
+    /// <summary>Null for a new meeting.</summary>
+    public int? Id { get; set; }
+    public List<SaveGovItem> Items { get; set; } = new();
+    public List<int> Present { get; set; } = new();
+    public Raldalio.Core.Governance.GovMeetingType Type { get; set; }
 }

@@ -275,6 +275,15 @@ namespace Raldalio.Application.DTOs.Mail
         public DateTime CreatedAt { get; set; }
         public List<MailSendMessageDto> Messages { get; set; } = new();
         public List<MailSendRowDto> Rows { get; set; } = new();
+        /// <summary>How many copies are still open to write on (those whose person has not left).</summary>
+        public int WriteTo { get; set; }
+        public int UnreadCopies { get; set; }
+        /// <summary>Whether the send's threads are put away.</summary>
+        public bool Away { get; set; }
+        /// <summary>Whether one of your asks on it can still be stopped.</summary>
+        public bool CanStopAsking { get; set; }
+        /// <summary>Those besides the people it was sent to who have read it.</summary>
+        public List<MailPersonDto> SeenBy { get; set; } = new();
     }
 
     public sealed class MailSendMessageDto
@@ -300,6 +309,7 @@ namespace Raldalio.Application.DTOs.Mail
         public int Replied { get; set; }
         public int Stopped { get; set; }
         public List<string> StillToReply { get; set; } = new();
+        public bool CanStop { get; set; }
     }
 
     /// <summary>One copy of a send: the person's thread and where it stands.</summary>
@@ -311,6 +321,12 @@ namespace Raldalio.Application.DTOs.Mail
         public bool Unanswered { get; set; }
         public bool StillToReply { get; set; }
         public bool Left { get; set; }
+        public bool Unread { get; set; }
+        public string? Position { get; set; }
+        /// <summary>The start of the person's reply, shown under their name.</summary>
+        public string? ReplyStart { get; set; }
+        public bool AsksYou { get; set; }
+        public bool Away { get; set; }
     }
 
     // ---- People and groups to write to ----

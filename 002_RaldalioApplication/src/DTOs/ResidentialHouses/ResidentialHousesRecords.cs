@@ -1,7 +1,12 @@
 namespace Raldalio.Application.DTOs.ResidentialHouses;
 
+/// <summary>The positions the house briefing is gated for: held to it, shown notes, and
+/// reaching every house in their teams.</summary>
 public sealed class BriefingGateDto
 {
+    public List<int> RoleIds { get; set; } = [];
+    public List<int> NotesRoleIds { get; set; } = [];
+    public List<int> EveryHouseRoleIds { get; set; } = [];
 }
 
 public sealed class FundReceiptFileDto

@@ -26,6 +26,9 @@ public sealed class PermissionSubjectDto
     public string RoleName { get; set; } = string.Empty;
     public int HolderCount { get; set; }
     public List<string> Keys { get; set; } = new();
+    /// <summary>Whether the position administers; null leaves it to the band and rank test.</summary>
+    public bool? Administers { get; set; }
+    public bool CanEdit { get; set; }
 }
 
 public sealed class PermissionUsageDto
@@ -39,6 +42,9 @@ public sealed class PositionRecordAccessDto
     public List<string> Request { get; set; } = new();
     public int RoleId { get; set; }
     public string RoleName { get; set; } = string.Empty;
+    public string AuthorityLevel { get; set; } = string.Empty;
+    /// <summary>How many people hold the position.</summary>
+    public int People { get; set; }
 }
 
 public sealed class ProfileSectionAccessDto

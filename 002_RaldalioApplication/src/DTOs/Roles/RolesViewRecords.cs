@@ -1,7 +1,11 @@
 namespace Raldalio.Application.DTOs.Roles;
 
+/// <summary>Where an alert of one kind goes for one person, and the steps that worked it out.</summary>
 public sealed class AlertWhereDto
 {
+    public string Goes { get; set; } = string.Empty;
+    public string Note { get; set; } = string.Empty;
+    public List<string> Steps { get; set; } = new();
 }
 
 public sealed class BundleDto
@@ -18,8 +22,10 @@ public sealed class BundleDto
     public string Intent { get; set; } = string.Empty;
 }
 
+/// <summary>The keys a position or band holds once a key set is saved.</summary>
 public sealed class KeySetResultDto
 {
+    public List<string> Keys { get; set; } = new();
 }
 
 public sealed class MoveHoldersRequest
@@ -45,6 +51,10 @@ public sealed class PositionBundlesDto
     public int Rank { get; set; }
     public int RoleId { get; set; }
     public string RoleName { get; set; } = string.Empty;
+    /// <summary>Where the position came from; see PositionPaneRules.IsTenantAdded.</summary>
+    public string? Source { get; set; }
+    /// <summary>The names of those who hold it.</summary>
+    public List<string> Holders { get; set; } = new();
 }
 
 public sealed class RoleUserDto

@@ -179,7 +179,7 @@ namespace EvtaRel.UI.Forms.Designs.Drawers
                     content.AddMarkupContent(69, "\r\n        ");
                     content.OpenElement(70, "span");
                     content.AddAttribute(71, "class", "fd-fh");
-                    content.AddContent(72, _client == FormClientRule.None ? "No client field, and nothing shows on a client's profile." : "The form asks which client it is about.");
+                    content.AddContent(72, _client == FormClientRule.Never ? "No client field, and nothing shows on a client's profile." : "The form asks which client it is about.");
                     content.CloseElement();
                     content.CloseElement();
                 }

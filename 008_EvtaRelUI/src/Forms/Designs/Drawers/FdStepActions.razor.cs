@@ -78,8 +78,8 @@ public partial class FdStepActions
         _menu = false;
         var list = Actions.ToList();
         var a = new FormStepAction { Kind = key };
-        // A new tell starts with Founder as its one recipient.
-        if (key == "tell") a = a with { Who = [new FormWho { Kind = FormWhoKind.Founder }] };
+        // A new tell starts with the form's author as its one recipient.
+        if (key == "tell") a = a with { Who = [new FormWho { Kind = FormWhoKind.Author }] };
         list.Add(a);
         await ActionsChanged.InvokeAsync(list);
         var def = FormStepActions.KindOf(key);

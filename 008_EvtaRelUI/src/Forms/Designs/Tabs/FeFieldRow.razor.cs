@@ -298,7 +298,7 @@ namespace EvtaRel.UI.Forms.Designs.Tabs
                     {
                         __builder.OpenElement(60, "span");
                         __builder.AddAttribute(61, "class", "fd-rchi");
-                        __builder.AddAttribute(62, "data-one", f.Kind == FormFieldKind.Selection ? "1" : "0");
+                        __builder.AddAttribute(62, "data-one", f.Kind == FormFieldKind.OneChoice ? "1" : "0");
                         __builder.AddContent(63, option.Label);
                         __builder.CloseElement();
                     }

@@ -384,7 +384,7 @@ public class FeFieldsTab : ComponentBase
         var reached = total - skipped;
         // For a survey, an estimate of about half a minute a question.
         var line = $"{reached} of {Plural(total, "question")} asked on this path";
-        return Ed.Body.IsSurvey()
+        return SurveyRules.IsSurvey(Ed.Body)
             ? $"{line} · about {Plural(Math.Max(1, (reached + 1) / 2), "minute")}"
             : line;
     }

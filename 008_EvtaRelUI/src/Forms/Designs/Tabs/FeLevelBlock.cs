@@ -283,11 +283,13 @@ public class FeLevelBlock : ComponentBase
     {
         // This copies the timing record so the new Skips list can be set without touching the
         // record being rendered.
-        var n = t with { };
         // The key is filtered out first in both branches, so it never appears twice in the skips.
-        n.Skips = runs
-            ? [.. t.Skips.Where(s => s != st.Key)]
-            : [.. t.Skips.Where(s => s != st.Key), st.Key];
+        var n = t with
+        {
+            Skips = runs
+                ? [.. t.Skips.Where(s => s != st.Key)]
+                : [.. t.Skips.Where(s => s != st.Key), st.Key]
+        };
         Set(n);
     }
 

@@ -310,14 +310,14 @@ public class FeSettingsTab : ComponentBase {
             __builder.AddMarkupContent(111, "\r\n        ");
             __builder.OpenElement(112, "span");
             __builder.AddAttribute(113, "class", "fd-k");
-            __builder.AddContent(114, S.Client == FormClientRule.None
+            __builder.AddContent(114, S.Client == FormClientRule.Never
             ? "No client field, and nothing shows on a client's profile."
             : "The form asks which client it is about.");
             __builder.CloseElement();
             __builder.CloseElement();
             // The profile toggle only shows when the form is about a client. Its stored value
             // stays as it was when the client link is turned off.
-            if (S.Client != FormClientRule.None) {
+            if (S.Client != FormClientRule.Never) {
                 __builder.OpenElement(115, "div");
                 __builder.AddAttribute(116, "class", "fd-setr");
                 __builder.AddMarkupContent(117, "<span class=\"fd-setl\">On the client's profile</span>\r\n            ");
