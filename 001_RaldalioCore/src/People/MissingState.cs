@@ -9,4 +9,8 @@ public enum MissingState
     Expired = 1,
     Expiring = 2,
     Failed = 3,
+    /// <summary>Set aside for now, so it is not chased.</summary>
+    Suspended = 4,
+    /// <summary>Let off; read the same as suspended.</summary>
+    Waived = 5,
 }

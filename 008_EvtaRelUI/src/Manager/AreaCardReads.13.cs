@@ -176,7 +176,7 @@ public sealed partial class AreaCardReads
         "roster-my-week" => RosterMyWeekAsync(api),
         "roster-my-open-shifts" => RosterMyOpenShiftsAsync(api),
         "roster-my-timesheet" => RosterMyTimesheetAsync(api),
-        "roster-my-availability" => RosterMyAvailabilityAsync(api),
+        "roster-my-availability" => MyRequestsAsync(api),
         "roster-today" => RosterAreaAsync(api),
         "roster-open-shifts" => RosterOpenShiftsAsync(api),
         "roster-cover-asked" => RosterCoverAskedAsync(api),
@@ -187,7 +187,7 @@ public sealed partial class AreaCardReads
         "roster-staff-hours" => RosterStaffHoursAsync(api),
         "roster-client-hours-over" => RosterClientHoursOverAsync(api),
         "roster-changes" => RosterChangesAsync(api),
-        "roster-hours-planned" => HoursReadAsync(api),
+        "roster-hours-planned" => RosterHoursPlannedAsync(api),
         "roster-client-hours" => RosterClientHoursAsync(api),
         "roster-hours-trend" => RosterHoursTrendAsync(api),
         "roster-hours-by-kind" => RosterHoursByKindAsync(api),
@@ -201,7 +201,7 @@ public sealed partial class AreaCardReads
     /// </summary>
     private async Task<AreaFigure> RosterMyNextShiftsAsync(IRaldalioApiClient api)
     {
-        var (r, me) = await RosterMineAsync(api);
+        var (r, me) = await MyRosterAsync(api);
         var now = NzClock.Now;
         var monday = RosterBits.Monday(Today);
         // This is the Monday after, not a Sunday. It is used as an exclusive upper bound, so "this
@@ -237,7 +237,7 @@ public sealed partial class AreaCardReads
     /// </summary>
     private async Task<AreaFigure> RosterMyWeekAsync(IRaldalioApiClient api)
     {
-        var (r, me) = await RosterMineAsync(api);
+        var (r, me) = await MyRosterAsync(api);
         var monday = RosterBits.Monday(Today);
         // The week is the seven dates from Monday to Sunday, one row each, even when a day has no
         // shift.

@@ -117,7 +117,7 @@ public sealed partial class AreaCardReads
             Counts =
             [
                 new("open", N(shifts.Count)),
-                new("Critical", N(critical), Colour: critical > 0),
+                new("Critical", N(critical), Warn: critical > 0),
                 new("asked for", N(shifts.Count(s => s.InterestCount > 0))),
                 new("offered", N(shifts.Count(s => s.OfferedTo is not null)))
             ],
@@ -160,8 +160,8 @@ public sealed partial class AreaCardReads
             // The two segments stack to the day's total, so the "other" part is the total less the
             // Critical part. Both figures were rounded to tenths first, so the segments add up to
             // the shown total.
-            return (hours, crit, new DsChartColumn(day.ToString("ddd"), day.ToString("M"),
-                [new(critKey, crit, Hrs(crit)), new(otherKey, hours - crit, Hrs(hours - crit))], tip));
+            return (hours, crit, new DsChartColumn(day.ToString("ddd"),
+                [new(critKey.Key, crit, Hrs(crit)), new(otherKey.Key, hours - crit, Hrs(hours - crit))]) { Cap = day.ToString("M"), Says = tip });
         }).ToList();
 
         double tallest = columns.Max(c => c.hours);

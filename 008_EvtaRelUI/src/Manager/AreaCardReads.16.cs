@@ -75,7 +75,7 @@ public sealed partial class AreaCardReads
             Counts = [
                 new("over", N(over), over > 0),
                 new("well short", N(well), false),
-                new("no service authorisation", N(Count(ClientHoursStatus.NoPeriod)), false)],
+                new("no service authorisation", N(Count(ClientHoursStatus.NoAuthorisation)), false)],
             Rows = rows.Select(l => new AreaRow(l.Name + " · " + l.Service,
                 RosterBits.Join($"{l.RosteredHours:0.#}h rostered" + (l.PlannedHours is { } p ? $" of {p:0.#}h funded" : ""),
                     l.Funder), true)).ToList(),
@@ -86,7 +86,7 @@ public sealed partial class AreaCardReads
     private async Task<AreaFigure> RosterChangesAsync(IRaldalioApiClient api)
     {
         List<ApptHistoryRowDto> today = await Shared("roster-history-today",
-            () => api.GetAsync<List<ApptHistoryRowDto>>("appointment/history", ("sinceUtc", Today), ("take", 50)));
+            () => api.GetApptHistoryPageAsync(1, 50, null));
         // The filter repeats the sinceUtc bound in case the API returns rows from before today;
         // rows are newest first, so the first one is the latest change.
         var rows = today.Where(x => x.At >= Today).OrderByDescending(x => x.At).ToList();
@@ -102,7 +102,7 @@ public sealed partial class AreaCardReads
             Counts = [
                 new("roster", N(rows.Count(x => x.Area == ChangeArea.Roster)), false),
                 new("cover", N(rows.Count(x => x.Area == ChangeArea.Cover)), false),
-                new("review", N(rows.Count(x => x.Area == ChangeArea.Review)), false)],
+                new("review", N(rows.Count(x => x.Area == ChangeArea.VarianceReview)), false)],
             Rows = rows.Select(x => new AreaRow($"{x.At:h:mmtt} · {x.Action}",
                 RosterBits.Join(x.Appointment, x.AppointmentStart is { } s ? $"{Day(s)} {s:h:mmtt}" : null, x.Staff,
                     string.IsNullOrEmpty(x.By) ? null : "by " + x.By), false)).ToList(),
@@ -221,7 +221,7 @@ public sealed partial class AreaCardReads
     /// date never counts.
     /// </summary>
     internal static bool IsOverdueCredit(DirectCreditRowDto c) =>
-        c.Status == DirectCreditStatus.Pending && c.ProcessingDate is { } date && date.Date < Today;
+        c.Status is DirectCreditStatus.Open or DirectCreditStatus.FileMade && c.ProcessingDate is { } date && date.Date < Today;
 
     /// <summary>
     /// A submission signed exactly seven days ago is not yet counted; from eight days on it is.
@@ -235,8 +235,8 @@ public sealed partial class AreaCardReads
     private static readonly IReadOnlyList<(FundingPaceStatus P, DsChartKey K)> Paces =
     [
         (FundingPaceStatus.OnTrack, new("on", "On track", "good")),
-        (FundingPaceStatus.Over, new("over", "Overspending", "bad")),
-        (FundingPaceStatus.Under, new("under", "Underspending", "warn")),
+        (FundingPaceStatus.Overspending, new("over", "Overspending", "bad")),
+        (FundingPaceStatus.Underspending, new("under", "Underspending", "warn")),
     ];
 
     /// <summary>The pace steps a share of funding spent falls in, each with its tone.</summary>
@@ -268,12 +268,12 @@ public sealed partial class AreaCardReads
     /// </summary>
     private static readonly IReadOnlyList<(ClientHoursStatus S, DsChartKey K)> HoursBands =
     [
-        (ClientHoursStatus.Completed, new("on", "On track", "good")),
+        (ClientHoursStatus.OnTrack, new("on", "On track", "good")),
         (ClientHoursStatus.Short, new("short", "Short", "warn")),
         (ClientHoursStatus.WellShort, new("well", "Well short", "bad")),
         (ClientHoursStatus.Over, new("over", "Over", "info")),
-        (ClientHoursStatus.NotYetStarted, new("inforce", "In force", "muted")),
-        (ClientHoursStatus.NoPeriod, new("none", "No service authorisation", "muted")),
+        (ClientHoursStatus.InForceNoHours, new("inforce", "In force", "muted")),
+        (ClientHoursStatus.NoAuthorisation, new("none", "No service authorisation", "muted")),
         (ClientHoursStatus.Ended, new("ended", "Ended", "pale")),
     ];
 }

@@ -27,8 +27,8 @@ public sealed partial class AreaCardReads
 
         /// <summary>Cancelled, whoever did it, for any reason.</summary>
         public static bool Cancelled(VisitOutcome? o) => o is
-            VisitOutcome.CancelledByClient or VisitOutcome.CancelledByProvider
-            or VisitOutcome.CancelledByHelper or VisitOutcome.NoShow or VisitOutcome.ClientAbsent;
+            VisitOutcome.ClientCancelled or VisitOutcome.OfficeCancelled
+            or VisitOutcome.StaffCancelled or VisitOutcome.NoShow or VisitOutcome.ClientAbsent;
 
         /// <summary>
         /// A shift counts as live only with no leave attached, a state other than Cancelled and no
@@ -57,6 +57,14 @@ public sealed partial class AreaCardReads
             // The place name is only a fallback for when no client can be named at all.
             return who.Length > 0 ? who : string.IsNullOrWhiteSpace(s.PlaceName) ? null : s.PlaceName;
         }
+
+        /// <summary>One of today's shifts as a card row: its times, who it is with and how it
+        /// stands; red when it was missed or nobody is on it.</summary>
+        public static AreaRow Row(ApptShiftCardDto s, DateTime now) =>
+            new(Times(s.Start, s.End),
+                Join(s.Missed ? "Missed" : IsOpen(s) ? "Nobody on it" : s.WorkerName,
+                     Who(s), !Live(s) ? "Cancelled" : s.End < now ? "Done" : s.Start <= now ? "Under way" : null),
+                s.Missed || IsOpen(s));
 
         /// <summary>Two or three facts joined, leaving out what is missing.</summary>
         public static string? Join(params string?[] parts)
@@ -94,14 +102,14 @@ public sealed partial class AreaCardReads
 
         public static string PayWord(VisitPayState? s) => s switch
         {
-            VisitPayState.Planned => "Booked",
-            VisitPayState.InProgress => "On now",
-            VisitPayState.UnderReview => "Being checked",
-            VisitPayState.Approved => "Approved",
-            VisitPayState.Payrolled => "In the pay run",
-            VisitPayState.Unpaid => "Not paid",
-            VisitPayState.UnpaidByCutoff => "Paid, cancelled late",
-            VisitPayState.OnLeave => "Leave",
+            VisitPayState.Rostered => "Booked",
+            VisitPayState.OnNow => "On now",
+            VisitPayState.ToCheck => "Being checked",
+            VisitPayState.ReadyForPay => "Approved",
+            VisitPayState.InPayRun => "In the pay run",
+            VisitPayState.NotPaid => "Not paid",
+            VisitPayState.PaidCancelledLate => "Paid, cancelled late",
+            VisitPayState.Leave => "Leave",
             VisitPayState.Paid => "Paid",
             _ => "Booked",
         };
@@ -158,7 +166,7 @@ public sealed partial class AreaCardReads
         !r.Ready && r.StartsOn is DateTime starts && starts.Date <= Today.AddDays(7);
 
     internal static bool IsSignedOff(SupervisionStage stage) =>
-        stage is SupervisionStage.Signed or SupervisionStage.Closed or SupervisionStage.Archived;
+        stage is SupervisionStage.Finished or SupervisionStage.Closed or SupervisionStage.Ended;
 
     internal static string AssessmentState(ManagerClientFactsDto c) => c.Clock switch
     {

@@ -70,7 +70,7 @@ public sealed partial class AreaCardReads
         // due for upcoming ones. Whether the gap is late or soon comes only from the late flag,
         // never from the sign.
         int days = Math.Abs((due - today).Days);
-        string kind = ReviewKind(x.Row, x.Next.Item2);
+        string kind = ReviewState(x.Row, x.Next.Item2);
         // A zero-day bar is drawn at half a day's length so it stays visible. Its label still
         // reads the real count of 0.
         return new DsChartBar(x.Row.Name, [new DsChartPart(late ? "late" : "soon", Math.Max(days, 0.5), N(days))])
@@ -105,8 +105,8 @@ public sealed partial class AreaCardReads
     // show only what was paid.
     static DsChartColumn FortnightColumn(ApptStaffHoursDto h, ApptStaffHoursDto now)
     {
-        double paid = PaidSoFar(h);
-        double? target = TargetHours(h);
+        double paid = h.PaidHours;
+        double? target = TargetHoursOf(h);
         // A fortnight starting on the same day as the current one is also treated as running, even
         // if its IsCurrent flag is not set. This stops the page drawing two kinds of column for
         // one period.
@@ -117,11 +117,11 @@ public sealed partial class AreaCardReads
         return new DsChartColumn(h.From.ToString("d MMM"), parts)
         {
             Line = target,
-            Cap = HoursText(h.PaidHours),
+            Cap = Hours(h.PaidHours),
             Says = "Fortnight " + h.PeriodLabel
                 + (running ? ", the one running" : "") + ": "
-                + (running ? HoursText(paid) + " paid so far and " + HoursText(h.RosteredHours) + " still to come" : HoursText(h.PaidHours) + " paid")
-                + (target is double t ? ", against a target of " + HoursText(t) + "." : "."),
+                + (running ? Hours(paid) + " paid so far and " + Hours(h.RosteredHours) + " still to come" : Hours(h.PaidHours) + " paid")
+                + (target is double t ? ", against a target of " + Hours(t) + "." : "."),
             Opens = "/me/roster",
         };
     }
@@ -186,14 +186,14 @@ public sealed partial class AreaCardReads
         => k.Label + " " + N(ClaimCount(counted, k.Key));
 
     static (DateTime Month, int Denied) DeniedInMonth(List<FundingClaimRowDto> denied, DateTime month)
-        => (month, denied.Count(c => ClaimInMonth(c, month)));
+        => (month, denied.Count(c => AreaCardReads.InMonth(c, month)));
 
     // A month of claims by outcome; denied claims are counted apart rather than in the column.
     static DsChartColumn ClaimMonthColumn(DateTime month, DateTime thisMonth, List<FundingClaimRowDto> counted, List<FundingClaimRowDto> denied)
     {
-        int InMonth(string key) => counted.Count(c => ClaimInMonth(c, month) && ClaimMonthKey(c.Status) == key);
+        int InMonth(string key) => counted.Count(c => AreaCardReads.InMonth(c, month) && ClaimMonthKey(c.Status) == key);
 
-        int deniedCount = denied.Count(c => ClaimInMonth(c, month));
+        int deniedCount = denied.Count(c => AreaCardReads.InMonth(c, month));
         // The total adds up only the keyed outcomes, so denied claims are left out of both the
         // column and its count.
         int total = ClaimMonthKeys.Sum(k => InMonth(k.Key));

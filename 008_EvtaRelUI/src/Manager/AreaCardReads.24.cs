@@ -245,7 +245,7 @@ public sealed partial class AreaCardReads
     /// people I manage, the last two while still running.
     /// </summary>
     static (int Asked, int Covering, int Covered) LeaveCovers(IReadOnlyList<LeaveCoverDto> covers, int me) =>
-        (covers.Count(c => c.CoverUserId == me && c.State == LeaveCoverState.Requested && !c.Withdrawn),
+        (covers.Count(c => c.CoverUserId == me && c.State == LeaveCoverState.Asked && !c.Withdrawn),
          covers.Count(c => c.CoverUserId == me && c.State == LeaveCoverState.Accepted && !c.Withdrawn
                            && c.LastDay.Date >= Today),
          covers.Count(c => c.ManagerUserId == me && c.State == LeaveCoverState.Accepted && !c.Withdrawn

@@ -29,7 +29,7 @@ public sealed partial class AreaCardReads
         int desktop = behind.Count(x => x.Session.Channel == "Desktop");
         return new AreaFigure(N(behind.Count), behind.Count == 0 ? "Everyone signed in is on the newest version." : $"{Plural(behind.Count, "session is", "sessions are")} on an older version than the newest in use.", false)
         {
-            Counts = new(
+            Counts = new EquatableArray<AreaCount>(
 [
                 new AreaCount("desktop behind", N(desktop), false),
                 new AreaCount("phone behind", N(behind.Count - desktop), false),
@@ -46,16 +46,16 @@ public sealed partial class AreaCardReads
     /// </summary>
     public async Task<AreaFigure> WhatsBeenWrittenAsync(IRaldalioApiClient api)
     {
-        var feed = await Shared("caseload-feed", () => api.GetMyCaseloadWritingFeedAsync(from: DateTime.Now.AddDays(-7)));
+        var feed = await Shared("caseload-feed", () => api.GetCaseloadFeedAsync());
         bool everyone = !feed.HasCaseload && feed.Scope != Raldalio.Application.DTOs.Plan.CaseloadFeedScope.Mine;
         // The second read is cached under its own key, so it does not reuse the "caseload-feed"
         // result.
-        var reads = everyone ? await Shared("caseload-feed-all", () => api.GetMyCaseloadWritingFeedAsync(from: DateTime.Now.AddDays(-7))) : feed;
+        var reads = everyone ? await Shared("caseload-feed-all", () => api.GetCaseloadFeedAsync(Raldalio.Application.DTOs.Plan.CaseloadFeedScope.All)) : feed;
         string about = everyone ? "the people you can open" : "your caseload";
         string empty = $"Nothing written about {about} in the last 7 days.";
         return new AreaFigure(N(reads.Items.Count), $"Written about {about} in the last 7 days.", false)
         {
-            Counts = new(
+            Counts = new EquatableArray<AreaCount>(
 [
                 .. reads.ReadsJournals ? new[] {new AreaCount("journals", N(reads.Items.Count(i => i.Kind == "Journal")), false)} : System.Array.Empty<AreaCount>(),
                 .. reads.ReadsNotes ? new[] {new AreaCount("notes", N(reads.Items.Count(i => i.Kind == "Note")), false)} : System.Array.Empty<AreaCount>(),

@@ -14,7 +14,7 @@ public sealed partial class AreaCardReads
         // Every card reads the same dashboard for the signed-in client, so the key includes that
         // client's id. Two clients never share a cached read.
         var me      = await MeAsync(api);
-        var dashTask = Shared($"client-dashboard-{me}", () => api.Client().ClientDashboard(me));
+        var dashTask = Shared($"client-dashboard-{me}", async () => await api.GetClientDashboardAsync(me) ?? new Raldalio.Application.DTOs.Plan.ClientDashboardDto());
         var dash    = await dashTask;
 
         // Null when the roster is readable. Otherwise every roster card shows one note: the

@@ -37,8 +37,8 @@ public sealed partial class AreaCardReads
         {
             Counts = [new("open", N(open.Count)), new("overdue", N(overdue), overdue > 0)],
             Rows = [.. open.Select(a => new AreaRow(
-                $"{a.Reference} · {a.Task}",
-                $"{a.Status} · {a.Accountable ?? "Unassigned"} · due {Day(a.Due)}",
+                $"{a.Number} · {a.What}",
+                $"{a.Status} · {(a.OwnerIds.Count == 0 ? "Unassigned" : index.Names(a.OwnerIds))} · due {Day(a.Due)}",
                 index.Overdue(a)))],
             Empty = "The Board has no open actions."
         };
@@ -93,7 +93,7 @@ public sealed partial class AreaCardReads
         // Only incidents in the current quarter are counted and listed, but the major-or-critical
         // figure below reads all incidents, so an open one from an earlier quarter still raises
         // it.
-        List<GovIncidentDto> quarter = [.. incidents.Where(index.InQuarter)];
+        List<GovIncidentDto> quarter = [.. incidents.Where(i => index.InQuarter(i.Date))];
         int majorOpen = incidents.Count(GovMajorOpen);
         string period = GovernanceRules.QuarterLabel(index.Today);
 
@@ -107,7 +107,7 @@ public sealed partial class AreaCardReads
                 .. quarter.GroupBy(i => i.Severity)
                     .OrderBy(group => GovSeverityOrder(group.Key))
                     .Select(group => new AreaCount((group.Key ?? "no severity").ToLowerInvariant(), N(group.Count())))],
-            Rows = [.. incidents.Where(index.InQuarter)
+            Rows = [.. incidents.Where(i => index.InQuarter(i.Date))
                 .OrderByDescending(GovMajorOpen)
                 .ThenByDescending(i => i.Date)
                 .Select(i => new AreaRow(
@@ -145,8 +145,8 @@ public sealed partial class AreaCardReads
         {
             Counts = [new("in force", N(current.Count)), .. (last is not null ? new[] { new AreaCount($"new since {Day(last.Date)}", N(sinceLast)) } : [])],
             Rows = [.. current.Select(i => new AreaRow(
-                $"{i.Register} · {i.Declarer}",
-                $"{i.Topic} · declared {Day(i.Declared)}" + (string.IsNullOrEmpty(i.Via) ? "" : $" via {i.Via}")))],
+                index.Name(i.PersonId),
+                $"{i.What} · declared {Day(i.Declared)}" + (string.IsNullOrEmpty(i.Managed) ? "" : $" · {i.Managed}")))],
             Empty = "No interest is declared."
         };
     }
@@ -164,7 +164,7 @@ public sealed partial class AreaCardReads
         GovMeetingDto? draft = index.DraftBefore(index.Today);
         // This count takes every past meeting with no agreed minutes, while the row and flag show
         // only the one meeting found by the draft lookup.
-        int meetings = index.Centre.Meetings.Count(m => m.Date < index.Today && m.Agreed is null);
+        int meetings = index.Centre.Meetings.Count(m => m.Date < index.Today && m.ApprovedOn is null);
         string minutes = draft is null ? ""
             : $"The minutes of {GovIndex.Title(draft)} are still draft.";
 

@@ -37,7 +37,7 @@ public sealed partial class AreaCardReads
     /// </summary>
     private static string Plural(int n, string one, string many) => N(n) + " " + (n == 1 ? one : many);
 
-    private async Task<int> MeAsync(IRaldalioApiClient api) => (await api.ReadCallerIdentityAsync()).PersonId;
+    private async Task<int> MeAsync(IRaldalioApiClient api) => (await Shared("me", api.GetCurrentUserPermissionsAsync)).UserId;
 
     private static bool Narrowed => s_teams.Value != null;
     /// <summary>
@@ -114,7 +114,7 @@ public sealed partial class AreaCardReads
         "my-hours" => MyHoursAsync(api),
         "my-hours-fortnights" => HoursAsync(api),
         "my-review" => MyReviewAsync(api),
-        "client-week" or "client-team" or "client-goals" or "client-journals" or "client-visits" => ClientAsync(card, api),
+        "client-week" or "client-team" or "client-goals" or "client-journals" or "client-visits" => ClientAsync(api, card),
         _ => ReadRoles(card, api) ?? ReadComms(card, api) ?? ReadPeople(card, api) ?? ReadRoster(card, api) ?? ReadFunding(card, api) ?? ReadPayroll(card, api) ?? ReadPlans(card, api) ?? ReadResidential(card, api) ?? ReadGovernance(card, api) ?? throw new ArgumentOutOfRangeException(nameof(card), card, "Not an area card")
     };
 

@@ -59,8 +59,8 @@ public sealed partial class AreaCardReads
         GovIndex g = await GovReadAsync(api);
         List<GovDocumentDto> overdue = g.Centre.Documents.Where(g.ReviewOverdue).OrderBy(d => d.NextReview).ToList();
         // Overdue documents are excluded first, so each document lands in only one of the two
-        // lists even when ReviewDue is also true.
-        List<GovDocumentDto> due = g.Centre.Documents.Where(d => !g.ReviewOverdue(d) && d.ReviewDue).OrderBy(d => d.NextReview).ToList();
+        // lists even when the review also falls within 60 days.
+        List<GovDocumentDto> due = g.Centre.Documents.Where(d => !g.ReviewOverdue(d) && d.NextReview is { } n && n.Date <= g.Today.AddDays(60)).OrderBy(d => d.NextReview).ToList();
         HashSet<int> listed = overdue.Concat(due).Select(d => d.Id).ToHashSet();
         // Imported documents already listed as overdue or due are skipped here, so no document
         // appears twice in the rows. The "imported, not checked" count still uses the full
@@ -78,8 +78,8 @@ public sealed partial class AreaCardReads
             .. (g.Viewer.CanChange ? new AreaCount[] { new("imported, not checked", N(g.Unchecked.Count)) } : Array.Empty<AreaCount>()),
         ];
         figure.Rows = [
-            .. overdue.Select(d => new AreaRow(d.Title, $"{d.Owner} · Review overdue since {d.NextReview:d MMM yyyy}", Warn: true)),
-            .. due.Select(d => new AreaRow(d.Title, $"{d.Owner} · Review due {d.NextReview:d MMM yyyy}")),
+            .. overdue.Select(d => new AreaRow(d.Title, $"{g.OwnerOf(d)} · Review overdue since {d.NextReview:d MMM yyyy}", Warn: true)),
+            .. due.Select(d => new AreaRow(d.Title, $"{g.OwnerOf(d)} · Review due {d.NextReview:d MMM yyyy}")),
             .. imported.Select(d => new AreaRow(d.Title, $"{Raldalio.Core.Governance.GovernanceRules.Word(d.Kind)} · Imported, not yet checked")),
         ];
         figure.Empty = "No policy is due for review.";

@@ -20,19 +20,19 @@ public sealed partial class AreaCardReads
         // day fetches again. The by-date list may hold bookings that are not on today, so it is
         // filtered below.
         var all = await Shared($"bookings-{Today:yyyyMMdd}", () =>
-                api.Rows<PropertyBookingDto>("property/booking/by-date", new() { ["date"] = Today.ToString("yyyy-MM-dd") }));
+                api.GetPropertyBookingsAsync(Today, Today.AddDays(1)));
         var bookings = all
             .Where(b => PropertyBookingRules.OnDay(b, Today))
             .OrderBy(b => b.Start)
             .ToList();
-        // Only Booked and Out bookings hold a car. A car whose booking has ReturnLogged counts as
+        // Only Booked and Out bookings hold a car. A car whose booking is Returned counts as
         // free again.
         var live = bookings.Where(b => b.State is PropertyBookingState.Booked or PropertyBookingState.Out).ToList();
 
         var fleet = index.Live.Where(index.IsPoolCar).ToList();
         // A car is free if no live booking names it. With a fleet of 5 and three live bookings on
         // two cars, 3 are free.
-        var free = fleet.Count(i => !live.Any(b => b.ItemId == i.Id));
+        var free = fleet.Count(i => !live.Any(b => b.CarItemId == i.Id));
         // This counts across every fetched booking, not only today's, so a car not brought back
         // still raises the card's flag and its count.
         var notBackCount = all.Count(b => b.NotBroughtBack);
@@ -45,11 +45,11 @@ public sealed partial class AreaCardReads
                 new("out", N(live.Count(b => b.State == PropertyBookingState.Out))),
                 .. notBackCount > 0 ? new[] { new AreaCount("not brought back", N(notBackCount), true) } : [],
             ],
-            Rows = bookings.Where(b => b.State != PropertyBookingState.NotBroughtBack)
+            Rows = bookings.Where(b => !b.NotBroughtBack)
                 .Select(b => new AreaRow($"{b.CarIdent} · {b.BookedBy}",
                     PropertyBookingRules.Span(b) + " · " + (b.NotBroughtBack ? "not brought back"
                         : b.State switch { PropertyBookingState.Out => "out",
-                                           PropertyBookingState.ReturnLogged => "back",
+                                           PropertyBookingState.Returned => "back",
                                            _ => "booked" }),
                     b.NotBroughtBack))
                 .ToList(),

@@ -18,10 +18,10 @@ public sealed partial class AreaCardReads
         // The card is fetched once per person under a key built from the person, and the shared
         // result is read by every caller that asks for the same key.
         var card = await Shared($"property-person-{me}", () => api.GetPropertyPersonCardAsync(me));
-        // Bookings that have ended, or are in any state but requested or confirmed, are left out.
+        // Bookings that have ended, or are in any state but booked (requested or confirmed), are left out.
         // A booking still under way stays on the list until its end time passes.
         var bookings = card.Bookings
-            .Where(b => b.End >= NzClock.Now && b.State is PropertyBookingState.Requested or PropertyBookingState.Confirmed)
+            .Where(b => b.End >= NzClock.Now && b.State == PropertyBookingState.Booked)
             .OrderBy(b => b.Start)
             .ToList();
         return new AreaFigure(N(card.Rows.Count),

@@ -100,26 +100,6 @@ public sealed partial class AreaCardReads
     }
 
     /// <summary>
-    /// Shifts with nobody on them and shifts to check, from the shared appointment counts.
-    /// </summary>
-    public async Task<AreaFigure> CoverReadAsync(IRaldalioApiClient api)
-    {
-        ApptCountsDto counts = await Shared("appointment-counts", () => api.GetAppointmentCountsAsync((IReadOnlyCollection<int>?)null));
-        return new AreaFigure(
-            N(counts.CoverOpen),
-            $"{Plural(counts.CoverOpen, "shift has", "shifts have")} nobody on them in the next two weeks. {Plural(counts.ReviewToCheck, "shift", "shifts")} to check.",
-            counts.CoverCritical)
-        {
-            Counts =
-            [
-                new AreaCount("to cover", N(counts.CoverOpen), counts.CoverCritical),
-                new AreaCount("to check", N(counts.ReviewToCheck), false),
-                .. (counts.HolidaysShort > 0 ? new[] { new AreaCount("holidays short", N(counts.HolidaysShort), true) } : [])
-            ]
-        };
-    }
-
-    /// <summary>
     /// Holiday rosters, from the shared read.
     /// </summary>
     public async Task<AreaFigure> HolidaysReadAsync(IRaldalioApiClient api)

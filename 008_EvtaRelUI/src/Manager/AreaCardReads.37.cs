@@ -10,7 +10,7 @@ public sealed partial class AreaCardReads
     /// next six weeks.</summary>
     public async Task<AreaFigure> HolidaysAsync(IRaldalioApiClient api)
     {
-        var roster = await Shared("holiday-roster", () => api.Dashboard.GetHolidayRosterAsync());
+        var roster = await Shared("holiday-roster", () => api.GetHolidayRosterAsync(null));
         // 42 days is six weeks, with the end day included. Sorting matters because Take(4) and the
         // first short day must be the earliest holidays.
         var days = roster.Days.Where(d => d.Date.Date <= Today.AddDays(42)).OrderBy(d => d.Date).ToList();
@@ -57,7 +57,7 @@ public sealed partial class AreaCardReads
         var monday = RosterBits.Monday(Today);
         // The cache key includes today's date, so a new day fetches a fresh grid rather than
         // reusing yesterday's.
-        var roster = await Shared($"roster-mine-{Today:yyyyMMdd}", () => api.Roster.GetGridAsync(monday, 6));
+        var roster = await Shared($"roster-mine-{Today:yyyyMMdd}", () => api.GetRosterAsync(monday, monday.AddDays(6), ApptRosterScope.Mine));
         return (roster, me);
     }
 
@@ -66,7 +66,7 @@ public sealed partial class AreaCardReads
     {
         var me = await MeAsync(api);
         // Keyed by person so two people never share a cached availability list.
-        var availability = await Shared($"my-availability-{me}", () => api.Roster.GetAvailabilityAsync(me));
+        var availability = await Shared($"my-availability-{me}", () => api.GetRosterAvailabilityAsync(me));
 
         // Oldest first, so the longest-waiting requests head the rows, followed by decided ones
         // newest first.
@@ -75,14 +75,14 @@ public sealed partial class AreaCardReads
             .OrderBy(r => r.RequestedAt)
             .ToList();
         // Rows go back 90 days and fall back to the request time when there is no decision time.
-        // The counts below come from IsDecidedRecently instead, so they can differ from the number
+        // The counts below come from DecidedLately instead, so they can differ from the number
         // of rows.
         var decided = availability.Requests
             .Where(r => r.State != AvailabilityAskState.Pending && (r.DecidedAt ?? r.RequestedAt) >= Today.AddDays(-90))
             .OrderByDescending(r => r.DecidedAt ?? r.RequestedAt)
             .ToList();
-        var approved = availability.Requests.Count(r => IsDecidedRecently(r, AvailabilityAskState.Approved));
-        var declined = availability.Requests.Count(r => IsDecidedRecently(r, AvailabilityAskState.Declined));
+        var approved = availability.Requests.Count(r => DecidedLately(r, AvailabilityAskState.Approved));
+        var declined = availability.Requests.Count(r => DecidedLately(r, AvailabilityAskState.Declined));
 
         return new AreaFigure(N(waiting.Count),
             availability.Requests.Count == 0 ? "You have not asked for any change."
@@ -95,7 +95,7 @@ public sealed partial class AreaCardReads
                 new AreaCount("approved", N(approved), false),
                 new AreaCount("declined", N(declined), false)
             ],
-            Rows = [.. waiting.Concat(decided).Select(r => new AreaRow(r.Summary, RequestDetail(r), false))],
+            Rows = [.. waiting.Concat(decided).Select(r => new AreaRow(r.Summary, AskLine(r), false))],
             Empty = "You have not asked for any change."
         };
     }

@@ -27,14 +27,14 @@ public sealed partial class AreaCardReads
         var active    = shifts.Except(cancelled).ToList();
         // Missed and at-risk shifts are counted on their own, so done and under way never include
         // them.
-        var counted   = active.Where(s => !s.Missed && !AtRisk(s)).ToList();
+        var counted   = active.Where(s => !s.Missed && !IsOpen(s)).ToList();
 
         int done    = counted.Count(s => s.End < now);
         // A shift ending exactly now counts as neither done nor under way.
         int under   = counted.Count(s => s.Start <= now && s.End > now);
         int missed  = active.Count(s => s.Missed);
-        int open    = active.Count(AtRisk);
-        bool urgent = active.Any(s => AtRisk(s) && s.CoverPriority is CoverPriority.Urgent);
+        int open    = active.Count(IsOpen);
+        bool urgent = active.Any(s => IsOpen(s) && s.CoverPriority is CoverPriority.Urgent);
 
         return new AreaFigure(N(active.Count), shifts.Count == 0
                  ? "No shifts on the roster today."

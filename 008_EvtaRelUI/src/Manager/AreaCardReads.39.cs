@@ -18,6 +18,21 @@ namespace EvtaRel.UI.Manager
     }
 
     /// <summary>
+    /// A read-only list compared item by item, so two figures read alike are equal records.
+    /// </summary>
+    public sealed class EquatableArray<T>(params T[] items) : IReadOnlyList<T>, IEquatable<EquatableArray<T>>
+    {
+        private readonly T[] _items = items ?? [];
+        public int Count => _items.Length;
+        public T this[int index] => _items[index];
+        public IEnumerator<T> GetEnumerator() => ((IEnumerable<T>)_items).GetEnumerator();
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+        public bool Equals(EquatableArray<T>? other) => other is not null && _items.SequenceEqual(other._items);
+        public override bool Equals(object? obj) => Equals(obj as EquatableArray<T>);
+        public override int GetHashCode() => _items.Aggregate(0, (h, x) => HashCode.Combine(h, x));
+    }
+
+    /// <summary>
     /// Number is a string.
     /// </summary>
     public sealed record AreaCount(string Word, string Number, bool Warn = false);
@@ -42,17 +57,20 @@ namespace EvtaRel.UI.Manager
         /// Defaults to an empty array rather than null, so a card built without counts can be
         /// enumerated without a null check.
         /// </summary>
-        public IReadOnlyList<AreaCount> Counts { get; init; } = Array.Empty<AreaCount>();
+        public IReadOnlyList<AreaCount> Counts { get; set; } = Array.Empty<AreaCount>();
 
-        public IReadOnlyList<AreaRow> Rows { get; init; } = Array.Empty<AreaRow>();
+        public IReadOnlyList<AreaRow> Rows { get; set; } = Array.Empty<AreaRow>();
 
         /// <summary>
         /// Shown as the fallback message when nothing else is shown; init can set it to null or
         /// other text.
         /// </summary>
-        public string? Empty { get; init; } = "Nothing to see to.";
+        public string? Empty { get; set; } = "Nothing to see to.";
 
         public string? Go { get; init; }
+
+        /// <summary>A line of help under the figure, shown when there is nothing to list.</summary>
+        public string? Hint { get; init; }
 
         public AreaChart? Chart { get; init; }
 

@@ -34,7 +34,7 @@ public sealed partial class AreaCardReads
             upcoming.Count == 0 ? "No rate changes dated ahead." :
                 $"{Plural(upcoming.Count, "rate change is", "rate changes are")} dated ahead. The next is {Day(upcoming[0].Version.EffectiveFrom)}.")
         {
-            Counts = new(new("coming", N(upcoming.Count)),
+            Counts = new EquatableArray<AreaCount>(new("coming", N(upcoming.Count)),
                 new("next", upcoming.Count == 0 ? "–" : Day(upcoming[0].Version.EffectiveFrom))),
             Rows = [.. upcoming.Select(x => new AreaRow($"{x.Schedule.Funder} · {x.Schedule.ServiceType}", $"From {Day(x.Version.EffectiveFrom)}"))],
             Empty = "No rate changes dated ahead.",
@@ -49,19 +49,19 @@ public sealed partial class AreaCardReads
         var rows = (await Shared("agreements-unsent", () => api.GetAgreementSubmissionsAsync(true)))
             .OrderBy(r => r.SignedOn ?? DateTime.MaxValue).ToList();
         // This count feeds both the figure's flag and the "signed over a week ago" count. Rows are
-        // flagged by the same OverWeek test, so the two always agree.
-        var waiting = rows.Count(r => OverWeek(r.SignedOn));
-        // The flag is raised only when at least one agreement has waited past the OverWeek test,
+        // flagged by the same IsSignedOverAWeek test, so the two always agree.
+        var waiting = rows.Count(IsSignedOverAWeek);
+        // The flag is raised only when at least one agreement has waited past the IsSignedOverAWeek test,
         // not merely when some are unsent.
         return new AreaFigure(N(rows.Count),
             rows.Count == 0 ? "Every signed agreement has gone to the NASC." :
                 $"{Plural(rows.Count, "signed agreement waits", "signed agreements wait")} to go to the NASC.", waiting > 0)
         {
-            Counts = new(new("to send", N(rows.Count)),
+            Counts = new EquatableArray<AreaCount>(new("to send", N(rows.Count)),
                 new("signed over a week ago", N(waiting), waiting > 0)),
             Rows = [.. rows.Select(r => new AreaRow($"{r.ClientName} · {r.ServiceLine}",
                 string.Join(" · ", new[] { r.Nasc, r.SignedOn is { } d ? $"signed {Day(d)}" : null }
-                    .Where(x => !string.IsNullOrWhiteSpace(x))), OverWeek(r.SignedOn)))],
+                    .Where(x => !string.IsNullOrWhiteSpace(x))), IsSignedOverAWeek(r)))],
             Empty = "Every signed agreement has gone to the NASC.",
         };
     }
@@ -70,9 +70,9 @@ public sealed partial class AreaCardReads
     /// for a status the chart leaves out.</summary>
     private static string? ClaimMonthKey(ServiceClaimStatus s) => s switch
     {
-        ServiceClaimStatus.Paid or ServiceClaimStatus.Reconciled => "paid",
+        ServiceClaimStatus.Paid or ServiceClaimStatus.PaidInRepayment => "paid",
         ServiceClaimStatus.Processing => "proc",
-        ServiceClaimStatus.Pending or ServiceClaimStatus.Approved => "pend",
+        ServiceClaimStatus.Pending or ServiceClaimStatus.Accepted => "pend",
         ServiceClaimStatus.OnHold => "hold",
         _ => null,
     };
@@ -121,26 +121,24 @@ public sealed partial class AreaCardReads
     {
         var g = await GovReadAsync(api);
         // The descending sort on the rating relies on Extreme ordering above High in RiskRating.
-        // Within each rating, risks with no ReviewDue date come first, because LINQ sorts null
-        // before any date.
-        var hot = g.Centre.Risks.Select(r => (R: r, Rating: GovernanceLabels.CurrentRating(r.InitialRating, r.ResidualRating)))
+        // Within each rating, the earliest review comes first.
+        var hot = g.Centre.Risks.Select(r => (R: r, Rating: GovIndex.Rating(r)))
             .Where(x => x.Rating is RiskRating.High or RiskRating.Extreme)
-            .OrderByDescending(x => x.Rating).ThenBy(x => x.R.ReviewDue).ToList();
+            .OrderByDescending(x => x.Rating).ThenBy(x => x.R.NextReview).ToList();
         // The high count is hot.Count minus this, which works only because the filter keeps just
         // High and Extreme. For example, 5 hot risks with 2 extreme gives 3 high.
         var extreme = hot.Count(x => x.Rating == RiskRating.Extreme);
-        // A risk with no review date is never counted overdue, and a review due today is not yet
-        // overdue.
-        var due = hot.Count(x => x.R.ReviewDue is { } rd && rd < Today);
+        // A review due today is not yet overdue.
+        var due = hot.Count(x => x.R.NextReview.Date < Today);
         // A row is flagged when the risk is extreme or its review is overdue. A high risk reviewed
         // on time stays unflagged.
         return new AreaFigure(N(hot.Count),
             hot.Count == 0 ? "No risk is rated high or extreme." : $"{N(extreme)} extreme, {N(hot.Count - extreme)} high. {Plural(due, "review is", "reviews are")} overdue.", hot.Count > 0)
         {
-            Counts = new(new("extreme", N(extreme), extreme > 0), new("high", N(hot.Count - extreme)),
+            Counts = new EquatableArray<AreaCount>(new("extreme", N(extreme), extreme > 0), new("high", N(hot.Count - extreme)),
                 new("review overdue", N(due), due > 0)),
-            Rows = [.. hot.Select(x => new AreaRow($"{GovernanceLabels.Text(x.Rating)} · {x.R.Theme} · {x.R.RiskKey}",
-                x.R.ReviewDue is { } rd ? $"{x.R.Owner} · Review due {Day(rd)}" : x.R.Owner, x.Rating == RiskRating.Extreme || (x.R.ReviewDue is { } d && d < Today)))],
+            Rows = [.. hot.Select(x => new AreaRow($"{GovernanceRules.Word(x.Rating)} · {x.R.Category} · {x.R.Title}",
+                $"{g.Names(x.R.OwnerIds)} · Review due {Day(x.R.NextReview)}", x.Rating == RiskRating.Extreme || x.R.NextReview.Date < Today))],
             Empty = "No risk is rated high or extreme.",
         };
     }

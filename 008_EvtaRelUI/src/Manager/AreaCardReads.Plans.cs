@@ -61,7 +61,7 @@ async Task<AreaFigure> PlansUpToDateAsync(Raldalio.Client.IRaldalioApiClient api
             var urgent = PlanChainRules.MostUrgent(SmDashboardWords.Facts(c), today);
             // A client with no most urgent step still has a row, marked "Outstanding" and never as
             // late.
-            return new AreaRow(c.Name, WithTeam(urgent is { } u ? u.Step + ": " + u.Cell.Word : "Outstanding", c.Team),
+            return new AreaRow(c.Name, WithTeam(urgent is { } u ? u.Label + ": " + u.Cell.Word : "Outstanding", c.Team),
                 urgent?.Cell.State == ChainState.Late);
         }).ToList(),
         Empty = empty
@@ -84,13 +84,13 @@ static AreaChart PlansChart(IReadOnlyList<SmClientDto> outstanding, int current,
     var keys = new DsChartKey("up", "Up to date", "good");
     var lateKey = new DsChartKey("late", "Late", "bad");
     var soonKey = new DsChartKey("soon", "Coming up", "warn");
-    // These step names have to match what MostUrgent returns as Step, or a client falls into no
+    // These step names have to match what MostUrgent returns as Label, or a client falls into no
     // bar.
     var bars = new[] { "Assessment", "Service authorisation", "Agreement", "Yearly review" }
         .Select(step =>
         {
-            var l = worst.Count(w => w.Step == step && w.Cell.State == ChainState.Late);
-            var s = worst.Count(w => w.Step == step && w.Cell.State != ChainState.Late);
+            var l = worst.Count(w => w.Label == step && w.Cell.State == ChainState.Late);
+            var s = worst.Count(w => w.Label == step && w.Cell.State != ChainState.Late);
             return new DsChartBar(step, [new("late", l, N(l)), new("soon", s, N(s))])
             {
                 End = Plural(l + s, "client", "clients"),

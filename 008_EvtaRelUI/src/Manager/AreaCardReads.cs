@@ -223,10 +223,10 @@ public sealed partial class AreaCardReads
         var forms = await CommsTeamFormsAsync(api);
         // Overdue forms come first, then urgent ones, then the longest waiting. A form with
         // neither a waiting nor a sent date sorts last in its group.
-        var open = forms.Where(CommsFormOpen).OrderByDescending(f => f.IsOverdue).ThenByDescending(f => f.IsUrgent).ThenBy(f => f.WaitingSince ?? f.SentAt ?? DateTime.MaxValue).ToList();
-        int waiting = open.Count(f => f.IsOverdue);
-        int urgent = open.Count(f => f.IsUrgent);
-        var oldest = open.Where(f => f.IsOverdue).MinBy(f => f.WaitingSince);
+        var open = forms.Where(CommsFormOpen).OrderByDescending(f => f.Overdue).ThenByDescending(f => f.Urgent).ThenBy(f => f.WaitingSince ?? f.SentAt ?? DateTime.MaxValue).ToList();
+        int waiting = open.Count(f => f.Overdue);
+        int urgent = open.Count(f => f.Urgent);
+        var oldest = open.Where(f => f.Overdue).MinBy(f => f.WaitingSince);
         return new AreaFigure(N(open.Count), open.Count == 0 ? "No form is open." : N(waiting) + " overdue" + (oldest == null ? "." : $", oldest waiting {CommsWait(oldest.WaitingSince)} ({CommsFormName(oldest)})."), waiting > 0)
         {
             Counts = new EquatableArray<AreaCount>(
@@ -236,7 +236,7 @@ public sealed partial class AreaCardReads
                     new AreaCount("urgent", N(urgent), urgent > 0),
                 ]
             ),
-            Rows = [.. open.Select(f => new AreaRow(f.Status + " · " + CommsFormName(f), f.IsPersonScoped ? (string.IsNullOrEmpty(f.PersonName) ? "A person" : f.PersonName + " · " + CommsWait(f.WaitingSince)) : "This area · " + CommsWait(f.WaitingSince), f.IsOverdue || f.IsUrgent))],
+            Rows = [.. open.Select(f => new AreaRow(f.Status + " · " + CommsFormName(f), f.SubjectId is not null ? (string.IsNullOrEmpty(f.SubjectName) ? "A person" : f.SubjectName + " · " + CommsWait(f.WaitingSince)) : "This area · " + CommsWait(f.WaitingSince), f.Overdue || f.Urgent))],
             Empty = "No form is open.",
         };
     }
@@ -244,15 +244,15 @@ public sealed partial class AreaCardReads
     private async Task<AreaFigure> FormsIncidentsAsync(IRaldalioApiClient api)
     {
         const int days = 30;
-        var all = (await CommsTeamFormsAsync(api)).Where(f => FormsCentreRules.IsIncident(f)).ToList();
+        var all = (await CommsTeamFormsAsync(api)).Where(f => f.TypeKey == Raldalio.Core.Forms.SystemForms.Incident).ToList();
         var since = Today.AddDays(-days);
         // The current window runs from 30 days back through today, both ends included, so it spans
         // 31 days. Drafts and completion dates after today are left out.
-        var filed = all.Where(f => !FormsCentreRules.IsDraft(f) && completedFor(f, since)).OrderByDescending(f => f.CompletedAt).ToList();
-        bool completedFor(FormListRowDto f, DateTime from) => f.CompletedAt is { } done && done.Date >= from && done.Date <= Today;
+        var filed = all.Where(f => !f.State == Raldalio.Core.Forms.FormRecordState.Draft && completedFor(f, since)).OrderByDescending(f => f.ClosedAt).ToList();
+        bool completedFor(FormListRowDto f, DateTime from) => f.ClosedAt is { } done && done.Date >= from && done.Date <= Today;
         // The earlier window covers completions from 60 days back up to the day before the current
         // window starts, so no form is counted in both.
-        int prior = all.Count(f => !FormsCentreRules.IsDraft(f) && completedFor(f, since.AddDays(-days)) && !completedFor(f, since));
+        int prior = all.Count(f => !f.State == Raldalio.Core.Forms.FormRecordState.Draft && completedFor(f, since.AddDays(-days)) && !completedFor(f, since));
         int open = filed.Count(CommsFormOpen);
         // The card is flagged only when the count rose. A fall or no change leaves it unflagged.
         return new AreaFigure(N(filed.Count), filed.Count == prior ? "The same as the 30 days before (" + N(prior) + ")." : filed.Count > prior ? "Up from " + N(prior) + " in the 30 days before." : "Down from " + N(prior) + " in the 30 days before.", filed.Count > prior)
@@ -264,7 +264,7 @@ public sealed partial class AreaCardReads
                     new AreaCount("open", N(open), false),
                 ]
             ),
-            Rows = [.. filed.Select(f => new AreaRow(CommsFormName(f), (f.IsPersonScoped ? (string.IsNullOrEmpty(f.PersonName) ? "A person" : f.PersonName) : "This area") + " · completed " + CommsDaysAgo(f.CompletedAt), false))],
+            Rows = [.. filed.Select(f => new AreaRow(CommsFormName(f), (f.SubjectId is not null ? (string.IsNullOrEmpty(f.SubjectName) ? "A person" : f.SubjectName) : "This area") + " · completed " + CommsDaysAgo(f.ClosedAt), false))],
             Empty = "No incident was filed in the last 30 days.",
         };
     }

@@ -16,19 +16,19 @@ namespace EvtaRel.UI.Manager
         string Heading)
     {
         /// <summary>The words on the way back from this view.</summary>
-        public string Back { get; init; } = "Back to the chart";
+        public string Back { get; set; } = "Back to the chart";
 
         /// <summary>The columns, where the count's view is a table. Empty where it is not.</summary>
-        public IReadOnlyList<AreaLevelColumn> Columns { get; init; } = [];
+        public IReadOnlyList<AreaLevelColumn> Columns { get; set; } = [];
 
         /// <summary>The rows, where the count's view is a table. Empty where it is not.</summary>
-        public IReadOnlyList<AreaLevelRow> Rows { get; init; } = [];
+        public IReadOnlyList<AreaLevelRow> Rows { get; set; } = [];
 
         /// <summary>The tiles, where the count's view is a list. Empty where it is not.</summary>
-        public IReadOnlyList<AreaLevelTile> Tiles { get; init; } = [];
+        public IReadOnlyList<AreaLevelTile> Tiles { get; set; } = [];
 
         /// <summary>What a tile leads with, above it.</summary>
-        public string TilesLabel { get; init; } = "Show";
+        public string TilesLabel { get; set; } = "Show";
 
         /// <summary>The bars, in the order they read, where the count's view is grouped.</summary>
         public IReadOnlyList<DsChartBar> Breakdown { get; init; } = [];
@@ -40,26 +40,26 @@ namespace EvtaRel.UI.Manager
         /// The way out of what the count has opened, named for where it goes, or null where this
         /// is the top.
         /// </summary>
-        public string? WayOut { get; init; }
+        public string? WayOut { get; set; }
 
         /// <summary>Where the way out leads.</summary>
-        public string? WayOutTo { get; init; }
+        public string? WayOutTo { get; set; }
 
         /// <summary>
         /// What the count's need is, where the label says what is there and not what it means.
         /// Null where there is nothing to say.
         /// </summary>
-        public string? Note { get; init; }
+        public string? Note { get; set; }
 
         /// <summary>
         /// What this population counts in, such as people or rooms — the noun said after a number.
         /// </summary>
-        public string Noun { get; init; } = "rows";
+        public string Noun { get; set; } = "rows";
 
         /// <summary>
         /// What it says where the view comes back with nothing in it, so an empty table is never a
         /// bare heading over a border.
         /// </summary>
-        public string Empty { get; init; } = "Nothing to show";
+        public string Empty { get; set; } = "Nothing to show";
     }
 }
