@@ -455,7 +455,7 @@ public class SmDashboard : ComponentBase, IDisposable
                             StaffReviewDueWords.Width(n, Math.Max(1, reviews.Count)).ToString(),
                             opened, () => ToggleReviews(filter),
                             opened ? "Back to your team" : "Show " + StaffReviewDueWords.Label(filter, _reviewsTerm).ToLowerInvariant(),
-                            Warn: filter != "soon" && n > 0);
+                            LabelWarn: filter != "soon" && n > 0);
                     }).ToList()
                 });
             }
@@ -474,7 +474,7 @@ public class SmDashboard : ComponentBase, IDisposable
                         SmDashboardWords.Width(g.Items.Count, Math.Max(1, toApprove.Items.Count)).ToString(),
                         false,
                         () => Nav.NavigateTo(ApprovalChaseWords.ShiftRoute(g.Items[0].Key)),
-                        "Open " + g.Name + "'s oldest shift: " + ApprovalChaseWords.GroupLine(g), Warn: g.Overdue)).ToList()
+                        "Open " + g.Name + "'s oldest shift: " + ApprovalChaseWords.GroupLine(g), LabelWarn: g.Overdue)).ToList()
                 });
             }
 
