@@ -65,7 +65,7 @@ public static partial class SmDashboardWords
 
     // Whether a client's plan record is out of date in the way the filter names: All is any light
     // that is not clear, and an agreement step filter is the client's own chase step.
-    private static bool Matches(SmClientDto c, PlanFilter f, DateTime today)
+    internal static bool Matches(SmClientDto c, PlanFilter f, DateTime today)
     {
         var facts = Facts(c);
         return f switch
