@@ -218,3 +218,21 @@ public static class FundingText
     /// <summary>The register's dates are New Zealand dates, not the machine's.</summary>
     private static readonly CultureInfo NZ = NzCulture.Nz;
 }
+
+/// <summary>The <see cref="FundingText"/> words read as members of the values they word.</summary>
+public static class FundingTextReads
+{
+    public static string Money(this decimal value) => FundingText.Money(value);
+
+    public static string Cents(this decimal value) => FundingText.Cents(value);
+
+    public static int Ordinal(this DateTime date) => FundingText.Ordinal(date);
+
+    public static string Or(this string? value) => FundingText.Or(value);
+
+    /// <summary>A date put into words by <paramref name="words"/>, or null where there is none.</summary>
+    public static string? Map(this DateTime? date, Func<DateTime, string> words) => date is { } d ? words(d) : null;
+
+    /// <summary>A date as a number by <paramref name="number"/>, or null where there is none.</summary>
+    public static int? Map(this DateTime? date, Func<DateTime, int> number) => date is { } d ? number(d) : null;
+}
