@@ -278,7 +278,7 @@ namespace Raldalio.Core.Enums
         // The names the teams and meetings pickers go by.
         Standard = Staff,
         RaldalioStaff = Staff,
-        Parent = ClientGuardian,
+        Parent = Staff,
         /// <summary>Counted in the figures, never rostered.</summary>
         StatsOnly = 9,
         Volunteer = 10,

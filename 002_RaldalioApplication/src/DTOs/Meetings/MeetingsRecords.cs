@@ -14,7 +14,7 @@ public sealed class ArisingRequest
 
 public sealed class DecideProposalRequest
 {
-    public int AfterItemId { get; set; }
+    public int? AfterItemId { get; set; }
     public bool Approve { get; set; }
     public string Note { get; set; } = string.Empty;
 }
@@ -61,6 +61,8 @@ public sealed class MeetingAnswerRequest
 public sealed class MeetingApologyDto
 {
     public string Name { get; set; } = string.Empty;
+    public DateTime At { get; set; }
+    public string? Note { get; set; }
 }
 
 public sealed class MeetingAskRequest
@@ -71,6 +73,9 @@ public sealed class MeetingAskRequest
 
 public sealed class MeetingAwardDto
 {
+    public string Title { get; set; } = string.Empty;
+    public string Who { get; set; } = string.Empty;
+    public string Line { get; set; } = string.Empty;
 }
 
 public sealed class MeetingCallRequest
@@ -81,6 +86,8 @@ public sealed class MeetingCallRequest
     public bool Reopen { get; set; }
     public string ShiftKey { get; set; } = string.Empty;
     public string Version { get; set; } = string.Empty;
+    public DateTime? NewStart { get; set; }
+    public DateTime? NewEnd { get; set; }
 }
 
 public sealed class MeetingDealRequest
@@ -90,16 +97,17 @@ public sealed class MeetingDealRequest
 
 public sealed class MeetingDeskStateDto
 {
-    public List<string> Asks { get; set; } = new();
-    public List<string> Items { get; set; } = new();
+    public List<MeetingAskDto> Asks { get; set; } = new();
+    public List<MeetingItemDto> Items { get; set; } = new();
     public string JoinAddress { get; set; } = string.Empty;
-    public string Lead { get; set; } = string.Empty;
+    public int? Lead { get; set; }
     public string? Leader { get; set; }
     public int NotJoinedCount { get; set; }
     public string Notes { get; set; } = string.Empty;
     public int OpenAskCount { get; set; }
-    public string Screen { get; set; } = string.Empty;
+    public MeetingScreenStateDto? Screen { get; set; }
     public string ScreenAddress { get; set; } = string.Empty;
+    public List<int> CountByOption { get; set; } = new();
 }
 
 public sealed class MeetingForManagerDto
@@ -117,6 +125,12 @@ public sealed class MeetingLiveDto
 
 public sealed class MeetingLiveQuestionDto
 {
+    public string Text { get; set; } = string.Empty;
+    public Raldalio.Core.Enums.MeetingQuestionKind Kind { get; set; }
+    public List<string> Options { get; set; } = new();
+    public int Points { get; set; }
+    public int Seconds { get; set; }
+    public bool HasRightAnswer { get; set; }
 }
 
 public sealed class MeetingNoteDto
@@ -130,6 +144,10 @@ public sealed class MeetingNoteDto
 
 public sealed class MeetingPeopleRequest
 {
+    public List<int> AddUserIds { get; set; } = new();
+    public List<int> AddTeamIds { get; set; } = new();
+    public List<int> AddOfficeIds { get; set; } = new();
+    public List<int> RemoveUserIds { get; set; } = new();
 }
 
 public sealed class MeetingPickTableRequest
@@ -141,6 +159,8 @@ public sealed class MeetingPickTableRequest
 
 public sealed class MeetingPictureDto
 {
+    public int Id { get; set; }
+    public string ContentType { get; set; } = string.Empty;
 }
 
 public sealed class MeetingPlayStateDto
@@ -170,7 +190,7 @@ public sealed class MeetingReplaceRequest
 public sealed class MeetingResultsDto
 {
     public string Attendance { get; set; } = string.Empty;
-    public List<string> Awards { get; set; } = new();
+    public List<MeetingAwardDto> Awards { get; set; } = new();
     public int AwayCount { get; set; }
     public int CameCount { get; set; }
     public int DidNotComeCount { get; set; }
@@ -180,11 +200,12 @@ public sealed class MeetingResultsDto
     public int InvitedCount { get; set; }
     public int JoinedCount { get; set; }
     public int QuestionsAsked { get; set; }
-    public List<string> Refresher { get; set; } = new();
-    public List<string> Register { get; set; } = new();
-    public string RightPercent { get; set; } = string.Empty;
-    public List<string> Tables { get; set; } = new();
+    public List<MeetingRefresherDto> Refresher { get; set; } = new();
+    public List<MeetingRegisterRowDto> Register { get; set; } = new();
+    public int? RightPercent { get; set; }
+    public List<MeetingTableDto> Tables { get; set; } = new();
     public int WalkInCount { get; set; }
+    public List<MeetingPollResultDto> Polls { get; set; } = new();
 }
 
 public sealed class MeetingRosterDto
@@ -210,7 +231,7 @@ public sealed class MeetingRosterDto
     public int PeopleInAll { get; set; }
     public string Place { get; set; } = string.Empty;
     public string PlaceAddress { get; set; } = string.Empty;
-    public int PlaceId { get; set; }
+    public int? PlaceId { get; set; }
     public string PlaceName { get; set; } = string.Empty;
     public string RoomCode { get; set; } = string.Empty;
     public List<MeetingAffectedRowDto> Rows { get; set; } = new();
@@ -227,6 +248,10 @@ public sealed class MeetingRosterDto
 
 public sealed class MeetingRosterResultDto
 {
+    public MeetingRosterDto? Roster { get; set; }
+    public string? Problem { get; set; }
+    public int Count { get; set; }
+    public List<string> LeftOut { get; set; } = new();
 }
 
 public sealed class MeetingRunRequest
@@ -243,6 +268,9 @@ public sealed class MeetingTableDto
     public int Id { get; set; }
     public string? Name { get; set; }
     public int Number { get; set; }
+    public string? Hint { get; set; }
+    public int JoinedCount { get; set; }
+    public int Score { get; set; }
 }
 
 public sealed class MeetingTokenRequest
@@ -252,24 +280,30 @@ public sealed class MeetingTokenRequest
 
 public sealed class MeetingVenueDto
 {
+    public int? PlaceId { get; set; }
+    public string? Address { get; set; }
+    public string? Problem { get; set; }
 }
 
 public sealed class MyNotesMeetingDto
 {
-    public List<string> Actions { get; set; } = new();
+    public List<MeetingActionDto> Actions { get; set; } = new();
     public int MeetingId { get; set; }
     public int NoteCount { get; set; }
     public DateTime StartsAt { get; set; }
     public string Title { get; set; } = string.Empty;
+    public List<MyNotesItemDto> Items { get; set; } = new();
+    public List<MeetingNoteDto> Loose { get; set; } = new();
+    public bool MinutesSent { get; set; }
 }
 
 public sealed class ProposeItemRequest
 {
     public bool Approve { get; set; }
-    public int PlannedMinutes { get; set; }
+    public int? PlannedMinutes { get; set; }
     public string Title { get; set; } = string.Empty;
     public string Why { get; set; } = string.Empty;
-    public string WithSlide { get; set; } = string.Empty;
+    public bool WithSlide { get; set; }
 }
 
 public sealed class ReorderRequest
@@ -286,7 +320,7 @@ public sealed class SaveItemMinutesRequest
 public sealed class SaveMeetingActionRequest
 {
     public DateTime DueOn { get; set; }
-    public int ItemId { get; set; }
+    public int? ItemId { get; set; }
     public List<int> UserIds { get; set; } = new();
     public string What { get; set; } = string.Empty;
 }
@@ -302,4 +336,22 @@ public sealed class SaveQuestionBankRequest
 {
     public string Description { get; set; } = string.Empty;
     public string Name { get; set; } = string.Empty;
+}
+
+/// <summary>A poll's question with its options and the count given to each.</summary>
+public sealed class MeetingPollResultDto
+{
+    public string Text { get; set; } = string.Empty;
+    public List<string> Options { get; set; } = new();
+    public List<int> CountByOption { get; set; } = new();
+}
+
+/// <summary>One item of a meeting with the notes the reader took on it.</summary>
+public sealed class MyNotesItemDto
+{
+    public int ItemId { get; set; }
+    public int Ordinal { get; set; }
+    public string Title { get; set; } = string.Empty;
+    public Raldalio.Core.Enums.MeetingItemKind Kind { get; set; }
+    public List<MeetingNoteDto> Notes { get; set; } = new();
 }
