@@ -392,8 +392,8 @@ namespace EvtaRel.UI.Meetings
                 // request, not three; the cancellation lands in the OperationCanceledException
                 // catch and is dropped without showing anything.
                 await Task.Delay(250, cts.Token);
-                var list = await Api.GetUsersAsync(types: new[] { UserType.Standard },
-                    isActive: true, searchQuery: _q.Trim(), pageSize: 6);
+                var list = await Api.GetUsersAsync(userTypes: new[] { UserType.Standard },
+                    isActive: true, search: _q.Trim(), pageSize: 6);
                 // The token is checked again after the call because GetUsersAsync is not given it:
                 // a search cancelled while the request was in flight still returns, and its stale
                 // list must not replace the newer one.
