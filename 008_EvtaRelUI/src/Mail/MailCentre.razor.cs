@@ -709,7 +709,7 @@ public class MailCentre : ComponentBase, IDisposable
     /// gone closes. Otherwise its send is opened, shown as taken back, with no thread for Back to lead to.</summary>
     private async Task OnSendTakenBack((MailTakenBackDto Taken, MailDrafts.Returned Went) taken)
     {
-        if (taken.Went == MailDrafts.Returned.Draft)
+        if (taken.Went == MailDrafts.Returned.StartAThread)
         {
             StartPanel.Open();
 

@@ -51,8 +51,8 @@ public class FeSettingsTab : ComponentBase {
     /// </summary>
     private IReadOnlyList<(string Value, string Label)> StartOptions => [.. new[]
     {
-        FormStart.Staff, FormStart.Client, FormStart.Public,
-    }.Concat(S.Start == FormStart.Review ? new[] { S.Start } : [])
+        FormStart.Staff, FormStart.Client, FormStart.NoLogin,
+    }.Concat(S.Start == FormStart.Cadence ? new[] { S.Start } : [])
         .Select(s => (s.ToString(), FormDesignWords.Start(s)))];
 
     private IReadOnlyList<(string Value, string Label)> Positions =>
@@ -60,17 +60,17 @@ public class FeSettingsTab : ComponentBase {
 
     private string StartNote => S.Start switch
     {
-        FormStart.Public => "Someone sends it from the app, and it is filled in on a public page with a code. "
+        FormStart.NoLogin => "Someone sends it from the app, and it is filled in on a public page with a code. "
             + "Set it up under Sending.",
         FormStart.Client => "Someone sends it to a staff member, and it arrives in their To do list to fill in.",
         FormStart.Survey => "Sent to many clients or staff at once. Each person answers in Raldalio, and the "
             + "answers are read together under Surveys. Set who it goes to under Sending.",
-        FormStart.Held => "Done or confirmed from the client's service agreement, on Services. It is never "
+        FormStart.Agreement => "Done or confirmed from the client's service agreement, on Services. It is never "
             + "started under New form and never listed with filed forms.",
-        FormStart.Review => "Opened for the staff member's manager when the review is due, from the start date: "
+        FormStart.Cadence => "Opened for the staff member's manager when the review is due, from the start date: "
             + "30 and 60 days in, 14 days before the probation ends, then each anniversary. It is never "
             + "started under New form.",
-        FormStart.Orientation => "Started for a new staff member from their HR tab, with their buddy. Each "
+        FormStart.Induction => "Started for a new staff member from their HR tab, with their buddy. Each "
             + "week opens on its own day and goes through the steps on its own. It is never started under "
             + "New form.",
         _ => "Staff start it themselves under New form.",
@@ -230,7 +230,7 @@ public class FeSettingsTab : ComponentBase {
         // Cancellation, filers, client link and quiz marks apply only to forms that are not held,
         // not surveys and not Orientation. Any values already stored for those stay unchanged
         // while they are hidden.
-        if (!Ed.IsHeld && !IsSurvey && S.Start != FormStart.Orientation) {
+        if (!Ed.IsHeld && !IsSurvey && S.Start != FormStart.Induction) {
             __builder.OpenElement(70, "div");
             __builder.AddAttribute(71, "class", "fd-setr");
             __builder.AddMarkupContent(72, "<span class=\"fd-setl\">Cancellation</span>\r\n        ");
