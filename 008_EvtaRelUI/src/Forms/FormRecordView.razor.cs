@@ -199,7 +199,7 @@ public class FormRecordView : ComponentBase, IDisposable
                         __builder2.AddContent(81, rec.Row.ClientName);
                         __builder2.CloseElement();
                     }
-                    else if (rec.Body.Settings.Client == FormClientRule.None)
+                    else if (rec.Body.Settings.Client == FormClientRule.Never)
                     {
                         __builder2.AddMarkupContent(82, "<span>· staff form</span>");
                     }
@@ -1229,7 +1229,7 @@ public class FormRecordView : ComponentBase, IDisposable
         _rec = rec;
         _answers = kept;
         foreach (var f in rec.Body.AllFields().Where(f =>
-            f.Kind is FormFieldKind.File or FormFieldKind.Photo))
+            f.Kind is FormFieldKind.Documents or FormFieldKind.Photo))
         {
             if (rec.Answers.TryGetValue(f.Key, out var v))
             {
@@ -1272,8 +1272,8 @@ public class FormRecordView : ComponentBase, IDisposable
         ThreadAct.Discard => DiscardAsync(),
         ThreadAct.TakeQuizAgain => MoveAsync(() => Api.TakeFormQuizAgainAsync(Id)),
         ThreadAct.HandBack => MoveAsync(() => Api.ReplyFormAsync(Id, "")),
-        ThreadAct.ApproveCancellation => MoveAsync(() => Api.DecideFormCancellationAsync(Id, true)),
-        ThreadAct.ApproveEndEarly => MoveAsync(() => Api.DecideLeaveEndEarlyAsync(Id, true)),
+        ThreadAct.ApproveCancellation => MoveAsync(() => Api.DecideFormCancellationAsync(Id, true, null)),
+        ThreadAct.ApproveEndEarly => MoveAsync(() => Api.DecideLeaveEndEarlyAsync(Id, true, null)),
         ThreadAct.WithdrawEndEarly => MoveAsync(() => Api.WithdrawLeaveEndEarlyAsync(Id)),
         ThreadAct.Acknowledge => MoveAsync(() => Api.DecideFormAsync(Id, new FormDecideRequest { Decision = FormDecision.Acknowledge, Answers = _answers, Loaded = _base })),
         // The first open action that is mine.
@@ -1366,7 +1366,7 @@ public class FormRecordView : ComponentBase, IDisposable
                     : new Dictionary<int, int>(),
             }),
             _ => Api.AddFormActionAsync(Id, new AddFormActionRequest(
-                input.Note, input.PersonId, input.Due, input.Must)),
+                input.Note, input.PersonId, input.Due, input.Must, null)),
         }), keepAnswers: act == ThreadAct.AddAction, inCompose: true);
         if (result is { Ok: true })
         {
@@ -1435,7 +1435,7 @@ public class FormRecordView : ComponentBase, IDisposable
     }
 
     private async Task DoneAsync(int actionId) => await MoveAsync(() =>
-        Api.FormActionDoneAsync(actionId), keepAnswers: true);
+        Api.FormActionDoneAsync(actionId, null), keepAnswers: true);
 
     /// <summary>
     /// Sends feedback on the form. True when it went through.

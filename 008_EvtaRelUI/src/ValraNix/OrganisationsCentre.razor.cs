@@ -36,7 +36,7 @@ public class OrganisationsCentre : ComponentBase, IDisposable
     /// afterwards.
     /// </summary>
     private static readonly GridSort _initialSort =
-        new("organisation", descending: false);
+        new("organisation", Descending: false);
 
     /// <summary>What sits with the grid while it reads; <c>null</c> once the
     /// reading has settled.</summary>

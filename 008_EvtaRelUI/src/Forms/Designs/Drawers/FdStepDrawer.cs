@@ -219,7 +219,7 @@ public class FdStepDrawer : ComponentBase
             b.CloseComponent();
         }
 
-        if (_st.Decisions.Contains(FormDecision.RaiseActions))
+        if (_st.Decisions.Contains(FormDecision.GiveOut))
         {
             b.OpenElement(97, "div");
             b.AddAttribute(98, "class", "fd-f");
@@ -320,11 +320,11 @@ public class FdStepDrawer : ComponentBase
     protected override void OnInitialized()
     {
         // A copy, so edits in the drawer leave the stored step untouched until Save. A new step
-        // starts as a pool chosen by tiers, offering Approve and Reject, with a 72-hour target.
+        // starts as a pool chosen by tiers, offering Approve and Decline, with a 72-hour target.
         _st = Original is { } o ? o with { } : new FormStepDef
         {
-            Who = new FormWho { Kind = FormWhoKind.PoolByTiers },
-            Decisions = [FormDecision.Approve, FormDecision.Reject],
+            Who = new FormWho { Kind = FormWhoKind.Tier },
+            Decisions = [FormDecision.Approve, FormDecision.Decline],
             TargetHours = 72,
         };
         // A new step fills no sections yet; an existing one starts with the sections currently

@@ -139,9 +139,9 @@ public class FeStepsTab : ComponentBase
     private string Who(FormStepDef st)
     {
         if (Ed.WhoByLevel(st)) return "Set per level";
-        // A tuple default from FirstOrDefault has a null Title, so an unmatched person falls back
+        // A tuple default from FirstOrDefault has a null Label, so an unmatched person falls back
         // to the generic wording below.
-        var person = Ed.RecordPeople.FirstOrDefault(p => p.Who.Kind == st.Who.Kind && p.Who.Role == st.Who.Role).Title;
+        var person = Ed.RecordPeople.FirstOrDefault(p => p.Who.Kind == st.Who.Kind && p.Who.Role == st.Who.Role).Label;
         return person ?? Raldalio.Client.Forms.Designs.FormDesignWords.Who(st.Who, Ctx.Positions, Ctx.Tiers);
     }
 
@@ -153,7 +153,7 @@ public class FeStepsTab : ComponentBase
         if (st.Decisions.Count == 0) return "None chosen";
         // When the step closes the form at some level, one Records decision is shown as two
         // choices, "Send on" and "Close"; every other decision is shown as one word.
-        return string.Join(", ", st.Decisions.SelectMany(d => d == FormDecision.Records && Ed.ClosesAt(st).Count > 0
+        return string.Join(", ", st.Decisions.SelectMany(d => d == FormDecision.HandOn && Ed.ClosesAt(st).Count > 0
             ? new[] { "Send on", "Close" } : new[] { Raldalio.Client.Forms.Designs.FormDesignWords.Decision(d) }));
     }
 
