@@ -27,7 +27,7 @@ public sealed partial class AreaCardReads
         // because a missing date sorts as DateTime.MaxValue. The "Oldest waiting since" detail
         // depends on this order, since it reads mine[0].
         var mine = all
-            .Where(f => f.FormType == typeKey && (expense ? f.Status == "approve_expense" : f.Status == "approve_pay_q"))
+            .Where(f => f.TypeKey == typeKey && (expense ? f.Status == "approve_expense" : f.Status == "approve_pay_q"))
             .OrderByDescending(f => f.Overdue).ThenBy(f => f.WaitingSince ?? DateTime.MaxValue).ToList();
 
         var overdue = mine.Count(f => f.Overdue);

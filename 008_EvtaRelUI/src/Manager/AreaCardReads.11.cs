@@ -90,7 +90,7 @@ public sealed partial class AreaCardReads
         }
         // OrderBy is stable, so within the alert rows and within the rest the earlier vacancy and
         // scheduled order holds.
-        rows = rows.OrderBy(r => r.Tone is AreaTone.Alert ? 0 : 1).ToList();       // stuck ones first; ties as sorted above
+        rows = rows.OrderBy(r => r.Warn ? 0 : 1).ToList();       // stuck ones first; ties as sorted above
 
         var alone = c.Vacancies.Sum(v => Needs(v) switch
         {
@@ -140,7 +140,7 @@ public sealed partial class AreaCardReads
         return new AreaFigure(N(room), room > 0 && c.WaitingInTeams == 0 ? Plural(room, "place", "places") + " left in open teams."
             : room > 0 ? $"{Plural(room, "place", "places")} left, {c.WaitingInTeams} waiting."
             : $"No place left, {c.WaitingInTeams} waiting.")
-        { Tone = c.WaitingInTeams > 0 ? AreaTone.Alert : AreaTone.Default,
+        { Warn = c.WaitingInTeams > 0,
           Rows = c.Teams.Where(t => t.Left == 0 || (t.Limit is null && t.Sessions.Any(s => s.Left == 0))).Take(8)
               .Select(t => new AreaRow($"{t.CourseName} · {t.Name}", $"{Plural(t.People, "person", "people")}" + (t.Trainer is null ? " · no trainer" : "")))
               .ToList() };
@@ -204,7 +204,7 @@ public sealed partial class AreaCardReads
         var r = await PeopleMySupervisionsAsync(api);
         if (r.Problem is { } reason)
             return new AreaFigure("0", reason) { Empty = reason };
-        var rows = r.Rows.Where(x => x.AsSupervisor && (ToFinish(x.Stage) || x.Stage is Raldalio.Core.Roster.SupervisionStage.InProgress or Raldalio.Core.Roster.SupervisionStage.Overrunning))
+        var rows = r.Rows.Where(x => x.AsSupervisor && (ToFinish(x.Stage) || x.Stage is Raldalio.Core.Roster.SupervisionStage.Open or Raldalio.Core.Roster.SupervisionStage.RunningOver))
             .OrderBy(x => !ToFinish(x.Stage) ? 1 : 0).ThenBy(x => x.Start).ToList();
         var straight = rows.Count(x => ToFinish(x.Stage));
         return new AreaFigure(N(rows.Count), rows.Count == 0 ? "Every supervision you ran is finished." : Plural(rows.Count, "supervision", "supervisions") + " you ran not finished yet.", straight > 0)
@@ -212,8 +212,8 @@ public sealed partial class AreaCardReads
             Counts = new[] { new AreaCount("to finish", N(straight), straight > 0), new("running over", N(rows.Count - straight)) },
             Rows = rows.Select(x => new AreaRow(Day(x.Start) + " · " + x.OtherName, x.Stage switch
             {
-                Raldalio.Core.Roster.SupervisionStage.Recorded => "To finish",
-                Raldalio.Core.Roster.SupervisionStage.NotSeen or Raldalio.Core.Roster.SupervisionStage.CannotSay => "To finish · say whether it happened",
+                Raldalio.Core.Roster.SupervisionStage.ChangesClosed => "To finish",
+                Raldalio.Core.Roster.SupervisionStage.NotTapped or Raldalio.Core.Roster.SupervisionStage.NotStarted => "To finish · say whether it happened",
                 _ => "Running over",
             }, ToFinish(x.Stage))).ToList(),
             Empty = "Every supervision you ran is finished.",

@@ -92,7 +92,7 @@ public sealed partial class AreaCardReads
 
         // Includes the overdue column, so the axis scale also fits the overdue count, not only the
         // weeks.
-        var max = (int)columns.Max(c => c.Total);
+        var max = (int)columns.Max(c => c.Parts.Sum(p => p.Value));
         // Tick spacing grows with the tallest column so the axis keeps to a handful of marks; e.g.
         // a max of 18 gives a step of 5 and ticks at 5, 10 and 15. A max of 0 gives no ticks at
         // all.

@@ -243,8 +243,8 @@ public sealed partial class AreaCardReads
         // shift.
         var week = Enumerable.Range(0, 7).Select(i => monday.AddDays(i)).ToList();
         var mine = r.Shifts.Where(s => s.WorkerId == me && RosterBits.Live(s)).ToList();
-        var leave = r.Absences.Where(a => a.WorkerId == me).ToList();
-        var hours = WeekHours(mine);
+        var leave = r.Absences.Where(a => a.PersonId == me).ToList();
+        var hours = TotalHours(mine);
         // Days and absences are compared as dates only, with both the first and last day of an
         // absence included. A day with overlapping absences still counts once.
         var leaveDays = week.Count(d => NzClock.DateOnly(d) is var date

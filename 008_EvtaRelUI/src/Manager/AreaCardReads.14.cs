@@ -161,7 +161,7 @@ public sealed partial class AreaCardReads
             // Critical part. Both figures were rounded to tenths first, so the segments add up to
             // the shown total.
             return (hours, crit, new DsChartColumn(day.ToString("ddd"),
-                [new(critKey.Key, crit, Hrs(crit)), new(otherKey.Key, hours - crit, Hrs(hours - crit))]) { Cap = day.ToString("M"), Says = tip });
+                [new(critKey, crit, Hrs(crit)), new(otherKey, hours - crit, Hrs(hours - crit))]) { Cap = day.ToString("M"), Says = tip });
         }).ToList();
 
         double tallest = columns.Max(c => c.hours);

@@ -117,20 +117,20 @@ public sealed partial class AreaCardReads
     /// </summary>
     private static AreaChart RosterStaffChart(IReadOnlyList<ApptPeopleHoursStaffDto> staff, string fortnight)
     {
-        // The null-forgiving Value below relies on this filter, which keeps only staff with a
-        // Reference.
-        var profiled = staff.Where(s => s.Reference is not null).ToList();
-        var referenced = profiled.Sum(s => s.Reference!.Value);
-        var wanted = profiled.Sum(s => s.Wanted);
-        // Only staff with a Reference add to either sum, so the percentage never mixes in hours
+        // The null-forgiving Value below relies on this filter, which keeps only staff with
+        // expected hours.
+        var profiled = staff.Where(s => s.ExpectedHours is not null).ToList();
+        var referenced = profiled.Sum(s => s.RosteredHours);
+        var wanted = profiled.Sum(s => s.ExpectedHours!.Value);
+        // Only staff with expected hours add to either sum, so the percentage never mixes in hours
         // for people with no expected figure. Example: 120 rostered of 150 expected rounds to 80%.
         // Without the zero check this would divide by zero, so it gives null and the big figure
         // shows a dash.
         var agreed = wanted <= 0 ? (int?)null : (int?)System.Math.Round(100.0 * referenced / wanted);
-        var under = staff.Where(s => s.Status == ApptPeopleHoursStatus.Under).ToList();
-        var on = staff.Where(s => s.Status == ApptPeopleHoursStatus.OnTarget).ToList();
-        var over = staff.Where(s => s.Status == ApptPeopleHoursStatus.Over).ToList();
-        var none = staff.Where(s => s.Status == ApptPeopleHoursStatus.NoReference).ToList();
+        var under = staff.Where(s => s.Status == StaffHoursStatus.Under).ToList();
+        var on = staff.Where(s => s.Status == StaffHoursStatus.OnTarget).ToList();
+        var over = staff.Where(s => s.Status == StaffHoursStatus.Over).ToList();
+        var none = staff.Where(s => s.Status is null).ToList();
         // Statuses nobody holds are left out of the head count.
         var groups = new[]
         {
@@ -139,7 +139,7 @@ public sealed partial class AreaCardReads
             new DsChartKey("over", "Over", "info"),
             new DsChartKey("none", "No target shown", "muted"),
         }
-        .Select(g => (key: g, count: g.Slug switch
+        .Select(g => (key: g, count: g.Key switch
         {
             "under" => under.Count,
             "on" => on.Count,
@@ -148,15 +148,15 @@ public sealed partial class AreaCardReads
         }))
         .Where(g => g.count > 0).ToList();
         // Most short first.
-        var people = staff.Where(s => s.Status == ApptPeopleHoursStatus.Under)
-            .OrderByDescending(s => s.Shortfall).ThenBy(s => s.Name).ToList();
+        var people = staff.Where(s => s.Status == StaffHoursStatus.Under && s.DifferenceHours is not null)
+            .OrderBy(s => s.DifferenceHours).ThenBy(s => s.Name).ToList();
         var gap = new DsChartKey("gap", "Hours under expected", "warn");
-        var bars = people.Select(s => new DsChartBar(s.Name,
-        [
-            new DsChartSpan("staff-gap", "of which hours under expected for them", s.Shortfall),
-        ], [new DsChartPart(gap, s.Shortfall)])).ToList();
+        var bars = people.Select(s => new DsChartBar(s.Name, [new DsChartPart(gap.Key, -s.DifferenceHours!.Value, Hrs(-s.DifferenceHours.Value))])
+        {
+            Says = $"{s.Name}: {Hrs(-s.DifferenceHours.Value)} under the hours expected of them.",
+        }).ToList();
         // Staff under target whose shortfall is hidden are counted in the head count but never get
-        // a bar, because people keeps only those with a Shortfall value to sort. Example: 5 under,
+        // a bar, because people keeps only those with a difference to sort. Example: 5 under,
         // 3 drawn, so 2 are reported as not drawn.
         var left = under.Count - people.Count;
         var words = staff.Count == 0
@@ -173,13 +173,13 @@ public sealed partial class AreaCardReads
         if (left > 0) caption.Add($"{Plural(left, "staff member under is", "staff under are")} not drawn: how far under shows only where you see their pay terms.");
         if (under.Count == 0) caption.Add("Nobody is under the hours expected of them.");
 
-        // The head count text lists each group by its slug, and groups with no staff are already
+        // The head count text lists each group by its label, and groups with no staff are already
         // dropped, so an empty roster gives an empty list here.
-        return new AreaChart($"{words} Staff by status: {string.Join(", ", groups.Select(g => $"{g.count} {g.key.Slug}"))}. {(bars.Count > 0 ? "Most hours under expected: " + string.Join(" ", bars.Take(8).Select(b => b.Label)) : "")}")
+        return new AreaChart($"{words} Staff by status: {string.Join(", ", groups.Select(g => $"{g.count} {g.key.Label.ToLowerInvariant()}"))}. {(bars.Count > 0 ? "Most hours under expected: " + string.Join(" ", bars.Take(8).Select(b => b.Label)) : "")}")
         {
             Big = agreed is int p ? $"{p}%" : "–",
             BigWord = agreed is not null ? "rostered of expected" : staff.Count == 0 || profiled.Count > 0 ? "no hours expected" : "expected hours not shown",
-            Whole = new DsChartBar("", groups.Select(g => new DsChartPart(g.key, g.count)).ToList()) { Says = $"Staff by status: {string.Join(", ", groups.Select(g => $"{g.count} {g.key.Slug}"))}." },
+            Whole = new DsChartBar("", groups.Select(g => new DsChartPart(g.key.Key, g.count, N(g.count))).ToList()) { Says = $"Staff by status: {string.Join(", ", groups.Select(g => $"{g.count} {g.key.Label.ToLowerInvariant()}"))}." },
             WholeKeys = groups.Select(g => g.key).ToList(),
             Heading = "Most hours under expected",
             Keys = [gap],

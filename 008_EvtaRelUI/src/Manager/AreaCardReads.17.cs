@@ -66,6 +66,14 @@ public sealed partial class AreaCardReads
                      Who(s), !Live(s) ? "Cancelled" : s.End < now ? "Done" : s.Start <= now ? "Under way" : null),
                 s.Missed || IsOpen(s));
 
+        /// <summary>A day of the viewer's week: each shift's times and who it is with, or that there is none.</summary>
+        public static string RosterDayLine(DateTime day, IEnumerable<ApptShiftCardDto> cards)
+        {
+            var on = cards.Where(s => s.Start.Date == day.Date).OrderBy(s => s.Start).ToList();
+            return on.Count == 0 ? "No shifts"
+                : string.Join("; ", on.Select(s => Join($"{s.Start:h:mmtt} to {s.End:h:mmtt}", s.Leave ?? Who(s), !Live(s) && s.Leave is null ? "Cancelled" : null)));
+        }
+
         /// <summary>Two or three facts joined, leaving out what is missing.</summary>
         public static string? Join(params string?[] parts)
         {

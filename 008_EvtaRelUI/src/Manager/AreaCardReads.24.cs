@@ -24,7 +24,7 @@ public sealed partial class AreaCardReads
         ClientsUpToDate(List<ManagerClientFactsDto> clients, DsChartKey[] keys)
     {
         // Counts over every client, for the totals that come with the bars.
-        int count(string key) => clients.Count(c => TodoKey(c) == key);
+        int count(string key) => clients.Count(c => AssessmentState(c) == key);
         var bars = clients
             .GroupBy(c => (c.SupportManagerId, c.PrimaryTeamId))
             .Select(g =>
@@ -33,7 +33,7 @@ public sealed partial class AreaCardReads
                 string leader = first.SupportManagerName is { Length: > 0 } name ? name : "No team leader";
                 string team = first.PrimaryTeamName ?? "No primary team";
                 int total = g.Count();
-                var of = keys.ToDictionary(k => k.Key, k => g.Count(c => TodoKey(c) == k.Key));
+                var of = keys.ToDictionary(k => k.Key, k => g.Count(c => AssessmentState(c) == k.Key));
                 // The group is never empty, so total is at least 1 and the division is safe. The
                 // key "up" must be among the keys or the lookup throws; "overdue" likewise, below.
                 int upShare = (int)Math.Round(100d * of["up"] / total);
@@ -81,7 +81,7 @@ public sealed partial class AreaCardReads
     {
         // A failed read yields null for that feed, and it does not stop the other read.
         var (mine, _) = await Worked(() => api.GetCaseloadFeedAsync());
-        var (team, _) = await Worked(() => api.GetCaseloadFeedAsync(CaseloadFeedScope.Team, null));
+        var (team, _) = await Worked(() => api.GetCaseloadFeedAsync(CaseloadFeedScope.All, null));
         return (mine, team);
     }
 
@@ -114,15 +114,15 @@ public sealed partial class AreaCardReads
         // The range runs from this week's Monday through thirteen days after today, while the
         // columns cover only the fourteen days from Monday. Shifts after the second Sunday are
         // never shown.
-        var (roster, _) = await Worked(() => api.GetRosterAsync(monday, Today.AddDays(13), ApptRosterScope.Open));
+        var (roster, _) = await Worked(() => api.GetRosterAsync(monday, Today.AddDays(13), ApptRosterScope.WholeManaged));
         if (roster is null) return null;
-        var cover = roster.OpenShifts;
+        var cover = roster.Shifts.Where(IsOpen).ToList();
         var days = Enumerable.Range(0, 14).Select(i => monday.AddDays(i)).ToList();
         var cols = days.Select(d =>
         {
             var open = cover.Where(s => s.Start.Date == d).ToList();
-            var critical = open.Where(IsCritical).Sum(s => RosterHours(s));
-            var rest = open.Where(s => !IsCritical(s)).Sum(s => RosterHours(s));
+            var critical = open.Where(IsCritical).Sum(s => Hours(s));
+            var rest = open.Where(s => !IsCritical(s)).Sum(s => Hours(s));
             int hit = open.Count(IsCritical);
             return (critical, rest, new DsChartColumn($"{d.ToString("ddd").Substring(0, 1)} {d.Day}",
                 [new DsChartPart("crit", critical, null), new DsChartPart("other", rest, null)])
@@ -150,7 +150,7 @@ public sealed partial class AreaCardReads
         var week = r.Shifts.Where(s => s.WorkerId == me && RosterBits.Live(s)
                                        && s.Start >= monday && s.Start < monday.AddDays(7)).ToList();
         var leave = r.Absences.Where(a => a.PersonId == me && !a.IsClient
-                                          && a.Kind == AbsenceKind.Leave && a.State == AbsenceState.Approved).ToList();
+                                          && a.Kind == AbsenceKind.Leave && a.State == Raldalio.Core.Roster.AbsenceState.Approved).ToList();
         var leaveCards = r.Shifts.Where(s => s.WorkerId == me && s.Leave != null).ToList();
         // Approved leave comes first; a leave card on a shift for that day is the fallback.
         string? away(DateTime d) =>
@@ -228,7 +228,7 @@ public sealed partial class AreaCardReads
         var (review, _) = await Worked(() => api.GetReviewWorkersAsync(teams));
         if (review is null) return [];
         return review.Workers
-            .Select(w => (w, w.OldestToCheck))
+            .Select(w => (w, w.Days.Count > 0 ? w.Days.Min() : (DateTime?)null))
             .Select(x => new AreaRow(
                 x.Item1.LeftOn is DateTime left ? x.Item1.Name + " (left " + Day(left) + ")" : x.Item1.Name,
                 RosterBits.Join(new[]

@@ -51,15 +51,15 @@ public sealed partial class AreaCardReads
             var bar = new DsChartBar(name, chart)
             {
                 Sub = unplanned > 0d ? (leader ?? "No leader") + " · +" + Hrs(unplanned) + " not planned" : leader,
+                End = pct is int e ? $"{e}%" : "–",
+                EndSub = group.tp <= 0d ? "nothing planned" : diff < 0d ? Hrs(-diff) + " short" : Hrs(diff) + " over",
+                Marker = group.tp > 0d ? 100d : null,
+                Says = says,
+                Opens = teamId is int id ? $"/appointments?tab=hours&team={id}" : "/appointments?tab=hours",
+                // Teams with nothing planned have no percent and are never flagged; flagged teams are
+                // under 75% rostered.
+                Warn = pct.HasValue && pct.GetValueOrDefault() < 75,
             };
-            bar.End = pct is int e ? $"{e}%" : "–";
-            bar.EndSub = group.tp <= 0d ? "nothing planned" : diff < 0d ? Hrs(-diff) + " short" : Hrs(diff) + " over";
-            bar.Marker = group.tp > 0d ? 100d : null;
-            bar.Says = says;
-            bar.Opens = teamId is int id ? $"/appointments?tab=hours&team={id}" : "/appointments?tab=hours";
-            // Teams with nothing planned have no percent and are never flagged; flagged teams are
-            // under 75% rostered.
-            bar.Warn = pct.HasValue && pct.GetValueOrDefault() < 75;
             return (pct, bar);
         }
 
@@ -96,7 +96,7 @@ public sealed partial class AreaCardReads
         /// Clients with no plan are kept out of the status legend, as are statuses with no clients.
         /// </summary>
         internal bool IsShown((ClientHoursStatus Status, DsChartKey Chart) b)
-            => b.Status != ClientHoursStatus.NoPlan && CountWith(b.Status) > 0;
+            => b.Status != ClientHoursStatus.NoAuthorisation && CountWith(b.Status) > 0;
 
         internal DsChartBar ShortBar(ApptPeopleHoursLineDto l)
         {
@@ -108,15 +108,16 @@ public sealed partial class AreaCardReads
             // Percent is 0 when nothing is planned; the short segment is capped at 100 while the
             // end label keeps the true value.
             int pct = planned > 0d ? (int)Math.Round(100d * l.RosteredHours / planned) : 0;
-            var bar = new DsChartBar(l.Name, [new DsChartPart("plan", 100d, null), new DsChartPart(wellShort ? wellKey.Key : shortKey.Key, Math.Min(100, pct), null)]);
-            bar.Sub = RosterBits.Join(new[] { l.Service, l.TeamName });
-            bar.End = $"{pct}%";
-            bar.EndSub = Hrs(shortBy) + " short";
-            bar.Marker = 100d;
-            bar.Says = $"{l.Name}, {l.Service}: {RosterTenths(shortBy)} short, {RosterTenths(l.RosteredHours)} rostered of {RosterTenths(l.PlannedHours.GetValueOrDefault())} planned. {(wellShort ? wellKey.Label : shortKey.Label)}.";
-            bar.Opens = "/appointments?tab=hours";
-            bar.Warn = wellShort;
-            return bar;
+            return new DsChartBar(l.Name, [new DsChartPart("plan", 100d, null), new DsChartPart(wellShort ? wellKey.Key : shortKey.Key, Math.Min(100, pct), null)])
+            {
+                Sub = RosterBits.Join(new[] { l.Service, l.TeamName }),
+                End = $"{pct}%",
+                EndSub = Hrs(shortBy) + " short",
+                Marker = 100d,
+                Says = $"{l.Name}, {l.Service}: {RosterTenths(shortBy)} short, {RosterTenths(l.RosteredHours)} rostered of {RosterTenths(l.PlannedHours.GetValueOrDefault())} planned. {(wellShort ? wellKey.Label : shortKey.Label)}.",
+                Opens = "/appointments?tab=hours",
+                Warn = wellShort,
+            };
         }
 
         internal string LegendLabel((ClientHoursStatus Status, DsChartKey Chart) b)
@@ -203,17 +204,18 @@ public sealed partial class AreaCardReads
             int total = w.OnTime + w.Late + w.Missed;
             // Weeks where no shift asked for a check-in get no percent and a dash cap rather than
             // a divide by zero.
-            int? pct = total != 0 ? CheckedInPercent(w.OnTime + w.Late, total, w.Missed) : null;
+            int? pct = total != 0 ? TrendRules.Percent(w.OnTime + w.Late, total) : null;
             // Only the first week, and the first week of each new month, shows a month name; the
             // rest show the day alone, e.g. "28 Feb", "3 Mar", "10".
             string label = i != 0 && w.Week.Month == perWeek[i - 1].Week.Month ? w.Week.Day.ToString() : w.Week.ToString("d MMM");
-            var column = new DsChartColumn(label, [new DsChartPart(CheckInLateKey.Key, w.Late, N(w.Late)), new DsChartPart(CheckInMissedKey.Key, w.Missed, N(w.Missed))]);
-            column.Cap = pct is int p ? $"{p}%" : "–";
-            column.Says = total == 0
-                ? "Week from " + Day(w.Week) + ": no shift asked for a check-in."
-                : $"Week from {Day(w.Week)}: {Plural(total, "shift", "shifts")} asked for a check-in, {N(w.OnTime)} on time, {N(w.Late)} late, {N(w.Missed)} missed, {pct}% checked in.";
-            column.Opens = "/appointments?review=team";
-            return column;
+            return new DsChartColumn(label, [new DsChartPart(CheckInLateKey.Key, w.Late, N(w.Late)), new DsChartPart(CheckInMissedKey.Key, w.Missed, N(w.Missed))])
+            {
+                Cap = pct is int p ? $"{p}%" : "–",
+                Says = total == 0
+                    ? "Week from " + Day(w.Week) + ": no shift asked for a check-in."
+                    : $"Week from {Day(w.Week)}: {Plural(total, "shift", "shifts")} asked for a check-in, {N(w.OnTime)} on time, {N(w.Late)} late, {N(w.Missed)} missed, {pct}% checked in.",
+                Opens = "/appointments?review=team",
+            };
         }
 
         /// <summary>

@@ -30,8 +30,8 @@ public sealed partial class AreaCardReads
         // same day.
         ApptStaffHoursDto hours = await Shared(
             $"my-hours-{Today:yyyyMMdd}",
-            () => api.Appointments.GetStaffHoursAsync(Today, Today, me, "Calendar Auth - Own"));
-        List<AreaRow> rows = PanelHours.StaffCards(hours, admin: false)
+            () => api.GetApptStaffHoursAsync(me, Today, ApptStaffHoursRange.Fortnight));
+        List<AreaRow> rows = PanelHours.StaffCards(hours, rail: false)
             .SelectMany(card => card.Rows)
             .Select(r => new AreaRow(r.Label, string.Join(" · ", new[] { r.Sub, r.Figure }.Where(x => !string.IsNullOrEmpty(x))), r.Warn))
             .ToList();

@@ -74,7 +74,7 @@ public sealed partial class AreaCardReads
     public async Task<AreaFigure> PayQueriesAsync(IRaldalioApiClient api)
     {
         // A draft has not been raised yet, so it is not for the card
-        var queries = (await PayFormsListAsync(api)).Where(r => r.TypeKey == "payquery" && r.IsMine && r.State != FormStateDto.Draft).ToList();
+        var queries = (await PayFormsListAsync(api)).Where(r => r.TypeKey == "payquery" && r.IsMine && r.State != Raldalio.Core.Forms.FormRecordState.Draft).ToList();
         // Open queries run oldest raised first. One with no submitted time sorts last.
         var open = queries.Where(PayFormOpen).OrderBy(r => r.SubmittedAt ?? DateTime.MaxValue).ToList();
         // Closed queries run newest closed first. One with no closed time sorts last.

@@ -65,7 +65,7 @@ public sealed partial class AreaCardReads
     public async Task<AreaFigure> FacilitiesAsync(IRaldalioApiClient api, bool fleet)
     {
         var index = await PropertyAsync(api);
-        var items = index.Centre.Attention.Where(a => !fleet || a.IsVehicle).OrderBy(a => a.Order).ToList();
+        var items = index.Centre.Attention.Where(a => !fleet || a.Group == "Vehicle dates").OrderBy(a => a.Order).ToList();
         // The headline counts distinct items, because one item can carry several entries. A
         // vehicle with both WoF and registration lapsed counts once here but adds to both the
         // lapsed and due-soon counts below.

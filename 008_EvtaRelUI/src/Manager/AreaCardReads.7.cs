@@ -23,7 +23,7 @@ public sealed partial class AreaCardReads
         // Anything already satisfied drops out, so the headline counts only open items.
         var due = g.Centre.Compliance
             .Select(c => (Req: c, State: g.State(c)))
-            .Where(x => x.State != ComplianceState.Satisfied)
+            .Where(x => x.State != ComplianceState.Current)
             .OrderByDescending(x => x.State == ComplianceState.Overdue)
             .ThenBy(x => x.Req.NextDue)
             .ToList();
@@ -75,7 +75,7 @@ public sealed partial class AreaCardReads
             return new AreaFigure("None", "There is no plan for this year yet.", false) { Empty = "There is no plan for this year yet." };
         }
         var done = rows.Count(x => x.Action.Progress == PlanProgress.Complete);
-        var slipping = rows.Count(x => x.Action.Progress == PlanProgress.Slipping);
+        var slipping = rows.Count(x => x.Action.Progress == PlanProgress.AtRisk);
 
         return new AreaFigure(
             N(done) + " of " + N(rows.Count),
@@ -91,11 +91,11 @@ public sealed partial class AreaCardReads
                 new AreaCount("at risk", N(slipping), slipping > 0)
             },
             Rows = rows.Where(x => x.Action.Progress != PlanProgress.Complete)
-                .OrderByDescending(x => x.Action.Progress == PlanProgress.Slipping)
+                .OrderByDescending(x => x.Action.Progress == PlanProgress.AtRisk)
                 .ThenBy(x => x.Action.Due ?? DateTime.MaxValue)
                 .Select(x => new AreaRow(x.Action.What, x.Priority.Name + " · " + GovernanceRules.Word(x.Action.Progress) + " · "
                     + (x.Action.Due is { } d ? "due " + Day(d) : x.Action.Cadence ?? "no due date") + " · " + g.Names(x.Action.OwnerIds),
-                    x.Action.Progress == PlanProgress.Slipping))
+                    x.Action.Progress == PlanProgress.AtRisk))
                 .ToList(),
             Empty = "Every action in the plan is complete."
         };

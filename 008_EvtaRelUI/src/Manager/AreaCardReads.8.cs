@@ -17,7 +17,7 @@ public sealed partial class AreaCardReads
     private async Task<AreaFigure> AdminSignedInNowAsync(IRaldalioApiClient api)
     {
         var rows = (await AdminSessionsAsync(api))
-            .Where(s => s.IsOnline && s.Status == AccessMobileSessionStatus.Active && InTeams(s.TeamIds))
+            .Where(s => s.IsOnline && s.Status == default && InTeams(s.TeamIds))
             .OrderBy(s => AdminChannelOrder(s.Channel)).ThenBy(s => s.UserFullName).ToList();
         // The headline counts sessions and the summary counts distinct people. For example, one
         // person signed in on a phone and a tablet gives "1 person on 2 sessions".
@@ -29,7 +29,7 @@ public sealed partial class AreaCardReads
                 .Select(x => new AreaCount(x.Key.ToLowerInvariant(), N(x.Count()))).ToList(),
             Rows = rows.Select(s => new AreaRow(
                 $"{(string.IsNullOrWhiteSpace(s.UserFullName) ? "Unknown person" : s.UserFullName)} · {s.Channel ?? "Unknown"}",
-                $"{(string.IsNullOrWhiteSpace(s.DeviceName) ? s.DeviceIdentifier : s.DeviceName)} · {ClockTime(s.ActivatedAt)}")).ToList(),
+                $"{(string.IsNullOrWhiteSpace(s.DeviceName) ? s.DeviceIdentifier : s.DeviceName)} · {Since(s.ActivatedAt)}")).ToList(),
             Empty = "Nobody is signed in now."
         };
     }
@@ -63,7 +63,7 @@ public sealed partial class AreaCardReads
         var audit = await Shared("user-audit-2000", () => api.GetUserAuditHistoryAsync(2000));
         // An export is a snapshot where the subject and the performer are the same person.
         // Snapshots of other users are left out.
-        var mine = audit.Where(a => a.AuditType == UserAuditType.AccessLogSnapshot
+        var mine = audit.Where(a => a.AuditType == UserAuditType.DataExported
                                     && a.UserId == a.PerformedByUserId && InTeams(a.TeamIds))
                         .OrderByDescending(a => a.OccurredAt).ToList();
         var monthStart = new DateTime(Today.Year, Today.Month, 1);

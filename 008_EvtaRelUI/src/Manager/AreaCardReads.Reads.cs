@@ -7,6 +7,7 @@ using Raldalio.Application.DTOs.Leave;
 using Raldalio.Application.DTOs.ResidentialHouses;
 using Raldalio.Application.DTOs.Services;
 using Raldalio.Application.DTOs.StaffReviews;
+using Raldalio.Application.DTOs.Teams;
 using Raldalio.Application.DTOs.Users;
 using Raldalio.Client;
 using Raldalio.Client.AppFeedback;
@@ -21,6 +22,7 @@ using Raldalio.Core.Forms;
 using Raldalio.Core.Offline;
 using Raldalio.Core.Payroll;
 using Raldalio.Core.People;
+using Raldalio.Core.Roster;
 using Raldalio.Core.Time;
 using EvtaRel.UI.Admin;
 
@@ -531,18 +533,34 @@ public sealed partial class AreaCardReads
         };
     }
 
-    /// <summary>The sites and how many houses and residents each holds.</summary>
+    /// <summary>The sites: their houses, residents and free beds, the fullest first.</summary>
     private async Task<AreaFigure> ResSitesAsync(IRaldalioApiClient api)
     {
-        var houses = (await ResHousesCentreAsync(api)).Houses.Where(h => InTeams(h.TeamIds) && h.SiteId is not null).ToList();
-        var sites = houses.GroupBy(h => h.SiteId).OrderBy(g => g.First().SiteName).ToList();
-        return new AreaFigure(N(sites.Count), sites.Count == 0 ? "No house belongs to a site." : $"{Plural(houses.Count, "house", "houses")} on {Plural(sites.Count, "site", "sites")}.", false)
+        var sites = (await ResHousesCentreAsync(api)).Sites.OrderByDescending(x => x.Current).ThenBy(x => x.Name).ToList();
+        return new AreaFigure(N(sites.Count), sites.Count == 0 ? "No site is set up." : $"{Plural(sites.Sum(x => x.Current), "resident", "residents")} on {Plural(sites.Count, "site", "sites")}.", false)
         {
-            Counts = [new("sites", N(sites.Count)), new("houses", N(houses.Count)), new("residents", N(houses.Sum(h => h.Current)))],
-            Rows = sites.Select(g => new AreaRow(g.First().SiteName, $"{Plural(g.Count(), "house", "houses")} · {Plural(g.Sum(h => h.Current), "resident", "residents")}", false)).ToList(),
-            Empty = "No house belongs to a site.",
+            Counts = [new("sites", N(sites.Count)), new("residents", N(sites.Sum(x => x.Current))), new("free beds", N(Math.Max(0, sites.Sum(x => x.Capacity - x.Current)))), new("away now", N(sites.Sum(x => x.AwayNow)))],
+            Rows = sites.Select(x => new AreaRow(x.Name, RosterBits.Join(Plural(x.Houses.Count, "house", "houses"), $"{N(x.Current)} of {N(x.Capacity)} beds filled",
+                x.MovingIn > 0 ? $"{N(x.MovingIn)} moving in" : null) ?? "", false)).ToList(),
+            Empty = "No site is set up.",
         };
     }
+
+    /// <summary>The houses whose notes the viewer has still to read before starting.</summary>
+    private async Task<AreaFigure> ResBriefingAsync(IRaldalioApiClient api)
+    {
+        var houses = (await ResHousesCentreAsync(api)).Houses.Where(h => h.BriefingPending > 0).OrderByDescending(h => h.BriefingPending).ThenBy(h => h.Name).ToList();
+        int pending = houses.Sum(h => h.BriefingPending);
+        return new AreaFigure(N(pending), pending == 0 ? "You have read every house note." : $"{Plural(pending, "note", "notes")} to read at {Plural(houses.Count, "house", "houses")}.", pending > 0)
+        {
+            Rows = houses.Select(h => new AreaRow(h.Name, $"{N(h.BriefingPending)} of {N(h.BriefingItems)} notes to read", true)).ToList(),
+            Empty = "You have read every house note.",
+        };
+    }
+
+    /// <summary>Staff on shift at a house with the house notes still unread.</summary>
+    private async Task<AreaFigure> ResHandoverAsync(IRaldalioApiClient api) =>
+        (await ResHousesLevelAsync(api, [ResKindHouseNotes], "Everyone on shift has read the house notes."))!;
 
     /// <summary>Requests for access to a record waiting on a decision, the oldest first.</summary>
     private async Task<AreaFigure> AdminAccessRequestsAsync(IRaldalioApiClient api)
@@ -792,6 +810,540 @@ public sealed partial class AreaCardReads
             Counts = [new("clients", N(clients)), new("on hold", N(current.Count(l => l.Status == ServiceLineStatus.OnHold)))],
             Rows = byService.Select(g => new AreaRow(g.Key, Plural(g.Select(l => l.ServiceClientId).Distinct().Count(), "client", "clients"), false)).ToList(),
             Empty = "No client is in service.",
+        };
+    }
+
+    /// <summary>The viewer's own staff reviews: the next one due, the late ones marked.</summary>
+    private async Task<AreaFigure> MyReviewAsync(IRaldalioApiClient api)
+    {
+        var me = await MeAsync(api);
+        var person = await Shared($"staff-review-person-{me}", () => api.GetStaffReviewPersonAsync(me));
+        var open = person.Reviews.Where(r => r.State is not ("Signed" or "Imported")).OrderBy(r => r.DueOn).ToList();
+        var next = open.FirstOrDefault();
+        return new AreaFigure(next is null ? "None" : Day(next.DueOn),
+            next is null ? "No review is set for you." : $"{next.Name}, {(next.DueOn.Date < Today ? "was due" : "due")} {Day(next.DueOn)}."
+                + (string.IsNullOrWhiteSpace(person.ProbationLine) ? "" : " " + person.ProbationLine),
+            next is not null && next.DueOn.Date < Today)
+        {
+            Rows = open.Select(r => new AreaRow(r.Name, $"{r.StateWords} · due {Day(r.DueOn)}", r.DueOn.Date < Today)).ToList(),
+            Empty = "No review is set for you.",
+        };
+    }
+
+    /// <summary>Invoice runs not yet invoiced, then those invoiced and not yet paid in full, the oldest first.</summary>
+    private async Task<AreaFigure> InvoicingAsync(IRaldalioApiClient api)
+    {
+        var runs = await Shared("invoice-runs", api.GetInvoiceRunsAsync);
+        var drafts = runs.Where(r => r.Status is InvoiceRunStatus.Generated or InvoiceRunStatus.Calculated).OrderBy(r => r.PeriodStart).ToList();
+        var unpaid = runs.Where(r => r.Status is InvoiceRunStatus.Invoiced or InvoiceRunStatus.PartiallyReconciled).OrderBy(r => r.InvoicedAt).ToList();
+        return new AreaFigure(N(drafts.Count),
+            drafts.Count == 0 && unpaid.Count == 0 ? "Every invoice run is invoiced and paid."
+            : $"{Plural(drafts.Count, "run waits", "runs wait")} to be invoiced, {N(unpaid.Count)} not yet paid in full.",
+            drafts.Count > 0)
+        {
+            Counts = [new("to invoice", N(drafts.Count), drafts.Count > 0), new("not paid in full", N(unpaid.Count)), new("owed", unpaid.Sum(r => r.Total).ToString("C0", Raldalio.Core.NzCulture.Nz))],
+            Rows = [.. drafts.Select(r => new AreaRow($"{r.StreamLabel} · {r.Reference}", $"{r.StatusLabel} · {Day(r.PeriodStart)} to {Day(r.PeriodEnd)}", true)),
+                    .. unpaid.Select(r => new AreaRow($"{r.StreamLabel} · {r.FunderInvoiceNumber ?? r.Reference}",
+                        r.StatusLabel + (r.InvoicedAt is { } at ? " · invoiced " + Day(at) : ""), false))],
+            Empty = "Every invoice run is invoiced and paid.",
+        };
+    }
+
+    private async Task<List<FundingClaimRowDto>> PaymentQueueAsync(IRaldalioApiClient api) =>
+        [.. (await Shared("payment-queue", api.GetPaymentQueueAsync)).Where(c => InTeams(c.TeamIds))];
+
+    private static string ClaimTitle(FundingClaimRowDto c) =>
+        c.ClientName + " · " + (string.IsNullOrEmpty(c.PayeeName) ? c.PurposeDisplay : c.PayeeName);
+
+    /// <summary>Payments held back, the longest held first.</summary>
+    private async Task<AreaFigure> OnHoldAsync(IRaldalioApiClient api)
+    {
+        var held = (await PaymentQueueAsync(api)).Where(c => c.Status == ServiceClaimStatus.OnHold)
+            .OrderBy(c => c.ReviewSince ?? c.CreatedOn).ToList();
+        return new AreaFigure(N(held.Count),
+            held.Count == 0 ? "No payment is on hold." : $"{Plural(held.Count, "payment is", "payments are")} on hold, {held.Sum(c => c.Amount).ToString("C0", Raldalio.Core.NzCulture.Nz)} in all.",
+            held.Count > 0)
+        {
+            Counts = [new("on hold", N(held.Count), held.Count > 0), new("amount", held.Sum(c => c.Amount).ToString("C0", Raldalio.Core.NzCulture.Nz))],
+            Rows = held.Select(c => new AreaRow(ClaimTitle(c),
+                RosterBits.Join(c.Amount.ToString("C2", Raldalio.Core.NzCulture.Nz), c.ReviewReason ?? c.Notes, "since " + Day(c.ReviewSince ?? c.CreatedOn)) ?? "", true)).ToList(),
+            Empty = "No payment is on hold.",
+        };
+    }
+
+    /// <summary>Claims waiting on a review, the longest waiting first.</summary>
+    private async Task<AreaFigure> FundingReviewAsync(IRaldalioApiClient api)
+    {
+        var waiting = (await PaymentQueueAsync(api)).Where(c => c.ReviewStatus is ClaimReviewStatus.PendingReview or ClaimReviewStatus.Investigation)
+            .OrderBy(c => c.ReviewSince ?? c.CreatedOn).ToList();
+        int week = waiting.Count(c => (c.ReviewSince ?? c.CreatedOn).Date <= Today.AddDays(-7));
+        return new AreaFigure(N(waiting.Count),
+            waiting.Count == 0 ? "No claim waits on a review." : $"{Plural(waiting.Count, "claim waits", "claims wait")} on a review, {N(week)} for a week or more.",
+            week > 0)
+        {
+            Counts = [new("to review", N(waiting.Count)), new("a week or more", N(week), week > 0),
+                new("under investigation", N(waiting.Count(c => c.ReviewStatus == ClaimReviewStatus.Investigation)))],
+            Rows = waiting.Select(c => new AreaRow(ClaimTitle(c),
+                RosterBits.Join(c.Amount.ToString("C2", Raldalio.Core.NzCulture.Nz), c.ReviewReason, "waiting since " + Day(c.ReviewSince ?? c.CreatedOn)) ?? "",
+                (c.ReviewSince ?? c.CreatedOn).Date <= Today.AddDays(-7))).ToList(),
+            Empty = "No claim waits on a review.",
+        };
+    }
+
+    /// <summary>Staff whose visa has ended or ends soon, and those with no immigration status recorded.</summary>
+    private async Task<AreaFigure> PeopleRightToWorkAsync(IRaldalioApiClient api)
+    {
+        // The required-record catalogue keys the visa credential s_visa and the immigration status field s_imm.
+        var gaps = (await PeopleGapsAsync(api)).Where(r => r.RequirementKey is "s_visa" or "s_imm")
+            .OrderByDescending(r => IsLapsed(r.State)).ThenBy(r => r.Expires ?? DateTime.MaxValue).ThenBy(r => r.Name).ToList();
+        int ended = gaps.Count(r => r.RequirementKey == "s_visa" && IsLapsed(r.State));
+        int ending = gaps.Count(r => r.RequirementKey == "s_visa" && r.State == MissingState.Expiring);
+        int unrecorded = gaps.Count(r => r.RequirementKey == "s_imm");
+        return new AreaFigure(N(ended + ending),
+            gaps.Count == 0 ? "Every visa is current and every immigration status recorded." : $"{N(ended)} visas ended, {N(ending)} ending. {N(unrecorded)} with no immigration status.",
+            ended > 0)
+        {
+            Counts = [new("visa ended", N(ended), ended > 0), new("ending", N(ending)), new("status not recorded", N(unrecorded))],
+            Rows = gaps.Select(r => new AreaRow(r.Name,
+                r.RequirementKey == "s_imm" ? "No immigration status recorded"
+                : IsLapsed(r.State) ? "Visa ended" + (r.Expires is { } e ? " " + Day(e) : "") : r.State == MissingState.Expiring ? "Visa ends " + (r.Expires is { } x ? Day(x) : "soon") : "No visa recorded",
+                IsLapsed(r.State))).ToList(),
+            Empty = "Every visa is current and every immigration status recorded.",
+        };
+    }
+
+    /// <summary>Shifts of the pay run not yet approved, and when the approvals are due (the lock date).</summary>
+    private async Task<AreaFigure> PayrollWaitingAsync(IRaldalioApiClient api)
+    {
+        var period = await PayRunPeriodAsync(api);
+        bool late = period.PayrollLockDate is { } due && due.Date <= Today;
+        return new AreaFigure(N(period.NotAccepted),
+            period.NotAccepted == 0 ? "Every shift of " + period.Fortnight.Label + " is approved."
+            : $"{Plural(period.NotAccepted, "shift is", "shifts are")} not approved for {period.Fortnight.Label}"
+              + (period.PayrollLockDate is { } by ? $", approvals due {Day(by)}." : "."),
+            period.NotAccepted > 0 && late)
+        {
+            Counts = [new("not approved", N(period.NotAccepted), period.NotAccepted > 0 && late), new("approved, not locked", N(period.AcceptedNotLocked)),
+                new("from earlier", N(period.WaitingFromEarlier), period.WaitingFromEarlier > 0)],
+            Empty = "Every shift is approved.",
+            Go = OnFortnight("payroll-waiting", period),
+        };
+    }
+
+    /// <summary>The viewer's team's shifts waiting for them to approve, by worker, the ones over a week marked.</summary>
+    private async Task<AreaFigure> MyApprovalsAsync(IRaldalioApiClient api)
+    {
+        if (await RosterHomeTeamAsync(api) is not { } home)
+            return new AreaFigure("–", RosterNoTeam, false) { Empty = RosterNoTeam };
+        var rows = await ShiftsToReview(api, home.TeamIds, Today.AddDays(-7));
+        int late = rows.Count(r => r.Warn);
+        return new AreaFigure(N(rows.Count),
+            rows.Count == 0 ? $"Nothing in {home.TeamName} waits for your approval." : $"{Plural(rows.Count, "worker has", "workers have")} shifts for you to approve in {home.TeamName}.",
+            late > 0)
+        {
+            Counts = [new("workers", N(rows.Count)), new("waiting over a week", N(late), late > 0)],
+            Rows = rows,
+            Empty = "Nothing waits for your approval.",
+        };
+    }
+
+    /// <summary>The rest of the team-hours scope: the viewer's teams and the hours lines the bars count.</summary>
+    private sealed partial class TeamHoursScope
+    {
+        public List<TeamListDto> teams = [];
+        public List<ApptPeopleHoursLineDto> lines = [];
+
+        internal int CountWith(ClientHoursStatus s) => lines.Count(l => l.Status == s);
+    }
+
+    /// <summary>Hours rostered against what client services plan for the claim period, one bar a team, the least rostered first.</summary>
+    private async Task<AreaFigure> RosterHoursPlannedAsync(IRaldalioApiClient api)
+    {
+        var people = await RosterPeopleHoursAsync(api);
+        var scope = new TeamHoursScope
+        {
+            teams = await Shared("my-teams", api.GetMyTeamsAsync),
+            lines = [.. people.Lines.Where(l => InTeams(l.TeamIds))],
+        };
+        var planned = scope.lines.Where(Selectors.IsPlannedLine).ToList();
+        double plan = planned.Sum(Selectors.PlannedOf), rostered = planned.Sum(Selectors.RosteredOf);
+        var bars = scope.lines.GroupBy(l => l.TeamName ?? "No team").Select(scope.TeamBar)
+            .OrderBy(x => x.Pct ?? int.MaxValue).ThenBy(x => x.Bar.Label).ToList();
+        int? pct = HoursTrendPct(rostered, plan);
+        var line = plan > 0 ? $"{Hrs(rostered)} rostered of {Hrs(plan)} planned in {people.PeriodLabel}." : $"Nothing is planned in {people.PeriodLabel}.";
+        return new AreaFigure(pct is int p ? p + "%" : "–", line, bars.Any(x => x.Bar.Warn))
+        {
+            Counts = [new("planned", Hrs(plan)), new("rostered", Hrs(rostered)), new("worked", Hrs(planned.Sum(Selectors.WorkedOf))),
+                new("teams under 75%", N(bars.Count(x => x.Bar.Warn)), bars.Any(x => x.Bar.Warn))],
+            Rows = bars.Select(x => new AreaRow(x.Bar.Label, RosterBits.Join(x.Bar.End, x.Bar.EndSub, x.Bar.Sub) ?? "", x.Bar.Warn)).ToList(),
+            Empty = "No client service has hours planned.",
+            Chart = bars.Count == 0 ? null : new AreaChart(line + " " + string.Join(" ", bars.Select(x => x.Bar.Says)))
+            {
+                Big = pct is int q ? q + "%" : "–",
+                BigWord = "rostered of planned",
+                Heading = "By team, the least rostered first",
+                Bars = [.. bars.Take(8).Select(x => x.Bar)],
+                Note = bars.Count > 8 ? Plural(bars.Count - 8, "more team", "more teams") + " on People › Hours." : null,
+            },
+        };
+    }
+
+    /// <summary>Late and missed check-ins each week of the chart's range, and the share checked in.</summary>
+    private async Task<AreaFigure> RosterCheckInsMadeAsync(IRaldalioApiClient api)
+    {
+        var scope = new CheckInsScope { data = await Shared("check-ins-chart", api.GetCheckInsChartAsync) };
+        scope.rows = [.. scope.data.Rows.Where(r => InTeams(r.TeamIds))];
+        int weeks = Math.Max(1, (int)Math.Ceiling((scope.data.To.Date - scope.data.From.Date).TotalDays / 7));
+        scope.perWeek = [.. Enumerable.Range(0, weeks).Select(scope.WeekStart).Select(scope.WeekTotals)];
+        scope.top = scope.perWeek.Select(w => w.Late + w.Missed).DefaultIfEmpty(0).Max();
+        scope.step = new[] { 1, 2, 5, 10, 25, 50, 100, 250 }.FirstOrDefault(scope.FitsSteps, 500);
+        int onTime = scope.perWeek.Sum(w => w.OnTime), late = scope.perWeek.Sum(w => w.Late), missed = scope.perWeek.Sum(w => w.Missed);
+        int total = onTime + late + missed;
+        int? pct = total == 0 ? null : TrendRules.Percent(onTime + late, total);
+        var line = total == 0 ? "No shift asked for a check-in." : $"{N(late)} late and {N(missed)} missed of {Plural(total, "check-in", "check-ins")} over {Plural(weeks, "week", "weeks")}.";
+        return new AreaFigure(pct is int p ? p + "%" : "–", line, missed > 0)
+        {
+            Counts = [new("on time", N(onTime)), new("late", N(late), late > 0), new("missed", N(missed), missed > 0)],
+            Empty = "No shift asked for a check-in.",
+            Chart = new AreaChart(line + " " + string.Join(" ", scope.perWeek.Select((w, i) => scope.WeekColumn(w, i).Says)))
+            {
+                Big = pct is int q ? q + "%" : "–",
+                BigWord = "checked in",
+                Keys = [CheckInLateKey, CheckInMissedKey],
+                Columns = [.. scope.perWeek.Select(scope.WeekColumn)],
+                Ticks = [.. Enumerable.Range(1, scope.top / scope.step).Select(scope.Tick)],
+            },
+        };
+    }
+
+    /// <summary>Hours rostered and worked against what client services plan, for each claim period of the chart.</summary>
+    private async Task<AreaFigure> RosterHoursTrendAsync(IRaldalioApiClient api)
+    {
+        var chart = await Shared("hours-trend", api.GetHoursTrendChartAsync);
+        var rows = chart.Rows.Where(r => InTeams(r.TeamIds)).ToList();
+        // Rows match the periods by Offset; a period can have several rows, one per team.
+        var sums = chart.Periods.OrderBy(p => p.From).Select(p =>
+        {
+            var of = rows.Where(r => r.Offset == p.Offset).ToList();
+            return new HoursTrendSum(p, of.Sum(r => r.PlannedHours), of.Sum(r => r.RosteredHours), of.Sum(r => r.WorkedHours), of.Sum(r => r.NotPlannedHours));
+        }).ToList();
+        var last = sums.LastOrDefault(x => !x.Period.Running) ?? sums.LastOrDefault();
+        int? pct = last is null ? null : HoursTrendPct(last.Rostered, last.Planned);
+        double top = sums.Select(x => Math.Max(x.Planned, Math.Max(x.Rostered, x.Worked))).DefaultIfEmpty(0).Max();
+        double step = HoursTrendStep(top / 4);
+        var rost = new DsChartKey("rost", "Rostered", "brand");
+        var work = new DsChartKey("work", "Worked", "good");
+        var line = last is null ? "No claim period to show." : $"{Hrs(last.Rostered)} rostered of {Hrs(last.Planned)} planned in {last.Period.Label}.";
+        return new AreaFigure(pct is int p ? p + "%" : "–", line, pct is < 75)
+        {
+            Counts = last is null ? [] : [new("planned", Hrs(last.Planned)), new("rostered", Hrs(last.Rostered)), new("worked", Hrs(last.Worked)), new("not planned", Hrs(last.NotPlanned))],
+            Empty = "No claim period to show.",
+            Chart = sums.Count == 0 ? null : new AreaChart(line)
+            {
+                Big = pct is int q ? q + "%" : "–",
+                BigWord = "rostered of planned",
+                Keys = [rost, work],
+                LineLabel = "Planned",
+                Columns = [.. sums.Select(x => new DsChartColumn(x.Period.Label, [new(rost.Key, x.Rostered, Hrs(x.Rostered)), new(work.Key, x.Worked, Hrs(x.Worked))])
+                {
+                    Line = x.Planned,
+                    Cap = HoursTrendPct(x.Rostered, x.Planned) is int c ? c + "%" : "–",
+                    Says = $"{x.Period.Label}: {Hrs(x.Rostered)} rostered and {Hrs(x.Worked)} worked against {Hrs(x.Planned)} planned.",
+                })],
+                Ticks = [.. Enumerable.Range(1, (int)(top / step)).Select(i => i * step)],
+            },
+        };
+    }
+
+    /// <summary>One column a week, split by group over the given keys; a group no key names counts under "other".</summary>
+    private static List<DsChartColumn> RosterWeekColumns(IReadOnlyList<DateTime> weeks, DsChartKey[] keys, Func<DateTime, string, double> value, string unit)
+    {
+        var labels = RosterWeekLabels(weeks);
+        return [.. weeks.Select((w, i) => new DsChartColumn(labels[i], [.. keys.Select(k => new DsChartPart(k.Key, value(w, k.Key), null))])
+        {
+            Says = $"Week from {Day(w)}: " + string.Join(", ", keys.Select(k => (k.Label, V: value(w, k.Key))).Where(x => x.V > 0).Select(x => $"{x.V:0.#} {unit} {x.Label.ToLowerInvariant()}"))
+                + (keys.All(k => value(w, k.Key) <= 0) ? "nothing." : "."),
+        })];
+    }
+
+    /// <summary>Hours each week by kind of work: the weeks gone as worked, this week on as rostered.</summary>
+    private async Task<AreaFigure> RosterHoursByKindAsync(IRaldalioApiClient api)
+    {
+        var chart = await Shared("hours-by-kind", api.GetRosterHoursByKindChartAsync);
+        var rows = chart.Rows.Where(r => InTeam(r.TeamId == 0 ? null : r.TeamId)).ToList();
+        string GroupOf(string g) => RosterKindKeys.Any(k => k.Key == g) ? g : "other";
+        double Hours(DateTime w, string key) => rows.Where(r => r.WeekFrom.Date == w.Date && GroupOf(r.Group) == key)
+            .Sum(r => w.Date < chart.ThisWeek.Date ? r.WorkedHours : r.RosteredHours);
+        var weeks = chart.Weeks.OrderBy(w => w).ToList();
+        double thisWeek = RosterKindKeys.Sum(k => Hours(chart.ThisWeek, k.Key));
+        var columns = RosterWeekColumns(weeks, RosterKindKeys, Hours, "h");
+        double top = columns.Select(c => c.Parts.Sum(p => p.Value)).DefaultIfEmpty(0).Max();
+        var line = $"{Hrs(thisWeek)} rostered this week.";
+        return new AreaFigure(Hrs(thisWeek), line, false)
+        {
+            Counts = [.. RosterKindKeys.Select(k => new AreaCount(k.Label.ToLowerInvariant(), Hrs(Hours(chart.ThisWeek, k.Key))))],
+            Empty = "No hours are rostered.",
+            Chart = new AreaChart(line + " " + string.Join(" ", columns.Select(c => c.Says)))
+            {
+                Big = Hrs(thisWeek),
+                BigWord = "this week",
+                Keys = RosterKindKeys,
+                Columns = columns,
+                Ticks = RosterWeekTicks(top),
+                Divider = weeks.FindIndex(w => w.Date >= chart.ThisWeek.Date) is int at and > 0 ? at : null,
+                DividerLabel = "Now",
+            },
+        };
+    }
+
+    /// <summary>Shifts cancelled, stood down or that did not go ahead each week, by what happened.</summary>
+    private async Task<AreaFigure> RosterCancellationsAsync(IRaldalioApiClient api)
+    {
+        var chart = await Shared("roster-cancellations", api.GetRosterCancellationsChartAsync);
+        var rows = chart.Rows.Where(r => InTeam(r.TeamId == 0 ? null : r.TeamId)).ToList();
+        string GroupOf(string g) => RosterOutcomeKeys.Any(k => k.Key == g) ? g : "other";
+        double Shifts(DateTime w, string key) => rows.Where(r => r.WeekFrom.Date == w.Date && GroupOf(r.Group) == key).Sum(r => r.Shifts);
+        var weeks = chart.Weeks.OrderBy(w => w).ToList();
+        var columns = RosterWeekColumns(weeks, RosterOutcomeKeys, Shifts, "shifts");
+        int thisWeek = rows.Where(r => r.WeekFrom.Date == chart.ThisWeek.Date).Sum(r => r.Shifts);
+        int claimed = rows.Where(r => r.WeekFrom.Date == chart.ThisWeek.Date).Sum(r => r.Claimed);
+        double top = columns.Select(c => c.Parts.Sum(p => p.Value)).DefaultIfEmpty(0).Max();
+        var line = $"{Plural(thisWeek, "shift", "shifts")} did not go ahead this week, {N(claimed)} still claimed.";
+        return new AreaFigure(N(thisWeek), line, false)
+        {
+            Counts = [.. RosterOutcomeKeys.Select(k => new AreaCount(k.Label.ToLowerInvariant(), N((int)Shifts(chart.ThisWeek, k.Key)))), new("still claimed", N(claimed))],
+            Empty = "Every shift went ahead.",
+            Chart = new AreaChart(line + " " + string.Join(" ", columns.Select(c => c.Says)))
+            {
+                Big = N(thisWeek),
+                BigWord = "this week",
+                Keys = RosterOutcomeKeys,
+                Columns = columns,
+                Ticks = RosterWeekTicks(top),
+            },
+        };
+    }
+
+    /// <summary>Whether client services are rostered to the hours they plan for the claim period, the most short first.</summary>
+    private async Task<AreaFigure> RosterClientHoursAsync(IRaldalioApiClient api)
+    {
+        var people = await RosterPeopleHoursAsync(api);
+        var scope = new ClientHoursScope
+        {
+            lines = [.. people.Lines.Where(l => InTeams(l.TeamIds))],
+            wellKey = HoursBands.First(b => b.S == ClientHoursStatus.WellShort).K,
+            shortKey = HoursBands.First(b => b.S == ClientHoursStatus.Short).K,
+        };
+        var shown = HoursBands.Select(b => (Status: b.S, Chart: b.K)).Where(scope.IsShown).ToList();
+        var shortLines = scope.lines.Where(l => l.Status is ClientHoursStatus.Short or ClientHoursStatus.WellShort && l.DifferenceHours is not null)
+            .OrderBy(l => l.DifferenceHours).ThenBy(l => l.Name).ToList();
+        int onTrack = scope.CountWith(ClientHoursStatus.OnTrack), well = scope.CountWith(ClientHoursStatus.WellShort);
+        int planned = scope.lines.Count(l => l.Status != ClientHoursStatus.NoAuthorisation);
+        var line = $"{N(onTrack)} of {Plural(planned, "service", "services")} on track in {people.PeriodLabel}, {N(shortLines.Count)} short.";
+        return new AreaFigure(N(onTrack) + " of " + N(planned), line, well > 0)
+        {
+            Counts = [.. shown.Select(b => new AreaCount(b.Chart.Label.ToLowerInvariant(), N(scope.CountWith(b.Status)), b.Status == ClientHoursStatus.WellShort))],
+            Rows = shortLines.Select(l => new AreaRow($"{l.Name} · {l.Service}", $"{Hrs(-l.DifferenceHours!.Value)} short of {Hrs(l.PlannedHours ?? 0)} planned", l.Status == ClientHoursStatus.WellShort)).ToList(),
+            Empty = "No service is short of its planned hours.",
+            Chart = scope.lines.Count == 0 ? null : new AreaChart(line + " " + string.Join(", ", shown.Select(scope.LegendLabel)) + ".")
+            {
+                Big = planned > 0 ? TrendRules.Percent(onTrack, planned) + "%" : "–",
+                BigWord = "on track",
+                Whole = new DsChartBar("", [.. shown.Select(scope.StatusPart)]) { Says = string.Join(", ", shown.Select(scope.PartLabel)) + "." },
+                WholeKeys = [.. shown.Select(b => b.Chart)],
+                Heading = "Most short first",
+                Keys = [scope.shortKey, scope.wellKey],
+                Bars = [.. shortLines.Take(8).Select(scope.ShortBar)],
+                Note = shortLines.Count > 8 ? Plural(shortLines.Count - 8, "more service short", "more services short") + " on People › Hours." : null,
+            },
+        };
+    }
+
+    /// <summary>How many of a conversation's answers were marked not helpful.</summary>
+    private static int NotHelpfulCount(Raldalio.Application.DTOs.Management.FeedbackReportDto r) =>
+        r.Asked?.Turns.Count(t => t.Helped == false) ?? 0;
+
+    /// <summary>The screen a question was asked from.</summary>
+    private static string QuestionArea(Raldalio.Application.DTOs.Management.FeedbackReportDto r) => ScreenOf(r);
+
+    /// <summary>A question as a row: its first words asked, where and when, red when an answer did not help.</summary>
+    private static AreaRow QuestionRow(Raldalio.Application.DTOs.Management.FeedbackReportDto r) =>
+        new(r.Asked?.Turns.FirstOrDefault()?.Question is { Length: > 0 } q ? q : FeedbackText.Title(r.Heading ?? "", r.Words),
+            $"{ScreenOf(r)} · {Day(NzClock.ToNz(r.SentAt))}" + (r.Asked is { } a && a.Turns.Count > 1 ? $" · {Plural(a.Turns.Count, "question", "questions")}" : ""),
+            WasUnhelpful(r));
+
+    /// <summary>
+    /// A supervision whose time is over and still waits on its supervisor: closed for changes but not
+    /// finished, nobody tapped in, or arrived and never started.
+    /// </summary>
+    private static bool ToFinish(SupervisionStage stage) =>
+        stage is SupervisionStage.ChangesClosed or SupervisionStage.NotTapped or SupervisionStage.NotStarted;
+
+    /// <summary>Claims each month of this financial year (from 1 July), by how far each has gone; denied ones counted apart.</summary>
+    private async Task<AreaFigure> ClaimsByMonthAsync(IRaldalioApiClient api)
+    {
+        var thisMonth = new DateTime(Today.Year, Today.Month, 1);
+        var yearStart = new DateTime(Today.Month >= 7 ? Today.Year : Today.Year - 1, 7, 1);
+        var claims = ClaimSplitFold.Fold(await Shared($"funding-claims-{yearStart:yyyyMMdd}", () => api.GetFundingClaimsAsync(yearStart, Today)))
+            .Where(c => InTeams(c.TeamIds) && !ClaimBeforeYear(c, yearStart)).ToList();
+        var denied = claims.Where(c => c.Status == ServiceClaimStatus.Denied).ToList();
+        var counted = claims.Where(c => !IsCreditOrRejected(c) && c.Status != ServiceClaimStatus.Denied).ToList();
+        var months = Enumerable.Range(0, (thisMonth.Year - yearStart.Year) * 12 + thisMonth.Month - yearStart.Month + 1).Select(i => yearStart.AddMonths(i)).ToList();
+        var columns = months.Select(m => ClaimMonthColumn(m, thisMonth, counted, denied)).ToList();
+        double top = columns.Select(c => c.Parts.Sum(p => p.Value)).DefaultIfEmpty(0).Max();
+        int step = new[] { 1, 2, 5, 10, 25, 50, 100, 250, 500, 1000 }.FirstOrDefault(x => StepFits(top, x), 2500);
+        int onHold = ClaimCount(counted, "hold");
+        var line = $"{Plural(counted.Count, "claim", "claims")} this financial year, {N(onHold)} on hold.";
+        return new AreaFigure(N(counted.Count), line, onHold > 0)
+        {
+            Counts = [.. ClaimMonthKeys.Select(k => new AreaCount(k.Label.ToLowerInvariant(), N(ClaimCount(counted, k.Key)), k.Key == "hold" && onHold > 0)), new("denied", N(denied.Count))],
+            Empty = "No claim this financial year.",
+            Chart = new AreaChart(line + " " + string.Join(" ", columns.Select(c => c.Says)))
+            {
+                Big = N(counted.Count),
+                BigWord = "claims this year",
+                Whole = new DsChartBar("", [.. ClaimMonthKeys.Select(k => ClaimPart(counted, k))]) { Says = string.Join(", ", ClaimMonthKeys.Select(k => ClaimLabel(counted, k))) + "." },
+                WholeKeys = ClaimMonthKeys,
+                Keys = ClaimMonthKeys,
+                Columns = columns,
+                Ticks = [.. Enumerable.Range(1, (int)(top / step)).Select(i => (double)(i * step))],
+            },
+        };
+    }
+
+    /// <summary>What each claim run would draw now: administration fees, support claims and setup fees.</summary>
+    private async Task<AreaFigure> ClaimRunsReadyAsync(IRaldalioApiClient api)
+    {
+        var runs = (await Shared("generation-readiness", api.GetGenerationReadinessAsync)).OrderBy(r => r.Kind).ToList();
+        int ready = runs.Sum(r => r.Ready);
+        return new AreaFigure(N(ready),
+            ready == 0 ? "No claim run has anything to draw." : $"Ready to draw across {Plural(runs.Count(r => r.Ready > 0), "claim run", "claim runs")}.",
+            false)
+        {
+            Counts = [.. runs.Select(r => new AreaCount(r.KindLabel.ToLowerInvariant(), N(r.Ready)))],
+            Rows = runs.Select(r => new AreaRow(r.KindLabel, RosterBits.Join($"{N(r.Ready)} {r.ReadyNoun}",
+                r.PeriodStart is { } from && r.PeriodEnd is { } to ? $"{Day(from)} to {Day(to)}" : r.PeriodWhy) ?? "", false)).ToList(),
+            Empty = "No claim run is set up.",
+        };
+    }
+
+    /// <summary>Times the database stopped answering, not yet reviewed, the latest first.</summary>
+    private async Task<AreaFigure> FaultsStallsAsync(IRaldalioApiClient api)
+    {
+        var queue = await Shared("faults-stalls", api.GetStallsAsync);
+        var open = queue.Stalls.Where(x => !x.Reviewed).OrderByDescending(x => x.StartUtc).ToList();
+        return new AreaFigure(N(open.Count),
+            open.Count == 0 ? "Every stall is reviewed." : $"{Plural(open.Count, "stall", "stalls")} on {queue.Server} not yet reviewed.",
+            open.Count > 0)
+        {
+            Counts = [new("not reviewed", N(open.Count), open.Count > 0), new("requests held", N(open.Sum(x => x.RequestsAffected)))],
+            Rows = open.Take(12).Select(x => new AreaRow($"{Day(NzClock.ToNz(x.StartUtc))} {NzClock.ToNz(x.StartUtc):h:mmtt} · {N(x.SlowestMs / 1000)} s",
+                RosterBits.Join(Plural(x.RequestsAffected, "request", "requests") + " held", x.Waiting, x.HoldTable is { } t ? "on " + t : null) ?? "",
+                x.RestartInside)).ToList(),
+            Empty = "Every stall is reviewed.",
+        };
+    }
+
+    /// <summary>Claim files the import could not read, waiting to be looked at, the oldest first.</summary>
+    private async Task<AreaFigure> FaultsClaimReadsAsync(IRaldalioApiClient api)
+    {
+        var open = (await Shared("claim-read-reports", api.GetClaimReadReportsAsync)).Where(r => r.Status == ClaimReadReportStatus.Open).OrderBy(r => r.ReportedAt).ToList();
+        return new AreaFigure(N(open.Count),
+            open.Count == 0 ? "Every claim file report is looked at." : $"{Plural(open.Count, "claim file", "claim files")} the import could not read.",
+            open.Count > 0)
+        {
+            Rows = open.Select(r => new AreaRow(r.FileName, RosterBits.Join(r.ClientName, "reported " + Day(NzClock.ToNz(r.ReportedAt)), r.Note) ?? "", true)).ToList(),
+            Empty = "Every claim file report is looked at.",
+        };
+    }
+
+    /// <summary>Requests, errors and stalls in the last hour, for the whole server.</summary>
+    private async Task<AreaFigure> FaultsServerNowAsync(IRaldalioApiClient api)
+    {
+        var now = await Shared("faults-now", api.GetNowReadingAsync);
+        var hour = now.LastHour;
+        bool stalling = now.StallsToday.InProgress is not null;
+        return new AreaFigure(N(hour.Requests),
+            $"Requests on {now.Server} in the last hour, {Plural(hour.Errors, "error", "errors")}." + (stalling ? " A stall is under way." : ""),
+            stalling || hour.Errors > 0)
+        {
+            Counts = [new("requests", N(hour.Requests)), new("errors", N(hour.Errors), hour.Errors > 0),
+                new("p95", hour.P95Ms is int p ? $"{p / 1000.0:0.0} s" : "–"), new("stalls today", N(now.StallsToday.Count), stalling)],
+            Empty = "No request in the last hour.",
+        };
+    }
+
+    /// <summary>What was invoiced to funders this financial year (from 1 July), by funding stream, the largest first.</summary>
+    private async Task<AreaFigure> InvoicedThisYearAsync(IRaldalioApiClient api)
+    {
+        var yearStart = new DateTime(Today.Month >= 7 ? Today.Year : Today.Year - 1, 7, 1);
+        var runs = (await Shared("invoice-runs", api.GetInvoiceRunsAsync))
+            .Where(r => r.InvoicedAt is { } at && at.Date >= yearStart && r.Status is not (InvoiceRunStatus.Cancelled or InvoiceRunStatus.TakenBack)).ToList();
+        var streams = runs.GroupBy(r => r.StreamLabel).Select(g => (Stream: g.Key, Total: g.Sum(r => r.Total), Runs: g.Count()))
+            .OrderByDescending(x => x.Total).ToList();
+        string Money(decimal m) => m.ToString("C0", Raldalio.Core.NzCulture.Nz);
+        return new AreaFigure(Money(runs.Sum(r => r.Total)),
+            runs.Count == 0 ? "Nothing invoiced this financial year." : $"Invoiced since {Day(yearStart)} over {Plural(runs.Count, "run", "runs")}.",
+            false)
+        {
+            Counts = [.. streams.Take(4).Select(x => new AreaCount(x.Stream.ToLowerInvariant(), Money(x.Total)))],
+            Rows = streams.Select(x => new AreaRow(x.Stream, $"{Money(x.Total)} · {Plural(x.Runs, "run", "runs")}", false)).ToList(),
+            Empty = "Nothing invoiced this financial year.",
+        };
+    }
+
+    /// <summary>Where a client's plan stands, in the order the bars stack: up to date first.</summary>
+    private static readonly DsChartKey[] PlanStateKeys =
+    [
+        new("up", "Up to date", "good"),
+        new("waiting", "Sections in", "info"),
+        new("agree", "Agreement to chase", "brand"),
+        new("due", "Assessment due", "warn"),
+        new("overdue", "Assessment overdue", "bad"),
+    ];
+
+    /// <summary>Each support manager's clients by where their plan stands, as shares, most overdue first.</summary>
+    private async Task<AreaFigure> PlansByManagerAsync(IRaldalioApiClient api)
+    {
+        var clients = (await Shared("manager-dashboard", api.GetManagerDashboardAsync)).Clients.Where(c => InTeam(c.PrimaryTeamId)).ToList();
+        var (bars, parts, says) = ClientsUpToDate(clients, PlanStateKeys);
+        var ranked = bars.OrderByDescending(b => b.Overdue).ThenByDescending(b => b.Behind).ToList();
+        int up = clients.Count(c => AssessmentState(c) == "up"), overdue = ranked.Sum(b => b.Overdue);
+        var line = clients.Count == 0 ? NoCaseload : $"{N(up)} of {Plural(clients.Count, "client", "clients")} up to date. {says}.";
+        return new AreaFigure(clients.Count == 0 ? "–" : TrendRules.Percent(up, clients.Count) + "%", line, overdue > 0)
+        {
+            Counts = [.. PlanStateKeys.Select(k => new AreaCount(k.Label.ToLowerInvariant(), N(clients.Count(c => AssessmentState(c) == k.Key)), k.Key == "overdue" && overdue > 0))],
+            Rows = ranked.Select(b => new AreaRow(b.Bar.Label, RosterBits.Join(b.Bar.Sub, b.Bar.End + " up to date", b.Overdue > 0 ? N(b.Overdue) + " overdue" : null) ?? "", b.Overdue > 0)).ToList(),
+            Empty = NoCaseload,
+            Chart = clients.Count == 0 ? null : new AreaChart(line + " " + string.Join(" ", ranked.Select(b => b.Bar.Says)))
+            {
+                Big = TrendRules.Percent(up, clients.Count) + "%",
+                BigWord = "up to date",
+                Whole = new DsChartBar("", parts) { Says = says + "." },
+                WholeKeys = PlanStateKeys,
+                Heading = "By support manager, most overdue first",
+                Keys = PlanStateKeys,
+                Bars = [.. ranked.Take(8).Select(b => b.Bar)],
+            },
+        };
+    }
+
+    /// <summary>What has come into the viewer's To do list since they last opened it, the newest first.</summary>
+    private async Task<AreaFigure> ToDoListNewAsync(IRaldalioApiClient api)
+    {
+        var me = await MeAsync(api);
+        var settings = await Shared($"to-do-list-settings-{me}", api.GetToDoListSettingsAsync);
+        if (settings.LastVisit is not { } visit)
+            return new AreaFigure("–", "You have not opened your To do list yet.", false) { Empty = "You have not opened your To do list yet." };
+        var scope = new VisitScope { visit = visit };
+        var fresh = (await CommsToDoListWorkAsync(api)).Where(scope.IsNew).OrderByDescending(r => r.Added).ToList();
+        return new AreaFigure(N(fresh.Count),
+            fresh.Count == 0 ? $"Nothing new since {Day(NzClock.ToNz(visit))}." : $"New since you last looked, {Day(NzClock.ToNz(visit))}.",
+            fresh.Any(r => r.Urgent))
+        {
+            Counts = [new("new", N(fresh.Count)), new("urgent", N(fresh.Count(r => r.Urgent)), fresh.Any(r => r.Urgent))],
+            Rows = fresh.Select(r => new AreaRow(CommsToDoListTitle(r), CommsToDoListNote(r), r.Urgent)).ToList(),
+            Empty = "Nothing new since you last looked.",
         };
     }
 }

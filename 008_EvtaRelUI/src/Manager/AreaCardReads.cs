@@ -116,7 +116,7 @@ public sealed partial class AreaCardReads
     private async Task<AreaFigure> ToDoListByKindAsync(IRaldalioApiClient api)
     {
         var work = await CommsToDoListWorkAsync(api);
-        var subs = ToDoListRows.TileSubs(work);
+        var subs = ToDoListRows.TileSubs(work, null);
         var kinds = work.GroupBy(ToDoListCardKinds.KindOf).OrderBy(g => CommsTileIndex(g.Key)).ThenBy(g => g.Key).ToList();
         int urgent = work.Count(r => r.Urgent);
         // OrderByDescending is stable, so when counts tie, the kind earliest in tile order is
@@ -223,7 +223,7 @@ public sealed partial class AreaCardReads
         var forms = await CommsTeamFormsAsync(api);
         // Overdue forms come first, then urgent ones, then the longest waiting. A form with
         // neither a waiting nor a sent date sorts last in its group.
-        var open = forms.Where(CommsFormOpen).OrderByDescending(f => f.Overdue).ThenByDescending(f => f.Urgent).ThenBy(f => f.WaitingSince ?? f.SentAt ?? DateTime.MaxValue).ToList();
+        var open = forms.Where(CommsFormOpen).OrderByDescending(f => f.Overdue).ThenByDescending(f => f.Urgent).ThenBy(f => f.WaitingSince ?? f.SubmittedAt ?? DateTime.MaxValue).ToList();
         int waiting = open.Count(f => f.Overdue);
         int urgent = open.Count(f => f.Urgent);
         var oldest = open.Where(f => f.Overdue).MinBy(f => f.WaitingSince);
@@ -248,11 +248,11 @@ public sealed partial class AreaCardReads
         var since = Today.AddDays(-days);
         // The current window runs from 30 days back through today, both ends included, so it spans
         // 31 days. Drafts and completion dates after today are left out.
-        var filed = all.Where(f => !f.State == Raldalio.Core.Forms.FormRecordState.Draft && completedFor(f, since)).OrderByDescending(f => f.ClosedAt).ToList();
+        var filed = all.Where(f => f.State != Raldalio.Core.Forms.FormRecordState.Draft && completedFor(f, since)).OrderByDescending(f => f.ClosedAt).ToList();
         bool completedFor(FormListRowDto f, DateTime from) => f.ClosedAt is { } done && done.Date >= from && done.Date <= Today;
         // The earlier window covers completions from 60 days back up to the day before the current
         // window starts, so no form is counted in both.
-        int prior = all.Count(f => !f.State == Raldalio.Core.Forms.FormRecordState.Draft && completedFor(f, since.AddDays(-days)) && !completedFor(f, since));
+        int prior = all.Count(f => f.State != Raldalio.Core.Forms.FormRecordState.Draft && completedFor(f, since.AddDays(-days)) && !completedFor(f, since));
         int open = filed.Count(CommsFormOpen);
         // The card is flagged only when the count rose. A fall or no change leaves it unflagged.
         return new AreaFigure(N(filed.Count), filed.Count == prior ? "The same as the 30 days before (" + N(prior) + ")." : filed.Count > prior ? "Up from " + N(prior) + " in the 30 days before." : "Down from " + N(prior) + " in the 30 days before.", filed.Count > prior)

@@ -16,7 +16,7 @@ public sealed class GovComplaintDto
     public bool Overdue { get; set; }
     public string? Owner { get; set; }
     public List<int> OwnerIds { get; set; } = new();
-    public string Received { get; set; } = string.Empty;
+    public DateTime Received { get; set; }
     public string Reference { get; set; } = string.Empty;
     public string Requirement { get; set; } = string.Empty;
     public bool Resolved { get; set; }
