@@ -51,8 +51,8 @@ public sealed partial class AreaCardReads
                 new("overdue", N(overdue), overdue > 0)
             ],
             Rows = mine.Select(f => new AreaRow(
-                $"{f.UserName} · {f.StatusLabel}",
-                $"{f.RecordDate?.ToString("d MMM", CultureInfo.CurrentCulture) ?? "no date"}" +
+                $"{f.AuthorName} · {f.Status}",
+                $"{f.SubmittedAt?.ToString("d MMM", CultureInfo.CurrentCulture) ?? "no date"}" +
                 $"{(f.Overdue ? "  ·  due" : string.Empty)}",
                 f.Overdue)).ToList(),
             Empty = empty

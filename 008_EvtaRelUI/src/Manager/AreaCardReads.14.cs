@@ -179,7 +179,7 @@ public sealed partial class AreaCardReads
         string say = (total > 0
             ? Hrs(total) + " open over the next 14 days, the most (" + RosterTenths(busiest.hours) + ") on " + busiest.day.ToString("dddd d MMMM") + ". "
               + Plural(critShifts, "Critical open shift", "Critical open shifts") + "."
-            : "No hours are open in the next 14 days.") + " " + string.Join(" ", columns.Select(c => c.Item3.Tip));
+            : "No hours are open in the next 14 days.") + " " + string.Join(" ", columns.Select(c => c.Item3.Says));
 
         return new AreaChart(say)
         {

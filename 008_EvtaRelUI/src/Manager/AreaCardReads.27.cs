@@ -60,7 +60,7 @@ public sealed partial class AreaCardReads
                 var lineTeam   = unread ?? $"{Plural(dash.SupportStaff.Count, "person supports", "people support")} you.";
                 return new AreaFigure(figureTeam, lineTeam, false)
                 {
-                    Rows  = dash.SupportStaff.OrderByDescending(s => s.ShiftsThisWeek).Select(TeamMemberRow).ToList(),
+                    Rows  = dash.SupportStaff.OrderByDescending(s => s.Shifts).Select(TeamMemberRow).ToList(),
                     Empty = unread ?? "Nobody is rostered to you yet.",
                 };
 
@@ -72,7 +72,7 @@ public sealed partial class AreaCardReads
                     "Written about your days in the last 30 days.",
                     false)
                 {
-                    Rows  = dash.Journals.OrderByDescending(j => j.Occurred).Select(JournalRow).ToList(),
+                    Rows  = dash.Journals.OrderByDescending(j => j.Date).Select(JournalRow).ToList(),
                     Empty = "Nothing written yet.",
                 };
 
@@ -84,7 +84,7 @@ public sealed partial class AreaCardReads
                     dash.NextPlanReview is { } review ? $"Your next plan review is {Day(review)}." : "Your plan's parts of life.",
                     false)
                 {
-                    Rows  = dash.Domains.OrderBy(d => d.Order).Select(DomainRow).ToList(),
+                    Rows  = dash.Domains.OrderBy(d => d.SortOrder).Select(DomainRow).ToList(),
                     Empty = "Your plan has no goals yet.",
                 };
         }

@@ -22,30 +22,36 @@ public sealed partial class AreaCardReads
         // Six reads go out at once, each dated 14 days further back, so index 0 is always the
         // fortnight holding today. Two dates can land in the same pay period if periods do not
         // line up with 14-day steps, which is why they are deduplicated next.
-        var all = await Task.WhenAll(Enumerable.Range(0, 6).Select(step => today.AddDays(-14 * step)).Select(day => api.GetMyApptStaffHoursAsync(day)));
+        var all = await Task.WhenAll(Enumerable.Range(0, 6).Select(step => today.AddDays(-14 * step)).Select(day => FortnightHours(api, me, day)));
         // Keeps one read per period start and sorts oldest first, so the chart runs left to right
         // in time. Duplicates collapse, so there can be fewer than six columns.
-        var fortnights = all.GroupBy(x => x.PeriodStart).Select(g => g.First()).OrderBy(x => x.PeriodStart).ToList();
+        var fortnights = all.GroupBy(x => x.From).Select(g => g.First()).OrderBy(x => x.From).ToList();
 
         // Taken from the unsorted reads, not from the sorted list, because only index 0 is known
         // to be the current fortnight.
         var now = all[0];
-        var target = FortnightTarget(now);
+        var target = TargetHoursOf(now);
 
         // Only periods that started before the current one count as finished; the current
         // fortnight is never judged.
-        var finished = fortnights.Where(x => x.PeriodStart < now.PeriodStart).ToList();
+        var finished = fortnights.Where(x => x.From < now.From).ToList();
         // A fortnight with no target is left out of both counts, so "under" is always out of
         // "judged", never out of all finished ones.
-        int under = finished.Count(x => FortnightTarget(x) is { } t && FortnightPaid(x) < t), judged = finished.Count(x => FortnightTarget(x) is not null);
+        int under = finished.Count(x => TargetHoursOf(x) is { } t && x.PaidHours < t), judged = finished.Count(x => TargetHoursOf(x) is not null);
 
-        var slab = new DsChartKey("paid", "Paid hours", "brand"), come = new DsChartKey("tocome", "Still to come", "info");
+        var slab = new DsChartKey("paid", "Paid hours", "brand");
+        var come = new DsChartKey("tocome", "Still to come", "info");
         var chart = fortnights.Select(x =>
         {
-            var t = FortnightTarget(x);
-            var done = FortnightPaid(x);
-            return new DsChartColumn(x.PeriodLabel, App.Slug(x.PeriodLabel, x.PeriodStart), parts: [new DsChartPart("paid", done, Hours(done)),
-                new DsChartPart("tocome", x.RosteredHours, Hours(x.RosteredHours))], marker: t, markerLabel: t is { } v ? $"{v:0.#}h target" : null);
+            var t = TargetHoursOf(x);
+            var done = x.PaidHours;
+            return new DsChartColumn(x.PeriodLabel, [new DsChartPart("paid", done, Hours(done)),
+                new DsChartPart("tocome", x.RosteredHours, Hours(x.RosteredHours))])
+            {
+                Line = t,
+                Cap = t is { } v ? $"{v:0.#}h target" : null,
+                Says = $"{x.PeriodLabel}, {Hours(done + x.RosteredHours)}" + (t is { } m ? $" of {Hours(m)} target." : "."),
+            };
         }).ToList();
 
         // Every axis has to read against the top of the bars
@@ -55,14 +61,14 @@ public sealed partial class AreaCardReads
         var step = peak <= 20 ? 5 : peak <= 50 ? 10 : 25;
 
         string whether = target is { } tg ? $"Paid hours each pay period against your target of {Hours(tg)} this fortnight." : (string.IsNullOrWhiteSpace(now.NoTargetReason) ? $"Paid hours each pay period. No target is set for you." : $"Paid hours each pay period. {now.NoTargetReason.TrimEnd('.')}.");
-        var paid = FortnightPaid(now);
+        var paid = now.PaidHours;
         string says = $"{whether} This fortnight, {now.PeriodLabel}, {Hours(paid)} paid so far and {Hours(now.RosteredHours)} still to come" + (judged > 0 ? $". {N(under)} of the last {Plural(judged, "finished fortnight was", "finished fortnights were")} under target." : ".");
 
         return new AreaFigure(target is { } tt ? $"{paid + now.RosteredHours:0.#} of {tt:0.#}h" : Hours(paid + now.RosteredHours), whether) { Counts =
         [
             new AreaCount("paid so far", Hours(paid)), new AreaCount("still to come", Hours(now.RosteredHours)),
             ..judged > 0 ? new[] { new AreaCount("fortnights under target", $"{N(under)} of the last {N(judged)}", under > 0) } : Array.Empty<AreaCount>(),
-        ], Chart = new AreaChart($"{says} {string.Join(" ", chart.Select(x => $"{x.Label}, {x.Value}h{(x.Marker is { } m ? $" of {m}h target" : "")}."))}")
+        ], Chart = new AreaChart($"{says} {string.Join(" ", chart.Select(x => x.Says))}")
         {
             Big = Hours(paid), BigWord = "paid so far this fortnight",
             Whole = new DsChartBar("", [new DsChartPart("paid", paid, Hours(paid)), new DsChartPart("tocome", now.RosteredHours, Hours(now.RosteredHours))]) { Marker = target, Says = $"This fortnight: {Hours(paid)} paid so far, {Hours(now.RosteredHours)} still to come" + (target is { } gt ? $", against a target of {Hours(gt)}" : "") + "." },

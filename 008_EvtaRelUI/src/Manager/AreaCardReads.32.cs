@@ -61,7 +61,7 @@ public sealed partial class AreaCardReads
         var levels = centre.People
             .Where ( p => InTeams (p.TeamIds) )
             .Select ( p => new TrainingWords.PersonSummary ( p.Id, p.CanTrain, p.CanRefresh, p.CanEnrol, p.CanCertify,
-                records [p.Id].Where ( w => w.Stage == TrainingStage.Record ), 1 ) )
+                records [p.Id].Where ( w => w.Stage == TrainingStage.Complete ), 1 ) )
             .Select ( s => s.HasLevel ? s.Level : (int?)null )
             .ToList();
         
@@ -122,9 +122,9 @@ public sealed partial class AreaCardReads
         
         // Staff the manager is not over are no business of this card's figures, the same
         // split the People Training figure draws.
-        var working  = centre.Records.Where(r => r.Stage == TrainingStage.Record && InTeams (r.TeamIds)).OrderBy(r => r.StartedOn ?? DateTime.MaxValue).ToList();
+        var working  = centre.Records.Where(r => r.Stage == TrainingStage.InProgress && InTeams (r.TeamIds)).OrderBy(r => r.StartedOn ?? DateTime.MaxValue).ToList();
         // Courses with no finish date sort last for the same reason.
-        var waiting  = centre.Records.Where(r => r.Stage == TrainingStage.Qualification && InTeams (r.TeamIds)).OrderBy(r => r.FinishedOn ?? DateTime.MaxValue).ToList();
+        var waiting  = centre.Records.Where(r => r.Stage == TrainingStage.CertificateToCome && InTeams (r.TeamIds)).OrderBy(r => r.FinishedOn ?? DateTime.MaxValue).ToList();
         var total    = working.Count + waiting.Count;
         
         var figure = new AreaFigure ( N(total), total == 0 ? "No training is under way." : $"{N(working.Count)} under way, {N(waiting.Count)} waiting for a certificate." ) {

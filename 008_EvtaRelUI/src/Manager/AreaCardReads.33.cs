@@ -84,7 +84,7 @@ public sealed partial class AreaCardReads
                       }
                     : items.GroupBy(a => a.Group).OrderByDescending(g => g.Count()).Take(3)
                         .Select(g => new AreaCount(g.Key.ToLowerInvariant(), N(g.Count()))).ToList(),
-                Rows = items.Select(a => new AreaRow(a.Name, a.Detail)).ToList(),
+                Rows = items.Select(new AttentionScope { fleet = fleet, index = index }.Row).ToList(),
                 Empty = fleet ? "Every vehicle's dates are in order." : "Nothing needs attention.",
             };
     }

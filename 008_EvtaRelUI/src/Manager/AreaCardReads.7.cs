@@ -93,7 +93,7 @@ public sealed partial class AreaCardReads
             Rows = rows.Where(x => x.Action.Progress != PlanProgress.Complete)
                 .OrderByDescending(x => x.Action.Progress == PlanProgress.AtRisk)
                 .ThenBy(x => x.Action.Due ?? DateTime.MaxValue)
-                .Select(x => new AreaRow(x.Action.What, x.Priority.Name + " · " + GovernanceRules.Word(x.Action.Progress) + " · "
+                .Select(x => new AreaRow(x.Action.What, x.Area.Name + " · " + GovernanceRules.Word(x.Action.Progress) + " · "
                     + (x.Action.Due is { } d ? "due " + Day(d) : x.Action.Cadence ?? "no due date") + " · " + g.Names(x.Action.OwnerIds),
                     x.Action.Progress == PlanProgress.AtRisk))
                 .ToList(),
