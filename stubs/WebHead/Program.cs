@@ -17,5 +17,7 @@ var app = builder.Build();
 app.UseStaticFiles();
 app.UseAntiforgery();
 app.MapStaticAssets();
-app.MapRazorComponents<HostPage>().AddInteractiveServerRenderMode();
+// The pages live in the UI and the login assembly, as Routes names them.
+app.MapRazorComponents<HostPage>().AddInteractiveServerRenderMode()
+    .AddAdditionalAssemblies(typeof(EvtaRel.UI.Shell.AppLayout).Assembly, typeof(EvtaRel.UI.Auth.Login).Assembly);
 app.Run();
