@@ -237,15 +237,15 @@ public partial class DirectCreditRecordView : ComponentBase
         new PanelField("Bank rows", Record.Record.BankRows.ToString("N0"), Mono: true),
         new PanelField("File total", FundingText.Cents(Record.BankFileTotal), Mono: true),
         new PanelField("Processing date", Record.Record.ProcessingDate is DateTime day ? FundingText.Day(day) : "The day it is made",
-            Mono: true, Missing: Record.Record.ProcessingDate is null),
-        PanelField.Of("Debited from", Record.ProviderAccount, Mono: true),
-        PanelField.Of("On our statement", Record.StatementNarration, Mono: true),
+            Mono: true, IsAnswer: Record.Record.ProcessingDate is null),
+        PanelField.Of("Debited from", Record.ProviderAccount, mono: true),
+        PanelField.Of("On our statement", Record.StatementNarration, mono: true),
         new PanelField("Layout", "The bank's bulk payment import"),
         new PanelField("File", DirectCreditRules.FileWords(Record.Record.FileName) ?? "Not made yet",
-            Mono: true, Missing: Record.Record.FileName is null),
+            Mono: true, IsAnswer: Record.Record.FileName is null),
         Record.Record.FileMadeOn is DateTime file
-            ? new PanelField("Made by", FundingText.Or(Record.Record.FileMadeByName), Detail: FundingText.Stamp(file))
-            : new PanelField("Made by", "Nobody has made it", Missing: true),
+            ? new PanelField("Made by", FundingText.Or(Record.Record.FileMadeByName), When: FundingText.Stamp(file))
+            : new PanelField("Made by", "Nobody has made it", IsAnswer: true),
     };
 
     /// <summary>

@@ -662,7 +662,7 @@ public class PaymentsQueuePane : Funding.FundingPaneBase<PaymentQueueRow, Fundin
             // Available claims are left out of the All tile's money. For example, a confirmed
             // 100.00, a held 50.00 and an available 30.00 show 150.00.
             var claims = Rows.Where(r => r.State != PaymentQueueState.Available).ToList();
-            return claims.Count == 0 ? "None" : claims.Sum(r => r.AmountSort).Cents();
+            return claims.Count == 0 ? "None" : FundingText.Cents(claims.Sum(r => r.AmountSort));
         }
     }
 
@@ -889,7 +889,7 @@ public class PaymentsQueuePane : Funding.FundingPaneBase<PaymentQueueRow, Fundin
             foreach (var target in PaymentsBatchRules.ApplyTargets(claim, claims))
             {
                 items.Add(new GridMenuItem(
-                    "Apply to " + target.Amount.Cents() + " claim " + ClaimRules.Name(target.ReferenceShown, target.Id),
+                    "Apply to " + FundingText.Cents(target.Amount) + " claim " + ClaimRules.Name(target.ReferenceShown, target.Id),
                     () => { _ = CreditActAsync(claim, target); }, false, null));
             }
         }
@@ -1101,7 +1101,7 @@ public class PaymentsQueuePane : Funding.FundingPaneBase<PaymentQueueRow, Fundin
             SortLabels = ("smallest first", "largest first"),
             Noun = "amount", FilterKind = EvtaRel.UI.Components.GridFilterKind.Range,
             RangeKind = EvtaRel.UI.Components.GridRangeKind.Number, RangeValue = r => r.AmountSort,
-            Sum = true, SumLabel = "with GST", SumValue = r => r.AmountSort, SumFormat = n => n.Cents(),
+            Sum = true, SumLabel = "with GST", SumValue = r => r.AmountSort, SumFormat = n => FundingText.Cents(n),
             SumParts =
             [
                 new("before GST", r => r.ExcludingGst),

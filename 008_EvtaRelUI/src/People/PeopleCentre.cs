@@ -973,44 +973,44 @@ public class PeopleCentre : ComponentBase, IDisposable
         {
             List<DsTabBar.Tab> all =
             [
-                new("people", "People", _peopleCount is { Read: true } count ? $"{count.Matched:N0}" : null, Icon: "users"),
+                new("people", "People", _peopleCount is { Read: true } count ? $"{count.Matched:N0}" : null, Glyph: "users"),
             ];
 
             if (_canSeeRegister)
             {
-                all.Add(new DsTabBar.Tab("services", "Services", ServicesCount, Icon: "list"));
+                all.Add(new DsTabBar.Tab("services", "Services", ServicesCount, Glyph: "list"));
             }
             if (_canSeeMissing)
             {
-                all.Add(new DsTabBar.Tab("missing", "Missing", _missingCount is { } missing ? $"{missing:N0}" : null, Icon: "alert"));
+                all.Add(new DsTabBar.Tab("missing", "Missing", _missingCount is { } missing ? $"{missing:N0}" : null, Glyph: "alert"));
             }
             if (_canSeeTraining)
             {
-                all.Add(new DsTabBar.Tab("training", "Training", _trainingCount is { } trained ? $"{trained:N0}" : null, Icon: "cap"));
+                all.Add(new DsTabBar.Tab("training", "Training", _trainingCount is { } trained ? $"{trained:N0}" : null, Glyph: "cap"));
             }
             if (_canSeeReviews)
             {
-                all.Add(new DsTabBar.Tab("reviews", "Reviews", _reviewsCount is { } reviews ? $"{reviews:N0}" : null, Icon: "review"));
+                all.Add(new DsTabBar.Tab("reviews", "Reviews", _reviewsCount is { } reviews ? $"{reviews:N0}" : null, Glyph: "review"));
             }
             if (_canSeeJournals)
             {
-                all.Add(new DsTabBar.Tab("journals", "Journals", _journalsCount is { } outstanding ? $"{outstanding:N0}" : null, Icon: "note"));
+                all.Add(new DsTabBar.Tab("journals", "Journals", _journalsCount is { } outstanding ? $"{outstanding:N0}" : null, Glyph: "note"));
             }
             if (_canSeeFeed)
             {
-                all.Add(new DsTabBar.Tab("feed", "Caseload feed", null, Icon: "quote"));
+                all.Add(new DsTabBar.Tab("feed", "Caseload feed", null, Glyph: "quote"));
             }
             if (_canSeeHours)
             {
-                all.Add(new DsTabBar.Tab("hours", "Hours", _hoursCount is { } hours ? $"{hours:N0}" : null, Icon: "hours"));
+                all.Add(new DsTabBar.Tab("hours", "Hours", _hoursCount is { } hours ? $"{hours:N0}" : null, Glyph: "hours"));
             }
             if (_canSeeTaxis)
             {
-                all.Add(new DsTabBar.Tab("taxis", "Taxi companies", _taxisCount is { } taxis ? $"{taxis:N0}" : null, Icon: "car"));
+                all.Add(new DsTabBar.Tab("taxis", "Taxi companies", _taxisCount is { } taxis ? $"{taxis:N0}" : null, Glyph: "car"));
             }
             if (_canSeeHistory)
             {
-                all.Add(new DsTabBar.Tab("history", "History", null, Icon: "clock"));
+                all.Add(new DsTabBar.Tab("history", "History", null, Glyph: "clock"));
             }
 
             return all;
