@@ -420,7 +420,7 @@ public class ProfileTrainingTab : ComponentBase, IDisposable
         {
             // TrainingWords.GroupTitle, the same word the card shows.
             XlsxSheet.Column<TrainingRecordDto>("Kind",
-                r => TrainingWords.GroupTitle(r.Type!.Value, singular: true)),
+                r => TrainingWords.GroupTitle(r.Type!.Value, card: true)),
             XlsxSheet.Column<TrainingRecordDto>("Course", r => r.CourseName),
             XlsxSheet.Column<TrainingRecordDto>("Provider", r => r.Provider),
             XlsxSheet.Column<TrainingRecordDto>("Level", r => r.Level),

@@ -45,6 +45,8 @@ public enum PropertyBookingState
     Cancelled,
     Out = PickedUp,
     Pending = Booked,
+    /// <summary>Asked for and not yet confirmed; only such a booking can be acted on.</summary>
+    Requested = 4,
 }
 
 /// <summary>

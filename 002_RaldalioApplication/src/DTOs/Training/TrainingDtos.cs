@@ -63,6 +63,9 @@ public sealed class TrainingRecordDto
     public string Provider { get; set; } = string.Empty;
     public TrainingType? Type { get; set; }
     public int? Level { get; set; }
+    /// <summary>What the record is: training on the course list, shown on the person's card.</summary>
+    public TrainingRecordCategory Category { get; set; }
+
     /// <summary>
     /// Stage is not nullable, so every record carries one, even when its dates are blank.
     /// </summary>
@@ -218,4 +221,10 @@ public sealed class ReadTrainingCertificateRequest
     /// Empty by default, so a request with no file still has a non-null array.
     /// </summary>
     public byte[] Data { get; set; } = [];
+}
+
+/// <summary>What a training record is.</summary>
+public enum TrainingRecordCategory
+{
+    Training,
 }

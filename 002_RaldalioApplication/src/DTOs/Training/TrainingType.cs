@@ -20,4 +20,8 @@ public enum TrainingType
     AolaTol = 5,
     Course = Workshop,
     Both = 6,
+    /// <summary>The profile card's names for its three certificate groups.</summary>
+    SectorSpecific = Sector,
+    NonViolentIntervention = Workshop,
+    SecondaryAids = FirstAid,
 }
