@@ -164,7 +164,7 @@ public sealed partial class AreaCardReads
             ? bar.Line : $"{bar.LineName}. {bar.Line}";
         // Go is set only when the worker himself must sign. A bar waiting to be countersigned
         // shows "Signing" without it.
-        return new AreaFigure(toSign ? "To sign" : "Signing", line, Go: toSign);
+        return new AreaFigure(toSign ? "To sign" : "Signing", line, Warn: toSign);
     }
 
     /// <summary>
@@ -176,14 +176,14 @@ public sealed partial class AreaCardReads
         "roster-my-week" => RosterMyWeekAsync(api),
         "roster-my-open-shifts" => RosterMyOpenShiftsAsync(api),
         "roster-my-timesheet" => RosterMyTimesheetAsync(api),
-        "roster-my-availability" => RosterMyAvailabilityAsync(api),
-        "roster-today" => RosterTodayAsync(api),
+        "roster-my-availability" => MyRequestsAsync(api),
+        "roster-today" => RosterAreaAsync(api),
         "roster-open-shifts" => RosterOpenShiftsAsync(api),
         "roster-cover-asked" => RosterCoverAskedAsync(api),
         "roster-staff-away" => RosterStaffAwayAsync(api),
         "roster-variance-to-check" => RosterVarianceAsync(api),
         "roster-leave-cover" => RosterLeaveCoverAsync(api),
-        "roster-holiday-cover" => RosterHolidayCoverAsync(api),
+        "roster-holiday-cover" => HolidaysAsync(api),
         "roster-staff-hours" => RosterStaffHoursAsync(api),
         "roster-client-hours-over" => RosterClientHoursOverAsync(api),
         "roster-changes" => RosterChangesAsync(api),
@@ -201,7 +201,7 @@ public sealed partial class AreaCardReads
     /// </summary>
     private async Task<AreaFigure> RosterMyNextShiftsAsync(IRaldalioApiClient api)
     {
-        var (r, me) = await RosterMineAsync(api);
+        var (r, me) = await MyRosterAsync(api);
         var now = NzClock.Now;
         var monday = RosterBits.Monday(Today);
         // This is the Monday after, not a Sunday. It is used as an exclusive upper bound, so "this
@@ -227,7 +227,7 @@ public sealed partial class AreaCardReads
             Rows = next.Select(s => new AreaRow(RosterBits.Times(s.Start, s.End),
                 RosterBits.Join([s.Missed ? "Not checked in" : s.CannotCome ? "You cannot come" : null,
                                  RosterBits.Who(s), s.PlaceSuburb]),
-                Attend: s.Missed || s.CannotCome)).ToList(),
+                Warn: s.Missed || s.CannotCome)).ToList(),
             Empty = "No shift is booked in the next two weeks."
         };
     }
@@ -237,7 +237,7 @@ public sealed partial class AreaCardReads
     /// </summary>
     private async Task<AreaFigure> RosterMyWeekAsync(IRaldalioApiClient api)
     {
-        var (r, me) = await RosterMineAsync(api);
+        var (r, me) = await MyRosterAsync(api);
         var monday = RosterBits.Monday(Today);
         // The week is the seven dates from Monday to Sunday, one row each, even when a day has no
         // shift.
