@@ -376,6 +376,21 @@ public static partial class ResidentialCentreRules
             .ToList();
     }
 
+    /// <summary>The Overview's living-with card: the residents who have not left, by name, with
+    /// their room and move-in day; away or leaving is flagged.</summary>
+    public static IReadOnlyList<LivingLine> Living(HouseDto h) =>
+        h.Residents
+            .Where(r => r.State != PlacementState.Ended)
+            .OrderBy(r => r.Name)
+            .Select(r => new LivingLine(
+                Initials(r.Name),
+                r.Name,
+                string.Join(" · ", new[] { r.Room, "since " + Day(r.EntryDate) }.Where(x => !string.IsNullOrWhiteSpace(x))),
+                r.AwayNow ? "Away" : r.ExitDate is { } exit ? "Leaving " + Short(exit) : null,
+                r.AwayNow,
+                r.Manageable ? r.ClientId : null))
+            .ToList();
+
     public static string Day(DateTime d) => d.ToString("d MMM yyyy", Nz);
 
     public static string Short(DateTime d) => d.ToString("d MMM", Nz);

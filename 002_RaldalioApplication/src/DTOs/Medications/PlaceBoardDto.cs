@@ -127,6 +127,8 @@ public sealed class BoardSlotDto
     public MedicationRound? Round { get; set; }
     /// <summary>Days of the week as bits; 127 is every day.</summary>
     public byte Days { get; set; } = 127;
+    /// <summary>Where the slot's dose stands in today's round; null outside one.</summary>
+    public Raldalio.Core.Medications.DoseStatus? Effective { get; set; }
 }
 
 /// <summary>One line of the not-given log, as a sheet row needs it.</summary>

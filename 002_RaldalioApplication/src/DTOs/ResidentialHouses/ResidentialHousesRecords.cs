@@ -28,6 +28,13 @@ public sealed class HouseIncidentDto
 {
     public int FormId { get; set; }
     public bool Open { get; set; }
+    public DateTime? At { get; set; }
+    public string? Reference { get; set; }
+    public string Resident { get; set; } = string.Empty;
+    public string Type { get; set; } = string.Empty;
+    public string? Level { get; set; }
+    public string Status { get; set; } = string.Empty;
+    public string ReportedBy { get; set; } = string.Empty;
 }
 
 public sealed class HouseItemDto
@@ -100,8 +107,17 @@ public sealed class PharmacySaveRequest
 public sealed class SaveCodesRequest
 {
     public List<string> Clear { get; set; } = new();
+    public Dictionary<string, string> Values { get; set; } = new();
 }
 
 public sealed class SaveTradeRequest
 {
+    public int? TypeId { get; set; }
+    public string? Company { get; set; }
+    public string? Contact { get; set; }
+    public string? Phone { get; set; }
+    public string? EmergencyPhone { get; set; }
+    public string? Email { get; set; }
+    public string? Notes { get; set; }
+    public List<int> AlsoHouseIds { get; set; } = new();
 }
