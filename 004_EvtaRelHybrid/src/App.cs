@@ -132,6 +132,8 @@ public sealed class App : Application
         // The shell window, which exists by the time the first component asks for it.
         services.AddSingleton(_ => (IWindowHost)Current.MainWindow);
 
+        // The address the sign-in and About screens show, the one the client calls.
+        services.AddSingleton(new EvtaRel.UI.Services.ApiEndpoint(configuration["ApiSettings:BaseUrl"] ?? string.Empty));
         services.AddRaldalioApiClient(configuration,
             http => http.AddHttpMessageHandler(ClientVersion.Handler), ClientVersion.UserAgent);
         services.AddEvtaRelUi();

@@ -510,7 +510,9 @@ public static class UiServiceCollectionExtensions
         // The head that can hold a crash across a switch (AppHeads.Android) registers a
         // different one instead - there are two because one of the two halves of the Blazor page cannot
         // keep a record at all, let alone across a restart (BIZAPP-9626).
-        services.Add(new ServiceDescriptor(typeof(UI.Services.Diagnostics.ICrashReporter), typeof(UI.Services.Diagnostics.CrashReporter), lifetime));
+        services.Add(new ServiceDescriptor(typeof(UI.Services.Diagnostics.ICrashReporter), sp => new UI.Services.Diagnostics.CrashReporter(
+            () => sp.GetRequiredService<IRaldalioApiClient>(), sp.GetRequiredService<UI.Services.Diagnostics.IProblemStore>(),
+            sp.GetService<Microsoft.Extensions.Logging.ILogger<UI.Services.Diagnostics.CrashReporter>>()), lifetime));
         // TryAdd: a head that registered its own problem store earlier keeps it.
         services.TryAdd(new ServiceDescriptor(typeof(UI.Services.Diagnostics.IProblemStore), typeof(UI.Services.Diagnostics.MemoryProblemStore), lifetime));
         // TryAdd: a head that registered its own diagnostics sink earlier keeps it.

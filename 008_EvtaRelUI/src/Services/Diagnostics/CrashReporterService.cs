@@ -10,7 +10,7 @@ namespace EvtaRel.UI.Services.Diagnostics;
 /// </summary>
 public sealed class CrashReporter : ICrashReporter
 {
-    private readonly IRaldalioApiClient _api;
+    private readonly Lazy<IRaldalioApiClient> _api;
     private readonly IProblemStore _problems;
     private readonly ILogger<CrashReporter>? _logger;
     private readonly object _gate = new();
@@ -19,8 +19,15 @@ public sealed class CrashReporter : ICrashReporter
     private int _suppressed;
 
     public CrashReporter(IRaldalioApiClient api, IProblemStore problems, ILogger<CrashReporter>? logger = null)
+        : this(() => api, problems, logger)
     {
-        _api = api;
+    }
+
+    /// <summary>The API is fetched on the first report sent, so the connection monitor, which the
+    /// API's own handlers read, can hold a reporter without building the API first.</summary>
+    public CrashReporter(Func<IRaldalioApiClient> api, IProblemStore problems, ILogger<CrashReporter>? logger = null)
+    {
+        _api = new Lazy<IRaldalioApiClient>(api);
         _problems = problems;
         _logger = logger;
     }
@@ -63,7 +70,7 @@ public sealed class CrashReporter : ICrashReporter
         if (string.IsNullOrWhiteSpace(whatTheyWereDoing)) return false;
         try
         {
-            return await _api.AddCrashPersonNoteAsync(reference, whatTheyWereDoing.Trim());
+            return await _api.Value.AddCrashPersonNoteAsync(reference, whatTheyWereDoing.Trim());
         }
         catch (Exception exception)
         {
@@ -112,7 +119,7 @@ public sealed class CrashReporter : ICrashReporter
     {
         try
         {
-            await _api.SubmitCrashReportAsync(request);
+            await _api.Value.SubmitCrashReportAsync(request);
             Update(request.Reference!, p => p with { Reported = true, SendFailure = null });
         }
         catch (Exception exception)
