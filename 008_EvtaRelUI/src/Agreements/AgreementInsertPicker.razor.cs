@@ -324,7 +324,7 @@ public class AgreementInsertPicker : ComponentBase
         try
         {
             var clause = await Api.GetAgreementClauseAsync(clauseId);
-            var text = Raldalio.Core.Agreements.ClauseRules.StripHtml(clause?.Display);
+            var text = Raldalio.Core.Clauses.ClauseRules.StripHtml(clause?.Display);
             // Caps the preview at 220 characters and marks the cut with an ellipsis; shorter text
             // is kept whole.
             _prose[clauseId] = text.Length > 220 ? text[..220].TrimEnd() + "…" : text;

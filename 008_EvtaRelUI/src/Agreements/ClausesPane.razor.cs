@@ -1,6 +1,7 @@
 using Raldalio.Application.DTOs.Agreements;
 using Raldalio.Client;
 using Raldalio.Core.Agreements;
+using Raldalio.Core.Clauses;
 using EvtaRel.UI.Components;
 using EvtaRel.UI.Services;
 using EvtaRel.UI.Services.Editors;
@@ -179,7 +180,7 @@ public partial class ClausesPane : ComponentBase, IDisposable
                     // When archived clauses are shown, the count comes from the rows already read,
                     // so no second call is made. Otherwise a second read with includeArchived
                     // supplies it, and it belongs to the same ListRead as the rows.
-                    var archived = _showArchived ? rows.Count : (await Api.GetAgreementClausesAsync(includeArchived: true)).Count;
+                    var archived = _showArchived ? rows.Count : (await Api.GetAgreementClausesAsync(archived: true)).Count;
                     return new ListRead(rows, archived);
                 },
                 read =>

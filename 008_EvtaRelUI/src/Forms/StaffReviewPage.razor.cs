@@ -8,6 +8,7 @@ using Raldalio.Application.DTOs.StaffReviews;
 using Raldalio.Client;
 using Raldalio.Core.Forms;
 using Raldalio.Core.StaffReviews;
+using EvtaRel.UI.Helpers;
 using EvtaRel.UI.Services;
 using EvtaRel.UI.Services.Editors;
 using EvtaRel.UI.Shell;

@@ -27,7 +27,7 @@ public sealed partial class AreaCardReads
         // because a missing date sorts as DateTime.MaxValue. The "Oldest waiting since" detail
         // depends on this order, since it reads mine[0].
         var mine = all
-            .Where(f => f.FormType == typeKey && (expense ? f.Status == "approve_expense" : f.Status == "approve_pay_q"))
+            .Where(f => f.TypeKey == typeKey && (expense ? f.Status == "approve_expense" : f.Status == "approve_pay_q"))
             .OrderByDescending(f => f.Overdue).ThenBy(f => f.WaitingSince ?? DateTime.MaxValue).ToList();
 
         var overdue = mine.Count(f => f.Overdue);
@@ -51,8 +51,8 @@ public sealed partial class AreaCardReads
                 new("overdue", N(overdue), overdue > 0)
             ],
             Rows = mine.Select(f => new AreaRow(
-                $"{f.UserName} · {f.StatusLabel}",
-                $"{f.RecordDate?.ToString("d MMM", CultureInfo.CurrentCulture) ?? "no date"}" +
+                $"{f.AuthorName} · {f.Status}",
+                $"{f.SubmittedAt?.ToString("d MMM", CultureInfo.CurrentCulture) ?? "no date"}" +
                 $"{(f.Overdue ? "  ·  due" : string.Empty)}",
                 f.Overdue)).ToList(),
             Empty = empty

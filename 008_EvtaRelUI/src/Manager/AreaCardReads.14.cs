@@ -161,7 +161,7 @@ public sealed partial class AreaCardReads
             // Critical part. Both figures were rounded to tenths first, so the segments add up to
             // the shown total.
             return (hours, crit, new DsChartColumn(day.ToString("ddd"),
-                [new(critKey.Key, crit, Hrs(crit)), new(otherKey.Key, hours - crit, Hrs(hours - crit))]) { Cap = day.ToString("M"), Says = tip });
+                [new(critKey, crit, Hrs(crit)), new(otherKey, hours - crit, Hrs(hours - crit))]) { Cap = day.ToString("M"), Says = tip });
         }).ToList();
 
         double tallest = columns.Max(c => c.hours);
@@ -179,7 +179,7 @@ public sealed partial class AreaCardReads
         string say = (total > 0
             ? Hrs(total) + " open over the next 14 days, the most (" + RosterTenths(busiest.hours) + ") on " + busiest.day.ToString("dddd d MMMM") + ". "
               + Plural(critShifts, "Critical open shift", "Critical open shifts") + "."
-            : "No hours are open in the next 14 days.") + " " + string.Join(" ", columns.Select(c => c.Item3.Tip));
+            : "No hours are open in the next 14 days.") + " " + string.Join(" ", columns.Select(c => c.Item3.Says));
 
         return new AreaChart(say)
         {

@@ -121,7 +121,7 @@ public partial class MeetingDrawer : ComponentBase, IDisposable
     /// <summary>The days the meeting repeats on, for the line under the repeat editor.</summary>
     private IReadOnlyList<DateTime> RepeatDays =>
         _repeat.Recurrence is { } r
-            ? MeetingRepeatRules.Days(Day, r.RuleType, r.Interval, r.WeekDays, r.DayOfMonth, r.WeekOfMonth, r.Month, r.EndDate, r.Count)
+            ? Raldalio.Core.Property.PropertyRepeatRules.Days(Day, r.RuleType, r.Interval, r.WeekDays, r.DayOfMonth, r.WeekOfMonth, r.Month, r.EndDate, r.Count)
             : [Day];
 
     private DateTime Day => _day ?? DateTime.Today;
@@ -299,7 +299,7 @@ public partial class MeetingDrawer : ComponentBase, IDisposable
         try
         {
             await Task.Delay(250, cts.Token);
-            var page = await Api.GetUsersAsync(userTypes: [UserType.Parent], includeParents: true, search: _search.Trim(), pageSize: 8);
+            var page = await Api.GetUsersAsync(userTypes: [UserType.Parent], search: _search.Trim(), pageSize: 8);
             if (cts.IsCancellationRequested) return;
             // People already co-hosting are left out of the results, so the same person cannot be
             // added twice from one list.

@@ -258,7 +258,7 @@ public partial class HouseCoverGrid : ComponentBase, IAsyncDisposable
             builder.AddAttribute(81, "data-pay", c.Paid ? "1" : "0");
             builder.AddAttribute(82, "data-past", past ? "1" : "0");
             builder.AddAttribute(83, "data-now", running ? "1" : null);
-            builder.AddAttribute(84, "data-rep", ChangedFromSeries(c) ? "c" : null);
+            builder.AddAttribute(84, "data-rep", c.ChangedFromSeries ? "c" : null);
             builder.AddAttribute(85, "data-key", c.Key);
             builder.AddAttribute(86, "style", Place(day, piece.Start, piece.End) + WordsAt(piece, free));
             builder.AddAttribute(87, "aria-disabled", opens ? null : "true");
@@ -569,7 +569,7 @@ public partial class HouseCoverGrid : ComponentBase, IAsyncDisposable
   /// <summary>A card's accessible name: who, what kind, when, and what was changed from its series.</summary>
   private static string CardTitle(ApptShiftCardDto c, ApptKindDto? kind)
     => $"{c.WorkerName ?? "Open shift"}, {kind?.Name ?? "shift"}, {HouseRosterRules.When(c.Start, c.End)}"
-       + (ChangedFromSeries(c) ? " · changed from its repeating shift" + ChangeWords(c) : "");
+       + (c.ChangedFromSeries ? " · changed from its repeating shift" + ChangeWords(c) : "");
 
   /// <summary>What was changed on a shift, or whose it was before it was opened.</summary>
   private static string ChangeWords(ApptShiftCardDto c) => (c.ChangedWhat is { Length: > 0 } w ? ": " + w : null)
@@ -630,7 +630,7 @@ public partial class HouseCoverGrid : ComponentBase, IAsyncDisposable
         v.ClientName + (whole ? "" : ", " + RosterView.Span(v.Start, v.End))));
     }
     if (c.WorkerId is null && c.VacatedWorkerName is { } gone) { shorts.Add(new("Open", "was " + gone + "'s")); }
-    if (ChangedFromSeries(c) && c.ChangedWhat is { Length: > 0 } change) { shorts.Add(new("Changed", change)); }
+    if (c.ChangedFromSeries && c.ChangedWhat is { Length: > 0 } change) { shorts.Add(new("Changed", change)); }
     var outcome = c.Outcome is { } o ? OutcomeWord(o) : c.WorkerId is null ? "Not filled" : null;
     // A recorded outcome reads as done, an unfilled shift as needing attention, and any other as
     // quiet.

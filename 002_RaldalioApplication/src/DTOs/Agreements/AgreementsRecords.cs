@@ -52,16 +52,25 @@ public sealed class LineAgreementRowDto
 {
 }
 
+/// <summary>A template that holds a clause, at the clause version it holds.</summary>
 public sealed class SaClauseHolderDto
 {
+    public string Name { get; set; } = string.Empty;
+    public string? ServiceTypeName { get; set; }
+    public int? VersionNumber { get; set; }
+    public bool IsActive { get; set; }
 }
 
 public sealed class SaClauseListDto
 {
-    public List<string> Category { get; set; } = new();
+    public string Category { get; set; } = string.Empty;
     public int Id { get; set; }
     public string Key { get; set; } = string.Empty;
-    public List<string> Name { get; set; } = new();
+    public string Name { get; set; } = string.Empty;
+    /// <summary>The line under the name in the list.</summary>
+    public string? Subtitle { get; set; }
+    /// <summary>A clause started and never given wording.</summary>
+    public bool IsAbandoned { get; set; }
 }
 
 public sealed class SaClauseSaveRequest
@@ -105,9 +114,11 @@ public sealed class SaMailTokenDto
 
 public sealed class SaPlaceholderDto
 {
+    public string Category { get; set; } = string.Empty;
     public string Example { get; set; } = string.Empty;
     public string Key { get; set; } = string.Empty;
-    public string Resolved { get; set; } = string.Empty;
+    /// <summary>Whether it resolves for the preview client.</summary>
+    public bool Resolved { get; set; }
 }
 
 public sealed class SaPreviewChoiceDto
@@ -124,8 +135,11 @@ public sealed class SaPrintOptionDto
     public bool On { get; set; }
 }
 
+/// <summary>A placeholder and what it resolves to for the preview client.</summary>
 public sealed class SaResolvedTokenDto
 {
+    public string Key { get; set; } = string.Empty;
+    public string Value { get; set; } = string.Empty;
 }
 
 public sealed class SaSectionPrintRequest

@@ -17,6 +17,8 @@ namespace Raldalio.Application.DTOs.Mail
     {
         public MailCountsDto Counts { get; set; } = new();
         public List<MailThreadRowDto> Rows { get; set; } = new();
+        /// <summary>How many rows the view holds in all, of which Rows is one page.</summary>
+        public int Total { get; set; }
     }
 
     /// <summary>How many threads there are in each view of the inbox.</summary>

@@ -41,10 +41,17 @@ public sealed class MeetingAffectedRowDto
     public int WorkerId { get; set; }
     public int[] TeamIds { get; set; } = [];
     public string WorkerName { get; set; } = string.Empty;
+    public DateTime? RecordedAt { get; set; }
+    public string? RecordedByName { get; set; }
 }
 
 public sealed class MeetingAttendeeDto
 {
+    public string Name { get; set; } = string.Empty;
+    public bool IsGuest { get; set; }
+    public DateTime JoinedAt { get; set; }
+    public int Answered { get; set; }
+    public string? Table { get; set; }
 }
 
 public sealed class MeetingPersonDto
@@ -57,23 +64,39 @@ public sealed class MeetingPersonDto
     public string? Table { get; set; }
     public int UserId { get; set; }
     public int[] TeamIds { get; set; } = [];
+    public string? Position { get; set; }
+    public string? TeamName { get; set; }
 }
 
 public sealed class MeetingRefresherDto
 {
     public int AnsweredCount { get; set; }
     public string? RightAnswer { get; set; }
-    public string RightPercent { get; set; } = string.Empty;
+    public string Text { get; set; } = string.Empty;
+    public int? RightPercent { get; set; }
     public string? Source { get; set; }
     public string? Topic { get; set; }
 }
 
 public sealed class MeetingRegisterRowDto
 {
+    public int? UserId { get; set; }
+    public string Name { get; set; } = string.Empty;
+    public string? TeamName { get; set; }
+    public string? Table { get; set; }
+    public MeetingRegisterStanding Standing { get; set; }
+    public string CameWords { get; set; } = string.Empty;
+    public string RosterWords { get; set; } = string.Empty;
+    public int? Answered { get; set; }
 }
 
 public sealed class MeetingTeamProgressDto
 {
     public int InTheWay { get; set; }
     public int ToCall { get; set; }
+    public int TeamId { get; set; }
+    public string Name { get; set; } = string.Empty;
+    public string? LeaderName { get; set; }
+    public int People { get; set; }
+    public int OnRoster { get; set; }
 }

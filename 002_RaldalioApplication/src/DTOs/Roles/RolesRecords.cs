@@ -43,6 +43,7 @@ public sealed class PositionRecordAccessDto
     public int RoleId { get; set; }
     public string RoleName { get; set; } = string.Empty;
     public string AuthorityLevel { get; set; } = string.Empty;
+    public int Rank { get; set; }
     /// <summary>How many people hold the position.</summary>
     public int People { get; set; }
 }
