@@ -20,19 +20,19 @@ public sealed partial class AreaCardReads
         // day fetches again. The by-date list may hold bookings that are not on today, so it is
         // filtered below.
         var all = await Shared($"bookings-{Today:yyyyMMdd}", () =>
-                api.Rows<PropertyBookingDto>("property/booking/by-date", new() { ["date"] = Today.ToString("yyyy-MM-dd") }));
+                api.GetPropertyBookingsAsync(Today, Today.AddDays(1)));
         var bookings = all
             .Where(b => PropertyBookingRules.OnDay(b, Today))
             .OrderBy(b => b.Start)
             .ToList();
-        // Only Booked and Out bookings hold a car. A car whose booking has ReturnLogged counts as
+        // Only Booked and Out bookings hold a car. A car whose booking is Returned counts as
         // free again.
         var live = bookings.Where(b => b.State is PropertyBookingState.Booked or PropertyBookingState.Out).ToList();
 
         var fleet = index.Live.Where(index.IsPoolCar).ToList();
         // A car is free if no live booking names it. With a fleet of 5 and three live bookings on
         // two cars, 3 are free.
-        var free = fleet.Count(i => !live.Any(b => b.ItemId == i.Id));
+        var free = fleet.Count(i => !live.Any(b => b.CarItemId == i.Id));
         // This counts across every fetched booking, not only today's, so a car not brought back
         // still raises the card's flag and its count.
         var notBackCount = all.Count(b => b.NotBroughtBack);
@@ -45,11 +45,11 @@ public sealed partial class AreaCardReads
                 new("out", N(live.Count(b => b.State == PropertyBookingState.Out))),
                 .. notBackCount > 0 ? new[] { new AreaCount("not brought back", N(notBackCount), true) } : [],
             ],
-            Rows = bookings.Where(b => b.State != PropertyBookingState.NotBroughtBack)
+            Rows = bookings.Where(b => !b.NotBroughtBack)
                 .Select(b => new AreaRow($"{b.CarIdent} · {b.BookedBy}",
                     PropertyBookingRules.Span(b) + " · " + (b.NotBroughtBack ? "not brought back"
                         : b.State switch { PropertyBookingState.Out => "out",
-                                           PropertyBookingState.ReturnLogged => "back",
+                                           PropertyBookingState.Returned => "back",
                                            _ => "booked" }),
                     b.NotBroughtBack))
                 .ToList(),
@@ -65,7 +65,7 @@ public sealed partial class AreaCardReads
     public async Task<AreaFigure> FacilitiesAsync(IRaldalioApiClient api, bool fleet)
     {
         var index = await PropertyAsync(api);
-        var items = index.Centre.Attention.Where(a => !fleet || a.IsVehicle).OrderBy(a => a.Order).ToList();
+        var items = index.Centre.Attention.Where(a => !fleet || a.Group == "Vehicle dates").OrderBy(a => a.Order).ToList();
         // The headline counts distinct items, because one item can carry several entries. A
         // vehicle with both WoF and registration lapsed counts once here but adds to both the
         // lapsed and due-soon counts below.
@@ -84,7 +84,7 @@ public sealed partial class AreaCardReads
                       }
                     : items.GroupBy(a => a.Group).OrderByDescending(g => g.Count()).Take(3)
                         .Select(g => new AreaCount(g.Key.ToLowerInvariant(), N(g.Count()))).ToList(),
-                Rows = items.Select(a => new AreaRow(a.Name, a.Detail)).ToList(),
+                Rows = items.Select(new AttentionScope { fleet = fleet, index = index }.Row).ToList(),
                 Empty = fleet ? "Every vehicle's dates are in order." : "Nothing needs attention.",
             };
     }

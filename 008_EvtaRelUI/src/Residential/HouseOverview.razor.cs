@@ -681,7 +681,7 @@ public class HouseOverview : ComponentBase, IDisposable
         Field(builder, 10, "First payment", (tenancy.FirstPayment is { } first ? ResidentialCentreRules.Day(first) : "Not recorded")
             + (tenancy.InAdvance ? " · in advance" : ""));
         // Bond is always formatted as money, never "Not recorded".
-        Field(builder, 11, "Bond", ResidentialCentreRules.Money(tenancy.Bond));
+        Field(builder, 11, "Bond", ResidentialCentreRules.Money(tenancy.Bond ?? 0m));
         Field(builder, 12, "Property manager", tenancy.ManagerName ?? "Not recorded");
         Field(builder, 13, "Property manager phone", tenancy.ManagerPhone ?? "Not recorded");
         Field(builder, 14, "Property manager email", tenancy.ManagerEmail ?? "Not recorded", wide: true);

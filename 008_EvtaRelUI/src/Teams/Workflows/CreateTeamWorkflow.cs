@@ -123,7 +123,6 @@ public sealed class CreateTeamWorkflow : TeamWorkflow
         {
             var page = await _api.GetUsersAsync(
                 userTypes: new[] { UserType.Staff, UserType.Volunteer },
-                clientGroupIds: null,
                 isActive: true,
                 pageSize: 200);
 
