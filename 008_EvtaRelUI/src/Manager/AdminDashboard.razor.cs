@@ -380,7 +380,7 @@ public class AdminDashboard : ComponentBase, IDisposable
 
         // The figures above the braces are one answer and land at once; the panels below it are each
         // their own questions, and a barrier here would hold the slowest of them above the work list.
-        var core = Api.GetAdminDashboardPartAsync(AdminDashboardPart.Core);
+        var core = Api.GetAdminDashboardPartAsync(AdminDashboardPart.Frame);
         // All four requests start together, before the core is awaited, so the panels' round trips
         // overlap the core's rather than queue behind it.
         var money = Api.GetAdminDashboardPartAsync(AdminDashboardPart.Money);

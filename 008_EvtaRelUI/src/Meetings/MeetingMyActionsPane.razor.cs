@@ -107,7 +107,7 @@ public class MeetingMyActionsPane : ComponentBase, IDisposable
         new GridColumn<MeetingActionDto>
         {
             Key = "meeting", Label = "Meeting", Width = "minmax(180px,1fr)", Value = r => r.MeetingTitle,
-            Sub = r => MeetingsCentreRules.When(r.MeetingStartsAt), Filter = true
+            Sub = r => MeetingsCentreRules.When(r.MeetingStartsAt, null), Filter = true
         },
         new GridColumn<MeetingActionDto>
             { Key = "with", Label = "With", Width = "minmax(140px,1fr)", Value = r => string.Join(", ", r.People.Select(p => p.Name)), Tone = "muted" },

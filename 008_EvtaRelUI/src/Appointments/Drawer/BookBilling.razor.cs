@@ -44,7 +44,7 @@ public class BookBilling : ComponentBase
     /// <summary>
     /// Only staff with the Staff role are billed. Other roles on the booking add no time.
     /// </summary>
-    private int Billed => Booking.Staff.Count(s => s.Role == ApptStaffRole.Staff);
+    private int Billed => Booking.Staff.Count(s => s.Role != Raldalio.Core.Roster.BookingRole.Buddy);
 
     private IReadOnlyList<int> Slices => DrawerSplit.Current(Booking, Check, Span, Step, Least);
 
@@ -62,7 +62,7 @@ public class BookBilling : ComponentBase
         get
         {
             if (!Paid) return "Not paid";
-            var n = Booking.Staff.Count(s => s.Role == ApptStaffRole.Staff);
+            var n = Booking.Staff.Count(s => s.Role != Raldalio.Core.Roster.BookingRole.Buddy);
             return n == 0 ? "–" : n + (n == 1 ? " staff member" : " staff members") + " paid " + BookingRules.Length(Span) + " each";
         }
     }
