@@ -297,6 +297,8 @@ public static class UiServiceCollectionExtensions
             sp.GetRequiredService<AuthFlow>().Cleared += unread.Clear;
             return unread;
         }, lifetime));
+        // One per open window: the forms that inject it register what they still hold.
+        services.TryAddScoped<EditorRegistry>();
         services.Add(new ServiceDescriptor(typeof(MailDrafts), sp =>
         {
             var drafts = new MailDrafts();
