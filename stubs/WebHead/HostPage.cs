@@ -20,14 +20,15 @@ public class HostPage : ComponentBase
             + "<base href=\"/\" /><title>Raldalio</title>"
             + "<link rel=\"stylesheet\" href=\"_content/EvtaRel.UI/app.css\" />");
         builder.OpenComponent<HeadOutlet>(5);
-        builder.AddComponentRenderMode(RenderMode.InteractiveServer);
+        builder.AddComponentRenderMode(new InteractiveServerRenderMode(prerender: false));
         builder.CloseComponent();
         builder.CloseElement();
         builder.OpenElement(6, "body");
         builder.OpenElement(7, "div");
         builder.AddAttribute(8, "id", "app");
         builder.OpenComponent<Routes>(9);
-        builder.AddComponentRenderMode(RenderMode.InteractiveServer);
+        // As in the WPF web view, the UI renders in the live session only, never prerendered.
+        builder.AddComponentRenderMode(new InteractiveServerRenderMode(prerender: false));
         builder.CloseComponent();
         builder.CloseElement();
         builder.AddMarkupContent(10, "<script src=\"_content/EvtaRel.UI/globals.js\"></script>"

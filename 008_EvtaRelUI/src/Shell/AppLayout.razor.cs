@@ -34,6 +34,9 @@ public partial class AppLayout : LayoutComponentBase, IAsyncDisposable
     private const int ForcedFloorWidth = 1024;
 
     private FreshnessTracker? _freshness;
+
+    // The panes under the layout register with it; the title bar's refresh reads it.
+    protected override void OnInitialized() => _freshness = new();
     private DotNetObjectReference<AppLayout>? _self;
     private IJSObjectReference? _shellModule;
     private IJSObjectReference? _windowWatch;
