@@ -530,9 +530,9 @@ public sealed partial class AreaCardReads {
 	/// Cash-outs waiting to go to pay, one row for each staff member's request.
 	/// </summary>
 	async Task<AreaFigure> PayrollCashOutsAsync(IRaldalioApiClient api) {
-		var cashouts = await Shared("pay-cashouts", () => api.GetPayCashOutsAsync());
+		var cashouts = await Shared("pay-cashouts", () => api.GetPayRunCashOutsAsync());
 		// Each cash-out becomes one row, in the order the service returned them.
-		var rows = cashouts.Select(c => new AreaRow(c.StaffName, c.Line)).ToList();
+		var rows = cashouts.Select(c => new AreaRow(c.Name, $"{c.TypeName} · {c.AmountWords}")).ToList();
 
 		return new AreaFigure(
 			$"{N(cashouts.Count)} {Plural(cashouts.Count, "cash-out", "cash-outs")}",
@@ -623,7 +623,7 @@ public sealed partial class AreaCardReads {
 	/// <summary>Waiting on another staff member short of the payroll or a
 	/// full manager.</summary>
 	static bool PayFormOpen(FormListRowDto r) =>
-		r.State is FormRecordState.AwaitingApproval or FormRecordState.AwaitingChange;
+		r.State is FormRecordState.AtWorker or FormRecordState.AwaitingSignOff;
 
 	/// <summary>Who is holding a pay form right now.</summary>
 	static string? PayFormWith(FormListRowDto r) =>
