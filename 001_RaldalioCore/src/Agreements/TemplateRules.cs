@@ -48,6 +48,7 @@ public static class TemplateRules
             or SaSectionType.DomainAchievedGoals or SaSectionType.AchievedGoals
             or SaSectionType.DomainEndedGoals or SaSectionType.EndedGoals
                                                                         => SaSectionKind.Plan,
+        >= SaSectionType.GoalPortion and <= SaSectionType.BillingRate  => SaSectionKind.Plan,
         _ => SaSectionKind.Structure,
     };
 

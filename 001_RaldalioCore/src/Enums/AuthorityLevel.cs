@@ -35,5 +35,6 @@ public enum AuthorityLevel
     Broker = 9,
     /// <summary>A position that reaches across organisations.</summary>
     CrossTenant = 10,
+    CEO = 11,
     Everything = SystemAdmin,
 }

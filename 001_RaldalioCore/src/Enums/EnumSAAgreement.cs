@@ -115,6 +115,29 @@ namespace Raldalio.Core.Enums
 
         /// <summary>Personal plan: top-level Goals that have ended section.</summary>
         EndedGoals = 51,
+        // The plan sections Insert offers from the client's plan, grouped on screen by structure,
+        // narrative, life domain, flat and money.
+        GoalPortion = 60,
+        SimpleGoals = 61,
+        SubGoals = 62,
+        UserFields = 63,
+        FullNarrative = 64,
+        DomainGroupedPortions = 65,
+        DomainGroupedGoals = 66,
+        DomainGroupedSubGoals = 67,
+        DomainAreaOfNeed = 68,
+        DomainAppointments = 69,
+        DomainCareProviders = 70,
+        DomainTechniques = 71,
+        SingleStepGoals = 72,
+        AllSubGoals = 73,
+        AllTechniques = 74,
+        TechniqueSummary = 75,
+        AllNotesMostRecent = 76,
+        AllNotesChronological = 77,
+        AllDocuments = 78,
+        PersonalBudget = 79,
+        BillingRate = 80,
     }
 
     /// <summary>Which agreements a template section prints on.</summary>

@@ -239,6 +239,8 @@ namespace Raldalio.Core.Funding
         Credited = Credit,
         /// <summary>Only entered, not yet asked for anything: the state a pay-in-advance starts from.</summary>
         InfoOnly = Pending,
+        /// <summary>Priced for the payee and not yet claimed: only its invoice can be opened.</summary>
+        Quoted = 9,
     }
 
     public enum PlanCopyKind

@@ -12,5 +12,7 @@ namespace Raldalio.Core.Governance
         EmploymentAgreement = 4,
         Resource = 5,
         Report = 6,
+        /// <summary>A meeting's minutes, written by the minute taker and approved at the meeting.</summary>
+        Minutes = 7,
     }
 }

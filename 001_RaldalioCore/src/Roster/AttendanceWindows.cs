@@ -57,4 +57,68 @@ public static class AttendanceWindows
         AttendanceDocumentNeed.Note => "note",
         _ => "journal entry or note",
     };
+
+    /// <summary>
+    /// The range each check-in and check-out setting may take, both ends inclusive, where the
+    /// service sends none of its own. The yes/no settings take 0 or 1; the choices their values.
+    /// </summary>
+    public static readonly IReadOnlyDictionary<string, (int Min, int Max)> SettingRanges =
+        new Dictionary<string, (int Min, int Max)>(StringComparer.Ordinal)
+        {
+            ["CheckInOpensMinutes"] = (0, 120),
+            ["ReviewLateInMinutes"] = (0, 120),
+            ["CheckInMissedMinutes"] = (0, 240),
+            ["MissedCheckInAlertMinutes"] = (0, 240),
+            ["ReviewEarlyOutMinutes"] = (0, 120),
+            ["ReviewLateOutMinutes"] = (0, 240),
+            ["CheckOutOpenHours"] = (1, 24),
+            ["NoCheckOutMinutes"] = (0, 1440),
+            ["CheckOutMissedOnNextCheckIn"] = (0, 1),
+            ["ApproveCleanCheckOut"] = (0, 1),
+            ["LocationAtMissedCheckOut"] = (0, 1),
+            ["ReviewFarMetres"] = (0, 5000),
+            ["GpsAccuracyHintMetres"] = (0, 5000),
+            ["ReviewAccuracyAllowanceMetres"] = (0, 5000),
+            ["BetterFixMinutes"] = (0, 60),
+            ["CheckOutDocumentation"] = (1, 3),
+            ["DocumentationKind"] = (1, 4),
+            ["DocumentationLookBackDays"] = (0, 90),
+            ["MedicationNoteCategory"] = (0, int.MaxValue),
+            ["TrendTimes"] = (1, 50),
+            ["TrendPercent"] = (1, 100),
+            ["TrendWeeks"] = (1, 52),
+            ["TrendMinShifts"] = (1, 100),
+            ["TrendCountFar"] = (0, 1),
+        };
+
+    /// <summary>A setting's value in <paramref name="s"/> by its key, a yes/no as 1 or 0; zero for
+    /// a key not in <see cref="SettingRanges"/>.</summary>
+    public static int ValueOf(RosterSettings s, string key) => key switch
+    {
+        "CheckInOpensMinutes" => s.CheckInOpensMinutes,
+        "ReviewLateInMinutes" => s.ReviewLateInMinutes,
+        "CheckInMissedMinutes" => s.CheckInMissedMinutes,
+        "MissedCheckInAlertMinutes" => s.MissedCheckInAlertMinutes,
+        "ReviewEarlyOutMinutes" => s.ReviewEarlyOutMinutes,
+        "ReviewLateOutMinutes" => s.ReviewLateOutMinutes,
+        "CheckOutOpenHours" => s.CheckOutOpenHours,
+        "NoCheckOutMinutes" => s.NoCheckOutMinutes,
+        "CheckOutMissedOnNextCheckIn" => s.CheckOutMissedOnNextCheckIn ? 1 : 0,
+        "ApproveCleanCheckOut" => s.ApproveCleanCheckOut ? 1 : 0,
+        "LocationAtMissedCheckOut" => s.LocationAtMissedCheckOut ? 1 : 0,
+        "ReviewFarMetres" => s.ReviewFarMetres,
+        "GpsAccuracyHintMetres" => s.GpsAccuracyHintMetres,
+        "ReviewAccuracyAllowanceMetres" => s.ReviewAccuracyAllowanceMetres,
+        "BetterFixMinutes" => s.BetterFixMinutes,
+        "CheckOutDocumentation" => (int)s.CheckOutDocumentation,
+        "DocumentationKind" => (int)s.DocumentationKind,
+        "DocumentationLookBackDays" => s.DocumentationLookBackDays,
+        "MedicationNoteCategory" => s.MedicationNoteCategory,
+        "TrendTimes" => s.TrendTimes,
+        "TrendPercent" => s.TrendPercent,
+        "TrendWeeks" => s.TrendWeeks,
+        "TrendMinShifts" => s.TrendMinShifts,
+        "TrendCountFar" => s.TrendCountFar ? 1 : 0,
+        _ => 0,
+    };
 }

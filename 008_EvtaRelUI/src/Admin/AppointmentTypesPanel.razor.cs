@@ -491,8 +491,8 @@ public class AppointmentTypesPanel : ComponentBase, IDisposable
         b.AddComponentParameter(13, nameof(DsDateField<string>.Min), Iso(draft.Earliest));
         b.AddComponentParameter(14, nameof(DsDateField<string>.Value), Iso(draft.From));
         b.AddComponentParameter(15, nameof(DsDateField<string>.Disabled), !CanWrite);
-        b.AddComponentParameter(16, nameof(DsDateField<string>.LabelledBy), "aty-from-nm");
-        b.AddComponentParameter(17, nameof(DsDateField<string>.DescribedBy), "aty-from-cap");
+        b.AddComponentParameter(16, "aria-labelledby", "aty-from-nm");
+        b.AddComponentParameter(17, "aria-describedby", "aty-from-cap");
         b.AddComponentParameter(18, nameof(DsDateField<string>.OnChange),
             EventCallback.Factory.Create<ChangeEventArgs>(this, PickFrom));
         b.CloseComponent();

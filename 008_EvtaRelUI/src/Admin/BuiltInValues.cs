@@ -134,7 +134,7 @@ public static class BuiltInValues
     /// <summary>One behaviour's meaning, as the behaviour choice box explains it.</summary>
     public static string BehaviourMeans(WorkCategory c) => c switch
     {
-        WorkCategory.Direct =>
+        WorkCategory.Support =>
             "Support for a client, on one of their service lines. Its shifts carry the client's routines, and a second support worker with the same client at the same time is read as a handover.",
         WorkCategory.Sleepover =>
             "A night at a client's. It is drawn across the night and carries the client's routines like a support shift. On a public holiday the pay run pays it under the sleepover holiday codes.",
@@ -156,7 +156,7 @@ public static class BuiltInValues
     public static IReadOnlyList<WorkCategory> Behaviours =>
     [
         .. WorkKindSettings.Addable,
-        .. Enum.GetValues<WorkCategory>().Where(c => !WorkKindSettings.Addable.Contains(c)),
+        .. Enum.GetValues<WorkCategory>().Distinct().Where(c => !WorkKindSettings.Addable.Contains(c)),
     ];
 
     /// <summary>
@@ -198,7 +198,7 @@ public static class BuiltInValues
                     [
                         new(AppointmentTypeDraft.ClientsWord(WorkClientRule.Required), "Booked for a client, on one of their service lines. It cannot be booked without one."),
                         new(AppointmentTypeDraft.ClientsWord(WorkClientRule.Optional), "Booked with a client or without one."),
-                        new(AppointmentTypeDraft.ClientsWord(WorkClientRule.NotApplicable), "Never booked for a client: time the staff member spends on something else."),
+                        new(AppointmentTypeDraft.ClientsWord(WorkClientRule.None), "Never booked for a client: time the staff member spends on something else."),
                     ],
                     "Booking a shift.",
                     "A supervision is always booked for the staff member and the supervisor, with no client."),
@@ -279,8 +279,8 @@ public static class BuiltInValues
                 Setting(AppointmentTypeDraft.Field.OnLeave,
                     "What happens to a booked shift of the type when the staff member's leave over it is approved.",
                     [
-                        new(AppointmentTypeDraft.LeaveWord(WorkOnLeave.KeepBooked), "The shift stays booked, open for someone else to cover."),
-                        new(AppointmentTypeDraft.LeaveWord(WorkOnLeave.ComeOff), "The shift comes off the roster."),
+                        new(AppointmentTypeDraft.LeaveWord(WorkOnLeave.OpensForCover), "The shift stays booked, open for someone else to cover."),
+                        new(AppointmentTypeDraft.LeaveWord(WorkOnLeave.Removed), "The shift comes off the roster."),
                     ],
                     "Approving a leave form."),
             ]),
@@ -297,9 +297,9 @@ public static class BuiltInValues
                 Setting(AppointmentTypeDraft.Field.PayFrom,
                     "Where a paid shift's pay code comes from. Asked only when the type is paid.",
                     [
-                        new(AppointmentTypeDraft.PayFromWord(WorkPayCodeFrom.ShiftType),
+                        new(AppointmentTypeDraft.PayFromWord(WorkPayCodeFrom.Kind),
                             "Every shift is paid under the type's own pay code, whoever the client is."),
-                        new(AppointmentTypeDraft.PayFromWord(WorkPayCodeFrom.ClientFunding),
+                        new(AppointmentTypeDraft.PayFromWord(WorkPayCodeFrom.Funding),
                             "Each shift is paid under the pay code its client's service type carries, so one type can pay differently for different clients. A shift with no funded client falls back to the type's own code."),
                     ],
                     "The pay run.",
@@ -320,7 +320,7 @@ public static class BuiltInValues
                 Setting(AppointmentTypeDraft.Field.CheckIn,
                     "Whether the staff member checks in and out of a shift of the type.",
                     [
-                        new(AppointmentTypeDraft.CheckInWord(WorkCheckIn.App), "The staff member checks in and out on the phone app. On time, the shift is approved automatically; late, early or away from the place, it goes to review."),
+                        new(AppointmentTypeDraft.CheckInWord(WorkCheckIn.Phone), "The staff member checks in and out on the phone app. On time, the shift is approved automatically; late, early or away from the place, it goes to review."),
                         new(AppointmentTypeDraft.CheckInWord(WorkCheckIn.None), "Nobody checks in. The shift is approved automatically once it ends."),
                     ],
                     "The phone app, Variance review and approvals."),
@@ -348,9 +348,9 @@ public static class BuiltInValues
                 Setting(AppointmentTypeDraft.Field.Km,
                     "How the mileage for a shift of the type is worked out.",
                     [
-                        new(AppointmentTypeDraft.KmWord(WorkKmPolicy.ActualDrive), "Mileage is worked out from the day's drives between shifts."),
-                        new(AppointmentTypeDraft.KmWord(WorkKmPolicy.ClaimedManually), "Only the km the staff member claims on the shift are paid."),
-                        new(AppointmentTypeDraft.KmWord(WorkKmPolicy.NoKm), "No mileage is paid for it."),
+                        new(AppointmentTypeDraft.KmWord(WorkKmPolicy.Routed), "Mileage is worked out from the day's drives between shifts."),
+                        new(AppointmentTypeDraft.KmWord(WorkKmPolicy.ClaimedOnly), "Only the km the staff member claims on the shift are paid."),
+                        new(AppointmentTypeDraft.KmWord(WorkKmPolicy.None), "No mileage is paid for it."),
                     ],
                     "Variance review and the pay run.",
                     "A shift held by phone pays no mileage, whatever the type says."),
@@ -472,34 +472,34 @@ public static class BuiltInValues
     public static string ClaimStatusMeans(ServiceClaimStatus s) => s switch
     {
         ServiceClaimStatus.Pending => "Recorded. Nothing has happened to it yet.",
-        ServiceClaimStatus.InCurrentDirectCredit => "In the current direct credit. It cannot be changed.",
-        ServiceClaimStatus.Lock => "Parked on purpose, for a query on the payee invoice or a missing receipt. The direct credit passes over it.",
+        ServiceClaimStatus.PaymentSubmitted => "In the current direct credit. It cannot be changed.",
+        ServiceClaimStatus.OnHold => "Parked on purpose, for a query on the payee invoice or a missing receipt. The direct credit passes over it.",
         ServiceClaimStatus.Denied => "Denied by the reviewer. It draws nothing from the funding.",
-        ServiceClaimStatus.DisplayPaid => "Paid out. It cannot be changed. Only a paid claim is invoiced to the funder.",
-        ServiceClaimStatus.CreditToClient => "A credit back to the client.",
-        ServiceClaimStatus.RefundedToFunder => "Money returned to the funder. It cannot be changed.",
-        ServiceClaimStatus.FutureDated => "Dated ahead: committed, and not yet drawn.",
-        ServiceClaimStatus.Filled => "Paid before the service was delivered.",
+        ServiceClaimStatus.Paid => "Paid out. It cannot be changed. Only a paid claim is invoiced to the funder.",
+        ServiceClaimStatus.Credit => "A credit back to the client.",
+        ServiceClaimStatus.Refunded => "Money returned to the funder. It cannot be changed.",
+        ServiceClaimStatus.Future => "Dated ahead: committed, and not yet drawn.",
+        ServiceClaimStatus.PayInAdvance => "Paid before the service was delivered.",
         _ => "Set aside against a future cost rather than paid out.",
     };
 
     /// <summary>What a service category's funding is: a sum, hours or a daily rate.</summary>
     public static string CategoryMeans(ServiceCategory c) => c switch
     {
-        ServiceCategory.PoolOfFundingAuthorisedVariableSupplier =>
+        ServiceCategory.Standard =>
             "A sum granted for a period, which claims are made against.",
-        ServiceCategory.HourlyAuthorisedVariableSupplier =>
+        ServiceCategory.SIL =>
             "Supported independent living: hours, not money.",
-        ServiceCategory.CommunityHealthFundingPool =>
+        ServiceCategory.QUAVAVAN =>
             "Choice in Community Living: an annual allocation, which claims are made against.",
-        ServiceCategory.PointsBasedAuthorisedLinkedSupplier =>
+        ServiceCategory.Residential =>
             "A band and a daily rate, with no hours.",
-        ServiceCategory.HighPortfolioRevenueAuthorisedLinkedSupplier =>
+        ServiceCategory.VHN =>
             "Very high needs: a sum, which claims are made against.",
-        ServiceCategory.HighPortfolioRevenueBalanceAuthorisedLinkedSupplier =>
+        ServiceCategory.EGL =>
             "Enabling Good Lives: a sum, which claims are made against.",
-        ServiceCategory.Private => "Private support, paid privately rather than by a funder: hours.",
-        ServiceCategory.SetupHours => "Setting up supported independent living: hours.",
+        ServiceCategory.RPS => "Private support, paid privately rather than by a funder: hours.",
+        ServiceCategory.SILSetup => "Setting up supported independent living: hours.",
         _ => "Setting up Choice in Community Living: a sum, which claims are made against.",
     };
 
@@ -532,10 +532,10 @@ public static class BuiltInValues
                 "Where a client's service line stands.",
             [
                 new(LineStatusWord(ServiceLineStatus.Active), "Active and authorised."),
-                new(LineStatusWord(ServiceLineStatus.Referral), "Made from a referral. No service authorisation has arrived yet."),
+                new(LineStatusWord(ServiceLineStatus.AwaitingSA), "Made from a referral. No service authorisation has arrived yet."),
                 new(LineStatusWord(ServiceLineStatus.OnHold), "Paused, for a hospital stay or travel, without ending. Nothing new is booked on it."),
                 new(LineStatusWord(ServiceLineStatus.Exited), "An exit is raised and waits for a general manager."),
-                new(LineStatusWord(ServiceLineStatus.ApprovedExited), "Finished, approved by a general manager. Nothing new is booked on it."),
+                new(LineStatusWord(ServiceLineStatus.Finished), "Finished, approved by a general manager. Nothing new is booked on it."),
             ],
                 "The roster, claims and the client's Services tab."),
             new("Document",
@@ -551,7 +551,7 @@ public static class BuiltInValues
                 "How a service line is invoiced: it decides which invoice it goes on.",
                 Enum.GetValues<InvoicingType>()
                     .Select(t => new Choice(
-                        t == InvoicingType.FFS ? "SIL" : t == InvoicingType.DF ? "Bulk funding" : t.ToString(),
+                        t == InvoicingType.FFS ? "SIL" : t == InvoicingType.BulkFunding ? "Bulk funding" : t.ToString(),
                         string.Empty))
                     .ToList(),
                 "Invoices.",
@@ -562,7 +562,7 @@ public static class BuiltInValues
         [
             new("Claim status",
                 "Where a claim has got to.",
-                Enum.GetValues<ServiceClaimStatus>()
+                Enum.GetValues<ServiceClaimStatus>().Distinct()
                     .Select(s => new Choice(Raldalio.Application.DTOs.Services.ClaimStatusText.Label(s), ClaimStatusMeans(s)))
                     .ToList(),
                 "Funding, Payments and invoices."),
@@ -594,9 +594,9 @@ public static class BuiltInValues
             new("Claim run",
                 "The claims Raldalio makes itself.",
             [
-                new(GenerationRules.Label(GenerationKind.Supply), "Claims for the support delivered."),
-                new(GenerationRules.Label(GenerationKind.Admin), "The organisation's admin fee, once or weekly as the service type says."),
-                new(GenerationRules.Label(GenerationKind.Setup), "Setup fees."),
+                new(GenerationRules.Label(GenerationKind.Support), "Claims for the support delivered."),
+                new(GenerationRules.Label(GenerationKind.AdminFee), "The organisation's admin fee, once or weekly as the service type says."),
+                new(GenerationRules.Label(GenerationKind.SetupFee), "Setup fees."),
             ],
                 "Payments › Claim runs."),
             new("Direct credit",
@@ -604,9 +604,9 @@ public static class BuiltInValues
                 Enum.GetValues<DirectCreditStatus>()
                     .Select(s => new Choice(Raldalio.Client.Funding.PaymentsText.BankPaymentStatus(s), s switch
                     {
-                        DirectCreditStatus.SubmittedForPayment =>
+                        DirectCreditStatus.Open =>
                             "Made over the confirmed claims. Its claims can still be taken back.",
-                        DirectCreditStatus.BankFileSent =>
+                        DirectCreditStatus.FileMade =>
                             "The bank file is made and carried to the bank. Nothing is paid yet.",
                         _ => "Run: every claim on it is Paid.",
                     }))
@@ -619,34 +619,34 @@ public static class BuiltInValues
             new("Invoice stream",
                 "The funder an invoice run bills.",
             [
-                new(InvoiceRules.Label(InvoiceStream.Hcss), "Lines are service authorisations. Only paid claims are invoiced."),
-                new(InvoiceRules.Label(InvoiceStream.Nasc), "Lines are service authorisations. Only paid claims are invoiced."),
-                new(InvoiceRules.Label(InvoiceStream.Payee), "Lines are contracts. It bills the claimed shift hours, rounded up to the quarter hour and capped at the weekly hours for the weeks; the rest is banked. Its funder sends a statement back to reconcile against."),
+                new(InvoiceRules.Label(InvoiceStream.Quavavan), "Lines are service authorisations. Only paid claims are invoiced."),
+                new(InvoiceRules.Label(InvoiceStream.Egl), "Lines are service authorisations. Only paid claims are invoiced."),
+                new(InvoiceRules.Label(InvoiceStream.Sil), "Lines are contracts. It bills the claimed shift hours, rounded up to the quarter hour and capped at the weekly hours for the weeks; the rest is banked. Its funder sends a statement back to reconcile against."),
             ],
                 "Invoices."),
             new("Invoice run",
                 "Where an invoice run stands.",
             [
-                new(InvoiceRules.StatusLabel(InvoiceRunStatus.Draft, InvoiceRunOrigin.Draft), "Its lines are built. Nothing is invoiced until the run is marked Invoiced."),
-                new(InvoiceRules.StatusLabel(InvoiceRunStatus.Submitted, InvoiceRunOrigin.Draft), "Invoiced to the funder."),
-                new(InvoiceRules.StatusLabel(InvoiceRunStatus.ReconciledWithUnaccountedFor, InvoiceRunOrigin.Draft), "SIL only: matched to the funder's statement, with lines still unaccounted for."),
-                new(InvoiceRules.StatusLabel(InvoiceRunStatus.Reconciled, InvoiceRunOrigin.Draft), "SIL only: every line matched the funder's statement."),
-                new(InvoiceRules.StatusLabel(InvoiceRunStatus.Submitted, InvoiceRunOrigin.Report), "A run from the old system's report history. On QUAVAVAN these could be run again over the same claims."),
+                new(InvoiceRules.StatusLabel(InvoiceRunStatus.Draft, InvoiceRunOrigin.Raised), "Its lines are built. Nothing is invoiced until the run is marked Invoiced."),
+                new(InvoiceRules.StatusLabel(InvoiceRunStatus.Invoiced, InvoiceRunOrigin.Raised), "Invoiced to the funder."),
+                new(InvoiceRules.StatusLabel(InvoiceRunStatus.PartiallyReconciled, InvoiceRunOrigin.Raised), "SIL only: matched to the funder's statement, with lines still unaccounted for."),
+                new(InvoiceRules.StatusLabel(InvoiceRunStatus.Reconciled, InvoiceRunOrigin.Raised), "SIL only: every line matched the funder's statement."),
+                new(InvoiceRules.StatusLabel(InvoiceRunStatus.Invoiced, InvoiceRunOrigin.Report), "A run from the old system's report history. On QUAVAVAN these could be run again over the same claims."),
             ],
                 "Invoices."),
             new("Left out",
                 "Why a line the run built is not on the invoice.",
                 Enum.GetValues<InvoiceLineDisposition>()
-                    .Where(d => d != InvoiceLineDisposition.Included)
+                    .Where(d => d != InvoiceLineDisposition.OnInvoice)
                     .Select(d => new Choice(InvoiceRules.DispositionLabel(d), d switch
                     {
                         InvoiceLineDisposition.Excluded => "Found by the run: no service authorisation, no rate, or outside the period.",
-                        InvoiceLineDisposition.Withheld => "Held off by a person. QUAVAVAN only, while the run is a draft.",
+                        InvoiceLineDisposition.NotEligible => "Held off by a person. QUAVAVAN only, while the run is a draft.",
                         InvoiceLineDisposition.WrittenOff => "A write-off against a credit, made by a person. QUAVAVAN only, while the run is a draft.",
-                        InvoiceLineDisposition.ClientCredited => "Paid from the client's credit while it lasts.",
-                        InvoiceLineDisposition.Reconciled => "The credit and what it covers match to the cent, so nothing is invoiced and the claims are marked invoiced.",
-                        InvoiceLineDisposition.OutOfBalance => "Nothing is left on the service authorisation's funding, so billing it would be rejected. It stands as a shortfall until a credit settles it.",
-                        InvoiceLineDisposition.Deferred => "SIL shifts past the end of their service, or locked late, banked by a person. Invoicing the run banks the hours; the next draft, or a top-up, invoices them on the service's line.",
+                        InvoiceLineDisposition.PaidFromCredit => "Paid from the client's credit while it lasts.",
+                        InvoiceLineDisposition.Settled => "The credit and what it covers match to the cent, so nothing is invoiced and the claims are marked invoiced.",
+                        InvoiceLineDisposition.OverFunding => "Nothing is left on the service authorisation's funding, so billing it would be rejected. It stands as a shortfall until a credit settles it.",
+                        InvoiceLineDisposition.BankedForTopUp => "SIL shifts past the end of their service, or locked late, banked by a person. Invoicing the run banks the hours; the next draft, or a top-up, invoices them on the service's line.",
                         _ => "Brought from the old system, which recorded that it was left out and not why.",
                     }))
                     .ToList(),
@@ -654,9 +654,9 @@ public static class BuiltInValues
             new("Rejected by the funder",
                 "What happens to a QUAVAVAN line the funder rejected. A person chooses; it is never assumed.",
             [
-                new(FunderRejectionRules.State(RejectionRoute.NotRecoverable), "The NASC loaded the service authorisation wrongly. Re-invoiced unchanged once they fix it."),
-                new(FunderRejectionRules.State(RejectionRoute.DatesToCorrect), "Re-invoiced with corrected service dates."),
-                new(FunderRejectionRules.State(RejectionRoute.Writeoff), "The funder will not pay it on this service authorisation. A shortfall a credit settles."),
+                new(FunderRejectionRules.State(RejectionRoute.AwaitNasc), "The NASC loaded the service authorisation wrongly. Re-invoiced unchanged once they fix it."),
+                new(FunderRejectionRules.State(RejectionRoute.CorrectDates), "Re-invoiced with corrected service dates."),
+                new(FunderRejectionRules.State(RejectionRoute.NotRecoverable), "The funder will not pay it on this service authorisation. A shortfall a credit settles."),
                 new(FunderRejectionRules.State(null), "Not chosen yet."),
             ],
                 "Invoices.",
@@ -671,32 +671,32 @@ public static class BuiltInValues
     /// </summary>
     public static IReadOnlyList<(ShiftException Case, string Means, string? Effect)> Exceptions =>
     [
-        (ShiftException.RosterChange, "A shift already decided was put back to check, before its pay run started.",
+        (ShiftException.Reopened, "A shift already decided was put back to check, before its pay run started.",
             $"It takes no suggestion: somebody decided it before, and changing that is a person's call."),
-        (ShiftException.LateCheckIn, "The staff member checked in later than the organisation allows after the start.",
+        (ShiftException.LateIn, "The staff member checked in later than the organisation allows after the start.",
             $"Suggests Pay as planned. Never raised on a type set to Late or early, no penalty."),
-        (ShiftException.EarlyCheckOut, "The staff member checked out earlier than the organisation allows before the end, and gave no reason.",
+        (ShiftException.EarlyOut, "The staff member checked out earlier than the organisation allows before the end, and gave no reason.",
             $"Suggests Pay to check-out. Never raised on a type set to Late or early, no penalty, which is paid as rostered."),
-        (ShiftException.NoLocation, "The phone gave no location for a check-in or a check-out, or its location was too rough to judge: the accuracy it stated was wider than the distance allowed.",
+        (ShiftException.NoGpsIn, "The phone gave no location for a check-in or a check-out, or its location was too rough to judge: the accuracy it stated was wider than the distance allowed.",
             $"Suggests Pay as planned. Raised only on a type whose check-in measures the place."),
-        (ShiftException.WrongLocation, "A check-in or a check-out was further from the shift's place than the organisation allows, after allowing for how accurate the phone's fix was.",
+        (ShiftException.FarIn, "A check-in or a check-out was further from the shift's place than the organisation allows, after allowing for how accurate the phone's fix was.",
             "Suggests Pay as planned only when the place's pin looks wrong: most of at least 5 taps there in 12 weeks landed away from it. Raised only on a type whose check-in measures the place."),
         (ShiftException.MockLocation, "The phone said its location came from an app that fakes locations.", null),
-        (ShiftException.ShortShift, "The staff member checked out early and gave a reason, which review shows.", null),
-        (ShiftException.Overstay, "The staff member checked out later than the organisation allows after the end.", null),
+        (ShiftException.EarlyFinishReason, "The staff member checked out early and gave a reason, which review shows.", null),
+        (ShiftException.LateOut, "The staff member checked out later than the organisation allows after the end.", null),
         (ShiftException.NoShow, "The shift is over and the staff member neither checked in nor checked out.", null),
         (ShiftException.NoCheckIn, "The staff member checked out but never checked in.", null),
-        (ShiftException.OpenVisit, "The staff member checked in and never checked out, by the time the organisation allows after the end, or by their next check-in where the organisation says so.", null),
-        (ShiftException.DecidedExceptionOnCancelled, "The staff member checked in to a shift recorded as not going ahead: cancelled, stood down or did not attend.", null),
-        (ShiftException.StartedEarly, "The staff member checked in before check-in opened.",
+        (ShiftException.NoCheckOut, "The staff member checked in and never checked out, by the time the organisation allows after the end, or by their next check-in where the organisation says so.", null),
+        (ShiftException.AttendedDespiteOutcome, "The staff member checked in to a shift recorded as not going ahead: cancelled, stood down or did not attend.", null),
+        (ShiftException.EarlyIn, "The staff member checked in before check-in opened.",
             $"It changes no pay, because pay is as rostered."),
-        (ShiftException.OfflineTap, "The phone held the tap while it had no signal and sent it later, so its time is the phone's own clock, with nothing to check it by.",
+        (ShiftException.ClockUnverified, "The phone held the tap while it had no signal and sent it later, so its time is the phone's own clock, with nothing to check it by.",
             $"It changes no pay, because pay is as rostered."),
-        (ShiftException.MedicationRefused, "The staff member left the medication tick unticked at check-out, on a type that asks it. Their note says why, and it is written to the client's notes too.",
+        (ShiftException.MedicationNotTaken, "The staff member left the medication tick unticked at check-out, on a type that asks it. Their note says why, and it is written to the client's notes too.",
             "Suggests Pay as planned: it changes no pay. Raised only on a type set to ask the medication tick."),
         (ShiftException.RoutineMissed, "A routine in the client's plan was due while the staff member was there, and it was not done: answered Not done at check-out, or not answered. Every shift in that window that did not do it shows it.",
             "It changes no pay. Only for standard routines: a Must do routine is Must do routine missed."),
-        (ShiftException.MustDoRoutineMissed, "A Must do routine in the client's plan was due while the staff member was there, and it was not done: answered Not done at check-out, or not answered. Every shift in that window that did not do it shows it.",
+        (ShiftException.MustDoMissed, "A Must do routine in the client's plan was due while the staff member was there, and it was not done: answered Not done at check-out, or not answered. Every shift in that window that did not do it shows it.",
             "Holds the shift for review with no suggestion, so Approve all as suggested leaves it. It changes no pay by itself, and it also goes to the client's team leader in the To do list."),
     ];
 
@@ -718,7 +718,7 @@ public static class BuiltInValues
     /// review words it.
     /// </summary>
     public static string SuggestionWord(ReviewRules.SuggestionKind k) =>
-        new ReviewRules.Suggestion(k).Label;
+        new ReviewRules.Suggestion(k, null).Label;
 
     /// <summary>
     /// Only the Pay and Pay to check-out suggestions are listed as choices. The "How it is known"
@@ -738,22 +738,22 @@ public static class BuiltInValues
             new("Suggestion",
                 "The decision the shift's facts point to. A reviewer can take it for many shifts at once; a shift with no suggestion is decided in its own detail.",
             [
-                new(SuggestionWord(ReviewRules.SuggestionKind.Pay), $"Paid for its rostered times. Suggested for a clean shift, and for a late check-in, no GPS fix, or a tap away from a place whose pin looks wrong."),
-                new(SuggestionWord(ReviewRules.SuggestionKind.PayCheckOut), "Paid to the check-out, rounded down to the quarter hour from the start. Suggested for an early check-out with nothing else wrong, when at least a quarter hour is left to pay."),
+                new(SuggestionWord(ReviewRules.SuggestionKind.AsPlanned), $"Paid for its rostered times. Suggested for a clean shift, and for a late check-in, no GPS fix, or a tap away from a place whose pin looks wrong."),
+                new(SuggestionWord(ReviewRules.SuggestionKind.ToCheckOut), "Paid to the check-out, rounded down to the quarter hour from the start. Suggested for an early check-out with nothing else wrong, when at least a quarter hour is left to pay."),
             ],
                 "Variance review."),
             new("How it is known",
                 "Asked when a shift is approved with nothing recorded on the phone: how the reviewer knows it happened.",
-                Enum.GetValues<AttendanceBasis>()
+                Enum.GetValues<AttendanceBasis>().Distinct()
                     .Select(b => new Choice(DetailWords.Basis(b), BasisMeans(b)))
                     .ToList(),
                 "Variance review and the shift's History."),
             new("The fortnight",
                 "Where a pay period stands, shown at the head of review.",
             [
-                new(ReviewRules.Words(ReviewRules.PayRunState.Upcoming), "It has not started."),
+                new(ReviewRules.Words(ReviewRules.PayRunState.NotWorkedYet), "It has not started."),
                 new(ReviewRules.Words(ReviewRules.PayRunState.Open), "Today is in it, and decisions go into it."),
-                new(ReviewRules.Words(ReviewRules.PayRunState.Arrears), "It is over and its pay has not started. It stays open beside the next fortnight, and decisions still go into it."),
+                new(ReviewRules.Words(ReviewRules.PayRunState.Closing), "It is over and its pay has not started. It stays open beside the next fortnight, and decisions still go into it."),
                 new(ReviewRules.Words(ReviewRules.PayRunState.Closed), "Payroll has closed it. Nothing in it changes, and no dated change reaches into it."),
             ],
                 "Variance review, the pay run and every dated setting."),
@@ -766,8 +766,8 @@ public static class BuiltInValues
     /// </summary>
     public static string EnforcementWord(BlockEnforcement e) => e switch
     {
-        BlockEnforcement.Hard => "Blocks",
-        BlockEnforcement.HardWithOverride => "Blocks unless an administrator overrides",
+        BlockEnforcement.Block => "Blocks",
+        BlockEnforcement.BlockWithOverride => "Blocks unless an administrator overrides",
         _ => "Warns",
     };
 
@@ -776,10 +776,10 @@ public static class BuiltInValues
     /// </summary>
     public static string BasisMeans(AttendanceBasis b) => b switch
     {
-        AttendanceBasis.Call => "The staff member rang to say they were there.",
+        AttendanceBasis.WorkerPhoned => "The staff member rang to say they were there.",
         AttendanceBasis.ClientConfirmed => "The client, or someone for them, said the shift happened.",
-        AttendanceBasis.Witnessed => "A manager saw it happen.",
-        AttendanceBasis.PhoneFault => "The phone failed, so nothing was recorded.",
+        AttendanceBasis.ManagerObserved => "A manager saw it happen.",
+        AttendanceBasis.DeviceFault => "The phone failed, so nothing was recorded.",
         _ => "Nobody can say it happened.",
     };
 
@@ -822,7 +822,7 @@ public static class BuiltInValues
                 "The roster, Cover and booking a shift."),
             new("What it does to a shift",
                 "What happens when a shift is booked over the time later. Nothing already booked is refused: it stays, flagged.",
-                Enum.GetValues<BlockEnforcement>()
+                Enum.GetValues<BlockEnforcement>().Distinct()
                     .Select(e => new Choice(EnforcementWord(e), Raldalio.Core.Roster.BlockRules.EnforcementWords(e).Item2))
                     .ToList(),
                 "Booking a shift."),
@@ -868,16 +868,16 @@ public static class BuiltInValues
         new(VisitOutcome.CancelledWithNotice,
             "Cancelled by the notice deadline: 24 hours before the start by default, 4:30pm on the working day before where that is a weekend or public holiday, and 10 December for the holiday period (Settings, Cancellations). Nothing is paid or claimed and no mileage is owed. Other shifts the staff member does in its time are ordinary.",
             "Cancelled With Notice"),
-        new(VisitOutcome.PaidCancellation,
+        new(VisitOutcome.LateCancellationPaid,
             $"Cancelled after the notice deadline. The staff member is paid and the time claimed as rostered. Shifts the same staff member does inside its time are not paid or claimed again, though their mileage is, and their time past it is paid and claimed as usual. Mileage to the cancelled shift is owed only if the staff member had checked in.",
             $"Cancelled Without Notice, With or Without Mileage, and their Public Holiday versions; Cancelled Reassigned Against Existing Client; Sleepover cancelled without notice. The shifts done inside its time were One to One - NC."),
-        new(VisitOutcome.ReassignedAgainstNewClient,
+        new(VisitOutcome.CancelledRedeployed,
             $"The client's shift is cancelled and the support worker is moved to another client, whose shift is paid and claimed as usual. The cancelled shift is neither.",
             "Cancelled Reassigned Against New Client"),
         new(VisitOutcome.StoodDown,
             $"The staff member was told not to come. They are paid, under the organisation's stood-down pay code, and nothing is claimed.",
             "Rostered Off"),
-        new(VisitOutcome.NoAttendanceDidNotAttend,
+        new(VisitOutcome.WorkerDidntTurnUp,
             $"Nobody went: the staff member did not attend. Nothing is paid or claimed.",
             "Staff Did Not Attend"),
         new(VisitOutcome.ClientNotHome,
@@ -886,10 +886,10 @@ public static class BuiltInValues
         new(VisitOutcome.ClientRefused,
             $"The support worker arrived and the client refused support. As Client not home: paid and claimed as rostered, with mileage, and other work in its time is not paid or claimed again.",
             "Client Refused Support, and its Public Holiday version"),
-        new(VisitOutcome.ClientEndedEarly,
+        new(VisitOutcome.EndedEarly,
             $"The client ended the shift early. The support worker is paid and the time claimed for the whole shift, and the cut says when they were free. Other work they do in the rest of the shift's time is not paid or claimed again.",
             "Client Ended Shift"),
-        new(VisitOutcome.EarlyLeave,
+        new(VisitOutcome.LeftEarly,
             $"The support worker left before the end, and the client did not end it. They are paid, and the time claimed, to the cut, the quarter hour before their check-out. The time after the cut is not claimed: whoever takes over is claimed for it on their own shift. Payroll's Pay to check-out and Variance review's suggestion record it.",
             "None: the old system had no outcome for it"),
     ];

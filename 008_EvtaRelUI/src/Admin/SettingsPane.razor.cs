@@ -298,6 +298,12 @@ public partial class SettingsPane : ComponentBase, IDisposable
     };
 
     private int AlertChanges => _alerts?.Changes ?? 0;
+    private static int Moved(params object?[] drafts) => drafts.Count(d => d is not null);
+    private int RequestChanges => Moved(_rqOutrank, _rqEvery, _rqLength, _rqReason, _rqEod, _rqEnforced);
+    private int LockChanges => Moved(_lockDraft, _phoneLockDraft);
+    private int RequiredChanges => _rrDraft.Count + _rrPositions.Keys.Count(k => !_rrDraft.ContainsKey(k)) + Moved(_rrCount, _rrWindow, _rrPolice);
+    private int ReviewChanges => Moved(_prMode, _prRoles, _prCycle, _prCarry);
+    private int ComingUpChanges => Moved(_cuShow, _cuAhead, _cuChip, _cuYears);
     private int StaffReviewChanges => _staffReviews?.Changes ?? 0;
     private int OffboardingChanges => _offboarding?.Changes ?? 0;
     private int PhoneSetupChanges => _phoneSetup?.Changes ?? 0;

@@ -99,7 +99,7 @@ public class ProfileFormsTab : ComponentBase, IDisposable
     /// Its key has to match the Key set in DateColumn, so the register opens sorted by the date
     /// column, newest first.
     /// </summary>
-    private static readonly GridSort _initialSort = new("happened", Desc: true);
+    private static readonly GridSort _initialSort = new("happened", Descending: true);
     protected override async Task OnParametersSetAsync()
     {
         // Registered once; the source coalesces, so several saves together are one pill.

@@ -250,7 +250,7 @@ public partial class StaffReviewPage : ComponentBase, IAsyncDisposable
             var form = await Api.GetFormAsync(id);
             // Answers are shown only for a self assessment that was handed in. A draft one counts
             // as not handed in.
-            if (form.Row.State == FormRecordState.Handed)
+            if (form.Row.State == FormRecordState.Submitted)
                 _selfAnswers = form.Answers;
         }
         catch (Exception) { }
@@ -854,7 +854,7 @@ public partial class StaffReviewPage : ComponentBase, IAsyncDisposable
                 var name = string.Join("_", p.Name.Split(' ', StringSplitOptions.RemoveEmptyEntries)) + "_" +
                            sel.ShortName.Replace(' ', '_') + "_" + DateTime.Today.ToString("yyyy-MM-dd") + ".pdf";
 
-                path = await Export.SavePdfAsync(name, saveACopy: false);
+                path = await Export.SavePdfAsync(name, false);
             }
             finally
             {

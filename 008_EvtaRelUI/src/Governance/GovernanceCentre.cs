@@ -63,6 +63,9 @@ public partial class GovernanceCentre : ComponentBase, IDisposable
     private int? _importFor;              // fill an EXISTING document instead of making a new one from the review
 
     private bool _settings;                                   // the policy settings drawer
+
+    /// <summary>Whether a form, a policy or a meeting fills the centre in place of the register.</summary>
+    private bool PaneOpen => _formId is not null || _policyId is not null || _newMeeting || _meetingId is not null;
     private Task<GovPolicyLogoDto>? _logo;                    // shared by the settings drawer and the policy view
 
     /// <summary>Reuse the one call the settings drawer and the policy view would otherwise
@@ -134,7 +137,7 @@ public partial class GovernanceCentre : ComponentBase, IDisposable
                 actions.OpenComponent<DsButtonOutlinePrimary>(16);
                 actions.AddComponentParameter(17, "Label", "Add a document");
                 actions.AddComponentParameter(18, "Size", "band");
-                actions.AddComponentParameter(19, "OnClick", EventCallback.Factory.Create(this, () => { RunPrimary(GovernanceCentreRules.PrimaryKind.NewDocument); }));
+                actions.AddComponentParameter(19, "OnClick", EventCallback.Factory.Create(this, () => { RunPrimary(GovernanceCentreRules.PrimaryKind.Document); }));
                 actions.CloseComponent();
             }
             // The main button depends on the tab, its view and the viewer. PrimaryKind.None hides
@@ -701,18 +704,18 @@ public partial class GovernanceCentre : ComponentBase, IDisposable
         _action = null;          // an old action note must not sit above the controls this works from
         switch (kind)
         {
-            case GovernanceCentreRules.PrimaryKind.NewMeeting: NewMeeting(); break;
+            case GovernanceCentreRules.PrimaryKind.Meeting: NewMeeting(); break;
             // Id 0 with mode "new" asks the drawer for a blank record of that kind.
-            case GovernanceCentreRules.PrimaryKind.NewPlan: _frame = new GovFrame("plan", 0, "new"); break;
-            case GovernanceCentreRules.PrimaryKind.NewRisk: _frame = new GovFrame("risk", 0, "new"); break;
-            case GovernanceCentreRules.PrimaryKind.NewCompliance: _frame = new GovFrame("compliance", 0, "new"); break;
-            case GovernanceCentreRules.PrimaryKind.NewDocument: _frame = new GovFrame("document", 0, "new"); break;
-            case GovernanceCentreRules.PrimaryKind.NewActionPlan: _frame = new GovFrame("action", 0, "new"); break;
-            case GovernanceCentreRules.PrimaryKind.NewInterest: _frame = new GovFrame("interest", 0, "new"); break;
-            case GovernanceCentreRules.PrimaryKind.NewResolution: _frame = new GovFrame("resolution", 0, "new"); break;
-            case GovernanceCentreRules.PrimaryKind.NewFinance: _frame = new GovFrame("finance", 0, "new"); break;
-            case GovernanceCentreRules.PrimaryKind.NewContract: _frame = new GovFrame("contract", 0, "new"); break;
-            case GovernanceCentreRules.PrimaryKind.NewPolicy: _newPolicy = true; break;
+            case GovernanceCentreRules.PrimaryKind.PlanAction: _frame = new GovFrame("plan", 0, "new"); break;
+            case GovernanceCentreRules.PrimaryKind.Risk: _frame = new GovFrame("risk", 0, "new"); break;
+            case GovernanceCentreRules.PrimaryKind.Compliance: _frame = new GovFrame("compliance", 0, "new"); break;
+            case GovernanceCentreRules.PrimaryKind.Document: _frame = new GovFrame("document", 0, "new"); break;
+            case GovernanceCentreRules.PrimaryKind.Action: _frame = new GovFrame("action", 0, "new"); break;
+            case GovernanceCentreRules.PrimaryKind.Interest: _frame = new GovFrame("interest", 0, "new"); break;
+            case GovernanceCentreRules.PrimaryKind.Resolution: _frame = new GovFrame("resolution", 0, "new"); break;
+            case GovernanceCentreRules.PrimaryKind.Finance: _frame = new GovFrame("finance", 0, "new"); break;
+            case GovernanceCentreRules.PrimaryKind.Contract: _frame = new GovFrame("contract", 0, "new"); break;
+            case GovernanceCentreRules.PrimaryKind.Policy: _newPolicy = true; break;
         }
     }
 

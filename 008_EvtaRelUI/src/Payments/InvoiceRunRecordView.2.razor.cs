@@ -446,6 +446,31 @@ public partial class InvoiceRunRecordView : ComponentBase, IDisposable
     }
 
     /// <summary>
+    /// What a line on the invoice offers, as the line allows it: its dates and amount, the route
+    /// of a line the funder rejected, leaving an added line off, and writing off banked hours.
+    /// </summary>
+    private IReadOnlyList<GridMenuItem> LineActions(InvoiceLineRow row)
+    {
+        // No actions while one is running, so a second cannot start before the first ends.
+        if (!CanRun || _busy) return [];
+        var line = row.Source;
+        var items = new List<GridMenuItem>();
+        if (line.CanChangeDates) items.Add(new GridMenuItem("Change the dates", () => OpenDates(row)));
+        if (line.CanChangeAmount) items.Add(new GridMenuItem("Change the amount", () => OpenAmount(row)));
+        if (line.CanChooseRoute)
+        {
+            foreach (var route in Enum.GetValues<RejectionRoute>().Where(r => r != line.RejectionRoute))
+                items.Add(new GridMenuItem(FunderRejectionRules.State(route), () => _ = InvokeAsync(() => RouteAsync(row, route))));
+            if (line.RejectionRoute is not null)
+                items.Add(new GridMenuItem(FunderRejectionRules.State(null), () => _ = InvokeAsync(() => RouteAsync(row, null))));
+        }
+        if (IsDraft && IsAdded(line))
+            items.Add(new GridMenuItem("Leave off this invoice", () => _ = InvokeAsync(() => AddAsync(line, add: false))));
+        if (line.CanWriteOffBank) items.Add(WriteOffBankItem(line));
+        return items;
+    }
+
+    /// <summary>
     /// A zero-net fold opens or closes in place on a click; any other row does nothing here.
     /// </summary>
     private void OutClick(InvoiceLeftOutRow row)

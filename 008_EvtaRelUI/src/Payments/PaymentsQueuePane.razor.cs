@@ -276,7 +276,7 @@ public class PaymentsQueuePane : Funding.FundingPaneBase<PaymentQueueRow, Fundin
             builder.AddComponentParameter(108, "RowKey", new Func<PaymentQueueRow, object>(r => r.Id));
             builder.AddComponentParameter(109, "Selectable", new Func<PaymentQueueRow, bool>(TickableRow));
             builder.AddComponentParameter(110, "SortLast",
-                new Func<PaymentQueueRow, bool>(r => r.State == PaymentQueueState.PayStopped));
+                new Func<PaymentQueueRow, bool>(r => r.State == PaymentQueueState.Denied));
             builder.AddComponentParameter(111, "SelectedKeys", _ticked);
             builder.AddComponentParameter(112, "SelectedKeysChanged",
                 EventCallback.Factory.Create<IReadOnlyList<object>>(this, OnTicksChanged));
@@ -661,7 +661,7 @@ public class PaymentsQueuePane : Funding.FundingPaneBase<PaymentQueueRow, Fundin
         {
             // Available claims are left out of the All tile's money. For example, a confirmed
             // 100.00, a held 50.00 and an available 30.00 show 150.00.
-            var claims = Rows.Where(r => r.State != PaymentQueueState.Available).ToList();
+            var claims = Rows.Where(r => r.State != PaymentQueueState.Credit).ToList();
             return claims.Count == 0 ? "None" : FundingText.Cents(claims.Sum(r => r.AmountSort));
         }
     }
@@ -871,7 +871,7 @@ public class PaymentsQueuePane : Funding.FundingPaneBase<PaymentQueueRow, Fundin
 
         // An applied credit that is confirmed or available only offers to be taken off; none of
         // the other actions below are listed for it.
-        if (claim.IsCredit && row.State is PaymentQueueState.Confirmed or PaymentQueueState.Available
+        if (claim.IsCredit && row.State is PaymentQueueState.Confirmed or PaymentQueueState.Credit
             && claim.AppliedToClaimId.HasValue)
         {
             if (CanDecide)
@@ -883,7 +883,7 @@ public class PaymentsQueuePane : Funding.FundingPaneBase<PaymentQueueRow, Fundin
             return items;
         }
 
-        if (row.State == PaymentQueueState.Available && CanDecide)
+        if (row.State == PaymentQueueState.Credit && CanDecide)
         {
             var claims = Rows.Select(r => r.Source).ToList();
             foreach (var target in PaymentsBatchRules.ApplyTargets(claim, claims))
@@ -895,7 +895,7 @@ public class PaymentsQueuePane : Funding.FundingPaneBase<PaymentQueueRow, Fundin
         }
 
         // Available claims offer no batch or decision actions; their menu ends here.
-        if (row.State == PaymentQueueState.Available)
+        if (row.State == PaymentQueueState.Credit)
         {
             if (claim.PayeeName is { Length: > 0 } payee)
             {

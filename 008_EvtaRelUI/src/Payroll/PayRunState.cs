@@ -317,7 +317,7 @@ public sealed partial class PayRunState
     private readonly HashSet<string> _paySauceDone = new(StringComparer.Ordinal);
 
     /// <summary>Row and problem counts of the last new-staff look — the change detector.</summary>
-    public (int Rows, int Problems)? NewStaff { get; private set; }
+    public (int Total, int WithAGap)? NewStaff { get; private set; }
 
     /// <summary>Keeps what the look found, for the count beside Look at them.</summary>
     public void NewStaffRead(IReadOnlyList<PayRunNewStaffDto> rows)

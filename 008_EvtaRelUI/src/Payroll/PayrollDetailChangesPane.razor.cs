@@ -293,11 +293,12 @@ public class PayrollDetailChangesPane : ComponentBase, IDisposable
     private RenderFragment RCheck(PayrollDetailChangeDto r) => builder =>
     {
         var entered = r.EnteredAt is not null;
-        builder.OpenComponent<DsFilterRadioPair>(64);
+        builder.OpenComponent<DsSegment>(64);
         // The radio shows the same two texts as Standing so the control and the filter agree.
-        builder.AddAttribute(65, "Value", entered ? "Entered" : "To enter in PaySauce");
-        builder.AddAttribute(66, "Options", PayrollForm.DetailChangeTabs);
-        builder.AddAttribute(67, "OnChanged", EventCallback.Factory.Create<bool>(this, v => ChangeCheck(r, v)));
+        builder.AddAttribute(65, "On", entered);
+        builder.AddAttribute(66, "OnLabel", Entered);
+        builder.AddAttribute(67, "OffLabel", Waiting);
+        builder.AddAttribute(68, "OnChanged", EventCallback.Factory.Create<bool>(this, v => ChangeCheck(r, v)));
         builder.CloseComponent();
     };
 

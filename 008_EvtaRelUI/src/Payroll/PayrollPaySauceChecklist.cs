@@ -172,7 +172,7 @@ public class PayrollPaySauceChecklist : ComponentBase, IDisposable
     private async Task RefreshAsync()
     {
         await State.LoadCashOutsAsync(Api);
-        await State.LoadLeaverBalancesAsync(Api, refresh: true);
+        await State.LoadLeaverBalancesAsync(Api, again: true);
         await State.LoadPayChangesAsync(Api);
         // The rows are dropped after all three reads, so the rebuild sees every new result
         // together.
@@ -195,7 +195,7 @@ public class PayrollPaySauceChecklist : ComponentBase, IDisposable
         // Each leaver's leave balances, for their row: read only while the file
         // names a leaver.
         if (State.Lines is { Leavers.Count: > 0 })
-            await State.LoadLeaverBalancesAsync(Api, refresh: false);
+            await State.LoadLeaverBalancesAsync(Api, again: false);
 
         (object?, object?, object?, object?, object?, object?) key = (State.Lines, State.CashOuts,
             State.LeaverBalances, State.DetailChanges, State.Terminations, State.Period);
@@ -667,7 +667,7 @@ public class PayrollPaySauceChecklist : ComponentBase, IDisposable
         ? [
             new(change.EnteredAt is null ? "Tick as entered in PaySauce" : "Take the tick off",
                 () => _ = EnterAsync(change.Id, !change.EnteredAt.HasValue),
-                Disabled: !CanTick ? "Ticking needs Run the pay run" : null),
+                Off: !CanTick ? "Ticking needs Run the pay run" : null),
             .. (change.FormRecordId is { } f ? new[] { new GridMenuItem("Open the form", () => { _openForm = f; StateHasChanged(); }) }
                 : Array.Empty<GridMenuItem>()),
             new("Open profile", () => OpenProfile(row.StaffId))
@@ -676,7 +676,7 @@ public class PayrollPaySauceChecklist : ComponentBase, IDisposable
             ? [
                 new(late.Keyed ? "Take the tick off" : "Tick as keyed into PaySauce",
                     () => _ = InvokeAsync(async () => { await KeyAsync(late, !late.Keyed); StateHasChanged(); }),
-                    Disabled: State.Closed ? "The run is ended"
+                    Off: State.Closed ? "The run is ended"
                         : late.InFile ? "The file pays it as pay arrears" : null),
                 new("Open profile", () => OpenProfile(row.StaffId))
             ]

@@ -700,6 +700,9 @@ public partial class PayrollRunPane : ComponentBase
     /// <summary>Whether the fortnight is still being read for the first time.</summary>
     private bool Reading => State.Period is null && State.PeriodError is null;
 
+    /// <summary>A step is done on the stage strip once its state reads good.</summary>
+    private bool StepDone(string key) => !Reading && StateTone(key) == "good";
+
     /// <summary>A step's line on the stage strip.</summary>
     private string LineOf(string key)
     {
@@ -1968,6 +1971,51 @@ public partial class PayrollRunPane : ComponentBase
     // ── Export and closing ───────────────────────────────────────────────────
 
     private RenderFragment ExportStep => new RenderFragment(RenderExportStep);
+
+    /// <summary>The export step: what making the file does or why it cannot be made, the button that
+    /// makes it (asking first where only an administrator's override would let it through), and
+    /// once the run is closed, what closing did.</summary>
+    private void RenderExportStep(RenderTreeBuilder builder)
+    {
+        if (State.Closed)
+        {
+            builder.OpenElement(0, "div");
+            builder.AddAttribute(1, "class", "pay-foot");
+            builder.AddAttribute(2, "role", "status");
+            builder.AddContent(3, ClosedWords);
+            builder.CloseElement();
+            return;
+        }
+        var refused = !CanRun || Gate is not null || CodeRules.Count > 0;
+        var overriding = !refused && FileRules.Count > 0;
+        builder.OpenElement(4, "div");
+        builder.AddAttribute(5, "class", "pay-foot");
+        builder.OpenElement(6, "span");
+        builder.AddContent(7, ExportNote);
+        builder.CloseElement();
+        if (_confirmingOverride && overriding && IsAdministrator)
+        {
+            builder.OpenComponent<DsButtonPrimary>(8);
+            builder.AddComponentParameter(9, "Label", "Make the file anyway");
+            builder.AddComponentParameter(10, "OnClick", EventCallback.Factory.Create(this, () => MakeFileAsync(true)));
+            builder.CloseComponent();
+            builder.OpenComponent<DsButtonControl>(11);
+            builder.AddComponentParameter(12, "Label", "Cancel");
+            builder.AddComponentParameter(13, "OnClick", EventCallback.Factory.Create(this, () => { _confirmingOverride = false; }));
+            builder.CloseComponent();
+        }
+        else
+        {
+            builder.OpenComponent<DsButtonPrimary>(14);
+            builder.AddComponentParameter(15, "Label", MadeBefore ? "Make the file again" : "Make the file");
+            builder.AddComponentParameter(16, "Disabled", refused || (overriding && !IsAdministrator));
+            builder.AddComponentParameter(17, "OnClick", overriding
+                ? EventCallback.Factory.Create(this, () => { _confirmingOverride = true; })
+                : EventCallback.Factory.Create(this, () => MakeFileAsync(false)));
+            builder.CloseComponent();
+        }
+        builder.CloseElement();
+    }
 
     /// <summary>Whether a file has been made for this fortnight, now or before.</summary>
     private bool MadeBefore => State.FileMade || State.Period?.FileMade is not null;

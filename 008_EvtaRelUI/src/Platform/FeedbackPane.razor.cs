@@ -455,7 +455,7 @@ public class FeedbackPane : ComponentBase, IDisposable
         {
             // A quiet load drops the kept copy, so RunAsync fetches from the server rather than
             // answering with the stored list.
-            if (quiet) Kept.Kept?.Forget("platform.feedback");
+            if (quiet) Kept.Kept?.Invalidate("platform.feedback");
             // The last callback clears the loading state as soon as a kept list is shown, while
             // the fresh one is still on its way.
             await Kept.RunAsync("platform.feedback", () => Api.GetFeedbackReportsAsync(), async reports =>
@@ -584,20 +584,11 @@ public class FeedbackPane : ComponentBase, IDisposable
         StateHasChanged();
         try
         {
-            var entry = await FeedbackZip.BuildAsync(
-                [row.Source],
-                (reportId, name) =>
-                {
-                    var note = _rows.FirstOrDefault(r => r.Id == reportId);
-                    // A note whose report is no longer in the rows yields null bytes. The zip
-                    // counts it under Missing, and Unfetched is shown.
-                    return note is not null ? Api.GetFeedbackNoteFileAsync(note.Source, name) : Task.FromResult<byte[]?>(null);
-                });
-            await Downloads.SaveAsync(entry.FileName, "application/zip", entry.Bytes);
-            var name = FeedbackText.Headed(row.Source.Screen, row.Source.Doing);
-            ExportLog.Record(["Saved", $"feedback {row.Number} · {name}", $"{entry.FileName} · {entry.Reports} report"]);
-            _lines.Add($"Saved {entry.FileName}.");
-            if (entry.Missing > 0) _lines.Add(FeedbackZip.Unfetched);
+            var entry = await FeedbackZip.OneEntryAsync(row.Source, Download, e => e.ToUserMessage());
+            var file = FeedbackZip.FileName(row.Id, DateTime.Now);
+            var folder = await Downloads.SaveAsync([(file, FeedbackZip.Build([entry]))]);
+            ExportLog.Record($"feedback {row.Number} · {row.Heading}", "zip", 1);
+            _lines.Add(FeedbackZip.SavedOneLine(entry, file, folder));
         }
         catch (Exception e)
         {
@@ -620,17 +611,16 @@ public class FeedbackPane : ComponentBase, IDisposable
         StateHasChanged();
         try
         {
-            var entry = await FeedbackZip.BuildAsync(
-                open,
-                (reportId, name) =>
-                {
-                    var row = _rows.FirstOrDefault(r => r.Id == reportId);
-                    return row is not null ? Api.GetFeedbackNoteFileAsync(row.Source, name) : Task.FromResult<byte[]?>(null);
-                });
-            await Downloads.SaveAsync(entry.FileName, "application/zip", entry.Bytes);
-            ExportLog.Record(["Saved", $"{entry.Reports} open {(entry.Reports == 1 ? "report" : "reports")}", $"{entry.FileName} · {entry.Notes} notes, {entry.FilesOf} pictures"]);
-            _lines.Add($"Saved {entry.FileName}, {entry.Reports} open {(entry.Reports == 1 ? "report" : "reports")}, with the pictures.");
-            if (entry.Missing > 0) _lines.Add(FeedbackZip.Unfetched);
+            var entries = new List<FeedbackZip.Entry>();
+            foreach (var report in open)
+                entries.Add(await FeedbackZip.OneEntryAsync(report, Download, e => e.ToUserMessage()));
+            var file = FeedbackZip.FileName(DateTime.Now);
+            await Downloads.SaveAsync([(file, FeedbackZip.Build(entries))]);
+            var pictures = entries.Count(x => x.Picture is not null);
+            ExportLog.Record($"{entries.Count} open {(entries.Count == 1 ? "report" : "reports")}", "zip", entries.Count);
+            _lines.Add($"Saved {file}, {entries.Count} open {(entries.Count == 1 ? "report" : "reports")}, with {pictures} {(pictures == 1 ? "picture" : "pictures")}.");
+            var lost = entries.Count(x => x.Picture is null && x.Report.PictureId is not null) + entries.Sum(x => x.Files?.Count(f => f.Bytes is null) ?? 0);
+            if (lost > 0) _lines.Add($"{lost} {(lost == 1 ? "picture or file" : "pictures or files")} would not come back; report.json in the zip says why.");
         }
         catch (Exception e)
         {
@@ -642,6 +632,9 @@ public class FeedbackPane : ComponentBase, IDisposable
             StateHasChanged();
         }
     }
+
+    /// <summary>A report's picture or a note's file, by its id, as the zip takes it.</summary>
+    private async Task<(byte[] Bytes, string Name, string EvidenceType)> Download(Guid id) => await Api.DownloadDocumentAsync(id);
 
     private static readonly GridSort _initialSort = new("sent", Descending: true);
 

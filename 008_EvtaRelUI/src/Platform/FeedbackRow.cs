@@ -55,6 +55,9 @@ public sealed class FeedbackRow
     /// <summary>The report's id as a string for tables.</summary>
     public string Number => $"#{Source.Id}";
 
+    /// <summary>Whether this report has been cleared from the list.</summary>
+    public bool IsCleared => Source.ClearedAt is not null;
+
     /// <summary>Whether this report is still awaiting a decision, by its stage.</summary>
     public bool IsOpen => FeedbackText.IsOpen(Source.Stage);
 

@@ -684,6 +684,10 @@ public static class UiServiceCollectionExtensions
         services.TryAdd(new ServiceDescriptor(typeof(IDocumentTextReader), typeof(PdfTextLayerReader), lifetime));
         // No-op in proxy mode; the assemblies host registers their real release cache (BIZAPP-9439).
         services.TryAdd(new ServiceDescriptor(typeof(UI.Updates.IUpdateService), typeof(UI.Updates.NoUpdateService), lifetime));
+        // Reading a service authorisation's file looks its client and lines up over the API: the
+        // profile's Services tab, Add person and both bulk imports inject the importer.
+        services.TryAddScoped<Raldalio.Client.Import.IServiceAuthorisationLookup, Raldalio.Client.Import.ApiServiceAuthorisationLookup>();
+        services.TryAddScoped<Raldalio.Client.Import.ServiceAuthorisationImporter>();
         // Returned so further registrations can be chained onto the same collection.
         return services;
     }

@@ -28,6 +28,13 @@ public sealed class GovComplaintDto
     public string Title { get; set; } = string.Empty;
     public DateTime? Until { get; set; }
     public string WrittenBy { get; set; } = string.Empty;
+    /// <summary>The complaint form in the Forms centre that a row opens.</summary>
+    public long FormId { get; set; }
+    public string Source { get; set; } = string.Empty;
+    public DateTime? Acknowledged { get; set; }
+    public DateTime? OutcomeTold { get; set; }
+    public string? Outcome { get; set; }
+    public string? Learning { get; set; }
 }
 
 public sealed class GovContractServiceTypeDto

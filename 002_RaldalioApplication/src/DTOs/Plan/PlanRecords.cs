@@ -109,6 +109,9 @@ public sealed class PlanNotesCoverageRowDto
 
 public sealed class PlanReviewPositionDto
 {
+    public int RoleId { get; set; }
+    public string Name { get; set; } = string.Empty;
+    public int Rank { get; set; }
 }
 
 public sealed class PlanWriteUpDomainDto

@@ -16,4 +16,5 @@ public sealed class StaffReviewEvidenceItemDto
 
 public sealed class StaffReviewSignatureDto
 {
+    public string Name { get; set; } = string.Empty;
 }

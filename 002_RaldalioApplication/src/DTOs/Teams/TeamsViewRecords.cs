@@ -14,13 +14,16 @@ public sealed record LeaveCoverAskTeam(int TeamId, int CoverUserId);
 public sealed class LeaveCoverKindDto
 {
     public string Key { get; set; } = string.Empty;
+    public string Name { get; set; } = string.Empty;
     public bool Moves { get; set; }
+    public bool Default { get; set; }
+    public string? Tag { get; set; }
 }
 
 public sealed class LeaveCoverSettingsDto
 {
     public List<string> AlwaysStays { get; set; } = new();
-    public List<string> Kinds { get; set; } = new();
+    public List<LeaveCoverKindDto> Kinds { get; set; } = new();
 }
 
 /// <summary>One kind of leave cover switched: whether it moves to the cover.</summary>

@@ -360,7 +360,16 @@ public class FormEditorPane : ComponentBase, IDisposable
             _ed = type is null ? new FormDraftEditor(design) : new FormDraftEditor(design, type);
             // The context is given a way to close the preview, so an edit made through a tab drops
             // a preview built from the older body.
-            _ctx = new FeContext(_ed, TypeKey, () => _preview = null) { Types = Types };
+            _ctx = new FeContext
+            {
+                Ed = _ed,
+                Types = Types,
+                Changed = () => { _preview = null; StateHasChanged(); },
+                Open = open => { _drawer = open; StateHasChanged(); },
+                GoTab = tab => { _drawer = null; _tab = tab; StateHasChanged(); },
+                Write = WriteAsync,
+                GoTo = GoToFieldAsync,
+            };
         }
         catch (Exception ex) when (ex is not OperationCanceledException)
         {

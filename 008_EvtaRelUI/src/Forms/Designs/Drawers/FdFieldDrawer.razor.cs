@@ -84,7 +84,7 @@ public class FdFieldDrawer : ComponentBase
       _f = Original ?? (Ed.IsHeld
       ? new FormFieldDef { Kind = FormFieldKind.Hazard, HazardOn = "yes" }
       : After is { } a && Ed.Body.Field(a) is { } prev && FormFieldTraits.CanDriveRule(prev)
-                  ? new FormFieldDef { Kind = FormFieldKind.Yn, When = new FormCondition { Field = a } }
+                  ? new FormFieldDef { Kind = FormFieldKind.YesNo, When = new FormCondition { Field = a } }
                   : new FormFieldDef { Kind = FormFieldKind.Text });
    }
 
@@ -195,7 +195,7 @@ public class FdFieldDrawer : ComponentBase
          b.AddMarkupContent(59, "<span class=\"fd-fh\">Filed forms hold answers of this kind, so it cannot change.</span>");
       b.CloseElement();
 
-      if (_f.Kind == FormFieldKind.Wide)
+      if (_f.Kind == FormFieldKind.LongText)
       {
          b.OpenElement(60, "div");
          b.AddAttribute(61, "class", "fd-f");
@@ -266,7 +266,7 @@ public class FdFieldDrawer : ComponentBase
          b.CloseElement();
       }
 
-      if (_f.Kind == FormFieldKind.Nud)
+      if (_f.Kind == FormFieldKind.Number)
       {
          b.OpenElement(110, "div");
          b.AddAttribute(111, "class", "fd-f");
@@ -395,7 +395,7 @@ public class FdFieldDrawer : ComponentBase
          b.CloseComponent();
       }
 
-      if (_f.Kind == FormFieldKind.Level)
+      if (_f.Kind == FormFieldKind.Scale)
       {
          b.OpenElement(177, "div");
          b.AddAttribute(178, "class", "fd-f");
@@ -436,7 +436,7 @@ public class FdFieldDrawer : ComponentBase
          b.CloseComponent();
       }
 
-      if (_f.Kind == FormFieldKind.Competency)
+      if (_f.Kind == FormFieldKind.Rating)
       {
          b.OpenElement(197, "div");
          b.AddAttribute(198, "class", "fd-f");
@@ -492,7 +492,7 @@ public class FdFieldDrawer : ComponentBase
             b.AddMarkupContent(234, "<span class=\"fd-fh\">Drafted wording, waiting on the owner's own.</span>");
       }
 
-      if (_f.Kind == FormFieldKind.Overall)
+      if (_f.Kind == FormFieldKind.Score)
       {
          b.OpenElement(235, "div");
          b.AddAttribute(236, "class", "fd-f");
@@ -770,15 +770,15 @@ public class FdFieldDrawer : ComponentBase
    IReadOnlySet<string> FiledOptions =>
       Original is { } o && Ed.HasAnswers(o.Key)
          && Ed.Published?.Field(o.Key) is { } p
-         ? [.. p.Options.Select(x => x.Key)]
-         : [];
+         ? p.Options.Select(x => x.Key).ToHashSet()
+         : new HashSet<string>();
 
    /// <summary>The columns this table has in the version the form last went
    /// out as.</summary>
    IReadOnlySet<string> PublishedColumns =>
       Original is { } o && Ed.Published?.Field(o.Key) is { } p
-         ? [.. p.Sub.Select(c => c.Key)]
-         : [];
+         ? p.Sub.Select(c => c.Key).ToHashSet()
+         : new HashSet<string>();
 
    /// <summary>The note under Height. Only one field on a form can fill the
    /// panel.</summary>
@@ -883,10 +883,10 @@ public class FdFieldDrawer : ComponentBase
    {
       Kind = k,
       Half = _f.Half && FormFieldTraits.Halfable(k),
-      Size = k == FormFieldKind.Wide ? _f.Size ?? FormTextSize.Medium : null,
+      Size = k == FormFieldKind.LongText ? _f.Size ?? FormTextSize.Medium : null,
       MaxLength = FormFieldTraits.IsText(k) ? _f.MaxLength : null,
       Format = k == FormFieldKind.Text ? _f.Format : null,
-      Unit = k == FormFieldKind.Nud ? _f.Unit : null,
+      Unit = k == FormFieldKind.Number ? _f.Unit : null,
       Limits = null,
       Options = FormFieldTraits.HasOptions(k) ? _f.Options
                : k == FormFieldKind.Quiz ? [new FormOptionDef("a1", ""), new FormOptionDef("a2", "")]
