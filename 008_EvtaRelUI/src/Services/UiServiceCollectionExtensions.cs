@@ -688,6 +688,10 @@ public static class UiServiceCollectionExtensions
         // profile's Services tab, Add person and both bulk imports inject the importer.
         services.TryAddScoped<Raldalio.Client.Import.IServiceAuthorisationLookup, Raldalio.Client.Import.ApiServiceAuthorisationLookup>();
         services.TryAddScoped<Raldalio.Client.Import.ServiceAuthorisationImporter>();
+        // The bulk import of NASC files (/people/import, job 19) queues them through the same lookup
+        // and writes the lines it reads over the API.
+        services.TryAddScoped<Raldalio.Client.Import.IAuthorisationWriter, Raldalio.Client.Import.ApiAuthorisationWriter>();
+        services.TryAddScoped<Raldalio.Client.Import.BulkAuthorisationQueue>();
         // Returned so further registrations can be chained onto the same collection.
         return services;
     }
