@@ -2,6 +2,7 @@
 const seenKey = (person) => `raldalio.tour.${person}.seen`, offKey = (person) => `raldalio.tour.${person}.off`;
 const seen = (person) => JSON.parse(localStorage.getItem(seenKey(person)) || '[]');
 export function setSeen(key, person) { const s = new Set(seen(person)); s.add(key); localStorage.setItem(seenKey(person), JSON.stringify([...s])); }
+export function isSeen(key, person) { return seen(person).includes(key); }
 export function seenCount(person) { return seen(person).length; }
 export function clearSeen(person) { const n = seenCount(person); localStorage.removeItem(seenKey(person)); return n; }
 export function setOff(off, person) { if (off) localStorage.setItem(offKey(person), '1'); else localStorage.removeItem(offKey(person)); }

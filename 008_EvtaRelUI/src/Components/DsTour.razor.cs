@@ -266,6 +266,19 @@ public partial class DsTour : ComponentBase, IAsyncDisposable
         StateHasChanged();
     }
 
+    /// <summary>Opens the tour only for a person who has not seen it yet and has not turned tours off.</summary>
+    public async Task StartIfNewAsync()
+    {
+        var module = await ModuleAsync();
+        if (module is null) return;
+        try
+        {
+            if (await module.InvokeAsync<bool>("isSeen", Key, Person) || await module.InvokeAsync<bool>("needsTurningBack", Person)) return;
+        }
+        catch (Exception e) when (e is JSException or InvalidOperationException or TaskCanceledException) { return; }
+        await StartAsync();
+    }
+
     /// <summary>Starts the tour once tour.js says the steps' parts have been drawn, unless the caller no longer wants it by then.</summary>
     public async Task<bool> StartWhenDrawnAsync(int waitMs = 15000, Func<bool>? wanted = null)
     {

@@ -376,43 +376,31 @@ public partial class DashboardBoard : ComponentBase
                 b.AddComponentParameter(1, "Role", Role);
                 b.CloseComponent();
             },
-            "my-dashboard" => b =>
-            {
-                b.OpenComponent<EvtaRel.UI.Profile.UserProfile>(0);
-                b.AddComponentParameter(1, "OnDashboard", true);
-                b.CloseComponent();
-            },
+            // The client's own record (Profile/UserProfile with OnDashboard) is not built yet: the
+            // card shows what it is until it is.
+            "my-dashboard" => Placeholder(DashboardCards.MyDashboardCard, cell),
             "to-do-list" => b =>
             {
-                b.OpenComponent<MyToDoList>(0);
-                b.AddComponentParameter(1, "Prefs", CardPrefs(cell.Card));
-                b.AddComponentParameter(2, "Top", 4);
-                // Cards not opened on press render compact; the list shows at most 4 items.
-                b.AddComponentParameter(3, "Compact", press != DashboardPress.Open);
+                b.OpenComponent<ToDoListFigureCard>(0);
+                b.AddComponentParameter(1, "Kinds", CardPrefs(cell.Card));
+                b.AddComponentParameter(2, "Wide", size != DashboardSize.Figure);
+                // A card that does nothing on press is a figure only, not a way to the To do list.
+                b.AddComponentParameter(3, "Quiet", press == DashboardPress.Nothing);
                 b.CloseComponent();
             },
             "to-do-list-list" => b =>
             {
-                b.OpenComponent<MyToDoLists>(0);
-                b.AddComponentParameter(1, "Prefs", CardPrefs(cell.Card));
+                b.OpenComponent<ToDoListListCard>(0);
+                b.AddComponentParameter(1, "Kinds", CardPrefs(cell.Card));
                 b.CloseComponent();
             },
             "your-shift" => b => { b.OpenComponent<MyVisitCard>(0); b.CloseComponent(); },
-            "reminders" => b => { b.OpenComponent<RemindersCard>(0); b.CloseComponent(); },
+            "reminders" => b => { b.OpenComponent<Reminders>(0); b.CloseComponent(); },
             "broadcasts" => b => { b.OpenComponent<BroadcastCards>(0); b.CloseComponent(); },
             "critical-incidents" => b => { b.OpenComponent<CriticalIncidents>(0); b.CloseComponent(); },
-            _ when DashboardCards.Find(cell.Card) is { Home: { } home } => v =>
-            {
-                v.OpenComponent<DashboardManagement>(0);
-                v.AddAttribute(1, "InWindow", true);
-                v.AddAttribute(2, "TargetTab",
-                    cell.Card == "lead-things" ? GivenLeadTab(LeadThing)
-                  : cell.Card == "lead-work" ? GivenLeadTab(LeadWork)
-                  : home);
-                v.AddAttribute(3, "Role", Role);
-                v.AddAttribute(4, "Compact", press != DashboardPress.Open);
-                v.CloseComponent();
-            },
+            // An area card (AreaCard, over the AreaCardReads reads, not built yet) shows what it
+            // is until its reads come in.
+            _ when DashboardCards.Find(cell.Card) is { Home: not null } home => Placeholder(home, cell),
             _ when cell.ContentCard && Showing(cells) is { } area
                     && DashboardCards.Find(area.Card)?.PageFigure is { } page => AreaOf(page),
             _ when DashboardCards.Find(cell.Card)?.PageArea is { } area

@@ -39,12 +39,12 @@ public partial class DashboardBoard
         _side = null;
         switch (press)
         {
-            case DashboardPress.Setting: _showing = card; Rebuild(); break;
-            case DashboardPress.Window: _side = figure; break;
+            case DashboardPress.Content: _showing = card; Rebuild(); break;
+            case DashboardPress.Side: _side = figure; break;
             case DashboardPress.Beside: _beside = (card, figure); break;
             // Only when popping out is possible; otherwise the press falls to the default and
             // opens the area here. The default returns before StateHasChanged.
-            case DashboardPress.Pop when Popout.CanPopOut: Popout.OpenPage("/dashboard?area=" + Uri.EscapeDataString(figure.Opens), AreaTitle(figure) ?? "Dashboard"); break;
+            case DashboardPress.Window when Popout.CanPopOut: Popout.OpenPage("/dashboard?area=" + Uri.EscapeDataString(figure.Opens), AreaTitle(figure) ?? "Dashboard"); break;
             default: OpenArea(figure); return;
         }
         StateHasChanged();
@@ -476,10 +476,10 @@ public partial class DashboardBoard
         var n = 1;
         // Takes the lowest free number, not one past the highest. With drawn-1 and drawn-3
         // present, the new box is drawn-2.
-        while (_layout.Cells.Any(c => c.Card == $"{DashboardLayoutRules.Slot}drawn-{n}")) { n++; }
+        while (_layout.Cells.Any(c => c.Card == $"{DashboardPresets.SlotPrefix}drawn-{n}")) { n++; }
         // Runs after Change because OpenSetting clears _fillSlot and _drawn. Setting them
         // afterwards is what ties the open drawer to the new box.
-        var slot = $"{DashboardLayoutRules.Slot}drawn-{n}";
+        var slot = $"{DashboardPresets.SlotPrefix}drawn-{n}";
         Change(_layout with { Cells = [.. _layout.Cells, new(slot, DashboardSize.Small) { X = at.X, Y = at.Y, W = at.Across, H = at.Down }] });
         // OpenSetting also drops any earlier box still unfilled, so only one drawn box waits at a
         // time.

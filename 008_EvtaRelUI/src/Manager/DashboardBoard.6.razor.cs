@@ -201,10 +201,10 @@ public partial class DashboardBoard
     private RenderFragment ActionChoice(string id, string label, string hint, string value,
         Action<string> pick, IReadOnlyList<DashboardAction> offered) => builder =>
     {
-        builder.OpenComponent<DsControl>(626);
-        builder.AddComponentParameter(627, nameof(DsControl.Label), label);
-        builder.AddComponentParameter(628, nameof(DsControl.For), id);
-        builder.AddComponentParameter(629, nameof(DsControl.Hint), hint);
+        builder.OpenComponent<DsFormField>(626);
+        builder.AddComponentParameter(627, nameof(DsFormField.Label), label);
+        builder.AddComponentParameter(628, nameof(DsFormField.For), id);
+        builder.AddComponentParameter(629, nameof(DsFormField.Hint), hint);
         builder.AddAttribute(630, "ChildContent", (RenderFragment)(builder2 =>
         {
             builder2.OpenElement(631, "select");
@@ -269,7 +269,7 @@ public partial class DashboardBoard
         builder.AddAttribute(677, "type", "button");
         builder.AddAttribute(678, "class", "dsb-add-c");
         builder.AddAttribute(679, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this,
-            () => NewTab(DashboardTabRules.Start.Default)));
+            () => NewTab(DashboardTabRules.Start.AsItCame)));
         builder.AddMarkupContent(680, "<span class=\"dsb-add-t\">Your dashboard as it came</span>\r\n                ");
         builder.OpenElement(681, "span");
         builder.AddAttribute(682, "class", "dsb-add-l");

@@ -180,7 +180,7 @@ public partial class DashboardBoard : ComponentBase
         __builder.CloseElement();
         if (_scopeListOpen)
         {
-            __builder.AddContent(58, TeamList(def, cell));
+            __builder.AddContent(58, RenderScopeFilter(def, cell));
         }
         // The counts line appears only when a scope is saved and the team list has been read. It
         // is announced politely as it changes.

@@ -21,9 +21,9 @@ public partial class DashboardBoard : ComponentBase
     /// As a nullable tuple, this is null until a pair is assigned, so reads must check HasValue
     /// first.
     /// </summary>
-    private (string, RoleFigure)? _beside;
+    private (string Name, RoleFigure Side)? _beside;
     private RoleFigure _side;
-    private (string, AreaLevel)? _level;
+    private (string Eyebrow, AreaLevel Level)? _level;
     private RosterSlide _shift;
     private ApptCentreDto _shiftCentre;
     private int _changed;

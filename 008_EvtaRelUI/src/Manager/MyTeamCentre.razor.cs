@@ -348,7 +348,7 @@ public class MyTeamCentre : ComponentBase, IDisposable
         try
         {
             var roster = await Api.GetRosterAsync(
-                from, until, ApptRosterScope.All, clientIds: new[] { _clientId }, knownClientId: _clientId);
+                from, until, ApptRosterScope.Clients, people: new[] { _clientId }, asClientId: _clientId);
             _shifts = roster.Shifts;
             _rosterWords = null;
             _rosterRefused = false;
