@@ -1,3 +1,4 @@
+using Raldalio.Core.Roster;
 using Raldalio.Application.DTOs.AppointmentCentre;
 using Raldalio.Client.Appointments;
 using EvtaRel.UI.Components;
@@ -130,24 +131,29 @@ public partial class SupervisionPage : ComponentBase, IDisposable
     /// </summary>
     RenderFragment WhatCameOf(ApptSupervisionPageDto p) => __builder =>
     {
+        if (_finish is not { } fin) return;
+        var split = FinishSplit(p, fin);
+        // Slots get quarter counts, so 45 minutes becomes 3 quarters.
+        var slots = SupervisionRules.Slots(p.Start, split.Select(m => m / 15).ToList());
+        var blocked = split.Count == fin.Rows.Count ? null : SupervisionView.FinishBlocked(fin.Rows, Caps(p), p.Quarters);
         __builder.OpenElement(346, "div"); __builder.AddAttribute(347, "class", "sv-fin");
         // The split must hold one slice per client row. When the counts differ, the blocked
         // message shows instead of a split.
-        if (split.Count != p.Fin.Rows.Count)
+        if (split.Count != fin.Rows.Count)
         {
             __builder.OpenElement(348, "span"); __builder.AddAttribute(349, "class", "sv-k"); __builder.AddAttribute(350, "data-tone", "warn"); __builder.AddAttribute(351, "role", "alert");
             __builder.AddContent(352, blocked);
             __builder.CloseElement();
         }
-        else if (p.Fin.Rows.Count > 0 && AllAtCaps(p.TimeToShare, p.Fin))
+        else if (fin.Rows.Count > 0 && AllAtCaps(p, fin))
         {
             // Every client is at their cap: the time left over is a row of its own, not claimed.
-            var unclaimed = p.TimeToShare.Quarters - split.Sum() / 15;
+            var unclaimed = p.Quarters - split.Sum() / 15;
             __builder.OpenElement(353, "ul"); __builder.AddAttribute(354, "class", "sv-finfix"); __builder.AddAttribute(355, "aria-label", "Split of the supervision's time");
-            for (var i = 0; i < p.Fin.Rows.Count; i++)
+            for (var i = 0; i < fin.Rows.Count; i++)
             {
                 __builder.OpenElement(356, "li");
-                __builder.OpenElement(357, "span"); __builder.AddContent(358, p.Fin.Rows[i].Name); __builder.CloseElement();
+                __builder.OpenElement(357, "span"); __builder.AddContent(358, fin.Rows[i].Name); __builder.CloseElement();
                 // The slots line up with the rows by index, so the slots must be as long as the
                 // rows.
                 __builder.OpenElement(359, "span"); __builder.AddAttribute(360, "class", "sv-k"); __builder.AddContent(361, SupervisionView.Span(slots[i].Start, slots[i].End)); __builder.CloseElement();
@@ -161,14 +167,14 @@ public partial class SupervisionPage : ComponentBase, IDisposable
             __builder.CloseElement();
             __builder.CloseElement();
         }
-        else if (p.Fin.Rows.Count > 0)
+        else if (fin.Rows.Count > 0)
         {
             __builder.OpenComponent<DsTimeSplit>(370);
-            __builder.AddComponentParameter(371, "Parts", p.Fin.Rows.Select((x, i) => new DsTimeSplit.Part(x.Name, SupervisionView.Span(slots[i].Start, slots[i].End))).ToList());
+            __builder.AddComponentParameter(371, "Parts", fin.Rows.Select((x, i) => new DsTimeSplit.Part(x.Name, SupervisionView.Span(slots[i].Start, slots[i].End))).ToList());
             __builder.AddComponentParameter(372, "Slices", split);
-            __builder.AddComponentParameter(373, "SlicesChanged", EventCallback.Factory.Create<IReadOnlyList<int>>(this, Given));
+            __builder.AddComponentParameter(373, "SlicesChanged", EventCallback.Factory.Create<IReadOnlyList<int>>(this, v => FinishSlid(p, fin, v)));
             // With a single client there is nothing to divide against, so the dial stands down.
-            __builder.AddComponentParameter(374, "Dial", p.Fin.Rows.Count > 1);
+            __builder.AddComponentParameter(374, "Dial", fin.Rows.Count > 1);
             __builder.AddComponentParameter(375, "Step", 15); // one quarter-hour
             __builder.AddComponentParameter(376, "Least", 15);
             __builder.AddComponentParameter(377, "Label", "Split of the supervision's time");
@@ -176,25 +182,25 @@ public partial class SupervisionPage : ComponentBase, IDisposable
             __builder.CloseComponent();
             // The "Share it evenly" offer appears only when there are at least two clients and the
             // split differs from the even one.
-            if (p.Fin.Rows.Count > 1 && !split.SequenceEqual(EvenSplit(p.TimeToShare, p.Fin.Rows)))
+            if (fin.Rows.Count > 1 && !split.SequenceEqual(EvenSplit(p, fin.Rows)))
             {
                 __builder.OpenElement(379, "button"); __builder.AddAttribute(380, "type", "button"); __builder.AddAttribute(381, "class", "sv-add");
-                __builder.AddAttribute(382, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => Given(EvenSplit(p.TimeToShare, p.Fin.Rows))));
+                __builder.AddAttribute(382, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => FinishSlid(p, fin, EvenSplit(p, fin.Rows))));
                 __builder.AddContent(383, "Share it evenly");
                 __builder.CloseElement();
             }
         }
 
-        if (p.Fin.Offer.Count > 0)
+        if (fin.Offer.Count > 0)
         {
             __builder.OpenElement(384, "div"); __builder.AddAttribute(385, "class", "sv-finadd"); __builder.AddAttribute(386, "role", "group"); __builder.AddAttribute(387, "aria-labelledby", "sv-finadd");
             __builder.AddMarkupContent(388, "<span class=\"sv-lb\" id=\"sv-finadd\">Who did you talk about?</span>\r\n                        ");
             __builder.OpenElement(389, "div"); __builder.AddAttribute(390, "class", "sv-finlist");
-            foreach (var o in p.Fin.Offer)
+            foreach (var o in fin.Offer)
             {
                 // A client already on the list can always be unticked, even at a cap or with no
                 // hours left.
-                var held = p.Fin.Rows.Any(x => x.Id == o.Id);
+                var held = fin.Rows.Any(x => x.Id == o.Id);
                 // A client who is not yet ticked and has a cap below one quarter cannot be added,
                 // and is labelled as such.
                 var spent = !held && CapOf(o.Id) is < 1;
@@ -202,16 +208,16 @@ public partial class SupervisionPage : ComponentBase, IDisposable
                 __builder.AddComponentParameter(392, "Label", spent ? o.Name + " · no hours left" : o.Name);
                 __builder.AddComponentParameter(393, "Checked", held);
                 // A greyed checkbox says why it cannot be ticked, where a disabled one would say nothing.
-                __builder.AddComponentParameter(394, "Disabled", !held && p.Fin.Rows.Count >= p.TimeToShare.Quarters || spent);
-                __builder.AddComponentParameter(395, "CheckedChanged", EventCallback.Factory.Create<bool>(this, v => FinishTick(p.TimeToShare, o, v)));
+                __builder.AddComponentParameter(394, "Disabled", !held && fin.Rows.Count >= p.Quarters || spent);
+                __builder.AddComponentParameter(395, "CheckedChanged", EventCallback.Factory.Create<bool>(this, v => FinishTick(p, o, v)));
                 __builder.CloseComponent();
             }
             __builder.CloseElement();
             // Announced once, not per choice.
-            if (p.Fin.Rows.Count >= p.TimeToShare.Quarters)
+            if (fin.Rows.Count >= p.Quarters)
             {
                 __builder.OpenElement(396, "span"); __builder.AddAttribute(397, "class", "sv-k");
-                __builder.AddContent(398, SupervisionView.Quarters(p.TimeToShare.Quarters) + " holds " + (p.TimeToShare.Quarters == 1 ? "1 client" : p.TimeToShare.Quarters + " clients") + ", at least 15 min each. Untick one to tick another.");
+                __builder.AddContent(398, SupervisionView.Quarters(p.Quarters) + " holds " + (p.Quarters == 1 ? "1 client" : p.Quarters + " clients") + ", at least 15 min each. Untick one to tick another.");
                 __builder.CloseElement();
             }
             __builder.CloseElement();

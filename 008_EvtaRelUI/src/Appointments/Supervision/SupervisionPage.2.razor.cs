@@ -44,7 +44,7 @@ public partial class SupervisionPage : ComponentBase, IDisposable
         _groupFinish = new GroupFinishSheet(p.StaffSeats
             .Where(s => s.Quarters > 0)
             .Select(s => new GroupFinishStaff(s.Id, s.Name, s.First,
-                PaidFrom: s.PaidFrom ?? p.Start,
+                From: s.PaidFrom ?? p.Start,
                 Quarters: s.Quarters,
                 Rows: s.Claim.Select(c => (c.ClientId, c.Name)).ToList(),
                 Split: s.Claim.Select(c => c.Quarters * 15).ToList()))
@@ -117,7 +117,7 @@ public partial class SupervisionPage : ComponentBase, IDisposable
             await WriteAsync(() => Api.ClaimSupervisionAsync(new ApptSupervisionClaimRequest
             {
                 Key = p.Key, Version = version, Clients = asks, StaffId = s.StaffId,
-            }), andRefresh: false);
+            }), reloadRecords: false);
             // the first one failing stops the run, so the planner sees its message
             if (_problem != null) return;
         }
@@ -127,7 +127,7 @@ public partial class SupervisionPage : ComponentBase, IDisposable
             await WriteAsync(() => Api.FinishSupervisionAsync(new ApptSupervisionActRequest
             {
                 Key = now.Key, Version = now.Version, Away = [.. g.Away],
-            }), andRefresh: false);
+            }), reloadRecords: false);
     }
 
     static List<int> EvenSplit(ApptSupervisionPageDto p,
@@ -184,7 +184,7 @@ public partial class SupervisionPage : ComponentBase, IDisposable
         // The split can hold fewer legs than there are rows, and then nothing is sent.
         if (split.Count != f.Rows.Count) return; // never send a card we'd have to reject
         // The stage is read before the write, because the page may change once the claim lands.
-        var reclaim = p.Stage == SupervisionStage.Redo;
+        var reclaim = p.Stage == SupervisionStage.Finished;
         // in a group, the claim is sent for this page's staff member
         var asks = f.Rows.Select((r, i) => new ApptSupervisionClaimAsk { ClientId = r.Id, Quarters = split[i] / 15 }).ToList();
         // The sheet closes before the await, so a double click can't claim twice.
@@ -193,7 +193,7 @@ public partial class SupervisionPage : ComponentBase, IDisposable
         {
             Key = p.Key, Version = p.Version, Clients = asks,
             StaffId = p.Group ? p.Staff.Id : null,
-        }), andRefresh: false);
+        }), reloadRecords: false);
         // A failed claim leaves its message on screen and the sign-off isn't sent.
         if (_problem != null) return;
         // a redo's claim stands and the written note stays as it was (req 93)
@@ -209,14 +209,14 @@ public partial class SupervisionPage : ComponentBase, IDisposable
             await WriteAsync(() => Api.FinishSupervisionAsync(new ApptSupervisionActRequest
             {
                 Key = now.Key, Version = now.Version,
-            }), andRefresh: false);
+            }), reloadRecords: false);
     }
 
     Task AnswerAsync(int noteId, SupervisionActionState state)
         => _page is { } p ? WriteAsync(() => Api.AnswerSupervisionActionAsync(noteId, new ApptSupervisionAnswerRequest
         {
             Key = p.Key, State = state,
-        }), andRefresh: false) : Task.CompletedTask;
+        }), reloadRecords: false) : Task.CompletedTask;
 
     /// <summary>
     /// With nothing selected, or with the staff member themselves selected, the note is about the

@@ -26,7 +26,7 @@ public partial class SupervisionPage : ComponentBase, IDisposable
     }
 
     private static SupervisionAbout AboutKind(string about)
-        => about == AboutTheSupervision        ? SupervisionAbout.Supervision
+        => about == AboutTheSupervision        ? SupervisionAbout.General
          : ClientOf(about) is not null             ? SupervisionAbout.Client
          : SupervisionAbout.Staff;
 
@@ -137,7 +137,7 @@ public partial class SupervisionPage : ComponentBase, IDisposable
         };
         if (about == AboutTheSupervision)
         {
-            req.About = SupervisionAbout.Supervision;
+            req.About = SupervisionAbout.General;
             req.AboutId = null;
         }
         else if (ClientOf(about) is { } person)
@@ -211,7 +211,7 @@ public partial class SupervisionPage : ComponentBase, IDisposable
         change(req);
         // A note not about the supervision itself, and not kept here, carries a
         // charting tier.
-        if (req.About != SupervisionAbout.Supervision && req.SupervisionOnly != true)
+        if (req.About != SupervisionAbout.General && req.SupervisionOnly != true)
             req.NoteTierId ??= p.Tiers.FirstOrDefault()?.Id;
         return WriteAsync(() => Api.UpdateSupervisionNoteAsync(n.Id, req));
     }
@@ -341,8 +341,8 @@ public partial class SupervisionPage : ComponentBase, IDisposable
     {
         var q = _find.Trim();
         var g = new List<(string, bool, List<ApptSupervisionRowDto>)>();
-        var recent = p.People.Where(r => r.Recent && SupervisionView.Matches(Claim, r.Name, q)).ToList();
-        var more = p.People.Where(r => !r.Recent && SupervisionView.Matches(Claim, r.Name, q)).ToList();
+        var recent = p.People.Where(r => r.Recent && (q.Length == 0 || Claim.Has(r.Id) || r.Name.Contains(q, StringComparison.CurrentCultureIgnoreCase))).ToList();
+        var more = p.People.Where(r => !r.Recent && (q.Length == 0 || Claim.Has(r.Id) || r.Name.Contains(q, StringComparison.CurrentCultureIgnoreCase))).ToList();
         // With no search, the staff member comes first.
         if (q.Length == 0)
         {
@@ -453,7 +453,7 @@ public partial class SupervisionPage : ComponentBase, IDisposable
 
     private async Task DoJournalAsync(Func<Task<ApptSupervisionResultDto>> write)
     {
-        await WriteAsync(write, refresh: true);
+        await WriteAsync(write, reloadRecords: true);
         // The journal form stays open after a failed write, so the edit is not lost.
         if (_problem is null) _jform = null;
     }

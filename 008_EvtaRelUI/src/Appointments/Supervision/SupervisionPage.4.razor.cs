@@ -44,14 +44,14 @@ public partial class SupervisionPage : ComponentBase, IDisposable
             ? $"{p.Manager.First} reviews journals waiting on review while the supervision is under way."
             : p.Stage switch
             {
-                SupervisionStage.AwaitingArrival => "Journals open when " + (p.IsManager ? "you start" : $"{p.Manager.First} starts") + " it, once " + p.Staff.First + " taps I'm here.",
-                SupervisionStage.ReadyToStart => "Journals open when " + (p.IsManager ? "you start" : $"{p.Manager.First} starts") + " it.",
-                SupervisionStage.NeverStarted => "It was never started, so journals stay as they are.",
-                SupervisionStage.Lapsed => p.ArrivedAt is not null
+                SupervisionStage.Booked => "Journals open when " + (p.IsManager ? "you start" : $"{p.Manager.First} starts") + " it, once " + p.Staff.First + " taps I'm here.",
+                SupervisionStage.Waiting => "Journals open when " + (p.IsManager ? "you start" : $"{p.Manager.First} starts") + " it.",
+                SupervisionStage.NotStarted => "It was never started, so journals stay as they are.",
+                SupervisionStage.DidNotHappen => p.ArrivedAt is not null
                     ? "The supervision did not go ahead, so journals stay as they are."
                     : p.Staff.First + " never tapped I'm here, so journals stay as they are.",
-                SupervisionStage.NoShow => p.Staff.First + " never tapped I'm here, so journals stay as they are.",
-                SupervisionStage.Missed => "The supervision is not going ahead, so journals stay as they are.",
+                SupervisionStage.NotTapped => p.Staff.First + " never tapped I'm here, so journals stay as they are.",
+                SupervisionStage.Cancelled => "The supervision is not going ahead, so journals stay as they are.",
                 _ => "Journals can no longer be changed here.",
             };
 

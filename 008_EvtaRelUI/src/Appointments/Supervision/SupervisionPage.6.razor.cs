@@ -36,7 +36,7 @@ public partial class SupervisionPage : IDisposable
         b.OpenElement(688, "div"); b.AddAttribute(689, "class", "sv-fgrid");
         // A note about the supervisor has no second file to save to, so the save-to, type and tier
         // selects are all left out for it.
-        if (n.About != SupervisionAbout.Supervisor)
+        if (n.About != SupervisionAbout.General)
         {
             b.OpenElement(690, "label"); b.AddAttribute(691, "class", "sv-fld");
             b.AddMarkupContent(692, "<span class=\"sv-lb\">Save to</span>\r\n                        ");
@@ -53,7 +53,7 @@ public partial class SupervisionPage : IDisposable
         }
         // Type and tier only apply when the note also lands on the person's own notes; once saved
         // to supervision only, both selects are hidden.
-        if (n.About != SupervisionAbout.Supervisor && !saveAs && types.Count > 0)
+        if (n.About != SupervisionAbout.General && !saveAs && types.Count > 0)
         {
             b.OpenElement(700, "label"); b.AddAttribute(701, "class", "sv-fld");
             b.AddMarkupContent(702, "<span class=\"sv-lb\">Note type</span>\r\n                        ");
@@ -70,7 +70,7 @@ public partial class SupervisionPage : IDisposable
             { b.OpenElement(707, "option"); b.AddAttribute(708, "value", t.Id); b.AddContent(709, t.Name); b.CloseElement(); }
             b.CloseElement(); b.CloseElement();
         }
-        if (n.About != SupervisionAbout.Supervisor && !saveAs && p.Tiers.Count > 0)
+        if (n.About != SupervisionAbout.General && !saveAs && p.Tiers.Count > 0)
         {
             b.OpenElement(710, "label"); b.AddAttribute(711, "class", "sv-fld");
             b.OpenElement(712, "span"); b.AddAttribute(713, "class", "sv-lb");
@@ -233,7 +233,7 @@ public partial class SupervisionPage : IDisposable
             // As with the wording, a pending draft choice of person shows ahead of the saved one.
             b.AddAttribute(834, "value", _actionBy ?? n.ActionBy);
             b.AddAttribute(835, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this,
-                (ChangeEventArgs e) => ActionPartAsync(n, who: int.TryParse(e.Value as string, out var w) ? w : null)));
+                (ChangeEventArgs e) => ActionPartAsync(n, by: int.TryParse(e.Value as string, out var w) ? w : null)));
             foreach (var o in p.ActionPeople)
             { b.OpenElement(836, "option"); b.AddAttribute(837, "value", o.Id); b.AddContent(838, o.Name); b.CloseElement(); }
             b.CloseElement(); b.CloseElement();
@@ -241,11 +241,11 @@ public partial class SupervisionPage : IDisposable
             b.OpenElement(840, "label"); b.AddAttribute(841, "class", "sv-fld");
             b.AddMarkupContent(842, "<span class=\"sv-lb\">By when</span>\r\n                                    ");
             b.OpenComponent<EvtaRel.UI.Components.DsDateField<string>>(843);
-            b.AddComponentParameter(844, nameof(EvtaRel.UI.Components.DsDateField<string>.Field), "sv-inp");
+            b.AddComponentParameter(844, nameof(EvtaRel.UI.Components.DsDateField<string>.Class), "sv-inp");
             // The date field works on strings, so the due date is shown as yyyy-MM-dd; a draft
             // date wins over the saved one.
             b.AddComponentParameter(845, nameof(EvtaRel.UI.Components.DsDateField<string>.Value), (_actionDue ?? n.ActionDue)?.ToString("yyyy-MM-dd"));
-            b.AddComponentParameter(846, nameof(EvtaRel.UI.Components.DsDateField<string>.ValueChanged), EventCallback.Factory.Create<ChangeEventArgs>(this,
+            b.AddComponentParameter(846, nameof(EvtaRel.UI.Components.DsDateField<string>.OnChange), EventCallback.Factory.Create<ChangeEventArgs>(this,
                 (ChangeEventArgs e) => ActionPartAsync(n, due: DateTime.TryParse(e.Value as string, out var d) ? d : null)));
             b.CloseComponent();
             b.CloseElement();

@@ -30,7 +30,7 @@ public partial class SupervisionPage : ComponentBase, IDisposable
             builder.AddComponentParameter(4, "Value", p.Staff.Id.ToString());
             builder.AddComponentParameter(5, "ValueChanged", EventCallback.Factory.Create<string>(this, PickStaffAsync));
             builder.AddComponentParameter(6, "Segments",
-                SupervisionView.StaffTabs(p).Select(t => new DsSegmentScope.Segment(t.Value, t.Label, Action: t.Action)).ToList());
+                SupervisionView.StaffTabs(p).Select(t => new DsSegmentScope.Segment(t.Id, t.Name, Tone: t.Tone)).ToList());
             builder.CloseComponent();
             builder.AddContent(7, WhoIsHere(p));
         }
@@ -105,7 +105,7 @@ public partial class SupervisionPage : ComponentBase, IDisposable
                     : "The staff member" + (p.PreviousDate is { } d ? " · last supervision " + SupervisionView.Day(d) : " · first supervision");
                 // The "Claimed" note appears only at the time-claim stage, and not while _reclaim
                 // is set, so the row does not show a stale amount while the claim is being redone.
-                var claimedNote = ticked && p.Stage == SupervisionStage.TimeClaim && !_reclaim
+                var claimedNote = ticked && p.Stage == SupervisionStage.Finished && !_reclaim
                     ? "Claimed " + SupervisionView.Quarters(Claim.QuartersOf(x.Id)) : null;
                 // The room line is computed only when ticks are shown, so it is hidden whenever
                 // claiming is not on offer.

@@ -61,13 +61,13 @@ public partial class SupervisionPage : IDisposable
 
     /// <summary>Seal-time decisions per action, and the seal preview.</summary>
     private sealed record FinishSheet(
-        List<(int id, string label)> Rows,
+        List<(int Id, string Name)> Rows,
         List<int> Split,
-        List<(int id, string label)> Offer);
+        List<(int Id, string Name)> Offer);
 
     /// <summary>One report, the absentees left out.</summary>
     private sealed record GroupFinishStaff(int StaffId, string Name, string First, DateTime From, int Quarters,
-        List<(int id, string label)> Rows, List<int> Split);
+        List<(int Id, string Name)> Rows, List<int> Split);
 
     /// <summary>The whole board's rows and the absent blocks left out, in one pick.</summary>
     private sealed record GroupFinishSheet(List<GroupFinishStaff> Staff, List<int> Away);

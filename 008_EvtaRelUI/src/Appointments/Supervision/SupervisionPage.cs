@@ -18,12 +18,12 @@ public partial class SupervisionPage : ComponentBase, IDisposable
         bool open = _openNote == n.Id, rw = _wordsNote == n.Id;
         // The author's name is accented only for a diary note whose AboutId matches the selected
         // _sel.
-        bool about = n.About == SupervisionAbout.Diary && _sel == n.AboutId;
+        bool about = n.About == SupervisionAbout.Client && _sel == n.AboutId;
         __b.OpenElement(0, "article");
         __b.AddAttribute(1, "class", "sv-note");
         // Screen readers hear what the note is about; a supervision-level note gets fixed words
         // instead of AboutName.
-        __b.AddAttribute(2, "aria-label", n.About == SupervisionAbout.Supervision ? "Note about the supervision" : "Note about " + n.AboutName);
+        __b.AddAttribute(2, "aria-label", n.About == SupervisionAbout.General ? "Note about the supervision" : "Note about " + n.AboutName);
 
         __b.OpenElement(3, "div");
         __b.AddAttribute(4, "class", "sv-nh");

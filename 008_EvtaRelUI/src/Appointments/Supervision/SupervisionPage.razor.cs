@@ -442,9 +442,9 @@ public partial class SupervisionPage : ComponentBase, IDisposable
         {
             SupervisionView.BandAct.KeepGoing => KeepGoingAsync(false),
             SupervisionView.BandAct.Start => WriteAsync(() => Api.StartSupervisionAsync(req)),
-            SupervisionView.BandAct.Say => WriteAsync(() => Api.TapSupervisionAsync(
+            SupervisionView.BandAct.Tap => WriteAsync(() => Api.TapSupervisionAsync(
                 new ApptSupervisionTapRequest { Key = p.Key })),
-            SupervisionView.BandAct.HappenedYes => WriteAsync(() => Api.SaySupervisionHappenedAsync(
+            SupervisionView.BandAct.Happened => WriteAsync(() => Api.SaySupervisionHappenedAsync(
                 new ApptSupervisionHappenedRequest { Key = p.Key, Version = p.Version, Happened = true })),
             _ => WriteAsync(() => Api.SaySupervisionHappenedAsync(
                 new ApptSupervisionHappenedRequest { Key = p.Key, Version = p.Version, Happened = false }))
