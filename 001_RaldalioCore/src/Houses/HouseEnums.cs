@@ -150,6 +150,7 @@ namespace Raldalio.Core.Houses
         Drill = 2,
         AlarmActivation = 3,
         AlarmTest = AlarmActivation,
+        AlarmResponse = AlarmActivation,
     }
 
     /// <summary>Damage status: resolution lifecycle of a reported damage incident.</summary>

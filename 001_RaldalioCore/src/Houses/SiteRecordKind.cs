@@ -14,5 +14,7 @@ public enum SiteRecordKind : byte
     /// <summary>A hazard identified at the site.</summary>
     Hazard = 2,
     /// <summary>A maintenance task (D108.6 — the support renders the existing site task frame).</summary>
-    MaintenanceTask = 3
+    MaintenanceTask = 3,
+    FireSafety = FireLog,
+    Maintenance = MaintenanceTask,
 }

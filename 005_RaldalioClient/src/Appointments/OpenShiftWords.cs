@@ -188,6 +188,9 @@ public static class OpenShiftWords
 
         /// <summary>There is no action.</summary>
         None,
+
+        Withdraw = TakeBack,
+        WithdrawBlocked = AskedHeld,
     }
 
     /// <summary>What the compose panel is about to send, which words it has and what it promises.</summary>
@@ -201,5 +204,8 @@ public static class OpenShiftWords
 
         /// <summary>No to it.</summary>
         No,
+
+        Accept = Yes,
+        Decline = No,
     }
 }

@@ -357,7 +357,7 @@ public static class MeetingsCentreRules
     }
 
     /// <summary>When a meeting is, in words: a date and a time span.</summary>
-    public static string When(DateTime start, DateTime? end) => $"{start:ddd d MMM yyyy}, " + start.ToString("h:mmtt").ToLowerInvariant() + (end is { } e ? " to " + e.ToString("h:mmtt").ToLowerInvariant() : "");
+    public static string When(DateTime start, DateTime? end = null) => $"{start:ddd d MMM yyyy}, " + start.ToString("h:mmtt").ToLowerInvariant() + (end is { } e ? " to " + e.ToString("h:mmtt").ToLowerInvariant() : "");
 
     /// <summary>How many are invited and at how many tables, in a line.</summary>
     public static string Invited(MeetingRowDto m) =>

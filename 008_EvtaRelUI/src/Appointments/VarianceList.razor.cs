@@ -73,6 +73,7 @@ public partial class VarianceList : ComponentBase, IAsyncDisposable
     [Parameter] public string ScopeTitle { get; set; } = "Everyone in your teams";
 
     private bool Team => WorkerId is null && ClientId is null;
+    private bool Client => ClientId is not null;
 
     /// <summary>
     /// Joins both ids into one string so a change to either one is seen as a new subject, including

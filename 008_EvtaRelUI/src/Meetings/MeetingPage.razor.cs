@@ -86,7 +86,7 @@ public class MeetingPage : ComponentBase, IDisposable
     private bool FactsAlone => _tab == "setup" && _meeting is not null;
 
     private IReadOnlyList<DsTabBar.Tab> Tabs => MeetingsCentreRules.TabsFor(_viewer, _meeting)
-        .Select(t => new DsTabBar.Tab(t.Key, t.Label, Badge: t.Key switch
+        .Select(t => new DsTabBar.Tab(t.Key, t.Label, Count: t.Key switch
         {
             "programme" when _meeting is { CanRun: true } m && m.Proposals.Count(p => p.State == MeetingProposalState.Proposed) is int proposed and > 0
                 => $"{m.Items.Count:N0} · {proposed} proposed",
@@ -94,7 +94,7 @@ public class MeetingPage : ComponentBase, IDisposable
             "people" when _meeting is { PeopleCount: > 0 } p => p.PeopleCount.ToString("N0"),
             "teams" => _meeting?.Tables.Count.ToString("N0"),
             _ => null,
-        }, Muted: t.Key == "presenter" && _meeting?.CanRun == false))
+        }, Locked: t.Key == "presenter" && _meeting?.CanRun == false))
         .ToList();
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)

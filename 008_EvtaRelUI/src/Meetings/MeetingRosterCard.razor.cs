@@ -187,8 +187,8 @@ public class MeetingRosterCard : ComponentBase
     private static IReadOnlyList<DsPick.Group> Standings(MeetingRosterDto r) =>
     [
         new(null, MeetingRosterRules.SetupStrip
-            .Select(s => new DsPick.Option(s.Standing, s.Word,
-                MeetingRosterRules.SetupCount(r, s.Standing).ToString("N0"))).ToList())
+            .Select(s => new DsPick.Option(s.Key, s.Label,
+                MeetingRosterRules.SetupCount(r, s.Key).ToString("N0"))).ToList())
     ];
 
     private static bool Matches(string? text, string query) =>

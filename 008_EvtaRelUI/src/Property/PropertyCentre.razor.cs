@@ -341,7 +341,7 @@ public class PropertyCentre : ComponentBase, IDisposable
             _drawer = new PropFrame(ActQuery == "return" && idx.Viewer.CanChange
                 ? "return" : "item", item);
         else if (HolderQuery is { } holder && idx.Viewer.CanView)
-            _drawer = new PropFrame("holder", HolderItem: holder);
+            _drawer = new PropFrame("holder", Holder: holder);
         else if (IssueQuery is { } issue && idx.Viewer.CanChange)
             _drawer = new PropFrame("issue", null, issue);
     }
@@ -498,7 +498,7 @@ public class PropertyCentre : ComponentBase, IDisposable
     /// </summary>
     private void SetOffice(ChangeEventArgs e) => _officeId = int.TryParse(e.Value?.ToString(), out var v) ? v : null;
     private void PickKind(int? kindId) => _kindId = kindId;
-    private void AddKind() => Open(new PropFrame("addItem", EditKind: true));
+    private void AddKind() => Open(new PropFrame("addItem", Fresh: true));
     private void Open(PropFrame frame) => _drawer = frame;
 
     /// <summary>

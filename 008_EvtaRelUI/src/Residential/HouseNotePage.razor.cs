@@ -47,6 +47,7 @@ public partial class HouseNotePage : ComponentBase, IDisposable
     /// note's own pencil.
     /// </summary>
     private string Home => SiteId is { } site ? SitePage.NotesUrl(site) : ResidentialCentre.HouseUrl(HouseId, "notes", "House notes", true);
+    private bool IsSite => SiteId is not null;
     private FreshnessSource? _freshnessSource;
 
     private bool _loading = true;

@@ -366,7 +366,7 @@ public class SitePage : ComponentBase, IDisposable
         "hazard" => new HouseFlows.Ctx(r.House, Safety: r.Safety,
             Hazard: r.Safety?.Hazards.FirstOrDefault(x => x.Id == r.Id)),
         _ => new HouseFlows.Ctx(r.House, Safety: r.Safety,
-            Log: r.Safety?.FireLogs.FirstOrDefault(x => x.Id == r.Id)),
+            FireLog: r.Safety?.FireLogs.FirstOrDefault(x => x.Id == r.Id)),
     };
 
     private sealed record OpenSiteRecord(string Kind, int Id, int HouseId,

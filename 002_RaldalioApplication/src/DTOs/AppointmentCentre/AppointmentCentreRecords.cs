@@ -48,12 +48,18 @@ public sealed class ApptPlannedTimeDto
 
 public sealed class ApptRosterShareChoiceDto
 {
+    public string Key { get; set; } = string.Empty;
+    public string Name { get; set; } = string.Empty;
+    public string? Note { get; set; }
+    public string? Line { get; set; }
 }
 
 public sealed class ApptRosterShareDto
 {
     public int PersonId { get; set; }
     public int TeamId { get; set; }
+    public string Name { get; set; } = string.Empty;
+    public string Line { get; set; } = string.Empty;
 }
 
 public sealed class ApptVisitPayQueryDto

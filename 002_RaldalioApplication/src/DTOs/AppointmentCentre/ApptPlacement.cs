@@ -10,4 +10,5 @@ public enum ApptPlacement : byte
     Offered = 2,
     Walk = 3,
     Offer = Offered,
+    General = Assigned,
 }

@@ -117,6 +117,10 @@ public sealed class MeetingForManagerDto
     public int MeetingId { get; set; }
     public int People { get; set; }
     public int ToCall { get; set; }
+    public DateTime StartsAt { get; set; }
+    public string Title { get; set; } = string.Empty;
+    public string? Place { get; set; }
+    public string HostName { get; set; } = string.Empty;
 }
 
 public sealed class MeetingLiveDto
@@ -224,7 +228,7 @@ public sealed class MeetingRosterDto
     public string HostName { get; set; } = string.Empty;
     public string KindName { get; set; } = string.Empty;
     public int MeetingId { get; set; }
-    public List<string> Offices { get; set; } = new();
+    public List<MeetingOfficeDto> Offices { get; set; } = new();
     public int OnRosterInAll { get; set; }
     public string Outcome { get; set; } = string.Empty;
     public List<MeetingPersonDto> People { get; set; } = new();
@@ -240,10 +244,18 @@ public sealed class MeetingRosterDto
     public string? StartFrom { get; set; }
     public DateTime StartsAt { get; set; }
     public string State { get; set; } = string.Empty;
-    public string Status { get; set; } = string.Empty;
+    public Raldalio.Core.Enums.MeetingStatus Status { get; set; }
     public List<MeetingTeamProgressDto> Teams { get; set; } = new();
     public string Title { get; set; } = string.Empty;
     public int ToCallInAll { get; set; }
+}
+
+/// <summary>An office the roster names, with its people.</summary>
+public sealed class MeetingOfficeDto
+{
+    public int Id { get; set; }
+    public string Name { get; set; } = string.Empty;
+    public List<MeetingPersonDto> Members { get; set; } = new();
 }
 
 public sealed class MeetingRosterResultDto

@@ -20,5 +20,6 @@ public enum HouseBriefingMode
 {
     Off,
     Notes,
-    Gated
+    Gated,
+    ApplyOrganisationWide = Gated
 }

@@ -485,7 +485,7 @@ public class ZoneSlideout : ComponentBase, IAsyncDisposable
 
     /// <summary>A new request names what it is, before the person loads.</summary>
     private string DialogLabel => Request is { Key: null } r
-        ? r.IsClient || r.Zone is AbsenceZone.ClientUnavailable || _availability?.IsClient == true ? "New time away" : "New zone"
+        ? r.IsClient || r.Zone is AbsenceZone.ClientAway || _availability?.IsClient == true ? "New time away" : "New zone"
         : Head.Title;
 
     /// <summary>What the pane shows for the request's key: a weekly block, a day block, an away or leave.</summary>
@@ -649,7 +649,7 @@ public class ZoneSlideout : ComponentBase, IAsyncDisposable
             list.Add(("Recorded", AvailabilityWords.RecordedFact(recorded), false));
         }
 
-        list.Add(("Booking over it", BlockRules.EnforcementWords(enforcement).Word, false));
+        list.Add(("Booking over it", BlockRules.EnforcementWords(enforcement).Title, false));
         // Blocks never need approval, so this fact is always the same.
         list.Add(("Approval", "Not needed", false));
         if (note is { Length: > 0 })

@@ -28,7 +28,7 @@ public class VisitCancelSection : ComponentBase, IDisposable
     private enum Away { Sick, Family, Other }
 
     /// <summary>The askers the viewer may pick, with their labels.</summary>
-    private (Asker, string)[] AskersFor => DetailCancel.Askers(Centre?.Viewer.CanChange == true).Select(a => a switch
+    private (Asker, string)[] AskersFor => DetailCancel.Askers(Detail.Actions?.CancelAsAbsence == true, Detail.Card.Clients.Count > 0, Detail.Card.WorkerId is not null).Select(a => a switch
     {
         DetailCancel.Asker.Client => (Asker.Client, "The client or family"),
         DetailCancel.Asker.Organisation => (Asker.Organisation, "The organisation"),

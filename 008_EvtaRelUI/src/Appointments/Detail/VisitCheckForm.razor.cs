@@ -674,6 +674,89 @@ public partial class VisitCheckForm : ComponentBase, IDisposable
     };
 
     /// <summary>
+    /// Sends the step the worker saw: a check-in, a check-out, the time they left, or the tell
+    /// sub-form that is open. What is missing is marked and nothing goes; what could not be sent
+    /// is kept, with its event id, to be sent again.
+    /// </summary>
+    private async Task SendAsync(AttendanceStep step)
+    {
+        if (_busy || _ask is not { } ask || Detail is null) return;
+        var now = Now;
+        var key = Detail.Card.Key;
+        var request = _unsent;
+        if (request is null)
+        {
+            var problems = new Dictionary<string, string>(StringComparer.Ordinal);
+            ApptAttendanceAnswers? payload = null;
+            var kind = AttendanceKind.CheckIn;
+            _leftProblem = null;
+            if (_tell is { } tell)
+            {
+                kind = tell;
+                foreach (var p in AttendanceFlow.TellProblems(tell, _eta, _tellNote)) problems[p.Key] = p.Value;
+                payload = tell == AttendanceKind.WithdrawAttendance
+                    ? AttendanceFlow.WithdrawableCheckIn(ask) is { } checkIn ? AttendanceFlow.WithdrawAnswers(checkIn) : null
+                    : AttendanceFlow.TellAnswers(tell, _eta, _tellNote, now);
+            }
+            else if (step == AttendanceStep.CheckIn)
+            {
+                foreach (var p in AttendanceFlow.CheckInProblems(ask, _lateNote, now)) problems[p.Key] = p.Value;
+                payload = AttendanceFlow.CheckInAnswers(ask, _lateNote, now);
+            }
+            else if (step is AttendanceStep.CheckOut or AttendanceStep.DocumentsFirst)
+            {
+                kind = AttendanceKind.CheckOut;
+                foreach (var p in AttendanceFlow.CheckOutProblems(ask, _form, now)) problems[p.Key] = p.Value;
+                payload = AttendanceFlow.CheckOutAnswers(ask, _form, now);
+            }
+            else if (step == AttendanceStep.TellWhenLeft)
+            {
+                kind = AttendanceKind.CheckOut;
+                var (at, problem) = AttendanceFlow.LeftAt(Detail.Card.Start, ask.InAt, _leftAt, now);
+                _leftProblem = problem;
+                AttendanceFlow.AddMissedInProblems(ask, _form.MissedIn, problems);
+                payload = AttendanceFlow.WithMissedIn(ask, _form.MissedIn, new ApptAttendanceAnswers
+                {
+                    LeftAt = at,
+                    Note = string.IsNullOrWhiteSpace(_form.Note) ? null : _form.Note.Trim(),
+                });
+            }
+            else return;
+            _problems = problems;
+            if (problems.Count > 0 || _leftProblem is not null)
+            {
+                _tried = true;
+                await GoToMissingAsync(AttendanceFlow.FirstMissingSection(ask, problems));
+                return;
+            }
+            request = AttendanceFlow.ComputerTap(kind, key, payload);
+        }
+
+        _busy = true;
+        _sendFailure = null;
+        StateHasChanged();
+        var outcome = await AttendanceFlow.SendAsync<ApptAttendanceRequest, ApptAttendanceResultDto>(Api.RecordAttendanceAsync, request);
+        _busy = false;
+        if (outcome.Result is { } result)
+        {
+            _unsent = null;
+            _tell = null;
+            _eta = null;
+            _tellNote = _lateNote = _leftAt = null;
+            _tried = false;
+            _form = new AttendanceFlow.CheckOutForm();
+            _problems = new Dictionary<string, string>();
+            await LandedAsync(result);
+            return;
+        }
+        // A failure worth trying again keeps the request, so its event id stays the same.
+        var failure = outcome.Failure!;
+        _sendFailure = AttendanceFlow.RefusalWords(failure) ?? failure.ToUserMessage();
+        _unsent = outcome.Again ? request : null;
+        _focus = true;
+    }
+
+    /// <summary>
     /// After a send is accepted, the parent is given the shift detail so it can redraw.
     /// </summary>
     private async Task LandedAsync(ApptAttendanceResultDto result)

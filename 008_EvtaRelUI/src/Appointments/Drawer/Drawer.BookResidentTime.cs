@@ -233,7 +233,7 @@ public class BookResidentTime : ComponentBase
         // A stored place that is no longer among those offered still shows, under a plain name, so
         // the card does not lose it.
         return Places(c.ClientId).FirstOrDefault(p => p.Id == id)
-            ?? new(id, "Saved place");
+            ?? new(id, "Saved place", "");
     }
 
     // ---- card -----------------------------------------------------------

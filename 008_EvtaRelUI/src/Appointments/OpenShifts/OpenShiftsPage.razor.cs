@@ -386,9 +386,9 @@ public class OpenShiftsPage : ComponentBase, IDisposable
             // Only a worker with appointments switched on, who is not a client, sees the list.
             await Kept.RunAsync(
                 key: $"roster.open-shifts",
-                load: ReadOpenShiftsAsync,
-                shown: read => { _gated = read.Gated; _cover = read.Cover; if (!read.Gated) _freshnessSource?.Loaded(); },
-                redraw: StateHasChanged);
+                fetch: ReadOpenShiftsAsync,
+                onLoaded: read => { _gated = read.Gated; _cover = read.Cover; if (!read.Gated) _freshnessSource?.Loaded(); },
+                changed: StateHasChanged, onFail: null);
         }
         catch (ApiException ex) when (ex.StatusCode is System.Net.HttpStatusCode.Forbidden
                                        or System.Net.HttpStatusCode.NotFound)

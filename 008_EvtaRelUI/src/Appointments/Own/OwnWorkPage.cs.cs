@@ -349,7 +349,7 @@ public class OwnWorkPage : ComponentBase, IDisposable
                     __builder.AddAttribute(151, "data-t", OwnRosterWords.StateTone(invoice));
                     // The title gives the state in the worker's words, as asClient false, while
                     // the tag shows the short stage.
-                    __builder.AddAttribute(152, "title", OwnRosterWords.State(invoice, asClient: false, invoicing: true));
+                    __builder.AddAttribute(152, "title", OwnRosterWords.State(invoice, asClient: false, mayClaim: true));
                     __builder.AddContent(153, OwnRosterWords.Stage(invoice));
                     __builder.CloseElement();
                     __builder.CloseElement();
