@@ -11,4 +11,5 @@ public enum AlertType
     Deescalation,
     Allergy,
     Other,
+    Risk,
 }

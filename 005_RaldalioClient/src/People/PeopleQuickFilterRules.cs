@@ -132,6 +132,15 @@ public static class PeopleQuickFilterRules
     /// <summary>The kinds the clients figure narrows to: clients are served people, whatever their record holds.</summary>
     public static readonly IReadOnlyList<UserType>? ClientKinds = [UserType.Client];
 
+    /// <summary>
+    /// Two narrowings of one list applied together: null leaves a side out, so one alone stands;
+    /// with both, the values they share, and <paramref name="none"/> where they share none.
+    /// </summary>
+    public static IReadOnlyList<T>? Both<T>(IReadOnlyList<T>? first, IReadOnlyList<T>? second, IReadOnlyList<T>? none) =>
+        first is null ? second
+        : second is null ? first
+        : first.Intersect(second).ToList() is { Count: > 0 } shared ? shared : none;
+
     /// <summary>No kind at all, so no kind chip is filtered.</summary>
     public static readonly IReadOnlyList<UserType>? NoKind = null;
 

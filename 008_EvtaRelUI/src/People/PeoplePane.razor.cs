@@ -759,7 +759,7 @@ public class PeoplePane : ComponentBase, IDisposable
             if (_keptList.Kept is not { } kept || !kept.TryGet(key, out PeopleSmartQuery reading))
             {
                 reading = PeopleSmartQuery.From(await Api!.SmartSearchAsync(query));
-                _keptList.Kept?.Keep(key, reading, null);
+                _keptList.Kept?.Keep(key, reading);
             }
             // The reading is dropped if the text changed while the server answered, so an old
             // reading cannot replace a newer one.
@@ -772,7 +772,7 @@ public class PeoplePane : ComponentBase, IDisposable
             if (!_seesPolice)
             {
                 string? dropped = null;
-                _smart = _smart.WithoutPoliceCheck("police checks are not yours to see", ref dropped);
+                _smart = _smart.WithoutPoliceCheck("police checks are not yours to see", out dropped);
                 if (dropped != null)
                     _searchNote = _searchNote == null ? dropped : _searchNote + " " + dropped;
             }

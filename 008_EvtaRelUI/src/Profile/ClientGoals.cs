@@ -21,7 +21,7 @@ public static class ClientGoals
         // null name and sorts after every known domain.
         var domains = plan.Domains.ToDictionary(d => d.LifeDomainId);
         return plan.Goals.Values
-            .Where(g => g.Kind == PlanGoalKind.LongTerm && !string.IsNullOrWhiteSpace(g.Statement))
+            .Where(g => g.Kind == MyPlanObjectiveType.Goal && !string.IsNullOrWhiteSpace(g.Statement))
             .Select(g =>
             {
                 // The state is worked out once per goal and then used twice, for the row's state

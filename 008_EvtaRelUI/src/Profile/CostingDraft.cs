@@ -49,8 +49,9 @@ public sealed class CostingDraft
                 : i.Amount * CostingRules.PerYear(i.Frequency) / 52m;
             // An hours package that names sleepovers goes in as sleepovers at the
             // sleepover rate; any other hours package as support at our card rate.
-            // Everything else stays an expense.
-            if (i.Category == CostingCategory.HoursPackages && CostingRules.SaysSleepover(i.Name) && ourSleepoverRate > 0 && weekly > 0)
+            // Everything else stays an expense. An hours package is a DirectSupport purchase:
+            // CostingRules.ToPlanned puts our support and sleepovers on the plan as DirectSupport.
+            if (i.Category == PurchaseCategory.DirectSupport && CostingRules.SaysSleepover(i.Name) && ourSleepoverRate > 0 && weekly > 0)
             {
                 // Hours are weekly spend divided by rate, rounded to 2 places: 300 a week at 150 a
                 // sleepover gives 2.00. The rate and weekly checks guard against dividing by zero
@@ -64,7 +65,7 @@ public sealed class CostingDraft
                     FromPlan = true,
                 });
             }
-            else if (i.Category == CostingCategory.HoursPackages && !CostingRules.SaysSleepover(i.Name) && ourRate > 0 && weekly > 0)
+            else if (i.Category == PurchaseCategory.DirectSupport && !CostingRules.SaysSleepover(i.Name) && ourRate > 0 && weekly > 0)
             {
                 // A matching hours package whose rate is zero, or whose weekly spend is zero,
                 // falls through to the expense branch. It then stays as its raw amount and

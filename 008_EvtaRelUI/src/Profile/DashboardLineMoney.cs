@@ -68,7 +68,7 @@ public sealed record DashboardLineMoney(
         // hours facts.
         if (!await ReadsClaimsAsync(api)) return Closed(lineId, hoursFacts);
 
-        var allocations = ProfileFunding.Chips(new(line), today).Where(c => c.LineId == lineId).ToList();
+        var allocations = ProfileFunding.Chips([line], today).Where(c => c.LineId == lineId).ToList();
         var running = allocations.FirstOrDefault(c => c.State == "Current");
         // Only allocations whose end date is strictly before today count as ended; the latest of
         // these wins.

@@ -131,7 +131,7 @@ public static class FundingExportSheets
 			Table = new ExportTable([
 				new ExportColumn("Paid", false, true), new ExportColumn("Kind"), new ExportColumn("Paid to"),
 				new ExportColumn("Purpose"), new ExportColumn("Reference"),
-				new ExportColumn("Amount", AlignRight: true), new ExportColumn("Balance", AlignRight: true)], rows)
+				new ExportColumn("Amount", Number: true), new ExportColumn("Balance", Number: true)], rows)
 			{
 				// The closing row shows the signed sum of the movements beside the closing balance.
 				Foot = [new ExportRow([
@@ -175,9 +175,9 @@ public static class FundingExportSheets
 					new ExportColumn("Date", false, true),
 					new ExportColumn("Service authorisation"),
 					new ExportColumn("Reason"),
-					new ExportColumn("Credit", AlignRight: true),
-					new ExportColumn("Debit", AlignRight: true),
-					new ExportColumn("Balance", AlignRight: true)],
+					new ExportColumn("Credit", Number: true),
+					new ExportColumn("Debit", Number: true),
+					new ExportColumn("Balance", Number: true)],
 				accrual.Select(r => new ExportRow([
 					r.Date, r.Period, r.Reason, r.Credit ?? "—", r.Debit ?? "—", r.Balance])).ToList())
 			{
@@ -225,7 +225,7 @@ public static class FundingExportSheets
 			Table = new ExportTable([
 				new ExportColumn("Drawn", false, true), new ExportColumn("Period"), new ExportColumn("Paid to"),
 				new ExportColumn("Invoice number"), new ExportColumn("Status"),
-				new ExportColumn("Administration", AlignRight: true)],
+				new ExportColumn("Administration", Number: true)],
 				ordered.Select(r => new ExportRow([
 					r.Paid, r.Period, new(r.Payee, r.PayeeSub), r.Reference, r.Status, r.Amount])).ToList())
 			{
@@ -265,7 +265,7 @@ public static class FundingExportSheets
 			},
 			Table = new ExportTable([
 				new ExportColumn("Date", false, true), new ExportColumn("What happened"), new ExportColumn("Reference"),
-				new ExportColumn("Amount", AlignRight: true), new ExportColumn("Deposit after", AlignRight: true)],
+				new ExportColumn("Amount", Number: true), new ExportColumn("Deposit after", Number: true)],
 				movements.Reverse().Select(r => new ExportRow([
 					r.When, new(r.What, r.Detail), new(r.Reference, r.BankNote), r.Amount, r.Balance])).ToList())
 			{
@@ -289,7 +289,7 @@ public static class FundingExportSheets
 		Applied = "Every payee for this client, by name",
 		Table = new ExportTable([
 			new ExportColumn("Paid to"), new ExportColumn("Account"), new ExportColumn("Purpose"),
-			new ExportColumn("Rate", AlignRight: true), new ExportColumn("GST registered"),
+			new ExportColumn("Rate", Number: true), new ExportColumn("GST registered"),
 			new ExportColumn("Paid direct"), new ExportColumn("Status")],
 			payees.Select(r => new ExportRow([
 				new(r.Payee, r.PayeeSub), r.AccountType, r.Purpose, new(r.Rate, r.RateSub), r.Gst, r.Direct, r.State])).ToList())
@@ -313,7 +313,7 @@ public static class FundingExportSheets
 		Applied = "Every service authorisation on this service line, by name",
 		Table = new ExportTable([
 			new ExportColumn("Purchase"), new ExportColumn("Category"), new ExportColumn("Life domain"),
-			new ExportColumn("Amount", AlignRight: true), new ExportColumn("State"), new ExportColumn("Added", false, true)],
+			new ExportColumn("Amount", Number: true), new ExportColumn("State"), new ExportColumn("Added", false, true)],
 			planned.OrderBy(r => r.Name, StringComparer.CurrentCultureIgnoreCase)
 				.Select(r => new ExportRow([
 					new(r.Name, r.NameSub), r.Category, r.Domain, new(r.Amount, r.AmountSub), r.State, r.Added])).ToList())

@@ -480,8 +480,8 @@ public class JournalReviewWindowView : ComponentBase, IDisposable
         try
         {
             var reply = false;
-            // An escalated entry is decided with the flag set. Approve and Return both send it.
-            var abroad = detail.Status == JournalStatus.Escalated;
+            // A held-back entry is decided with the release flag set. Approve and Return both send it.
+            var abroad = detail.Status == JournalReviewRules.HeldBack;
             if (approve)
             {
                 // ConfigureAwait(true) resumes on the renderer's context, which the state changes

@@ -233,8 +233,8 @@ public sealed record ProfileDashboard(
             // Refusal and failure share these placeholder tiles, and only the wording differs.
             // Services that are missing altogether read "Did not load".
             var unread = services is { Refused: true } ? "Not open to you" : "Did not load";
-            rowTiles.Add(new DashboardTile("Next service expiry", "Services", "—", unread, UnreadInPage: true));
-            rowTiles.Add(new DashboardTile("Funding", "Services", "—", unread, UnreadInPage: true));
+            rowTiles.Add(new DashboardTile("Next service expiry", "Services", "—", unread, IsGap: true));
+            rowTiles.Add(new DashboardTile("Funding", "Services", "—", unread, IsGap: true));
         }
         else
             AddServiceTiles(rowTiles, services!, lines, today);
@@ -268,7 +268,7 @@ public sealed record ProfileDashboard(
             // Authorised hours still show on an unread roster, because they do not come from the
             // roster.
             tiles.Add(new DashboardTile("This week", "Shifts", "—",
-                ProfileFormat.JoinMeta(dashboard.RosterWithheld ? "Not open to you" : "No roster yet", authorised), UnreadInPage: true));
+                ProfileFormat.JoinMeta(dashboard.RosterWithheld ? "Not open to you" : "No roster yet", authorised), IsGap: true));
         }
         else
         {

@@ -27,8 +27,8 @@ public partial class ProfileFundingTab : ComponentBase
 
     /// <summary>Whose ledger rows are drawn - and therefore which form of the ledger is had.</summary>
     private LedgerViewer Viewer => Ctx.ReadsFundingAsFinance
-        ? LedgerViewer.Administrator
-        : LedgerViewer.Coordinator;
+        ? LedgerViewer.Finance
+        : LedgerViewer.Manager;
 
     private IReadOnlyList<GridColumn<LedgerGridRow>> LedgerColumns => _readsLedger
         ? _ledgerColumns

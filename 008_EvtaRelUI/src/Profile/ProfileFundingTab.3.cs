@@ -104,9 +104,9 @@ public partial class ProfileFundingTab
             // breakdown beside them and is not totalled.
             ExportAs =
             [
-                new("Amount", r => GridXlsx.Typed(r.Amount, out _), BoldDetail: true, AddToTotal: true, AmountOf: r => r.ClaimValue),
-                new("GST", r => r.GstFigure, BoldDetail: true, AddToTotal: true, AmountOf: r => r.ClaimGst),
-                new("Including GST", r => r.IncludingGstFigure, BoldDetail: true, AddToTotal: true, AmountOf: r => r.ClaimValue + r.ClaimGst),
+                new("Amount", r => GridXlsx.Typed(r.Amount, out _), TwoPlaces: true, Sum: true, Total: r => r.ClaimValue),
+                new("GST", r => r.GstFigure, TwoPlaces: true, Sum: true, Total: r => r.ClaimGst),
+                new("Including GST", r => r.IncludingGstFigure, TwoPlaces: true, Sum: true, Total: r => r.ClaimValue + r.ClaimGst),
                 new("Amount (detail)", r => r.GstLine ?? string.Empty),
             ],
         },
@@ -271,7 +271,7 @@ public partial class ProfileFundingTab
         {
             Key = "contact", Width = "minmax(170px,1fr)", Label = "Contact", Noun = "contact",
             Value = r => ProfileFunding.Contact(r).Email,
-            Sub = r => ProfileFunding.Contact(r).Telephone,
+            Sub = r => ProfileFunding.Contact(r).Phone,
             Tone = "muted", Sortable = false,
         },
         new()

@@ -159,7 +159,7 @@ public partial class ProfileFundingTab : ComponentBase
 
         // Terms are read with the funding-terms permission or the ledger; planned purchases and
         // payees only with the ledger.
-        if (_readsLedger || Ctx.ReadsFundingTerms) await LoadLineAsync(chip.LineId);
+        if (_readsLedger || Ctx.ReadsFundingTerms) await LoadLineFundingAsync(chip.LineId);
         if (_readsLedger) await LoadPlannedAsync(chip.LineId);
         // Payees and the accrual statement belong to the person rather than to the authorisation.
         // The flags keep them to one read per LoadAsync, and LoadAsync resets the flags.
@@ -307,8 +307,8 @@ public partial class ProfileFundingTab : ComponentBase
             case "information":
                 // Each pane reports a failure first, then loading, then its sheet. This way a
                 // print never shows partial or stale rows as if they were complete.
-                if (_claimsFailure is not null) return PaneFailed("The service authorisation", line, source, title);
-                if (_info is null) return PaneLoading(line, source, title);
+                if (_claimsFailure is not null) return NotReady("The service authorisation", line, (title, source));
+                if (_info is null) return NotReady(line, (title, source));
                 // Rates are printed only when terms are readable and have loaded for this chip's
                 // own line, and only when there is no reason to leave rates out.
                 var terms = Ctx.ReadsFundingTerms && _fundingLoaded && _fundingFailure is null
@@ -322,32 +322,32 @@ public partial class ProfileFundingTab : ComponentBase
                 }
                 return FundingExportSheets.Information(_info, rates, terms ? _adminRows : null, line, source);
             case "deposits":
-                if (_depositFailure is not null) return PaneFailed("The deposit", null, source, title);
+                if (_depositFailure is not null) return NotReady("The deposit", null, (title, source));
                 return _depositRead
                     ? FundingExportSheets.Deposit(_depositRows, _depositFigures, source)
-                    : PaneLoading(null, source, title);
+                    : NotReady(null, (title, source));
             case "payments":
-                if (_paymentsFailure is not null) return PaneFailed("The payees", null, source, title);
+                if (_paymentsFailure is not null) return NotReady("The payees", null, (title, source));
                 return _paymentsRead
                     ? FundingExportSheets.Payees(ShownPayments, source)
-                    : PaneLoading(null, source, title);
+                    : NotReady(null, (title, source));
             case "planned":
-                if (_plannedFailure is not null) return PaneFailed("The planned purchases", s.Line, source, title);
+                if (_plannedFailure is not null) return NotReady("The planned purchases", s.Line, (title, source));
                 return _plannedRead
                     ? FundingExportSheets.Planned(_planned, s.Line, source)
-                    : PaneLoading(s.Line, source, title);
+                    : NotReady(s.Line, (title, source));
             default:
                 if (_reading == "accrual")
                 {
-                    if (_accrualFailure is not null) return PaneFailed("The accrual statement", null, source, title);
+                    if (_accrualFailure is not null) return NotReady("The accrual statement", null, (title, source));
                     return _accrualRead
                         ? FundingExportSheets.Accrual(_accrual, source)
-                        : PaneLoading(null, source, title);
+                        : NotReady(null, (title, source));
                 }
-                if (_claimsFailure is not null) return PaneFailed("The service authorisation", line, source, title);
+                if (_claimsFailure is not null) return NotReady("The service authorisation", line, (title, source));
                 // The document is treated as loading while the loading marker is set, even if an
                 // older _claimsDto is present.
-                if (_claimsDto is not { } claims || _claimsLoading is not null) return PaneLoading(line, source, title);
+                if (_claimsDto is not { } claims || _claimsLoading is not null) return NotReady(line, (title, source));
                 return _reading == "admin"
                     ? FundingExportSheets.Administration(claims, _adminClaims, line, source)
                     : FundingExportSheets.Statement(claims, _statementRows, line, source);

@@ -72,7 +72,7 @@ public partial class ProfileFundingTab : ComponentBase
     // the committed take over getarrangement's rows (state -1 and unsigned are questions,
     // not facts), the due from PrepareProgressFile, agreed time keeping its honest empty.
     private ClientDepositDto? _deposit;
-    private DepositFigures? _depositFigures;
+    private DepositFigures _depositFigures;
 
     // False until a read answers — a law to refuse, a bad request, an absent resource — so
     // the foot never mistakes a refusal for the one answer the tap line shows.
@@ -140,12 +140,12 @@ public partial class ProfileFundingTab : ComponentBase
     /// Each section keeps its own KeptLoad, so one section's progress or failure never stands in
     /// for another's; the six fields match the six separately read sections.
     /// </summary>
-    private KeptLoad _keptClaims = new();
-    private KeptLoad _keptDeposit = new();
-    private KeptLoad _keptAccrual = new();
-    private KeptLoad _keptPlanned = new();
-    private KeptLoad _keptLine = new();
-    private KeptLoad _keptPayments = new();
+    private KeptLoad? _keptClaims;
+    private KeptLoad? _keptDeposit;
+    private KeptLoad? _keptAccrual;
+    private KeptLoad? _keptPlanned;
+    private KeptLoad? _keptLine;
+    private KeptLoad? _keptPayments;
 
     // FREEPLAN-1 slice 2 (c) — the Funding tab's free plan. The command cuts on the
     // page's own projection; the device verifies it landed — and, because this surface

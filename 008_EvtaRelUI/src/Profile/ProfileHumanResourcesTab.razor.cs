@@ -133,7 +133,7 @@ public partial class ProfileHumanResourcesTab : ComponentBase, IDisposable
                 },
                 StateHasChanged,
                 // No failure callback: a failure is caught below.
-                onFailed: null);
+                onFail: null);
         }
         catch (Exception e)
         {
@@ -152,7 +152,7 @@ public partial class ProfileHumanResourcesTab : ComponentBase, IDisposable
                 facts => _facts = facts,
                 StateHasChanged,
                 // No failure callback: a failure is caught below.
-                onFailed: null);
+                onFail: null);
         }
         catch
         {

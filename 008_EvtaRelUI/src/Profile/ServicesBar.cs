@@ -20,6 +20,17 @@ public sealed record ServiceLineChip(int LineId, string Service, string Code, st
     public string DocLabel => DocumentCount == 1 ? "1 document" : $"{DocumentCount} documents";
     // Does this line carry a pending (submitted) exit notice.
     public bool ExitIsPending => LineStatus == ServiceLineStatus.ExitSubmitted;
+
+    /// <summary>
+    /// The ways this line can be ended by the current user (<see cref="ClientServicesRules.LineEndings"/>):
+    /// the NASC cancellation belongs to those who add authorisations.
+    /// </summary>
+    public IReadOnlyList<(string Word, string Scope)> Endings(bool canAddAuthorisation, bool canExit,
+        bool canManageServices, bool canApproveExits) =>
+        ClientServicesRules.LineEndings(LineStatus, DocumentCount, ExitIsPending, LineId,
+            hasNotice: ExitNoticeId is not null, hasDeclined: DeclinedExitId is not null,
+            holdsNoticeKey: canAddAuthorisation, endsServices: canExit,
+            managesServices: canManageServices, approvesExits: canApproveExits);
 }
 
 public sealed record ServicesBar(IReadOnlyList<ServiceBarChip> Chips, IReadOnlyList<ServiceBarItem> Ended, bool ShowBack);

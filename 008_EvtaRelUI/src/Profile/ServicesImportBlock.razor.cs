@@ -49,9 +49,9 @@ public class ServicesImportBlock : ComponentBase
 		builder.AddAttribute(2, "aria-label", "Service authorisation import");
 
 		var phase = _state.Current;
-		// Idle, Reading and Refused keep the drop area. Every other phase shows the parsed page,
+		// Drop, Reading and Refused keep the drop area. Every other phase shows the parsed page,
 		// including Adding, which is rendered as a disabled page.
-		if (phase is ServicesImportState.Phase.Idle
+		if (phase is ServicesImportState.Phase.Drop
 			or ServicesImportState.Phase.Reading
 			or ServicesImportState.Phase.Refused)
 			RenderDrop(builder);
@@ -379,9 +379,9 @@ public class ServicesImportBlock : ComponentBase
 		// The type is fixed for services added to an existing line, already covered or skipped,
 		// since the line's type is already settled. Only a service that will create a line can
 		// have its type chosen here.
-		var typeFixed = service.Outcome is PageServiceOutcome.AddToLine
-			or PageServiceOutcome.Covered
-			or PageServiceOutcome.Skipped;
+		var typeFixed = service.Outcome is PageServiceOutcome.AddsTo
+			or PageServiceOutcome.AlreadyRecorded
+			or PageServiceOutcome.LeftOut;
 		builder.AddAttribute(156, "disabled", typeFixed || adding);
 		builder.AddAttribute(157, "aria-label", "Service type for " + service.Name);
 		if (service.ServiceTypeId is null)
@@ -416,7 +416,7 @@ public class ServicesImportBlock : ComponentBase
 		// file, and otherwise it is muted.
 		builder.AddAttribute(170, "data-tone",
 			service.ServiceTypeId is null ? "bad"
-			: service.Outcome == PageServiceOutcome.Create ? "file"
+			: service.Outcome == PageServiceOutcome.NewLine ? "file"
 			: "muted");
 		builder.AddContent(171, service.TypeTag);
 		builder.CloseElement();

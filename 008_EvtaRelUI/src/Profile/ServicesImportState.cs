@@ -48,7 +48,7 @@ public sealed partial class ServicesImportState(IRaldalioApiClient api, ServiceA
     {
         get
         {
-            var lines = Services.Count(s => s.Outcome == PageServiceOutcome.New);
+            var lines = Services.Count(s => s.Outcome == PageServiceOutcome.NewLine);
             var basis = AuthorisationPageRules.FootNote(Services);
             // The extra note only appears past two new lines. For example, three pages resolved as
             // New give "brings the record to 3 live service lines".
@@ -58,6 +58,8 @@ public sealed partial class ServicesImportState(IRaldalioApiClient api, ServiceA
         }
     }
     public bool AnyReady => Services.Any(s => s.IsReady);
+    /// <summary>A read file with a service ready, and the NASC and referral date the page lacks given.</summary>
+    public bool CanAdd => Current == Phase.Read && AnyReady && NascId != null && ReferralDate != null;
     /// <summary>
     /// Null means nothing to block, either because the modal is not showing a read file or because
     /// no service is ready. Otherwise the text names whichever of NASC and referral date is still
@@ -299,7 +301,7 @@ public sealed partial class ServicesImportState(IRaldalioApiClient api, ServiceA
             // drops out of the Add.
             service.ServiceTypeId = null;
             service.ServiceTypeName = null;
-            service.Outcome = PageServiceOutcome.Blocked;
+            service.Outcome = PageServiceOutcome.LeftOut;
             service.OutcomeNote =
                 $"No service type in your organisation carries the code {service.Code}, so no line can be created for it yet. Pick the type it belongs to, or add the code to a service type in Admin → Reference data and read the file again.";
         }
@@ -345,7 +347,7 @@ public sealed partial class ServicesImportState(IRaldalioApiClient api, ServiceA
                 int lineId;
                 // A page matched to a line already on the record reuses it. No new line is
                 // created, so no NASC or referral is written for it.
-                if (service.Outcome == PageServiceOutcome.Exists && service.ExistingLine is { } existing)
+                if (service.Outcome == PageServiceOutcome.AddsTo && service.ExistingLine is { } existing)
                 {
                     lineId = existing.Id;
                 }

@@ -21,12 +21,26 @@ public sealed class KeptLoad
 
     public static KeptLoad For(IServiceProvider provider) => new(provider.GetService<KeptScreens>());
 
+    /// <summary>Counts the cancels, so a read begun before one neither applies nor keeps its answer.</summary>
+    private int _run;
+
+    /// <summary>Drops the answer of any read under way: it is neither shown nor kept.</summary>
+    public void Cancel()
+    {
+        _run++;
+        Updating = false;
+    }
+
     public Task<bool> RunAsync<T>(string key, Func<Task<T>> fetch, Action<T> onLoaded, Action? onFail = null)
         => RunAsync(key, fetch, value => { onLoaded(value); return Task.CompletedTask; }, onFail);
 
     /// <summary>The same, with <paramref name="changed"/> (the redraw) after each copy is applied.</summary>
     public Task<bool> RunAsync<T>(string key, Func<Task<T>> fetch, Action<T> onLoaded, Action changed, Action? onFail)
         => RunAsync(key, fetch, value => { onLoaded(value); changed(); return Task.CompletedTask; }, onFail);
+
+    /// <summary>The same with an awaited <paramref name="onLoaded"/>, <paramref name="changed"/> (the redraw) after each copy.</summary>
+    public Task<bool> RunAsync<T>(string key, Func<Task<T>> fetch, Func<T, Task> onLoaded, Action changed, Action? onFail)
+        => RunAsync(key, fetch, async value => { await onLoaded(value); changed(); }, onFail);
 
     /// <summary>Applies the kept copy, then the live one, redrawing after each; a failed live read
     /// with a copy on screen keeps the copy.</summary>
@@ -41,6 +55,7 @@ public sealed class KeptLoad
     public async Task<bool> RunAsync<T>(string key, Func<Task<T>> fetch, Func<T, Task> onLoaded, Action? onFail = null)
     {
         bool shown = false;
+        int run = _run;
         ShownKept = false;
         if (Kept is not null && Kept.TryGet(key, out T held))
         {
@@ -54,6 +69,10 @@ public sealed class KeptLoad
         {
             live = await fetch();
         }
+        catch when (run != _run)
+        {
+            return false;
+        }
         catch when (shown)
         {
             Updating = false;
@@ -65,6 +84,7 @@ public sealed class KeptLoad
             Updating = false;
             throw;
         }
+        if (run != _run) return false;
         Updating = false;
         Kept?.Keep(key, live);
         await onLoaded(live);

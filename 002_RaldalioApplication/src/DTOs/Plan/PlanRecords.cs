@@ -50,6 +50,11 @@ public sealed class CaseloadFeedQuery
 
 public sealed class CurrencyRowDto
 {
+    public string Label { get; set; } = string.Empty;
+    /// <summary>The status word's tone ("ok", "warn", "bad"); empty or "neutral" reads plain.</summary>
+    public string Tone { get; set; } = string.Empty;
+    public string Status { get; set; } = string.Empty;
+    public string Detail { get; set; } = string.Empty;
 }
 
 public sealed class PlanAboutMeDraftRequest

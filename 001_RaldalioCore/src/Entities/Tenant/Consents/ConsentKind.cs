@@ -9,4 +9,6 @@ public enum ConsentKind
     MediaUse,
     Wish,
     Restriction,
+    /// <summary>A consent the organisation requires that the client has not accepted.</summary>
+    MandatoryUnaccepted,
 }
