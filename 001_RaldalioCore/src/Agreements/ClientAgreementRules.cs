@@ -41,4 +41,29 @@ public static class ClientAgreementRules
 
     /// <summary>The link to a line's superseded agreements, given as a count only.</summary>
     public static string Superseded(int count) => count == 1 ? "1 superseded agreement" : $"{count} superseded agreements";
+
+    /// <summary>Whether a goal group's goals start ticked: the goals being worked on do, those achieved or stopped
+    /// are ticked by hand.</summary>
+    public static bool TickedByDefault(AgreementGoalGroup group) => group == AgreementGoalGroup.Current;
+
+    /// <summary>Whether generating needs at least one goal or need ticked: only when the template has a goal
+    /// group, or a support needs section with needs to tick.</summary>
+    public static bool NeedsATick(int groupCount, bool hasSupportNeeds, int needCount) =>
+        groupCount > 0 || (hasSupportNeeds && needCount > 0);
+
+    /// <summary>The label of the tick that keeps the setup fee in a first agreement.</summary>
+    public static string SetupFeeTick(decimal fee) => $"Charge the setup fee of ${fee:N2}";
+
+    /// <summary>The note in place of the tick on a later agreement: the fee belongs to the first one only.</summary>
+    public static string SetupFeeNotFirst(decimal fee) =>
+        $"The setup fee (${fee:N2}) is charged on the client's first agreement only, so this one leaves it out.";
+
+    /// <summary>Whether a signer's relationship is the client themself: "Self", "Myself", or the client's own
+    /// first name.</summary>
+    public static bool IsSelf(string relationship, string clientFirstName)
+    {
+        var r = relationship.Trim();
+        return r.Equals("Self", StringComparison.OrdinalIgnoreCase) || r.Equals("Myself", StringComparison.OrdinalIgnoreCase)
+            || (clientFirstName.Trim() is { Length: > 0 } first && r.StartsWith(first, StringComparison.OrdinalIgnoreCase));
+    }
 }

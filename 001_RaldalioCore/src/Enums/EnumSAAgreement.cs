@@ -155,6 +155,7 @@ namespace Raldalio.Core.Enums
         Extra    = 2,
         Client = Person,
         Staff = Extra,
+        Other = Extra,
     }
 
     public enum SaAgreementType

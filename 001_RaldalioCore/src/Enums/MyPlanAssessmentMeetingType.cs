@@ -16,5 +16,14 @@ public enum MyPlanAssessmentMeetingType
     InitialPlanning = InitialPlanningDiscussion,
     InitialReview = InitialReviewDiscussion,
     Review = GoalReviewMeeting,
-    FinalPlanning = FinalPlanDiscussion
+    FinalPlanning = FinalPlanDiscussion,
+    Initial = InitialPlanningDiscussion,
+    Preparation = InitialReviewDiscussion,
+    Objective = GoalReviewMeeting,
+    Final = FinalPlanDiscussion,
+    AssessmentMeeting = InitialPlanningDiscussion,
+    Phone = InitialReviewDiscussion,
+    PhoneCall = Phone,
+    Video = GoalReviewMeeting,
+    FaceToFace = FinalPlanDiscussion,
 }

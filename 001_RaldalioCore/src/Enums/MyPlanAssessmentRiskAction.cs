@@ -19,4 +19,14 @@ public enum MyPlanAssessmentRiskAction
     Unchanged = NoChange,
     /// <summary>A risk dropped at the checkpoint: it is resolved.</summary>
     Drop = Resolved,
+    Add = New,
+    Added = New,
+    AddToThePlan = New,
+    Edit = Updated,
+    Update = Updated,
+    Materially = Updated,
+    Resolve = Resolved,
+    Maintain = NoChange,
+    Uphold = NoChange,
+    None = NoChange,
 }

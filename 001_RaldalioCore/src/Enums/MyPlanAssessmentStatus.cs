@@ -29,5 +29,7 @@ public enum MyPlanAssessmentStatus
     /// <summary>Not yet submitted: the draft.</summary>
     Incomplete = Draft,
     Approved = Reviewed,
-    Done = Finalized
+    Done = Finalized,
+    InReview = Submitted,
+    Live = 6,
 }

@@ -16,5 +16,8 @@ public enum MyPlanAssessmentType
     Uncategorised = 5,
     /// <summary>An ongoing review between comprehensive assessments: a checkpoint.</summary>
     Ongoing = Checkpoint,
-    Review = AnnualReflection
+    Review = AnnualReflection,
+    ComprehensiveAssessment = Comprehensive,
+    Annual = AnnualReflection,
+    YearSummary = AnnualReflection,
 }

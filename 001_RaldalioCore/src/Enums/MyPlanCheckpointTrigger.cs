@@ -16,4 +16,7 @@ public enum MyPlanCheckpointTrigger
     SupportNotWorking = 5,
     ConsistencyDropping = 6,
     Other = 7,
+    BarrierPersisting = RepeatedBarrier,
+    PersonRequest = PersonRequested,
+    ScheduledDateDue = DomainDueForReview,
 }

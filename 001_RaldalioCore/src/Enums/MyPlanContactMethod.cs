@@ -11,4 +11,8 @@ public enum MyPlanContactMethod
     VideoCall = 2,
     Email = 3,
     NotDiscussed = 4,
+    Person = InPerson,
+    Phone = PhoneCall,
+    Video = VideoCall,
+    None = NotDiscussed,
 }

@@ -17,4 +17,5 @@ public enum MyPlanDaysOfWeek
     Weekdays = Monday | Tuesday | Wednesday | Thursday | Friday,
     Weekend = Saturday | Sunday,
     Daily = Weekdays | Weekend,
+    AllDays = Daily,
 }

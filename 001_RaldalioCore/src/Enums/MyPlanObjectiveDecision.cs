@@ -39,5 +39,10 @@ public enum MyPlanObjectiveDecision
     Permanent = 11,
     DeclinedByParticipant = Cancelled,
     ChangedWithApproval = Adjust,
-    ChangedByPlanManager = Adjust
+    ChangedByPlanManager = Adjust,
+    HoldUntilNextReview = OnHold,
+    Resume = ContinueAsIs,
+    UpdateAndContinue = Adjust,
+    CancelNotNeeded = NoLongerRelevant,
+    CancelOther = Cancelled,
 }

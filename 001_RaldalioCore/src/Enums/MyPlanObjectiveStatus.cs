@@ -28,5 +28,6 @@ public enum MyPlanObjectiveStatus
     ClosedAchieved = Achieved,
     ClosedNotAchieved = NotAchieved,
     ClosedCancelled = Cancelled,
-    ClosedRolledOver = EndedWithROL
+    ClosedRolledOver = EndedWithROL,
+    SuspendedBySystem = Cancelled,
 }

@@ -13,5 +13,11 @@ public enum MyPlanObjectiveType
     Goal = 0,
     SupportNeed = 1,
     MedicationTracking = 2,
-    Objective = Goal
+    Objective = Goal,
+    None = Goal,
+    Desire = Goal,
+    Need = SupportNeed,
+    CareSupport = SupportNeed,
+    NeedForSupport = SupportNeed,
+    NeedToBeSupported = SupportNeed,
 }

@@ -15,4 +15,8 @@ public enum MyPlanParticipationLevel
     ClientParticipated = 1,
     ClientInformedSeparately = 2,
     ClientNotInvolved = 3,
+    VeryGood = LedByClient,
+    Reasonable = ClientParticipated,
+    Minimal = ClientInformedSeparately,
+    NotPresent = ClientNotInvolved,
 }

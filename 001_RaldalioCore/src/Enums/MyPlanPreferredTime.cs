@@ -19,4 +19,5 @@ public enum MyPlanPreferredTime
     LateNight = Night,
     Anytime = 7,
     Any = Anytime,
+    Early = EarlyMorning,
 }

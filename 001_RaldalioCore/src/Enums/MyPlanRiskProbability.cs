@@ -11,4 +11,9 @@ public enum MyPlanRiskProbability
     Improbable = 1,
     Occasional = 2,
     Probable = 3,
+    None = 0,
+    NotRated = None,
+    NotSet = None,
+    Unset = None,
+    Unspecified = None,
 }

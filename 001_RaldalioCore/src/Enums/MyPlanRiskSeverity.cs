@@ -11,4 +11,9 @@ public enum MyPlanRiskSeverity
     Marginal = 1,
     Moderate = 2,
     Critical = 3,
+    None = 0,
+    NotRated = None,
+    NotSet = None,
+    Unset = None,
+    Unspecified = None,
 }

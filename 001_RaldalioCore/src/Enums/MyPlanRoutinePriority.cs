@@ -17,4 +17,7 @@ public enum MyPlanRoutinePriority
     Required = MustDo,
     MustOpen = MustDo,
     EveryMark = 4,
+    High = MustDo,
+    TeamLeaderMustKnow = MustDo,
+    Normal = ShouldDo,
 }

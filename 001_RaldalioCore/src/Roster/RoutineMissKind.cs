@@ -13,5 +13,7 @@ public enum RoutineMissKind : byte
     NotAnswered = 2,
     /// <summary>Logged in and nothing worked for.</summary>
     NoShift = 3,
+    /// <summary>Someone else on the shift took the time over; the mark names who was on then.</summary>
+    TookOver = 4,
     Unanswered = NotAnswered,
 }

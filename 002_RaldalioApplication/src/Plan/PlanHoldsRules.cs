@@ -61,6 +61,7 @@ public static class PlanHoldsRules
         Risk,
         Goals = Goal,
         SupportNeeds = SupportNeed,
+        Risks = Risk,
     }
 
     /// <summary>Every kind there is, in what the pages read.</summary>

@@ -8,7 +8,7 @@ namespace Raldalio.Application.Plan;
 // in order, not knowing what each group is.
 public static class PlanPath
 {
-    public enum StepKind { Milestone, MilestoneGroup, Ladder }
+    public enum StepKind { Milestone, MilestoneGroup, Ladder, Group = MilestoneGroup }
 
     // One thing on the plan, whatever it is.
     public sealed class Step
@@ -427,6 +427,22 @@ public static class PlanPath
     // The first ladder whose title matches, ignoring case and surrounding spaces.
     public static PlanAssessmentMarkerGroupDto? HeldLadder(PlanAssessmentObjectiveDto o, string title) =>
         o.MarkerGroups.FirstOrDefault(g => string.Equals(g.GroupTitle?.Trim(), title.Trim(), StringComparison.OrdinalIgnoreCase));
+
+    // The row a revise read's change rewords: a rung for a ladder change, else a milestone, found by its words as
+    // they stand now. Null where no row still reads that way, or where that row is done.
+    public static Reword? RewordTarget(PlanAssessmentObjectiveDto o, PlanDraftStepChangeDto change)
+    {
+        var now = Words(change.Now);
+        if (now.Length == 0) return null;
+        if (change.Kind == PlanDraftStepKind.Ladder)
+        {
+            var rung = o.MarkerGroups.SelectMany(Rungs)
+                .FirstOrDefault(k => !PlanStepTickRules.Reached(k) && Words(k.Description ?? string.Empty) == now);
+            return rung is null ? null : new Reword(null, rung, rung.Description ?? string.Empty, !rung.IsNew || rung.LiveMarkerId is not null);
+        }
+        var m = AllMilestones(o).FirstOrDefault(x => !x.IsCompleted && Words(x.Description ?? string.Empty) == now);
+        return m is null ? null : new Reword(m, null, m.Description ?? string.Empty, !IsNewRow(m));
+    }
 
     // The saved row takes the new words in place, trimmed.
     public static void ApplyReword(Reword target, string becomes)

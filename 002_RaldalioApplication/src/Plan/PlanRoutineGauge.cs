@@ -78,6 +78,15 @@ public static class PlanRoutineGauge
     };
 
     /// <summary>
+    /// Whether a missed task tells the team leader: Must do always; any other task only while a
+    /// gauge or a count is in force, as RuleWords reads them.
+    /// </summary>
+    public static bool Tells(MyPlanRoutinePriority priority, MyPlanPreferredTime time, int? done, int? outOf, int? times) =>
+        priority == MyPlanRoutinePriority.MustDo
+        || PlanRoutineRules.GaugeFor(priority, time, done, outOf) is ({ }, { })
+        || PlanRoutineRules.TimesFor(priority, time, times) is not null;
+
+    /// <summary>
     /// The rule under a task, in the words the checker works from.
     /// </summary>
     public static string RuleWords(

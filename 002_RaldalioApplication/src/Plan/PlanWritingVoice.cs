@@ -15,7 +15,7 @@ namespace Raldalio.Application.Plan
     /// in the template.</summary>
     public static class PlanWritingVoice
     {
-        public enum Part { AboutMe, Domain, Goal, SupportNeed, Risk }
+        public enum Part { AboutMe, Domain, Goal, SupportNeed, Risk, Narrative = AboutMe, Outcome = Goal, Strategy = SupportNeed }
 
         public const string First = "first";
         public const string Third = "third";

@@ -21,6 +21,9 @@ public static class RoutineHistory
         _ => "noshift",
     };
 
+    /// <summary>Whether a time was missed, whatever the kind of miss.</summary>
+    public static bool Missed(ApptRoutineMarkDto mark) => mark.Miss is not null;
+
     /// <summary>The reading, counted.</summary>
     public static Totals Count(IReadOnlyCollection<ApptRoutineMarkDto> marks)
     {

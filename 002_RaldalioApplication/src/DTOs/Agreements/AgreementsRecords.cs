@@ -1,8 +1,10 @@
+using Raldalio.Core.Enums;
+using Raldalio.Core.Agreements;
 namespace Raldalio.Application.DTOs.Agreements;
 
 public sealed class AgreementAssessmentChoiceDto
 {
-    public bool AssessmentId { get; set; }
+    public int AssessmentId { get; set; }
     public string Name { get; set; } = string.Empty;
     public string Meta { get; set; } = string.Empty;
 }
@@ -23,7 +25,7 @@ public sealed class AgreementBarDto
 public sealed class AgreementGoalChoiceDto
 {
     public int GoalId { get; set; }
-    public string Group { get; set; } = string.Empty;
+    public AgreementGoalGroup Group { get; set; }
     public string Meta { get; set; } = string.Empty;
     public string Text { get; set; } = string.Empty;
 }
@@ -40,6 +42,8 @@ public sealed class AgreementSignatureDto
     /// <summary>When and how the signature was captured, in words.</summary>
     public string Captured { get; set; } = string.Empty;
     public bool HasInk { get; set; }
+    /// <summary>Whose side the signature is for; null for an extra signer of a migrated agreement.</summary>
+    public SaSigneeSide? Side { get; set; }
 }
 
 public sealed class AgreementStaffSignerDto
@@ -50,6 +54,17 @@ public sealed class AgreementStaffSignerDto
 
 public sealed class LineAgreementRowDto
 {
+    public int Id { get; set; }
+    public string Period { get; set; } = string.Empty;
+    public string Template { get; set; } = string.Empty;
+    public bool IsMigrated { get; set; }
+    public DateTime SortDate { get; set; }
+    public string Status { get; set; } = string.Empty;
+    public string? Detail { get; set; }
+    /// <summary>The status chip's look.</summary>
+    public string Tone { get; set; } = string.Empty;
+    /// <summary>When it went to NASC, in words.</summary>
+    public string Sent { get; set; } = string.Empty;
 }
 
 /// <summary>A template that holds a clause, at the clause version it holds.</summary>
@@ -161,6 +176,6 @@ public sealed class SignAgreementRequest
     public string ImagePng { get; set; } = string.Empty;
     public string Name { get; set; } = string.Empty;
     public string Relationship { get; set; } = string.Empty;
-    public string Side { get; set; } = string.Empty;
-    public int SignerUserId { get; set; }
+    public SaSigneeSide Side { get; set; }
+    public int? SignerUserId { get; set; }
 }

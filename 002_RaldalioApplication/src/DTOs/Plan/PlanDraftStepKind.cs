@@ -7,5 +7,6 @@ public enum PlanDraftStepKind
 {
     Milestone,
     MilestoneGroup,
-    Ladder
+    Ladder,
+    Rung = Ladder
 }

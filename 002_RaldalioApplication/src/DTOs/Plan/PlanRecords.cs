@@ -54,6 +54,9 @@ public sealed class CurrencyRowDto
 
 public sealed class PlanAboutMeDraftRequest
 {
+    public Dictionary<string, string?> Current { get; set; } = new();
+    public string? ManagerBrief { get; set; }
+    public List<PlanAboutMeDomainContextDto> Domains { get; set; } = new();
 }
 
 public sealed class PlanAssessmentBlockDto
@@ -78,11 +81,11 @@ public sealed class PlanAssessmentExtrasDto
     public string? ConversationNotes { get; set; }
     public DateTime? ConversationNotesWrittenAt { get; set; }
     public Dictionary<string, PlanAssessmentGmNoteDto> GmNotes { get; set; } = new();
-    public List<string> Helpers { get; set; } = new();
+    public List<PlanAssessmentHelperDto> Helpers { get; set; } = new();
     public string? NotesForApprover { get; set; }
     public string? NotPresentReason { get; set; }
     public Dictionary<string, PlanAssessmentObjectiveExtrasDto> ObjectiveExtras { get; set; } = new();
-    public List<string> Participants { get; set; } = new();
+    public List<PlanAssessmentParticipantDto> Participants { get; set; } = new();
     public string Presence { get; set; } = string.Empty;
     public string? PreviousSupportType { get; set; }
     public string SupportType { get; set; } = string.Empty;
@@ -93,18 +96,44 @@ public sealed class PlanAssessmentExtrasDto
 
 public sealed class PlanDomainDraftRecordDto
 {
+    public string Key { get; set; } = string.Empty;
+    /// <summary>"goal", "support-need" or "risk".</summary>
+    public string Kind { get; set; } = string.Empty;
+    public string? Statement { get; set; }
+    public string? WhereWeAre { get; set; }
 }
 
 public sealed class PlanDomainDraftRequest
 {
+    public int LifeDomainId { get; set; }
+    public List<string>? AreaOptions { get; set; } = new();
+    public List<string>? RiskCategoryOptions { get; set; } = new();
+    public string? WorkingWell { get; set; }
+    public string? GetThere { get; set; }
+    public string? ManagerBrief { get; set; }
+    public List<PlanDomainDraftRecordDto> Records { get; set; } = new();
 }
 
 public sealed class PlanDomainDraftRiskDto
 {
+    public string? Summary { get; set; }
+    public string? Description { get; set; }
+    public string? EarlyWarningSigns { get; set; }
+    public string? Safeguards { get; set; }
+    public string? Category { get; set; }
+    public string? Source { get; set; }
+    public string? SourceLabel { get; set; }
 }
 
 public sealed class PlanNotesCoverageRowDto
 {
+    /// <summary>"domain" or "about-me".</summary>
+    public string Kind { get; set; } = string.Empty;
+    public int? LifeDomainId { get; set; }
+    public string? SectionKey { get; set; }
+    /// <summary>The words of the notes that speak to it; null when nothing does.</summary>
+    public string? Source { get; set; }
+    public string? Note { get; set; }
 }
 
 public sealed class PlanReviewPositionDto
@@ -114,10 +143,10 @@ public sealed class PlanReviewPositionDto
 public sealed class PlanWriteUpDomainDto
 {
     public string DomainName { get; set; } = string.Empty;
-    public string GetThereEmpty { get; set; } = string.Empty;
+    public bool GetThereEmpty { get; set; }
     public int LifeDomainId { get; set; }
     public bool NotRated { get; set; }
     public string OthersSupporting { get; set; } = string.Empty;
-    public string RatingEmpty { get; set; } = string.Empty;
-    public string SupportEmpty { get; set; } = string.Empty;
+    public bool RatingEmpty { get; set; }
+    public bool SupportEmpty { get; set; }
 }

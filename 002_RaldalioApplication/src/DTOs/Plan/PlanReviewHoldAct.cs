@@ -10,5 +10,7 @@ public enum PlanReviewHoldAct
     /// StartReview is the default value of this enum.
     /// </summary>
     StartReview,
-    HandBack
+    HandBack,
+    Take = StartReview,
+    Release = HandBack
 }

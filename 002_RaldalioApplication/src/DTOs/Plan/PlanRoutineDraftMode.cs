@@ -7,5 +7,7 @@ public enum PlanRoutineDraftMode
     /// </summary>
     Suggest,
     Adjust,
-    Several
+    Several,
+    Single = Adjust,
+    Plan = Several
 }

@@ -20,7 +20,7 @@ public class AgreementLineList : ComponentBase
 
     // Default order matches the server (start date descending) so the first
     // fetch needs no reorder.
-    private static readonly GridSort _sort = new("period", descending: true);
+    private static readonly GridSort _sort = new("period", Descending: true);
     /// <summary>
     /// Shared across all instances; safe only because the columns hold no per-component state.
     /// </summary>

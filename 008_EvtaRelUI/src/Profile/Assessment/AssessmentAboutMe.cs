@@ -30,15 +30,20 @@ public static class AssessmentAboutMe
     /// </summary>
     public static AboutMeSection? Find(string key) => All.FirstOrDefault(s => s.Key == key);
 
+    /// <summary>What a drafted About me holds for one section: its drafted words, or nothing where the read left it.</summary>
+    public static IReadOnlyList<Raldalio.Application.DTOs.Plan.PlanDraftTextDto> RosterOf(
+        Raldalio.Application.DTOs.Plan.PlanAboutMeDraftResult draft, string key) =>
+        draft.Sections.TryGetValue(key, out var words) && !string.IsNullOrWhiteSpace(words.Text) ? [words] : [];
+
     public static readonly IReadOnlyList<AboutMeSection> All = new[]
     {
-        new AboutMeSection("like", "What people like about me", MyPlanAboutMeSectionType.HowToLoveMe),
-        new AboutMeSection("matters", "What matters to me", MyPlanAboutMeSectionType.ThingsToKnowAboutMe),
-        new AboutMeSection("support", "How best to support me", MyPlanAboutMeSectionType.HowToBestSupportMe),
+        new AboutMeSection("like", "What people like about me", MyPlanAboutMeSectionType.WhatPeopleLikeAboutMe),
+        new AboutMeSection("matters", "What matters to me", MyPlanAboutMeSectionType.WhatMattersToMe),
+        new AboutMeSection("support", "How best to support me", MyPlanAboutMeSectionType.HowBestToSupportMe),
         new AboutMeSection("comms", "Communication", MyPlanAboutMeSectionType.Communication),
-        new AboutMeSection("culture", "Culture, faith and identity", MyPlanAboutMeSectionType.CulturalIdentity),
+        new AboutMeSection("culture", "Culture, faith and identity", MyPlanAboutMeSectionType.CultureFaithIdentity),
         new AboutMeSection("people", "Important people", MyPlanAboutMeSectionType.ImportantPeople),
-        new AboutMeSection("struggle", "How to know when I'm struggling", MyPlanAboutMeSectionType.WhatToDoIfStruggling, "When I'm struggling"),
+        new AboutMeSection("struggle", "How to know when I'm struggling", MyPlanAboutMeSectionType.HowToKnowWhenImStruggling, "When I'm struggling"),
     };
 }
 

@@ -59,10 +59,10 @@ public static class AssessmentGmNotes
 
             foreach (var o in s.Assessment.Objectives.Where(o => o.LifeDomainId == domain.LifeDomainId))
             {
-                var noun = o.ObjectiveType == GuidanceObjectiveType.Goal ? "goal" : "support need";
+                var noun = o.ObjectiveType == Raldalio.Core.Enums.MyPlanObjectiveType.Goal ? "goal" : "support need";
                 Take(PlanGmNotes.RecordKey(o.Key), RecordWhere(domain.Name, o.Statement, noun), RecordShort(o.Statement, noun),
                      new(AssessmentStep.Domain, null, domain.LifeDomainId, DomainPart.Running,
-                         o.ObjectiveType == GuidanceObjectiveType.Goal ? DomainPage.Goal : DomainPage.SupportNeed, o.Key, null));
+                         o.ObjectiveType == Raldalio.Core.Enums.MyPlanObjectiveType.Goal ? DomainPage.Goal : DomainPage.SupportNeed, o.Key, null));
             }
 
             foreach (var r in s.Assessment.Risks.Where(r => r.LifeDomainId == domain.LifeDomainId))

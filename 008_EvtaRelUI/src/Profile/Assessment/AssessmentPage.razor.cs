@@ -707,14 +707,14 @@ public partial class AssessmentPage : ComponentBase, IAsyncDisposable
             null, TimeSpan.FromSeconds(60), TimeSpan.FromSeconds(60));
 
         Trail.Record(new TrailEntry(
-            key: $"person/{ClientId}",
-            label: assessment.ClientName,
-            kind: TrailKind.Person,
-            area: "People",
-            page: "Assessment",
-            tile: "Client",
-            at: DateTimeOffset.Now,
-            href: $"/people/{ClientId}/assessment/{assessment.Id}"));
+            Key: $"person/{ClientId}",
+            Name: assessment.ClientName,
+            Kind: TrailKind.Person,
+            Centre: "People",
+            Section: "Assessment",
+            PersonType: "Client",
+            At: DateTimeOffset.Now,
+            Route: $"/people/{ClientId}/assessment/{assessment.Id}"));
 
         // Put the id in the URL now that there is one, replacing the entry so Back still
         // leaves the page.
@@ -1117,7 +1117,7 @@ public partial class AssessmentPage : ComponentBase, IAsyncDisposable
         : "Raldalio could not reach the server. Nothing on screen has been lost. Try again in a moment.";
 
     /// <summary>Opens one of the page's dialog flows by name.</summary>
-    void OpenFlow(string flow) => _flow = new AssessmentFlowRequest(flow);
+    void OpenFlow(string flow) => _flow = new AssessmentFlowRequest(flow, string.Empty);
     void CloseFlow() => _flow = null;
 
     /// <summary>The flow's outcome: reopen, refresh, or nothing to do.</summary>
@@ -1212,6 +1212,9 @@ public partial class AssessmentPage : ComponentBase, IAsyncDisposable
         _ = InvokeAsync(() => ExitAsync(() => Nav.NavigateTo(target, replace: false)));
         return ValueTask.CompletedTask;
     }
+
+    /// <summary>Edits not yet saved, or a save still out, in an assessment this person may edit.</summary>
+    bool HoldsUnsavedWork => _session is { IsViewOnly: false } s && (s.IsDirty || s.IsSaving);
 
     /// <summary>The assessment's own URL is not somewhere to leave from.</summary>
     bool StaysHere(string target) => _session is { } s

@@ -179,11 +179,11 @@ public sealed class AssessmentSession : IAsyncDisposable
             block.ObjectiveKey is { } key && Objective(key) is { } objective =>
             new AssessmentPlace(AssessmentStep.Domain, null, domainId, DomainPart.Running,
                 objective.ObjectiveType == MyPlanObjectiveType.Desire ? DomainPage.Goal : DomainPage.SupportNeed,
-                EditKey: key),
+                ItemKey: key),
         "domain" when block.LifeDomainId is { } domainId &&
             block.RiskKey is { } riskKey =>
             new AssessmentPlace(AssessmentStep.Domain, null, domainId, DomainPart.Running,
-                DomainPage.Risk, EditKey: riskKey),
+                DomainPage.Risk, ItemKey: riskKey),
         "domain" when block.LifeDomainId is { } domainId =>
             new AssessmentPlace(AssessmentStep.Domain, null, domainId),
         _ =>
@@ -267,9 +267,9 @@ public sealed class AssessmentSession : IAsyncDisposable
             all.AddRange(AssessmentAboutMe.All.Select(section => new AssessmentPlace(AssessmentStep.About, section.Key)));
             foreach (var domain in Assessment.Domains.OrderBy(d => d.SortOrder))
             {
-                all.Add(new AssessmentPlace(AssessmentStep.Domain, LifeDomainId: domain.LifeDomainId, Part: DomainPart.Overview));
+                all.Add(new AssessmentPlace(AssessmentStep.Domain, DomainId: domain.LifeDomainId, Part: DomainPart.Overview));
                 if (HoldsObjectives)
-                    all.Add(new AssessmentPlace(AssessmentStep.Domain, LifeDomainId: domain.LifeDomainId, Part: DomainPart.Running));
+                    all.Add(new AssessmentPlace(AssessmentStep.Domain, DomainId: domain.LifeDomainId, Part: DomainPart.Running));
             }
             all.Add(new(AssessmentStep.Review));
             return all;
@@ -455,8 +455,8 @@ public sealed class AssessmentSession : IAsyncDisposable
     }
 
     public static AssessmentPlace RoutinePlace(PlanAssessmentObjectiveDto owner, int index) =>
-        new(AssessmentStep.Domain, LifeDomainId: owner.LifeDomainId, Part: DomainPart.Running,
-            Page: DomainPage.Routine, EditKey: owner.Key, RoutineIndex: index.ToString());
+        new(AssessmentStep.Domain, DomainId: owner.LifeDomainId, Part: DomainPart.Running,
+            Page: DomainPage.Routine, ItemKey: owner.Key, SubKey: index.ToString());
 
     /// <summary>True when something has already been decided or noted against the item, so it is not
     /// a blank to ask about.</summary>
@@ -953,7 +953,7 @@ public sealed class AssessmentSession : IAsyncDisposable
                     Assessment.ClientName, DateTime.UtcNow,
                     where is { LifeDomainId: { } domain } ? Domain(domain)?.Name : null,
                     EvtaRel.UI.Services.Connectivity.HeldWorkRules.FirstLine(where?.Words), !_disposed,
-                    WorkGuid: null), _heldFor);
+                    OutboxItem: null), _heldFor);
             }
             else
                 before.Release(HeldId, _heldFor);

@@ -55,9 +55,9 @@ namespace EvtaRel.UI.Profile.Assessment
         private static string OthersSupporting(PlanAssessmentDomainDto d)
         {
             var others = new List<string>(3);
-            if (d.SupportSource.HasFlag(MyPlanDomainSupportSource.Provider)) others.Add("another provider");
+            if (d.SupportSource.HasFlag(MyPlanDomainSupportSource.AnotherProvider)) others.Add("another provider");
             if (d.SupportSource.HasFlag(MyPlanDomainSupportSource.Family)) others.Add("family");
-            if (d.SupportSource.HasFlag(MyPlanDomainSupportSource.SelfSupport)) others.Add("they support themselves");
+            if (d.SupportSource.HasFlag(MyPlanDomainSupportSource.SelfSufficient)) others.Add("they support themselves");
             // Two or three sources join into one phrase, e.g. "family and they support
             // themselves". Null is what stops support details from being written in Land.
             return others.Count > 0 ? string.Join(" and ", others) : null;
@@ -101,7 +101,7 @@ namespace EvtaRel.UI.Profile.Assessment
             // DraftedAt is local time. When and Mark format it for display as it stands, with no
             // conversion.
             var state = new PlanWriteUpDraftStateDto { DraftedAt = DateTime.Now, DraftedByName = byName };
-            var voice = PlanWritingVoice.Of(a.Extras);
+            var voice = PlanWritingVoice.Of(a.Extras, PlanWritingVoice.Part.AboutMe);
 
             foreach (var sec in AssessmentAboutMe.All)
             {

@@ -47,9 +47,9 @@ public sealed class PlanExportPage : ComponentBase, IAsyncDisposable
         _failure = null;
         try
         {
-            // The page only reads: the note path is not saved and the read-only view is refreshed,
-            // so opening an export never changes the record.
-            var opened = await Api.OpenPlanAssessmentAsync(AssessmentId, saveNotePath: false, refreshReadOnly: true);
+            // The page only reads: the assessment is opened view-only, so opening an export never
+            // changes the record.
+            var opened = await Api.OpenPlanAssessmentAsync(AssessmentId, takeOver: false, viewOnly: true);
             // A null assessment is turned into a failure here, so BuildRenderTree only ever sees a
             // loaded assessment or a message, never an opened result with nothing in it.
             _a = opened.Assessment ?? throw new InvalidOperationException("The assessment did not come back.");
@@ -805,7 +805,7 @@ public sealed class PlanExportPage : ComponentBase, IAsyncDisposable
     {
         await (await ModuleAsync()).InvokeVoidAsync("print", _sheet, FooterLeft, NotApprovedLine == null ? null : Badge);
         // Printing is logged once the print call returns; a print that throws is not logged.
-        ExportLog.Record(DocTitle, "Print", clientId: ClientId);
+        ExportLog.Record(DocTitle, "Print", subjectUserId: ClientId);
     }
 
     private Act _act = Act.Idle;
@@ -828,7 +828,7 @@ public sealed class PlanExportPage : ComponentBase, IAsyncDisposable
             _saved = await Export.SavePdfAsync(FileName);
             _act = Act.Done;
             // Only a save that completes is logged; a failure shows "Try again" and logs nothing.
-            ExportLog.Record(DocTitle, "PDF", clientId: ClientId);
+            ExportLog.Record(DocTitle, "PDF", subjectUserId: ClientId);
         }
         catch (Exception) { _act = Act.Failed; }
         finally

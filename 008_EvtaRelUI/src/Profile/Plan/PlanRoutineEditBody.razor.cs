@@ -28,9 +28,9 @@ public partial class PlanRoutineEditBody : ComponentBase
         : null;
 
     private static readonly IReadOnlyList<DsSegment.Option> WhenOptions = PlanRoutineVocabulary.Whens
-        .Select(w => new DsSegment.Option(w.Value.ToString(), w.Name, Spoken: w.Says)).ToList();
+        .Select(w => new DsSegment.Option(w.Value.ToString(), w.Stored, Title: w.Window)).ToList();
     private static readonly IReadOnlyList<DsSegment.Option> DayOptions = PlanRoutineVocabulary.Days
-        .Select(x => new DsSegment.Option(x.value.ToString(), x.name)).ToList();
+        .Select(x => new DsSegment.Option(x.Value.ToString(), x.Stored)).ToList();
     private static readonly (MyPlanFrequencyPeriod value, string name)[] Periods =
     {
         (MyPlanFrequencyPeriod.Day, "day"),
@@ -46,8 +46,8 @@ public partial class PlanRoutineEditBody : ComponentBase
         .Select(w => w.Value.ToString()).ToHashSet();
 
     private IReadOnlySet<string> DayValues => PlanRoutineVocabulary.Days
-        .Where(x => d.Days.HasFlag(x.value))
-        .Select(x => x.value.ToString()).ToHashSet();
+        .Where(x => d.Days.HasFlag(x.Value))
+        .Select(x => x.Value.ToString()).ToHashSet();
     /// <summary>
     /// Exactly one option changes per tap, so the symmetric difference holds one value and First()
     /// returns it. Two changes would silently drop all but one; an empty difference throws.

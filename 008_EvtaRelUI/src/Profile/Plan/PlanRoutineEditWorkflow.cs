@@ -61,6 +61,9 @@ public sealed class PlanRoutineEditWorkflow : WfWorkflow
             history: false, readsSide: readsSide)
     { ObjectiveId = objectiveId };
 
+    /// <summary>A routine being added (<see cref="New"/>), which has no id yet.</summary>
+    public bool IsNew => Routine.Id == 0;
+
     public bool ReadsSide { get; }
 
     public PlanRoutineEditDto Routine { get; }

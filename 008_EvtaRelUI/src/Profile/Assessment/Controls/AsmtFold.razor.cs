@@ -227,6 +227,8 @@ public class AsmtFold : ComponentBase
                         // Wide is exposed as "1" or "0" so styling can let that answer span more
                         // width in the strip.
                         builder.AddAttribute(80, "data-w", answer.Wide ? "1" : "0");
+                        builder.AddAttribute(80, "data-m", answer.Muted ? "1" : answer.AsSource ? "s" : "0");
+                        builder.AddAttribute(80, "data-t", answer.Tilted ? "1" : "0");
                         builder.OpenElement(81, "b");
                         builder.AddContent(82, answer.Text);
                         builder.CloseElement();

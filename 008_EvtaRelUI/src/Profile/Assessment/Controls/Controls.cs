@@ -15,7 +15,7 @@ using System.Threading.Tasks;
 namespace EvtaRel.UI.Profile.Assessment.Controls
 {
     /// <summary>One side of a strip: its word, its title, the action it runs, and a flag marking a zeroing action.</summary>
-    public sealed record AsmtStripSide(string Word, string Title, Action Go, bool Zero = false);
+    public sealed record AsmtStripSide(string Word, string Title, Action? Go = null, bool Zero = false);
 
     /// <summary>
     /// A panel for changing a field's text. The person chooses the voice and/or writes what they want changed; the service (<see cref="IRaldalioApiClient.AdjustPlanTextAsync"/>) returns a proposal, and nothing reaches the field until they use it.

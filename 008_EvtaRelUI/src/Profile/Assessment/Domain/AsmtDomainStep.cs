@@ -34,7 +34,7 @@ public class AsmtDomainStep : Microsoft.AspNetCore.Components.ComponentBase
         }
         // The overview takes the whole part whatever page the place holds, so the page switch is
         // only reached outside the overview.
-        if (Session.Place.Part == AsmtDomainPart.Overview)
+        if (Session.Place.Part == DomainPart.Overview)
         {
             // The contents of the domain.
             __builder.OpenComponent<DomainOverview>(5);

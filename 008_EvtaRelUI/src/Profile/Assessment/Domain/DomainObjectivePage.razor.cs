@@ -21,15 +21,15 @@ public partial class DomainObjectivePage
 
     /// <summary>Every scale the page renders, read once instead of once per pill.</summary>
     private static readonly List<string> LevelKeys =
-        DomainVocab.Levels.Select(l => l.Level.ToString()).ToList();
+        DomainVocab.Levels.Select(l => l.Value.ToString()).ToList();
     /// <summary>
     /// ToDictionary throws on a repeated key when the type initialises, so each level and each
     /// cadence must be distinct.
     /// </summary>
     private static readonly Dictionary<string, string> LevelLabels =
-        DomainVocab.Levels.ToDictionary(l => l.Level.ToString(), l => l.Label);
+        DomainVocab.Levels.ToDictionary(l => l.Value.ToString(), l => l.Label);
     private static readonly Dictionary<string, string> LevelNotes =
-        DomainVocab.Levels.ToDictionary(l => l.Level.ToString(), l => l.Note);
+        DomainVocab.Levels.ToDictionary(l => l.Value.ToString(), l => l.Hint);
     private static readonly List<string> CadenceKeys =
         DomainVocab.Cadences.Select(c => c.Months.ToString()).ToList();
     private static readonly Dictionary<string, string> CadenceLabels =

@@ -17,7 +17,7 @@ namespace EvtaRel.UI.Profile.Assessment.Domain;
 /// now, where I want to get to and who supports me. Each folded answer shows
 /// the chosen rating and what it means, and the person's own words.
 /// </summary>
-public partial class DomainOverview
+public partial class DomainOverview : ComponentBase
 {
     private enum Side { Time, Evidence, Starters, Adjust }
 
@@ -55,10 +55,10 @@ public partial class DomainOverview
     private static readonly IReadOnlyDictionary<string, MyPlanDomainSupportSource> SourceFlags =
         new Dictionary<string, MyPlanDomainSupportSource>
         {
-            ["provider"] = MyPlanDomainSupportSource.Provider,
-            ["other"]    = MyPlanDomainSupportSource.OtherProvider,
+            ["provider"] = MyPlanDomainSupportSource.VelneRex,
+            ["other"]    = MyPlanDomainSupportSource.AnotherProvider,
             ["family"]   = MyPlanDomainSupportSource.Family,
-            ["self"]     = MyPlanDomainSupportSource.Self
+            ["self"]     = MyPlanDomainSupportSource.SelfSufficient
         };
 
     /// <summary>The sources other than the provider; choosing one asks how they support.</summary>

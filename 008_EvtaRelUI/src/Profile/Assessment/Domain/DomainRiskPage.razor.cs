@@ -33,9 +33,9 @@ public class DomainRiskPage : ComponentBase
     /// from loading rather than showing the wrong note.
     /// </summary>
     private static readonly Dictionary<string, string> LikeNotes =
-        DomainVocab.Likelihoods.ToDictionary(x => x.Label, x => x.Note);
+        DomainVocab.Likelihoods.ToDictionary(x => x.Label, x => x.Hint);
     private static readonly Dictionary<string, string> SevNotes =
-        DomainVocab.Severities.ToDictionary(x => x.Label, x => x.Note);
+        DomainVocab.Severities.ToDictionary(x => x.Label, x => x.Hint);
 
     // The review's decision about this one, in the keys the record
     // stores, lifted from the framework's own review options.
@@ -46,7 +46,7 @@ public class DomainRiskPage : ComponentBase
     /// same way.
     /// </summary>
     private static readonly Dictionary<string, string> ActionLabels =
-        DomainVocab.RiskActions.ToDictionary(x => x.Key, x => x.Label);
+        DomainVocab.RiskActions.ToDictionary(x => x.Key, x => x.Name);
     private static readonly Dictionary<string, string> ActionNotes =
         DomainVocab.RiskActions.ToDictionary(x => x.Key, x => x.Note);
 
@@ -173,18 +173,18 @@ public class DomainRiskPage : ComponentBase
                 b.AddAttribute(96, "data-fill", "0");
                 b.AddMarkupContent(97, "<span class=\"lbl\">Category</span>");
                 b.OpenComponent<AsmtChipPicker>(98);
-                b.AddComponentParameter(99, "Options", (IReadOnlyList<string>)categories.labels);
-                b.AddComponentParameter(100, "Notes", (IReadOnlyDictionary<string, string>)categories.noteByLabel);
+                b.AddComponentParameter(99, "Options", (IReadOnlyList<string>)categories.Names);
+                b.AddComponentParameter(100, "Notes", (IReadOnlyDictionary<string, string>)categories.Looks);
                 b.AddComponentParameter(101, "Presentation", "cards");
                 b.AddComponentParameter(102, "Single", true);
                 b.AddComponentParameter(103, "Label", "Category");
                 // Search is offered only when there are more than nine categories, since a short
                 // list is easy to scan.
-                b.AddComponentParameter(104, "Search", categories.labels.Count > 9);
+                b.AddComponentParameter(104, "Search", categories.Names.Count > 9);
                 b.AddComponentParameter(105, "Selected", DomainVocab.One(r.Category));
                 // A read-only session disables every option rather than hiding the picker, so the
                 // current choice stays visible.
-                b.AddComponentParameter(106, "Disabled", ro ? categories.labels : null);
+                b.AddComponentParameter(106, "Disabled", ro ? categories.Names : null);
                 b.AddComponentParameter(107, "OnToggle", EventCallback.Factory.Create<string>(this,
                     k => Edit(r, () => r.Category = k)));
                 b.CloseComponent();
@@ -203,11 +203,11 @@ public class DomainRiskPage : ComponentBase
                 // None maps to no selection. Any other value must appear in Likelihoods, or First
                 // throws while the page renders.
                 b.AddComponentParameter(119, "Selected", DomainVocab.One(r.Probability == MyPlanRiskProbability.None ? null
-                    : DomainVocab.Likelihoods.First(x => x.Key == r.Probability).Label));
+                    : DomainVocab.Likelihoods.First(x => x.Value == r.Probability).Label));
                 b.AddComponentParameter(120, "Disabled", ro ? DomainRiskPage.LikeKeys : null);
                 b.AddComponentParameter(121, "OnToggle", EventCallback.Factory.Create<string>(this,
                     k => Edit(r, () => r.Probability =
-                        DomainVocab.Likelihoods.First(x => x.Label == k).Key)));
+                        DomainVocab.Likelihoods.First(x => x.Label == k).Value)));
                 b.CloseComponent();
                 b.CloseElement();
 
@@ -224,11 +224,11 @@ public class DomainRiskPage : ComponentBase
                 // Same as likelihood: None means nothing is selected, and every other severity
                 // must have an entry in Severities.
                 b.AddComponentParameter(133, "Selected", DomainVocab.One(r.Severity == MyPlanRiskSeverity.None ? null
-                    : DomainVocab.Severities.First(x => x.Key == r.Severity).Label));
+                    : DomainVocab.Severities.First(x => x.Value == r.Severity).Label));
                 b.AddComponentParameter(134, "Disabled", ro ? DomainRiskPage.SevKeys : null);
                 b.AddComponentParameter(135, "OnToggle", EventCallback.Factory.Create<string>(this,
                     k => Edit(r, () => r.Severity =
-                        DomainVocab.Severities.First(x => x.Label == k).Key)));
+                        DomainVocab.Severities.First(x => x.Label == k).Value)));
                 b.CloseComponent();
                 b.CloseElement();
             };
@@ -466,8 +466,8 @@ public class DomainRiskPage : ComponentBase
         // instance a likelihood label and a severity label joined by " × ".
         if (r.Probability != MyPlanRiskProbability.None
             && r.Severity != MyPlanRiskSeverity.None)
-            meta.Add(DomainVocab.Likelihoods.First(x => x.Key == r.Probability).Label
-                   + " × " + DomainVocab.Severities.First(x => x.Key == r.Severity).Label);
+            meta.Add(DomainVocab.Likelihoods.First(x => x.Value == r.Probability).Label
+                   + " × " + DomainVocab.Severities.First(x => x.Value == r.Severity).Label);
         if (r.IsNew || r.RiskId == null) meta.Add("Added at this review");
         return meta;
     }
@@ -483,8 +483,8 @@ public class DomainRiskPage : ComponentBase
         if (r.Probability != MyPlanRiskProbability.None
             && r.Severity != MyPlanRiskSeverity.None)
             having.Add(new AsmtFoldAnswer(
-                DomainVocab.Likelihoods.First(x => x.Key == r.Probability).Label
-                + " × " + DomainVocab.Severities.First(x => x.Key == r.Severity).Label,
+                DomainVocab.Likelihoods.First(x => x.Value == r.Probability).Label
+                + " × " + DomainVocab.Severities.First(x => x.Value == r.Severity).Label,
                 "Likelihood and severity"));
         return having;
     }

@@ -38,11 +38,11 @@ public class DomainRoutinePage : ComponentBase
     // The window names, with the words for each from DomainVocab: the name and the note
     // on its card.
     private static readonly List<string> WhenKeys =
-        DomainVocab.Whens.Select(w => w.W.ToString()).ToList();
+        DomainVocab.Whens.Select(w => w.Value.ToString()).ToList();
     private static readonly Dictionary<string, string> WhenLabels =
-        DomainVocab.Whens.ToDictionary(w => w.W.ToString(), w => w.Label);
+        DomainVocab.Whens.ToDictionary(w => w.Value.ToString(), w => w.Label);
     private static readonly Dictionary<string, string> WhenNotes =
-        DomainVocab.Whens.ToDictionary(w => w.W.ToString(), w => w.Note);
+        DomainVocab.Whens.ToDictionary(w => w.Value.ToString(), w => w.Hint);
     // Whether the record's What staff do is shown in full under the heading.
     private bool _ctxOpen = false;
     // The draft on offer, the routine it was drawn for, and the line a failed suggestion replies with.
@@ -153,7 +153,7 @@ public class DomainRoutinePage : ComponentBase
                 right.AddAttribute(28, "title", "Say what should change and read the version it proposes before it goes in.");
                 right.AddAttribute(29, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this,
                     () => Session.RequestFlow(new AssessmentFlowRequest("draft-routine",
-                        owner.Key, null, false, Index: index))));
+                        owner.Key, null, false, Routine: index))));
                 right.OpenComponent<DomainGlyph>(30);
                 right.AddComponentParameter(31, "Kind", "sparkle");
                 right.AddComponentParameter(32, "Size", "12px");
@@ -428,7 +428,7 @@ public class DomainRoutinePage : ComponentBase
             fold.AddAttribute(210, "aria-labelledby", "days-" + key);
             foreach (var day in DomainVocab.Days)
             {
-                var on = r.Days.HasFlag(day.Flag);
+                var on = r.Days.HasFlag(day.Value);
                 fold.OpenElement(211, "button");
                 fold.AddAttribute(212, "type", "button");
                 fold.AddAttribute(213, "class", "dmday");
@@ -436,7 +436,7 @@ public class DomainRoutinePage : ComponentBase
                 fold.AddAttribute(215, "aria-pressed", on ? "true" : "false");
                 fold.AddAttribute(216, "disabled", ro);
                 fold.AddAttribute(217, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this,
-                    () => Edit(owner, () => r.Days ^= day.Flag)));
+                    () => Edit(owner, () => r.Days ^= day.Value)));
                 fold.OpenElement(218, "span");
                 fold.AddAttribute(219, "class", "dmk");
                 fold.AddAttribute(220, "aria-hidden", "true");

@@ -122,7 +122,7 @@ public partial class DomainRunning : ComponentBase
         // Both must be set before the pair is named. First throws if a value is missing from
         // DomainVocab's tables, so a new enum member needs a row there.
         if (r.Probability != MyPlanRiskProbability.Unset && r.Severity != MyPlanRiskSeverity.Unset)
-            meta.Add($"{DomainVocab.Likelihoods.First(x => x.P == r.Probability).Word} × {DomainVocab.Severities.First(x => x.S == r.Severity).Word}");
+            meta.Add($"{DomainVocab.Likelihoods.First(x => x.Value == r.Probability).Label} × {DomainVocab.Severities.First(x => x.Value == r.Severity).Label}");
         if (r.IsNew) meta.Add("Added at this review");
         return meta;
     }

@@ -36,7 +36,7 @@ public static class DomainWalk
             // ended, comes before any SupportNeed stop.
             var all = session.Assessment.Objectives
                 .Where(o => o.LifeDomainId == domainId && o.ObjectiveType == type).ToList();
-            var page = type == MyPlanObjectiveType.Goal ? DomainPage.Goals : DomainPage.Supports;
+            var page = type == MyPlanObjectiveType.Goal ? DomainPage.Goal : DomainPage.SupportNeed;
             var kind = PlanHoldsRules.KindOf(type);
             // Live block: live items, the order the domain page
             // shows them in.
@@ -164,7 +164,7 @@ public static class DomainWalk
         };
         session.Assessment.Objectives.Add(obj);
         session.NoteAdded(obj.Key);
-        return Place(domainId, kind == PlanHoldsRules.Kind.Goal ? DomainPage.Goals : DomainPage.Supports, obj.Key);
+        return Place(domainId, kind == PlanHoldsRules.Kind.Goal ? DomainPage.Goal : DomainPage.SupportNeed, obj.Key);
     }
 
     /// <summary>The walk's place for an item: the running part of the

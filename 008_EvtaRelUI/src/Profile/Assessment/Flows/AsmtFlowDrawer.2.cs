@@ -47,7 +47,7 @@ public partial class AsmtFlowDrawer : ComponentBase, IAsyncDisposable
         // it checks, such as at close time, rather than relying on the value captured at the last
         // render.
         __builder.AddComponentParameter(15, "DirtyWhen", new Func<bool>(() => HoldsTyping));
-        __builder.AddComponentParameter(16, "OnSave", EventCallback.Factory.Create(this, PrimaryAsync));
+        __builder.AddComponentParameter(16, "OnSave", EventCallback.Factory.Create(this, ConfirmAsync));
         __builder.AddComponentParameter(17, "Body", (RenderFragment)(__builder2 =>
         {
             __builder2.OpenElement(18, "div");

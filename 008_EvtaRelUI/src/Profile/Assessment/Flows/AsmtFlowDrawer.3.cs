@@ -133,6 +133,9 @@ public partial class AsmtFlowDrawer : ComponentBase, IAsyncDisposable
         }
     }
 
+    /// <summary>One label and line row of the facts panel.</summary>
+    private static KeyValuePair<string, string> Row(string label, string line) => new(label, line);
+
     /// <summary>
     /// Leaves a blank or missing name out altogether, so the stamp reads without a trailing "by",
     /// while a present name is appended after one space.

@@ -85,7 +85,7 @@ public partial class AsmtFlowDrawer
                 // agreement is needed, otherwise the signature. Hold marks the group as held back.
                 groups.Add(new Group(A.NeedsNoAgreement ? "Waits for the plan to be finalised" : "Waits for the service agreement signature",
                     new[] { pending.Count == 1 ? $"1 new {AssessmentWords.Noun(pending[0].ObjectiveType)} — {Quote(pending[0].Statement)} — stays Pending until {Until}" : $"{pending.Count} new goals and support needs stay Pending until {Until}",
-                        pending.Count == 1 ? "Support workers cannot see it, or journal against it, until then" : "Support workers cannot see them, or journal against them, until then" }, Hold: true));
+                        pending.Count == 1 ? "Support workers cannot see it, or journal against it, until then" : "Support workers cannot see them, or journal against them, until then" }, Wait: true));
             }
             return groups;
         }
@@ -95,7 +95,7 @@ public partial class AsmtFlowDrawer
             // Once ready to finalise, only the new goals are described. Before that, edits to live
             // items and reopened ended goals can go live, while new goals stay Pending.
             return A.ReadyToFinalise ? new[] { new Group("What finalising does", new[] { $"{Count(newCount, "new goal becomes Active and appears", "new goals become Active and appear")} on the phone", "Support workers see them on their next shift" }) }
-                : new[] { new Group("What would go live", [ $"Every edit made since approval to goals, support needs and risks already live", .. Reopens.Select(o => $"{Quote(o.Statement)}, reopened — {PlanReopenReasons.Reads(Extras(o)?.ReopenReason, Extras(o)?.ReopenNote)}") ]), new Group("What cannot go live yet", new[] { $"{Count(newCount, "new goal stays", "new goals stay")} Pending until the service agreement is signed", "A new goal cannot be added to an approved plan at all" }, Hold: true) };
+                : new[] { new Group("What would go live", [ $"Every edit made since approval to goals, support needs and risks already live", .. Reopens.Select(o => $"{Quote(o.Statement)}, reopened — {PlanReopenReasons.Reads(Extras(o)?.ReopenReason, Extras(o)?.ReopenNote)}") ]), new Group("What cannot go live yet", new[] { $"{Count(newCount, "new goal stays", "new goals stay")} Pending until the service agreement is signed", "A new goal cannot be added to an approved plan at all" }, Wait: true) };
         }
 
         if (Request.Flow == "remove")

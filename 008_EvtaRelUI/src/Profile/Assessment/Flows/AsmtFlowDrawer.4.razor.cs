@@ -154,9 +154,9 @@ public partial class AsmtFlowDrawer {
         // self-support. Two or three sources are joined with " and ", giving for example "another
         // provider and family".
         var parts = new List<string>();
-        if (d.SupportSource.HasFlag(MyPlanDomainSupportSource.OtherProvider)) parts.Add("another provider");
+        if (d.SupportSource.HasFlag(MyPlanDomainSupportSource.AnotherProvider)) parts.Add("another provider");
         if (d.SupportSource.HasFlag(MyPlanDomainSupportSource.Family)) parts.Add("family");
-        if (d.SupportSource.HasFlag(MyPlanDomainSupportSource.SelfSupport)) parts.Add("they support themselves");
+        if (d.SupportSource.HasFlag(MyPlanDomainSupportSource.SelfSufficient)) parts.Add("they support themselves");
         var who = parts.Count == 0 ? null : parts.Count == 1 ? parts[0] : string.Join(" and ", parts);
         var details = string.IsNullOrWhiteSpace(d.SupportDetails) ? null : d.SupportDetails.Trim();
         // Both parts give "who — details", only one gives that part alone, and neither gives null.

@@ -14,5 +14,5 @@ public partial class AsmtFlowDrawer : ComponentBase, IAsyncDisposable
     /// From and Now are optional and stay null unless a caller supplies them; DefaultOn sets
     /// whether the proposal starts switched on.
     /// </summary>
-    private sealed record Proposal(string Key, string Group, string Label, string Warn, string Qual, string Text, string Source, bool DefaultOn, string? From = null, string? Now = null);
+    private sealed record Proposal(string Key, string Group, string Label, string Warn, string Qual, string Text, string? Source = null, bool DefaultOn = true, string? From = null, string? Now = null);
 }

@@ -355,8 +355,8 @@ namespace EvtaRel.UI.Profile.Assessment.Flows
                 // A level that isn't in DomainVocab.Levels is dropped silently instead of showing
                 // a row with no label.
                 if (d.SupportLevel is { } level && level != item.SupportLevel &&
-                    DomainVocab.Levels.FirstOrDefault(l => l.Level == level).Word is { } levelWord)
-                    rows.Add(new Proposal("level", "", "Support level", null, $"Now {DomainVocab.LevelLabel(item.SupportLevel)}", $"{levelWord} · {DomainVocab.Levels.First(l => l.Level == level).Desc}"));
+                    DomainVocab.Levels.FirstOrDefault(l => l.Value == level).Label is { } levelWord)
+                    rows.Add(new Proposal("level", "", "Support level", null, $"Now {DomainVocab.LevelLabel(item.SupportLevel)}", $"{levelWord} · {DomainVocab.Levels.First(l => l.Value == level).Hint}"));
                 if (!string.IsNullOrWhiteSpace(d.WhereWeAre)) rows.Add(new Proposal("where", "", "Where we are", Over(item.WhereWeAre), null, d.WhereWeAre, null, true, null, NowOf(item.WhereWeAre)));
                 if (!string.IsNullOrWhiteSpace(d.WhatStaffDo)) rows.Add(new Proposal("staff", "", "What staff do", Over(item.WhatStaffDo), null, d.WhatStaffDo, null, true, null, NowOf(item.WhatStaffDo)));
                 if (!string.IsNullOrWhiteSpace(d.Safeguards)) rows.Add(new Proposal("safe", "", "Safeguards", Over(item.Safeguards), null, d.Safeguards, null, true, null, NowOf(item.Safeguards)));

@@ -164,7 +164,7 @@ public class AsmtNotesStep : ComponentBase
                 AssessmentWriteUp.Request(Session));
             // Land applies the result to the session. The count it returns decides below whether
             // the draft is kept.
-            var drafted = AssessmentWriteUp.Land(Session, result);
+            var drafted = AssessmentWriteUp.Land(Session, result, Session.Assessment.AuthorName ?? string.Empty);
 
             // Nothing landed, and that is a result, not a failure. Keeping an empty record would
             // say "drafted" — say so instead, and do not keep it, so somebody who writes something

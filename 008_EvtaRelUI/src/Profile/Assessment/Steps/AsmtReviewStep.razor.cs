@@ -520,7 +520,7 @@ public class AsmtReviewStep : ComponentBase
             // Support is checked in two stages. First, any unanswered domain wins and is reported
             // against the total. Only when every domain is answered are the non-OurService sources
             // counted.
-            var unanswered = domains.Count(d => d.SupportSource == MyPlanDomainSupportSource.NotAnswered);
+            var unanswered = domains.Count(d => d.SupportSource == MyPlanDomainSupportSource.None);
             if (unanswered > 0)
                 return $"Not chosen on {Plural(unanswered, "domain", "domains")} of {domains.Count}.";
 
@@ -528,7 +528,7 @@ public class AsmtReviewStep : ComponentBase
             // domains with 2 supported by others gives "Answered on 5 domains; somebody other than
             // us supports … in 2."
             var others = domains.Count(d => d.SupportSource is not
-                (MyPlanDomainSupportSource.NotAnswered or MyPlanDomainSupportSource.OurService));
+                (MyPlanDomainSupportSource.None or MyPlanDomainSupportSource.VelneRex));
             if (others != 0)
                 return $"Answered on {Plural(domains.Count, "domain", "domains")}; " +
                        $"somebody other than us supports {Session.FirstName} in {others}.";

@@ -64,7 +64,7 @@ public class AsmtSwitchStep : ComponentBase
                 new Row(o.Key, o.Statement ?? "(no statement)",
                     Session.Domain(o.LifeDomainId)?.Name ?? "",
                     [
-                        DomainVocab.Levels.FirstOrDefault(l => l.Level == o.SupportLevel).Label ?? o.SupportLevel.ToString(),
+                        DomainVocab.Levels.FirstOrDefault(l => l.Value == o.SupportLevel).Label ?? o.SupportLevel.ToString(),
                         o.Routines.Count == 1 ? "1 routine" : $"{o.Routines.Count} routines",
                     ])).ToList())
             { Foot = "Support needs are decided here for the same reason goals are — " + Now + " has nowhere to keep them." },
@@ -74,8 +74,8 @@ public class AsmtSwitchStep : ComponentBase
                     Session.Domain(r.LifeDomainId)?.Name ?? "",
                     [
                         DomainVocab.RiskLevel(r.Probability, r.Severity) ?? "Not rated",
-                        (DomainVocab.Likelihoods.FirstOrDefault(x => x.Level == r.Probability).Label ?? r.Probability.ToString())
-                            + " × " + (DomainVocab.Severities.FirstOrDefault(x => x.Level == r.Severity).Label ?? r.Severity.ToString()),
+                        (DomainVocab.Likelihoods.FirstOrDefault(x => x.Value == r.Probability).Label ?? r.Probability.ToString())
+                            + " × " + (DomainVocab.Severities.FirstOrDefault(x => x.Value == r.Severity).Label ?? r.Severity.ToString()),
                     ])).ToList()),
     ];
 
