@@ -553,13 +553,13 @@ public sealed partial class ProfileEditor
                     earlier?.Invoke();
                     // This is not awaited; the edit returns at once and the roster check refreshes
                     // on its own.
-                    _ = RefreshAgencyRosterAsync();
+                    _ = LoadAgencyRosterAsync();
                 };
             }
 
             // One refresh runs straight after wiring, so a claim opened with its payee and dates
             // already filled shows its check without an edit.
-            _ = RefreshAgencyRosterAsync();
+            _ = LoadAgencyRosterAsync();
         });
     }
 

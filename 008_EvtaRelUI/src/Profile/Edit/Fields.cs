@@ -139,8 +139,12 @@ public sealed class SecretField : EditField
 /// </summary>
 public sealed class AreaField : EditField
 {
-    public AreaField(string label, string? value = null, string? hint = null, bool required = false, string? tag = null)
-        : base(label, required, tag, hint) => Value = value ?? string.Empty;
+    public AreaField(string label, string? value = null, string? hint = null, bool required = false, string? tag = null,
+        string? help = null)
+        : base(label, required, tag, hint ?? help) => Value = value ?? string.Empty;
+
+    /// <summary>The text as written; setting it is an edit.</summary>
+    public string Text { get => Value; set => Set(value); }
 
     public string Value { get; private set; } = string.Empty;
     public bool Big { get; init; }
@@ -160,8 +164,11 @@ public sealed class AreaField : EditField
 public sealed class DateField : EditField
 {
     /// <summary>The date is held as yyyy-MM-dd, the one form <see cref="TryParse"/> reads.</summary>
-    public DateField(string label, DateTime? value = null, bool required = false, string? hint = null)
-        : base(label, required, hint: hint) => Value = value?.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) ?? string.Empty;
+    public DateField(string label, DateTime? value = null, bool required = false, string? hint = null, string? help = null)
+        : base(label, required, hint: hint ?? help) => Value = value?.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) ?? string.Empty;
+
+    /// <summary>The date as read, null while blank or unreadable.</summary>
+    public DateTime? Parsed => TryParse(out var parsed) ? parsed : null;
 
     public string Value { get; private set; } = string.Empty;
     public override string Raw => Value;
@@ -217,19 +224,45 @@ public sealed class DateField : EditField
 /// </summary>
 public sealed class SelectField : EditField
 {
-    public SelectField(string label, IReadOnlyList<string> options, string? selected, bool required = false,
-        string? tag = null, string? hint = null, bool half = false)
-        : base(label, required, tag, hint)
+    public SelectField(string label, IReadOnlyList<string> options, string? selected = null, bool required = false,
+        string? tag = null, string? hint = null, bool half = false, string? note = null, bool modeGated = false,
+        bool searchable = false, bool horizontal = false, string? placeholder = null)
+        : base(label, required, tag, hint ?? note)
     {
         Half = half;
         Options = options;
         Selected = selected;
+        ModeGated = modeGated;
+        Searchable = searchable;
+        AsSegments = horizontal;
+        Placeholder = placeholder;
     }
+
+    /// <summary>Whether the field shows only in the mode the form is in.</summary>
+    public bool ModeGated { get; }
+
+    /// <summary>Whether the options can be filtered by typing.</summary>
+    public bool Searchable { get; }
+
+    /// <summary>What the pull-down shows while nothing is chosen.</summary>
+    public string? Placeholder { get; }
+
+    /// <summary>The chosen label, null while nothing is chosen.</summary>
+    public string? Value => Selected;
+
+    /// <summary>The chosen label, null while nothing is chosen.</summary>
+    public string? Text => Selected;
+
+    /// <summary>A yes/no pick reads as checked when "Yes" is chosen.</summary>
+    public bool IsChecked => Selected == "Yes";
+
+    /// <summary>Chooses a label, as <see cref="Set"/> does.</summary>
+    public void SetSelected(string? value) => Set(value);
 
     public bool Half { get; }
 
     /// <summary>Shows the options as press-buttons rather than a pull-down.</summary>
-    public bool AsSegments { get; init; }
+    public bool AsSegments { get; set; }
 
     public IReadOnlyList<string> Options { get; }
     public string? Selected { get; private set; }
@@ -237,7 +270,11 @@ public sealed class SelectField : EditField
     /// <summary>
     /// IndexOf is case-sensitive, so a Selected that differs from an option only in case gives -1.
     /// </summary>
-    public int SelectedIndex => Selected is null ? -1 : Options.ToList().IndexOf(Selected);
+    public int SelectedIndex
+    {
+        get => Selected is null ? -1 : Options.ToList().IndexOf(Selected);
+        set => Set(value >= 0 && value < Options.Count ? Options[value] : null);
+    }
 
     /// <summary>
     /// An empty string becomes null, so Raw and SelectedIndex treat it as no choice.

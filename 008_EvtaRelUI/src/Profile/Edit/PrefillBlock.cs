@@ -37,6 +37,12 @@ public sealed class PrefillBlock : EditItem
     public PrefillOutcome Outcome { get; private set; }
     /// <summary>Why the file was refused - <c>null</c> when it was not.</summary>
     public string? Refusal { get; private set; }
+
+    /// <summary>Whether the refusal suggests a photo of the page instead.</summary>
+    public bool SuggestsImage { get; private set; }
+
+    /// <summary>Whether the refused reading may be tried again.</summary>
+    public bool Retryable { get; private set; }
     /// <summary>A line about the defaults filled in.</summary>
     public string? DefaultsLine { get; set; }
     /// <summary>A line about the page the figures were read from.</summary>
@@ -99,8 +105,10 @@ public sealed class PrefillBlock : EditItem
     }
 
     /// <summary>Ends reading with a refusal; <paramref name="keepFile"/> keeps the file shown as unread.</summary>
-    public void Refuse(string fileName, string reason, bool keepFile)
+    public void Refuse(string fileName, string reason, bool keepFile = false, bool suggestImage = false, bool retryable = false)
     {
+        SuggestsImage = suggestImage;
+        Retryable = retryable;
         // Without keepFile the block forgets the file entirely and shows no outcome; with it, the
         // outcome is the reading of no line marked as read, so the file shows as unread.
         FileName = keepFile ? fileName : null;

@@ -23,13 +23,13 @@ public sealed partial class ProfileEditor
         try
         {
             // The agency list is fetched once per editor and reused on every later reload.
-            _agencies ??= await fundingClient.GetInvoiceAgenciesAsync();
+            _agencies ??= await _api.GetInvoiceAgenciesAsync();
 
             // The check saved under the service claim is read once.
             if (_agencyClaimId is { } claim && _agencySavedRead is false)
             {
                 _agencySavedRead = true;
-                _agencySaved = await fundingClient.GetAgencyRosterCheckAsync(claim);
+                _agencySaved = await _api.GetAgencyRosterCheckAsync(claim);
             }
 
             (var agent, var firstDay, var lastDay, var notes) = _agencyInputs();
@@ -61,7 +61,7 @@ public sealed partial class ProfileEditor
             item.Failure = null;
             Changed?.Invoke();
 
-            var roster = await fundingClient.GetAgencyRosterAsync(chosen.Value, _user.Id, firstDay.Value, lastDay.Value, _agencyClaimId);
+            var roster = await _api.GetAgencyRosterAsync(chosen.Value, _user.Id, firstDay.Value, lastDay.Value, _agencyClaimId);
 
             // The manual answer survives a re-read for the same agency and stay: the carer does not have to give it again.
             var note = item.State?.Note ?? _agencySaved?.Note;

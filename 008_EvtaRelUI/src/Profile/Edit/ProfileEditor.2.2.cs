@@ -20,7 +20,7 @@ public sealed partial class ProfileEditor
     /// </summary>
     private async Task<Func<Task<string>>> Teams(UserDetailDto user)
     {
-        var options = (await Api.GetUserTeamOptionsAsync())
+        var options = (await _api.GetUserTeamOptionsAsync())
             .Select(t => (t.Id, t.Name)).ToList();
         // Teams the user already holds but that are no longer offered are added, so saving does
         // not silently remove them.
@@ -69,17 +69,17 @@ public sealed partial class ProfileEditor
             // member when it is set and the old one is left only afterwards.
             foreach (var joining in selected.Except(current))
             {
-                await Api.AddTeamMemberAsync(joining, user.Id, false);
+                await _api.AddTeamMemberAsync(joining, user.Id, false);
             }
 
             if (primaryId is { } assigned && currentPrimary?.TeamId != assigned)
             {
-                await Api.SetPrimaryTeamAsync(assigned, user.Id);
+                await _api.SetPrimaryTeamAsync(assigned, user.Id);
             }
 
             foreach (var leaving in current.Except(selected))
             {
-                await Api.RemoveTeamMemberAsync(leaving, user.Id);
+                await _api.RemoveTeamMemberAsync(leaving, user.Id);
             }
 
             return null;

@@ -405,12 +405,13 @@ public sealed partial class ProfileEditor(
 
     public bool IsConfirm { get; private set; }
 
-    private void Confirm(string eyebrow, string saveLabel, bool danger)
+    private void Confirm(string eyebrow, string saveLabel, bool danger = false,
+        bool destructive = false, bool delete = false, bool isCaution = false)
     {
         Eyebrow = eyebrow;
         SaveLabel = saveLabel;
         IsConfirm = true;
-        IsDangerFinish = danger;
+        IsDangerFinish = danger || destructive || delete || isCaution;
         // A confirmation can save with nothing edited, since the confirmation itself is the
         // change.
         _savesWithoutEdits = true;

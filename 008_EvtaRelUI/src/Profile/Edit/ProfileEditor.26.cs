@@ -60,11 +60,11 @@ public sealed partial class ProfileEditor
 				// existing consent says.
 				if (consent is null)
 				{
-					await editor.api.AddClientConsentAsync(user.Id, request);
+					await editor._api.AddClientConsentAsync(user.Id, request);
 				}
 				else
 				{
-					await editor.api.UpdateClientConsentAsync(user.Id, consent.Id, request);
+					await editor._api.UpdateClientConsentAsync(user.Id, consent.Id, request);
 				}
 
 				return null;
@@ -310,7 +310,7 @@ public sealed partial class ProfileEditor
 			{
 				try
 				{
-					await editor.api.UpdateServiceDocumentAsync(correcting.Id, new UpdateServiceDocumentRequest
+					await editor._api.UpdateServiceDocumentAsync(correcting.Id, new UpdateServiceDocumentRequest
 					{
 						ServiceLineId = line.Id,
 						DocumentType = ServiceDocumentType.DateOfExit,
@@ -350,7 +350,7 @@ public sealed partial class ProfileEditor
 
 					if (CreatesSuccessor())
 					{
-						createdLineId = await editor.api.CreateServiceLineAsync(new CreateServiceLineRequest
+						createdLineId = await editor._api.CreateServiceLineAsync(new CreateServiceLineRequest
 						{
 							ServiceClientId = clientId,
 							ServiceTypeId = successorType.Id,
@@ -372,7 +372,7 @@ public sealed partial class ProfileEditor
 					}
 				}
 
-				int documentId = await editor.api.CreateServiceDocumentAsync(new CreateServiceDocumentRequest
+				int documentId = await editor._api.CreateServiceDocumentAsync(new CreateServiceDocumentRequest
 				{
 					ServiceLineId = line.Id,
 					DocumentType = ServiceDocumentType.DateOfExit,
@@ -410,7 +410,7 @@ public sealed partial class ProfileEditor
 						// follow-on step of the failed save.
 						using (Continuation.Begin())
 						{
-							await editor.api.DeleteServiceLineAsync(createdLineId);
+							await editor._api.DeleteServiceLineAsync(createdLineId);
 						}
 					}
 					catch (Exception rollback)
@@ -441,7 +441,7 @@ public sealed partial class ProfileEditor
 			ExitMailDraftDto draft;
 			try
 			{
-				draft = await editor.api.GetServiceLineExitMailAsync(line.Id);
+				draft = await editor._api.GetServiceLineExitMailAsync(line.Id);
 			}
 			catch (Exception e)
 			{

@@ -45,10 +45,10 @@ public sealed partial class ProfileEditor
             // For anyone other than a client these four answers are left untouched on the request.
             if (isClient)
             {
-                request.ContactViaPrimaryContactOnly = IsYes(viaOnly);
-                request.RequiresInterpreter = IsYes(interpreter);
-                request.CannotReceiveCalls = IsYes(noCalls);
-                request.IsNonVerbal = IsYes(nonVerbal);
+                request.ContactViaPrimaryContactOnly = viaOnly.IsChecked;
+                request.RequiresInterpreter = interpreter.IsChecked;
+                request.CannotReceiveCalls = noCalls.IsChecked;
+                request.IsNonVerbal = nonVerbal.IsChecked;
             }
             // Null means no error; this step never rejects the input.
             return null;

@@ -389,13 +389,13 @@ public sealed partial class ProfileEditor
             && _disabilities != null && _teams != null && _regions != null && _districts != null) return;
         // Only missing lists are fetched; lists already held are wrapped so all seven can be
         // awaited the same way.
-        var langs = _languages == null ? rnh(rnb.GetLanguagesAsync()) : Task.FromResult(_languages);
-        var ethnicities = _ethnicities == null ? rnh(rnb.GetEthnicitiesAsync()) : Task.FromResult(_ethnicities);
-        var roles = _assignableRoles == null ? rnh(rnb.GetAssignableRolesAsync()) : Task.FromResult(_assignableRoles);
-        var disabilities = _disabilities == null ? rnh(rnb.GetDisabilitiesAsync(true)) : Task.FromResult(_disabilities);
-        var teams = _teams == null ? rnh(rnb.GetTeamsAsync()) : Task.FromResult(_teams);
-        var regions = _regions == null ? rnh(rnb.GetRegionsAsync()) : Task.FromResult(_regions);
-        var districts = _districts == null ? rnh(rnb.GetDistrictsAsync()) : Task.FromResult(_districts);
+        var langs = _languages == null ? OrNull(rnb.GetLanguagesAsync()) : Task.FromResult(_languages);
+        var ethnicities = _ethnicities == null ? OrNull(rnb.GetEthnicitiesAsync()) : Task.FromResult(_ethnicities);
+        var roles = _assignableRoles == null ? OrNull(rnb.GetAssignableRolesAsync()) : Task.FromResult(_assignableRoles);
+        var disabilities = _disabilities == null ? OrNull(rnb.GetDisabilitiesAsync(true)) : Task.FromResult(_disabilities);
+        var teams = _teams == null ? OrNull(rnb.GetTeamsAsync()) : Task.FromResult(_teams);
+        var regions = _regions == null ? OrNull(rnb.GetRegionsAsync()) : Task.FromResult(_regions);
+        var districts = _districts == null ? OrNull(rnb.GetDistrictsAsync()) : Task.FromResult(_districts);
         // All fetches are started before the first await, so they run together rather than one
         // after another.
         _languages = await langs; _ethnicities = await ethnicities; _assignableRoles = await roles;

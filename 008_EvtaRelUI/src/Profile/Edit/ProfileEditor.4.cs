@@ -468,9 +468,13 @@ public sealed partial class ProfileEditor
     /// a blank value is offered first, and a null <c>current</c> shows that label.
     /// </summary>
     private static (SelectField Select, T?[] Values) EnumSelect<T>(
-        string label, T? current, bool required = false, string? notSetLabel = null, string? hint = null)
+        string label, T? current, bool required = false, string? notSetLabel = null, string? hint = null,
+        string? blankLabel = null, bool optional = false, string? note = null, string? help = null)
         where T : struct, System.Enum
     {
+        // An optional pick offers a blank first, under the label given or "Not set".
+        notSetLabel ??= blankLabel ?? (optional ? "Not set" : null);
+        hint ??= help ?? note;
         // Nullable values let the optional blank entry sit in the same array; the returned values
         // line up index for index with the labels.
         var values = System.Enum.GetValues<T>().Cast<T?>().ToList();
@@ -482,13 +486,13 @@ public sealed partial class ProfileEditor
         }
         // A null current with no notSetLabel shows nothing selected.
         var shown = current is null ? notSetLabel : Humanize(current.ToString()!);
-        return (new SelectField(label, labels, shown, required, Hint: hint), [.. values]);
+        return (new SelectField(label, labels, shown, required, hint: hint), [.. values]);
     }
 
     /// <summary>
     /// Sets the title, the line under it and the footnote together.
     /// </summary>
-    private void SetHead(string title, string subtitle, string? footnote = null)
+    private void SetHead(string title, string? subtitle = null, string? footnote = null)
     {
         Title = title;
         Subtitle = subtitle;
@@ -498,7 +502,7 @@ public sealed partial class ProfileEditor
     /// <summary>
     /// Marks a save as one that adds: "Add" as the eyebrow and the save label.
     /// </summary>
-    private void MarkAdd(bool isAdd)
+    private void MarkAdd(bool isAdd = true)
     {
         if (!isAdd)
         {
@@ -622,7 +626,7 @@ public sealed partial class ProfileEditor
         if (settled)
         {
             reason = new AreaField("Why it is being deleted", null,
-                "Kept with the History entry.", Required: true);
+                "Kept with the History entry.", required: true);
             Items.Add(new GroupHead("Reason"));
             Items.Add(new FieldRow(reason));
         }

@@ -97,10 +97,10 @@ public sealed partial class ProfileEditor
             // rows; for anyone else they are left untouched on the request.
             if (isClient)
             {
-                request.ContactViaPrimaryContactOnly = ReadFlag(viaOnly);
-                request.RequiresInterpreter = ReadFlag(interpreter);
-                request.CannotReceiveCalls = ReadFlag(noCalls);
-                request.IsNonVerbal = ReadFlag(nonVerbal);
+                request.ContactViaPrimaryContactOnly = viaOnly.IsChecked;
+                request.RequiresInterpreter = interpreter.IsChecked;
+                request.CannotReceiveCalls = noCalls.IsChecked;
+                request.IsNonVerbal = nonVerbal.IsChecked;
             }
             return null;
         };

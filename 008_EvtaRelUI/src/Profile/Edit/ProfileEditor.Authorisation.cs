@@ -70,8 +70,8 @@ public sealed partial class ProfileEditor
         System.Collections.Generic.IReadOnlyList<ContinuityProblem>? alreadyThere = null,
         DateTime? wasStart = null, DateTime? wasEnd = null) =>
         new(
-            whenNotOk: () => RuleNote(PeriodRefusal(lineId, from, to, ignoreDocumentId, alreadyThere, wasStart, wasEnd)),
-            assess:    () => WeekRefusal(lineId, from, to, wasStart, wasEnd) is { } tooSoon
+            read: () => RuleNote(PeriodRefusal(lineId, from, to, ignoreDocumentId, alreadyThere, wasStart, wasEnd)),
+            tone: () => WeekRefusal(lineId, from, to, wasStart, wasEnd) is { } tooSoon
                 ? AuthorisationWeek.Tone(tooSoon)
                 : AuthorisationContinuity.Tone(Refusals(lineId, from, to, ignoreDocumentId, alreadyThere)));
 

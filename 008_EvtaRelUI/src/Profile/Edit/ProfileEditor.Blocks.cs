@@ -224,7 +224,7 @@ public sealed partial class ProfileEditor
                 _claimRead = new ClaimRead(bytes, read);
                 AttachFile(fileName, contentType, bytes);
                 Changed?.Invoke();
-                RefreshAgencyRosterAsync();
+                LoadAgencyRosterAsync();
                 return;
             // A file that is not an invoice is not attached.
             case ClaimInvoiceStep.NotAnInvoice:
@@ -374,7 +374,7 @@ public sealed partial class ProfileEditor
         // After the seed, and off the save's way: the check has to see what the invoice says and what
         // these dates now say they cover.
         _ = CheckSameInvoiceAsync();
-        RefreshAgencyRosterAsync();
+        LoadAgencyRosterAsync();
     }
 
     /// <summary>
@@ -418,7 +418,7 @@ public sealed partial class ProfileEditor
         summary.AddRange(_prefill.Outcome.ExtraLines);
         try
         {
-            int id = await Api.ReportClaimReadAsync(
+            int id = await _api.ReportClaimReadAsync(
                 ClaimInvoiceImport.Report(kept.Read, _user?.Id, summary), kept.Bytes);
             _claimReport = new ClaimReport
             {
@@ -451,7 +451,7 @@ public sealed partial class ProfileEditor
             _claimRead?.Parsed, _user, paidTo, invoiceNumber, amount, from, to, bankOnInvoice);
         try
         {
-            await Api.SetClaimReadAnswersFromClaimAsync(reportId, new ClaimReadAnswersFromClaimRequest
+            await _api.SetClaimReadAnswersFromClaimAsync(reportId, new ClaimReadAnswersFromClaimRequest
             {
                 ServiceClaimId = claimId,
                 Answers = answers,
@@ -561,7 +561,7 @@ public sealed partial class ProfileEditor
         try
         {
             IReadOnlyList<PayeeSearchResultDto> matches =
-                await Api.SearchPayeesAsync(_serviceClientId, digits);
+                await _api.SearchPayeesAsync(_serviceClientId, digits);
             // Numbers are compared as digits with leading zeros removed, so 012345678 and 12345678
             // match. The first match wins.
             return matches.FirstOrDefault(p => IrdNumberRules.Digits(p.IRDNumber).TrimStart('0') == digits.TrimStart('0'));
@@ -690,9 +690,9 @@ public sealed partial class ProfileEditor
         (SelectField gender, Gender?[] genderValues) = EnumSelect<Gender>(
             "Gender", user.Gender, false, "Not stated");
         TextField otherGender = new("Gender, self-described", user.OtherGender, false,
-            Hint: "Used when Gender is Other.");
+            hint: "Used when Gender is Other.");
         TextField nhi = new("NHI", user.ServiceClientDetails?.NHINumber, isClient,
-            Hint: "Three letters and four digits.");
+            hint: "Three letters and four digits.");
         // Only shown for a client whose record holds an answer, so nothing is sent for one never asked.
         ToggleField? totalMobility = isClient && user.ServiceClientDetails?.HasTotalMobilityCard is { } mobilityCard
             ? new ToggleField("Has a Total Mobility card", mobilityCard,

@@ -437,5 +437,8 @@ namespace EvtaRel.UI.Profile.Edit
 			};
 			return true;
 		}
-	}
+	
+	/// <summary>A field the viewer may not change, shown as its value or "Not recorded".</summary>
+	private static LockedField Lock(string label, string? value) => new(label, value ?? "Not recorded");
+}
 }

@@ -285,9 +285,30 @@ public abstract class EditField : EditItem
 /// </summary>
 public sealed class TextField : EditField
 {
-    public TextField(string label, string value, bool required = false, string? tag = null, string? hint = null,
-        Func<string, string?>? validate = null) : base(label, required, tag, hint)
-    { this.validate = validate; Value = value ?? string.Empty; }
+    public TextField(string label, string? value = null, bool required = false, string? tag = null, string? hint = null,
+        Func<string, string?>? validate = null, string? help = null, string? note = null, string? suffix = null)
+        : base(label, required, tag, hint ?? help ?? note)
+    { this.validate = validate; Value = value ?? string.Empty; _initial = Value; Suffix = suffix; }
+
+    /// <summary>A unit shown after the box, such as "per week".</summary>
+    public string? Suffix { get; }
+
+    /// <summary>The value as typed; setting it is an edit.</summary>
+    public string Text { get => Value; set => Set(value); }
+
+    /// <summary>Whether the value differs from the one the field was built with.</summary>
+    public bool Changed => Value.Trim() != _initial.Trim();
+
+    private readonly string _initial;
+
+    /// <summary>The value read as a number; false while blank or not a number.</summary>
+    public bool TryParse(out decimal number) => decimal.TryParse(Value.Trim().TrimStart('$'), out number);
+
+    /// <summary>The trimmed value; false while the box is blank.</summary>
+    public bool TryParse(out string text) { text = Blank!; return text is not null; }
+
+    /// <summary>The value as a number, zero while blank or not a number.</summary>
+    public decimal DecimalValue => TryParse(out decimal number) ? number : 0m;
 
     /// <summary>
     /// Never null: both the constructor and Set turn null into an empty string.
