@@ -37,45 +37,8 @@ public partial class SupervisionPage : ComponentBase, IDisposable
         __builder.AddAttribute(18, "MetaContent", HeaderMeta);
         __builder.AddAttribute(22, "Actions", (RenderFragment)(__builder2 =>
         {
-            // Managers of a single session get two buttons. Group sessions get only the finish
-            // button below, and everyone else gets none.
-            if (_page is { IsManager: true, Group: false })
-            {
-                __builder2.OpenElement(23, "button");
-                __builder2.AddAttribute(24, "type", "button");
-                __builder2.AddAttribute(25, "class", "app__btn");
-                __builder2.AddAttribute(26, "data-tour", "ap-support");
-                // Both buttons lock while a request is in flight or once the stage is Confirmed,
-                // so a confirmed meeting cannot be kept going or finished again.
-                __builder2.AddAttribute(27, "disabled", _busy || _page.Stage == SupervisionStage.Finished);
-                // aria-disabled mirrors disabled so assistive tools report the same locked state.
-                __builder2.AddAttribute(28, "aria-disabled", Off(_busy || _page.Stage == SupervisionStage.Finished));
-                __builder2.AddAttribute(29, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => KeepGoingAsync(false)));
-                __builder2.AddContent(30, SupervisionView.KeepGoingLabel(_page));
-                __builder2.CloseElement();
-                __builder2.OpenElement(31, "button");
-                __builder2.AddAttribute(32, "type", "button");
-                __builder2.AddAttribute(33, "class", "app__btn app__btn--primary");
-                __builder2.AddAttribute(34, "data-tour", "ap-support-finish");
-                __builder2.AddAttribute(35, "disabled", _busy || _page.Stage == SupervisionStage.Finished);
-                __builder2.AddAttribute(36, "aria-disabled", Off(_busy || _page.Stage == SupervisionStage.Finished));
-                __builder2.AddAttribute(37, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, OpenFinish));
-                __builder2.AddContent(38, "Finish the meeting");
-                __builder2.CloseElement();
-            }
-            else if (_page is { IsManager: true, Group: true })
-            {
-                // finishing writes every worker's note, so it asks first
-                __builder2.OpenElement(39, "button");
-                __builder2.AddAttribute(40, "type", "button");
-                __builder2.AddAttribute(41, "class", "app__btn app__btn--primary");
-                __builder2.AddAttribute(42, "data-tour", "ap-support-finish");
-                __builder2.AddAttribute(43, "disabled", _busy || _page.Stage == SupervisionStage.Finished);
-                __builder2.AddAttribute(44, "aria-disabled", Off(_busy || _page.Stage == SupervisionStage.Finished));
-                __builder2.AddAttribute(45, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, OpenFinish));
-                __builder2.AddContent(46, "Finish the group supervision");
-                __builder2.CloseElement();
-            }
+            // what the manager does from the head: how it is held, keep going, the claim and its finish
+            __builder2.AddContent(0, HeadActs);
             // the record's own id, and a read-only chip for a viewer
             __builder2.AddContent(47, HeaderActions);
         }));
