@@ -91,7 +91,7 @@ public class MeetingCallDrawer : ComponentBase
     /// <summary>Every choice an affected shift can be given, as one group for the pick.</summary>
     private IReadOnlyList<DsPick.Group> OutcomeGroups(MeetingAffectedRowDto x)
         => [new(null, MeetingRosterRules.Outcomes(x.MustCover, MeetingRosterRules.Replaceable(x, Roster.StartsAt, Roster.EndsAt))
-            .Select(o => new DsPick.Option(o.Outcome.ToString(), o.Label, note: o.Note))
+            .Select(o => new DsPick.Option(o.Answer.ToString(), o.Label, Note: o.Does))
             .ToList())];
 
     [Parameter, EditorRequired] public MeetingRowDto Meeting { get; set; } = default!;
@@ -442,7 +442,7 @@ public class MeetingCallDrawer : ComponentBase
             {
                 ShiftKey = x.ShiftKey,
                 Version = x.Version,
-                Outcome = outcome,
+                Outcome = outcome.ToString(),
                 Note = NoteFor(x),
             };
             // Moving the shift and shortening it carry their end; Moving also carries the
@@ -1117,7 +1117,7 @@ public class MeetingCallDrawer : ComponentBase
                 // The end list and the length are measured from the new start when moving, and
                 // from the shift's start when shortening.
                 var endBegins = pick.Outcome == MeetingCallOutcome.Moved ? pick.NewStart : x.Start;
-                var (listFrom, listTo) = DrawerTimes.EndRange(endBegins);
+                var (listFrom, listTo) = DrawerTimes.EndRange(endBegins, null);
                 builder.OpenElement(262, "div");
                 builder.AddAttribute(263, "class", "dfield");
                 builder.AddAttribute(264, "data-bad", pick.Bad ? "1" : null);
