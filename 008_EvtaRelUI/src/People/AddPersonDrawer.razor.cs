@@ -208,6 +208,10 @@ public partial class AddPersonDrawer : ComponentBase, IDisposable
     private static bool HasHours(PageService service) =>
         service.Line.Source.Units is decimal units && units > 0m;
 
+    /// <summary>A line the file gives as an annual allocation, which takes priority over units.</summary>
+    private static bool IsAllocation(PageService service) =>
+        AuthorisationPageRules.AnnualAllocationOf(service.Line.Source) is decimal allocation && allocation > 0m;
+
     private static string MeasureLabel(PageService service) =>
         IsAllocation(service) ? "Annual allocation" : "Weekly hours";
 
@@ -245,7 +249,7 @@ public partial class AddPersonDrawer : ComponentBase, IDisposable
     {
         Gender.NonBinary => "Non-binary",
         Gender.Other => "Another gender",
-        Gender.NotStated => "Not stated",
+        Gender.Unknown => "Not stated",
         _ => g.ToString(),
     };
 
@@ -515,7 +519,7 @@ public partial class AddPersonDrawer : ComponentBase, IDisposable
         // Null when the form came from an invitation rather than a picked file.
         _fileBytes = bytes;
         // An existing payee with this IRD number still lets the form through, with a warning.
-        _payeeWarning = read.Ird == PayrollFormRules.IrdOutcome.ExistingPayee && holder is not null
+        _payeeWarning = read.Ird == PayrollFormRules.IrdOutcome.HeldByAPayee && holder is not null
             ? PayrollFormRules.PayeeWarning(holder.Name)
             : null;
         ApplyStaffPrefill(read);
@@ -716,9 +720,9 @@ public partial class AddPersonDrawer : ComponentBase, IDisposable
         {
             var user = await Api.GetUserByIdAsync(userId);
             if (user is null) return null;
-            // Any status but Inactive counts as current. The start date falls back to the creation
+            // Any status but NotActive counts as current. The start date falls back to the creation
             // date.
-            var current = user.Status != UserStatus.Inactive;
+            var current = user.Status != UserStatus.NotActive;
             var team = user.Teams?.FirstOrDefault()?.TeamName;
             return HolderDetail.Clause(kind, current, team, user.StartDate ?? user.CreatedAt);
         }
@@ -772,7 +776,7 @@ public partial class AddPersonDrawer : ComponentBase, IDisposable
             _ => Array.Empty<ServiceDocumentListDto>(),
             null);
 
-        if (service.Outcome == PageServiceOutcome.Create && service.Start is DateTime start)
+        if (service.Outcome == PageServiceOutcome.NewLine && service.Start is DateTime start)
             service.OutcomeNote = $"Creates a {type.Name} line, Current from {AuthorisationPageRules.Long(start)}, with this service authorisation on it.";
 
         _dirty = true;
@@ -1173,7 +1177,7 @@ public partial class AddPersonDrawer : ComponentBase, IDisposable
                 _saveFailure = ex.ToUserMessage();
                 // Only an unconfirmed connection failure may have created the record. The title
                 // then says it may exist, so a second save does not create it twice.
-                _saveMayHaveLanded = ex is ConnectivityException { Kind: ConnectivityKind.Unconfirmed };
+                _saveMayHaveLanded = ex is ConnectivityException { Kind: ConnectivityKind.OutcomeUnknown };
                 await status.FailedOrNotConfirmedAsync(_saveFailure, _saveMayHaveLanded, ScreensOn);
             }
         }
@@ -1294,6 +1298,51 @@ public partial class AddPersonDrawer : ComponentBase, IDisposable
         catch (Exception ex)
         {
             return ex.ToUserMessage().TrimEnd('.');
+        }
+    }
+
+    /// <summary>
+    /// Writes what the payroll form holds beyond the create request (<see cref="PayrollFormRead.Behind"/>)
+    /// onto the new staff member, and files the form where the reader may file HR paperwork.
+    /// Null when it all landed; otherwise what did not, for the drawer to say.
+    /// </summary>
+    private async Task<string?> WritePayrollFormAsync(int personId, PayrollFormRead read)
+    {
+        var created = _first.Trim() + " " + _last.Trim() + " was created";
+        try
+        {
+            var user = await Api.GetUserByIdAsync(personId)
+                ?? throw new InvalidOperationException("the new record could not be read back");
+            var update = global::EvtaRel.UI.Profile.Edit.ProfileEditor.BuildBaseline(user);
+            var form = read.Form;
+            if (form.Email is { Length: > 0 } email) update.Email = email.Trim();
+            if (form.HomePhone is { Length: > 0 } home) update.HomePhone = home.Trim();
+            if (PayrollFormRead.ImmigrationStatusOf(form.ResidencyStatus) is { } status) update.ImmigrationStatus = status;
+            if (PayrollFormRead.LicenceTypeOf(form.LicenceType) is { } licence)
+            {
+                update.DriversLicenceType = licence;
+                if (PayrollFormRules.LooksLikeALicenceNumber(form.LicenceNumber)) update.DriversLicenceNumber = form.LicenceNumber!.Trim();
+                update.DriversLicenceExpiry = form.LicenceExpiry;
+            }
+            if (form.TaxCode is { Length: > 0 } code) update.TaxCode = code.Trim().ToUpperInvariant();
+            if (form.AccountNumber is { Length: > 0 } account) update.BankAccountNumber = account.Trim();
+            if (read.EthnicityIds.Count > 0) update.EthnicityIds = [.. read.EthnicityIds];
+            if (read.LanguageIds.Count > 0) update.LanguageIds = [.. read.LanguageIds];
+            await Api.UpdateUserAsync(personId, update);
+        }
+        catch (Exception ex)
+        {
+            return created + ", but the rest of their payroll form was not written to it (" + Why(ex) + ").";
+        }
+        if (!read.Behind.Any(b => b.Card == "Documents") || _fileBytes is null) return null;
+        try
+        {
+            await Api.UploadDocumentAsync("User", personId.ToString(), Raldalio.Client.Profile.HrCredentialFiles.PayrollForm, _fileName ?? "Payroll information form.pdf", "application/pdf", _fileBytes);
+            return null;
+        }
+        catch (Exception ex)
+        {
+            return created + " with their payroll form's values, but the form itself was not filed (" + Why(ex) + ").";
         }
     }
 
