@@ -7,7 +7,8 @@ public enum OnboardingDocumentReceiptStatus
     /// </summary>
     Outstanding = 1,
     Received = 2,
-    NotApplicable = 3
+    NotApplicable = 3,
+    Required = Outstanding
 }
 
 public enum OnboardingDocumentType

@@ -7,6 +7,10 @@ public sealed class AgreementAssessmentChoiceDto
     public int AssessmentId { get; set; }
     public string Name { get; set; } = string.Empty;
     public string Meta { get; set; } = string.Empty;
+    /// <summary>When the assessment was held, in words.</summary>
+    public string Date { get; set; } = string.Empty;
+    /// <summary>The assessment is not the live plan (not yet approved, or replaced).</summary>
+    public bool NotLive { get; set; }
 }
 
 public sealed class AgreementBarDto

@@ -131,6 +131,8 @@ public sealed class PlanNotesCoverageRowDto
     public string Kind { get; set; } = string.Empty;
     public int? LifeDomainId { get; set; }
     public string? SectionKey { get; set; }
+    /// <summary>The domain's or the section's name, as shown.</summary>
+    public string Name { get; set; } = string.Empty;
     /// <summary>The words of the notes that speak to it; null when nothing does.</summary>
     public string? Source { get; set; }
     public string? Note { get; set; }

@@ -76,6 +76,13 @@ public sealed class OnboardingForm
     public T? MaybeChoice<T>(string key) where T : struct, Enum
         => Enum.TryParse<T>(Text(key), out var v) ? v : null;
 
+    /// <summary>A value read straight from a record's values, as <see cref="Text"/> reads the form's.</summary>
+    public static string? Ask(IReadOnlyDictionary<string, string?> values, string key)
+        => values.TryGetValue(key, out var v) && !string.IsNullOrWhiteSpace(v) ? v.Trim() : null;
+
+    /// <summary>A tick read straight from a record's values: only "1", as Flag writes it.</summary>
+    public static bool Tick(IReadOnlyDictionary<string, string?> values, string key) => Ask(values, key) == "1";
+
     public static string? Iso(DateTime? d) => d?.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
     /// <summary>
     /// False yields null rather than "0", so an unticked box stores no text.

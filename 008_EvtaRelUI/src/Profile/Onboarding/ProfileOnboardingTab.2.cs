@@ -20,8 +20,8 @@ public partial class ProfileOnboardingTab : ComponentBase, IDisposable
         Kicker = "Documents",
         Fields =
         [
-            new("status", "Are all essential entry requirements met?", OnboardingFieldKind.Choice, options: OnboardingForm.Options<OnboardingEntryDecisionStatus>(OnboardingRules.DecisionWord)),
-            new("date", "Entry decision date", OnboardingFieldKind.Date, help: "The proposed move-in date. The one-week and one-month reviews count from it."),
+            new("status", "Are all essential entry requirements met?", OnboardingFieldKind.Choice, Options: OnboardingForm.Options<OnboardingEntryDecisionStatus>(OnboardingRules.DecisionWord)),
+            new("date", "Entry decision date", OnboardingFieldKind.Date, Hint: "The proposed move-in date. The one-week and one-month reviews count from it."),
             new("reason", "Reason for decision", OnboardingFieldKind.Area),
             new("delay", "If entry is delayed, what must be completed first?", OnboardingFieldKind.Area),
             new("controls", "If entry is conditional, what interim controls are approved?", OnboardingFieldKind.Area),
@@ -112,7 +112,7 @@ public partial class ProfileOnboardingTab : ComponentBase, IDisposable
             new("from", "Requested from", OnboardingFieldKind.Text),
             new("owner", "Owner", OnboardingFieldKind.Text),
             new("due", "Due", OnboardingFieldKind.Date),
-            new("interim", "Interim instruction", OnboardingFieldKind.Area, help: "What staff do until it arrives."),
+            new("interim", "Interim instruction", OnboardingFieldKind.Area, Hint: "What staff do until it arrives."),
             new("delay", "Would delay entry", OnboardingFieldKind.Tick)
         ],
         Values = new()
@@ -159,7 +159,7 @@ public partial class ProfileOnboardingTab : ComponentBase, IDisposable
         Fields =
         [
             new("name", "Name", OnboardingFieldKind.Text),
-            new("role", "Role", OnboardingFieldKind.Choice, options: OnboardingForm.Options<OnboardingKeyPersonRole>(OnboardingRules.RoleWord)),
+            new("role", "Role", OnboardingFieldKind.Choice, Options: OnboardingForm.Options<OnboardingKeyPersonRole>(OnboardingRules.RoleWord)),
             new("contact", "Contact details", OnboardingFieldKind.Text),
             new("authority", "Authority or consent", OnboardingFieldKind.Area),
             new("when", "When staff contact them", OnboardingFieldKind.Area)
@@ -214,11 +214,11 @@ public partial class ProfileOnboardingTab : ComponentBase, IDisposable
                 new("important", "What is important to the person", OnboardingFieldKind.Area),
                 new("importantSource", "Where that came from", OnboardingFieldKind.Text),
                 new("importantOn", "On", OnboardingFieldKind.Date),
-                new("importantStatus", "Confirmed with the person", OnboardingFieldKind.Choice, options: band),
+                new("importantStatus", "Confirmed with the person", OnboardingFieldKind.Choice, Options: band),
                 new("strengths", "Strengths, skills and what the person does independently", OnboardingFieldKind.Area),
                 new("strengthsSource", "Where that came from", OnboardingFieldKind.Text),
                 new("strengthsOn", "On", OnboardingFieldKind.Date),
-                new("strengthsStatus", "Confirmed with the person", OnboardingFieldKind.Choice, options: band),
+                new("strengthsStatus", "Confirmed with the person", OnboardingFieldKind.Choice, Options: band),
                 new("likes", "Likes, interests and favourite things", OnboardingFieldKind.Area),
                 new("dislikes", "Dislikes and things to avoid", OnboardingFieldKind.Area),
                 new("culture", "Culture, faith, identity and customs", OnboardingFieldKind.Area),
@@ -304,7 +304,7 @@ public partial class ProfileOnboardingTab : ComponentBase, IDisposable
             new("diagnoses", "Known diagnoses and health conditions", OnboardingFieldKind.Area),
             new("diagnosesSource", "Where that came from", OnboardingFieldKind.Text),
             new("diagnosesOn", "On", OnboardingFieldKind.Date),
-            new("diagnosesStatus", "Status", OnboardingFieldKind.Choice, options: OnboardingForm.Options<OnboardingHealthInfoStatus>(s => OnboardingRules.HealthInfoWord(s))),
+            new("diagnosesStatus", "Status", OnboardingFieldKind.Choice, Options: OnboardingForm.Options<OnboardingHealthInfoStatus>(s => OnboardingRules.HealthInfoWord(s))),
             new("pain", "How the person shows pain, illness or deterioration", OnboardingFieldKind.Area),
             new("emergency", "When staff seek health advice or emergency help", OnboardingFieldKind.Area)
         ],

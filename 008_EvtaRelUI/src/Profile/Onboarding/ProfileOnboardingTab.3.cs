@@ -18,7 +18,7 @@ public partial class ProfileOnboardingTab
         Kicker = "Health checks and monitoring",
         Fields = [
             new("type", "Check", OnboardingFieldKind.Choice,
-                OnboardingForm.Options<HealthProfessionalCategory>(t => OnboardingRules.CheckTypeWord(t))),
+                OnboardingForm.Options<HealthProfessionalCategory>(t => OnboardingRules.CheckTypeWord(t, null))),
             new("other", "What check", OnboardingFieldKind.Text),
             new("name", "Health professional", OnboardingFieldKind.Text),
             new("phone", "Phone", OnboardingFieldKind.Text),

@@ -35,7 +35,7 @@ public partial class DomainObjectivePage
     private static readonly Dictionary<string, string> CadenceLabels =
         DomainVocab.Cadences.ToDictionary(c => c.Months.ToString(), c => c.Label);
     private static readonly Dictionary<string, string> CadenceNotes =
-        DomainVocab.Cadences.ToDictionary(c => c.Months.ToString(), c => c.Note);
+        DomainVocab.Cadences.ToDictionary(c => c.Months.ToString(), c => c.Hint);
 
     /// <summary>One collapsible part of the record.</summary>
     private sealed record Section(string Key, string Label, string Icon, bool Has, string Ask,

@@ -48,7 +48,7 @@ public class DomainRiskPage : ComponentBase
     private static readonly Dictionary<string, string> ActionLabels =
         DomainVocab.RiskActions.ToDictionary(x => x.Key, x => x.Name);
     private static readonly Dictionary<string, string> ActionNotes =
-        DomainVocab.RiskActions.ToDictionary(x => x.Key, x => x.Note);
+        DomainVocab.RiskActions.ToDictionary(x => x.Key, x => x.Hint);
 
     protected override void BuildRenderTree(RenderTreeBuilder __builder)
     {
