@@ -50,6 +50,11 @@ public sealed class CaseloadFeedQuery
 
 public sealed class CurrencyRowDto
 {
+    public string Label { get; set; } = string.Empty;
+    /// <summary>The status word's tone ("ok", "warn", "bad"); empty or "neutral" reads plain.</summary>
+    public string Tone { get; set; } = string.Empty;
+    public string Status { get; set; } = string.Empty;
+    public string Detail { get; set; } = string.Empty;
 }
 
 public sealed class PlanAboutMeDraftRequest
@@ -140,6 +145,9 @@ public sealed class PlanNotesCoverageRowDto
 
 public sealed class PlanReviewPositionDto
 {
+    public int RoleId { get; set; }
+    public string Name { get; set; } = string.Empty;
+    public int Rank { get; set; }
 }
 
 public sealed class PlanWriteUpDomainDto
