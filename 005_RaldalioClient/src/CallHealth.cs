@@ -110,4 +110,13 @@ public enum ConnectivityKind
     /// <summary>The request may have landed: the other name of <see cref="OutcomeUnknown"/>.</summary>
     MayHaveLanded = OutcomeUnknown,
     UncertainOutcome = OutcomeUnknown,
+
+    /// <summary>The write may already have been committed: the other name of <see cref="OutcomeUnknown"/>.</summary>
+    MightAlreadyHaveCommitted = OutcomeUnknown,
+
+    /// <summary>The connection failed before an answer: the other name of <see cref="NotSent"/>.</summary>
+    Connection = NotSent,
+
+    /// <summary>The server's answer could not be read: the other name of <see cref="OutcomeUnknown"/>.</summary>
+    Server = OutcomeUnknown,
 }

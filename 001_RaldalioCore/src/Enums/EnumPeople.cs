@@ -282,5 +282,6 @@ namespace Raldalio.Core.Enums
         /// <summary>Counted in the figures, never rostered.</summary>
         StatsOnly = 9,
         Volunteer = 10,
+        ServiceUser = ServiceClient,
     }
 }

@@ -190,5 +190,7 @@ namespace Raldalio.Core.Enums
         Suspension = ServiceHold,
         Authorisation = ServiceAuthorization,
         DateOfExit = ServiceExit,
+        Start = ServiceAuthorization,
+        End = ServiceExit,
     }
 }

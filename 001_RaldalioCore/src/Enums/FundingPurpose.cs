@@ -30,4 +30,6 @@ public enum FundingPurpose
     CoveragePayInAddition = 22,
     InfrastructureSetup = 23,
     JointNegotiation = 24,
+    None = PleaseSelect,
+    NotSet = PleaseSelect,
 }

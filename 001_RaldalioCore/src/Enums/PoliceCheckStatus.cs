@@ -12,5 +12,6 @@ public enum PoliceCheckStatus
     Failed = 4,
     Flagged = Failed,
     Cleared = Current,
+    Valid = Current,
     WithConditions = 5,
 }

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 namespace Raldalio.Application.DTOs.Services;
 
 /// <summary>
-/// A document row. The derived flags IsAddedInError, IsDeletable, IsHourlyAuthorisation and IsExit
+/// A document row. The derived flags IsAddedInError, IsTransfer, IsDeletable, IsHourlyAuthorisation and IsExit
 /// are computed from the stored fields and never set.
 /// </summary>
 public class ServiceDocumentListDto
@@ -79,6 +79,11 @@ public class ServiceDocumentListDto
     public bool IsAddedInError =>
         DocumentType == ServiceDocumentType.ServiceExit &&
         ReasonForExit == Raldalio.Core.Enums.ReasonForExit.AddedInError;
+
+    /// <summary>An exit that hands the client on to another service line or provider.</summary>
+    public bool IsTransfer =>
+        DocumentType == ServiceDocumentType.ServiceExit &&
+        ReasonForExit == Raldalio.Core.Enums.ReasonForExit.TransferringService;
 
     public string? EnteredByName { get; set; }
 

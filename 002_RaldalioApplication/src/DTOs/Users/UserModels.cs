@@ -141,6 +141,11 @@ public class UserDetailDto
     public string? CompanyName { get; set; }
 
     public DateTime CreatedAt { get; set; }
+
+    /// <summary>The name as shown: the company for a company, else the preferred first name
+    /// where set and the last name.</summary>
+    public string ShownName() =>
+        Raldalio.Core.People.PersonNames.Of(FirstName, LastName, PreferredName, null, IsCompany, CompanyName);
 }
 
 public class ContactDto

@@ -7,4 +7,5 @@ public enum DraftKeeping
     NotKept,
     OnlyWhileOpen,
     PartlyKept,
+    KeptElsewhere,
 }

@@ -481,7 +481,7 @@ public sealed partial class ProfileEditor
                 {
                     // Inactive types are read too; what gets offered is decided from IsActive and
                     // SwitchedOff.
-                    _serviceTypes = await rnb.GetServiceLineTypesAsync(activeOnly: false) ?? [];
+                    _serviceTypes = await rnb.GetServiceLineTypesAsync(includeInactive: true) ?? [];
 
                     // Empty may mean the active types are there but switched off for the organisation.
                     _activeTypesSwitchedOff = _serviceTypes.Count == 0
@@ -500,7 +500,7 @@ public sealed partial class ProfileEditor
     {
         try
         {
-            var full = await rnb.GetServiceLineTypesAsync(activeOnly: true) ?? [];
+            var full = await rnb.GetServiceLineTypesAsync(includeInactive: false) ?? [];
             return full.Any(t => t.IsActive && t.SwitchedOff);
         }
         catch { return false; }

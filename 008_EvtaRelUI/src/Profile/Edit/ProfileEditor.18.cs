@@ -121,7 +121,7 @@ public sealed partial class ProfileEditor
             null, "Files", "Nothing is attached to this cancellation.", "Attach a file",
             true, null, false, null);
 
-        if (CanExitServices && CanEditRecords && line.Status != ServiceLineStatus.Ended && !ClientServicesRules.ExitWaits(line))
+        if (CanExitServices && CanEditRecords && line.Status != ServiceLineStatus.Ended && !line.IsExitPending)
         {
             ViewActLabel = "Complete the exit";
             ViewActTitle = "Write the reason and outcomes, and send the exit to a general manager";

@@ -112,14 +112,14 @@ public sealed partial class ProfileEditor
         {
             // Zero primaries and two or more are both rejected; an empty list fails too, since its
             // count of primaries is zero.
-            if (entries.Count(IsPrimaryNumber) != 1)
+            if (entries.Count(IsPrimaryEntry) != 1)
             {
                 return "Exactly one number must be primary.";
             }
 
             // The whole list is sent, so an entry removed in the editor is absent from the
             // request.
-            request.PhoneNumbers = entries.Select(ToPhoneNumberUpdate).ToList();
+            request.PhoneNumbers = entries.Select(PhoneUpdate).ToList();
             return null;
         };
     }

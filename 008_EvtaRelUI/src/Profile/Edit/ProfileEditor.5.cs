@@ -447,7 +447,7 @@ public sealed partial class ProfileEditor
         if (!CanExitServices) return false;
 
         // A completed line, or one whose exit must wait, has no exit to add.
-        if (line.Status == ServiceLineStatus.Completed || ClientServicesRules.ExitWaits(line)) return false;
+        if (line.Status == ServiceLineStatus.Completed || line.IsExitPending) return false;
 
         var current = NoticeOn(line);
         // A notice already on the line is completed, not added again.

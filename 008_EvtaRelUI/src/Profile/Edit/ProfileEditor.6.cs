@@ -303,7 +303,7 @@ public sealed partial class ProfileEditor
         // Only where the line has not exited, no exit waits on it, and no notice or declined exit
         // is already on it.
         if (line.Status == ServiceLineStatus.Exited
-            || Raldalio.Client.Profile.ClientServicesRules.ExitWaits(line)
+            || line.IsExitPending
             || NoticeOn(line) is not null || line.ExitNoticeId is not null
             || DeclinedOn(line) is not null || line.DeclinedExitId is not null)
             return false;

@@ -12,7 +12,7 @@ namespace EvtaRel.UI.Profile.Edit;
 public sealed partial class ProfileEditor
 {
     // One read for every files field on the same record, routed to each field by what it asked for.
-    private void LoadStoredFiles() { foreach (var g in _fileGroups.Where(g => g.DocumentId > 0).GroupBy(g => (g.Entity, g.DocumentId))) LoadStoredFilesAsync(g.Key.Entity, g.Key.DocumentId, g.ToList()); }
+    private void LoadStoredFiles() { foreach (var g in _fileGroups.Where(g => g.DocumentId > 0).GroupBy(g => (g.Entity, g.DocumentId))) LoadStoredFilesAsync(g.Key.Entity, g.Key.DocumentId!.Value, g.ToList()); }
 
     public bool ReadsPayeeFiles { get; set; }
     private async Task LoadStoredFilesAsync(string entity, int documentId, IReadOnlyList<FilesField> groups)
@@ -31,7 +31,7 @@ public sealed partial class ProfileEditor
             if (groups.All(g => g.AcceptsAudience)) listed = listed.Where(d => d.AttachmentLevel == 0).ToList();
             // One fetch serves several fields; Distribute splits the list by each field's
             // categories, or hands all of it to a field taking all files.
-            foreach (var (g, these) in StoredFileRules.Distribute(listed, groups.Select(g => (g, g.Categories, g.AllFiles)).ToList())) g.SetStored(these);
+            foreach (var (g, these) in StoredFileRules.Distribute(listed, groups.Select(g => (g, g.Category, g.CatchAll)).ToList())) g.SetStored(these);
         }
         catch (Exception ex)
         {
@@ -234,8 +234,8 @@ public sealed partial class ProfileEditor
 
         var picker = new SelectField("Disability", offered.Select(d => d.Name).ToList(),
             held?.Name, required: true);
-        var type = new GlossField("Type", picker, name => offered.FirstOrDefault(d => d.Name == name)?.Type, "Follows what you pick above");
-        var plain = new GlossField("Plain English", picker, name => offered.FirstOrDefault(d => d.Name == name)?.PlainEnglish, "Follows what you pick above");
+        var type = new GlossField("Type", picker, name => offered.FirstOrDefault(d => d.Name == name)?.TypeName, "Follows what you pick above");
+        var plain = new GlossField("Plain English", picker, name => offered.FirstOrDefault(d => d.Name == name)?.Description, "Follows what you pick above");
 
         // Primary is "Yes" only when editing the entry that is primary now; a new entry always
         // starts unanswered.
@@ -312,7 +312,7 @@ public sealed partial class ProfileEditor
 
         var picker = new SelectField("Condition", offered.Select(d => d.Name).ToList(),
             disability?.Name, required: true);
-        var plain = new GlossField("Plain English", picker, name => offered.FirstOrDefault(d => d.Name == name)?.PlainEnglish, "Follows what you pick above");
+        var plain = new GlossField("Plain English", picker, name => offered.FirstOrDefault(d => d.Name == name)?.Description, "Follows what you pick above");
 
         Items.Add(new FieldRow(picker));
         Items.Add(new FieldRow(plain));

@@ -103,7 +103,7 @@ public sealed partial class ProfileEditor
         if (!CanHoldServices || _buildingFor is null) return false;
         var line = ServiceLine(lineId);
         if (line is null) return false;
-        if (!ServiceHoldRules.CanPlace(line.Status, ClientServicesRules.ExitWaits(line))) return false;
+        if (!ServiceHoldRules.CanPlace(line.Status, line.IsExitPending)) return false;
         // Only one active hold per line: a line that already has one is not offered another.
         if (ServiceHoldRules.Active(HoldsOn(line.Id)) is not null) return false;
 

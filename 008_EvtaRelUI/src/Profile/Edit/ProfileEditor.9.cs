@@ -121,7 +121,7 @@ public sealed partial class ProfileEditor
         // An empty list gets one blank entry, so there is always a row that can be made primary.
         if (entries.Count == 0)
             entries.Add(MakeEmailEntry());
-        BuildContactPoints("address", "Address", entries, MakeEmailEntry);
+        ContactSection(entries, "Address", "address", MakeEmailEntry);
 
         _apply = request =>
         {
@@ -141,6 +141,18 @@ public sealed partial class ProfileEditor
             request.Email = entries.First(e => e.Primary.Selected == "Yes").Value.Value.Trim();
             return null;
         };
+        return true;
+    }
+
+    private bool BuildPhones(UserDetailDto user)
+    {
+        SetHead("Phone numbers", null, "One must stay primary.");
+        var entries = user.PhoneNumbers.OrderBy(p => p.DisplayOrder).Select(PhoneEntry).ToList();
+        // As with addresses, an empty list gets one blank entry to be made primary.
+        if (entries.Count == 0)
+            entries.Add(MakePhoneEntry());
+        ContactSection(entries, "Number", "number", MakePhoneEntry);
+        _apply = PhoneNumbersRequest(entries);
         return true;
     }
 

@@ -147,7 +147,7 @@ public sealed partial class ProfileEditor
             photos.Sending(request);
             try
             {
-                await Api.CreateJournalAsync(user.Id, request);
+                await _api.CreateJournalAsync(user.Id, request);
                 photos.Landed();
                 return null;
             }

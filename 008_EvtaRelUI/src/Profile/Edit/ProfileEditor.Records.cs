@@ -151,9 +151,9 @@ namespace EvtaRel.UI.Profile.Edit
 				new DateField("Expires", staff?.DriversLicenceExpiry), typeof(StaffDetailsDto), "DriversLicenceExpiry");
 			Items.Add(new FieldRow(number, licenceType));
 			Items.Add(new FieldRow(expiry));
-			_credentialForm = new CredentialForm(reference: number, category: licenceType,
-				outcome: null, checkedOn: null, expires: expiry, issued: null,
-				country: null, type: null, status: null, birthNumber: null);
+			_credentialForm = new CredentialForm(Reference: number, LicenceClass: licenceType,
+				Outcome: null, Checked: null, Expires: expiry, Issued: null,
+				Country: null, DocumentType: null, Status: null, BirthCertificateNumber: null);
 			AddCredentialFiles(user, "DriverLicence", []);
 
 			_apply = request =>
@@ -215,9 +215,9 @@ namespace EvtaRel.UI.Profile.Edit
 
 			Items.Add(new FieldRow(reference, outcome));
 			Items.Add(new FieldRow(checkedOn, expires));
-			_credentialForm = new CredentialForm(reference: reference, category: null,
-				outcome: outcome, checkedOn: checkedOn, expires: null, issued: null,
-				country: null, type: null, status: null, birthNumber: null);
+			_credentialForm = new CredentialForm(Reference: reference, LicenceClass: null,
+				Outcome: outcome, Checked: checkedOn, Expires: null, Issued: null,
+				Country: null, DocumentType: null, Status: null, BirthCertificateNumber: null);
 			AddCredentialFiles(user, "PoliceCheck", []);
 
 			_apply = request =>
@@ -275,10 +275,10 @@ namespace EvtaRel.UI.Profile.Edit
 					? ForeignPassportLine(foreign)
 					: null));
 
-			_credentialForm = new CredentialForm(reference: passportNumber, category: null,
-				outcome: null, checkedOn: null, expires: expiry, issued: issued,
-				country: issuingField, type: type, status: null,
-				birthNumber: birthNumber);
+			_credentialForm = new CredentialForm(Reference: passportNumber, LicenceClass: null,
+				Outcome: null, Checked: null, Expires: expiry, Issued: issued,
+				Country: issuingField, DocumentType: type, Status: null,
+				BirthCertificateNumber: birthNumber);
 			// The other document's files are passed as well, so files filed under either category
 			// stay reachable when the card swaps documents.
 			AddCredentialFiles(user, HrCredentialFiles.IdentityCategory(held),
@@ -343,9 +343,9 @@ namespace EvtaRel.UI.Profile.Edit
 			Items.Add(new FieldRow(visaPassport, visaExpiry) { When = () =>
 				statusField.SelectedIndex >= 0 && RightToWork.ExpiryMatters(
 					RightToWork.Choices[statusField.SelectedIndex], hasAVisa: true) });
-			_credentialForm = new CredentialForm(reference: visaPassport, category: null, outcome: null,
-				checkedOn: null, expires: visaExpiry, issued: null,
-				country: null, type: null, status: statusField, birthNumber: null);
+			_credentialForm = new CredentialForm(Reference: visaPassport, LicenceClass: null, Outcome: null,
+				Checked: null, Expires: visaExpiry, Issued: null,
+				Country: null, DocumentType: null, Status: statusField, BirthCertificateNumber: null);
 			AddCredentialFiles(user, "WorkVisa", []);
 
 			_apply = request =>

@@ -160,7 +160,7 @@ public sealed partial class ProfileEditor
             u.PreviousPrimaryTeamId ?? u.Teams.FirstOrDefault(t => t.IsPrimaryTeam)?.TeamId,
             "Pick the team they return to. Nobody comes back without a team.",
             name => $"Their previous team, {name}, has been archived since, so pick the team they return to.",
-            pickAsk: "The team they held before.");
+            previousHint: "The team they held before.");
         Items.Add(new FieldRow(start));
         Items.Add(new FieldRow(employmentType));
         Items.Add(new FieldRow(position, team.Field));

@@ -300,7 +300,7 @@ public sealed partial class ProfileEditor
             confirmation.UploadedAt,
             System.Guid.Empty,
             null,
-            ValraNix.DocumentStorage.Enums.DocumentAccessLevel.User,
+            global::ValraNix.DocumentStorage.Enums.DocumentAccessLevel.User,
             null,
             false,
             null,

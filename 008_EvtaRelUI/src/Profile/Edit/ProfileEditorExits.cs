@@ -65,7 +65,7 @@ public sealed partial class ProfileEditor
         // cannot blank out what was approved. A pending exit only shows a hint until approval.
         var signedOutcomes = !line.IsExitPending && !string.IsNullOrWhiteSpace(document.OutcomesAchieved);
         var outcomes = new AreaField("Outcomes achieved", document.OutcomesAchieved, OutcomesHint,
-            required: !ending ? null : signedOutcomes ? "Required" : line.IsExitPending ? OutcomesBeforeApproval : null) { Big = true };
+            tag: !ending ? null : signedOutcomes ? "Required" : line.IsExitPending ? OutcomesBeforeApproval : null) { Big = true };
         var whatWasWrong = new AreaField("What was wrong", document.Notes,
             "What should have been loaded instead, and anything already invoiced under this line.");
         var comments = new AreaField("Comments", document.Notes,
@@ -283,7 +283,7 @@ public sealed partial class ProfileEditor
             Items.Add(new GroupHead("Outcomes"));
             outcomes = new AreaField("Outcomes achieved", null,
                 "What the person achieved while the service ran. Their own words where they gave them, verbatim.",
-                required: "Required");
+                required: true);
             Items.Add(new FieldRow(outcomes));
         }
 
@@ -428,7 +428,7 @@ public sealed partial class ProfileEditor
         Items.Add(new FieldRow(new LockedField("Submitted by", SubmittedText(document))));
 
         var why = new AreaField("Why", null, "Goes back to the person who submitted it, in your words.",
-            required: "Required");
+            required: true);
         Items.Add(new FieldRow(why));
 
         Items.Add(new GroupHead("What changes"));

@@ -6,4 +6,6 @@ public enum ProfileFailure
     Refusal,
     Fault,
     Connectivity,
+    Storage = Fault,
+    Rejected = Refusal,
 }
