@@ -18,4 +18,5 @@ public enum ReasonForExit
     AddedInError = 10,
     Error = AddedInError,
     CreatedInError = AddedInError,
+    TransferredToAnotherNsg = TransferringService,
 }

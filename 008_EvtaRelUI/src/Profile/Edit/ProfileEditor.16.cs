@@ -48,12 +48,12 @@ public sealed partial class ProfileEditor
         bool money = CanChangeBankDetails;
         bool kiwi = CanChangePayrollInputs;
 
-        Items.Add(new FieldRow(money ? account : Label("Bank account", staff?.BankAccountNumber)));
-        Items.Add(new FieldRow(money ? accountName : Label("Account name", staff?.BankAccountName)));
+        Items.Add(new FieldRow(money ? account : Lock("Bank account", staff?.BankAccountNumber)));
+        Items.Add(new FieldRow(money ? accountName : Lock("Account name", staff?.BankAccountName)));
         Items.Add(new FieldRow(kiwi ? kiwiSaver
-            : Label("KiwiSaver", kiwiSaver.Selected == "Not set" ? null : kiwiSaver.Selected)));
+            : Lock("KiwiSaver", kiwiSaver.Selected == "Not set" ? null : kiwiSaver.Selected)));
         Items.Add(new FieldRow(kiwi ? rate
-            : Label("Contribution rate", staff?.KiwiSaverContributionRate is decimal r ? $"{r:0.##}%" : null)));
+            : Lock("Contribution rate", staff?.KiwiSaverContributionRate is decimal r ? $"{r:0.##}%" : null)));
 
         // _refuse gives the reason the bank rows cannot be saved when the bank grant is missing.
         // It returns null when saving is allowed.

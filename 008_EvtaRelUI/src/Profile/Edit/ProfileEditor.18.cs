@@ -188,7 +188,7 @@ public sealed partial class ProfileEditor
                     : "Approving records the day the exit letter went to the NASC";
                 _viewActScope = $"approveexit:{document.Id}";
             }
-            if (line.Status == ServiceLineStatus.Pending && CanExitServices)
+            if (line.Status == ServiceLineStatus.PendingExit && CanExitServices)
             {
                 ViewSecondaryLabel = "Decline";
                 ViewSecondaryScope = $"declineexit:{document.Id}";
@@ -286,8 +286,8 @@ public sealed partial class ProfileEditor
     static readonly (MyPlanJournalEntryType Type, string Label, string Prompt, string Example)[] JournalTypes =
     [
         (MyPlanJournalEntryType.Progress, "Progress", "What they were able to do or improve", "For example: completed the task with minimal prompting and showed more independence."),
-        (MyPlanJournalEntryType.Challenge, "Barrier", "What made it hard to work towards the goal today", "For example: felt anxious during the session and chose to stop early."),
-        (MyPlanJournalEntryType.Observation, "Reflection", "What you noticed about their engagement, behaviour or response", "For example: more engaged in the afternoon routine and responded well to visual prompts."),
+        (MyPlanJournalEntryType.Barrier, "Barrier", "What made it hard to work towards the goal today", "For example: felt anxious during the session and chose to stop early."),
+        (MyPlanJournalEntryType.Reflection, "Reflection", "What you noticed about their engagement, behaviour or response", "For example: more engaged in the afternoon routine and responded well to visual prompts."),
         (MyPlanJournalEntryType.Celebration, "Celebration", "A positive achievement or milestone", "For example: completed the activity on their own and was proud of it.")
     ];
     static readonly IReadOnlyList<string> PoliceCheckOptions =
@@ -301,7 +301,7 @@ public sealed partial class ProfileEditor
         Enum.GetValues<PurchaseCategory>().Where(c => c != PurchaseCategory.Other).ToArray();
     static readonly PurchaseFrequency[] PurchaseFrequencies = Enum.GetValues<PurchaseFrequency>();
     static readonly RelationshipType[] RelationshipOptions =
-        Enum.GetValues<RelationshipType>().Where(r => r != RelationshipType.Unknown).ToArray();
+        Enum.GetValues<RelationshipType>().Where(r => r != RelationshipType.Unspecified).ToArray();
     static readonly AuthorisationShape DefaultShape = new(false, true, true, true);
 
     private sealed partial record CredentialForm(
