@@ -45,10 +45,10 @@ public sealed partial class ProfileEditor
             // For anyone other than a client these four answers are left untouched on the request.
             if (isClient)
             {
-                request.ContactViaPrimaryContactOnly = IsYes(viaOnly);
-                request.RequiresInterpreter = IsYes(interpreter);
-                request.CannotReceiveCalls = IsYes(noCalls);
-                request.IsNonVerbal = IsYes(nonVerbal);
+                request.ContactViaPrimaryContactOnly = viaOnly.IsChecked;
+                request.RequiresInterpreter = interpreter.IsChecked;
+                request.CannotReceiveCalls = noCalls.IsChecked;
+                request.IsNonVerbal = nonVerbal.IsChecked;
             }
             // Null means no error; this step never rejects the input.
             return null;
@@ -112,14 +112,14 @@ public sealed partial class ProfileEditor
         {
             // Zero primaries and two or more are both rejected; an empty list fails too, since its
             // count of primaries is zero.
-            if (entries.Count(IsPrimaryNumber) != 1)
+            if (entries.Count(IsPrimaryEntry) != 1)
             {
                 return "Exactly one number must be primary.";
             }
 
             // The whole list is sent, so an entry removed in the editor is absent from the
             // request.
-            request.PhoneNumbers = entries.Select(ToPhoneNumberUpdate).ToList();
+            request.PhoneNumbers = entries.Select(PhoneUpdate).ToList();
             return null;
         };
     }
