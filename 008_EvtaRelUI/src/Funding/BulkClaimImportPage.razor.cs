@@ -543,7 +543,7 @@ public partial class BulkClaimImportPage : ComponentBase, IDisposable
             StateHasChanged();
 
             var page = await Api.GetUsersAsync(
-                userTypes: new[] { UserType.ServiceUser },
+                userTypes: new[] { UserType.ServiceClient },
                 searchTerm: query,
                 page: 1,
                 pageSize: 12);
