@@ -39,6 +39,7 @@ public partial class SupervisionPage : ComponentBase, IDisposable
         {
             // what the manager does from the head: how it is held, keep going, the claim and its finish
             __builder2.AddContent(0, HeadActs);
+            __builder2.AddContent(1, BackButton);
             // the record's own id, and a read-only chip for a viewer
             __builder2.AddContent(47, HeaderActions);
         }));

@@ -233,4 +233,14 @@ public partial class SupervisionPage
         b.CloseElement();
         b.CloseElement();
     };
+
+    /// <summary>The way back to where the page was opened from: the roster, else the To do list.</summary>
+    RenderFragment BackButton => b =>
+    {
+        b.OpenComponent<DsButtonControl>(0);
+        b.AddComponentParameter(1, "Label", Pages.BackLabel(Places.Opens("/appointments") ? "Roster" : "To do list"));
+        b.AddComponentParameter(2, "Size", "band");
+        b.AddComponentParameter(3, "OnClick", EventCallback.Factory.Create(this, Back));
+        b.CloseComponent();
+    };
 }
