@@ -28,7 +28,7 @@ namespace EvtaRel.UI.Manager
                 __builder.OpenElement(3, "button");
                 __builder.AddAttribute(4, "type", "button");
                 __builder.AddAttribute(5, "class", "dsb-fig");
-                __builder.AddAttribute(6, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => Nav.NavigateTo("/toDoList")));
+                __builder.AddAttribute(6, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => Nav.NavigateTo("/to-do-list")));
                 __builder.AddAttribute(7, "title", "Open your To do list");
                 __builder.AddContent(8, Body);
                 __builder.CloseElement();

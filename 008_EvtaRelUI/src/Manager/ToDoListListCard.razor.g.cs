@@ -22,7 +22,7 @@ namespace EvtaRel.UI.Manager
             __builder.AddAttribute(4, "type", "button");
             __builder.AddAttribute(5, "class", "dsb-ac-h");
             __builder.AddAttribute(6, "title", "Open your To do list");
-            __builder.AddAttribute(7, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => Nav.NavigateTo("/toDoList")));
+            __builder.AddAttribute(7, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => Nav.NavigateTo("/to-do-list")));
             __builder.OpenElement(8, "span");
             __builder.AddAttribute(9, "class", "dsb-fig-l");
             __builder.AddContent(10, ToDoListCardKinds.Title(Kinds));
