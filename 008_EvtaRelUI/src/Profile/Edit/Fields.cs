@@ -418,7 +418,7 @@ public sealed class AddressField : EditField
     /// Seeds the field with the person's stored address. It counts as confirmed
     /// when a street line is present.
     /// </summary>
-    public void Seed(string? line1, string? suburb, string? city, string? postCode, decimal? latitude, decimal? longitude)
+    public void Seed(string? line1, string? suburb = null, string? city = null, string? postCode = null, decimal? latitude = null, decimal? longitude = null)
     {
         Line1 = line1;
         Suburb = suburb;

@@ -294,7 +294,7 @@ public sealed partial class ProfileEditor
                 if (!TryRate(field.Value, out var value))
                 {
                     // Amount units show 38.5 as the example, and every other unit shows 5.
-                    return $"{kind.Label} reads like {RateWords.Typed(kind.Unit, kind.Unit == RateUnit.Amount ? 38.5m : 5)}.";
+                    return $"{kind.Label} reads like {RateWords.Typed(kind.Unit, kind.Unit == RateUnit.Money ? 38.5m : 5)}.";
                 }
 
                 // The range is offered in the hint and checked here too, so a

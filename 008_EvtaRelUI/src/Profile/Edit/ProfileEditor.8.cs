@@ -303,7 +303,7 @@ public sealed partial class ProfileEditor
         var fit = AuthorisationImportFit.Decide(preview, _user.Id, line.ServiceTypeId);
         switch (fit.Outcome)
         {
-            case ImportFitOutcome.NotFile:
+            case ImportFitOutcome.NotUsable:
                 // The transport reports problems as well as a not-authorisation read, so
                 // the text leads with the problems when there are any.
                 _prefill.Refuse(fileName, preview.Problems.Count > 0
