@@ -82,4 +82,15 @@ public static class DrawerSearch
 
     /// <summary>The first of a name's words.</summary>
     public static string First(string? name) => (name ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries).FirstOrDefault() ?? "";
+
+    /// <summary>The query with its spaces trimmed and runs of them made one, as an address is kept.</summary>
+    public static string Cleaned(string? query) =>
+        string.Join(' ', (query ?? "").Split((char[]?)null, StringSplitOptions.RemoveEmptyEntries));
+
+    /// <summary>Whether what is typed reads as a street address: a number and a word, two words at least.</summary>
+    public static bool SeemsAddress(string? query)
+    {
+        var text = Cleaned(query);
+        return text.Contains(' ') && text.Any(char.IsDigit) && text.Any(char.IsLetter);
+    }
 }
