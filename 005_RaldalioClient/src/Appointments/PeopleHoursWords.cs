@@ -44,13 +44,13 @@ public static class PeopleHoursWords
         return Percent(withTarget.Sum(r => r.RosteredHours), withTarget.Sum(r => r.ExpectedHours!.Value));
     }
 
-    public static string? Difference(double? hours, bool staff)
+    public static string? Difference(double? hours, bool employed = false)
     {
         if (hours is null) return null;
         var h = Math.Round(hours.Value, 1, MidpointRounding.AwayFromZero);
         // Rounding to one decimal only picks the branch, so -0.04 counts as zero and reads as no
         // gap. The text is then built from the unrounded hours.
-        return h < 0 ? PanelHours.H(-hours.Value) + (staff ? " under" : " short")
+        return h < 0 ? PanelHours.H(-hours.Value) + (employed ? " under" : " short")
              : h > 0 ? PanelHours.H(hours.Value) + " over" : PanelHours.H(0);
     }
 
@@ -71,7 +71,7 @@ public static class PeopleHoursWords
 
     public static string When(int offset) => offset < 0 ? "Last" : offset > 0 ? "Next" : "This";
 
-    public static readonly IReadOnlyList<(ApptPeopleHoursSpan Span, string Label)> Spans =
+    public static readonly IReadOnlyList<(ApptPeopleHoursSpan Span, string Words)> Spans =
     [
         (ApptPeopleHoursSpan.Day, "Day"), (ApptPeopleHoursSpan.Week, "Week"), (ApptPeopleHoursSpan.Month4, "4 weeks"),
         (ApptPeopleHoursSpan.PayPeriod, "Pay period"), (ApptPeopleHoursSpan.Custom, "Custom"),
@@ -112,7 +112,7 @@ public static class PeopleHoursWords
     }
 
     /// Earlier and later, named for the span they step by.
-    public static (string Earlier, string Later) Steps(ApptPeopleHoursSpan span) => span switch
+    public static (string Prev, string Next) Steps(ApptPeopleHoursSpan span) => span switch
     {
         ApptPeopleHoursSpan.Day       => ("Previous day", "Next day"),
         ApptPeopleHoursSpan.Week      => ("Previous week", "Next week"),

@@ -53,7 +53,7 @@ public partial class HoursPane
     /// The percentage of what was planned that was rostered, with the chip beside it and a meter of worked and
     /// rostered hours against what was planned.
     /// </summary>
-    static RenderFragment Against(PanelChip chip, double worked, double rostered, double? planned, bool staff, string tail = null) => b =>
+    static RenderFragment Against(PanelChip chip, double worked, double rostered, double? planned, bool staff = false, string tail = null) => b =>
     {
         var pct = PeopleHoursWords.Percent(rostered, planned);
 

@@ -121,11 +121,11 @@ public partial class HoursPane : ComponentBase, IDisposable
             {
                 builder.OpenElement(53, "div");
                 builder.AddAttribute(54, "class", "hrl-ov");
-                builder.AddContent(55, Card(read, false));
+                builder.AddContent(55, HoursCard(read, false));
                 builder.AddMarkupContent(56, "\r\n                ");
-                builder.AddContent(57, Card(read, true));
+                builder.AddContent(57, HoursCard(read, true));
                 builder.AddMarkupContent(58, "\r\n                ");
-                builder.AddContent(59, SideBySide());
+                builder.AddContent(59, (RenderFragment)PlannedAgainstExpected);
                 builder.CloseElement();
 
                 builder.OpenElement(60, "div");
@@ -139,7 +139,7 @@ public partial class HoursPane : ComponentBase, IDisposable
                 {
                     builder.OpenElement(65, "div");
                     builder.AddAttribute(66, "class", "hrl-a hrl-a-chart");
-                    builder.AddContent(67, TrendCard(read));
+                    builder.AddContent(67, WeekCard(read));
                     builder.CloseElement();
                 }
                 builder.OpenElement(68, "div");
@@ -154,7 +154,7 @@ public partial class HoursPane : ComponentBase, IDisposable
                 builder.AddMarkupContent(75, "\r\n                    ");
                 builder.OpenElement(76, "div");
                 builder.AddAttribute(77, "class", "hrl-a hrl-a-tiles");
-                builder.AddContent(78, Tiles(read));
+                builder.AddContent(78, TotalsTiles(read));
                 builder.CloseElement();
                 builder.CloseElement();
                 builder.CloseElement();

@@ -115,7 +115,7 @@ public partial class HoursPane : ComponentBase, IDisposable
             .ToList())
     };
 
-    private static readonly GridSort _travelSort = new("spare", descending: true);
+    private static readonly GridSort _travelSort = new("spare", Descending: true);
     private static readonly GridSort _gapSort = new("day");
     private static readonly GridCountNoun _gapNoun = new("gap", "gaps");
 
@@ -140,7 +140,7 @@ public partial class HoursPane : ComponentBase, IDisposable
         })
     };
 
-    private static readonly GridSort _matchSort = new("find", descending: true);
+    private static readonly GridSort _matchSort = new("find", Descending: true);
 
     private static readonly IReadOnlyList<DsChartKey> SideKeys = new[]
     {
@@ -174,15 +174,15 @@ public partial class HoursPane : ComponentBase, IDisposable
         var people = StaffCardRows.Where(s => s.ExpectedHours > 0 || s.PlannedHours > 0 || s.WorkedHours > 0).ToList();
         // Each side's head is the sum of every figure stacked in its bar, not planned hours alone.
         // A line with 10 planned, 2 open, 5 rostered and 3 worked adds 20.
-        double clientsHead = clients.Sum(l => l.PlannedHours + l.OpenHours + l.RosteredHours + l.HoursWorked);
-        double staffHead = people.Sum(s => s.ExpectedHours + s.PlannedHours + s.WorkedHours);
+        double clientsHead = clients.Sum(l => l.Planned + l.OpenHours + l.RosteredHours + l.HoursWorked);
+        double staffHead = people.Sum(s => s.Expected + s.PlannedHours + s.WorkedHours);
         var bars = new List<DsChartBar>();
         // A side with no hours gets no bar at all, so the chart can hold one bar, two or none.
         if (clientsHead > 0) bars.Add(SideBar("Clients", "planned", clientsHead,
-            clients.Sum(l => l.PlannedHours), clients.Sum(l => l.OpenHours), clients.Sum(l => l.HoursWorked)));
+            clients.Sum(l => l.Planned), clients.Sum(l => l.OpenHours), clients.Sum(l => l.HoursWorked)));
         // The staff side has only two figures to stack, so its third figure is zero.
         if (staffHead > 0) bars.Add(SideBar("Staff", "expected", staffHead,
-            people.Sum(s => s.ExpectedHours), people.Sum(s => s.WorkedHours), 0));
+            people.Sum(s => s.Expected), people.Sum(s => s.WorkedHours), 0));
 
         // The difference is rounded to one decimal before it is compared, so small gaps read as
         // "Even". Staff at 40.04 against clients at 40 gives 0.0. A negative result means clients

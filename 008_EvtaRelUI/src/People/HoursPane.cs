@@ -27,7 +27,7 @@ public partial class HoursPane : ComponentBase, IDisposable
             builder.AddAttribute(6, "Value", ((int?)r.Lunch ?? 0).ToString());
             builder.AddAttribute(7, "Text", LunchRules.Words(r.Lunch));
             // The row is captured here, so the change applies to the row this cell was built from.
-            builder.AddAttribute(8, "ValueChanged", EventCallback.Factory.Create<string>(this, (string v) => SetLunchAsync(r, v)));
+            builder.AddAttribute(8, "ValueChanged", EventCallback.Factory.Create<string>(this, (string v) => SaveLunchAsync(r, v)));
             builder.CloseComponent();
         }
         else if (r.Lunch == null)

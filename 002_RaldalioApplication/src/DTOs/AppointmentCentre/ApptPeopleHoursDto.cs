@@ -81,6 +81,16 @@ public sealed class ApptPeopleHoursLineDto
     public double OpenHours { get; set; }
 
     public List<ApptHoursMatchDto> Matches { get; set; } = [];
+
+    /// <summary>Per bucket, the provider's accrued, quoted, committed and due hours.</summary>
+    public double[] ProviderAccruedHoursByBucket { get; set; } = Array.Empty<double>();
+    public double[] ProviderQuotedHoursByBucket { get; set; } = Array.Empty<double>();
+    public double[] ProviderCommittedHoursByBucket { get; set; } = Array.Empty<double>();
+    public double[] ProviderDueHoursByBucket { get; set; } = Array.Empty<double>();
+    public double Planned => PlannedHours ?? 0;
+    public double Rostered => RosteredHours;
+    public double Worked => WorkedHours;
+    public double HoursWorked => WorkedHours;
 }
 
 public sealed class ApptHoursMatchDto
@@ -165,4 +175,14 @@ public sealed class ApptPeopleHoursStaffDto
 
     /// <summary>How far over the heaviest worker's weekly hours. Null when not over it.</summary>
     public double? OverMostHours { get; set; }
+
+    /// <summary>Per bucket, the provider's accrued, quoted, committed and due hours.</summary>
+    public double[] ProviderAccruedHoursByBucket { get; set; } = Array.Empty<double>();
+    public double[] ProviderQuotedHoursByBucket { get; set; } = Array.Empty<double>();
+    public double[] ProviderCommittedHoursByBucket { get; set; } = Array.Empty<double>();
+    public double[] ProviderDueHoursByBucket { get; set; } = Array.Empty<double>();
+    public double Expected => ExpectedHours ?? 0;
+    public double Rostered => RosteredHours;
+    public double Worked => WorkedHours;
+    public double PlannedHours => RosteredHours;
 }

@@ -17,4 +17,8 @@ public enum ApptPeopleHoursSpan : byte
     Custom = 5,
     FortnightFromDate = 6,
     Month4 = ClaimPeriod,
+    None = Default,
+    Shift = Day,
+    Period = ClaimPeriod,
+    TwoWeeks = FortnightFromDate,
 }
