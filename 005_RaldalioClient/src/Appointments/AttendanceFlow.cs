@@ -811,6 +811,25 @@ public static class AttendanceFlow
         }
     }
 
+    /// <summary>What is said when an entry of the times did not get through.</summary>
+    public const string SaveAborted = "The times were not saved: the request did not get through. Try again.";
+
+    /// <summary>
+    /// Sends an entry of the times: the problems found before sending or refused by the
+    /// server (under "times"), or the server's answer. Neither means it did not get through.
+    /// </summary>
+    public static async Task<(IReadOnlyDictionary<string, string> Problems, ApptAttendanceResultDto? Value)> SendAsync(
+        IRaldalioApiClient api, VisitRecording recording)
+    {
+        if (recording.Request is not { } request) return (recording.Problems, null);
+
+        var sent = await SendAsync<ApptAttendanceEntryRequest, ApptAttendanceResultDto>(api.RecordAttendanceEntryAsync, request);
+        if (sent.Failure is { } failure && RefusalWords(failure) is { } refused)
+            return (new Dictionary<string, string>(StringComparer.Ordinal) { ["times"] = refused }, null);
+
+        return (new Dictionary<string, string>(), sent.Result);
+    }
+
     /// <summary>Whether a failure is a lost connection, a phone not answering, or the service being refused for now.</summary>
     public static bool SendAgain(Exception ex)
         => ex switch

@@ -199,7 +199,7 @@ public class VisitTimesForm : ComponentBase, System.IDisposable
         _failure = null;
         StateHasChanged();
         var outcome = await AttendanceFlow.SendAsync(Api,
-            VisitRecording.Compose(Detail.Card.WorkerId ?? 0, Detail.Card.WorkerName, Detail.Card.Start, _in, _out, _note, _basis, _eventId));
+            VisitRecording.Compose(Detail.Card.Key, Detail.Card.WorkerId ?? 0, Detail.Card.WorkerName, Detail.Card.Start, _in, _out, _note, _basis, _eventId));
         _busy = false;
         // Server rejections keep the entries in place so the reader can correct them; the tracker
         // stays live.
@@ -227,7 +227,7 @@ public class VisitTimesForm : ComponentBase, System.IDisposable
         Editors.Complete("Got it — staying with this shift now.");
         // The detail is fetched again rather than patched locally, so the parent gets the server's
         // view after the save.
-        var fresh = await Api.GetApptShiftDetailAsync(Detail.Card.Key);
+        var fresh = await Api.GetApptShiftAsync(Detail.Card.Key);
         await OnChanged.InvokeAsync(fresh);
         await OnBack.InvokeAsync();
     }

@@ -99,6 +99,15 @@ public sealed class EditorRegistry
         return names;
     }
 
+    /// <summary>Raised when a form's work moves on: with null after a save was refused, with its words once it is kept.</summary>
+    public event Action<string?>? Moved;
+
+    /// <summary>Says that a form's work is still open after a save that did not land.</summary>
+    public void Touch() => Moved?.Invoke(null);
+
+    /// <summary>Says that a form's work was kept, in the words to show for it.</summary>
+    public void Complete(string words) => Moved?.Invoke(words);
+
     /// <summary>
     /// The label for a form: its title, followed by what it is about when that is given.
     /// </summary>
