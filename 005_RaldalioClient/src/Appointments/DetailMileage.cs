@@ -12,7 +12,7 @@ namespace Raldalio.Client.Appointments;
 public static class DetailMileage
 {
     /// <summary>Whether the shift offers the km decision: it has km options and a decide action.</summary>
-    public static bool Decides(ApptShiftDetailDto d) => d.KmOptions is not null && d.Actions?.DecideKm is not null;
+    public static bool Decides(this ApptShiftDetailDto d) => d.KmOptions is not null && d.Actions?.DecideKm is not null;
 
     /// <summary>The card's table: a row per leg - an extra leg named for its decision, a manual leg as the
     /// manual figure, every other leg its route with its flag, its km and any deduction - and last the
@@ -133,7 +133,7 @@ public static class DetailMileage
 
     /// <summary>The detail's Save: the shift has km options without a pool car, a decide action with no
     /// reason against it, unsent picks, and nothing missing from them.</summary>
-    public static bool Saves(ApptShiftDetailDto d, DetailKmPicks p) => d.KmOptions is { PoolCar: false } k && d is { Actions.DecideKm.Why: null } && Unsent(k, p) && Wants(p) is null;
+    public static bool Saves(this ApptShiftDetailDto d, DetailKmPicks p) => d.KmOptions is { PoolCar: false } k && d is { Actions.DecideKm.Why: null } && Unsent(k, p) && Wants(p) is null;
 
     /// <summary>The line under the grid's Save: 'Saving the km…' while it is in the air, else - once the
     /// picks differ from what was decided - what is missing and the method still paid by; null when there
@@ -147,7 +147,7 @@ public static class DetailMileage
     private static decimal? DecidedManual(ApptKmOptionsDto k) => k.Method == KmMethod.Manual ? k.Options.FirstOrDefault(o => o.Method == KmMethod.Manual)?.Km : null;
 
     /// <summary>The words for a method, as the picker's tiles word it.</summary>
-    public static string Method(KmMethod m) => m switch { KmMethod.Direct => "Direct route", KmMethod.HomeBack => "Home and back", KmMethod.AltAddress => "Alt address", KmMethod.NoMiles => "No mileage", _ => "Manual" };
+    public static string Method(KmMethod m) => m switch { KmMethod.Direct => "Direct route", KmMethod.HomeBack => "Home and back", KmMethod.AltAddress => "Alt address", KmMethod.NoMiles => "No mileage", KmMethod.Likely => "Likely route", _ => "Manual" };
 
     /// <summary>An option's km as words, or '–' when it has none.</summary>
     public static string OptionKm(ApptKmOptionDto o) => o.Km is { } k ? DetailWords.Km(k) : "–";
@@ -177,6 +177,24 @@ public static class DetailMileage
         p.Address is not { Length: > 0 } a ? p.Name
             : a.Split(',')[0].Trim() is var street && !string.IsNullOrWhiteSpace(p.Name) && !string.Equals(p.Name.Trim(), street, StringComparison.OrdinalIgnoreCase)
                 ? p.Name + ", " + a : a;
+
+    extension(ApptShiftDetailDto d)
+    {
+        /// <summary>The kind of shift, which the km step's banner is for.</summary>
+        public int Kind => d.Card.KindId;
+
+        /// <summary>The km recorded, in words, with the method that paid them; null before any are.</summary>
+        public string? KmWords => d.Mileage is { } m ? DetailWords.Km(m.KmPaid) + (m.Method is { } how ? " · " + Method(how).ToLowerInvariant() : "") : null;
+
+        /// <summary>The stored legs as the table's rows; null when there are none.</summary>
+        public IReadOnlyList<DetailKmRow>? KmBreakdown => d.Mileage is { Legs.Count: > 0 } m ? Rows(m, d.Card, d.AsClient) : null;
+    }
+
+    extension(ApptKmOptionDto o)
+    {
+        /// <summary>An offered method's name on its tile.</summary>
+        public string Label => Method(o.Method);
+    }
 
     /// <summary>An address already given: its words, then its address.</summary>
     public static string GivenLabel(ApptKmGivenDto g) => g.Words + ": " + g.Address;

@@ -65,6 +65,15 @@ public static class DetailWords
     /// </summary>
     public static string Km(decimal km) => Figure(km) + " km";
 
+    /// <summary>An offered method's km, as its tile shows them.</summary>
+    public static string Compose(decimal km) => Km(km);
+
+    /// <summary>Where a method's km stand among the others.</summary>
+    public static string Compose(DetailRanked r) => r.Rank == 1 ? "Shortest" : $"{r.Rank} of {r.Of}";
+
+    /// <summary>When something was last seen, as "on Mon 3 Mar"; null when it never was.</summary>
+    public static string? Recent(DateTime? seen) => seen is { } at ? "on " + Day(at) : null;
+
     /// <summary>The bare figure, for a line that already spells the distance out — an
     /// allowance's rate, or a count of kilometres driven — where <see cref="Km"/>'s
     /// trailing unit would say it twice.</summary>

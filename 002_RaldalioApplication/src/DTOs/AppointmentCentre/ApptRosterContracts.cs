@@ -204,6 +204,26 @@ public sealed class ApptKmOptionsDto
     /// client cannot name it right without hearing all of them back.
     /// </summary>
     public List<ApptKmGivenDto> Given { get; set; } = new();
+
+    /// <summary>The places the alternative-address method offers, and the words over their list.</summary>
+    public List<ApptKmAltDto> Alts { get; set; } = new();
+    public string AltLabel { get; set; } = "Where they met";
+}
+
+/// <summary>A place the alternative-address method offers: a place by its id, or a place tapped on the shift.</summary>
+public sealed class ApptKmAltDto
+{
+    public int Id { get; set; }
+    public string Name { get; set; } = "";
+    public decimal OneWayKm { get; set; }
+    public ApptKmTapDto? Tap { get; set; }
+}
+
+/// <summary>A tap that placed the worker, and the taps it went by.</summary>
+public sealed class ApptKmTapDto
+{
+    public string Id { get; set; } = "";
+    public List<ApptKmTapDto> Via { get; set; } = new();
 }
 
 /// <summary>One alternative reported on this shift, with how it reads in words.</summary>
@@ -234,6 +254,9 @@ public sealed class ApptKmOptionDto
     /// </summary>
     public bool Proposed { get; set; }
     public List<ApptLegDto> Legs { get; set; } = new();
+    /// <summary>When this route was last seen worked, and what was noted about it.</summary>
+    public DateTime? SeenAt { get; set; }
+    public string? Note { get; set; }
 }
 
 public sealed class ApptRemoveRequest
