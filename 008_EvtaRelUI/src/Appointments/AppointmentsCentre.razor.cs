@@ -100,6 +100,10 @@ public partial class AppointmentsCentre : ComponentBase, IDisposable
     private RosterSlide? _slide;
     private RosterDraft? _draft;
     private RosterPane? _rosterPane;
+    // The roster board is drawn: the branches of the body that show a RosterPane.
+    private bool RosterDrawn => !_gated && _failure == null && _centre != null
+        && _tab is not (Cover or Hours or Trends or Timesheets or Holidays or History)
+        && (_tab != Review || _reviewClient != null || _reviewWorker != null);
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
@@ -766,7 +770,7 @@ public partial class AppointmentsCentre : ComponentBase, IDisposable
             {
                 _visitOpened = stamp;
                 _slide = RosterSlides.Visit(visit, null,
-                    string.IsNullOrEmpty(AttendQuery) ? VisitStart.None : VisitStart.Attend);
+                    string.IsNullOrEmpty(AttendQuery) ? VisitStart.None : VisitStart.Attendance);
             }
         }
         // A cover link opens only if this viewer has the cover tab.
