@@ -27,6 +27,26 @@ public static class AuthorisationPrefillRules
         Missing: Array.Empty<string>(),
         Dropped: Array.Empty<string>());
 
+    /// <summary>
+    /// What carrying one extracted service line onto the form fills: the period, the received date,
+    /// and the awarded figure where the line measures it (weekly hours on an hours line, allocation
+    /// units on a funded one). No line at all reads as an unreadable file.
+    /// </summary>
+    public static PrefillOutcome Read(ServiceAuthorisationLine? page, bool funded, DateTime? issued)
+    {
+        if (page is null) return NoFile with { State = PrefillState.Unreadable };
+        var into = new Collected { dropped = new(), filled = new(), missing = new() };
+        Reserve(PeriodFrom, true, page.StartDate.HasValue, ref into);
+        Reserve(PeriodTo, true, page.ReviewDate.HasValue, ref into);
+        Reserve(Received, true, issued.HasValue, ref into);
+        var measure = MeasureOf(page.Frequency);
+        Reserve(WeeklyHours, !funded, page.Units.HasValue && measure != Measure.Annual, ref into);
+        Reserve(AllocationUnits, funded, page.Units.HasValue && measure != Measure.Weekly, ref into);
+        var state = into.filled.Count == 0 ? PrefillState.Unreadable
+            : into.missing.Count == 0 ? PrefillState.Read : PrefillState.Partial;
+        return new PrefillOutcome(state, into.filled, into.missing, into.dropped);
+    }
+
     /// <summary>The funder's measure for the awarded time unit, read off its frequency.</summary>
     private static Measure MeasureOf(string frequency)
     {

@@ -806,20 +806,8 @@ public sealed partial class ProfileEditor
             Ending("Remove", $"deletealert:{current.Id}");
         }
 
-        _commit = async () =>
-        {
-            try
-            {
-                await _api.UpdateUserAlertsAsync(
-                    user.Id,
-                    new UpdateUserAlertsRequest
-                    {
-                        Alerts = AlertItems(client.Alerts, without: current?.Id),
-                    });
-                return null;
-            }
-            catch (Exception ex) { return Said(ex); }
-        };
+        // The save reads the live fields when it runs, the edited alert among the others.
+        _commit = () => SaveAlertAsync(user, client, current, kind, headline, planLabel, plan, forStaff, expires);
         return true;
     }
 

@@ -15,6 +15,7 @@ using Raldalio.Client;
 using Raldalio.Client.Import;
 using Raldalio.Application.DTOs.Notes;
 using Raldalio.Client.Profile;
+using Raldalio.Client.Funding;
 using Raldalio.Application.Replay;
 
 namespace EvtaRel.UI.Profile.Edit;
@@ -34,7 +35,7 @@ public sealed partial class ProfileEditor
         // The held request counts only when its idempotency key matches the restored key.
         // Restoring it also marks that the send may already have reached the server, so a resend
         // reuses the same key.
-        if (held.TryGetValue(NoteSentHeld, out var sent) && Parse(sent) is { } request && request.IdempotencyKey == _noteKey)
+        if (held.TryGetValue(NoteSentHeld, out var sent) && ReadNoteRequest(sent) is { } request && request.IdempotencyKey == _noteKey)
         { _noteSent = request; _noteMayHaveLanded = true; }
         // NumberStyles.None rejects signs, spaces and separators, so only a plain run of digits
         // like "482" is read as the landed note id.
@@ -86,8 +87,9 @@ public sealed partial class ProfileEditor
         // Only workers on current rules are passed to the lookup. A worker whose rule has ended is
         // not in this set.
         var listed = list.Rules.Where(r => r.IsCurrent).Select(r => r.WorkerId).ToHashSet();
-        var worker = new LookupField("Staff member", text => FindStaffToListAsync(text, listed), null, true, "Start typing their name.");
-        worker.Changed = () => NotToBeSentStaffChanged(worker);
+        var scope = new NotToBeSentScope { editor = this, listed = listed, user = user };
+        var worker = new LookupField("Staff member", scope.FindWorkersAsync, null, true, "Start typing their name.");
+        worker.Changed = scope.NotifyChanged;
         var reason = new AreaField("Reason", null, "Why they must not be sent. Only the people who keep this list read it.", true, null) { Verbatim = true };
         var starts = new DateField("Starts on", NzClock.Today, true, "Today, or the day it was decided. It applies from the moment you add it.");
         Items.Clear();
@@ -97,7 +99,8 @@ public sealed partial class ProfileEditor
         WireFields();
         MarkAdd(true);
         SetHead("Not to be sent", $"A staff member who must not be sent to {first}.", $"Once it is added, they cannot be booked for {first} without an administrator's reason. They are not told, and {first} does not see this list.");
-        _commit = () => AddNotToBeSentAsync(user, worker, reason, starts);
+        (scope.worker, scope.reason, scope.starts) = (worker, reason, starts);
+        _commit = scope.SaveAsync;
         return true;
     }
 
@@ -278,6 +281,7 @@ public sealed partial class ProfileEditor
     /// <summary>The fields of a new payee party, shown by payee type: a person, a company, or a payroll bureau. <paramref name="creating"/> decides whether the heading shows.</summary>
     private NewParty NewPartyFields(PayeeLookupField lookup, Func<bool> creating)
     {
+        var scope = new NewPartyScope { editor = this, creating = creating, lookup = lookup };
         var party = new NewParty
         {
             FirstName = new TextField("First name", null, true, null, null, PayeeNameRules.NameRefusal),
@@ -293,23 +297,24 @@ public sealed partial class ProfileEditor
             ContactPerson = new TextField("Contact person", null, true, null, null, PayeeNameRules.ContactRefusal),
             ContactPhone = new TextField("Contact phone", null, true, null, "One number is enough for a business.", null),
             ContactEmail = new TextField("Contact email", null, true, null, null, null),
-            Address = Address(true),
+            Address = scope.AddressFieldFor(true),
             BureauName = new TextField("Bureau name", null, true, null, "Legal name of the bureau that runs the payroll.", null),
             FirstEmployeeStart = new DateField("First support worker start date", null, true, "The date the client's first support worker started, which is what the bureau's first payment covers."),
             BureauContact = new TextField("Contact person", null, false, null, null, PayeeNameRules.ContactRefusal),
             BureauPhone = new TextField("Contact phone", null, false, null, null, null),
             BureauEmail = new TextField("Email", null, false, null, null, null),
-            BureauAddress = Address(false),
+            BureauAddress = scope.AddressFieldFor(false),
         };
 
         // A payee type of None counts as a person, so the person fields show before a type is
         // picked.
-        var person = new Func<bool>(() => lookup.PayeeType is PayeeType.None or PayeeType.ContractorPerson);
-        var company = new Func<bool>(() => lookup.PayeeType == PayeeType.ContractorCompany);
-        Func<bool> bureau = () => lookup.PayeeType is PayeeType.AgentCompany or PayeeType.AgentNga;
+        var person = new Func<bool>(() => PayeeRouteRules.KindOf(lookup.Route) is null or PayeeKind.Person);
+        var company = new Func<bool>(() => PayeeRouteRules.KindOf(lookup.Route) == PayeeKind.Company);
+        Func<bool> bureau = () => PayeeRouteRules.KindOf(lookup.Route) == PayeeKind.ServiceProvider;
+        (scope.party, scope.person, scope.company) = (party, person, company);
         // One IRD field is shared by the person and company rows. The When conditions make sure
         // only one of those rows shows at a time.
-        var ird = new DerivedField("IRD number", () => IrdNumberShown(lookup), "Checked when you entered it: a valid number, and no other payee on this provider's register holds it.", true);
+        var ird = new DerivedField("IRD number", scope.IrdPrint, "Checked when you entered it: a valid number, and no other payee on this provider's register holds it.", true);
 
         Items.Add(new GroupHead("Who they are") { When = creating });
         Items.Add(new FieldRow(party.FirstName, party.LastName) { When = person });
@@ -361,7 +366,7 @@ public sealed partial class ProfileEditor
     {
         // Client-type arrangements can never be archived or restored from here, and neither can
         // any arrangement when the user lacks funding rights.
-        if (!CanManageFunding || _payments.FirstOrDefault(p => p.Id == arrangementId) is not { } record || record.Type == PaymentInformationType.Client) return false;
+        if (!CanManageFunding || _payments.FirstOrDefault(p => p.Id == arrangementId) is not { } record || record.Type == PaymentInformationType.ReimbursementAccount) return false;
         // The same screen toggles. An archived record is offered Restore, and a live one is
         // offered Archive.
         var archive = !record.IsArchived;

@@ -28,30 +28,21 @@ public sealed partial class ProfileEditor
         }
         SetHead("Payment information", isNew ? "How one payee is paid for this client." : $"{record.Name} · {record.PurposeDisplay}");
 
+        // The form's state, which the checks, the save and the lookup's callbacks read again.
+        var scope = new PaymentFormScope { editor = this, user = user, record = record, isNew = isNew, today = today, clientName = clientName };
         PayeeLookupField lookup = null;
         if (isNew)
         {
-            lookup = new PayeeLookupField(term => rnb.SearchPayeesAsync(_serviceClientId, term), _serviceClientId, clientName,
+            lookup = new PayeeLookupField(scope.SearchPayeesAsync, _serviceClientId, clientName,
                 CanManageFunding ? id => rnb.FindPayeeAsync(id) : null)
             {
                 CanCreate = CanAddContractors,
-                Changed = () => LookupChanged(),
-                OpenExisting = id => OpenPayment(id),
-                BringBack = CanManageFunding ? id => rnb.ReinstateFundingPayeeAsync(id) : null,
+                Changed = scope.NotifyChanged,
+                OpenExisting = scope.OpenExisting,
+                BringBack = CanManageFunding ? id => scope.BringBackAsync(id) : null,
                 ModeChanged = Edited,
-                Restart = seed =>
-                {
-                    // Restart keeps the seed, clears every row and resets the form, then opens the
-                    // add form again. The rows must be cleared first or OpenAdd would add a second
-                    // set beside the old one.
-                    _payeeRouteSeed = seed;
-                    Items.Clear();
-                    GroupCount = 0;
-                    FormKind = FormKinds.View;
-                    Mode = null;
-                    Err = null;
-                    OpenAdd();
-                }
+                // Restart keeps the seed and opens the add form again, from the start.
+                Restart = scope.StartAdding,
             };
             // The seed is used once and then set back to Unchosen, so the next add form opens with
             // no payee chosen.
@@ -74,18 +65,17 @@ public sealed partial class ProfileEditor
         Func<bool> isSelf = () => route() == PayeeRoute.Reimbursement;
         Func<bool> isBureau = () => route() == PayeeRoute.PayrollBureau;
         Func<bool> isContractor = () => route() == PayeeRoute.Pays;
-        // Counts as creating when the lookup is in New mode, or when an embedded record is being
-        // edited without a lookup.
-        Func<bool> creating = () => chosen() && ((lookup != null && mode() == PayeeMode.New) || (record is { IsEmbedded: true } && lookup == null));
-        Func<bool> isMatch = () => chosen() && lookup != null && mode() == PayeeMode.Existing && lookup.Selected != null;
+        // Counts as creating when the lookup is in New mode.
+        Func<bool> creating = () => chosen() && lookup != null && mode() == PayeeMode.New;
+        Func<bool> isMatch = () => chosen() && lookup != null && mode() == PayeeMode.Match && lookup.Picked != null;
         // A payroll bureau gets a rate when it is new or already linked to a contractor record. An
         // existing bureau record with no PayeeContractorId shows no rate.
-        Func<bool> rated = () => chosen() && (!isBureau() || isNew || record.PayeeContractorId != null);
+        Func<bool> rated = () => chosen() && (!isBureau() || isNew || record.ContractorId > 0);
         Func<bool> invoiceable = () => chosen() && !isBureau();
         // Withholding applies only on the Pays route. The lookup's Pays flag decides it for a new
         // record, and the stored record's support-worker check decides it when editing. A null
         // from either counts as false.
-        Func<bool> withholds = () => route() == PayeeRoute.Pays && (lookup?.Pays ?? record?.Gender.IsSupportWorker()) == true;
+        Func<bool> withholds = () => route() == PayeeRoute.Pays && (lookup is not null ? lookup.FoundIsPerson == true : record?.PayeeKind == PayeeKind.Person);
 
         var party = isNew ? NewPartyFields(lookup, creating) : null;
 
@@ -178,7 +168,7 @@ public sealed partial class ProfileEditor
             "You phoned them on the number already on their record and they confirmed this change. The reviewer sees it in your name.");
         // Only an existing record can have its bank account changing. A new record never asks for
         // the phone confirmation.
-        Func<bool> bankChanging = () => record != null && account.Changed;
+        Func<bool> bankChanging = scope.BankDetailsChanged;
         // Phone confirmation is asked only for a contractor or company route when the bank account
         // of an existing record is being changed.
         var asksPhone = new Func<bool>(() => route() is PayeeRoute.Contractor or PayeeRoute.Company && isNew == false && bankChanging());
@@ -241,7 +231,7 @@ public sealed partial class ProfileEditor
             () => $"{user.FirstName} {user.LastName} — {PrintedOrNotRecorded(HolderOf(user.IRDNumber))}",
             "The contractor's IRD number — what credits the payment to them.", true);
         var irdCode = new DerivedField("IRD code",
-            () => $"INCTax-{Raldalio.Core.Funding.FinancialYear.Containing(today).Code}",
+            scope.TaxCode,
             "Income tax, and the financial year this payment falls in. It rolls over on 1 April.", true);
         // The split is shown for a bureau or a withholding contractor, and only once the tax split
         // is set to Yes.
@@ -264,17 +254,17 @@ public sealed partial class ProfileEditor
         Items.Add(new NoteLine($"{onboarding}: proof of the bank account and their first invoice, and for an independent contractor the signed support worker declaration. Later invoices go on the claim they belong to.", When: isContractor));
         var bankProof = AddFilesItem(record?.Id, PaymentEntity, "PayeeBankProof", Raldalio.Core.Funding.ClaimRules.FileTypes,
             "Bank proof", "A statement header or deposit slip showing the account name and number.",
-            noStoredCopy: "Attach proof of the bank account", documentsOnTheRecord: false, showWhen: chosen);
+            "Attach proof of the bank account", when: chosen);
         var firstInvoice = AddFilesItem(record?.Id, PaymentEntity, "PayeeFirstInvoice", Raldalio.Core.Funding.ClaimRules.FileTypes,
             "First invoice", "Their first invoice, addressed to the client.",
-            noStoredCopy: "Attach their first invoice", documentsOnTheRecord: false, showWhen: isContractor);
+            "Attach their first invoice", when: isContractor);
         var declaration = AddFilesItem(record?.Id, PaymentEntity, "PayeeDeclaration", Raldalio.Core.Funding.ClaimRules.FileTypes,
             "Support worker declaration", "The signed declaration that they are permitted to work in NZ as a contractor.",
-            noStoredCopy: "Attach the signed support worker declaration", documentsOnTheRecord: false, showWhen: withholds);
+            "Attach the signed support worker declaration", when: withholds);
         var agreements = AddFilesItem(record?.Id, PaymentEntity, PaymentAgreementCategory, Raldalio.Core.Funding.ClaimRules.FileTypes,
             isNew ? "Agreements and other documents" : "Files",
             "Nothing attached. The agreement with this payee for this client goes here.",
-            noStoredCopy: "Attach an agreement or other document", documentsOnTheRecord: false, showWhen: isContractor, stored: true);
+            "Attach an agreement or other document", when: isContractor);
         // Without funding rights, stored files are kept and cannot be removed here.
         foreach (var f in new[] { bankProof, firstInvoice, declaration, agreements })
         {
@@ -282,17 +272,17 @@ public sealed partial class ProfileEditor
         }
 
         // Prefill applies only to a new payee that is linked to an existing record.
-        Func<bool> prefilled = () => chosen() && lookup is { Mode: PayeeMode.New, Linked: not null };
+        Func<bool> prefilled = () => chosen() && lookup is { Mode: PayeeMode.New, Picked: not null };
         var submitNote = new AreaField("Note to the reviewer", record?.SubmitNote,
             help: "Printed on the review as written — why this payee, what the first claim is for.");
         Func<bool> saysWhy = () => documentsOnTheRecord() && prefilled();
         Items.Add(new GroupHead("For the review", When: saysWhy));
         Items.Add(new FieldRow(submitNote, When: saysWhy));
-        Func<string> companyName = () => chosen() ? LinkedName() : null;
-        Func<string> irdOfRecord = () => chosen() ? LinkedIrd() : null;
-        Func<string> phone = () => chosen() ? LinkedPhone() : null;
-        Func<string> email = () => chosen() ? LinkedEmail() : null;
-        Func<string> policeCheck = () => chosen() ? LinkedPoliceCheckText() : null;
+        Func<string> companyName = () => chosen() ? scope.PayeeName() : null;
+        Func<string> irdOfRecord = () => chosen() ? scope.PayeeIrdPrint() : null;
+        Func<string> phone = () => chosen() ? scope.PayeeMobile() : null;
+        Func<string> email = () => chosen() ? scope.PayeeEmail() : null;
+        Func<string> policeCheck = () => chosen() ? scope.PayeePoliceCheck() : null;
         Func<bool> prefillShown = () => chosen() && prefilled();
         Items.Add(new GroupHead("From their own record", When: prefillShown));
         Items.Add(new FieldRow(new DerivedField("Company or name", companyName), When: prefillShown));
@@ -305,105 +295,30 @@ public sealed partial class ProfileEditor
             AddPayeePrefillBlock(new PayeeForm(lookup, party, accountName, account), prefillShown);
         }
 
-        Func<int?> payeeId = () => lookup?.ExistingId;
-        Func<PaymentInformationType> chosenType = () => lookup?.Type ?? (SelfTypes.Contains(record?.Type ?? PaymentInformationType.NotSet) ? record.Type : PaymentInformationType.Directly);
+        Func<int?> payeeId = scope.PayeeId;
+        Func<PaymentInformationType> chosenType = scope.ChosenType;
+        Func<bool> anotherDefault = scope.HasOtherDefault;
 
-        // `is A or B` binds before `&&`, so this checks the route is contractor or company and
-        // then the other conditions.
-        bool addingAnotherEmployee() => chosen() && isNew && route() is PayeeRoute.Contractor or PayeeRoute.Company && lookup?.MatchesContractor is true;
-        Func<bool> anotherDefault = addingAnotherEmployee;
-        _addStatus = () => AddStatus(record);
+        (scope.lookup, scope.chosen, scope.route, scope.mode, scope.isSelf, scope.isBureau, scope.isContractor, scope.creating)
+            = (lookup, chosen, route, mode, isSelf, isBureau, isContractor, creating);
+        (scope.isMatch, scope.rated, scope.invoiceable, scope.withholds, scope.party, scope.description, scope.selfType, scope.purposes)
+            = (isMatch, rated, invoiceable, withholds, party, description, selfType, purposes);
+        (scope.purpose, scope.state, scope.rate, scope.frequency, scope.direct, scope.directRead, scope.gstClaimed, scope.showGst)
+            = (purpose, state, rate, frequency, direct, directRead, gstClaimed, showGst);
+        (scope.showDirect, scope.accountName, scope.account, scope.particulars, scope.code, scope.reference, scope.invoiceAsReference, scope.invref)
+            = (showDirect, accountName, account, particulars, code, reference, invoiceAsReference, invref);
+        (scope.phoned, scope.bankChanging, scope.asksPhone, scope.reviewRule, scope.reviewLimit, scope.reviewPeriod, scope.setsReview, scope.overLimit)
+            = (phoned, bankChanging, asksPhone, reviewRule, reviewLimit, reviewPeriod, setsReview, overLimit);
+        (scope.payIrd, scope.percentage, scope.splitting, scope.attachNow, scope.bankProof, scope.firstInvoice, scope.declaration, scope.submitNote)
+            = (payIrd, percentage, splitting, attachNow, bankProof, firstInvoice, declaration, submitNote);
+        (scope.payeeId, scope.chosenType, scope.anotherDefault) = (payeeId, chosenType, anotherDefault);
 
-        // Returns the reason a save is refused, or null when it may go ahead. A new reimbursement
-        // account must carry one of the names passed in: the description, the selected account
-        // name, or the party's names chosen by how the payee signs.
-        string refuse() => route() switch
-        {
-            PayeeRoute.Unchosen => "Choose who this account is for.",
-            PayeeRoute.Reimbursement when isNew && !Raldalio.Core.Funding.PayeeRouteRules.NameAppearsOnAccount(ownName: description.Value, lookup?.Selected?.BankAccountName,
-                lookup is { ExistingId: not null }
-                    ? [party.First.Value, party.Last.Value]
-                : lookup?.Type == PaymentInformationType.ContractorFacilitated
-                    ? [party.CompanyName.Value, party.First.Value, party.Last.Value]
-                : party.SignAs.Value == Raldalio.Client.Funding.PayeeRouteRules.SignAsCompany
-                    ? [party.CompanyName.Value, party.First.Value, party.Last.Value]
-                    : [$"{party.First.Value} {party.Last.Value}"])
-                => "An account typed for this person has to name them on it — their own name or the account they are signed in as.",
-            _ => null,
-        };
-        _refuse = refuse;
-
-        // What has been added so far, so a second press does not add it twice if the first went part-way.
-        int? added = null;
-        // Can be pressed again after a failure. The payee is added once, and later presses skip
-        // straight to the attachments. Each pass attaches the first item that still has pending
-        // files, until none do. Any failure stops and returns a message, and the next press
-        // resumes where it stopped.
-        _commit = async () =>
-        {
-            if (added == null)
-                {
-                    try { added = (await rnb.AddFundingPayeeAsync(BuildNewPayee())).Id; }
-                    catch (Exception e) { return e.ToUserMessage(); }
-                }
-                var files = new[] { bankProof, firstInvoice, declaration, agreements };
-                while (files.Any(f => f.Pending.Count > 0))
-                {
-                    try { await files.First(f => f.Pending.Count > 0).AttachAllAsync(); }
-                    catch (ReceiptMissing) { return ReceiptMissing.Guidance; }
-                    catch (Exception e) { return e.ToUserMessage(); }
-                }
-                return null;
-        };
-
-        _moneyCheck = () =>
-        {
-            // Reimbursement has no money check.
-            if (route() == PayeeRoute.Reimbursement) return default;
-            var staging = new PaymentArrangementDto
-            {
-                Type = chosenType(),
-                Rate = rate.DecimalValue,
-                IRDPercentage = payIrd.Value == "Yes" ? percentage.DecimalValue : 0,
-                BankAccount = account.Value.Formatted ?? string.Empty,
-                BankAccountName = accountName.Value,
-                StorageReference = payeeId() != null ? null : "new payee",
-            };
-            // Change-request fields hold staged edits, which take precedence over the saved
-            // record.
-            var fields = CollectChangeRequest();
-            var existing = payeeId() != null ? _payments?.FirstOrDefault(p => p.Id == payeeId()) : null;
-            // An empty staged account uses the existing payee's account. Otherwise a staged
-            // BankAccount change wins, and failing that the existing account is used.
-            var savedAccountName = staging.BankAccount.Length == 0
-                ? existing?.BankAccount
-                : fields.TryGetValue(nameof(PaymentArrangementDto.BankAccount), out var stagedAccount)
-                    ? stagedAccount
-                    : existing?.BankAccount;
-            var threshold = route() == PayeeRoute.PayrollBureau
-                ? Money.BureauThreshold(staging, Money.ParseMoney(savedAccountName))
-                : Money.ContractorThreshold(staging);
-            var irdAside = Money.IrdAside(staging);
-            var charged = Money.YouInvoice(staging);
-            // These overrides are applied after the threshold and amounts are worked out, so among
-            // the calculations only ApprovalEvent sees them.
-            if (fields.TryGetValue(nameof(PaymentArrangementDto.PayIRD), out var p))
-            {
-                staging.PayIRD = p == true;
-            }
-
-            if (fields.TryGetValue(nameof(PaymentArrangementDto.IRDPercentage), out var v) && v is decimal pct)
-            {
-                staging.IRDPercentage = pct;
-            }
-
-            // True when the account changed on an existing payee, or is unchanged on a new one.
-            // For example, changed with an existing id gives true != false, which is true.
-            bool nameChanging = account.Changed != (payeeId() == null);
-            string begun = BeganAsConversation();
-            // The charged and IRD amounts are left out when they equal the threshold or are zero.
-            return new MoneyCheck(nameChanging, payeeId(), begun, Money.ApprovalEvent(staging, savedAccountName), $"{threshold:C2}", charged == threshold ? null : $"{charged:C2}", irdAside == 0 ? null : $"{irdAside:C2}");
-        };
+        _addStatus = scope.SaveLine;
+        _refuse = scope.Refusal;
+        // Can be pressed again after a failure: the payee is added once, and a later press goes
+        // straight on to the attachments.
+        _commit = scope.SaveAsync;
+        _moneyCheck = scope.BankCheck;
         return true;
     }
 
@@ -503,7 +418,7 @@ public sealed partial class ProfileEditor
 
         SetHead(row.Name, UploadedLine(row));
 
-        var files = AddFilesItem(parent: user.Id, "User", row.Source.Category, null,
+        var files = AddFilesItem(user.Id, "User", row.Source.Category, null,
             "File", "This file is no longer on the record.", "Attach a file");
         // Restricted to this one file in its own category, and nothing can be attached here.
         files.OnlyCategories = [row.Source.Category];
@@ -526,7 +441,7 @@ public sealed partial class ProfileEditor
         SetHead("Add document", DocumentsOnStaff ? "A file held against this person." : "A file held against this person, not against a service or a service authorisation.", "PDF, Word, OpenDocument, spreadsheet and image files.");
         // Starts with no parent, so files are only held as pending until the commit uploads them
         // against the user.
-        var files = AddFilesItem(null, "User", "General", types: PersonDocumentTypes, "Attached", "Nothing attached yet.", "Attach a file");
+        var files = AddFilesItem(null, "User", "General", PersonDocumentTypes, "Attached", "Nothing attached yet.", "Attach a file");
         _commit = async () =>
         {
             // An empty add is refused instead of saving nothing.

@@ -544,8 +544,10 @@ private bool BuildPlace(UserDetailDto user, string key)
 
     TextField name = new("Place name", place?.Name);
     var (type, typeValues) = EnumSelect<MeetingPlaceAddressType>("Type", place?.AddressType ?? MeetingPlaceAddressType.Resident, true);
+    // The form's state, which the layout, the address reading and the save read again.
+    var form = new MeetingPlaceForm { key = key, editor = this, user = user, place = place, isNew = isNew, name = name, type = type, typeValues = typeValues };
 
-    AddressField address = new("Address", SuggestAddress, DetailsAddress, true,
+    AddressField address = new("Address", form.SuggestAsync, form.DetailsAsync, true,
         hint: "Start typing and pick the match.");
     if (place is not null)
     {
@@ -554,32 +556,33 @@ private bool BuildPlace(UserDetailDto user, string key)
     TextField line2 = new("Address line 2", place?.AddressLine2);
 
     // Not a box to fill in — read off the address.
-    _region = new("Region", place?.RegionName is { Length: > 0 } regionName ? regionName : "From the address",
+    form.region = new("Region", place?.RegionName is { Length: > 0 } regionName ? regionName : "From the address",
         "Read from the address, and used to route work.");
-    _district = new("District", place?.DistrictName is { Length: > 0 } districtName ? districtName : "From the address");
+    form.district = new("District", place?.DistrictName is { Length: > 0 } districtName ? districtName : "From the address");
 
     // The region and district fields are created before this handler is attached, because the
     // handler fills them in.
-    address.Resolved = AddressResolved;
+    address.Resolved = form.FillFromAddress;
 
     AreaField notes = new("Notes", place?.Notes,
         "Access instructions, parking, who to ask for.", required: false);
     SelectField isDefault = new("Primary place", YesNo, place?.IsDefault ?? false ? "Yes" : PrimaryNo, false);
 
-    _codesChange = CanChangeAccessCodes;
+    (form.address, form.line2, form.notes, form.isDefault) = (address, line2, notes, isDefault);
+    form.changesCodes = CanChangeAccessCodes;
     // When the reader cannot change access codes, no code entries are built, whatever the place
     // holds.
-    _codes = _codesChange
+    form.codes = form.changesCodes
         ? (place?.AccessCodes ?? [])
             .Select(c => MakeCodeEntry(c.Id, c.Kind, c.WhereItIs))
             .ToList()
         : [];
 
-    RenderIdentity();
+    form.Layout();
     // This snapshot is taken only after the fields and the code entries are built, so it matches
     // what the form first shows. A new place has no snapshot to compare against, so it is null.
-    _opened = isNew ? null : JsonSerializer.Serialize(Build());
-    _commit = Save;
+    form.opened = isNew ? null : JsonSerializer.Serialize(form.Request());
+    _commit = form.SaveAsync;
 
     return true;
 }

@@ -57,21 +57,16 @@ public sealed partial class ProfileEditor
 
         // _refuse gives the reason the bank rows cannot be saved when the bank grant is missing.
         // It returns null when saving is allowed.
+        var form = new BankForm
+        {
+            Money = money, Account = account, Kiwi = kiwi, Rate = rate, Staff = staff,
+            AccountName = accountName, User = user, KiwiSaver = kiwiSaver,
+        };
         _refuse = () => !money
             ? "That is the person's bank account. Banking detail is changed under Staff Details, with access to The Money."
-            : null;
+            : form.Validate();
 
-        _moneyCheck = () => EvtaRel.Aln.Money.Validate(account.Value,
-            new EvtaRel.Aln.Money.Details
-            {
-                Nz = ProfileCalendar.BankAccountCountry(account.Value, null) == Raldalio.Core.Wire.Country.NewZealand
-                    ? true : string.IsNullOrWhiteSpace(account.Value) ? null : false,
-                Bank = "", BankName = "", BankCode = "", BsbCode = "",
-                Iban = "", Swift = "", Country = "NZ", DestCountry = "NZ", Currency = "NZD",
-                Holder = accountName.Value, Other = "", OtherDesc = "", BranchDetail = "",
-                Trader = staff?.IsContractor == true, StartNow = false, StartDate = "",
-                PayMethod = "2", BeneficiaryName = "",
-            });
+        _moneyCheck = form.Check;
 
         _apply = request =>
         {
@@ -80,11 +75,21 @@ public sealed partial class ProfileEditor
             request.BankAccountNumber = money ? account.Value : null;
             request.BankAccountName = money ? accountName.Value : null;
             request.KiwiSaverStatus = kiwi ? KiwiSaverChoice(kiwiSaver.Selected) : null;
-            request.KiwiSaverContributionRate = kiwi ? PayRate.Of(rate.Value) : null;
+            request.KiwiSaverContributionRate = kiwi && decimal.TryParse(rate.Blank, out var percent) ? percent : null;
             return null;
         };
         return true;
     }
+
+    /// <summary>The KiwiSaver status a label of the picker names; null for Not set.</summary>
+    private static Raldalio.Core.Enums.KiwiSaverStatus? KiwiSaverChoice(string? label) => label switch
+    {
+        "Enrolled" => Raldalio.Core.Enums.KiwiSaverStatus.Enrolled,
+        "Not enrolled" => Raldalio.Core.Enums.KiwiSaverStatus.NotEnrolled,
+        "Opted out" => Raldalio.Core.Enums.KiwiSaverStatus.OptedOut,
+        "Savings suspension" => Raldalio.Core.Enums.KiwiSaverStatus.SavingsSuspension,
+        _ => null,
+    };
 
     /// <summary>
     /// The confirmation for clearing or deleting one credential: one page, one

@@ -55,6 +55,43 @@ public sealed partial class ProfileEditor
         }
     }
 
+    /// <summary>
+    /// A credit against a paid claim: the amount taken back, the credit note's number and the
+    /// reason, with the credit note itself attached. Where crediting needs a reviewer, it is sent
+    /// as a request.
+    /// </summary>
+    private bool BuildAddCredit(int claimId)
+    {
+        if (Claim(claimId) is not { } claim || !ProviderRules.CanCredit(claim.Status, CanCredit)) return false;
+
+        var form = new ClaimCreditForm
+        {
+            claim = claim, editor = this, request = CreditIsRequest,
+            paidTotal = claim.GstUnsplit ? claim.AmountExcludingGst : claim.AmountExcludingGst + claim.Gst,
+            amount = new TextField("Amount to credit", null, true, null, "As on the credit note, GST included if any."),
+            reference = new TextField("Credit note number", null, false),
+            note = new AreaField("Administration note", null, "Why it is credited. Staff only.", true),
+        };
+        form.registered = _payments.FirstOrDefault(form.IsClaimAccount)?.GSTRegistered ?? false;
+        _creditRecorded = null;
+
+        MarkAdd(true);
+        SaveLabel = CreditIsRequest ? "Request this credit" : "Record this credit";
+        SetHead(CreditIsRequest ? "Request credit" : "Credit",
+            $"{FundingText.Or(claim.Reference)} · {FundingText.Or(claim.PayeeName)} · {FundingText.Cents(form.paidTotal)} paid.",
+            CreditIsRequest ? "A reviewer decides the request before anything is taken back." : null);
+        Items.Add(new FieldRow(new LockedField("Paid on this claim", FundingText.Cents(form.paidTotal))));
+        Items.Add(new FieldRow(form.amount));
+        Items.Add(new FieldRow(new DerivedField("Excluding GST", form.ExcludingGstText, null, true),
+            new DerivedField("GST", form.GstText, null, true)));
+        Items.Add(new FieldRow(form.reference));
+        Items.Add(new FieldRow(form.note));
+        AddFilesItem(null, ClaimEntity, ClaimInvoiceCategory, ClaimRules.FileTypes, "Credit note", "Nothing attached.", "Attach the credit note");
+        _refuse = form.Refusal;
+        _commit = form.SaveAsync;
+        return true;
+    }
+
     private sealed class ClaimCreditForm
     {
         public ServiceClaimListDto claim;

@@ -14,7 +14,8 @@ public sealed partial class ProfileEditor
     #region Notes, Alerts and Ratings of Risk
 
     /// <summary>Saves the client's alerts.</summary>
-    private async Task<string?> SaveAlertAsync()
+    private async Task<string?> SaveAlertAsync(UserDetailDto user, ServiceClientDetailsDto client, UserAlertDto? current,
+        SelectField kind, AreaField headline, TextField planLabel, AreaField plan, AreaField forStaff, DateField expires)
     {
         if (kind.SelectedIndex < 0) return "Pick the kind of alert.";
         if (headline.Blank is null) return "Give the alert a headline — the action to take.";
@@ -29,7 +30,7 @@ public sealed partial class ProfileEditor
         // tells the rule whether an alert already exists.
         if (!Equals(refreshedUntil, current?.ExpiresAt)
             && AlertExpiryRefusal(refreshedUntil, Raldalio.Core.Time.NzClock.Today,
-                isEditing: current != null) is { } refusal) return refusal;
+                canRemove: current != null) is { } refusal) return refusal;
 
         List<UserAlertItemRequest> items = AlertItems(client.Alerts);
         // On an edit, the record with the current alert's Id must be among the items read from the
@@ -61,63 +62,86 @@ public sealed partial class ProfileEditor
     #endregion
 
     #region For the client side's own record
+    /// <summary>The claim form's own state: the fields BuildClaimForm builds, read
+    /// again by the checks and the save below.</summary>
+    private sealed partial class cup
+    {
+    public ProfileEditor arjs;
+    public int documentId;
+    public ServiceDocumentClaimsDto doc;
+    public ServiceClaimListDto? claim;
+    public ServiceLineListDto? line;
+    public string lineLabel;
+    public bool isNew, readOnly;
+    public decimal left;
+    public DateTime today;
+    public int? pid, created;
+    public List<PaymentArrangementDto> payees;
+    public List<FundingPurpose> purposes;
+    public SelectField payee, purpose, addressedTo;
+    public DateField from, to;
+    public TextField amount, reference, bankOnInvoice;
+    public ToggleField advance;
+    public AreaField note, adminNote;
+    public FilesField invoices, proof;
+
 
     /// <summary>Whether a payee is offered in the picker: one that can be claimed
     /// (a provider only where claims are managed here), or the one the claim
     /// already points at.</summary>
-    private bool OffersPayee(PaymentArrangementDto p)
-        => p.CanBeClaimed && (ManagesClaims || !p.IsProvider)
+    internal bool OffersPayee(PaymentArrangementDto p)
+        => p.CanBeClaimed && (arjs.ManagesClaims || !p.IsProvider)
            || p.Id == claim?.PaymentInformationId;
 
     /// <summary>Whether a payee is kept out of the picker although it is not
     /// archived — one that cannot be claimed and is not the claim's own.</summary>
-    private bool WithheldPayee(PaymentArrangementDto p)
+    internal bool WithheldPayee(PaymentArrangementDto p)
         => !p.IsArchived && !p.CanBeClaimed && p.Id != claim?.PaymentInformationId;
 
     /// <summary>Whether this is the payee the claim points at.</summary>
-    private bool IsPointedAt(PaymentArrangementDto p) => p.Id == pid;
+    internal bool IsPointedAt(PaymentArrangementDto p) => p.Id == pid;
 
     /// <summary>The payee picked, or null while none is.</summary>
-    private PaymentArrangementDto? PaidTo()
+    internal PaymentArrangementDto? PaidTo()
         => payee.SelectedIndex < 0 || payee.SelectedIndex >= payees.Count
             ? null
             : payees[payee.SelectedIndex];
 
     /// <summary>Whether a funding purpose is offered: a provider purpose only where
     /// claims are managed here, or when it is the claim's own.</summary>
-    private bool OffersPurpose(FundingPurpose p)
-        => ManagesClaims || !ClaimRules.IsProviderPurpose(p) || p == claim?.FundingPurpose;
+    internal bool OffersPurpose(FundingPurpose p)
+        => arjs.ManagesClaims || !ClaimRules.IsProviderPurpose(p) || p == claim?.FundingPurpose;
 
     /// <summary>The funding purpose picked, or null while none is.</summary>
-    private FundingPurpose? SelectedPurpose()
+    internal FundingPurpose? SelectedPurpose()
         => purpose.SelectedIndex < 0 || purpose.SelectedIndex >= purposes.Count
             ? null
             : purposes[purpose.SelectedIndex];
 
     /// <summary>Shows who the officer thinks they would be paying, in their own
     /// words — the client side does not speak of an arrangement.</summary>
-    private string? WhereTheMoneyGoes()
-        => ClientFundingRules.WhereTheMoneyGoes(PaidTo(), ReadsOwnRecord);
+    internal string? WhereTheMoneyGoes()
+        => ClientFundingRules.WhereTheMoneyGoes(PaidTo(), arjs.ReadsOwnRecord);
 
     /// <summary>
     /// Reads what the officer typed as an amount — a plain number, no symbol or
     /// commas. An amount that cannot be read is reported as one, not taken as
     /// nothing.
     /// </summary>
-    private bool TryAmount(out decimal value)
+    internal bool TryAmount(out decimal value)
         => TryDecimal(amount.Value, out value) && amount.Value.Trim().Length > 0;
 
     /// <summary>Words who the invoice is addressed to — in the client's words when
     /// the officer reads the client's own record.</summary>
-    private string Addressed(InvoiceAddressedTo addressedTo)
-        => ClaimRoutingRules.AddressedToLabelFor(addressedTo, ReadsOwnRecord);
+    internal string Addressed(InvoiceAddressedTo addressedTo)
+        => ClaimRoutingRules.AddressedToLabelFor(addressedTo, arjs.ReadsOwnRecord);
 
     /// <summary>
     /// Reads the choice made on the addressed field as the enum it offers, so a
     /// same-entity rule can ask about it. A still-unanswered choice reads as no
     /// answer.
     /// </summary>
-    private InvoiceAddressedTo SelectedAddressedTo()
+    internal InvoiceAddressedTo SelectedAddressedTo()
         => addressedTo.SelectedIndex < 0
             ? InvoiceAddressedTo.Unknown
             : ClaimRoutingRules.AddressedToChoices[addressedTo.SelectedIndex];
@@ -126,7 +150,7 @@ public sealed partial class ProfileEditor
     /// Whether GST is split out for the selected payee, given who the invoice is
     /// addressed to.
     /// </summary>
-    private bool SelectedPayeeGst()
+    internal bool SelectedPayeeGst()
     {
         // PaidTo is read once here so the payee and the GST rule below see the same pick.
         PaymentArrangementDto? payee = PaidTo();
@@ -139,13 +163,13 @@ public sealed partial class ProfileEditor
 
     /// <summary>The GST exclusive amount of this claim, to the cent. A dash when the
     /// amount does not read.</summary>
-    private string? ClaimExclusive()
+    internal string? ClaimExclusive()
         => TryAmount(out decimal total)
             ? FundingText.Cents(ClaimRules.ExcludingGst(total, true))
             : "—";
 
     /// <summary>The GST itself on this claim, same rule. A dash when it does not read.</summary>
-    private string? ClaimGst()
+    internal string? ClaimGst()
         => TryAmount(out decimal total)
             ? FundingText.Cents(ClaimRules.Gst(total, true))
             : "—";
@@ -155,41 +179,41 @@ public sealed partial class ProfileEditor
     /// officer types it, so the worker who keys their own name in the wrong order
     /// sees it before the claim reaches the payer's desk.
     /// </summary>
-    private string? ReferenceFinding()
+    internal string? ReferenceFinding()
         => ClaimReferenceRules.Finding(reference.Value,
-            _user?.FirstName, _user?.LastName,
+            arjs._user?.FirstName, arjs._user?.LastName,
             PaidTo()?.Name,
-            purpose.Selected, ReadsOwnRecord);
+            purpose.Selected, arjs.ReadsOwnRecord);
 
     /// <summary>
     /// Names the same invoice already on file for the selected payee, as the
     /// officer types the invoice number.
     /// </summary>
-    private string? ReferenceDuplicate()
-        => _sameInvoice?.LineFor(PaidTo()?.Id, reference.Value);
+    internal string? ReferenceDuplicate()
+        => arjs._sameInvoice?.LineFor(PaidTo()?.Id, reference.Value);
 
     /// <summary>
     /// Asks the server whether this invoice number is already on file for the
     /// selected payee, and keeps what it finds.
     /// </summary>
-    private async Task ReadSameInvoiceAsync()
+    internal async Task ReadSameInvoiceAsync()
     {
         PaymentArrangementDto? payee = PaidTo();
         // With no payee picked there is nothing to look the invoice up against, so the server is
         // not asked.
         if (payee is null) return;
         SameInvoiceFinding? finding = await ClaimInvoiceImport.FindSameInvoiceAsync(
-            rnb, payee.ServiceClientId, payee.Id, reference.Value);
+            arjs.rnb, payee.ServiceClientId, payee.Id, reference.Value);
         // A null finding leaves any earlier finding in place, and the drawer is not redrawn for
         // it.
         if (finding is null) return;
-        _sameInvoice = finding;
-        Changed?.Invoke();
+        arjs._sameInvoice = finding;
+        arjs.Changed?.Invoke();
     }
 
     /// <summary>Reads the payee and the service dates as the officer typed them; a
     /// date that does not read as a date counts as nothing yet.</summary>
-    private (int? PaidToId, DateTime? From, DateTime? To, string? Invoice) ClaimWindow()
+    internal (int? PaidToId, DateTime? From, DateTime? To, string? Invoice) ClaimWindow()
     {
         int? payeeId = PaidTo()?.ContractorId;
         // A date that does not read becomes null here rather than blocking. This window is a
@@ -203,7 +227,7 @@ public sealed partial class ProfileEditor
     /// Whether the claim as the officer has drawn it has a service period on which
     /// payment in advance is offered, or is a claim already in history.
     /// </summary>
-    private bool HasEnded()
+    internal bool HasEnded()
     {
         // Either an end date on which pay in advance is offered, or a claim already in History,
         // counts as ended. A History claim counts even when the end date does not read.
@@ -214,12 +238,12 @@ public sealed partial class ProfileEditor
 
     /// <summary>Whether the officer took that offer for this edit — pays it before
     /// the duration completes. Only meaningful once HasEnded is true.</summary>
-    private bool PaidInAdvance() => HasEnded() && advance.IsOn;
+    internal bool PaidInAdvance() => HasEnded() && advance.IsOn;
 
     /// <summary>The refusal for a claim paid in advance without a reason note.
     /// Null once the note is there, and to a claim that is not one paid in
     /// advance.</summary>
-    private string? ClaimAdvanceNote()
+    internal string? ClaimAdvanceNote()
         => PaidInAdvance() && note.Blank is null
             ? "Enter a note if payment has been requested in advance. The claim cannot be added without one."
             : null;
@@ -229,7 +253,7 @@ public sealed partial class ProfileEditor
     /// account — read from each as the officer types it. Null while no payee is
     /// picked.
     /// </summary>
-    private string? ClaimBankFinding()
+    internal string? ClaimBankFinding()
     {
         // A missing payee gives null rather than a refusal. The missing payee is named earlier in
         // ClaimMissing.
@@ -243,25 +267,25 @@ public sealed partial class ProfileEditor
     /// purpose is one the rule waives (see
     /// <see cref="ClaimRoutingRules.WaivesProofOfPayment"/>).
     /// </summary>
-    private bool ProofRequired(PaymentArrangementDto paidTo)
+    internal bool ProofRequired(PaymentArrangementDto paidTo)
         => paidTo.ProofOfPaymentRequired
            && (SelectedPurpose() is not { } purposeId
                || !ClaimRoutingRules.WaivesProofOfPayment(paidTo.Type, purposeId));
 
     /// <summary>Whether the selected payee is one that must be paid on proof.</summary>
-    private bool ProofRequired()
+    internal bool ProofRequired()
         => PaidTo() is { } paidTo && ProofRequired(paidTo);
 
     /// <summary>The status the derivation gives as the drawer stands — the one an
     /// edit shows, and a claim added takes — on the service period's end, NEXT's
     /// own "today", payment in advance and the amount. A claim shown read-only, or
     /// one already held or paid, stays where it is.</summary>
-    private string DerivedStatus()
+    internal string DerivedStatus()
     {
         // A read-only drawer, or a claim already Held or Paid, keeps the status it carries rather
         // than a derived one. Editing the dates or the amount cannot move it.
         if (claim is { } current
-            && (readOnly || current.Status is ServiceClaimStatus.Held or ServiceClaimStatus.Paid))
+            && (readOnly || current.Status is ServiceClaimStatus.OnHold or ServiceClaimStatus.Paid))
             return current.StatusDisplay;
         // An end date that does not read, or is empty, is taken as today. The status then still
         // derives while the drawer is half filled in.
@@ -277,7 +301,7 @@ public sealed partial class ProfileEditor
     /// The payee's review outcome and the service line's accrual line as the
     /// drawer stands, joined by a space. Null while no payee is picked.
     /// </summary>
-    private string? AccrualNote()
+    internal string? AccrualNote()
     {
         if (PaidTo() is not { } paidTo) return null;
         string?[] parts =
@@ -297,7 +321,7 @@ public sealed partial class ProfileEditor
     /// Names what is blocking save on the drawer being edited; null once it is
     /// complete.
     /// </summary>
-    private string? ClaimMissing()
+    internal string? ClaimMissing()
     {
         // The checks run in this order and only the first failure is named. A drawer missing
         // several things shows them one at a time.
@@ -325,14 +349,14 @@ public sealed partial class ProfileEditor
         string? file = FileRefusal(invoices, isNew, ClaimFileRequired);
         // For a new claim the file refusal goes through Rule. For an edit it is returned as
         // FileRefusal gives it.
-        if ((isNew ? Rule(file) : file) is { } fileRefusal) return fileRefusal;
+        if ((isNew ? arjs.Rule(file) : file) is { } fileRefusal) return fileRefusal;
         // Proof of payment is asked for only when adding, and only for a payee whose rule requires
         // it and whose purpose does not waive it.
         if (isNew && ProofRequired(paidTo) && !proof.HasAny)
         {
             // The same refusal is worded for the officer reading someone else's record ("the
             // client") or their own ("you").
-            if (!ReadsOwnRecord)
+            if (!arjs.ReadsOwnRecord)
                 return "Proof of payment is required for this payee. The client has paid this already, so the claim pays them back. Attach a copy of the bank transaction showing the client's name and the payment, or a receipt showing it was paid.";
             return "Proof of payment is required for this payee. You have paid this already, so the claim pays you back. Attach a copy of the bank transaction showing your name and the payment, or a receipt showing it was paid.";
         }
@@ -342,7 +366,7 @@ public sealed partial class ProfileEditor
     /// <summary>What the worker sees while checking a new claim's payee against
     /// their own records — who is paid, into which account, how much, for what
     /// purpose and against which invoice.</summary>
-    private MoneyCheck? ClaimMoneyCheck()
+    internal MoneyCheck? ClaimMoneyCheck()
         => isNew
             ? new MoneyCheck("Check who is being paid",
                 MoneyCheckRules.ClaimRows(PaidTo()?.Name, PaidTo()?.BankAccount,
@@ -352,11 +376,11 @@ public sealed partial class ProfileEditor
 
     /// <summary>Shows the field as it is, or locked with the given text while the
     /// drawer is read-only.</summary>
-    private EditItem Lockable(EditField editField, string shown)
+    internal EditItem Lockable(EditField editField, string shown)
         => readOnly ? new LockedField(editField.Label, shown, null) : editField;
 
     /// <summary>Asks the server's queue checks about the claim as drawn.</summary>
-    private async Task<IReadOnlyList<QueueCheck>> QueueChecksAsync()
+    internal async Task<IReadOnlyList<QueueCheck>> QueueChecksAsync()
     {
         // The results of these reads are ignored on purpose. An unreadable start or end is sent as
         // today, and an unreadable purpose is sent as the enum's default. The check can therefore
@@ -364,7 +388,7 @@ public sealed partial class ProfileEditor
         from.TryParse(out DateTime? start);
         to.TryParse(out DateTime? end);
         TryAmount(out decimal total);
-        return await rnb.CheckDraftClaimAsync(new Raldalio.Application.DTOs.Funding.DraftClaimCheckRequest
+        return await arjs.rnb.CheckDraftClaimAsync(new Raldalio.Application.DTOs.Funding.DraftClaimCheckRequest
         {
             ServiceDocumentId = documentId,
             PaymentInformationId = PaidTo()?.Id,
@@ -379,5 +403,6 @@ public sealed partial class ProfileEditor
         });
     }
 
+    }
     #endregion
 }

@@ -19,7 +19,7 @@ public sealed partial class ProfileEditor
   {
     public async Task<string> DoSaveAsync()
     {
-      string? said = arks();
+      string? said = ClaimMissing();
       if (said is not null) return said;
 
       // The funder's own rules, checked before a new claim is saved. A
@@ -36,14 +36,14 @@ public sealed partial class ProfileEditor
 
       // The null-forgiving operator relies on the earlier checks having refused a save with no
       // payee.
-      PaymentArrangementDto payee = arjw()!;
+      PaymentArrangementDto payee = PaidTo()!;
       // Parse results are ignored and .Value is read below, so the checks above must already have
       // rejected unreadable dates.
       from.TryParse(out var datedFrom);
       to.TryParse(out var datedTo);
-      arka(out var money);
+      TryAmount(out var money);
       var chosenPurpose = purposes[purpose.SelectedIndex];
-      var admin = chosenPurpose == FundingPurpose.AdministrationFee;
+      var admin = chosenPurpose == FundingPurpose.Administration;
 
       try
       {
@@ -61,11 +61,11 @@ public sealed partial class ProfileEditor
               ServiceDocumentId = documentId, OverrideRules = arjs.Overriding, Date = today, ClaimStartDate = datedFrom.Value, ClaimEndDate = datedTo.Value, Amount = money,
               FundingPurpose = chosenPurpose, IsAdministrationFee = admin,
               PaymentInformationId = payee.Id, Reference = reference.Blank,
-              Notes = note.Blank, AdminNotes = adminNote.Blank, PayInAdvance = arkl(),
+              Notes = note.Blank, AdminNotes = adminNote.Blank, PayInAdvance = PaidInAdvance(),
               HasProofOfPayment = proof.HasAny,
               HasInvoice = invoices.HasAny,
               InvoiceGstShown = null,
-              InvoiceAddressedTo = arkc(), InvoiceBankAccount = bankOnInvoice.Blank,
+              InvoiceAddressedTo = SelectedAddressedTo(), InvoiceBankAccount = bankOnInvoice.Blank,
               OwnRosterInvoiceId = arjs._ownInvoiceId,
             });
           }
@@ -99,7 +99,7 @@ public sealed partial class ProfileEditor
             }
             catch (Exception abandoning)
             {
-              bool offline = abandoning is ConnectivityException { Kind: ConnectivityKind.NoConnection };
+              bool offline = abandoning is ConnectivityException { Kind: ConnectivityKind.NotSent };
               // Item2 of the flush outcome, or a connectivity failure that may still land, both
               // mean the record can change after this message; the user is told to wait a few
               // minutes before looking.
@@ -139,10 +139,10 @@ public sealed partial class ProfileEditor
           Date = original.Date, ClaimStartDate = datedFrom.Value, ClaimEndDate = datedTo.Value, Amount = money,
           FundingPurpose = chosenPurpose, IsAdministrationFee = admin,
           PaymentInformationId = payee.Id, Reference = reference.Blank,
-          Notes = note.Blank, AdminNotes = adminNote.Blank, PayInAdvance = arkl(),
+          Notes = note.Blank, AdminNotes = adminNote.Blank, PayInAdvance = PaidInAdvance(),
           Status = original.Status, HasProofOfPayment = proof.HasAny,
           InvoiceGstShown = original.InvoiceGstShown,
-          InvoiceAddressedTo = arkc(), InvoiceBankAccount = bankOnInvoice.Blank,
+          InvoiceAddressedTo = SelectedAddressedTo(), InvoiceBankAccount = bankOnInvoice.Blank,
         });
 
         // On an edit the claim already existed before, so a failed attachment is reported and the
@@ -179,7 +179,7 @@ public sealed partial class ProfileEditor
       form.payee.Edited = () =>
       {
         inner?.Invoke();
-        var paidTo = form.arjw();
+        var paidTo = form.PaidTo();
         if (paidTo is not null && paidTo.FundingPurpose != FundingPurpose.None)
         {
           // Fills the purpose only when it is blank or still shows the last value filled in here;
@@ -199,10 +199,10 @@ public sealed partial class ProfileEditor
     /// </summary>
     public string? Prompt()
     {
-      var paidTo = form.arjw();
+      var paidTo = form.PaidTo();
       return paidTo is not null && paidTo.FundingPurpose == FundingPurpose.None
       && answered.Contains(paidTo.Id) == false
-      && form.arjy() is FundingPurpose chosen
+      && form.SelectedPurpose() is FundingPurpose chosen
         ? paidTo.Name + " has no default funding purpose. Make " + FundingPurposeText.Label(chosen)
           + " their default, so it fills in on their next claim?"
         : null;
@@ -210,8 +210,8 @@ public sealed partial class ProfileEditor
 
     public async Task DoAsync()
     {
-      var paidTo = form.arjw();
-      if (paidTo is null || form.arjy() is not FundingPurpose chosen) return;
+      var paidTo = form.PaidTo();
+      if (paidTo is null || form.SelectedPurpose() is not FundingPurpose chosen) return;
 
       try
       {
@@ -235,7 +235,7 @@ public sealed partial class ProfileEditor
 
     public void Decline()
     {
-      var paidTo = form.arjw();
+      var paidTo = form.PaidTo();
       if (paidTo is not null) answered.Add(paidTo.Id);
       form.arjs.Changed?.Invoke();
     }
@@ -374,7 +374,7 @@ public sealed partial class ProfileEditor
     public bool Test(ClientConsentDto c) => c.Id == id;
   }
 
-  private sealed partial class cvh
+  private sealed partial class ConsentForm
   {
     public SelectField kind;
     public DateField given;

@@ -19,7 +19,7 @@ public sealed partial class ProfileEditor
 	{
 		internal async Task<string?> SaveAsync()
 		{
-			if (ChosenKind() is not { } kind)
+			if (WhoseIts() is not { } kind)
 			{
 				return "Choose the kind of consent.";
 			}

@@ -12,7 +12,7 @@ public sealed partial class ProfileEditor
     /// <summary>
     /// The payee and its account: who is paid, how much, and against which invoices.
     /// </summary>
-    private sealed partial class PaymentArrangementScope
+    private sealed partial class PaymentFormScope
     {
         internal string? Refusal()
         {
@@ -31,13 +31,13 @@ public sealed partial class ProfileEditor
             var kind = chosenType();
             // The type rules are told whether the payee is the service client itself, since that
             // changes which payment types are allowed.
-            var typeProblem = PaymentTypeRules.Refusal(kind, payeeId() == arub._serviceClientId);
+            var typeProblem = PaymentTypeRules.Refusal(kind, payeeId() == editor._serviceClientId);
             if (typeProblem is not null) return typeProblem;
-            if (party is not null && creating()) { var fault = party.Refusal(route(), arub.HolderOf, lookup.Query); if (fault is not null) return fault; }
+            if (party is not null && creating()) { var fault = party.Refusal(route(), editor.HolderOf, lookup.Query); if (fault is not null) return fault; }
 
             if (accountName.Blank is null) return "Give the account a name.";
             if (account.Blank is null) return "Give the bank account number.";
-            if (account.IsShort) return BankAccountRules.Problem(account.Value);
+            if (account.IsShort) return BankAccountRules.Problem(account.Value, 0);
             // The suffix is only checked and padded when the account is new or its number changed,
             // so an existing account saved with a two-digit suffix can be re-saved untouched.
             if (isNew || account.Value.Trim() != (record.BankAccount ?? string.Empty).Trim())
@@ -61,7 +61,7 @@ public sealed partial class ProfileEditor
             return null;
         }
 
-        internal string PayeeName()
+        internal string ShownPayeeName()
         {
             if (isNew)
                 return mode() switch
@@ -78,9 +78,9 @@ public sealed partial class ProfileEditor
         internal string? IrdPrint()
         {
             if (isSelf() || isBureau()) return null;
-            var id = IrdNumberRules.AsIrdPrints(arvj());
+            var id = IrdNumberRules.AsIrdPrints(ChosenIrd());
             // Falls back to the number as typed when it cannot be put in IRD print form.
-            return string.IsNullOrEmpty(id) ? arvj() : id;
+            return string.IsNullOrEmpty(id) ? ChosenIrd() : id;
         }
 
         internal MoneyCheck? BankCheck()
@@ -88,7 +88,7 @@ public sealed partial class ProfileEditor
             // For an existing payee the check is shown only when the account name or number has
             // changed.
             if (!isNew && !MoneyCheckRules.BankDetailsChanged(record.BankAccountName, record.BankAccount, accountName.Value, account.Value)) return null;
-            return new MoneyCheck("Check the bank details", MoneyCheckRules.PayeeRows(PayeeName(), accountName.Value, account.Value, IrdPrint()));
+            return new MoneyCheck("Check the bank details", MoneyCheckRules.PayeeRows(ShownPayeeName(), accountName.Value, account.Value, IrdPrint()));
         }
 
         internal async Task<string?> SaveAsync()
@@ -107,7 +107,7 @@ public sealed partial class ProfileEditor
             // Non-contractors always let everything through. Without permission to change the
             // rule, the stored rule is kept, or everything goes through for a new payee.
             var review = !isContractor() ? ClaimReviewRule.LetEverythingThrough
-                       : arub.CanChangeReviewRule ? (overLimit() ? ClaimReviewRule.MoreThan : reviewRule.Selected == "No further review" ? ClaimReviewRule.NoFurtherReview : ClaimReviewRule.LetEverythingThrough)
+                       : editor.CanChangeReviewRule ? (overLimit() ? ClaimReviewRule.MoreThan : reviewRule.Selected == "No further review" ? ClaimReviewRule.NoFurtherReview : ClaimReviewRule.LetEverythingThrough)
                        : record?.ReviewRule ?? ClaimReviewRule.LetEverythingThrough;
 
             var request = new SavePaymentArrangementRequest
@@ -124,12 +124,12 @@ public sealed partial class ProfileEditor
                 Frequency = PayFrequencies[Math.Max(0, frequency.SelectedIndex)],
                 FundingPurpose = isBureau() ? FundingPurpose.Other : purposes[purpose.SelectedIndex],
                 Type = chosenType(),
-                PayDirect = !arub.CanChangePaidDirect ? record?.PayDirect ?? true : direct.Selected == "Yes",
+                PayDirect = !editor.CanChangePaidDirect ? record?.PayDirect ?? true : direct.Selected == "Yes",
                 GSTRegistered = showGst() ? gstClaimed.Selected == "Yes" : isContractor() && (record?.GSTRegistered ?? false),
                 PayIRD = splitting(),
                 IRDPercentage = splitting() ? irdPercentage : 0,
                 IRDCode = splitting() ? IrdNumberRules.IncomeTaxCode(today) : null,
-                IRDParticulars = splitting() ? IrdNumberRules.AsIrdPrints(arvj()) : null,
+                IRDParticulars = splitting() ? IrdNumberRules.AsIrdPrints(ChosenIrd()) : null,
                 SubmitNote = submitNote.Blank,
                 PayeeConfirmedByPhone = asksPhone() && phoned.IsOn,
                 UseInvoiceNumberAsReference = invref(),
@@ -149,27 +149,27 @@ public sealed partial class ProfileEditor
                 {
                     // The created id is kept, so a retry after a failed file upload reuses the new
                     // payee instead of creating a second one.
-                    added ??= await arub.rnb.CreatePaymentArrangementAsync(arub._serviceClientId, request);
-                    arub.SavedRecordId = added;
+                    added ??= await editor.rnb.CreatePaymentArrangementAsync(editor._serviceClientId, request);
+                    editor.SavedRecordId = added;
                     // The payee already exists at this point, so the message says it was added and
                     // asks for another save to attach the files.
-                    if (await arub.FlushFilesAsync(added.Value) is { } partial) return partial.Replace("The document was saved, but ", "The payee was added, but ") + " Save again to attach it.";
+                    if (await editor.FlushFilesAsync(added.Value) is { } partial) return partial.Replace("The document was saved, but ", "The payee was added, but ") + " Save again to attach it.";
                 }
                 else
                 {
-                    await arub.rnb.UpdatePaymentArrangementAsync(record.Id, request);
-                    arub.SavedRecordId = record.Id;
+                    await editor.rnb.UpdatePaymentArrangementAsync(record.Id, request);
+                    editor.SavedRecordId = record.Id;
                     // Archiving is skipped when files fail to attach, so the state change waits
                     // for the next save.
-                    if (await arub.FlushFilesAsync(record.Id) is { } partial) return partial;
+                    if (await editor.FlushFilesAsync(record.Id) is { } partial) return partial;
                     // Active or Not in use is the same either way.
                     var archived = state.Selected == "Archived";
                     // Only a change is sent, and only by someone who may manage funding.
-                    if (arub.CanManageFunding && archived != record.IsArchived) await arub.rnb.SetPaymentArrangementArchivedAsync(record.Id, archived);
+                    if (editor.CanManageFunding && archived != record.IsArchived) await editor.rnb.SetPaymentArrangementArchivedAsync(record.Id, archived);
                 }
                 return null;
             }
-            catch (Exception ex) { return arub.Said(ex); }
+            catch (Exception ex) { return editor.Said(ex); }
         }
     }
 

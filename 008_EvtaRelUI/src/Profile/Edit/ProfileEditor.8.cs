@@ -438,7 +438,7 @@ public sealed partial class ProfileEditor
         ServiceLineListDto? existing = null;
         switch (service.Outcome)
         {
-            case PageServiceOutcome.Add:
+            case PageServiceOutcome.NewLine:
                 if (service.ServiceTypeId is { } typeId)
                 {
                     // A person who cannot manage services is never offered a new line.
@@ -476,8 +476,8 @@ public sealed partial class ProfileEditor
                 _authForm.Picker.FromFileValue = null;
                 pageNote = service.OutcomeNote;
                 break;
-            case PageServiceOutcome.Refresh:
-            case PageServiceOutcome.Apply:
+            case PageServiceOutcome.Supersedes:
+            case PageServiceOutcome.AddsTo:
                 if (service.ExistingLine is { } line)
                 {
                     existing = line;

@@ -321,6 +321,93 @@ public sealed partial class ProfileEditor
     }
 
     /// <summary>
+    /// Adds a service authorisation: onto the line given, or onto a line picked here, which is
+    /// either one the client holds or a new line of an offered type, created with it. A dropped
+    /// file fills the form in.
+    /// </summary>
+    private bool BuildAddAuthorisation(int? lineId)
+    {
+        if (!CanAddAuthorisation) return false;
+        ServiceLineListDto? fixedLine = lineId is { } id ? ServiceLine(id) : null;
+        if (lineId is not null && fixedLine is null) return false;
+
+        var drawer = new ServicePeriodDrawer
+        {
+            editor = this, fixedLine = fixedLine, clientId = _serviceClientId,
+            nascs = (_nascs ?? []).ToList(), pickerLines = new(), pickerTypes = new(),
+        };
+        var options = new List<string>();
+        if (fixedLine is null)
+        {
+            foreach (var line in LiveLines())
+            {
+                options.Add(LineLabel(line));
+                drawer.pickerLines[LineLabel(line)] = line;
+            }
+            // A new line is offered only to someone who may manage services, one per type the
+            // client does not hold yet.
+            if (CanManageServices)
+                foreach (var type in (_serviceTypes ?? []).Where(t => !t.SwitchedOff && LiveLines().All(l => l.ServiceTypeId != t.Id)))
+                {
+                    options.Add(NewLineLabel(type));
+                    drawer.pickerTypes[NewLineLabel(type)] = type;
+                }
+            drawer.picker = new SelectField("Service line", options, null, true, null, "A line this client holds, or a new one.");
+        }
+
+        drawer.from = new DateField("Period from", null, true);
+        drawer.to = new DateField("Period to", null, true);
+        drawer.received = new DateField("Received", null, false, "The date beside the purchase order.");
+        drawer.effective = new DateField("Effective", null, false, "Only where backdated.");
+        drawer.hours = new TextField("Weekly hours");
+        drawer.coordination = new TextField("Coordination hours", null, false, null, "Within the weekly hours.");
+        (drawer.band, drawer.bandValues) = EnumSelect<ResidentialBand>("Residential band", null, true);
+        drawer.disability = NewDisabilityTypeField(null);
+        drawer.exception = NewExceptionRateFields(null);
+        drawer.units = new TextField("Allocation units", null, false, null, "As printed on the service authorisation.");
+        drawer.allocation = new TextField("Annual allocation");
+        drawer.purchaseOrder = new("PO number", null, false, null, "As printed on the service authorisation. Optional.",
+            value => value.Trim().Length > 40 ? $"At most {40} characters." : null);
+        drawer.notes = new AreaField("Notes");
+        drawer.nasc = new SelectField("NASC", drawer.nascs.Select(NascLabel).ToList(), null, true);
+        drawer.coordinator = new TextField("NASC coordinator", null, false, null, "The named person at the NASC. Free text — they are not a user of this system.");
+        drawer.referral = new DateField("Referral date", null, true, "When the referral arrived from the NASC.");
+        drawer.returningTeam = ReturningTeamField(_buildingFor);
+
+        MarkAdd(true);
+        SetHead("Service authorisation", fixedLine is null ? "Onto a line this client holds, or a new one." : LineLabel(fixedLine));
+        if (drawer.picker is not null) Items.Add(new FieldRow(drawer.picker));
+        Items.Add(new LiveNote(drawer.AddsLineNote));
+        Items.Add(new FieldRow(drawer.nasc) { When = drawer.AddsLine });
+        Items.Add(new FieldRow(drawer.coordinator) { When = drawer.AddsLine });
+        Items.Add(new FieldRow(drawer.referral) { When = drawer.AddsLine });
+        if (drawer.returningTeam is { } team) Items.Add(new FieldRow(team.Field) { When = drawer.AddsLine });
+        Items.Add(new FieldRow(drawer.from, drawer.to));
+        Items.Add(new LiveNote(drawer.PeriodNote, drawer.PeriodTone));
+        Items.Add(new FieldRow(drawer.received));
+        Items.Add(new FieldRow(drawer.effective));
+        Items.Add(new FieldRow(drawer.band) { When = drawer.ShowsBand });
+        Items.Add(new FieldRow(drawer.disability.Field) { When = drawer.ShowsBand });
+        AddExceptionRateRows(drawer.exception, drawer.ShowsBand);
+        Items.Add(new FieldRow(drawer.hours) { When = drawer.ShowsHours });
+        Items.Add(new FieldRow(drawer.coordination) { When = drawer.ShowsHours });
+        Items.Add(new FieldRow(drawer.allocation) { When = drawer.ShowsAllocation });
+        Items.Add(new FieldRow(drawer.units, new DerivedField("Annual allocation", drawer.UnitsText, $"{10m:C0} a unit."))
+            { When = drawer.ShowsAllocationUnits });
+        Items.Add(new FieldRow(drawer.purchaseOrder));
+        Items.Add(new FieldRow(drawer.notes));
+        drawer.authorisationFiles = AddFilesItem(null, ServiceDocumentEntity, ServiceDocumentCategory);
+        AddPrefillBlock(new AuthorisationForm(fixedLine, drawer.from, drawer.to, drawer.received, drawer.hours, drawer.units,
+            drawer.effective, drawer.coordination, drawer.picker, options, drawer.pickerLines, drawer.pickerTypes,
+            drawer.coordinator, drawer.CurrentLine, drawer.purchaseOrder));
+        // Picking a line loads its documents, which the period checks read.
+        if (drawer.picker is not null) _afterWire.Add(new czo { pick = drawer.picker, asbe = drawer }.asbf);
+        _confirmSave = drawer.SupersedeQuestion;
+        _commit = drawer.SaveAuthorisationAsync;
+        return true;
+    }
+
+    /// <summary>
     /// Delete one service authorisation: the document goes, and the line's period is re-derived from what remains.
     /// Refused while anything hangs off the document; reverse or reassign claims on the Funding tab first.
     /// </summary>

@@ -132,7 +132,7 @@ public sealed partial class ProfileEditor
         // Each service type the drop puts onto a line needs that line's documents loaded before
         // Resolve runs, because Resolve reads them through DocumentsOn and HoldsOn.
         foreach (int typeId in queue.Preview.Lines
-            .Where(line => line.IsPut).Select(line => line.ServiceTypeId).Distinct())
+            .Where(line => line.ServiceTypeId.HasValue).Select(line => line.ServiceTypeId).Distinct())
         {
             ServiceLineListDto? existing = LiveLines().FirstOrDefault(l => l.ServiceTypeId == typeId);
             if (existing != null && !_lineDocuments.ContainsKey(existing.Id))
@@ -659,7 +659,7 @@ public sealed partial class ProfileEditor
     {
         // The type flags drive both which fields appear and what the apply step writes, so both
         // stay consistent.
-        bool isOffice = user.UserType == UserType.OfficeStaff;
+        bool isOffice = user.UserType == UserType.Staff;
         bool isClient = user.UserType == UserType.ServiceClient;
         SetHead(isClient
             ? (ViewerUserId == user.Id ? "Your details" : "Identity & client details")
@@ -796,7 +796,7 @@ public sealed partial class ProfileEditor
     public static bool OffersCompany(UserDetailDto user) => user.UserType switch
     {
         UserType.ServiceClient => false,
-        UserType.OfficeStaff => user.IsCompany
+        UserType.Staff => user.IsCompany
             || user.RoleName is "Rostered Contractor" or "Client-funded Contractor",
         _ => true,
     };

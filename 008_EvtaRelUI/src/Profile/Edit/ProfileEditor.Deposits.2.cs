@@ -38,32 +38,10 @@ public sealed partial class ProfileEditor
         TextField from = new("Received from", hint: "Who paid it in — the client, or somebody paying on their behalf.");
         Items.Add(new FieldRow(from));
 
-        _refuse = () =>
-        {
-            // The same checks feed the live refusal and the save. The save parses again because
-            // the values are local to each lambda.
-            if (Validate() is { } v) return v;
-            if (!received.TryParse(out var at) || at is null) return "Enter the day the money arrived.";
-            // Zero and negative amounts are refused. The amount is held in cents from here on.
-            if (!TryAmount(amount.Value, AmountFloor.MustExceedZero, out var cents, out var why)) return why;
-            return Option(how.Value, ArrivalLabels, ArrivalLabels) is not { } arrivalIndex ? "Pick how it arrived." : null;
-        };
-
-        _commit = async () =>
-        {
-            if (_refuse() is { } refused) return refused;
-            if (!received.TryParse(out var at) || at is null) return "Enter the day the money arrived.";
-            if (!TryAmount(amount.Value, AmountFloor.MustExceedZero, out var cents, out var why)) return why;
-
-            try
-            {
-                // The label's position in ArrivalLabels picks the matching Arrivals value, so the
-                // two arrays have to stay in the same order and length.
-                await rnb.AddClientDepositAsync(person.Id, new(at.Value, cents, Arrivals[Array.IndexOf(ArrivalLabels, how.Value)], from.Blank, reference.Blank));
-                return null;
-            }
-            catch (Exception ex) { return Refused(ex); }
-        };
+        // The checks and the save read the live fields when they run.
+        var form = new DepositForm { editor = this, person = person, amount = amount, received = received, how = how, reference = reference, from = from };
+        _refuse = form.Rule;
+        _commit = form.DoAsync;
         return true;
     }
 
@@ -104,42 +82,9 @@ public sealed partial class ProfileEditor
             hint: $"Required — {12} characters or more. Kept with the entry and never shown to a client.");
         Items.Add(new FieldRow(reason));
 
-        _refuse = () =>
-        {
-            if (Validate() is { } v) return v;
-            if (!on.TryParse(out var day) || day is null) return "Enter the day the refund was made.";
-            if (!TryAmount(amount.Value, AmountFloor.MustExceedZero, out var cents, out var why)) return why;
-            // A refund over the unspent balance is held for an override rather than refused
-            // outright, where the rules allow one.
-            if (Guidance(DepositRules.Describe(DepositRules.AdministerRefund(cents, unspent)), NeedsOverride) is { } held) return held;
-            return DepositRules.ReasonMinimumCharacters(reason.Value, 12) is { } terse
-                ? $"Say why, in {12} characters or more — {terse}." : null;
-        };
-
-        _commit = async () =>
-        {
-            if (_refuse() is { } refused) return refused;
-            if (!on.TryParse(out var day) || day is null) return "Enter the day the refund was made.";
-            if (!TryAmount(amount.Value, AmountFloor.MustExceedZero, out var cents, out var why)) return why;
-            if (HoldForOverride() is { } withheld) return withheld;
-
-            try
-            {
-                // The server's reply is dropped. A save that does not throw always counts as a
-                // success.
-                return await rnb.AdministerClientDepositAsync(person.Id, _deposit, new()
-                {
-                    Action = DepositAction.Refund,
-                    Amount = cents,
-                    On = day.Value,
-                    Payee = account.Blank,
-                    To = Overriding && NeedsOverride(cents, 0) ? DepositOutcome.WriteOff : null,
-                    Reason = reason.Value,
-                    Overriding = Overriding,
-                }) is null ? null : null;
-            }
-            catch (Exception ex) { return Refused(ex); }
-        };
+        var form = new RefundForm { editor = this, person = person, amount = amount, unspent = unspent, on = on, account = account, reason = reason };
+        _refuse = form.Rule;
+        _commit = form.DoAsync;
         return true;
     }
 
@@ -172,35 +117,9 @@ public sealed partial class ProfileEditor
             hint: $"Required — {12} characters or more. It is the record of a decision, so it says who agreed to what.");
         Items.Add(new FieldRow(reason));
 
-        _refuse = () =>
-        {
-            if (Validate() is { } v) return v;
-            if (Option(outcome.Value, names, ExitOutcomes) is not { } chosenIndex) return "Pick what happens to it.";
-            return DepositRules.ReasonMinimumCharacters(reason.Value, 12) is { } terse
-                ? $"Say why, in {12} characters or more — {terse}." : null;
-        };
-
-        _commit = async () =>
-        {
-            if (_refuse() is { } refused) return refused;
-            if (Option(outcome.Value, names, ExitOutcomes) is not { } chosen) return "Pick what happens to it.";
-            try
-            {
-                var (result, failure) = await ApplyDepositActionAsync(person.Id, _deposit, new()
-                {
-                    Action = DepositAction.Exit,
-                    Outcome = chosen,
-                    Reason = reason.Value,
-                });
-                // A failure the action reports is returned as the refusal, and no payload is set.
-                if (failure is not null) return failure;
-                // The changed deposit is handed back for the page to refresh from. With no result,
-                // no payload is set.
-                Payload = result is null ? null : new SaveOutcome(nameof(ClientDepositDto), result, "", 0, person.Id);
-                return null;
-            }
-            catch (Exception ex) { return Refused(ex); }
-        };
+        var form = new ExitDecisionForm { editor = this, person = person, outcome = outcome, reason = reason };
+        _refuse = form.Rule;
+        _commit = form.DoAsync;
         return true;
     }
 }

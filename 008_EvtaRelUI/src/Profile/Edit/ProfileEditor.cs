@@ -6,6 +6,7 @@ using Raldalio.Core.Time;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
 using EvtaRel.UI.Services;
+using Raldalio.Client.Funding;
 
 namespace EvtaRel.UI.Profile.Edit;
 
@@ -119,36 +120,12 @@ public sealed partial class ProfileEditor
                 Ending(Raldalio.Client.Profile.ConsentRules.EndWord(consent.Kind), $"withdrawconsent:{consent.Id}");
         }
 
-        _commit = async () =>
+        // The save reads the live fields when it runs.
+        _commit = new ConsentForm
         {
-            // A partly typed date is not parsed. Such a date, or an empty one, is saved as today.
-            string entered = given.Value;
-            System.DateTime? when = Raldalio.Client.Common.FormDates.IsComplete(entered)
-                ? Raldalio.Client.Common.FormDates.Parse(entered) : (System.DateTime?)null;
-
-            // An id of 0 is sent when creating.
-            var dto = new Raldalio.Application.DTOs.Consents.ClientConsentDto
-            {
-                Id = consent?.Id ?? 0,
-                Kind = Raldalio.Client.Profile.ConsentRules.KindOf(kind.Selected),
-                MediaUse = Raldalio.Client.Profile.ConsentRules.MediaUseOf(use.Selected),
-
-                Name = name.Value, Relationship = relationship.Value, Organisation = organisation.Value,
-                GivenOn = when ?? NzClock.Now.Date, Note = note.Value,
-            };
-
-            // A failure is returned as a message for the form, and a null return means the save
-            // succeeded.
-            try
-            {
-                await tenant.Logins[user.Username].Consents.SaveAsync(dto);
-            }
-            catch (System.Exception ex)
-            {
-                return Raldalio.Client.Messaging.WebErrors.MessageOf(ex, "The consent could not be saved.");
-            }
-            return null;
-        };
+            editor = this, user = user, consent = consent, kind = kind, use = use, name = name,
+            relationship = relationship, organisation = organisation, given = given, note = note,
+        }.SaveAsync;
         return true;
     }
 
@@ -180,6 +157,13 @@ public sealed partial class ProfileEditor
         // claim's own amount is given back, so resaving it unchanged is not refused for exceeding
         // itself.
         decimal left = administrationFee ? doc.Pots.AdminLeft : Raldalio.Client.Profile.ClientFundingRules.LeftFor(doc.Pots.SupportLeft, claim);
+
+        // The form's state, which the checks and the save read again when they run.
+        var form = new cup
+        {
+            arjs = this, documentId = documentId, doc = doc, claim = claim, line = line, lineLabel = lineLabel,
+            isNew = isNew, readOnly = readOnly, left = left, today = today, pid = claim?.PaymentInformationId,
+        };
 
         MarkAdd(isNew);
         if (isNew) SaveLabel = "Add this claim";
@@ -249,12 +233,12 @@ public sealed partial class ProfileEditor
         // refused on save. The claim's own payee is kept, so a claim still
         // shows who it paid.
         var payees = _payments
-            .Where(p => p.Status == Raldalio.Core.Enums.RepeatablePaymentStatus.Approved || p.Id == claim?.PaymentInformationId)
+            .Where(p => p.ReviewStatus == Raldalio.Core.Enums.PaymentReviewStatus.Approved || p.Id == claim?.PaymentInformationId)
             .ToList();
         // This counts every unapproved record, including the claim's own payee if it is
         // unapproved. That payee is still offered above so a saved claim keeps showing who it
         // paid.
-        int unapproved = _payments.Count(p => p.Status != Raldalio.Core.Enums.RepeatablePaymentStatus.Approved);
+        int unapproved = _payments.Count(p => p.ReviewStatus != Raldalio.Core.Enums.PaymentReviewStatus.Approved);
         var labels = PayeeLabels(payees);
         // A value of -1 means nothing is preselected: a new claim, or a claim whose payee id is
         // absent from the offered list. The index is valid in labels only because labels is built
@@ -287,7 +271,7 @@ public sealed partial class ProfileEditor
 
         // The read-only text is the stored payee name, so a claim still reads correctly if its
         // arrangement is no longer offered.
-        Items.Add(new FieldRow(payee.Done(claim?.PayeeName.Or())));
+        Items.Add(new FieldRow(form.Lockable(payee, claim?.PayeeName.Or())));
 
         // What this picker cannot offer is a thing the client needs telling,
         // because nothing else on the form refuses it.
@@ -304,41 +288,17 @@ public sealed partial class ProfileEditor
             Items.Add(new NoteLine(unapproved == 1
                 ? "One payee is not offered — their payment information is not yet approved, and a claim cannot name a payee until a manager approves the record."
                 : $"{unapproved} payees are not offered — their payment information is not yet approved, and a claim cannot name a payee until a manager approves the record."));
-        Items.Add(new FieldRow(purpose.Done(
+        Items.Add(new FieldRow(form.Lockable(purpose, 
             claim == null ? "" : Raldalio.Application.DTOs.Services.FundingPurposeText.Label(claim.FundingPurpose))));
 
         // The payee-default prompts are left off a read-only claim, since nothing on it can be
         // saved.
         if (!readOnly)
         {
-            bool? seeded = null;
-            // _payments is read only once the fields are wired. Until then seeded stays null, and
-            // null does not suppress the question; only true does.
-            _afterWire.Add(() => seeded = _payments.Any(p => p.ManagedByPartner));
-            var answered = new HashSet<int>();
-            bool? saidDefault = null;
-
-            Items.Add(new AskLine(
-                () => seeded == true
-                    ? null
-                    : WarmPair(default, default) is { Label: { } warm, Value: { } payeeId, Purpose: { } asked }
-                        ? $"Use {warm} as {_queueRow?.ForLine}'s usual funding purpose for {lineLabel}?"
-                        : null,
-                "Yes, make it the default", PrimaryNo,
-                async () =>
-                {
-                    // WarmPair is re-read at the moment of answering rather than captured. The
-                    // default is therefore set for whatever pair is current then, and nothing is
-                    // saved if none is.
-                    if (WarmPair(default, default) is { Value: { } payeeId, Purpose: { } asked })
-                        await tenant.Partner.SetArrangementDefaultAsync(payeeId, asked, true);
-                },
-                onDeclined: () => { }));
-
-            Items.Add(new LiveNote(() => WarmPair(payee.Value, purpose.Selected) is { } warm && saidDefault != warm.Payee
-                ? $"From now on it asks for {payee.Value} on {lineLabel}, for {purpose.Selected.Or($"no funding purpose at all (it has asked for {WarmPair(default, default)!.Label} until now)")}. " +
-                  $"{_queueRow?.ForLine} is not asked, on any other line."
-                : null));
+            var offer = new DefaultPurposeOffer { answered = new HashSet<int>(), form = form };
+            _afterWire.Add(offer.ParseFundingPurposeControl);
+            Items.Add(new AskLine(() => offer.Prompt(), "Yes, make it the default", PrimaryNo, offer.DoAsync, offer.Decline));
+            Items.Add(new LiveNote(() => offer.Result()));
         }
 
         var from = new DateField("From", claim?.ClaimStartDate, true, null);
@@ -346,8 +306,8 @@ public sealed partial class ProfileEditor
 
         Items.Add(new GroupHead("Service period"));
         Items.Add(new FieldRow(
-            from.Done(claim == null ? "" : Raldalio.Client.Funding.FundingText.Day(claim.ClaimStartDate)),
-            to.Done(claim == null ? "" : Raldalio.Client.Funding.FundingText.Day(claim.ClaimEndDate))));
+            form.Lockable(from, claim == null ? "" : Raldalio.Client.Funding.FundingText.Day(claim.ClaimStartDate)),
+            form.Lockable(to, claim == null ? "" : Raldalio.Client.Funding.FundingText.Day(claim.ClaimEndDate))));
 
         // The amount as invoiced, inclusive of any GST. With GST unsplit the
         // stored amount is already the invoiced one.
@@ -371,15 +331,15 @@ public sealed partial class ProfileEditor
                 ? Raldalio.Core.Funding.ClaimRoutingRules.AddressedToLabelFor(c.InvoiceAddressedTo, ReadsOwnRecord)
                 : null,
             required: true,
-            note: null, placeholder: null, true);
+            note: null, placeholder: null, half: true);
 
         // Computed from the entered amount rather than typed, so it can
         // never disagree with it.
         var deducted = new DerivedField(
             "Amount to be deducted from funding",
             () => amount.TryParse(out decimal n)
-                ? Raldalio.Client.Funding.FundingText.Cents(Raldalio.Client.Funding.FundingCalc.Shown(
-                    n, guessExcludesGst: true, claim?.GstUnsplit ?? false))
+                ? Raldalio.Client.Funding.FundingText.Cents(Raldalio.Core.Funding.ClaimRules.ExcludingGst(
+                    n, !(claim?.GstUnsplit ?? false)))
                 : "", null, true);
 
         // This stays empty when the amount does not parse, or when an existing claim keeps GST
@@ -387,11 +347,11 @@ public sealed partial class ProfileEditor
         var gstPortion = new DerivedField(
             "GST portion",
             () => amount.TryParse(out decimal n) && claim is null or { GstUnsplit: false }
-                ? Raldalio.Client.Funding.FundingText.Cents(Raldalio.Client.Funding.FundingCalc.GstPortionOf(n))
+                ? Raldalio.Client.Funding.FundingText.Cents(Raldalio.Core.Funding.ClaimRules.Gst(n, true))
                 : "", null, true);
 
         Items.Add(new GroupHead("Amount"));
-        Items.Add(new FieldRow(amount.Done(invoiced is { } total ? Raldalio.Client.Funding.FundingText.Cents(total) : "")));
+        Items.Add(new FieldRow(form.Lockable(amount, invoiced is { } total ? Raldalio.Client.Funding.FundingText.Cents(total) : "")));
         // Both derived figures are hidden for an unsplit claim, whose stored amount already is the
         // invoiced one. The condition is read live, so it is checked on each render.
         Items.Add(new FieldRow(deducted, gstPortion)
@@ -400,22 +360,7 @@ public sealed partial class ProfileEditor
         var reference = new TextField("Invoice number", claim?.Reference, true, null,
             $"The number on the payee's invoice. Do not enter reference information. To add " +
                 $"more, use {(ReadsOwnRecord ? "your" : "the client")} note below.");
-        Items.Add(new FieldRow(reference.Done(claim?.Reference.Or())));
-
-        // The hold message appears only when every condition holds and the amount and invoice
-        // number both parse. Otherwise the note shows nothing.
-        if (!readOnly)
-            Items.Add(new LiveNote(() => amount.TryParse(out decimal n)
-                && tenant.Funding.Divides
-                && !tenant.AdminFee.PaysGst
-                && Raldalio.Client.Funding.FundingCalc.ClaimShares(n)
-                && reference.TryParse(out string r)
-                && Raldalio.Client.Funding.FundingSheetState.CrossCheck(tenant.Funding, n, false, r, false) is not null
-                && Raldalio.Client.Funding.FundingSplit.MessageFor(
-                    Raldalio.Client.Funding.FundingSplit.Decide(tenant.Funding, n, r,
-                        false, claim?.OwnAmount ?? false, false)) is { Length: > 0 } hold
-                    ? hold
-                    : null, () => "warn"));
+        Items.Add(new FieldRow(form.Lockable(reference, claim?.Reference.Or())));
 
         // Both are cleared on every build so that a duplicate found for a previous claim cannot
         // show on this one. An edited claim leaves them null and never runs the check.
@@ -423,14 +368,10 @@ public sealed partial class ProfileEditor
         _checkSameInvoice = null;
         if (isNew)
         {
-            Items.Add(new LiveNote(() => _sameInvoice is { } found
-                    ? "A claim for the same amount on the same date with this invoice number is already on this service " +
-                      $"period, raised by {found.EnteredBy.Or()}."
-                    : null,
-                () => "bad"));
+            Items.Add(new LiveNote(form.ReferenceDuplicate, () => "bad"));
             // The check runs on demand and stores its finding in _sameInvoice, which the live note
             // above reads.
-            _checkSameInvoice = async () => _sameInvoice = await FindSameInvoiceAsync(documentId, amount, reference);
+            _checkSameInvoice = form.ReadSameInvoiceAsync;
         }
 
         if (!readOnly)
@@ -451,7 +392,7 @@ public sealed partial class ProfileEditor
             $"Staff only — the client never sees this one.");
 
         Items.Add(new GroupHead("Notes"));
-        Items.Add(new FieldRow(advance.Done(advance.IsOn ? "Yes" : PrimaryNo))
+        Items.Add(new FieldRow(form.Lockable(advance, advance.IsOn ? "Yes" : PrimaryNo))
             { When = () => claim?.Status == Raldalio.Core.Enums.ServiceClaimStatus.AwaitingApproval });
         // This warns only while Pay in advance is ticked and the entered start date is later than
         // today.
@@ -461,9 +402,9 @@ public sealed partial class ProfileEditor
                     ? "The claim is raised before its period has started."
                     : null,
                 () => "warn"));
-        Items.Add(new FieldRow(note.Done(claim?.Notes is { Length: > 0 } n ? n : "No note was left")));
+        Items.Add(new FieldRow(form.Lockable(note, claim?.Notes is { Length: > 0 } n ? n : "No note was left")));
         if (ManagesClaims)
-            Items.Add(new FieldRow(adminNote.Done(claim?.AdminNotes is { Length: > 0 } a ? a : "Nothing recorded by staff")));
+            Items.Add(new FieldRow(form.Lockable(adminNote, claim?.AdminNotes is { Length: > 0 } a ? a : "Nothing recorded by staff")));
 
         var bankOnInvoice = NeverOfflineField.From(
             new TextField("Bank account on the invoice", claim?.InvoiceBankAccount, false, null,
@@ -474,18 +415,14 @@ public sealed partial class ProfileEditor
         _holdsBankAccount = true;
         Items.Add(new GroupHead("The invoice"));
         Items.Add(new FieldRow(
-            addressedTo.Done(Raldalio.Core.Funding.ClaimRoutingRules.AddressedToLabelFor(
+            form.Lockable(addressedTo, Raldalio.Core.Funding.ClaimRoutingRules.AddressedToLabelFor(
                 claim?.InvoiceAddressedTo ?? Raldalio.Core.Enums.InvoiceAddressedTo.NotSet, ReadsOwnRecord))));
-        Items.Add(new FieldRow(bankOnInvoice.Done(claim?.InvoiceBankAccount is { Length: > 0 } b ? b : "None named on the invoice")));
+        Items.Add(new FieldRow(form.Lockable(bankOnInvoice, claim?.InvoiceBankAccount is { Length: > 0 } b ? b : "None named on the invoice")));
 
         // Only a new claim is warned, since an invoice number that matches the administration
         // hints changes which pot it pays from.
         if (isNew)
-            Items.Add(new LiveNote(() => reference.TryParse(out string r)
-                && Raldalio.Client.Funding.FundingCalc.NamesAnAdministrationInvoice(r, tenant.AdminFee.ReferenceHints)
-                    ? "This invoice number names an administration invoice, so it reads as one and pays " +
-                       "out of that pot, not the service pot it is dated into. Check the number is right."
-                    : null, () => "bad"));
+            Items.Add(new LiveNote(form.ReferenceFinding, () => "bad"));
 
         var invoices = AddFilesItem(claim?.Id, ClaimEntity, ClaimInvoiceCategory, Raldalio.Core.Funding.ClaimRules.FileTypes, "Invoices",
             readOnly
@@ -500,13 +437,13 @@ public sealed partial class ProfileEditor
             "Attach proof of payment", readOnly, () => !advance.IsOn, false, null);
         proof.KeepsStored = !ManagesClaims;
 
-        var claimStatus = new DerivedField("Status", () => ClaimStatusText(claim), null, true);
+        var claimStatus = new DerivedField("Status", form.DerivedStatus, null, true);
         Items.Add(new GroupHead("Status"));
         Items.Add(new FieldRow(claimStatus));
 
         // The footnote is read lazily so it reflects the amount as entered.
         if (isNew)
-            _footnoteRead = () => ClaimFootnote(doc, amount);
+            _footnoteRead = form.AccrualNote;
 
         if (isNew)
             AddClaimPrefillBlock(purpose, purposeLabels, payee, ClaimInvoiceImport.Payees(payees), labels,
@@ -529,6 +466,11 @@ public sealed partial class ProfileEditor
             ? "Adding this claim records the acknowledgement against your login and today's date."
             : $"Acknowledged when the claim was entered, {Stamp(claim.Date)}.", !isNew));
 
+        (form.payees, form.payee, form.purposes, form.purpose, form.from, form.to, form.amount, form.reference)
+            = (payees, payee, purposes, purpose, from, to, amount, reference);
+        (form.addressedTo, form.bankOnInvoice, form.advance, form.note, form.adminNote, form.invoices, form.proof)
+            = (addressedTo, bankOnInvoice, advance, note, adminNote, invoices, proof);
+
         // A read-only claim saves nothing and reports no error, so Save only closes the form.
         if (readOnly)
         {
@@ -539,12 +481,11 @@ public sealed partial class ProfileEditor
 
         // Refusal, money and sheet checks are closures over the live fields, so they judge the
         // values at save time. Sheet checks run only for a new claim.
-        _refuse = () => ClaimRefusal(claim, left, payee, purpose, from, to, amount, reference);
-        _moneyCheck = () => ClaimMoneyCheck(claim, left, amount);
-        _sheetChecks = !isNew ? null : () => ClaimSheetChecksAsync(doc, payees, payee, from, to, amount);
+        _refuse = form.ClaimMissing;
+        _moneyCheck = form.ClaimMoneyCheck;
+        _sheetChecks = !isNew ? null : form.QueueChecksAsync;
         WrapAgencySheetChecks();
-        _commit = () => SaveClaimAsync(documentId, claim, payees, payee, purpose, from, to, amount, reference,
-            addressedTo, bankOnInvoice, advance, note, adminNote, invoices, proof);
+        _commit = form.DoSaveAsync;
         return true;
     }
 

@@ -13,17 +13,17 @@ namespace EvtaRel.UI.Profile.Edit;
 
 partial class ProfileEditor
 {
-	private sealed partial class czn
+	private sealed partial class ServicePeriodDrawer
 	{
 		internal async Task<string> SaveAuthorisationAsync()
 		{
-			ServiceLineListDto line = asaj();
+			ServiceLineListDto line = CurrentLine();
 			if (line is null)
 			{
 				return "Pick the service line this service authorisation belongs to.";
 			}
 			
-			bool newLine = asak();
+			bool newLine = AddsLine();
 			if (newLine)
 			{
 				if (nasc is null || nasc.SelectedIndex < 0)
@@ -70,7 +70,7 @@ partial class ProfileEditor
 				return "The period ends before it starts.";
 			}
 			
-			string refusal = asai.Rule(AuthorisationWeek.Refusal(line, start.Value, end.Value, null, null));
+			string refusal = editor.Rule(AuthorisationWeek.Refusal(line, start.Value, end.Value, null, null));
 			if (refusal is not null)
 			{
 				return refusal;
@@ -86,7 +86,7 @@ partial class ProfileEditor
 				return "The effective date does not read as a date.";
 			}
 			
-			AuthorisationShape shape = asal();
+			AuthorisationShape shape = Shape();
 			decimal weeklyHours = default;
 			if (shape.Hours && !TryDecimal(hours.Value, out weeklyHours))
 			{
@@ -124,7 +124,7 @@ partial class ProfileEditor
 				return refusal;
 			}
 			
-			SupersedePlan plan = asap();
+			SupersedePlan plan = Plan();
 			if (plan.Kind == SupersedeKind.Refused)
 			{
 				return plan.Message;
@@ -132,7 +132,7 @@ partial class ProfileEditor
 			
 			if (plan.Kind == SupersedeKind.Replacing)
 			{
-				refusal = asai.Rule(plan.AdminRule);
+				refusal = editor.Rule(plan.AdminRule);
 				if (refusal is not null)
 				{
 					return refusal;
@@ -140,7 +140,7 @@ partial class ProfileEditor
 			}
 			else
 			{
-				refusal = asai.Rule(AuthorisationContinuity.Refusal(AuthorisationContinuity.Check(start.Value, end.Value, asai.DocumentsOn(line.Id), asai.HoldsOn(line.Id), null)));
+				refusal = editor.Rule(AuthorisationContinuity.Refusal(AuthorisationContinuity.Check(start.Value, end.Value, editor.DocumentsOn(line.Id), editor.HoldsOn(line.Id), null)));
 				if (refusal is not null)
 				{
 					return refusal;
@@ -152,7 +152,7 @@ partial class ProfileEditor
 				return allocationError;
 			}
 			
-			refusal = asai.Rule(FileRefusal(authorisationFiles, true, AuthorisationFileRequired));
+			refusal = editor.Rule(FileRefusal(authorisationFiles, true, AuthorisationFileRequired));
 			if (refusal is not null)
 			{
 				return refusal;
@@ -163,7 +163,7 @@ partial class ProfileEditor
 			{
 				foreach (SupersedeEdit edit in plan.Edits.Where(e => e.InPlace && e.ReducesAllocation))
 				{
-					(string problem, PageService page) = await asai.ReductionOrMoveAsync(plan, edit);
+					(string problem, PageService page) = await editor.ReductionOrMoveAsync(plan, edit);
 					if (problem is not null)
 					{
 						return problem;
@@ -176,7 +176,7 @@ partial class ProfileEditor
 				}
 			}
 			
-			refusal = asai.HoldForOverride();
+			refusal = editor.HoldForOverride();
 			if (refusal is not null)
 			{
 				return refusal;
@@ -184,7 +184,7 @@ partial class ProfileEditor
 			
 			if (plan.Kind == SupersedeKind.Replacing && !newLine)
 			{
-				return await asai.WriteSupersedeAsync(plan, followOn, new CreateServiceDocumentRequest
+				return await editor.WriteSupersedeAsync(plan, followOn, new CreateServiceDocumentRequest
 				{
 					ServiceLineId = line.Id,
 					DocumentType = ServiceDocumentType.ServiceAuthorisation,
@@ -197,7 +197,7 @@ partial class ProfileEditor
 					AnnualAllocation = annualAllocation,
 					PurchaseOrderNumber = purchaseOrder.Blank,
 					Notes = notes.Blank,
-					OverrideRules = asai.Overriding
+					OverrideRules = editor.Overriding
 				});
 			}
 			
@@ -207,7 +207,7 @@ partial class ProfileEditor
 				int lineId = line.Id;
 				if (newLine)
 				{
-					createdLineId = await asai.rnb.CreateServiceLineAsync(new CreateServiceLineRequest
+					createdLineId = await editor.rnb.CreateServiceLineAsync(new CreateServiceLineRequest
 					{
 						ServiceClientId = clientId,
 						ServiceTypeId = line.ServiceTypeId,
@@ -215,12 +215,12 @@ partial class ProfileEditor
 						NascCoordinator = coordinator?.Blank,
 						ReferralDate = referralDate,
 						ReturningPrimaryTeamId = returningTeam?.SelectedId,
-						OverrideRules = asai.Overriding
+						OverrideRules = editor.Overriding
 					});
 					lineId = createdLineId;
 				}
 				
-				int documentId = await asai.rnb.CreateServiceDocumentAsync(new CreateServiceDocumentRequest
+				int documentId = await editor.rnb.CreateServiceDocumentAsync(new CreateServiceDocumentRequest
 				{
 					ServiceLineId = lineId,
 					DocumentType = ServiceDocumentType.ServiceAuthorisation,
@@ -237,16 +237,16 @@ partial class ProfileEditor
 					ExceptionRateReason = exceptionReason,
 					PurchaseOrderNumber = purchaseOrder.Blank,
 					Notes = notes.Blank,
-					OverrideRules = asai.Overriding
+					OverrideRules = editor.Overriding
 				});
 				
-				string fileError = await asai.FlushFilesAsync(documentId);
+				string fileError = await editor.FlushFilesAsync(documentId);
 				if (fileError is not null)
 				{
-					return await asai.RollBackAsync(documentId, fileError, createdLineId);
+					return await editor.RollBackAsync(documentId, fileError, createdLineId);
 				}
 				
-				asai.QueueNextService();
+				editor.QueueNextService();
 				return null;
 			}
 			catch (Exception failure)
@@ -257,7 +257,7 @@ partial class ProfileEditor
 					{
 						using (Continuation.Begin())
 						{
-							await asai.rnb.DeleteServiceLineAsync(createdLineId);
+							await editor.rnb.DeleteServiceLineAsync(createdLineId);
 						}
 					}
 					catch (Exception removal)
@@ -266,7 +266,7 @@ partial class ProfileEditor
 					}
 				}
 				
-				return asai.Refused(failure);
+				return editor.Refused(failure);
 			}
 		}
 	}
