@@ -118,7 +118,8 @@ public sealed class App : Application
         OfflineHostRegistration.AddOfflineHost(services, configuration);
         ClientVersion.AddProbeClient(services, configuration);
 
-        services.AddSingleton<IRecordPopout, RecordPopoutService>();
+        // RecordPopoutService (IRecordPopout) is registered here once RecordWindow builds: it waits on the profile editor
+        // (RecordWindowRoot shows ProfileEditWindowView); until then AddEvtaRelUi's NoRecordPopout stands in.
         services.AddSingleton<IUpdateService, VelopackUpdateService>();
         services.AddSingleton<IFileOpener, ShellFileOpener>();
         services.AddSingleton<IMailDrafter, ShellMailDrafter>();
