@@ -9,6 +9,15 @@ namespace Raldalio.Client;
 /// </summary>
 public static class JournalPhotoSend
 {
+    /// <summary>What a journal send that threw fell short on: the entry itself, or only its photos (the entry landed).</summary>
+    public enum Failure { Entry, Photos }
+
+    /// <summary>
+    /// What <paramref name="thrown"/> fell short on. The service's answer names no failure of the photos alone (no code,
+    /// no status), so every failure is the entry's own until it does.
+    /// </summary>
+    public static Failure Of(Exception thrown) => Failure.Entry;
+
     /// <summary>A photo chosen for an entry and not sent yet: its name, type, bytes as base64 and size.</summary>
     public sealed record Picked(string Name, string ContentType, string Base64, long Size);
 

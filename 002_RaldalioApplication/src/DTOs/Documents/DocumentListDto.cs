@@ -29,4 +29,6 @@ public record DocumentListDto(
     Guid? VerifiedBy = null,
     string? VerifiedByName = null,
     // Whether the current user is the one who uploaded (for "Filed by You" indicator)
-    bool FiledByYou = false);
+    bool FiledByYou = false,
+    // How deep in its record the file is attached: 0 for the record itself, above 0 for a file of one of its items
+    int AttachmentLevel = 0);

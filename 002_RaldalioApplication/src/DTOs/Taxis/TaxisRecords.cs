@@ -3,7 +3,7 @@ namespace Raldalio.Application.DTOs.Taxis;
 public sealed class TaxiConfirmationDto
 {
     public string ContentType { get; set; } = string.Empty;
-    public int DocumentId { get; set; }
+    public Guid DocumentId { get; set; }
     public string FileName { get; set; } = string.Empty;
     public int FileSize { get; set; }
     public DateTime UploadedAt { get; set; }

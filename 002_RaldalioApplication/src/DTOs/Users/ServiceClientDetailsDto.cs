@@ -14,6 +14,8 @@ public class ServiceClientDetailsDto
     public string? SWNNumber { get; set; }
     public List<int> DisabilityIds { get; set; } = new();
     public List<string> Disabilities { get; set; } = new();
+    /// <summary>The note written against a disability the client holds, by disability id.</summary>
+    public Dictionary<int, string> DisabilityComments { get; set; } = new();
     public int? LeadSupportWorkerId { get; set; }
     public string? LeadSupportWorkerName { get; set; }
     public int? PrimaryDisabilityId { get; set; }

@@ -195,6 +195,8 @@ public class UpdateUserRequest
     // Disability assignments
     public int? PrimaryDisabilityId { get; set; }
     public List<int>? DisabilityIds { get; set; }
+    /// <summary>The note on each disability, in the order of DisabilityIds.</summary>
+    public List<string>? DisabilityComments { get; set; }
 
     // Health condition assignments
     public List<int>? ConditionIds { get; set; }

@@ -227,6 +227,7 @@ public static class CopyFieldClassification
         {
             rules.Add(Withheld(people, member, NeverFilled));
         }
+        rules.Add(Withheld(people, nameof(ServiceClientDetailsDto.DisabilityComments), "Free-text notes on a disability: the copy holds the disabilities alone."));
         rules.AddRange(Mirror(people, typeof(CopyHealth),
             nameof(ServiceClientDetailsDto.PrimaryDisabilityId), nameof(ServiceClientDetailsDto.PrimaryDisabilityName),
             nameof(ServiceClientDetailsDto.DisabilityIds), nameof(ServiceClientDetailsDto.Disabilities),

@@ -114,7 +114,7 @@ public sealed partial class ProfileEditor
 
             try
             {
-                await rnb.CreateOrUpdateContactAsync(request);
+                await CreateOrUpdateContactAsync(rnb, request);
                 return null;
             }
             catch (Exception ex) { return Refused(ex); }
@@ -220,6 +220,53 @@ public sealed partial class ProfileEditor
 
         _commit = () => RemoveContactAsync(rnb, user.Id, contact.Id);
         return true;
+    }
+
+    /// <summary>One contact as the contact form sends it; ContactId 0 adds a contact.</summary>
+    private sealed record CreateContactRequest(int UserId, int ContactId, string Name, RelationshipType? Relationship,
+        string? RelationshipOther, string? MobilePhone, string? WorkPhone, string? HomePhone, string? Email,
+        bool IsEmergencyContact, bool IsPrimaryContact, bool HasDecisionMakingAuthority, string? Notes, string? MailMerges);
+
+    /// <summary>
+    /// Writes one contact through the service's whole-list save: the person's contacts are read afresh, the one
+    /// named is replaced (or added), and one emergency and one primary contact are kept.
+    /// </summary>
+    private static async Task CreateOrUpdateContactAsync(IRaldalioApiClient api, CreateContactRequest r)
+    {
+        var all = (await api.GetUserByIdAsync(r.UserId))?.Contacts ?? throw new InvalidOperationException("This person's record could not be read.");
+        var target = r.ContactId == 0 ? null : all.FirstOrDefault(c => c.Id == r.ContactId);
+        if (target is null) all.Add(target = new ContactDto());
+        target.Name = r.Name;
+        target.Relationship = r.Relationship ?? RelationshipType.Unspecified;
+        target.RelationshipOther = r.RelationshipOther;
+        target.MobilePhone = r.MobilePhone;
+        target.WorkPhone = r.WorkPhone;
+        target.HomePhone = r.HomePhone;
+        target.Email = r.Email;
+        target.IsEmergencyContact = r.IsEmergencyContact;
+        target.IsPrimaryContact = r.IsPrimaryContact;
+        target.HasDecisionMakingAuthority = r.HasDecisionMakingAuthority;
+        target.Notes = r.Notes;
+        target.MailMerges = r.MailMerges;
+        foreach (var other in all.Where(c => c != target))
+        {
+            if (r.IsEmergencyContact) other.IsEmergencyContact = false;
+            if (r.IsPrimaryContact) other.IsPrimaryContact = false;
+        }
+        await api.SaveContactsAsync(r.UserId, all);
+    }
+
+    /// <summary>Removes one contact: the rest of the person's contacts, read afresh, are saved back without it.</summary>
+    private async Task<string?> RemoveContactAsync(IRaldalioApiClient api, int userId, int contactId)
+    {
+        try
+        {
+            var all = (await api.GetUserByIdAsync(userId))?.Contacts ?? throw new InvalidOperationException("This person's record could not be read.");
+            all.RemoveAll(c => c.Id == contactId);
+            await api.SaveContactsAsync(userId, all);
+            return null;
+        }
+        catch (Exception ex) { return Refused(ex); }
     }
 
     public string? ReferralScope { get; private set; }

@@ -373,7 +373,7 @@ public sealed partial class ProfileEditor
         var lines = _serviceLines.Select(ClientServicesRules.EndLine).ToList();
         var before32 = true;
         var decision = ClientServiceEndRules.Assess(
-            lines, before32, user.Status is UserStatus.InService ? user.TerminationDate ?? user.TerminatedAt : null,
+            lines, before32, user.Status is UserStatus.ServiceEnded ? user.TerminationDate ?? user.TerminatedAt : null,
             Raldalio.Core.Time.NzClock.Today);
         // When the decision is not offered, no page is built and the caller gets false.
         if (!decision.IsOffered) return false;

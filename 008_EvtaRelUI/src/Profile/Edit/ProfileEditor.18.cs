@@ -259,15 +259,15 @@ public sealed partial class ProfileEditor
         Changed?.Invoke();
     }
 
-    static readonly AlertType[] AlertKinds = [AlertType.Allergy, AlertType.Medical, AlertType.Behaviour, AlertType.DoNotDischarge, AlertType.DoNotRead, AlertType.General];
+    static readonly AlertType[] AlertKinds = [AlertType.Allergy, AlertType.Medical, AlertType.Behavioural, AlertType.Safety, AlertType.ContactRestriction, AlertType.Deescalation, AlertType.Risk, AlertType.Other];
     static readonly string[] YesNo = ["Yes", "No"];
     static readonly string[] ArrivalLabels = ["Direct credit", "Cash", "Cheque", "Something else"];
     static readonly FundsArrivalMethod[] ArrivalMethods = [FundsArrivalMethod.DirectCredit, FundsArrivalMethod.Cash, FundsArrivalMethod.Cheque, FundsArrivalMethod.Other];
-    static readonly DepositExitOutcome[] ExitOutcomes = [DepositExitOutcome.WithClient, DepositExitOutcome.Used, DepositExitOutcome.ReturnedToFund];
+    static readonly DepositExitOutcome[] ExitOutcomes = [DepositExitOutcome.RefundedToClient, DepositExitOutcome.TransferredToAnotherProvider, DepositExitOutcome.RetainedByWrittenAgreement];
     internal static readonly ReasonForExit[] ExitReasons =
-        [ReasonForExit.PersonPlaceChanged, ReasonForExit.TransitionWorker, ReasonForExit.TransitionOldAge,
-         ReasonForExit.PersonPassedAway, ReasonForExit.Hospitalisation, ReasonForExit.InActivity,
-         ReasonForExit.ByChoice, ReasonForExit.CarerReasons, ReasonForExit.OrgCommissionedClosure];
+        [ReasonForExit.OutcomesAchieved, ReasonForExit.MovedOutOfRegion, ReasonForExit.NotEngaging,
+         ReasonForExit.ServiceNoLongerMeetsTheNeeds, ReasonForExit.ChangeOfProviders, ReasonForExit.NotHappyWithService,
+         ReasonForExit.ClientDeath, ReasonForExit.NotTheRightService, ReasonForExit.CancelledByClient];
     static readonly AllergySeverity[] SeverityValues =
         [AllergySeverity.Mild, AllergySeverity.Moderate, AllergySeverity.Severe, AllergySeverity.LifeThreatening];
     static readonly Dictionary<string, string> DroppedTypes = new(StringComparer.OrdinalIgnoreCase)
@@ -292,8 +292,8 @@ public sealed partial class ProfileEditor
     ];
     static readonly IReadOnlyList<string> PoliceCheckOptions =
         ["Not recorded", "Valid", "Expired", "Pending"];
-    static readonly PaymentInformationType[] SelfTypes = [PaymentInformationType.Bank, PaymentInformationType.Cash];
-    static readonly Frequency[] PayFrequencies = [Frequency.PerDay, Frequency.PerWeek, Frequency.PerFortnight];
+    static readonly PaymentInformationType[] SelfTypes = [PaymentInformationType.ReimbursementAccount, PaymentInformationType.DefaultAccount];
+    static readonly Frequency[] PayFrequencies = [Frequency.Hourly, Frequency.Weekly, Frequency.Fortnightly];
     public static readonly IReadOnlyList<string> PersonDocumentTypes =
         [".pdf", ".doc", ".docx", ".odt", ".xls", ".xlsx", ".xlsm", ".xlsb", ".csv", ".txt",
          ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".webp"];

@@ -18,23 +18,53 @@ public sealed partial class ProfileEditor
     /// Chips over the teams on offer, with the primary team chosen beside them.
     /// Returns the save step, which answers with an error to show or null.
     /// </summary>
+    private const string PrimaryTeam = "Primary team";
+
+    /// <summary>
+    /// Opens the teams form: the teams on offer are read first, so the save step is held until
+    /// they are in; a read that fails, or lands after another form was built, leaves the form as it is.
+    /// </summary>
+    private bool BuildTeams(UserDetailDto user)
+    {
+        var serial = BuildSerial;
+        Func<Task<string>> save = null;
+        SetHead("Teams", null, null);
+        _commit = () => save is null ? Task.FromResult("The teams are still being read. Try again in a moment.") : save();
+        _ = ReadAsync();
+        return true;
+
+        async Task ReadAsync()
+        {
+            try
+            {
+                var ready = await Teams(user);
+                if (serial != BuildSerial) return;
+                save = ready;
+                Changed?.Invoke();
+            }
+            catch (Exception ex)
+            {
+                if (serial == BuildSerial) { Failure = Said(ex); FailureKind = ProfileFailure.Refusal; Changed?.Invoke(); }
+            }
+        }
+    }
+
     private async Task<Func<Task<string>>> Teams(UserDetailDto user)
     {
-        var options = (await _api.GetUserTeamOptionsAsync())
+        var options = (await _api.GetTeamsAsync()).Where(t => t.IsActive && !t.IsSystemTeam)
             .Select(t => (t.Id, t.Name)).ToList();
         // Teams the user already holds but that are no longer offered are added, so saving does
         // not silently remove them.
         options.AddRange(user.Teams.Where(ut => options.All(o => o.Item1 != ut.TeamId))
                                    .Select(ut => (ut.TeamId, ut.TeamDescription)).ToList());
 
-        var chips = new ChipsField("Teams");
-        chips.Options = options
+        var chips = new ChipsField("Teams", options
             .Select(t => new ChipOption(t.Item1, t.Item2, user.Teams.Any(ut => ut.TeamId == t.Item1)))
-            .ToList();
+            .ToList());
 
         // "None" sits first, so a primary team named "None" cannot be told apart from no primary.
         var primary = new SelectField(PrimaryTeam,
-            Enumerable.Repeat("None", 1).Concat(options.Select(t => t.Item2)).ToList(), true);
+            Enumerable.Repeat("None", 1).Concat(options.Select(t => t.Item2)).ToList(), required: true);
         var currentPrimary = user.Teams.FirstOrDefault(t => t.IsPrimary);
         if (currentPrimary != null)
         {

@@ -19,6 +19,13 @@ public sealed partial class ProfileEditor
 {
     private sealed partial class JournalResubmitScope
     {
+        public ProfileEditor editor;
+        public UserDetailDto user;
+        public JournalReviewDetailDto entry;
+        public SelectField type;
+        public AreaField text;
+        public AreaField note;
+
         internal async Task<string?> SaveAsync()
         {
             if (text.Blank == null) return "Write what happened.";
@@ -263,7 +270,7 @@ public sealed partial class ProfileEditor
         /// A saved record splits to IRD when it is an individual or already pays IRD, whatever the
         /// route rules say.
         /// </summary>
-        internal bool SplitsToIrd() => chosen() && (isNew ? PayeeRouteRules.SplitsToIrd(route(), lookup.FoundIsPerson) : record.PayeeKind == PayeeKind.Individual || record.PayIRD);
+        internal bool SplitsToIrd() => chosen() && (isNew ? PayeeRouteRules.SplitsToIrd(route(), lookup.FoundIsPerson) : record.PayeeKind == PayeeKind.Person || record.PayIRD);
         internal bool ShowsContractorDetails() => isContractor() && !isBureau();
         internal bool IsChosenNotBureau() => chosen() && !isBureau();
         internal bool ShowsGstRegistered() => isContractor() && editor.CanSetGstRegistered;
@@ -286,8 +293,8 @@ public sealed partial class ProfileEditor
         internal string ChosenIrdPrint() => ProfileEditor.PrintedOrNotRecorded(ChosenIrd());
         internal string TaxCode() => IrdNumberRules.IncomeTaxCode(today);
         internal bool PaysIrd() => withholds() && payIrd.Selected == "Yes";
-        internal bool NeedsDeclaration() => isContractor() && (isNew ? PayeeRouteRules.NeedsDeclaration(route(), lookup.FoundIsPerson) : record?.PayeeKind == PayeeKind.Individual);
-        internal bool IsNotArchived() => chosen() && record?.ReviewStatus != PaymentReviewStatus.Archived;
+        internal bool NeedsDeclaration() => isContractor() && (isNew ? PayeeRouteRules.NeedsDeclaration(route(), lookup.FoundIsPerson) : record?.PayeeKind == PayeeKind.Person);
+        internal bool IsNotArchived() => chosen() && record?.IsArchived != true;
         internal bool ShowsPayeeDetails() => isMatch() || (lookup is null && !isSelf());
         /// <summary>
         /// While the lookup is still reading, this placeholder replaces the value. Afterwards a
@@ -313,14 +320,14 @@ public sealed partial class ProfileEditor
         /// resolves to the first entry of SelfTypes. Other payees keep the saved type, and a new
         /// non-self payee is treated as a reimbursement.
         /// </summary>
-        internal PaymentInformationType ChosenType() => isSelf() ? ProfileEditor.SelfTypes[Math.Max(0, selfType.SelectedIndex)] : record?.Type ?? PaymentInformationType.Reimbursement;
+        internal PaymentInformationType ChosenType() => isSelf() ? ProfileEditor.SelfTypes[Math.Max(0, selfType.SelectedIndex)] : record?.Type ?? PaymentInformationType.ReimbursementAccount;
         internal bool HasOtherDefault() => editor._payments.Any(IsOtherDefault);
         /// <summary>
         /// Counts only live Payment arrangements, skipping the one being edited, so editing the
         /// current default never reports itself as another default. When record is null, every live
         /// Payment counts.
         /// </summary>
-        internal bool IsOtherDefault(PaymentArrangementDto p) => p is { Type: PaymentInformationType.Payment, IsArchived: false } && p.Id != record?.Id;
+        internal bool IsOtherDefault(PaymentArrangementDto p) => p is { Type: PaymentInformationType.DefaultAccount, IsArchived: false } && p.Id != record?.Id;
         /// <summary>
         /// The demotion warning takes priority over the review-status line whenever saving this
         /// type would push another default account down to a reimbursement.

@@ -17,6 +17,26 @@ public sealed partial class ProfileEditor
 
   private sealed partial class AddressDrawer
     {
+    public ProfileEditor arxn = null!;
+    public UserDetailDto? user;
+    public MeetingPlaceDto? place;
+    public bool isNew;
+    public SelectField type = null!;
+    public MeetingPlaceAddressType?[]? typeValues;
+    public TextField name = null!;
+    public AddressField address = null!;
+    public TextField line2 = null!;
+    public LockedField region = null!;
+    public LockedField district = null!;
+    public AreaField notes = null!;
+    public SelectField isDefault = null!;
+    public bool changesCodes;
+    public List<CodeEntry> codes = [];
+    // The form as it opened, serialised, to tell an unchanged address from a changed one.
+    public string? opened;
+    // Lays the form out again after the codes change.
+    public Action arxs = null!;
+
     internal MeetingPlaceRequest Request()
       {
       RegionDto? pickedRegion = arxn._regions.FirstOrDefault(r => r.Name == region.Value);
@@ -27,7 +47,7 @@ public sealed partial class ProfileEditor
 
       return new MeetingPlaceRequest
         {
-        AddressType = type.SelectedIndex >= 0 ? typeValues![type.SelectedIndex] ?? MeetingPlaceAddressType.SingleColumn : MeetingPlaceAddressType.SingleColumn,
+        AddressType = type.SelectedIndex >= 0 ? typeValues![type.SelectedIndex] ?? MeetingPlaceAddressType.Resident : MeetingPlaceAddressType.Resident,
         Name = name.Value.Trim(),
         AddressLine1 = address.Line1,
         AddressLine2 = line2.Blank,
@@ -55,13 +75,13 @@ public sealed partial class ProfileEditor
 
       // Save the address first, and for a new place take the id it comes back with.
       int placeId = isNew
-        ? await arxn._profile.CreateMeetingPlaceAsync(user!.Id, request)
+        ? await arxn.rnb.CreateMeetingPlaceAsync(user!.Id, request)
         : place!.Id;
 
       // An existing place is updated only when the request serialises differently from the
       // snapshot in opened, so an unchanged address makes no update call.
       if (!isNew && JsonSerializer.Serialize(request) != opened)
-        await arxn._profile.UpdateMeetingPlaceAsync(placeId, request);
+        await arxn.rnb.UpdateMeetingPlaceAsync(placeId, request);
 
       // The codes are also sent when the list is now empty but the place had codes before. That
       // way removing every code still saves an empty set.
@@ -77,7 +97,7 @@ public sealed partial class ProfileEditor
           }
 
         // The complete set, in order.
-        await arxn._profile.SaveAccessCodesAsync(placeId, new SaveAccessCodesRequest
+        await arxn.rnb.SaveAccessCodesAsync(placeId, new SaveAccessCodesRequest
           {
           Codes = codes.Select(c => new AccessCodeInput
             {
@@ -173,7 +193,7 @@ public sealed partial class ProfileEditor
       // The contact is also compared as it was loaded. Asks weighs both matches along with the old
       // and new primary flags, and a new contact counts as no match.
       ClientOwnContact.Match asReturned = contact is null
-        ? ClientOwnContact.Match.No
+        ? ClientOwnContact.Match.None
         : ClientOwnContact.Compare(
             contact.Name,
             [contact.MobilePhone, contact.WorkPhone, contact.HomePhone], contact.Email,
@@ -246,7 +266,7 @@ public sealed partial class ProfileEditor
         }
 
       // The whole list is sent, including contacts this drawer did not touch.
-      await editor._profile.SaveContactsAsync(user.Id, all);
+      await editor.rnb.SaveContactsAsync(user.Id, all);
       return null;
       }
     }
@@ -277,7 +297,7 @@ public sealed partial class ProfileEditor
         IsEmergencyContact = c.IsEmergencyContact, IsPrimaryContact = c.IsPrimaryContact, Notes = c.Notes,
         }).ToList();
 
-      await editor._profile.SaveContactsAsync(user.Id, remaining);
+      await editor.rnb.SaveContactsAsync(user.Id, remaining);
       return null;
       }
     }
@@ -342,7 +362,7 @@ public sealed partial class ProfileEditor
 
       try
         {
-        await editor._profile.CreateServiceLineAsync(new CreateServiceLineRequest
+        await editor.rnb.CreateServiceLineAsync(new CreateServiceLineRequest
         {
         ServiceClientId = clientId,
         ServiceTypeId = picked.Id,

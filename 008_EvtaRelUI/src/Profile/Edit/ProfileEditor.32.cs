@@ -67,6 +67,9 @@ public sealed class FilesField : EditItem
     /// <summary>Collects every category no named group keeps.</summary>
     public bool CatchAll { get; init; }
 
+    /// <summary>Whether the field takes files for the record itself only (attachment level 0), leaving the files of its items out.</summary>
+    public bool AcceptsAudience { get; init; }
+
     /// <summary>The categories this field's box shows - <c>null</c> or empty shows every category.</summary>
     public IReadOnlyList<string>? OnlyCategories { get; set; }
 

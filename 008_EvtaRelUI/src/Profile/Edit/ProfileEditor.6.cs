@@ -149,7 +149,7 @@ public sealed partial class ProfileEditor
             TagWhen = () => branch!.SelectedIndex != 2,
         };
         Items.Add(new FieldRow(outcomes, null) { When = () => branch!.SelectedIndex != 2 });
-        Items.Add(new LiveNote(() => Rule(Raldalio.Core.Services.ServiceExitRules.OutcomesRule(outcomes.Blank, branch.SelectedIndex != 2)), () => "warn"));
+        Items.Add(new LiveNote(() => Rule(Raldalio.Core.Services.ServiceExitRules.OutcomesRule(branch.SelectedIndex == 2 ? ReasonForExit.AddedInError : branch.SelectedIndex == 1 ? ReasonForExit.TransferringService : reason.SelectedIndex < 0 ? null : ExitReasons[reason.SelectedIndex], outcomes.Blank)), () => "warn"));
 
         AddFilesItem(correcting?.Id, ServiceDocumentEntity, ServiceDocumentCategory,
             null, "Files", "Nothing attached. Attach the NASC's letter or the exit paperwork if there is one.",
@@ -509,4 +509,7 @@ public sealed partial class ProfileEditor
                 : "Opens the exit email in your mail program, addressed to the NASC. Send it before you approve.",
             drafter => NascExitEmailAsync(drafter, line, stamped));
     }
+
+    private Task<(string Message, string Kind)> NascExitEmailAsync(EvtaRel.UI.Services.IMailDrafter drafter, ServiceLineListDto line, bool stamped) =>
+        new ExitMail { editor = this, line = line, stamped = stamped }.DraftAsync(drafter);
 }

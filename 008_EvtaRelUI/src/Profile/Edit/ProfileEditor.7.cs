@@ -25,7 +25,7 @@ public sealed partial class ProfileEditor
             var listed = await rnb.GetDocumentsForEntityAsync(entity, documentId.ToString());
             // Narrowed to this exact document only when every field sharing the read is tied to
             // one; a single field without ForDocument keeps the whole entity list for all of them.
-            if (groups.All(g => g.ForDocument.HasValue)) listed = listed.Where(d => d.DocumentId == documentId).ToList();
+            if (groups.All(g => g.DocumentId.HasValue)) listed = listed.Where(d => d.EntityId == documentId.ToString()).ToList();
             // Likewise, only level 0 attachments are kept when every field in the group accepts an
             // audience.
             if (groups.All(g => g.AcceptsAudience)) listed = listed.Where(d => d.AttachmentLevel == 0).ToList();
@@ -322,9 +322,10 @@ public sealed partial class ProfileEditor
             if (picker.SelectedIndex < 0) return "Pick a condition.";
             // The kept entries come without the one being edited, so the picked condition replaces
             // it instead of adding beside it.
-            var kept = ClientHealthRules.DisabilityEntriesKeep(held, client, lookup, adding);
-            kept.Add(new HealthEntryDto { DisabilityId = offered[picker.SelectedIndex].Id });
-            request.HealthEntries = kept.Select(HealthEntryInputMapper.ToInput).ToList();
+            var kept = held.Where(e => adding || e.DisabilityId != lookup).Select(e => e.DisabilityId).ToList();
+            kept.Add(offered[picker.SelectedIndex].Id);
+            // Only this card's list is sent; the other list on the request is left alone.
+            if (isMental) request.MentalHealthIds = kept; else request.ConditionIds = kept;
             return null;
         };
         return true;

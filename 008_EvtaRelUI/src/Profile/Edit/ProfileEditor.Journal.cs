@@ -19,6 +19,50 @@ namespace EvtaRel.UI.Profile.Edit;
 public sealed partial class ProfileEditor
 {
     /// <summary>
+    /// Opens "new" (the composer over the goals SetJournalComposer gave) or "return:{id}" (the entry
+    /// SetJournalReturn gave, rewritten and sent again); false when what it needs was not given.
+    /// </summary>
+    private bool BuildJournal(UserDetailDto user, string what)
+    {
+        var type = new SelectField("Type", JournalTypes.Select(t => t.Label).ToList(), required: true);
+        if (what == "new")
+        {
+            if (_journalComposer is not { Goals.Count: > 0 } composer) return false;
+            Eyebrow = "Journal";
+            SaveLabel = "Add entry";
+            SetHead("Add journal entry");
+            _journalKey = Guid.NewGuid();
+            var goal = new SelectField("Goal", composer.Goals.Select(g => g.Text).ToList(), required: true);
+            var entry = new AreaField("Entry", null, null, true) { Verbatim = true };
+            var photos = new JournalPhotosItem(() => Changed?.Invoke());
+            var save = JournalComposer(user, composer.Goals, null, goal, type, entry, photos);
+            _commit = () => save();
+            return true;
+        }
+        if (!what.StartsWith("return:", StringComparison.Ordinal) || _journalReturn is not { } returned
+            || !int.TryParse(what["return:".Length..], out var id) || returned.JournalId != id) return false;
+        Eyebrow = "Journal";
+        SaveLabel = "Send again";
+        SetHead("Rewrite journal entry", returned.Goal);
+        var scope = new JournalResubmitScope
+        {
+            editor = this,
+            user = user,
+            entry = returned,
+            type = type,
+            text = new AreaField("Entry", returned.Text, null, true) { Verbatim = true },
+            note = new AreaField("Note to the reviewer", null, "Optional."),
+        };
+        if (returned.Thread.Count > 0) Items.Add(new JournalThreadItem(returned));
+        JournalReview(returned, type, ReturnLine(returned));
+        Items.Add(new FieldRow(scope.text, null));
+        Items.Add(new FieldRow(scope.note, null));
+        WireFields();
+        _commit = scope.SaveAsync;
+        return true;
+    }
+
+    /// <summary>
     /// Lays out the composer and returns its save step, which answers with an
     /// error to show or null once the entry is written.
     /// </summary>

@@ -260,6 +260,10 @@ namespace EvtaRel.UI.Profile.Edit
 				hint: "The country that issued it.");
 			var issued = new DateField("Issued", staff?.IdentityDocumentIssued);
 			var expiry = new DateField("Expires", staff?.IdentityDocumentExpiry);
+			// The issuing country picked, by name, when it is not New Zealand; "Not set" sits before the names.
+			string? ForeignPassportCountry(List<string> names) =>
+				issuingField.SelectedIndex > 0 && Countries.Find(names[issuingField.SelectedIndex - 1]) is { Code: not "NZL" } country
+					? country.Name : null;
 
 			Items.Add(new FieldRow(type));
 			// Index 0 is the passport segment and index 1 the birth certificate; the issuing
@@ -304,6 +308,12 @@ namespace EvtaRel.UI.Profile.Edit
 			return true;
 		}
 
+		/// <summary>Said once the passport number on the visa is changed: the Passport card holds the same number, so
+		/// saving here changes (or clears) it there too.</summary>
+		private static string? VisaNoticeLine(string value, bool changed) => !changed ? null
+			: value.Trim().Length > 0 ? "Saving changes the passport number on the Passport card too."
+			: "Saving clears the passport number on the Passport card too.";
+
 		/// <summary>The visa notice when the passport on file is from another country.</summary>
 		public static string ForeignPassportLine(string country) =>
 			$"The passport is from {country}. Drop the visa enquiry (VisaView) result here, or fill in the status.";
@@ -341,8 +351,8 @@ namespace EvtaRel.UI.Profile.Edit
 			// The passport and expiry row shows only for a status whose expiry matters; the expiry
 			// is still parsed and sent when the row is hidden.
 			Items.Add(new FieldRow(visaPassport, visaExpiry) { When = () =>
-				statusField.SelectedIndex >= 0 && RightToWork.ExpiryMatters(
-					RightToWork.Choices[statusField.SelectedIndex], hasAVisa: true) });
+				statusField.SelectedIndex >= 0 && !RightToWork.WorksIndefinitely(
+					RightToWork.Choices[statusField.SelectedIndex]) });
 			_credentialForm = new CredentialForm(Reference: visaPassport, LicenceClass: null, Outcome: null,
 				Checked: null, Expires: visaExpiry, Issued: null,
 				Country: null, DocumentType: null, Status: statusField, BirthCertificateNumber: null);

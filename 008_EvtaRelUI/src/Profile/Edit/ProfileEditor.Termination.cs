@@ -103,10 +103,10 @@ public sealed partial class ProfileEditor
             if (reason.SelectedIndex < 0) return "Choose why the request is being withdrawn.";
             try
             {
-                await rnb.WithdrawTerminationAsync(u.Id, new WithdrawTerminationRequest
+                await rnb.CancelTerminationAsync(u.Id, new CancelTerminationRequest
                 {
-                    TerminationWithdrawalReason = TerminationWithdrawalReasons.All[reason.SelectedIndex],
-                    TerminationWithdrawalNote = note.Value.Length == 0 ? null : note.Value,
+                    Reason = TerminationWithdrawalReasons.All[reason.SelectedIndex],
+                    Note = note.Value.Length == 0 ? null : note.Value,
                 });
                 return null;
             }

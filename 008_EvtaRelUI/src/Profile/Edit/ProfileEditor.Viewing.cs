@@ -244,39 +244,17 @@ public sealed partial class ProfileEditor
         Items.Add(new FieldRow(why, null));
         Items.Add(new FieldRow(told, null));
         Items.Add(new GroupHead("What changes", null));
-        Items.Add(new FieldRow(
-            new DerivedField("The booking", () => Raldalio.Client.Profile.TaxiRules.CancelHowDescribed(
-                booking,
-                later,
-                halves,
-                whichTaxi.Selected,
-                String.IsNullOrWhiteSpace(why.Selected) ? null : why.Selected,
-                7),
-                null, false), null));
-
-        _commit = async () =>
+        var cancel = new TaxiCancellation
         {
-            // The reason number sent is the chosen reason's one-based place in CancelReasons, so
-            // the first reason is 1. With no reason chosen, or one not in the list, IndexOf gives
-            // -1 and 7 is sent, the same number the preview below passes.
-            var work = Raldalio.Client.Profile.TaxiRules.DescribeCancel(
-                booking,
-                later,
-                halves,
-                whichTaxi.Selected,
-                String.IsNullOrWhiteSpace(why.Selected) ? null : why.Selected,
-                System.Array.IndexOf(
-                    Raldalio.Client.Profile.TaxiRules.CancelReasons.ToArray(),
-                    why.Selected ?? String.Empty) is var at and >= 0 ? at + 1 : 7,
-                Raldalio.Client.Profile.TaxiRules.Told.First(t => t.Item1 == told.Selected).Item2);
-            // The cancel goes through the roster's CancelAsync; a null Error is not yet success,
-            // because the roster may instead have recorded a Failure, which is turned into words
-            // here. Null from this delegate means the cancel landed.
-            var result = await _taxis!.CancelAsync(booking.Id, work);
-            return result.Error ?? (_taxis.Failure is { } failure
-                ? Raldalio.Client.Profile.TaxiRules.Explain(failure)
-                : null);
+            booking = booking, later = later, which = which, halves = halves,
+            whichTaxi = whichTaxi, why = why, told = told, editor = this,
         };
+        Items.Add(new FieldRow(
+            new DerivedField("The booking", cancel.Outcome, null, false), null));
+
+        // The cancel goes through the service's CancelTaxiBookingAsync, with the reason and the
+        // company's answer checked first; null means the cancel landed.
+        _commit = cancel.CancelAsync;
         return true;
     }
 
@@ -300,7 +278,7 @@ public sealed partial class ProfileEditor
             confirmation.UploadedAt,
             System.Guid.Empty,
             null,
-            global::ValraNix.DocumentStorage.Enums.DocumentAccessLevel.User,
+            global::ValraNix.DocumentStorage.Enums.DocumentAccessLevel.Normal,
             null,
             false,
             null,
