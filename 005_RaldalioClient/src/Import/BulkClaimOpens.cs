@@ -8,7 +8,7 @@ public enum BulkClaimOpens
     ChooseAuthorisation,
     Form,
     Funding,
-    Match,
-    Choose,
-    Client,
+    Match = MatchClient,
+    Choose = ChooseAuthorisation,
+    Client = Funding,
 }

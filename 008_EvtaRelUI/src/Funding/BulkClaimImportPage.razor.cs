@@ -499,6 +499,64 @@ public partial class BulkClaimImportPage : ComponentBase, IDisposable
         _choosing = true;
     }
 
+    /// <summary>
+    /// The drawer's Continue. In the choice, the picked service authorisation is settled on the row
+    /// and the form opens on it. In the matching, the row's file is read again against the picked
+    /// client, and the row goes on as that reading says: to the form, to the choice, or to its note.
+    /// </summary>
+    async Task ContinueMatchAsync()
+    {
+        if (_matchRow is not { } row || _pickedId is not { } picked || _opening)
+        {
+            return;
+        }
+
+        if (_choosing)
+        {
+            if (row.Choices.FirstOrDefault(c => c.DocumentId == picked) is not { } chosen)
+            {
+                return;
+            }
+            row.Authorisation = chosen;
+            row.Status = row.PayeeId is null ? BulkClaimStatus.CheckPayee : BulkClaimStatus.Ready;
+            row.Note = row.PayeeId is null ? BulkClaimRules.CheckPayeeNote(row.PayeeName, _mayAddPayee) : BulkClaimRules.ReadyNote;
+            ResetMatch();
+            await OpenFormAsync(row);
+            return;
+        }
+
+        if (!Session.Files.TryGetValue(row, out var bytes))
+        {
+            _continueNote = "The file is no longer held. Remove the row and drop the file again.";
+            return;
+        }
+
+        BulkClaimRow matched;
+        _opening = true;
+        _continueNote = null;
+        try
+        {
+            matched = await NewQueue().RematchAsync(row, bytes, picked);
+        }
+        catch (Exception ex)
+        {
+            _continueNote = $"The file could not be matched to that client. {ex.ToUserMessage()}";
+            return;
+        }
+        finally
+        {
+            _opening = false;
+        }
+
+        // The matched row takes the old one's place, and its file goes with it.
+        Session.Files.Remove(row);
+        Session.Files[matched] = bytes;
+        Session.Rows = BulkClaimRules.InReadingOrder(Session.Rows.Select(r => ReferenceEquals(r, row) ? matched : r));
+        BulkClaimRules.MarkRepeats(Session.Rows);
+        ResetMatch();
+        await OpenRowAsync(matched);
+    }
+
     /// <summary>What was read from the invoice, so the reviewer sees what they are choosing between.</summary>
     static IEnumerable<(string Label, string Value)> MatchRead(BulkClaimRow row)
     {
@@ -544,7 +602,7 @@ public partial class BulkClaimImportPage : ComponentBase, IDisposable
 
             var page = await Api.GetUsersAsync(
                 userTypes: new[] { UserType.ServiceClient },
-                searchTerm: query,
+                search: query,
                 page: 1,
                 pageSize: 12);
 

@@ -372,7 +372,7 @@ public partial class BulkImportPage : ComponentBase, IDisposable
             // Documents from an earlier row's line are cleared first. Only the locked line below
             // sets them again.
             _editor.ForgetServiceDocuments();
-            if (user.Status == UserStatus.AuthorisedForReferral)
+            if (user.Status == UserStatus.ServiceEnded)
                 await _editor.EnsureTeamsAsync();
 
             // When every line has ended, a new one may be refused; say why instead of opening.
@@ -568,7 +568,7 @@ public partial class BulkImportPage : ComponentBase, IDisposable
             StateHasChanged();
             var found = await Api.GetUsersAsync(
                 new[] { UserType.Client }, null, null, null, query,
-                page: 1, pageSize: 12, excludeDeceased: false);
+                page: 1, pageSize: 12);
             // A result that arrives after a newer keystroke is dropped rather than shown over the
             // newer list.
             if (search.IsCancellationRequested) return;

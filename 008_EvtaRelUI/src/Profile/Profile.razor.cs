@@ -71,14 +71,14 @@ public partial class UserProfile : ComponentBase, IDisposable
 		// page history hold one entry for the default view rather than two.
 		var plain = _tab == Landing;
 		Trail.Record(new(
-			Place: $"person/{Id}",
-			Title: _model.Band.DisplayName,
+			Key: $"person/{Id}",
+			Name: _model.Band.DisplayName,
 			Kind: TrailKind.Person,
-			Section: "People",
-			View: TabLabel(_tab),
-			Entity: _model.PersonType,
+			Centre: "People",
+			Section: TabLabel(_tab),
+			PersonType: _model.PersonType,
 			At: DateTimeOffset.Now,
-			Href: plain ? $"/people/{Id}" : $"/people/{Id}?tab={_tab}"));
+			Route: plain ? $"/people/{Id}" : $"/people/{Id}?tab={_tab}"));
 		// Must get the same href as the trail entry, or going back and reopening from the trail
 		// would land on different views of one profile.
 		Pages.Here(plain ? $"/people/{Id}" : $"/people/{Id}?tab={_tab}", _model.Band.DisplayName);

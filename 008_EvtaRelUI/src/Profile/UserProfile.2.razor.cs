@@ -311,9 +311,7 @@ public partial class UserProfile : ComponentBase, IDisposable
 
         Task<string?> Export()
         {
-            _recordExport?.OpenAsync(new RecordExportRequest(
-                RecordExportKind.Sheet,
-                TaxiExportSheets.Fetch(taxis, from, to)));
+            _recordExport?.OpenAsync(TaxiExportSheets.Bookings(taxis, from, to));
             return Task.FromResult<string?>(null);
         }
 
@@ -519,7 +517,7 @@ public partial class UserProfile : ComponentBase, IDisposable
         var locks = LockRequests;
         // When the locks call for a reason first, the reason overlay opens instead of the request
         // modal.
-        if (locks is not null && SectionLockRules.OnReason(new(section), locks))
+        if (locks is not null && SectionLockRules.OnReason([section], locks))
         {
             OpenReasonOverlay();
             return;

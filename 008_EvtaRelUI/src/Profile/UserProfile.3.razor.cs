@@ -76,6 +76,9 @@ public partial class UserProfile : ComponentBase, IDisposable
         else if (served) { await LoadAsync(); await InvokeAsync(StateHasChanged); }
     }
 
+    /// Whether the server keeps the reasons given: the record's reasons are enforced.
+    private bool ReasonsServed => _model?.RecordAccess?.ReasonsEnforced == true;
+
     /// Whatever the server remembers is the basis unless one is already being given here.
     private void TakeServerBasis()
     {
@@ -390,7 +393,7 @@ public partial class UserProfile : ComponentBase, IDisposable
             await (_keptRecord ??= KeptLoad.For(Provider)).RunAsync(
                 KeptKeys.Person(opening) + "record",
                 () => Offline.InSitting ? ProfileModel.LoadAsync(Api, opening, null, Host) : ProfileModel.LoadBundledAsync(Api, opening, Host),
-                model => opening == Id ? ShowRecordAsync(model) : Task.CompletedTask,
+                model => opening == Id ? ApplyModelAsync(model) : Task.CompletedTask,
                 () =>
                 {
                     if (opening != Id)
@@ -597,7 +600,7 @@ public partial class UserProfile : ComponentBase, IDisposable
         _adjustSubject = full;
         // Only the transfer-accrual job opens with a prepared fix. Any other secondary job opens
         // the adjustment screen blank for this authorisation.
-        _adjustFix = _secondaryLabel == "Transfer accrual" ? new FundingFix(full, null, null, AdjustmentMovement.TransferAccrual) : null;
+        _adjustFix = _secondaryLabel == "Transfer accrual" ? new FundingFix(full, null, null, AdjustmentMovement.AccrualToFunding) : null;
 
         // Unsaved service answers settle first, or the page would open the screen with a panel still up.
         _editor.RequestClose();

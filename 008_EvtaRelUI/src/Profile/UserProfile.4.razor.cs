@@ -258,19 +258,19 @@ public partial class UserProfile : ComponentBase, IDisposable
             EditFromDocument = EditFromDocument,
             SetPrimary = SetPrimary,
             Remove = Remove,
-            DocumentsLoaded = (clientId, lines) => _editor.DocumentsLoaded(clientId, lines),
-            ClaimsLoaded = (clientId, claims) => _editor.ClaimsLoaded(clientId, claims),
-            PaymentsLoaded = rows => _editor.PaymentsLoaded(rows),
-            DepositLoaded = (deposit, starters) => _editor.DepositLoaded(deposit, starters),
-            PlannedLoaded = rows => _editor.PlannedLoaded(rows),
-            FundingLoaded = statement => _editor.FundingLoaded(statement),
-            PersonDocumentsLoaded = rows => _editor.PersonDocumentsLoaded(rows),
-            TaxisLoaded = (record, accounts) => _editor.TaxisLoaded(record, accounts),
-            ConsentsLoaded = record => _editor.ConsentsLoaded(record),
-            NotToBeSentLoaded = record => _editor.NotToBeSentLoaded(record),
-            FunderBillingLoaded = report => _editor.FunderBillingLoaded(report),
-            NotesLoaded = notes => _editor.NotesLoaded(notes),
-            FundingSelection = (info) => _editor.SetFundingSelection(info),
+            DocumentsLoaded = OnServiceLineDetailLoaded,
+            ClaimsLoaded = OnClaimsLoaded,
+            PaymentsLoaded = OnPaymentsLoaded,
+            DepositLoaded = OnDepositLoaded,
+            PlannedLoaded = OnPlannedPurchasesLoaded,
+            FundingLoaded = OnLineFundingLoaded,
+            PersonDocumentsLoaded = OnPersonDocumentsLoaded,
+            TaxisLoaded = OnTaxisLoaded,
+            ConsentsLoaded = OnConsentsLoaded,
+            NotToBeSentLoaded = OnNotToBeSentLoaded,
+            FunderBillingLoaded = OnFunderBillingLoaded,
+            NotesLoaded = OnNotesLoaded,
+            FundingSelection = OnFundingSelected,
             FixFunding = OpenFix,
             ReturnFromFile = ReturnFromFileAsync,
             Reload = () => LoadAsync(),
@@ -279,15 +279,11 @@ public partial class UserProfile : ComponentBase, IDisposable
             Shown = RememberExport,
             Export = OpenExport,
 
-            Requests = () => _aboutScope is null ? null
-                : new SectionRequests(_aboutScope,
-                    _model?.Access.CanAskForAccess ?? false,
-                    _requestsByRef, _capacityFull, BeginRequest),
-            PersonFirst = () => ProfilePicker.PersonFirst(
-                _model?.User.FullName ?? Mine.Name),
+            Requests = CurrentLockRequests,
+            PersonFirst = CurrentPersonFirst,
             AskFor = AskForSection,
             AskReason = OpenReasonOverlay,
-            ViewingAs = () => _ctx?.SubjectName ?? "",
+            ViewingAs = CurrentViewingAs,
             SendRequest = SendAccessRequestAsync,
             WithdrawRequest = WithdrawAccessRequestAsync,
         };
@@ -345,7 +341,7 @@ public partial class UserProfile : ComponentBase, IDisposable
         {
             // Someone who can read funding expects it to be here where they look for it.
             if (services is { LoadFailure: null } live
-                && live.Source.Any(l => l.Status != Raldalio.Core.Enums.ServiceLineStatus.Archived))
+                && live.Source.Any(l => l.Status != Raldalio.Core.Enums.ServiceLineStatus.Closed))
             {
                 // Without a pending exit, the deposit loads in the background while any
                 // non-archived line remains.

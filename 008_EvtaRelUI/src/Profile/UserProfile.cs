@@ -100,5 +100,5 @@ public partial class UserProfile : ComponentBase, IDisposable
     private const string ReturnTitle = "Rewrite journal entry";
     private int? _trailedId;
     private LastLinePrompt? _lastLine;
-    private RenderMeter? _renderMeter;
+    private RenderMeter _renderMeter;
 }

@@ -56,6 +56,8 @@ public sealed class ProfileSectionAccessDto
     public string State { get; set; } = string.Empty;
     /// <summary>Whose records the section reaches among the viewer's own people: "led", "below" or "rank".</summary>
     public string OwnPeople { get; set; } = string.Empty;
+    /// <summary>Until when the reader's approval for the section runs; null when none is held.</summary>
+    public DateTime? ApprovedUntil { get; set; }
 }
 
 public sealed class RoleUsageDto

@@ -71,7 +71,7 @@ public sealed class SendAccessRequestRequest
     public int DeciderUserId { get; set; }
     public string Reason { get; set; } = string.Empty;
     public List<string> SectionKeys { get; set; } = new();
-    public string WholeProfile { get; set; } = string.Empty;
+    public bool WholeProfile { get; set; }
 }
 
 public sealed class UpdateKeySetRequest
