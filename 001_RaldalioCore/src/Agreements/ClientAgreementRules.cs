@@ -36,6 +36,15 @@ public static class ClientAgreementRules
         _ => "Active goals",
     };
 
+    /// <summary>The title the agreement bar shows for a step that waits on someone: the person's signature, or
+    /// the provider's countersignature.</summary>
+    public static string BarTitle(AgreementStep step) => step switch
+    {
+        AgreementStep.YouSign => "Service agreement to sign",
+        AgreementStep.TheyCounter => "Service agreement to countersign",
+        _ => "Service agreement",
+    };
+
     /// <summary>The link to a line's earlier agreements, given as a count only.</summary>
     public static string Earlier(int count) => count == 1 ? "1 earlier agreement" : $"{count} earlier agreements";
 

@@ -47,6 +47,10 @@ public sealed class PropertyIndex
     /// </summary>
     public string KindName(PropertyItemRowDto item) => Kind(item.KindId)?.Name ?? "Item";
 
+    /// <summary>Whether an issued item is on its way between offices: out, and held by neither a person nor an office.</summary>
+    public bool IsInTransit(PropertyItemRowDto item) =>
+        item.Status == PropertyStatus.Issued && item.HolderUserId is null && !item.HeldByOffice;
+
     public bool IsVehicle(PropertyItemRowDto item) => Kind(item.KindId)?.IsVehicle ?? false;
 
     /// <summary>

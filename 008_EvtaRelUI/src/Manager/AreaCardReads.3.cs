@@ -155,8 +155,17 @@ public sealed partial class AreaCardReads
     private async Task<AreaFigure> FormsOnYouAsync(IRaldalioApiClient api)
     {
         // The key carries the caller's person id so one user's orders are never served to another.
-        var mine = await Shared("orders:" + await MeAsync(api), () => api.ListOrdersAssignedToAsync());
+        var mine = await Shared("orders:" + await MeAsync(api), () => api.GetFormsOwedAsync());
         if (mine.Count == 0) return new("0", "Nothing owed", false) { Go = CardTarget.For("forms-on-you"), Hint = "Nothing is waiting on you.", Empty = "No one is waiting on you." };
-        return Fill(FormDocumentWork.Owed(mine.Items), FormOrderLine);
+        // Overdue and urgent first, then by when each is due or has been owed since.
+        var owed = mine.OrderByDescending(f => f.Overdue).ThenByDescending(f => f.Urgent).ThenBy(f => f.DueAt ?? f.Since).ToList();
+        var late = owed.Count(f => f.Overdue || f.Urgent);
+        return new AreaFigure(N(owed.Count), Plural(owed.Count, "form waits", "forms wait") + " on you.", late > 0)
+        {
+            Go = CardTarget.For("forms-on-you"),
+            Rows = owed.Select(f => new AreaRow(f.TypeName + (f.ClientName is null ? "" : " · " + f.ClientName),
+                OwedWord(f.Reason) + (f.DueAt is { } due ? " · due " + Day(due) : ""), f.Overdue || f.Urgent)).ToList(),
+            Empty = "No one is waiting on you."
+        };
     }
 }

@@ -60,8 +60,8 @@ public sealed partial class AreaCardReads
         var records = centre.Records.ToLookup(r => r.UserId);
         var levels = centre.People
             .Where ( p => InTeams (p.TeamIds) )
-            .Select ( p => new TrainingWords.PersonSummary ( p.Id, p.CanTrain, p.CanRefresh, p.CanEnrol, p.CanCertify,
-                records [p.Id].Where ( w => w.Stage == TrainingStage.Complete ), 1 ) )
+            .Select ( p => TrainingWords.Summarise (
+                records [p.UserId].Where ( w => w.Stage == TrainingStage.Complete ) ) )
             .Select ( s => s.HasLevel ? s.Level : (int?)null )
             .ToList();
         

@@ -117,8 +117,8 @@ public sealed partial class AreaCardReads
                 .Select(g => new AreaCount(g.Key.ToLowerInvariant(), N(g.Count())))
                 .ToList(),
             Rows = issued ? out_.OrderBy(i => index.IsInTransit(i)).ThenBy(i => i.Since ?? DateTime.MaxValue)
-                    .Select(i => new AreaRow((index.IsInTransit(i) ? "Transit · " : "") + i.Name,
-                        (i.Barcode is { Length: > 0 } b ? b + " · " : "")
+                    .Select(i => new AreaRow((index.IsInTransit(i) ? "Transit · " : "") + i.Ident,
+                        (i.IdentLong is { Length: > 0 } b ? b + " · " : "")
                         + (index.IsInTransit(i) ? index.KindName(i) :
                            i.Since is { } since ? $"out {since:yyyy-MM-dd HH:mm} · {index.KindName(i)}"
                                                 : index.KindName(i))))

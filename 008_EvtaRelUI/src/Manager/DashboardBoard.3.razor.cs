@@ -398,9 +398,18 @@ public partial class DashboardBoard : ComponentBase
             "reminders" => b => { b.OpenComponent<Reminders>(0); b.CloseComponent(); },
             "broadcasts" => b => { b.OpenComponent<BroadcastCards>(0); b.CloseComponent(); },
             "critical-incidents" => b => { b.OpenComponent<CriticalIncidents>(0); b.CloseComponent(); },
-            // An area card (AreaCard, over the AreaCardReads reads, not built yet) shows what it
-            // is until its reads come in.
-            _ when DashboardCards.Find(cell.Card) is { Home: not null } home => Placeholder(home, cell),
+            _ when DashboardCards.Find(cell.Card) is { Home: not null } home => v =>
+            {
+                v.OpenComponent<AreaCard>(0);
+                v.AddComponentParameter(1, "Card", home);
+                v.AddComponentParameter(2, "Size", size);
+                v.AddComponentParameter(3, "Scope", cell.Scope);
+                v.AddComponentParameter(4, "Press", press);
+                v.AddComponentParameter(5, "OnSide", EventCallback.Factory.Create<AreaLevel>(this, level => OpenLevel(cell.Card, level)));
+                v.AddComponentParameter(6, "OnShift", EventCallback.Factory.Create<int>(this, OpenShiftAsync));
+                v.AddComponentParameter(7, "Changed", _changed);
+                v.CloseComponent();
+            },
             _ when cell.ContentCard && Showing(cells) is { } area
                     && DashboardCards.Find(area.Card)?.PageFigure is { } page => AreaOf(page),
             _ when DashboardCards.Find(cell.Card)?.PageArea is { } area

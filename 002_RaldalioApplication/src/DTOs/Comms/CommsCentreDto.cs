@@ -650,6 +650,13 @@ public sealed class CommsSendRowDto
     public DateTime SentAt { get; set; }
     public string SentBy { get; set; } = "";
 
+    /// <summary>When sending began; null for a send still booked ahead.</summary>
+    public DateTime? StartedAt => SentAt == default ? null : SentAt;
+    /// <summary>Whether every message has left: nothing is still sending.</summary>
+    public bool Finished => Sending == 0;
+    /// <summary>The messages that did not arrive.</summary>
+    public int Failed => NotDelivered;
+
     public int Replies { get; set; }
 
     /// <summary>

@@ -100,4 +100,8 @@ public enum FormOwedReason
     SentBack = 1,
 
     PoliceReport = 2,
+    AskedOfYou = 3,
+    Action = 4,
+    ToAcknowledge = 5,
+    ToDecide = AwaitingStep,
 }

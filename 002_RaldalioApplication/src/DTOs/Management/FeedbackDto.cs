@@ -122,6 +122,9 @@ public sealed class FeedbackReportDto
 
     public DateTime? ClearedAt { get; set; }
 
+    /// <summary>When the answer went to the sender; null until one is sent.</summary>
+    public DateTime? ResponseSentAt { get; set; }
+
     public string? ClearedByName { get; set; }
 
     public DateTime? ChangedAt { get; set; }
