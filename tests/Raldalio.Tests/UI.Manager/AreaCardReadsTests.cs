@@ -1,0 +1,61 @@
+using EvtaRel.UI.Manager;
+using Raldalio.Application.DTOs.Forms;
+using Raldalio.Application.DTOs.Training;
+using Raldalio.Application.DTOs.Users;
+using Raldalio.Tests.UI.Roster;
+
+namespace Raldalio.Tests.UI.Manager;
+
+// /dashboard (job 8): the reads behind the area cards (AreaCard over AreaCardReads).
+public class AreaCardReadsTests
+{
+    [Fact]
+    public async Task Forms_on_you_puts_the_overdue_first_and_warns()
+    {
+        var api = ApiStub.With((name, _) => name switch
+        {
+            "GetCurrentUserPermissionsAsync" => Task.FromResult(new UserPermissionsDto { UserId = 7 }),
+            "GetFormsOwedAsync" => Task.FromResult(new List<FormOwedDto>
+            {
+                new() { TypeName = "Incident", Reason = FormOwedReason.AwaitingStep, Since = new DateTime(2025, 3, 1) },
+                new() { TypeName = "Complaint", Reason = FormOwedReason.SentBack, Overdue = true, Since = new DateTime(2025, 3, 5) },
+            }),
+            _ => null,
+        });
+
+        var figure = await new AreaCardReads().ReadAsync("forms-on-you", api);
+
+        Assert.Equal("2", figure.Number);
+        Assert.True(figure.Warn);
+        Assert.Equal(["Complaint", "Incident"], figure.Rows.Select(r => r.Title));
+        Assert.Equal("Sent back to you", figure.Rows[0].Note);
+    }
+
+    [Fact]
+    public async Task Training_levels_count_the_staff_holding_level_two_or_above()
+    {
+        TrainingRecordDto Sector(int user, int level, TrainingStage stage = TrainingStage.Complete) =>
+            new() { UserId = user, Type = TrainingType.Sector, Level = level, Stage = stage };
+        var centre = new TrainingCentreDto
+        {
+            People = [new() { UserId = 1 }, new() { UserId = 2 }, new() { UserId = 3 }],
+            Records = [Sector(1, 3), Sector(2, 1), Sector(3, 4, TrainingStage.InProgress)],
+        };
+        var api = ApiStub.With((name, _) => name == "GetTrainingCentreAsync" ? Task.FromResult<TrainingCentreDto?>(centre) : null);
+
+        var figure = await new AreaCardReads().ReadAsync("training-levels", api);
+
+        Assert.Equal("1 of 3", figure.Number);
+        Assert.Equal(["Level 3", "Level 0 or 1", "No level"], figure.Rows.Select(r => r.Title));
+    }
+
+    [Fact]
+    public async Task A_card_that_is_not_an_area_card_is_refused_and_only_a_card_with_levels_reads_one()
+    {
+        var api = ApiStub.With((_, _) => null);
+        var reads = new AreaCardReads();
+
+        await Assert.ThrowsAsync<ArgumentOutOfRangeException>(() => reads.ReadAsync("no-such-card", api));
+        Assert.Null(await reads.LevelAsync("pay-run", "2025-03-10", api));
+    }
+}
