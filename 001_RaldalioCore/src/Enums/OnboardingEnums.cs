@@ -249,3 +249,13 @@ public enum OnboardingActivityPreference
     None = 5,
     StopChange = 6,
 }
+
+/// <summary>
+/// A yes or no answer on the onboarding record that may not be known yet; zero is unknown.
+/// </summary>
+public enum YesNoUnknown
+{
+    Unknown = 0,
+    Yes = 1,
+    No = 2,
+}

@@ -272,6 +272,11 @@ public static class MedicationChartRules
             ? " · review " + (ReviewState(m, today) == MedicineReviewState.Overdue ? "overdue since " : "due ") + Day(d)
             : " · no review date set");
 
+    /// <summary>Whether a medicine's last review decided a change still to be carried out: changed, stopped or
+    /// re-prescribed. None yet, or continue, is not.</summary>
+    public static bool IsOpenForChange(ReviewOutcome? last)
+        => last is ReviewOutcome.Changed or ReviewOutcome.Stop or ReviewOutcome.RePrescribed;
+
     /// <summary>The review's next-review default: three months after the review.</summary>
     public static DateTime DefaultNextReview(DateTime reviewedOn) => reviewedOn.Date.AddMonths(3);
 

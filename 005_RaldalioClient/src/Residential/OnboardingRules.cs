@@ -146,6 +146,7 @@ public static class OnboardingRules
             PublishCheckCriticalAlertsClear              = check == "alerts"     ? value : r.PublishCheckCriticalAlertsClear,
             PublishCheckRoutineRecorded                  = check == "routine"    ? value : r.PublishCheckRoutineRecorded,
             PublishCheckStaffBriefed                     = check == "briefed"    ? value : r.PublishCheckStaffBriefed,
+            Safety                                       = r.Safety,
         };
 
     /// <summary>
@@ -302,6 +303,14 @@ public static class OnboardingRules
         OnboardingHealthInfoStatus.Current     => "Current",
         OnboardingHealthInfoStatus.NeedsUpdate => "Needs update",
         _                                      => "",
+    };
+
+    /// <summary>An answer in words; Unknown gives null, so its row is left out.</summary>
+    public static string? YesNo(YesNoUnknown v) => v switch
+    {
+        YesNoUnknown.Yes => "Yes",
+        YesNoUnknown.No  => "No",
+        _                => null,
     };
 
     /// <summary>

@@ -198,14 +198,14 @@ public partial class ProfileMedicationsTab : ComponentBase, IDisposable
         GridColumn<ChartMedicineDto>.RecordId(r => r.Id, "ID", true),
     };
 
-    private static readonly GridTiles<ChartMedicineDto> _tiles = new()
+    private static readonly GridCards<ChartMedicineDto> _tiles = new()
     {
         Key = "ClientObservations",
         Title = m => m.Name, Sub = MedicationChartRules.MedicineSub,
         Status = r => MedicationChartRules.ReviewState(r, DateTime.Today) switch
         {
             MedicineReviewState.Overdue or MedicineReviewState.Unreviewed => ("Due", "warn"),
-            MedicineReviewState.DueSoon => ("Soon", null),
+            MedicineReviewState.Due => ("Soon", null),
             _ => r.IsCritical ? ("Critical", "warn") : r.IsActive ? null : ("Stopped", "off"),
         },
         Labels = r => r.IsCritical ? new[] { "Critical" } : Array.Empty<string>(),
@@ -243,7 +243,7 @@ public partial class ProfileMedicationsTab : ComponentBase, IDisposable
     // ---- the review, as a side panel ----
 
     private Raldalio.Application.DTOs.Medications.ChartMedicineDto _review;
-    private ReviewOutcome _outcome = ReviewOutcome.NoChange;
+    private ReviewOutcome _outcome = ReviewOutcome.Continue;
     private DateTime _on;
     private DateTime _next;
 
@@ -258,7 +258,7 @@ public partial class ProfileMedicationsTab : ComponentBase, IDisposable
         _check = null;
         _by = null;
         _notes = null;
-        _outcome = ReviewOutcome.NoChange;
+        _outcome = ReviewOutcome.Continue;
         _on = _chart.Today;
         _next = MedicationChartRules.DefaultNextReview(_chart.Today);
         _problem = null;
@@ -284,7 +284,7 @@ public partial class ProfileMedicationsTab : ComponentBase, IDisposable
                     ReviewedBy = _by,
                     ReviewedOn = _on,
                     Outcome = _outcome,
-                    NextReviewOn = _outcome != ReviewOutcome.Stopped ? _next : null,
+                    NextReviewOn = _outcome != ReviewOutcome.Stop ? _next : null,
                     Notes = _notes,
                     ClientRequestId = _requestId,
                 });

@@ -210,6 +210,7 @@ namespace Raldalio.Application.DTOs.Residential
 
         public OnboardingAboutPersonDto AboutPerson { get; set; } = new();
         public OnboardingHealthDto Health { get; set; } = new();
+        public OnboardingSafetyDto Safety { get; set; } = new();
         public List<OnboardingHealthCheckItemDto> HealthChecks { get; set; } = new();
         public List<OnboardingRiskCardDto> Risks { get; set; } = new();
         public OnboardingLifeProfileDto LifeProfile { get; set; } = new();
@@ -246,7 +247,7 @@ namespace Raldalio.Application.DTOs.Residential
     }
 
     /// <summary>
-    /// Carries only the entry-decision and publish fields of the record. Names, dates,
+    /// Carries only the entry-decision, publish and safety fields of the record. Names, dates,
     /// PublishedDate and the child lists are absent, so they cannot be set through this request.
     /// The bool and enum fields have no nullable form: a missing JSON property arrives as false or
     /// the enum's zero value rather than "unchanged".
@@ -274,6 +275,9 @@ namespace Raldalio.Application.DTOs.Residential
         public bool PublishCheckCriticalAlertsClear { get; set; }
         public bool PublishCheckRoutineRecorded { get; set; }
         public bool PublishCheckStaffBriefed { get; set; }
+
+        /// <summary>The safety section, sent whole with the record.</summary>
+        public OnboardingSafetyDto Safety { get; set; } = new();
     }
 
     public class OnboardingDocumentChecklistItemDto
@@ -380,6 +384,52 @@ namespace Raldalio.Application.DTOs.Residential
     /// of the update contract as well.
     /// </summary>
     public class UpdateOnboardingHealthRequest : OnboardingHealthDto { }
+
+    /// <summary>
+    /// The safety section: support through distress, fire and evacuation, and other restrictive
+    /// practices. It is saved with the record.
+    /// </summary>
+    public class OnboardingSafetyDto
+    {
+        public string? DistressSigns { get; set; }
+        public string? SupportsThatHelp { get; set; }
+        public string? SupportsToAvoid { get; set; }
+        public string? AskForSupportWhen { get; set; }
+        public string? EmergencyContact { get; set; }
+
+        public Raldalio.Core.Enums.YesNoUnknown TakesPartInFireDrills { get; set; }
+        public string? FireDrillInvolvement { get; set; }
+        public string? FireConfidenceProvision { get; set; }
+        public string? FireEmergencyDecisionMaking { get; set; }
+        public Raldalio.Core.Enums.OnboardingHealthInfoStatus? FireEmergencyStatus { get; set; }
+        public string? DrillPracticeNotes { get; set; }
+        public string? RealEvacuationResponse { get; set; }
+        public string? EvacuationSupport { get; set; }
+        public string? StaffSafetyResponse { get; set; }
+        public string? DrillWithholdApproaches { get; set; }
+        public string? MoveAwayInstruction { get; set; }
+        public bool WheelchairUser { get; set; }
+        public bool BedBound { get; set; }
+        public bool NoStairs { get; set; }
+        public bool NoLift { get; set; }
+        public bool SpecialEvacuationEquipment { get; set; }
+        public string? EvacuationEquipmentSupport { get; set; }
+        public string? HearingLossEvacuationInstruction { get; set; }
+        public Raldalio.Core.Enums.YesNoUnknown DeafWhenAlarmGoesOff { get; set; }
+        public string? NightEvacuationArrangements { get; set; }
+        public string? ExtraTimeToWakeRequired { get; set; }
+        public string? DressingAssistanceRequired { get; set; }
+        public string? ExtraEvacuationTimeRequired { get; set; }
+        public Raldalio.Core.Enums.YesNoUnknown PeepActive { get; set; }
+        public string? PeepLocation { get; set; }
+        public string? EvacuationChairLocation { get; set; }
+        public Raldalio.Core.Enums.YesNoUnknown StaffTrainedInEquipmentUse { get; set; }
+        public Raldalio.Core.Enums.YesNoUnknown ManualHandlingNoteReviewed { get; set; }
+
+        public string? OtherRestrictivePractices { get; set; }
+        public Raldalio.Core.Enums.YesNoUnknown RestrictiveRightsReviewRequired { get; set; }
+        public DateTime? RestrictiveRightsReviewCompletedDate { get; set; }
+    }
 
     /// <summary>
     /// Holds the same fields as HealthProfessionalDto under different names: CheckType for

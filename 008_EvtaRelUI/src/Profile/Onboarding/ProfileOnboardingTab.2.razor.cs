@@ -412,9 +412,9 @@ public partial class ProfileOnboardingTab : IDisposable
 
     RenderFragment SafetySection(OnboardingRecordDto r) => builder =>
     {
-        // This call passes the OnboardingSectionKeys.Safety constant where the other sections pass
+        // This call passes the OnboardingRules.Safety constant where the other sections pass
         // string literals. Whatever CanChange does with the key decides all three safety cards.
-        var editable = OnboardingRules.CanChange(r, OnboardingSectionKeys.Safety, CanManage);
+        var editable = OnboardingRules.CanChange(r, OnboardingRules.Safety, CanManage);
         var safety = r.Safety;
         builder.OpenElement(459, "section");
         builder.AddAttribute(460, "class", "pcard");
