@@ -34,7 +34,7 @@ public sealed partial class ProfileEditor
         if (isNew)
         {
             lookup = new PayeeLookupField(scope.SearchPayeesAsync, _serviceClientId, clientName,
-                CanManageFunding ? id => rnb.FindPayeeAsync(id) : null)
+                CanManageFunding ? id => rnb.GetPayeeAsync(_serviceClientId, id) : null)
             {
                 CanCreate = CanAddContractors,
                 Changed = scope.NotifyChanged,
