@@ -2,8 +2,10 @@ using Raldalio.Application.DTOs.MeetingPlaces;
 using Raldalio.Application.DTOs.Taxis;
 using Raldalio.Application.DTOs.Users;
 using Raldalio.Client;
+using Raldalio.Core;
 using Raldalio.Core.Enums;
 using Raldalio.Client.Profile;
+using Raldalio.Client.Import;
 using Raldalio.Core.Time;
 
 namespace EvtaRel.UI.Profile.Edit;
@@ -148,7 +150,7 @@ public sealed partial class ProfileEditor
         if (!CanChangeTaxiAccounts || _taxis == null) return false;
         bool adding = account == null;
         var first = TaxiFirst(user);
-        var offered = _taxiCompanies.Where(c => !c.IsArchived).ToList();
+        var offered = _taxiCompanies.Where(c => c.IsActive).ToList();
         var names = offered.Select(c => c.Name).ToList();
         // An archived company drops out of the offered list, but the account's own company is put
         // back at the top so editing an old account still shows what it is on.
@@ -172,9 +174,9 @@ public sealed partial class ProfileEditor
         // The budget is written with two places in the invariant culture so it reads back the same
         // through the form's own check whatever the machine's culture.
         var budget = new TextField("Budget", account?.Budget?.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture), false, null, "Optional. The amount agreed for taxis on this account.",
-            text => TaxiRules.ReadBudget(text).error);
+            text => TaxiRules.ReadBudget(text).Refusal);
         var note = new AreaField("Notes", account?.Note, "Kept word for word: the van or the driver " + first + " needs, who to ring.") { Verbatim = true };
-        int others = _taxis.Accounts.Count(a => !a.IsArchived && a.Id != account?.Id);
+        int others = _taxis.Accounts.Count(a => a.Id != account?.Id);
         var primary = new ToggleField("Primary account", account?.IsPrimary ?? false, TaxiRules.PrimaryHint(first));
         var cards = account?.Cards.Select(MakeTaxiCard).ToList() ?? new();
         // There is always at least one card row, so a new account, or one with no cards, still has
@@ -197,32 +199,71 @@ public sealed partial class ProfileEditor
 
         _commit = async () =>
         {
-            // Archive the cards the worker took out.
-            if (account != null)
-            {
-                // Cards taken out of the form are sent first as archived, before the account
-                // itself is saved; if that fails the account is not saved at all.
-                var archive = RemovedTaxiCards(account).Select(c =>
-                {
-                    // Every archived card is sent with the first offered company's id and name, or
-                    // the account's company name when none is offered.
-                    var detail = offered.FirstOrDefault();
-                    return new TaxiVoucherCardRequest { CompanyId = detail?.Id, CompanyName = detail?.Name ?? account.CompanyName, CardNumber = c.CardNumber, State = TaxiRules.Card(c.State), StateDate = c.Since };
-                }).ToList();
-                if (archive.Count > 0)
-                    try { await rnb.UpdateTaxiAccountCardsAsync(user.Id, account.Id, archive); }
-                    catch (Exception ex) { return Refused(ex); }
-            }
+            // The request carries the account's whole card list, so a card taken out of the form is
+            // not sent and leaves the account with the save.
             try
             {
                 // The same request shape serves both adding and changing; only the call differs.
-                if (adding) await rnb.CreateTaxiAccountAsync(user.Id, TaxiAccountRequest());
+                if (adding) await rnb.AddTaxiAccountAsync(user.Id, TaxiAccountRequest());
                 else await rnb.UpdateTaxiAccountAsync(user.Id, account!.Id, TaxiAccountRequest());
             }
             catch (Exception ex) { return Refused(ex); }
             return null;
         };
         return true;
+
+        bool SettingUp() => adding && company.Selected == "Set up a new company…";
+        // A typed company that is already on file, found by its name.
+        TaxiCompanyDto? TypedCompany() => SettingUp() && newName.Blank is { } typed
+            ? offered.FirstOrDefault(o => string.Equals(o.Name.Trim(), typed, StringComparison.OrdinalIgnoreCase)) : null;
+        bool TypedCompanyIsKnown() => TypedCompany() is not null;
+
+        // The form laid out again: the company and what it says (a new company's own fields while one
+        // is set up), the account's reference, budget and notes, the primary switch beside other
+        // accounts, and a head and fields for each card, with a remove on each and an add at the end.
+        void RedrawCards()
+        {
+            Items.Clear();
+            Items.Add(new FieldRow(company, null));
+            Items.Add(new FieldRow(summary, null) { When = () => !SettingUp() });
+            Items.Add(new FieldRow(newName, newPhone) { When = SettingUp });
+            Items.Add(new FieldRow(newEmail, newAccount) { When = SettingUp });
+            Items.Add(new FieldRow(reference, budget));
+            Items.Add(new FieldRow(note, null));
+            if (others > 0) Items.Add(new FieldRow(primary, null));
+            for (var i = 0; i < cards.Count; i++)
+            {
+                var card = cards[i];
+                Items.Add(new GroupHead($"Card {i + 1}", () => { cards.Remove(card); RedrawCards(); Edited(); }));
+                Items.Add(new FieldRow(card.Number, null));
+                Items.Add(new FieldRow(card.State, card.Since));
+            }
+            Items.Add(new AddButton(cards.Count == 0 ? "Add a card" : "Add another card", () => { cards.Add(MakeTaxiCard(null)); RedrawCards(); Edited(); }));
+            WireFields();
+        }
+
+        SaveTaxiAccountRequest TaxiAccountRequest()
+        {
+            var known = offered.FirstOrDefault(o => o.Name == company.Selected) ?? TypedCompany();
+            return new SaveTaxiAccountRequest
+            {
+                CompanyId = known?.Id ?? account?.CompanyId,
+                NewCompany = known is null && SettingUp()
+                    ? new SaveTaxiCompanyRequest { Name = newName.Value.Trim(), Phone = newPhone.Blank, Email = newEmail.Blank, AccountNumber = newAccount.Blank }
+                    : null,
+                Reference = reference.Blank,
+                Cards = cards.Where(c => c.Number.Blank is not null).Select(c => new TaxiVoucherCardDto
+                {
+                    CardNumber = c.Number.Blank!,
+                    State = TaxiRules.CardStates[Math.Max(0, c.State.SelectedIndex)].State,
+                    StateDate = c.Since.Parsed,
+                }).ToList(),
+                Budget = TaxiRules.ReadBudget(budget.Value).Amount,
+                Note = note.Blank,
+                // Asked only beside another account; otherwise left for the service to settle.
+                IsPrimary = others > 0 ? primary.IsOn : null,
+            };
+        }
     }
 
     private bool BuildArchiveTaxiAccount(string key)
@@ -316,7 +357,7 @@ public sealed partial class ProfileEditor
         // A standing booking is several taxis: how often it comes, until when,
         // and which days. A one-day booking leaves this off.
         var repeat = new SelectField("Repeats", [.. TaxiRules.RepeatChoices.Select(c => c.Label)], TaxiRules.RepeatChoices[0].Label, false, null, "For a standing booking with the company. Each taxi is recorded as its own booking.");
-        var days = new ChipsField("Days", TaxiRules.Week.Select(w => new ChipOption(w.ToString(), w.ToString())), false, "The days the taxi comes.");
+        var days = new ChipsField("Days", TaxiRules.Week.Select(w => new ChipOption((int)w, TaxiRules.DayShort(w), false)), false, "The days the taxi comes.");
         var until = new DateField("Until", today.AddMonths(3), true, "The last day it comes, up to a year after the first.");
         // Editing a booking that is one in a series asks whether the change is
         // for this taxi or for the ones that follow.
@@ -378,9 +419,22 @@ public sealed partial class ProfileEditor
         // The heading names the company of the account picked.
         HeadCompany = () => account.Text is { } shown && _taxis?.Accounts.FirstOrDefault(a => TaxiRules.AccountLabel(a) == shown) is { } chosen ? chosen.CompanyName : null;
 
-        (string Name, byte[] Bytes)? confirmationFile = null;
-        // The file's id comes back from the standing-booking call.
-        Guid? confirmationFiled = null;
+        // The save, the confirmation it files, and the checks it makes before it, over the fields above.
+        var form = new ctw
+        {
+            argq = this, user = user, booking = booking, today = today, first = first,
+            accounts = accounts, bookedOn = bookedOn, account = account, date = date, time = time,
+            hasCard = hasCard, totalMobility = totalMobility, onHolidays = onHolidays, clientPlaces = clientPlaces,
+            from = from, fromName = fromName, fromAddress = fromAddress, fromParts = fromParts, fromKeep = fromKeep,
+            to = to, toName = toName, toAddress = toAddress, toParts = toParts, toKeep = toKeep,
+            trip = trip, returnPickup = returnPickup, number = number, returnNumber = returnNumber, note = note,
+            repeat = repeat, days = days, until = until, repeatEnd = repeatEnd, endTold = endTold,
+            argz = FromElsewhere, arha = ToElsewhere, rno = TypedPlace, argy = KeptPlace,
+            arhg = Repeating, arhi = WeekDays, arhf = EveryWeeks, argx = SkippedDays,
+            arhp = ChangingLater, arhm = HolidayOn, arhq = MovesRepeatEnd, arhs = RepeatEndsSooner,
+            arhb = (elsewhere, address) => elsewhere() && address.IsConfirmed,
+            arhd = IsReturnTrip, arhe = IsReturnTrip, argu = Vehicle, argw = ShowTotalMobility,
+        };
         if (booking == null)
         {
             MarkAdd(true);
@@ -388,7 +442,7 @@ public sealed partial class ProfileEditor
             // Block the save until the confirmation is read.
             _addStatus = () =>
             {
-                if (_prefill?.PendingFile != null)
+                if (_prefill is { AwaitingAnswer: true })
                     return "Read the company's confirmation before saving, so it is not filed without the booking and the booking goes in without the file.";
                 // An index past the saved accounts means the pick is a label with no saved account
                 // behind it, such as an old booking's company.
@@ -401,88 +455,74 @@ public sealed partial class ProfileEditor
             var prefill = new PrefillBlock(true, "Drop the company's confirmation of a standing booking, the email printed to PDF. The days, dates, times, places and account fill in below, and the file is kept with the booking.",
                 null, "Start from the company's confirmation")
             {
-                OpenFile = () => _prefill?.OpenAsync() ?? Task.FromResult<string?>(null)
+                OpenFile = async () => await form.OpenConfirmationAsync()
             };
             _prefill = prefill;
             // The confirmation block goes first, above every other field.
             Items.Insert(0, prefill);
-            _taxiRead = async (name, bytes) =>
-            {
-                TaxiConfirmationReading reading;
-                try { reading = await rnb.ReadTaxiConfirmationAsync(user.Id, name, bytes); }
-                catch (Exception ex) { _prefill!.Notice = ex.ToUserMessage(); return; }
-
-                // The file is held only once it has been read, so it is filed with the booking it
-                // filled in.
-                confirmationFile = (name, bytes);
-                for (int i = 0; i < accounts.Count && i < labels.Count; i++)
-                {
-                    // The company name matches without regard to case; the reference must match
-                    // exactly, and only when the reading has one.
-                    if (!string.Equals(accounts[i].CompanyName, reading.CompanyName, StringComparison.OrdinalIgnoreCase)) continue;
-                    if (!string.IsNullOrWhiteSpace(reading.AccountReference)
-                        && !string.Equals(accounts[i].Reference ?? "", reading.AccountReference, StringComparison.Ordinal)) continue;
-                    account.SelectedIndex = i;
-                    break;
-                }
-                if (reading.PickupAt is { } pickup) { date.Value = pickup.Date; time.Text = TaxiRules.Time(pickup); }
-                // Index 1 is the second trip choice; a one-way reading leaves the trip as it was.
-                if (reading.IsReturn) trip.SelectedIndex = 1;
-                if (reading.ReturnPickup is { } back) returnPickup.Text = back;
-                // Anything but an accessible vehicle sets the first choice.
-                vehicle.SelectedIndex = reading.Vehicle == TaxiVehicle.Accessible ? 1 : 0;
-                totalMobility.IsOn = reading.UsesTotalMobility;
-
-                if (TaxiConfirmationRules.MatchPlace(reading.PickupFrom, clientPlaces) is { } fromSaved) from.Set(fromSaved);
-                if (TaxiConfirmationRules.MatchPlace(reading.GoingTo, clientPlaces) is { } toSaved) to.Set(toSaved);
-
-                // A repeat the choices do not list gives -1 here.
-                repeat.SelectedIndex = TaxiRules.RepeatChoices.ToList().FindIndex(c => c.Times == reading.Repeat);
-                if (reading.LastPickupAt is { } last) until.Value = last.Date;
-                for (int w = 0; w < days.Options.Count; w++)
-                    days.Toggle(days.Options[w].Value, reading.Days.Contains(TaxiRules.Week[w]));
-
-                number.Text = reading.BookingNumber ?? "";
-                returnNumber.Text = reading.ReturnBookingNumber ?? "";
-                note.Text = reading.Note ?? "";
-            };
+            _taxiRead = new ConfirmationDrop { prefill = prefill, form = form }.ReadAsync;
         }
         else
             SetHead(TaxiRules.Trip(booking), TaxiRules.Pickup(booking.PickupAt, today) + " · " + booking.CompanyName,
                 "Changing it here does not change it with the company. Ring them as well.");
 
-        _commit = async () =>
-        {
-            bool setUp = SetsUpTaxiBooking();
-            if (booking != null)
-                try { await rnb.UpdateTaxiBookingAsync(user.Id, booking.Id, TaxiBookingChange()); }
-                catch (Exception ex) { return Refused(ex); }
-            else if (setUp)
-            {
-                var request = TaxiBookingRequest(today);
-                // A repeating request goes through the standing-booking call with the confirmation
-                // file; a single taxi is created on its own.
-                if (request.Repeat != null)
-                {
-                    var taxi = StandingTaxiAccount(account, user);
-                    var confirmation = ConfirmationUpload(confirmationFile, user.Id);
-                    TaxiBookingTrail? trail;
-                    try { trail = await rnb.ConfirmStandingTaxisAsync(user.Id, taxi.Account, request, confirmation); }
-                    catch (Exception ex) { return Refused(ex); }
-                    confirmationFiled = trail?.ConfirmationDocumentId;
-                    AddBookingAlert(BookingAlert(user.FirstName + "'s standing taxi booking", request, taxi.NeedsRecall, taxi.RecallNote, user.Id));
-                }
-                else
-                {
-                    TaxiBookingDto? created;
-                    try { created = await rnb.CreateTaxiBookingAsync(user.Id, request); }
-                    catch (Exception ex) { return Refused(ex); }
-                    AddBookingAlert(BookingAlert(user.FirstName + "'s taxi booking", created));
-                }
-            }
-            else if (await TaxiAccountSavedAsync(account, user) is { } taxiErr) return taxiErr;
-            return null;
-        };
+        _commit = form.SaveAsync;
         return true;
+
+        bool Repeating() => booking == null && repeat.SelectedIndex > 0;
+        int EveryWeeks() => repeat.SelectedIndex > 0 ? TaxiRules.RepeatChoices[repeat.SelectedIndex].Count : 0;
+        byte WeekDays() => TaxiRules.WeekDays(days.SelectedIds.Select(d => (DayOfWeek)d));
+        // With public holidays turned on, none is left out of the dates.
+        IReadOnlySet<DateTime>? SkippedDays() => onHolidays.IsOn ? null : holidayDays;
+        (string Message, bool Refusal) Preview() => TaxiRules.RepeatPreview(date.Parsed, TaxiRules.ReadTime(time.Value),
+            until.Parsed, WeekDays(), EveryWeeks(), today, holidays, onHolidays.IsOn);
+        string? RepeatNote() => Repeating() ? Preview().Message : null;
+        string? RepeatNoteTone() => Repeating() && Preview().Refusal ? "warn" : null;
+        // The day chips redraw the form's notes as they are picked.
+        void WireRepeatDays()
+        {
+            var wired = days.Edited;
+            days.Edited = () => { wired?.Invoke(); Changed?.Invoke(); };
+        }
+        bool IsReturnTrip() => booking?.CancelledPart is not null || trip.SelectedIndex == 1;
+        string? ReturnTripNote() => IsReturnTrip() && returnPickup.Blank is null
+            ? "No return pick-up given. Say a time, or Ring when ready." : null;
+        // The pick-up days the form lays out: the repeat's, or the one day.
+        IReadOnlyList<DateTime> PickupDays() =>
+            date.Parsed is not { } day ? []
+            : Repeating() && until.Parsed is { } last && TaxiRepeatRules.Refusal(day, last, WeekDays(), EveryWeeks(), null) is null
+                ? TaxiRepeatRules.Dates(day, last, WeekDays(), EveryWeeks(), null)
+                : [day.Date];
+        // A one-day booking on a public holiday; a repeat names its holidays in its own note.
+        TaxiHolidayDto? HolidayOn() => Repeating() || date.Parsed is not { } day ? null : TaxiRules.HolidayOn(day, holidays);
+        bool HolidaysInRange() => HolidayOn() is not null
+            || (Repeating() && date.Parsed is { } day && until.Parsed is { } last
+                && TaxiRules.RepeatHolidays(day, last, WeekDays(), EveryWeeks(), holidays).Count > 0);
+        string? HolidayNote() => HolidayOn() is { } holiday ? TaxiRules.HolidayAsk(holiday, today, onHolidays.IsOn) : null;
+        string? HolidayNoteTone() => onHolidays.IsOn ? null : "warn";
+        string? BookingWarning() => TaxiRules.ReadTime(time.Value) is { } at
+            ? TaxiRules.ClashLine(TaxiRules.Clashes(PickupDays(), at, _taxis.Bookings, booking?.Id), first, today) : null;
+        bool ChangingLater() => later > 0 && which.SelectedIndex == 1;
+        bool MovesRepeatEnd() => booking?.Repeat is not null && ChangingLater();
+        (string Message, bool Refusal, int Cancelled)? EndPreview() =>
+            MovesRepeatEnd() ? TaxiRules.RepeatEndPreview(booking!, _taxis.Bookings, repeatEnd.Parsed, today, holidays) : null;
+        string RepeatEndNote() => EndPreview()?.Message ?? string.Empty;
+        string? RepeatEndTone() => EndPreview() is { Refusal: true } ? "warn" : null;
+        bool RepeatEndsSooner() => EndPreview() is { Cancelled: > 0 };
+        bool FromElsewhere() => from.Selected == "Somewhere else";
+        bool ToElsewhere() => to.Selected == "Somewhere else";
+        // A kept place shows the address it stands for.
+        string? PlaceNote(SelectField picker) => clientPlaces.FirstOrDefault(p => p.Name == picker.Selected).Parts is { } parts
+            ? string.Join(", ", new[] { parts.Street, parts.Suburb, parts.City }.Where(x => !string.IsNullOrWhiteSpace(x))) : null;
+        string? FromNote() => FromElsewhere() ? null : PlaceNote(from);
+        string? ToNote() => ToElsewhere() ? null : PlaceNote(to);
+        // Keeping is offered for a typed address that is picked and is not already one of the client's places.
+        bool OfferKeepFrom() => FromElsewhere() && fromAddress.IsConfirmed && fromKeep.Matched is null;
+        bool OfferKeepTo() => ToElsewhere() && toAddress.IsConfirmed && toKeep.Matched is null;
+        bool ShowTotalMobility() => hasCard || booking?.UsesTotalMobility == true;
+        string? TypedPlace(TextField name, AddressField address) =>
+            string.IsNullOrWhiteSpace(address.Value) ? null : TaxiRules.TypedPlace(name.Blank, address.Value);
+        TaxiPlaceDto? KeptPlace(string? option) => clientPlaces.FirstOrDefault(p => p.Name == option).Parts;
+        TaxiVehicle? Vehicle() => vehicle.SelectedIndex < 0 ? null : TaxiRules.Vehicles[vehicle.SelectedIndex].Vehicle;
     }
 }

@@ -12,6 +12,53 @@ public sealed partial class ProfileEditor
 {
     private sealed partial class ctw
     {
+        // BuildTaxiBooking's fields, and the rules over them that the save reads.
+        public ProfileEditor argq;
+        public UserDetailDto user;
+        public TaxiBookingDto? booking;
+        public DateTime today;
+        public string first;
+        public List<TaxiAccountDto> accounts;
+        public string? bookedOn;
+        public SelectField account;
+        public DateField date;
+        public TextField time;
+        public bool hasCard;
+        public ToggleField totalMobility;
+        public ToggleField onHolidays;
+        public List<(string Name, TaxiPlaceDto Parts)> clientPlaces;
+        public SelectField from;
+        public TextField fromName;
+        public AddressField fromAddress;
+        public Func<TaxiPlaceDto?> fromParts;
+        public TaxiPlaceKeep fromKeep;
+        public SelectField to;
+        public TextField toName;
+        public AddressField toAddress;
+        public Func<TaxiPlaceDto?> toParts;
+        public TaxiPlaceKeep toKeep;
+        public SelectField trip;
+        public TextField returnPickup;
+        public TextField number;
+        public TextField returnNumber;
+        public AreaField note;
+        public SelectField repeat;
+        public ChipsField days;
+        public DateField until;
+        public DateField repeatEnd;
+        public SelectField endTold;
+        public (string, byte[])? confirmationFile;
+        public Guid? confirmationFiled;
+        public Func<bool> argz, arha, arhg, arhp, arhq, arhs, arhd, arhe, argw;
+        public Func<TextField, AddressField, string?> rno;
+        public Func<string?, TaxiPlaceDto?> argy;
+        public Func<byte> arhi;
+        public Func<int> arhf;
+        public Func<IReadOnlySet<DateTime>?> argx;
+        public Func<TaxiHolidayDto?> arhm;
+        public Func<Func<bool>, AddressField, bool> arhb;
+        public Func<TaxiVehicle?> argu;
+
         /// <summary>
         /// Opens the confirmation that was dropped on the form, from the bytes in hand rather than from a
         /// stored document.

@@ -15,35 +15,15 @@ public sealed partial class ProfileEditor
   {
   // ───────── Address drawer ─────────
 
-  private sealed partial class AddressDrawer
+  private sealed partial class MeetingPlaceForm
     {
-    public ProfileEditor arxn = null!;
-    public UserDetailDto? user;
-    public MeetingPlaceDto? place;
-    public bool isNew;
-    public SelectField type = null!;
-    public MeetingPlaceAddressType?[]? typeValues;
-    public TextField name = null!;
-    public AddressField address = null!;
-    public TextField line2 = null!;
-    public LockedField region = null!;
-    public LockedField district = null!;
-    public AreaField notes = null!;
-    public SelectField isDefault = null!;
-    public bool changesCodes;
-    public List<CodeEntry> codes = [];
-    // The form as it opened, serialised, to tell an unchanged address from a changed one.
-    public string? opened;
-    // Lays the form out again after the codes change.
-    public Action arxs = null!;
-
     internal MeetingPlaceRequest Request()
       {
-      RegionDto? pickedRegion = arxn._regions.FirstOrDefault(r => r.Name == region.Value);
-      DistrictDto? pickedDistrict = arxn._districts.FirstOrDefault(d => d.Name == district.Value);
+      RegionDto? pickedRegion = editor._regions.FirstOrDefault(r => r.Name == region.Value);
+      DistrictDto? pickedDistrict = editor._districts.FirstOrDefault(d => d.Name == district.Value);
       // When the region name matches nothing but a district does, the region is taken from that
       // district's RegionId, so picking only a district still sends both ids.
-      pickedRegion ??= pickedDistrict is null ? null : arxn._regions.FirstOrDefault(r => r.Id == pickedDistrict.RegionId);
+      pickedRegion ??= pickedDistrict is null ? null : editor._regions.FirstOrDefault(r => r.Id == pickedDistrict.RegionId);
 
       return new MeetingPlaceRequest
         {
@@ -75,13 +55,13 @@ public sealed partial class ProfileEditor
 
       // Save the address first, and for a new place take the id it comes back with.
       int placeId = isNew
-        ? await arxn.rnb.CreateMeetingPlaceAsync(user!.Id, request)
+        ? await editor.rnb.CreateMeetingPlaceAsync(user!.Id, request)
         : place!.Id;
 
       // An existing place is updated only when the request serialises differently from the
       // snapshot in opened, so an unchanged address makes no update call.
       if (!isNew && JsonSerializer.Serialize(request) != opened)
-        await arxn.rnb.UpdateMeetingPlaceAsync(placeId, request);
+        await editor.rnb.UpdateMeetingPlaceAsync(placeId, request);
 
       // The codes are also sent when the list is now empty but the place had codes before. That
       // way removing every code still saves an empty set.
@@ -97,7 +77,7 @@ public sealed partial class ProfileEditor
           }
 
         // The complete set, in order.
-        await arxn.rnb.SaveAccessCodesAsync(placeId, new SaveAccessCodesRequest
+        await editor.rnb.SaveAccessCodesAsync(placeId, new SaveAccessCodesRequest
           {
           Codes = codes.Select(c => new AccessCodeInput
             {
@@ -116,13 +96,13 @@ public sealed partial class ProfileEditor
   private sealed class CodeRemoval
     {
     public CodeEntry entry = null!;
-    public AddressDrawer drawer = null!;
+    public MeetingPlaceForm drawer = null!;
 
     internal void Remove()
       {
       drawer.codes.Remove(entry);
-      drawer.arxs();
-      drawer.arxn.Edited();
+      drawer.Layout();
+      drawer.editor.Edited();
       }
     }
 
