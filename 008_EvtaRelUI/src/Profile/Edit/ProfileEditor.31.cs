@@ -19,12 +19,12 @@ partial class ProfileEditor
 		internal void OnEdited()
 		{
 			this.inner?.Invoke();
-			ServiceLineListDto line = this.owner.asbe.asaj();
+			ServiceLineListDto line = this.owner.asbe.CurrentLine();
 			if (line is not null)
 			{
-				if (line.Id > 0 && !this.owner.asbe.asai._lineDocuments.ContainsKey(line.Id))
+				if (line.Id > 0 && !this.owner.asbe.editor._lineDocuments.ContainsKey(line.Id))
 				{
-					this.owner.asbe.asai.EnsureLineDocumentsAsync(line.Id);
+					this.owner.asbe.editor.EnsureLineDocumentsAsync(line.Id);
 				}
 			}
 		}

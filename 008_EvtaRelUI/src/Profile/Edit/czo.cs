@@ -10,7 +10,7 @@ partial class ProfileEditor
 	private sealed class czo
 	{
 		public SelectField pick;
-		public ProfileEditor.czn asbe;
+		public ProfileEditor.ServicePeriodDrawer asbe;
 		
 		public czo() { }
 		internal void asbf()
