@@ -15,68 +15,6 @@ public partial class ProfileOnboardingTab : ComponentBase, IDisposable
     private sealed record Ask(string Title, string Body, string Go, bool Danger, Func<Task> Then);
 
     /// <summary>
-    /// This builds the risk card section: a heading with the count and Add action, guidance text,
-    /// then one row per risk with its details and row actions.
-    /// </summary>
-    private RenderFragment RisksSection(OnboardingRecordDto r) => __b =>
-    {
-        // The one "safety" permission decides both the Add button and each row's actions. When it
-        // is false, Head and RowActs get no callbacks to offer.
-        var write = OnboardingRules.CanChange(r, "safety", CanManage);
-        __b.OpenElement(0, "section");
-        __b.AddAttribute(1, "class", "pcard");
-        // The count shown in the heading leaves out risks whose name is null, empty or whitespace,
-        // so it can be lower than the number of rows drawn below.
-        __b.AddContent(2, Head("Critical alerts, safeguards and risks", r.Risks.Count(k => !string.IsNullOrWhiteSpace(k.RiskOrVulnerability)), null, write ? () => RiskForm(null) : null, "Add a risk", null));
-        __b.AddMarkupContent(3, "<p class=\"onb-lede\">Each risk says what staff are required to do. An entry that only names a diagnosis or a risk is not enough.</p>");
-        __b.OpenElement(4, "div");
-        __b.AddAttribute(5, "class", "stack");
-        // Sequence numbers stay fixed literals inside the loop, so every risk row reuses the same
-        // numbers and Blazor's diff can match rows between renders. Do not compute them from the
-        // loop index.
-        foreach (var risk in r.Risks)
-        {
-            // The placeholder replaces only null. An empty or whitespace name passes through and
-            // shows as blank text.
-            var nm = risk.RiskOrVulnerability ?? "Risk not named yet";
-            __b.OpenElement(6, "div");
-            __b.AddAttribute(7, "class", "prow prow-top");
-            // Rows with a null, empty or whitespace-only name are marked as errors. That is the
-            // same test the heading count uses to leave them out.
-            __b.AddAttribute(8, "data-edge", string.IsNullOrWhiteSpace(risk.RiskOrVulnerability) ? "error" : null);
-            __b.OpenElement(9, "span");
-            __b.AddAttribute(10, "class", "prow-text");
-            __b.OpenElement(11, "span");
-            __b.AddAttribute(12, "class", "prow-name-row");
-            __b.OpenElement(13, "span");
-            __b.AddAttribute(14, "class", "prow-name");
-            // Only a null name is marked as not recorded. A whitespace-only name is still flagged
-            // as an error above, but it is shown as typed, without the placeholder.
-            __b.AddAttribute(15, "data-recorded", risk.RiskOrVulnerability == null ? "0" : null);
-            __b.AddContent(16, nm);
-            __b.CloseElement();
-            if (risk.UseInMyPlan) { __b.AddMarkupContent(17, "<span class=\"ptag\">Used in My Plan</span>"); }
-            __b.CloseElement();
-            __b.OpenElement(18, "dl");
-            __b.AddAttribute(19, "class", "onb-dl");
-            __b.AddContent(20, DlRow("Triggers and early signs", risk.TriggersEarlySigns));
-            __b.AddContent(21, DlRow("Prevention and safeguards", risk.PreventionSafeguards));
-            __b.AddContent(22, DlRow("Required staff response", risk.RequiredStaffResponse));
-            __b.AddContent(23, DlRow("Escalation", risk.Escalation));
-            __b.AddContent(24, DlRow("Source", risk.Source));
-            __b.AddContent(25, DlRow("Review", Day(risk.ReviewDate)));
-            __b.CloseElement();
-            __b.CloseElement();
-            // Delete is offered only while more than one risk exists, so the last risk card can be
-            // edited but never removed from this screen.
-            __b.AddContent(26, RowActs(write, nm, () => RiskForm(risk), r.Risks.Count > 1 ? () => OnboardingApi.DeleteOnboardingRiskAsync(Api, ClientId, risk.Id) : null));
-            __b.CloseElement();
-        }
-        __b.CloseElement();
-        __b.CloseElement();
-    };
-
-    /// <summary>
     /// One form serves both adding and editing. A null person gives the Add title and the "Save
     /// contact" label, and the fields start empty.
     /// </summary>

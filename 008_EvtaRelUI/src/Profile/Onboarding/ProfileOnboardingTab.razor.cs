@@ -188,6 +188,7 @@ public partial class ProfileOnboardingTab : ComponentBase, IDisposable
                         __builder.AddContent(80, HealthSection(r));
                         break;
                     case "safety":
+                        __builder.AddContent(85, RisksSection(r));
                         __builder.AddContent(81, SafetySection(r));
                         break;
                     case "life":
