@@ -118,8 +118,7 @@ public sealed class App : Application
         OfflineHostRegistration.AddOfflineHost(services, configuration);
         ClientVersion.AddProbeClient(services, configuration);
 
-        // RecordPopoutService (IRecordPopout) is registered here once RecordWindow builds: it waits on the profile editor
-        // (RecordWindowRoot shows ProfileEditWindowView); until then AddEvtaRelUi's NoRecordPopout stands in.
+        services.AddSingleton<IRecordPopout, RecordPopoutService>();
         services.AddSingleton<IUpdateService, VelopackUpdateService>();
         services.AddSingleton<IFileOpener, ShellFileOpener>();
         services.AddSingleton<IMailDrafter, ShellMailDrafter>();
