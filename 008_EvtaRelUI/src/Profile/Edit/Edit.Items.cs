@@ -363,9 +363,9 @@ public sealed partial class ProfileEditor
 
     private int _serviceClientId;
 
-    private IReadOnlyList<ServiceLineListDto> _serviceLines;
-    private IReadOnlyList<ServiceTypeDto> _serviceTypes;
-    private IReadOnlyList<NascOptionDto> _nascs;
+    private IReadOnlyList<ServiceLineListDto> _serviceLines = [];
+    private IReadOnlyList<ServiceTypeDto> _serviceTypes = [];
+    private IReadOnlyList<NascOptionDto> _nascs = [];
     private bool _typesUnreadable;
     private bool _activeTypesSwitchedOff;
     private bool _nascsUnreadable;
