@@ -37,7 +37,7 @@ public sealed partial class AreaCardReads
         };
     }
 
-    /// <summary>The reader's own induction: not started, under way with its manager and follow-ups, done or stopped.</summary>
+    /// <summary>The reader's own induction: its weeks, whose turn each is, and what is left; or that it is not started, done or stopped.</summary>
     private async Task<AreaFigure> MyInductionAsync(IRaldalioApiClient api)
     {
         var me = await MeAsync(api);
@@ -48,10 +48,19 @@ public sealed partial class AreaCardReads
             return new AreaFigure("Stopped", $"Stopped {Day(stopped)}" + (i.StopReason is { Length: > 0 } why ? " · " + why : "."));
         if (i.CompletedAt is { } done)
             return new AreaFigure("Done", $"Finished {Day(done)}" + (i.Outcome is { Length: > 0 } outcome ? " · " + outcome : "."));
-        return new AreaFigure(Day(i.StartsOn), $"With {i.ManagerName}", i.OpenFollowUps > 0)
+        // The weeks still to do, in the order they fall due, each with whose turn it is.
+        var weeksDone = i.Weeks.Count(w => w.State == "completed");
+        var left = i.Weeks.Where(w => w.State != "completed").OrderBy(w => w.DueOn).ToList();
+        static string Whose(Raldalio.Application.DTOs.Inductions.InductionWeekDto w) => w.WaitingOn is { Length: > 0 } who ? "with " + who + " · " : "";
+        return new AreaFigure($"{N(weeksDone)} of {N(i.Weeks.Count)}",
+            left.FirstOrDefault(w => w.State == "current") is { } now
+                ? $"{now.Name}: {Whose(now)}due {Day(now.DueOn)}."
+                : $"Your induction with {i.ManagerName} starts {Day(i.StartsOn)}.",
+            left.Any(w => w.Overdue) || i.OpenFollowUps > 0)
         {
-            Counts = [new AreaCount("follow-ups open", N(i.OpenFollowUps), i.OpenFollowUps > 0)],
-            Empty = "Nothing is left to follow up.",
+            Counts = [new AreaCount("weeks done", $"{N(weeksDone)} of {N(i.Weeks.Count)}"), new AreaCount("follow-ups open", N(i.OpenFollowUps), i.OpenFollowUps > 0)],
+            Rows = left.Select(w => new AreaRow($"Week {w.Number} · {w.Name}", $"{Whose(w)}due {Day(w.DueOn)}", w.Overdue)).ToList(),
+            Empty = "Nothing is left of your induction.",
         };
     }
 }
