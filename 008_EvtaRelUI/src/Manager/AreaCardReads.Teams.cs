@@ -5,18 +5,23 @@ namespace EvtaRel.UI.Manager;
 /// <summary>The People cards about teams and the reader's own induction, over the teams and induction reads.</summary>
 public sealed partial class AreaCardReads
 {
-    /// <summary>Teams with no leader, the teams the reader can see.</summary>
+    /// <summary>Teams with no leader, and people with no team.</summary>
     private async Task<AreaFigure> TeamsHealthAsync(IRaldalioApiClient api)
     {
         var teams = await Shared("teams", api.GetTeamsAsync);
         var leaderless = teams.Where(t => !t.IsSystemTeam && t.TeamLeaderId is null && InTeam(t.Id))
             .OrderBy(t => t.Name).ToList();
-        return new AreaFigure(N(leaderless.Count),
-            leaderless.Count == 0 ? "Every team has a leader." : Plural(leaderless.Count, "team has", "teams have") + " no leader.",
-            leaderless.Count > 0)
+        var teamless = (await Shared("unassigned-users", api.GetUnassignedUsersAsync)).OrderBy(u => u.FullName).ToList();
+        var total = leaderless.Count + teamless.Count;
+        return new AreaFigure(N(total),
+            total == 0 ? "Every team has a leader, and everyone is in a team."
+                : $"{Plural(leaderless.Count, "team", "teams")} with no leader, {Plural(teamless.Count, "person", "people")} in no team.",
+            total > 0)
         {
-            Rows = leaderless.Select(t => new AreaRow(t.Name, "No leader · " + Plural(t.MemberCount, "member", "members"), true)).ToList(),
-            Empty = "Every team has a leader.",
+            Counts = [new AreaCount("teams with no leader", N(leaderless.Count), leaderless.Count > 0), new AreaCount("people in no team", N(teamless.Count), teamless.Count > 0)],
+            Rows = leaderless.Select(t => new AreaRow(t.Name, "No leader · " + Plural(t.MemberCount, "member", "members"), true))
+                .Concat(teamless.Select(u => new AreaRow(u.FullName, "In no team", true))).ToList(),
+            Empty = "Every team has a leader, and everyone is in a team.",
             Go = CardTarget.For("teams-health"),
         };
     }
