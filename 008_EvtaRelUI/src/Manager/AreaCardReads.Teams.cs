@@ -26,18 +26,28 @@ public sealed partial class AreaCardReads
         };
     }
 
-    /// <summary>Team membership requests waiting for the reader to decide, oldest first.</summary>
+    /// <summary>Cover asks to the reader, and access and team membership requests for the reader to decide, oldest first.</summary>
     private async Task<AreaFigure> TeamRequestsWaitingAsync(IRaldalioApiClient api)
     {
-        var waiting = (await Shared("team-requests", api.GetPendingApprovalsAsync)).OrderBy(r => r.RequestedAt).ToList();
-        return new AreaFigure(N(waiting.Count),
-            waiting.Count == 0 ? "No team request is waiting on you." : Plural(waiting.Count, "team request waits", "team requests wait") + " on you.",
-            waiting.Any(r => r.HasWarning))
-        {
-            Rows = waiting.Select(r => new AreaRow(
+        var board = await Shared("leave-cover", api.GetLeaveCoverBoardAsync);
+        var covers = board.Covers.Where(c => c.CoverUserId == board.ViewerUserId && c.State == Raldalio.Core.LeaveCoverState.Asked)
+            .Select(c => (At: c.AskedAt, Row: new AreaRow($"Cover {c.TeamName} for {c.ManagerName}",
+                $"{Day(c.FromDate)} to {Day(c.ToDate)} · asked by {c.AskedByName}", c.Running))).ToList();
+        var access = await Shared("access-requests", api.GetAccessRequestQueueAsync);
+        var asked = (access.Decides ? access.Waiting : [])
+            .Select(a => (At: a.SentAt, Row: new AreaRow($"{a.SubjectName} · {a.What}", $"Asked by {a.AskerName} {Day(a.SentAt)}"))).ToList();
+        var members = (await Shared("team-requests", api.GetPendingApprovalsAsync))
+            .Select(r => (At: r.RequestedAt, Row: new AreaRow(
                 $"{r.TargetUserName} · {(r.Action == Raldalio.Core.Enums.RequestAction.Remove ? "leave" : "join")} {r.TeamName}",
-                $"Asked by {r.RequestedByName} {Day(r.RequestedAt)}" + (r.HasWarning ? " · " + r.WarningMessage : ""), r.HasWarning)).ToList(),
-            Empty = "No team request is waiting on you.",
+                $"Asked by {r.RequestedByName} {Day(r.RequestedAt)}" + (r.HasWarning ? " · " + r.WarningMessage : ""), r.HasWarning))).ToList();
+        var total = covers.Count + asked.Count + members.Count;
+        return new AreaFigure(N(total),
+            total == 0 ? "Nothing is waiting on you." : Plural(total, "request waits", "requests wait") + " on you.",
+            covers.Count > 0)
+        {
+            Counts = [new AreaCount("cover asks", N(covers.Count), covers.Count > 0), new AreaCount("access", N(asked.Count)), new AreaCount("team membership", N(members.Count))],
+            Rows = covers.Concat(asked).Concat(members).OrderBy(x => x.At).Select(x => x.Row).ToList(),
+            Empty = "Nothing is waiting on you.",
             Go = CardTarget.For("team-requests-waiting"),
         };
     }
