@@ -376,9 +376,12 @@ public partial class DashboardBoard : ComponentBase
                 b.AddComponentParameter(1, "Role", Role);
                 b.CloseComponent();
             },
-            // The client's own record (Profile/UserProfile with OnDashboard) is not built yet: the
-            // card shows what it is until it is.
-            "my-dashboard" => Placeholder(DashboardCards.MyDashboardCard, cell),
+            "my-dashboard" => b =>
+            {
+                b.OpenComponent<EvtaRel.UI.Profile.UserProfile>(0);
+                b.AddComponentParameter(1, "OnDashboard", true);
+                b.CloseComponent();
+            },
             "to-do-list" => b =>
             {
                 b.OpenComponent<ToDoListFigureCard>(0);
