@@ -1,0 +1,117 @@
+using EvtaRel.UI.Profile.Edit;
+using Raldalio.Application.DTOs.Consents;
+using Raldalio.Application.DTOs.Funding;
+using Raldalio.Application.DTOs.Services;
+using Raldalio.Core.Enums;
+using Raldalio.Application.DTOs.Users;
+using Raldalio.Core.Funding;
+using Raldalio.Tests.UI.Roster;
+
+namespace Raldalio.Tests.UI.Profile;
+
+/// <summary>The editor's money and consent forms: what they refuse before a save, and what they send.</summary>
+public class ProfileMoneyFormsTests
+{
+    private readonly List<(string Name, object?[]? Args)> _calls = [];
+    private readonly ProfileEditor _editor;
+    private readonly UserDetailDto _client = new() { Id = 41, FirstName = "Ana", LastName = "Lee" };
+
+    public ProfileMoneyFormsTests()
+    {
+        _editor = new ProfileEditor(ApiStub.With((name, args) =>
+        {
+            _calls.Add((name, args));
+            return name switch
+            {
+                "AddClientConsentAsync" => Task.FromResult(new ClientConsentDto()),
+                "RefundDepositAsync" => Task.FromResult<string>(null!),
+                "UpdateUserAlertsAsync" => Task.FromResult(new List<UserAlertDto>()),
+                "GetServiceLineTypesAsync" => Task.FromResult(new List<ServiceTypeDto>()),
+                "GetServiceLineNascsAsync" => Task.FromResult(new List<NascOptionDto>()),
+                _ => null,
+            };
+        }));
+    }
+
+    private T Field<T>(string label) where T : EditField =>
+        _editor.Items.OfType<FieldRow>().SelectMany(r => new[] { r.Left, r.Right }).OfType<T>().First(f => f.Label == label);
+
+    [Fact]
+    public async Task A_consent_from_someone_else_names_them_before_it_is_sent()
+    {
+        _editor.CanEditRecords = true;
+        _editor.SetConsents(new ClientConsentsDto { ClientId = 41 });
+        Assert.True(_editor.Open(_client, "addconsent"));
+        Field<SelectField>("Kind").Set("A parent or guardian");
+
+        await _editor.SaveAsync();
+        Assert.Equal("Give the person's name, or the organisation's.", _editor.Failure);
+        Assert.DoesNotContain(_calls, c => c.Name == "AddClientConsentAsync");
+
+        Field<TextField>("Name").Set("Mere Lee");
+        await _editor.SaveAsync();
+        var sent = Assert.Single(_calls, c => c.Name == "AddClientConsentAsync");
+        Assert.Equal(41, sent.Args![0]);
+        Assert.Equal("Mere Lee", ((SaveClientConsentRequest)sent.Args[1]!).Name);
+    }
+
+    [Theory]
+    [InlineData("250.00", "A refund cannot be for more than the unspent balance — $200.00 is held.", false)]
+    [InlineData("150.00", null, true)]
+    public async Task A_refund_stays_within_what_is_unspent(string amount, string? refusal, bool sent)
+    {
+        _editor.CanManageDeposits = true;
+        _editor.DepositLoaded(new ClientDepositDto(), new DepositFigures(200m, 200m, 0m));
+        Assert.True(_editor.Open(_client, "depositrefund"));
+        Field<TextField>("Amount to refund").Set(amount);
+        Field<AreaField>("Why").Set("Returned at the family's request, agreed with the coordinator.");
+
+        await _editor.SaveAsync();
+
+        Assert.Equal(refusal, _editor.Failure);
+        Assert.Equal(sent, _calls.Any(c => c.Name == "RefundDepositAsync"));
+    }
+
+    [Theory]
+    [InlineData("150.00", "A claim for more than this service authorisation has left is refused — $100.00 is left.")]
+    [InlineData("80.00", ProfileEditor.ClaimFileRequired)]
+    public async Task A_new_claim_is_refused_past_what_is_left_and_then_without_its_invoice(string amount, string refusal)
+    {
+        await _editor.SetServiceContextAsync(41, [new ServiceLineListDto { Id = 3, ServiceTypeName = "Home support", AllowsClaims = true }]);
+        _editor.SetClaims(7, new ServiceDocumentClaimsDto
+        {
+            ServiceDocumentId = 7, ServiceLineId = 3, StartDate = DateTime.Today.AddDays(-30), EndDate = DateTime.Today.AddDays(60),
+            Pots = new FundingPotsDto { SupportLeft = 100m },
+        });
+        _editor.SetPayments([new PaymentArrangementDto { Id = 5, Name = "Kiri Care", ReviewStatus = PaymentReviewStatus.Approved }]);
+        Assert.True(_editor.Open(_client, "addclaim:7"));
+        Field<SelectField>("Paid to").Set("Kiri Care");
+        Field<SelectField>("Funding purpose").SelectedIndex = 0;
+        Field<DateField>("From").Set(DateTime.Today.AddDays(-14).ToString("yyyy-MM-dd"));
+        Field<DateField>("To").Set(DateTime.Today.AddDays(-7).ToString("yyyy-MM-dd"));
+        Field<TextField>("Amount as invoiced").Set(amount);
+        Field<SelectField>("Addressed to").SelectedIndex = 0;
+        Field<TextField>("Invoice number").Set("INV-204");
+
+        await _editor.SaveAsync();
+
+        Assert.Equal(refusal, _editor.Failure);
+        Assert.DoesNotContain(_calls, c => c.Name == "CreateClaimAsync");
+    }
+
+    [Fact]
+    public async Task An_edited_alert_is_sent_changed_among_the_others()
+    {
+        _client.ServiceClientDetails = new ServiceClientDetailsDto
+        {
+            Alerts = [new UserAlertDto(8, AlertType.Allergy, "Peanuts", true, 0, null), new UserAlertDto(9, AlertType.Risk, "Stairs", true, 1, null)],
+        };
+        Assert.True(_editor.Open(_client, "alert:8"));
+        Field<AreaField>("Headline").Set("Peanuts and tree nuts");
+
+        await _editor.SaveAsync();
+
+        var sent = (UpdateUserAlertsRequest)Assert.Single(_calls, c => c.Name == "UpdateUserAlertsAsync").Args![1]!;
+        Assert.Equal(["Peanuts and tree nuts", "Stairs"], sent.Alerts.OrderBy(a => a.Id).Select(a => a.Note));
+    }
+}
