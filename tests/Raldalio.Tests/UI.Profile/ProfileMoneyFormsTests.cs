@@ -26,7 +26,12 @@ public class ProfileMoneyFormsTests
                 "AddClientConsentAsync" => Task.FromResult(new ClientConsentDto()),
                 "RefundDepositAsync" => Task.FromResult<string>(null!),
                 "UpdateUserAlertsAsync" => Task.FromResult(new List<UserAlertDto>()),
-                "GetServiceLineTypesAsync" => Task.FromResult(new List<ServiceTypeDto>()),
+                "GetServiceLineTypesAsync" => Task.FromResult(new List<ServiceTypeDto>
+                {
+                    new() { Id = 20, Name = "Home support", Code = "HS", IsActive = true },
+                    new() { Id = 21, Name = "Respite", Code = "RS", IsActive = true },
+                }),
+                "CreditClaimAsync" => Task.FromResult(77),
                 "GetServiceLineNascsAsync" => Task.FromResult(new List<NascOptionDto>()),
                 _ => null,
             };
@@ -113,5 +118,38 @@ public class ProfileMoneyFormsTests
 
         var sent = (UpdateUserAlertsRequest)Assert.Single(_calls, c => c.Name == "UpdateUserAlertsAsync").Args![1]!;
         Assert.Equal(["Peanuts and tree nuts", "Stairs"], sent.Alerts.OrderBy(a => a.Id).Select(a => a.Note));
+    }
+
+    [Theory]
+    [InlineData("120.00", "A credit cannot be for more than the claim it reverses — $115.00 was paid.", false)]
+    [InlineData("115.00", null, true)]
+    public async Task A_credit_takes_back_no_more_than_was_paid(string amount, string? refusal, bool sent)
+    {
+        _editor.CanCredit = true;
+        _editor.SetClaims(7, new ServiceDocumentClaimsDto
+        {
+            ServiceDocumentId = 7, ServiceLineId = 3,
+            SupportClaims = [new ServiceClaimListDto { Id = 12, ServiceDocumentId = 7, Status = ServiceClaimStatus.Paid, AmountExcludingGst = 100m, Gst = 15m, PaymentInformationId = 5 }],
+        });
+        Assert.True(_editor.Open(_client, "addcredit:12"));
+        Field<TextField>("Amount to credit").Set(amount);
+        Field<AreaField>("Administration note").Set("Invoice 204 was billed twice.");
+
+        await _editor.SaveAsync();
+
+        Assert.Equal(refusal, _editor.Failure);
+        Assert.Equal(sent, _calls.Any(c => c.Name == "CreditClaimAsync" && (int)c.Args![0]! == 12));
+    }
+
+    [Fact]
+    public async Task A_new_authorisation_goes_onto_a_line_held_or_a_new_line_of_a_type_not_held()
+    {
+        _editor.CanAddAuthorisation = true;
+        _editor.CanManageServices = true;
+        await _editor.SetServiceContextAsync(41, [new ServiceLineListDto { Id = 3, ServiceTypeId = 20, ServiceTypeName = "Home support", ServiceTypeCode = "HS" }]);
+
+        Assert.True(_editor.Open(_client, "addauthorisation"));
+
+        Assert.Equal(["Home support · HS", "New line — Respite · RS"], Field<SelectField>("Service line").Options);
     }
 }
