@@ -233,12 +233,11 @@ public sealed partial class ProfileEditor
         // refused on save. The claim's own payee is kept, so a claim still
         // shows who it paid.
         var payees = _payments
-            .Where(p => p.ReviewStatus == Raldalio.Core.Enums.PaymentReviewStatus.Approved || p.Id == claim?.PaymentInformationId)
+            .Where(form.OffersPayee)
             .ToList();
-        // This counts every unapproved record, including the claim's own payee if it is
-        // unapproved. That payee is still offered above so a saved claim keeps showing who it
-        // paid.
-        int unapproved = _payments.Count(p => p.ReviewStatus != Raldalio.Core.Enums.PaymentReviewStatus.Approved);
+        // This counts every live record that cannot be claimed yet, leaving out the claim's own
+        // payee, which is still offered above so a saved claim keeps showing who it paid.
+        int unapproved = _payments.Count(form.WithheldPayee);
         var labels = PayeeLabels(payees);
         // A value of -1 means nothing is preselected: a new claim, or a claim whose payee id is
         // absent from the offered list. The index is valid in labels only because labels is built
