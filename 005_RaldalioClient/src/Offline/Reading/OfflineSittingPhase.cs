@@ -7,14 +7,12 @@ public enum OfflineSittingPhase
     Off,
     Open,
     ReturnOffered,
-    Closed,
     NotHeld,
     Current,
     Unlocked,
     Closing,
     Locked,
     Ended,
-    SignedOut,
     Suspended,
     Idle,
     SignInOffer,
@@ -24,4 +22,7 @@ public enum OfflineSittingPhase
     Offered,
     Active,
     Online,
+    // No sitting: the names the flow and the closed sitting give the resting phase, None.
+    SignedOut = None,
+    Closed = None,
 }
