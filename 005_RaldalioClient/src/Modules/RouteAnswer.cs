@@ -6,8 +6,9 @@ public enum RouteAnswer
     Off,
     Draw,
     Wait,
-    Ok,
-    Open,
-    Allowed,
-    Pending,
+    // The names the pages give the guard's Draw and Wait.
+    Ok = Draw,
+    Open = Draw,
+    Allowed = Draw,
+    Pending = Wait,
 }
