@@ -1,8 +1,20 @@
 // Focus inside the roster's shell: menus, slide-outs and lists.
 export { walkList, focusIn } from './roster.js';
-const none = () => ({ dispose() { } });
 let opener = null;
-export function watch(root, self) { return none(); }
+// The roster's measure and scroll: [roster width, scroll area width, height left below the roster's top].
+export function watch(root, self) {
+    const scroller = () => root?.querySelector('.scroll') ?? root;
+    return {
+        measure() {
+            const r = root?.getBoundingClientRect();
+            return [r?.width ?? 0, scroller()?.clientWidth ?? 0, Math.max(0, window.innerHeight - (r?.top ?? 0))];
+        },
+        scrollTo(top, left) { scroller()?.scrollTo({ top: top ?? undefined, left: left ?? undefined }); },
+        open(width, top) { scroller()?.scrollTo({ top }); },
+        keep() { },
+        dispose() { }
+    };
+}
 export function focusBack(trigger, menu) { trigger?.focus(); }
 export function noteOpener() { opener = document.activeElement; }
 export function returnFocus(keys, away) {
