@@ -5,6 +5,8 @@
 using WebHead;
 
 var builder = WebApplication.CreateBuilder(args);
+// Production maps a referenced project's static web assets only when asked.
+builder.WebHost.UseStaticWebAssets();
 builder.Services.AddRazorComponents().AddInteractiveServerComponents();
 builder.Services.AddWebHead(builder.Configuration);
 
