@@ -111,7 +111,7 @@ public sealed class App : Application
         var services = new ServiceCollection();
         services.AddSingleton(configuration);
         services.AddLogging(logging => logging.AddProvider(new UpdateLogProvider()));
-        services.AddBlazorWebView();
+        services.AddWindowsFormsBlazorWebView();
 
         services.AddComputerSignInHost();
         services.AddOfflineSignInHost(configuration);
@@ -126,6 +126,15 @@ public sealed class App : Application
         services.AddSingleton<IDesktopAlerts, WindowsToastAlerts>();
         services.AddSingleton<IDocumentTextReader, WindowsDocumentTextReader>();
         services.AddSingleton<IWindowsNetwork, WindowsNetwork>();
+        services.AddSingleton<IDocumentExport, WebViewPdfExport>();
+        services.AddSingleton<IPcAlertStore, PcAlertDpapiStore>();
+        services.AddSingleton<QuitUpdate>();
+        services.AddSingleton<QuietDownload>();
+        // The UI thread's heartbeat reports to the meter, which the UI reads when it is there.
+        services.AddSingleton(sp => new ResponsivenessLog(() => sp.GetRequiredService<IRaldalioApiClient>(),
+            sp.GetRequiredService<ISessionStorage>(), connection: () => sp.GetService<IConnectionState>(),
+            appVersion: ClientVersion.Current));
+        services.AddSingleton(sp => new ResponsivenessMeter(sp.GetRequiredService<ResponsivenessLog>()));
         services.AddSingleton<EvtaRel.UI.Services.Drafts.IDraftFile>(
             new FileDraftStore(Path.Combine(LocalDataFolder.Root, "drafts")));
         AddMail(services, configuration);
@@ -185,6 +194,10 @@ public sealed class App : Application
     protected override void OnExit(ExitEventArgs e)
     {
         _heartbeat?.Stop();
+        // A copy fetched earlier is installed once this copy has gone, when nothing holds it back;
+        // an undecided hold may keep the exit waiting only so long.
+        if (Services?.GetService<QuitUpdate>() is { } quitUpdate)
+            Task.Run(quitUpdate.TryAsync).Wait(QuitUpdate.DecisionLimit);
         SingleInstance.StopAnswering();
         SingleInstance.Release();
         try

@@ -55,6 +55,8 @@ public partial class PageWindow : Window, IWindowHost
             WindowPlaces.Default.Attach(this, placeKey);
         }
 
+        Host.HostPage = App.HostPage;
+        Host.Services = App.Services;
         Host.StartPath = route;
 
         // Ended on Closed, so components holding the lifetime learn that the window is gone.

@@ -43,6 +43,8 @@ public partial class RecordWindow : Window, IWindowHost
             }
         }
 
+        Host.HostPage = App.HostPage;
+        Host.Services = App.Services;
         var lifetime = new WindowLifetime();
         Closed += (_, _) => lifetime.End();
         PopoutDisposal.DisposeWhenClosed(this, Host);

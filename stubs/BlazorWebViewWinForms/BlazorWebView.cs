@@ -1,6 +1,6 @@
 // Stand-in for the WinForms BlazorWebView of the package Microsoft.AspNetCore.Components.WebView.WindowsForms,
 // which is not served here. It keeps that package's names and holds only what EvtaRel.Hybrid uses
-// (HybridWebView, ShellWindow, PageWindow, RecordWindow, BrowserLaunch): a WebView2 control that
+// (HybridWebView, ShellWindow, PageWindow, RecordWindow, BrowserLaunch, App): a WebView2 control that
 // serves the host page and its assets from the app origin and runs the root components through the
 // real WebViewManager of Microsoft.AspNetCore.Components.WebView.
 using System.Collections.ObjectModel;
@@ -211,5 +211,15 @@ namespace Microsoft.AspNetCore.Components.WebView.WindowsForms
 
         protected override void SendMessage(string message)
             => _webview.BeginInvoke(() => _webview.CoreWebView2.PostWebMessageAsString(message));
+    }
+}
+
+namespace Microsoft.Extensions.DependencyInjection
+{
+    /// <summary>The services the WinForms <c>BlazorWebView</c> needs: those of the web view itself.</summary>
+    public static class BlazorWebViewServiceCollectionExtensions
+    {
+        public static IServiceCollection AddWindowsFormsBlazorWebView(this IServiceCollection services)
+            => services.AddBlazorWebView();
     }
 }
