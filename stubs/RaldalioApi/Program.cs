@@ -1,8 +1,9 @@
 // Stand-in for the Raldalio service, which is not in this repository. It answers the paths that
-// Raldalio.Client calls, in the client's envelope (ApiResponse<T>), on 127.0.0.1. Sign-in is real
-// against the accounts in accounts.json; the probes answer from the stand-in's own state; every
-// other path goes to an in-memory store that keeps what the client writes and gives it back on
-// reads at the same path, with an empty list or object where nothing was written yet.
+// Raldalio.Client calls, in the client's envelope (ApiResponse<T>) but for the paths it reads bare
+// (`bare`, below), on 127.0.0.1. Sign-in is real against the accounts in accounts.json; the probes
+// answer from the stand-in's own state; every other path goes to an in-memory store that keeps what
+// the client writes and gives it back on reads at the same path, with an empty list or object where
+// nothing was written yet.
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
 using System.Text.Json;
@@ -21,6 +22,23 @@ var store = new ConcurrentDictionary<string, JsonNode?>(StringComparer.OrdinalIg
 var json = new JsonSerializerOptions(JsonSerializerDefaults.Web);
 
 IResult Ok(JsonNode? body) => Results.Json(new JsonObject { ["isSuccess"] = true, ["data"] = body }, json);
+
+// The paths the client reads bare, with ReadFromJsonAsync<T> rather than UnwrapApiResponseAsync
+// (RaldalioApiClient .12, .19, .20, .21, .RailApi, .RosterPicksApi), a number in a path as {id}, each
+// with what it reads where nothing was written yet: "{}", "[]", or "" for 204 (nothing saved yet).
+var bare = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+{
+    ["/api/userpreferences"] = "{}", ["/api/userpreferences/to-do-list"] = "{}", ["/api/userpreferences/readings"] = "{}",
+    ["/api/userpreferences/pins"] = "[]", ["/api/userpreferences/roster-picks"] = "{}",
+    ["/api/notifications/feed"] = "{}", ["/api/notifications/feed/switches"] = "{}",
+    ["/api/me/rail"] = "", ["/api/me/dashboard"] = "", ["/api/me/dashboard/viewed"] = "",
+    ["/api/impersonation/available-roles"] = "[]", ["/api/impersonation/available-users"] = "[]",
+    ["/api/impersonation/role/start"] = "{}", ["/api/impersonation/role/stop"] = "{}", ["/api/impersonation/role/status"] = "{}",
+    ["/api/impersonation/start"] = "{}", ["/api/impersonation/stop"] = "{}", ["/api/impersonation/status"] = "{}",
+    ["/api/staffreviews/user/{id}"] = "[]", ["/api/clientreviews/client/{id}"] = "[]",
+};
+string? BareEmpty(string path) => bare.GetValueOrDefault(string.Join('/', path.Split('/')
+    .Select(s => int.TryParse(s, out _) || Guid.TryParse(s, out _) ? "{id}" : s)));
 IResult Fail(int status, string message) =>
     Results.Json(new JsonObject { ["isSuccess"] = false, ["message"] = message }, json, statusCode: status);
 
@@ -94,6 +112,7 @@ app.MapGet("/api/users/me/permissions", (HttpRequest r) =>
     var dto = UserPermissionsDto.FromPermissions((int)a["userId"]!, (string)a["roleName"]!, (int)a["roleRank"]!,
         permissions, (bool)a["isSuperAdmin"]!);
     dto.SignedInAsName = (string)a["name"]!;
+    dto.IsClient = (string?)a["userType"] == "Client";
     dto.AppointmentsOn = dto.MedicationsOn = dto.ReachesHouse = dto.ReadsPolicies = true;
     return Ok(JsonSerializer.SerializeToNode(dto, json));
 });
@@ -103,6 +122,8 @@ app.Map("/api/{**rest}", async (HttpRequest r) =>
 {
     if (SessionOf(r) is null) return Fail(401, "Signed out");
     var path = r.Path.Value!.TrimEnd('/');
+    var bareEmpty = BareEmpty(path);
+    IResult Answer(JsonNode? body) => bareEmpty is null ? Ok(body) : Results.Json(body, json);
     JsonNode? body = null;
     if (r.ContentLength > 0 || r.Headers.TransferEncoding.Count > 0)
     {
@@ -111,30 +132,35 @@ app.Map("/api/{**rest}", async (HttpRequest r) =>
     switch (r.Method)
     {
         case "GET":
-            if (store.TryGetValue(path, out var kept)) return Ok(kept?.DeepClone());
+            if (store.TryGetValue(path, out var kept)) return Answer(kept?.DeepClone());
             // A record read by its id under a list that was written to.
             var cut = path.LastIndexOf('/');
             if (cut > 0 && store.TryGetValue(path[..cut], out var list) && list is JsonArray items)
             {
                 var id = path[(cut + 1)..];
                 var item = items.FirstOrDefault(i => i is JsonObject o && o.TryGetPropertyValue("id", out var v) && v?.ToString() == id);
-                if (item is not null) return Ok(item.DeepClone());
+                if (item is not null) return Answer(item.DeepClone());
             }
-            return Ok(LooksLikeList(path) ? new JsonArray() : new JsonObject());
+            // The readings are written one a path (readings/{key}) and read all together.
+            if (path.EndsWith("/readings", StringComparison.OrdinalIgnoreCase) && store.Keys.Any(k => k.StartsWith(path + "/", StringComparison.OrdinalIgnoreCase)))
+                return Answer(new JsonObject(store.Where(e => e.Key.StartsWith(path + "/", StringComparison.OrdinalIgnoreCase))
+                    .Select(e => KeyValuePair.Create(Uri.UnescapeDataString(e.Key[(path.Length + 1)..]), e.Value?.DeepClone()))));
+            if (bareEmpty == "") return Results.NoContent();
+            return Answer(bareEmpty is not null ? JsonNode.Parse(bareEmpty) : LooksLikeList(path) ? new JsonArray() : new JsonObject());
         case "DELETE":
             store.TryRemove(path, out _);
-            return Ok(null);
+            return Answer(null);
         case "PUT":
         case "PATCH":
             store[path] = body?.DeepClone();
-            return Ok(body);
+            return Answer(body);
         default: // POST: an item added to the list kept at a list's path, else the object kept there
-            if (!LooksLikeList(path)) { store[path] = body?.DeepClone(); return Ok(body); }
+            if (!LooksLikeList(path)) { store[path] = body?.DeepClone(); return Answer(body); }
             var kept2 = store.GetOrAdd(path, _ => new JsonArray()) as JsonArray;
-            if (kept2 is null) { store[path] = body?.DeepClone(); return Ok(body); }
+            if (kept2 is null) { store[path] = body?.DeepClone(); return Answer(body); }
             if (body is JsonObject added && !added.ContainsKey("id")) added["id"] = kept2.Count + 1;
             lock (kept2) kept2.Add(body?.DeepClone());
-            return Ok(body);
+            return Answer(body);
     }
 });
 
