@@ -105,10 +105,11 @@ export function fitCaption(caption) {
     return handle(() => ro.disconnect());
 }
 
-export function observeFocus(el) {
-    const on = () => el?.classList.add('has-focus'), off = () => el?.classList.remove('has-focus');
-    el?.addEventListener('focusin', on); el?.addEventListener('focusout', off);
-    return handle(() => { el?.removeEventListener('focusin', on); el?.removeEventListener('focusout', off); });
+// Calls OnWindowFocus each time the window is looked back at.
+export function observeFocus(self) {
+    const on = () => self?.invokeMethodAsync('OnWindowFocus');
+    window.addEventListener('focus', on);
+    return handle(() => window.removeEventListener('focus', on));
 }
 
 let idlePaused = false;

@@ -680,6 +680,7 @@ public class SearchPalette : ComponentBase, IAsyncDisposable
             _items = new List<PaletteItem>();
             // Results are cleared so no row from an earlier term can be opened after a failure.
             _failed = true;
+            _contentPending = false;
             _shownFor = term;
         }
         finally

@@ -35,8 +35,51 @@ public partial class AppLayout : LayoutComponentBase, IAsyncDisposable
 
     private FreshnessTracker? _freshness;
 
-    // The panes under the layout register with it; the title bar's refresh reads it.
-    protected override void OnInitialized() => _freshness = new();
+    // The panes under the layout register with it; the title bar's refresh reads it. The handlers
+    // attached here are the ones DisposeAsync removes.
+    protected override void OnInitialized()
+    {
+        _freshness = new();
+        PutAway.PutAway += OnPutAway;
+        OneClient.Changed += OnOneClientChanged;
+        Nav.LocationChanged += OnLocationChangedForGuards;
+        Connection.Changed += OnConnectionChangedForModules;
+        _connectionClosing = Lifetime?.Closed.Register(() => Connection.Changed -= OnConnectionChangedForModules) ?? default;
+        // Resolved rather than injected, since the watch may not be registered.
+        if (Provider.GetService(typeof(ModuleStampWatch)) is ModuleStampWatch watch)
+        {
+            _moduleWatch = watch; watch.Changed += OnModulesChanged;
+            _moduleWatchClosing = Lifetime?.Closed.Register(() => watch.Changed -= OnModulesChanged) ?? default;
+        }
+        FaultLive.Changed += OnToDoListCountChanged;
+        ValraNixShell.Changed += OnToDoListCountChanged;
+        ToDoListCount.Changed += OnToDoListCountChanged;
+        ToDoListCount.Read += OnToDoListReadForQuiet;
+        AlertArrivals.Changed += OnToDoListCountChanged;
+        MyRecord.Changed += OnToDoListCountChanged;
+        Arrangement.Changed += OnArrangementChanged;
+        Prefs.Changed += OnArrangementChanged;
+        FormsOwed.Changed += OnToDoListCountChanged;
+        PharmacyWaiting.Changed += OnToDoListCountChanged;
+        MailUnread.Changed += OnToDoListCountChanged;
+        FeedbackNew.Changed += OnToDoListCountChanged;
+        FeedbackNew.Wanted += OnFeedbackAnswersWanted;
+        Help.Changed += OnToDoListCountChanged;
+        Help.FeedbackWanted += OnHelpFeedbackWanted;
+        Help.ReportWanted += OnHelpReportWanted;
+        Hub.NavigateRequested += OnNavigateRequested;
+        DesktopAlerts.Opened += OnDesktopAlertOpened;
+        Presence.HeldOpened += OnDesktopAlertOpened;
+        ViewAs.Changed += OnViewAsChanged;
+        ViewAs.OpenRequested += OnViewAsOpenRequested;
+        Hub.DockRequested += OnDockRequestedElsewhere;
+        Hub.RefreshRequested += OnRefreshRequested;
+        WhatsNewHub.ShowRequested += OnWhatsNewRequested;
+        // A ValraNix reader's screens are shown without being reported.
+        if (Auth.IsValraNix) Nav.LocationChanged += OnLocationChangedInValraNix;
+        else Nav.LocationChanged += OnLocationChangedForTracking;
+        Nav.LocationChanged += OnLocationChangedForSteps;
+    }
     private DotNetObjectReference<AppLayout>? _self;
     private IJSObjectReference? _shellModule;
     private IJSObjectReference? _windowWatch;
