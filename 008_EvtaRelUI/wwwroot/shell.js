@@ -91,8 +91,8 @@ export function liftPopUps(place) {
 }
 
 export function watchPopover(menu, trigger, self) {
-    const click = (e) => { if (!menu?.contains(e.target) && !trigger?.contains(e.target)) self?.invokeMethodAsync('Dismiss', false); };
-    const key = (e) => { if (e.key === 'Escape') self?.invokeMethodAsync('Dismiss', true); };
+    const click = (e) => { if (!menu?.contains(e.target) && !trigger?.contains(e.target)) self?.invokeMethodAsync('Dismiss', 'press'); };
+    const key = (e) => { if (e.key === 'Escape') self?.invokeMethodAsync('Dismiss', 'escape'); };
     document.addEventListener('mousedown', click);
     document.addEventListener('keydown', key);
     return handle(() => { document.removeEventListener('mousedown', click); document.removeEventListener('keydown', key); });
@@ -111,18 +111,28 @@ export function observeFocus(el) {
     return handle(() => { el?.removeEventListener('focusin', on); el?.removeEventListener('focusout', off); });
 }
 
-let idlePaused = false;
-export function pause() { idlePaused = true; }
-export function resume() { idlePaused = false; }
-
-// Calls OnIdle once no key, pointer or wheel has moved for the given time.
+// Calls OnIdle once no key, pointer or wheel has moved for the given time; paused, it counts nothing.
 export function observeIdle(self, afterMs) {
-    let timer;
-    const arm = () => { clearTimeout(timer); timer = setTimeout(() => { if (!idlePaused) self?.invokeMethodAsync('OnIdle'); else arm(); }, afterMs); };
+    let timer, paused = false;
+    const arm = () => { clearTimeout(timer); if (!paused) timer = setTimeout(() => self?.invokeMethodAsync('OnIdle'), afterMs); };
     const events = ['keydown', 'pointerdown', 'pointermove', 'wheel', 'touchstart'];
     events.forEach(n => document.addEventListener(n, arm, { passive: true }));
     arm();
-    return handle(() => { clearTimeout(timer); events.forEach(n => document.removeEventListener(n, arm)); });
+    return {
+        pause() { paused = true; clearTimeout(timer); },
+        resume() { paused = false; arm(); },
+        dispose() { clearTimeout(timer); events.forEach(n => document.removeEventListener(n, arm)); }
+    };
+}
+
+// The drawer keeps Tab inside it while it is open.
+let drawerHold = null;
+export function drawerOpened(panel) { drawerHold?.dispose(); drawerHold = holdTab(panel); }
+export function drawerClosed() { drawerHold?.dispose(); drawerHold = null; }
+function holdTab(panel) {
+    const key = (e) => { if (e.key === 'Tab') keepTab(panel, e); };
+    panel?.addEventListener('keydown', key);
+    return handle(() => panel?.removeEventListener('keydown', key));
 }
 
 export function observeShortcuts(self, bindings) {
@@ -152,12 +162,6 @@ export function paletteDismissed() { paletteClosed(); }
 
 export function putTimeoutTrace(key, said) { sessionStorage.setItem(key, said); }
 export function takeTimeoutTrace(key) { const v = sessionStorage.getItem(key); sessionStorage.removeItem(key); return v; }
-
-// Card grids (shared with cardgrid.js's callers).
-export function rows(board) { return board ? new Set([...board.children].map(c => c.offsetTop)).size : 0; }
-export function refit() { }
-export function watchGrid(board, self) { return handle(() => { }); }
-export function watchArrange(board, self, columns) { return handle(() => { }); }
 
 export const rail = {
     watch(nav) {
