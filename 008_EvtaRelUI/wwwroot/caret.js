@@ -21,4 +21,15 @@ export function apply(field, text) {
     field.dispatchEvent(new Event('input', { bubbles: true }));
     return true;
 }
-export function bind(field) { }
+// The formatting keys on a text body: Ctrl+B marks the selection bold (**), Ctrl+I italic (_).
+const bound = new WeakSet();
+export function bind(field) {
+    if (!field || bound.has(field)) return;
+    bound.add(field);
+    field.addEventListener('keydown', (e) => {
+        const mark = (e.ctrlKey || e.metaKey) && { b: '**', i: '_' }[e.key.toLowerCase()];
+        if (!mark) return;
+        e.preventDefault();
+        wrapSelection(field, mark);
+    });
+}

@@ -1,20 +1,36 @@
 // Feedback: the last clicks, the page's facts, and the picture with hidden parts blacked out.
 const trail = [];
-document.addEventListener('click', (e) => {
-    const t = e.target?.closest?.('button,a,[role="tab"],[role="menuitem"]');
-    if (t) { trail.push({ at: Date.now(), text: (t.getAttribute('aria-label') || t.textContent || '').trim().slice(0, 80) }); if (trail.length > 30) trail.shift(); }
-}, true);
-export function startTrail() { }
+let trailing = false;
+// The last 30 presses on buttons, links, tabs and menu items, kept from the first call on.
+export function startTrail() {
+    if (trailing) return;
+    trailing = true;
+    document.addEventListener('click', (e) => {
+        const t = e.target?.closest?.('button,a,[role="tab"],[role="menuitem"]');
+        if (t) { trail.push({ at: Date.now(), text: (t.getAttribute('aria-label') || t.textContent || '').trim().slice(0, 80) }); if (trail.length > 30) trail.shift(); }
+    }, true);
+}
 export function clicks() { return trail.slice(); }
 export function facts() {
     const d = document.documentElement.dataset;
     return { width: innerWidth, height: innerHeight, scale: devicePixelRatio, screenWidth: screen.width, screenHeight: screen.height,
         theme: d.theme ?? null, accent: d.accent ?? null, textSize: d.scale ?? '100', typeface: d.typeface ?? null };
 }
-export function settled() { }
+// Resolves once the page has drawn twice, so the picture is of what has settled.
+export function settled() { return new Promise(r => requestAnimationFrame(() => requestAnimationFrame(r))); }
 export function focusId(id) { document.getElementById(id)?.focus(); }
-export function snap() { }
-export function startMarking(frame, self) { }
+// The picture in the note.
+export function snap(img, bytes, type) { showPicture(img, bytes, type); }
+// A box dragged over the picture goes to .NET (BoxDrawn) in the frame's mode, its corners as fractions of the frame.
+const marking = new WeakSet();
+export function startMarking(frame, self) {
+    if (!frame || marking.has(frame)) return;
+    marking.add(frame);
+    let from = null;
+    const at = (e) => { const r = frame.getBoundingClientRect(); return [(e.clientX - r.left) / r.width, (e.clientY - r.top) / r.height]; };
+    frame.addEventListener('pointerdown', (e) => { if (e.button === 0 && !e.target.closest('button')) { from = at(e); frame.setPointerCapture?.(e.pointerId); e.preventDefault(); } });
+    frame.addEventListener('pointerup', (e) => { if (!from) return; const [x, y] = at(e); self.invokeMethodAsync('BoxDrawn', frame.dataset.mode, from[0], from[1], x, y); from = null; });
+}
 export function showPicture(img, bytes, type) {
     if (!img) return;
     if (img.src?.startsWith('blob:')) URL.revokeObjectURL(img.src);

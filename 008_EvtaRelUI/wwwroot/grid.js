@@ -237,6 +237,28 @@ export function gridPlace(root) {
     };
 }
 
-export function isolateGrid(grid, ordinal, tab) { return handle(() => { }); }
+// A grid's own window: the tab it was on opened once, and the grid at its ordinal marked (data-grid-window) with
+// the window's grid name on <html>, for the page to show that grid alone.
+export function isolateGrid(grid, ordinal, tab) {
+    const html = document.documentElement;
+    html.dataset.gridWindow = grid;
+    let marked = null, tabbed = !tab;
+    const mark = () => {
+        if (!tabbed) {
+            const t = [...document.querySelectorAll('[role="tab"]')].find(b => b.textContent.trim() === tab);
+            if (t) { tabbed = true; if (t.getAttribute('aria-selected') !== 'true') t.click(); }
+        }
+        const g = document.querySelectorAll('.dsg')[ordinal];
+        if (!g || g === marked) return;
+        marked?.removeAttribute('data-grid-window');
+        g.setAttribute('data-grid-window', '1');
+        marked = g;
+        g.scrollIntoView({ block: 'start' });
+    };
+    const mo = new MutationObserver(mark);
+    mo.observe(document.body, { childList: true, subtree: true });
+    mark();
+    return handle(() => { mo.disconnect(); delete html.dataset.gridWindow; marked?.removeAttribute('data-grid-window'); });
+}
 export function revealOn(root) { root?.querySelector('[aria-selected="true"]')?.scrollIntoView({ block: 'nearest' }); }
 export function dispose() { }

@@ -1,4 +1,3 @@
 // The availability blocks' panel.
-export { holdTab, dispose } from './roster-drawer.js';
-export function radioGroups(panel) { return { dispose() { } }; }
+export { holdTab, dispose, walkRadios as radioGroups } from './roster-drawer.js';
 export function focusAfter(panel, selectors) { for (const s of selectors || []) { const el = panel?.querySelector(s); if (el) { el.focus(); return; } } }

@@ -1,6 +1,5 @@
 // Focus and keys in the appointment drawers.
 export { walkList } from './roster.js';
-const none = () => ({ dispose() { } });
 export function holdTab(panel) {
     const key = (e) => {
         if (e.key !== 'Tab') return;
@@ -13,8 +12,31 @@ export function holdTab(panel) {
     return { dispose: () => panel?.removeEventListener('keydown', key) };
 }
 export const holdFocus = holdTab;
-export function walkRadios(panel) { return none(); }
-export function watchTime(root, self) { return none(); }
+// In a radio group of buttons (role="radio"), the arrows move to the next or last one and choose it.
+export function walkRadios(panel) {
+    const key = (e) => {
+        const radio = e.target.closest?.('[role="radio"]'), group = radio?.closest('[role="radiogroup"]');
+        const step = { ArrowDown: 1, ArrowRight: 1, ArrowUp: -1, ArrowLeft: -1 }[e.key];
+        if (!group || !step) return;
+        const all = [...group.querySelectorAll('[role="radio"]:not([disabled])')];
+        const to = all[(all.indexOf(radio) + step + all.length) % all.length];
+        to?.focus(); to?.click();
+        e.preventDefault();
+    };
+    panel?.addEventListener('keydown', key);
+    return { dispose: () => panel?.removeEventListener('keydown', key) };
+}
+// The wheel over a part of the time (data-wh) steps it: up is on, Shift takes bigger steps.
+export function watchTime(root, self) {
+    const wheel = (e) => {
+        const part = e.target.closest?.('[data-wh]');
+        if (!part || !e.deltaY) return;
+        e.preventDefault();
+        self?.invokeMethodAsync('Wheel', part.dataset.wh, e.deltaY < 0 ? 1 : -1, e.shiftKey);
+    };
+    root?.addEventListener('wheel', wheel, { passive: false });
+    return { dispose: () => root?.removeEventListener('wheel', wheel) };
+}
 export function focusById(id) { document.getElementById(id)?.focus(); }
 export function focusCurrent() { document.querySelector('[aria-current="true"]')?.focus(); }
 export function focusFirst(root, selector) { root?.querySelector(selector)?.focus(); }

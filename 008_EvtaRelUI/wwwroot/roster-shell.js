@@ -2,17 +2,30 @@
 export { walkList, focusIn } from './roster.js';
 let opener = null;
 // The roster's measure and scroll: [roster width, scroll area width, height left below the roster's top].
+// Its size changes are told to .NET (Measured), and Ctrl with the wheel zooms (Zoomed).
 export function watch(root, self) {
     const scroller = () => root?.querySelector('.scroll') ?? root;
+    const measure = () => {
+        const r = root?.getBoundingClientRect();
+        return [r?.width ?? 0, scroller()?.clientWidth ?? 0, Math.max(0, window.innerHeight - (r?.top ?? 0))];
+    };
+    const ro = new ResizeObserver(() => { const [w, s, a] = measure(); self?.invokeMethodAsync('Measured', w, s, a, 0, 0); });
+    if (root) ro.observe(root);
+    const wheel = (e) => {
+        if (!e.ctrlKey) return;
+        e.preventDefault();
+        const sc = scroller(), grid = root.querySelector('.tg');
+        self?.invokeMethodAsync('Zoomed', e.deltaY, e.clientX, e.clientY, sc?.scrollTop ?? 0, sc?.scrollLeft ?? 0,
+            grid?.getBoundingClientRect().top ?? 0, 0);
+    };
+    root?.addEventListener('wheel', wheel, { passive: false });
     return {
-        measure() {
-            const r = root?.getBoundingClientRect();
-            return [r?.width ?? 0, scroller()?.clientWidth ?? 0, Math.max(0, window.innerHeight - (r?.top ?? 0))];
-        },
+        measure,
         scrollTo(top, left) { scroller()?.scrollTo({ top: top ?? undefined, left: left ?? undefined }); },
         open(width, top) { scroller()?.scrollTo({ top }); },
+        // The scroller keeps its own place across renders: nothing to put back.
         keep() { },
-        dispose() { }
+        dispose() { ro.disconnect(); root?.removeEventListener('wheel', wheel); }
     };
 }
 export function focusBack(trigger, menu) { trigger?.focus(); }
@@ -29,11 +42,4 @@ export function focusAfterRemoval(scope, selector, index, fallbacks) {
     for (const f of fallbacks || []) { const x = document.querySelector(f); if (x) { x.focus(); return 'fallback'; } }
     return 'none';
 }
-export function hold() { return { top: document.scrollingElement.scrollTop }; }
-export function restore(held) { if (held) document.scrollingElement.scrollTop = held.top; }
-export function refresh() { }
-export function reveal(key) { document.querySelector(`[data-key="${CSS.escape(String(key))}"]`)?.scrollIntoView({ block: 'nearest' }); }
-export function strip(scroll, lens) { }
-export function toDay(day) { document.querySelector(`[data-day="${day}"]`)?.scrollIntoView({ block: 'start' }); }
-export function view(day) { toDay(day); }
 export function dispose() { }

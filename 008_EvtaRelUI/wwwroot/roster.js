@@ -122,7 +122,7 @@ export function walkList(el, selector, self) {
     };
     el?.addEventListener('keydown', key);
     return {
-        focusCurrent: () => (el?.querySelector(`${selector}[aria-selected="true"]`) ?? el?.querySelector(selector))?.focus(),
+        focusCurrent: () => { const all = [...(el?.querySelectorAll(selector) ?? [])]; (all.find(i => i.matches('[aria-selected="true"],[data-on="1"]')) ?? all[0])?.focus(); },
         dispose: () => el?.removeEventListener('keydown', key)
     };
 }

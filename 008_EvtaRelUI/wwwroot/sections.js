@@ -14,6 +14,6 @@ export function follow(main, self) {
         if (shown) self?.invokeMethodAsync('Showing', shown);
     }, { root: main, threshold: 0.3 });
     main?.querySelectorAll('[data-section]').forEach(s => io.observe(s));
-    return { dispose: () => io.disconnect() };
+    return { order, bring, jump, dispose: () => io.disconnect() };
 }
 export function dispose() { }

@@ -11,7 +11,6 @@ export function observeTabs(root, self) {
     if (root) ro.observe(root);
     return { dispose: () => ro.disconnect(), remeasure: measure };
 }
-export function remeasure() { }
 export function focusFirstItem(menu) { menu?.querySelector('[role="menuitem"],button')?.focus(); }
 export function focusSelected(root) { root?.querySelector('[aria-selected="true"]')?.focus(); }
 export function dispose() { }
