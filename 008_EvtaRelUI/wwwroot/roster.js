@@ -30,6 +30,7 @@ function gestures(root, self, o) {
     const move = (e) => {
         if (!g.moving && Math.hypot(e.clientX - g.x, e.clientY - g.y) < 4) return;
         g.moving = true;
+        getSelection()?.removeAllRanges();
         const [col, to] = where(e);
         if (g.key) ask('MoveAt', [g.key, g.mode, col.dataset.day, g.from, to, g.col.dataset.day], col);
         else ask('DragAt', [g.col.dataset.day, g.from, to], g.col);
