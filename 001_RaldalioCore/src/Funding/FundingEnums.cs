@@ -47,6 +47,9 @@ namespace Raldalio.Core.Funding
         ClaimOnly = InternationalTransfer,
         IrdPart = Ird,
         ClientArrangement = ClientsAccount,
+        // the routes DirectCreditLine.cs held
+        Bank = PayeeDirect,
+        BankAndInternal = 6,
     }
 
     /// <summary>How strongly a direct credit flag is shown.</summary>

@@ -11,4 +11,11 @@ public enum PayLineKind
     Reimbursement = 3,
     Travel = 4,
     Arrears = 5,
+    // the kinds PayLine.cs held
+    Leave,
+    BreakPaid,
+    /// <summary>
+    /// Expense lines identify their source through ExpenseSource and ExpenseId rather than ShiftId.
+    /// </summary>
+    Expense,
 }

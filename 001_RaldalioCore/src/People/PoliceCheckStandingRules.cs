@@ -26,8 +26,9 @@ public enum PoliceCheckStanding
 
     /// <summary>
     /// Not in All, so Parse never returns it and Word gives it an empty string.
+    /// Nobody is -1, so default(PoliceCheckStanding) is 0, Current, not Nobody.
     /// </summary>
-    Nobody,
+    Nobody = -1,
 }
 
 /// <summary>

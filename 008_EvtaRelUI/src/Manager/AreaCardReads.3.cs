@@ -144,11 +144,11 @@ public sealed partial class AreaCardReads
 
     private static string OwedWord(FormOwedReason reason) => reason switch
     {
-        FormOwedReason.ToDecide => "To decide",
-        FormOwedReason.AskedOfYou => "Asked of you",
+        FormOwedReason.AwaitingStep => "To decide",
+        FormOwedReason.Asked => "Asked of you",
         FormOwedReason.SentBack => "Sent back to you",
         FormOwedReason.Action => "An action for you",
-        FormOwedReason.ToAcknowledge => "To acknowledge",
+        FormOwedReason.Acknowledge => "To acknowledge",
         _ => "Decided"
     };
 

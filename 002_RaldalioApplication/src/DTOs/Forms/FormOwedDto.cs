@@ -100,8 +100,7 @@ public enum FormOwedReason
     SentBack = 1,
 
     PoliceReport = 2,
-    AskedOfYou = 3,
+    Asked = 3,
     Action = 4,
-    ToAcknowledge = 5,
-    ToDecide = AwaitingStep,
+    Acknowledge = 6,
 }

@@ -14,4 +14,10 @@ public enum RenderedPart
     PhoneLayout,
     KitList,
     KitListRow,
+    // the parts RenderAudit.cs held
+    Workspace,
+    Sidebar,
+    Form,
+    Status,
+    ModalHost,
 }
