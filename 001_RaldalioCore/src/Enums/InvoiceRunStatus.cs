@@ -19,7 +19,7 @@ public enum InvoiceRunStatus
     Draft = Generated,
     Issued = Invoiced,
     PartiallyPaid = PartiallyReconciled,
-    Calculated = 5,
+    Calculated = Generated,
     Cancelled = 6,
     TakenBack = 7,
 }

@@ -165,7 +165,6 @@ public enum MeetingItemKind
     TryItNow = TryIt,
     TopicAgenda = Topic,
     OpenItems = MattersArising,
-    Game = 8,
     Discussion = Topic,
     OpenMatters = MattersArising,
     Quickfire = Quiz,
@@ -173,19 +172,20 @@ public enum MeetingItemKind
     TryOut = TryIt,
     Help = Guide,
     Decision = Poll,
-    // The programme's further kinds.
-    Actions = 9,
-    Carryover = 10,
-    Demo = 11,
-    Event = 12,
-    Goal = 13,
-    Page = 14,
-    PartnerShow = 15,
-    PartnerShowcase = 16,
-    Question = 17,
-    Timer = 18,
-    TryScreen = 19,
-    YouTubeVideo = 20,
+    // The names the programme's pane gives the kinds above.
+    Game = Quiz,
+    Event = Quiz,
+    Page = Topic,
+    PartnerShow = Topic,
+    PartnerShowcase = Topic,
+    Carryover = MattersArising,
+    Actions = MattersArising,
+    Timer = MattersArising,
+    Question = Poll,
+    YouTubeVideo = Video,
+    Demo = TryIt,
+    TryScreen = TryIt,
+    Goal = TryIt,
 }
 
 public enum MeetingOwnScore
@@ -379,14 +379,16 @@ public enum MeetingStatus
     /// </summary>
     Open = 1,
     Ended = 2,
-    InProgress = 3,
-    Live = InProgress,
-    Running = InProgress,
+    // A running meeting is Open: the room admits people (no fourth status runs a meeting).
+    InProgress = Open,
+    Live = Open,
+    Running = Open,
     /// <summary>Called off.</summary>
     Cancelled = 4,
     // The names the meetings screens go by.
     Organising = Open,
-    Scheduled = Open,
+    // Not yet opened: the presenter's "Before you start".
+    Scheduled = Draft,
     Past = Ended,
     Completed = Ended,
     Closed = Ended,

@@ -375,5 +375,5 @@ public enum SurveyChannel
     /// <summary>A link copied out to go through email or text.</summary>
     Link = 1,
     InBox = ToDoList,
-    Email = 2,
+    Email = ToDoList,
 }

@@ -11,7 +11,7 @@ namespace Raldalio.Client.Property;
 /// <param name="OfficeId">Narrow to one office's items; null = every office.</param>
 /// <param name="Query">Free text, any word, any field (plates, names, details); empty = none.</param>
 /// <param name="KindId">Only this stocked kind; null = all.</param>
-/// <param name="IncludeClosed">Closed items (Issued / Returned) are hidden by default.</param>
+/// <param name="IncludeClosed">Closed items (Lost / Disposed) are hidden by default.</param>
 public sealed record PropertyLens(int? OfficeId, string Query, int? KindId, bool IncludeClosed = false)
 {
     /// <summary>
@@ -87,11 +87,11 @@ public sealed record PropertyLens(int? OfficeId, string Query, int? KindId, bool
         index.Live.Where(i => MatchesBase(index, i)).ToList();
 
     /// <summary>
-    /// Is this item itself withdrawn? True iff it is Issued or Returned, the two
+    /// Is this item itself withdrawn? True iff it is Lost or Disposed, the two
     /// withdrawal statuses.
     /// </summary>
     public static bool IsClosed(PropertyItemRowDto item) =>
-        item.Status is PropertyStatus.Issued or PropertyStatus.Returned;
+        item.Status is PropertyStatus.Lost or PropertyStatus.Disposed;
 
     /// <summary>
     /// ALL — the whole register through the lens. Closed items are hidden unless

@@ -17,7 +17,6 @@ public enum PropertyStatus
     Out = Issued,
     Retired = Disposed,
     Scrapped = Disposed,
-    Returned = InStore,
     Repair = Repairing,
 }
 

@@ -4,25 +4,28 @@ namespace Raldalio.Client.Offline;
 public enum OfflineSittingPhase
 {
     None,
-    Off,
-    Open,
-    ReturnOffered,
-    NotHeld,
-    Current,
+    Locked,
     Unlocked,
     Closing,
-    Locked,
-    Ended,
-    Suspended,
-    Idle,
-    SignInOffer,
-    AwaitingRelay,
-    Sitting,
-    Dormant,
-    Offered,
-    Active,
-    Online,
-    // No sitting: the names the flow and the closed sitting give the resting phase, None.
+    // No sitting: the names the flow, the closed sitting, the refresh loop and the screens give the resting phase.
     SignedOut = None,
     Closed = None,
+    Ended = None,
+    Suspended = None,
+    Off = None,
+    NotHeld = None,
+    Idle = None,
+    Dormant = None,
+    Online = None,
+    Current = None,
+    // The sitting waits for its PIN behind the cover.
+    SignInOffer = Locked,
+    AwaitingRelay = Locked,
+    Offered = Locked,
+    Active = Locked,
+    // The copy is open offline.
+    Open = Unlocked,
+    Sitting = Unlocked,
+    // Raldalio answers again: the copy stays open until the sitting closes.
+    ReturnOffered = Closing,
 }

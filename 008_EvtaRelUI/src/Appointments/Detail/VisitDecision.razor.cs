@@ -44,10 +44,10 @@ public class VisitDecision : ComponentBase
     ];
 
     /// <summary>
-    /// Built once from Bases, so the basis radios keep this fixed order. The value is nullable only
+    /// Built once from Bases, each basis once, so the basis radios keep this fixed order. The value is nullable only
     /// to match VisitRadios&lt;AttendanceBasis?&gt;.
     /// </summary>
-    private static readonly IReadOnlyList<(AttendanceBasis? Value, string Label)> BasisChoices = Bases
+    private static readonly IReadOnlyList<(AttendanceBasis? Value, string Label)> BasisChoices = Bases.Distinct()
         .Select(b => ((AttendanceBasis?)b, DetailWords.Basis(b)))
         .ToList();
 
