@@ -428,8 +428,8 @@ public partial class MailNewDrawer : IAsyncDisposable
         // The script module is loaded on the first focus request only and then reused; the focus
         // id is cleared so each request runs once.
         _module ??= await Js.InvokeAsync<IJSObjectReference>(
-            "import", "./Components/DsFilePaste.razor.js?v=2026-05-06-2");
-        await _module.InvokeVoidAsync("focusAndClear", _focusId);
+            "import", "./_content/EvtaRel.UI/mail.js");
+        await _module.InvokeVoidAsync("focusOn", _focusId);
         _focusId = null;
     }
 

@@ -1,2 +1,0 @@
-// Part of the web head stand-in (stubs/WebHead): the new-mail drawer's ./Components/DsFilePaste.razor.js, the UI's own.
-export * from "../_content/EvtaRel.UI/Components/DsFilePaste.razor.js";
