@@ -80,10 +80,12 @@ export function fitColumns(root, relay) {
     const heads = () => [...root.querySelectorAll('.dsg-hd .dsg-th[data-c]')];
     const least = (th) => +th.dataset.w || (th.querySelector('span')?.offsetWidth ?? 0) + 24;
     const tracksOf = (hd) => {
-        const m = /var\(--dsg-tracks,(.*)\)\s*;?\s*$/.exec(hd.getAttribute('style') || '');
+        // The fallback in the header's own var(--dsg-tracks, ...), split at its top-level spaces.
+        const style = hd.getAttribute('style') || '', from = style.indexOf('var(--dsg-tracks,');
         const out = [];
         let depth = 0, cur = '';
-        for (const ch of (m ? m[1] : '')) {
+        for (const ch of from < 0 ? '' : style.slice(from + 17)) {
+            if (ch === ')' && depth === 0) break;
             if (ch === ' ' && depth === 0) { if (cur) out.push(cur); cur = ''; continue; }
             if (ch === '(') depth++; else if (ch === ')') depth--;
             cur += ch;
