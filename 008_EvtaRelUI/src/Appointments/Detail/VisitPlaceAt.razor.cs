@@ -9,7 +9,7 @@ namespace EvtaRel.UI.Appointments.Detail;
 /// Where the shift started or finished: picked from the places on offer, or
 /// found on the map, and saved as soon as it is picked.
 /// </summary>
-public class VisitPlaceAt : ComponentBase
+public partial class VisitPlaceAt : ComponentBase
 {
     [Inject] private IRaldalioApiClient Api { get; set; } = default!;
 
