@@ -1,2 +1,2 @@
 // The letter editor's body field.
-export { insertAtCaret, apply, bind } from './caret.js';
+export { insertAtCaret, wrapSelection, apply, bind } from './caret.js';
