@@ -22,7 +22,7 @@ namespace EvtaRel.UI.Admin;
 ///
 /// No row saves itself: every change goes into the shared draft and is saved with the rest.
 /// </summary>
-public class PropertySettingsSection : ComponentBase, IDisposable
+public partial class PropertySettingsSection : ComponentBase, IDisposable
 {
     [Parameter, EditorRequired] public PropertySettingsDraft Draft { get; set; } = null!;
 
