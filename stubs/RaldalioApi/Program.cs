@@ -167,11 +167,12 @@ app.Map("/api/{**rest}", async (HttpRequest r) =>
 app.Run();
 
 // A path whose last word is a plural noun reads a list (api/servicelines, api/roles/3/users);
-// anything else reads one object (api/dashboard/me, api/clients/3/plan).
+// anything else, and a record by its id (api/users/3), reads one object (api/dashboard/me, api/clients/3/plan).
 static bool LooksLikeList(string path)
 {
-    var last = path.Split('/', StringSplitOptions.RemoveEmptyEntries)
-        .LastOrDefault(s => !int.TryParse(s, out _) && !Guid.TryParse(s, out _)) ?? "";
+    var segments = path.Split('/', StringSplitOptions.RemoveEmptyEntries);
+    if (segments.Length > 0 && (int.TryParse(segments[^1], out _) || Guid.TryParse(segments[^1], out _))) return false;
+    var last = segments.LastOrDefault(s => !int.TryParse(s, out _) && !Guid.TryParse(s, out _)) ?? "";
     return last.EndsWith('s') && !last.EndsWith("ss") && !last.EndsWith("us")
         && last is not ("settings" or "news" or "details" or "progress" or "access" or "status");
 }
