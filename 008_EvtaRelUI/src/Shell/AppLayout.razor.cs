@@ -79,6 +79,8 @@ public partial class AppLayout : LayoutComponentBase, IAsyncDisposable
         if (Auth.IsValraNix) Nav.LocationChanged += OnLocationChangedInValraNix;
         else Nav.LocationChanged += OnLocationChangedForTracking;
         Nav.LocationChanged += OnLocationChangedForSteps;
+        // The pages' feedback asks (the dashboard's "Request a card") open the main window's form.
+        if (Popped is null) ShellActs.Feedback = opening => OpenFeedbackAsync(opening);
     }
     private DotNetObjectReference<AppLayout>? _self;
     private IJSObjectReference? _shellModule;
