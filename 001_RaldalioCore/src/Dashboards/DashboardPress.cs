@@ -11,6 +11,4 @@ public enum DashboardPress
     Beside,
     Window,
     Screen,
-    Open = 8,
-    Page = 9
 }

@@ -40,6 +40,11 @@ public static partial class HouseFlows
         };
     }
 
+    // The runner reads the MaintenanceFrequency name; most often first.
+    static readonly IReadOnlyList<HouseFlows.Option> MaintenanceFrequencies =
+        new[] { MaintenanceFrequency.Weekly, MaintenanceFrequency.Monthly, MaintenanceFrequency.Quarterly, MaintenanceFrequency.SixMonthly, MaintenanceFrequency.Annually, MaintenanceFrequency.OneOff }
+        .Select(f => new HouseFlows.Option(f.ToString(), PropertyRules.FrequencyWord(f))).ToList();
+
     /// <summary>
     /// The "Last done" and "Actual cost" fields are added only when editing an existing task, since
     /// a new task has no completion yet. Contractor fields sit between the cost and the notes.
@@ -48,7 +53,7 @@ public static partial class HouseFlows
     {
         new("task", HouseFlows.Kind.Text, "Task", true, t?.TaskName, Watermark: "Clean the heat pump filters"),
         new("category", HouseFlows.Kind.Choice, "Category", true, t?.CategoryId.ToString(Inv) ?? DefaultOf(p.MaintenanceCategories, "General"), Choices(p.MaintenanceCategories), ShowWhenChoice: true),
-        new("frequency", HouseFlows.Kind.Choice, "Frequency", true, (t?.Frequency ?? MaintenanceFrequency.Monthly).ToString(), Frequencies, ShowWhenChoice: true),
+        new("frequency", HouseFlows.Kind.Choice, "Frequency", true, (t?.Frequency ?? MaintenanceFrequency.Monthly).ToString(), MaintenanceFrequencies, ShowWhenChoice: true),
         new("due", HouseFlows.Kind.Date, "Next due", true, Iso(t?.NextDue ?? h.Today.AddDays(7)), ShowWhenChoice: true),
         new("estimate", HouseFlows.Kind.Money, "Estimated cost", false, t is null ? "" : Cost(t.EstimatedCost), Watermark: "Optional", ShowWhenChoice: true),
     }.Concat(ContractorFields(p, t?.Contractor, t?.ContractorPhone)).Concat(new[]

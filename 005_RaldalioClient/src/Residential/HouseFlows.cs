@@ -56,8 +56,11 @@ public static partial class HouseFlows
     public const string DamageDocument = "damage.doc";
     public const string DamageDelete = "damage.delete";
 
-    private static readonly IReadOnlyList<Option> Severities;
-    private static readonly IReadOnlyList<Option> DamageStatuses;
+    // The option values are the enum member names the runner parses.
+    private static readonly IReadOnlyList<Option> Severities =
+        Enum.GetValues<DamageSeverity>().Select(s => new Option(s.ToString(), DamageRules.SeverityWord(s))).ToList();
+    private static readonly IReadOnlyList<Option> DamageStatuses =
+        Enum.GetValues<DamageStatus>().Select(s => new Option(s.ToString(), DamageRules.StatusWord(s))).ToList();
 
     public const string FireLogAdd = "firelog.add";
     public const string FireLogEdit = "firelog.edit";
@@ -68,8 +71,17 @@ public static partial class HouseFlows
     public const string MedCheck = "med.check";
     public const string MedSupply = "med.supply";
 
-    public static readonly IReadOnlyList<Option> DoseStatuses;
-    public static readonly IReadOnlyList<Option> FiveRights;
+    // What can happen to a dose offered, given first; the runner parses the DoseStatus name.
+    public static readonly IReadOnlyList<Option> DoseStatuses =
+        new[] { Raldalio.Core.Medications.DoseStatus.Administered, Raldalio.Core.Medications.DoseStatus.Refused, Raldalio.Core.Medications.DoseStatus.Withheld,
+            Raldalio.Core.Medications.DoseStatus.NotAvailable, Raldalio.Core.Medications.DoseStatus.Missed }
+        .Select(s => new Option(s.ToString(), Raldalio.Core.Medications.MedicationRules.StatusWord(s))).ToList();
+    // The runner reads each right by its value from the one "rights" field.
+    public static readonly IReadOnlyList<Option> FiveRights =
+    [
+        new("patient", "Right person"), new("medication", "Right medicine"), new("dose", "Right dose"),
+        new("route", "Right route"), new("time", "Right time"),
+    ];
 
     public const string FundSpend = "fund.spend";
     public const string FundIn = "fund.in";

@@ -60,12 +60,23 @@ public class AppointmentTypesPanel : ComponentBase, IDisposable
     /// against them. A value missing from its list would have no segment, and would throw when
     /// chosen.
     /// </summary>
-    static readonly IReadOnlyList<string> Rules;
-    static readonly IReadOnlyList<(WorkClientRule Value, string Label)> ClientRules;
-    static readonly IReadOnlyList<(WorkOnLeave Value, string Label)> LeaveRules;
-    static readonly IReadOnlyList<(WorkPayCodeFrom Value, string Label)> PayFroms;
-    static readonly IReadOnlyList<(WorkCheckIn Value, string Label)> CheckIns;
-    static readonly IReadOnlyList<(WorkKmPolicy Value, string Label)> KmRules;
+    static readonly IReadOnlyList<string> Rules =
+    [
+        "What a type works like cannot be changed once the type is made.",
+        "A change to what a shift is owed takes the day it starts; changes set for later days are listed under the type.",
+        "A retired tag stays on its types and is offered to no more.",
+        "A tag with a built-in behaviour cannot be retired from here.",
+    ];
+    static readonly IReadOnlyList<(WorkClientRule Value, string Label)> ClientRules =
+        [.. new[] { WorkClientRule.Required, WorkClientRule.Optional, WorkClientRule.None }.Select(r => (r, AppointmentTypeDraft.ClientsWord(r)))];
+    static readonly IReadOnlyList<(WorkOnLeave Value, string Label)> LeaveRules =
+        [.. new[] { WorkOnLeave.Removed, WorkOnLeave.OpensForCover }.Select(l => (l, AppointmentTypeDraft.LeaveWord(l)))];
+    static readonly IReadOnlyList<(WorkPayCodeFrom Value, string Label)> PayFroms =
+        [.. new[] { WorkPayCodeFrom.Kind, WorkPayCodeFrom.Funding }.Select(f => (f, AppointmentTypeDraft.PayFromWord(f)))];
+    static readonly IReadOnlyList<(WorkCheckIn Value, string Label)> CheckIns =
+        [.. new[] { WorkCheckIn.None, WorkCheckIn.Phone }.Select(c => (c, AppointmentTypeDraft.CheckInWord(c)))];
+    static readonly IReadOnlyList<(WorkKmPolicy Value, string Label)> KmRules =
+        [.. new[] { WorkKmPolicy.None, WorkKmPolicy.Routed, WorkKmPolicy.ClaimedOnly }.Select(k => (k, AppointmentTypeDraft.KmWord(k)))];
 
     ApptTypeSettingsDto? _settings;
     string? _failure;

@@ -94,8 +94,8 @@ public class CancellationSettingsSection : ComponentBase
         // the server culture.
         builder.AddComponentParameter(32, "Min", Iso(Draft.Earliest));
         builder.AddComponentParameter(33, "Value", Iso(Draft.From));
-        builder.AddComponentParameter(34, "LabelledBy", "stg-cxl-nm-from");
-        builder.AddComponentParameter(35, "DescribedBy", "stg-cap-cxl-from");
+        builder.AddComponentParameter(34, "aria-labelledby", "stg-cxl-nm-from");
+        builder.AddComponentParameter(35, "aria-describedby", "stg-cap-cxl-from");
         builder.AddComponentParameter(36, "OnChange", EventCallback.Factory.Create<ChangeEventArgs>(this, PickFromAsync));
         builder.CloseComponent();
         builder.CloseElement();

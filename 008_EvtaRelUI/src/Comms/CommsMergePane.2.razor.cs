@@ -1152,7 +1152,7 @@ public partial class CommsMergePane : ComponentBase, IDisposable
             builder.AddComponentParameter(583, "Max", NzClock.Today.AddDays(60).ToString("yyyy-MM-dd"));
             builder.AddComponentParameter(584, "OnChange", EventCallback.Factory.Create<ChangeEventArgs>(this,
                 e => _laterDate = e.Value?.ToString() ?? string.Empty));
-            builder.AddComponentParameter(585, "AriaLabel", "Send on");
+            builder.AddComponentParameter(585, "aria-label", "Send on");
             builder.CloseComponent();
             builder.CloseElement();
             builder.AddMarkupContent(586, "\n");

@@ -20,6 +20,8 @@ public class DsButtonControl : ComponentBase
     [Parameter] public string Title { get; set; }
     [Parameter] public string Hotkey { get; set; }
     [Parameter] public bool Disabled { get; set; }
+    // While an action it started runs: disabled, and said so to assistive tools.
+    [Parameter] public bool Busy { get; set; }
     [Parameter] public EventCallback OnClick { get; set; }
 
     protected override void BuildRenderTree(RenderTreeBuilder __builder)
@@ -36,7 +38,8 @@ public class DsButtonControl : ComponentBase
         __builder.AddAttribute(4, "data-square", square ? "true" : "false");
         __builder.AddAttribute(5, "type", "button");
         // False omits the attribute entirely rather than rendering disabled="false".
-        __builder.AddAttribute(6, "disabled", Disabled);
+        __builder.AddAttribute(6, "disabled", Disabled || Busy);
+        __builder.AddAttribute(18, "aria-busy", Busy ? "true" : null);
         __builder.AddAttribute(7, "title", Title);
         __builder.AddAttribute(8, "data-key", Hotkey);
         // Square buttons have no visible text, so Title supplies the accessible name. Null drops

@@ -376,7 +376,7 @@ public partial class DsDataGrid<TRow> : ComponentBase, IAsyncDisposable
         _initialised = true;
         PutHidden(null);
 
-        var saved = ViewStates.Get(StateKey);
+        var saved = StateKey is { Length: > 0 } ? ViewStates.Get(StateKey) : null;
         if (saved != null)
         {
             _restoredSitting = true;

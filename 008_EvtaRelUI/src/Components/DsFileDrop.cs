@@ -17,6 +17,9 @@ public sealed class DsFileDrop : ComponentBase, IAsyncDisposable
 
     [Parameter] public bool Enabled { get; set; } = true;
 
+    // Files pasted while the focus is inside the region are taken as if dropped.
+    [Parameter] public bool Paste { get; set; }
+
     [Parameter] public RenderFragment? ChildContent { get; set; }
 
     [Parameter(CaptureUnmatchedValues = true)] public IReadOnlyDictionary<string, object>? Attributes { get; set; }
@@ -42,7 +45,7 @@ public sealed class DsFileDrop : ComponentBase, IAsyncDisposable
         try
         {
             _module = await Js.InvokeAsync<IJSObjectReference>("import", "./_content/EvtaRel.UI/filedrop.js");
-            _watch = await _module.InvokeAsync<IJSObjectReference>("watch", _zone);
+            _watch = await _module.InvokeAsync<IJSObjectReference>("watch", _zone, Paste);
         }
         catch (Exception e) when (e is JSException or JSDisconnectedException or InvalidOperationException or TaskCanceledException)
         {

@@ -453,7 +453,7 @@ public class FormCompose : ComponentBase, IDisposable
                 b.AddMarkupContent(163, "\n");
                 b.OpenComponent<DsDateField<DateTime?>>(164);
                 b.AddComponentParameter(165, "Class", "fm-in fm-date");
-                b.AddComponentParameter(166, "Label", "Due");
+                b.AddComponentParameter(166, "aria-label", "Due");
                 b.AddComponentParameter(167, "Value", action.Due);
                 b.AddComponentParameter(168, "ValueChanged", EventCallback.Factory.Create<DateTime?>(this, v => { action.Due = v; }));
                 b.CloseComponent();

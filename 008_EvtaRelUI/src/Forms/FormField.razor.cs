@@ -406,9 +406,9 @@ public partial class FormField : ComponentBase
         {
             builder.OpenComponent<DsDateField<string>>(0);
             builder.AddComponentParameter(1, "Class", "fm-in fm-date");
-            builder.AddComponentParameter(2, "AriaLabelledBy", LabelId);
+            builder.AddComponentParameter(2, "aria-labelledby", LabelId);
             builder.AddComponentParameter(3, "Value", DateIso);
-            builder.AddComponentParameter(4, "Changed", EventCallback.Factory.Create<ChangeEventArgs>(this, e => SetDate(e.Value?.ToString())));
+            builder.AddComponentParameter(4, "OnChange", EventCallback.Factory.Create<ChangeEventArgs>(this, e => SetDate(e.Value?.ToString())));
             builder.CloseComponent();
         },
 
@@ -430,9 +430,9 @@ public partial class FormField : ComponentBase
         {
             builder.OpenComponent<DsDateField<string>>(0);
             builder.AddComponentParameter(1, "Class", "fm-in fm-date");
-            builder.AddComponentParameter(2, "AriaLabelledBy", LabelId);
+            builder.AddComponentParameter(2, "aria-labelledby", LabelId);
             builder.AddComponentParameter(3, "Value", DateIso);
-            builder.AddComponentParameter(4, "Changed", EventCallback.Factory.Create<ChangeEventArgs>(this, e => SetDate(e.Value?.ToString(), "")));
+            builder.AddComponentParameter(4, "OnChange", EventCallback.Factory.Create<ChangeEventArgs>(this, e => SetDate(e.Value?.ToString(), "")));
             builder.CloseComponent();
         },
 
@@ -442,9 +442,9 @@ public partial class FormField : ComponentBase
             builder.AddAttribute(1, "class", "fm-dt");
             builder.OpenComponent<DsDateField<string>>(2);
             builder.AddComponentParameter(3, "Class", "fm-in fm-date");
-            builder.AddComponentParameter(4, "AriaLabelledBy", LabelId);
+            builder.AddComponentParameter(4, "aria-labelledby", LabelId);
             builder.AddComponentParameter(5, "Value", DateIso);
-            builder.AddComponentParameter(6, "Changed", EventCallback.Factory.Create<ChangeEventArgs>(this, e => SetDate(e.Value?.ToString())));
+            builder.AddComponentParameter(6, "OnChange", EventCallback.Factory.Create<ChangeEventArgs>(this, e => SetDate(e.Value?.ToString())));
             builder.CloseComponent();
             builder.OpenElement(7, "input");
             builder.AddAttribute(8, "class", "fm-in fm-time");

@@ -120,7 +120,7 @@ public class FormRowsInput : ComponentBase
                     case FormFieldKind.Date:
                         builder.OpenComponent<DsDateField<string>>(23);
                         builder.AddComponentParameter(24, "Class", "fm-in");
-                        builder.AddComponentParameter(25, "AriaLabel", label);
+                        builder.AddComponentParameter(25, "aria-label", label);
                         builder.AddComponentParameter(26, "Value",
                             current?.Date?.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
                         builder.AddComponentParameter(27, "ValueChanged",

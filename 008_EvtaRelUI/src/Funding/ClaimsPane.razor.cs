@@ -212,7 +212,7 @@ public class ClaimsPane : FundingPaneBase<ClaimRow, ClaimPanel>
             // The processed-date range, edited directly.
             __a.OpenElement(34, "span"); __a.AddAttribute(35, "class", "fp-range");
             __a.OpenComponent<DsDateField<string>>(36);
-            __a.AddComponentParameter(37, "Label", "Processed from");
+            __a.AddComponentParameter(37, "aria-label", "Processed from");
             // The date fields take the value as `yyyy-MM-dd` text, so the range round-trips
             // through strings into `SetCustomAsync`.
             __a.AddComponentParameter(38, "Value", _from.ToString("yyyy-MM-dd"));
@@ -221,7 +221,7 @@ public class ClaimsPane : FundingPaneBase<ClaimRow, ClaimPanel>
             __a.CloseComponent();
             __a.AddMarkupContent(40, "<span>to</span>");
             __a.OpenComponent<DsDateField<string>>(41);
-            __a.AddComponentParameter(42, "Label", "Processed to");
+            __a.AddComponentParameter(42, "aria-label", "Processed to");
             __a.AddComponentParameter(43, "Value", _to.ToString("yyyy-MM-dd"));
             __a.AddComponentParameter(44, "OnChange", EventCallback.Factory.Create<ChangeEventArgs>(this,
                 new Func<ChangeEventArgs, Task>(e => SetCustomAsync(null, e.Value?.ToString()))));

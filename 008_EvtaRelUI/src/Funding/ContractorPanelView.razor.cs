@@ -817,7 +817,7 @@ public class ContractorPanelView : ComponentBase
         b.OpenElement(0, "span");
         b.AddAttribute(1, "class", "fp-range");
         b.OpenComponent<DsDateField<string>>(2);
-        b.AddComponentParameter(3, "Label", "Paid from");
+        b.AddComponentParameter(3, "aria-label", "Paid from");
         // The field gets a date-only string. Any time of day in _from is not shown.
         b.AddComponentParameter(4, "Value", _from.ToString("yyyy-MM-dd"));
         b.AddComponentParameter(5, "OnChange",
@@ -825,7 +825,7 @@ public class ContractorPanelView : ComponentBase
         b.CloseComponent();
         b.AddMarkupContent(6, "<span>to</span>");
         b.OpenComponent<DsDateField<string>>(7);
-        b.AddComponentParameter(8, "Label", "Paid to");
+        b.AddComponentParameter(8, "aria-label", "Paid to");
         b.AddComponentParameter(9, "Value", _to.ToString("yyyy-MM-dd"));
         b.AddComponentParameter(10, "OnChange",
             EventCallback.Factory.Create<ChangeEventArgs>(this, e => SetRange(null, e.Value?.ToString())));

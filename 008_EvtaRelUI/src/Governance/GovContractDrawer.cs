@@ -227,7 +227,7 @@ public class GovContractDrawer : ComponentBase, IDisposable
             b.AddComponentParameter(188, "Min", Iso(k.Start));
             b.AddComponentParameter(189, "Max", Iso(k.End));
             b.AddComponentParameter(190, "Value", Iso(_from));
-            b.AddComponentParameter(191, "DateChanged", EventCallback.Factory.Create<ChangeEventArgs>(this, e => _from = Date(e)));
+            b.AddComponentParameter(191, "OnChange", EventCallback.Factory.Create<ChangeEventArgs>(this, e => _from = Date(e)));
             b.CloseComponent();
             b.CloseElement();
             b.CloseElement();
@@ -593,7 +593,7 @@ public class GovContractDrawer : ComponentBase, IDisposable
         b.AddMarkupContent(454, "<span class=\"dlab\"><span>Starts</span></span>");
         b.OpenComponent<DsDateField<string>>(455);
         b.AddComponentParameter(456, "Value", Iso(_d.Start));
-        b.AddComponentParameter(457, "DateChanged", EventCallback.Factory.Create<ChangeEventArgs>(this, e => _d.Start = Date(e)));
+        b.AddComponentParameter(457, "OnChange", EventCallback.Factory.Create<ChangeEventArgs>(this, e => _d.Start = Date(e)));
         b.CloseComponent();
         b.CloseElement();
         b.OpenElement(458, "label");
@@ -601,7 +601,7 @@ public class GovContractDrawer : ComponentBase, IDisposable
         b.AddMarkupContent(460, "<span class=\"dlab\"><span>Ends</span></span>");
         b.OpenComponent<DsDateField<string>>(461);
         b.AddComponentParameter(462, "Value", Iso(_d.End));
-        b.AddComponentParameter(463, "DateChanged", EventCallback.Factory.Create<ChangeEventArgs>(this, e => _d.End = Date(e)));
+        b.AddComponentParameter(463, "OnChange", EventCallback.Factory.Create<ChangeEventArgs>(this, e => _d.End = Date(e)));
         b.CloseComponent();
         b.CloseElement();
         b.CloseElement();

@@ -699,7 +699,7 @@ public partial class GovMeetingView : ComponentBase, IDisposable
                 builder.AddAttribute(334, "class", "gvm-row");
                 builder.OpenComponent<DsDateField<string>>(335);
                 builder.AddComponentParameter(336, "Class", "gvm-inp");
-                builder.AddComponentParameter(337, "Label", "Due");
+                builder.AddComponentParameter(337, "aria-label", "Due");
                 builder.AddComponentParameter(338, "Value", Iso(act.Due));
                 builder.AddComponentParameter(339, "OnChange", Change(e => act.Due = Date(e)));
                 builder.CloseComponent();

@@ -402,7 +402,7 @@ public class AreaCard : ComponentBase
     /// that opens levels, and the card has one.</summary>
     private bool Levels
         => !Quiet
-            && Press is DashboardPress.Open or DashboardPress.Page
+            && Press is DashboardPress.InCard or DashboardPress.Side
             && DashboardAreaCards.HasLevel(Card.Id);
 
     private async Task PressedAsync(string? part, string? opens)
@@ -411,9 +411,9 @@ public class AreaCard : ComponentBase
         // bar or column carries. A quiet card goes nowhere, even from the chart.
         if (Levels && part != null)
         {
-            // A part opens inside the card only for the Page gesture on a Wide card. Every other
+            // A part opens inside the card only for the InCard gesture on a Wide card. Every other
             // gesture or size hands the level to OnSide.
-            await LevelAsync(part, Press.GetValueOrDefault() == DashboardPress.Page && Size == DashboardSize.Wide);
+            await LevelAsync(part, Press.GetValueOrDefault() == DashboardPress.InCard && Size == DashboardSize.Wide);
             return;
         }
         Go(opens);

@@ -266,7 +266,7 @@ public partial class DashboardBoard : ComponentBase
 
         // Only cells that open on press and have a page area to open can feed the content card.
         var area = cells
-            .Where(c => DashboardLayoutRules.Press(_layout, c, Role) == DashboardPress.Open
+            .Where(c => DashboardLayoutRules.Press(_layout, c, Role) == DashboardPress.Content
                         && DashboardCards.Find(c.Card)?.PageFigure?.Opens is not null).ToList();
 
         // The last shown area is kept if still on the board; otherwise the first eligible one is
@@ -290,6 +290,19 @@ public partial class DashboardBoard : ComponentBase
         b.AddComponentParameter(2, "Value", true);
         b.AddComponentParameter(3, "IsFixed", true);
         b.AddComponentParameter(4, "ChildContent", AreaOf(figure));
+        b.CloseComponent();
+    };
+
+    // One figure of a role dashboard, in its cell; a press does what the cell's press says.
+    private RenderFragment FigureCell(DashboardCell cell, RoleFigure figure, DashboardPress? press) => b =>
+    {
+        b.OpenComponent<RolePageCard>(0);
+        b.AddComponentParameter(1, "Role", (PersonalDashboard?)figure.Page);
+        b.AddComponentParameter(2, "Figure", figure.Key);
+        b.AddComponentParameter(3, "FigureLabel", DashboardCards.Find(cell.Card)?.Title ?? "");
+        b.AddComponentParameter(4, "FigureWide", cell.Size != DashboardSize.Figure);
+        if (press is { } p and not DashboardPress.Nothing)
+            b.AddComponentParameter(5, "OnFigureOpen", EventCallback.Factory.Create(this, () => Pressed(cell.Card, figure, p)));
         b.CloseComponent();
     };
 
@@ -420,11 +433,11 @@ public partial class DashboardBoard : ComponentBase
                     {
                         x.OpenComponent<RoleAreaCard>(0);
                         x.AddComponentParameter(1, "AreaId", area);
-                        x.AddComponentParameter(2, "Popped", press != DashboardPress.Open);
+                        x.AddComponentParameter(2, "Popped", press != DashboardPress.Content);
                         x.CloseComponent();
                     },
             _ when DashboardCards.Find(cell.Card)?.PageFigure is { } figure
-                    => Hosted(figure),
+                    => FigureCell(cell, figure, press),
             _ => x => { }
         };
     }

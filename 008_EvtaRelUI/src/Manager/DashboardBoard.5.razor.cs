@@ -339,7 +339,7 @@ public partial class DashboardBoard
         builder.AddComponentParameter(535, "OnClose", EventCallback.Factory.Create(this, close));
         builder.AddComponentParameter(536, "Kicker", kicker);
         builder.AddComponentParameter(537, "Title", title);
-        builder.AddComponentParameter(538, "Wide", wide);
+        builder.AddComponentParameter(538, "Wide", wide ? 1 : 0);
         // The body is wrapped as ChildContent so the drawer renders it inside its own frame.
         builder.AddAttribute(539, "ChildContent", (RenderFragment)(inner => inner.AddContent(540, body)));
         builder.CloseComponent();

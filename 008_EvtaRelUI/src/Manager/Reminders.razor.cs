@@ -482,7 +482,7 @@ public class Reminders : ComponentBase, IDisposable
             body.AddAttribute(232, "class", "rmdt");
             body.OpenComponent<DsDateField<string>>(233);
             body.AddComponentParameter(234, "Class", "rmin");
-            body.AddComponentParameter(235, "AriaLabel", "Date");
+            body.AddComponentParameter(235, "aria-label", "Date");
             body.AddComponentParameter(236, "Value", picked.ToString("yyyy-MM-dd"));
             body.AddComponentParameter(237, "OnChange", EventCallback.Factory.Create<ChangeEventArgs>(this, OnDate));
             body.CloseComponent();

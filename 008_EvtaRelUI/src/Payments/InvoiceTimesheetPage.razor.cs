@@ -61,7 +61,7 @@ public class InvoiceTimesheetPage : ComponentBase, IDisposable
             actions.AddComponentParameter(10, "Size", "band");
             actions.AddComponentParameter(11, "Label", "Save spreadsheets");
             actions.AddComponentParameter(12, "Disabled", _saving);
-            actions.AddComponentParameter(13, "Busy", "_saving");
+            actions.AddComponentParameter(13, "Busy", _saving);
             actions.AddComponentParameter(14, "Title", "Save the timesheet, the shifts not on the invoice and the hours by client as three spreadsheets named for the run.");
             actions.AddComponentParameter(15, "OnClick", EventCallback.Factory.Create(this, SaveAsync));
             actions.CloseComponent();

@@ -267,7 +267,7 @@ public class ServicesImportBlock : ComponentBase
 		builder.AddComponentParameter(113, "Value", _state.ReferralText);
 		builder.AddComponentParameter(114, "OnChange", EventCallback.Factory.Create<ChangeEventArgs>(this, e => _state.SetReferral(e.Value?.ToString())));
 		builder.AddComponentParameter(115, "Disabled", adding);
-		builder.AddComponentParameter(116, "AriaLabel", "Referral date for the new service lines");
+		builder.AddComponentParameter(116, "aria-label", "Referral date for the new service lines");
 		builder.CloseComponent();
 		builder.CloseElement();
 

@@ -239,8 +239,8 @@ public partial class TrainingDrawer : ComponentBase, IDisposable
                 builder.CloseElement();
                 builder.OpenComponent<DsDateField<string>>(99);
                 builder.AddComponentParameter(100, "Value", Iso(r.Finished));
-                builder.AddComponentParameter(101, "RefDateISO", Iso(Today));
-                builder.AddComponentParameter(102, "OnInput",
+                builder.AddComponentParameter(101, "Today", (DateTime?)Today);
+                builder.AddComponentParameter(102, "OnChange",
                     EventCallback.Factory.Create<ChangeEventArgs>(this, e =>
                     {
                         r.Finished = Parse(e.Value);

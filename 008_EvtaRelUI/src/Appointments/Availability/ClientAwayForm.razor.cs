@@ -732,7 +732,7 @@ public class ClientAwayForm : ComponentBase, IDisposable
             builder.OpenComponent<DsDateField<string>>(130);
             builder.AddComponentParameter(131, "Value", Iso(_to));
             builder.AddComponentParameter(132, "Min", Iso(_from));
-            builder.AddComponentParameter(133, "LabelledBy", _id + "-to");
+            builder.AddComponentParameter(133, "aria-labelledby", _id + "-to");
             builder.AddComponentParameter(134, "OnChange", EventCallback.Factory.Create<ChangeEventArgs>(this, SetTo));
             builder.CloseComponent();
         }

@@ -270,7 +270,7 @@ public class VisitDecision : ComponentBase
             var visitDay = Detail.Card.Start.Date;
             builder.OpenComponent<DsDateField<string>>(104);
             builder.AddComponentParameter(105, "Class", "avd-fin");
-            builder.AddComponentParameter(106, "AriaLabel", "The day you were told");
+            builder.AddComponentParameter(106, "aria-label", "The day you were told");
             builder.AddComponentParameter(107, "Max", Iso(visitDay));
             builder.AddComponentParameter(108, "Value", Iso(Review.ToldDay ?? visitDay));
             builder.AddComponentParameter(109, "OnChange", EventCallback.Factory.Create<ChangeEventArgs>(this, SetToldDay));

@@ -238,7 +238,7 @@ public class VisitRemoveForm : ComponentBase, IDisposable
             {
                 __builder.OpenComponent<DsDateField<string>>(18);
                 __builder.AddComponentParameter(19, "Class", "avd-fin");
-                __builder.AddComponentParameter(20, "Label", "From");
+                __builder.AddComponentParameter(20, "aria-label", "From");
                 // The picker's least day is today; SetFrom does not enforce it on a typed date.
                 __builder.AddComponentParameter(21, "Min", NzClock.Today.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
                 __builder.AddComponentParameter(22, "Value", _from.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));

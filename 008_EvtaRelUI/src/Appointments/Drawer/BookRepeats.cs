@@ -221,7 +221,7 @@ public class BookRepeats : ComponentBase
         {
             builder.OpenComponent<DsDateField<string>>(51);
             builder.AddComponentParameter(52, "Class", "abk-in abk-date");
-            builder.AddComponentParameter(53, "Label", "The last date");
+            builder.AddComponentParameter(53, "aria-label", "The last date");
             builder.AddComponentParameter(54, "Hint", "The last date");
             builder.AddComponentParameter(55, "Value",
                 rule.EndDate?.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));

@@ -102,7 +102,7 @@ public class BookFlow : PropFlowBase
         builder.CloseElement();
         builder.OpenComponent<DsDateField<string>>(45);
         builder.AddComponentParameter(46, "Class", "abk-in abk-date");
-        builder.AddComponentParameter(47, "AriaLabel", "Go to a date");
+        builder.AddComponentParameter(47, "aria-label", "Go to a date");
         builder.AddComponentParameter(48, "Title", "Go to a date");
         builder.AddComponentParameter(49, "Min", DateValue(Ctx.Today));
         builder.AddComponentParameter(50, "Max", DateValue(LastDay));
@@ -149,7 +149,7 @@ public class BookFlow : PropFlowBase
         builder.AddMarkupContent(80, "<span class=\"pf-lbl\" id=\"pf-book-ends\">Ends on <i>· the same day unless it runs longer</i></span>");
         builder.OpenComponent<DsDateField<string>>(81);
         builder.AddComponentParameter(82, "Class", "pf-inp");
-        builder.AddComponentParameter(83, "LabelledBy", "pf-book-ends");
+        builder.AddComponentParameter(83, "aria-labelledby", "pf-book-ends");
         // The end day's field starts at the start day, the same lower bound that SetEndDay
         // enforces.
         builder.AddComponentParameter(84, "Min", DateValue(Start));
