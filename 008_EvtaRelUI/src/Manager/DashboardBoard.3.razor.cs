@@ -293,7 +293,8 @@ public partial class DashboardBoard : ComponentBase
         b.CloseComponent();
     };
 
-    // One figure of a role dashboard, in its cell; a press does what the cell's press says.
+    // One figure of a role dashboard, in its cell. A press opens its area as the cell's press says;
+    // Go to its screen is the figure's own way there.
     private RenderFragment FigureCell(DashboardCell cell, RoleFigure figure, DashboardPress? press) => b =>
     {
         b.OpenComponent<RolePageCard>(0);
@@ -301,7 +302,7 @@ public partial class DashboardBoard : ComponentBase
         b.AddComponentParameter(2, "Figure", figure.Key);
         b.AddComponentParameter(3, "FigureLabel", DashboardCards.Find(cell.Card)?.Title ?? "");
         b.AddComponentParameter(4, "FigureWide", cell.Size != DashboardSize.Figure);
-        if (press is { } p and not DashboardPress.Nothing)
+        if (press is { } p and not (DashboardPress.Nothing or DashboardPress.Screen))
             b.AddComponentParameter(5, "OnFigureOpen", EventCallback.Factory.Create(this, () => Pressed(cell.Card, figure, p)));
         b.CloseComponent();
     };
