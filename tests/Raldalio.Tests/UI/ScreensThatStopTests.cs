@@ -123,9 +123,10 @@ public class ScreensThatStopTests
     [Fact]
     public void The_supervision_holds_panel_draws()
     {
-        using var ctx = Ui(name => name == "GetHoldConversionAsync" ? Task.FromResult<ApptHoldConversionDto?>(new ApptHoldConversionDto()) : null);
+        var holds = new ApptHoldConversionDto { Rows = [new ApptHoldConversionRowDto { Key = "h1", StaffName = "Ana Tui" }] };
+        using var ctx = Ui(name => name == "GetHoldConversionAsync" ? Task.FromResult<ApptHoldConversionDto?>(holds) : null);
         var panel = ctx.Render<SupervisionHoldsPanel>();
-        panel.WaitForAssertion(() => Assert.Contains("Supervision holds", panel.Markup));
+        panel.WaitForAssertion(() => Assert.Contains("Ana Tui", panel.Markup));
     }
 
     // A date answered in a form is the answer the form keeps and sends.
@@ -150,7 +151,7 @@ public class ScreensThatStopTests
         using var ctx = Ui();
         var module = ctx.JSInterop.SetupModule("./_content/EvtaRel.UI/filedrop.js");
         module.Mode = JSRuntimeMode.Loose;
-        ctx.Render<DsFileDrop>(p => p.Add(d => d.Paste, true));
+        ctx.Render<DsFileDrop>(p => p.AddUnmatched("Paste", true));
         Assert.Equal(true, module.VerifyInvoke("watch").Arguments[1]);
     }
 
