@@ -9,9 +9,9 @@ namespace EvtaRel.UI.Profile.Assessment.Controls;
 /// One section of a candidate Assessment wizard step – the shared <c>.fo</c> chrome every step page uses. One element covers every state, so a
 /// step's answer fold can open and collapse in place:
 /// <list type="bullet">
-///   <item><b>Todo</b> – the head (icon tile, title, optional header actions), the open body slot, and (optionally) a foot carrying the
+///   <item><b>Now</b> – the head (icon tile, title, optional header actions), the open body slot, and (optionally) a foot carrying the
 ///     complete button and a custom footer area.</item>
-///   <item><b>Now</b> and <b>Done</b> – collapsed into one button: icon, title, an answered / not answered indicator with its action label, and
+///   <item><b>Todo</b> and <b>Done</b> – collapsed into one button: icon, title, an answered / not answered indicator with its action label, and
 ///     the compact answer summary; activating it calls <see cref="OnOpen"/>. Done shows a tick and a <b>Change</b> action.</item>
 /// </list>
 /// </summary>
@@ -22,9 +22,9 @@ public class AsmtFold : ComponentBase
     [Parameter, EditorRequired] public string Label { get; set; } = string.Empty;
     [Parameter] public AsmtFoldState State { get; set; } = AsmtFoldState.Todo;
     [Parameter] public string TodoLabel { get; set; } = "Open";          // the collapsed row's action label; Done shows "Change" instead
-    [Parameter] public string CompleteLabel { get; set; } = "Answered";  // the foot's complete button; Todo only
+    [Parameter] public string CompleteLabel { get; set; } = "Answered";  // the foot's complete button; Now only
     [Parameter] public bool CanComplete { get; set; } = true;            // false → the complete button is disabled
-    /// <summary>Show the open fold's footer with its note, custom footer area and complete button. Todo only.</summary>
+    /// <summary>Show the open fold's footer with its note, custom footer area and complete button. Now only.</summary>
     [Parameter] public bool ShowFooter { get; set; } = true;
     /// <summary>The collapsed row's result strip, after the state indicator in <c>.fa</c>. Optional, because not every fold has a result to summarise. Takes precedence over <see cref="Answers"/>.</summary>
     [Parameter] public RenderFragment? Compact { get; set; }
@@ -42,9 +42,9 @@ public class AsmtFold : ComponentBase
     [Parameter] public EventCallback OnComplete { get; set; }
     [Parameter] public string? CompleteTitle { get; set; }
     [Parameter] public string? FooterNote { get; set; }
-    /// <summary>Marks the open (Todo) fold as filled.</summary>
+    /// <summary>Marks the open (Now) fold as filled.</summary>
     [Parameter] public bool Fill { get; set; }
-    /// <summary>Show the accent bar on the open (Todo) fold; <c>false</c> keeps it quiet.</summary>
+    /// <summary>Show the accent bar on the open (Now) fold; <c>false</c> keeps it quiet.</summary>
     [Parameter] public bool Accent { get; set; } = true;
 
     private string StateAttr => State switch { AsmtFoldState.Now => "now", AsmtFoldState.Done => "done", _ => "todo" };
@@ -58,7 +58,7 @@ public class AsmtFold : ComponentBase
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        var isOpen = State == AsmtFoldState.Todo;
+        var isOpen = State == AsmtFoldState.Now;
 
         builder.OpenElement(0, "div");
         builder.AddAttribute(1, "class", "fo");
