@@ -174,5 +174,5 @@ static bool LooksLikeList(string path)
     if (segments.Length > 0 && (int.TryParse(segments[^1], out _) || Guid.TryParse(segments[^1], out _))) return false;
     var last = segments.LastOrDefault(s => !int.TryParse(s, out _) && !Guid.TryParse(s, out _)) ?? "";
     return last.EndsWith('s') && !last.EndsWith("ss") && !last.EndsWith("us")
-        && last is not ("settings" or "news" or "details" or "progress" or "access" or "status");
+        && last is not ("settings" or "news" or "details" or "progress" or "access" or "status" or "comms");
 }
