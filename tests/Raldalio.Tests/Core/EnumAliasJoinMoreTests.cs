@@ -1,0 +1,17 @@
+using Raldalio.Client.Appointments;
+using Raldalio.Core.Roster;
+
+namespace Raldalio.Tests.Core;
+
+/// <summary>Issue 29, the rest: a name a reader tests is the member the writer sets.</summary>
+public class EnumAliasJoinMoreTests
+{
+    [Fact]
+    public void A_cancellation_past_the_notice_deadline_reads_as_a_late_cancellation_on_the_roster()
+    {
+        var noticeBy = new DateTime(2026, 3, 2, 9, 0, 0);
+        var late = OutcomeRules.SuggestedBy(noticeBy, noticeBy.AddHours(2));
+        Assert.True(LayoutVisit.IsCancellation(late));
+        Assert.Equal("Late cancellation", LayoutVisit.OutcomeWords(late));
+    }
+}
