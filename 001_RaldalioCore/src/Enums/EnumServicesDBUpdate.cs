@@ -137,13 +137,13 @@ namespace Raldalio.Core.Enums
         Split = 19,
         Accepted = 20,
         PaidInRepayment = 21,
-        PreReviewed = 22,
+        PreReviewed = PayInAdvance,
         Stopped = 23,
-        AwaitingApproval = 24,
+        AwaitingApproval = PayInAdvance,
         History = 25,
         Withheld = 26,
         PaymentSubmitted = 27,
-        Proposed = 28,
+        Proposed = PayInAdvance,
         Acknowledged = 29,
     }
 

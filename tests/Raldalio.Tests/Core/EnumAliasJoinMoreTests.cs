@@ -1,4 +1,6 @@
 using Raldalio.Client.Appointments;
+using Raldalio.Core.Enums;
+using Raldalio.Core.Funding;
 using Raldalio.Core.Roster;
 
 namespace Raldalio.Tests.Core;
@@ -13,5 +15,15 @@ public class EnumAliasJoinMoreTests
         var late = OutcomeRules.SuggestedBy(noticeBy, noticeBy.AddHours(2));
         Assert.True(LayoutVisit.IsCancellation(late));
         Assert.Equal("Late cancellation", LayoutVisit.OutcomeWords(late));
+    }
+
+    [Fact]
+    public void A_claim_recorded_to_be_paid_in_advance_shows_as_asked_ahead_in_the_payment_queue()
+    {
+        var today = new DateTime(2026, 3, 1);
+        var status = ClaimRules.DeriveStatus(today.AddMonths(2), payInAdvance: true, 100m, today);
+        // The queue row and the profile's "Pay in advance" toggle test Proposed and AwaitingApproval.
+        Assert.Equal("pay in advance requested", PaymentQueueRules.FutureCaption(status == ServiceClaimStatus.Proposed, ""));
+        Assert.True(status == ServiceClaimStatus.AwaitingApproval);
     }
 }
