@@ -19,13 +19,16 @@ export function watch(root, self) {
             grid?.getBoundingClientRect().top ?? 0, 0);
     };
     root?.addEventListener('wheel', wheel, { passive: false });
+    // The place last scrolled to, put back after a zoomed render that moved it.
+    let place = null;
+    const note = () => { const sc = scroller(); place = [sc.scrollTop, sc.scrollLeft]; };
+    scroller()?.addEventListener('scroll', note, { passive: true });
     return {
         measure,
         scrollTo(top, left) { scroller()?.scrollTo({ top: top ?? undefined, left: left ?? undefined }); },
         open(width, top) { scroller()?.scrollTo({ top }); },
-        // The scroller keeps its own place across renders: nothing to put back.
-        keep() { },
-        dispose() { ro.disconnect(); root?.removeEventListener('wheel', wheel); }
+        keep() { const sc = scroller(); if (place && sc && (sc.scrollTop !== place[0] || sc.scrollLeft !== place[1])) sc.scrollTo({ top: place[0], left: place[1] }); },
+        dispose() { ro.disconnect(); root?.removeEventListener('wheel', wheel); scroller()?.removeEventListener('scroll', note); }
     };
 }
 export function focusBack(trigger, menu) { trigger?.focus(); }
