@@ -85,6 +85,8 @@ public partial class InvoiceRunRecordView : ComponentBase, IDisposable
     private enum View
     {
         Lines,
-        LeftOut
+        LeftOut,
+        // The run's claim lines, which the Lines tab shows: the view a run opens on.
+        Claims = Lines
     }
 }

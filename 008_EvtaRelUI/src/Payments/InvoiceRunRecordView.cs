@@ -68,7 +68,7 @@ public partial class InvoiceRunRecordView : ComponentBase, IDisposable
     /// </summary>
     private TaskCompletionSource? _eglRendered;
 
-    private View _view = View.Lines;
+    private View _view = View.Claims;
     private InvoiceRunDetailDto? _shownRecord;
 
     private InvoiceLineRow? _line;
@@ -80,7 +80,7 @@ public partial class InvoiceRunRecordView : ComponentBase, IDisposable
     /// <summary>
     /// Starts out not watching until a freshness source is set for the shown run.
     /// </summary>
-    private FreshnessSource? _freshnessSource;
+    private FreshnessSource _freshnessSource = FreshnessSource.NotWatching;
 
     /// <summary>
     /// Held so the tracking can be released when the page is disposed.

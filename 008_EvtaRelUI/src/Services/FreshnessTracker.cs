@@ -100,6 +100,11 @@ public sealed class FreshnessSource : IDisposable
         _refresh = refresh;
     }
 
+    /// <summary>
+    /// No source: what a page holds until it registers one, so <c>??=</c> still registers it.
+    /// </summary>
+    public static FreshnessSource? NotWatching => null;
+
     public DateTime? LoadedAt { get; private set; }
 
     public void Loaded()
