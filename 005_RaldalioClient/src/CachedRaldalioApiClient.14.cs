@@ -98,6 +98,7 @@ public partial class CachedRaldalioApiClient : IRaldalioApiClient
     // Training. Everything here passes through.
 
     public Task<Raldalio.Application.DTOs.Training.TrainingCentreDto?> GetTrainingCentreAsync() => _innerClient.GetTrainingCentreAsync();
+    public Task<Raldalio.Application.DTOs.Training.TrainingCourseDto?> GetTrainingCourseAsync(int courseId) => _innerClient.GetTrainingCourseAsync(courseId);
     /// <summary>
     /// May return null; callers must handle a person with no card.
     /// </summary>

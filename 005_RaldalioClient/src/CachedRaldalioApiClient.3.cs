@@ -167,6 +167,11 @@ public partial class CachedRaldalioApiClient : IRaldalioApiClient
     // ==========================================
     public Task<ManagerDashboardDto> GetManagerDashboardAsync()
         => Shared("gm-dashboard", _innerClient.GetManagerDashboardAsync);
+    public Task<Application.DTOs.Dashboard.DashboardOverviewDto> GetDashboardOverviewAsync() => _innerClient.GetDashboardOverviewAsync();
+    public Task<Application.DTOs.Services.ServiceManagerGroupDto> GetServiceManagerGroupAsync(int groupId) => _innerClient.GetServiceManagerGroupAsync(groupId);
+    public Task<List<Application.DTOs.Services.TimesheetApprovalLineDto>> GetServiceTimesheetApprovalLinesAsync(int serviceId, DateOnly weekStart, int teamId)
+        => _innerClient.GetServiceTimesheetApprovalLinesAsync(serviceId, weekStart, teamId);
+    public Task<Application.DTOs.Services.TimesheetSummaryDto> GetTimesheetSummaryAsync(int serviceId, int teamId) => _innerClient.GetTimesheetSummaryAsync(serviceId, teamId);
 
 
     /// <summary>

@@ -426,4 +426,7 @@ public partial class CachedRaldalioApiClient : IRaldalioApiClient
         _cache.Set(cacheKey, tree, TransactionalDataTTL);
         return tree;
     }
+
+    public Task<List<Application.DTOs.Teams.TeamListDto>> GetUserTeamsAsync(int userId) => _innerClient.GetUserTeamsAsync(userId);
+    public Task<Application.DTOs.Teams.TeamParticipationDto> GetTeamParticipationAsync(string team) => _innerClient.GetTeamParticipationAsync(team);
 }

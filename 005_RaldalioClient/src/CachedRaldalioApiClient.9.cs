@@ -210,6 +210,7 @@ public partial class CachedRaldalioApiClient : IRaldalioApiClient {
     public Task<GovWriteResultDto?> AddGovDocumentVersionAsync(GovDocumentVersionRequest request) => _innerClient.AddGovDocumentVersionAsync(request);
     public Task<GovWriteResultDto?> SaveGovMeetingAsync(SaveGovMeetingRequest request) => _innerClient.SaveGovMeetingAsync(request);
     public Task<GovWriteResultDto?> SaveGovActionAsync(SaveGovActionRequest request) => _innerClient.SaveGovActionAsync(request);
+    public Task<List<OrgActionDto>> GetOrgActionsAsync() => _innerClient.GetOrgActionsAsync();
     public Task<GovWriteResultDto?> AddGovActionUpdateAsync(GovUpdateRequest request) => _innerClient.AddGovActionUpdateAsync(request);
     public Task<GovWriteResultDto?> SetGovUpdateDateAsync(GovEntryDateRequest request) => _innerClient.SetGovUpdateDateAsync(request);
     public Task<GovWriteResultDto?> ConfirmGovMinutesAsync(GovConfirmMinutesRequest request) => _innerClient.ConfirmGovMinutesAsync(request);

@@ -551,6 +551,7 @@ public interface IRaldalioApiClient
     Task<SystemTeamDto> SaveSystemTeamMembersAsync(int role, List<int> userIds);
     Task<List<TestClientChoiceDto>> GetTestClientsAsync();
     Task<Raldalio.Application.DTOs.Training.TrainingCentreDto?> GetTrainingCentreAsync();
+    Task<Raldalio.Application.DTOs.Training.TrainingCourseDto?> GetTrainingCourseAsync(int courseId);
     Task<Raldalio.Application.DTOs.Training.TrainingPersonCardDto?> GetTrainingPersonCardAsync(int userId);
     Task<Raldalio.Application.DTOs.Training.TrainingWriteResultDto> RecordTrainingAsync(Raldalio.Application.DTOs.Training.RecordTrainingRequest request);
     Task<Raldalio.Application.DTOs.Training.TrainingWriteResultDto> FinishTrainingAsync(int recordId, Raldalio.Application.DTOs.Training.FinishTrainingRequest request);
@@ -696,6 +697,10 @@ public interface IRaldalioApiClient
     Task<ManagerToDoListMinuteDto?> GetManagerToDoListMinuteAsync();
     Task ClearApprovedPaymentAsync(int paymentInformationId);
     Task<ManagerDashboardDto> GetManagerDashboardAsync();
+    Task<DashboardOverviewDto> GetDashboardOverviewAsync();
+    Task<Application.DTOs.Services.ServiceManagerGroupDto> GetServiceManagerGroupAsync(int groupId);
+    Task<List<Application.DTOs.Services.TimesheetApprovalLineDto>> GetServiceTimesheetApprovalLinesAsync(int serviceId, DateOnly weekStart, int teamId);
+    Task<Application.DTOs.Services.TimesheetSummaryDto> GetTimesheetSummaryAsync(int serviceId, int teamId);
     Task<Raldalio.Application.DTOs.Manager.AdminDashboardDto> GetAdminDashboardAsync();
     Task<Raldalio.Application.DTOs.Manager.AdminDashboardDto> GetAdminDashboardPartAsync(Raldalio.Application.DTOs.Manager.AdminDashboardPart part);
     Task<AssistantDashboardDto> GetAssistantDashboardAsync();
@@ -910,6 +915,8 @@ public interface IRaldalioApiClient
     Task<List<Core.Funding.QueueCheck>> CheckDraftClaimAsync(Application.DTOs.Funding.DraftClaimCheckRequest draft);
     Task<List<Application.DTOs.Teams.TeamListDto>> GetTeamsAsync();
     Task<List<Application.DTOs.Teams.TeamTreeDto>> GetTeamTreeAsync();
+    Task<List<Application.DTOs.Teams.TeamListDto>> GetUserTeamsAsync(int userId);
+    Task<Application.DTOs.Teams.TeamParticipationDto> GetTeamParticipationAsync(string team);
     Task<TeamDetailDto?> GetTeamByIdAsync(int teamId);
     Task<TeamStatsDto> GetTeamStatsAsync();
     Task<List<TeamColumnItemDto>> GetRootTeamsAsync();
@@ -1469,6 +1476,7 @@ public interface IRaldalioApiClient
     Task<GovWriteResultDto?> AddGovDocumentVersionAsync(GovDocumentVersionRequest request);
     Task<GovWriteResultDto?> SaveGovMeetingAsync(SaveGovMeetingRequest request);
     Task<GovWriteResultDto?> SaveGovActionAsync(SaveGovActionRequest request);
+    Task<List<OrgActionDto>> GetOrgActionsAsync();
     Task<GovWriteResultDto?> AddGovActionUpdateAsync(GovUpdateRequest request);
     Task<GovWriteResultDto?> SetGovUpdateDateAsync(GovEntryDateRequest request);
     Task<GovWriteResultDto?> ConfirmGovMinutesAsync(GovConfirmMinutesRequest request);

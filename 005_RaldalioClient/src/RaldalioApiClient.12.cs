@@ -360,6 +360,39 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient,
         return await UnwrapApiResponseAsync<ManagerDashboardDto?>(response, "Failed to load the dashboard");
     }
 
+    /// <summary>The home overview: the teams the viewer sees and the service manager groups.</summary>
+    public async Task<Raldalio.Application.DTOs.Dashboard.DashboardOverviewDto> GetDashboardOverviewAsync()
+    {
+        var request = CreateAuthenticatedRequest(HttpMethod.Get, "api/dashboard/overview");
+        var response = await _httpClient.SendAsync(request);
+        return await UnwrapApiResponseAsync<Raldalio.Application.DTOs.Dashboard.DashboardOverviewDto>(response, "Failed to load the overview");
+    }
+
+    /// <summary>One group of managers over a service, with its teams.</summary>
+    public async Task<ServiceManagerGroupDto> GetServiceManagerGroupAsync(int groupId)
+    {
+        var request = CreateAuthenticatedRequest(HttpMethod.Get, $"api/services/manager-groups/{groupId}");
+        var response = await _httpClient.SendAsync(request);
+        return await UnwrapApiResponseAsync<ServiceManagerGroupDto>(response, "Failed to load the manager group");
+    }
+
+    /// <summary>A service team's timesheet lines for the week from its Monday, as its supervisor approves them.</summary>
+    public async Task<List<TimesheetApprovalLineDto>> GetServiceTimesheetApprovalLinesAsync(int serviceId, DateOnly weekStart, int teamId)
+    {
+        var request = CreateAuthenticatedRequest(HttpMethod.Get,
+            $"api/services/{serviceId}/timesheets/approval-lines?weekStart={weekStart.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture)}&teamId={teamId}");
+        var response = await _httpClient.SendAsync(request);
+        return await UnwrapApiResponseAsync<List<TimesheetApprovalLineDto>>(response, "Failed to load the timesheet lines");
+    }
+
+    /// <summary>A service team roster's own summary of its timesheet.</summary>
+    public async Task<TimesheetSummaryDto> GetTimesheetSummaryAsync(int serviceId, int teamId)
+    {
+        var request = CreateAuthenticatedRequest(HttpMethod.Get, $"api/services/{serviceId}/teams/{teamId}/timesheet-summary");
+        var response = await _httpClient.SendAsync(request);
+        return await UnwrapApiResponseAsync<TimesheetSummaryDto>(response, "Failed to load the timesheet summary");
+    }
+
     public async Task<AdminDashboardDto?> GetAdminDashboardAsync()
     {
         var request = CreateAuthenticatedRequest(HttpMethod.Get, "api/manager/admin-dashboard");

@@ -43,6 +43,22 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
         return await UnwrapApiResponseAsync<List<TeamTreeDto>>(response, "Failed to retrieve team tree");
     }
 
+    /// <summary>The teams a person is a member of.</summary>
+    public async Task<List<TeamListDto>> GetUserTeamsAsync(int userId)
+    {
+        var request = CreateAuthenticatedRequest(HttpMethod.Get, $"api/users/{userId}/teams");
+        var response = await _httpClient.SendAsync(request);
+        return await UnwrapApiResponseAsync<List<TeamListDto>>(response, "Failed to retrieve the person's teams");
+    }
+
+    /// <summary>A service team's learners on open courses this cycle, by the team's key (<see cref="ServiceTeamRef.Value"/>).</summary>
+    public async Task<TeamParticipationDto> GetTeamParticipationAsync(string team)
+    {
+        var request = CreateAuthenticatedRequest(HttpMethod.Get, $"api/teams/{Uri.EscapeDataString(team)}/participation");
+        var response = await _httpClient.SendAsync(request);
+        return await UnwrapApiResponseAsync<TeamParticipationDto>(response, "Failed to retrieve the team's training");
+    }
+
     public async Task<TeamDetailDto?> GetTeamByIdAsync(int teamId)
     {
         var request = CreateAuthenticatedRequest(HttpMethod.Get, $"api/teams/{teamId}");

@@ -205,6 +205,11 @@ namespace Raldalio.Client
         public Task<GovWriteResultDto> SaveGovMeetingAsync(SaveGovMeetingRequest request)
             => GovWriteAsync("api/governance/meetings", request, "The draft was not saved");
 
+        /// <summary>The actions open across the organisation.</summary>
+        public Task<List<OrgActionDto>> GetOrgActionsAsync()
+            => SendJsonAsync<List<OrgActionDto>>(HttpMethod.Get,
+                "api/governance/org-actions", null, "Failed to read the actions");
+
         /// <summary>Adds or edits one of the meeting's actions.</summary>
         public Task<GovWriteResultDto> SaveGovActionAsync(SaveGovActionRequest request)
             => GovWriteAsync("api/governance/actions", request, "The action was not saved");

@@ -494,6 +494,12 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
         => SendJsonAsync<TrainingCentreDto>(HttpMethod.Get, "api/training",
             null, "Failed to read the training");
 
+    /// <summary>Read one course on the register, with its sessions.</summary>
+    public Task<TrainingCourseDto?> GetTrainingCourseAsync(int courseId)
+        => SendJsonAsync<TrainingCourseDto?>(HttpMethod.Get,
+            TrainingAt("api/training/courses/{0}", courseId),
+            null, "Failed to read the course");
+
     /// <summary>Read one person's end-to-end Training record (QE-199).</summary>
     public Task<TrainingPersonCardDto?> GetTrainingPersonCardAsync(int userId)
         => SendJsonAsync<TrainingPersonCardDto>(HttpMethod.Get,

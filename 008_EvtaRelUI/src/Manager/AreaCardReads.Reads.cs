@@ -506,6 +506,23 @@ public sealed partial class AreaCardReads
             "teams-attention" + (scope?.Teams is { Count: > 0 } teams ? ":teams=" + string.Join(",", teams.Select(t => t.Id).Order()) : "");
     }
 
+    /// <summary>What a course's learners need to go on together, from what the service says the course needs.</summary>
+    private static EvtaRel.UI.Training.TrainingWords.Togetherness Needs(Raldalio.Application.DTOs.Training.TrainingVacancyDto v) => (v.NeedsCourse, v.NeedsTrainer) switch
+    {
+        (true, true) => EvtaRel.UI.Training.TrainingWords.Togetherness.AB,
+        (true, false) => EvtaRel.UI.Training.TrainingWords.Togetherness.A,
+        (false, true) => EvtaRel.UI.Training.TrainingWords.Togetherness.B,
+        _ => EvtaRel.UI.Training.TrainingWords.Togetherness.None,
+    };
+
+    /// <summary>The last word of a name; the name itself when it has one word or none.</summary>
+    private static string Surname(string name) => name.Split(' ', StringSplitOptions.RemoveEmptyEntries).LastOrDefault() ?? name;
+
+    /// <summary>What a team's row says where the roster's own summary counts other lines than the supervisor's; null when they agree or there is no summary.</summary>
+    private static string? TimesheetVerdict(Raldalio.Application.DTOs.Dashboard.DashboardOverviewTeamDto team, TimesheetSummaryDto? summary) =>
+        summary?.LineSubtotals is { } lines && lines.Count != team.TimesheetLines
+            ? $"the roster summary has {Plural(lines.Count, "line", "lines")}" : null;
+
     /// <summary>Where a card's figure opens: the page its card names as home.</summary>
     private static class CardTarget
     {

@@ -614,6 +614,16 @@ public static class TrainingWords
     /// <summary>Where a person's first aid stands.</summary>
     public enum AidState { Expired, Expiring, Current, CertificateToCome, InProgress, NotDone }
 
+    /// <summary>What a course's learners need to go on together: nothing, a new course (A), another trainer (B), or both.</summary>
+    public enum Togetherness { None, A, B, AB }
+
+    /// <summary>Where a placed person starts on the ladder: the level they are placed at, up to the full level.</summary>
+    public sealed record Cue(int? Level);
+
+    /// <summary>The cue of a placed person; no level when they are not placed.</summary>
+    public static Cue CueAt(TrainingPersonDto person, IEnumerable<TrainingCourseDto> firstAid, int fullLevel) =>
+        new(person.Level is { } level ? Math.Min(level, fullLevel) : null);
+
     /// <summary>
     /// Sort orders cells by how well the person stands, higher being better.
     /// </summary>

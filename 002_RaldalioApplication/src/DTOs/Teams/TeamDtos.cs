@@ -29,6 +29,9 @@ public class TeamListDto
     public bool IsActive { get; set; }
     public string? BadgeInitials { get; set; }
 
+    /// <summary>The service the team works under, when it has one.</summary>
+    public string? ServiceName { get; set; }
+
     // Archive info
     public DateTime? ArchivedAt { get; set; }
     public string? ArchivedByName { get; set; }

@@ -42,6 +42,9 @@ public sealed class TrainingCourseDto
 
     /// <summary>How many are not.</summary>
     public int InProgress { get; set; }
+
+    /// <summary>The sessions the course is given in.</summary>
+    public List<TrainingDoseDto> Doses { get; set; } = [];
 }
 
 /// <summary>One training record as the page draws it.</summary>
@@ -108,6 +111,9 @@ public sealed class TrainingPersonDto
     public string? TeamName { get; set; }
     public string? LeaderName { get; set; }
     public List<int> TeamIds { get; set; } = [];
+
+    /// <summary>The sector level the person is placed at; null when they are not placed.</summary>
+    public int? Level { get; set; }
 }
 
 /// <summary>Everything the manage-training page needs in one answer.</summary>
@@ -125,6 +131,33 @@ public sealed class TrainingCentreDto
     public int TidyJobsLeft { get; set; }
 
     public string? TidyLine { get; set; }
+
+    /// <summary>Courses with people on them and places still to fill, and how far each has come.</summary>
+    public List<TrainingVacancyDto> Vacancies { get; set; } = [];
+
+    /// <summary>Courses being given in sessions, and how many sessions are still to happen.</summary>
+    public List<TrainingScheduledDto> Scheduled { get; set; } = [];
+
+    /// <summary>How many courses have people part-way through them.</summary>
+    public int CoursesUnderWay { get; set; }
+
+    /// <summary>How many learners need another trainer or course to go on.</summary>
+    public int PeopleNeedingAnotherTrainer { get; set; }
+
+    /// <summary>The open course teams and their sessions.</summary>
+    public List<TrainingTeamDto> Teams { get; set; } = [];
+
+    /// <summary>How many people wait for a place in a course team.</summary>
+    public int WaitingInTeams { get; set; }
+
+    /// <summary>The viewer's own induction; null when none is assigned.</summary>
+    public TrainingInductionDto? MyInduction { get; set; }
+
+    /// <summary>Why the viewer's induction cannot go on, when something holds it back.</summary>
+    public string? MyInductionProblem { get; set; }
+
+    /// <summary>The reviews of the viewer's induction modules, in module order.</summary>
+    public List<ComponentReview> ModuleReviews { get; set; } = [];
 }
 
 /// <summary>One person's training, for the page that shows it.</summary>
