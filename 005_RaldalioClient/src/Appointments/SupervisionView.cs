@@ -45,6 +45,24 @@ public static class SupervisionView
     /// </summary>
     public static string First(string name) => string.IsNullOrWhiteSpace(name) ? "Someone" : name.Split(' ')[0];
 
+    /// <summary>Each part of a name by its initial, so "Ann Lee" gives "A.L."; a blank name gives "".</summary>
+    public static string ClientInitial(string name) =>
+        string.Concat((name ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(w => char.ToUpperInvariant(w[0]) + "."));
+
+    /// <summary>A count of days: 1 gives "1 day", 28 gives "28 days".</summary>
+    public static string Days(int n) => n == 1 ? "1 day" : $"{n} days";
+
+    /// <summary>The chip tone of a supervision cadence: due "now" is bad, due "soon" a warning; any other word shows no chip.</summary>
+    public static string? CadenceChip(string chip) => chip switch
+    {
+        "now" => "bad",
+        "soon" => "warn",
+        _ => null,
+    };
+
+    /// <summary>The words on the cadence chip.</summary>
+    public static string CadenceWords(string chip) => chip == "now" ? "Supervision due" : "Supervision due soon";
+
     // ------------------------------------------------------------------ how the thing stands
 
     public static (string Word, string Tone) Status(SupervisionStage s) => s switch

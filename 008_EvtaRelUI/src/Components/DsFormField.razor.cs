@@ -31,6 +31,9 @@ public class DsFormField : ComponentBase
     /// <summary>Marks the field's root container disabled; the control itself is the page's.</summary>
     [Parameter] public bool Disabled { get; set; }
 
+    /// <summary>A class added to the field's root beside its own.</summary>
+    [Parameter] public string? ClassName { get; set; }
+
     /// <summary>The field's input control(s), placed under the label.</summary>
     [Parameter] public RenderFragment? ChildContent { get; set; }
 
@@ -42,7 +45,7 @@ public class DsFormField : ComponentBase
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         builder.OpenElement(0, "div");
-        builder.AddAttribute(1, "class", "ds-field");
+        builder.AddAttribute(1, "class", ClassName is null ? "ds-field" : "ds-field " + ClassName);
         // Always written as "true" or "false", never left out, so styles can match either value.
         builder.AddAttribute(2, "data-disabled", Disabled.ToString().ToLowerInvariant());
         builder.OpenElement(3, "label");

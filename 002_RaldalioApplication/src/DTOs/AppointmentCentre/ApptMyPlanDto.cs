@@ -376,6 +376,10 @@ public sealed class ApptSupervisionPageDto
     public string ManagerCardKey { get; set; } = "";
     public ApptSupervisionWhoDto Staff { get; set; } = new();
     public ApptSupervisionWhoDto Manager { get; set; } = new();
+    /// <summary>The one the supervision is held with, for the head's contact line; null when there is none.</summary>
+    public ApptSupervisionWhoDto? Client { get; set; }
+    /// <summary>How often supervision is asked for, for the head's chip; null when nothing is asked.</summary>
+    public ApptSupervisionCadenceDto? Cadence { get; set; }
     public List<ApptSupervisionSeatDto> StaffSeats { get; set; } = [];
     public List<ApptSupervisionSeatDto> SupervisorSeats { get; set; } = [];
     /// <summary>
@@ -429,6 +433,20 @@ public sealed class ApptSupervisionWhoDto
     public string? Position { get; set; }
     public string Name { get; set; } = "";
     public string First { get; set; } = "";
+}
+
+/// <summary>
+/// The supervision cadence the head's chip shows: Chip is its state word ("now" when one is due),
+/// Days how long since it was set, DueInDays the interval asked for.
+/// </summary>
+public sealed class ApptSupervisionCadenceDto
+{
+    public string Chip { get; set; } = "";
+    public string Client { get; set; } = "";
+    public string Group { get; set; } = "";
+    public bool Overdue { get; set; }
+    public int Days { get; set; }
+    public int DueInDays { get; set; }
 }
 
 public sealed class ApptSupervisionClaimDto

@@ -71,4 +71,12 @@ public partial class SupervisionPage : IDisposable
 
     /// <summary>The whole board's rows and the absent blocks left out, in one pick.</summary>
     private sealed record GroupFinishSheet(List<GroupFinishStaff> Staff, List<int> Away);
+
+    /// <summary>What is picked on the finish sheet outside its rows: the start of the claim's slot.</summary>
+    private sealed class PageDraft
+    {
+        public DateTime? Slot { get; set; }
+    }
+
+    private readonly PageDraft pageDraft = new();
 }

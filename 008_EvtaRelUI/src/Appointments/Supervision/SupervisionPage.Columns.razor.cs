@@ -54,60 +54,8 @@ public partial class SupervisionPage
         b.CloseElement();
     };
 
-    /// <summary>The group's sign-off: each staff member's time split between their clients, and the supervisors who did not come.</summary>
-    RenderFragment GroupFinishBody(ApptSupervisionPageDto gp, GroupFinishSheet gf) => b =>
-    {
-        b.OpenElement(0, "div"); b.AddAttribute(1, "class", "sv-fin");
-        foreach (var s in gf.Staff)
-        {
-            var split = GroupSplit(s);
-            b.OpenElement(2, "span"); b.AddAttribute(3, "class", "sv-lb"); b.AddContent(4, s.Name); b.CloseElement();
-            if (s.Rows.Count > 0 && split.Count == s.Rows.Count)
-            {
-                var slots = SupervisionRules.Slots(s.From, split.Select(m => m / 15).ToList());
-                b.OpenComponent<DsTimeSplit>(5);
-                b.AddComponentParameter(6, "Parts", s.Rows.Select((x, i) => new DsTimeSplit.Part(x.Name, SupervisionView.Span(slots[i].Start, slots[i].End))).ToList());
-                b.AddComponentParameter(7, "Slices", split);
-                b.AddComponentParameter(8, "SlicesChanged", EventCallback.Factory.Create<IReadOnlyList<int>>(this, v => GroupSplitChanged(s.StaffId, v)));
-                b.AddComponentParameter(9, "Dial", s.Rows.Count > 1);
-                b.AddComponentParameter(10, "Step", 15);
-                b.AddComponentParameter(11, "Least", 15);
-                b.AddComponentParameter(12, "Label", "Split of " + s.First + "'s time");
-                b.AddComponentParameter(13, "Amount", (Func<int, string>)SupervisionView.Minutes);
-                b.CloseComponent();
-            }
-            else if (s.Rows.Count > 0)
-            {
-                b.OpenElement(14, "span"); b.AddAttribute(15, "class", "sv-k"); b.AddAttribute(16, "data-tone", "warn"); b.AddAttribute(17, "role", "alert");
-                b.AddContent(18, SupervisionView.GroupFinishBlocked(s.First, s.Quarters, s.Rows.Count));
-                b.CloseElement();
-            }
-            else
-            {
-                b.OpenElement(19, "span"); b.AddAttribute(20, "class", "sv-k");
-                b.AddContent(21, "No client is ticked for " + s.First + " yet: tick them on " + s.First + "'s tab first.");
-                b.CloseElement();
-            }
-        }
-        foreach (var s in gp.StaffSeats.Where(x => x.Quarters == 0))
-        {
-            b.OpenElement(22, "span"); b.AddAttribute(23, "class", "sv-k"); b.AddContent(24, s.First + ": " + SupervisionView.SeatLine(s, gp)); b.CloseElement();
-        }
-        b.AddMarkupContent(25, "<span class=\"sv-lb\">The supervisors</span>");
-        b.OpenElement(26, "span"); b.AddAttribute(27, "class", "sv-k"); b.AddContent(28, SharedLine(gp, gf)); b.CloseElement();
-        foreach (var s in gp.SupervisorSeats.Where(x => !x.Lead))
-        {
-            b.OpenComponent<DsInputCheckbox>(29);
-            b.AddComponentParameter(30, "Label", s.First + " did not come");
-            b.AddComponentParameter(31, "Checked", gf.Away.Contains(s.Id));
-            b.AddComponentParameter(32, "CheckedChanged", EventCallback.Factory.Create<bool>(this, v => GroupAway(s.Id, v)));
-            b.CloseComponent();
-        }
-        b.CloseElement();
-    };
-
-    /// <summary>The manager's controls in the head: how it is held, the next appointments, keep going, the claim with its
-    /// finish, and More (the staff member's profile, previous supervisions, what the records show).</summary>
+    /// <summary>The manager's controls in the head beside the keep-going and finish buttons: how it is held, the next
+    /// appointments, the claim, and More (the staff member's profile, previous supervisions, what the records show).</summary>
     RenderFragment HeadActs => b =>
     {
         if (_page is not { } p || !(p.IsManager || p.IsViewer)) return;
@@ -129,12 +77,6 @@ public partial class SupervisionPage
             b.OpenElement(10, "span"); b.AddAttribute(11, "class", "sv-k"); b.AddAttribute(12, "data-tone", n.Overlaps || n.TooShort ? "warn" : "");
             b.AddContent(13, SupervisionView.NextAppointmentLine(n, p)); b.CloseElement();
         }
-        if (SupervisionView.KeepGoingInHead(p))
-        {
-            b.OpenElement(14, "button"); b.AddAttribute(15, "type", "button"); b.AddAttribute(16, "class", "sv-btn"); b.AddAttribute(17, "aria-disabled", Off(_busy));
-            b.AddAttribute(18, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => KeepGoingAsync(false)));
-            b.AddContent(19, SupervisionView.KeepGoingLabel(p)); b.CloseElement();
-        }
         // nothing is claimed for a supervision that did not happen, or whose pay is held
         if (p.Stage is not SupervisionStage.DidNotHappen and not SupervisionStage.NotTapped)
         {
@@ -142,13 +84,6 @@ public partial class SupervisionPage
             b.AddAttribute(23, "data-tone", Claim.Count == 0 && p.CanClaim && !p.ClaimOptional ? "warn" : "");
             b.AddContent(24, SupervisionView.SumLine(p, ClaimRows, _reclaim)); b.CloseElement();
             var finished = p.Stage == SupervisionStage.Finished;
-            if (p.Stage != SupervisionStage.ChangesClosed && (!finished || _reclaim) && (p.CanFinish || p.CanClaim || _reclaim))
-            {
-                b.OpenElement(25, "button"); b.AddAttribute(26, "type", "button"); b.AddAttribute(27, "class", "sv-btn"); b.AddAttribute(28, "data-tour", "supervision-finish"); b.AddAttribute(29, "data-t", "fill");
-                b.AddAttribute(30, "aria-disabled", Off(!(finished ? _reclaim : p.CanClaim)));
-                b.AddAttribute(31, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, OpenFinish));
-                b.AddContent(32, finished ? "Save the claim" : "Finish supervision"); b.CloseElement();
-            }
             if (p.CanChangeClaim && !_reclaim)
             {
                 b.OpenElement(33, "button"); b.AddAttribute(34, "type", "button"); b.AddAttribute(35, "class", "sv-btn");
