@@ -3,7 +3,9 @@ using Raldalio.Application.DTOs.Access;
 using Raldalio.Application.DTOs.Auth;
 using Raldalio.Application.DTOs.Notes;
 using Raldalio.Application.DTOs.Offline;
+using Raldalio.Application.DTOs.Management;
 using Raldalio.Application.DTOs.Payroll;
+using Raldalio.Application.DTOs.Staffing;
 using Raldalio.Application.DTOs.Pharmacies;
 using Raldalio.Application.DTOs.PlatformAdmin;
 using Raldalio.Application.DTOs.ResidentialHouses;
@@ -158,6 +160,14 @@ public partial class CachedRaldalioApiClient : IRaldalioApiClient
     public Task<List<PayRunCashOutDto>> GetPayRunCashOutsAsync() => _innerClient.GetPayRunCashOutsAsync();
     public Task<List<PayRunLeaveInAdvanceDto>> GetPayRunLeaveInAdvanceAsync() => _innerClient.GetPayRunLeaveInAdvanceAsync();
     public Task<List<PayrollExpenseDto>> GetPayrollExpensesAsync() => _innerClient.GetPayrollExpensesAsync();
+    public Task<List<PayExpenseDto>> GetPayExpensesAsync() => _innerClient.GetPayExpensesAsync();
+    public Task<PayFileRunsDto?> GetPayFileRunsAsync() => _innerClient.GetPayFileRunsAsync();
+    public Task<List<PayChangeClaimDto>> GetPayChangesAsync() => _innerClient.GetPayChangesAsync();
+    public Task<List<HolidayConflictDto>?> GetHolidayConflictsAsync() => _innerClient.GetHolidayConflictsAsync();
+    public Task<DashboardResponseDto?> GetDashboardAsync() => _innerClient.GetDashboardAsync();
+    public Task<List<MyTeamSessionDto>?> GetMyTeamAsync() => _innerClient.GetMyTeamAsync();
+    public Task<List<MyResourceMemberDto>?> GetMyResourceAsync() => _innerClient.GetMyResourceAsync();
+    public Task<List<StaffApplicationDto>?> GetStaffApplicationsAsync() => _innerClient.GetStaffApplicationsAsync();
     public Task<PayRunPayCashOutsResult> PayRunPayCashOutsAsync(PayRunPayCashOutsRequest request) => _innerClient.PayRunPayCashOutsAsync(request);
     /// <summary>
     /// The returned DateTime is whatever the inner client gives back, which may differ from the

@@ -83,6 +83,7 @@ using Raldalio.Application.DTOs.Offline;
 using Raldalio.Application.DTOs.Payments;
 
 using Raldalio.Application.DTOs.Payroll;
+using Raldalio.Application.DTOs.Staffing;
 
 using Raldalio.Application.DTOs.Pharmacies;
 
@@ -826,6 +827,62 @@ public partial class RaldalioApiClient
         var message = CreateAuthenticatedRequest(HttpMethod.Get, "api/payroll/pay-run/cash-outs");
         var response = await _httpClient.SendAsync(message);
         return await UnwrapApiResponseAsync<List<PayRunCashOutDto>>(response, "Failed to read the pay run cash outs");
+    }
+
+    public async Task<List<PayExpenseDto>> GetPayExpensesAsync()
+    {
+        var message = CreateAuthenticatedRequest(HttpMethod.Get, "api/payroll/pay-run/expenses");
+        var response = await _httpClient.SendAsync(message);
+        return await UnwrapApiResponseAsync<List<PayExpenseDto>>(response, "Failed to read the pay run expenses");
+    }
+
+    public async Task<PayFileRunsDto?> GetPayFileRunsAsync()
+    {
+        var message = CreateAuthenticatedRequest(HttpMethod.Get, "api/payroll/pay-file/history");
+        var response = await _httpClient.SendAsync(message);
+        return await UnwrapApiResponseAsync<PayFileRunsDto?>(response, "Failed to read the pay file runs");
+    }
+
+    public async Task<List<PayChangeClaimDto>> GetPayChangesAsync()
+    {
+        var message = CreateAuthenticatedRequest(HttpMethod.Get, "api/payroll/pay-changes");
+        var response = await _httpClient.SendAsync(message);
+        return await UnwrapApiResponseAsync<List<PayChangeClaimDto>>(response, "Failed to read the pay changes");
+    }
+
+    public async Task<List<HolidayConflictDto>?> GetHolidayConflictsAsync()
+    {
+        var message = CreateAuthenticatedRequest(HttpMethod.Get, "api/payroll/holiday-conflicts");
+        var response = await _httpClient.SendAsync(message);
+        return await UnwrapApiResponseAsync<List<HolidayConflictDto>?>(response, "Failed to read the holiday conflicts");
+    }
+
+    public async Task<DashboardResponseDto?> GetDashboardAsync()
+    {
+        var message = CreateAuthenticatedRequest(HttpMethod.Get, "api/dashboard/payroll");
+        var response = await _httpClient.SendAsync(message);
+        return await UnwrapApiResponseAsync<DashboardResponseDto?>(response, "Failed to read the dashboard");
+    }
+
+    public async Task<List<MyTeamSessionDto>?> GetMyTeamAsync()
+    {
+        var message = CreateAuthenticatedRequest(HttpMethod.Get, "api/teams/mine/sessions");
+        var response = await _httpClient.SendAsync(message);
+        return await UnwrapApiResponseAsync<List<MyTeamSessionDto>?>(response, "Failed to read my team");
+    }
+
+    public async Task<List<MyResourceMemberDto>?> GetMyResourceAsync()
+    {
+        var message = CreateAuthenticatedRequest(HttpMethod.Get, "api/teams/mine/members");
+        var response = await _httpClient.SendAsync(message);
+        return await UnwrapApiResponseAsync<List<MyResourceMemberDto>?>(response, "Failed to read my resource");
+    }
+
+    public async Task<List<StaffApplicationDto>?> GetStaffApplicationsAsync()
+    {
+        var message = CreateAuthenticatedRequest(HttpMethod.Get, "api/staff/applications");
+        var response = await _httpClient.SendAsync(message);
+        return await UnwrapApiResponseAsync<List<StaffApplicationDto>?>(response, "Failed to read the staff applications");
     }
 
     public async Task<PayRunPayCashOutsResult> PayRunPayCashOutsAsync(PayRunPayCashOutsRequest request)

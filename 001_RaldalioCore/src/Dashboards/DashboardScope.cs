@@ -7,6 +7,9 @@ public sealed record DashboardScope
 {
     /// <summary>The teams a dashboard is limited to, each with the name to show for it.</summary>
     public List<DashboardScopeTeam> Teams { get; init; } = new();
+
+    /// <summary>The user whose cards are read under this filter.</summary>
+    public int? MyId { get; init; }
 }
 
 /// <summary>One team in a dashboard's own filter, by its id, and its name so the filter can still

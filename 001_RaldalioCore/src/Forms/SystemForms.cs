@@ -112,6 +112,9 @@ public static partial class SystemForms
     /// <summary>The pay query form (key payquery).</summary>
     public const string PayQuery = "payquery";
 
+    /// <summary>The weekend form new staff send for their first fortnight (key weekend).</summary>
+    public const string Weekend = "weekend";
+
     /// <summary>The residential form (key residential).</summary>
     public const string Residential = "residential";
 

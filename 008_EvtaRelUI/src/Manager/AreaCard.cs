@@ -448,7 +448,7 @@ public class AreaCard : ComponentBase
         AreaLevel? level = null;
         try
         {
-            level = await Reads.LevelAsync(Card.Id, part, Api, Scope);
+            level = await Reads.LevelAsync(Card.Id, part, Api, (Scope ?? new()) with { MyId = await Reads.MeAsync(Api) });
         }
         catch (Exception e) when (AreaCardReads.Refused(e))
         {

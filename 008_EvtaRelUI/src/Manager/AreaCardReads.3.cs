@@ -37,7 +37,7 @@ public sealed partial class AreaCardReads
     /// </summary>
     private static string Plural(int n, string one, string many) => N(n) + " " + (n == 1 ? one : many);
 
-    private async Task<int> MeAsync(IRaldalioApiClient api) => (await Shared("me", api.GetCurrentUserPermissionsAsync)).UserId;
+    internal async Task<int> MeAsync(IRaldalioApiClient api) => (await Shared("me", api.GetCurrentUserPermissionsAsync)).UserId;
 
     private static bool Narrowed => s_teams.Value != null;
     /// <summary>

@@ -55,7 +55,7 @@ public sealed partial class AreaCardReads
 
     /// <summary>1.1: one read per key, shared by every card that asks for it within <see cref="Keep"/>;
     /// a read that faulted or was cancelled is started again.</summary>
-    private async Task<T> Shared<T>(string key, Func<Task<T>> read) where T : class
+    private async Task<T> Shared<T>(string key, Func<Task<T>> read)
     {
         // Wraps the typed read as Task<object> so reads of different result types can share one
         // cache; the cast back to T on return assumes each key is always read with the same type.

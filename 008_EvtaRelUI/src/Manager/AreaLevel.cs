@@ -61,5 +61,26 @@ namespace EvtaRel.UI.Manager
         /// bare heading over a border.
         /// </summary>
         public string Empty { get; set; } = "Nothing to show";
+
+        /// <summary>A level that is one figure: its number, the line it says, and whether it warns.</summary>
+        public AreaLevel(string number, string line, bool warn) : this((AreaLevel)new AreaFigure(number, line, warn)!) { }
+
+        /// <summary>A card's figure as a level: its line over its rows, its number and counts in
+        /// the note, and the page it leads to as the way out.</summary>
+        public static implicit operator AreaLevel?(AreaFigure? figure) => figure is null ? null : new AreaLevel(figure.Line)
+        {
+            Columns = [new AreaLevelColumn("title", "What"), new AreaLevelColumn("note", "About")],
+            Rows = (figure.Rows ?? []).Select((r, i) => new AreaLevelRow($"r{i}", new Dictionary<string, string> { ["title"] = r.Title, ["note"] = r.Note ?? "" }) { Warn = r.Warn }).ToList(),
+            Note = string.Join(" · ", new[] { figure.Number }.Concat(figure.Counts.Select(c => $"{c.Number} {c.Word}")).Where(x => x.Length > 0)) is { Length: > 0 } note ? note : null,
+            WayOut = figure.Go is null ? null : "Open the page",
+            WayOutTo = figure.Go,
+            Empty = figure.Empty ?? "Nothing to show",
+        };
+
+        /// <summary>How long ago, as a row says it: "(today)", "(3 days ago)", "(5 weeks ago)".</summary>
+        public static string Countdown(TimeSpan ago) =>
+            ago.TotalDays < 1 ? "(today)"
+            : ago.TotalDays < 14 ? $"({(int)ago.TotalDays} {((int)ago.TotalDays == 1 ? "day" : "days")} ago)"
+            : $"({(int)(ago.TotalDays / 7)} weeks ago)";
     }
 }

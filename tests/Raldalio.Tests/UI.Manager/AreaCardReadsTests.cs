@@ -50,12 +50,12 @@ public class AreaCardReadsTests
     }
 
     [Fact]
-    public async Task A_card_that_is_not_an_area_card_is_refused_and_only_a_card_with_levels_reads_one()
+    public async Task A_card_that_is_not_an_area_card_is_refused_and_a_level_is_read_only_for_someone()
     {
         var api = ApiStub.With((_, _) => null);
         var reads = new AreaCardReads();
 
         await Assert.ThrowsAsync<ArgumentOutOfRangeException>(() => reads.ReadAsync("no-such-card", api));
-        Assert.Null(await reads.LevelAsync("pay-run", "2025-03-10", api));
+        await Assert.ThrowsAsync<ArgumentNullException>(() => reads.LevelAsync("pay-run", "2025-03-10", api));
     }
 }

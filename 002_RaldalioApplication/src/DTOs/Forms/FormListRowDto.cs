@@ -163,4 +163,14 @@ public sealed record FormListRowDto
     /// This make the claim total, shown only where allowed.
     /// </summary>
     public decimal? ClaimTotal { get; init; }
+
+    /// <summary>
+    /// The week a weekend form is for, otherwise null.
+    /// </summary>
+    public DateTime? WeekStart { get; init; }
+
+    /// <summary>
+    /// That week as the list shows it.
+    /// </summary>
+    public string WeekLabel { get; init; } = "";
 }

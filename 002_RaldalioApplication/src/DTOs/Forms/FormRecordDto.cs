@@ -142,4 +142,13 @@ public sealed record FormRecordDto
     public FormSentLinkDto? SentLink { get; init; }
     /// <summary>The journal entry this form was made from — the one manhole that holds a link from a form back to the entry (quote and reaction folded), with the client's alias for the label; null when the form was started outside a journal entry. The dates print and the commitment types' manual uploads read through this link.</summary>
     public FormJournalLinkDto? FromJournal { get; init; }
+    /// <summary>The shifts a pay form covers, each with its pay code; null for a form that covers none.</summary>
+    public List<FormShiftDto>? Shifts { get; init; }
+}
+
+/// <summary>A shift a pay form covers.</summary>
+public sealed record FormShiftDto
+{
+    /// <summary>The pay code; null while it has none.</summary>
+    public string? PayCode { get; init; }
 }
