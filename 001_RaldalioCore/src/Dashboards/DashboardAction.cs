@@ -14,4 +14,7 @@ public sealed record DashboardAction(
 {
     /// <summary>True when the route opens something with its own dialog, so the page is told to open it.</summary>
     public bool Starts => Route.Contains("do=", StringComparison.Ordinal);
+
+    /// <summary>The screen the shortcut runs on; null for the dashboard's own.</summary>
+    public string? Screen { get; init; }
 }

@@ -319,6 +319,15 @@ public static class DashboardCards
     /// <summary>Whether the card can be the content card at all.</summary>
     public static bool HoldsContent(DashboardCardDef card) => card.PageArea is not null;
 
+    /// <summary>Whose figures a card's filter counts, in a word or two.</summary>
+    public static string ScopeWord(DashboardScope? scope) => scope switch
+    {
+        null => "Everyone",
+        { Mode: DashboardScopeMode.Person } => "You only",
+        { Teams.Count: 1 } => "One team",
+        _ => $"{scope.Teams.Count} teams",
+    };
+
     /// <summary>A size's words, as Add card shows them.</summary>
     public static string SizeWord(DashboardSize size) => size switch
     {

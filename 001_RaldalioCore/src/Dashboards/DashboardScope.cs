@@ -7,6 +7,17 @@ public sealed record DashboardScope
 {
     /// <summary>The teams a dashboard is limited to, each with the name to show for it.</summary>
     public List<DashboardScopeTeam> Teams { get; init; } = new();
+
+    /// <summary>How the filter picks whose figures the card counts.</summary>
+    public DashboardScopeMode Mode { get; init; }
+
+    /// <summary>True when someone added or moved shows on the card too.</summary>
+    public bool Anywhere { get; init; } = true;
+
+    /// <summary>The filter in words, from its teams' names.</summary>
+    public string Label() => Mode == DashboardScopeMode.Person
+        ? "You only"
+        : DashboardScopeRules.Say([.. Teams.Select(t => t.Name)]);
 }
 
 /// <summary>One team in a dashboard's own filter, by its id, and its name so the filter can still
@@ -42,8 +53,15 @@ public static class DashboardScopeRules
                 .Take(MaxTeams)
         ];
         // An empty filter comes back as null, never as a filter with no teams.
-        return teams.Count != 0 ? new DashboardScope { Teams = teams } : null;
+        return teams.Count != 0 ? scope with { Teams = teams } : null;
     }
+
+    /// <summary>The filter when its teams were chosen by hand; null when it follows the viewer.</summary>
+    public static DashboardScope Manual(DashboardScope scope) =>
+        scope is { Mode: not DashboardScopeMode.Person } ? scope : null;
+
+    /// <summary>True when the card shows anywhere the viewer chooses, beside the chosen teams.</summary>
+    public static bool HereToo(DashboardScope scope) => scope.Mode == DashboardScopeMode.Anywhere;
 
     /// <summary>The filter with one team turned on or off; null when no team is left.</summary>
     public static DashboardScope Toggle(DashboardScope scope, int id, string name, bool on)

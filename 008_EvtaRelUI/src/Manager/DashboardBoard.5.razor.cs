@@ -27,6 +27,7 @@ public partial class DashboardBoard
             // Only active teams are kept. Inactive ones never appear in the team list or in scope
             // lookups.
             _teams = (await Api.GetTeamsAsync()).Where(t => t.IsActive).ToList();
+            LoadedUser = new((await Api.GetMyTeamsAsync())?.FirstOrDefault()?.Id);
         }
         catch (Exception e) when (e is Raldalio.Client.ApiException or HttpRequestException or TaskCanceledException)
         {
@@ -209,7 +210,7 @@ public partial class DashboardBoard
         }
 
         if (DashboardCards.TakesScope(def.Id))
-            builder.AddContent(83, ScopeControls(def, cell));
+            builder.AddContent(83, ScopeGroup(def, cell));
 
         if (def.Id == "role-page" && Role is { } page)
         {
@@ -275,6 +276,50 @@ public partial class DashboardBoard
         SetPress(card, next);
     }
 
+    private RenderFragment ScopeGroup(DashboardCardDef def, DashboardCell cell) => builder =>
+    {
+        builder.OpenElement(107, "div");
+        builder.AddAttribute(108, "class", "dgroup");
+        builder.AddMarkupContent(109, "<span id=\"dsb-set-scope\">Shows</span>");
+        builder.OpenElement(110, "span");
+        builder.AddAttribute(111, "aria-live", "polite");
+        // The title tooltip waits until the teams have been read, because Label on the scope may
+        // need team names.
+        builder.AddAttribute(112, "title", _teams == null ? null : cell.Scope?.Label());
+        builder.AddContent(113, DashboardCards.ScopeWord(cell.Scope));
+        builder.CloseElement();
+        builder.CloseElement();
+        builder.AddMarkupContent(114, "\r\n        ");
+        builder.OpenElement(115, "div");
+        builder.AddAttribute(116, "class", "dsb-set-people");
+        builder.AddAttribute(117, "role", "radiogroup");
+        builder.AddAttribute(118, "aria-labelledby", "dsb-set-scope");
+        builder.OpenElement(119, "button");
+        builder.AddAttribute(120, "type", "button");
+        builder.AddAttribute(121, "class", "dtoggle");
+        builder.AddAttribute(122, "role", "radio");
+        builder.AddAttribute(123, "aria-checked", cell.Scope == null ? "true" : "false");
+        builder.AddAttribute(124, "tabindex", cell.Scope == null ? "0" : "-1");
+        builder.AddAttribute(125, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () =>
+            ScopeEveryone(def.Id)));
+        builder.AddMarkupContent(126, "<b>✓</b>\r\n                    ");
+        builder.AddMarkupContent(127, "<span class=\"dtoggle-say\"><span class=\"dtoggle-t\">Everyone</span>\r\n                        <span class=\"dtoggle-d\">Every user's tab.</span></span>");
+        builder.CloseElement();
+
+        builder.AddContent(128, ScopeButton("teams", "You only"));
+        builder.CloseElement();
+
+        // The checks run in order: first whether team data may be shown at all, then the loading
+        // state, then failure, then an empty list. Only when all of these pass is the team list
+        // shown.
+        builder.AddContent(129, !SeesEveryone && !Holds(UserPermissions.TeamsRead) ? EmptyNote("Ask your IT team how your team is recorded.")
+            : _teams == null ? EmptyNote(_teamsFailed ? "Their teams could not be read just now." : "Reading their teams…")
+            : _teams.Count == 0 ? EmptyNote("No teams are recorded.")
+            : TeamList(def, cell));
+
+        builder.AddContent(130, ScopeGroupAll(def, cell));
+    };
+
     private void ScopeEveryone(string card)
     {
         // Choosing Everyone also closes any open team picker, so no picker is left over for a
@@ -294,6 +339,65 @@ public partial class DashboardBoard
 
     private IReadOnlyList<string> ScopeNames(DashboardScope scope) =>
         [.. scope.Teams.Select(t => _teams?.FirstOrDefault(x => x.Id == t.Id)?.Name ?? t.Name)];
+
+    private RenderFragment TeamList(DashboardCardDef def, DashboardCell cell) => builder =>
+    {
+        var scope = cell.Scope;
+        var manual = DashboardScopeRules.Manual(scope);
+        var hereToo = scope == null || DashboardScopeRules.HereToo(scope);
+        builder.OpenElement(131, "span");
+        builder.AddAttribute(132, "class", "dsb-tab-acts");
+        if (scope is { Mode: DashboardScopeMode.Person })
+        {
+            builder.AddMarkupContent(133, "<span></span>");
+        }
+        else
+        {
+            builder.AddContent(134, ScopeButton("teams", "Teams"));
+        }
+
+        builder.CloseElement();
+        // The team options appear only while the list is open, the teams have been read and the
+        // scope is in Teams mode.
+        if (!_scopeListOpen || _teams is not { } teams || scope is not { Mode: DashboardScopeMode.Teams })
+            return;
+
+        builder.OpenComponent<EvtaRel.UI.Components.DsButtonControl>(135);
+        builder.AddComponentParameter(136, "Icon", "check");
+        builder.AddComponentParameter(137, "Label", "Shows on their teams, and anywhere they choose");
+        builder.AddComponentParameter(138, "IsOn", hereToo);
+        builder.AddComponentParameter(139, "OnClick", EventCallback.Factory.Create(this, () =>
+            Change(DashboardLayoutRules.SetScope(_layout, def.Id, (manual ?? new()) with
+            {
+                Mode = hereToo ? DashboardScopeMode.Teams : DashboardScopeMode.Anywhere
+            }))));
+        builder.CloseComponent();
+        builder.AddMarkupContent(140, "\r\n            ");
+        builder.OpenComponent<EvtaRel.UI.Components.DsButtonControl>(141);
+        builder.AddComponentParameter(142, "Icon", "check");
+        builder.AddComponentParameter(143, "Label", "Someone added or moved, so the card shows theirs too");
+        builder.AddComponentParameter(144, "IsOn", manual == null || manual.Anywhere);
+        builder.AddComponentParameter(145, "OnClick", EventCallback.Factory.Create(this, () =>
+            Change(DashboardLayoutRules.SetScope(_layout, def.Id, manual == null
+                ? new() { Mode = DashboardScopeMode.Teams, Anywhere = false }
+                : DashboardScopeRules.Kept(manual with
+                {
+                    Anywhere = !manual.Anywhere,
+                    Mode = manual.Anywhere && hereToo ? DashboardScopeMode.Teams : manual.Mode
+                })))));
+        builder.CloseComponent();
+        builder.AddMarkupContent(146, "\r\n            ");
+        builder.OpenElement(147, "div");
+        builder.AddAttribute(148, "class", "dsb-set-teams");
+        builder.AddAttribute(149, "role", "group");
+        builder.AddAttribute(150, "aria-labelledby", "dsb-set-teams");
+        // The viewer's own team is listed first, then the rest in name order. Aggregate joins each
+        // row fragment onto an empty starting fragment.
+        builder.AddContent(151, teams.OrderByDescending(t => LoadedUser.EmployeeTeamId == t.Id)
+            .ThenBy(t => t.Name)
+            .Aggregate((RenderFragment)(_ => { }), (every, t) => every + TeamRow(def, cell, t)));
+        builder.CloseElement();
+    };
 
     // A team's leader and how many people it holds.
     private static string TeamRowLine(TeamListDto t) =>

@@ -114,6 +114,82 @@ public partial class DashboardBoard : ComponentBase
         builder.CloseElement();
     };
 
+    private RenderFragment? RenderActionPick() => builder =>
+    {
+        // An action lives on one screen; pulling it onto another would
+        // leave it with no home, so it is only offered where it is used.
+        IReadOnlyList<DashboardAction> offered = DefaultFor is null
+            ? _actions.Where(a => a.Screen == Tab && IsFor(a)).ToList()
+            : Registry.All.Values.Where(k => k.Screen == Tab && IsFor(k)).ToList();
+        var label = "See something";
+        var id = "dbActPick";
+        var hint = "These run on the screen you are viewing. Nothing runs until you add one to a card.";
+        var value = _picked ?? "";
+        // Choosing "None" posts an empty value, which is stored as null rather than as an empty
+        // id.
+        var pick = EventCallback.Factory.Create<ChangeEventArgs>(this, e => _picked = e.Value as string is { Length: > 0 } s ? s : null);
+        // Other tabs are offered only for a manager's own layout. A default has no tabs of the
+        // manager's to point at, so that group is left out.
+        var tabs = DefaultFor is null
+            ? _tabs.Tabs.Where(t => t.Id != _tabId).ToList()
+            : [];
+        builder.OpenComponent<EvtaRel.UI.Components.DsFormField>(626);
+        builder.AddComponentParameter(627, "Label", label);
+        builder.AddComponentParameter(628, "For", id);
+        builder.AddComponentParameter(629, "Hint", hint);
+        builder.AddAttribute(630, "ChildContent", (RenderFragment)(__builder2 =>
+        {
+            __builder2.OpenElement(631, "select");
+            __builder2.AddAttribute(632, "id", id);
+            __builder2.AddAttribute(633, "class", "dsb-act-s");
+            __builder2.AddAttribute(634, "value", value);
+            __builder2.AddAttribute(635, "onchange", pick);
+            __builder2.OpenElement(636, "option");
+            __builder2.AddAttribute(637, "value");
+            __builder2.AddContent(638, "None");
+            __builder2.CloseElement();
+            __builder2.AddMarkupContent(639, "\r\n                ");
+            __builder2.OpenElement(640, "optgroup");
+            __builder2.AddAttribute(641, "label", "Start something");
+            foreach (var wiz in offered.Where(a => a.Starts))
+            {
+                __builder2.OpenElement(642, "option");
+                __builder2.AddAttribute(643, "value", wiz.Id);
+                __builder2.AddContent(644, wiz.Label);
+                __builder2.CloseElement();
+            }
+            __builder2.CloseElement();
+            __builder2.AddMarkupContent(645, "\r\n                ");
+            __builder2.OpenElement(646, "optgroup");
+            __builder2.AddAttribute(647, "label", "Go to a screen");
+            foreach (var go in offered.Where(a => !a.Starts))
+            {
+                __builder2.OpenElement(648, "option");
+                __builder2.AddAttribute(649, "value", go.Id);
+                __builder2.AddContent(650, go.Label);
+                __builder2.CloseElement();
+            }
+            __builder2.CloseElement();
+            if (tabs.Count > 0)
+            {
+                __builder2.OpenElement(651, "optgroup");
+                __builder2.AddAttribute(652, "label", "Go to one of your tabs");
+                foreach (var t in tabs)
+                {
+                    __builder2.OpenElement(653, "option");
+                    // Tab choices carry a "tab:" prefix, so they can be told apart from action ids
+                    // in the same select.
+                    __builder2.AddAttribute(654, "value", "tab:" + t.Id);
+                    __builder2.AddContent(655, t.Name);
+                    __builder2.CloseElement();
+                }
+                __builder2.CloseElement();
+            }
+            __builder2.CloseElement();
+        }));
+        builder.CloseComponent();
+    };
+
     private async Task SaveAsync()
     {
         _saving = true;
