@@ -3,6 +3,7 @@ using Raldalio.Client.Teams;
 using Raldalio.Core.Dashboards;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
+using System.Net.Http;
 
 namespace EvtaRel.UI.Manager;
 
@@ -20,6 +21,13 @@ public partial class DashboardBoard
     private sealed record Viewed(int? EmployeeTeamId);
 
     private Viewed LoadedUser { get; set; } = new((int?)null);
+
+    // The first of the viewer's own teams; not knowing it only changes the list's order.
+    private async Task<int?> OwnTeamAsync()
+    {
+        try { return (await Api.GetMyTeamsAsync())?.FirstOrDefault()?.Id; }
+        catch (Exception e) when (e is Raldalio.Client.ApiException or HttpRequestException or TaskCanceledException) { return null; }
+    }
 
     // The rest of the Shows group: whose figures the card counts, by teams (ScopeControls).
     private RenderFragment ScopeGroupAll(DashboardCardDef def, DashboardCell cell) => ScopeControls(def, cell);

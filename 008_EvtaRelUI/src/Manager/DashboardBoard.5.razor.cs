@@ -27,7 +27,7 @@ public partial class DashboardBoard
             // Only active teams are kept. Inactive ones never appear in the team list or in scope
             // lookups.
             _teams = (await Api.GetTeamsAsync()).Where(t => t.IsActive).ToList();
-            LoadedUser = new((await Api.GetMyTeamsAsync())?.FirstOrDefault()?.Id);
+            LoadedUser = new(await OwnTeamAsync());
         }
         catch (Exception e) when (e is Raldalio.Client.ApiException or HttpRequestException or TaskCanceledException)
         {
