@@ -385,8 +385,8 @@ public enum MeetingStatus
     Running = Open,
     /// <summary>Called off.</summary>
     Cancelled = 4,
-    // The names the meetings screens go by.
-    Organising = Open,
+    // Still being set up, not yet opened: invitees may send apologies.
+    Organising = Draft,
     // Not yet opened: the presenter's "Before you start".
     Scheduled = Draft,
     Past = Ended,

@@ -50,15 +50,15 @@ public enum FormRecordState
     Closed = 3,
     /// <summary>Pulled back by the profile holder or the applicant while submitted. Terminal.</summary>
     Withdrawn = 4,
-    Approved = 5,
-    Rejected = 6,
+    Approved = Closed,
+    Rejected = Closed,
     AtWorker = WaitingOnActions,
     AwaitingSignOff = Open,
-    None = 7,
+    None = Draft,
     Completed = Closed,
     Submitted = Open,
     Declined = Rejected,
-    InReview = 8,
+    InReview = Open,
 }
 
 /// <summary>Which way a form ended where the form's own path decides it.</summary>

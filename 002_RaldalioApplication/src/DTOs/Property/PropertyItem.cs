@@ -44,8 +44,8 @@ public enum PropertyBookingState
     Cancelled,
     Out = PickedUp,
     Pending = Booked,
-    /// <summary>Asked for and not yet confirmed; only such a booking can be acted on.</summary>
-    Requested = 4,
+    /// <summary>Booked and not yet picked up: the booking a profile card can act on.</summary>
+    Requested = Booked,
 }
 
 /// <summary>

@@ -505,8 +505,8 @@ public sealed partial class OfflineSitting : IOfflineSitting, IDisposable
                 return;
             }
 
-            // Ended is a brief middle phase: the copy is already detached and listeners are told,
-            // while the fields below still describe the closed sitting until the reset.
+            // Ended is None, so the sitting reads as closed from here: the copy is detached and
+            // listeners are told, while the fields below still describe it until the reset.
             _phase = OfflineSittingPhase.Ended;
             _lastCloseReason = reason;
             held = _copy;
@@ -514,8 +514,8 @@ public sealed partial class OfflineSitting : IOfflineSitting, IDisposable
             account = _account;
         }
 
-        // Raised before the copy is disposed, so subscribers see Ended and stop using the copy
-        // before it goes away.
+        // Raised before the copy is disposed, so subscribers see the sitting ended and stop using
+        // the copy before it goes away.
         RaiseChanged();
         held?.Dispose();
         StopListening();
