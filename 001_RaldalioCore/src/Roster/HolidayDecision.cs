@@ -15,7 +15,7 @@ public enum HolidayDecision : byte
     /// <summary>Worked despite it not being a working day in the roster's view (5.3A-2 resolution; same genuine fact as <see cref="Worked"/>, flags the pay-claim mismatch).</summary>
     WorkedNotWorkingDay = 3,
     Paid = Taken,
-    NotTheirDay = 4,
+    NotTheirDay = WorkedNotWorkingDay,
     /// <summary>The shift is absorbed by the holiday taken.</summary>
     Absorbed = Taken,
 }

@@ -151,7 +151,7 @@ public static class ReviewRules
         Open = 2,
         PayStarted = 3,
         Closing = 4,
-        Closed = 5,
+        Closed = PayStarted,
         FileMade = 6,
         // The names the timesheet chips go by.
         Approved = PayStarted,

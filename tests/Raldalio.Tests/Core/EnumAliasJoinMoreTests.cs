@@ -1,18 +1,30 @@
+using Bunit;
+using EvtaRel.UI.Admin;
 using EvtaRel.UI.Forms.Phone;
 using EvtaRel.UI.Funding;
+using EvtaRel.UI.Manager;
+using EvtaRel.UI.Meetings;
 using EvtaRel.UI.Profile;
+using Microsoft.Extensions.DependencyInjection;
 using Raldalio.Application.DTOs.Forms;
 using Raldalio.Application.DTOs.Funding;
+using Raldalio.Application.DTOs.Meetings;
 using Raldalio.Application.DTOs.Property;
 using Raldalio.Application.DTOs.Services;
+using Raldalio.Application.Search;
 using Raldalio.Client.Appointments;
 using Raldalio.Client.Forms;
 using Raldalio.Client.Funding;
+using Raldalio.Client.Import;
+using Raldalio.Client.Meetings;
+using Raldalio.Client.People;
 using Raldalio.Client.Profile;
 using Raldalio.Core.Enums;
 using Raldalio.Core.Forms;
 using Raldalio.Core.Funding;
+using Raldalio.Core.Payroll;
 using Raldalio.Core.Roster;
+using Raldalio.Tests.UI.Roster;
 
 namespace Raldalio.Tests.Core;
 
@@ -84,5 +96,68 @@ public class EnumAliasJoinMoreTests
             Start = today.AddHours(9), End = today.AddHours(11) });
         var booking = Assert.Single(PropertyCardModel.Build(card, "Ann", today)!.Bookings);
         Assert.True(booking.CanCancel);
+    }
+
+    [Fact]
+    public void A_fortnight_already_in_a_pay_run_reads_as_the_closed_state_the_glossary_explains()
+    {
+        var f = new PayFortnight(new(2026, 2, 2), new(2026, 2, 15), new(2026, 2, 2), new(2026, 2, 15), 1);
+        var state = ReviewRules.StateOf(f, new DateTime(2026, 3, 2), fence: new DateTime(2026, 2, 20));
+        var closed = BuiltInValues.Items.Single(i => i.Name == "The fortnight").Choices.Single(c => c.Means.StartsWith("Payroll has closed it"));
+        Assert.Equal(closed.Word, ReviewRules.Words(state));
+    }
+
+    [Fact]
+    public void People_away_or_excused_from_a_meeting_are_counted_as_such()
+    {
+        var roster = new MeetingRosterDto
+        {
+            PeopleInAll = 3,
+            People = [new() { State = MeetingPersonState.Away }, new() { State = MeetingPersonState.Excused }, new() { State = MeetingPersonState.OnRoster }],
+        };
+        Assert.Equal("2", MeetingsCentreRules.Needs(new MeetingDetailDto(), roster).Single(n => n.Name == "Away or excused").Word);
+    }
+
+    [Fact]
+    public void An_imported_authorisation_locks_to_the_open_line_not_the_exited_one()
+    {
+        var preview = new ServiceAuthorisationImportPreview { Lines = [new ServiceAuthorisationImportLine { ServiceTypeId = 5 }] };
+        ServiceLineListDto Line(int id, ServiceLineStatus s) => new() { Id = id, ServiceTypeId = 5, Status = s };
+        Assert.Equal(2, BulkImportRules.LineToLock(preview, [Line(1, ServiceLineStatus.Exited), Line(2, ServiceLineStatus.Current)]));
+    }
+
+    [Fact]
+    public void A_payee_waiting_on_a_bank_check_or_on_finance_says_which_and_an_approved_one_wears_good()
+    {
+        Assert.Equal("Claims to this payee are held until the new bank account is verified",
+            ToDoListRows.PaymentWaitingWhy(PaymentReviewStatus.Reverification));
+        Assert.StartsWith("With Finance", ToDoListRows.PaymentWaitingWhy(PaymentReviewStatus.AwaitingFinance));
+        Assert.Equal(FundingTone.Good, FundingText.PaymentReviewTone(PaymentReviewStatus.Approved));
+    }
+
+    [Fact]
+    public void Worked_not_their_day_from_the_holidays_pane_is_paid_and_worded_as_such()
+    {
+        HolidayDecision? picked = HolidayDecision.NotTheirDay;
+        Assert.True(picked.IsWorked());
+        Assert.Equal("Worked, not their working day", PublicHolidayVisits.DecisionWords(picked, byRule: false));
+    }
+
+    [Fact]
+    public void A_former_person_reads_ended_in_the_people_search()
+    {
+        var query = PeopleSmartQuery.From(new SmartSearchParseResult { Status = UserStatus.Terminated });
+        Assert.Equal("Ended", query.Pills.Single(p => p.Key == "status").Value);
+    }
+
+    [Fact]
+    public void An_invitee_may_send_apologies_to_a_meeting_still_being_set_up()
+    {
+        using var ctx = new BunitContext();
+        ctx.JSInterop.Mode = JSRuntimeMode.Loose;
+        ctx.Services.AddSingleton(ApiStub.With((_, _) => null));
+        var meeting = new MeetingDetailDto { Status = MeetingStatus.Draft, StartsAt = DateTime.Now.AddDays(1) };
+        var pane = ctx.Render<MeetingInviteePane>(p => p.Add(x => x.Meeting, meeting).Add(x => x.Me, 1));
+        Assert.Contains("send your apologies", pane.Markup);
     }
 }

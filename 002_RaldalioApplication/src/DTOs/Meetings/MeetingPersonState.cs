@@ -17,10 +17,10 @@ public enum MeetingPersonState
     Covered = Settled,
     OnRota = OnRoster,
     StillNeedsRota = ToCall,
-    Booked = 7,
-    Overridden = 8,
-    /// <summary>Their shift is called off for the meeting.</summary>
-    CalledOff = 9,
+    Booked = Away,
+    Overridden = Excused,
+    /// <summary>On the roster: their Meeting shift is booked.</summary>
+    CalledOff = OnRoster,
     Rostered = OnRoster,
     Unchanged = Clear,
 }

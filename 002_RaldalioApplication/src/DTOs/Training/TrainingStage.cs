@@ -22,5 +22,5 @@ public enum TrainingStage
     Completed = Complete,
     Done = Complete,
     Certified = Complete,
-    OnlineTraining = 3,
+    OnlineTraining = InProgress,
 }
