@@ -166,7 +166,7 @@ namespace Raldalio.Core.Funding
         Within = 0,
         Tight = 1,
         Over = 2,
-        WithinReserve = 3,
+        WithinReserve = Tight,
     }
 
     public enum FunderRateUnit : byte

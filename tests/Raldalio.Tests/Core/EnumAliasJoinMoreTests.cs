@@ -5,12 +5,14 @@ using EvtaRel.UI.Funding;
 using EvtaRel.UI.Manager;
 using EvtaRel.UI.Meetings;
 using EvtaRel.UI.Profile;
+using EvtaRel.UI.Training;
 using Microsoft.Extensions.DependencyInjection;
 using Raldalio.Application.DTOs.Forms;
 using Raldalio.Application.DTOs.Funding;
 using Raldalio.Application.DTOs.Meetings;
 using Raldalio.Application.DTOs.Property;
 using Raldalio.Application.DTOs.Services;
+using Raldalio.Application.DTOs.Training;
 using Raldalio.Application.Search;
 using Raldalio.Client.Appointments;
 using Raldalio.Client.Forms;
@@ -159,5 +161,13 @@ public class EnumAliasJoinMoreTests
         var meeting = new MeetingDetailDto { Status = MeetingStatus.Draft, StartsAt = DateTime.Now.AddDays(1) };
         var pane = ctx.Render<MeetingInviteePane>(p => p.Add(x => x.Meeting, meeting).Add(x => x.Me, 1));
         Assert.Contains("send your apologies", pane.Markup);
+    }
+
+    [Fact]
+    public void An_online_course_reads_as_online_training()
+    {
+        var course = new TrainingCourseDto { Type = TrainingType.Online, WithClient = true };
+        Assert.Equal("Online training", TrainingWords.TypeName(course.Type));
+        Assert.Equal("Online training · done with a client", TrainingWords.CourseLine(course));
     }
 }

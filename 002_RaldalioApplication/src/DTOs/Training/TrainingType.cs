@@ -17,7 +17,7 @@ public enum TrainingType
     V40P41 = FirstAid,
     TrainingCourse = Workshop,
     ExamRequirement = 4,
-    AolaTol = 5,
+    AolaTol = Online,
     Course = Workshop,
     Both = 6,
     /// <summary>The profile card's names for its three certificate groups.</summary>
