@@ -16,5 +16,5 @@ public enum InvoiceRunOrigin
     Reported = Pc3Report,
     Report = Pc3Report,
     Generated = Raised,
-    Online = 3,
+    Online = Raised,
 }

@@ -4,8 +4,10 @@ using EvtaRel.UI.Forms.Phone;
 using EvtaRel.UI.Funding;
 using EvtaRel.UI.Manager;
 using EvtaRel.UI.Meetings;
+using EvtaRel.UI.Payments;
 using EvtaRel.UI.Profile;
 using EvtaRel.UI.Training;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Raldalio.Application.DTOs.Forms;
 using Raldalio.Application.DTOs.Funding;
@@ -26,7 +28,9 @@ using Raldalio.Core.Forms;
 using Raldalio.Core.Funding;
 using Raldalio.Core.Payroll;
 using Raldalio.Core.Roster;
+using Raldalio.Tests.UI;
 using Raldalio.Tests.UI.Roster;
+using WebHead;
 
 namespace Raldalio.Tests.Core;
 
@@ -169,5 +173,22 @@ public class EnumAliasJoinMoreTests
         var course = new TrainingCourseDto { Type = TrainingType.Online, WithClient = true };
         Assert.Equal("Online training", TrainingWords.TypeName(course.Type));
         Assert.Equal("Online training · done with a client", TrainingWords.CourseLine(course));
+    }
+
+    [Fact]
+    public void A_draft_run_raised_in_the_app_can_be_invoiced_or_thrown_away()
+    {
+        using var ctx = new BunitContext();
+        ctx.JSInterop.Mode = JSRuntimeMode.Loose;
+        ctx.Services.Options.ValidateScopes = false;
+        var config = new ConfigurationBuilder()
+            .AddInMemoryCollection(new Dictionary<string, string?> { ["ApiSettings:BaseUrl"] = "http://127.0.0.1:9/" }).Build();
+        ctx.Services.AddSingleton<IConfiguration>(config);
+        ctx.Services.AddWebHead(config);
+        ctx.Services.AddSingleton(WaitingApi.With(_ => null));
+        var record = new InvoiceRunDetailDto { Run = new() { Origin = InvoiceRunOrigin.Raised, Status = InvoiceRunStatus.Generated }, Lines = [new()] };
+        var view = ctx.Render<InvoiceRunRecordView>(p => p.Add(v => v.Record, record).Add(v => v.CanRun, true));
+        Assert.Contains("Throw the draft away", view.Markup);
+        Assert.Contains("Invoice these lines", view.Markup);
     }
 }
