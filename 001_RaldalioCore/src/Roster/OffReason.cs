@@ -20,8 +20,8 @@ public enum OffReason : byte
     StaffMeeting = 5,
     SickLeave = Sick,
     StaffCannotCome = CannotCome,
-    PlainChange = 6,
-    Other = 7,
+    PlainChange = ManagerMoved,
+    Other = ClientAsked,
     /// <summary>On leave.</summary>
     Leave = 8,
 }

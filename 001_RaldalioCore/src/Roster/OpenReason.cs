@@ -29,7 +29,7 @@ public enum OpenReason : byte
     /// <summary>The phone conversion's sibling reasons (cost ticket 6 point 4, Diag-HANDOVER-2).</summary>
     ClientAsked = 11,
     StaffMeeting = 12,
-    OffSick = 13,
-    SupportStopped = 14,
+    OffSick = Leave,
+    SupportStopped = Termination,
     Training = 15,
 }

@@ -1,5 +1,6 @@
 using Bunit;
 using EvtaRel.UI.Admin;
+using EvtaRel.UI.Appointments.Drawer;
 using EvtaRel.UI.Forms.Phone;
 using EvtaRel.UI.Funding;
 using EvtaRel.UI.Manager;
@@ -9,6 +10,7 @@ using EvtaRel.UI.Profile;
 using EvtaRel.UI.Training;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Raldalio.Application.DTOs.AppointmentCentre;
 using Raldalio.Application.DTOs.Forms;
 using Raldalio.Application.DTOs.Funding;
 using Raldalio.Application.DTOs.Meetings;
@@ -190,5 +192,23 @@ public class EnumAliasJoinMoreTests
         var view = ctx.Render<InvoiceRunRecordView>(p => p.Add(v => v.Record, record).Add(v => v.CanRun, true));
         Assert.Contains("Throw the draft away", view.Markup);
         Assert.Contains("Invoice these lines", view.Markup);
+    }
+
+    [Fact]
+    public void Each_reason_offered_for_taking_someone_off_a_shift_says_what_it_does()
+    {
+        using var ctx = new BunitContext();
+        foreach (var (reason, _) in OffSickRules.Reasons)
+        {
+            var pick = ctx.Render<BookOffReason>(p => p.Add(x => x.Name, "Ana").Add(x => x.Value, reason).Add(x => x.OffersSick, true));
+            Assert.DoesNotContain("Choose one before saving", pick.Markup);
+        }
+    }
+
+    [Fact]
+    public void A_shift_opened_by_its_workers_leaving_reads_as_left_on_the_day()
+    {
+        var card = new ApptShiftCardDto { OpenReason = OpenReason.Termination };
+        Assert.Equal(("Open shift", "Left · open for cover"), DayChain.GhostWords(card));
     }
 }
