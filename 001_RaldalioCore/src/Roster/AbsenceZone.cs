@@ -32,7 +32,7 @@ public enum AbsenceZone : byte
     OfferedCover = CouldCover,
     OutsideHours = NotOffered,
     Other = Unavailable,
-    Leaving = 10,
+    Leaving = ClientAway,
     Mandatory = 11,
     Optional = 12,
     Availability = Available,

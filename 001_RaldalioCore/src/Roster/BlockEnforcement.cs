@@ -12,7 +12,7 @@ public enum BlockEnforcement : byte
     Warn = 1,
     Block = 2,
     BlockWithOverride = 3,
-    AutoDecline = 4,
+    AutoDecline = BlockWithOverride,
     Booked = 5,
     BreakBarrier = 6,
     HardSlot = 7,

@@ -211,4 +211,24 @@ public class EnumAliasJoinMoreTests
         var card = new ApptShiftCardDto { OpenReason = OpenReason.Termination };
         Assert.Equal(("Open shift", "Left · open for cover"), DayChain.GhostWords(card));
     }
+
+    [Fact]
+    public void A_visit_booked_into_a_clients_time_away_asks_to_cancel_or_keep_it()
+    {
+        var d = new ApptShiftDetailDto
+        {
+            Card = new() { WorkerId = 1, WorkerName = "Ana Tui", State = ShiftState.Planned },
+            ZoneHit = new() { Title = "Client away", Zone = AbsenceZone.ClientAway },
+            Actions = new() { Edit = new() },
+        };
+        var hold = DetailHold.Of(d, cutoffMinutes: 0, new DateTime(2026, 3, 2), new DetailHoldReader(false, true));
+        Assert.Equal("Cancel it with notice, or keep it if they will be back.", hold!.Line);
+    }
+
+    [Fact]
+    public void A_block_an_administrator_may_override_still_draws_as_unavailable()
+    {
+        var block = new ApptAbsenceDto { Kind = AbsenceKind.Block, Enforcement = BlockEnforcement.BlockWithOverride, Label = "Clinic" };
+        Assert.Equal(ZoneKind.Unavailable, LayoutVisits.FromAbsence(block).Kind);
+    }
 }
