@@ -8,5 +8,5 @@ public enum ReviewOutcome : byte
     Continue = 1,
     Changed = 2,
     Stop = 3,
-    RePrescribed = 4
+    RePrescribed = Changed
 }

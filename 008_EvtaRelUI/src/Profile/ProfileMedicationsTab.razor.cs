@@ -26,7 +26,7 @@ public partial class ProfileMedicationsTab : ComponentBase, IDisposable
     /// Keys are the enum names, so Enum.Parse in the outcome segment reads them straight back.
     /// </summary>
     private static readonly IReadOnlyList<DsSegment.Option> OutcomeOptions =
-        Enum.GetValues<ReviewOutcome>()
+        Enum.GetValues<ReviewOutcome>().Distinct()
             .Select(o => new DsSegment.Option(o.ToString(), MedicationRules.OutcomeWord(o), null, null, false))
             .ToArray();
 

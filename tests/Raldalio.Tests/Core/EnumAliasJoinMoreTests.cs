@@ -28,6 +28,7 @@ using Raldalio.Client.Profile;
 using Raldalio.Core.Enums;
 using Raldalio.Core.Forms;
 using Raldalio.Core.Funding;
+using Raldalio.Core.Medications;
 using Raldalio.Core.Payroll;
 using Raldalio.Core.Roster;
 using Raldalio.Tests.UI;
@@ -230,5 +231,11 @@ public class EnumAliasJoinMoreTests
     {
         var block = new ApptAbsenceDto { Kind = AbsenceKind.Block, Enforcement = BlockEnforcement.BlockWithOverride, Label = "Clinic" };
         Assert.Equal(ZoneKind.Unavailable, LayoutVisits.FromAbsence(block).Kind);
+    }
+
+    [Fact]
+    public void A_review_that_changes_a_medicine_asks_what_changes()
+    {
+        Assert.Equal("What changes", MedicationChartRules.WhatField(ReviewOutcome.Changed)?.Label);
     }
 }
