@@ -173,6 +173,7 @@ static bool LooksLikeList(string path)
     var segments = path.Split('/', StringSplitOptions.RemoveEmptyEntries);
     if (segments.Length > 0 && (int.TryParse(segments[^1], out _) || Guid.TryParse(segments[^1], out _))) return false;
     var last = segments.LastOrDefault(s => !int.TryParse(s, out _) && !Guid.TryParse(s, out _)) ?? "";
-    return last.EndsWith('s') && !last.EndsWith("ss") && !last.EndsWith("us")
+    return last is "root" // the top teams (api/teams/root)
+        || last.EndsWith('s') && !last.EndsWith("ss") && !last.EndsWith("us")
         && last is not ("settings" or "news" or "details" or "progress" or "access" or "status" or "comms");
 }
