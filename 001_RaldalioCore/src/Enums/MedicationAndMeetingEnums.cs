@@ -123,8 +123,8 @@ public enum MeetingCallState
     ToCall = 1,
     Done = 2,
     Excused = 3,
-    /// <summary>The shift stays as it is.</summary>
-    Keep = 4,
+    /// <summary>The shift stays as it is and the staff member is excused from the meeting.</summary>
+    Keep = Excused,
     Covered = Done,
 }
 
@@ -142,7 +142,7 @@ public enum MeetingCallOutcome
     Shorten = Shortened,
     ReplacedByMeeting = Replaced,
     ExcusedKeepingShift = Kept,
-    PutUpForCover = 6,
+    PutUpForCover = Cancelled,
     Cover = PutUpForCover,
 }
 
@@ -267,7 +267,7 @@ public enum MeetingQuestionKind
     TrueFalse = 1,
     ClosestNumber = 2,
     Estimate = ClosestNumber,
-    BestAnswer = 3,
+    BestAnswer = MultipleChoice,
     Closest = ClosestNumber,
     FreeText = 4,
 }
@@ -317,14 +317,14 @@ public enum MeetingSlideLayout
     ApologiesMessages = 11,
     // The slide editor's further layouts.
     BigNumber = 12,
-    Cover = 13,
+    Cover = Welcome,
     Fill = 14,
     LargeText = 15,
     Minutes = 16,
     Prayer = 17,
     Quiet = 18,
     Quote = 19,
-    TwoColumn = 20,
+    TwoColumn = TwoColumns,
 }
 
 public enum MeetingSlidePattern
@@ -339,8 +339,8 @@ public enum MeetingSlidePattern
     Diagonals = 4,
     Bubbles = 5,
     Dot = Dots,
-    ContourLines = 6,
-    DotGrid = 7,
+    ContourLines = Contours,
+    DotGrid = Dots,
 }
 
 /// <summary>
@@ -362,7 +362,7 @@ public enum MeetingTeamsBy
     Pick = PeopleChoose,
     Site = RaldalioTeam,
     /// <summary>People join a table by its code.</summary>
-    Code = 4,
+    Code = Table,
     // The names the meeting drawer goes by.
     Organisation = RaldalioTeam,
     Balance = Random,

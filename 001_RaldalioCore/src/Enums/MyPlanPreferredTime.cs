@@ -17,7 +17,7 @@ public enum MyPlanPreferredTime
     Night = 5,
     AsNeeded = 6,
     LateNight = Night,
-    Anytime = 7,
+    Anytime = AsNeeded,
     Any = Anytime,
     Early = EarlyMorning,
 }

@@ -16,7 +16,7 @@ public enum MyPlanRoutinePriority
     NotUsed = 3,
     Required = MustDo,
     MustOpen = MustDo,
-    EveryMark = 4,
+    EveryMark = MustDo,
     High = MustDo,
     TeamLeaderMustKnow = MustDo,
     Normal = ShouldDo,

@@ -21,6 +21,6 @@ public enum PayeeKind
     /// the bank account.
     /// </summary>
     PayrollBureau = 2,
-    Person = 3,
-    ServiceProvider = 4
+    Person = IndependentContractor,
+    ServiceProvider = PayrollBureau
 }

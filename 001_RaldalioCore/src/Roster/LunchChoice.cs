@@ -14,6 +14,6 @@ public enum LunchChoice : byte
     OwnBreak = 2,
     Paid = WithClient,
     Unpaid = OwnBreak,
-    One = 3,
-    Two = 4,
+    One = WithClient,
+    Two = OwnBreak,
 }
