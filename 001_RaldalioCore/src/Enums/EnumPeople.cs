@@ -150,8 +150,8 @@ namespace Raldalio.Core.Enums
         /// </summary>
         Reporting = 1,
         Coordination = 2,
-        /// <summary>A client's own team: the people who support that one client.</summary>
-        Client = 3
+        /// <summary>The team list's name for a coordination team (the clients' team).</summary>
+        Client = Coordination
     }
 
     public enum TerminationWithdrawalReason

@@ -52,8 +52,8 @@ namespace Raldalio.Core.Enums
         AdminPercentage = Administration,
         SetupFee = Setup,
         SleepoverRate = Sleepover,
-        HourlyRate = 14,
-        UntilClientAccess = 15,
+        HourlyRate = DirectSupport,
+        UntilClientAccess = Setup,
     }
 
     /// <summary>
@@ -71,7 +71,7 @@ namespace Raldalio.Core.Enums
         DirectSupport = 4,
         FacilitatedBuying = 8,
         FlexibleSupport = 16,
-        Enhanced = 32,
+        Enhanced = DirectSupport,
     }
 
     /// <summary>

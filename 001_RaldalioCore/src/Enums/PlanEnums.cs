@@ -23,7 +23,7 @@ public enum PlanDomainCoverage
     /// </summary>
     TbcAwaitingReview = 3,
     None = NotUsed,
-    HideAlways = 4,
+    HideAlways = NotUsed,
 }
 
 public enum PlanJournalFeedbackType

@@ -19,7 +19,7 @@ public static class InvoiceRules
         NoShifts,
         NotBilled,
         Other,
-        UnlockedShifts = 4,
+        UnlockedShifts = NotBilled,
         UnpaidShifts = 5,
     }
 

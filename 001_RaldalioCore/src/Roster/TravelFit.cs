@@ -9,7 +9,7 @@ public enum TravelFit : byte
     Spare = 2,
     Tight = 3,
     OnTime = Right,
-    TooTight = 4,
+    TooTight = Tight,
     Road = Right,
     Loose = Spare,
     Long = TooTight,

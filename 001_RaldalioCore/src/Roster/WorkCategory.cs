@@ -59,8 +59,8 @@ namespace Raldalio.Core.Roster
     None = 1,
     Routed = 2,
     ClaimedOnly = 3,
-    Omit = None,
-    DeductHomeLeg = 4,
+    Omit = Routed,
+    DeductHomeLeg = Routed,
     Office = 5,
     Unresolved = 6,
   }

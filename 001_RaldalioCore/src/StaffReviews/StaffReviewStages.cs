@@ -27,6 +27,6 @@ namespace Raldalio.Core.StaffReviews
   {
     Probation = 0,
     TrialPeriod = 1,
-    Short = 2,
+    Short = TrialPeriod,
   }
 }
