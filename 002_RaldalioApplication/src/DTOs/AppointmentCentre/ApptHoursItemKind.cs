@@ -28,5 +28,5 @@ public enum ApptHoursItemKind : byte
     LongShift = LongDay,
     PhWorked = PublicHolidayWorked,
     Sleepover = Sleepovers,
-    AbsenceNoContact = 13,
+    AbsenceNoContact = NotDelivered,
 }

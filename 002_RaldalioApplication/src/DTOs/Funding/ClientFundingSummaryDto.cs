@@ -36,4 +36,4 @@ public enum FundingStatus
 /// <summary>Whether a projection found work on the run or on the roster.</summary>
 public enum ProjectedSource { ClaimRun, Roster,
     Scheduled = Roster,
-    Support = 2, }
+    Support = Roster, }

@@ -8,5 +8,5 @@ public enum RecordAccessValue
     Open,
     Reason,
     Request,
-    None = 3,
+    None = Open,
 }

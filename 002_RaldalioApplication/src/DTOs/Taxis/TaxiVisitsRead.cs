@@ -10,7 +10,7 @@ public enum TaxiVisitsRead
     Read,
     OwnOnly,
     Checked = Read,
-    NothingBooked = 4,
+    NothingBooked = OwnOnly,
     AsRecorded = Read,
     Partially = OwnOnly,
     Unavailable = Off,
