@@ -14,5 +14,5 @@ public enum DirectCreditStatus
     Open = 0,
     FileMade = 1,
     Run = 2,
-    BankedOut = 3,
+    BankedOut = Run,
 }

@@ -154,7 +154,7 @@ namespace Raldalio.Core.Funding
         WholeYear = 0,
         RestOfAuthorisation = 1,
         SetWeeks = 2,
-        BuildUp = 3,
+        BuildUp = SetWeeks,
         Live = 4,
     }
 

@@ -82,7 +82,7 @@ namespace Raldalio.Core.Governance
         Current = 0,  // future-dated (or no stored date); shows a calm next-due date
         Due     = 1,  // due now; the completion enquiry shows here
         Overdue = 2,  // past date
-        DueSoon = 3,
+        DueSoon = Due,
     }
 
     /// <summary>Visibility dimension - who may read a register row.</summary>

@@ -27,7 +27,7 @@ public enum ClientHoursStatus : byte
     UnderPlanned = Short,
     NoContract = 8,
     NotPlanned = 9,
-    InForce = 10,
+    InForce = InForceNoHours,
     AuthorisationEnded = Ended,
     NoLine = NoAuthorisation,
     Future = 11,
