@@ -13,7 +13,7 @@ public enum GroupShareCharge : byte
     /// <summary>Either the author's share valued nothing to charge, or there is no author — the divided arrival takes it (5.30).</summary>
     NotCharged = 3,
     None = NotCharged,
-    InsideVisit = 4,
+    InsideVisit = ToLine,
     FundingLine = ToLine,
     NotClaimed = NotCharged,
 }

@@ -8,7 +8,7 @@ public enum GroupShareSplit : byte
     Even = 1,
     ByHours = 2,
     ByHand = 3,
-    BySet = 4,
+    BySet = ByHand,
     Manual = ByHand,
     Uneven = ByHand,
 }

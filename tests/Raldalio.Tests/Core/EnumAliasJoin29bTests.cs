@@ -47,4 +47,13 @@ public class EnumAliasJoin29bTests
         draft.SetWeeks = 20;
         Assert.False(draft.Matches(saved));
     }
+
+    [Fact]
+    public void A_travel_group_shared_by_hand_and_charged_to_the_funding_line_says_so_in_its_foot()
+    {
+        var group = new LayoutGroup { Id = "g1", Kind = ApptGroupKind.Travel, Split = GroupShareSplit.Uneven, Charge = GroupShareCharge.FundingLine };
+        var foot = RosterGroups.TravelFoot(group, 2);
+        Assert.Contains("(set by hand)", foot);
+        Assert.Contains("charged to each client's funding line", foot);
+    }
 }
