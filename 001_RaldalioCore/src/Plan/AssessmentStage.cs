@@ -21,20 +21,20 @@ public enum AssessmentStage
     /// <summary>Checked but the record has not been published yet (D80.5) — the client is waiting.</summary>
     Approved = 4,
 
-    /// <summary>The agreement drawn from the approved record is not published yet: the first agreement stage.</summary>
-    AgreementUnpublished = 5,
-
     /// <summary>Published to the client's device; the paper not yet signed (D80.5) — bar step 1 done.</summary>
-    NotPublished = 6,
+    NotPublished = 5,
 
     /// <summary>Had, never updated; the paper not yet signed (D80.5) — published without signing declared.</summary>
-    NotSigned = 7,
+    NotSigned = 6,
 
     /// <summary>Signed, but the client's agreement was never recorded as reached (D80.17, W26 S53-56).</summary>
-    ToFinalise = 8,
+    ToFinalise = 7,
 
     /// <summary>Published, and the client's agreement recorded reached — the arc's last stop.</summary>
-    AgreementFinalised = 9,
+    AgreementFinalised = 8,
+
+    /// <summary>The agreement drawn from the approved record is not published yet: the first agreement stage.</summary>
+    AgreementUnpublished = 9,
     AssessmentDue = Due,
     Submitted = WithReviewer,
     ReadyToPublish = Approved,

@@ -209,11 +209,11 @@ namespace EvtaRel.UI.Manager
                     "Finalising the agreement finalises the assessment too",
                 _ => "The agreement is finalised, and the assessment is not. Finalise it to start its new goals",
             };
-            // This range depends on the order of the stage enum: only stages declared from
-            // AgreementUnpublished to AwaitingProviderSignature get the count. With 3 agreements
+            // Only AgreementUnpublished and the stages from AwaitingPersonSignature to
+            // AwaitingProviderSignature get the count. With 3 agreements
             // the line ends "· 3 agreements from this assessment". A single agreement adds
             // nothing.
-            return dto.AgreementCount > 1 && stage is >= AssessmentStage.AgreementUnpublished and <= AssessmentStage.AwaitingProviderSignature ?
+            return dto.AgreementCount > 1 && stage is AssessmentStage.AgreementUnpublished or (>= AssessmentStage.AwaitingPersonSignature and <= AssessmentStage.AwaitingProviderSignature) ?
                 $"{line} · {dto.AgreementCount} agreements from this assessment" : line;
         }
 
