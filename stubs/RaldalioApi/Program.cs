@@ -20,6 +20,10 @@ var tickets = new ConcurrentDictionary<string, JsonNode>();            // login 
 var sessions = new ConcurrentDictionary<Guid, (JsonNode Account, string TenantId)>();
 var store = new ConcurrentDictionary<string, JsonNode?>(StringComparer.OrdinalIgnoreCase);
 var json = new JsonSerializerOptions(JsonSerializerDefaults.Web);
+// Routes whose answer the word rule below would guess wrong: "list /api/..." or "object /api/...".
+var shapes = File.ReadLines(Path.Combine(AppContext.BaseDirectory, "shapes.txt"))
+    .Where(l => l.Length > 0 && l[0] != '#').Select(l => l.Split(' ', 2))
+    .Select(p => (List: p[0] == "list", Segments: p[1].Split('/', StringSplitOptions.RemoveEmptyEntries))).ToList();
 
 IResult Ok(JsonNode? body) => Results.Json(new JsonObject { ["isSuccess"] = true, ["data"] = body }, json);
 
@@ -132,7 +136,20 @@ app.Map("/api/{**rest}", async (HttpRequest r) =>
     switch (r.Method)
     {
         case "GET":
+            // A paged read (?page=&pageSize=) answers one page of the list kept at its path.
+            if (int.TryParse(r.Query["page"], out var page) && int.TryParse(r.Query["pageSize"], out var size) && page > 0 && size > 0)
+            {
+                var all = store.TryGetValue(path, out var at) && at is JsonArray rows ? rows.ToList() : [];
+                return Answer(new JsonObject
+                {
+                    ["items"] = new JsonArray(all.Skip((page - 1) * size).Take(size).Select(i => i?.DeepClone()).ToArray()),
+                    ["totalCount"] = all.Count, ["page"] = page, ["pageSize"] = size,
+                });
+            }
             if (store.TryGetValue(path, out var kept)) return Answer(kept?.DeepClone());
+            // No screen comes in one envelope here: an empty 404, and the client reads each part on its own route.
+            if (path.StartsWith("/api/screens/", StringComparison.OrdinalIgnoreCase) && !path.EndsWith("/search", StringComparison.OrdinalIgnoreCase))
+                return Results.NotFound();
             // A record read by its id under a list that was written to.
             var cut = path.LastIndexOf('/');
             if (cut > 0 && store.TryGetValue(path[..cut], out var list) && list is JsonArray items)
@@ -166,14 +183,16 @@ app.Map("/api/{**rest}", async (HttpRequest r) =>
 
 app.Run();
 
-// A path whose last word is a plural noun reads a list (api/servicelines, api/roles/3/users);
+// A route in shapes.txt reads as listed there. Otherwise a path whose last word is a plural noun reads a list (api/servicelines, api/roles/3/users);
 // anything else, and a record by its id (api/users/3), reads one object (api/dashboard/me, api/clients/3/plan).
-static bool LooksLikeList(string path)
+bool LooksLikeList(string path)
 {
     var segments = path.Split('/', StringSplitOptions.RemoveEmptyEntries);
+    foreach (var (list, route) in shapes)
+        if (route.Length == segments.Length && route.Zip(segments).All(r => r.First == "{id}" || string.Equals(r.First, r.Second, StringComparison.OrdinalIgnoreCase)))
+            return list;
     if (segments.Length > 0 && (int.TryParse(segments[^1], out _) || Guid.TryParse(segments[^1], out _))) return false;
     var last = segments.LastOrDefault(s => !int.TryParse(s, out _) && !Guid.TryParse(s, out _)) ?? "";
-    return last is "root" // the top teams (api/teams/root)
-        || last.EndsWith('s') && !last.EndsWith("ss") && !last.EndsWith("us")
+    return last.EndsWith('s') && !last.EndsWith("ss") && !last.EndsWith("us")
         && last is not ("settings" or "news" or "details" or "progress" or "access" or "status" or "comms");
 }
