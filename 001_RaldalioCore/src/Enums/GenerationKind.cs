@@ -8,6 +8,6 @@ public enum GenerationKind
     AdminFee = 1,
     Support = 2,
     SetupFee = 3,
-    FormerFamilySupport = 4,
-    Weekly = 5,
+    FormerFamilySupport = Support,
+    Weekly = AdminFee,
 }

@@ -34,7 +34,7 @@ public enum FormStart
     AfterCompleted = 9,
     Bulk = 10,
     Candidate = 11,
-    Client = 12,
+    Client = SendStaff,
 }
 
 /// <summary>How a form record stands.</summary>
@@ -176,12 +176,12 @@ public enum FormDecision
     SendBackWithActions = 6,
     /// <summary>Handing actions to the applicant rather than the whole fields back.</summary>
     GiveOut = 7,
-    SendBackAndSuggestOutcome = 8,
+    SendBackAndSuggestOutcome = SendBackWithActions,
     Issues = 9,
     ConfigLoop = 10,
     Loop = 11,
     Loops = 12,
-    MoreActions = 13,
+    MoreActions = GiveOut,
     Sign = Acknowledge,
 }
 
