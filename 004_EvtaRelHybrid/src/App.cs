@@ -185,6 +185,8 @@ public sealed class App : Application
         shell.Host.Services = services;
         shell.Closing += (_, closing) => ShellPutAway.Closing(shell, closing, ShellPutAway.Open(this));
         ShellTray.Attach(shell);
+        // What the tray's balloon promises: alerts while no one is signed in here.
+        services.GetRequiredService<PresenceAlerts>().Start();
 
         // Started for the tray, the shell stays out of sight where the tray is what this copy is kept for.
         if (!(_startInTray && ShellTray.StartPutAway(shell)))

@@ -74,6 +74,11 @@ public static class RaldalioClientServiceCollectionExtensions
         services.TryAddTransient<Raldalio.Client.RequestTimeoutHandler>();
         builder.AddHttpMessageHandler<Raldalio.Client.RequestTimeoutHandler>();
 
+        // Inside the time limit, whose option it reads, and outside the retries and the breaker:
+        // one report a request to the registered observer, and a sitting's reads from the copy.
+        services.TryAddTransient<ConnectivityHandler>();
+        builder.AddHttpMessageHandler<ConnectivityHandler>();
+
         configureHttp?.Invoke(builder);
 
         IAsyncPolicy<HttpResponseMessage> connectRetryPolicy = GetConnectRetryPolicy();
