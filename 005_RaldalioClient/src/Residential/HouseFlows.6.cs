@@ -73,8 +73,8 @@ public static partial class HouseFlows
                 // while the refusal options remain.
                 List<Option> statuses = DoseStatuses.Where(s => (line.Checked || s.Value != "Administered") && (!offeredAgain || s.Value != "Missed")).ToList();
                 fields.Add(new("status", Kind.Choice, "What happened", false, Value: statuses[0].Value, Options: statuses));
-                // The five rights are a check, so they apply to a dose given and not a dose refused.
-                if (line.Checked) fields.Add(new("rights", Kind.Check, "Five rights", true, null, FiveRights, null, null, ("status", "Administered"), null, null, null, false, null, true));
+                // The five rights are ticked one by one; they apply to a dose given and not a dose refused.
+                if (line.Checked) fields.Add(new("rights", Kind.Checks, "Five rights", true, null, FiveRights, null, null, ("status", "Administered"), null, null, null, false, null, true));
                 // The time starts at the board's current time of day; the help text states the
                 // rule that it must be today and not after now.
                 fields.Add(new("time", Kind.DateTime, "Time given", true, Value: Iso(b.Now.TimeOfDay), Help: "Today, and not later than now.", Snug: true));

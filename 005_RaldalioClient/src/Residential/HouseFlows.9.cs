@@ -34,7 +34,7 @@ public static partial class HouseFlows
             new("name", HouseFlows.Kind.Text, "Name", true, i?.Name, Watermark: "Lounge suite"),
             new("category", HouseFlows.Kind.Choice, "Category", true, i?.CategoryId.ToString(Inv) ?? DefaultOf(categories, defaultCategory ?? ""), Choices(categories), ShowWhenChoice: true),
             new("location", HouseFlows.Kind.Choice, "Where it is", false, location, new List<HouseFlows.Option> { new("", "Not recorded") }.Concat(
-                areas.Select(r => new HouseFlows.Option(r, r))).Concat(new[] { new HouseFlows.Option(SomewhereElse, SomewhereElse) }).ToArray(), ShowWhenChoice: true),
+                areas.Select(r => new HouseFlows.Option(r, r))).ToArray(), ShowWhenChoice: true),
             new("locationElse", HouseFlows.Kind.Text, "Where else", false, location == SomewhereElse ? was : null, Watermark: "Storage unit, day programme", ShowWhen: ("location", SomewhereElse)),
             new("description", HouseFlows.Kind.Area, "Description", false, i?.Description),
         };

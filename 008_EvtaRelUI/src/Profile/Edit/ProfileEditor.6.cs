@@ -74,7 +74,7 @@ public sealed partial class ProfileEditor
 
         // A line added in error that nothing holds up is saved straight through; everything else
         // goes to the general manager.
-        _saveLabelRead = () => branch.SelectedIndex == 2 && !errorNeedsApproval ? "Save" : SaveLabel;
+        _saveLabelRead = () => branch.SelectedIndex == 2 && !errorNeedsApproval ? "Save" : _saveLabel;
 
         _addStatus = () => branch.SelectedIndex == 2 && !errorNeedsApproval
             ? "Not saved yet"

@@ -1,0 +1,58 @@
+using Bunit;
+using EvtaRel.UI.Residential;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Raldalio.Application.DTOs.Medications;
+using Raldalio.Application.DTOs.ResidentialHouses;
+using Raldalio.Client.Residential;
+using Raldalio.Tests.UI.Roster;
+using WebHead;
+
+namespace Raldalio.Tests.UI.Residential;
+
+// The house drawer's forms as they are drawn and sent (issue 33).
+public class HouseDrawerTests
+{
+    private static readonly HouseDto House = new() { Name = "Kauri", Today = new DateTime(2026, 5, 4) };
+
+    // "Somewhere else" closes the house areas once; the place choice keys its options by value.
+    [Fact]
+    public void Report_damage_offers_each_place_once()
+    {
+        var spec = HouseFlows.For(HouseFlows.DamageAdd, new HouseFlows.Ctx(House, Property: new HousePropertyDto()));
+        var places = spec!.Fields.First(f => f.Key == "location").Options!.Select(o => o.Value).ToList();
+        Assert.Equal(places.Distinct(), places);
+        Assert.Equal(HouseFlows.SomewhereElse, places[^1]);
+    }
+
+    [Fact]
+    public void A_dose_given_sends_each_right_ticked()
+    {
+        RecordDoseRequest? sent = null;
+        using var ctx = new BunitContext();
+        ctx.JSInterop.Mode = JSRuntimeMode.Loose;
+        ctx.Services.Options.ValidateScopes = false;
+        var config = new ConfigurationBuilder()
+            .AddInMemoryCollection(new Dictionary<string, string?> { ["ApiSettings:BaseUrl"] = "http://127.0.0.1:9/" }).Build();
+        ctx.Services.AddSingleton<IConfiguration>(config);
+        ctx.Services.AddWebHead(config);
+        ctx.Services.AddSingleton(ApiStub.With((name, args) =>
+        {
+            if (name != "RecordMedicationDoseAsync") return null;
+            sent = (RecordDoseRequest)args![2]!;
+            return Task.FromResult(new HouseWriteResultDto());
+        }));
+        var at = House.Today.AddHours(8);
+        var cut = ctx.Render<HouseDrawer>(p => p
+            .Add(x => x.Flow, HouseFlows.MedDose)
+            .Add(x => x.Ctx, new HouseFlows.Ctx(House, Board: new PlaceBoardDto { Day = House.Today, Now = at },
+                MedResident: new BoardResidentDto { ClientId = 7, Name = "Ana" }, MedLine: new BoardLineDto { Id = 3, Name = "Panadol", Checked = true })));
+
+        for (var i = 0; i < cut.FindAll("input[type=checkbox]").Count; i++)
+            cut.FindAll("input[type=checkbox]")[i].Change(true);
+        cut.FindAll("button").Single(b => b.TextContent.Trim() == "Save dose").Click();
+
+        cut.WaitForAssertion(() => Assert.NotNull(sent));
+        Assert.True(sent!.RightPatient && sent.RightMedication && sent.RightDose && sent.RightRoute && sent.RightTime);
+    }
+}
