@@ -143,7 +143,7 @@ internal sealed partial class PinWindow : Window
 		try
 		{
 			return BitmapFrame.Create(new Uri(
-				"pack://application:,,,/EvtaRel;component/Assets/Icons/evtarel.ico",
+				"pack://application:,,,/EvtaRel.Hybrid;component/Assets/Icons/evtarel.ico",
 				UriKind.Absolute));
 		}
 		catch
