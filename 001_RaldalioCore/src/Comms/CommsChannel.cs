@@ -7,5 +7,5 @@ public enum CommsChannel
     Sms,
     Text = Sms,
     Mobile = Sms,
-    Letter = 2
+    Letter = Sms
 }

@@ -17,7 +17,7 @@ public enum FeedbackKind
     SuggestFeature = Idea,
     Suggestion = Idea,
     HowTo = Question,
-    Assistance = AskRaldalio
+    Assistance = Idea
 }
 
 /// <summary>

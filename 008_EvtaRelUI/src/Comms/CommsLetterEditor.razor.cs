@@ -20,8 +20,8 @@ namespace EvtaRel.UI.Comms
 {
     /// <summary>
     /// One letter: its name, its channel, who can use it, its subject and its message. An email also
-    /// carries a letterhead, a signature, pictures inside the message and attachments; a letter to be
-    /// posted carries only its text.
+    /// carries a letterhead, a signature, pictures inside the message and attachments; a letter sent
+    /// as a text carries only its text.
     /// </summary>
     public partial class CommsLetterEditor : ComponentBase, IAsyncDisposable
     {

@@ -4,9 +4,9 @@ namespace EvtaRel.UI.Services.OfflineSignIn;
 public enum OfflineSignInChoice
 {
     Off,
-    Offer,
     OfferPin,
     AskUser,
-    Explain,
+    Offer = OfferPin,
+    Explain = AskUser,
     PasswordOnly,
 }

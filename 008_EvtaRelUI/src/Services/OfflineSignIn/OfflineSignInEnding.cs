@@ -4,9 +4,9 @@ namespace EvtaRel.UI.Services.OfflineSignIn;
 public enum OfflineSignInEnding
 {
     SignedIn,
-    Opened,
     Unlocked,
     Cancelled,
     Stopped,
-    SomethingWentWrong,
+    Opened = SignedIn,
+    SomethingWentWrong = Stopped,
 }
