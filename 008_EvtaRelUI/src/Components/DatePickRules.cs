@@ -38,7 +38,7 @@ public static class DatePickRules
 
     static readonly string[] Formats =
     [
-        "d/M/yyyy", "d/M/yy", "d-M-yyyy", "d.M.yyyy", "yyyy-M-d",
+        "d/M/yyyy", "d/M/yy", "d-M-yyyy", "d.M.yyyy", "d M yyyy", "yyyy-M-d",
         "d MMM yyyy", "d MMMM yyyy", "ddd d MMM yyyy", "dddd d MMMM yyyy",
         "MMM d yyyy", "MMMM d yyyy", "d MMM, yyyy", "MMM d, yyyy", "d MMM yy", "d MMMM yy"
     ];

@@ -8,6 +8,7 @@ namespace EvtaRel.UI.Manager;
 /// The whole-list page - every reminder the caller owns, not just the ones due.
 /// </summary>
 [Route(Route)]
+[Layout(typeof(EvtaRel.UI.Shell.AppLayout))]
 public class RemindersPage : ComponentBase
 {
     public const string Route = "/reminders";

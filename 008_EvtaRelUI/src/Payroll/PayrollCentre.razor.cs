@@ -500,7 +500,7 @@ public class PayrollCentre : ComponentBase, IDisposable
             // as it stands. The null-forgiving read is covered by FortnightLocked having matched a
             // non-null lock date.
             string lockLine = FortnightLocked
-                ? $"The payroll lock date already covers this pay period, so it stays at {p.PayrollLockDate!.Value.ToString("d MMM yy h:mm:ss tt", NzCulture.Nz)}. "
+                ? $"The payroll lock date already covers this pay period, so it stays at {p.PayrollLockDate!.Value.ToString("d MMM yy", NzCulture.Nz)}. "
                 : $"The payroll lock date moves to {p.Fortnight.End.ToString("d MMM yy", NzCulture.Nz)} 11:59:59 pm. ";
             return claims + lockLine
                 + "The run then reads Closed, and the next fortnight's run opens."
