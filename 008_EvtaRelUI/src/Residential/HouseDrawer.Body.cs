@@ -177,7 +177,7 @@ public partial class HouseDrawer
         foreach (var f in Shown(spec))
         {
             b.OpenElement(0, "div");
-            b.SetKey(f.Key);
+            b.SetKey(f); // a missed dose shows two "notes" fields: the reason and the notes
             b.AddAttribute(1, "class", f.Half ? "dfield dhalf" : "dfield");
             if (f.Kind is Kind.Info or Kind.Warn)
             {
@@ -256,7 +256,8 @@ public partial class HouseDrawer
                 b.AddComponentParameter(20, "ValueChanged", EventCallback.Factory.Create<string>(this, v => Set(f, v)));
                 b.CloseComponent();
                 break;
-            case Kind.Check or Kind.Toggle:
+            // A check with options is ticked option by option, as the runner reads it ("a,b").
+            case Kind.Check or Kind.Toggle when f.Options is not { Count: > 0 }:
                 b.OpenElement(21, "input");
                 b.AddAttribute(22, "id", id);
                 b.AddAttribute(23, "type", "checkbox");
@@ -264,7 +265,7 @@ public partial class HouseDrawer
                 b.AddAttribute(25, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, e => Set(f, e.Value is true ? "1" : null)));
                 b.CloseElement();
                 break;
-            case Kind.Checks:
+            case Kind.Checks or Kind.Check:
                 foreach (var o in f.Options ?? Array.Empty<Option>())
                 {
                     b.OpenElement(26, "label");

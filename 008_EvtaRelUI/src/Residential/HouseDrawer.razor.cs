@@ -349,7 +349,7 @@ public partial class HouseDrawer : ComponentBase
     {
         Kind.Picked => !_picked.ContainsKey(f.Key),
         Kind.Choice or Kind.Files or Kind.Info => false,
-        Kind.Tick => _values.GetValueOrDefault(f.Key) != "1",
+        Kind.Tick when f.Options is not { Count: > 0 } => _values.GetValueOrDefault(f.Key) != "1",
         Kind.Checks when f.AllRequired => (f.Options ?? Array.Empty<Option>()).Any(o => !Checked(f, o.Value)),
         _ => string.IsNullOrWhiteSpace(_values.GetValueOrDefault(f.Key))
     });

@@ -29,19 +29,12 @@ public class HouseDrawerTests
     public void A_dose_given_sends_each_right_ticked()
     {
         RecordDoseRequest? sent = null;
-        using var ctx = new BunitContext();
-        ctx.JSInterop.Mode = JSRuntimeMode.Loose;
-        ctx.Services.Options.ValidateScopes = false;
-        var config = new ConfigurationBuilder()
-            .AddInMemoryCollection(new Dictionary<string, string?> { ["ApiSettings:BaseUrl"] = "http://127.0.0.1:9/" }).Build();
-        ctx.Services.AddSingleton<IConfiguration>(config);
-        ctx.Services.AddWebHead(config);
-        ctx.Services.AddSingleton(ApiStub.With((name, args) =>
+        using var ctx = Context((name, args) =>
         {
             if (name != "RecordMedicationDoseAsync") return null;
             sent = (RecordDoseRequest)args![2]!;
             return Task.FromResult(new HouseWriteResultDto());
-        }));
+        });
         var at = House.Today.AddHours(8);
         var cut = ctx.Render<HouseDrawer>(p => p
             .Add(x => x.Flow, HouseFlows.MedDose)
@@ -54,5 +47,43 @@ public class HouseDrawerTests
 
         cut.WaitForAssertion(() => Assert.NotNull(sent));
         Assert.True(sent!.RightPatient && sent.RightMedication && sent.RightDose && sent.RightRoute && sent.RightTime);
+    }
+
+    // A check with options ("Also post to") is ticked house by house and sent as those houses' ids.
+    [Fact]
+    public void A_note_is_posted_to_the_houses_ticked()
+    {
+        SaveHouseNoteRequest? sent = null;
+        using var ctx = Context((name, args) =>
+        {
+            if (name != "AddHouseNoteAsync") return null;
+            sent = (SaveHouseNoteRequest)args![1]!;
+            return Task.FromResult(new HouseWriteResultDto());
+        });
+        var house = new HouseDto { Name = "Kauri", Today = House.Today, OtherHouses = [new() { Id = 5, Name = "Rimu" }, new() { Id = 6, Name = "Totara" }] };
+        var cut = ctx.Render<HouseDrawer>(p => p
+            .Add(x => x.Flow, HouseFlows.NoteAdd)
+            .Add(x => x.Ctx, new HouseFlows.Ctx(house, Notes: new HouseNotesDto { Categories = [new() { Id = 1, Name = "General" }] })));
+
+        cut.Find("input[type=text]").Input("Water off");
+        cut.Find("textarea").Input("Until noon");
+        cut.FindAll("label").Single(l => l.TextContent.Trim() == "Totara").QuerySelector("input")!.Change(true);
+        cut.FindAll("button").Single(b => b.TextContent.Trim() == "Save note").Click();
+
+        cut.WaitForAssertion(() => Assert.NotNull(sent));
+        Assert.Equal([6], sent!.AlsoHouseIds);
+    }
+
+    private static BunitContext Context(Func<string, object?[]?, object?> api)
+    {
+        var ctx = new BunitContext();
+        ctx.JSInterop.Mode = JSRuntimeMode.Loose;
+        ctx.Services.Options.ValidateScopes = false;
+        var config = new ConfigurationBuilder()
+            .AddInMemoryCollection(new Dictionary<string, string?> { ["ApiSettings:BaseUrl"] = "http://127.0.0.1:9/" }).Build();
+        ctx.Services.AddSingleton<IConfiguration>(config);
+        ctx.Services.AddWebHead(config);
+        ctx.Services.AddSingleton(ApiStub.With(api));
+        return ctx;
     }
 }
