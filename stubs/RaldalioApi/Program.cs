@@ -3,12 +3,18 @@
 // (`bare`, below), on 127.0.0.1. Sign-in is real against the accounts in accounts.json; the probes
 // answer from the stand-in's own state; every other path goes to an in-memory store that keeps what
 // the client writes and gives it back on reads at the same path, with an empty list or object where
-// nothing was written yet.
+// nothing was written yet. A write is answered with what its caller reads (writes.txt): the new id, true,
+// the list, or the record kept in the answer's type; the few answers the service works out (one client,
+// view as, modules, a leave reading, a message preview) are worked out from what is held.
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using Raldalio.Application.DTOs.Auth;
+using Raldalio.Application.DTOs.Impersonation;
 using Raldalio.Application.DTOs.Users;
+using Raldalio.Core;
+using Raldalio.Core.Modules;
 
 var builder = WebApplication.CreateBuilder(args);
 var app = builder.Build();
@@ -24,6 +30,17 @@ var json = new JsonSerializerOptions(JsonSerializerDefaults.Web);
 var shapes = File.ReadLines(Path.Combine(AppContext.BaseDirectory, "shapes.txt"))
     .Where(l => l.Length > 0 && l[0] != '#').Select(l => l.Split(' ', 2))
     .Select(p => (List: p[0] == "list", Segments: p[1].Split('/', StringSplitOptions.RemoveEmptyEntries))).ToList();
+// What the client reads back from each write (read off its write calls): "id", "yes", "list" or "record TYPE".
+var writes = File.ReadLines(Path.Combine(AppContext.BaseDirectory, "writes.txt"))
+    .Where(l => l.Length > 0 && l[0] != '#').Select(l => l.Split(' '))
+    .Select(p => (Kind: p[0], Method: p[1], Segments: p[2].Split('/', StringSplitOptions.RemoveEmptyEntries), Type: p.Length > 3 ? p[3] : null)).ToList();
+var types = typeof(UserPermissionsDto).Assembly.GetExportedTypes().Concat(typeof(ModuleCatalog).Assembly.GetExportedTypes())
+    .GroupBy(t => t.Name).ToDictionary(g => g.Key, g => g.First());
+var shifts = data["shifts"]?.AsArray() ?? [];
+// Ids are handed out once across the store, after the accounts' own.
+var lastId = accounts.Max(a => (int)a!["userId"]!);
+var holding = new ConcurrentDictionary<Guid, int>();                  // session -> the One Client held
+var viewing = new ConcurrentDictionary<Guid, JsonObject>();           // session -> the view started
 
 IResult Ok(JsonNode? body) => Results.Json(new JsonObject { ["isSuccess"] = true, ["data"] = body }, json);
 
@@ -56,6 +73,109 @@ JsonArray TenantsOf(JsonNode account) => new(organisations
 
 (JsonNode Account, string TenantId)? SessionOf(HttpRequest request) =>
     Guid.TryParse(request.Headers["X-Session-Id"], out var id) && sessions.TryGetValue(id, out var s) ? s : null;
+Guid SessionIdOf(HttpRequest request) => Guid.TryParse(request.Headers["X-Session-Id"], out var id) ? id : Guid.Empty;
+async Task<JsonNode?> BodyOf(HttpRequest r)
+{
+    if (!(r.ContentLength > 0 || r.Headers.TransferEncoding.Count > 0)) return null;
+    // The client writes some bodies in its own names' case (On) and most in camel case (on).
+    try { return await JsonNode.ParseAsync(r.Body, new JsonNodeOptions { PropertyNameCaseInsensitive = true }); } catch (JsonException) { return null; }
+}
+JsonNode? ToNode<T>(T value) => JsonSerializer.SerializeToNode(value, json);
+
+// The people held: the accounts, and the people written at api/users.
+IEnumerable<JsonObject> People() => accounts.OfType<JsonObject>()
+    .Concat(store.TryGetValue("/api/users", out var u) && u is JsonArray users ? users.OfType<JsonObject>() : []);
+JsonObject? PersonOf(int id) => People().FirstOrDefault(p => (int?)(p["userId"] ?? p["id"]) == id);
+string NameOf(JsonObject p) => (string?)p["name"] ?? (string?)p["fullName"]
+    ?? string.Join(' ', new[] { (string?)p["firstName"], (string?)p["lastName"] }.Where(n => !string.IsNullOrWhiteSpace(n)));
+OneClientMatchDto MatchOf(JsonObject p)
+{
+    var name = NameOf(p);
+    return new((int)(p["userId"] ?? p["id"])!, name, string.Concat(name.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(w => w[0])),
+        DateTime.TryParse((string?)p["dateOfBirth"], out var born) ? born : null);
+}
+
+// An organisation's modules: each switchable one is on until a switch kept for it says off.
+ModuleSet ModulesOf(string tenantId) => ModuleSet.From(ModuleCatalog.Switchable.Select(m => m.Key)
+    .Where(k => !(store.TryGetValue($"/api/platform/modules/tenants/{tenantId}/modules/{k}", out var kept) && (bool?)kept?["on"] == false)));
+// The stamp of an organisation's modules, on every answer to its sessions, changes when a switch does.
+string StampOf(string tenantId) =>
+    Convert.ToHexString(SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(string.Join(',', ModulesOf(tenantId).Keys.Order()))))[..12];
+app.Use(async (context, next) =>
+{
+    if (SessionOf(context.Request) is { } s) context.Response.Headers[ModuleSet.StampHeader] = StampOf(s.TenantId);
+    await next();
+});
+JsonObject OrganisationOf(JsonNode o, bool withModules)
+{
+    var modules = ModulesOf((string)o["id"]!);
+    var answer = new JsonObject
+    {
+        ["tenantId"] = (string)o["id"]!, ["name"] = (string)o["name"]!, ["services"] = modules.IsOn(ModuleCatalog.ServicesKey),
+        ["modulesOn"] = ModuleCatalog.Switchable.Count(m => modules.IsOn(m.Key)), ["modulesOffered"] = ModuleCatalog.Switchable.Count,
+    };
+    if (withModules)
+        answer["modules"] = new JsonArray(ModuleCatalog.Switchable.Select(m => (JsonNode)new JsonObject
+        {
+            ["key"] = m.Key, ["name"] = m.Name, ["line"] = m.Line.Length > 0 ? m.Line : m.Description, ["group"] = m.Category.ToString(),
+            ["isOn"] = modules.IsOn(m.Key), ["switchable"] = true, ["needs"] = m.Requires is { Length: > 0 } needs ? string.Join(", ", needs) : null,
+        }).ToArray());
+    return answer;
+}
+
+// A route in writes.txt, by method and path.
+(string Kind, string? Type)? WriteOf(string method, string path)
+{
+    var segments = path.Split('/', StringSplitOptions.RemoveEmptyEntries);
+    foreach (var w in writes)
+        if (w.Method == method && Matches(w.Segments, segments)) return (w.Kind, w.Type);
+    return null;
+}
+
+// The record held for a path: kept there, else its item in the list above it, else the record above
+// an action on it (api/users/3/offboarding/ticks -> api/users/3/offboarding).
+JsonNode? Held(string path)
+{
+    if (store.TryGetValue(path, out var kept) && kept is JsonObject) return kept;
+    var cut = path.LastIndexOf('/');
+    if (cut <= 0) return null;
+    var (parent, last) = (path[..cut], path[(cut + 1)..]);
+    if (store.TryGetValue(parent, out var list) && list is JsonArray items)
+        return items.FirstOrDefault(i => i is JsonObject o && o["id"]?.ToString() == last);
+    return store.TryGetValue(parent, out var above) && above is JsonObject ? above : null;
+}
+
+// The request laid over what was held: a null in the request leaves what was there.
+JsonNode? Merge(JsonNode? held, JsonNode? body)
+{
+    if (held is not JsonObject h || body is not JsonObject b) return (body ?? held)?.DeepClone();
+    var merged = (JsonObject)h.DeepClone();
+    foreach (var (key, value) in b)
+        if (value is not null) merged[merged.Select(p => p.Key).FirstOrDefault(k => string.Equals(k, key, StringComparison.OrdinalIgnoreCase)) ?? key] = value.DeepClone();
+    return merged;
+}
+
+// A record in the answer's type: the type's own defaults, with each member the record gives that the
+// type can read; a yes/no member of a result (Ok, Success) says the write was kept.
+JsonNode? Shape(string? typeName, JsonNode? record)
+{
+    if (typeName is null || !types.TryGetValue(typeName, out var type)) return record?.DeepClone();
+    JsonObject shaped;
+    try { shaped = JsonSerializer.SerializeToNode(JsonSerializer.Deserialize("{}", type, json), type, json) as JsonObject ?? new(); }
+    catch (Exception e) when (e is JsonException or NotSupportedException or InvalidOperationException) { return record?.DeepClone(); }
+    foreach (var (key, value) in record as JsonObject ?? [])
+    {
+        var name = shaped.Select(p => p.Key).FirstOrDefault(k => string.Equals(k, key, StringComparison.OrdinalIgnoreCase));
+        if (name is null || value is null) continue;
+        var before = shaped[name]?.DeepClone();
+        shaped[name] = value.DeepClone();
+        try { JsonSerializer.Deserialize(shaped, type, json); }
+        catch (Exception e) when (e is JsonException or NotSupportedException or InvalidOperationException or FormatException) { shaped[name] = before; }
+    }
+    foreach (var yes in new[] { "ok", "success" })
+        if (shaped[yes] is JsonValue v && v.GetValueKind() is JsonValueKind.False) shaped[yes] = true;
+    return shaped;
+}
 
 app.MapGet("/api/health", () => Results.Ok(new { status = "Healthy" }));
 app.MapGet("/api/maintenance/status", () => Results.Json(new { isInMaintenance = false }, json));
@@ -117,8 +237,150 @@ app.MapGet("/api/users/me/permissions", (HttpRequest r) =>
         permissions, (bool)a["isSuperAdmin"]!);
     dto.SignedInAsName = (string)a["name"]!;
     dto.IsClient = (string?)a["userType"] == "Client";
-    dto.AppointmentsOn = dto.MedicationsOn = dto.ReachesHouse = dto.ReadsPolicies = true;
+    var modules = ModulesOf(s.TenantId);
+    dto.Modules = [.. modules.Keys];
+    dto.ModulesStamp = StampOf(s.TenantId);
+    dto.AppointmentsOn = modules.IsOn(ModuleCatalog.AppointmentsKey);
+    dto.MedicationsOn = modules.IsOn(ModuleCatalog.MedicationsKey);
+    dto.ReachesHouse = modules.IsOn(ModuleCatalog.HousesKey);
+    dto.ReadsPolicies = modules.IsOn("DOCUMENTS");
+    dto.OneClientId = holding.TryGetValue(SessionIdOf(r), out var held) ? held : null;
     return Ok(JsonSerializer.SerializeToNode(dto, json));
+});
+
+// One Client: the clients on the worker's shifts now (the shifts kept in accounts.json), one started
+// where there is one, and the client held by the session.
+app.MapPost("/api/one-client/from-shift", (HttpRequest r) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    var now = TimeOnly.FromDateTime(DateTime.Now);
+    var clients = shifts.Where(f => (int)f!["workerId"]! == (int)s.Account["userId"]!
+            && TimeOnly.Parse((string)f["from"]!) <= now && now <= TimeOnly.Parse((string)f["to"]!))
+        .SelectMany(f => f!["clientIds"]!.AsArray().Select(id => PersonOf((int)id!))).OfType<JsonObject>().Select(MatchOf).Distinct().ToList();
+    if (clients.Count == 1) holding[SessionIdOf(r)] = clients[0].UserId;
+    return Ok(ToNode(new OneClientFromShiftDto(clients.Count == 1 ? clients[0] : null, clients)));
+});
+app.MapPost("/api/one-client/start", async (HttpRequest r) =>
+{
+    if (SessionOf(r) is null) return Fail(401, "Signed out");
+    var id = (int?)(await BodyOf(r))?["userId"];
+    if (id is null || PersonOf(id.Value) is not { } person) return Fail(404, "That client was not found.");
+    holding[SessionIdOf(r)] = id.Value;
+    return Ok(ToNode(MatchOf(person)));
+});
+app.MapPost("/api/one-client/stop", (HttpRequest r) =>
+{
+    if (SessionOf(r) is null) return Fail(401, "Signed out");
+    holding.TryRemove(SessionIdOf(r), out _);
+    return Ok(true);
+});
+
+// View as: the positions are the roles kept at api/roles, their holders the people kept with that role.
+app.MapGet("/api/impersonation/available-roles", (HttpRequest r) =>
+    Results.Json(new JsonArray((store.TryGetValue("/api/roles", out var roles) && roles is JsonArray list ? list : []).OfType<JsonObject>()
+        .Select(o => ToNode(new ImpersonatableRoleDto((int)o["id"]!, (string?)o["roleName"] ?? "", (int?)o["rank"] ?? 0, o["permissions"]?.AsArray().Count ?? 0))).ToArray()), json));
+app.MapGet("/api/impersonation/available-users", (HttpRequest r, int? roleId) =>
+    Results.Json(new JsonArray(People().Where(p => roleId is null || (int?)p["roleId"] == roleId)
+        .Select(p => ToNode(new ImpersonatableUserDto((int)(p["userId"] ?? p["id"])!, NameOf(p), (string?)p["email"] ?? "",
+            (string?)p["roleName"] ?? "", (int?)p["roleRank"] ?? 0, "", (int?)p["roleId"] ?? 0))).ToArray()), json));
+app.MapPost("/api/impersonation/role/start", async (HttpRequest r) =>
+{
+    var id = (int?)(await BodyOf(r))?["roleId"];
+    var role = store.TryGetValue("/api/roles", out var roles) && roles is JsonArray list
+        ? list.OfType<JsonObject>().FirstOrDefault(o => (int?)o["id"] == id) : null;
+    if (SessionOf(r) is null || role is null)
+        return Results.Json(ToNode(new StartRoleImpersonationResponse(false, id, null, null, "There is no such position.")), json);
+    viewing[SessionIdOf(r)] = new JsonObject { ["roleId"] = id, ["roleName"] = (string?)role["roleName"], ["rank"] = (int?)role["rank"] };
+    return Results.Json(ToNode(new StartRoleImpersonationResponse(true, id, (string?)role["roleName"], (int?)role["rank"], null)), json);
+});
+app.MapPost("/api/impersonation/start", async (HttpRequest r) =>
+{
+    var body = await BodyOf(r);
+    var id = (int?)body?["targetUserId"];
+    if (SessionOf(r) is null || id is null || PersonOf(id.Value) is not { } person)
+        return Results.Json(ToNode(new StartImpersonationResponse(false, id, null, null, "There is no such person.")), json);
+    var allowWrites = (bool?)body?["allowWrites"] ?? false;
+    viewing[SessionIdOf(r)] = new JsonObject { ["userId"] = id, ["name"] = NameOf(person), ["roleName"] = (string?)person["roleName"] };
+    return Results.Json(ToNode(new StartImpersonationResponse(true, id, NameOf(person), (string?)person["roleName"], null, allowWrites)), json);
+});
+app.MapGet("/api/impersonation/role/status", (HttpRequest r) =>
+    Results.Json(ToNode(viewing.TryGetValue(SessionIdOf(r), out var v) && v["roleId"] is not null
+        ? new RoleImpersonationStatusResponse(true, (int?)v["roleId"], (string?)v["roleName"], (int?)v["rank"])
+        : new RoleImpersonationStatusResponse(false, null, null, null)), json));
+app.MapGet("/api/impersonation/status", (HttpRequest r) =>
+    Results.Json(ToNode(viewing.TryGetValue(SessionIdOf(r), out var v) && v["userId"] is not null
+        ? new ImpersonationStatusResponse(true, (int?)v["userId"], (string?)v["name"], (string?)v["roleName"])
+        : new ImpersonationStatusResponse(false, null, null, null)), json));
+foreach (var stop in new[] { "/api/impersonation/role/stop", "/api/impersonation/stop" })
+    app.MapPost(stop, (HttpRequest r) => Results.Json(ToNode(new StopImpersonationResponse(viewing.TryRemove(SessionIdOf(r), out _), null)), json));
+
+// The organisations in accounts.json, each with its modules as switched.
+app.MapGet("/api/platform/modules/tenants", (HttpRequest r) =>
+    SessionOf(r) is null ? Fail(401, "Signed out") : Ok(new JsonArray(organisations.Select(o => (JsonNode)OrganisationOf(o!, false)).ToArray())));
+app.MapGet("/api/platform/modules/tenants/{id}", (HttpRequest r, string id) =>
+    SessionOf(r) is null ? Fail(401, "Signed out")
+    : organisations.FirstOrDefault(o => string.Equals((string)o!["id"]!, id, StringComparison.OrdinalIgnoreCase)) is { } o ? Ok(OrganisationOf(o, true))
+    : Fail(404, "No such organisation."));
+app.MapPut("/api/platform/modules/tenants/{id}/modules/{key}", async (HttpRequest r, string id, string key) =>
+{
+    if (SessionOf(r) is null) return Fail(401, "Signed out");
+    var body = await BodyOf(r);
+    var on = (bool?)body?["on"] ?? false;
+    var module = ModuleCatalog.ByKey(key);
+    if (module is null || !ModuleCatalog.Switchable.Contains(module))
+        return Ok(new JsonObject { ["status"] = (int)Raldalio.Application.DTOs.PlatformAdmin.ModuleSwitchStatus.NotFound, ["module"] = key, ["message"] = "No such part." });
+    var was = ModulesOf(id).IsOn(module.Key);
+    store[$"/api/platform/modules/tenants/{id}/modules/{module.Key}"] = body?.DeepClone();
+    return Ok(new JsonObject
+    {
+        ["status"] = (int)(was == on ? Raldalio.Application.DTOs.PlatformAdmin.ModuleSwitchStatus.NothingToChange : Raldalio.Application.DTOs.PlatformAdmin.ModuleSwitchStatus.Switched),
+        ["module"] = module.Key, ["data"] = on ? "on" : "off",
+    });
+});
+
+// A leave balance adjusted: the person's balances kept, the named one moved by the adjustment.
+app.MapPost("/api/leave-balances/{userId:int}/{type}/adjust", async (HttpRequest r, int userId, string type) =>
+{
+    if (SessionOf(r) is null) return Fail(401, "Signed out");
+    if (!Enum.TryParse<Raldalio.Core.Payroll.LeaveBalanceType>(type, true, out var kind)) return Fail(400, "No such balance.");
+    var body = await BodyOf(r);
+    var path = $"/api/leave-balances/{userId}";
+    var person = (JsonObject)Shape("LeaveBalanceStaffDto", Held(path) ?? new JsonObject { ["userId"] = userId, ["name"] = PersonOf(userId) is { } p ? NameOf(p) : "" })!;
+    var cards = person["cards"] as JsonArray ?? [];
+    var card = cards.OfType<JsonObject>().FirstOrDefault(c => (int?)c["type"] == (int)kind);
+    if (card is null) cards.Add(card = (JsonObject)Shape("LeaveBalanceCardDto", new JsonObject { ["type"] = (int)kind })!);
+    double Of(string k) => (double?)card[k] ?? 0;
+    card["accrued"] = Of("accrued") + ((double?)body?["accruedAdjustment"] ?? 0);
+    card["entitled"] = Of("entitled") + ((double?)body?["earnedAdjustment"] ?? 0);
+    card["total"] = Of("accrued") + Of("entitled");
+    card["available"] = Of("total") - Of("taken");
+    person["cards"] = cards;
+    store[path] = person.DeepClone();
+    return Ok(person);
+});
+
+// A new starter's messages: the invitation's wording kept, to each way the person can be reached.
+app.MapPost("/api/forms/sending/preview", async (HttpRequest r) =>
+{
+    if (SessionOf(r) is null) return Fail(401, "Signed out");
+    var body = await BodyOf(r);
+    var wording = Held("/api/comms/setup/invitation");
+    var (name, email, mobile) = ((string?)body?["name"], (string?)body?["email"], (string?)body?["mobile"]);
+    var blockers = new JsonArray();
+    if (string.IsNullOrWhiteSpace(name)) blockers.Add("There is no name.");
+    if (string.IsNullOrWhiteSpace(email) && string.IsNullOrWhiteSpace(mobile)) blockers.Add("There is no email address or mobile number to send to.");
+    var messages = new JsonArray();
+    if (!string.IsNullOrWhiteSpace(email))
+        messages.Add(ToNode(new Raldalio.Application.DTOs.Forms.PreviewMessageDto("invitation", "Email", email,
+            (string?)wording?["subject"] ?? "", (string?)wording?["email"] ?? "", wording is not null, null!)));
+    if (!string.IsNullOrWhiteSpace(mobile))
+        messages.Add(ToNode(new Raldalio.Application.DTOs.Forms.PreviewMessageDto("invitation", "Text", mobile,
+            null!, (string?)wording?["text"] ?? "", wording is not null, null!)));
+    return Ok(Shape("InvitePreviewDto", new JsonObject
+    {
+        ["canSend"] = blockers.Count == 0, ["blockers"] = blockers, ["messages"] = messages,
+        ["to"] = string.Join(" · ", new[] { email, mobile }.Where(t => !string.IsNullOrWhiteSpace(t))),
+    }));
 });
 
 // Every other path: the store.
@@ -128,11 +390,17 @@ app.Map("/api/{**rest}", async (HttpRequest r) =>
     var path = r.Path.Value!.TrimEnd('/');
     var bareEmpty = BareEmpty(path);
     IResult Answer(JsonNode? body) => bareEmpty is null ? Ok(body) : Results.Json(body, json);
-    JsonNode? body = null;
-    if (r.ContentLength > 0 || r.Headers.TransferEncoding.Count > 0)
+    var body = await BodyOf(r);
+    var write = r.Method == "GET" ? null : WriteOf(r.Method, path);
+    // What the caller reads back from a write, from what was kept.
+    IResult Written(JsonNode? kept) => write?.Kind switch
     {
-        try { body = await JsonNode.ParseAsync(r.Body); } catch (JsonException) { body = null; }
-    }
+        "id" => Answer(kept?["id"]?.DeepClone()),
+        "yes" => Answer(true),
+        "list" => Answer(kept as JsonArray is { } a ? a.DeepClone() : store.TryGetValue(path, out var l) && l is JsonArray la ? la.DeepClone() : new JsonArray()),
+        "record" => Answer(Shape(write?.Type, kept)),
+        _ => Answer(kept?.DeepClone()),
+    };
     switch (r.Method)
     {
         case "GET":
@@ -140,6 +408,8 @@ app.Map("/api/{**rest}", async (HttpRequest r) =>
             if (int.TryParse(r.Query["page"], out var page) && int.TryParse(r.Query["pageSize"], out var size) && page > 0 && size > 0)
             {
                 var all = store.TryGetValue(path, out var at) && at is JsonArray rows ? rows.ToList() : [];
+                // A route shapes.txt lists as a list reads the page itself, bare of its count.
+                if (ShapeOf(path) == true) return Answer(new JsonArray(all.Skip((page - 1) * size).Take(size).Select(i => i?.DeepClone()).ToArray()));
                 return Answer(new JsonObject
                 {
                     ["items"] = new JsonArray(all.Skip((page - 1) * size).Take(size).Select(i => i?.DeepClone()).ToArray()),
@@ -165,32 +435,51 @@ app.Map("/api/{**rest}", async (HttpRequest r) =>
             if (bareEmpty == "") return Results.NoContent();
             return Answer(bareEmpty is not null ? JsonNode.Parse(bareEmpty) : LooksLikeList(path) ? new JsonArray() : new JsonObject());
         case "DELETE":
+            // Gone from its path and from the list it stands in.
             store.TryRemove(path, out _);
-            return Answer(null);
+            var end = path.LastIndexOf('/');
+            if (end > 0 && store.TryGetValue(path[..end], out var from) && from is JsonArray fromList)
+                lock (fromList) foreach (var gone in fromList.Where(i => i is JsonObject o && o["id"]?.ToString() == path[(end + 1)..]).ToList()) fromList.Remove(gone);
+            return write?.Kind == "list" && end > 0 && store.TryGetValue(path[..end], out var left) ? Answer(left?.DeepClone()) : Written(null);
         case "PUT":
         case "PATCH":
-            store[path] = body?.DeepClone();
-            return Answer(body);
+            // A record read back is the request laid over what was there, kept in the answer's type.
+            store[path] = write?.Kind == "record" ? Shape(write?.Type, Merge(Held(path), body)) : body?.DeepClone();
+            return Written(store[path]);
         default: // POST: an item added to the list kept at a list's path, else the object kept there
-            if (!LooksLikeList(path)) { store[path] = body?.DeepClone(); return Answer(body); }
-            var kept2 = store.GetOrAdd(path, _ => new JsonArray()) as JsonArray;
-            if (kept2 is null) { store[path] = body?.DeepClone(); return Answer(body); }
-            if (body is JsonObject added && !added.ContainsKey("id")) added["id"] = kept2.Count + 1;
-            lock (kept2) kept2.Add(body?.DeepClone());
-            return Answer(body);
+            if (!LooksLikeList(path) && write?.Kind != "id" || body is JsonArray)
+            {
+                store[path] = write?.Kind == "record" ? Merge(Held(path), body) : body?.DeepClone();
+                return Written(store[path]);
+            }
+            var added = body as JsonObject ?? new JsonObject();
+            if (!added.ContainsKey("id")) added["id"] = write?.Type == "Guid" ? (JsonNode)Guid.NewGuid().ToString() : Interlocked.Increment(ref lastId);
+            var kept2 = store.AddOrUpdate(path, _ => new JsonArray(), (_, k) => k as JsonArray ?? new JsonArray()) as JsonArray;
+            lock (kept2!) kept2.Add(added.DeepClone());
+            return Written(added);
     }
 });
 
 app.Run();
 
+// Whether shapes.txt lists a route as a list (true) or an object (false); null where it does not list it.
+bool? ShapeOf(string path)
+{
+    var segments = path.Split('/', StringSplitOptions.RemoveEmptyEntries);
+    foreach (var (list, route) in shapes)
+        if (Matches(route, segments)) return list;
+    return null;
+}
+
+static bool Matches(string[] route, string[] segments) =>
+    route.Length == segments.Length && route.Zip(segments).All(r => r.First == "{id}" || string.Equals(r.First, r.Second, StringComparison.OrdinalIgnoreCase));
+
 // A route in shapes.txt reads as listed there. Otherwise a path whose last word is a plural noun reads a list (api/servicelines, api/roles/3/users);
 // anything else, and a record by its id (api/users/3), reads one object (api/dashboard/me, api/clients/3/plan).
 bool LooksLikeList(string path)
 {
+    if (ShapeOf(path) is { } listed) return listed;
     var segments = path.Split('/', StringSplitOptions.RemoveEmptyEntries);
-    foreach (var (list, route) in shapes)
-        if (route.Length == segments.Length && route.Zip(segments).All(r => r.First == "{id}" || string.Equals(r.First, r.Second, StringComparison.OrdinalIgnoreCase)))
-            return list;
     if (segments.Length > 0 && (int.TryParse(segments[^1], out _) || Guid.TryParse(segments[^1], out _))) return false;
     var last = segments.LastOrDefault(s => !int.TryParse(s, out _) && !Guid.TryParse(s, out _)) ?? "";
     return last.EndsWith('s') && !last.EndsWith("ss") && !last.EndsWith("us")
