@@ -408,6 +408,9 @@ app.Map("/api/{**rest}", async (HttpRequest r) =>
             if (int.TryParse(r.Query["page"], out var page) && int.TryParse(r.Query["pageSize"], out var size) && page > 0 && size > 0)
             {
                 var all = store.TryGetValue(path, out var at) && at is JsonArray rows ? rows.ToList() : [];
+                // A read narrowed to some sources (crash reports) keeps the items from those.
+                if (r.Query["sources"].ToString() is { Length: > 0 } sources)
+                    all = all.Where(i => sources.Split(',').Contains((string?)i?["source"], StringComparer.OrdinalIgnoreCase)).ToList();
                 // A route shapes.txt lists as a list reads the page itself, bare of its count.
                 if (ShapeOf(path) == true) return Answer(new JsonArray(all.Skip((page - 1) * size).Take(size).Select(i => i?.DeepClone()).ToArray()));
                 return Answer(new JsonObject
