@@ -345,7 +345,11 @@ app.MapPost("/api/leave-balances/{userId:int}/{type}/adjust", async (HttpRequest
     if (!Enum.TryParse<Raldalio.Core.Payroll.LeaveBalanceType>(type, true, out var kind)) return Fail(400, "No such balance.");
     var body = await BodyOf(r);
     var path = $"/api/leave-balances/{userId}";
-    var person = (JsonObject)Shape("LeaveBalanceStaffDto", Held(path) ?? new JsonObject { ["userId"] = userId, ["name"] = PersonOf(userId) is { } p ? NameOf(p) : "" })!;
+    // The person's balances: kept at their own path, else their row in the payroll balances kept.
+    var staff = Held("/api/payroll/balances")?["staff"] as JsonArray;
+    var row = staff?.OfType<JsonObject>().FirstOrDefault(o => (int?)o["userId"] == userId);
+    var person = (JsonObject)Shape("LeaveBalanceStaffDto", Held(path) ?? row
+        ?? new JsonObject { ["userId"] = userId, ["name"] = PersonOf(userId) is { } p ? NameOf(p) : "" })!;
     var cards = person["cards"] as JsonArray ?? [];
     var card = cards.OfType<JsonObject>().FirstOrDefault(c => (int?)c["type"] == (int)kind);
     if (card is null) cards.Add(card = (JsonObject)Shape("LeaveBalanceCardDto", new JsonObject { ["type"] = (int)kind })!);
@@ -356,6 +360,7 @@ app.MapPost("/api/leave-balances/{userId:int}/{type}/adjust", async (HttpRequest
     card["available"] = Of("total") - Of("taken");
     person["cards"] = cards;
     store[path] = person.DeepClone();
+    if (row is not null) staff![staff.IndexOf(row)] = person.DeepClone();
     return Ok(person);
 });
 
