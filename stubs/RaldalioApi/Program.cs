@@ -162,7 +162,7 @@ JsonNode? Shape(string? typeName, JsonNode? record)
     if (typeName is null || !types.TryGetValue(typeName, out var type)) return record?.DeepClone();
     JsonObject shaped;
     try { shaped = JsonSerializer.SerializeToNode(JsonSerializer.Deserialize("{}", type, json), type, json) as JsonObject ?? new(); }
-    catch (Exception e) when (e is JsonException or NotSupportedException or InvalidOperationException) { return record?.DeepClone(); }
+    catch (Exception) { return record?.DeepClone(); }   // a type the serializer cannot make answers the record as kept
     foreach (var (key, value) in record as JsonObject ?? [])
     {
         var name = shaped.Select(p => p.Key).FirstOrDefault(k => string.Equals(k, key, StringComparison.OrdinalIgnoreCase));
@@ -170,7 +170,7 @@ JsonNode? Shape(string? typeName, JsonNode? record)
         var before = shaped[name]?.DeepClone();
         shaped[name] = value.DeepClone();
         try { JsonSerializer.Deserialize(shaped, type, json); }
-        catch (Exception e) when (e is JsonException or NotSupportedException or InvalidOperationException or FormatException) { shaped[name] = before; }
+        catch (Exception) { shaped[name] = before; }   // a member the type cannot read keeps its default
     }
     foreach (var yes in new[] { "ok", "success" })
         if (shaped[yes] is JsonValue v && v.GetValueKind() is JsonValueKind.False) shaped[yes] = true;
@@ -400,7 +400,8 @@ app.Map("/api/{**rest}", async (HttpRequest r) =>
     // What the caller reads back from a write, from what was kept.
     IResult Written(JsonNode? kept) => write?.Kind switch
     {
-        "id" => Answer(kept?["id"]?.DeepClone()),
+        // A write that made nothing new reads back the id it names, else none (0).
+        "id" => Answer(kept?["id"]?.DeepClone() ?? (int.TryParse(path[(path.LastIndexOf('/') + 1)..], out var named) ? named : 0)),
         "yes" => Answer(true),
         "list" => Answer(kept as JsonArray is { } a ? a.DeepClone() : store.TryGetValue(path, out var l) && l is JsonArray la ? la.DeepClone() : new JsonArray()),
         "record" => Answer(Shape(write?.Type, kept)),
