@@ -5,7 +5,8 @@
 // the client writes and gives it back on reads at the same path, with an empty list or object where
 // nothing was written yet. A write is answered with what its caller reads (writes.txt): the new id, true,
 // the list, or the record kept in the answer's type; the few answers the service works out (one client,
-// view as, modules, a leave reading, a message preview) are worked out from what is held.
+// view as, modules, a leave reading, a message preview, a To do list line cleared) are worked out from
+// what is held.
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
 using System.Text.Json;
@@ -387,6 +388,18 @@ app.MapPost("/api/forms/sending/preview", async (HttpRequest r) =>
         ["to"] = string.Join(" · ", new[] { email, mobile }.Where(t => !string.IsNullOrWhiteSpace(t))),
     }));
 });
+
+// A line cleared from the To do list: the lines of that form, or of that approved payment, leave the
+// list kept.
+IResult ClearLines(HttpRequest r, string field, int id)
+{
+    if (SessionOf(r) is null) return Fail(401, "Signed out");
+    if (store.TryGetValue("/api/manager/to-do-list", out var kept) && kept is JsonArray lines)
+        lock (lines) foreach (var line in lines.Where(l => (int?)l?[field] == id).ToList()) lines.Remove(line);
+    return Ok(true);
+}
+app.MapPost("/api/forms/{id:int}/clear", (HttpRequest r, int id) => ClearLines(r, "formRecordId", id));
+app.MapPost("/api/manager/to-do-list/payment/{id:int}/clear", (HttpRequest r, int id) => ClearLines(r, "paymentInformationId", id));
 
 // Every other path: the store.
 app.Map("/api/{**rest}", async (HttpRequest r) =>
