@@ -401,6 +401,12 @@ IResult ClearLines(HttpRequest r, string field, int id)
 app.MapPost("/api/forms/{id:int}/clear", (HttpRequest r, int id) => ClearLines(r, "formRecordId", id));
 app.MapPost("/api/manager/to-do-list/payment/{id:int}/clear", (HttpRequest r, int id) => ClearLines(r, "paymentInformationId", id));
 
+// Who on file holds an NHI number: a person kept with it, else nobody (no data).
+app.MapGet("/api/users/nhi-holder", (HttpRequest r, string? number) =>
+    SessionOf(r) is null ? Fail(401, "Signed out")
+    : Ok(People().FirstOrDefault(p => number is { Length: > 0 } && string.Equals((string?)p["nhiNumber"], number, StringComparison.OrdinalIgnoreCase)) is { } holder
+        ? Shape("NhiHolderDto", new JsonObject { ["userId"] = holder["userId"]?.DeepClone() ?? holder["id"]?.DeepClone(), ["name"] = NameOf(holder) }) : null));
+
 // Every other path: the store.
 app.Map("/api/{**rest}", async (HttpRequest r) =>
 {
