@@ -3,6 +3,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http.Json;
 using Microsoft.Extensions.Configuration;
+using Raldalio.Application.Common;
 using Raldalio.Application.DTOs;
 using Raldalio.Application.DTOs.Agreements;
 using Raldalio.Application.DTOs.AppointmentCentre;

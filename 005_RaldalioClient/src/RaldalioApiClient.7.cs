@@ -5,6 +5,7 @@ using Raldalio.Application.DTOs.Auth;
 using Raldalio.Application.DTOs.Community;
 using Raldalio.Application.DTOs.Governance;
 using Raldalio.Application.DTOs.Services;
+using Raldalio.Application.DTOs.Staffing;
 using Raldalio.Client.Offline.Items;
 
 namespace Raldalio.Client;

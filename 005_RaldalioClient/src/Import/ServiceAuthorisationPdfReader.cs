@@ -7,6 +7,7 @@ using UglyToad.PdfPig.Annotations;
 using UglyToad.PdfPig.Content;
 using UglyToad.PdfPig.Core;
 using UglyToad.PdfPig.Util;
+using Raldalio.Core.Validation;
 
 /// <summary>
 /// Reads a Service Authorisation Request PDF into rows of cells, including the values of its

@@ -1,3 +1,4 @@
+using Raldalio.Application.Common;
 using Raldalio.Application.DTOs;
 using Raldalio.Application.DTOs.Comms;
 using EvtaRel.UI.Services.SaveStatus;

@@ -2,6 +2,7 @@ using Raldalio.Application.DTOs.Funding;
 using Raldalio.Application.DTOs.Services;
 using Raldalio.Client;
 using Raldalio.Client.Funding;
+using PayeeRouteRules = Raldalio.Client.Funding.PayeeRouteRules;
 using Raldalio.Core.Enums;
 using Raldalio.Core.Funding;
 using EvtaRel.UI.Components;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Raldalio.Application.Common;
 using Raldalio.Application.DTOs.Services;
 using EvtaRel.UI.Services;
 

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Raldalio.Application.Common;
 using Raldalio.Application.DTOs.Services;
 
 namespace EvtaRel.UI.Profile;

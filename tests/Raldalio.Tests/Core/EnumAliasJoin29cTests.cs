@@ -6,6 +6,7 @@ using Raldalio.Application.DTOs.AppointmentCentre;
 using Raldalio.Application.DTOs.Meetings;
 using Raldalio.Client.Appointments;
 using Raldalio.Client.Funding;
+using PayeeRouteRules = Raldalio.Client.Funding.PayeeRouteRules;
 using Raldalio.Client.Meetings;
 using Raldalio.Client.Profile;
 using Raldalio.Core.Enums;

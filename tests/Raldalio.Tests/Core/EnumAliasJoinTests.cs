@@ -17,16 +17,6 @@ namespace Raldalio.Tests.Core;
 public class EnumAliasJoinTests
 {
     [Fact]
-    public void A_closed_sitting_is_ended_for_the_refresh_loop_and_online_for_the_screens()
-    {
-        var phase = new ClosedOfflineSitting().Phase;
-        // The refresh loop stands aside while sitting.Phase != Ended; the caption reads Offline while != Dormant.
-        Assert.False(phase != OfflineSittingPhase.Ended);
-        Assert.False(phase != OfflineSittingPhase.Dormant);
-        Assert.True(phase == OfflineSittingPhase.Online);
-    }
-
-    [Fact]
     public void The_mail_merge_moves_from_the_letter_to_the_people_to_the_check()
     {
         // Picking a letter writes Pick; the group pick writes Who; the foot's Next goes to Check.

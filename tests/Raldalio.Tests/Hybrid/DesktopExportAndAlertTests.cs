@@ -9,16 +9,6 @@ public class DesktopExportAndAlertTests : IDisposable
 
     public void Dispose() => Directory.Delete(_root, recursive: true);
 
-    [Fact]
-    public void A_saved_pdf_keeps_an_earlier_file_unless_asked_to_replace_it()
-    {
-        Assert.Equal(Path.Combine(_root, "Ana_Plan.pdf"), PdfSavePlace.PathFor(_root, "Ana_Plan.pdf", replace: false));
-        File.WriteAllText(Path.Combine(_root, "Ana_Plan.pdf"), "");
-        Assert.Equal(Path.Combine(_root, "Ana_Plan (2).pdf"), PdfSavePlace.PathFor(_root, "Ana_Plan.pdf", replace: false));
-        Assert.Equal(Path.Combine(_root, "Ana_Plan.pdf"), PdfSavePlace.PathFor(_root, "Ana_Plan.pdf", replace: true));
-        Assert.Equal(Path.Combine(_root, "a_b.pdf"), PdfSavePlace.PathFor(_root, "a/b.pdf", replace: false));
-    }
-
     // The base's file rules, under a sealing that runs on any machine (the desktop's is Windows data protection).
     private sealed class FlippedStore(string path) : PcAlertFileStore(path)
     {

@@ -1,6 +1,11 @@
+using Bunit;
+using EvtaRel.UI.Services.OfflineSignIn;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
 using Raldalio.Client.Modules;
 using Raldalio.Client.Offline;
 using Raldalio.Core.Modules;
+using WebHead;
 using Xunit;
 
 namespace Raldalio.Tests.UI;
@@ -15,8 +20,21 @@ public class CentreOpensTests
     public void AnAllowedCentreDrawsItsBody(string path) =>
         Assert.Equal(RouteAnswer.Allowed, new GuardedWindow(true, false, ModuleSet.Everything, false, null, false).Here(path));
 
-    // OfflineSignInFlow reads any phase but SignedOut as an offline sitting, which trims the rail to People.
+    // OfflineSignInFlow reads any phase but SignedOut as an offline sitting, which trims the rail to People:
+    // a head without the offline machinery is never in one.
     [Fact]
-    public void NoSittingIsNotAnOfflineSitting() =>
-        Assert.Equal(OfflineSittingPhase.SignedOut, new ClosedOfflineSitting().Phase);
+    public void WithoutOfflineMachineryTheSignInFlowIsInNoSitting()
+    {
+        using var ctx = new BunitContext();
+        ctx.JSInterop.Mode = JSRuntimeMode.Loose;
+        ctx.Services.Options.ValidateScopes = false;
+        var config = new ConfigurationBuilder()
+            .AddInMemoryCollection(new Dictionary<string, string?> { ["ApiSettings:BaseUrl"] = "http://127.0.0.1:9/" }).Build();
+        ctx.Services.AddSingleton<IConfiguration>(config);
+        ctx.Services.AddWebHead(config);
+
+        var flow = ctx.Services.GetRequiredService<OfflineSignInFlow>();
+
+        Assert.False(flow.InSitting);
+    }
 }

@@ -45,6 +45,28 @@ public class JournalQueueRowDto
     /// </summary>
     public int TimesReturned { get; set; }
     public bool Pinned { get; set; }
+
+    /// <summary>
+    /// The row as plain text, for the clipboard: who it is about, when it was written, its type,
+    /// its writer and goal, then the entry itself on the next line.
+    /// </summary>
+    public string DownloadText()
+    {
+        var head = new List<string>
+        {
+            Client,
+            Written.ToString("d MMM yyyy", System.Globalization.CultureInfo.InvariantCulture),
+            Type,
+            Author,
+        };
+
+        if (!string.IsNullOrEmpty(Goal))
+        {
+            head.Add(Goal);
+        }
+
+        return string.Join(" · ", head.Where(x => !string.IsNullOrEmpty(x))) + Environment.NewLine + Text;
+    }
 }
 
 /// <summary>

@@ -1,5 +1,6 @@
 using DTOSearch = Raldalio.Application.DTOs.Services.PayeeSearchResultDto;
 using Raldalio.Client.Funding;
+using PayeeRouteRules = Raldalio.Client.Funding.PayeeRouteRules;
 using Raldalio.Core.Funding;
 
 namespace EvtaRel.UI.Profile.Edit;

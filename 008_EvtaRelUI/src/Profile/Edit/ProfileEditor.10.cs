@@ -16,6 +16,7 @@ using Raldalio.Client.Import;
 using Raldalio.Application.DTOs.Notes;
 using Raldalio.Client.Profile;
 using Raldalio.Client.Funding;
+using PayeeRouteRules = Raldalio.Client.Funding.PayeeRouteRules;
 using Raldalio.Application.Replay;
 
 namespace EvtaRel.UI.Profile.Edit;

@@ -11,6 +11,7 @@ using Raldalio.Application.DTOs.Leave;
 using Raldalio.Application.DTOs.MeetingPlaces;
 using Raldalio.Application.DTOs.Services;
 using Raldalio.Client.Funding;
+using PayeeRouteRules = Raldalio.Client.Funding.PayeeRouteRules;
 using Raldalio.Client.Import;
 using Raldalio.Core.Enums;
 using Raldalio.Core.Funding;

@@ -1,6 +1,7 @@
 using Raldalio.Application.DTOs.Services;
 using Raldalio.Application.DTOs.Users;
 using Raldalio.Client.Funding;
+using PayeeRouteRules = Raldalio.Client.Funding.PayeeRouteRules;
 using Raldalio.Client.Profile;
 using Raldalio.Core.Enums;
 using Raldalio.Core.Funding;

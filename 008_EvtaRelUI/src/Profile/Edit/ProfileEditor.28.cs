@@ -9,6 +9,7 @@ using Raldalio.Application.DTOs.Services;
 using Raldalio.Application.DTOs.Users;
 using Raldalio.Client;
 using Raldalio.Client.Funding;
+using PayeeRouteRules = Raldalio.Client.Funding.PayeeRouteRules;
 using Raldalio.Core.Enums;
 using Raldalio.Core.Funding;
 using Raldalio.Core.Time;

@@ -1,0 +1,8 @@
+namespace EvtaRel.UI.Components;
+
+/// <summary>How a <see cref="UiButton"/> looks: the page's one main action, or any other.</summary>
+public enum UiButtonVariant
+{
+    Default,
+    Primary,
+}

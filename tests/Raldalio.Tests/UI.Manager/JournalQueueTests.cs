@@ -1,0 +1,51 @@
+using Bunit;
+using EvtaRel.UI.Manager;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Raldalio.Application.DTOs.Plan;
+using Raldalio.Tests.UI;
+using WebHead;
+
+namespace Raldalio.Tests.UI.Manager;
+
+// /people?tab=journals (the manager's journal queue): its order by date written, and the copy of the open row.
+public class JournalQueueTests
+{
+    private static JournalQueueRowDto Row(int id, string client, int daysAgo) => new()
+    {
+        JournalId = id,
+        ClientId = id * 10,
+        Client = client,
+        Author = "Kim Tane",
+        Type = "Progress",
+        Goal = "Cook a meal",
+        Text = $"{client} cooked dinner.",
+        Since = DateTime.Today.AddDays(-daysAgo),
+        Written = new DateTime(2026, 12, 14 - daysAgo),
+    };
+
+    [Fact]
+    public void The_queue_turns_newest_first_when_asked_and_copies_the_open_row()
+    {
+        using var ctx = new BunitContext();
+        ctx.JSInterop.Mode = JSRuntimeMode.Loose;
+        ctx.Services.Options.ValidateScopes = false;
+        var config = new ConfigurationBuilder()
+            .AddInMemoryCollection(new Dictionary<string, string?> { ["ApiSettings:BaseUrl"] = "http://127.0.0.1:9/" }).Build();
+        ctx.Services.AddSingleton<IConfiguration>(config);
+        ctx.Services.AddWebHead(config);
+        ctx.Services.AddSingleton(WaitingApi.With(_ => null));
+        var queue = new JournalReviewQueueDto { ToReview = [Row(1, "Ana", 3), Row(2, "Ben", 1), Row(3, "Cai", 2)] };
+
+        var page = ctx.Render<JournalQueue>(p => p.Add(q => q.Queue, queue));
+        string[] Names() => page.FindAll(".jr-card b").Select(b => b.TextContent).ToArray();
+
+        Assert.Equal(["Ana", "Cai", "Ben"], Names());
+        page.Find(".ds-copy").Click();
+        Assert.Equal("Ana · 11 Dec 2026 · Progress · Kim Tane · Cook a meal" + Environment.NewLine + "Ana cooked dinner.",
+            ctx.JSInterop.Invocations["navigator.clipboard.writeText"].Single().Arguments[0]);
+
+        page.Find("#journal-filter-order").Change(false);
+        Assert.Equal(["Ben", "Cai", "Ana"], Names());
+    }
+}
