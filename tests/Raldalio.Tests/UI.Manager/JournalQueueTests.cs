@@ -41,6 +41,7 @@ public class JournalQueueTests
         string[] Names() => page.FindAll(".jr-card b").Select(b => b.TextContent).ToArray();
 
         Assert.Equal(["Ana", "Cai", "Ben"], Names());
+        Assert.True(string.IsNullOrEmpty(page.Find("#journal-filter-search").GetAttribute("value")));
         page.Find(".ds-copy").Click();
         Assert.Equal("Ana · 11 Dec 2026 · Progress · Kim Tane · Cook a meal" + Environment.NewLine + "Ana cooked dinner.",
             ctx.JSInterop.Invocations["navigator.clipboard.writeText"].Single().Arguments[0]);
