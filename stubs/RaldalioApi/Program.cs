@@ -11,11 +11,15 @@ using System.Collections.Concurrent;
 using System.Security.Cryptography;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using Raldalio.Application.DTOs.AppointmentCentre;
 using Raldalio.Application.DTOs.Auth;
 using Raldalio.Application.DTOs.Impersonation;
+using Raldalio.Application.DTOs.Search;
 using Raldalio.Application.DTOs.Users;
 using Raldalio.Core;
+using Raldalio.Core.Enums;
 using Raldalio.Core.Modules;
+using Raldalio.Core.Roster;
 
 var builder = WebApplication.CreateBuilder(args);
 var app = builder.Build();
@@ -406,6 +410,222 @@ app.MapGet("/api/users/nhi-holder", (HttpRequest r, string? number) =>
     SessionOf(r) is null ? Fail(401, "Signed out")
     : Ok(People().FirstOrDefault(p => number is { Length: > 0 } && string.Equals((string?)p["nhiNumber"], number, StringComparison.OrdinalIgnoreCase)) is { } holder
         ? Shape("NhiHolderDto", new JsonObject { ["userId"] = holder["userId"]?.DeepClone() ?? holder["id"]?.DeepClone(), ["name"] = NameOf(holder) }) : null));
+
+// The positions held: the accounts' own, and those written at api/roles.
+IEnumerable<JsonObject> Roles() => accounts.OfType<JsonObject>().GroupBy(a => (int)a["roleId"]!)
+    .Select(g => new JsonObject
+    {
+        ["id"] = g.Key, ["roleName"] = (string?)g.First()["roleName"], ["rank"] = (int?)g.First()["roleRank"],
+        ["roleType"] = (int)((string?)g.First()["userType"] == "Client" ? RoleType.Client : RoleType.Staff),
+        ["authorityLevel"] = (int)(g.Any(a => (bool?)a["isSuperAdmin"] == true) ? AuthorityLevel.SystemAdmin
+            : (string?)g.First()["userType"] == "Client" ? AuthorityLevel.Client : AuthorityLevel.Staff),
+    })
+    .Concat(store.TryGetValue("/api/roles", out var kept) && kept is JsonArray roles ? roles.OfType<JsonObject>() : []);
+int IdOf(JsonObject p) => (int)(p["userId"] ?? p["id"])!;
+JsonObject? RoleOf(JsonObject p) => Roles().FirstOrDefault(r => (int?)r["id"] == (int?)p["roleId"]);
+// A client by the account's kind, else by its position's kind.
+bool IsClient(JsonObject p) => p["userType"] is JsonValue t && t.TryGetValue<string>(out var kind) ? kind == "Client"
+    : (((int?)RoleOf(p)?["roleType"] ?? 0) & (int)RoleType.Client) != 0;
+bool InOrganisation(JsonObject p, string tenantId) =>
+    p["organisations"] is not JsonArray orgs || orgs.Any(o => string.Equals((string?)o, tenantId, StringComparison.OrdinalIgnoreCase));
+
+// The people list: a row for each person held, narrowed by the words and kinds asked for.
+app.MapGet("/api/users", (HttpRequest r) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    var search = r.Query["search"].ToString();
+    var kinds = r.Query["userTypes"].Select(t => int.TryParse(t, out var k) ? k : 0).ToList();
+    var rows = People().Where(p => InOrganisation(p, s.TenantId))
+        .Where(p => search.Length == 0 || NameOf(p).Contains(search, StringComparison.OrdinalIgnoreCase)
+            || ((string?)p["email"])?.Contains(search, StringComparison.OrdinalIgnoreCase) == true)
+        .Where(p => kinds.Count == 0 || kinds.Contains((int)(IsClient(p) ? UserType.ServiceClient : UserType.Staff)))
+        .Select(p => (JsonNode)new JsonObject
+        {
+            ["id"] = IdOf(p), ["userAccountId"] = p["userAccountId"]?.DeepClone(), ["fullName"] = NameOf(p), ["legalName"] = NameOf(p),
+            ["email"] = (string?)p["email"] ?? "", ["phone"] = (string?)p["mobileNumber"] ?? "", ["address"] = "",
+            ["userType"] = (int)(IsClient(p) ? UserType.ServiceClient : UserType.Staff), ["roleId"] = (int?)p["roleId"] ?? 0,
+            ["roleName"] = (string?)RoleOf(p)?["roleName"] ?? "", ["authorityLevel"] = (int?)RoleOf(p)?["authorityLevel"] ?? 0,
+            ["isActive"] = true, ["status"] = (int)UserStatus.Active, ["languageIds"] = new JsonArray(), ["languageNames"] = new JsonArray(),
+            ["alerts"] = new JsonArray(), ["position"] = IsClient(p) ? null : (string?)RoleOf(p)?["roleName"],
+        }).ToList();
+    if (!(int.TryParse(r.Query["page"], out var page) && int.TryParse(r.Query["pageSize"], out var size) && page > 0 && size > 0))
+        return Ok(new JsonArray([.. rows]));
+    return Ok(new JsonObject
+    {
+        ["items"] = new JsonArray([.. rows.Skip((page - 1) * size).Take(size)]), ["totalCount"] = rows.Count, ["page"] = page, ["pageSize"] = size,
+    });
+});
+
+// A person's record: what is held of them, with what was written at their own path laid over it.
+app.MapGet("/api/users/{id:int}", (HttpRequest r, int id) =>
+{
+    if (SessionOf(r) is null) return Fail(401, "Signed out");
+    if (PersonOf(id) is not { } p) return Fail(404, "That person was not found.");
+    var name = NameOf(p).Split(' ', 2);
+    var held = new JsonObject
+    {
+        ["id"] = id, ["userAccountId"] = p["userAccountId"]?.DeepClone(), ["userType"] = (int)(IsClient(p) ? UserType.ServiceClient : UserType.Staff),
+        ["firstName"] = name[0], ["lastName"] = name.Length > 1 ? name[1] : "", ["fullName"] = NameOf(p), ["email"] = (string?)p["email"] ?? "",
+        ["roleId"] = (int?)p["roleId"] ?? 0, ["roleName"] = (string?)RoleOf(p)?["roleName"] ?? "", ["isActive"] = true, ["status"] = (int)UserStatus.Active,
+    };
+    foreach (var (key, value) in p)
+        if (key is not ("password" or "permissions" or "organisations" or "userType") && value is not null && !held.ContainsKey(key)) held[key] = value.DeepClone();
+    return Ok(Shape("UserDetailDto", Merge(held, store.TryGetValue($"/api/users/{id}", out var kept) ? kept : null)));
+});
+
+// The positions: each held, with how many people hold it.
+app.MapGet("/api/roles/positions", (HttpRequest r) =>
+    SessionOf(r) is null ? Fail(401, "Signed out")
+    : Ok(new JsonArray([.. Roles().Select(o => ToNode(new Raldalio.Application.DTOs.Roles.PositionSummaryDto
+    {
+        RoleId = (int)o["id"]!, RoleName = (string?)o["roleName"] ?? "", Rank = (int?)o["rank"] ?? 0,
+        AuthorityLevel = ((AuthorityLevel)((int?)o["authorityLevel"] ?? 0)).ToString(), AuthorityOrder = (int?)o["authorityLevel"] ?? 0,
+        HolderCount = People().Count(p => (int?)p["roleId"] == (int?)o["id"]), IsActive = (bool?)o["isActive"] ?? true,
+        Rostered = (bool?)o["rostered"] ?? (((int?)o["roleType"] ?? 0) & (int)RoleType.Client) == 0,
+        BundleCount = o["bundleIds"] is JsonArray b ? b.Count : 0, DirectKeyCount = o["permissionKeys"] is JsonArray k ? k.Count : 0,
+    }))])));
+
+// The palette's search: the people held whose name or email holds the words, and the positions named so.
+app.MapGet("/api/screens/search", (HttpRequest r, string? term, int? people) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    var words = (term ?? "").Trim();
+    bool Has(string? text) => words.Length > 0 && text?.Contains(words, StringComparison.OrdinalIgnoreCase) == true;
+    var hits = People().Where(p => InOrganisation(p, s.TenantId) && (Has(NameOf(p)) || Has((string?)p["email"]))).Take(people ?? 6)
+        .Select(p => new PersonSearchHitDto(IdOf(p), NameOf(p), IsClient(p) ? UserType.ServiceClient : UserType.Staff, true, true,
+            (string?)RoleOf(p)?["roleName"], [Has(NameOf(p)) ? new SearchMatchField("name", "Name", NameOf(p), true)
+                : new SearchMatchField("email", "Email", (string?)p["email"] ?? "", true)]))
+        .ToList();
+    var positions = Roles().Where(o => Has((string?)o["roleName"]))
+        .Select(o => new PositionSearchHitDto((int)o["id"]!, (string?)o["roleName"] ?? "", ((AuthorityLevel)((int?)o["authorityLevel"] ?? 0)).ToString(),
+            People().Count(p => (int?)p["roleId"] == (int?)o["id"]))).ToList();
+    return Ok(ToNode(new GlobalSearchDto(hits, positions, [])));
+});
+
+// The roster: the shifts booked (api/appointment-centre/book), each kept whole as it was asked for
+// under its key, read back as cards for the days and people asked for, on the service's clock.
+var booked = new ConcurrentDictionary<string, ApptBookRequest>();
+ApptViewerDto ViewerOf(JsonNode a)
+{
+    bool admin = (bool?)a["isSuperAdmin"] == true, client = (string?)a["userType"] == "Client";
+    return new ApptViewerDto
+    {
+        Name = (string)a["name"]!, UserId = (int)a["userId"]!, IsClient = client, IsRostered = !client, CanSeeTeams = admin, CanChange = admin,
+        CanReview = admin, CanDelete = admin, CanAskAvailability = admin, CanSeeLeaveTypes = admin, CanOffSick = admin, CanShareRoster = !client,
+        CanSeeTimesheets = admin, CanSeeStaffTargets = admin, CanSeePoolCars = admin, CanAssignCars = admin, CanChangeBehindFence = admin, IsLeader = admin,
+    };
+}
+app.MapGet("/api/appointment-centre", (HttpRequest r) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    var held = (JsonObject)(Shape("ApptCentreDto", store.TryGetValue("/api/appointment-centre", out var kept) ? kept : null) ?? new JsonObject());
+    held["now"] = DateTime.Now;
+    held["viewer"] = ToNode(ViewerOf(s.Account));
+    if (store.TryGetValue("/api/teams", out var teams) && teams is JsonArray t)
+        held["teams"] = new JsonArray([.. t.OfType<JsonObject>().Select(o => (JsonNode)new JsonObject { ["id"] = o["id"]?.DeepClone(), ["name"] = (string?)o["name"] ?? "" })]);
+    if (store.TryGetValue("/api/appointment-centre/settings/types", out var types) && types is JsonArray k)
+        held["kinds"] = new JsonArray([.. k.OfType<JsonObject>().Select(o => Shape("ApptKindDto", o))]);
+    return Ok(held);
+});
+ApptShiftCardDto CardOf(string key, ApptBookRequest b, bool canChange)
+{
+    var lead = b.Staff.FirstOrDefault();
+    var worker = lead?.WorkerId is int w ? PersonOf(w) : null;
+    return new ApptShiftCardDto
+    {
+        Key = key, ShiftId = int.Parse(key[1..]), WorkerId = lead?.WorkerId, WorkerName = worker is null ? null : NameOf(worker), KindId = b.KindId,
+        Start = b.Start, End = b.End, ShiftStart = b.Start, ShiftEnd = b.End, State = ShiftState.Planned, Role = lead?.Role, PlaceId = b.PlaceId,
+        PlaceAddress = b.PlaceAddress, Notes = b.Notes, InternalNotes = b.InternalNotes, Version = b.Version, ByPhone = b.ByPhone ?? false,
+        CanEditTimes = canChange, CanManage = canChange, OpenReason = lead?.WorkerId is null ? OpenReason.NewVisit : null,
+        Clients = [.. b.Clients.Select(c => new ApptVisitLineDto
+        {
+            ClientId = c.ClientId, ClientName = PersonOf(c.ClientId) is { } p ? NameOf(p) : "", ServiceLineId = c.ServiceLineId,
+            Start = c.Start ?? b.Start, End = c.End ?? b.End,
+        })],
+    };
+}
+app.MapGet("/api/appointment-centre/roster", (HttpRequest r, DateTime from, DateTime to, int? scope, int? teamId, string? people, int? asClientId) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    var viewer = ViewerOf(s.Account);
+    var named = (people ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).Concat(asClientId is int c ? new[] { c } : Array.Empty<int>()).ToHashSet();
+    // Mine: the viewer alone; these people: those named; a team or all managed: the organisation's staff.
+    var lanes = People().Where(p => InOrganisation(p, s.TenantId)).Where(p => (ApptRosterScope?)scope switch
+    {
+        ApptRosterScope.Mine => IdOf(p) == viewer.UserId,
+        ApptRosterScope.People => named.Contains(IdOf(p)),
+        _ => !IsClient(p),
+    }).ToList();
+    var ids = lanes.Select(IdOf).ToHashSet();
+    var cards = booked.Where(k => k.Value.Start < to.Date.AddDays(1) && k.Value.End > from.Date)
+        .Where(k => (ApptRosterScope?)scope is not (ApptRosterScope.Mine or ApptRosterScope.People)
+            || k.Value.Staff.Any(w => w.WorkerId is int id && ids.Contains(id)) || k.Value.Clients.Any(cl => ids.Contains(cl.ClientId)))
+        .OrderBy(k => k.Value.Start).Select(k => CardOf(k.Key, k.Value, viewer.CanChange)).ToList();
+    return Ok(ToNode(new ApptRosterDto
+    {
+        From = from.Date, To = to.Date, AsClientId = asClientId, Shifts = cards,
+        People = [.. lanes.Select(p => new ApptPersonDto
+        {
+            Id = IdOf(p), IsClient = IsClient(p), Position = (string?)RoleOf(p)?["roleName"], Name = NameOf(p),
+            Initials = string.Concat(NameOf(p).Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(w => w[0])),
+        })],
+    }));
+});
+// A booking's check: the same worker kept on another shift in the same time refuses it; else it can be saved.
+ApptBookCheckDto CheckOf(ApptBookRequest b)
+{
+    var clashes = b.Staff.Where(w => w.WorkerId is not null).SelectMany(w => booked
+        .Where(k => k.Key != b.Key && k.Value.Start < b.End && b.Start < k.Value.End && k.Value.Staff.Any(o => o.WorkerId == w.WorkerId))
+        .Select(k => new ApptCheckDto
+        {
+            Code = ApptCheckCode.Clash, Level = ApptCheckLevel.Refuse, PersonId = w.WorkerId, Date = k.Value.Start.Date,
+            Text = $"{(PersonOf(w.WorkerId!.Value) is { } p ? NameOf(p) : "The worker")} already has a shift {k.Value.Start:HH:mm}-{k.Value.End:HH:mm} then.",
+        })).ToList();
+    var problem = b.End <= b.Start ? "The shift ends before it starts." : clashes.FirstOrDefault()?.Text;
+    return new ApptBookCheckDto
+    {
+        Problem = problem!, CanSave = problem is null, Issues = clashes.Count + (b.End <= b.Start ? 1 : 0), Checks = clashes, Start = b.Start, End = b.End,
+    };
+}
+app.MapPost("/api/appointment-centre/book/check", async (HttpRequest r) =>
+{
+    if (SessionOf(r) is null) return Fail(401, "Signed out");
+    var asked = JsonSerializer.Deserialize<ApptBookCheckRequest>(await BodyOf(r) ?? new JsonObject(), json);
+    return Ok(ToNode(CheckOf(asked?.Booking ?? new())));
+});
+app.MapPost("/api/appointment-centre/book", async (HttpRequest r) =>
+{
+    if (SessionOf(r) is null) return Fail(401, "Signed out");
+    var b = JsonSerializer.Deserialize<ApptBookRequest>(await BodyOf(r) ?? new JsonObject(), json) ?? new();
+    if (b.Key is { } key && booked.TryGetValue(key, out var was) && was.Version != b.Version)
+        return Ok(ToNode(new ApptBookResultDto { Problem = "This shift was changed meanwhile; read it again." }));
+    if (CheckOf(b).Problem is { } problem) return Ok(ToNode(new ApptBookResultDto { Problem = problem }));
+    b.Key = b.Key is { } k && booked.ContainsKey(k) ? k : $"s{Interlocked.Increment(ref lastId)}";
+    b.Version++;
+    booked[b.Key] = b;
+    return Ok(ToNode(new ApptBookResultDto { Keys = [b.Key] }));
+});
+// A shift's draft: the booking kept under its key (a copy books anew).
+app.MapGet("/api/appointment-centre/book/draft", (HttpRequest r, string key, bool? copy) =>
+{
+    if (SessionOf(r) is null) return Fail(401, "Signed out");
+    if (!booked.TryGetValue(key, out var b)) return Fail(404, "That shift was not found.");
+    var draft = JsonSerializer.Deserialize<ApptBookRequest>(JsonSerializer.SerializeToNode(b, json), json)!;
+    if (copy == true) (draft.Key, draft.Version) = (null, 0);
+    return Ok(ToNode(new ApptBookDraftDto { Booking = draft, MayRepeat = true }));
+});
+// Who can be booked: the organisation's staff and clients held.
+app.MapGet("/api/appointment-centre/book/choices", (HttpRequest r) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    var held = People().Where(p => InOrganisation(p, s.TenantId)).ToList();
+    return Ok(ToNode(new ApptBookChoicesDto
+    {
+        Staff = [.. held.Where(p => !IsClient(p)).Select(p => new ApptStaffChoiceDto
+            { Id = IdOf(p), Name = NameOf(p), Position = (string?)RoleOf(p)?["roleName"], IsMe = IdOf(p) == (int)s.Account["userId"]! })],
+        Clients = [.. held.Where(IsClient).Select(p => new ApptClientChoiceDto { Id = IdOf(p), Name = NameOf(p) })],
+    }));
+});
 
 // Every other path: the store.
 app.Map("/api/{**rest}", async (HttpRequest r) =>
