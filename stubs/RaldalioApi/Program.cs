@@ -44,6 +44,7 @@ var types = typeof(UserPermissionsDto).Assembly.GetExportedTypes().Concat(typeof
 var shifts = data["shifts"]?.AsArray() ?? [];
 // Ids are handed out once across the store, after the accounts' own.
 var lastId = accounts.Max(a => (int)a!["userId"]!);
+var started = DateTime.Now;                                            // when the accounts came into the store
 var holding = new ConcurrentDictionary<Guid, int>();                  // session -> the One Client held
 var viewing = new ConcurrentDictionary<Guid, JsonObject>();           // session -> the view started
 
@@ -419,6 +420,7 @@ IEnumerable<JsonObject> Roles() => accounts.OfType<JsonObject>().GroupBy(a => (i
         ["roleType"] = (int)((string?)g.First()["userType"] == "Client" ? RoleType.Client : RoleType.Staff),
         ["authorityLevel"] = (int)(g.Any(a => (bool?)a["isSuperAdmin"] == true) ? AuthorityLevel.SystemAdmin
             : (string?)g.First()["userType"] == "Client" ? AuthorityLevel.Client : AuthorityLevel.Staff),
+        ["permissionKeys"] = g.First()["permissions"]?.DeepClone(),
     })
     .Concat(store.TryGetValue("/api/roles", out var kept) && kept is JsonArray roles ? roles.OfType<JsonObject>() : []);
 int IdOf(JsonObject p) => (int)(p["userId"] ?? p["id"])!;
@@ -467,6 +469,7 @@ app.MapGet("/api/users/{id:int}", (HttpRequest r, int id) =>
         ["id"] = id, ["userAccountId"] = p["userAccountId"]?.DeepClone(), ["userType"] = (int)(IsClient(p) ? UserType.ServiceClient : UserType.Staff),
         ["firstName"] = name[0], ["lastName"] = name.Length > 1 ? name[1] : "", ["fullName"] = NameOf(p), ["email"] = (string?)p["email"] ?? "",
         ["roleId"] = (int?)p["roleId"] ?? 0, ["roleName"] = (string?)RoleOf(p)?["roleName"] ?? "", ["isActive"] = true, ["status"] = (int)UserStatus.Active,
+        ["createdAt"] = p["createdAt"]?.DeepClone() ?? JsonValue.Create(started),   // else kept since the stand-in started
     };
     foreach (var (key, value) in p)
         if (key is not ("password" or "permissions" or "organisations" or "userType") && value is not null && !held.ContainsKey(key)) held[key] = value.DeepClone();
@@ -595,7 +598,7 @@ app.MapPost("/api/appointment-centre/book/check", async (HttpRequest r) =>
 });
 app.MapPost("/api/appointment-centre/book", async (HttpRequest r) =>
 {
-    if (SessionOf(r) is null) return Fail(401, "Signed out");
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
     var b = JsonSerializer.Deserialize<ApptBookRequest>(await BodyOf(r) ?? new JsonObject(), json) ?? new();
     if (b.Key is { } key && booked.TryGetValue(key, out var was) && was.Version != b.Version)
         return Ok(ToNode(new ApptBookResultDto { Problem = "This shift was changed meanwhile; read it again." }));
@@ -603,8 +606,13 @@ app.MapPost("/api/appointment-centre/book", async (HttpRequest r) =>
     b.Key = b.Key is { } k && booked.ContainsKey(k) ? k : $"s{Interlocked.Increment(ref lastId)}";
     b.Version++;
     booked[b.Key] = b;
-    return Ok(ToNode(new ApptBookResultDto { Keys = [b.Key] }));
+    return Ok(ToNode(new ApptBookResultDto { Keys = [b.Key], Shift = DetailOf(b.Key, b, ViewerOf(s.Account).CanChange) }));
 });
+// A shift opened: its card, from the booking kept under its key.
+ApptShiftDetailDto DetailOf(string key, ApptBookRequest b, bool canChange) => new() { Card = CardOf(key, b, canChange), CanChange = canChange };
+app.MapGet("/api/appointment-centre/shift", (HttpRequest r, string key) =>
+    SessionOf(r) is not { } s ? Fail(401, "Signed out")
+    : booked.TryGetValue(key, out var b) ? Ok(ToNode(DetailOf(key, b, ViewerOf(s.Account).CanChange))) : Fail(404, "That shift was not found."));
 // A shift's draft: the booking kept under its key (a copy books anew).
 app.MapGet("/api/appointment-centre/book/draft", (HttpRequest r, string key, bool? copy) =>
 {
