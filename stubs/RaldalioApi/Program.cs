@@ -5,8 +5,8 @@
 // the client writes and gives it back on reads at the same path, with an empty list or object where
 // nothing was written yet. A write is answered with what its caller reads (writes.txt): the new id, true,
 // the list, or the record kept in the answer's type; the few answers the service works out (one client,
-// view as, modules, a leave reading, a message preview, a To do list line cleared) are worked out from
-// what is held.
+// view as, modules, a leave reading, a message preview, a To do list line cleared, the roster and its
+// bookings, the people list and records, the positions, the search) are worked out from what is held.
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
 using System.Text.Json;
@@ -281,10 +281,10 @@ app.MapPost("/api/one-client/stop", (HttpRequest r) =>
     return Ok(true);
 });
 
-// View as: the positions are the roles kept at api/roles, their holders the people kept with that role.
+// View as: the positions are the roles held (Roles, below), their holders the people kept with that role.
 app.MapGet("/api/impersonation/available-roles", (HttpRequest r) =>
-    Results.Json(new JsonArray((store.TryGetValue("/api/roles", out var roles) && roles is JsonArray list ? list : []).OfType<JsonObject>()
-        .Select(o => ToNode(new ImpersonatableRoleDto((int)o["id"]!, (string?)o["roleName"] ?? "", (int?)o["rank"] ?? 0, o["permissions"]?.AsArray().Count ?? 0))).ToArray()), json));
+    Results.Json(new JsonArray(Roles()
+        .Select(o => ToNode(new ImpersonatableRoleDto((int)o["id"]!, (string?)o["roleName"] ?? "", (int?)o["rank"] ?? 0, o["permissionKeys"]?.AsArray().Count ?? 0))).ToArray()), json));
 app.MapGet("/api/impersonation/available-users", (HttpRequest r, int? roleId) =>
     Results.Json(new JsonArray(People().Where(p => roleId is null || (int?)p["roleId"] == roleId)
         .Select(p => ToNode(new ImpersonatableUserDto((int)(p["userId"] ?? p["id"])!, NameOf(p), (string?)p["email"] ?? "",
@@ -292,8 +292,7 @@ app.MapGet("/api/impersonation/available-users", (HttpRequest r, int? roleId) =>
 app.MapPost("/api/impersonation/role/start", async (HttpRequest r) =>
 {
     var id = (int?)(await BodyOf(r))?["roleId"];
-    var role = store.TryGetValue("/api/roles", out var roles) && roles is JsonArray list
-        ? list.OfType<JsonObject>().FirstOrDefault(o => (int?)o["id"] == id) : null;
+    var role = Roles().FirstOrDefault(o => (int?)o["id"] == id);
     if (SessionOf(r) is null || role is null)
         return Results.Json(ToNode(new StartRoleImpersonationResponse(false, id, null, null, "There is no such position.")), json);
     viewing[SessionIdOf(r)] = new JsonObject { ["roleId"] = id, ["roleName"] = (string?)role["roleName"], ["rank"] = (int?)role["rank"] };
@@ -431,16 +430,30 @@ bool IsClient(JsonObject p) => p["userType"] is JsonValue t && t.TryGetValue<str
 bool InOrganisation(JsonObject p, string tenantId) =>
     p["organisations"] is not JsonArray orgs || orgs.Any(o => string.Equals((string?)o, tenantId, StringComparison.OrdinalIgnoreCase));
 
-// The people list: a row for each person held, narrowed by the words and kinds asked for.
+// The people list: a row for each person held, narrowed by the words and kinds asked for, and its counts.
+List<JsonObject> PeopleAsked(HttpRequest r, string tenantId)
+{
+    var search = r.Query["search"].ToString();
+    var kinds = r.Query["userTypes"].Select(t => int.TryParse(t, out var k) ? k : 0).ToList();
+    return People().Where(p => InOrganisation(p, tenantId))
+        .Where(p => search.Length == 0 || NameOf(p).Contains(search, StringComparison.OrdinalIgnoreCase)
+            || ((string?)p["email"])?.Contains(search, StringComparison.OrdinalIgnoreCase) == true)
+        .Where(p => kinds.Count == 0 || kinds.Contains((int)(IsClient(p) ? UserType.ServiceClient : UserType.Staff))).ToList();
+}
+app.MapGet("/api/users/facets", (HttpRequest r) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    var held = PeopleAsked(r, s.TenantId);
+    return Ok(ToNode(new UserFacetsDto
+    {
+        Current = held.Count, Active = held.Count, Clients = held.Count(IsClient), Staff = held.Count(p => !IsClient(p)),
+        Positions = [.. held.GroupBy(p => (string?)RoleOf(p)?["roleName"] ?? "").Where(g => g.Key.Length > 0).Select(g => new UserFacetBucketDto(g.Key, g.Count()))],
+    }));
+});
 app.MapGet("/api/users", (HttpRequest r) =>
 {
     if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
-    var search = r.Query["search"].ToString();
-    var kinds = r.Query["userTypes"].Select(t => int.TryParse(t, out var k) ? k : 0).ToList();
-    var rows = People().Where(p => InOrganisation(p, s.TenantId))
-        .Where(p => search.Length == 0 || NameOf(p).Contains(search, StringComparison.OrdinalIgnoreCase)
-            || ((string?)p["email"])?.Contains(search, StringComparison.OrdinalIgnoreCase) == true)
-        .Where(p => kinds.Count == 0 || kinds.Contains((int)(IsClient(p) ? UserType.ServiceClient : UserType.Staff)))
+    var rows = PeopleAsked(r, s.TenantId)
         .Select(p => (JsonNode)new JsonObject
         {
             ["id"] = IdOf(p), ["userAccountId"] = p["userAccountId"]?.DeepClone(), ["fullName"] = NameOf(p), ["legalName"] = NameOf(p),
