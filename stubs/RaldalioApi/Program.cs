@@ -88,9 +88,17 @@ async Task<JsonNode?> BodyOf(HttpRequest r)
 }
 JsonNode? ToNode<T>(T value) => JsonSerializer.SerializeToNode(value, json);
 
-// The people held: the accounts, and the people written at api/users.
+// The people held: the accounts, and the people written at api/users, each with what was written at
+// its own path (api/users/3) laid over it; a name written there is the name.
 IEnumerable<JsonObject> People() => accounts.OfType<JsonObject>()
-    .Concat(store.TryGetValue("/api/users", out var u) && u is JsonArray users ? users.OfType<JsonObject>() : []);
+    .Concat(store.TryGetValue("/api/users", out var u) && u is JsonArray users ? users.OfType<JsonObject>() : [])
+    .Select(p => store.TryGetValue($"/api/users/{p["userId"] ?? p["id"]}", out var kept) && kept is JsonObject edit ? Edited(p, edit) : p);
+JsonObject Edited(JsonObject person, JsonObject edit)
+{
+    var merged = (JsonObject)Merge(person, edit)!;
+    if (edit.ContainsKey("firstName") || edit.ContainsKey("lastName")) { merged.Remove("name"); merged.Remove("fullName"); }
+    return merged;
+}
 JsonObject? PersonOf(int id) => People().FirstOrDefault(p => (int?)(p["userId"] ?? p["id"]) == id);
 string NameOf(JsonObject p) => (string?)p["name"] ?? (string?)p["fullName"]
     ?? string.Join(' ', new[] { (string?)p["firstName"], (string?)p["lastName"] }.Where(n => !string.IsNullOrWhiteSpace(n)));
