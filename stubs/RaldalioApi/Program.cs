@@ -732,8 +732,10 @@ app.Map("/api/{**rest}", async (HttpRequest r) =>
             var added = body as JsonObject ?? new JsonObject();
             if (!added.ContainsKey("id")) added["id"] = write?.Type == "Guid" ? (JsonNode)Guid.NewGuid().ToString() : Interlocked.Increment(ref lastId);
             var kept2 = store.AddOrUpdate(path, _ => new JsonArray(), (_, k) => k as JsonArray ?? new JsonArray()) as JsonArray;
-            lock (kept2!) kept2.Add(added.DeepClone());
-            return Written(added);
+            // An item whose write reads back a record is kept in that record's type, so the list reads it whole.
+            var asKept = write?.Kind == "record" ? Shape(write?.Type, added) ?? added : added;
+            lock (kept2!) kept2.Add(asKept.DeepClone());
+            return Written(asKept);
     }
 });
 
