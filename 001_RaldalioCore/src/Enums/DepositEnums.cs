@@ -20,3 +20,16 @@ public enum DepositMovementKind
     Received = 1,
     Refunded = 2
 }
+
+/// <summary>What is done to a client's deposit from the profile: a refund, or the decision at exit.</summary>
+public enum DepositAction
+{
+    Refund = 1,
+    Exit = 2
+}
+
+/// <summary>Where a refund beyond the unspent balance is booked once an administrator overrides it.</summary>
+public enum DepositOutcome
+{
+    WriteOff = 1
+}

@@ -28,6 +28,12 @@ public readonly record struct DepositRow(DepositMovement Movement, decimal Balan
 /// </summary>
 public readonly record struct DepositFigures(decimal Unspent, decimal Deposited, decimal Drawn);
 
+/// <summary>A refund of <see cref="Amount"/> against <see cref="Unspent"/>, as weighed.</summary>
+public readonly record struct RefundWeighing(decimal Amount, decimal Unspent);
+
+/// <summary>The words a weighed refund meets (<c>null</c> when none), with its figures.</summary>
+public readonly record struct RefundGuidance(string? Refusal, decimal Amount, decimal Unspent);
+
 public static class DepositRules
 {
     /// <summary>
@@ -130,6 +136,24 @@ public static class DepositRules
     /// What a decision has to carry before it is agreed: a reason of at least
     /// <see cref="ReasonFloor"/> characters.
     /// </summary>
+    /// <summary>A refund weighed against what is unspent, for <see cref="Describe"/> to put in words.</summary>
+    public static RefundWeighing AdministerRefund(decimal amount, decimal unspent) => new(amount, unspent);
+
+    /// <summary>The refusal a refund meets, with the figures it was weighed on; none when it may go ahead.</summary>
+    public static RefundGuidance Describe(RefundWeighing weighed) =>
+        new(RefundRefusal(weighed.Amount, weighed.Unspent), weighed.Amount, weighed.Unspent);
+
+    /// <summary>
+    /// What a reason lacks against <paramref name="minimum"/> characters (how many it has so far),
+    /// or <c>null</c> when it is long enough.
+    /// </summary>
+    public static string? ReasonMinimumCharacters(string? reason, int minimum)
+    {
+        var length = reason?.Trim().Length ?? 0;
+        if (length >= minimum) return null;
+        return length == 0 ? "nothing is written yet" : $"{length} so far";
+    }
+
     public static string? ReasonRefusal(string? reason) =>
         !string.IsNullOrWhiteSpace(reason) && reason.Trim().Length >= ReasonFloor
             ? null

@@ -928,6 +928,25 @@ public class RecordDepositExitDecisionRequest
     public string Reason { get; set; } = string.Empty;
 }
 
+/// <summary>Money that arrived for a client's deposit, as the profile records it. The names are
+/// those of <see cref="RecordDepositRequest"/>, so it goes to the same place.</summary>
+public record AddClientDepositRequest(DateTime ReceivedOn, decimal Amount, FundsArrivalMethod HowItArrived,
+    string? ReceivedFromName, string? BankReference);
+
+/// <summary>A refund or an exit decision on a client's deposit, as the profile sends it.</summary>
+public class AdministerDepositRequest
+{
+    public DepositAction Action { get; set; }
+    public decimal Amount { get; set; }
+    public DateTime On { get; set; }
+    public string? Payee { get; set; }
+    /// <summary>Where a refund past the unspent balance is booked, once overridden.</summary>
+    public DepositOutcome? To { get; set; }
+    public DepositExitOutcome Outcome { get; set; }
+    public string Reason { get; set; } = string.Empty;
+    public bool Overriding { get; set; }
+}
+
 public class CreateReceiptRequest
 {
     /// <summary>The declining account's own service document, not the group's first one
