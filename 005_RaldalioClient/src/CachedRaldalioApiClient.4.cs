@@ -212,10 +212,6 @@ public partial class CachedRaldalioApiClient : IRaldalioApiClient
 
     public Task<string> RecordDepositExitDecisionAsync(int clientId, Application.DTOs.Funding.RecordDepositExitDecisionRequest request) => _innerClient.RecordDepositExitDecisionAsync(clientId, request);
 
-    public Task AddClientDepositAsync(int clientId, Application.DTOs.Funding.AddClientDepositRequest request) => _innerClient.AddClientDepositAsync(clientId, request);
-
-    public Task<Application.DTOs.Funding.ClientDepositDto?> AdministerClientDepositAsync(int clientId, Application.DTOs.Funding.ClientDepositDto deposit, Application.DTOs.Funding.AdministerDepositRequest request) => _innerClient.AdministerClientDepositAsync(clientId, deposit, request);
-
     public Task<List<Application.DTOs.Services.ServiceClaimListDto>> GetAccrualClaimsForClientAsync(int clientId) => _innerClient.GetAccrualClaimsForClientAsync(clientId);
 
     /// <summary>

@@ -870,8 +870,6 @@ public interface IRaldalioApiClient
     Task<string> RecordDepositAsync(int clientId, Application.DTOs.Funding.RecordDepositRequest request);
     Task<string> RefundDepositAsync(int clientId, Application.DTOs.Funding.RefundDepositRequest request);
     Task<string> RecordDepositExitDecisionAsync(int clientId, Application.DTOs.Funding.RecordDepositExitDecisionRequest request);
-    Task AddClientDepositAsync(int clientId, Application.DTOs.Funding.AddClientDepositRequest request);
-    Task<Application.DTOs.Funding.ClientDepositDto?> AdministerClientDepositAsync(int clientId, Application.DTOs.Funding.ClientDepositDto deposit, Application.DTOs.Funding.AdministerDepositRequest request);
     Task<List<Application.DTOs.Services.ServiceClaimListDto>> GetAccrualClaimsForClientAsync(int clientId);
     Task<List<Application.DTOs.Services.ServiceClaimListDto>> FindSameInvoiceAsync(int clientId, int paymentInformationId, string reference);
     Task<List<Application.DTOs.Services.ServiceClaimListDto>> FindSameInvoiceAsync(int clientId, int paymentInformationId, string reference, int exceptId);

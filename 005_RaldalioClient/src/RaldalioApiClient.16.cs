@@ -420,30 +420,6 @@ public partial class RaldalioApiClient : IRaldalioApiClient, IReceiptVerifier, I
         => PostForRefusalAsync($"api/funding/ledger/deposit/{clientId}/exit-decision", request);
 
     /// <summary>
-    /// Records money in against the client's deposit; the office's refusal comes back as an
-    /// <see cref="ApiException"/>.
-    /// </summary>
-    public async Task AddClientDepositAsync(int clientId, Raldalio.Application.DTOs.Funding.AddClientDepositRequest request)
-    {
-        if (await PostForRefusalAsync($"api/funding/ledger/deposit/{clientId}/record", request) is { } refusal)
-            throw new ApiException(refusal, isRefusal: true);
-    }
-
-    /// <summary>
-    /// A refund or an exit decision on the client's deposit. A refusal is thrown; otherwise the
-    /// deposit as it now stands is read back (the one handed in, should the read find none).
-    /// </summary>
-    public async Task<Raldalio.Application.DTOs.Funding.ClientDepositDto?> AdministerClientDepositAsync(int clientId,
-        Raldalio.Application.DTOs.Funding.ClientDepositDto deposit, Raldalio.Application.DTOs.Funding.AdministerDepositRequest request)
-    {
-        var refusal = request.Action == Raldalio.Core.Enums.DepositAction.Exit
-            ? await RecordDepositExitDecisionAsync(clientId, new() { Outcome = request.Outcome, Reason = request.Reason })
-            : await RefundDepositAsync(clientId, new() { Amount = request.Amount, RefundedOn = request.On, PaidToAccount = request.Payee, Reason = request.Reason });
-        if (refusal is not null) throw new ApiException(refusal, isRefusal: true);
-        return await GetDepositAsync(clientId) ?? deposit;
-    }
-
-    /// <summary>
     /// Posts to a ledger endpoint whose answer is a reference number on success, the office's
     /// own words on a refusal (which no failure status marks), and one sentence otherwise.
     /// </summary>

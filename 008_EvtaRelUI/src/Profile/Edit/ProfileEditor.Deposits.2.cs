@@ -385,13 +385,14 @@ public sealed partial class ProfileEditor
 
     /// <summary>
     /// Sends a refund or an exit decision; the office's refusal comes back as the failure, and
-    /// the deposit as it now stands as the result.
+    /// the deposit as it now stands, read again, as the result.
     /// </summary>
     private async Task<(ClientDepositDto? result, string? failure)> ApplyDepositActionAsync(int clientId,
         ClientDepositDto deposit, AdministerDepositRequest request)
     {
-        try { return (await rnb.AdministerClientDepositAsync(clientId, deposit, request), null); }
+        try { await rnb.AdministerClientDepositAsync(clientId, deposit, request); }
         catch (ApiException refused) when (refused.IsRefusal) { return (null, refused.Message); }
+        return (await rnb.GetDepositAsync(clientId) ?? deposit, null);
     }
 }
 
