@@ -132,10 +132,6 @@ public static class DepositRules
         return null;
     }
 
-    /// <summary>
-    /// What a decision has to carry before it is agreed: a reason of at least
-    /// <see cref="ReasonFloor"/> characters.
-    /// </summary>
     /// <summary>A refund weighed against what is unspent, for <see cref="Describe"/> to put in words.</summary>
     public static RefundWeighing AdministerRefund(decimal amount, decimal unspent) => new(amount, unspent);
 
@@ -154,6 +150,10 @@ public static class DepositRules
         return length == 0 ? "nothing is written yet" : $"{length} so far";
     }
 
+    /// <summary>
+    /// What a decision has to carry before it is agreed: a reason of at least
+    /// <see cref="ReasonFloor"/> characters.
+    /// </summary>
     public static string? ReasonRefusal(string? reason) =>
         !string.IsNullOrWhiteSpace(reason) && reason.Trim().Length >= ReasonFloor
             ? null
