@@ -236,4 +236,49 @@ public static class JournalQueueWords
         var pinned = x.OtherEntries.Count(o => o.Pinned);
         return "Other entries on this goal · " + x.OtherEntries.Count + (pinned > 0 ? $" · {pinned} pinned" : string.Empty);
     }
+
+    /// <summary>The whole day an entry was written: Monday 14 December 2026.</summary>
+    public static string FullDay(DateTime when) =>
+        when.ToString("dddd d MMMM yyyy", NzCulture.Nz);
+
+    /// <summary>The day, and the clock when the value carries one: Mon 14 Dec 2026 at 9:41am.</summary>
+    public static string AtTheTime(DateTime when) =>
+        when.ToString("ddd d MMM yyyy", NzCulture.Nz) + (Raldalio.Core.Time.NzStamp.HasTime(when) ? " at " + Raldalio.Core.Time.NzStamp.Clock(when) : string.Empty);
+
+    /// <summary>An entry named by when it was written: On Mon 14 Dec 2026 at 9:41am.</summary>
+    public static string OnTheTime(DateTime when) => "On " + AtTheTime(when);
+
+    /// <summary>A count with its noun: 1 entry, 3 entries.</summary>
+    public static string CountThe(int n, string noun) =>
+        Plural(n, noun, noun.EndsWith('y') ? noun[..^1] + "ies" : noun + "s");
+
+    /// <summary>Who approved an entry, when it is known.</summary>
+    public static string ApprovedBy(string? manager) =>
+        string.IsNullOrWhiteSpace(manager) ? "Approved" : "Approved by " + manager;
+
+    /// <summary>The signals an entry carries, each once, blanks left out.</summary>
+    public static IReadOnlyList<string> SignalsOn(IEnumerable<string>? keys) =>
+        (keys ?? []).Where(k => !string.IsNullOrWhiteSpace(k)).Select(k => k.Trim()).Distinct().ToList();
+
+    /// <summary>
+    /// The notes the entry was returned with, round by round, under a heading for each round; null
+    /// when it was never returned with a note.
+    /// </summary>
+    public static IReadOnlyList<(string Heading, IReadOnlyList<string> Items)>? RulingNotes(JournalReviewDetailDto x)
+    {
+        var rulings = x.Thread
+            .Where(m => m.IsReturn && !string.IsNullOrWhiteSpace(m.Text))
+            .GroupBy(m => m.Round)
+            .OrderBy(g => g.Key)
+            .Select(g => ("Round " + g.Key + " · " + string.Join(", ", g.Select(m => m.Who).Distinct()),
+                (IReadOnlyList<string>)g.Select(m => m.Text!).ToList()))
+            .ToList();
+
+        return rulings.Count == 0 ? null : rulings;
+    }
+
+    /// <summary>How far the entry has come: the rounds it has taken, and how often it went back.</summary>
+    public static string RoundsTaken(int walked, int timesReturned) =>
+        Plural(Math.Max(1, walked), "round", "rounds") + " taken"
+        + (timesReturned <= 0 ? string.Empty : timesReturned == 1 ? " · returned once" : $" · returned {timesReturned} times");
 }

@@ -49,4 +49,32 @@ public class JournalQueueTests
         page.Find("#journal-filter-order").Change(false);
         Assert.Equal(["Ben", "Cai", "Ana"], Names());
     }
+
+    [Fact]
+    public void The_open_entry_shows_the_entry_it_answers_and_what_it_was_returned_with()
+    {
+        using var ctx = new BunitContext();
+        ctx.JSInterop.Mode = JSRuntimeMode.Loose;
+        ctx.Services.Options.ValidateScopes = false;
+        var config = new ConfigurationBuilder()
+            .AddInMemoryCollection(new Dictionary<string, string?> { ["ApiSettings:BaseUrl"] = "http://127.0.0.1:9/" }).Build();
+        ctx.Services.AddSingleton<IConfiguration>(config);
+        ctx.Services.AddWebHead(config);
+        var detail = new JournalReviewDetailDto
+        {
+            JournalId = 1, ClientId = 10, Client = "Ana", Author = "Kim Tane", Type = "Progress", Text = "Ana cooked pasta.",
+            Written = new DateTime(2026, 12, 11), TimesReturned = 1,
+            Thread = [new() { IsReturn = true, Round = 1, Who = "Mere", Act = "Returned", Text = "Say what she cooked." }],
+            PreviousEntry = new() { JournalId = 7, Type = "Progress", Text = "Ana cooked.", Written = new DateTime(2026, 12, 9) },
+        };
+        ctx.Services.AddSingleton(WaitingApi.With(name => name == "GetJournalReviewDetailAsync" ? Task.FromResult<JournalReviewDetailDto?>(detail) : null));
+        var queue = new JournalReviewQueueDto { ToReview = [Row(1, "Ana", 3)] };
+
+        var page = ctx.Render<JournalQueue>(p => p.Add(q => q.Queue, queue));
+
+        Assert.Contains("Ana cooked.", page.Find(".jr-prev").TextContent);
+        Assert.Equal("Returned: Say what she cooked.", page.Find(".jr-entry-why[data-k=return]").TextContent);
+        Assert.Contains("Say what she cooked.", page.Find(".ds-callout blockquote").TextContent);
+        Assert.Equal("return-note-1", page.Find("textarea.jr-note").Id);
+    }
 }

@@ -99,6 +99,33 @@ public class JournalReviewDetailDto
     public List<JournalMarkerGroupDto> MarkerGroups { get; set; } = new();
     public List<JournalThreadMoveDto> Thread { get; set; } = new();
     public List<JournalOtherEntryDto> OtherEntries { get; set; } = new();
+
+    /// <summary>The entry this one answers, when it answers one.</summary>
+    public JournalOtherEntryDto? PreviousEntry { get; set; }
+
+    /// <summary>When it was written: <see cref="Written"/>.</summary>
+    [System.Text.Json.Serialization.JsonIgnore]
+    public DateTime DateTime => Written;
+
+    /// <summary>The goal it was written on: <see cref="ObjectiveId"/>.</summary>
+    [System.Text.Json.Serialization.JsonIgnore]
+    public int? GoalId => ObjectiveId;
+
+    /// <summary>Its photos: <see cref="PhotoIds"/>.</summary>
+    [System.Text.Json.Serialization.JsonIgnore]
+    public List<int> Photos => PhotoIds;
+
+    /// <summary>The client's other entries: <see cref="OtherEntries"/>.</summary>
+    [System.Text.Json.Serialization.JsonIgnore]
+    public List<JournalOtherEntryDto> Others => OtherEntries;
+
+    /// <summary>What the latest return said, from the thread; null when it was never returned with a note.</summary>
+    [System.Text.Json.Serialization.JsonIgnore]
+    public string? ReturnNote => Thread.LastOrDefault(m => m.IsReturn && !string.IsNullOrWhiteSpace(m.Text))?.Text;
+
+    /// <summary>The rounds the thread has gone through; null before it has any.</summary>
+    [System.Text.Json.Serialization.JsonIgnore]
+    public int? Walked => Thread.Count == 0 ? null : Thread.Max(m => m.Round);
 }
 
 /// <summary>
@@ -160,6 +187,16 @@ public class JournalOtherEntryDto
     public string Author { get; set; } = string.Empty;
     public string Text { get; set; } = string.Empty;
     public List<int> PhotoIds { get; set; } = new();
+
+    /// <summary>Who approved it.</summary>
+    public string Manager { get; set; } = string.Empty;
+
+    /// <summary>The signals it carries, by key.</summary>
+    public List<string> SignalKeys { get; set; } = new();
+
+    /// <summary>When it was written: <see cref="Written"/>.</summary>
+    [System.Text.Json.Serialization.JsonIgnore]
+    public DateTime DateTime => Written;
 }
 
 /// <summary>
