@@ -137,6 +137,17 @@ public static class JournalQueueView
         _ => "Awaiting review",
     };
 
+    /// <summary>A tab's heading: <see cref="TabLabel"/>.</summary>
+    public static string Heading(this JournalQueueTab tab) => TabLabel(tab);
+
+    /// <summary>What a tab holds, as the words after "Nothing in".</summary>
+    public static string Subject(this JournalQueueTab tab) => tab switch
+    {
+        JournalQueueTab.Returned => "the returned entries",
+        JournalQueueTab.Approved => "what you approved",
+        _ => "the entries awaiting review",
+    };
+
     /// The label for the current date range and the number of entries shown.
     public static string Caption(DateTime? from, DateTime? to, DateTime today, int shown)
         => (from is { } f ? DatePickRules.QuickName(f, to ?? today, today) ?? "Your dates" : "Every date")
