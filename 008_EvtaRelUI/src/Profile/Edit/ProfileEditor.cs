@@ -120,6 +120,150 @@ public sealed partial class ProfileEditor
                 Ending(Raldalio.Client.Profile.ConsentRules.EndWord(consent.Kind), $"withdrawconsent:{consent.Id}");
         }
 
+        // The checks the form-built save (BuildConsentByForm) makes stand before this save too: a
+        // kind is picked, photos and video say what they may be used for, and where the rows for
+        // who gave it are shown, a person or an organisation is named.
+        _refuse = () =>
+        {
+            if (kind.Selected is null) return "Choose the kind of consent.";
+            if (Raldalio.Client.Profile.ConsentRules.CanPublish(kind.Selected) && use.Selected is null)
+                return "Choose what it may be used for.";
+            if (Raldalio.Client.Profile.ConsentRules.HasGiverDetail(kind.Selected)
+                && name.Blank is null && organisation.Blank is null)
+                return "Give the person's name, or the organisation's.";
+            return null;
+        };
+
+        _commit = async () =>
+        {
+            // A partly typed date is not parsed. Such a date, or an empty one, is saved as today.
+            string entered = given.Value;
+            System.DateTime? when = Raldalio.Client.Common.FormDates.IsComplete(entered)
+                ? Raldalio.Client.Common.FormDates.Parse(entered) : (System.DateTime?)null;
+
+            // An id of 0 is sent when creating.
+            var dto = new Raldalio.Application.DTOs.Consents.ClientConsentDto
+            {
+                Id = consent?.Id ?? 0,
+                Kind = Raldalio.Client.Profile.ConsentRules.KindOf(kind.Selected),
+                MediaUse = Raldalio.Client.Profile.ConsentRules.MediaUseOf(use.Selected),
+
+                Name = name.Value, Relationship = relationship.Value, Organisation = organisation.Value,
+                GivenOn = when ?? NzClock.Now.Date, Note = note.Value,
+            };
+
+            // A failure is returned as a message for the form, and a null return means the save
+            // succeeded.
+            try
+            {
+                await rnb.SaveClientConsentAsync(user.Id, dto);
+            }
+            catch (System.Exception ex)
+            {
+                return Raldalio.Client.Messaging.WebErrors.MessageOf(ex, "The consent could not be saved.");
+            }
+            return null;
+        };
+        return true;
+    }
+
+    /// <summary>
+    /// Another build of the consent form, saving through <see cref="ConsentForm"/> (ProfileEditor.26.cs),
+    /// which refuses a day that does not read. <see cref="BuildConsent"/> is the one opened, with its
+    /// other checks joined.
+    /// </summary>
+    bool BuildConsentByForm(Raldalio.Application.DTOs.Users.UserDetailDto user,
+        Raldalio.Application.DTOs.Consents.ClientConsentDto consent)
+    {
+        // False means no form is built: the user may not edit records, or consents have not been
+        // set yet.
+        if (!CanEditRecords || _consents == null) return false;
+
+        string first = TaxiFirst(user);
+        bool creating = consent == null;
+
+        var kind = new SelectField(
+            label: "Kind",
+            options: Raldalio.Client.Profile.ConsentRules.Kinds
+                .Select(Raldalio.Client.Profile.ConsentRules.KindLabel).ToList(),
+            selected: consent == null ? null : Raldalio.Client.Profile.ConsentRules.KindLabel(consent.Kind),
+            required: true,
+            note: null) { AsSegments = true };
+
+        var use = new SelectField(
+            label: "Used for",
+            options: Raldalio.Client.Profile.ConsentRules.MediaUses
+                .Select(Raldalio.Client.Profile.ConsentRules.MediaUseLabel).ToList(),
+            selected: consent?.MediaUse == null ? null
+                : Raldalio.Client.Profile.ConsentRules.MediaUseLabel(consent.MediaUse.Value),
+            required: true, note: null);
+
+        // Who the consent is for, when it is consent from someone else. Empty
+        // for the client's own, which is most of them.
+        var name = new TextField("Name", consent?.Name, false, null,
+            $"The person. Leave it empty where it is an organisation.");
+        var relationship = new TextField("Relationship", consent?.Relationship, false, null,
+            $"To {first}, such as Mother or Advocate.");
+        var organisation = new TextField("Organisation", consent?.Organisation, false, null,
+            "Optional, or the organisation alone.");
+
+        var given = new DateField("Given on", consent?.GivenOn ?? NzClock.Now.Date, true,
+            $"The day it was given, or recorded.");
+
+        var note = new AreaField("Note", consent?.Note, "Optional. Anything it does not cover, word for word.") { Verbatim = true };
+
+        // The item list is rebuilt from scratch so that a second build does not stack rows onto
+        // the first.
+        Items.Clear();
+        if (creating)
+            Items.Add(new FieldRow(kind));
+        else
+            Items.Add(new FieldRow(
+                new LockedField("Kind", Raldalio.Client.Profile.ConsentRules.KindLabel(consent.Kind),
+                    Raldalio.Client.Profile.ConsentRules.KindHint(consent.Kind, first))));
+
+        // These conditions read kind.Selected on each render, so choosing a kind shows or hides
+        // its rows without a rebuild. For an existing consent the kind picker is never added, so
+        // these rows depend on what kind.Selected holds.
+        Items.Add(new FieldRow(use) { When = () => Raldalio.Client.Profile.ConsentRules.CanPublish(kind.Selected) });
+        Items.Add(new FieldRow(name, relationship)
+                { When = () => Raldalio.Client.Profile.ConsentRules.HasGiverDetail(kind.Selected) });
+        Items.Add(new FieldRow(organisation)
+                { When = () => Raldalio.Client.Profile.ConsentRules.HasGiverDetail(kind.Selected) });
+        Items.Add(new FieldRow(given) { When = () => Raldalio.Client.Profile.ConsentRules.GivenRelevant(kind.Selected) });
+        Items.Add(new FieldRow(note) { When = () => Raldalio.Client.Profile.ConsentRules.NoteRelevant(kind.Selected) });
+
+        if (consent != null)
+        {
+            var settled = consent;
+            Items.Add(new GroupHead("On the record"));
+            Items.Add(new FieldRow(new LockedField("Recorded by", settled.RecordedByName ?? "Not recorded")));
+            string badge = Raldalio.Client.Profile.ConsentRules.WithdrawnBadge(settled);
+            if (badge != null)
+                Items.Add(new FieldRow(new LockedField(
+                    settled.Kind == Raldalio.Core.Entities.Tenant.Consents.ConsentKind.Restriction ? "Ended" : "Withdrawn",
+                    settled.WithdrawnByName != null ? $"{badge} by {settled.WithdrawnByName}" : badge)));
+        }
+
+        WireFields();
+        if (creating)
+        {
+            MarkAdd(true);
+            SetHead("Consent", $"What {first} has agreed to, or who must not be told about them.");
+        }
+        else
+        {
+            // An end action is offered only while the consent has no withdrawal date. The action
+            // key carries the consent id.
+            SetHead(Raldalio.Client.Profile.ConsentRules.Title(consent),
+                Raldalio.Client.Profile.ConsentRules.Meta(consent));
+
+            // A consent that has already been settled is a record of a
+            // decision taken, and is not withdrawn twice.
+            if (!consent.WithdrawnOn.HasValue)
+                Ending(Raldalio.Client.Profile.ConsentRules.EndWord(consent.Kind), $"withdrawconsent:{consent.Id}");
+        }
+
         // The save reads the live fields when it runs.
         _commit = new ConsentForm
         {
