@@ -230,6 +230,10 @@ public static class FundingTextReads
 
     public static string Or(this string? value) => FundingText.Or(value);
 
+    /// <summary>The value, or <paramref name="otherwise"/> where it is blank.</summary>
+    public static string Or(this string? value, string otherwise) =>
+        string.IsNullOrWhiteSpace(value) ? otherwise : value.Trim();
+
     /// <summary>A date put into words by <paramref name="words"/>, or null where there is none.</summary>
     public static string? Map(this DateTime? date, Func<DateTime, string> words) => date is { } d ? words(d) : null;
 

@@ -69,6 +69,10 @@ public class PaymentArrangementDto
     /// Archived records cannot be claimed against, as CanBeClaimed shows.
     /// </summary>
     public bool IsArchived { get; set; }
+
+    /// <summary>Whether a partner organisation manages this arrangement, and with it the usual
+    /// funding purposes of the client's payees.</summary>
+    public bool ManagedByPartner { get; set; }
     public DateTime DateCreated { get; set; }
 
     // Payee display names, already resolved so clients don't resolve them.

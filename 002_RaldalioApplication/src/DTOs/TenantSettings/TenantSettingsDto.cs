@@ -80,6 +80,10 @@ public class TenantSettingsDto
     /// <summary>Whether a team's name defaults to its leader's.</summary>
     public bool DefaultTeamNamesToLeader { get; set; }
 
+    /// <summary>The words an administration invoice's number carries, which a claim's invoice
+    /// number is read against.</summary>
+    public List<string> AdministrationInvoiceHints { get; set; } = [];
+
     /// <summary>When these settings last changed. Null on a tenant that has never had them saved.</summary>
     public DateTime? UpdatedAt { get; set; }
 }

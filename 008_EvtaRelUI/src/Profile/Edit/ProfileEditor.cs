@@ -309,6 +309,8 @@ public sealed partial class ProfileEditor
             isNew = isNew, readOnly = readOnly, left = left, today = today, pid = claim?.PaymentInformationId,
         };
 
+        _openClaim = form;
+
         MarkAdd(isNew);
         if (isNew) SaveLabel = "Add this claim";
 
@@ -438,6 +440,38 @@ public sealed partial class ProfileEditor
         // saved.
         if (!readOnly)
         {
+            bool? seeded = null;
+            // _payments is read only once the fields are wired. Until then seeded stays null, and
+            // null does not suppress the question; only true does.
+            _afterWire.Add(() => seeded = _payments.Any(p => p.ManagedByPartner));
+            var answered = new HashSet<int>();
+            bool? saidDefault = null;
+
+            Items.Add(new AskLine(
+                () => seeded == true
+                    ? null
+                    : WarmPair(default, default) is { Label: { } warm, Value: { } payeeId, Purpose: { } asked }
+                        ? $"Use {warm} as {_queueRow?.ForLine}'s usual funding purpose for {lineLabel}?"
+                        : null,
+                "Yes, make it the default", PrimaryNo,
+                async () =>
+                {
+                    // WarmPair is re-read at the moment of answering rather than captured. The
+                    // default is therefore set for whatever pair is current then, and nothing is
+                    // saved if none is.
+                    if (WarmPair(default, default) is { Value: { } payeeId, Purpose: { } asked })
+                        await tenant.Partner.SetArrangementDefaultAsync(payeeId, asked, true);
+                },
+                no: () => { }));
+
+            Items.Add(new LiveNote(() => WarmPair(payee.Value, purpose.Selected) is { } warm && saidDefault != warm.Payee
+                ? $"From now on it asks for {payee.Value} on {lineLabel}, for {purpose.Selected.Or($"no funding purpose at all (it has asked for {WarmPair(default, default)!.Label} until now)")}. " +
+                  $"{_queueRow?.ForLine} is not asked, on any other line."
+                : null));
+
+            // The built form's offer stays beside it: the purpose is filled from the payee's
+            // default, and a payee with no default yet is offered one (WarmPair leaves that
+            // payee to it).
             var offer = new DefaultPurposeOffer { answered = new HashSet<int>(), form = form };
             _afterWire.Add(offer.ParseFundingPurposeControl);
             Items.Add(new AskLine(() => offer.Prompt(), "Yes, make it the default", PrimaryNo, offer.DoAsync, offer.Decline));
@@ -481,8 +515,8 @@ public sealed partial class ProfileEditor
         var deducted = new DerivedField(
             "Amount to be deducted from funding",
             () => amount.TryParse(out decimal n)
-                ? Raldalio.Client.Funding.FundingText.Cents(Raldalio.Core.Funding.ClaimRules.ExcludingGst(
-                    n, !(claim?.GstUnsplit ?? false)))
+                ? Raldalio.Client.Funding.FundingText.Cents(Raldalio.Client.Funding.FundingCalc.Shown(
+                    n, guessExcludesGst: true, claim?.GstUnsplit ?? false))
                 : "", null, true);
 
         // This stays empty when the amount does not parse, or when an existing claim keeps GST
@@ -490,7 +524,7 @@ public sealed partial class ProfileEditor
         var gstPortion = new DerivedField(
             "GST portion",
             () => amount.TryParse(out decimal n) && claim is null or { GstUnsplit: false }
-                ? Raldalio.Client.Funding.FundingText.Cents(Raldalio.Core.Funding.ClaimRules.Gst(n, true))
+                ? Raldalio.Client.Funding.FundingText.Cents(Raldalio.Client.Funding.FundingCalc.GstPortionOf(n))
                 : "", null, true);
 
         Items.Add(new GroupHead("Amount"));
@@ -565,6 +599,13 @@ public sealed partial class ProfileEditor
         // Only a new claim is warned, since an invoice number that matches the administration
         // hints changes which pot it pays from.
         if (isNew)
+            Items.Add(new LiveNote(() => reference.TryParse(out string r)
+                && Raldalio.Client.Funding.FundingCalc.NamesAnAdministrationInvoice(r, tenant.AdminFee.ReferenceHints)
+                    ? "This invoice number names an administration invoice, so it reads as one and pays " +
+                       "out of that pot, not the service pot it is dated into. Check the number is right."
+                    : null, () => "bad"));
+        // The built form's reading of the number against the people it could name stays too.
+        if (isNew)
             Items.Add(new LiveNote(form.ReferenceFinding, () => "bad"));
 
         var invoices = AddFilesItem(claim?.Id, ClaimEntity, ClaimInvoiceCategory, Raldalio.Core.Funding.ClaimRules.FileTypes, "Invoices",
@@ -630,6 +671,40 @@ public sealed partial class ProfileEditor
         WrapAgencySheetChecks();
         _commit = form.DoSaveAsync;
         return true;
+    }
+
+    /// <summary>The claim form open now (its cup), which <see cref="WarmPair"/> reads.</summary>
+    cup _openClaim;
+
+    /// <summary>The organisation's terms and calls the claim form reads; it is drawn again once
+    /// they are in.</summary>
+    Raldalio.Client.Funding.TenantApi tenant => _tenant ??= new(rnb, () => Changed?.Invoke());
+    Raldalio.Client.Funding.TenantApi _tenant;
+
+    /// <summary>
+    /// A payee and a funding purpose the usual-purpose question is about: Label names the purpose,
+    /// Value is the payee's arrangement, Purpose the purpose, and Payee whether a payee is named.
+    /// </summary>
+    sealed record WarmPairing(string Label, int? Value, Raldalio.Core.Enums.FundingPurpose? Purpose, bool Payee);
+
+    /// <summary>
+    /// The payee and the funding purpose named by their labels on the open claim form (the ones
+    /// picked, where a label is not given), when that purpose would change the payee's usual one.
+    /// Null while no payee is named, where the purpose already is the usual one, and for a payee
+    /// with no usual purpose yet, whom the offer to make one (DefaultPurposeOffer) asks about.
+    /// </summary>
+    WarmPairing WarmPair(string payeeLabel, string purposeLabel)
+    {
+        if (_openClaim is not { payees: { } payees, purposes: { } purposes } form) return null;
+        int at = payeeLabel is null ? form.payee.SelectedIndex : form.payee.Options.ToList().IndexOf(payeeLabel);
+        if (at < 0 || at >= payees.Count) return null;
+        var paidTo = payees[at];
+        if (paidTo.FundingPurpose == Raldalio.Core.Enums.FundingPurpose.None) return null;
+        int which = purposeLabel is null ? form.purpose.SelectedIndex : form.purpose.Options.ToList().IndexOf(purposeLabel);
+        Raldalio.Core.Enums.FundingPurpose? purpose = which >= 0 && which < purposes.Count ? purposes[which] : null;
+        if (purpose == paidTo.FundingPurpose) return null;
+        return new WarmPairing(purpose is { } named ? Raldalio.Application.DTOs.Services.FundingPurposeText.Label(named) : null,
+            paidTo.Id, purpose, true);
     }
 
     static string Handled(string name, System.DateTime when) =>
