@@ -14,7 +14,10 @@ using EvtaRel.UI.Services;
 namespace EvtaRel.UI.Profile.Edit;
 
 /// <summary>
-/// Another copy of the claim form: BuildClaimForm of ProfileEditor.cs, whose checks and save go through the claim's cup (ProfileEditor.24.cs), is the one built.
+/// The first commit's claim form, whole: BuildClaimForm of ProfileEditor.cs, whose checks and save go through the claim's cup (ProfileEditor.24.cs), is the one built.
+/// Its consent save, usual-funding-purpose question, administration-invoice note and derived figures stand there again; its split-hold note
+/// and same-invoice note do not yet (FundingSplit, FundingSheetState, FundingCalc.ClaimShares, tenant.Funding, ServiceClaimListDto.OwnAmount and
+/// SameInvoiceFinding.EnteredBy stand under no name).
 /// </summary>
 public sealed partial class ProfileEditor
 {
