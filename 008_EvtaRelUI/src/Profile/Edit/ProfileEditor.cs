@@ -160,6 +160,8 @@ public sealed partial class ProfileEditor
             }
             catch (System.Exception ex)
             {
+                // A rule the host refused with is put to an administrator, as the form-built save does.
+                if (ex is Raldalio.Client.ApiException { ErrorCode: "SERVICE_RULE" }) return Refused(ex);
                 return Raldalio.Client.Messaging.WebErrors.MessageOf(ex, "The consent could not be saved.");
             }
             return null;
