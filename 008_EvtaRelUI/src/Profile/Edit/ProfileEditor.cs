@@ -120,6 +120,152 @@ public sealed partial class ProfileEditor
                 Ending(Raldalio.Client.Profile.ConsentRules.EndWord(consent.Kind), $"withdrawconsent:{consent.Id}");
         }
 
+        // The checks the form-built save (BuildConsentByForm) makes stand before this save too: a
+        // kind is picked, photos and video say what they may be used for, and where the rows for
+        // who gave it are shown, a person or an organisation is named.
+        _refuse = () =>
+        {
+            if (kind.Selected is null) return "Choose the kind of consent.";
+            if (Raldalio.Client.Profile.ConsentRules.CanPublish(kind.Selected) && use.Selected is null)
+                return "Choose what it may be used for.";
+            if (Raldalio.Client.Profile.ConsentRules.HasGiverDetail(kind.Selected)
+                && name.Blank is null && organisation.Blank is null)
+                return "Give the person's name, or the organisation's.";
+            return null;
+        };
+
+        _commit = async () =>
+        {
+            // A partly typed date is not parsed. Such a date, or an empty one, is saved as today.
+            string entered = given.Value;
+            System.DateTime? when = Raldalio.Client.Common.FormDates.IsComplete(entered)
+                ? Raldalio.Client.Common.FormDates.Parse(entered) : (System.DateTime?)null;
+
+            // An id of 0 is sent when creating.
+            var dto = new Raldalio.Application.DTOs.Consents.ClientConsentDto
+            {
+                Id = consent?.Id ?? 0,
+                Kind = Raldalio.Client.Profile.ConsentRules.KindOf(kind.Selected),
+                MediaUse = Raldalio.Client.Profile.ConsentRules.MediaUseOf(use.Selected),
+
+                Name = name.Value, Relationship = relationship.Value, Organisation = organisation.Value,
+                GivenOn = when ?? NzClock.Now.Date, Note = note.Value,
+            };
+
+            // A failure is returned as a message for the form, and a null return means the save
+            // succeeded.
+            try
+            {
+                await rnb.SaveClientConsentAsync(user.Id, dto);
+            }
+            catch (System.Exception ex)
+            {
+                // A rule the host refused with is put to an administrator, as the form-built save does.
+                if (ex is Raldalio.Client.ApiException { ErrorCode: "SERVICE_RULE" }) return Refused(ex);
+                return Raldalio.Client.Messaging.WebErrors.MessageOf(ex, "The consent could not be saved.");
+            }
+            return null;
+        };
+        return true;
+    }
+
+    /// <summary>
+    /// Another build of the consent form, saving through <see cref="ConsentForm"/> (ProfileEditor.26.cs),
+    /// which refuses a day that does not read. <see cref="BuildConsent"/> is the one opened, with its
+    /// other checks joined.
+    /// </summary>
+    bool BuildConsentByForm(Raldalio.Application.DTOs.Users.UserDetailDto user,
+        Raldalio.Application.DTOs.Consents.ClientConsentDto consent)
+    {
+        // False means no form is built: the user may not edit records, or consents have not been
+        // set yet.
+        if (!CanEditRecords || _consents == null) return false;
+
+        string first = TaxiFirst(user);
+        bool creating = consent == null;
+
+        var kind = new SelectField(
+            label: "Kind",
+            options: Raldalio.Client.Profile.ConsentRules.Kinds
+                .Select(Raldalio.Client.Profile.ConsentRules.KindLabel).ToList(),
+            selected: consent == null ? null : Raldalio.Client.Profile.ConsentRules.KindLabel(consent.Kind),
+            required: true,
+            note: null) { AsSegments = true };
+
+        var use = new SelectField(
+            label: "Used for",
+            options: Raldalio.Client.Profile.ConsentRules.MediaUses
+                .Select(Raldalio.Client.Profile.ConsentRules.MediaUseLabel).ToList(),
+            selected: consent?.MediaUse == null ? null
+                : Raldalio.Client.Profile.ConsentRules.MediaUseLabel(consent.MediaUse.Value),
+            required: true, note: null);
+
+        // Who the consent is for, when it is consent from someone else. Empty
+        // for the client's own, which is most of them.
+        var name = new TextField("Name", consent?.Name, false, null,
+            $"The person. Leave it empty where it is an organisation.");
+        var relationship = new TextField("Relationship", consent?.Relationship, false, null,
+            $"To {first}, such as Mother or Advocate.");
+        var organisation = new TextField("Organisation", consent?.Organisation, false, null,
+            "Optional, or the organisation alone.");
+
+        var given = new DateField("Given on", consent?.GivenOn ?? NzClock.Now.Date, true,
+            $"The day it was given, or recorded.");
+
+        var note = new AreaField("Note", consent?.Note, "Optional. Anything it does not cover, word for word.") { Verbatim = true };
+
+        // The item list is rebuilt from scratch so that a second build does not stack rows onto
+        // the first.
+        Items.Clear();
+        if (creating)
+            Items.Add(new FieldRow(kind));
+        else
+            Items.Add(new FieldRow(
+                new LockedField("Kind", Raldalio.Client.Profile.ConsentRules.KindLabel(consent.Kind),
+                    Raldalio.Client.Profile.ConsentRules.KindHint(consent.Kind, first))));
+
+        // These conditions read kind.Selected on each render, so choosing a kind shows or hides
+        // its rows without a rebuild. For an existing consent the kind picker is never added, so
+        // these rows depend on what kind.Selected holds.
+        Items.Add(new FieldRow(use) { When = () => Raldalio.Client.Profile.ConsentRules.CanPublish(kind.Selected) });
+        Items.Add(new FieldRow(name, relationship)
+                { When = () => Raldalio.Client.Profile.ConsentRules.HasGiverDetail(kind.Selected) });
+        Items.Add(new FieldRow(organisation)
+                { When = () => Raldalio.Client.Profile.ConsentRules.HasGiverDetail(kind.Selected) });
+        Items.Add(new FieldRow(given) { When = () => Raldalio.Client.Profile.ConsentRules.GivenRelevant(kind.Selected) });
+        Items.Add(new FieldRow(note) { When = () => Raldalio.Client.Profile.ConsentRules.NoteRelevant(kind.Selected) });
+
+        if (consent != null)
+        {
+            var settled = consent;
+            Items.Add(new GroupHead("On the record"));
+            Items.Add(new FieldRow(new LockedField("Recorded by", settled.RecordedByName ?? "Not recorded")));
+            string badge = Raldalio.Client.Profile.ConsentRules.WithdrawnBadge(settled);
+            if (badge != null)
+                Items.Add(new FieldRow(new LockedField(
+                    settled.Kind == Raldalio.Core.Entities.Tenant.Consents.ConsentKind.Restriction ? "Ended" : "Withdrawn",
+                    settled.WithdrawnByName != null ? $"{badge} by {settled.WithdrawnByName}" : badge)));
+        }
+
+        WireFields();
+        if (creating)
+        {
+            MarkAdd(true);
+            SetHead("Consent", $"What {first} has agreed to, or who must not be told about them.");
+        }
+        else
+        {
+            // An end action is offered only while the consent has no withdrawal date. The action
+            // key carries the consent id.
+            SetHead(Raldalio.Client.Profile.ConsentRules.Title(consent),
+                Raldalio.Client.Profile.ConsentRules.Meta(consent));
+
+            // A consent that has already been settled is a record of a
+            // decision taken, and is not withdrawn twice.
+            if (!consent.WithdrawnOn.HasValue)
+                Ending(Raldalio.Client.Profile.ConsentRules.EndWord(consent.Kind), $"withdrawconsent:{consent.Id}");
+        }
+
         // The save reads the live fields when it runs.
         _commit = new ConsentForm
         {
@@ -164,6 +310,8 @@ public sealed partial class ProfileEditor
             arjs = this, documentId = documentId, doc = doc, claim = claim, line = line, lineLabel = lineLabel,
             isNew = isNew, readOnly = readOnly, left = left, today = today, pid = claim?.PaymentInformationId,
         };
+
+        _openClaim = form;
 
         MarkAdd(isNew);
         if (isNew) SaveLabel = "Add this claim";
@@ -294,6 +442,38 @@ public sealed partial class ProfileEditor
         // saved.
         if (!readOnly)
         {
+            bool? seeded = null;
+            // _payments is read only once the fields are wired. Until then seeded stays null, and
+            // null does not suppress the question; only true does.
+            _afterWire.Add(() => seeded = _payments.Any(p => p.ManagedByPartner));
+            var answered = new HashSet<int>();
+            bool? saidDefault = null;
+
+            Items.Add(new AskLine(
+                () => seeded == true
+                    ? null
+                    : WarmPair(default, default) is { Label: { } warm, Value: { } payeeId, Purpose: { } asked }
+                        ? $"Use {warm} as {_queueRow?.ForLine}'s usual funding purpose for {lineLabel}?"
+                        : null,
+                "Yes, make it the default", PrimaryNo,
+                async () =>
+                {
+                    // WarmPair is re-read at the moment of answering rather than captured. The
+                    // default is therefore set for whatever pair is current then, and nothing is
+                    // saved if none is.
+                    if (WarmPair(default, default) is { Value: { } payeeId, Purpose: { } asked })
+                        await tenant.Partner.SetArrangementDefaultAsync(payeeId, asked, true);
+                },
+                no: () => { }));
+
+            Items.Add(new LiveNote(() => WarmPair(payee.Value, purpose.Selected) is { } warm && saidDefault != warm.Payee
+                ? $"From now on it asks for {payee.Value} on {lineLabel}, for {purpose.Selected.Or($"no funding purpose at all (it has asked for {WarmPair(default, default)!.Label} until now)")}. " +
+                  $"{_queueRow?.ForLine} is not asked, on any other line."
+                : null));
+
+            // The built form's offer stays beside it: the purpose is filled from the payee's
+            // default, and a payee with no default yet is offered one (WarmPair leaves that
+            // payee to it).
             var offer = new DefaultPurposeOffer { answered = new HashSet<int>(), form = form };
             _afterWire.Add(offer.ParseFundingPurposeControl);
             Items.Add(new AskLine(() => offer.Prompt(), "Yes, make it the default", PrimaryNo, offer.DoAsync, offer.Decline));
@@ -337,8 +517,8 @@ public sealed partial class ProfileEditor
         var deducted = new DerivedField(
             "Amount to be deducted from funding",
             () => amount.TryParse(out decimal n)
-                ? Raldalio.Client.Funding.FundingText.Cents(Raldalio.Core.Funding.ClaimRules.ExcludingGst(
-                    n, !(claim?.GstUnsplit ?? false)))
+                ? Raldalio.Client.Funding.FundingText.Cents(Raldalio.Client.Funding.FundingCalc.Shown(
+                    n, guessExcludesGst: true, claim?.GstUnsplit ?? false))
                 : "", null, true);
 
         // This stays empty when the amount does not parse, or when an existing claim keeps GST
@@ -346,7 +526,7 @@ public sealed partial class ProfileEditor
         var gstPortion = new DerivedField(
             "GST portion",
             () => amount.TryParse(out decimal n) && claim is null or { GstUnsplit: false }
-                ? Raldalio.Client.Funding.FundingText.Cents(Raldalio.Core.Funding.ClaimRules.Gst(n, true))
+                ? Raldalio.Client.Funding.FundingText.Cents(Raldalio.Client.Funding.FundingCalc.GstPortionOf(n))
                 : "", null, true);
 
         Items.Add(new GroupHead("Amount"));
@@ -421,6 +601,13 @@ public sealed partial class ProfileEditor
         // Only a new claim is warned, since an invoice number that matches the administration
         // hints changes which pot it pays from.
         if (isNew)
+            Items.Add(new LiveNote(() => reference.TryParse(out string r)
+                && Raldalio.Client.Funding.FundingCalc.NamesAnAdministrationInvoice(r, tenant.AdminFee.ReferenceHints)
+                    ? "This invoice number names an administration invoice, so it reads as one and pays " +
+                       "out of that pot, not the service pot it is dated into. Check the number is right."
+                    : null, () => "bad"));
+        // The built form's reading of the number against the people it could name stays too.
+        if (isNew)
             Items.Add(new LiveNote(form.ReferenceFinding, () => "bad"));
 
         var invoices = AddFilesItem(claim?.Id, ClaimEntity, ClaimInvoiceCategory, Raldalio.Core.Funding.ClaimRules.FileTypes, "Invoices",
@@ -486,6 +673,40 @@ public sealed partial class ProfileEditor
         WrapAgencySheetChecks();
         _commit = form.DoSaveAsync;
         return true;
+    }
+
+    /// <summary>The claim form open now (its cup), which <see cref="WarmPair"/> reads.</summary>
+    cup _openClaim;
+
+    /// <summary>The organisation's terms and calls the claim form reads; it is drawn again once
+    /// they are in.</summary>
+    Raldalio.Client.Funding.TenantApi tenant => _tenant ??= new(rnb, () => Changed?.Invoke());
+    Raldalio.Client.Funding.TenantApi _tenant;
+
+    /// <summary>
+    /// A payee and a funding purpose the usual-purpose question is about: Label names the purpose,
+    /// Value is the payee's arrangement, Purpose the purpose, and Payee whether a payee is named.
+    /// </summary>
+    sealed record WarmPairing(string Label, int? Value, Raldalio.Core.Enums.FundingPurpose? Purpose, bool Payee);
+
+    /// <summary>
+    /// The payee and the funding purpose named by their labels on the open claim form (the ones
+    /// picked, where a label is not given), when that purpose would change the payee's usual one.
+    /// Null while no payee is named, where the purpose already is the usual one, and for a payee
+    /// with no usual purpose yet, whom the offer to make one (DefaultPurposeOffer) asks about.
+    /// </summary>
+    WarmPairing WarmPair(string payeeLabel, string purposeLabel)
+    {
+        if (_openClaim is not { payees: { } payees, purposes: { } purposes } form) return null;
+        int at = payeeLabel is null ? form.payee.SelectedIndex : form.payee.Options.ToList().IndexOf(payeeLabel);
+        if (at < 0 || at >= payees.Count) return null;
+        var paidTo = payees[at];
+        if (paidTo.FundingPurpose == Raldalio.Core.Enums.FundingPurpose.None) return null;
+        int which = purposeLabel is null ? form.purpose.SelectedIndex : form.purpose.Options.ToList().IndexOf(purposeLabel);
+        Raldalio.Core.Enums.FundingPurpose? purpose = which >= 0 && which < purposes.Count ? purposes[which] : null;
+        if (purpose == paidTo.FundingPurpose) return null;
+        return new WarmPairing(purpose is { } named ? Raldalio.Application.DTOs.Services.FundingPurposeText.Label(named) : null,
+            paidTo.Id, purpose, true);
     }
 
     static string Handled(string name, System.DateTime when) =>
