@@ -385,6 +385,9 @@ public partial class CachedRaldalioApiClient : IRaldalioApiClient
     public Task ArchiveTaxiAccountAsync(int clientId, int accountId)
         => _innerClient.ArchiveTaxiAccountAsync(clientId, accountId);
 
+    public Task UpdateTaxiAccountCardsAsync(int clientId, int accountId, List<TaxiVoucherCardRequest> cards)
+        => _innerClient.UpdateTaxiAccountCardsAsync(clientId, accountId, cards);
+
     public Task<int> AddTaxiBookingAsync(int clientId, SaveTaxiBookingRequest booking)
         => _innerClient.AddTaxiBookingAsync(clientId, booking);
 

@@ -767,6 +767,7 @@ public interface IRaldalioApiClient
     Task<TaxiAccountDto> AddTaxiAccountAsync(int clientId, SaveTaxiAccountRequest account);
     Task<TaxiAccountDto> UpdateTaxiAccountAsync(int clientId, int accountId, SaveTaxiAccountRequest account);
     Task ArchiveTaxiAccountAsync(int clientId, int accountId);
+    Task UpdateTaxiAccountCardsAsync(int clientId, int accountId, List<TaxiVoucherCardRequest> cards);
     Task<int> AddTaxiBookingAsync(int clientId, SaveTaxiBookingRequest booking);
     Task UpdateTaxiBookingAsync(int clientId, int bookingId, SaveTaxiBookingRequest booking);
     Task CancelTaxiBookingAsync(int clientId, int bookingId, CancelTaxiBookingRequest cancel);

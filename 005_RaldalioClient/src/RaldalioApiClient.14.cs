@@ -188,6 +188,18 @@ public partial class RaldalioApiClient
 	}
 
 	/// <summary>
+	/// Archives the voucher cards taken off the account, each in the state it left in.
+	/// </summary>
+	public async Task UpdateTaxiAccountCardsAsync(int clientId, int accountId, List<TaxiVoucherCardRequest> cards)
+	{
+		var request = CreateAuthenticatedRequest(
+			HttpMethod.Put, $"api/clients/{clientId}/taxis/accounts/{accountId}/cards");
+		request.Content = JsonContent.Create(cards);
+		var response = await _httpClient.SendAsync(request);
+		await ValidateApiResponseAsync(response, "Failed to archive the taxi account's cards");
+	}
+
+	/// <summary>
 	/// Returns the new booking's id as unwrapped from the server's envelope.
 	/// </summary>
 	public async Task<int> AddTaxiBookingAsync(int clientId, SaveTaxiBookingRequest booking)

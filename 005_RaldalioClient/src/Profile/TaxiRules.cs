@@ -107,6 +107,13 @@ public static class TaxiRules
         ("Handed back", TaxiVoucherCardState.Returned),
     ];
 
+    /// <summary>
+    /// The state a card taken off an account is archived in: one still in use has been handed
+    /// back; a lost, cancelled or handed-back card keeps its own.
+    /// </summary>
+    public static TaxiVoucherCardState Card(TaxiVoucherCardState state) =>
+        state == TaxiVoucherCardState.InUse ? TaxiVoucherCardState.Returned : state;
+
     public static string CardStateLabel(TaxiVoucherCardState state) =>
         CardStates.FirstOrDefault(s => s.State == state).Label ?? "In use";
 

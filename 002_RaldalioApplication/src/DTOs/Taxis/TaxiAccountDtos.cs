@@ -37,6 +37,9 @@ public class TaxiAccountDto
     /// </summary>
     public bool IsPrimary { get; set; }
 
+    /// <summary>Whether the account has been archived; an archived account no longer counts beside the others.</summary>
+    public bool IsArchived { get; set; }
+
     /// <summary>The voucher cards the account has been given.</summary>
     public List<TaxiVoucherCardDto> Cards { get; set; } = new();
 }
@@ -48,6 +51,18 @@ public class TaxiVoucherCardDto
     /// <summary>
     /// StateDate records when the card reached this State and may be null.
     /// </summary>
+    public Core.Enums.TaxiVoucherCardState State { get; set; }
+    public DateTime? StateDate { get; set; }
+}
+
+/// <summary>
+/// A voucher card taken off an account, sent to be archived with the company it was on.
+/// </summary>
+public class TaxiVoucherCardRequest
+{
+    public int? CompanyId { get; set; }
+    public string CompanyName { get; set; } = string.Empty;
+    public string CardNumber { get; set; } = string.Empty;
     public Core.Enums.TaxiVoucherCardState State { get; set; }
     public DateTime? StateDate { get; set; }
 }

@@ -150,7 +150,7 @@ public sealed partial class ProfileEditor
         if (!CanChangeTaxiAccounts || _taxis == null) return false;
         bool adding = account == null;
         var first = TaxiFirst(user);
-        var offered = _taxiCompanies.Where(c => c.IsActive).ToList();
+        var offered = _taxiCompanies.Where(c => !c.IsArchived).ToList();
         var names = offered.Select(c => c.Name).ToList();
         // An archived company drops out of the offered list, but the account's own company is put
         // back at the top so editing an old account still shows what it is on.
@@ -176,7 +176,7 @@ public sealed partial class ProfileEditor
         var budget = new TextField("Budget", account?.Budget?.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture), false, null, "Optional. The amount agreed for taxis on this account.",
             text => TaxiRules.ReadBudget(text).Refusal);
         var note = new AreaField("Notes", account?.Note, "Kept word for word: the van or the driver " + first + " needs, who to ring.") { Verbatim = true };
-        int others = _taxis.Accounts.Count(a => a.Id != account?.Id);
+        int others = _taxis.Accounts.Count(a => !a.IsArchived && a.Id != account?.Id);
         var primary = new ToggleField("Primary account", account?.IsPrimary ?? false, TaxiRules.PrimaryHint(first));
         var cards = account?.Cards.Select(MakeTaxiCard).ToList() ?? new();
         // There is always at least one card row, so a new account, or one with no cards, still has
@@ -199,6 +199,22 @@ public sealed partial class ProfileEditor
 
         _commit = async () =>
         {
+            // Archive the cards the worker took out.
+            if (account != null)
+            {
+                // Cards taken out of the form are sent first as archived, before the account
+                // itself is saved; if that fails the account is not saved at all.
+                var archive = RemovedTaxiCards(account).Select(c =>
+                {
+                    // Every archived card is sent with the first offered company's id and name, or
+                    // the account's company name when none is offered.
+                    var detail = offered.FirstOrDefault();
+                    return new TaxiVoucherCardRequest { CompanyId = detail?.Id, CompanyName = detail?.Name ?? account.CompanyName, CardNumber = c.CardNumber, State = TaxiRules.Card(c.State), StateDate = c.Since };
+                }).ToList();
+                if (archive.Count > 0)
+                    try { await rnb.UpdateTaxiAccountCardsAsync(user.Id, account.Id, archive); }
+                    catch (Exception ex) { return Refused(ex); }
+            }
             // The request carries the account's whole card list, so a card taken out of the form is
             // not sent and leaves the account with the save.
             try
@@ -217,6 +233,10 @@ public sealed partial class ProfileEditor
         TaxiCompanyDto? TypedCompany() => SettingUp() && newName.Blank is { } typed
             ? offered.FirstOrDefault(o => string.Equals(o.Name.Trim(), typed, StringComparison.OrdinalIgnoreCase)) : null;
         bool TypedCompanyIsKnown() => TypedCompany() is not null;
+        // The account's saved cards whose number no longer stands on the form.
+        IEnumerable<(string CardNumber, TaxiVoucherCardState State, DateTime? Since)> RemovedTaxiCards(TaxiAccountDto saved) =>
+            saved.Cards.Where(c => !cards.Any(k => string.Equals(k.Number.Blank, c.CardNumber.Trim(), StringComparison.Ordinal)))
+                .Select(c => (c.CardNumber, c.State, c.StateDate));
 
         // The form laid out again: the company and what it says (a new company's own fields while one
         // is set up), the account's reference, budget and notes, the primary switch beside other

@@ -9,94 +9,10 @@ using Raldalio.Core.Time;
 namespace EvtaRel.UI.Profile.Edit;
 
 /// <summary>
-/// Another copy of the taxi account and booking forms: BuildTaxiAccount and BuildTaxiBooking of ProfileEditor.17.cs are the ones built.
+/// Another copy of the taxi booking form: BuildTaxiBooking of ProfileEditor.17.cs is the one built.
 /// </summary>
 public sealed partial class ProfileEditor
 {
-    private bool BuildTaxiAccount(UserDetailDto user, TaxiAccountDto? account)
-    {
-        // False tells the caller there is no form to show: either the worker may not change
-        // accounts or the taxi details are not loaded.
-        if (!CanChangeTaxiAccounts || _taxis == null) return false;
-        bool adding = account == null;
-        var first = TaxiFirst(user);
-        var offered = _taxiCompanies.Where(c => !c.IsArchived).ToList();
-        var names = offered.Select(c => c.Name).ToList();
-        // An archived company drops out of the offered list, but the account's own company is put
-        // back at the top so editing an old account still shows what it is on.
-        if (account != null && !names.Contains(account.CompanyName)) names.Insert(0, account.CompanyName);
-        // Setting up a new company is offered only when adding; an existing account keeps its
-        // company.
-        if (adding) names.Add("Set up a new company…");
-        var company = new SelectField("Company", names, account?.CompanyName, true, null, adding ? "From People › Taxi companies, or set one up here." : "From People › Taxi companies.");
-        var summary = new GlossField("From the company", company, c =>
-        {
-            // The summary follows the current pick, but only for companies still offered; an
-            // archived company or the new-company choice shows no summary.
-            var detail = offered.FirstOrDefault(o => o.Name == c);
-            return detail == null ? null : TaxiCompanySummary(detail.Phone, detail.Email, detail.AccountNumber, detail.BookingNotes);
-        }, "Follows what you pick above", "Changed in People › Taxi companies");
-        var newName = new TextField("Company name");
-        var newPhone = new TextField("Company phone");
-        var newEmail = new TextField("Company email", null, false, null, "Optional", ReadsAsEmail);
-        var newAccount = new TextField("Our account number", null, false, null, "The account the company charges us under. Every client on it shares it.");
-        var reference = new TextField("Reference", account?.Reference, true, null, "What the company charges against for " + first + ", such as the cost centre.");
-        // The budget is written with two places in the invariant culture so it reads back the same
-        // through the form's own check whatever the machine's culture.
-        var budget = new TextField("Budget", account?.Budget?.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture), false, null, "Optional. The amount agreed for taxis on this account.",
-            text => TaxiRules.ReadBudget(text).error);
-        var note = new AreaField("Notes", account?.Note, "Kept word for word: the van or the driver " + first + " needs, who to ring.") { Verbatim = true };
-        int others = _taxis.Accounts.Count(a => !a.IsArchived && a.Id != account?.Id);
-        var primary = new ToggleField("Primary account", account?.IsPrimary ?? false, TaxiRules.PrimaryHint(first));
-        var cards = account?.Cards.Select(MakeTaxiCard).ToList() ?? new();
-        // There is always at least one card row, so a new account, or one with no cards, still has
-        // somewhere to type a card number.
-        if (cards.Count == 0) cards.Add(MakeTaxiCard(null));
-        RedrawCards();
-        if (adding)
-        {
-            MarkAdd(true);
-            SetHead("Taxi account", "How taxis are charged for " + first + " with one company.", "A company set up here joins People › Taxi companies, for every client.");
-            // While adding, a typed company that turns out to be one already known is called out,
-            // because the save starts from that company and not the one typed.
-            _addStatus = () => TypedCompanyIsKnown() ? "Starting from " + company.Text + " rather than the one you typed." : null;
-        }
-        else
-        {
-            SetHead(account!.CompanyName, TaxiRules.AccountLabel(account), null);
-            Ending("Archive", $"archivetaxiaccount:{account.Id}");
-        }
-
-        _commit = async () =>
-        {
-            // Archive the cards the worker took out.
-            if (account != null)
-            {
-                // Cards taken out of the form are sent first as archived, before the account
-                // itself is saved; if that fails the account is not saved at all.
-                var archive = RemovedTaxiCards(account).Select(c =>
-                {
-                    // Every archived card is sent with the first offered company's id and name, or
-                    // the account's company name when none is offered.
-                    var detail = offered.FirstOrDefault();
-                    return new TaxiVoucherCardRequest { CompanyId = detail?.Id, CompanyName = detail?.Name ?? account.CompanyName, CardNumber = c.CardNumber, State = TaxiRules.Card(c.State), StateDate = c.Since };
-                }).ToList();
-                if (archive.Count > 0)
-                    try { await rnb.UpdateTaxiAccountCardsAsync(user.Id, account.Id, archive); }
-                    catch (Exception ex) { return Refused(ex); }
-            }
-            try
-            {
-                // The same request shape serves both adding and changing; only the call differs.
-                if (adding) await rnb.CreateTaxiAccountAsync(user.Id, TaxiAccountRequest());
-                else await rnb.UpdateTaxiAccountAsync(user.Id, account!.Id, TaxiAccountRequest());
-            }
-            catch (Exception ex) { return Refused(ex); }
-            return null;
-        };
-        return true;
-    }
-
     private bool BuildTaxiBooking(UserDetailDto user, TaxiBookingDto? booking)
     {
         if (!CanChangeTaxiBookings || _taxis == null) return false;
