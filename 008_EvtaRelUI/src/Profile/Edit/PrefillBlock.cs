@@ -57,6 +57,12 @@ public sealed class PrefillBlock : EditItem
 
     /// <summary>Opens a file picker, answering the chosen file's name.</summary>
     public Func<Task<string>>? OpenFile { get; init; }
+    /// <summary>The file whose reading waits on the carer's answer - <c>null</c> when none waits.</summary>
+    public string? PendingFile => AwaitingAnswer ? FileName : null;
+    /// <summary>Opens the file the block holds, from what its form keeps of it.</summary>
+    public Func<Task<string?>>? Opener { get; init; }
+    /// <summary>Opens the file the block holds, answering why it could not, or <c>null</c>.</summary>
+    public Task<string?> OpenAsync() => Opener?.Invoke() ?? Task.FromResult<string?>(null);
 
     /// <summary>The tone the summary is shown in - "bad", "warn" or <c>null</c> for none.</summary>
     public string? Tone

@@ -462,7 +462,7 @@ public sealed partial class ProfileEditor
             // Block the save until the confirmation is read.
             _addStatus = () =>
             {
-                if (_prefill is { AwaitingAnswer: true })
+                if (_prefill?.PendingFile != null)
                     return "Read the company's confirmation before saving, so it is not filed without the booking and the booking goes in without the file.";
                 // An index past the saved accounts means the pick is a label with no saved account
                 // behind it, such as an old booking's company.
@@ -475,7 +475,8 @@ public sealed partial class ProfileEditor
             var prefill = new PrefillBlock(true, "Drop the company's confirmation of a standing booking, the email printed to PDF. The days, dates, times, places and account fill in below, and the file is kept with the booking.",
                 null, "Start from the company's confirmation")
             {
-                OpenFile = async () => await form.OpenConfirmationAsync()
+                Opener = form.OpenConfirmationAsync,
+                OpenFile = () => _prefill?.OpenAsync() ?? Task.FromResult<string?>(null)
             };
             _prefill = prefill;
             // The confirmation block goes first, above every other field.
