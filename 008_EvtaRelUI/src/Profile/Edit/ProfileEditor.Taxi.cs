@@ -9,7 +9,8 @@ using Raldalio.Core.Time;
 namespace EvtaRel.UI.Profile.Edit;
 
 /// <summary>
-/// Another copy of the taxi booking form: BuildTaxiBooking of ProfileEditor.17.cs is the one built.
+/// Another copy of the taxi booking form: BuildTaxiBooking of ProfileEditor.17.cs is the one built. Its reading of the
+/// company's confirmation and its standing-booking save are kept here whole until what they call is written.
 /// </summary>
 public sealed partial class ProfileEditor
 {
