@@ -22,6 +22,8 @@ public class PaymentArrangementDto
     public int ContractorId { get; set; }
     /// <summary>Why: the contractor's name, carried so lists that haven't resolved their contractors still have one for this person.</summary>
     public string? OwnName { get; set; }
+    /// <summary>The contractor record the payee is linked to; null while it is linked to none.</summary>
+    public int? PayeeContractorId => ContractorId > 0 ? ContractorId : null;
     /// <summary>Why: how many other people this payee is paid through, so the screen says a shared record shared rather than looking like a record holding no other information.</summary>
     public int SharedWithClientCount { get; set; }
 
@@ -29,6 +31,12 @@ public class PaymentArrangementDto
     /// The Pay To Me case; the payee fields below are used by the other arrangement.
     /// </summary>
     public bool IsSelfReimbursement { get; set; }
+
+    /// <summary>
+    /// Why: the payee's own details are held on this record rather than on a payee record of their
+    /// own, so editing it edits them too.
+    /// </summary>
+    public bool IsEmbedded { get; set; }
 
     /// <summary>
     /// Payee contact and bank fields below may be overridden for this person, as ContractorId says.

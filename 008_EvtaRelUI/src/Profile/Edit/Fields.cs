@@ -16,7 +16,12 @@ namespace EvtaRel.UI.Profile.Edit;
 public sealed class BankAccountField : EditField
 {
     public BankAccountField(string label, string? value = null, bool required = false)
-        : base(label, required) => Value = value ?? string.Empty;
+        : base(label, required) => _initial = Value = value ?? string.Empty;
+
+    private readonly string _initial;
+
+    /// <summary>Whether the number differs from the one the field opened with.</summary>
+    public bool Changed => Value.Trim() != _initial.Trim();
 
     private bool _padded;
     private int _dropped;
@@ -226,8 +231,8 @@ public sealed class SelectField : EditField
 {
     public SelectField(string label, IReadOnlyList<string> options, string? selected = null, bool required = false,
         string? tag = null, string? hint = null, bool half = false, string? note = null, bool modeGated = false,
-        bool searchable = false, bool horizontal = false, string? placeholder = null)
-        : base(label, required, tag, hint ?? note)
+        bool searchable = false, bool horizontal = false, string? placeholder = null, string? help = null)
+        : base(label, required, tag, hint ?? note ?? help)
     {
         Half = half;
         Options = options;

@@ -39,6 +39,14 @@ public sealed class PayeeLookupField : EditItem {
         CanCreate = true;
     }
 
+    /// <summary>Over a search that gives back the list the client's payee search does.</summary>
+    public PayeeLookupField(
+        Func<string, Task<List<DTOSearch>>> search,
+        int clientId,
+        string clientName,
+        Func<int, Task<DTOSearch?>>? fetch = null
+    ) : this((Func<string, Task<IReadOnlyList<DTOSearch>>>)(async query => await search(query)), clientId, clientName, fetch) { }
+
     public string Label => "Payee";
 
     /// <summary>
@@ -64,6 +72,27 @@ public sealed class PayeeLookupField : EditItem {
     public bool Answered { get; private set; }
 
     public DTOSearch? Picked { get; private set; }
+
+    /// <summary>The existing payee picked, as <see cref="Picked"/>.</summary>
+    public DTOSearch? Selected => Picked;
+
+    /// <summary>The existing record the payee is linked to, as <see cref="Picked"/>.</summary>
+    public DTOSearch? Linked => Picked;
+
+    /// <summary>The contractor of the existing payee used, null unless one is.</summary>
+    public int? ExistingId => Mode == PayeeMode.Match ? Picked?.ContractorId : null;
+
+    /// <summary>Whether the existing payee used is a contractor in person, null unless one is used.</summary>
+    public bool? MatchesContractor => Mode == PayeeMode.Match ? FoundIsPerson : null;
+
+    /// <summary>
+    /// The type of account a payee from the lookup is paid into: a bureau's own, any other payee's
+    /// a contractor account; null for the client themself and while nothing is chosen.
+    /// </summary>
+    public Raldalio.Core.Enums.PaymentInformationType? Type => Mode switch {
+        PayeeMode.Self or PayeeMode.Searching => null,
+        _ => Route == PayeeRoute.PayrollBureau ? Raldalio.Core.Enums.PaymentInformationType.PayrollBureau : Raldalio.Core.Enums.PaymentInformationType.ContractorFacilitated
+    };
 
     /// <summary>Whether this register is given up to a person in hand — refused where there is none.</summary>
     public bool CanCreate { get; init; }

@@ -6,4 +6,6 @@ public enum PayeeMode
     Match,
     New,
     Self,
+    /// <summary>An existing payee is used: <see cref="Match"/>.</summary>
+    Existing = Match,
 }

@@ -30,20 +30,39 @@ public sealed partial class ProfileEditor
 
         // The form's state, which the checks, the save and the lookup's callbacks read again.
         var scope = new PaymentFormScope { editor = this, user = user, record = record, isNew = isNew, today = today, clientName = clientName };
+        // The lookup's callbacks and the restart go through the scope, which holds the form's state.
+        void LookupChanged() => scope.NotifyChanged();
+        void OpenPayment(int contractorId) => scope.OpenExisting(contractorId);
+        // Opening the add form again marks it edited when a route was seeded.
+        void OpenAdd() => scope.StartAdding(_payeeRouteSeed);
         PayeeLookupField lookup = null;
         if (isNew)
         {
-            lookup = new PayeeLookupField(scope.SearchPayeesAsync, _serviceClientId, clientName,
+            lookup = new PayeeLookupField(term => rnb.SearchPayeesAsync(_serviceClientId, term), _serviceClientId, clientName,
                 CanManageFunding ? id => rnb.GetPayeeAsync(_serviceClientId, id) : null)
             {
                 CanCreate = CanAddContractors,
-                Changed = scope.NotifyChanged,
-                OpenExisting = scope.OpenExisting,
-                BringBack = CanManageFunding ? id => scope.BringBackAsync(id) : null,
+                Changed = () => LookupChanged(),
+                OpenExisting = id => OpenPayment(id),
+                BringBack = CanManageFunding ? id => rnb.ReinstateFundingPayeeAsync(id) : null,
                 ModeChanged = Edited,
-                // Restart keeps the seed and opens the add form again, from the start.
-                Restart = scope.StartAdding,
+                Restart = seed =>
+                {
+                    // Restart keeps the seed, clears every row and resets the form, then opens the
+                    // add form again. The rows must be cleared first or OpenAdd would add a second
+                    // set beside the old one.
+                    _payeeRouteSeed = seed;
+                    Items.Clear();
+                    GroupCount = 0;
+                    FormKind = FormKinds.View;
+                    Mode = null;
+                    Err = null;
+                    OpenAdd();
+                }
             };
+            // Bringing one back also reopens it restored and shows a failure on the form, as the
+            // scope does, so the scope's way is the one used.
+            if (lookup.BringBack is not null) lookup.BringBack = scope.BringBackAsync;
             // The seed is used once and then set back to Unchosen, so the next add form opens with
             // no payee chosen.
             lookup.Seed(_payeeRouteSeed);
@@ -65,12 +84,13 @@ public sealed partial class ProfileEditor
         Func<bool> isSelf = () => route() == PayeeRoute.Reimbursement;
         Func<bool> isBureau = () => route() == PayeeRoute.PayrollBureau;
         Func<bool> isContractor = () => route() == PayeeRoute.Pays;
-        // Counts as creating when the lookup is in New mode.
-        Func<bool> creating = () => chosen() && lookup != null && mode() == PayeeMode.New;
-        Func<bool> isMatch = () => chosen() && lookup != null && mode() == PayeeMode.Match && lookup.Picked != null;
+        // Counts as creating when the lookup is in New mode, or when an embedded record is being
+        // edited without a lookup.
+        Func<bool> creating = () => chosen() && ((lookup != null && mode() == PayeeMode.New) || (record is { IsEmbedded: true } && lookup == null));
+        Func<bool> isMatch = () => chosen() && lookup != null && mode() == PayeeMode.Existing && lookup.Selected != null;
         // A payroll bureau gets a rate when it is new or already linked to a contractor record. An
         // existing bureau record with no PayeeContractorId shows no rate.
-        Func<bool> rated = () => chosen() && (!isBureau() || isNew || record.ContractorId > 0);
+        Func<bool> rated = () => chosen() && (!isBureau() || isNew || record.PayeeContractorId != null);
         Func<bool> invoiceable = () => chosen() && !isBureau();
         // Withholding applies only on the Pays route. The lookup's Pays flag decides it for a new
         // record, and the stored record's support-worker check decides it when editing. A null
@@ -85,7 +105,7 @@ public sealed partial class ProfileEditor
             SelfTypes.Select(Raldalio.Core.Funding.PaymentTypeRules.Label).ToList(),
             Raldalio.Core.Funding.PaymentTypeRules.Label(record != null && SelfTypes.Contains(record.Type) ? record.Type : PaymentInformationType.Directly),
             required: true,
-            hint: "The main account expenses paid for are reimbursed into. One per client.", modeGated: true);
+            help: "The main account expenses paid for are reimbursed into. One per client.", modeGated: true);
         var bureauType = new LockedField("Type", Raldalio.Core.Funding.PaymentTypeRules.Label(PaymentInformationType.PayrollBureau));
         var bureauPurpose = new LockedField("Type", "Payroll bureau account");
         var purposes = Enum.GetValues<FundingPurpose>().Where(p => p != FundingPurpose.NotSet).ToList();
@@ -95,13 +115,13 @@ public sealed partial class ProfileEditor
                 ? Raldalio.Application.DTOs.Services.FundingPurposeText.Label(record.FundingPurpose)
                 : null,
             required: true,
-            hint: "Prefills the purpose on a claim paid to this payee.", modeGated: false);
+            help: "Prefills the purpose on a claim paid to this payee.", modeGated: false);
         var bureauHint = new LockedField("Funding purpose",
             Raldalio.Application.DTOs.Services.FundingPurposeText.Label(FundingPurpose.BureauPaymentFee),
             "What a payroll bureau is paid for. It is the only purpose this type takes.");
         var state = new SelectField("State", new[] { "Active", "Archived" },
             record?.IsArchived == true ? "Archived" : "Active",
-            hint: "An archived payee is not offered on a new claim. Claims already paid to them stay where they are.",
+            help: "An archived payee is not offered on a new claim. Claims already paid to them stay where they are.",
             modeGated: true);
         var statusRow = new LockedField("Status", record == null ? string.Empty : PaymentStatusLine(record));
         var stateRow = new LockedField("State", record?.IsArchived == true ? "Archived" : "Active");
@@ -129,13 +149,13 @@ public sealed partial class ProfileEditor
         var ownBehalf = ViewerUserId is { } v && user.Id == v;
         var direct = new SelectField("Paid direct", new[] { "Yes", PrimaryNo },
             record == null || record.PayDirect ? "Yes" : PrimaryNo,
-            hint: Raldalio.Client.Profile.ClientFundingRules.PaidDirectHint(ownBehalf), modeGated: true);
+            help: Raldalio.Client.Profile.ClientFundingRules.PaidDirectHint(ownBehalf), modeGated: true);
         var directRead = new LockedField("Paid direct",
             Raldalio.Client.Profile.ClientFundingRules.PaidDirectRead(record == null || record.PayDirect, ownBehalf));
 
         var gstClaimed = new SelectField("GST claimed", new[] { PrimaryNo, "Yes" },
             record?.GSTRegistered == true ? "Yes" : PrimaryNo,
-            hint: "A manager asks Finance from the Review tab; they answer it there.",
+            help: "A manager asks Finance from the Review tab; they answer it there.",
             modeGated: true);
         Func<bool> showGst = () => chosen() && isContractor();
         Func<bool> showDirect = () => chosen() && !isContractor();
@@ -159,7 +179,7 @@ public sealed partial class ProfileEditor
 
         var invoiceAsReference = new SelectField("Use the invoice number as the reference", new[] { PrimaryNo, "Yes" },
             record?.UseInvoiceNumberAsReference == true ? "Yes" : PrimaryNo,
-            hint: "Yes means a claim’s Reference field is the invoice number and nothing else goes in it.",
+            help: "Yes means a claim’s Reference field is the invoice number and nothing else goes in it.",
             modeGated: false);
         Func<bool> invref = () => invoiceAsReference.Value == "Yes";
         var invrefRead = new LockedField("Reference", "Each claim's invoice number");
@@ -168,7 +188,7 @@ public sealed partial class ProfileEditor
             "You phoned them on the number already on their record and they confirmed this change. The reviewer sees it in your name.");
         // Only an existing record can have its bank account changing. A new record never asks for
         // the phone confirmation.
-        Func<bool> bankChanging = scope.BankDetailsChanged;
+        Func<bool> bankChanging = () => record != null && account.Changed;
         // Phone confirmation is asked only for a contractor or company route when the bank account
         // of an existing record is being changed.
         var asksPhone = new Func<bool>(() => route() is PayeeRoute.Contractor or PayeeRoute.Company && isNew == false && bankChanging());
@@ -199,7 +219,7 @@ public sealed partial class ProfileEditor
         var reviewRule = new SelectField("Review",
             isNew ? RecordedApproved : UntilApproved,
             record?.ReviewRule switch { ClaimReviewRule.AboveLimit => "Claims over a limit", ClaimReviewRule.NoFurtherReview when !isNew => "No further review", _ => "Every claim" },
-            hint: isNew ? Raldalio.Core.Funding.PaymentReviewRules.NewReviewRuleHint(ApprovesPayeesOnEntry) : null,
+            help: isNew ? Raldalio.Core.Funding.PaymentReviewRules.NewReviewRuleHint(ApprovesPayeesOnEntry) : null,
             modeGated: true);
         var reviewLimit = new TextField("Limit", record?.ReviewLimit is { } lim ? lim.ToString("0.##") : null,
             required: true, help: "Total per period before a claim is held for review. Splitting an invoice does not get under it.");
@@ -220,7 +240,7 @@ public sealed partial class ProfileEditor
 
         var payIrd = NeverOfflineField.From(
             new SelectField("Split payment for tax", new[] { PrimaryNo, "Yes" }, record?.PayIRD == true ? "Yes" : PrimaryNo,
-                hint: "Part of each invoice is paid to IRD on the contractor’s behalf, the rest to them.", modeGated: true),
+                help: "Part of each invoice is paid to IRD on the contractor’s behalf, the rest to them.", modeGated: true),
             typeof(PaymentArrangementDto), nameof(PaymentArrangementDto.PayIRD));
         // A zero percentage shows as empty, so the required field has to be filled again.
         var percentage = NeverOfflineField.From(
@@ -231,7 +251,7 @@ public sealed partial class ProfileEditor
             () => $"{user.FirstName} {user.LastName} — {PrintedOrNotRecorded(HolderOf(user.IRDNumber))}",
             "The contractor's IRD number — what credits the payment to them.", true);
         var irdCode = new DerivedField("IRD code",
-            scope.TaxCode,
+            () => $"INCTax-{Raldalio.Core.Funding.FinancialYear.Containing(today).Code}",
             "Income tax, and the financial year this payment falls in. It rolls over on 1 April.", true);
         // The split is shown for a bureau or a withholding contractor, and only once the tax split
         // is set to Yes.
@@ -254,17 +274,17 @@ public sealed partial class ProfileEditor
         Items.Add(new NoteLine($"{onboarding}: proof of the bank account and their first invoice, and for an independent contractor the signed support worker declaration. Later invoices go on the claim they belong to.", When: isContractor));
         var bankProof = AddFilesItem(record?.Id, PaymentEntity, "PayeeBankProof", Raldalio.Core.Funding.ClaimRules.FileTypes,
             "Bank proof", "A statement header or deposit slip showing the account name and number.",
-            "Attach proof of the bank account", when: chosen);
+            noStoredCopy: "Attach proof of the bank account", documentsOnTheRecord: false, showWhen: chosen);
         var firstInvoice = AddFilesItem(record?.Id, PaymentEntity, "PayeeFirstInvoice", Raldalio.Core.Funding.ClaimRules.FileTypes,
             "First invoice", "Their first invoice, addressed to the client.",
-            "Attach their first invoice", when: isContractor);
+            noStoredCopy: "Attach their first invoice", documentsOnTheRecord: false, showWhen: isContractor);
         var declaration = AddFilesItem(record?.Id, PaymentEntity, "PayeeDeclaration", Raldalio.Core.Funding.ClaimRules.FileTypes,
             "Support worker declaration", "The signed declaration that they are permitted to work in NZ as a contractor.",
-            "Attach the signed support worker declaration", when: withholds);
+            noStoredCopy: "Attach the signed support worker declaration", documentsOnTheRecord: false, showWhen: withholds);
         var agreements = AddFilesItem(record?.Id, PaymentEntity, PaymentAgreementCategory, Raldalio.Core.Funding.ClaimRules.FileTypes,
             isNew ? "Agreements and other documents" : "Files",
             "Nothing attached. The agreement with this payee for this client goes here.",
-            "Attach an agreement or other document", when: isContractor);
+            noStoredCopy: "Attach an agreement or other document", documentsOnTheRecord: false, showWhen: isContractor, stored: true);
         // Without funding rights, stored files are kept and cannot be removed here.
         foreach (var f in new[] { bankProof, firstInvoice, declaration, agreements })
         {
@@ -272,17 +292,22 @@ public sealed partial class ProfileEditor
         }
 
         // Prefill applies only to a new payee that is linked to an existing record.
-        Func<bool> prefilled = () => chosen() && lookup is { Mode: PayeeMode.New, Picked: not null };
+        Func<bool> prefilled = () => chosen() && lookup is { Mode: PayeeMode.New, Linked: not null };
         var submitNote = new AreaField("Note to the reviewer", record?.SubmitNote,
             help: "Printed on the review as written — why this payee, what the first claim is for.");
         Func<bool> saysWhy = () => documentsOnTheRecord() && prefilled();
         Items.Add(new GroupHead("For the review", When: saysWhy));
         Items.Add(new FieldRow(submitNote, When: saysWhy));
-        Func<string> companyName = () => chosen() ? scope.PayeeName() : null;
-        Func<string> irdOfRecord = () => chosen() ? scope.PayeeIrdPrint() : null;
-        Func<string> phone = () => chosen() ? scope.PayeeMobile() : null;
-        Func<string> email = () => chosen() ? scope.PayeeEmail() : null;
-        Func<string> policeCheck = () => chosen() ? scope.PayeePoliceCheck() : null;
+        string LinkedName() => scope.PayeeName();
+        string LinkedIrd() => scope.PayeeIrdPrint();
+        string LinkedPhone() => scope.PayeeMobile();
+        string LinkedEmail() => scope.PayeeEmail();
+        string LinkedPoliceCheckText() => scope.PayeePoliceCheck();
+        Func<string> companyName = () => chosen() ? LinkedName() : null;
+        Func<string> irdOfRecord = () => chosen() ? LinkedIrd() : null;
+        Func<string> phone = () => chosen() ? LinkedPhone() : null;
+        Func<string> email = () => chosen() ? LinkedEmail() : null;
+        Func<string> policeCheck = () => chosen() ? LinkedPoliceCheckText() : null;
         Func<bool> prefillShown = () => chosen() && prefilled();
         Items.Add(new GroupHead("From their own record", When: prefillShown));
         Items.Add(new FieldRow(new DerivedField("Company or name", companyName), When: prefillShown));
@@ -295,9 +320,17 @@ public sealed partial class ProfileEditor
             AddPayeePrefillBlock(new PayeeForm(lookup, party, accountName, account), prefillShown);
         }
 
-        Func<int?> payeeId = scope.PayeeId;
-        Func<PaymentInformationType> chosenType = scope.ChosenType;
-        Func<bool> anotherDefault = scope.HasOtherDefault;
+        Func<int?> payeeId = () => lookup?.ExistingId;
+        Func<PaymentInformationType> chosenType = () => lookup?.Type ?? (SelfTypes.Contains(record?.Type ?? PaymentInformationType.NotSet) ? record.Type : PaymentInformationType.Directly);
+
+        // `is A or B` binds before `&&`, so this checks the route is contractor or company and
+        // then the other conditions.
+        bool addingAnotherEmployee() => chosen() && isNew && route() is PayeeRoute.Contractor or PayeeRoute.Company && lookup?.MatchesContractor is true;
+        Func<bool> anotherDefault = addingAnotherEmployee;
+        _addStatus = () => AddStatus(record);
+
+        // What the form lays down before saving.
+        string AddStatus(PaymentArrangementDto _) => scope.SaveLine();
 
         (scope.lookup, scope.chosen, scope.route, scope.mode, scope.isSelf, scope.isBureau, scope.isContractor, scope.creating)
             = (lookup, chosen, route, mode, isSelf, isBureau, isContractor, creating);
@@ -311,9 +344,10 @@ public sealed partial class ProfileEditor
             = (phoned, bankChanging, asksPhone, reviewRule, reviewLimit, reviewPeriod, setsReview, overLimit);
         (scope.payIrd, scope.percentage, scope.splitting, scope.attachNow, scope.bankProof, scope.firstInvoice, scope.declaration, scope.submitNote)
             = (payIrd, percentage, splitting, attachNow, bankProof, firstInvoice, declaration, submitNote);
-        (scope.payeeId, scope.chosenType, scope.anotherDefault) = (payeeId, chosenType, anotherDefault);
+        // The scope's save and checks read the payee it sends and the default account it would
+        // demote, which for an existing record come from the stored one.
+        (scope.payeeId, scope.chosenType, scope.anotherDefault) = (scope.PayeeId, scope.ChosenType, scope.HasOtherDefault);
 
-        _addStatus = scope.SaveLine;
         _refuse = scope.Refusal;
         // Can be pressed again after a failure: the payee is added once, and a later press goes
         // straight on to the attachments.
@@ -321,6 +355,33 @@ public sealed partial class ProfileEditor
         _moneyCheck = scope.BankCheck;
         return true;
     }
+
+    /// <summary>What the form is open as; a restarted payment form goes back to viewing before it opens again.</summary>
+    private enum FormKinds { View }
+
+    private FormKinds FormKind { get; set; }
+
+    /// <summary>How many repeated groups the form has drawn; a restarted form has none.</summary>
+    private int GroupCount { get; set; }
+
+    /// <summary>The mode the form was last put in; a restarted form has none.</summary>
+    private string? Mode { get; set; }
+
+    /// <summary>The form's failure line, as <see cref="Failure"/>.</summary>
+    private string? Err { get => Failure; set => Failure = value; }
+
+    /// <summary>A files field for <paramref name="parent"/>, with the add button's words in <paramref name="noStoredCopy"/>.</summary>
+    private FilesField AddFilesItem(int? parent, string entity, string category, IReadOnlyList<string>? types, string heading, string? emptyText, string noStoredCopy)
+        => AddFilesItem(parent, entity, category, allowedTypes: types, heading: heading, emptyText: emptyText, addLabel: noStoredCopy);
+
+    /// <summary>
+    /// A files field shown while <paramref name="showWhen"/> holds. With <paramref name="stored"/> it also takes the stored
+    /// files no other field keeps. Files that are not <paramref name="documentsOnTheRecord"/> are held on the record this
+    /// field belongs to, which is how a files field holds them.
+    /// </summary>
+    private FilesField AddFilesItem(int? parent, string entity, string category, IReadOnlyList<string>? types, string heading, string? emptyText,
+        Func<bool>? showWhen, string noStoredCopy, bool documentsOnTheRecord, bool stored = false)
+        => AddFilesItem(parent, entity, category, allowedTypes: types, heading: heading, emptyText: emptyText, addLabel: noStoredCopy, when: showWhen, catchAll: stored);
 
     /// <summary>
     /// An empty or null printed form shows as "Not recorded".
@@ -418,7 +479,7 @@ public sealed partial class ProfileEditor
 
         SetHead(row.Name, UploadedLine(row));
 
-        var files = AddFilesItem(user.Id, "User", row.Source.Category, null,
+        var files = AddFilesItem(parent: user.Id, "User", row.Source.Category, null,
             "File", "This file is no longer on the record.", "Attach a file");
         // Restricted to this one file in its own category, and nothing can be attached here.
         files.OnlyCategories = [row.Source.Category];
@@ -441,7 +502,7 @@ public sealed partial class ProfileEditor
         SetHead("Add document", DocumentsOnStaff ? "A file held against this person." : "A file held against this person, not against a service or a service authorisation.", "PDF, Word, OpenDocument, spreadsheet and image files.");
         // Starts with no parent, so files are only held as pending until the commit uploads them
         // against the user.
-        var files = AddFilesItem(null, "User", "General", PersonDocumentTypes, "Attached", "Nothing attached yet.", "Attach a file");
+        var files = AddFilesItem(null, "User", "General", types: PersonDocumentTypes, "Attached", "Nothing attached yet.", "Attach a file");
         _commit = async () =>
         {
             // An empty add is refused instead of saving nothing.

@@ -3,21 +3,20 @@ using Raldalio.Application.DTOs.Notifications;
 using Raldalio.Application.DTOs.Services;
 using Raldalio.Application.DTOs.Users;
 using Raldalio.Client;
-using Raldalio.Client.Documents;
 using Raldalio.Client.Funding;
 using Raldalio.Client.Profile;
-using Raldalio.Client.Support;
 using Raldalio.Core.Enums;
-using Raldalio.Core.Support;
 
 namespace EvtaRel.UI.Profile.Edit;
 
 /// <summary>
-/// Another copy of the payment information form: BuildPaymentForm of ProfileEditor.11.cs, which refuses, saves and checks the bank through PaymentFormScope (ProfileEditor.28.cs, .29.cs), is the one built.
+/// Another copy of the payment information form, built from PaymentFormScope (ProfileEditor.28.cs, .29.cs): it
+/// refuses, saves and checks the bank through the scope. BuildPaymentForm of ProfileEditor.11.cs, the first commit's,
+/// is the one opened, with the scope's rules joined into it.
 /// </summary>
 public sealed partial class ProfileEditor
 {
-    private bool BuildPaymentForm(UserDetailDto user, PaymentArrangementDto record)
+    private bool BuildPaymentFormByScope(UserDetailDto user, PaymentArrangementDto record)
     {
         // Without a service client there is nothing to pay against, so the form is not built and
         // the caller gets false.
@@ -33,30 +32,21 @@ public sealed partial class ProfileEditor
         }
         SetHead("Payment information", isNew ? "How one payee is paid for this client." : $"{record.Name} · {record.PurposeDisplay}");
 
+        // The form's state, which the checks, the save and the lookup's callbacks read again.
+        var scope = new PaymentFormScope { editor = this, user = user, record = record, isNew = isNew, today = today, clientName = clientName };
         PayeeLookupField lookup = null;
         if (isNew)
         {
-            lookup = new PayeeLookupField(term => rnb.SearchPayeesAsync(_serviceClientId, term), _serviceClientId, clientName,
-                CanManageFunding ? id => rnb.FindPayeeAsync(id) : null)
+            lookup = new PayeeLookupField(scope.SearchPayeesAsync, _serviceClientId, clientName,
+                CanManageFunding ? id => rnb.GetPayeeAsync(_serviceClientId, id) : null)
             {
                 CanCreate = CanAddContractors,
-                Changed = () => LookupChanged(),
-                OpenExisting = id => OpenPayment(id),
-                BringBack = CanManageFunding ? id => rnb.ReinstateFundingPayeeAsync(id) : null,
+                Changed = scope.NotifyChanged,
+                OpenExisting = scope.OpenExisting,
+                BringBack = CanManageFunding ? id => scope.BringBackAsync(id) : null,
                 ModeChanged = Edited,
-                Restart = seed =>
-                {
-                    // Restart keeps the seed, clears every row and resets the form, then opens the
-                    // add form again. The rows must be cleared first or OpenAdd would add a second
-                    // set beside the old one.
-                    _payeeRouteSeed = seed;
-                    Items.Clear();
-                    GroupCount = 0;
-                    FormKind = FormKinds.View;
-                    Mode = null;
-                    Err = null;
-                    OpenAdd();
-                }
+                // Restart keeps the seed and opens the add form again, from the start.
+                Restart = scope.StartAdding,
             };
             // The seed is used once and then set back to Unchosen, so the next add form opens with
             // no payee chosen.
@@ -79,18 +69,17 @@ public sealed partial class ProfileEditor
         Func<bool> isSelf = () => route() == PayeeRoute.Reimbursement;
         Func<bool> isBureau = () => route() == PayeeRoute.PayrollBureau;
         Func<bool> isContractor = () => route() == PayeeRoute.Pays;
-        // Counts as creating when the lookup is in New mode, or when an embedded record is being
-        // edited without a lookup.
-        Func<bool> creating = () => chosen() && ((lookup != null && mode() == PayeeMode.New) || (record is { IsEmbedded: true } && lookup == null));
-        Func<bool> isMatch = () => chosen() && lookup != null && mode() == PayeeMode.Existing && lookup.Selected != null;
+        // Counts as creating when the lookup is in New mode.
+        Func<bool> creating = () => chosen() && lookup != null && mode() == PayeeMode.New;
+        Func<bool> isMatch = () => chosen() && lookup != null && mode() == PayeeMode.Match && lookup.Picked != null;
         // A payroll bureau gets a rate when it is new or already linked to a contractor record. An
         // existing bureau record with no PayeeContractorId shows no rate.
-        Func<bool> rated = () => chosen() && (!isBureau() || isNew || record.PayeeContractorId != null);
+        Func<bool> rated = () => chosen() && (!isBureau() || isNew || record.ContractorId > 0);
         Func<bool> invoiceable = () => chosen() && !isBureau();
         // Withholding applies only on the Pays route. The lookup's Pays flag decides it for a new
         // record, and the stored record's support-worker check decides it when editing. A null
         // from either counts as false.
-        Func<bool> withholds = () => route() == PayeeRoute.Pays && (lookup?.Pays ?? record?.Gender.IsSupportWorker()) == true;
+        Func<bool> withholds = () => route() == PayeeRoute.Pays && (lookup is not null ? lookup.FoundIsPerson == true : record?.PayeeKind == PayeeKind.Person);
 
         var party = isNew ? NewPartyFields(lookup, creating) : null;
 
@@ -100,7 +89,7 @@ public sealed partial class ProfileEditor
             SelfTypes.Select(Raldalio.Core.Funding.PaymentTypeRules.Label).ToList(),
             Raldalio.Core.Funding.PaymentTypeRules.Label(record != null && SelfTypes.Contains(record.Type) ? record.Type : PaymentInformationType.Directly),
             required: true,
-            help: "The main account expenses paid for are reimbursed into. One per client.", modeGated: true);
+            hint: "The main account expenses paid for are reimbursed into. One per client.", modeGated: true);
         var bureauType = new LockedField("Type", Raldalio.Core.Funding.PaymentTypeRules.Label(PaymentInformationType.PayrollBureau));
         var bureauPurpose = new LockedField("Type", "Payroll bureau account");
         var purposes = Enum.GetValues<FundingPurpose>().Where(p => p != FundingPurpose.NotSet).ToList();
@@ -110,13 +99,13 @@ public sealed partial class ProfileEditor
                 ? Raldalio.Application.DTOs.Services.FundingPurposeText.Label(record.FundingPurpose)
                 : null,
             required: true,
-            help: "Prefills the purpose on a claim paid to this payee.", modeGated: false);
+            hint: "Prefills the purpose on a claim paid to this payee.", modeGated: false);
         var bureauHint = new LockedField("Funding purpose",
             Raldalio.Application.DTOs.Services.FundingPurposeText.Label(FundingPurpose.BureauPaymentFee),
             "What a payroll bureau is paid for. It is the only purpose this type takes.");
         var state = new SelectField("State", new[] { "Active", "Archived" },
             record?.IsArchived == true ? "Archived" : "Active",
-            help: "An archived payee is not offered on a new claim. Claims already paid to them stay where they are.",
+            hint: "An archived payee is not offered on a new claim. Claims already paid to them stay where they are.",
             modeGated: true);
         var statusRow = new LockedField("Status", record == null ? string.Empty : PaymentStatusLine(record));
         var stateRow = new LockedField("State", record?.IsArchived == true ? "Archived" : "Active");
@@ -144,13 +133,13 @@ public sealed partial class ProfileEditor
         var ownBehalf = ViewerUserId is { } v && user.Id == v;
         var direct = new SelectField("Paid direct", new[] { "Yes", PrimaryNo },
             record == null || record.PayDirect ? "Yes" : PrimaryNo,
-            help: Raldalio.Client.Profile.ClientFundingRules.PaidDirectHint(ownBehalf), modeGated: true);
+            hint: Raldalio.Client.Profile.ClientFundingRules.PaidDirectHint(ownBehalf), modeGated: true);
         var directRead = new LockedField("Paid direct",
             Raldalio.Client.Profile.ClientFundingRules.PaidDirectRead(record == null || record.PayDirect, ownBehalf));
 
         var gstClaimed = new SelectField("GST claimed", new[] { PrimaryNo, "Yes" },
             record?.GSTRegistered == true ? "Yes" : PrimaryNo,
-            help: "A manager asks Finance from the Review tab; they answer it there.",
+            hint: "A manager asks Finance from the Review tab; they answer it there.",
             modeGated: true);
         Func<bool> showGst = () => chosen() && isContractor();
         Func<bool> showDirect = () => chosen() && !isContractor();
@@ -174,7 +163,7 @@ public sealed partial class ProfileEditor
 
         var invoiceAsReference = new SelectField("Use the invoice number as the reference", new[] { PrimaryNo, "Yes" },
             record?.UseInvoiceNumberAsReference == true ? "Yes" : PrimaryNo,
-            help: "Yes means a claim’s Reference field is the invoice number and nothing else goes in it.",
+            hint: "Yes means a claim’s Reference field is the invoice number and nothing else goes in it.",
             modeGated: false);
         Func<bool> invref = () => invoiceAsReference.Value == "Yes";
         var invrefRead = new LockedField("Reference", "Each claim's invoice number");
@@ -183,7 +172,7 @@ public sealed partial class ProfileEditor
             "You phoned them on the number already on their record and they confirmed this change. The reviewer sees it in your name.");
         // Only an existing record can have its bank account changing. A new record never asks for
         // the phone confirmation.
-        Func<bool> bankChanging = () => record != null && account.Changed;
+        Func<bool> bankChanging = scope.BankDetailsChanged;
         // Phone confirmation is asked only for a contractor or company route when the bank account
         // of an existing record is being changed.
         var asksPhone = new Func<bool>(() => route() is PayeeRoute.Contractor or PayeeRoute.Company && isNew == false && bankChanging());
@@ -214,7 +203,7 @@ public sealed partial class ProfileEditor
         var reviewRule = new SelectField("Review",
             isNew ? RecordedApproved : UntilApproved,
             record?.ReviewRule switch { ClaimReviewRule.AboveLimit => "Claims over a limit", ClaimReviewRule.NoFurtherReview when !isNew => "No further review", _ => "Every claim" },
-            help: isNew ? Raldalio.Core.Funding.PaymentReviewRules.NewReviewRuleHint(ApprovesPayeesOnEntry) : null,
+            hint: isNew ? Raldalio.Core.Funding.PaymentReviewRules.NewReviewRuleHint(ApprovesPayeesOnEntry) : null,
             modeGated: true);
         var reviewLimit = new TextField("Limit", record?.ReviewLimit is { } lim ? lim.ToString("0.##") : null,
             required: true, help: "Total per period before a claim is held for review. Splitting an invoice does not get under it.");
@@ -235,7 +224,7 @@ public sealed partial class ProfileEditor
 
         var payIrd = NeverOfflineField.From(
             new SelectField("Split payment for tax", new[] { PrimaryNo, "Yes" }, record?.PayIRD == true ? "Yes" : PrimaryNo,
-                help: "Part of each invoice is paid to IRD on the contractor’s behalf, the rest to them.", modeGated: true),
+                hint: "Part of each invoice is paid to IRD on the contractor’s behalf, the rest to them.", modeGated: true),
             typeof(PaymentArrangementDto), nameof(PaymentArrangementDto.PayIRD));
         // A zero percentage shows as empty, so the required field has to be filled again.
         var percentage = NeverOfflineField.From(
@@ -246,7 +235,7 @@ public sealed partial class ProfileEditor
             () => $"{user.FirstName} {user.LastName} — {PrintedOrNotRecorded(HolderOf(user.IRDNumber))}",
             "The contractor's IRD number — what credits the payment to them.", true);
         var irdCode = new DerivedField("IRD code",
-            () => $"INCTax-{Raldalio.Core.Funding.FinancialYear.Containing(today).Code}",
+            scope.TaxCode,
             "Income tax, and the financial year this payment falls in. It rolls over on 1 April.", true);
         // The split is shown for a bureau or a withholding contractor, and only once the tax split
         // is set to Yes.
@@ -269,17 +258,17 @@ public sealed partial class ProfileEditor
         Items.Add(new NoteLine($"{onboarding}: proof of the bank account and their first invoice, and for an independent contractor the signed support worker declaration. Later invoices go on the claim they belong to.", When: isContractor));
         var bankProof = AddFilesItem(record?.Id, PaymentEntity, "PayeeBankProof", Raldalio.Core.Funding.ClaimRules.FileTypes,
             "Bank proof", "A statement header or deposit slip showing the account name and number.",
-            noStoredCopy: "Attach proof of the bank account", documentsOnTheRecord: false, showWhen: chosen);
+            "Attach proof of the bank account", when: chosen);
         var firstInvoice = AddFilesItem(record?.Id, PaymentEntity, "PayeeFirstInvoice", Raldalio.Core.Funding.ClaimRules.FileTypes,
             "First invoice", "Their first invoice, addressed to the client.",
-            noStoredCopy: "Attach their first invoice", documentsOnTheRecord: false, showWhen: isContractor);
+            "Attach their first invoice", when: isContractor);
         var declaration = AddFilesItem(record?.Id, PaymentEntity, "PayeeDeclaration", Raldalio.Core.Funding.ClaimRules.FileTypes,
             "Support worker declaration", "The signed declaration that they are permitted to work in NZ as a contractor.",
-            noStoredCopy: "Attach the signed support worker declaration", documentsOnTheRecord: false, showWhen: withholds);
+            "Attach the signed support worker declaration", when: withholds);
         var agreements = AddFilesItem(record?.Id, PaymentEntity, PaymentAgreementCategory, Raldalio.Core.Funding.ClaimRules.FileTypes,
             isNew ? "Agreements and other documents" : "Files",
             "Nothing attached. The agreement with this payee for this client goes here.",
-            noStoredCopy: "Attach an agreement or other document", documentsOnTheRecord: false, showWhen: isContractor, stored: true);
+            "Attach an agreement or other document", when: isContractor);
         // Without funding rights, stored files are kept and cannot be removed here.
         foreach (var f in new[] { bankProof, firstInvoice, declaration, agreements })
         {
@@ -287,17 +276,17 @@ public sealed partial class ProfileEditor
         }
 
         // Prefill applies only to a new payee that is linked to an existing record.
-        Func<bool> prefilled = () => chosen() && lookup is { Mode: PayeeMode.New, Linked: not null };
+        Func<bool> prefilled = () => chosen() && lookup is { Mode: PayeeMode.New, Picked: not null };
         var submitNote = new AreaField("Note to the reviewer", record?.SubmitNote,
             help: "Printed on the review as written — why this payee, what the first claim is for.");
         Func<bool> saysWhy = () => documentsOnTheRecord() && prefilled();
         Items.Add(new GroupHead("For the review", When: saysWhy));
         Items.Add(new FieldRow(submitNote, When: saysWhy));
-        Func<string> companyName = () => chosen() ? LinkedName() : null;
-        Func<string> irdOfRecord = () => chosen() ? LinkedIrd() : null;
-        Func<string> phone = () => chosen() ? LinkedPhone() : null;
-        Func<string> email = () => chosen() ? LinkedEmail() : null;
-        Func<string> policeCheck = () => chosen() ? LinkedPoliceCheckText() : null;
+        Func<string> companyName = () => chosen() ? scope.PayeeName() : null;
+        Func<string> irdOfRecord = () => chosen() ? scope.PayeeIrdPrint() : null;
+        Func<string> phone = () => chosen() ? scope.PayeeMobile() : null;
+        Func<string> email = () => chosen() ? scope.PayeeEmail() : null;
+        Func<string> policeCheck = () => chosen() ? scope.PayeePoliceCheck() : null;
         Func<bool> prefillShown = () => chosen() && prefilled();
         Items.Add(new GroupHead("From their own record", When: prefillShown));
         Items.Add(new FieldRow(new DerivedField("Company or name", companyName), When: prefillShown));
@@ -310,105 +299,30 @@ public sealed partial class ProfileEditor
             AddPayeePrefillBlock(new PayeeForm(lookup, party, accountName, account), prefillShown);
         }
 
-        Func<int?> payeeId = () => lookup?.ExistingId;
-        Func<PaymentInformationType> chosenType = () => lookup?.Type ?? (SelfTypes.Contains(record?.Type ?? PaymentInformationType.NotSet) ? record.Type : PaymentInformationType.Directly);
+        Func<int?> payeeId = scope.PayeeId;
+        Func<PaymentInformationType> chosenType = scope.ChosenType;
+        Func<bool> anotherDefault = scope.HasOtherDefault;
 
-        // `is A or B` binds before `&&`, so this checks the route is contractor or company and
-        // then the other conditions.
-        bool addingAnotherEmployee() => chosen() && isNew && route() is PayeeRoute.Contractor or PayeeRoute.Company && lookup?.MatchesContractor is true;
-        Func<bool> anotherDefault = addingAnotherEmployee;
-        _addStatus = () => AddStatus(record);
+        (scope.lookup, scope.chosen, scope.route, scope.mode, scope.isSelf, scope.isBureau, scope.isContractor, scope.creating)
+            = (lookup, chosen, route, mode, isSelf, isBureau, isContractor, creating);
+        (scope.isMatch, scope.rated, scope.invoiceable, scope.withholds, scope.party, scope.description, scope.selfType, scope.purposes)
+            = (isMatch, rated, invoiceable, withholds, party, description, selfType, purposes);
+        (scope.purpose, scope.state, scope.rate, scope.frequency, scope.direct, scope.directRead, scope.gstClaimed, scope.showGst)
+            = (purpose, state, rate, frequency, direct, directRead, gstClaimed, showGst);
+        (scope.showDirect, scope.accountName, scope.account, scope.particulars, scope.code, scope.reference, scope.invoiceAsReference, scope.invref)
+            = (showDirect, accountName, account, particulars, code, reference, invoiceAsReference, invref);
+        (scope.phoned, scope.bankChanging, scope.asksPhone, scope.reviewRule, scope.reviewLimit, scope.reviewPeriod, scope.setsReview, scope.overLimit)
+            = (phoned, bankChanging, asksPhone, reviewRule, reviewLimit, reviewPeriod, setsReview, overLimit);
+        (scope.payIrd, scope.percentage, scope.splitting, scope.attachNow, scope.bankProof, scope.firstInvoice, scope.declaration, scope.submitNote)
+            = (payIrd, percentage, splitting, attachNow, bankProof, firstInvoice, declaration, submitNote);
+        (scope.payeeId, scope.chosenType, scope.anotherDefault) = (payeeId, chosenType, anotherDefault);
 
-        // Returns the reason a save is refused, or null when it may go ahead. A new reimbursement
-        // account must carry one of the names passed in: the description, the selected account
-        // name, or the party's names chosen by how the payee signs.
-        string refuse() => route() switch
-        {
-            PayeeRoute.Unchosen => "Choose who this account is for.",
-            PayeeRoute.Reimbursement when isNew && !Raldalio.Core.Funding.PayeeRouteRules.NameAppearsOnAccount(ownName: description.Value, lookup?.Selected?.BankAccountName,
-                lookup is { ExistingId: not null }
-                    ? [party.First.Value, party.Last.Value]
-                : lookup?.Type == PaymentInformationType.ContractorFacilitated
-                    ? [party.CompanyName.Value, party.First.Value, party.Last.Value]
-                : party.SignAs.Value == Raldalio.Client.Funding.PayeeRouteRules.SignAsCompany
-                    ? [party.CompanyName.Value, party.First.Value, party.Last.Value]
-                    : [$"{party.First.Value} {party.Last.Value}"])
-                => "An account typed for this person has to name them on it — their own name or the account they are signed in as.",
-            _ => null,
-        };
-        _refuse = refuse;
-
-        // What has been added so far, so a second press does not add it twice if the first went part-way.
-        int? added = null;
-        // Can be pressed again after a failure. The payee is added once, and later presses skip
-        // straight to the attachments. Each pass attaches the first item that still has pending
-        // files, until none do. Any failure stops and returns a message, and the next press
-        // resumes where it stopped.
-        _commit = async () =>
-        {
-            if (added == null)
-                {
-                    try { added = (await rnb.AddFundingPayeeAsync(BuildNewPayee())).Id; }
-                    catch (Exception e) { return e.ToUserMessage(); }
-                }
-                var files = new[] { bankProof, firstInvoice, declaration, agreements };
-                while (files.Any(f => f.Pending.Count > 0))
-                {
-                    try { await files.First(f => f.Pending.Count > 0).AttachAllAsync(); }
-                    catch (ReceiptMissing) { return ReceiptMissing.Guidance; }
-                    catch (Exception e) { return e.ToUserMessage(); }
-                }
-                return null;
-        };
-
-        _moneyCheck = () =>
-        {
-            // Reimbursement has no money check.
-            if (route() == PayeeRoute.Reimbursement) return default;
-            var staging = new PaymentArrangementDto
-            {
-                Type = chosenType(),
-                Rate = rate.DecimalValue,
-                IRDPercentage = payIrd.Value == "Yes" ? percentage.DecimalValue : 0,
-                BankAccount = account.Value.Formatted ?? string.Empty,
-                BankAccountName = accountName.Value,
-                StorageReference = payeeId() != null ? null : "new payee",
-            };
-            // Change-request fields hold staged edits, which take precedence over the saved
-            // record.
-            var fields = CollectChangeRequest();
-            var existing = payeeId() != null ? _payments?.FirstOrDefault(p => p.Id == payeeId()) : null;
-            // An empty staged account uses the existing payee's account. Otherwise a staged
-            // BankAccount change wins, and failing that the existing account is used.
-            var savedAccountName = staging.BankAccount.Length == 0
-                ? existing?.BankAccount
-                : fields.TryGetValue(nameof(PaymentArrangementDto.BankAccount), out var stagedAccount)
-                    ? stagedAccount
-                    : existing?.BankAccount;
-            var threshold = route() == PayeeRoute.PayrollBureau
-                ? Money.BureauThreshold(staging, Money.ParseMoney(savedAccountName))
-                : Money.ContractorThreshold(staging);
-            var irdAside = Money.IrdAside(staging);
-            var charged = Money.YouInvoice(staging);
-            // These overrides are applied after the threshold and amounts are worked out, so among
-            // the calculations only ApprovalEvent sees them.
-            if (fields.TryGetValue(nameof(PaymentArrangementDto.PayIRD), out var p))
-            {
-                staging.PayIRD = p == true;
-            }
-
-            if (fields.TryGetValue(nameof(PaymentArrangementDto.IRDPercentage), out var v) && v is decimal pct)
-            {
-                staging.IRDPercentage = pct;
-            }
-
-            // True when the account changed on an existing payee, or is unchanged on a new one.
-            // For example, changed with an existing id gives true != false, which is true.
-            bool nameChanging = account.Changed != (payeeId() == null);
-            string begun = BeganAsConversation();
-            // The charged and IRD amounts are left out when they equal the threshold or are zero.
-            return new MoneyCheck(nameChanging, payeeId(), begun, Money.ApprovalEvent(staging, savedAccountName), $"{threshold:C2}", charged == threshold ? null : $"{charged:C2}", irdAside == 0 ? null : $"{irdAside:C2}");
-        };
+        _addStatus = scope.SaveLine;
+        _refuse = scope.Refusal;
+        // Can be pressed again after a failure: the payee is added once, and a later press goes
+        // straight on to the attachments.
+        _commit = scope.SaveAsync;
+        _moneyCheck = scope.BankCheck;
         return true;
     }
 }
