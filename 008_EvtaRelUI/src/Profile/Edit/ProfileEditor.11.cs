@@ -189,6 +189,9 @@ public sealed partial class ProfileEditor
         // Only an existing record can have its bank account changing. A new record never asks for
         // the phone confirmation.
         Func<bool> bankChanging = () => record != null && account.Changed;
+        // A changed account name counts too, as the scope's bank check has it.
+        Func<bool> numberChanging = bankChanging;
+        bankChanging = () => numberChanging() || scope.BankDetailsChanged();
         // Phone confirmation is asked only for a contractor or company route when the bank account
         // of an existing record is being changed.
         var asksPhone = new Func<bool>(() => route() is PayeeRoute.Contractor or PayeeRoute.Company && isNew == false && bankChanging());
