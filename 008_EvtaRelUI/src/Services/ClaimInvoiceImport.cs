@@ -206,6 +206,29 @@ public static class ClaimInvoiceImport
     }
 
     /// <summary>
+    /// A claim already on this service period for the same amount as invoiced, the same From date and
+    /// the same invoice number - read from the period's claims as the server holds them now. Null when
+    /// there is none; the finding names who raised it.
+    /// </summary>
+    public static async Task<SameInvoiceFinding?> FindSameInvoiceAsync(
+        IRaldalioApiClient api, int documentId, decimal amount, DateTime from, string? typed)
+    {
+        // A null, empty or whitespace-only number never reaches the server.
+        var number = typed?.Trim();
+        if (number is not { Length: > 0 }) return null;
+
+        var doc = await api.GetClaimsForDocumentAsync(documentId);
+        // The amount as invoiced is the one the claim form shows: with GST unsplit the stored amount
+        // already is it.
+        var found = doc.SupportClaims.Concat(doc.AdministrationClaims).FirstOrDefault(c =>
+            (c.GstUnsplit ? c.AmountExcludingGst : c.AmountExcludingGst + c.Gst) == amount
+            && c.ClaimStartDate.Date == from.Date
+            && (c.Reference ?? string.Empty).Trim() == number);
+        return found is null ? null
+            : new SameInvoiceFinding(found.PaymentInformationId ?? 0, number, null) { EnteredBy = found.EnteredByName };
+    }
+
+    /// <summary>
     /// One invoice read, said to Raldalio as one report - what was read, what was
     /// made of it, and what the form was filled in with.
     /// </summary>

@@ -6,4 +6,7 @@ public sealed record SameInvoiceFinding(int PayeeId, string Reference, string Li
     /// The line, when both the payee and the (trimmed) invoice number are the ones found.
     public string? LineFor(int? payeeId, string? reference)
         => PayeeId == payeeId && Reference == (reference ?? string.Empty).Trim() ? Line : null;
+
+    /// Who raised the claim found, where it is one on the same service period.
+    public string? EnteredBy { get; init; }
 }

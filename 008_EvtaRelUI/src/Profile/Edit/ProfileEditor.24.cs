@@ -191,7 +191,7 @@ public sealed partial class ProfileEditor
     /// officer types the invoice number.
     /// </summary>
     internal string? ReferenceDuplicate()
-        => arjs._sameInvoice?.LineFor(PaidTo()?.Id, reference.Value);
+        => arjs._samePayeeInvoice?.LineFor(PaidTo()?.Id, reference.Value);
 
     /// <summary>
     /// Asks the server whether this invoice number is already on file for the
@@ -208,7 +208,7 @@ public sealed partial class ProfileEditor
         // A null finding leaves any earlier finding in place, and the drawer is not redrawn for
         // it.
         if (finding is null) return;
-        arjs._sameInvoice = finding;
+        arjs._samePayeeInvoice = finding;
         arjs.Changed?.Invoke();
     }
 

@@ -15,9 +15,9 @@ namespace EvtaRel.UI.Profile.Edit;
 
 /// <summary>
 /// The first commit's claim form, whole: BuildClaimForm of ProfileEditor.cs, whose checks and save go through the claim's cup (ProfileEditor.24.cs), is the one built.
-/// Its consent save, usual-funding-purpose question, administration-invoice note and derived figures stand there again; its split-hold note
-/// and same-invoice note do not yet (FundingSplit, FundingSheetState, FundingCalc.ClaimShares, tenant.Funding, ServiceClaimListDto.OwnAmount and
-/// SameInvoiceFinding.EnteredBy stand under no name).
+/// Its consent save, usual-funding-purpose question, administration-invoice note, same-invoice note and derived figures stand there again;
+/// its split-hold note does not yet (FundingSplit, FundingSheetState, FundingCalc.ClaimShares, tenant.Funding and ServiceClaimListDto.OwnAmount
+/// stand under no name).
 /// </summary>
 public sealed partial class ProfileEditor
 {

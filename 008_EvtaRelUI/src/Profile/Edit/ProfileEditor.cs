@@ -544,13 +544,24 @@ public sealed partial class ProfileEditor
         // Both are cleared on every build so that a duplicate found for a previous claim cannot
         // show on this one. An edited claim leaves them null and never runs the check.
         _sameInvoice = null;
+        _samePayeeInvoice = null;
         _checkSameInvoice = null;
         if (isNew)
         {
+            Items.Add(new LiveNote(() => _sameInvoice is { } found
+                    ? "A claim for the same amount on the same date with this invoice number is already on this service " +
+                      $"period, raised by {found.EnteredBy.Or()}."
+                    : null,
+                () => "bad"));
+            // The built form's note stays beside it: this payee's invoice number on another of the
+            // client's claims, which its check keeps apart in _samePayeeInvoice.
             Items.Add(new LiveNote(form.ReferenceDuplicate, () => "bad"));
             // The check runs on demand and stores its finding in _sameInvoice, which the live note
             // above reads.
-            _checkSameInvoice = form.ReadSameInvoiceAsync;
+            _checkSameInvoice = async () => _sameInvoice = await FindSameInvoiceAsync(documentId, amount, reference);
+            // The built check by payee and invoice number runs after it.
+            var sameAmount = _checkSameInvoice;
+            _checkSameInvoice = async () => { await sameAmount(); await form.ReadSameInvoiceAsync(); };
         }
 
         if (!readOnly)
@@ -677,6 +688,22 @@ public sealed partial class ProfileEditor
 
     /// <summary>The claim form open now (its cup), which <see cref="WarmPair"/> reads.</summary>
     cup _openClaim;
+
+    /// <summary>The built form's finding: this payee's invoice number on another of the client's
+    /// claims (<c>cup.ReadSameInvoiceAsync</c>), kept apart from <see cref="_sameInvoice"/>.</summary>
+    SameInvoiceFinding _samePayeeInvoice;
+
+    /// <summary>
+    /// A claim already on this service period (the document's claims, as the server holds them now)
+    /// for the amount as typed, with its From date on the form's From date and the typed invoice
+    /// number. Null while the amount, the date or the number does not read, and where there is none.
+    /// </summary>
+    async Task<SameInvoiceFinding> FindSameInvoiceAsync(int documentId, TextField amount, TextField reference)
+    {
+        if (!TryDecimal(amount.Value, out decimal total) || amount.Value.Trim().Length == 0) return null;
+        if (_openClaim?.from is not { } from || !from.TryParse(out System.DateTime? start) || start is not { } on) return null;
+        return await ClaimInvoiceImport.FindSameInvoiceAsync(rnb, documentId, total, on, reference.Value);
+    }
 
     /// <summary>The organisation's terms and calls the claim form reads; it is drawn again once
     /// they are in.</summary>
