@@ -1,6 +1,9 @@
 namespace Raldalio.Client.Funding;
 
-/// <summary>The payee route values its users name.</summary>
+/// <summary>
+/// The payee route values its users name. The page offers four routes (PayeeRouteRules.Choices); the other names
+/// its readers use stand for the same routes.
+/// </summary>
 public enum PayeeRoute
 {
     Unknown,
@@ -8,14 +11,14 @@ public enum PayeeRoute
     PayrollBureau,
     IndependentContractor,
     Company,
-    Undecided,
-    Self,
-    ContractorCompany,
-    Contractor,
-    HoldsPayments,
+    Undecided = Unknown,
+    Self = Reimbursement,
+    ContractorCompany = Company,
+    Contractor = IndependentContractor,
+    HoldsPayments = Company,
     IndividualWithGst,
-    BureauAdministering,
-    Individual,
-    Unchosen,
-    Pays,
+    BureauAdministering = PayrollBureau,
+    Individual = IndependentContractor,
+    Unchosen = Unknown,
+    Pays = IndependentContractor,
 }

@@ -308,10 +308,11 @@ public sealed partial class ProfileEditor
         };
 
         // A payee type of None counts as a person, so the person fields show before a type is
-        // picked.
-        var person = new Func<bool>(() => PayeeRouteRules.KindOf(lookup.Route) is null or PayeeKind.Person);
-        var company = new Func<bool>(() => PayeeRouteRules.KindOf(lookup.Route) == PayeeKind.Company);
-        Func<bool> bureau = () => PayeeRouteRules.KindOf(lookup.Route) == PayeeKind.ServiceProvider;
+        // picked. They are the fields of a payee being created: a reimbursement account or a
+        // payee the search found shows none of them.
+        var person = new Func<bool>(() => creating() && PayeeRouteRules.KindOf(lookup.Route) is null or PayeeKind.Person);
+        var company = new Func<bool>(() => creating() && PayeeRouteRules.KindOf(lookup.Route) == PayeeKind.Company);
+        Func<bool> bureau = () => creating() && PayeeRouteRules.KindOf(lookup.Route) == PayeeKind.ServiceProvider;
         (scope.party, scope.person, scope.company) = (party, person, company);
         // One IRD field is shared by the person and company rows. The When conditions make sure
         // only one of those rows shows at a time.

@@ -116,7 +116,8 @@ public sealed partial class ProfileEditor
         // Shown only for an existing self record.
         Items.Add(new FieldRow(bureauType, When: () => isSelf() && !isNew));
         Items.Add(new FieldRow(bureauPurpose, When: isBureau));
-        Items.Add(new FieldRow(purpose, When: () => isContractor()));
+        // Every route but a bureau's is saved with a purpose (the bureau's is fixed), so it is asked of each.
+        Items.Add(new FieldRow(purpose, When: () => chosen() && !isBureau()));
         Items.Add(new FieldRow(bureauHint, When: isBureau));
         if (!isNew)
         {
