@@ -121,6 +121,7 @@ namespace Raldalio.Core.Enums
         PayInAdvance = 8,
         Accrual = 9,
         Hold = OnHold,
+        Held = OnHold,
         Credited = Credit,
         Cancelled = Denied,
         Changed = 11,

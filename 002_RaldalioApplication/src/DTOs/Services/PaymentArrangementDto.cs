@@ -101,6 +101,12 @@ public class PaymentArrangementDto
     /// </summary>
     public bool CanBeClaimed => ReviewStatus == PaymentReviewStatus.Approved && !IsArchived;
 
+    /// <summary>The record's approval as a repeatable payment: Approved while <see cref="ReviewStatus"/>
+    /// is, whether or not it is archived.</summary>
+    public RepeatablePaymentStatus Status => ReviewStatus == PaymentReviewStatus.Approved
+        ? RepeatablePaymentStatus.Approved
+        : RepeatablePaymentStatus.NotApproved;
+
     // ---- review (the payment register) -------------------------------
     public PaymentReviewStatus ReviewStatus { get; set; } = PaymentReviewStatus.Approved;
     /// <summary>

@@ -243,6 +243,16 @@ public sealed class SelectField : EditField
         Placeholder = placeholder;
     }
 
+    /// <summary>
+    /// A choice named by its value, note and placeholder, as the claim and consent forms build it;
+    /// a <paramref name="required"/> not given is not required.
+    /// </summary>
+    public SelectField(string label, IReadOnlyList<string> options, string? value, bool? required, string? note,
+        string? placeholder = null, bool half = false)
+        : this(label, options, selected: value, required: required ?? false, half: half, note: note, placeholder: placeholder)
+    {
+    }
+
     /// <summary>Whether the field shows only in the mode the form is in.</summary>
     public bool ModeGated { get; }
 

@@ -14,9 +14,41 @@ public sealed partial class ProfileEditor
 {
     #region Notes, Alerts and Ratings of Risk
 
-    /// <summary>Saves the client's alerts.</summary>
-    private async Task<string?> SaveAlertAsync(UserDetailDto user, ServiceClientDetailsDto client, UserAlertDto? current,
+    /// <summary>
+    /// Saves the alert BuildAlert drew, with the fields as they stand when it runs: its form
+    /// (<see cref="AlertForm"/>) reads them again.
+    /// </summary>
+    private Task<string?> SaveAlertAsync(UserDetailDto user, ServiceClientDetailsDto client, UserAlertDto? current,
         SelectField kind, AreaField headline, TextField planLabel, AreaField plan, AreaField forStaff, DateField expires)
+        => new AlertForm
+        {
+            editor = this, user = user, client = client, current = current, kind = kind, headline = headline,
+            planLabel = planLabel, plan = plan, forStaff = forStaff, expires = expires,
+        }.SaveAsync();
+
+    /// <summary>An alert being added or edited: the fields BuildAlert builds, read by its save.</summary>
+    private sealed class AlertForm
+    {
+    public ProfileEditor editor;
+    public UserDetailDto user;
+    public ServiceClientDetailsDto client;
+    public UserAlertDto? current;
+    public SelectField kind;
+    public AreaField headline, plan, forStaff;
+    public TextField planLabel;
+    public DateField expires;
+
+    public Task<string?> SaveAsync() => SaveAlertAsync();
+
+    private Raldalio.Client.IRaldalioApiClient rnb => editor.rnb;
+    private string Said(Exception ex) => editor.Said(ex);
+
+    /// <summary>The expiry rule, told whether the alert is on file already (and so has Remove).</summary>
+    private static string? AlertExpiryRefusal(DateTime? expires, DateTime today, bool isEditing)
+        => ProfileEditor.AlertExpiryRefusal(expires, today, canRemove: isEditing);
+
+    /// <summary>Saves the client's alerts.</summary>
+    private async Task<string?> SaveAlertAsync()
     {
         if (kind.SelectedIndex < 0) return "Pick the kind of alert.";
         if (headline.Blank is null) return "Give the alert a headline — the action to take.";
@@ -31,7 +63,7 @@ public sealed partial class ProfileEditor
         // tells the rule whether an alert already exists.
         if (!Equals(refreshedUntil, current?.ExpiresAt)
             && AlertExpiryRefusal(refreshedUntil, Raldalio.Core.Time.NzClock.Today,
-                canRemove: current != null) is { } refusal) return refusal;
+                isEditing: current != null) is { } refusal) return refusal;
 
         List<UserAlertItemRequest> items = AlertItems(client.Alerts);
         // On an edit, the record with the current alert's Id must be among the items read from the
@@ -60,6 +92,7 @@ public sealed partial class ProfileEditor
         }
         catch (Exception ex) { return Said(ex); }
     }
+    }
     #endregion
 
     #region For the client side's own record
@@ -86,21 +119,59 @@ public sealed partial class ProfileEditor
     public AreaField note, adminNote;
     public FilesField invoices, proof;
 
+    /// <summary>This payee's invoice number found on another of the client's claims
+    /// (<see cref="ReadSameInvoiceAsync"/>), kept apart from the editor's finding of the same
+    /// amount on the same date.</summary>
+    private SameInvoiceFinding? _sameInvoice;
+
+    // What the checks read of the editor.
+    private bool ManagesClaims => arjs.ManagesClaims;
+    private bool ReadsOwnRecord => arjs.ReadsOwnRecord;
+    private UserDetailDto _user => arjs._user;
+    private Raldalio.Client.IRaldalioApiClient rnb => arjs.rnb;
+    private Action? Changed => arjs.Changed;
+    private string? Rule(string? refusal) => arjs.Rule(refusal);
+
+    // What the editor's builder reads of the form.
+    internal bool Offers(PaymentArrangementDto p) => OffersPayee(p);
+    internal string? Refusal() => ClaimMissing();
+    internal MoneyCheck? Check() => ClaimMoneyCheck();
+    internal Task<IReadOnlyList<QueueCheck>> SheetChecksAsync() => QueueChecksAsync();
+    internal string Status() => DerivedStatus();
+    internal string? Footnote() => AccrualNote();
+    internal string? SameInvoiceNote() => ReferenceDuplicate();
+    internal string? ReferenceNote() => ReferenceFinding();
+    internal Task CheckSameInvoiceAsync() => ReadSameInvoiceAsync();
+
+    /// <summary>
+    /// A read-only claim shows each field the builder marked <see cref="DoneFields.Done"/> as
+    /// the text it was given there.
+    /// </summary>
+    internal void LockDone(List<EditItem> items)
+    {
+        for (int i = 0; i < items.Count; i++)
+            if (items[i] is FieldRow row)
+                items[i] = new FieldRow(Locked(row.Left), row.Right is null ? null : Locked(row.Right)) { When = row.When };
+    }
+
+    private EditItem Locked(EditItem item)
+        => item is EditField field && field.DoneText() is { } shown ? Lockable(field, shown) : item;
+
 
     /// <summary>Whether a payee is offered in the picker: one that can be claimed
     /// (a provider only where claims are managed here), or the one the claim
     /// already points at.</summary>
-    internal bool OffersPayee(PaymentArrangementDto p)
-        => p.CanBeClaimed && (arjs.ManagesClaims || !p.IsProvider)
+    private bool OffersPayee(PaymentArrangementDto p)
+        => p.CanBeClaimed && (ManagesClaims || !p.IsProvider)
            || p.Id == claim?.PaymentInformationId;
 
     /// <summary>Whether a payee is kept out of the picker although it is not
     /// archived — one that cannot be claimed and is not the claim's own.</summary>
-    internal bool WithheldPayee(PaymentArrangementDto p)
+    private bool WithheldPayee(PaymentArrangementDto p)
         => !p.IsArchived && !p.CanBeClaimed && p.Id != claim?.PaymentInformationId;
 
     /// <summary>Whether this is the payee the claim points at.</summary>
-    internal bool IsPointedAt(PaymentArrangementDto p) => p.Id == pid;
+    private bool IsPointedAt(PaymentArrangementDto p) => p.Id == pid;
 
     /// <summary>The payee picked, or null while none is.</summary>
     internal PaymentArrangementDto? PaidTo()
@@ -110,8 +181,8 @@ public sealed partial class ProfileEditor
 
     /// <summary>Whether a funding purpose is offered: a provider purpose only where
     /// claims are managed here, or when it is the claim's own.</summary>
-    internal bool OffersPurpose(FundingPurpose p)
-        => arjs.ManagesClaims || !ClaimRules.IsProviderPurpose(p) || p == claim?.FundingPurpose;
+    private bool OffersPurpose(FundingPurpose p)
+        => ManagesClaims || !ClaimRules.IsProviderPurpose(p) || p == claim?.FundingPurpose;
 
     /// <summary>The funding purpose picked, or null while none is.</summary>
     internal FundingPurpose? SelectedPurpose()
@@ -121,28 +192,28 @@ public sealed partial class ProfileEditor
 
     /// <summary>Shows who the officer thinks they would be paying, in their own
     /// words — the client side does not speak of an arrangement.</summary>
-    internal string? WhereTheMoneyGoes()
-        => ClientFundingRules.WhereTheMoneyGoes(PaidTo(), arjs.ReadsOwnRecord);
+    private string? WhereTheMoneyGoes()
+        => ClientFundingRules.WhereTheMoneyGoes(PaidTo(), ReadsOwnRecord);
 
     /// <summary>
     /// Reads what the officer typed as an amount — a plain number, no symbol or
     /// commas. An amount that cannot be read is reported as one, not taken as
     /// nothing.
     /// </summary>
-    internal bool TryAmount(out decimal value)
+    private bool TryAmount(out decimal value)
         => TryDecimal(amount.Value, out value) && amount.Value.Trim().Length > 0;
 
     /// <summary>Words who the invoice is addressed to — in the client's words when
     /// the officer reads the client's own record.</summary>
-    internal string Addressed(InvoiceAddressedTo addressedTo)
-        => ClaimRoutingRules.AddressedToLabelFor(addressedTo, arjs.ReadsOwnRecord);
+    private string Addressed(InvoiceAddressedTo addressedTo)
+        => ClaimRoutingRules.AddressedToLabelFor(addressedTo, ReadsOwnRecord);
 
     /// <summary>
     /// Reads the choice made on the addressed field as the enum it offers, so a
     /// same-entity rule can ask about it. A still-unanswered choice reads as no
     /// answer.
     /// </summary>
-    internal InvoiceAddressedTo SelectedAddressedTo()
+    private InvoiceAddressedTo SelectedAddressedTo()
         => addressedTo.SelectedIndex < 0
             ? InvoiceAddressedTo.Unknown
             : ClaimRoutingRules.AddressedToChoices[addressedTo.SelectedIndex];
@@ -151,7 +222,7 @@ public sealed partial class ProfileEditor
     /// Whether GST is split out for the selected payee, given who the invoice is
     /// addressed to.
     /// </summary>
-    internal bool SelectedPayeeGst()
+    private bool SelectedPayeeGst()
     {
         // PaidTo is read once here so the payee and the GST rule below see the same pick.
         PaymentArrangementDto? payee = PaidTo();
@@ -164,13 +235,13 @@ public sealed partial class ProfileEditor
 
     /// <summary>The GST exclusive amount of this claim, to the cent. A dash when the
     /// amount does not read.</summary>
-    internal string? ClaimExclusive()
+    private string? ClaimExclusive()
         => TryAmount(out decimal total)
             ? FundingText.Cents(ClaimRules.ExcludingGst(total, true))
             : "—";
 
     /// <summary>The GST itself on this claim, same rule. A dash when it does not read.</summary>
-    internal string? ClaimGst()
+    private string? ClaimGst()
         => TryAmount(out decimal total)
             ? FundingText.Cents(ClaimRules.Gst(total, true))
             : "—";
@@ -180,41 +251,41 @@ public sealed partial class ProfileEditor
     /// officer types it, so the worker who keys their own name in the wrong order
     /// sees it before the claim reaches the payer's desk.
     /// </summary>
-    internal string? ReferenceFinding()
+    private string? ReferenceFinding()
         => ClaimReferenceRules.Finding(reference.Value,
-            arjs._user?.FirstName, arjs._user?.LastName,
+            _user?.FirstName, _user?.LastName,
             PaidTo()?.Name,
-            purpose.Selected, arjs.ReadsOwnRecord);
+            purpose.Selected, ReadsOwnRecord);
 
     /// <summary>
     /// Names the same invoice already on file for the selected payee, as the
     /// officer types the invoice number.
     /// </summary>
-    internal string? ReferenceDuplicate()
-        => arjs._samePayeeInvoice?.LineFor(PaidTo()?.Id, reference.Value);
+    private string? ReferenceDuplicate()
+        => _sameInvoice?.LineFor(PaidTo()?.Id, reference.Value);
 
     /// <summary>
     /// Asks the server whether this invoice number is already on file for the
     /// selected payee, and keeps what it finds.
     /// </summary>
-    internal async Task ReadSameInvoiceAsync()
+    private async Task ReadSameInvoiceAsync()
     {
         PaymentArrangementDto? payee = PaidTo();
         // With no payee picked there is nothing to look the invoice up against, so the server is
         // not asked.
         if (payee is null) return;
         SameInvoiceFinding? finding = await ClaimInvoiceImport.FindSameInvoiceAsync(
-            arjs.rnb, payee.ServiceClientId, payee.Id, reference.Value);
+            rnb, payee.ServiceClientId, payee.Id, reference.Value);
         // A null finding leaves any earlier finding in place, and the drawer is not redrawn for
         // it.
         if (finding is null) return;
-        arjs._samePayeeInvoice = finding;
-        arjs.Changed?.Invoke();
+        _sameInvoice = finding;
+        Changed?.Invoke();
     }
 
     /// <summary>Reads the payee and the service dates as the officer typed them; a
     /// date that does not read as a date counts as nothing yet.</summary>
-    internal (int? PaidToId, DateTime? From, DateTime? To, string? Invoice) ClaimWindow()
+    private (int? PaidToId, DateTime? From, DateTime? To, string? Invoice) ClaimWindow()
     {
         int? payeeId = PaidTo()?.ContractorId;
         // A date that does not read becomes null here rather than blocking. This window is a
@@ -228,7 +299,7 @@ public sealed partial class ProfileEditor
     /// Whether the claim as the officer has drawn it has a service period on which
     /// payment in advance is offered, or is a claim already in history.
     /// </summary>
-    internal bool HasEnded()
+    private bool HasEnded()
     {
         // Either an end date on which pay in advance is offered, or a claim already in History,
         // counts as ended. A History claim counts even when the end date does not read.
@@ -239,12 +310,12 @@ public sealed partial class ProfileEditor
 
     /// <summary>Whether the officer took that offer for this edit — pays it before
     /// the duration completes. Only meaningful once HasEnded is true.</summary>
-    internal bool PaidInAdvance() => HasEnded() && advance.IsOn;
+    private bool PaidInAdvance() => HasEnded() && advance.IsOn;
 
     /// <summary>The refusal for a claim paid in advance without a reason note.
     /// Null once the note is there, and to a claim that is not one paid in
     /// advance.</summary>
-    internal string? ClaimAdvanceNote()
+    private string? ClaimAdvanceNote()
         => PaidInAdvance() && note.Blank is null
             ? "Enter a note if payment has been requested in advance. The claim cannot be added without one."
             : null;
@@ -254,7 +325,7 @@ public sealed partial class ProfileEditor
     /// account — read from each as the officer types it. Null while no payee is
     /// picked.
     /// </summary>
-    internal string? ClaimBankFinding()
+    private string? ClaimBankFinding()
     {
         // A missing payee gives null rather than a refusal. The missing payee is named earlier in
         // ClaimMissing.
@@ -268,25 +339,25 @@ public sealed partial class ProfileEditor
     /// purpose is one the rule waives (see
     /// <see cref="ClaimRoutingRules.WaivesProofOfPayment"/>).
     /// </summary>
-    internal bool ProofRequired(PaymentArrangementDto paidTo)
+    private bool ProofRequired(PaymentArrangementDto paidTo)
         => paidTo.ProofOfPaymentRequired
            && (SelectedPurpose() is not { } purposeId
                || !ClaimRoutingRules.WaivesProofOfPayment(paidTo.Type, purposeId));
 
     /// <summary>Whether the selected payee is one that must be paid on proof.</summary>
-    internal bool ProofRequired()
+    private bool ProofRequired()
         => PaidTo() is { } paidTo && ProofRequired(paidTo);
 
     /// <summary>The status the derivation gives as the drawer stands — the one an
     /// edit shows, and a claim added takes — on the service period's end, NEXT's
     /// own "today", payment in advance and the amount. A claim shown read-only, or
     /// one already held or paid, stays where it is.</summary>
-    internal string DerivedStatus()
+    private string DerivedStatus()
     {
         // A read-only drawer, or a claim already Held or Paid, keeps the status it carries rather
         // than a derived one. Editing the dates or the amount cannot move it.
         if (claim is { } current
-            && (readOnly || current.Status is ServiceClaimStatus.OnHold or ServiceClaimStatus.Paid))
+            && (readOnly || current.Status is ServiceClaimStatus.Held or ServiceClaimStatus.Paid))
             return current.StatusDisplay;
         // An end date that does not read, or is empty, is taken as today. The status then still
         // derives while the drawer is half filled in.
@@ -302,7 +373,7 @@ public sealed partial class ProfileEditor
     /// The payee's review outcome and the service line's accrual line as the
     /// drawer stands, joined by a space. Null while no payee is picked.
     /// </summary>
-    internal string? AccrualNote()
+    private string? AccrualNote()
     {
         if (PaidTo() is not { } paidTo) return null;
         string?[] parts =
@@ -322,7 +393,7 @@ public sealed partial class ProfileEditor
     /// Names what is blocking save on the drawer being edited; null once it is
     /// complete.
     /// </summary>
-    internal string? ClaimMissing()
+    private string? ClaimMissing()
     {
         // The checks run in this order and only the first failure is named. A drawer missing
         // several things shows them one at a time.
@@ -350,14 +421,14 @@ public sealed partial class ProfileEditor
         string? file = FileRefusal(invoices, isNew, ClaimFileRequired);
         // For a new claim the file refusal goes through Rule. For an edit it is returned as
         // FileRefusal gives it.
-        if ((isNew ? arjs.Rule(file) : file) is { } fileRefusal) return fileRefusal;
+        if ((isNew ? Rule(file) : file) is { } fileRefusal) return fileRefusal;
         // Proof of payment is asked for only when adding, and only for a payee whose rule requires
         // it and whose purpose does not waive it.
         if (isNew && ProofRequired(paidTo) && !proof.HasAny)
         {
             // The same refusal is worded for the officer reading someone else's record ("the
             // client") or their own ("you").
-            if (!arjs.ReadsOwnRecord)
+            if (!ReadsOwnRecord)
                 return "Proof of payment is required for this payee. The client has paid this already, so the claim pays them back. Attach a copy of the bank transaction showing the client's name and the payment, or a receipt showing it was paid.";
             return "Proof of payment is required for this payee. You have paid this already, so the claim pays you back. Attach a copy of the bank transaction showing your name and the payment, or a receipt showing it was paid.";
         }
@@ -367,7 +438,7 @@ public sealed partial class ProfileEditor
     /// <summary>What the worker sees while checking a new claim's payee against
     /// their own records — who is paid, into which account, how much, for what
     /// purpose and against which invoice.</summary>
-    internal MoneyCheck? ClaimMoneyCheck()
+    private MoneyCheck? ClaimMoneyCheck()
         => isNew
             ? new MoneyCheck("Check who is being paid",
                 MoneyCheckRules.ClaimRows(PaidTo()?.Name, PaidTo()?.BankAccount,
@@ -377,11 +448,11 @@ public sealed partial class ProfileEditor
 
     /// <summary>Shows the field as it is, or locked with the given text while the
     /// drawer is read-only.</summary>
-    internal EditItem Lockable(EditField editField, string shown)
+    private EditItem Lockable(EditField editField, string shown)
         => readOnly ? new LockedField(editField.Label, shown, null) : editField;
 
     /// <summary>Asks the server's queue checks about the claim as drawn.</summary>
-    internal async Task<IReadOnlyList<QueueCheck>> QueueChecksAsync()
+    private async Task<IReadOnlyList<QueueCheck>> QueueChecksAsync()
     {
         // The results of these reads are ignored on purpose. An unreadable start or end is sent as
         // today, and an unreadable purpose is sent as the enum's default. The check can therefore
@@ -389,7 +460,7 @@ public sealed partial class ProfileEditor
         from.TryParse(out DateTime? start);
         to.TryParse(out DateTime? end);
         TryAmount(out decimal total);
-        return await arjs.rnb.CheckDraftClaimAsync(new Raldalio.Application.DTOs.Funding.DraftClaimCheckRequest
+        return await rnb.CheckDraftClaimAsync(new Raldalio.Application.DTOs.Funding.DraftClaimCheckRequest
         {
             ServiceDocumentId = documentId,
             PaymentInformationId = PaidTo()?.Id,

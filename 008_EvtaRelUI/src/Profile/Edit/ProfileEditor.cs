@@ -42,7 +42,7 @@ public sealed partial class ProfileEditor
             label: "Kind",
             options: Raldalio.Client.Profile.ConsentRules.Kinds
                 .Select(Raldalio.Client.Profile.ConsentRules.KindLabel).ToList(),
-            selected: consent == null ? null : Raldalio.Client.Profile.ConsentRules.KindLabel(consent.Kind),
+            value: consent == null ? null : Raldalio.Client.Profile.ConsentRules.KindLabel(consent.Kind),
             required: true,
             note: null) { AsSegments = true };
 
@@ -50,7 +50,7 @@ public sealed partial class ProfileEditor
             label: "Used for",
             options: Raldalio.Client.Profile.ConsentRules.MediaUses
                 .Select(Raldalio.Client.Profile.ConsentRules.MediaUseLabel).ToList(),
-            selected: consent?.MediaUse == null ? null
+            value: consent?.MediaUse == null ? null
                 : Raldalio.Client.Profile.ConsentRules.MediaUseLabel(consent.MediaUse.Value),
             required: true, note: null);
 
@@ -381,11 +381,15 @@ public sealed partial class ProfileEditor
         // refused on save. The claim's own payee is kept, so a claim still
         // shows who it paid.
         var payees = _payments
-            .Where(form.OffersPayee)
+            .Where(p => p.Status == Raldalio.Core.Enums.RepeatablePaymentStatus.Approved || p.Id == claim?.PaymentInformationId)
+            // The built form's rule joins it: an archived record is not offered, nor a provider's
+            // where claims are not managed here (save for the claim's own).
+            .Where(form.Offers)
             .ToList();
-        // This counts every live record that cannot be claimed yet, leaving out the claim's own
-        // payee, which is still offered above so a saved claim keeps showing who it paid.
-        int unapproved = _payments.Count(form.WithheldPayee);
+        // This counts every unapproved record, including the claim's own payee if it is
+        // unapproved. That payee is still offered above so a saved claim keeps showing who it
+        // paid.
+        int unapproved = _payments.Count(p => p.Status != Raldalio.Core.Enums.RepeatablePaymentStatus.Approved);
         var labels = PayeeLabels(payees);
         // A value of -1 means nothing is preselected: a new claim, or a claim whose payee id is
         // absent from the offered list. The index is valid in labels only because labels is built
@@ -395,7 +399,7 @@ public sealed partial class ProfileEditor
         var payee = new SelectField(
             label: "Paid to",
             options: labels,
-            selected: preselect >= 0 ? labels[preselect] : null,
+            value: preselect >= 0 ? labels[preselect] : null,
             required: true,
             note: null, placeholder: readOnly ? null : "The person or business being paid.");
         // NotSet is never offered. An administration-fee claim may only have the Administration
@@ -410,7 +414,7 @@ public sealed partial class ProfileEditor
         var purpose = new SelectField(
             label: "Funding purpose",
             options: purposeLabels,
-            selected: claim?.FundingPurpose is { } chosen and not Raldalio.Core.Enums.FundingPurpose.NotSet
+            value: claim?.FundingPurpose is { } chosen and not Raldalio.Core.Enums.FundingPurpose.NotSet
                 ? Raldalio.Application.DTOs.Services.FundingPurposeText.Label(chosen)
                 : null,
             required: true,
@@ -418,7 +422,7 @@ public sealed partial class ProfileEditor
 
         // The read-only text is the stored payee name, so a claim still reads correctly if its
         // arrangement is no longer offered.
-        Items.Add(new FieldRow(form.Lockable(payee, claim?.PayeeName.Or())));
+        Items.Add(new FieldRow(payee.Done(claim?.PayeeName.Or())));
 
         // What this picker cannot offer is a thing the client needs telling,
         // because nothing else on the form refuses it.
@@ -435,7 +439,7 @@ public sealed partial class ProfileEditor
             Items.Add(new NoteLine(unapproved == 1
                 ? "One payee is not offered — their payment information is not yet approved, and a claim cannot name a payee until a manager approves the record."
                 : $"{unapproved} payees are not offered — their payment information is not yet approved, and a claim cannot name a payee until a manager approves the record."));
-        Items.Add(new FieldRow(form.Lockable(purpose, 
+        Items.Add(new FieldRow(purpose.Done(
             claim == null ? "" : Raldalio.Application.DTOs.Services.FundingPurposeText.Label(claim.FundingPurpose))));
 
         // The payee-default prompts are left off a read-only claim, since nothing on it can be
@@ -485,8 +489,8 @@ public sealed partial class ProfileEditor
 
         Items.Add(new GroupHead("Service period"));
         Items.Add(new FieldRow(
-            form.Lockable(from, claim == null ? "" : Raldalio.Client.Funding.FundingText.Day(claim.ClaimStartDate)),
-            form.Lockable(to, claim == null ? "" : Raldalio.Client.Funding.FundingText.Day(claim.ClaimEndDate))));
+            from.Done(claim == null ? "" : Raldalio.Client.Funding.FundingText.Day(claim.ClaimStartDate)),
+            to.Done(claim == null ? "" : Raldalio.Client.Funding.FundingText.Day(claim.ClaimEndDate))));
 
         // The amount as invoiced, inclusive of any GST. With GST unsplit the
         // stored amount is already the invoiced one.
@@ -506,11 +510,11 @@ public sealed partial class ProfileEditor
         var addressedTo = new SelectField(
             label: "Addressed to",
             options: addressedChoices,
-            selected: claim is { InvoiceAddressedTo: not Raldalio.Core.Enums.InvoiceAddressedTo.NotSet } c
+            value: claim is { InvoiceAddressedTo: not Raldalio.Core.Enums.InvoiceAddressedTo.NotSet } c
                 ? Raldalio.Core.Funding.ClaimRoutingRules.AddressedToLabelFor(c.InvoiceAddressedTo, ReadsOwnRecord)
                 : null,
             required: true,
-            note: null, placeholder: null, half: true);
+            note: null, placeholder: null, true);
 
         // Computed from the entered amount rather than typed, so it can
         // never disagree with it.
@@ -530,7 +534,7 @@ public sealed partial class ProfileEditor
                 : "", null, true);
 
         Items.Add(new GroupHead("Amount"));
-        Items.Add(new FieldRow(form.Lockable(amount, invoiced is { } total ? Raldalio.Client.Funding.FundingText.Cents(total) : "")));
+        Items.Add(new FieldRow(amount.Done(invoiced is { } total ? Raldalio.Client.Funding.FundingText.Cents(total) : "")));
         // Both derived figures are hidden for an unsplit claim, whose stored amount already is the
         // invoiced one. The condition is read live, so it is checked on each render.
         Items.Add(new FieldRow(deducted, gstPortion)
@@ -539,12 +543,11 @@ public sealed partial class ProfileEditor
         var reference = new TextField("Invoice number", claim?.Reference, true, null,
             $"The number on the payee's invoice. Do not enter reference information. To add " +
                 $"more, use {(ReadsOwnRecord ? "your" : "the client")} note below.");
-        Items.Add(new FieldRow(form.Lockable(reference, claim?.Reference.Or())));
+        Items.Add(new FieldRow(reference.Done(claim?.Reference.Or())));
 
         // Both are cleared on every build so that a duplicate found for a previous claim cannot
         // show on this one. An edited claim leaves them null and never runs the check.
         _sameInvoice = null;
-        _samePayeeInvoice = null;
         _checkSameInvoice = null;
         if (isNew)
         {
@@ -554,14 +557,14 @@ public sealed partial class ProfileEditor
                     : null,
                 () => "bad"));
             // The built form's note stays beside it: this payee's invoice number on another of the
-            // client's claims, which its check keeps apart in _samePayeeInvoice.
-            Items.Add(new LiveNote(form.ReferenceDuplicate, () => "bad"));
+            // client's claims, which its check keeps apart in the form's own finding.
+            Items.Add(new LiveNote(form.SameInvoiceNote, () => "bad"));
             // The check runs on demand and stores its finding in _sameInvoice, which the live note
             // above reads.
             _checkSameInvoice = async () => _sameInvoice = await FindSameInvoiceAsync(documentId, amount, reference);
             // The built check by payee and invoice number runs after it.
             var sameAmount = _checkSameInvoice;
-            _checkSameInvoice = async () => { await sameAmount(); await form.ReadSameInvoiceAsync(); };
+            _checkSameInvoice = async () => { await sameAmount(); await form.CheckSameInvoiceAsync(); };
         }
 
         if (!readOnly)
@@ -582,7 +585,7 @@ public sealed partial class ProfileEditor
             $"Staff only — the client never sees this one.");
 
         Items.Add(new GroupHead("Notes"));
-        Items.Add(new FieldRow(form.Lockable(advance, advance.IsOn ? "Yes" : PrimaryNo))
+        Items.Add(new FieldRow(advance.Done(advance.IsOn ? "Yes" : PrimaryNo))
             { When = () => claim?.Status == Raldalio.Core.Enums.ServiceClaimStatus.AwaitingApproval });
         // This warns only while Pay in advance is ticked and the entered start date is later than
         // today.
@@ -592,9 +595,9 @@ public sealed partial class ProfileEditor
                     ? "The claim is raised before its period has started."
                     : null,
                 () => "warn"));
-        Items.Add(new FieldRow(form.Lockable(note, claim?.Notes is { Length: > 0 } n ? n : "No note was left")));
+        Items.Add(new FieldRow(note.Done(claim?.Notes is { Length: > 0 } n ? n : "No note was left")));
         if (ManagesClaims)
-            Items.Add(new FieldRow(form.Lockable(adminNote, claim?.AdminNotes is { Length: > 0 } a ? a : "Nothing recorded by staff")));
+            Items.Add(new FieldRow(adminNote.Done(claim?.AdminNotes is { Length: > 0 } a ? a : "Nothing recorded by staff")));
 
         var bankOnInvoice = NeverOfflineField.From(
             new TextField("Bank account on the invoice", claim?.InvoiceBankAccount, false, null,
@@ -605,9 +608,9 @@ public sealed partial class ProfileEditor
         _holdsBankAccount = true;
         Items.Add(new GroupHead("The invoice"));
         Items.Add(new FieldRow(
-            form.Lockable(addressedTo, Raldalio.Core.Funding.ClaimRoutingRules.AddressedToLabelFor(
+            addressedTo.Done(Raldalio.Core.Funding.ClaimRoutingRules.AddressedToLabelFor(
                 claim?.InvoiceAddressedTo ?? Raldalio.Core.Enums.InvoiceAddressedTo.NotSet, ReadsOwnRecord))));
-        Items.Add(new FieldRow(form.Lockable(bankOnInvoice, claim?.InvoiceBankAccount is { Length: > 0 } b ? b : "None named on the invoice")));
+        Items.Add(new FieldRow(bankOnInvoice.Done(claim?.InvoiceBankAccount is { Length: > 0 } b ? b : "None named on the invoice")));
 
         // Only a new claim is warned, since an invoice number that matches the administration
         // hints changes which pot it pays from.
@@ -619,7 +622,7 @@ public sealed partial class ProfileEditor
                     : null, () => "bad"));
         // The built form's reading of the number against the people it could name stays too.
         if (isNew)
-            Items.Add(new LiveNote(form.ReferenceFinding, () => "bad"));
+            Items.Add(new LiveNote(form.ReferenceNote, () => "bad"));
 
         var invoices = AddFilesItem(claim?.Id, ClaimEntity, ClaimInvoiceCategory, Raldalio.Core.Funding.ClaimRules.FileTypes, "Invoices",
             readOnly
@@ -634,13 +637,13 @@ public sealed partial class ProfileEditor
             "Attach proof of payment", readOnly, () => !advance.IsOn, false, null);
         proof.KeepsStored = !ManagesClaims;
 
-        var claimStatus = new DerivedField("Status", form.DerivedStatus, null, true);
+        var claimStatus = new DerivedField("Status", () => ClaimStatusText(claim), null, true);
         Items.Add(new GroupHead("Status"));
         Items.Add(new FieldRow(claimStatus));
 
         // The footnote is read lazily so it reflects the amount as entered.
         if (isNew)
-            _footnoteRead = form.AccrualNote;
+            _footnoteRead = () => ClaimFootnote(doc, amount);
 
         if (isNew)
             AddClaimPrefillBlock(purpose, purposeLabels, payee, ClaimInvoiceImport.Payees(payees), labels,
@@ -671,6 +674,7 @@ public sealed partial class ProfileEditor
         // A read-only claim saves nothing and reports no error, so Save only closes the form.
         if (readOnly)
         {
+            form.LockDone(Items);
             _savesWithoutEdits = true;
             _commit = () => Task.FromResult<string>(null);
             return true;
@@ -678,20 +682,35 @@ public sealed partial class ProfileEditor
 
         // Refusal, money and sheet checks are closures over the live fields, so they judge the
         // values at save time. Sheet checks run only for a new claim.
-        _refuse = form.ClaimMissing;
-        _moneyCheck = form.ClaimMoneyCheck;
-        _sheetChecks = !isNew ? null : form.QueueChecksAsync;
+        _refuse = () => ClaimRefusal(claim, left, payee, purpose, from, to, amount, reference);
+        _moneyCheck = () => ClaimMoneyCheck(claim, left, amount);
+        _sheetChecks = !isNew ? null : () => ClaimSheetChecksAsync(doc, payees, payee, from, to, amount);
         WrapAgencySheetChecks();
-        _commit = form.DoSaveAsync;
+        _commit = () => SaveClaimAsync(documentId, claim, payees, payee, purpose, from, to, amount, reference,
+            addressedTo, bankOnInvoice, advance, note, adminNote, invoices, proof);
         return true;
+
+        // The readings, checks and save above, in the form this builder calls them: each is the
+        // claim form's own (its cup, ProfileEditor.24.cs and .25.cs), which holds the same fields.
+        string ClaimStatusText(Raldalio.Application.DTOs.Services.ServiceClaimListDto shown) => form.Status();
+        string ClaimFootnote(Raldalio.Application.DTOs.Services.ServiceDocumentClaimsDto against, TextField typed) => form.Footnote();
+        string ClaimRefusal(Raldalio.Application.DTOs.Services.ServiceClaimListDto edited, decimal remaining,
+            SelectField paidTo, SelectField purposeField, DateField start, DateField end, TextField typed, TextField number)
+            => form.Refusal();
+        MoneyCheck ClaimMoneyCheck(Raldalio.Application.DTOs.Services.ServiceClaimListDto edited, decimal remaining, TextField typed)
+            => form.Check();
+        Task<IReadOnlyList<QueueCheck>> ClaimSheetChecksAsync(Raldalio.Application.DTOs.Services.ServiceDocumentClaimsDto against,
+            List<Raldalio.Application.DTOs.Services.PaymentArrangementDto> offered, SelectField paidTo, DateField start, DateField end,
+            TextField typed) => form.SheetChecksAsync();
+        Task<string> SaveClaimAsync(int id, Raldalio.Application.DTOs.Services.ServiceClaimListDto edited,
+            List<Raldalio.Application.DTOs.Services.PaymentArrangementDto> offered, SelectField paidTo, SelectField purposeField,
+            DateField start, DateField end, TextField typed, TextField number, SelectField addressed, EditField bank,
+            ToggleField inAdvance, AreaField clientNote, AreaField staffNote, FilesField invoiceFiles, FilesField proofFiles)
+            => form.DoSaveAsync();
     }
 
     /// <summary>The claim form open now (its cup), which <see cref="WarmPair"/> reads.</summary>
     cup _openClaim;
-
-    /// <summary>The built form's finding: this payee's invoice number on another of the client's
-    /// claims (<c>cup.ReadSameInvoiceAsync</c>), kept apart from <see cref="_sameInvoice"/>.</summary>
-    SameInvoiceFinding _samePayeeInvoice;
 
     /// <summary>
     /// A claim already on this service period (the document's claims, as the server holds them now)
@@ -755,4 +774,23 @@ public sealed partial class ProfileEditor
         // single B stays plain "B". An empty list gives an empty picker.
         return payees.Select(p => counts[p.Name] > 1 ? $"{p.Name} · {p.PurposeDisplay}" : p.Name).ToList();
     }
+}
+
+/// <summary>
+/// The text a field shows once its form is done with it, as a paid claim is: the form locks the
+/// field to that text (<c>cup.LockDone</c>) and otherwise shows the field as it is.
+/// </summary>
+internal static class DoneFields
+{
+    private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<EditField, string> Shown = new();
+
+    /// <summary>Keeps the text the field shows on a form that is read-only, and gives the field.</summary>
+    public static EditField Done(this EditField field, string shown)
+    {
+        Shown.AddOrUpdate(field, shown);
+        return field;
+    }
+
+    /// <summary>The text given by <see cref="Done"/>, or null where none was.</summary>
+    public static string? DoneText(this EditField field) => Shown.TryGetValue(field, out var shown) ? shown : null;
 }
