@@ -163,6 +163,20 @@ public sealed class AreaField : EditField
 }
 
 /// <summary>
+/// A date field's text: it reads as the text held, and is set from text or from a date, which is
+/// written yyyy-MM-dd.
+/// </summary>
+public readonly struct DateText(string? text)
+{
+    private readonly string? _text = text;
+    public static implicit operator string(DateText date) => date._text ?? string.Empty;
+    public static implicit operator DateText(string? text) => new(text);
+    public static implicit operator DateText(DateTime date) => new(date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
+    public string Trim() => ToString().Trim();
+    public override string ToString() => _text ?? string.Empty;
+}
+
+/// <summary>
 /// A date, held as text (<c>yyyy-MM-dd</c>). Validation complains only once the
 /// field has been touched, unless the page has flagged the input as unreadable.
 /// </summary>
@@ -175,9 +189,11 @@ public sealed class DateField : EditField
     /// <summary>The date as read, null while blank or unreadable.</summary>
     public DateTime? Parsed => TryParse(out var parsed) ? parsed : null;
 
-    public string Value { get; private set; } = string.Empty;
+    /// <summary>The date as held, yyyy-MM-dd; setting it, from text or from a date, is an edit.</summary>
+    public DateText Value { get => _value; set => Set(value); }
+    private string _value = string.Empty;
     public override string Raw => Value;
-    public void Set(string? value) { Value = value ?? string.Empty; RaiseEdited(); }
+    public void Set(string? value) { _value = value ?? string.Empty; RaiseEdited(); }
 
     public bool TryParse(out DateTime? parsed)
     {
@@ -295,7 +311,7 @@ public sealed class ToggleField : EditField
     public ToggleField(string label, bool isOn, string? description = null)
         : base(label, hint: description) => IsOn = isOn;
 
-    public bool IsOn { get; private set; }
+    public bool IsOn { get; set; }
     public override string Raw => IsOn ? "Yes" : string.Empty;
     public void Toggle() { IsOn = !IsOn; Touch(); RaiseEdited(); }
     /// <summary>
@@ -310,9 +326,19 @@ public sealed class ToggleField : EditField
 /// </summary>
 public sealed class ChipOption(int id, string label, bool isOn)
 {
+    /// <summary>
+    /// An option named by its value, off to start with. A day of the week's name takes that day's
+    /// number as its id, so chips over the week read back as days.
+    /// </summary>
+    public ChipOption(string value, string label)
+        : this(Enum.TryParse<DayOfWeek>(value, out var day) ? (int)day : -1, label, false) => Value = value;
+
     public int Id { get; } = id;
     public string Label { get; } = label;
     public bool IsOn { get; set; } = isOn;
+
+    /// <summary>The value the option stands for: the one it was named by, else its id.</summary>
+    public string Value { get; } = id.ToString(CultureInfo.InvariantCulture);
 }
 
 /// <summary>
@@ -324,10 +350,20 @@ public sealed class ChipsField : EditField
         : base(label, required, hint: hint) => Chips = [.. chips];
 
     public IReadOnlyList<ChipOption> Chips { get; }
+
+    /// <summary>The chips, as the options offered.</summary>
+    public IReadOnlyList<ChipOption> Options => Chips;
     public IEnumerable<int> SelectedIds => Chips.Where(c => c.IsOn).Select(c => c.Id);
     public override string Raw => string.Join(", ", Chips.Where(c => c.IsOn).Select(c => c.Label));
 
     public void Toggle(ChipOption chip) { chip.IsOn = !chip.IsOn; Touch(); RaiseEdited(); }
+
+    /// <summary>Turns the chips of <paramref name="value"/> on or off.</summary>
+    public void Toggle(string value, bool on)
+    {
+        foreach (var c in Chips.Where(c => c.Value == value)) c.IsOn = on;
+        RaiseEdited();
+    }
 
     public void Set(string? value)
     {

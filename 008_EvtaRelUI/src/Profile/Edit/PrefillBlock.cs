@@ -82,6 +82,16 @@ public sealed class PrefillBlock : EditItem
         }
     }
 
+    /// <summary>
+    /// Why the file could not be read, as a refusal that keeps the file with the booking; null while
+    /// there is none.
+    /// </summary>
+    public string? Notice
+    {
+        get => Refusal;
+        set { if (value is not null) Refuse(FileName ?? string.Empty, value, keepFile: true); }
+    }
+
     /// <summary>The line shown for the block: the refusal, else the question, else the outcome's headline.</summary>
     public string? Summary => Refusal ?? Question ?? Outcome.Headline;
 

@@ -7,6 +7,7 @@ using Raldalio.Core.Enums;
 using Raldalio.Client.Profile;
 using Raldalio.Client.Import;
 using Raldalio.Core.Time;
+using EvtaRel.UI.Services;
 
 namespace EvtaRel.UI.Profile.Edit;
 
@@ -174,7 +175,7 @@ public sealed partial class ProfileEditor
         // The budget is written with two places in the invariant culture so it reads back the same
         // through the form's own check whatever the machine's culture.
         var budget = new TextField("Budget", account?.Budget?.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture), false, null, "Optional. The amount agreed for taxis on this account.",
-            text => TaxiRules.ReadBudget(text).Refusal);
+            text => TaxiRules.ReadBudget(text).error);
         var note = new AreaField("Notes", account?.Note, "Kept word for word: the van or the driver " + first + " needs, who to ring.") { Verbatim = true };
         int others = _taxis.Accounts.Count(a => !a.IsArchived && a.Id != account?.Id);
         var primary = new ToggleField("Primary account", account?.IsPrimary ?? false, TaxiRules.PrimaryHint(first));
@@ -220,7 +221,7 @@ public sealed partial class ProfileEditor
             try
             {
                 // The same request shape serves both adding and changing; only the call differs.
-                if (adding) await rnb.AddTaxiAccountAsync(user.Id, TaxiAccountRequest());
+                if (adding) await rnb.CreateTaxiAccountAsync(user.Id, TaxiAccountRequest());
                 else await rnb.UpdateTaxiAccountAsync(user.Id, account!.Id, TaxiAccountRequest());
             }
             catch (Exception ex) { return Refused(ex); }
@@ -377,7 +378,7 @@ public sealed partial class ProfileEditor
         // A standing booking is several taxis: how often it comes, until when,
         // and which days. A one-day booking leaves this off.
         var repeat = new SelectField("Repeats", [.. TaxiRules.RepeatChoices.Select(c => c.Label)], TaxiRules.RepeatChoices[0].Label, false, null, "For a standing booking with the company. Each taxi is recorded as its own booking.");
-        var days = new ChipsField("Days", TaxiRules.Week.Select(w => new ChipOption((int)w, TaxiRules.DayShort(w), false)), false, "The days the taxi comes.");
+        var days = new ChipsField("Days", TaxiRules.Week.Select(w => new ChipOption(w.ToString(), w.ToString())), false, "The days the taxi comes.");
         var until = new DateField("Until", today.AddMonths(3), true, "The last day it comes, up to a year after the first.");
         // Editing a booking that is one in a series asks whether the change is
         // for this taxi or for the ones that follow.
@@ -439,7 +440,12 @@ public sealed partial class ProfileEditor
         // The heading names the company of the account picked.
         HeadCompany = () => account.Text is { } shown && _taxis?.Accounts.FirstOrDefault(a => TaxiRules.AccountLabel(a) == shown) is { } chosen ? chosen.CompanyName : null;
 
-        // The save, the confirmation it files, and the checks it makes before it, over the fields above.
+        (string Name, byte[] Bytes)? confirmationFile = null;
+        // The file's id comes back from the standing-booking call.
+        Guid? confirmationFiled = null;
+        TaxiConfirmationUpload? upload = null;
+        // The built copy of the save (ProfileEditor.23.cs), over the fields above: it opens the dropped
+        // confirmation, and its reading and checks are joined into the reading and save below.
         var form = new ctw
         {
             argq = this, user = user, booking = booking, today = today, first = first,
@@ -481,13 +487,97 @@ public sealed partial class ProfileEditor
             _prefill = prefill;
             // The confirmation block goes first, above every other field.
             Items.Insert(0, prefill);
-            _taxiRead = new ConfirmationDrop { prefill = prefill, form = form }.ReadAsync;
+            _taxiRead = async (name, bytes) =>
+            {
+                TaxiConfirmationReading reading;
+                try { reading = await rnb.ReadTaxiConfirmationAsync(user.Id, name, bytes); }
+                catch (Exception ex) { _prefill!.Notice = ex.ToUserMessage(); return; }
+
+                // The file is held only once it has been read, so it is filed with the booking it
+                // filled in.
+                confirmationFile = (name, bytes);
+                for (int i = 0; i < accounts.Count && i < labels.Count; i++)
+                {
+                    // The company name matches without regard to case; the reference must match
+                    // exactly, and only when the reading has one.
+                    if (!string.Equals(accounts[i].CompanyName, reading.CompanyName, StringComparison.OrdinalIgnoreCase)) continue;
+                    if (!string.IsNullOrWhiteSpace(reading.AccountReference)
+                        && !string.Equals(accounts[i].Reference ?? "", reading.AccountReference, StringComparison.Ordinal)) continue;
+                    account.SelectedIndex = i;
+                    break;
+                }
+                if (reading.PickupAt is { } pickup) { date.Value = pickup.Date; time.Text = TaxiRules.Time(pickup); }
+                // Index 1 is the second trip choice; a one-way reading leaves the trip as it was.
+                if (reading.IsReturn) trip.SelectedIndex = 1;
+                if (reading.ReturnPickup is { } back) returnPickup.Text = back;
+                // Anything but an accessible vehicle sets the first choice.
+                vehicle.SelectedIndex = reading.Vehicle == TaxiVehicle.Accessible ? 1 : 0;
+                totalMobility.IsOn = reading.UsesTotalMobility;
+
+                if (TaxiConfirmationRules.MatchPlace(reading.PickupFrom, clientPlaces) is { } fromSaved) from.Set(fromSaved);
+                if (TaxiConfirmationRules.MatchPlace(reading.GoingTo, clientPlaces) is { } toSaved) to.Set(toSaved);
+
+                // A repeat the choices do not list gives -1 here.
+                repeat.SelectedIndex = TaxiRules.RepeatChoices.ToList().FindIndex(c => c.Times == reading.Repeat);
+                if (reading.LastPickupAt is { } last) until.Value = last.Date;
+                for (int w = 0; w < days.Options.Count; w++)
+                    days.Toggle(days.Options[w].Value, reading.Days.Contains(TaxiRules.Week[w]));
+
+                number.Text = reading.BookingNumber ?? "";
+                returnNumber.Text = reading.ReturnBookingNumber ?? "";
+                note.Text = reading.Note ?? "";
+            };
+            // The built reading goes first: it asks when the confirmation names someone else, says
+            // what it could not fill, and keeps the file to open. The reading above then runs on a
+            // file it read for this client.
+            var readConfirmation = _taxiRead;
+            var drop = new ConfirmationDrop { prefill = prefill, form = form };
+            _taxiRead = async (name, bytes) =>
+            {
+                await drop.ReadAsync(name, bytes);
+                if (prefill is { AwaitingAnswer: false, Refusal: null }) await readConfirmation(name, bytes);
+            };
         }
         else
             SetHead(TaxiRules.Trip(booking), TaxiRules.Pickup(booking.PickupAt, today) + " · " + booking.CompanyName,
                 "Changing it here does not change it with the company. Ring them as well.");
 
-        _commit = form.SaveAsync;
+        _commit = async () =>
+        {
+            bool setUp = SetsUpTaxiBooking();
+            if (booking != null)
+                try { await rnb.UpdateTaxiBookingAsync(user.Id, booking.Id, TaxiBookingChange()); }
+                catch (Exception ex) { return Refused(ex); }
+            else if (setUp)
+            {
+                var request = TaxiBookingRequest(today);
+                // A repeating request goes through the standing-booking call with the confirmation
+                // file; a single taxi is created on its own.
+                if (request.Repeat != null)
+                {
+                    var taxi = StandingTaxiAccount(account, user);
+                    var confirmation = ConfirmationUpload(confirmationFile, user.Id);
+                    TaxiBookingTrail? trail;
+                    try { trail = await rnb.ConfirmStandingTaxisAsync(user.Id, taxi.Account, request, confirmation); }
+                    catch (Exception ex) { return Refused(ex); }
+                    confirmationFiled = trail?.ConfirmationDocumentId;
+                    AddBookingAlert(BookingAlert(user.FirstName + "'s standing taxi booking", request, taxi.NeedsRecall, taxi.RecallNote, user.Id));
+                }
+                else
+                {
+                    TaxiBookingDto? created;
+                    try { created = await rnb.CreateTaxiBookingAsync(user.Id, request); }
+                    catch (Exception ex) { return Refused(ex); }
+                    AddBookingAlert(BookingAlert(user.FirstName + "'s taxi booking", created));
+                }
+            }
+            else if (await TaxiAccountSavedAsync(account, user) is { } taxiErr) return taxiErr;
+            return null;
+        };
+        // The save above runs once the form passes the checks the built save (ctw) makes, in its
+        // order, and the places ticked to keep are among the client's places.
+        var book = _commit;
+        _commit = async () => TaxiBookingRefusal() ?? await KeptTaxiPlacesAsync() ?? await book();
         return true;
 
         bool Repeating() => booking == null && repeat.SelectedIndex > 0;
@@ -545,5 +635,151 @@ public sealed partial class ProfileEditor
             string.IsNullOrWhiteSpace(address.Value) ? null : TaxiRules.TypedPlace(name.Blank, address.Value);
         TaxiPlaceDto? KeptPlace(string? option) => clientPlaces.FirstOrDefault(p => p.Name == option).Parts;
         TaxiVehicle? Vehicle() => vehicle.SelectedIndex < 0 ? null : TaxiRules.Vehicles[vehicle.SelectedIndex].Vehicle;
+        TaxiAccountDto? PickedAccount() => accounts.FirstOrDefault(a => TaxiRules.AccountLabel(a) == account.Selected);
+        // An account no longer offered keeps the booking on its own account while its label is still picked.
+        int? PickedAccountId() => PickedAccount()?.Id ?? (booking is not null && account.Selected == bookedOn ? booking.AccountId : null);
+        bool SetsUpTaxiBooking() => booking == null && PickedAccount() is not null;
+        // Why no booking is set up: no account is picked, or the pick has no saved account behind it.
+        Task<string?> TaxiAccountSavedAsync(SelectField picked, UserDetailDto client) => Task.FromResult<string?>(picked.Selected is null
+            ? "Pick the taxi account for this booking."
+            : $"That account is not saved yet. Go back to {TaxiFirst(client)}'s taxi accounts and fill it in, so its own dates and days are checked.");
+        // A place ticked to keep names the booking's end once it is kept.
+        bool Keeps(TaxiPlaceKeep keep, Func<bool> elsewhere, AddressField address) => keep.Toggle.IsOn && elsewhere() && address.IsConfirmed;
+        string? PickupFrom() => Keeps(fromKeep, FromElsewhere, fromAddress) && fromKeep.Added is { } kept ? kept
+            : FromElsewhere() ? TypedPlace(fromName, fromAddress) : from.Selected;
+        string? GoingTo() => Keeps(toKeep, ToElsewhere, toAddress) && toKeep.Added is { } kept ? kept
+            : ToElsewhere() ? TypedPlace(toName, toAddress) : to.Selected;
+        // The new last day of a repeat changed in place; null while it stays where it was.
+        DateTime? MovedRepeatEnd() => MovesRepeatEnd() && repeatEnd.Parsed is { } end && end.Date != booking!.Repeat!.LastDate.Date ? end.Date : null;
+
+        // The checks the built save makes before anything is written, in its order.
+        string? TaxiBookingRefusal()
+        {
+            if (PickedAccountId() is null) return "Pick the taxi account for this booking.";
+            if (date.Parsed is not { } day) return "Give the pick-up day.";
+            if (TaxiRules.ReadTime(time.Value) is null) return "Type the time as 9:15am or 14:30.";
+            if (FromElsewhere() && !string.IsNullOrWhiteSpace(fromAddress.Value) && !fromAddress.IsConfirmed)
+                return "Pick the pick-up address from the list so it can be mapped.";
+            if (ToElsewhere() && !string.IsNullOrWhiteSpace(toAddress.Value) && !toAddress.IsConfirmed)
+                return "Pick the destination address from the list so it can be mapped.";
+            if (PickupFrom() is null) return "Say where the taxi picks up from.";
+            if (GoingTo() is null) return "Say where the taxi is going.";
+            if (Repeating() && !until.TryParse(out _)) return "The last day does not read as a date.";
+            if (Repeating() && TaxiRepeatRules.Refusal(day, until.Parsed, WeekDays(), EveryWeeks(), SkippedDays()) is { } refusal) return refusal;
+            if (ChangingLater() && day.Date != booking!.PickupAt.Date)
+                return "The later bookings take this change, but each stays on its own day. To move the day, change this booking alone, or cancel the later ones and add the repeat again.";
+            if (HolidayOn() is { } holiday && !onHolidays.IsOn) return TaxiRules.HolidayRefusal(holiday, today);
+            if (MovesRepeatEnd() && repeatEnd.Parsed is null) return "The repeat's last day does not read as a date.";
+            if (MovedRepeatEnd() is { } newLast && TaxiRepeatRules.EndRefusal(booking!.PickupAt.Date, newLast) is { } endRefusal) return endRefusal;
+            if (MovedRepeatEnd() is not null && RepeatEndsSooner() && string.IsNullOrEmpty(endTold.Selected))
+                return "Say whether the company has been told about the taxis after the new last day.";
+            // Asked after the fields, but before any place is kept or file filed.
+            return _prefill is { AwaitingAnswer: true } ? "Answer the question about the confirmation first, or discard it." : null;
+        }
+
+        async Task<string?> KeptTaxiPlacesAsync()
+        {
+            if (Keeps(fromKeep, FromElsewhere, fromAddress)
+                && (await AddTaxiPlaceAsync(user, fromKeep, fromName, fromAddress, "pick-up")).refuse is { } fromRefused) return fromRefused;
+            if (Keeps(toKeep, ToElsewhere, toAddress)
+                && (await AddTaxiPlaceAsync(user, toKeep, toName, toAddress, "destination")).refuse is { } toRefused) return toRefused;
+            return null;
+        }
+
+        // The booking as the form says it; a change carries the later bookings and a moved repeat end.
+        SaveTaxiBookingRequest TaxiBookingRequest(DateTime on)
+        {
+            var newLast = MovedRepeatEnd();
+            return new SaveTaxiBookingRequest
+            {
+                AccountId = PickedAccountId() ?? 0,
+                PickupAt = (date.Parsed ?? on).Date.Add(TaxiRules.ReadTime(time.Value) ?? TimeSpan.Zero),
+                PickupFrom = PickupFrom() ?? string.Empty,
+                GoingTo = GoingTo() ?? string.Empty,
+                PickupFromPlace = FromElsewhere() ? fromParts() : KeptPlace(from.Selected),
+                GoingToPlace = ToElsewhere() ? toParts() : KeptPlace(to.Selected),
+                RepeatUntil = newLast,
+                RepeatEndToldCompany = newLast is not null && RepeatEndsSooner() ? TaxiRules.Told.First(t => t.Label == endTold.Selected).State : null,
+                IsReturn = IsReturnTrip(),
+                ReturnPickup = IsReturnTrip() ? returnPickup.Blank : null,
+                Vehicle = Vehicle(),
+                UsesTotalMobility = ShowTotalMobility() ? totalMobility.IsOn : null,
+                BookingNumber = number.Blank,
+                ReturnBookingNumber = IsReturnTrip() ? returnNumber.Blank ?? string.Empty : null,
+                Note = note.Blank,
+                Repeat = Repeating()
+                    ? new TaxiRepeatRequest { WeekDays = WeekDays(), EveryWeeks = EveryWeeks(), Until = until.Parsed, OnPublicHolidays = onHolidays.IsOn }
+                    : null,
+                AndLater = ChangingLater(),
+            };
+        }
+        SaveTaxiBookingRequest TaxiBookingChange() => TaxiBookingRequest(today);
+
+        // The picked account a standing booking goes on. With no voucher card in use on it, the
+        // company is rung back about how the taxis are charged.
+        StandingTaxi StandingTaxiAccount(SelectField picked, UserDetailDto client)
+        {
+            var on = accounts.First(a => TaxiRules.AccountLabel(a) == picked.Selected);
+            if (TaxiRules.CardInUse(on) is not null) return new(on, false, null);
+            return new(on, true, $"No voucher card on {TaxiRules.AccountLabel(on)} is in use"
+                + (TaxiRules.OldCards(on) is { } old ? $" ({old})" : string.Empty)
+                + $". Ring {on.CompanyName} about how {TaxiFirst(client)}'s taxis are charged.");
+        }
+
+        // The confirmation read, or the one the built reading keeps when it could not read it, while
+        // the block still holds a file: filed once however often the save is tried.
+        TaxiConfirmationUpload? ConfirmationUpload((string Name, byte[] Bytes)? file, int clientId)
+        {
+            if ((file ?? form.confirmationFile) is not { } held || _prefill is not { HasFile: true }) return null;
+            if (upload?.Bytes != held.Item2) upload = new TaxiConfirmationUpload(clientId, held.Item1, held.Item2) { Filed = confirmationFiled };
+            return upload;
+        }
+    }
+
+    /// <summary>A standing booking's account, and what the company is rung back about.</summary>
+    private sealed record StandingTaxi(TaxiAccountDto Account, bool NeedsRecall, string? RecallNote);
+
+    /// <summary>Where the editor posts the notices of the taxis it books; none while the host gives none.</summary>
+    public IDesktopAlerts? DesktopAlerts { get; set; }
+
+    private void AddBookingAlert(DesktopAlert? alert)
+    {
+        if (alert is not null) DesktopAlerts?.Show(alert);
+    }
+
+    /// <summary>The notice of a standing booking: its days, and what to ring the company about when it needs a call.</summary>
+    private static DesktopAlert BookingAlert(string title, SaveTaxiBookingRequest request, bool needsRecall, string? recallNote, int clientId) =>
+        new($"standingtaxi:{clientId}:{request.PickupAt:yyyyMMddHHmm}", title,
+            string.Join(" ", new[]
+            {
+                TaxiRepeatRules.Describe(request.Repeat!.WeekDays, request.Repeat.EveryWeeks, request.PickupAt) + ", from "
+                    + TaxiRules.Pickup(request.PickupAt, NzClock.Now.Date) + ". " + request.PickupFrom + " to " + request.GoingTo + ".",
+                recallNote,
+            }.Where(s => s is not null)),
+            $"/people/{clientId}?tab=taxis") { Silent = !needsRecall };
+
+    /// <summary>The notice of one taxi booked; none when the booking did not come back.</summary>
+    private static DesktopAlert? BookingAlert(string title, TaxiBookingDto? created) => created is null ? null
+        : new($"taxibooking:{created.Id}", title,
+            TaxiRules.Pickup(created.PickupAt, NzClock.Now.Date) + " · " + created.CompanyName + ". " + created.PickupFrom + " to " + created.GoingTo + ".",
+            $"/people/{created.ClientId}?tab=taxis") { Silent = true };
+}
+
+/// <summary>The names the taxi forms read a budget's refusal, a repeat choice's weeks and the accessible vehicle by.</summary>
+internal static class TaxiFormNames
+{
+    extension((decimal? Amount, string? Refusal) budget)
+    {
+        public string? error => budget.Refusal;
+    }
+
+    extension((int Count, string Label) choice)
+    {
+        public int Times => choice.Count;
+    }
+
+    extension(TaxiVehicle)
+    {
+        public static TaxiVehicle Accessible => TaxiVehicle.MobilityVan;
     }
 }
