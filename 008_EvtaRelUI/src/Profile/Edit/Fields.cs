@@ -189,11 +189,11 @@ public sealed class DateField : EditField
     /// <summary>The date as read, null while blank or unreadable.</summary>
     public DateTime? Parsed => TryParse(out var parsed) ? parsed : null;
 
-    /// <summary>The date as held, yyyy-MM-dd; setting it, from text or from a date, is an edit.</summary>
-    public DateText Value { get => _value; set => Set(value); }
+    /// <summary>The date as held, yyyy-MM-dd, set from text or from a date.</summary>
+    public DateText Value { get => _value; set => _value = value; }
     private string _value = string.Empty;
     public override string Raw => Value;
-    public void Set(string? value) { _value = value ?? string.Empty; RaiseEdited(); }
+    public void Set(string? value) { Value = value ?? string.Empty; RaiseEdited(); }
 
     public bool TryParse(out DateTime? parsed)
     {
