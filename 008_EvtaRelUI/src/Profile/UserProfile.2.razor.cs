@@ -169,6 +169,7 @@ public partial class UserProfile : ComponentBase, IDisposable
     private DateTime? RosterDate => DateTime.TryParseExact(DateQuery, "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var d) ? d : null;
 
     [Inject] private EvtaRel.UI.Services.ReferralFileHandoff ReferralFiles { get; set; } = default!;
+    [Inject] private EvtaRel.UI.Services.IDesktopAlerts DesktopAlerts { get; set; } = default!;
 
     /// <summary>A complete service authorisation form handed back as a file is opened in the
     /// editor (spec §7.9.5), unless a new referral is blocked on this record.</summary>

@@ -188,7 +188,8 @@ public partial class UserProfile : ComponentBase, IDisposable
             Tenant = () => SignedIn.TenantId,
             EditNoteAfterResend = string.Equals(
                 Config["Offline:EditNoteAfterResend"], "true", StringComparison.OrdinalIgnoreCase),
-            HeldNotes = NoteKeeper
+            HeldNotes = NoteKeeper,
+            DesktopAlerts = DesktopAlerts
         };
         _editor.UseDrafts(Drafts, SignedIn.TenantId);
         // Asked at each save, so a basis that lapses while the editor is open still stops the next
