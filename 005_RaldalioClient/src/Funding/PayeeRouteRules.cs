@@ -34,6 +34,9 @@ public static class PayeeRouteRules
     /// <summary>The head line of a note that explains choosing a client as the payee.</summary>
     public const string SelfSub = "The client — paid back for what they have already paid";
 
+    /// <summary>How a payee signs who signs as their company rather than in their own name.</summary>
+    public const string SignAsCompany = "As the company";
+
     /// <summary>Routes in the order the choice is offered.</summary>
     public static readonly IReadOnlyList<PayeeRouteChoice> Choices =
     [

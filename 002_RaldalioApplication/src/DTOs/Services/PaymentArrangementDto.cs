@@ -47,6 +47,8 @@ public class PaymentArrangementDto
     public string? BankAccount { get; set; }
     /// <summary>Why: the whole of the account's name, for a payee with other accounts to choose between. Null is the payee's own name, so a record saved before this existed is unchanged.</summary>
     public string? BankAccountName { get; set; }
+    /// <summary>Where the payee's record is to be kept: null for one already on the register, else a mark for one the save adds.</summary>
+    public string? StorageReference { get; set; }
     public string? Particulars { get; set; }
     public string? Code { get; set; }
     public string? Reference { get; set; }
@@ -146,6 +148,8 @@ public class PaymentArrangementDto
 
     /// <summary>Why: null for a record saved before the payee was classified, which is not a Sole Trader shown as one.</summary>
     public PayeeKind? PayeeKind { get; set; }
+    /// <summary>The payee's kind, as the payment form's support-worker check reads it: <see cref="PayeeKind"/>.</summary>
+    public PayeeKind? Gender => PayeeKind;
     /// <summary>
     /// These payee details are nullable, so records saved before they were asked stay unanswered
     /// rather than false.

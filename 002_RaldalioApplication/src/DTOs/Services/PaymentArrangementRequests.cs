@@ -22,6 +22,8 @@ public class PayeeSearchResultDto
     /// <summary>Why: account numbers are how the same payee turns up as two people, so show how many people already pay this one.</summary>
     public int UsedByClientCount { get; set; }
     public string? BankAccount { get; set; }
+    /// <summary>The name on that bank account.</summary>
+    public string? BankAccountName { get; set; }
     /// <summary>
     /// Tells the screen not to offer linking a payee this person already has.
     /// </summary>

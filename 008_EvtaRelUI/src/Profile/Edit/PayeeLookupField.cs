@@ -73,8 +73,19 @@ public sealed class PayeeLookupField : EditItem {
 
     public DTOSearch? Picked { get; private set; }
 
-    /// <summary>The existing payee picked, as <see cref="Picked"/>.</summary>
-    public DTOSearch? Selected => Picked;
+    /// <summary>
+    /// The existing payee picked, as <see cref="Picked"/>; for the client themself, the client, with the
+    /// name typed for the account they are paid back into (<see cref="AccountName"/>).
+    /// </summary>
+    public DTOSearch? Selected => Mode == PayeeMode.Self
+        ? new DTOSearch { ContractorId = _clientId, Name = _clientName, BankAccountName = AccountName?.Invoke() }
+        : Picked;
+
+    /// <summary>The name typed for the account being set up; set by the form that holds the account.</summary>
+    public Func<string?>? AccountName { get; set; }
+
+    /// <summary>Whether the payee used is paid in person, a support worker whose tax can be split; null unless one is used.</summary>
+    public bool? Pays => FoundIsPerson;
 
     /// <summary>The existing record the payee is linked to, as <see cref="Picked"/>.</summary>
     public DTOSearch? Linked => Picked;

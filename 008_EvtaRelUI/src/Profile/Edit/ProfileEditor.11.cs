@@ -3,9 +3,12 @@ using Raldalio.Application.DTOs.Notifications;
 using Raldalio.Application.DTOs.Services;
 using Raldalio.Application.DTOs.Users;
 using Raldalio.Client;
+using Raldalio.Client.Documents;
 using Raldalio.Client.Funding;
 using Raldalio.Client.Profile;
+using Raldalio.Client.Support;
 using Raldalio.Core.Enums;
+using Raldalio.Core.Support;
 
 
 namespace EvtaRel.UI.Profile.Edit;
@@ -95,7 +98,7 @@ public sealed partial class ProfileEditor
         // Withholding applies only on the Pays route. The lookup's Pays flag decides it for a new
         // record, and the stored record's support-worker check decides it when editing. A null
         // from either counts as false.
-        Func<bool> withholds = () => route() == PayeeRoute.Pays && (lookup is not null ? lookup.FoundIsPerson == true : record?.PayeeKind == PayeeKind.Person);
+        Func<bool> withholds = () => route() == PayeeRoute.Pays && (lookup?.Pays ?? record?.Gender.IsSupportWorker()) == true;
 
         var party = isNew ? NewPartyFields(lookup, creating) : null;
 
@@ -132,8 +135,9 @@ public sealed partial class ProfileEditor
         // Shown only for an existing self record.
         Items.Add(new FieldRow(bureauType, When: () => isSelf() && !isNew));
         Items.Add(new FieldRow(bureauPurpose, When: isBureau));
-        // Every route but a bureau's is saved with a purpose (the bureau's is fixed), so it is asked of each.
-        Items.Add(new FieldRow(purpose, When: () => chosen() && !isBureau()));
+        Items.Add(new FieldRow(purpose, When: () => isContractor()));
+        // Every other route but a bureau's is saved with a purpose too (the bureau's is fixed), so it is asked of each.
+        Items.Add(new FieldRow(purpose, When: () => chosen() && !isBureau() && !isContractor()));
         Items.Add(new FieldRow(bureauHint, When: isBureau));
         if (!isNew)
         {
@@ -352,11 +356,138 @@ public sealed partial class ProfileEditor
         // demote, which for an existing record come from the stored one.
         (scope.payeeId, scope.chosenType, scope.anotherDefault) = (scope.PayeeId, scope.ChosenType, scope.HasOtherDefault);
 
-        _refuse = scope.Refusal;
-        // Can be pressed again after a failure: the payee is added once, and a later press goes
-        // straight on to the attachments.
-        _commit = scope.SaveAsync;
-        _moneyCheck = scope.BankCheck;
+        // A reimbursement account is the client's own: the account it names is the one typed here,
+        // and while no payee is being created the names it must carry are the client's.
+        if (lookup is not null) lookup.AccountName = () => accountName.Value;
+        if (party is not null) party.Own = (new TextField("First name", user.FirstName), new TextField("Last name", user.LastName), creating);
+
+        // Returns the reason a save is refused, or null when it may go ahead. A new reimbursement
+        // account must carry one of the names passed in: the description, the selected account
+        // name, or the party's names chosen by how the payee signs.
+        string refuse() => route() switch
+        {
+            PayeeRoute.Unchosen => "Choose who this account is for.",
+            PayeeRoute.Reimbursement when isNew && !Raldalio.Core.Funding.PayeeRouteRules.NameAppearsOnAccount(ownName: description.Value, lookup?.Selected?.BankAccountName,
+                lookup is { ExistingId: not null }
+                    ? [party.First.Value, party.Last.Value]
+                : lookup?.Type == PaymentInformationType.ContractorFacilitated
+                    ? [party.CompanyName.Value, party.First.Value, party.Last.Value]
+                : party.SignAs.Value == Raldalio.Client.Funding.PayeeRouteRules.SignAsCompany
+                    ? [party.CompanyName.Value, party.First.Value, party.Last.Value]
+                    : [$"{party.First.Value} {party.Last.Value}"])
+                => "An account typed for this person has to name them on it — their own name or the account they are signed in as.",
+            _ => null,
+        };
+        _refuse = refuse;
+        // Every other check the scope makes (the search, the purpose, the type, the new party, the
+        // bank number, the rate, the tax split, the review limit, the documents) follows.
+        _refuse = () => refuse() ?? scope.Refusal();
+
+        // What has been added so far, so a second press does not add it twice if the first went part-way.
+        int? added = null;
+        // Can be pressed again after a failure. The payee is added once, and later presses skip
+        // straight to the attachments. Each pass attaches the first item that still has pending
+        // files, until none do. Any failure stops and returns a message, and the next press
+        // resumes where it stopped.
+        _commit = async () =>
+        {
+            if (added == null)
+                {
+                    try { added = (await rnb.AddFundingPayeeAsync(BuildNewPayee())).Id; }
+                    catch (Exception e) { return e.ToUserMessage(); }
+                }
+                var files = new[] { bankProof, firstInvoice, declaration, agreements };
+                while (files.Any(f => f.Pending.Count > 0))
+                {
+                    try { await files.First(f => f.Pending.Count > 0).AttachAllAsync(); }
+                    catch (ReceiptMissing) { return ReceiptMissing.Guidance; }
+                    catch (Exception e) { return e.ToUserMessage(); }
+                }
+                return null;
+        };
+        // An existing record is updated, its files flushed and its state set by the scope's save;
+        // the payee added here is kept as the saved record, and its files go to it.
+        Func<Task<string>> addOnce = _commit;
+        _commit = () => record is not null ? scope.SaveAsync() : AddNewAsync();
+        async Task<string> AddNewAsync()
+        {
+            var failed = await addOnce();
+            SavedRecordId = added;
+            return failed;
+        }
+        foreach (var f in new[] { bankProof, firstInvoice, declaration, agreements })
+        {
+            f.Upload = file => rnb.UploadDocumentAsync(f.Entity, added.ToString(), file.Category ?? f.Category, file.Name, file.ContentType, file.Bytes);
+        }
+
+        // The new payee's request, as the scope's save builds it.
+        NewFundingPayee BuildNewPayee() => new(_serviceClientId, scope.Request());
+
+        // The edits the form holds to the money fields, by the record's member names: only those
+        // changed from what the form opened with.
+        Dictionary<string, dynamic> CollectChangeRequest()
+        {
+            var staged = new Dictionary<string, dynamic>();
+            if (account.Changed) staged[nameof(PaymentArrangementDto.BankAccount)] = account.Value;
+            if ((payIrd.Value == "Yes") != (record?.PayIRD == true)) staged[nameof(PaymentArrangementDto.PayIRD)] = payIrd.Value == "Yes";
+            if (percentage.Changed) staged[nameof(PaymentArrangementDto.IRDPercentage)] = percentage.DecimalValue;
+            return staged;
+        }
+
+        // How the change began: on the phone with the payee, when they confirmed it there.
+        string BeganAsConversation() => asksPhone() && phoned.IsOn ? phoned.Label : null;
+
+        _moneyCheck = () =>
+        {
+            // Reimbursement has no money check.
+            if (route() == PayeeRoute.Reimbursement) return default;
+            var staging = new PaymentArrangementDto
+            {
+                Type = chosenType(),
+                Rate = rate.DecimalValue,
+                IRDPercentage = payIrd.Value == "Yes" ? percentage.DecimalValue : 0,
+                BankAccount = account.Value.Formatted ?? string.Empty,
+                BankAccountName = accountName.Value,
+                StorageReference = payeeId() != null ? null : "new payee",
+            };
+            // Change-request fields hold staged edits, which take precedence over the saved
+            // record.
+            var fields = CollectChangeRequest();
+            var existing = payeeId() != null ? _payments?.FirstOrDefault(p => p.Id == payeeId()) : null;
+            // An empty staged account uses the existing payee's account. Otherwise a staged
+            // BankAccount change wins, and failing that the existing account is used.
+            var savedAccountName = staging.BankAccount.Length == 0
+                ? existing?.BankAccount
+                : fields.TryGetValue(nameof(PaymentArrangementDto.BankAccount), out var stagedAccount)
+                    ? stagedAccount
+                    : existing?.BankAccount;
+            var threshold = route() == PayeeRoute.PayrollBureau
+                ? Money.BureauThreshold(staging, Money.ParseMoney(savedAccountName))
+                : Money.ContractorThreshold(staging);
+            var irdAside = Money.IrdAside(staging);
+            var charged = Money.YouInvoice(staging);
+            // These overrides are applied after the threshold and amounts are worked out, so among
+            // the calculations only ApprovalEvent sees them.
+            if (fields.TryGetValue(nameof(PaymentArrangementDto.PayIRD), out var p))
+            {
+                staging.PayIRD = p == true;
+            }
+
+            if (fields.TryGetValue(nameof(PaymentArrangementDto.IRDPercentage), out var v) && v is decimal pct)
+            {
+                staging.IRDPercentage = pct;
+            }
+
+            // True when the account changed on an existing payee, or is unchanged on a new one.
+            // For example, changed with an existing id gives true != false, which is true.
+            bool nameChanging = account.Changed != (payeeId() == null);
+            string begun = BeganAsConversation();
+            // The charged and IRD amounts are left out when they equal the threshold or are zero.
+            return new MoneyCheck(nameChanging, payeeId(), begun, Money.ApprovalEvent(staging, savedAccountName), $"{threshold:C2}", charged == threshold ? null : $"{charged:C2}", irdAside == 0 ? null : $"{irdAside:C2}");
+        };
+        // The bank details are read back too, as the scope's check has them.
+        Func<MoneyCheck> amounts = _moneyCheck;
+        _moneyCheck = () => MoneyCheck.Joined(scope.BankCheck(), amounts());
         return true;
     }
 

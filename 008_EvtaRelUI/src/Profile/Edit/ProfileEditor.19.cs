@@ -21,7 +21,7 @@ public sealed partial class ProfileEditor
     /// <summary>
     /// A funding check's lines and the heading over them.
     /// </summary>
-    public sealed record MoneyCheck(string Title, IReadOnlyList<CheckRow> Rows);
+    public sealed partial record MoneyCheck(string Title, IReadOnlyList<CheckRow> Rows);
     private sealed record ExceptionRateFields(TextField Rate, AreaField Reason)
     {
         /// <summary>

@@ -51,6 +51,18 @@ public sealed partial class ProfileEditor
         public required TextField BureauEmail { get; init; }
         public required AddressField BureauAddress { get; init; }
 
+        /// <summary>The client's own names, and whether a payee is being created; set by the payment form.</summary>
+        public (TextField First, TextField Last, Func<bool> Creating)? Own { get; set; }
+
+        /// <summary>The first name of whom the account is for: the one typed while a payee is created, else the client's.</summary>
+        public TextField First => Own is { } own && !own.Creating() ? own.First : FirstName;
+
+        /// <summary>The last name of whom the account is for: the one typed while a payee is created, else the client's.</summary>
+        public TextField Last => Own is { } own && !own.Creating() ? own.Last : LastName;
+
+        /// <summary>How the payee signs: as the company once a company name is given, else in their own name.</summary>
+        public LockedField SignAs => new("Signs as", CompanyName.Blank is null ? "In their own name" : PayeeRouteRules.SignAsCompany);
+
         /// <summary>
         /// Any route other than bureau or contractor falls through to the company name.
         /// </summary>

@@ -119,6 +119,24 @@ public sealed class FilesField : EditItem
     /// <summary>Attaches what the carer chose.</summary>
     public void Add(PendingFile file) => Pending.Add(file);
 
+    /// <summary>Sends one attached file to the record it is kept on, giving back the stored file's id; set by the form that saves the record.</summary>
+    public Func<PendingFile, Task<Guid>>? Upload { get; set; }
+
+    /// <summary>
+    /// Stores every attached file in turn through <see cref="Upload"/>; each leaves the attached list once sent. One
+    /// sent with no stored id back throws <see cref="Raldalio.Client.Documents.ReceiptMissing"/>: it may be held, so it
+    /// is not sent again.
+    /// </summary>
+    public async Task AttachAllAsync()
+    {
+        foreach (var file in Pending.ToList())
+        {
+            var stored = await Upload!(file);
+            Pending.Remove(file);
+            if (stored == Guid.Empty) throw new Raldalio.Client.Documents.ReceiptMissing();
+        }
+    }
+
     /// <summary>The stored files the carer has not marked out.</summary>
     public IEnumerable<DocumentListDto> Kept => Stored.Where(s => !Removed.Contains(s.Id));
 

@@ -1,0 +1,42 @@
+using Raldalio.Application.DTOs.Services;
+using Raldalio.Core.Forms;
+using Raldalio.Core.Funding;
+
+namespace Raldalio.Client.Support;
+
+/// <summary>
+/// The amounts a payment arrangement pays at its rate, as the save's check reads them back: what
+/// they invoice, what is set aside for IRD, what reaches their account, and the review the save leads to.
+/// </summary>
+public static class Money
+{
+    /// <summary>An amount as typed, or null where it is no number.</summary>
+    public static decimal? ParseMoney(string? text) => FormRules.ParseMoney(text);
+
+    /// <summary>What they invoice at the rate.</summary>
+    public static decimal YouInvoice(PaymentArrangementDto arrangement) => arrangement.Rate;
+
+    /// <summary>The part of each payment at the rate paid to IRD for them; nothing unless the tax is split.</summary>
+    public static decimal IrdAside(PaymentArrangementDto arrangement) =>
+        arrangement.PayIRD || arrangement.IRDPercentage > 0 ? Math.Round(arrangement.Rate * arrangement.IRDPercentage / 100m, 2) : 0m;
+
+    /// <summary>What reaches a contractor's account from each payment at the rate, once IRD's part is set aside.</summary>
+    public static decimal ContractorThreshold(PaymentArrangementDto arrangement) => YouInvoice(arrangement) - IrdAside(arrangement);
+
+    /// <summary>A bureau's, as a contractor's while it has a rate; without one, the amount already standing, or nothing.</summary>
+    public static decimal BureauThreshold(PaymentArrangementDto arrangement, decimal? standing) =>
+        arrangement.Rate > 0 ? ContractorThreshold(arrangement) : standing ?? 0m;
+
+    /// <summary>
+    /// The review the save leads to: a new payee's before the first payment, a changed account's
+    /// before the next one, else none, and the tax split the payments keep.
+    /// </summary>
+    public static string ApprovalEvent(PaymentArrangementDto arrangement, string? savedAccount)
+    {
+        var review = arrangement.StorageReference is not null ? "A new payee: reviewed before the first payment to them"
+            : MoneyCheckRules.GroupAccount(arrangement.BankAccount ?? string.Empty) != MoneyCheckRules.GroupAccount(savedAccount ?? string.Empty)
+                ? "The bank account changed: verified again before the next payment"
+                : "No review: paid as before";
+        return arrangement.PayIRD ? $"{review}, {arrangement.IRDPercentage:0.##}% set aside for IRD" : review;
+    }
+}
