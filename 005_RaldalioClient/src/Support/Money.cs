@@ -28,15 +28,14 @@ public static class Money
         arrangement.Rate > 0 ? ContractorThreshold(arrangement) : standing ?? 0m;
 
     /// <summary>
-    /// The review the save leads to: a new payee's before the first payment, a changed account's
-    /// before the next one, else none, and the tax split the payments keep.
+    /// What approving the save leads to: a new payee is reviewed before the first payment to them, one on the
+    /// register is paid into the account it is saved with; and the tax split the payments keep.
     /// </summary>
     public static string ApprovalEvent(PaymentArrangementDto arrangement, string? savedAccount)
     {
-        var review = arrangement.StorageReference is not null ? "A new payee: reviewed before the first payment to them"
-            : MoneyCheckRules.GroupAccount(arrangement.BankAccount ?? string.Empty) != MoneyCheckRules.GroupAccount(savedAccount ?? string.Empty)
-                ? "The bank account changed: verified again before the next payment"
-                : "No review: paid as before";
-        return arrangement.PayIRD ? $"{review}, {arrangement.IRDPercentage:0.##}% set aside for IRD" : review;
+        var approved = arrangement.StorageReference is not null ? "Reviewed before the first payment to them"
+            : string.IsNullOrWhiteSpace(savedAccount) ? "Paid as before once approved"
+            : $"Paid into {MoneyCheckRules.GroupAccount(savedAccount)} once approved";
+        return arrangement.PayIRD ? $"{approved}, {arrangement.IRDPercentage:0.##}% set aside for IRD" : approved;
     }
 }

@@ -355,6 +355,9 @@ public sealed partial class ProfileEditor
         // The scope's save and checks read the payee it sends and the default account it would
         // demote, which for an existing record come from the stored one.
         (scope.payeeId, scope.chosenType, scope.anotherDefault) = (scope.PayeeId, scope.ChosenType, scope.HasOtherDefault);
+        // The money check's payee is the one the scope sends too: for an existing record, the stored one,
+        // which the lookup alone leaves out.
+        payeeId = scope.PayeeId;
 
         // A reimbursement account is the client's own: the account it names is the one typed here,
         // and while no payee is being created the names it must carry are the client's.

@@ -332,17 +332,17 @@ public sealed partial class ProfileEditor
     {
         /// <summary>
         /// The amounts a payee is paid at its rate: what reaches the account, what they invoice and what is set aside
-        /// for IRD where those differ, the review the save leads to and how the change began. A changing account
+        /// for IRD where those differ, what approving it leads to and how the change began. A changing account
         /// heads it as the bank details check; a payee not yet on the register is said to be added.
         /// </summary>
         public MoneyCheck(bool nameChanging, int? payeeId, string begun, string approval, string threshold, string charged, string irdAside)
             : this(nameChanging ? MoneyCheckRules.PayeeTitle : "Check the amounts", new[]
             {
-                new CheckRow("Payee", payeeId is null ? "Added with this save" : "On the register", CheckTier.Plain),
+                new CheckRow("Payee record", payeeId is null ? "New, added with this save" : "Already on the register", CheckTier.Plain),
                 new CheckRow("Reaches their account", threshold, CheckTier.Big),
                 charged is null ? null : new CheckRow("They invoice", charged, CheckTier.Plain),
                 irdAside is null ? null : new CheckRow("Set aside for IRD", irdAside, CheckTier.Plain),
-                new CheckRow("Review", approval, CheckTier.Plain),
+                new CheckRow("Approval", approval, CheckTier.Plain),
                 begun is null ? null : new CheckRow("Confirmed", begun, CheckTier.Plain),
             }.OfType<CheckRow>().ToList())
         { }
