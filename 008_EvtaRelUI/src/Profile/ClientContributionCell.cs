@@ -2,6 +2,7 @@ using Raldalio.Application.DTOs.Services;
 using Raldalio.Client;
 using Raldalio.Client.Funding;
 using Raldalio.Client.Profile;
+using Raldalio.Client.Support;
 using Raldalio.Core.Enums;
 using EvtaRel.UI.Components;
 using EvtaRel.UI.Services;

@@ -10,6 +10,7 @@ using Raldalio.Application.DTOs.Funding;
 using Raldalio.Application.DTOs.Leave;
 using Raldalio.Application.DTOs.MeetingPlaces;
 using Raldalio.Application.DTOs.Services;
+using Raldalio.Client.Documents;
 using Raldalio.Client.Funding;
 using PayeeRouteRules = Raldalio.Client.Funding.PayeeRouteRules;
 using Raldalio.Client.Import;
