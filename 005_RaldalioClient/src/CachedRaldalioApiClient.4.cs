@@ -236,9 +236,6 @@ public partial class CachedRaldalioApiClient : IRaldalioApiClient
     public Task<Application.DTOs.Services.PayeeSearchResultDto?> GetPayeeAsync(int serviceClientId, int contractorId)
         => _innerClient.GetPayeeAsync(serviceClientId, contractorId);
 
-    public Task<Application.DTOs.Services.PayeeSearchResultDto?> FindPayeeAsync(int contractorId)
-        => _innerClient.FindPayeeAsync(contractorId);
-
     // ===== Funding management =====
 
     public Task<List<Application.DTOs.Funding.FundingAuthorisationRowDto>> GetFundingAuthorisationsAsync()

@@ -880,8 +880,6 @@ public interface IRaldalioApiClient
     Task<List<Application.DTOs.Services.PaymentArrangementDto>> GetPaymentArrangementsAsync(int serviceClientId);
     Task<List<Application.DTOs.Services.PayeeSearchResultDto>> SearchPayeesAsync(int serviceClientId, string query);
     Task<Application.DTOs.Services.PayeeSearchResultDto?> GetPayeeAsync(int serviceClientId, int contractorId);
-    /// <summary>A payee on the provider's register by its contractor, whoever it is paid for; null when there is none.</summary>
-    Task<Application.DTOs.Services.PayeeSearchResultDto?> FindPayeeAsync(int contractorId);
     Task<List<Application.DTOs.Funding.FundingAuthorisationRowDto>> GetFundingAuthorisationsAsync();
     Task<List<Application.DTOs.Funding.FundingClaimRowDto>> GetFundingClaimsAsync(DateTime? from = null, DateTime? to = null);
     Task<List<Application.DTOs.Funding.FundingClaimRowDto>> GetFundingClaimRowsAsync(int claimId);

@@ -412,22 +412,6 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
     }
 
     /// <summary>
-    /// Reads one payee on the register by its contractor, for no client in particular. It returns null when the
-    /// server answers 404.
-    /// </summary>
-    public async Task<PayeeSearchResultDto?> FindPayeeAsync(int contractorId)
-    {
-        var httpRequest = CreateAuthenticatedRequest(HttpMethod.Get, $"api/paymentarrangements/payee/{contractorId}");
-        var response = await _httpClient.SendAsync(httpRequest);
-        if (response.StatusCode == System.Net.HttpStatusCode.NotFound)
-        {
-            return null;
-        }
-
-        return await UnwrapApiResponseAsync<PayeeSearchResultDto>(response, "Failed to read the payee");
-    }
-
-    /// <summary>
     /// Creates the arrangement under a service client and returns the int the server sends back.
     /// </summary>
     public async Task<int> CreatePaymentArrangementAsync(int serviceClientId, SavePaymentArrangementRequest saveRequest)

@@ -42,7 +42,7 @@ public sealed partial class ProfileEditor
         if (isNew)
         {
             lookup = new PayeeLookupField(term => rnb.SearchPayeesAsync(_serviceClientId, term), _serviceClientId, clientName,
-                CanManageFunding ? id => rnb.FindPayeeAsync(id) : null)
+                CanManageFunding ? id => rnb.GetPayeeAsync(_serviceClientId, id) : null)
             {
                 CanCreate = CanAddContractors,
                 Changed = () => LookupChanged(),
