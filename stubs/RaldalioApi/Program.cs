@@ -435,6 +435,9 @@ JsonObject? RoleOf(JsonObject p) => Roles().FirstOrDefault(r => (int?)r["id"] ==
 // A client by the account's kind, else by its position's kind.
 bool IsClient(JsonObject p) => p["userType"] is JsonValue t && t.TryGetValue<string>(out var kind) ? kind == "Client"
     : (((int?)RoleOf(p)?["roleType"] ?? 0) & (int)RoleType.Client) != 0;
+// A person's kind as it was saved; else a service client, or a client where the account's "clientKind" says so, or staff.
+UserType KindOf(JsonObject p) => p["userType"] is JsonValue v && v.TryGetValue<int>(out var saved) && saved > 0 ? (UserType)saved
+    : !IsClient(p) ? UserType.Staff : (string?)p["clientKind"] == "Client" ? UserType.Client : UserType.ServiceClient;
 bool InOrganisation(JsonObject p, string tenantId) =>
     p["organisations"] is not JsonArray orgs || orgs.Any(o => string.Equals((string?)o, tenantId, StringComparison.OrdinalIgnoreCase));
 
@@ -446,7 +449,7 @@ List<JsonObject> PeopleAsked(HttpRequest r, string tenantId)
     return People().Where(p => InOrganisation(p, tenantId))
         .Where(p => search.Length == 0 || NameOf(p).Contains(search, StringComparison.OrdinalIgnoreCase)
             || ((string?)p["email"])?.Contains(search, StringComparison.OrdinalIgnoreCase) == true)
-        .Where(p => kinds.Count == 0 || kinds.Contains((int)(IsClient(p) ? UserType.ServiceClient : UserType.Staff))).ToList();
+        .Where(p => kinds.Count == 0 || kinds.Contains((int)KindOf(p))).ToList();
 }
 app.MapGet("/api/users/facets", (HttpRequest r) =>
 {
@@ -466,7 +469,7 @@ app.MapGet("/api/users", (HttpRequest r) =>
         {
             ["id"] = IdOf(p), ["userAccountId"] = p["userAccountId"]?.DeepClone(), ["fullName"] = NameOf(p), ["legalName"] = NameOf(p),
             ["email"] = (string?)p["email"] ?? "", ["phone"] = (string?)p["mobileNumber"] ?? "", ["address"] = "",
-            ["userType"] = (int)(IsClient(p) ? UserType.ServiceClient : UserType.Staff), ["roleId"] = (int?)p["roleId"] ?? 0,
+            ["userType"] = (int)KindOf(p), ["roleId"] = (int?)p["roleId"] ?? 0,
             ["roleName"] = (string?)RoleOf(p)?["roleName"] ?? "", ["authorityLevel"] = (int?)RoleOf(p)?["authorityLevel"] ?? 0,
             ["isActive"] = true, ["status"] = (int)UserStatus.Active, ["languageIds"] = new JsonArray(), ["languageNames"] = new JsonArray(),
             ["alerts"] = new JsonArray(), ["position"] = IsClient(p) ? null : (string?)RoleOf(p)?["roleName"],
@@ -487,7 +490,7 @@ app.MapGet("/api/users/{id:int}", (HttpRequest r, int id) =>
     var name = NameOf(p).Split(' ', 2);
     var held = new JsonObject
     {
-        ["id"] = id, ["userAccountId"] = p["userAccountId"]?.DeepClone(), ["userType"] = (int)(IsClient(p) ? UserType.ServiceClient : UserType.Staff),
+        ["id"] = id, ["userAccountId"] = p["userAccountId"]?.DeepClone(), ["userType"] = (int)KindOf(p),
         ["firstName"] = name[0], ["lastName"] = name.Length > 1 ? name[1] : "", ["fullName"] = NameOf(p), ["email"] = (string?)p["email"] ?? "",
         ["roleId"] = (int?)p["roleId"] ?? 0, ["roleName"] = (string?)RoleOf(p)?["roleName"] ?? "", ["isActive"] = true, ["status"] = (int)UserStatus.Active,
         ["createdAt"] = p["createdAt"]?.DeepClone() ?? JsonValue.Create(started),   // else kept since the stand-in started
@@ -516,7 +519,7 @@ app.MapGet("/api/screens/search", (HttpRequest r, string? term, int? people) =>
     var words = (term ?? "").Trim();
     bool Has(string? text) => words.Length > 0 && text?.Contains(words, StringComparison.OrdinalIgnoreCase) == true;
     var hits = People().Where(p => InOrganisation(p, s.TenantId) && (Has(NameOf(p)) || Has((string?)p["email"]))).Take(people ?? 6)
-        .Select(p => new PersonSearchHitDto(IdOf(p), NameOf(p), IsClient(p) ? UserType.ServiceClient : UserType.Staff, true, true,
+        .Select(p => new PersonSearchHitDto(IdOf(p), NameOf(p), KindOf(p), true, true,
             (string?)RoleOf(p)?["roleName"], [Has(NameOf(p)) ? new SearchMatchField("name", "Name", NameOf(p), true)
                 : new SearchMatchField("email", "Email", (string?)p["email"] ?? "", true)]))
         .ToList();
@@ -709,6 +712,11 @@ app.Map("/api/{**rest}", async (HttpRequest r) =>
             if (path.EndsWith("/readings", StringComparison.OrdinalIgnoreCase) && store.Keys.Any(k => k.StartsWith(path + "/", StringComparison.OrdinalIgnoreCase)))
                 return Answer(new JsonObject(store.Where(e => e.Key.StartsWith(path + "/", StringComparison.OrdinalIgnoreCase))
                     .Select(e => KeyValuePair.Create(Uri.UnescapeDataString(e.Key[(path.Length + 1)..]), e.Value?.DeepClone()))));
+            // A record whose lists were written on the paths below it (clients/5/taxis/accounts) reads them as its fields.
+            var below = store.Where(e => e.Key.StartsWith(path + "/", StringComparison.OrdinalIgnoreCase)
+                && e.Key.IndexOf('/', path.Length + 1) < 0 && e.Value is JsonArray).ToList();
+            if (below.Count > 0 && bareEmpty is null && !LooksLikeList(path))
+                return Answer(new JsonObject(below.Select(e => KeyValuePair.Create(e.Key[(path.Length + 1)..], e.Value?.DeepClone()))));
             if (bareEmpty == "") return Results.NoContent();
             return Answer(bareEmpty is not null ? JsonNode.Parse(bareEmpty) : LooksLikeList(path) ? new JsonArray() : new JsonObject());
         case "DELETE":
