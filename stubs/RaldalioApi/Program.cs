@@ -738,6 +738,15 @@ app.Map("/api/{**rest}", async (HttpRequest r) =>
                 return Written(store[path]);
             }
             var added = body as JsonObject ?? new JsonObject();
+            // A taxi account set up with a new company sets the company up too, and names it.
+            if (added["newCompany"] is JsonObject company && path.EndsWith("/taxis/accounts", StringComparison.OrdinalIgnoreCase))
+            {
+                var setUp = (JsonObject)company.DeepClone();
+                (setUp["id"], setUp["isActive"]) = (Interlocked.Increment(ref lastId), true);
+                var companies = store.AddOrUpdate("/api/taxis/companies", _ => new JsonArray(), (_, k) => k as JsonArray ?? new JsonArray()) as JsonArray;
+                lock (companies!) companies.Add(setUp);
+                (added["companyId"], added["companyName"], added["companyPhone"]) = (setUp["id"]!.DeepClone(), company["name"]?.DeepClone(), company["phone"]?.DeepClone());
+            }
             if (!added.ContainsKey("id")) added["id"] = write?.Type == "Guid" ? (JsonNode)Guid.NewGuid().ToString() : Interlocked.Increment(ref lastId);
             var kept2 = store.AddOrUpdate(path, _ => new JsonArray(), (_, k) => k as JsonArray ?? new JsonArray()) as JsonArray;
             // An item whose write reads back a record is kept in that record's type, so the list reads it whole.
