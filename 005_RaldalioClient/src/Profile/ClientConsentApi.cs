@@ -1,4 +1,5 @@
 using Raldalio.Application.DTOs.Consents;
+using Raldalio.Core.Entities.Tenant.Consents;
 
 namespace Raldalio.Client.Profile;
 
@@ -13,7 +14,8 @@ public static class ClientConsentApi
         var request = new SaveClientConsentRequest
         {
             Kind = consent.Kind,
-            MediaUse = consent.MediaUse,
+            // Only a photos-and-video consent says what it may be used for.
+            MediaUse = consent.Kind == ConsentKind.MediaUse ? consent.MediaUse : null,
             Name = consent.Name,
             Relationship = consent.Relationship,
             Organisation = consent.Organisation,

@@ -23,9 +23,8 @@ public static class Money
     /// <summary>What reaches a contractor's account from each payment at the rate, once IRD's part is set aside.</summary>
     public static decimal ContractorThreshold(PaymentArrangementDto arrangement) => YouInvoice(arrangement) - IrdAside(arrangement);
 
-    /// <summary>A bureau's, as a contractor's while it has a rate; without one, the amount already standing, or nothing.</summary>
-    public static decimal BureauThreshold(PaymentArrangementDto arrangement, decimal? standing) =>
-        arrangement.Rate > 0 ? ContractorThreshold(arrangement) : standing ?? 0m;
+    /// <summary>A bureau's, as a contractor's; the figure read off the saved account is no amount, so it does not count.</summary>
+    public static decimal BureauThreshold(PaymentArrangementDto arrangement, decimal? standing) => ContractorThreshold(arrangement);
 
     /// <summary>
     /// What approving the save leads to: a new payee is reviewed before the first payment to them, one on the
@@ -36,6 +35,6 @@ public static class Money
         var approved = arrangement.StorageReference is not null ? "Reviewed before the first payment to them"
             : string.IsNullOrWhiteSpace(savedAccount) ? "Paid as before once approved"
             : $"Paid into {MoneyCheckRules.GroupAccount(savedAccount)} once approved";
-        return arrangement.PayIRD ? $"{approved}, {arrangement.IRDPercentage:0.##}% set aside for IRD" : approved;
+        return arrangement.PayIRD || arrangement.IRDPercentage > 0 ? $"{approved}, {arrangement.IRDPercentage:0.##}% set aside for IRD" : approved;
     }
 }

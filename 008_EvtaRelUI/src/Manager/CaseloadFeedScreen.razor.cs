@@ -210,7 +210,7 @@ public static class CaseloadFeedWords
 
     /// <summary>The heading over the notes an entry was returned with, one group a round.</summary>
     public static string RulingsTitle(int rounds) =>
-        rounds == 1 ? "Returned once: what it came back with" : $"Returned {rounds} times: what it came back with";
+        Raldalio.Core.JournalReviewRules.RoundsLabel(rounds, onReturnedTab: true) + ": what it came back with";
 
     public static string WaitingWords(int waiting) =>
         waiting == 0 ? "Nothing waiting on you" : $"{waiting} waiting on you";

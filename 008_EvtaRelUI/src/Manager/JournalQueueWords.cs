@@ -238,8 +238,7 @@ public static class JournalQueueWords
     }
 
     /// <summary>The whole day an entry was written: Monday 14 December 2026.</summary>
-    public static string FullDay(DateTime when) =>
-        when.ToString("dddd d MMMM yyyy", NzCulture.Nz);
+    public static string FullDay(DateTime when) => Raldalio.Client.Appointments.DrawerTimes.LongDate(when);
 
     /// <summary>The day, and the clock when the value carries one: Mon 14 Dec 2026 at 9:41am.</summary>
     public static string AtTheTime(DateTime when) =>
@@ -280,5 +279,5 @@ public static class JournalQueueWords
     /// <summary>How far the entry has come: the rounds it has taken, and how often it went back.</summary>
     public static string RoundsTaken(int walked, int timesReturned) =>
         Plural(Math.Max(1, walked), "round", "rounds") + " taken"
-        + (timesReturned <= 0 ? string.Empty : timesReturned == 1 ? " · returned once" : $" · returned {timesReturned} times");
+        + (timesReturned <= 0 ? string.Empty : " · " + Raldalio.Core.JournalReviewRules.RoundsLabel(timesReturned, onReturnedTab: true).ToLowerInvariant());
 }

@@ -24,17 +24,24 @@ public class JournalQueueTests
         Written = new DateTime(2026, 12, 14 - daysAgo),
     };
 
-    [Fact]
-    public void The_queue_turns_newest_first_when_asked_and_copies_the_open_row()
+    // The web head's own registrations, over an API that answers as given.
+    private static BunitContext Context(Func<string, object?> answer)
     {
-        using var ctx = new BunitContext();
+        var ctx = new BunitContext();
         ctx.JSInterop.Mode = JSRuntimeMode.Loose;
         ctx.Services.Options.ValidateScopes = false;
         var config = new ConfigurationBuilder()
             .AddInMemoryCollection(new Dictionary<string, string?> { ["ApiSettings:BaseUrl"] = "http://127.0.0.1:9/" }).Build();
         ctx.Services.AddSingleton<IConfiguration>(config);
         ctx.Services.AddWebHead(config);
-        ctx.Services.AddSingleton(WaitingApi.With(_ => null));
+        ctx.Services.AddSingleton(WaitingApi.With(answer));
+        return ctx;
+    }
+
+    [Fact]
+    public void The_queue_turns_newest_first_when_asked_and_copies_the_open_row()
+    {
+        using var ctx = Context(_ => null);
         var queue = new JournalReviewQueueDto { ToReview = [Row(1, "Ana", 3), Row(2, "Ben", 1), Row(3, "Cai", 2)] };
 
         var page = ctx.Render<JournalQueue>(p => p.Add(q => q.Queue, queue));
@@ -53,13 +60,6 @@ public class JournalQueueTests
     [Fact]
     public void The_open_entry_shows_the_entry_it_answers_and_what_it_was_returned_with()
     {
-        using var ctx = new BunitContext();
-        ctx.JSInterop.Mode = JSRuntimeMode.Loose;
-        ctx.Services.Options.ValidateScopes = false;
-        var config = new ConfigurationBuilder()
-            .AddInMemoryCollection(new Dictionary<string, string?> { ["ApiSettings:BaseUrl"] = "http://127.0.0.1:9/" }).Build();
-        ctx.Services.AddSingleton<IConfiguration>(config);
-        ctx.Services.AddWebHead(config);
         var detail = new JournalReviewDetailDto
         {
             JournalId = 1, ClientId = 10, Client = "Ana", Author = "Kim Tane", Type = "Progress", Text = "Ana cooked pasta.",
@@ -67,7 +67,7 @@ public class JournalQueueTests
             Thread = [new() { IsReturn = true, Round = 1, Who = "Mere", Act = "Returned", Text = "Say what she cooked." }],
             PreviousEntry = new() { JournalId = 7, Type = "Progress", Text = "Ana cooked.", Written = new DateTime(2026, 12, 9) },
         };
-        ctx.Services.AddSingleton(WaitingApi.With(name => name == "GetJournalReviewDetailAsync" ? Task.FromResult<JournalReviewDetailDto?>(detail) : null));
+        using var ctx = Context(name => name == "GetJournalReviewDetailAsync" ? Task.FromResult<JournalReviewDetailDto?>(detail) : null);
         var queue = new JournalReviewQueueDto { ToReview = [Row(1, "Ana", 3)] };
 
         var page = ctx.Render<JournalQueue>(p => p.Add(q => q.Queue, queue));

@@ -37,5 +37,6 @@ public class ClaimUsualPurposeTests
 
         var sent = Assert.Single(calls, c => c.Name == "SetPaymentArrangementDefaultPurposeAsync");
         Assert.Equal([5, FundingPurpose.Transport], sent.Args!);
+        Assert.Null(ask.Text);
     }
 }

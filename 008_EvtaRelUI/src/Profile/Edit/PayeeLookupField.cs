@@ -94,7 +94,7 @@ public sealed class PayeeLookupField : EditItem {
     public int? ExistingId => Mode == PayeeMode.Match ? Picked?.ContractorId : null;
 
     /// <summary>Whether the existing payee used is a contractor in person, null unless one is used.</summary>
-    public bool? MatchesContractor => Mode == PayeeMode.Match ? FoundIsPerson : null;
+    public bool? MatchesContractor => FoundIsPerson;
 
     /// <summary>
     /// The type of account a payee from the lookup is paid into: a bureau's own, any other payee's

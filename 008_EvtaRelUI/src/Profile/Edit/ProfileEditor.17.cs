@@ -575,9 +575,10 @@ public sealed partial class ProfileEditor
             return null;
         };
         // The save above runs once the form passes the checks the built save (ctw) makes, in its
-        // order, and the places ticked to keep are among the client's places.
+        // order, as the refusal before any save begins, and the places ticked to keep are among the client's places.
+        _refuse = TaxiBookingRefusal;
         var book = _commit;
-        _commit = async () => TaxiBookingRefusal() ?? await KeptTaxiPlacesAsync() ?? await book();
+        _commit = async () => await KeptTaxiPlacesAsync() ?? await book();
         return true;
 
         bool Repeating() => booking == null && repeat.SelectedIndex > 0;

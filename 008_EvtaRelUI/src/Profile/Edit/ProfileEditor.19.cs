@@ -112,4 +112,38 @@ public sealed partial class ProfileEditor
         /// </summary>
         public int LineId => Line?.Id ?? 0;
     }
+
+    public sealed partial record MoneyCheck
+    {
+        /// <summary>
+        /// The amounts a payee is paid at its rate: what reaches the account, what they invoice and what is set aside
+        /// for IRD where those differ, what approving it leads to and how the change began. A changing account
+        /// heads it as the bank details check; a payee not yet on the register is said to be added.
+        /// </summary>
+        public MoneyCheck(bool nameChanging, int? payeeId, string begun, string approval, string threshold, string charged, string irdAside)
+            : this(nameChanging ? MoneyCheckRules.PayeeTitle : "Check the amounts", new[]
+            {
+                new CheckRow("Payee record", payeeId is null ? "New, added with this save" : "Already on the register", CheckTier.Plain),
+                new CheckRow("Reaches their account", threshold, CheckTier.Big),
+                charged is null ? null : new CheckRow("They invoice", charged, CheckTier.Plain),
+                irdAside is null ? null : new CheckRow("Set aside for IRD", irdAside, CheckTier.Plain),
+                new CheckRow("Approval", approval, CheckTier.Plain),
+                begun is null ? null : new CheckRow("Confirmed", begun, CheckTier.Plain),
+            }.OfType<CheckRow>().ToList())
+        { }
+
+        /// <summary>Both checks on one pane, the first's title over both; either alone as it is.</summary>
+        public static MoneyCheck Joined(MoneyCheck first, MoneyCheck then) =>
+            first is null ? then : then is null ? first : first with { Rows = [.. first.Rows, .. then.Rows] };
+    }
+}
+
+/// <summary>How a bank account typed on the payment form is written back.</summary>
+internal static class BankAccountText
+{
+    extension(string account)
+    {
+        /// <summary>Grouped bank, branch, account and suffix; null while nothing is typed.</summary>
+        internal string Formatted => account.Trim().Length == 0 ? null : MoneyCheckRules.GroupAccount(account);
+    }
 }

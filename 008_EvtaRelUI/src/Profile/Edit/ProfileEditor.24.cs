@@ -16,28 +16,19 @@ public sealed partial class ProfileEditor
 
     /// <summary>
     /// Saves the alert BuildAlert drew, with the fields as they stand when it runs: its form
-    /// (<see cref="AlertForm"/>) reads them again.
+    /// (<see cref="cul"/>) reads them again.
     /// </summary>
     private Task<string?> SaveAlertAsync(UserDetailDto user, ServiceClientDetailsDto client, UserAlertDto? current,
         SelectField kind, AreaField headline, TextField planLabel, AreaField plan, AreaField forStaff, DateField expires)
-        => new AlertForm
+        => new cul
         {
             editor = this, user = user, client = client, current = current, kind = kind, headline = headline,
             planLabel = planLabel, plan = plan, forStaff = forStaff, expires = expires,
         }.SaveAsync();
 
     /// <summary>An alert being added or edited: the fields BuildAlert builds, read by its save.</summary>
-    private sealed class AlertForm
+    private sealed partial class cul
     {
-    public ProfileEditor editor;
-    public UserDetailDto user;
-    public ServiceClientDetailsDto client;
-    public UserAlertDto? current;
-    public SelectField kind;
-    public AreaField headline, plan, forStaff;
-    public TextField planLabel;
-    public DateField expires;
-
     public Task<string?> SaveAsync() => SaveAlertAsync();
 
     private Raldalio.Client.IRaldalioApiClient rnb => editor.rnb;
@@ -155,7 +146,7 @@ public sealed partial class ProfileEditor
     }
 
     private EditItem Locked(EditItem item)
-        => item is EditField field && field.DoneText() is { } shown ? Lockable(field, shown) : item;
+        => item is EditField field && field.DoneText is { } shown ? Lockable(field, shown) : item;
 
 
     /// <summary>Whether a payee is offered in the picker: one that can be claimed

@@ -356,7 +356,7 @@ public sealed partial class ProfileEditor
             var request = new SavePaymentArrangementRequest
             {
                 ContractorId = payeeId(),
-                NewPayee = creating() ? party.Request(route(), lookup.Query) : null,
+                NewPayee = party is not null && creating() ? party.Request(route(), lookup.Query) : null,
                 Name = isSelf() ? description.Blank : record?.Name,
                 BankAccount = account.Blank,
                 BankAccountName = accountName.Blank,

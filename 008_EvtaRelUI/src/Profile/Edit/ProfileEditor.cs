@@ -725,8 +725,9 @@ public sealed partial class ProfileEditor
     }
 
     /// <summary>The organisation's terms and calls the claim form reads; it is drawn again once
-    /// they are in.</summary>
-    Raldalio.Client.Funding.TenantApi tenant => _tenant ??= new(rnb, () => Changed?.Invoke());
+    /// they are in; a payee's usual purpose set through it stands on the payee held here.</summary>
+    Raldalio.Client.Funding.TenantApi tenant => _tenant ??= new(rnb, () => Changed?.Invoke(),
+        (id, purpose) => { if (_payments?.FirstOrDefault(p => p.Id == id) is { } paidTo) paidTo.FundingPurpose = purpose; });
     Raldalio.Client.Funding.TenantApi _tenant;
 
     /// <summary>
@@ -774,23 +775,4 @@ public sealed partial class ProfileEditor
         // single B stays plain "B". An empty list gives an empty picker.
         return payees.Select(p => counts[p.Name] > 1 ? $"{p.Name} · {p.PurposeDisplay}" : p.Name).ToList();
     }
-}
-
-/// <summary>
-/// The text a field shows once its form is done with it, as a paid claim is: the form locks the
-/// field to that text (<c>cup.LockDone</c>) and otherwise shows the field as it is.
-/// </summary>
-internal static class DoneFields
-{
-    private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<EditField, string> Shown = new();
-
-    /// <summary>Keeps the text the field shows on a form that is read-only, and gives the field.</summary>
-    public static EditField Done(this EditField field, string shown)
-    {
-        Shown.AddOrUpdate(field, shown);
-        return field;
-    }
-
-    /// <summary>The text given by <see cref="Done"/>, or null where none was.</summary>
-    public static string? DoneText(this EditField field) => Shown.TryGetValue(field, out var shown) ? shown : null;
 }
