@@ -11,8 +11,12 @@ namespace Raldalio.Client.Profile;
 /// </summary>
 public static class ConsentRules
 {
-    /// <summary>The kinds, in the order the card and the picker show them.</summary>
+    /// <summary>The kinds, in the order the card shows them.</summary>
     public static readonly IReadOnlyList<ConsentKind> Kinds = Enum.GetValues<ConsentKind>();
+
+    /// <summary>The kinds a person records, in the picker's order: all but a required consent not yet
+    /// accepted, which the card marks. The kinds keep their places, so an index into these is one into Kinds.</summary>
+    public static readonly IReadOnlyList<ConsentKind> Recorded = [.. Kinds.Where(k => k != ConsentKind.MandatoryUnaccepted)];
 
     /// <summary>What photos and video may be used for, in the picker's order.</summary>
     public static readonly IReadOnlyList<ConsentMediaUse> MediaUses = Enum.GetValues<ConsentMediaUse>();

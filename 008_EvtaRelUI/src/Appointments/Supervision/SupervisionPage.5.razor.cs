@@ -549,6 +549,8 @@ public partial class SupervisionPage : ComponentBase, IDisposable
                 __builder2.CloseElement();
                 __builder2.CloseElement();
                 __builder2.CloseElement();
+                // who it was about, ticked here, and the split of the time between them
+                __builder2.AddContent(388, WhatCameOf(fp));
                 // The start-time picker appears only when a finished supervision's claim is saved again.
                 if (dayish)
                 {

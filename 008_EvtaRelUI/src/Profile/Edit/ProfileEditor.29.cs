@@ -36,15 +36,6 @@ public sealed partial class ProfileEditor
             if (party is not null && creating()) { var fault = party.Refusal(route(), editor.HolderOf, lookup.Query); if (fault is not null) return fault; }
 
             if (accountName.Blank is null) return "Give the account a name.";
-            // A new reimbursement account has to name the person it is typed for: its description,
-            // or the names they go by (those typed for a new payee, else the client's or the
-            // record the search found).
-            if (isNew && isSelf()
-                && !Raldalio.Core.Funding.PayeeRouteRules.NameAppearsOnAccount(ownName: description.Value, accountName.Value,
-                    mode() == PayeeMode.New && party is not null
-                        ? new[] { $"{party.FirstName.Value} {party.LastName.Value}", party.CompanyName.Value }
-                        : new[] { clientName, lookup?.Picked?.Name }))
-                return "An account typed for this person has to name them on it — their own name or the account they are signed in as.";
             if (account.Blank is null) return "Give the bank account number.";
             if (account.IsShort) return BankAccountRules.Problem(account.Value, 0);
             // The suffix is only checked and padded when the account is new or its number changed,

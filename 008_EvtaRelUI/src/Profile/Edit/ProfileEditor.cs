@@ -40,7 +40,7 @@ public sealed partial class ProfileEditor
 
         var kind = new SelectField(
             label: "Kind",
-            options: Raldalio.Client.Profile.ConsentRules.Kinds
+            options: Raldalio.Client.Profile.ConsentRules.Recorded
                 .Select(Raldalio.Client.Profile.ConsentRules.KindLabel).ToList(),
             value: consent == null ? null : Raldalio.Client.Profile.ConsentRules.KindLabel(consent.Kind),
             required: true,
@@ -120,7 +120,7 @@ public sealed partial class ProfileEditor
                 Ending(Raldalio.Client.Profile.ConsentRules.EndWord(consent.Kind), $"withdrawconsent:{consent.Id}");
         }
 
-        // The checks the form-built save (BuildConsentByForm) makes stand before this save too: a
+        // The checks ConsentForm's save (ProfileEditor.26.cs) makes stand before this save too: a
         // kind is picked, photos and video say what they may be used for, and where the rows for
         // who gave it are shown, a person or an organisation is named.
         _refuse = () =>
@@ -160,118 +160,12 @@ public sealed partial class ProfileEditor
             }
             catch (System.Exception ex)
             {
-                // A rule the host refused with is put to an administrator, as the form-built save does.
+                // A rule the host refused with is put to an administrator, as ConsentForm's save does.
                 if (ex is Raldalio.Client.ApiException { ErrorCode: "SERVICE_RULE" }) return Refused(ex);
                 return Raldalio.Client.Messaging.WebErrors.MessageOf(ex, "The consent could not be saved.");
             }
             return null;
         };
-        return true;
-    }
-
-    /// <summary>
-    /// Another build of the consent form, saving through <see cref="ConsentForm"/> (ProfileEditor.26.cs),
-    /// which refuses a day that does not read. <see cref="BuildConsent"/> is the one opened, with its
-    /// other checks joined.
-    /// </summary>
-    bool BuildConsentByForm(Raldalio.Application.DTOs.Users.UserDetailDto user,
-        Raldalio.Application.DTOs.Consents.ClientConsentDto consent)
-    {
-        // False means no form is built: the user may not edit records, or consents have not been
-        // set yet.
-        if (!CanEditRecords || _consents == null) return false;
-
-        string first = TaxiFirst(user);
-        bool creating = consent == null;
-
-        var kind = new SelectField(
-            label: "Kind",
-            options: Raldalio.Client.Profile.ConsentRules.Kinds
-                .Select(Raldalio.Client.Profile.ConsentRules.KindLabel).ToList(),
-            selected: consent == null ? null : Raldalio.Client.Profile.ConsentRules.KindLabel(consent.Kind),
-            required: true,
-            note: null) { AsSegments = true };
-
-        var use = new SelectField(
-            label: "Used for",
-            options: Raldalio.Client.Profile.ConsentRules.MediaUses
-                .Select(Raldalio.Client.Profile.ConsentRules.MediaUseLabel).ToList(),
-            selected: consent?.MediaUse == null ? null
-                : Raldalio.Client.Profile.ConsentRules.MediaUseLabel(consent.MediaUse.Value),
-            required: true, note: null);
-
-        // Who the consent is for, when it is consent from someone else. Empty
-        // for the client's own, which is most of them.
-        var name = new TextField("Name", consent?.Name, false, null,
-            $"The person. Leave it empty where it is an organisation.");
-        var relationship = new TextField("Relationship", consent?.Relationship, false, null,
-            $"To {first}, such as Mother or Advocate.");
-        var organisation = new TextField("Organisation", consent?.Organisation, false, null,
-            "Optional, or the organisation alone.");
-
-        var given = new DateField("Given on", consent?.GivenOn ?? NzClock.Now.Date, true,
-            $"The day it was given, or recorded.");
-
-        var note = new AreaField("Note", consent?.Note, "Optional. Anything it does not cover, word for word.") { Verbatim = true };
-
-        // The item list is rebuilt from scratch so that a second build does not stack rows onto
-        // the first.
-        Items.Clear();
-        if (creating)
-            Items.Add(new FieldRow(kind));
-        else
-            Items.Add(new FieldRow(
-                new LockedField("Kind", Raldalio.Client.Profile.ConsentRules.KindLabel(consent.Kind),
-                    Raldalio.Client.Profile.ConsentRules.KindHint(consent.Kind, first))));
-
-        // These conditions read kind.Selected on each render, so choosing a kind shows or hides
-        // its rows without a rebuild. For an existing consent the kind picker is never added, so
-        // these rows depend on what kind.Selected holds.
-        Items.Add(new FieldRow(use) { When = () => Raldalio.Client.Profile.ConsentRules.CanPublish(kind.Selected) });
-        Items.Add(new FieldRow(name, relationship)
-                { When = () => Raldalio.Client.Profile.ConsentRules.HasGiverDetail(kind.Selected) });
-        Items.Add(new FieldRow(organisation)
-                { When = () => Raldalio.Client.Profile.ConsentRules.HasGiverDetail(kind.Selected) });
-        Items.Add(new FieldRow(given) { When = () => Raldalio.Client.Profile.ConsentRules.GivenRelevant(kind.Selected) });
-        Items.Add(new FieldRow(note) { When = () => Raldalio.Client.Profile.ConsentRules.NoteRelevant(kind.Selected) });
-
-        if (consent != null)
-        {
-            var settled = consent;
-            Items.Add(new GroupHead("On the record"));
-            Items.Add(new FieldRow(new LockedField("Recorded by", settled.RecordedByName ?? "Not recorded")));
-            string badge = Raldalio.Client.Profile.ConsentRules.WithdrawnBadge(settled);
-            if (badge != null)
-                Items.Add(new FieldRow(new LockedField(
-                    settled.Kind == Raldalio.Core.Entities.Tenant.Consents.ConsentKind.Restriction ? "Ended" : "Withdrawn",
-                    settled.WithdrawnByName != null ? $"{badge} by {settled.WithdrawnByName}" : badge)));
-        }
-
-        WireFields();
-        if (creating)
-        {
-            MarkAdd(true);
-            SetHead("Consent", $"What {first} has agreed to, or who must not be told about them.");
-        }
-        else
-        {
-            // An end action is offered only while the consent has no withdrawal date. The action
-            // key carries the consent id.
-            SetHead(Raldalio.Client.Profile.ConsentRules.Title(consent),
-                Raldalio.Client.Profile.ConsentRules.Meta(consent));
-
-            // A consent that has already been settled is a record of a
-            // decision taken, and is not withdrawn twice.
-            if (!consent.WithdrawnOn.HasValue)
-                Ending(Raldalio.Client.Profile.ConsentRules.EndWord(consent.Kind), $"withdrawconsent:{consent.Id}");
-        }
-
-        // The save reads the live fields when it runs.
-        _commit = new ConsentForm
-        {
-            editor = this, user = user, consent = consent, kind = kind, use = use, name = name,
-            relationship = relationship, organisation = organisation, given = given, note = note,
-        }.SaveAsync;
         return true;
     }
 
