@@ -28,6 +28,7 @@ public static class ConsentRules
         ConsentKind.AgencyRepresentative => "An agency representative",
         ConsentKind.MediaUse => "Photos and video",
         ConsentKind.Wish => "A wish",
+        ConsentKind.MandatoryUnaccepted => "Required, not yet accepted",
         _ => "Not to be told",
     };
 
