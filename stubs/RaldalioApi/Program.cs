@@ -1,6 +1,6 @@
 // Stand-in for the Raldalio service, which is not in this repository. It answers the paths that
 // Raldalio.Client calls, in the client's envelope (ApiResponse<T>) but for the paths it reads bare
-// (`bare`, below), on 127.0.0.1. Sign-in is real against the accounts in accounts.json; the probes
+// (`bare`, below), on 127.0.0.1. Sign-in is real against the accounts held (accounts.json, and set-ups); the probes
 // answer from the stand-in's own state; every other path goes to an in-memory store that keeps what
 // the client writes and gives it back on reads at the same path, with an empty list or object where
 // nothing was written yet. A write is answered with what its caller reads (writes.txt): the new id, true,
@@ -196,12 +196,17 @@ app.MapGet("/api/maintenance/status", () => Results.Json(new { isInMaintenance =
 app.MapGet("/api/connectivity", (HttpRequest r) => SessionOf(r) is null ? Fail(401, "Signed out") : Ok(new JsonObject { ["connected"] = true }));
 app.MapGet("/api/auth/validate", (HttpRequest r) => SessionOf(r) is null ? Fail(401, "Signed out") : Ok(true));
 
+// The sign-ins held: the accounts, and those set up from an invitation (below), each with the
+// password it signs in with now, so a password reset or set up here is the one sign-in checks.
+var setUps = new JsonArray();
+IEnumerable<JsonNode> SignIns() => accounts.Concat(setUps).OfType<JsonNode>();
+
 app.MapPost("/api/auth/login", async (HttpRequest r) =>
 {
     var body = (await JsonNode.ParseAsync(r.Body))!;
     var name = (string?)body["username"] ?? (string?)body["email"];
     var password = (string?)body["password"];
-    var account = accounts.FirstOrDefault(a => name is not null && password is not null
+    var account = SignIns().FirstOrDefault(a => name is not null && password is not null
         && (string.Equals((string)a!["username"]!, name, StringComparison.OrdinalIgnoreCase)
             || string.Equals((string)a!["email"]!, name, StringComparison.OrdinalIgnoreCase))
         && CryptographicOperations.FixedTimeEquals(
@@ -240,6 +245,161 @@ app.MapPost("/api/auth/logout", (HttpRequest r) =>
 {
     if (Guid.TryParse(r.Headers["X-Session-Id"], out var id)) sessions.TryRemove(id, out _);
     return Ok(null);
+});
+
+// A forgotten password, signed out: the service finds the sign-in by its name or email, keeps a code
+// for it and sends it by email or text (here it is written to the log), saying the same whether or
+// not the name is an account's; the code, once, with a new password sets it. A new code replaces
+// the last. A code typed on its own (no reset id) is found by the name it was asked for.
+var resets = new ConcurrentDictionary<Guid, (JsonNode Account, string Code)>();
+bool Named(JsonNode a, string? name) => name is { Length: > 0 }
+    && (string.Equals((string?)a["username"], name, StringComparison.OrdinalIgnoreCase) || string.Equals((string?)a["email"], name, StringComparison.OrdinalIgnoreCase));
+app.MapPost("/api/auth/password-reset/start", async (HttpRequest r) =>
+{
+    var body = await BodyOf(r);
+    Enum.TryParse<PasswordResetChannel>(body?["channel"]?.ToString(), true, out var channel);
+    var account = SignIns().FirstOrDefault(a => Named(a, ((string?)body?["name"])?.Trim()));
+    var to = (string?)account?[channel == PasswordResetChannel.Text ? "mobile" : "email"];
+    var resetId = Guid.NewGuid();
+    if (account is not null && to is { Length: > 0 })
+    {
+        foreach (var old in resets.Where(e => e.Value.Account == account)) resets.TryRemove(old.Key, out _);
+        resets[resetId] = (account, RandomNumberGenerator.GetInt32(0, 1000000).ToString("D6"));
+        Console.WriteLine($"Password reset code for {account["username"]}, by {(channel == PasswordResetChannel.Text ? "text" : "email")} to {to}: {resets[resetId].Code}");
+    }
+    return Results.Json(ToNode(new StartPasswordResetResponse(true, resetId, PasswordResetRules.Sent(channel))), json);
+});
+app.MapPost("/api/auth/password-reset/finish", async (HttpRequest r) =>
+{
+    var body = await BodyOf(r);
+    Guid.TryParse((string?)body?["resetId"], out var resetId);
+    var held = resets.FirstOrDefault(e => resetId != Guid.Empty ? e.Key == resetId : Named(e.Value.Account, ((string?)body?["name"])?.Trim()));
+    if (held.Value.Account is not { } account)
+        return Results.Json(ToNode(new FinishPasswordResetResponse(false, PasswordResetRules.StartAgainSays, CodeRefused: true, ErrorCode: PasswordResetCodes.StartAgain)), json);
+    if (PasswordResetRules.CleanCode((string?)body?["code"]) != held.Value.Code)
+        return Results.Json(ToNode(new FinishPasswordResetResponse(false, PasswordResetRules.WrongCodeSays, CodeRefused: true, ErrorCode: PasswordResetCodes.WrongCode)), json);
+    resets.TryRemove(held.Key, out _);
+    account["password"] = (string?)body?["newPassword"];
+    return Results.Json(ToNode(new FinishPasswordResetResponse(true, Username: (string?)account["username"])), json);
+});
+
+// Admin, Access: the logins, one a person held, with the sign-in they have; and a person's invitation.
+// An invitation sent keeps a code for the person with the organisation that sent it and the apps it
+// switches on, replacing the last, and the service sends it by email or text (here it is written to
+// the log) or gives it back to hand over. Cancelling it is the store's (DELETE).
+JsonNode? SignInOf(int userId) => SignIns().FirstOrDefault(a => (int?)a["userId"] == userId);
+app.MapGet("/api/access/users", (HttpRequest r) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    return Ok(new JsonArray([.. People().Where(p => InOrganisation(p, s.TenantId)).Select(p =>
+    {
+        var (name, signIn) = (NameOf(p).Split(' ', 2), SignInOf(IdOf(p)));
+        return ToNode(new Raldalio.Application.DTOs.Access.AccessUserDto
+        {
+            UserId = IdOf(p), Username = (string?)signIn?["username"] ?? "", FirstName = name[0], LastName = name.Length > 1 ? name[1] : "",
+            Email = (string?)p["email"], RoleName = (string?)RoleOf(p)?["roleName"] ?? "", RoleRank = (int?)RoleOf(p)?["rank"] ?? 0, PCActive = signIn is not null,
+        });
+    })]));
+});
+app.MapGet("/api/access/users/{id:int}/invitation", (HttpRequest r, int id) =>
+{
+    if (SessionOf(r) is null) return Fail(401, "Signed out");
+    if (PersonOf(id) is not { } person) return Fail(404, "That person was not found.");
+    var signIn = SignInOf(id);
+    var sent = store.TryGetValue($"/api/access/users/{id}/invitation", out var kept) ? kept : null;
+    return Ok(ToNode(new Raldalio.Application.DTOs.Access.InvitationStateDto
+    {
+        State = signIn is not null ? "SetUp" : sent is not null ? "Waiting" : "NotInvited",
+        Line = signIn is not null ? $"Has an account, and signs in as {signIn["username"]}."
+            : sent is not null ? $"Invited. The code works once, until {(DateTime)sent["sent"]! + AccountSetUpRules.InvitationLife:d MMM yyyy}."
+            : "No account yet. An invitation lets them set one up.",
+        LastSent = sent is null ? null : $"Sent {(DateTime)sent["sent"]!:d MMM yyyy, h:mm tt}, {((string?)sent["channel"])?.ToLowerInvariant()}",
+        SignInName = (string?)signIn?["username"], AccountEmail = (string?)signIn?["email"], AccountMobile = (string?)signIn?["mobile"],
+        CanInvite = signIn is null, HasEmail = person["email"] is not null, HasMobile = person["mobileNumber"] is not null,
+        PersonalEmail = (string?)person["email"], Apps = (sent ?? signIn)?["apps"]?.Deserialize<Raldalio.Core.Access.AppTicks>(json) ?? Raldalio.Core.Access.AppTicks.None,
+    }));
+});
+app.MapPost("/api/access/users/{id:int}/invitation", async (HttpRequest r, int id) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    if (PersonOf(id) is not { } person) return Fail(404, "That person was not found.");
+    var body = await BodyOf(r);
+    var channel = (string?)body?["channel"] ?? "Hand";
+    var to = channel == "Email" ? (string?)person["email"] : channel == "Text" ? (string?)person["mobileNumber"] : null;
+    var code = AccountSetUpRules.MakeCode();
+    store[$"/api/access/users/{id}/invitation"] = new JsonObject
+    {
+        ["userId"] = id, ["setUpCode"] = code, ["tenantId"] = s.TenantId, ["apps"] = body?["apps"]?.DeepClone(), ["channel"] = channel, ["sent"] = DateTime.Now,
+    };
+    Console.WriteLine($"Invitation code for {NameOf(person)}, {(to is null ? "to hand over" : $"by {channel.ToLowerInvariant()} to {to}")}: {AccountSetUpRules.Format(code)}");
+    return Ok(ToNode(new Raldalio.Application.DTOs.Access.SendInvitationResultDto(true, to is null
+        ? $"Give {NameOf(person)} this code. It works once, for 7 days." : $"The invitation is on its way to {to}.", to is null ? AccountSetUpRules.Format(code) : null)));
+});
+
+// Setting up from an invitation code, signed out: the invitation held for the code gives the person
+// and the organisation; the email they give is proved with a code sent there (here written to the
+// log); the finish gives the person a sign-in, in the organisation that invited them, with the name
+// and password they chose, and uses the invitation up.
+JsonObject? InvitationOf(JsonNode? body) => AccountSetUpRules.Normalise((string?)body?["code"]) is { } code
+    ? store.Values.OfType<JsonObject>().FirstOrDefault(i => (string?)i["setUpCode"] == code) : null;
+bool NameFree(string name) => !SignIns().Any(a => string.Equals((string?)a["username"], name, StringComparison.OrdinalIgnoreCase));
+string? NameRefused(string name) => AccountSetUpRules.NameProblem(name) ?? (NameFree(name) ? null : AccountSetUpRules.NameTaken);
+bool EmailCodeRight(JsonObject? invitation, JsonNode? body) => invitation?["emailCode"] is not null
+    && (string?)invitation["emailCode"] == AccountSetUpRules.NormaliseEmailCode((string?)body?["emailCode"])
+    && string.Equals((string?)invitation["email"], ((string?)body?["email"])?.Trim(), StringComparison.OrdinalIgnoreCase);
+app.MapPost("/api/auth/set-up/check", async (HttpRequest r) =>
+{
+    if (InvitationOf(await BodyOf(r)) is not { } invitation || PersonOf((int)invitation["userId"]!) is not { } person)
+        return Results.Json(ToNode(new SetUpCodeResponse(false, Refusal: AccountSetUpRules.CodeNotValid)), json);
+    var name = NameOf(person).Split(' ', 2);
+    var suggested = AccountSetUpRules.Suggest(name[0], name.Length > 1 ? name[1] : "");
+    return Results.Json(ToNode(new SetUpCodeResponse(true, name[0], (string?)organisations.FirstOrDefault(o => (string?)o!["id"] == (string?)invitation["tenantId"])?["name"],
+        suggested.Length == 0 ? null : new[] { suggested }.Concat(AccountSetUpRules.Alternatives(suggested)).FirstOrDefault(NameFree),
+        (string?)person["email"], (string?)person["mobileNumber"])), json);
+});
+app.MapPost("/api/auth/set-up/name", async (HttpRequest r) =>
+{
+    var name = ((string?)(await BodyOf(r))?["name"])?.Trim() ?? "";
+    var refused = NameRefused(name);
+    return Results.Json(ToNode(new SetUpNameResponse(refused is null, refused,
+        refused == AccountSetUpRules.NameTaken ? [.. AccountSetUpRules.Alternatives(name).Where(NameFree).Take(3)] : null)), json);
+});
+app.MapPost("/api/auth/set-up/email-code", async (HttpRequest r) =>
+{
+    var body = await BodyOf(r);
+    var email = ((string?)body?["email"])?.Trim() ?? "";
+    if (InvitationOf(body) is not { } invitation) return Results.Json(ToNode(new SetUpEmailResponse(false, AccountSetUpRules.CodeNotValid)), json);
+    if (SignIns().Any(a => Named(a, email))) return Results.Json(ToNode(new SetUpEmailResponse(false, AccountSetUpRules.EmailTaken)), json);
+    (invitation["email"], invitation["emailCode"]) = (email, AccountSetUpRules.MakeEmailCode());
+    Console.WriteLine($"Set-up email code for {email}: {invitation["emailCode"]}");
+    return Results.Json(ToNode(new SetUpEmailResponse(true, $"A code is on its way to {email}. It works for {(int)AccountSetUpRules.EmailCodeLife.TotalMinutes} minutes.")), json);
+});
+app.MapPost("/api/auth/set-up/email-check", async (HttpRequest r) =>
+{
+    var body = await BodyOf(r);
+    var right = EmailCodeRight(InvitationOf(body), body);
+    return Results.Json(ToNode(new SetUpEmailCheckResponse(right, right ? null : AccountSetUpRules.EmailCodeWrong)), json);
+});
+app.MapPost("/api/auth/set-up/finish", async (HttpRequest r) =>
+{
+    var body = await BodyOf(r);
+    var name = ((string?)body?["name"])?.Trim() ?? "";
+    IResult Refuse(string words, string? field) => Results.Json(ToNode(new SetUpFinishResponse(false, Refusal: words, Field: field)), json);
+    if (InvitationOf(body) is not { } invitation || PersonOf((int)invitation["userId"]!) is not { } person) return Refuse(AccountSetUpRules.CodeNotValid, null);
+    if (!EmailCodeRight(invitation, body)) return Refuse(AccountSetUpRules.EmailCodeWrong, "emailCode");
+    if (NameRefused(name) is { } refused) return Refuse(refused, "name");
+    var role = RoleOf(person);
+    lock (setUps) setUps.Add(new JsonObject
+    {
+        ["userId"] = IdOf(person), ["userAccountId"] = Guid.NewGuid().ToString(), ["username"] = name, ["email"] = (string?)invitation["email"],
+        ["mobile"] = (string?)body?["mobile"], ["password"] = (string?)body?["password"], ["name"] = NameOf(person),
+        ["organisations"] = new JsonArray((string?)invitation["tenantId"]), ["roleId"] = (int?)person["roleId"] ?? 0,
+        ["roleName"] = (string?)role?["roleName"] ?? "", ["roleRank"] = (int?)role?["rank"] ?? 0, ["isSuperAdmin"] = false,
+        ["userType"] = IsClient(person) ? "Client" : "Staff", ["permissions"] = role?["permissionKeys"]?.DeepClone() ?? new JsonArray(),
+        ["apps"] = invitation["apps"]?.DeepClone(),
+    });
+    store.TryRemove($"/api/access/users/{IdOf(person)}/invitation", out _);
+    return Results.Json(ToNode(new SetUpFinishResponse(true, name)), json);
 });
 
 app.MapGet("/api/users/me/permissions", (HttpRequest r) =>
