@@ -31,10 +31,16 @@ var tickets = new ConcurrentDictionary<string, JsonNode>();            // login 
 var sessions = new ConcurrentDictionary<Guid, (JsonNode Account, string TenantId)>();
 var store = new ConcurrentDictionary<string, JsonNode?>(StringComparer.OrdinalIgnoreCase);
 var json = new JsonSerializerOptions(JsonSerializerDefaults.Web);
-// Routes whose answer the word rule below would guess wrong: "list /api/..." or "object /api/...".
+// A type's defaults are made with none of its members required (a form's list row).
+var defaults = new JsonSerializerOptions(json)
+{
+    TypeInfoResolver = new System.Text.Json.Serialization.Metadata.DefaultJsonTypeInfoResolver { Modifiers = { t => { foreach (var p in t.Properties) p.IsRequired = false; } } },
+};
+// Routes whose answer the word rule below would guess wrong: "list /api/..." or "object /api/...", and
+// the record type a route reads (a list's items' type) where a write must keep it so.
 var shapes = File.ReadLines(Path.Combine(AppContext.BaseDirectory, "shapes.txt"))
-    .Where(l => l.Length > 0 && l[0] != '#').Select(l => l.Split(' ', 2))
-    .Select(p => (List: p[0] == "list", Segments: p[1].Split('/', StringSplitOptions.RemoveEmptyEntries))).ToList();
+    .Where(l => l.Length > 0 && l[0] != '#').Select(l => l.Split(' '))
+    .Select(p => (List: p[0] == "list", Segments: p[1].Split('/', StringSplitOptions.RemoveEmptyEntries), Type: p.Length > 2 ? p[2] : null)).ToList();
 // What the client reads back from each write (read off its write calls): "id", "yes", "list" or "record TYPE".
 var writes = File.ReadLines(Path.Combine(AppContext.BaseDirectory, "writes.txt"))
     .Where(l => l.Length > 0 && l[0] != '#').Select(l => l.Split(' '))
@@ -175,7 +181,7 @@ JsonNode? Shape(string? typeName, JsonNode? record)
 {
     if (typeName is null || !types.TryGetValue(typeName, out var type)) return record?.DeepClone();
     JsonObject shaped;
-    try { shaped = JsonSerializer.SerializeToNode(JsonSerializer.Deserialize("{}", type, json), type, json) as JsonObject ?? new(); }
+    try { shaped = JsonSerializer.SerializeToNode(JsonSerializer.Deserialize("{}", type, defaults), type, json) as JsonObject ?? new(); }
     catch (Exception) { return record?.DeepClone(); }   // a type the serializer cannot make answers the record as kept
     foreach (var (key, value) in record as JsonObject ?? [])
     {
@@ -532,12 +538,13 @@ app.MapGet("/api/screens/search", (HttpRequest r, string? term, int? people) =>
 // The roster: the shifts booked (api/appointment-centre/book), each kept whole as it was asked for
 // under its key, read back as cards for the days and people asked for, on the service's clock.
 var booked = new ConcurrentDictionary<string, ApptBookRequest>();
+// The viewer: rostered where the account says so (accounts.json), as it says who is a client.
 ApptViewerDto ViewerOf(JsonNode a)
 {
     bool admin = (bool?)a["isSuperAdmin"] == true, client = (string?)a["userType"] == "Client";
     return new ApptViewerDto
     {
-        Name = (string)a["name"]!, UserId = (int)a["userId"]!, IsClient = client, IsRostered = !client, CanSeeTeams = admin, CanChange = admin,
+        Name = (string)a["name"]!, UserId = (int)a["userId"]!, IsClient = client, IsRostered = (bool?)a["rostered"] == true, CanSeeTeams = admin, CanChange = admin,
         CanReview = admin, CanDelete = admin, CanAskAvailability = admin, CanSeeLeaveTypes = admin, CanOffSick = admin, CanShareRoster = !client,
         CanSeeTimesheets = admin, CanSeeStaffTargets = admin, CanSeePoolCars = admin, CanAssignCars = admin, CanChangeBehindFence = admin, IsLeader = admin,
     };
@@ -646,7 +653,7 @@ app.MapGet("/api/appointment-centre/book/draft", (HttpRequest r, string key, boo
     if (copy == true) (draft.Key, draft.Version) = (null, 0);
     return Ok(ToNode(new ApptBookDraftDto { Booking = draft, MayRepeat = true }));
 });
-// Who can be booked: the organisation's staff and clients held.
+// Who can be booked, and where: the organisation's staff and clients held, and its offices (kept on Visitors).
 app.MapGet("/api/appointment-centre/book/choices", (HttpRequest r) =>
 {
     if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
@@ -656,6 +663,8 @@ app.MapGet("/api/appointment-centre/book/choices", (HttpRequest r) =>
         Staff = [.. held.Where(p => !IsClient(p)).Select(p => new ApptStaffChoiceDto
             { Id = IdOf(p), Name = NameOf(p), Position = (string?)RoleOf(p)?["roleName"], IsMe = IdOf(p) == (int)s.Account["userId"]! })],
         Clients = [.. held.Where(IsClient).Select(p => new ApptClientChoiceDto { Id = IdOf(p), Name = NameOf(p) })],
+        Offices = [.. (store.TryGetValue("/api/visitors/offices", out var kept) && kept is JsonArray offices ? offices.OfType<JsonObject>() : [])
+            .Select(o => new ApptPlaceChoiceDto { Id = (int)o["id"]!, Name = (string?)o["name"] ?? "", Address = (string?)o["address"], Kind = ApptPlaceKind.Office })],
     }));
 });
 
@@ -728,13 +737,16 @@ app.Map("/api/{**rest}", async (HttpRequest r) =>
             return write?.Kind == "list" && end > 0 && store.TryGetValue(path[..end], out var left) ? Answer(left?.DeepClone()) : Written(null);
         case "PUT":
         case "PATCH":
-            // A record read back is the request laid over what was there, kept in the answer's type.
-            store[path] = write?.Kind == "record" ? Shape(write?.Type, Merge(Held(path), body)) : body?.DeepClone();
-            return Written(store[path]);
+            // A record read back is the request laid over what was there, kept in the answer's type; a record
+            // put where a list is kept (pay rates) is answered, and the list stays.
+            var put = write?.Kind == "record" ? Shape(write?.Type, Merge(Held(path), body)) : body?.DeepClone();
+            if (!(store.TryGetValue(path, out var was) && was is JsonArray && body is not JsonArray)) store[path] = put;
+            return Written(put);
         default: // POST: an item added to the list kept at a list's path, else the object kept there
             if (!LooksLikeList(path) && write?.Kind != "id" || body is JsonArray)
             {
-                store[path] = write?.Kind == "record" ? Merge(Held(path), body) : body?.DeepClone();
+                // What the path reads stays readable: in its type, where shapes.txt names it (a house's notes).
+                store[path] = Shape(ReadTypeOf(path), write?.Kind == "record" ? Merge(Held(path), body) : body);
                 return Written(store[path]);
             }
             var added = body as JsonObject ?? new JsonObject();
@@ -747,12 +759,15 @@ app.Map("/api/{**rest}", async (HttpRequest r) =>
                 lock (companies!) companies.Add(setUp);
                 (added["companyId"], added["companyName"], added["companyPhone"]) = (setUp["id"]!.DeepClone(), company["name"]?.DeepClone(), company["phone"]?.DeepClone());
             }
-            if (!added.ContainsKey("id")) added["id"] = write?.Type == "Guid" ? (JsonNode)Guid.NewGuid().ToString() : Interlocked.Increment(ref lastId);
+            // A new item gets a new id (one sent as null names none).
+            if (added["id"] is null) added["id"] = write?.Type == "Guid" ? (JsonNode)Guid.NewGuid().ToString() : Interlocked.Increment(ref lastId);
             var kept2 = store.AddOrUpdate(path, _ => new JsonArray(), (_, k) => k as JsonArray ?? new JsonArray()) as JsonArray;
-            // An item whose write reads back a record is kept in that record's type, so the list reads it whole.
-            var asKept = write?.Kind == "record" ? Shape(write?.Type, added) ?? added : added;
+            // An item is kept in the type its list reads where shapes.txt names it (a taxi booking), else in the
+            // record type its write reads back, so the list reads it whole.
+            var asKept = Shape(ReadTypeOf(path) ?? (write?.Kind == "record" ? write?.Type : null), added)!;
             lock (kept2!) kept2.Add(asKept.DeepClone());
-            return Written(asKept);
+            // A record answer names the new record by its id where it has a member for that (NewRecordId).
+            return Written(write?.Kind == "record" ? Merge(asKept, new JsonObject { ["newRecordId"] = added["id"]!.DeepClone() }) : asKept);
     }
 });
 
@@ -762,9 +777,16 @@ app.Run();
 bool? ShapeOf(string path)
 {
     var segments = path.Split('/', StringSplitOptions.RemoveEmptyEntries);
-    foreach (var (list, route) in shapes)
+    foreach (var (list, route, _) in shapes)
         if (Matches(route, segments)) return list;
     return null;
+}
+
+// The record type shapes.txt names for what a route reads (a list's items' type); null where it names none.
+string? ReadTypeOf(string path)
+{
+    var segments = path.Split('/', StringSplitOptions.RemoveEmptyEntries);
+    return shapes.FirstOrDefault(s => Matches(s.Segments, segments)).Type;
 }
 
 static bool Matches(string[] route, string[] segments) =>
