@@ -651,7 +651,7 @@ app.MapGet("/api/users", (HttpRequest r) =>
 // A person's record: what is held of them, with what was written at their own path laid over it.
 app.MapGet("/api/users/{id:int}", (HttpRequest r, int id) =>
 {
-    if (SessionOf(r) is null) return Fail(401, "Signed out");
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
     if (PersonOf(id) is not { } p) return Fail(404, "That person was not found.");
     var name = NameOf(p).Split(' ', 2);
     var held = new JsonObject
@@ -660,6 +660,7 @@ app.MapGet("/api/users/{id:int}", (HttpRequest r, int id) =>
         ["firstName"] = name[0], ["lastName"] = name.Length > 1 ? name[1] : "", ["fullName"] = NameOf(p), ["email"] = (string?)p["email"] ?? "",
         ["roleId"] = (int?)p["roleId"] ?? 0, ["roleName"] = (string?)RoleOf(p)?["roleName"] ?? "", ["isActive"] = true, ["status"] = (int)UserStatus.Active,
         ["createdAt"] = p["createdAt"]?.DeepClone() ?? JsonValue.Create(started),   // else kept since the stand-in started
+        ["canEdit"] = (bool?)s.Account["isSuperAdmin"] == true,   // the record may be changed by whoever manages (as on the roster)
     };
     foreach (var (key, value) in p)
         if (key is not ("password" or "permissions" or "organisations" or "userType") && value is not null && !held.ContainsKey(key)) held[key] = value.DeepClone();
@@ -693,6 +694,19 @@ app.MapGet("/api/screens/search", (HttpRequest r, string? term, int? people) =>
         .Select(o => new PositionSearchHitDto((int)o["id"]!, (string?)o["roleName"] ?? "", ((AuthorityLevel)((int?)o["authorityLevel"] ?? 0)).ToString(),
             People().Count(p => (int?)p["roleId"] == (int?)o["id"]))).ToList();
     return Ok(ToNode(new GlobalSearchDto(hits, positions, [])));
+});
+
+// Who a message can be addressed to: the organisation's people held whose name holds the letters searched;
+// none for no search.
+app.MapGet("/api/mail/people", (HttpRequest r, string? search) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    return Ok(ToNode(People().Where(p => InOrganisation(p, s.TenantId) && search is { Length: > 0 } && NameOf(p).Contains(search, StringComparison.OrdinalIgnoreCase))
+        .Select(p => new Raldalio.Application.DTOs.Mail.MailPersonPickDto
+        {
+            UserId = IdOf(p), Name = NameOf(p), FirstName = NameOf(p).Split(' ')[0], Position = (string?)RoleOf(p)?["roleName"],
+            IsClient = IsClient(p), IsYou = IdOf(p) == (int)s.Account["userId"]!,
+        }).ToList()));
 });
 
 // The roster: the shifts booked (api/appointment-centre/book), each kept whole as it was asked for
@@ -905,6 +919,17 @@ app.Map("/api/{**rest}", async (HttpRequest r) =>
         default: // POST: an item added to the list kept at a list's path, else the object kept there
             if (!LooksLikeList(path) && write?.Kind != "id" || body is JsonArray)
             {
+                // A record written where the path reads a record that lists its type (a client's consents) joins that list.
+                if (ReadTypeOf(path) is { } read && types.TryGetValue(read, out var readType) && body is JsonObject item && readType.GetProperties()
+                    .FirstOrDefault(m => m.PropertyType.IsGenericType && m.PropertyType.GetGenericArguments()[0].Name == write?.Type) is { } listed)
+                {
+                    var record = (JsonObject)Shape(read, store.TryGetValue(path, out var held) ? held : null)!;
+                    var joined = (JsonObject)Shape(write?.Type, item)!;
+                    joined["id"] = Interlocked.Increment(ref lastId);
+                    record[json.PropertyNamingPolicy!.ConvertName(listed.Name)]!.AsArray().Add(joined);
+                    store[path] = record;
+                    return Written(joined);
+                }
                 // What the path reads stays readable: in its type, where shapes.txt names it (a house's notes).
                 store[path] = Shape(ReadTypeOf(path), write?.Kind == "record" ? Merge(Held(path), body) : body);
                 return Written(store[path]);
@@ -926,8 +951,10 @@ app.Map("/api/{**rest}", async (HttpRequest r) =>
             // record type its write reads back, so the list reads it whole.
             var asKept = Shape(ReadTypeOf(path) ?? (write?.Kind == "record" ? write?.Type : null), added)!;
             lock (kept2!) kept2.Add(asKept.DeepClone());
-            // A record answer names the new record by its id where it has a member for that (NewRecordId).
-            return Written(write?.Kind == "record" ? Merge(asKept, new JsonObject { ["newRecordId"] = added["id"]!.DeepClone() }) : asKept);
+            // A record answer names the new record by its id where it has a member for that: NewRecordId, or one
+            // named for the list it joins (a new mail thread's ThreadId, a reply's MessageId).
+            var noun = path[(path.LastIndexOf('/') + 1)..].TrimEnd('s');
+            return Written(write?.Kind == "record" ? Merge(asKept, new JsonObject { ["newRecordId"] = added["id"]!.DeepClone(), [noun + "Id"] = added["id"]!.DeepClone() }) : asKept);
     }
 });
 
