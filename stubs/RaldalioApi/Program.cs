@@ -828,6 +828,71 @@ app.MapGet("/api/appointment-centre/book/choices", (HttpRequest r) =>
     }));
 });
 
+// Forms, Designs: who may design and publish comes from the account (an administrator, or the FORMS_DESIGN
+// and FORMS_PUBLISH permissions). Each form type is kept as its design (api/forms/types/{key}), its row in
+// the list (api/forms/types). A new type is a draft, v1, from the starting design asked for, else empty; a
+// draft saved is kept as the draft, at the next version, by who saved it; publishing makes the draft the
+// published body, at the draft's version, and leaves no draft. Each write answers the design as saved.
+bool Holds(JsonNode a, string permission) => (bool?)a["isSuperAdmin"] == true || a["permissions"]!.AsArray().Any(p => (string?)p == permission);
+app.MapGet("/api/forms/viewer", (HttpRequest r) => SessionOf(r) is not { } s ? Fail(401, "Signed out")
+    : Ok(ToNode(new Raldalio.Application.DTOs.Forms.FormsViewerDto { CanDesign = Holds(s.Account, "FORMS_DESIGN") })));
+JsonObject? DesignOf(string key) => store.TryGetValue($"/api/forms/types/{key}", out var kept) && kept is JsonObject d ? (JsonObject)d.DeepClone() : null;
+JsonNode DesignFor(JsonObject design, JsonNode account) { design["canPublish"] = Holds(account, "FORMS_PUBLISH"); return design; }
+app.MapGet("/api/forms/types/{key}", (HttpRequest r, string key) => SessionOf(r) is not { } s ? Fail(401, "Signed out")
+    : DesignOf(key) is { } design ? Ok(DesignFor(design, s.Account)) : Fail(404, "That form type was not found."));
+IResult Designed(JsonObject design, JsonNode account)
+{
+    design["type"]!["body"] = (design["published"] ?? design["draft"])?.DeepClone();   // the row reads the body in use, else the draft
+    var (key, row) = ((string)design["type"]!["key"]!, design["type"]!.DeepClone());
+    store[$"/api/forms/types/{key}"] = design.DeepClone();
+    var list = store.AddOrUpdate("/api/forms/types", _ => new JsonArray(), (_, k) => k as JsonArray ?? new JsonArray()) as JsonArray;
+    lock (list!)
+    {
+        var at = list.Select(t => (string?)t?["key"]).ToList().IndexOf(key);
+        if (at < 0) list.Add(row); else list[at] = row;
+    }
+    return Ok(Shape("FormSaveResultDto", new JsonObject { ["ok"] = true, ["design"] = DesignFor(design, account) }));
+}
+app.MapPost("/api/forms/types", async (HttpRequest r) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    var asked = JsonSerializer.Deserialize<Raldalio.Application.DTOs.Forms.CreateFormTypeRequest>(await BodyOf(r) ?? new JsonObject(), json)!;
+    var (id, name) = (Interlocked.Increment(ref lastId), asked.Name.Trim());
+    var key = System.Text.RegularExpressions.Regex.Replace(name.ToLowerInvariant(), "[^a-z0-9]+", "-").Trim('-');
+    if (key.Length == 0 || store.ContainsKey($"/api/forms/types/{key}")) key = $"{key}-{id}".TrimStart('-');
+    var body = Raldalio.Core.Forms.FormStarts.Of(asked.StartingDesign ?? "", name, new Raldalio.Core.Forms.FormSettingsDef().Prefix) ?? new();
+    body = body with { Settings = body.Settings with { Client = asked.Client ?? body.Settings.Client, Practice = asked.Practice } };
+    return Designed((JsonObject)ToNode(new Raldalio.Application.DTOs.Forms.FormDesignDto
+    {
+        Type = new() { Id = id, Key = key, Name = name, DraftVersion = 1, DraftBy = (string)s.Account["name"]!, DraftAt = DateTime.Now },
+        Published = null!, Draft = body,
+    })!, s.Account);
+});
+app.MapPut("/api/forms/types/{key}/draft", async (HttpRequest r, string key) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    if (DesignOf(key) is not { } design) return Fail(404, "That form type was not found.");
+    var (asked, type) = (await BodyOf(r), design["type"]!);
+    design["draft"] = asked?["body"]?.DeepClone();
+    if (asked?["name"] is { } name) type["name"] = name.DeepClone();
+    type["draftVersion"] ??= ((int?)type["publishedVersion"] ?? 0) + 1;
+    (type["draftBy"], type["draftAt"]) = ((string)s.Account["name"]!, DateTime.Now);
+    return Designed(design, s.Account);
+});
+app.MapPost("/api/forms/types/{key}/publish", (HttpRequest r, string key) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    if (DesignOf(key) is not { } design) return Fail(404, "That form type was not found.");
+    var type = design["type"]!;
+    if (design["draft"] is { } draft)
+    {
+        (design["published"], design["draft"]) = (draft.DeepClone(), null);
+        (type["publishedVersion"], type["publishedAt"]) = (type["draftVersion"]?.DeepClone(), DateTime.Now);
+        foreach (var gone in new[] { "draftVersion", "draftBy", "draftAt" }) type[gone] = null;
+    }
+    return Designed(design, s.Account);
+});
+
 // Every other path: the store.
 app.Map("/api/{**rest}", async (HttpRequest r) =>
 {
