@@ -165,6 +165,18 @@ JsonNode? Held(string path)
     return store.TryGetValue(parent, out var above) && above is JsonObject ? above : null;
 }
 
+// An item kept in a list of the record above it (api/clients/5/consents/7), or named by an action on it
+// (api/clients/5/consents/7/withdraw): that list and the item.
+(JsonArray List, JsonObject Item)? ListedIn(string path)
+{
+    var segments = path.Split('/');
+    for (var n = segments.Length - 1; n >= segments.Length - 2 && n > 1; n--)
+        if (store.TryGetValue(string.Join('/', segments[..n]), out var above) && above is JsonObject record)
+            foreach (var list in record.Select(p => p.Value).OfType<JsonArray>())
+                if (list.OfType<JsonObject>().FirstOrDefault(i => i["id"]?.ToString() == segments[n]) is { } item) return (list, item);
+    return null;
+}
+
 // The request laid over what was held: a null in the request leaves what was there.
 JsonNode? Merge(JsonNode? held, JsonNode? body)
 {
@@ -206,15 +218,15 @@ app.MapGet("/api/auth/validate", (HttpRequest r) => SessionOf(r) is null ? Fail(
 // password it signs in with now, so a password reset or set up here is the one sign-in checks.
 var setUps = new JsonArray();
 IEnumerable<JsonNode> SignIns() => accounts.Concat(setUps).OfType<JsonNode>();
+bool Named(JsonNode a, string? name) => name is { Length: > 0 }
+    && (string.Equals((string?)a["username"], name, StringComparison.OrdinalIgnoreCase) || string.Equals((string?)a["email"], name, StringComparison.OrdinalIgnoreCase));
 
 app.MapPost("/api/auth/login", async (HttpRequest r) =>
 {
     var body = (await JsonNode.ParseAsync(r.Body))!;
     var name = (string?)body["username"] ?? (string?)body["email"];
     var password = (string?)body["password"];
-    var account = SignIns().FirstOrDefault(a => name is not null && password is not null
-        && (string.Equals((string)a!["username"]!, name, StringComparison.OrdinalIgnoreCase)
-            || string.Equals((string)a!["email"]!, name, StringComparison.OrdinalIgnoreCase))
+    var account = SignIns().FirstOrDefault(a => password is not null && Named(a, name)
         && CryptographicOperations.FixedTimeEquals(
             System.Text.Encoding.UTF8.GetBytes((string)a!["password"]!), System.Text.Encoding.UTF8.GetBytes(password)));
     if (account is null)
@@ -258,8 +270,6 @@ app.MapPost("/api/auth/logout", (HttpRequest r) =>
 // not the name is an account's; the code, once, with a new password sets it. A new code replaces
 // the last. A code typed on its own (no reset id) is found by the name it was asked for.
 var resets = new ConcurrentDictionary<Guid, (JsonNode Account, string Code)>();
-bool Named(JsonNode a, string? name) => name is { Length: > 0 }
-    && (string.Equals((string?)a["username"], name, StringComparison.OrdinalIgnoreCase) || string.Equals((string?)a["email"], name, StringComparison.OrdinalIgnoreCase));
 app.MapPost("/api/auth/password-reset/start", async (HttpRequest r) =>
 {
     var body = await BodyOf(r);
@@ -401,7 +411,7 @@ app.MapPost("/api/auth/set-up/finish", async (HttpRequest r) =>
         ["mobile"] = (string?)body?["mobile"], ["password"] = (string?)body?["password"], ["name"] = NameOf(person),
         ["organisations"] = new JsonArray((string?)invitation["tenantId"]), ["roleId"] = (int?)person["roleId"] ?? 0,
         ["roleName"] = (string?)role?["roleName"] ?? "", ["roleRank"] = (int?)role?["rank"] ?? 0, ["isSuperAdmin"] = false,
-        ["userType"] = IsClient(person) ? "Client" : "Staff", ["permissions"] = role?["permissionKeys"]?.DeepClone() ?? new JsonArray(),
+        ["userType"] = IsClient(person) ? "Client" : "Staff", ["rostered"] = !IsClient(person), ["permissions"] = role?["permissionKeys"]?.DeepClone() ?? new JsonArray(),
         ["apps"] = invitation["apps"]?.DeepClone(),
     });
     store.TryRemove($"/api/access/users/{IdOf(person)}/invitation", out _);
@@ -846,12 +856,13 @@ app.MapGet("/api/appointment-centre/book/choices", (HttpRequest r) =>
 // and FORMS_PUBLISH permissions). Each form type is kept as its design (api/forms/types/{key}), its row in
 // the list (api/forms/types). A new type is a draft, v1, from the starting design asked for, else empty; a
 // draft saved is kept as the draft, at the next version, by who saved it; publishing makes the draft the
-// published body, at the draft's version, and leaves no draft. Each write answers the design as saved.
+// published body, at the draft's version, and leaves no draft; a draft discarded leaves the published one.
+// Each write answers the design as saved.
 bool Holds(JsonNode a, string permission) => (bool?)a["isSuperAdmin"] == true || a["permissions"]!.AsArray().Any(p => (string?)p == permission);
 app.MapGet("/api/forms/viewer", (HttpRequest r) => SessionOf(r) is not { } s ? Fail(401, "Signed out")
-    : Ok(ToNode(new Raldalio.Application.DTOs.Forms.FormsViewerDto { CanDesign = Holds(s.Account, "FORMS_DESIGN") })));
+    : Ok(ToNode(new Raldalio.Application.DTOs.Forms.FormsViewerDto { CanDesign = Holds(s.Account, Permissions.Forms.Design) })));
 JsonObject? DesignOf(string key) => store.TryGetValue($"/api/forms/types/{key}", out var kept) && kept is JsonObject d ? (JsonObject)d.DeepClone() : null;
-JsonNode DesignFor(JsonObject design, JsonNode account) { design["canPublish"] = Holds(account, "FORMS_PUBLISH"); return design; }
+JsonNode DesignFor(JsonObject design, JsonNode account) { design["canPublish"] = Holds(account, Permissions.Forms.Publish); return design; }
 app.MapGet("/api/forms/types/{key}", (HttpRequest r, string key) => SessionOf(r) is not { } s ? Fail(401, "Signed out")
     : DesignOf(key) is { } design ? Ok(DesignFor(design, s.Account)) : Fail(404, "That form type was not found."));
 IResult Designed(JsonObject design, JsonNode account)
@@ -904,6 +915,14 @@ app.MapPost("/api/forms/types/{key}/publish", (HttpRequest r, string key) =>
         (type["publishedVersion"], type["publishedAt"]) = (type["draftVersion"]?.DeepClone(), DateTime.Now);
         foreach (var gone in new[] { "draftVersion", "draftBy", "draftAt" }) type[gone] = null;
     }
+    return Designed(design, s.Account);
+});
+app.MapDelete("/api/forms/types/{key}/draft", (HttpRequest r, string key) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    if (DesignOf(key) is not { } design) return Fail(404, "That form type was not found.");
+    design["draft"] = null;
+    foreach (var gone in new[] { "draftVersion", "draftBy", "draftAt" }) design["type"]![gone] = null;
     return Designed(design, s.Account);
 });
 
@@ -968,22 +987,36 @@ app.Map("/api/{**rest}", async (HttpRequest r) =>
             if (bareEmpty == "") return Results.NoContent();
             return Answer(bareEmpty is not null ? JsonNode.Parse(bareEmpty) : LooksLikeList(path) ? new JsonArray() : new JsonObject());
         case "DELETE":
-            // Gone from its path and from the list it stands in.
+            // Gone from its path and from the list it stands in, named there by its id or key (a form type).
             store.TryRemove(path, out _);
             var end = path.LastIndexOf('/');
             if (end > 0 && store.TryGetValue(path[..end], out var from) && from is JsonArray fromList)
-                lock (fromList) foreach (var gone in fromList.Where(i => i is JsonObject o && o["id"]?.ToString() == path[(end + 1)..]).ToList()) fromList.Remove(gone);
+                lock (fromList) foreach (var gone in fromList.Where(i => i is JsonObject o && (o["id"]?.ToString() == path[(end + 1)..] || (string?)o["key"] == path[(end + 1)..])).ToList()) fromList.Remove(gone);
             return write?.Kind == "list" && end > 0 && store.TryGetValue(path[..end], out var left) ? Answer(left?.DeepClone()) : Written(null);
         case "PUT":
         case "PATCH":
+            // An item listed in the record above it (a consent changed) is changed there.
+            if (ListedIn(path) is ({ } inList, { } inItem))
+            {
+                var changed = write?.Kind == "record" ? Shape(write?.Type, Merge(inItem, body)) : Merge(inItem, body);
+                inList[inList.IndexOf(inItem)] = changed;
+                return Written(changed);
+            }
             // A record read back is the request laid over what was there, kept in the answer's type; a record
-            // put where a list is kept (pay rates) is answered, and the list stays.
+            // put where a list is kept or read (pay rates) is answered, and the list stays.
             var put = write?.Kind == "record" ? Shape(write?.Type, Merge(Held(path), body)) : body?.DeepClone();
-            if (!(store.TryGetValue(path, out var was) && was is JsonArray && body is not JsonArray)) store[path] = put;
+            if (!(body is not JsonArray && (store.TryGetValue(path, out var was) && was is JsonArray || write?.Kind == "record" && LooksLikeList(path)))) store[path] = put;
             return Written(put);
         default: // POST: an item added to the list kept at a list's path, else the object kept there
             if (!LooksLikeList(path) && write?.Kind != "id" || body is JsonArray)
             {
+                // An action on an item listed in the record above it (a consent withdrawn) is laid over the item.
+                if (ListedIn(path) is ({ } actedIn, { } acted) && body is JsonObject)
+                {
+                    var laid = Merge(acted, body);
+                    actedIn[actedIn.IndexOf(acted)] = laid;
+                    return Written(laid);
+                }
                 // A record written where the path reads a record that lists its type (a client's consents) joins that list.
                 if (ReadTypeOf(path) is { } read && types.TryGetValue(read, out var readType) && body is JsonObject item && readType.GetProperties()
                     .FirstOrDefault(m => m.PropertyType.IsGenericType && m.PropertyType.GetGenericArguments()[0].Name == write?.Type) is { } listed)
@@ -1009,13 +1042,17 @@ app.Map("/api/{**rest}", async (HttpRequest r) =>
                 lock (companies!) companies.Add(setUp);
                 (added["companyId"], added["companyName"], added["companyPhone"]) = (setUp["id"]!.DeepClone(), company["name"]?.DeepClone(), company["phone"]?.DeepClone());
             }
-            // A new item gets a new id (one sent as null names none).
-            if (added["id"] is null) added["id"] = write?.Type == "Guid" ? (JsonNode)Guid.NewGuid().ToString() : Interlocked.Increment(ref lastId);
+            // A new item gets a new id (one sent as null or 0 names none); one sent with an id already listed replaces it.
+            if (added["id"]?.ToString() is null or "0") added["id"] = write?.Type == "Guid" ? (JsonNode)Guid.NewGuid().ToString() : Interlocked.Increment(ref lastId);
             var kept2 = store.AddOrUpdate(path, _ => new JsonArray(), (_, k) => k as JsonArray ?? new JsonArray()) as JsonArray;
             // An item is kept in the type its list reads where shapes.txt names it (a taxi booking), else in the
             // record type its write reads back, so the list reads it whole.
             var asKept = Shape(ReadTypeOf(path) ?? (write?.Kind == "record" ? write?.Type : null), added)!;
-            lock (kept2!) kept2.Add(asKept.DeepClone());
+            lock (kept2!)
+            {
+                foreach (var same in kept2.Where(i => i?["id"]?.ToString() == added["id"]!.ToString()).ToList()) kept2.Remove(same);
+                kept2.Add(asKept.DeepClone());
+            }
             // A record answer names the new record by its id where it has a member for that: NewRecordId, or one
             // named for the list it joins (a new mail thread's ThreadId, a reply's MessageId).
             var noun = path[(path.LastIndexOf('/') + 1)..].TrimEnd('s');
