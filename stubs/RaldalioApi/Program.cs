@@ -852,15 +852,15 @@ app.MapGet("/api/appointment-centre/book/choices", (HttpRequest r) =>
     }));
 });
 
-// Forms, Designs: who may design and publish comes from the account (an administrator, or the FORMS_DESIGN
-// and FORMS_PUBLISH permissions). Each form type is kept as its design (api/forms/types/{key}), its row in
+// Forms, Designs: who may design, publish and file comes from the account (an administrator, or the FORMS_DESIGN,
+// FORMS_PUBLISH and FORMS_FILE permissions). Each form type is kept as its design (api/forms/types/{key}), its row in
 // the list (api/forms/types). A new type is a draft, v1, from the starting design asked for, else empty; a
 // draft saved is kept as the draft, at the next version, by who saved it; publishing makes the draft the
 // published body, at the draft's version, and leaves no draft; a draft discarded leaves the published one.
 // Each write answers the design as saved.
 bool Holds(JsonNode a, string permission) => (bool?)a["isSuperAdmin"] == true || a["permissions"]!.AsArray().Any(p => (string?)p == permission);
 app.MapGet("/api/forms/viewer", (HttpRequest r) => SessionOf(r) is not { } s ? Fail(401, "Signed out")
-    : Ok(ToNode(new Raldalio.Application.DTOs.Forms.FormsViewerDto { CanDesign = Holds(s.Account, Permissions.Forms.Design) })));
+    : Ok(ToNode(new Raldalio.Application.DTOs.Forms.FormsViewerDto { CanDesign = Holds(s.Account, Permissions.Forms.Design), CanFileAny = Holds(s.Account, Permissions.Forms.File) })));
 JsonObject? DesignOf(string key) => store.TryGetValue($"/api/forms/types/{key}", out var kept) && kept is JsonObject d ? (JsonObject)d.DeepClone() : null;
 JsonNode DesignFor(JsonObject design, JsonNode account) { design["canPublish"] = Holds(account, Permissions.Forms.Publish); return design; }
 app.MapGet("/api/forms/types/{key}", (HttpRequest r, string key) => SessionOf(r) is not { } s ? Fail(401, "Signed out")
@@ -868,6 +868,7 @@ app.MapGet("/api/forms/types/{key}", (HttpRequest r, string key) => SessionOf(r)
 IResult Designed(JsonObject design, JsonNode account)
 {
     design["type"]!["body"] = (design["published"] ?? design["draft"])?.DeepClone();   // the row reads the body in use, else the draft
+    design["type"]!["canFile"] = design["published"] is not null;   // a published type is filed by everyone (no narrower filers kept)
     var (key, row) = ((string)design["type"]!["key"]!, design["type"]!.DeepClone());
     store[$"/api/forms/types/{key}"] = design.DeepClone();
     var list = store.AddOrUpdate("/api/forms/types", _ => new JsonArray(), (_, k) => k as JsonArray ?? new JsonArray()) as JsonArray;
