@@ -706,12 +706,12 @@ app.MapGet("/api/screens/search", (HttpRequest r, string? term, int? people) =>
     return Ok(ToNode(new GlobalSearchDto(hits, positions, [])));
 });
 
-// Who a message can be addressed to: the organisation's people held whose name holds the letters searched;
-// none for no search.
+// Who a message can be addressed to: the organisation's people held that the search finds (as the people
+// list's); none for no search.
 app.MapGet("/api/mail/people", (HttpRequest r, string? search) =>
 {
     if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
-    return Ok(ToNode(People().Where(p => InOrganisation(p, s.TenantId) && search is { Length: > 0 } && NameOf(p).Contains(search, StringComparison.OrdinalIgnoreCase))
+    return Ok(ToNode((search is { Length: > 0 } ? PeopleAsked(r, s.TenantId) : [])
         .Select(p => new Raldalio.Application.DTOs.Mail.MailPersonPickDto
         {
             UserId = IdOf(p), Name = NameOf(p), FirstName = NameOf(p).Split(' ')[0], Position = (string?)RoleOf(p)?["roleName"],
@@ -865,6 +865,11 @@ JsonObject? DesignOf(string key) => store.TryGetValue($"/api/forms/types/{key}",
 JsonNode DesignFor(JsonObject design, JsonNode account) { design["canPublish"] = Holds(account, Permissions.Forms.Publish); return design; }
 app.MapGet("/api/forms/types/{key}", (HttpRequest r, string key) => SessionOf(r) is not { } s ? Fail(401, "Signed out")
     : DesignOf(key) is { } design ? Ok(DesignFor(design, s.Account)) : Fail(404, "That form type was not found."));
+void DropDraft(JsonObject design)
+{
+    design["draft"] = null;
+    foreach (var gone in new[] { "draftVersion", "draftBy", "draftAt" }) design["type"]![gone] = null;
+}
 IResult Designed(JsonObject design, JsonNode account)
 {
     design["type"]!["body"] = (design["published"] ?? design["draft"])?.DeepClone();   // the row reads the body in use, else the draft
@@ -912,9 +917,9 @@ app.MapPost("/api/forms/types/{key}/publish", (HttpRequest r, string key) =>
     var type = design["type"]!;
     if (design["draft"] is { } draft)
     {
-        (design["published"], design["draft"]) = (draft.DeepClone(), null);
+        design["published"] = draft.DeepClone();
         (type["publishedVersion"], type["publishedAt"]) = (type["draftVersion"]?.DeepClone(), DateTime.Now);
-        foreach (var gone in new[] { "draftVersion", "draftBy", "draftAt" }) type[gone] = null;
+        DropDraft(design);
     }
     return Designed(design, s.Account);
 });
@@ -922,8 +927,7 @@ app.MapDelete("/api/forms/types/{key}/draft", (HttpRequest r, string key) =>
 {
     if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
     if (DesignOf(key) is not { } design) return Fail(404, "That form type was not found.");
-    design["draft"] = null;
-    foreach (var gone in new[] { "draftVersion", "draftBy", "draftAt" }) design["type"]![gone] = null;
+    DropDraft(design);
     return Designed(design, s.Account);
 });
 
@@ -1063,21 +1067,18 @@ app.Map("/api/{**rest}", async (HttpRequest r) =>
 
 app.Run();
 
-// Whether shapes.txt lists a route as a list (true) or an object (false); null where it does not list it.
-bool? ShapeOf(string path)
+// The line of shapes.txt for a route; null where it does not list it.
+(bool List, string[] Segments, string? Type)? ShapeLineOf(string path)
 {
     var segments = path.Split('/', StringSplitOptions.RemoveEmptyEntries);
-    foreach (var (list, route, _) in shapes)
-        if (Matches(route, segments)) return list;
+    foreach (var line in shapes)
+        if (Matches(line.Segments, segments)) return line;
     return null;
 }
-
+// Whether shapes.txt lists a route as a list (true) or an object (false); null where it does not list it.
+bool? ShapeOf(string path) => ShapeLineOf(path)?.List;
 // The record type shapes.txt names for what a route reads (a list's items' type); null where it names none.
-string? ReadTypeOf(string path)
-{
-    var segments = path.Split('/', StringSplitOptions.RemoveEmptyEntries);
-    return shapes.FirstOrDefault(s => Matches(s.Segments, segments)).Type;
-}
+string? ReadTypeOf(string path) => ShapeLineOf(path)?.Type;
 
 static bool Matches(string[] route, string[] segments) =>
     route.Length == segments.Length && route.Zip(segments).All(r => r.First == "{id}" || string.Equals(r.First, r.Second, StringComparison.OrdinalIgnoreCase));
