@@ -7,11 +7,11 @@ namespace Raldalio.Client.Funding;
 /// The organisation's own terms and calls as a claim form reaches them: how its administration
 /// invoices are numbered, and the usual funding purpose of a payee.
 /// </summary>
-public sealed class TenantApi(IRaldalioApiClient api, Action? read = null, Action<int, FundingPurpose>? set = null)
+public sealed class TenantApi(IRaldalioApiClient api, Action? read = null)
 {
     public AdminFeeTerms AdminFee { get; } = new(api, read);
 
-    public PartnerApi Partner { get; } = new(api, set);
+    public PartnerApi Partner { get; } = new(api);
 }
 
 /// <summary>
@@ -43,19 +43,14 @@ public sealed class AdminFeeTerms(IRaldalioApiClient api, Action? read)
 }
 
 /// <summary>
-/// The payees' arrangements as the organisation keeps them; whoever holds them is told of a usual
-/// purpose once it is set.
+/// The payees' arrangements as the organisation keeps them.
 /// </summary>
-public sealed class PartnerApi(IRaldalioApiClient api, Action<int, FundingPurpose>? set)
+public sealed class PartnerApi(IRaldalioApiClient api)
 {
     /// <summary>
     /// Makes <paramref name="purpose"/> the arrangement's usual funding purpose, or, with
     /// <paramref name="usual"/> false, leaves it with none.
     /// </summary>
-    public async Task SetArrangementDefaultAsync(int arrangementId, FundingPurpose purpose, bool usual)
-    {
-        var now = usual ? purpose : FundingPurpose.None;
-        await api.SetPaymentArrangementDefaultPurposeAsync(arrangementId, now);
-        set?.Invoke(arrangementId, now);
-    }
+    public Task SetArrangementDefaultAsync(int arrangementId, FundingPurpose purpose, bool usual) =>
+        api.SetPaymentArrangementDefaultPurposeAsync(arrangementId, usual ? purpose : FundingPurpose.None);
 }

@@ -385,12 +385,7 @@ public sealed partial class ProfileEditor
         // Every other check the scope makes (the search, the purpose, the type, the new party, the
         // bank number, the rate, the tax split, the review limit, the documents) follows; it runs
         // each time, so an unchosen search is still lit up and a short suffix still padded.
-        string refuseJoined()
-        {
-            var scoped = scope.Refusal();
-            return refuse() ?? scoped;
-        }
-        _refuse = refuseJoined;
+        _refuse = () => { var scoped = scope.Refusal(); return refuse() ?? scoped; };
 
         // What has been added so far, so a second press does not add it twice if the first went part-way.
         int? added = null;

@@ -91,6 +91,57 @@ public sealed partial class ProfileEditor
             return new MoneyCheck("Check the bank details", MoneyCheckRules.PayeeRows(ShownPayeeName(), accountName.Value, account.Value, IrdPrint()));
         }
 
+        /// <summary>The request the form's fields make, as <see cref="SaveAsync"/> sends it.</summary>
+        internal SavePaymentArrangementRequest Request()
+        {
+            var rateValue = 0m;
+            // A blank rate saves as 0; a rate that fails to parse cannot reach here because
+            // Refusal rejects it.
+            if (rated() && rate.Blank is not null) TryDecimal(rate.Value, out rateValue);
+            var irdPercentage = 0m;
+            if (splitting()) TryDecimal(percentage.Value, out irdPercentage);
+
+            // Non-contractors always let everything through. Without permission to change the
+            // rule, the stored rule is kept, or everything goes through for a new payee.
+            var review = !isContractor() ? ClaimReviewRule.LetEverythingThrough
+                       : editor.CanChangeReviewRule ? (overLimit() ? ClaimReviewRule.MoreThan : reviewRule.Selected == "No further review" ? ClaimReviewRule.NoFurtherReview : ClaimReviewRule.LetEverythingThrough)
+                       : record?.ReviewRule ?? ClaimReviewRule.LetEverythingThrough;
+
+            var request = new SavePaymentArrangementRequest
+            {
+                ContractorId = payeeId(),
+                NewPayee = party is not null && creating() ? party.Request(route(), lookup.Query) : null,
+                Name = isSelf() ? description.Blank : record?.Name,
+                BankAccount = account.Blank,
+                BankAccountName = accountName.Blank,
+                Particulars = particulars.Blank,
+                Code = code.Blank,
+                Reference = reference.Blank,
+                Rate = rateValue,
+                Frequency = PayFrequencies[Math.Max(0, frequency.SelectedIndex)],
+                FundingPurpose = isBureau() ? FundingPurpose.Other : purposes[purpose.SelectedIndex],
+                Type = chosenType(),
+                PayDirect = !editor.CanChangePaidDirect ? record?.PayDirect ?? true : direct.Selected == "Yes",
+                GSTRegistered = showGst() ? gstClaimed.Selected == "Yes" : isContractor() && (record?.GSTRegistered ?? false),
+                PayIRD = splitting(),
+                IRDPercentage = splitting() ? irdPercentage : 0,
+                IRDCode = splitting() ? IrdNumberRules.IncomeTaxCode(today) : null,
+                IRDParticulars = splitting() ? IrdNumberRules.AsIrdPrints(ChosenIrd()) : null,
+                SubmitNote = submitNote.Blank,
+                PayeeConfirmedByPhone = asksPhone() && phoned.IsOn,
+                UseInvoiceNumberAsReference = invref(),
+                ReviewRule = review,
+                ReviewLimit = review == ClaimReviewRule.MoreThan && TryDecimal(reviewLimit.Value, out var perLimit) ? perLimit : null,
+                ReviewPeriod = review == ClaimReviewRule.MoreThan ? reviewPeriod.Selected switch
+                {
+                    "Week" => ClaimReviewPeriod.Week,
+                    "Month" => ClaimReviewPeriod.Month,
+                    _ => ClaimReviewPeriod.Fortnight
+                } : null
+            };
+            return request;
+        }
+
         internal async Task<string?> SaveAsync()
         {
             // The same checks run again here, so a save never goes out past a refusal the form

@@ -360,7 +360,11 @@ public sealed partial class ProfileEditor
                     // default is therefore set for whatever pair is current then, and nothing is
                     // saved if none is.
                     if (WarmPair(default, default) is { Value: { } payeeId, Purpose: { } asked })
+                    {
                         await tenant.Partner.SetArrangementDefaultAsync(payeeId, asked, true);
+                        // The payee held here takes it too, so the question is not asked again.
+                        if (_payments?.FirstOrDefault(p => p.Id == payeeId) is { } held) held.FundingPurpose = asked;
+                    }
                 },
                 no: () => { }));
 
@@ -619,9 +623,8 @@ public sealed partial class ProfileEditor
     }
 
     /// <summary>The organisation's terms and calls the claim form reads; it is drawn again once
-    /// they are in; a payee's usual purpose set through it stands on the payee held here.</summary>
-    Raldalio.Client.Funding.TenantApi tenant => _tenant ??= new(rnb, () => Changed?.Invoke(),
-        (id, purpose) => { if (_payments?.FirstOrDefault(p => p.Id == id) is { } paidTo) paidTo.FundingPurpose = purpose; });
+    /// they are in.</summary>
+    Raldalio.Client.Funding.TenantApi tenant => _tenant ??= new(rnb, () => Changed?.Invoke());
     Raldalio.Client.Funding.TenantApi _tenant;
 
     /// <summary>
