@@ -6,6 +6,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Raldalio.Application.DTOs.Consents;
 using Raldalio.Application.DTOs.Users;
 using Raldalio.Client;
+using Raldalio.Client.Profile;
 using Raldalio.Tests.UI;
 using WebHead;
 
@@ -33,7 +34,7 @@ public class ConsentKindPickerTests
         drawer.FindAll(".dchip").First(b => b.TextContent == "Not to be told").Click();
 
         var kinds = drawer.FindAll("[aria-label=Kind] .dchip");
-        Assert.Single(kinds, b => b.TextContent == "Not to be told");
+        Assert.Equal(ConsentRules.Recorded.Select(ConsentRules.KindLabel), kinds.Select(b => b.TextContent));
         Assert.Single(kinds, b => b.GetAttribute("data-on") == "1");
     }
 }

@@ -39,4 +39,46 @@ public class PaymentFormTests
         Assert.Equal(saved, editor.Failure is null);
         Assert.Equal(saved, calls.Contains("CreatePaymentArrangementAsync"));
     }
+
+    // A new company is paid into a contractor account, not refused as the client's reimbursement (issue 45).
+    [Fact]
+    public async Task A_new_company_payee_with_its_details_is_saved()
+    {
+        var calls = new List<string>();
+        var editor = new ProfileEditor(ApiStub.With((name, _) =>
+        {
+            calls.Add(name);
+            return name switch
+            {
+                "CreatePaymentArrangementAsync" => Task.FromResult(9),
+                "SearchPayeesAsync" => Task.FromResult(new List<PayeeSearchResultDto>()),
+                _ => null,
+            };
+        })) { CanManageFunding = true, CanAddContractors = true };
+        await editor.SetServiceContextAsync(41, []);
+        editor.SetPayments([]);
+        Assert.True(editor.Open(new UserDetailDto { Id = 41, FirstName = "Ana", LastName = "Lee" }, "addpayment"));
+        IEnumerable<EditItem> Shown() => editor.Items.OfType<FieldRow>().Where(r => r.When?.Invoke() ?? true).SelectMany(r => new[] { r.Left, r.Right });
+        T Field<T>(string label) where T : EditField => Shown().OfType<T>().First(f => f.Label == label);
+
+        Shown().OfType<PayeeLookupField>().Single().ChooseRoute(PayeeRoute.Company);
+        var lookup = Shown().OfType<PayeeLookupField>().Single();
+        lookup.SetText("49-091-850");
+        for (var i = 0; i < 100 && !lookup.ShowCreate; i++) await Task.Delay(20);
+        lookup.PickNew();
+        Field<TextField>("Company name").Set("Kowhai Care Ltd");
+        Field<TextField>("Contact person").Set("Mere Kowhai");
+        Field<TextField>("Contact phone").Set("021 555 0101");
+        Field<TextField>("Contact email").Set("mere@kowhai.example");
+        Field<AddressField>("Address").Seed("12 Quay Street", "Auckland Central", "Auckland", "1010");
+        Field<TextField>("Account name").Set("Kowhai Care Ltd");
+        Field<BankAccountField>("Bank account").Set("12-3456-0123456-001");
+        var purpose = Field<SelectField>("Funding purpose");
+        purpose.Set(purpose.Options[0]);
+        await editor.SaveAsync();
+        await editor.ConfirmCheckAsync();
+
+        Assert.Null(editor.Failure);
+        Assert.Contains("CreatePaymentArrangementAsync", calls);
+    }
 }

@@ -219,10 +219,9 @@ public sealed class PayeeLookupField : EditItem {
             route = PayeeRoute.Undecided;
 
         Route = route;
-        // Self and Company need no search. Every other route starts by looking up a number.
+        // Self needs no search. Every other route, a company too, starts by looking up a number.
         Mode = route switch {
             PayeeRoute.Self => PayeeMode.Self,
-            PayeeRoute.Company => PayeeMode.New,
             _ => PayeeMode.Searching
         };
     }

@@ -352,9 +352,9 @@ public sealed partial class ProfileEditor
             = (phoned, bankChanging, asksPhone, reviewRule, reviewLimit, reviewPeriod, setsReview, overLimit);
         (scope.payIrd, scope.percentage, scope.splitting, scope.attachNow, scope.bankProof, scope.firstInvoice, scope.declaration, scope.submitNote)
             = (payIrd, percentage, splitting, attachNow, bankProof, firstInvoice, declaration, submitNote);
-        // The scope's save and checks read the payee it sends and the default account it would
-        // demote, which for an existing record come from the stored one.
-        (scope.payeeId, scope.chosenType, scope.anotherDefault) = (scope.PayeeId, scope.ChosenType, scope.HasOtherDefault);
+        // The scope's save and checks read the payee it sends, its type (a new payee's is the one the
+        // lookup picked) and the default account it would demote; for an existing record, the stored ones.
+        (scope.payeeId, scope.chosenType, scope.anotherDefault) = (scope.PayeeId, () => lookup?.Type ?? scope.ChosenType(), scope.HasOtherDefault);
         // The money check's payee is the one the scope sends too: for an existing record, the stored one,
         // which the lookup alone leaves out.
         payeeId = scope.PayeeId;
