@@ -43,6 +43,7 @@ public static class FormDesignWords
     {
         FormFieldKind.Text => "Short text",
         FormFieldKind.Paragraph => "Long text",
+        FormFieldKind.LongText => "Long text",
         FormFieldKind.Number => "Number",
         FormFieldKind.Money => "Money",
         FormFieldKind.Date => "Date",
@@ -65,6 +66,9 @@ public static class FormDesignWords
         FormFieldKind.Caught => "What it caused",
         FormFieldKind.Rating => "Rating",
         FormFieldKind.Score => "Score",
+        FormFieldKind.Age => "Age",
+        FormFieldKind.Email => "Email",
+        FormFieldKind.Phone => "Phone",
         _ => "Field",
     };
 

@@ -89,7 +89,7 @@ public static class FormFieldTraits
     public static IReadOnlyList<FormFieldKind> OfferedOn(FormDefinitionBody body) =>
         body.IsHeld
             ? [FormFieldKind.RiskMatrix]
-            : SurveyRules.IsSurvey(body) ? SurveyKinds : Offered;
+            : [.. (SurveyRules.IsSurvey(body) ? SurveyKinds : Offered).Distinct()];
 
     /// <summary>Whether a row can carry rules — a quiz, a risk matrix, a statement and a score cannot.</summary>
     public static bool HasRules(FormFieldKind k) => k is not (FormFieldKind.Quiz
