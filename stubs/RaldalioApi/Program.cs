@@ -349,7 +349,7 @@ app.MapPost("/api/access/users/{id:int}/invitation", async (HttpRequest r, int i
     };
     Console.WriteLine($"Invitation code for {NameOf(person)}, {(to is null ? "to hand over" : $"by {channel.ToLowerInvariant()} to {to}")}: {AccountSetUpRules.Format(code)}");
     return Ok(ToNode(new Raldalio.Application.DTOs.Access.SendInvitationResultDto(true, to is null
-        ? $"Give {NameOf(person)} this code. It works once, for 7 days." : $"The invitation is on its way to {to}.", to is null ? AccountSetUpRules.Format(code) : null)));
+        ? $"Give {NameOf(person)} this code. It works once, for {(int)AccountSetUpRules.InvitationLife.TotalDays} days." : $"The invitation is on its way to {to}.", to is null ? AccountSetUpRules.Format(code) : null)));
 });
 
 // Setting up from an invitation code, signed out: the invitation held for the code gives the person
@@ -527,6 +527,22 @@ app.MapPut("/api/platform/modules/tenants/{id}/modules/{key}", async (HttpReques
     });
 });
 
+// A person's leave balances: kept at their own path, else their row in the payroll balances kept, else none moved
+// yet; with a card for each kind of balance.
+(JsonObject Person, JsonArray? Staff, JsonObject? Row) LeaveOf(int userId)
+{
+    var staff = Held("/api/payroll/balances")?["staff"] as JsonArray;
+    var row = staff?.OfType<JsonObject>().FirstOrDefault(o => (int?)o["userId"] == userId);
+    var person = (JsonObject)Shape("LeaveBalanceStaffDto", Held($"/api/leave-balances/{userId}") ?? row
+        ?? new JsonObject { ["userId"] = userId, ["name"] = PersonOf(userId) is { } p ? NameOf(p) : "" })!;
+    var cards = person["cards"]!.AsArray();
+    foreach (var kind in Enum.GetValues<Raldalio.Core.Payroll.LeaveBalanceType>().Distinct().Where(k => !cards.Any(c => (int?)c?["type"] == (int)k)).ToList())
+        cards.Add(Shape("LeaveBalanceCardDto", new JsonObject { ["type"] = (int)kind }));
+    return (person, staff, row);
+}
+app.MapGet("/api/leave-balances/{userId:int}", (HttpRequest r, int userId) => SessionOf(r) is null ? Fail(401, "Signed out")
+    : PersonOf(userId) is null ? Fail(404, "That person was not found.") : Ok(LeaveOf(userId).Person));
+
 // A leave balance adjusted: the person's balances kept, the named one moved by the adjustment.
 app.MapPost("/api/leave-balances/{userId:int}/{type}/adjust", async (HttpRequest r, int userId, string type) =>
 {
@@ -534,20 +550,13 @@ app.MapPost("/api/leave-balances/{userId:int}/{type}/adjust", async (HttpRequest
     if (!Enum.TryParse<Raldalio.Core.Payroll.LeaveBalanceType>(type, true, out var kind)) return Fail(400, "No such balance.");
     var body = await BodyOf(r);
     var path = $"/api/leave-balances/{userId}";
-    // The person's balances: kept at their own path, else their row in the payroll balances kept.
-    var staff = Held("/api/payroll/balances")?["staff"] as JsonArray;
-    var row = staff?.OfType<JsonObject>().FirstOrDefault(o => (int?)o["userId"] == userId);
-    var person = (JsonObject)Shape("LeaveBalanceStaffDto", Held(path) ?? row
-        ?? new JsonObject { ["userId"] = userId, ["name"] = PersonOf(userId) is { } p ? NameOf(p) : "" })!;
-    var cards = person["cards"] as JsonArray ?? [];
-    var card = cards.OfType<JsonObject>().FirstOrDefault(c => (int?)c["type"] == (int)kind);
-    if (card is null) cards.Add(card = (JsonObject)Shape("LeaveBalanceCardDto", new JsonObject { ["type"] = (int)kind })!);
+    var (person, staff, row) = LeaveOf(userId);
+    var card = person["cards"]!.AsArray().OfType<JsonObject>().First(c => (int?)c["type"] == (int)kind);
     double Of(string k) => (double?)card[k] ?? 0;
     card["accrued"] = Of("accrued") + ((double?)body?["accruedAdjustment"] ?? 0);
     card["entitled"] = Of("entitled") + ((double?)body?["earnedAdjustment"] ?? 0);
     card["total"] = Of("accrued") + Of("entitled");
     card["available"] = Of("total") - Of("taken");
-    person["cards"] = cards;
     store[path] = person.DeepClone();
     if (row is not null) staff![staff.IndexOf(row)] = person.DeepClone();
     return Ok(person);
@@ -852,15 +861,20 @@ app.MapGet("/api/appointment-centre/book/choices", (HttpRequest r) =>
     }));
 });
 
-// Forms, Designs: who may design, publish and file comes from the account (an administrator, or the FORMS_DESIGN,
-// FORMS_PUBLISH and FORMS_FILE permissions). Each form type is kept as its design (api/forms/types/{key}), its row in
-// the list (api/forms/types). A new type is a draft, v1, from the starting design asked for, else empty; a
-// draft saved is kept as the draft, at the next version, by who saved it; publishing makes the draft the
-// published body, at the draft's version, and leaves no draft; a draft discarded leaves the published one.
-// Each write answers the design as saved.
+// Forms: each right of the viewer (design, publish, file, read the history, read all, send complaints, read surveys)
+// comes from the account (an administrator, or the Permissions.Forms constant naming it). Each form type is kept as
+// its design (api/forms/types/{key}), its row in the list (api/forms/types). A new type is a draft, v1, from the
+// starting design asked for, else empty; a draft saved is kept as the draft, at the next version, by who saved it;
+// publishing makes the draft the published body, at the draft's version, and leaves no draft; a draft discarded
+// leaves the published one. Each write answers the design as saved.
 bool Holds(JsonNode a, string permission) => (bool?)a["isSuperAdmin"] == true || a["permissions"]!.AsArray().Any(p => (string?)p == permission);
 app.MapGet("/api/forms/viewer", (HttpRequest r) => SessionOf(r) is not { } s ? Fail(401, "Signed out")
-    : Ok(ToNode(new Raldalio.Application.DTOs.Forms.FormsViewerDto { CanDesign = Holds(s.Account, Permissions.Forms.Design), CanFileAny = Holds(s.Account, Permissions.Forms.File) })));
+    : Ok(ToNode(new Raldalio.Application.DTOs.Forms.FormsViewerDto
+    {
+        CanDesign = Holds(s.Account, Permissions.Forms.Design), CanFileAny = Holds(s.Account, Permissions.Forms.File), CanPublish = Holds(s.Account, Permissions.Forms.Publish),
+        CanReadHistory = Holds(s.Account, Permissions.Forms.HistoryView), CanReadAll = Holds(s.Account, Permissions.Forms.View),
+        CanSendComplaints = Holds(s.Account, Permissions.Forms.SendComplaints), CanReadSurveys = Holds(s.Account, Permissions.Forms.SendSurveys),
+    })));
 JsonObject? DesignOf(string key) => store.TryGetValue($"/api/forms/types/{key}", out var kept) && kept is JsonObject d ? (JsonObject)d.DeepClone() : null;
 JsonNode DesignFor(JsonObject design, JsonNode account) { design["canPublish"] = Holds(account, Permissions.Forms.Publish); return design; }
 app.MapGet("/api/forms/types/{key}", (HttpRequest r, string key) => SessionOf(r) is not { } s ? Fail(401, "Signed out")
@@ -1045,8 +1059,13 @@ app.Map("/api/{**rest}", async (HttpRequest r) =>
                 (setUp["id"], setUp["isActive"]) = (Interlocked.Increment(ref lastId), true);
                 var companies = store.AddOrUpdate("/api/taxis/companies", _ => new JsonArray(), (_, k) => k as JsonArray ?? new JsonArray()) as JsonArray;
                 lock (companies!) companies.Add(setUp);
-                (added["companyId"], added["companyName"], added["companyPhone"]) = (setUp["id"]!.DeepClone(), company["name"]?.DeepClone(), company["phone"]?.DeepClone());
+                (added["companyId"], added["companyName"], added["companyPhone"], added["companyAccountNumber"])
+                    = (setUp["id"]!.DeepClone(), company["name"]?.DeepClone(), company["phone"]?.DeepClone(), company["accountNumber"]?.DeepClone());
             }
+            // A payment arrangement added names its payee (the person or contractor held under the contractorId sent) and its purpose.
+            if (path.StartsWith("/api/paymentarrangements/client/", StringComparison.OrdinalIgnoreCase))
+                (added["name"], added["purposeDisplay"]) = ((int?)added["contractorId"] is int payee && PersonOf(payee) is { } paid ? NameOf(paid) : added["name"]?.DeepClone(),
+                    Raldalio.Application.DTOs.Services.FundingPurposeText.Label(added["fundingPurpose"]?.Deserialize<FundingPurpose>(json) ?? default));
             // A new item gets a new id (one sent as null or 0 names none); one sent with an id already listed replaces it.
             if (added["id"]?.ToString() is null or "0") added["id"] = write?.Type == "Guid" ? (JsonNode)Guid.NewGuid().ToString() : Interlocked.Increment(ref lastId);
             var kept2 = store.AddOrUpdate(path, _ => new JsonArray(), (_, k) => k as JsonArray ?? new JsonArray()) as JsonArray;
