@@ -540,6 +540,20 @@ app.MapPut("/api/platform/modules/tenants/{id}/modules/{key}", async (HttpReques
         cards.Add(Shape("LeaveBalanceCardDto", new JsonObject { ["type"] = (int)kind }));
     return (person, staff, row);
 }
+// Address lookup, a plain stand-in for the geocoder the service asks (a register of the country's addresses, which
+// cannot be held here): what is typed is the one match, with no coordinates, and its details are its parts as written
+// (street, suburb, then the city with its postcode).
+app.MapGet("/api/geocode/autocomplete", (HttpRequest r) => SessionOf(r) is null ? Fail(401, "Signed out")
+    : Ok(ToNode(r.Query["q"].ToString().Trim() is { Length: > 0 } typed ? [new Raldalio.Application.DTOs.Geocoding.AddressSuggestionDto(typed, null, null)] : Array.Empty<object>())));
+app.MapGet("/api/geocode/details", (HttpRequest r) =>
+{
+    if (SessionOf(r) is null) return Fail(401, "Signed out");
+    var parts = r.Query["address"].ToString().Split(',', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries);
+    var town = parts.Length > 1 ? parts[^1] : "";
+    var postCode = town.Split(' ')[^1] is { Length: 4 } last && last.All(char.IsDigit) ? last : "";
+    return Ok(ToNode(new Raldalio.Application.DTOs.Geocoding.AddressDetailsDto(null, null, parts.FirstOrDefault() ?? "",
+        parts.Length > 2 ? parts[1] : "", town[..^postCode.Length].Trim(), postCode)));
+});
 app.MapGet("/api/leave-balances/{userId:int}", (HttpRequest r, int userId) => SessionOf(r) is null ? Fail(401, "Signed out")
     : PersonOf(userId) is null ? Fail(404, "That person was not found.") : Ok(LeaveOf(userId).Person));
 
@@ -1065,9 +1079,12 @@ app.Map("/api/{**rest}", async (HttpRequest r) =>
                 (added["companyId"], added["companyName"], added["companyPhone"], added["companyAccountNumber"])
                     = (setUp["id"]!.DeepClone(), company["name"]?.DeepClone(), company["phone"]?.DeepClone(), company["accountNumber"]?.DeepClone());
             }
-            // A payment arrangement added names its payee (the person or contractor held under the contractorId sent) and its purpose.
+            // A payment arrangement added names its payee (the person or contractor held under the contractorId sent, else the
+            // new payee sent: a bureau, a company or a person) and its purpose.
             if (path.StartsWith("/api/paymentarrangements/client/", StringComparison.OrdinalIgnoreCase))
-                (added["name"], added["purposeDisplay"]) = ((int?)added["contractorId"] is int payee && PersonOf(payee) is { } paid ? NameOf(paid) : added["name"]?.DeepClone(),
+                (added["name"], added["purposeDisplay"]) = ((int?)added["contractorId"] is int payee && PersonOf(payee) is { } paid ? NameOf(paid)
+                    : added["newPayee"] is JsonObject made ? (string?)made["payrollBureauName"] ?? (string?)made["companyName"] ?? $"{made["firstName"]} {made["lastName"]}".Trim()
+                    : added["name"]?.DeepClone(),
                     Raldalio.Application.DTOs.Services.FundingPurposeText.Label(added["fundingPurpose"]?.Deserialize<FundingPurpose>(json) ?? default));
             // A new item gets a new id (one sent as null or 0 names none); one sent with an id already listed replaces it.
             if (added["id"]?.ToString() is null or "0") added["id"] = write?.Type == "Guid" ? (JsonNode)Guid.NewGuid().ToString() : Interlocked.Increment(ref lastId);
