@@ -768,7 +768,7 @@ app.MapGet("/api/appointment-centre", (HttpRequest r) =>
         held["kinds"] = new JsonArray([.. k.OfType<JsonObject>().Select(o => Shape("ApptKindDto", o))]);
     return Ok(held);
 });
-// The shift types' settings list the types added (kept as a list at their path, as the kinds above read them).
+// The shift types' settings list the types added (kept as a list at their path, each as its set-up, as the kinds above read them).
 app.MapGet("/api/appointment-centre/settings/types", (HttpRequest r) => SessionOf(r) is null ? Fail(401, "Signed out")
     : Ok(Shape("ApptTypeSettingsDto", new JsonObject { ["on"] = DateTime.Today, ["types"] = new JsonArray([.. (store.TryGetValue(r.Path.Value!, out var k) && k is JsonArray a ? a : []).Select(t => Shape("ApptTypeSetupDto", t))]) })));
 ApptShiftCardDto CardOf(string key, ApptBookRequest b, bool canChange)
