@@ -6,18 +6,21 @@
 // nothing was written yet. A write is answered with what its caller reads (writes.txt): the new id, true,
 // the list, or the record kept in the answer's type; the few answers the service works out (one client,
 // view as, modules, a leave reading, a message preview, a To do list line cleared, the roster and its
-// bookings, the people list and records, the positions, the search) are worked out from what is held.
+// bookings, the people list and records, the positions, the search, the surveys sent, a complaint form sent) are worked
+// out from what is held.
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using Raldalio.Application.DTOs.AppointmentCentre;
 using Raldalio.Application.DTOs.Auth;
+using Raldalio.Application.DTOs.Forms;
 using Raldalio.Application.DTOs.Impersonation;
 using Raldalio.Application.DTOs.Search;
 using Raldalio.Application.DTOs.Users;
 using Raldalio.Core;
 using Raldalio.Core.Enums;
+using Raldalio.Core.Forms;
 using Raldalio.Core.Modules;
 using Raldalio.Core.Roster;
 
@@ -867,9 +870,10 @@ app.MapGet("/api/appointment-centre/book/choices", (HttpRequest r) =>
 // Forms: each right of the viewer (design, publish, file, read the history, read all, send complaints, read surveys)
 // comes from the account (an administrator, or the Permissions.Forms constant naming it). Each form type is kept as
 // its design (api/forms/types/{key}), its row in the list (api/forms/types). A new type is a draft, v1, from the
-// starting design asked for, else empty; a draft saved is kept as the draft, at the next version, by who saved it;
-// publishing makes the draft the published body, at the draft's version, and leaves no draft; a draft discarded
-// leaves the published one. Each write answers the design as saved.
+// starting design asked for, else empty (a new survey is a survey, to the audience and with the privacy asked for);
+// a draft saved is kept as the draft, at the next version, by who saved it; publishing makes the draft the published
+// body, at the draft's version, and leaves no draft; a draft discarded leaves the published one. Each write answers
+// the design as saved.
 bool Holds(JsonNode a, string permission) => (bool?)a["isSuperAdmin"] == true || a["permissions"]!.AsArray().Any(p => (string?)p == permission);
 app.MapGet("/api/forms/viewer", (HttpRequest r) => SessionOf(r) is not { } s ? Fail(401, "Signed out")
     : Ok(ToNode(new Raldalio.Application.DTOs.Forms.FormsViewerDto
@@ -910,6 +914,7 @@ app.MapPost("/api/forms/types", async (HttpRequest r) =>
     if (key.Length == 0 || store.ContainsKey($"/api/forms/types/{key}")) key = $"{key}-{id}".TrimStart('-');
     var body = Raldalio.Core.Forms.FormStarts.Of(asked.StartingDesign ?? "", name, new Raldalio.Core.Forms.FormSettingsDef().Prefix) ?? new();
     body = body with { Settings = body.Settings with { Client = asked.Client ?? body.Settings.Client, Practice = asked.Practice } };
+    if (asked.Survey is { } survey) body = body with { Settings = body.Settings with { Start = FormStart.Survey, Privacy = survey.Privacy }, Survey = new() { To = survey.To } };
     return Designed((JsonObject)ToNode(new Raldalio.Application.DTOs.Forms.FormDesignDto
     {
         Type = new() { Id = id, Key = key, Name = name, DraftVersion = 1, DraftBy = (string)s.Account["name"]!, DraftAt = DateTime.Now },
@@ -946,6 +951,135 @@ app.MapDelete("/api/forms/types/{key}/draft", (HttpRequest r, string key) =>
     if (DesignOf(key) is not { } design) return Fail(404, "That form type was not found.");
     DropDraft(design);
     return Designed(design, s.Account);
+});
+
+// Surveys: the designs offered are the published form types whose start is a survey. A send goes to the people of
+// the design's audience in the organisation that its scope picks (all, those of the teams named, or those named), or
+// by a link to whoever has it; it is kept as its row, with the design it sent, and read back in the list and as its
+// results (the design's questions, and the answers that came back: none until one is kept).
+var surveys = new ConcurrentDictionary<int, (SurveySendRowDto Row, FormDefinitionBody Body, string? Link)>();
+IEnumerable<(int Id, string Name, FormDefinitionBody Body)> SurveyDesigns() =>
+    (store.TryGetValue("/api/forms/types", out var kept) && kept is JsonArray rows ? rows.OfType<JsonObject>() : [])
+    .Where(t => t["publishedVersion"] is not null).Select(t => ((int)t["id"]!, (string?)t["name"] ?? "", t["body"]!.Deserialize<FormDefinitionBody>(json)!))
+    .Where(t => SurveyRules.IsSurvey(t.Item3));
+List<SurveyPersonDto> SurveyPeople(string tenantId) => [.. People().Where(p => InOrganisation(p, tenantId)).Select(p =>
+    new SurveyPersonDto(IdOf(p), NameOf(p), IsClient(p) ? SurveyAudience.Clients : SurveyAudience.Staff, (int?)p["primaryTeamId"] is int team ? [team] : []))];
+app.MapGet("/api/forms/surveys", (HttpRequest r) => SessionOf(r) is not { } s ? Fail(401, "Signed out")
+    : Ok(ToNode(new SurveyListDto { CanSend = Holds(s.Account, Permissions.Forms.SendSurveys), Rows = [.. surveys.Values.Select(v => v.Row)] })));
+app.MapGet("/api/forms/surveys/setup", (HttpRequest r) => SessionOf(r) is not { } s ? Fail(401, "Signed out")
+    : Ok(ToNode(new SurveySendSetupDto
+    {
+        Designs = [.. SurveyDesigns().Select(d => (d, SurveyRules.Clean(d.Body.Survey ?? new()))).Select(x => new SurveyDesignDto
+        {
+            FormTypeId = x.d.Id, Title = x.d.Name, To = x.d.Body.Survey?.To ?? default, Questions = SurveyRules.Questions(x.d.Body).Count,
+            Privacy = x.d.Body.Settings.Privacy, DueDays = x.Item2.DueDays, ReminderDays = x.Item2.ReminderDays,
+        })],
+        Teams = [.. (store.TryGetValue("/api/teams", out var teams) && teams is JsonArray t ? t.OfType<JsonObject>() : []).Select(o => new SurveyTeamDto((int)o["id"]!, (string?)o["name"] ?? ""))],
+        People = SurveyPeople(s.TenantId),
+    })));
+app.MapPost("/api/forms/surveys", async (HttpRequest r) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    var asked = JsonSerializer.Deserialize<SendSurveyRequest>(await BodyOf(r) ?? new JsonObject(), json)!;
+    if (SurveyDesigns().Where(d => d.Id == asked.FormTypeId).Select(d => ((int, string, FormDefinitionBody)?)d).FirstOrDefault() is not (_, var title, var body))
+        return Ok(ToNode(SurveyWriteResultDto.Refused("That survey is not published.")));
+    var (to, link) = (body.Survey?.To ?? default, asked.Channel == SurveyChannel.Link);
+    if (link && SurveyRules.LinkRefusal(body.Settings.Privacy) is { } refused) return Ok(ToNode(SurveyWriteResultDto.Refused(refused)));
+    var reached = SurveyPeople(s.TenantId).Where(p => p.Kind == to).Where(p => asked.Scope switch
+    {
+        "people" => asked.PersonIds.Contains(p.Id),
+        "teams" => asked.TeamIds.Contains(p.TeamId),
+        _ => true,
+    }).ToList();
+    if (!link && reached.Count == 0) return Ok(ToNode(SurveyWriteResultDto.Refused($"There are no {SurveyRules.Noun(to, 2)} to send it to.")));
+    var sendId = Interlocked.Increment(ref lastId);
+    surveys[sendId] = (new SurveySendRowDto
+    {
+        Id = sendId, Reference = SurveyRules.Reference(surveys.Count + 1), Title = title, Audience = to, SentAt = DateTime.UtcNow, DueOn = asked.DueOn.Date,
+        ScopeLine = link ? SurveyRules.LinkScope : asked.Scope switch
+        {
+            "people" => string.Join(", ", reached.Select(p => p.Name)),
+            "teams" => string.Join(", ", asked.TeamIds.Select(t => (string?)(Held($"/api/teams/{t}") as JsonObject)?["name"])),
+            _ => $"All {SurveyRules.Noun(to, 2)}",
+        },
+        Open = SurveyRules.IsOpen(null, asked.DueOn, DateTime.Today), SentTo = link ? 0 : reached.Count, Privacy = SurveyRules.PrivacyOf(asked.Channel, body.Settings.Privacy),
+        SentBy = (string)s.Account["name"]!, Channel = asked.Channel,
+    }, body, link ? SurveyRules.LinkUrl(FormSending.PageBase(""), SurveyRules.LinkOrganisation(null, Guid.Parse(s.TenantId)), SurveyRules.NewLinkCode()) : null);
+    return Ok(ToNode(SurveyWriteResultDto.Done(sendId)));
+});
+app.MapGet("/api/forms/surveys/{id:int}", (HttpRequest r, int id) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    if (!surveys.TryGetValue(id, out var sent)) return Fail(404, "That survey was not found.");
+    var (questions, least) = (SurveyRules.Questions(sent.Body), SurveyRules.Clean(sent.Body.Survey ?? new()).Least);
+    return Ok(ToNode(new SurveyResultsDto
+    {
+        Send = sent.Row, CanAct = Holds(s.Account, Permissions.Forms.SendSurveys), Least = least, Readable = SurveyRules.Readable(sent.Row.Privacy, sent.Row.Answered, least),
+        Link = sent.Link, QuestionCount = questions.Count,
+        Questions = [.. questions.Select(q => new SurveyQuestionResultDto
+        {
+            Key = q.Key, Text = q.Label, IsText = SurveyRules.IsText(q.Kind),
+            Options = SurveyRules.IsText(q.Kind) ? [] : [.. SurveyRules.Options(q).Select(o => new SurveyOptionResultDto(o.Key, o.Label, 0, null))],
+        })],
+    }));
+});
+
+// The complaint form sent to someone without a login: its messages are the organisation's complaint design's invitation
+// templates for the ways to reach them given (the design kept under Designs, else the one shipped), filled in for them,
+// with a link that works for the design's days; the preview shows the link with its token cut down, as the token is
+// made when it is sent. A send writes the messages to the log, where the service would send them, and makes the
+// complaint's record, waiting on them, in the forms list.
+var complaint = SystemForms.All.First(f => f.Key == SystemForms.Complaint);
+(string Name, FormDefinitionBody Body) ComplaintDesign() => DesignOf(complaint.Key) is { } kept && (kept["published"] ?? kept["draft"]) is { } body
+    ? ((string?)kept["type"]?["name"] ?? complaint.Name, body.Deserialize<FormDefinitionBody>(json)!) : (complaint.Name, complaint.Body);
+List<PreviewMessageDto> ComplaintMessages(ComplaintInviteRequest asked, (JsonNode Account, string TenantId) s, Func<string, string> link)
+{
+    var body = ComplaintDesign().Body;
+    var days = (body.Sending ?? new()).LinkDays;
+    var values = new FormSending.Values(FormSending.FirstName(asked.Name), (string)organisations.First(o => (string?)o!["id"] == s.TenantId)!["name"]!,
+        link(FormSending.LinkUrl(FormSending.PageBase(""), Guid.Parse(s.TenantId), FormSending.NewLinkToken())), "", DateTime.Now.AddDays(days), asked.Mobile,
+        (string)s.Account["name"]!, days);
+    return [.. FormSending.InvitationTemplates(!string.IsNullOrWhiteSpace(asked.Email), !string.IsNullOrWhiteSpace(asked.Mobile))
+        .Select(key => body.Templates.FirstOrDefault(t => t.Key == key)).OfType<FormMessageTemplateDef>()
+        .Select(t => new PreviewMessageDto(t.Key, t.Channel, t.Channel == "Email" ? asked.Email : asked.Mobile,
+            t.Subject is null ? null! : FormSending.Render(t.Subject, values), FormSending.Render(t.Body, values), t.Approved, t.ApprovedBy))];
+}
+async Task<ComplaintInviteRequest> ComplaintAsked(HttpRequest r) => JsonSerializer.Deserialize<ComplaintInviteRequest>(await BodyOf(r) ?? new JsonObject(), json)!;
+app.MapPost("/api/forms/sending/complaint/preview", async (HttpRequest r) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    var asked = await ComplaintAsked(r);
+    var messages = ComplaintMessages(asked, s, FormSending.MaskLink);
+    return Ok(ToNode(new InvitePreviewDto
+    {
+        CanSend = messages.Count > 0, Messages = messages,
+        To = string.Join(" · ", new[] { asked.Name, asked.Email, asked.Mobile }.Where(w => !string.IsNullOrWhiteSpace(w))),
+    }));
+});
+app.MapPost("/api/forms/sending/complaint", async (HttpRequest r) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    var asked = await ComplaintAsked(r);
+    foreach (var m in ComplaintMessages(asked, s, link => link))
+        Console.WriteLine($"Complaint form for {asked.Name}, by {m.Channel.ToLowerInvariant()} to {m.To}: {m.Subject}\n{m.Body}");
+    var (id, design, now, by) = (Interlocked.Increment(ref lastId), ComplaintDesign(), DateTime.Now, (string)s.Account["name"]!);
+    var row = new FormListRowDto
+    {
+        Id = id, Reference = $"{design.Body.Settings.Prefix}-{id:D4}", TypeKey = complaint.Key, TypeName = design.Name, AuthorId = (int)s.Account["userId"]!, AuthorName = by,
+        ClientId = asked.ClientUserId, ClientName = asked.ClientUserId is int c && PersonOf(c) is { } client ? NameOf(client) : null, SentToName = asked.Name,
+        State = FormRecordState.AtWorker, Status = FormSending.Word(FormSending.InvitationState.Sent), WaitingOn = asked.Name, WaitingSince = now, ModifiedAt = now, IsMine = true,
+    };
+    var list = store.AddOrUpdate("/api/forms", _ => new JsonArray(), (_, k) => k as JsonArray ?? new JsonArray()) as JsonArray;
+    lock (list!) list.Add(ToNode(row));
+    store[$"/api/forms/{id}"] = ToNode(new FormRecordDto { Row = row, Body = design.Body });
+    return Ok(ToNode(new InviteResultDto
+    {
+        Ok = true, Row = new NewStaffRowDto
+        {
+            InvitationId = Interlocked.Increment(ref lastId), FormRecordId = id, Name = asked.Name, Position = "", State = row.Status, CreatedAt = now, CreatedBy = by,
+            Email = asked.Email, Mobile = asked.Mobile,
+        },
+    }));
 });
 
 // Every other path: the store.
