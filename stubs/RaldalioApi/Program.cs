@@ -1213,11 +1213,11 @@ app.Map("/api/{**rest}", async (HttpRequest r) =>
                 (added["companyId"], added["companyName"], added["companyPhone"], added["companyAccountNumber"])
                     = (setUp["id"]!.DeepClone(), company["name"]?.DeepClone(), company["phone"]?.DeepClone(), company["accountNumber"]?.DeepClone());
             }
-            // A payment arrangement added names its payee (the person or contractor held under the contractorId sent, else the
-            // new payee sent: a bureau, a company or a person) and its purpose.
+            // A payment arrangement added names its payee (the person held under the contractorId sent, else the new payee
+            // sent: a company or bureau by its name, a person by theirs) and its purpose.
             if (path.StartsWith("/api/paymentarrangements/client/", StringComparison.OrdinalIgnoreCase))
                 (added["name"], added["purposeDisplay"]) = ((int?)added["contractorId"] is int payee && PersonOf(payee) is { } paid ? NameOf(paid)
-                    : added["newPayee"] is JsonObject made ? (string?)made["payrollBureauName"] ?? (string?)made["companyName"] ?? $"{made["firstName"]} {made["lastName"]}".Trim()
+                    : added["newPayee"] is JsonObject made ? (string?)made["companyName"] ?? $"{made["firstName"]} {made["lastName"]}".Trim()
                     : added["name"]?.DeepClone(),
                     Raldalio.Application.DTOs.Services.FundingPurposeText.Label(added["fundingPurpose"]?.Deserialize<FundingPurpose>(json) ?? default));
             // A new item gets a new id (one sent as null or 0 names none); one sent with an id already listed replaces it.

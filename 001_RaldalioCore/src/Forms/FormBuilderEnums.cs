@@ -221,7 +221,7 @@ public enum FormTextSize
     /// <summary>Fills the rest of the line.</summary>
     Fill = 2,
     Full = Fill,
-    Small = Medium,
+    Small = Short,
     Long = Fill,
 }
 
