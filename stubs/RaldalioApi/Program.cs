@@ -995,8 +995,8 @@ app.MapPost("/api/forms/surveys", async (HttpRequest r) =>
 {
     if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
     var asked = JsonSerializer.Deserialize<SendSurveyRequest>(await BodyOf(r) ?? new JsonObject(), json)!;
-    if (SurveyDesigns().Where(d => d.Id == asked.FormTypeId).Select(d => ((int, string, FormDefinitionBody)?)d).FirstOrDefault() is not (_, var title, var body))
-        return Ok(ToNode(SurveyWriteResultDto.Refused("That survey is not published.")));
+    var (_, title, body) = SurveyDesigns().FirstOrDefault(d => d.Id == asked.FormTypeId);
+    if (body is null) return Ok(ToNode(SurveyWriteResultDto.Refused("That survey is not published.")));
     var (to, link) = (body.Survey?.To ?? default, asked.Channel == SurveyChannel.Link);
     if (link && SurveyRules.LinkRefusal(body.Settings.Privacy) is { } refused) return Ok(ToNode(SurveyWriteResultDto.Refused(refused)));
     var reached = SurveyPeople(s.TenantId).Where(p => p.Kind == to).Where(p => asked.Scope switch
