@@ -6,8 +6,8 @@
 // nothing was written yet. A write is answered with what its caller reads (writes.txt): the new id, true,
 // the list, or the record kept in the answer's type; the few answers the service works out (one client,
 // view as, modules, a leave reading, a message preview, a To do list line cleared, the roster and its
-// bookings, the people list and records, the positions, the search, the surveys sent, a complaint form sent) are worked
-// out from what is held.
+// bookings, the people list and records, the positions, the search, the surveys sent, a complaint form sent, the
+// holiday calendar) are worked out from what is held.
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
 using System.Text.Json;
@@ -16,6 +16,7 @@ using Raldalio.Application.DTOs.AppointmentCentre;
 using Raldalio.Application.DTOs.Auth;
 using Raldalio.Application.DTOs.Forms;
 using Raldalio.Application.DTOs.Impersonation;
+using Raldalio.Application.DTOs.PublicHolidays;
 using Raldalio.Application.DTOs.Search;
 using Raldalio.Application.DTOs.Users;
 using Raldalio.Core;
@@ -560,7 +561,8 @@ app.MapGet("/api/geocode/details", (HttpRequest r) =>
 app.MapGet("/api/leave-balances/{userId:int}", (HttpRequest r, int userId) => SessionOf(r) is null ? Fail(401, "Signed out")
     : PersonOf(userId) is null ? Fail(404, "That person was not found.") : Ok(LeaveOf(userId).Person));
 
-// A leave balance adjusted: the person's balances kept, the named one moved by the adjustment.
+// A leave balance adjusted: the person's balances kept, the named one moved by the adjustment (its balance row made
+// where it had none), and the adjustment kept first in its ledger.
 app.MapPost("/api/leave-balances/{userId:int}/{type}/adjust", async (HttpRequest r, int userId, string type) =>
 {
     if (SessionOf(r) is null) return Fail(401, "Signed out");
@@ -570,13 +572,55 @@ app.MapPost("/api/leave-balances/{userId:int}/{type}/adjust", async (HttpRequest
     var (person, staff, row) = LeaveOf(userId);
     var card = person["cards"]!.AsArray().OfType<JsonObject>().First(c => (int?)c["type"] == (int)kind);
     double Of(string k) => (double?)card[k] ?? 0;
-    card["accrued"] = Of("accrued") + ((double?)body?["accruedAdjustment"] ?? 0);
-    card["entitled"] = Of("entitled") + ((double?)body?["earnedAdjustment"] ?? 0);
+    var (accrued, earned) = ((double?)body?["accruedAdjustment"] ?? 0, (double?)body?["earnedAdjustment"] ?? 0);
+    var ledgerRow = new Raldalio.Application.DTOs.Payroll.LeaveLedgerRowDto
+    {
+        Id = Interlocked.Increment(ref lastId), DateAdjusted = DateTime.Today, LastUpdated = DateTime.Now, AccruedOpeningBalance = Of("accrued"),
+        EarnedOpeningBalance = Of("entitled"), AccruedAdjustment = accrued, EarnedAdjustment = earned, AccruedClosingBalance = Of("accrued") + accrued,
+        EarnedClosingBalance = Of("entitled") + earned, Description = (string?)body?["description"], ByHand = true,
+    };
+    card["balanceId"] ??= Interlocked.Increment(ref lastId);
+    card["accrued"] = ledgerRow.AccruedClosingBalance;
+    card["entitled"] = ledgerRow.EarnedClosingBalance;
     card["total"] = Of("accrued") + Of("entitled");
     card["available"] = Of("total") - Of("taken");
     store[path] = person.DeepClone();
+    var ledger = store.AddOrUpdate($"{path}/{type}/history", _ => new JsonArray(), (_, k) => k as JsonArray ?? new JsonArray()) as JsonArray;
+    lock (ledger!) ledger.Insert(0, ToNode(ledgerRow));
     if (row is not null) staff![staff.IndexOf(row)] = person.DeepClone();
     return Ok(person);
+});
+
+// Public holidays: the calendar is this year and next, changed by an administrator or whoever decides public holidays;
+// its days are the organisation's own (in the calendar, by their row id), which the roster's holidays list from today on.
+var ownHolidays = new ConcurrentDictionary<int, HolidayCalendarDayDto>();
+app.MapGet("/api/publicholidays/calendar", (HttpRequest r) => SessionOf(r) is not { } s ? Fail(401, "Signed out")
+    : Ok(ToNode(new HolidayCalendarDto
+    {
+        From = new DateTime(DateTime.Today.Year, 1, 1), To = new DateTime(DateTime.Today.Year + 1, 12, 31),
+        Days = [.. ownHolidays.Values.OrderBy(d => d.Date)], CanChange = Holds(s.Account, Permissions.Payroll.DecidePublicHolidays),
+    })));
+async Task<IResult> SaveHoliday(HttpRequest r, int id)
+{
+    if (SessionOf(r) is null) return Fail(401, "Signed out");
+    var asked = JsonSerializer.Deserialize<SaveOwnHolidayRequest>(await BodyOf(r) ?? new JsonObject(), json)!;
+    ownHolidays[id] = new HolidayCalendarDayDto
+    {
+        Date = asked.Date.Date, Name = asked.Name.Trim(), Kind = HolidayCalendarKind.Company, Priced = true, Paid = true, RowId = id,
+        Recurring = asked.Recurring, MovesOffWeekend = asked.MovesOffWeekend,
+    };
+    return Ok(ToNode(new HolidayCalendarWriteResultDto { Ok = true, Added = r.Method == "POST" ? 1 : 0 }));
+}
+app.MapPost("/api/publicholidays/calendar/own", (HttpRequest r) => SaveHoliday(r, Interlocked.Increment(ref lastId)));
+app.MapPut("/api/publicholidays/calendar/own/{id:int}", (HttpRequest r, int id) =>
+    ownHolidays.ContainsKey(id) ? SaveHoliday(r, id) : Task.FromResult(Fail(404, "That holiday was not found.")));
+app.MapDelete("/api/publicholidays/calendar/own/{id:int}", (HttpRequest r, int id) => SessionOf(r) is null ? Fail(401, "Signed out")
+    : Ok(ToNode(ownHolidays.TryRemove(id, out _) ? new HolidayCalendarWriteResultDto { Ok = true } : HolidayCalendarWriteResultDto.Refused("That holiday was not found."))));
+app.MapGet("/api/appointment-centre/holidays", (HttpRequest r, DateTime? date) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    var days = ownHolidays.Values.Where(d => d.Date >= DateTime.Today).OrderBy(d => d.Date).Select(d => new ApptHolidayRosterDayDto { Date = d.Date, Name = d.Name }).ToList();
+    return Ok(ToNode(new ApptHolidayRosterDto { Date = date?.Date ?? days.FirstOrDefault()?.Date, Days = days, CanChange = ViewerOf(s.Account).CanChange }));
 });
 
 // A new starter's messages: the invitation's wording kept, to each way the person can be reached.
@@ -908,7 +952,8 @@ void DropDraft(JsonObject design)
 IResult Designed(JsonObject design, JsonNode account)
 {
     design["type"]!["body"] = (design["published"] ?? design["draft"])?.DeepClone();   // the row reads the body in use, else the draft
-    design["type"]!["canFile"] = design["published"] is not null;   // a published type is filed by everyone (no narrower filers kept)
+    // A published type is filed by everyone (no narrower filers kept), but for a survey, which is sent from Surveys.
+    design["type"]!["canFile"] = design["published"] is { } published && !SurveyRules.IsSurvey(published.Deserialize<FormDefinitionBody>(json)!);
     var (key, row) = ((string)design["type"]!["key"]!, design["type"]!.DeepClone());
     store[$"/api/forms/types/{key}"] = design.DeepClone();
     var list = store.AddOrUpdate("/api/forms/types", _ => new JsonArray(), (_, k) => k as JsonArray ?? new JsonArray()) as JsonArray;
@@ -1076,21 +1121,26 @@ app.MapPost("/api/forms/sending/complaint", async (HttpRequest r) =>
     var asked = await ComplaintAsked(r);
     foreach (var m in ComplaintMessages(asked, s, link => link))
         Console.WriteLine($"Complaint form for {asked.Name}, by {m.Channel.ToLowerInvariant()} to {m.To}: {m.Subject}\n{m.Body}");
-    var (id, design, now, by) = (Interlocked.Increment(ref lastId), ComplaintDesign(), DateTime.Now, (string)s.Account["name"]!);
+    var (id, invitationId, design, now, by) = (Interlocked.Increment(ref lastId), Interlocked.Increment(ref lastId), ComplaintDesign(), DateTime.Now, (string)s.Account["name"]!);
     var row = new FormListRowDto
     {
         Id = id, Reference = $"{design.Body.Settings.Prefix}-{id:D4}", TypeKey = complaint.Key, TypeName = design.Name, AuthorId = (int)s.Account["userId"]!, AuthorName = by,
         ClientId = asked.ClientUserId, ClientName = asked.ClientUserId is int c && PersonOf(c) is { } client ? NameOf(client) : null, SentToName = asked.Name,
-        State = FormRecordState.AtWorker, Status = FormSending.Word(FormSending.InvitationState.Sent), WaitingOn = asked.Name, WaitingSince = now, ModifiedAt = now, IsMine = true,
+        State = FormRecordState.Draft, Status = FormSending.Word(FormSending.InvitationState.Sent), WaitingOn = asked.Name, WaitingSince = now, ModifiedAt = now, IsMine = true,
     };
     var list = store.AddOrUpdate("/api/forms", _ => new JsonArray(), (_, k) => k as JsonArray ?? new JsonArray()) as JsonArray;
     lock (list!) list.Add(ToNode(row));
-    store[$"/api/forms/{id}"] = ToNode(new FormRecordDto { Row = row, Body = design.Body });
+    // A form out on a link is a draft with the link it went out on, until it comes back.
+    store[$"/api/forms/{id}"] = ToNode(new FormRecordDto
+    {
+        Row = row, Body = design.Body, Timeline = [new(now, by, $"sent it to {asked.Name}", "", "")],
+        SentLink = new(invitationId, asked.Name, row.Status, now.AddDays((design.Body.Sending ?? new()).LinkDays), CanSendAgain: false, CanRevoke: false),
+    });
     return Ok(ToNode(new InviteResultDto
     {
         Ok = true, Row = new NewStaffRowDto
         {
-            InvitationId = Interlocked.Increment(ref lastId), FormRecordId = id, Name = asked.Name, Position = "", State = row.Status, CreatedAt = now, CreatedBy = by,
+            InvitationId = invitationId, FormRecordId = id, Name = asked.Name, Position = "", State = row.Status, CreatedAt = now, CreatedBy = by,
             Email = asked.Email, Mobile = asked.Mobile,
         },
     }));
