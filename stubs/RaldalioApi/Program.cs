@@ -169,6 +169,9 @@ JsonNode? Held(string path)
     return store.TryGetValue(parent, out var above) && above is JsonObject ? above : null;
 }
 
+// The list kept at a path, begun there where none is.
+JsonArray ListAt(string path) => (JsonArray)store.AddOrUpdate(path, _ => new JsonArray(), (_, k) => k as JsonArray ?? new JsonArray())!;
+
 // An item kept in a list of the record above it (api/clients/5/consents/7), or named by an action on it
 // (api/clients/5/consents/7/withdraw): that list and the item.
 (JsonArray List, JsonObject Item)? ListedIn(string path)
@@ -585,8 +588,8 @@ app.MapPost("/api/leave-balances/{userId:int}/{type}/adjust", async (HttpRequest
     card["total"] = Of("accrued") + Of("entitled");
     card["available"] = Of("total") - Of("taken");
     store[path] = person.DeepClone();
-    var ledger = store.AddOrUpdate($"{path}/{type}/history", _ => new JsonArray(), (_, k) => k as JsonArray ?? new JsonArray()) as JsonArray;
-    lock (ledger!) ledger.Insert(0, ToNode(ledgerRow));
+    var ledger = ListAt($"{path}/{type}/history");
+    lock (ledger) ledger.Insert(0, ToNode(ledgerRow));
     if (row is not null) staff![staff.IndexOf(row)] = person.DeepClone();
     return Ok(person);
 });
@@ -603,6 +606,7 @@ app.MapGet("/api/publicholidays/calendar", (HttpRequest r) => SessionOf(r) is no
 async Task<IResult> SaveHoliday(HttpRequest r, int id)
 {
     if (SessionOf(r) is null) return Fail(401, "Signed out");
+    if (r.Method == "PUT" && !ownHolidays.ContainsKey(id)) return Fail(404, "That holiday was not found.");
     var asked = JsonSerializer.Deserialize<SaveOwnHolidayRequest>(await BodyOf(r) ?? new JsonObject(), json)!;
     ownHolidays[id] = new HolidayCalendarDayDto
     {
@@ -612,8 +616,7 @@ async Task<IResult> SaveHoliday(HttpRequest r, int id)
     return Ok(ToNode(new HolidayCalendarWriteResultDto { Ok = true, Added = r.Method == "POST" ? 1 : 0 }));
 }
 app.MapPost("/api/publicholidays/calendar/own", (HttpRequest r) => SaveHoliday(r, Interlocked.Increment(ref lastId)));
-app.MapPut("/api/publicholidays/calendar/own/{id:int}", (HttpRequest r, int id) =>
-    ownHolidays.ContainsKey(id) ? SaveHoliday(r, id) : Task.FromResult(Fail(404, "That holiday was not found.")));
+app.MapPut("/api/publicholidays/calendar/own/{id:int}", (HttpRequest r, int id) => SaveHoliday(r, id));
 app.MapDelete("/api/publicholidays/calendar/own/{id:int}", (HttpRequest r, int id) => SessionOf(r) is null ? Fail(401, "Signed out")
     : Ok(ToNode(ownHolidays.TryRemove(id, out _) ? new HolidayCalendarWriteResultDto { Ok = true } : HolidayCalendarWriteResultDto.Refused("That holiday was not found."))));
 app.MapGet("/api/appointment-centre/holidays", (HttpRequest r, DateTime? date) =>
@@ -956,8 +959,8 @@ IResult Designed(JsonObject design, JsonNode account)
     design["type"]!["canFile"] = design["published"] is { } published && !SurveyRules.IsSurvey(published.Deserialize<FormDefinitionBody>(json)!);
     var (key, row) = ((string)design["type"]!["key"]!, design["type"]!.DeepClone());
     store[$"/api/forms/types/{key}"] = design.DeepClone();
-    var list = store.AddOrUpdate("/api/forms/types", _ => new JsonArray(), (_, k) => k as JsonArray ?? new JsonArray()) as JsonArray;
-    lock (list!)
+    var list = ListAt("/api/forms/types");
+    lock (list)
     {
         var at = list.Select(t => (string?)t?["key"]).ToList().IndexOf(key);
         if (at < 0) list.Add(row); else list[at] = row;
@@ -1087,7 +1090,7 @@ app.MapGet("/api/forms/surveys/{id:int}", (HttpRequest r, int id) =>
 // templates for the ways to reach them given (the design kept under Designs, else the one shipped), filled in for them,
 // with a link that works for the design's days; the preview shows the link with its token cut down, as the token is
 // made when it is sent. A send writes the messages to the log, where the service would send them, and makes the
-// complaint's record, waiting on them, in the forms list.
+// complaint's record, a draft out on its link to them.
 var complaint = SystemForms.All.First(f => f.Key == SystemForms.Complaint);
 (string Name, FormDefinitionBody Body) ComplaintDesign() => DesignOf(complaint.Key) is { } kept && (kept["published"] ?? kept["draft"]) is { } body
     ? ((string?)kept["type"]?["name"] ?? complaint.Name, body.Deserialize<FormDefinitionBody>(json)!) : (complaint.Name, complaint.Body);
@@ -1128,8 +1131,8 @@ app.MapPost("/api/forms/sending/complaint", async (HttpRequest r) =>
         ClientId = asked.ClientUserId, ClientName = asked.ClientUserId is int c && PersonOf(c) is { } client ? NameOf(client) : null, SentToName = asked.Name,
         State = FormRecordState.Draft, Status = FormSending.Word(FormSending.InvitationState.Sent), WaitingOn = asked.Name, WaitingSince = now, ModifiedAt = now, IsMine = true,
     };
-    var list = store.AddOrUpdate("/api/forms", _ => new JsonArray(), (_, k) => k as JsonArray ?? new JsonArray()) as JsonArray;
-    lock (list!) list.Add(ToNode(row));
+    var list = ListAt("/api/forms");
+    lock (list) list.Add(ToNode(row));
     // A form out on a link is a draft with the link it went out on, until it comes back.
     store[$"/api/forms/{id}"] = ToNode(new FormRecordDto
     {
@@ -1258,8 +1261,8 @@ app.Map("/api/{**rest}", async (HttpRequest r) =>
             {
                 var setUp = (JsonObject)company.DeepClone();
                 (setUp["id"], setUp["isActive"]) = (Interlocked.Increment(ref lastId), true);
-                var companies = store.AddOrUpdate("/api/taxis/companies", _ => new JsonArray(), (_, k) => k as JsonArray ?? new JsonArray()) as JsonArray;
-                lock (companies!) companies.Add(setUp);
+                var companies = ListAt("/api/taxis/companies");
+                lock (companies) companies.Add(setUp);
                 (added["companyId"], added["companyName"], added["companyPhone"], added["companyAccountNumber"])
                     = (setUp["id"]!.DeepClone(), company["name"]?.DeepClone(), company["phone"]?.DeepClone(), company["accountNumber"]?.DeepClone());
             }
@@ -1272,11 +1275,11 @@ app.Map("/api/{**rest}", async (HttpRequest r) =>
                     Raldalio.Application.DTOs.Services.FundingPurposeText.Label(added["fundingPurpose"]?.Deserialize<FundingPurpose>(json) ?? default));
             // A new item gets a new id (one sent as null or 0 names none); one sent with an id already listed replaces it.
             if (added["id"]?.ToString() is null or "0") added["id"] = write?.Type == "Guid" ? (JsonNode)Guid.NewGuid().ToString() : Interlocked.Increment(ref lastId);
-            var kept2 = store.AddOrUpdate(path, _ => new JsonArray(), (_, k) => k as JsonArray ?? new JsonArray()) as JsonArray;
+            var kept2 = ListAt(path);
             // An item is kept in the type its list reads where shapes.txt names it (a taxi booking), else in the
             // record type its write reads back, so the list reads it whole.
             var asKept = Shape(ReadTypeOf(path) ?? (write?.Kind == "record" ? write?.Type : null), added)!;
-            lock (kept2!)
+            lock (kept2)
             {
                 foreach (var same in kept2.Where(i => i?["id"]?.ToString() == added["id"]!.ToString()).ToList()) kept2.Remove(same);
                 kept2.Add(asKept.DeepClone());

@@ -363,7 +363,7 @@ public sealed partial class ProfileEditor
                     {
                         await tenant.Partner.SetArrangementDefaultAsync(payeeId, asked, true);
                         // The payee held here takes it too, so the question is not asked again.
-                        if (_payments?.FirstOrDefault(p => p.Id == payeeId) is { } held) (held.FundingPurpose, held.PurposeDisplay) = (asked, Raldalio.Application.DTOs.Services.FundingPurposeText.Label(asked));
+                        if (_payments?.FirstOrDefault(p => p.Id == payeeId) is { } held) (held.FundingPurpose, held.PurposeDisplay) = (asked, FundingPurposeText.Label(asked));
                     }
                 },
                 no: () => { }));
