@@ -114,8 +114,9 @@ export function observeFocus(self) {
 
 // Calls OnIdle once no key, pointer or wheel has moved for the given time; paused, it counts nothing.
 export function observeIdle(self, afterMs) {
-    let timer, paused = false;
-    const arm = () => { clearTimeout(timer); if (!paused) timer = setTimeout(() => self?.invokeMethodAsync('OnIdle'), afterMs); };
+    let timer, paused = false, since = Date.now();
+    const say = () => { self?.invokeMethodAsync('OnIdle', Date.now() - since); timer = setTimeout(say, 1000); };
+    const arm = () => { since = Date.now(); clearTimeout(timer); if (!paused) timer = setTimeout(say, afterMs); };
     const events = ['keydown', 'pointerdown', 'pointermove', 'wheel', 'touchstart'];
     events.forEach(n => document.addEventListener(n, arm, { passive: true }));
     arm();

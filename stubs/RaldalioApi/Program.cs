@@ -135,7 +135,7 @@ JsonObject OrganisationOf(JsonNode o, bool withModules)
     var modules = ModulesOf((string)o["id"]!);
     var answer = new JsonObject
     {
-        ["tenantId"] = (string)o["id"]!, ["name"] = (string)o["name"]!, ["services"] = modules.IsOn(ModuleCatalog.ServicesKey),
+        ["tenantId"] = (string)o["id"]!, ["name"] = (string)o["name"]!, ["createdAt"] = started.ToUniversalTime(), ["services"] = modules.IsOn(ModuleCatalog.ServicesKey),
         ["modulesOn"] = ModuleCatalog.Switchable.Count(m => modules.IsOn(m.Key)), ["modulesOffered"] = ModuleCatalog.Switchable.Count,
     };
     if (withModules)
@@ -510,7 +510,7 @@ app.MapGet("/api/impersonation/status", (HttpRequest r) =>
 foreach (var stop in new[] { "/api/impersonation/role/stop", "/api/impersonation/stop" })
     app.MapPost(stop, (HttpRequest r) => Results.Json(ToNode(new StopImpersonationResponse(viewing.TryRemove(SessionIdOf(r), out _), null)), json));
 
-// The organisations in accounts.json, each with its modules as switched.
+// The organisations in accounts.json, each set up when the stand-in started, with its modules as switched.
 app.MapGet("/api/platform/modules/tenants", (HttpRequest r) =>
     SessionOf(r) is null ? Fail(401, "Signed out") : Ok(new JsonArray(organisations.Select(o => (JsonNode)OrganisationOf(o!, false)).ToArray())));
 app.MapGet("/api/platform/modules/tenants/{id}", (HttpRequest r, string id) =>
@@ -535,7 +535,7 @@ app.MapPut("/api/platform/modules/tenants/{id}/modules/{key}", async (HttpReques
 });
 
 // A person's leave balances: kept at their own path, else their row in the payroll balances kept, else none moved
-// yet; with a card for each kind of balance.
+// yet; with a card for each kind of balance (one made here is worked out to today).
 (JsonObject Person, JsonArray? Staff, JsonObject? Row) LeaveOf(int userId)
 {
     var staff = Held("/api/payroll/balances")?["staff"] as JsonArray;
@@ -544,7 +544,7 @@ app.MapPut("/api/platform/modules/tenants/{id}/modules/{key}", async (HttpReques
         ?? new JsonObject { ["userId"] = userId, ["name"] = PersonOf(userId) is { } p ? NameOf(p) : "" })!;
     var cards = person["cards"]!.AsArray();
     foreach (var kind in Enum.GetValues<Raldalio.Core.Payroll.LeaveBalanceType>().Distinct().Where(k => !cards.Any(c => (int?)c?["type"] == (int)k)).ToList())
-        cards.Add(Shape("LeaveBalanceCardDto", new JsonObject { ["type"] = (int)kind }));
+        cards.Add(Shape("LeaveBalanceCardDto", new JsonObject { ["type"] = (int)kind, ["watermark"] = DateTime.Today }));
     return (person, staff, row);
 }
 // Address lookup, a plain stand-in for the geocoder the service asks (a register of the country's addresses, which
@@ -761,6 +761,19 @@ app.MapGet("/api/roles/positions", (HttpRequest r) =>
         Rostered = (bool?)o["rostered"] ?? (((int?)o["roleType"] ?? 0) & (int)RoleType.Client) == 0,
         BundleCount = o["bundleIds"] is JsonArray b ? b.Count : 0, DirectKeyCount = o["permissionKeys"] is JsonArray k ? k.Count : 0,
     }))])));
+
+// The permission editor: the positions held, each with its band and keys (the bands' defaults are the store's).
+app.MapGet("/api/roles/permission-editor", (HttpRequest r) => SessionOf(r) is null ? Fail(401, "Signed out")
+    : Ok(ToNode(new Raldalio.Application.DTOs.Roles.PermissionEditorDto
+    {
+        Positions = [.. Roles().Select(o => new Raldalio.Application.DTOs.Roles.PermissionSubjectDto
+        {
+            RoleId = (int)o["id"]!, RoleName = (string?)o["roleName"] ?? "", Rank = (int?)o["rank"] ?? 0,
+            AuthorityLevel = ((AuthorityLevel)((int?)o["authorityLevel"] ?? 0)).ToString(),
+            HolderCount = People().Count(p => (int?)p["roleId"] == (int?)o["id"]),
+            Keys = o["permissionKeys"] is JsonArray k ? [.. k.Select(x => (string)x!)] : [],
+        })],
+    })));
 
 // The palette's search: the people held whose name or email holds the words, and the positions named so.
 app.MapGet("/api/screens/search", (HttpRequest r, string? term, int? people) =>

@@ -15,9 +15,9 @@ public static class BandBoardRules
     /// </summary>
     private static readonly AuthorityLevel[] Order =
     [
-        AuthorityLevel.Strategic, AuthorityLevel.Executive,
-        AuthorityLevel.Management, AuthorityLevel.Leader,
-        AuthorityLevel.Unspecified, AuthorityLevel.Client,
+        AuthorityLevel.SeniorManagement, AuthorityLevel.Management,
+        AuthorityLevel.Supervisor, AuthorityLevel.Staff,
+        AuthorityLevel.Contractor, AuthorityLevel.Client,
     ];
 
     public const string OffDefaults = "Positions no longer on these defaults";

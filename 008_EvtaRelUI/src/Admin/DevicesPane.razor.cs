@@ -263,10 +263,10 @@ public class DevicesPane : ComponentBase, IDisposable
         // same refresh.
         if (reload && _record is { } open) await ReadRecordAsync(open.UserId, open.FullName);
 
-        // Loads on a bumped Version, or the first time the pane is visible with nothing loaded. A
-        // standing failure does not reload on every parameter pass; only the poll or "Try again"
-        // retries it.
-        if (reload || (IsVisible && _all.Count == 0 && _failure is null))
+        // Loads on a bumped Version, or the first time the pane is visible with nothing read yet
+        // (an empty read counts as read). A standing failure does not reload on every parameter
+        // pass; only the poll or "Try again" retries it.
+        if (reload || (IsVisible && _lastRefresh == default && _failure is null))
             await LoadAsync();
         else if (scopeMoved && _failure is null) ApplyFilter();
     }
