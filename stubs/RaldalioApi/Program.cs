@@ -1149,6 +1149,21 @@ app.MapPost("/api/forms/sending/complaint", async (HttpRequest r) =>
     }));
 });
 
+// Faults and failures: the issues of the days asked and the platform's crash queue across the organisations are what
+// was kept at their path, else none; the server now is what the stand-in reads of itself (its machine, build and
+// start), with no database, nothing timed or rolled up, and nothing wrong.
+IResult KeptOr(HttpRequest r, object none) => SessionOf(r) is null ? Fail(401, "Signed out")
+    : Ok(store.TryGetValue(r.Path.Value!.TrimEnd('/'), out var kept) ? kept?.DeepClone() : ToNode(none));
+app.MapGet("/api/faults/issues", (HttpRequest r, int days) => KeptOr(r, Raldalio.Application.DTOs.Management.FaultIssueQueue.Empty(days)));
+app.MapGet("/api/platform/crash-queue", (HttpRequest r) => KeptOr(r, new Raldalio.Application.DTOs.Management.PlatformCrashQueue([], organisations.Count, [], false)));
+app.MapGet("/api/faults/now", (HttpRequest r) =>
+{
+    var (up, build) = (started.ToUniversalTime(), typeof(Program).Assembly.GetName().Version!.ToString());
+    return SessionOf(r) is null ? Fail(401, "Signed out") : Ok(ToNode(new Raldalio.Application.DTOs.Management.NowReading(Environment.MachineName,
+        DateTime.UtcNow, up, false, new(0, null, 0), new(0, null, null), new(0, null, null), new(up, default, null, build), [], [],
+        new(app.Environment.EnvironmentName, build, null, false, 0, 0, 0, default, 0), 0)));
+});
+
 // Every other path: the store.
 app.Map("/api/{**rest}", async (HttpRequest r) =>
 {
