@@ -662,6 +662,39 @@ IResult ClearLines(HttpRequest r, string field, int id)
 app.MapPost("/api/forms/{id:int}/clear", (HttpRequest r, int id) => ClearLines(r, "formRecordId", id));
 app.MapPost("/api/manager/to-do-list/payment/{id:int}/clear", (HttpRequest r, int id) => ClearLines(r, "paymentInformationId", id));
 
+// DSS sheets: an area's sheet for the month asked, with the items kept for that area and month (added at
+// region/items, each keyed in by hand); no houses are held in an area.
+app.MapGet("/api/residential/dss-sheets/region", (HttpRequest r, ResidentialRegion region, int month, int year) => SessionOf(r) is null ? Fail(401, "Signed out")
+    : Ok(ToNode(new Raldalio.Application.DTOs.Residential.RegionalDssSheetDto
+    {
+        Region = region, Month = month, Year = year,
+        Items = [.. (store.TryGetValue("/api/residential/dss-sheets/region/items", out var kept) && kept is JsonArray held ? held.OfType<JsonObject>() : [])
+            .Select(i => (Id: (int?)i["id"] ?? 0, Item: i.Deserialize<Raldalio.Application.DTOs.Residential.AddAreaDssItemRequest>(json)!))
+            .Where(i => (i.Item.Region, i.Item.Month, i.Item.Year) == (region, month, year))
+            .Select(i => new Raldalio.Application.DTOs.Residential.DssCommentSheetItemDto
+            {
+                Id = i.Id, ClientId = i.Item.ClientId, ClientName = i.Item.ClientId is int c && PersonOf(c) is { } p ? NameOf(p) : null, EventType = i.Item.EventType,
+                EventDate = i.Item.EventDate, EndDate = i.Item.EndDate, Description = i.Item.Description, ManualEntry = true,
+            })],
+    })));
+
+// Pay run: the pay fortnight asked (its start), else the open run's. Fortnights are the halves of the 28-day pay periods,
+// counted from where they are with no pay calendar (HoursRules.CalendarlessAnchor); no pay run is made or ended here, so the
+// open run (PayRunOrder.Open) is the fortnight that ended last.
+app.MapGet("/api/payroll/pay-run/period", (HttpRequest r, DateTime? start) =>
+{
+    if (SessionOf(r) is null) return Fail(401, "Signed out");
+    var fortnights = Raldalio.Core.Payroll.PayPeriods.Fortnights(Raldalio.Core.Payroll.PayPeriods.Cycle(HoursRules.CalendarlessAnchor,
+        (start > DateTime.Today ? start.Value : DateTime.Today).AddDays(Raldalio.Core.Payroll.PayPeriods.PeriodDays)));
+    var open = Raldalio.Core.Payroll.PayRunOrder.Open([], fortnights, DateTime.Today)!;
+    var shown = start is { } s ? Raldalio.Core.Payroll.PayPeriods.Starting(fortnights, s) ?? Raldalio.Core.Payroll.PayPeriods.Containing(fortnights, s)! : open;
+    return Ok(ToNode(new Raldalio.Application.DTOs.Payroll.PayRunPeriodDto
+    {
+        Fortnight = new() { Start = shown.Start, End = shown.End, PeriodStart = shown.PeriodStart, PeriodEnd = shown.PeriodEnd, Half = shown.Half, PayDay = shown.PayDay, Label = shown.Label },
+        OpenStart = open.Start, OpenLabel = open.Label,
+    }));
+});
+
 // Who on file holds an NHI number: a person kept with it, else nobody (no data).
 app.MapGet("/api/users/nhi-holder", (HttpRequest r, string? number) =>
     SessionOf(r) is null ? Fail(401, "Signed out")
