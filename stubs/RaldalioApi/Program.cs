@@ -626,6 +626,38 @@ app.MapGet("/api/appointment-centre/holidays", (HttpRequest r, DateTime? date) =
     return Ok(ToNode(new ApptHolidayRosterDto { Date = date?.Date ?? days.FirstOrDefault()?.Date, Days = days, CanChange = ViewerOf(s.Account).CanChange }));
 });
 
+// The timesheets, and a worker's or a client's shifts to review: the shifts booked (kept here, booked on the roster below)
+// in the days asked, as the roster reads them, a row each, over the whole From-To asked; the timesheets' workers are
+// those on the shifts, a page of them (skip, take) with the rows they work (the open ones on the first); no pay runs,
+// day figures or leave are held.
+var booked = new ConcurrentDictionary<string, ApptBookRequest>();
+IEnumerable<ApptReviewRowDto> RowsIn(DateTime from, DateTime to, bool canChange, Func<ApptBookRequest, bool> whose) => booked
+    .Where(k => k.Value.Start < to.Date.AddDays(1) && k.Value.End > from.Date && whose(k.Value)).OrderBy(k => k.Value.Start)
+    .Select(k => new ApptReviewRowDto { Type = "shift", Shift = DetailOf(k.Key, k.Value, canChange) });
+app.MapGet("/api/appointment-centre/review/list", (HttpRequest r, DateTime from, DateTime to, int? workerId, int? clientId) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    var viewer = ViewerOf(s.Account);
+    return Ok(ToNode(new ApptReviewListDto
+    {
+        From = from.Date, To = to.Date, ClientId = clientId, CanReview = viewer.CanReview,
+        Rows = [.. RowsIn(from, to, viewer.CanChange, b => workerId is int w ? b.Staff.Any(x => x.WorkerId == w) : clientId is not int c || b.Clients.Any(x => x.ClientId == c))],
+    }));
+});
+app.MapGet("/api/appointment-centre/timesheets", (HttpRequest r, DateTime from, DateTime to, int? teamId, int? skip, int? take) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    var rows = RowsIn(from, to, ViewerOf(s.Account).CanChange, _ => true).ToList();
+    var workers = rows.Select(x => x.Shift.Card).Where(c => c.WorkerId is not null).GroupBy(c => c.WorkerId!.Value)
+        .Select(g => new ApptTimesheetWorkerDto { Id = g.Key, Name = g.First().WorkerName ?? "" }).OrderBy(w => w.Name).ThenBy(w => w.Id).ToList();
+    var page = workers.Skip(skip ?? 0).Take(take ?? workers.Count).ToList();
+    return Ok(ToNode(new ApptTimesheetsDto
+    {
+        From = from.Date, To = to.Date, TeamId = teamId, WorkerCount = workers.Count, Workers = page,
+        Rows = [.. rows.Where(x => x.Shift.Card.WorkerId is int w ? page.Any(p => p.Id == w) : (skip ?? 0) == 0)],
+    }));
+});
+
 // A new starter's messages: the invitation's wording kept, to each way the person can be reached.
 app.MapPost("/api/forms/sending/preview", async (HttpRequest r) =>
 {
@@ -794,7 +826,6 @@ app.MapGet("/api/mail/people", (HttpRequest r, string? search) =>
 
 // The roster: the shifts booked (api/appointment-centre/book), each kept whole as it was asked for
 // under its key, read back as cards for the days and people asked for, on the service's clock.
-var booked = new ConcurrentDictionary<string, ApptBookRequest>();
 // The viewer: rostered where the account says so (accounts.json), as it says who is a client.
 ApptViewerDto ViewerOf(JsonNode a)
 {
