@@ -928,6 +928,47 @@ app.MapGet("/api/appointment-centre/book/choices", (HttpRequest r) =>
     }));
 });
 
+// Hours over a span: the period the span asked names on the date asked (none: today), by the roster's rules with no pay
+// calendar held (HoursRules): the day, its week, its pay fortnight, the dates asked, a fortnight from the date, else its
+// 28-day claim period; with the pay fortnight the date falls in. The rows are those kept at the path, else none.
+(DateTime From, DateTime To) SpanOf(ApptPeopleHoursSpan? span, DateTime date, DateTime? to) => span switch
+{
+    ApptPeopleHoursSpan.Day => (date, date),
+    ApptPeopleHoursSpan.Week => HoursRules.WeekOf(date),
+    ApptPeopleHoursSpan.PayPeriod => HoursRules.FortnightWithoutCalendar(date),
+    ApptPeopleHoursSpan.Custom => (date, (to ?? date).Date),
+    ApptPeopleHoursSpan.FortnightFromDate => (date, date.AddDays(13)),
+    _ => HoursRules.ClaimPeriod([], date),
+};
+T KeptAs<T>(HttpRequest r) => Shape(typeof(T).Name, store.GetValueOrDefault(r.Path.Value!))!.Deserialize<T>(json)!;
+app.MapGet("/api/appointment-centre/hours/people", (HttpRequest r, ApptPeopleHoursSpan? span, DateTime? date, DateTime? to) =>
+{
+    if (SessionOf(r) is null) return Fail(401, "Signed out");
+    var (read, day) = (KeptAs<ApptPeopleHoursDto>(r), (date ?? Raldalio.Core.Time.NzClock.Today).Date);
+    var ((from, end), fortnight) = (SpanOf(span, day, to), HoursRules.FortnightWithoutCalendar(day));
+    (read.Span, read.PeriodFrom, read.PeriodTo, read.PeriodLabel) = (span ?? default, from, end, HoursRules.RangeLabel(from, end));
+    (read.FortnightFrom, read.FortnightTo, read.FortnightLabel) = (fortnight.from, fortnight.to, HoursRules.RangeLabel(fortnight.from, fortnight.to));
+    return Ok(ToNode(read));
+});
+app.MapGet("/api/appointment-centre/hours/availability", (HttpRequest r, ApptPeopleHoursSpan? span, DateTime? date, DateTime? to) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    var read = KeptAs<ApptHoursAvailabilityDto>(r);
+    (read.Span, read.CanChange, read.CanRequest) = (span ?? default, ViewerOf(s.Account).CanChange, ViewerOf(s.Account).CanAskAvailability);
+    (read.PeriodFrom, read.PeriodTo) = SpanOf(span, (date ?? Raldalio.Core.Time.NzClock.Today).Date, to);
+    return Ok(ToNode(read));
+});
+// Trends: the dates asked, else the agency's weeks (the settings' defaults, none being held) ending today, as TrendRules
+// holds them, with the start of the span before them, on the clock the pane reads. The rows are those kept at the path, else none.
+app.MapGet("/api/appointment-centre/trends", (HttpRequest r, DateTime? from, DateTime? to) =>
+{
+    if (SessionOf(r) is null) return Fail(401, "Signed out");
+    var (read, set) = (KeptAs<ApptTrendsDto>(r), RosterSettings.Defaults);
+    (read.From, read.To, read.BeforeFrom) = TrendRules.Period(from, to, set.TrendWeeks, Raldalio.Core.Time.NzClock.Today);
+    (read.Weeks, read.Times, read.Percent, read.MinShifts, read.CountFar) = (set.TrendWeeks, set.TrendTimes, set.TrendPercent, set.TrendMinShifts, set.TrendCountFar);
+    return Ok(ToNode(read));
+});
+
 // Forms: each right of the viewer (design, publish, file, read the history, read all, send complaints, read surveys)
 // comes from the account (an administrator, or the Permissions.Forms constant naming it). Each form type is kept as
 // its design (api/forms/types/{key}), its row in the list (api/forms/types). A new type is a draft, v1, from the
