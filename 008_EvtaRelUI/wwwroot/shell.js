@@ -112,7 +112,8 @@ export function observeFocus(self) {
     return handle(() => window.removeEventListener('focus', on));
 }
 
-// Calls OnIdle once no key, pointer or wheel has moved for the given time; paused, it counts nothing.
+// Calls OnIdle with the idle span once no key, pointer or wheel has moved for the given time, then each second until
+// one does; paused, it counts nothing.
 export function observeIdle(self, afterMs) {
     let timer, paused = false, since = Date.now();
     const say = () => { self?.invokeMethodAsync('OnIdle', Date.now() - since); timer = setTimeout(say, 1000); };
