@@ -6,8 +6,9 @@
 // nothing was written yet. A write is answered with what its caller reads (writes.txt): the new id, true,
 // the list, or the record kept in the answer's type; the few answers the service works out (one client,
 // view as, modules, a leave reading, a message preview, a To do list line cleared, the roster and its
-// bookings, the people list and records, the positions, the search, the surveys sent, a complaint form sent, the
-// holiday calendar) are worked out from what is held.
+// bookings, the people list and records, the positions and permission editor, the search, the surveys sent, a complaint
+// form sent, the holiday calendar, the timesheets, hours, trends, pay run and DSS periods, the fault screens) are worked
+// out from what is held.
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
 using System.Text.Json;
@@ -1030,8 +1031,8 @@ app.MapGet("/api/appointment-centre/hours/people", (HttpRequest r, ApptPeopleHou
 app.MapGet("/api/appointment-centre/hours/availability", (HttpRequest r, ApptPeopleHoursSpan? span, DateTime? date, DateTime? to) =>
 {
     if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
-    var read = KeptAs<ApptHoursAvailabilityDto>(r);
-    (read.Span, read.CanChange, read.CanRequest) = (span ?? default, ViewerOf(s.Account).CanChange, ViewerOf(s.Account).CanAskAvailability);
+    var (read, viewer) = (KeptAs<ApptHoursAvailabilityDto>(r), ViewerOf(s.Account));
+    (read.Span, read.CanChange, read.CanRequest) = (span ?? default, viewer.CanChange, viewer.CanAskAvailability);
     (read.PeriodFrom, read.PeriodTo) = SpanOf(span, (date ?? Raldalio.Core.Time.NzClock.Today).Date, to);
     return Ok(ToNode(read));
 });
