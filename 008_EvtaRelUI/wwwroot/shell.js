@@ -113,11 +113,16 @@ export function observeFocus(self) {
 }
 
 // Calls OnIdle with the idle span once no key, pointer or wheel has moved for the given time, then each second until
-// one does; paused, it counts nothing.
+// one does; when one moves, with a span of 0, at most once a second; paused, it counts nothing.
 export function observeIdle(self, afterMs) {
-    let timer, paused = false, since = Date.now();
+    let timer, paused = false, since = Date.now(), told = 0;
     const say = () => { self?.invokeMethodAsync('OnIdle', Date.now() - since); timer = setTimeout(say, 1000); };
-    const arm = () => { since = Date.now(); clearTimeout(timer); if (!paused) timer = setTimeout(say, afterMs); };
+    const arm = (e) => {
+        since = Date.now(); clearTimeout(timer);
+        if (paused) return;
+        if (e && since - told >= 1000) { told = since; self?.invokeMethodAsync('OnIdle', 0); }
+        timer = setTimeout(say, afterMs);
+    };
     const events = ['keydown', 'pointerdown', 'pointermove', 'wheel', 'touchstart'];
     events.forEach(n => document.addEventListener(n, arm, { passive: true }));
     arm();
