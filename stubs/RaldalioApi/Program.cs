@@ -714,17 +714,39 @@ app.MapGet("/api/residential/dss-sheets/region", (HttpRequest r, ResidentialRegi
 // Pay run: the pay fortnight asked (its start), else the open run's. Fortnights are the halves of the 28-day pay periods,
 // counted from where they are with no pay calendar (HoursRules.CalendarlessAnchor); no pay run is made or ended here, so the
 // open run (PayRunOrder.Open) is the fortnight that ended last.
-app.MapGet("/api/payroll/pay-run/period", (HttpRequest r, DateTime? start) =>
+// The fortnight before the one shown is the one holding the day before it.
+(Raldalio.Core.Payroll.PayFortnight Shown, Raldalio.Core.Payroll.PayFortnight Open, Raldalio.Core.Payroll.PayFortnight Before) FortnightOf(DateTime? start)
 {
-    if (SessionOf(r) is null) return Fail(401, "Signed out");
     var fortnights = Raldalio.Core.Payroll.PayPeriods.Fortnights(Raldalio.Core.Payroll.PayPeriods.Cycle(HoursRules.CalendarlessAnchor,
         (start > DateTime.Today ? start.Value : DateTime.Today).AddDays(Raldalio.Core.Payroll.PayPeriods.PeriodDays)));
     var open = Raldalio.Core.Payroll.PayRunOrder.Open([], fortnights, DateTime.Today)!;
     var shown = start is { } s ? Raldalio.Core.Payroll.PayPeriods.Starting(fortnights, s) ?? Raldalio.Core.Payroll.PayPeriods.Containing(fortnights, s)! : open;
-    return Ok(ToNode(new Raldalio.Application.DTOs.Payroll.PayRunPeriodDto
+    return (shown, open, Raldalio.Core.Payroll.PayPeriods.Containing(fortnights, shown.Start.AddDays(-1))!);
+}
+Raldalio.Application.DTOs.Payroll.PayFortnightDto FortnightDto(Raldalio.Core.Payroll.PayFortnight f) =>
+    new() { Start = f.Start, End = f.End, PeriodStart = f.PeriodStart, PeriodEnd = f.PeriodEnd, Half = f.Half, PayDay = f.PayDay, Label = f.Label };
+app.MapGet("/api/payroll/pay-run/period", (HttpRequest r, DateTime? start) =>
+{
+    if (SessionOf(r) is null) return Fail(401, "Signed out");
+    var (shown, open, _) = FortnightOf(start);
+    return Ok(ToNode(new Raldalio.Application.DTOs.Payroll.PayRunPeriodDto { Fortnight = FortnightDto(shown), OpenStart = open.Start, OpenLabel = open.Label }));
+});
+
+// Pay comparison, everyone's and one person's: the pay fortnight asked, else the open run's, against the one before it,
+// as the pay run reads them; no pay lines are held, so nobody differs.
+app.MapGet("/api/payroll/comparison", (HttpRequest r, DateTime? start) =>
+{
+    if (SessionOf(r) is null) return Fail(401, "Signed out");
+    var (shown, _, before) = FortnightOf(start);
+    return Ok(ToNode(new Raldalio.Application.DTOs.Payroll.PayComparisonDto { ReadAt = DateTime.Now, This = FortnightDto(shown), Last = FortnightDto(before) }));
+});
+app.MapGet("/api/payroll/comparison/{userId:int}", (HttpRequest r, int userId, DateTime? start) =>
+{
+    if (SessionOf(r) is null) return Fail(401, "Signed out");
+    var (shown, _, before) = FortnightOf(start);
+    return Ok(ToNode(new Raldalio.Application.DTOs.Payroll.PayComparisonPersonDto
     {
-        Fortnight = new() { Start = shown.Start, End = shown.End, PeriodStart = shown.PeriodStart, PeriodEnd = shown.PeriodEnd, Half = shown.Half, PayDay = shown.PayDay, Label = shown.Label },
-        OpenStart = open.Start, OpenLabel = open.Label,
+        StaffId = userId, Name = PersonOf(userId) is { } p ? NameOf(p) : "", This = FortnightDto(shown), Last = FortnightDto(before),
     }));
 });
 
@@ -1268,9 +1290,10 @@ app.MapPost("/api/forms/sending/complaint", async (HttpRequest r) =>
     }));
 });
 
-// Faults and failures: the issues of the days asked and the platform's crash queue across the organisations are what
-// was kept at their path, else none; the server now is what the stand-in reads of itself (its machine, build and
-// start), with no database, nothing timed or rolled up, and nothing wrong.
+// Faults and failures: the issues of the days asked, the platform's crash queue across the organisations, and this
+// server's speed, request and slow-query readings of the days asked, stalls and writes are what was kept at their path,
+// else none; the server now is what the stand-in reads of itself (its machine, build and start), with no database,
+// nothing timed or rolled up, and nothing wrong.
 IResult KeptOr(HttpRequest r, object none) => SessionOf(r) is null ? Fail(401, "Signed out")
     : Ok(store.TryGetValue(r.Path.Value!.TrimEnd('/'), out var kept) ? kept?.DeepClone() : ToNode(none));
 app.MapGet("/api/faults/issues", (HttpRequest r, int days) => KeptOr(r, Raldalio.Application.DTOs.Management.FaultIssueQueue.Empty(days)));
@@ -1282,6 +1305,11 @@ app.MapGet("/api/faults/now", (HttpRequest r) =>
         DateTime.UtcNow, up, false, new(0, null, 0), new(0, null, null), new(0, null, null), new(up, default, null, build), [], [],
         new(app.Environment.EnvironmentName, build, null, false, 0, 0, 0, default, 0), 0)));
 });
+app.MapGet("/api/faults/speed", (HttpRequest r, int days) => KeptOr(r, Raldalio.Application.DTOs.Management.SpeedReading.Empty(days)));
+app.MapGet("/api/faults/requests", (HttpRequest r, int days) => KeptOr(r, new Raldalio.Application.DTOs.Management.RequestSpeedReading(Environment.MachineName, days, [])));
+app.MapGet("/api/faults/queries", (HttpRequest r, int days) => KeptOr(r, new Raldalio.Application.DTOs.Management.SlowQueryReading(Environment.MachineName, days, 0, 0, [])));
+app.MapGet("/api/faults/stalls", (HttpRequest r) => KeptOr(r, new Raldalio.Application.DTOs.Management.StallQueue(Environment.MachineName, default, [])));
+app.MapGet("/api/faults/writes", (HttpRequest r) => KeptOr(r, new Raldalio.Application.DTOs.Management.WritesReading(null, 0, null, null, null, 0, 0, [], [], [], [])));
 
 // Every other path: the store.
 app.Map("/api/{**rest}", async (HttpRequest r) =>
