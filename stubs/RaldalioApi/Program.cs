@@ -991,6 +991,49 @@ app.MapGet("/api/appointment-centre/book/draft", (HttpRequest r, string key, boo
     if (copy == true) (draft.Key, draft.Version) = (null, 0);
     return Ok(ToNode(new ApptBookDraftDto { Booking = draft, MayRepeat = true }));
 });
+// A booked shift's acts, at the booking's version: those a planned shift offers a viewer who can change the roster
+// (Off sick where a worker is on it), none for one who cannot; the menu asks for one key, the roster for many.
+ApptActsDto ActsOf(string key, ApptBookRequest b, bool canChange)
+{
+    ApptActDto? Act(bool offered) => offered ? new() : null;
+    return new ApptActsDto
+    {
+        Key = key, Version = b.Version, Edit = Act(canChange), Copy = Act(canChange), ChangeWorker = Act(canChange), Cancel = Act(canChange),
+        ChangePlace = Act(canChange), Extend = Act(canChange), Group = Act(canChange), OffSick = Act(canChange && b.Staff.FirstOrDefault()?.WorkerId is not null),
+    };
+}
+app.MapGet("/api/appointment-centre/acts", (HttpRequest r, string key) =>
+    SessionOf(r) is not { } s ? Fail(401, "Signed out")
+    : booked.TryGetValue(key, out var b) ? Ok(ToNode(ActsOf(key, b, ViewerOf(s.Account).CanChange))) : Fail(404, "That shift was not found."));
+app.MapPost("/api/appointment-centre/acts/many", async (HttpRequest r) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    var (asked, canChange) = (JsonSerializer.Deserialize<ApptActsManyRequest>(await BodyOf(r) ?? new JsonObject(), json)!, ViewerOf(s.Account).CanChange);
+    return Ok(ToNode(booked.Where(k => asked.Keys.Contains(k.Key)).ToDictionary(k => k.Key, k => ActsOf(k.Key, k.Value, canChange))));
+});
+// Off sick: the worker asked for by name, the whole days asked (From and MoreDays more) in words on the roster's clock
+// (OffSickRules), and how many of the worker's booked shifts fall in them; recorded, the worker comes off each of those
+// shifts (its seat's WorkerId null, as a booking with the seat open holds it), which stay booked at a new version.
+async Task<IResult> OffSick(HttpRequest r, bool record)
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    var asked = JsonSerializer.Deserialize<ApptOffSickRequest>(await BodyOf(r) ?? new JsonObject(), json)!;
+    var (start, end) = OffSickRules.Days(asked.From, asked.MoreDays, DateTime.Today);
+    var theirs = booked.Values.Where(b => b.Start <= end && b.End > start && b.Staff.Any(w => w.WorkerId == asked.WorkerId)).ToList();
+    if (record)
+        foreach (var b in theirs)
+        {
+            foreach (var w in b.Staff.Where(w => w.WorkerId == asked.WorkerId)) w.WorkerId = null;
+            b.Version++;
+        }
+    return Ok(ToNode(new ApptOffSickDto
+    {
+        Name = PersonOf(asked.WorkerId) is { } p ? NameOf(p) : "", Days = OffSickRules.DaysWords(start, end, DateTime.Today),
+        Own = asked.WorkerId == (int)s.Account["userId"]!, Opened = theirs.Count,
+    }));
+}
+app.MapPost("/api/appointment-centre/off-sick/preview", (HttpRequest r) => OffSick(r, false));
+app.MapPost("/api/appointment-centre/off-sick", (HttpRequest r) => OffSick(r, true));
 // Who can be booked, and where: the organisation's staff and clients held, and its offices (kept on Visitors).
 app.MapGet("/api/appointment-centre/book/choices", (HttpRequest r) =>
 {
