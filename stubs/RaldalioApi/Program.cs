@@ -548,6 +548,13 @@ app.MapPut("/api/platform/modules/tenants/{id}/modules/{key}", async (HttpReques
         cards.Add(Shape("LeaveBalanceCardDto", new JsonObject { ["type"] = (int)kind, ["watermark"] = DateTime.Today }));
     return (person, staff, row);
 }
+// Payroll's leave balances: the organisation's staff held (not clients), each with the balances LeaveOf works out for them.
+app.MapGet("/api/payroll/balances", (HttpRequest r) => SessionOf(r) is not { } s ? Fail(401, "Signed out")
+    : Ok(new JsonObject
+    {
+        ["today"] = DateTime.Today,
+        ["staff"] = new JsonArray([.. People().Where(p => InOrganisation(p, s.TenantId) && !IsClient(p)).Select(p => (JsonNode)LeaveOf(IdOf(p)).Person)]),
+    }));
 // Address lookup, a plain stand-in for the geocoder the service asks (a register of the country's addresses, which
 // cannot be held here): what is typed is the one match, with no coordinates, and its details are its parts as written
 // (street, suburb, then the city with its postcode).
@@ -734,7 +741,8 @@ app.MapGet("/api/users/nhi-holder", (HttpRequest r, string? number) =>
     : Ok(People().FirstOrDefault(p => number is { Length: > 0 } && string.Equals((string?)p["nhiNumber"], number, StringComparison.OrdinalIgnoreCase)) is { } holder
         ? Shape("NhiHolderDto", new JsonObject { ["userId"] = holder["userId"]?.DeepClone() ?? holder["id"]?.DeepClone(), ["name"] = NameOf(holder) }) : null));
 
-// The positions held: the accounts' own, and those written at api/roles.
+// The positions held: the accounts' own, and those written at api/roles, each with the name, rank, band and rostered
+// written at its own path (api/roles/2) laid over it.
 IEnumerable<JsonObject> Roles() => accounts.OfType<JsonObject>().GroupBy(a => (int)a["roleId"]!)
     .Select(g => new JsonObject
     {
@@ -744,7 +752,11 @@ IEnumerable<JsonObject> Roles() => accounts.OfType<JsonObject>().GroupBy(a => (i
             : (string?)g.First()["userType"] == "Client" ? AuthorityLevel.Client : AuthorityLevel.Staff),
         ["permissionKeys"] = g.First()["permissions"]?.DeepClone(),
     })
-    .Concat(store.TryGetValue("/api/roles", out var kept) && kept is JsonArray roles ? roles.OfType<JsonObject>() : []);
+    .Concat(store.TryGetValue("/api/roles", out var kept) && kept is JsonArray roles ? roles.OfType<JsonObject>() : [])
+    .Select(o => store.TryGetValue($"/api/roles/{o["id"]}", out var e) && e is JsonObject edit ? (JsonObject)Merge(o, new JsonObject
+    {
+        ["roleName"] = edit["roleName"]?.DeepClone(), ["rank"] = edit["rank"]?.DeepClone(), ["authorityLevel"] = edit["authorityLevel"]?.DeepClone(), ["rostered"] = edit["rostered"]?.DeepClone(),
+    })! : o);
 int IdOf(JsonObject p) => (int)(p["userId"] ?? p["id"])!;
 JsonObject? RoleOf(JsonObject p) => Roles().FirstOrDefault(r => (int?)r["id"] == (int?)p["roleId"]);
 // A client by the account's kind, else by its position's kind.
@@ -828,10 +840,20 @@ app.MapGet("/api/roles/positions", (HttpRequest r) =>
         BundleCount = o["bundleIds"] is JsonArray b ? b.Count : 0, DirectKeyCount = o["permissionKeys"] is JsonArray k ? k.Count : 0,
     }))])));
 
-// The permission editor: the positions held, each with its band and keys (the bands' defaults are the store's).
-app.MapGet("/api/roles/permission-editor", (HttpRequest r) => SessionOf(r) is null ? Fail(401, "Signed out")
+// The permission editor: the positions held, each with its band and keys; each band of AuthorityOption.All with the
+// defaults kept for it (api/roles/band-defaults/{band}), changed by a viewer who may manage positions; and every key
+// Raldalio.Core.Permissions declares, named by its key, under the class that declares it.
+var permissionEntries = typeof(Permissions).GetNestedTypes().SelectMany(t => t.GetFields().Where(f => f.IsLiteral && f.FieldType == typeof(string))
+    .Select(f => new Raldalio.Application.DTOs.Roles.PermissionEntryDto((string)f.GetRawConstantValue()!, (string)f.GetRawConstantValue()!, t.Name, ""))).ToList();
+app.MapGet("/api/roles/permission-editor", (HttpRequest r) => SessionOf(r) is not { } s ? Fail(401, "Signed out")
     : Ok(ToNode(new Raldalio.Application.DTOs.Roles.PermissionEditorDto
     {
+        Bands = [.. Raldalio.Client.Admin.AuthorityOption.All.Select(a => new Raldalio.Application.DTOs.Roles.BandDefaultsDto
+        {
+            AuthorityLevel = a.Level.ToString(), CanEdit = Holds(s.Account, Permissions.TenantAdmin.ManageRoles),
+            Keys = Held($"/api/roles/band-defaults/{a.Level}")?["keys"] is JsonArray k ? [.. k.Select(x => (string)x!)] : [],
+        })],
+        Permissions = permissionEntries,
         Positions = [.. Roles().Select(o => new Raldalio.Application.DTOs.Roles.PermissionSubjectDto
         {
             RoleId = (int)o["id"]!, RoleName = (string?)o["roleName"] ?? "", Rank = (int?)o["rank"] ?? 0,
@@ -840,6 +862,19 @@ app.MapGet("/api/roles/permission-editor", (HttpRequest r) => SessionOf(r) is nu
             Keys = o["permissionKeys"] is JsonArray k ? [.. k.Select(x => (string)x!)] : [],
         })],
     })));
+
+// A position's pane: the position held, with who holds it and its keys.
+app.MapGet("/api/roles/{id:int}/bundles", (HttpRequest r, int id) =>
+{
+    if (SessionOf(r) is null) return Fail(401, "Signed out");
+    if (Roles().FirstOrDefault(o => (int?)o["id"] == id) is not { } o) return Fail(404, "That position was not found.");
+    var holders = People().Where(p => (int?)p["roleId"] == id).Select(NameOf).ToList();
+    return Ok(ToNode(new Raldalio.Application.DTOs.Roles.PositionBundlesDto
+    {
+        RoleId = id, RoleName = (string?)o["roleName"] ?? "", Rank = (int?)o["rank"] ?? 0, AuthorityLevel = ((AuthorityLevel)((int?)o["authorityLevel"] ?? 0)).ToString(),
+        HolderCount = holders.Count, Holders = holders, EffectiveKeys = o["permissionKeys"] is JsonArray k ? [.. k.Select(x => (string)x!)] : [],
+    }));
+});
 
 // The palette's search: the people held whose name or email holds the words, and the positions named so.
 app.MapGet("/api/screens/search", (HttpRequest r, string? term, int? people) =>
