@@ -999,12 +999,107 @@ app.MapGet("/api/appointment-centre/book/choices", (HttpRequest r) =>
     return Ok(ToNode(new ApptBookChoicesDto
     {
         Staff = [.. held.Where(p => !IsClient(p)).Select(p => new ApptStaffChoiceDto
-            { Id = IdOf(p), Name = NameOf(p), Position = (string?)RoleOf(p)?["roleName"], IsMe = IdOf(p) == (int)s.Account["userId"]! })],
+            { Id = IdOf(p), Name = NameOf(p), Position = (string?)RoleOf(p)?["roleName"], IsMe = IdOf(p) == (int)s.Account["userId"]!,
+                // each offered to a supervision's rows (Walk); who can run one: an administrator, or one whose position holds the permission
+                Placement = ApptPlacement.Walk,
+                CanSupervise = (bool?)p["isSuperAdmin"] == true || RoleOf(p)?["permissionKeys"] is JsonArray keys && keys.Any(k => (string?)k == Permissions.AppointmentCentre.SupervisionRun) })],
         Clients = [.. held.Where(IsClient).Select(p => new ApptClientChoiceDto { Id = IdOf(p), Name = NameOf(p) })],
         Offices = [.. (store.TryGetValue("/api/visitors/offices", out var kept) && kept is JsonArray offices ? offices.OfType<JsonObject>() : [])
             .Select(o => new ApptPlaceChoiceDto { Id = (int)o["id"]!, Name = (string?)o["name"] ?? "", Address = (string?)o["address"], Kind = ApptPlaceKind.Office })],
     }));
 });
+
+// Cover: the shifts booked (above) from today over the days asked that have nobody on them (each seat's worker empty, as
+// a shift booked open or one its worker was taken off holds it), as the roster reads them.
+app.MapGet("/api/appointment-centre/cover/seats", (HttpRequest r, int days) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    var (from, canChange) = (DateTime.Today, ViewerOf(s.Account).CanChange);
+    return Ok(ToNode(new ApptCoverSeatsDto
+    {
+        From = from, To = from.AddDays(days - 1),
+        Seats = [.. booked.Where(k => k.Value.Start < from.AddDays(days) && k.Value.End > from && k.Value.Staff.All(w => w.WorkerId is null))
+            .OrderBy(k => k.Value.Start).Select(k => CardOf(k.Key, k.Value, canChange))],
+    }));
+});
+
+// A supervision: a shift booked (above) of a kind set up in the Supervision category, its Staff seats the staff supervised
+// and the others its supervisors, the first of them leading (as the booking slide reads it). Its page is worked out for the
+// viewer from the booking, with the staff member's clients on the shifts booked before it (those of its last 2 weeks worked
+// with lately), by SupervisionRules on the roster settings' defaults (none being held), at the stage its own writes moved
+// it to: I'm here (by the staff member), start and finish (by the lead), each where the rules allow it. Any other key does
+// not open.
+var supervisions = new ConcurrentDictionary<string, (SupervisionRules.Facts Facts, int? TappedBy, string? StartedBy, string? FinishedBy)>();
+bool IsSupervision(ApptBookRequest b) => (store.TryGetValue("/api/appointment-centre/settings/types", out var k) && k is JsonArray kinds ? kinds : [])
+    .Any(t => (int?)t?["id"] == b.KindId && t!["category"]?.Deserialize<WorkCategory>(json) == WorkCategory.Supervision);
+ApptSupervisionWhoDto WhoOf(int? id) => id is int i && PersonOf(i) is { } p
+    ? new() { Id = i, Name = NameOf(p), First = NameOf(p).Split(' ')[0], Position = (string?)RoleOf(p)?["roleName"] } : new();
+ApptSupervisionAnswerDto SupervisionOf(string key, JsonNode account, int staff = 0)
+{
+    if (!booked.TryGetValue(key, out var b) || !IsSupervision(b)) return new() { Problem = "That supervision did not open." };
+    var (set, now, me, held) = (RosterSettings.Defaults, DateTime.Now, (int)account["userId"]!, supervisions.GetValueOrDefault(key));
+    var f = (held.Facts ?? new(b.Start, b.End, null, 0, null, false, false)) with { Start = b.Start, BookedEnd = b.End };
+    var (stage, seats, lead) = (SupervisionRules.Stage(f, set, now), b.Staff.Where(w => w.Role == BookingRole.Staff).ToList(), b.Staff.FirstOrDefault(w => w.Role != BookingRole.Staff));
+    bool isStaff = seats.Any(w => w.WorkerId == me), isManager = b.Staff.Any(w => w.Role != BookingRole.Staff && w.WorkerId == me), isLead = lead?.WorkerId == me;
+    var (one, notOffered) = (WhoOf((seats.FirstOrDefault(w => w.WorkerId == (staff > 0 ? staff : me)) ?? seats.FirstOrDefault())?.WorkerId),
+        b.ByPhone == true && set.SupervisionByPhone == SupervisionByPhone.NotOffered);
+    ApptSupervisionSeatDto Seat(ApptBookStaffDto w)
+    {
+        var (who, tap) = (WhoOf(w.WorkerId), w.Role == BookingRole.Staff && held.TappedBy == w.WorkerId ? f.ArrivedAt : null);
+        return new()
+        {
+            Id = who.Id, Name = who.Name, First = who.First, Position = who.Position, Lead = w == lead, CardKey = key, TappedAt = tap,
+            PaidFrom = tap is { } t ? SupervisionRules.PaidFrom(f, t) : null, Late = tap is { } l && SupervisionRules.Late(f, l),
+            Quarters = tap is { } q ? SupervisionRules.PaidQuarters(f, q) : 0,
+        };
+    }
+    return new()
+    {
+        Page = new()
+        {
+            Key = key, StaffCardKey = key, ManagerCardKey = key, Version = b.Version, Group = b.Staff.Count > 2,
+            IsStaff = isStaff, IsManager = isManager, IsLead = isLead, IsViewer = !isStaff && !isManager && ViewerOf(account).IsLeader,
+            Start = f.Start, BookedEnd = f.BookedEnd, End = SupervisionRules.End(f), ByPhone = b.ByPhone ?? false, ByPhoneNotOffered = notOffered,
+            PlaceName = (store.TryGetValue("/api/visitors/offices", out var o) && o is JsonArray offices ? offices : [])
+                .FirstOrDefault(x => (int?)x?["id"] == b.PlaceId)?["name"]?.ToString() ?? b.PlaceAddress,
+            Stage = stage, ArrivedAt = f.ArrivedAt, StartedAt = f.StartedAt, StartedByName = held.StartedBy, FinishedAt = f.FinishedAt, FinishedByName = held.FinishedBy,
+            ClosesAt = SupervisionRules.ClosesAt(f, set), TapOpensAt = SupervisionRules.TapOpensAt(f, set), NotesUntil = SupervisionRules.NotesUntil(f, set),
+            NotesUntilRule = set.SupervisionNotesUntil, CloseMinutes = set.SupervisionCloseMinutes, ExtendedMinutes = f.ExtendedMinutes,
+            KeepGoingMinutes = set.SupervisionKeepGoingMinutes, KeepGoingMaxMinutes = set.SupervisionKeepGoingMaxMinutes,
+            Quarters = SupervisionRules.Quarters(f.Start, SupervisionRules.End(f)), Live = SupervisionRules.Live(stage),
+            CanTap = isStaff && !notOffered && SupervisionRules.CanTap(f, set, now), CanStart = isLead && SupervisionRules.CanStart(f, set, now),
+            CanKeepGoing = isLead && SupervisionRules.CanKeepGoing(f, set, now), CanCompose = isManager && SupervisionRules.CanWrite(stage),
+            CanClaim = isLead && SupervisionRules.CanWrite(stage), CanFinish = isLead && SupervisionRules.CanWrite(stage),
+            Staff = one, Manager = WhoOf(lead?.WorkerId),
+            StaffSeats = [.. seats.Select(Seat)], SupervisorSeats = [.. b.Staff.Where(w => w.Role != BookingRole.Staff).Select(Seat)],
+            People = [new() { Id = one.Id, Name = one.Name, First = one.First, IsStaff = true, StaffId = one.Id },
+                .. booked.Values.Where(x => x.Start < f.Start && x.Staff.Any(w => w.WorkerId == one.Id)).SelectMany(x => x.Clients.Select(c => (c.ClientId, Shift: x)))
+                    .GroupBy(c => c.ClientId, c => c.Shift).Select(g => (Who: WhoOf(g.Key), Two: g.Where(x => x.Start >= f.Start.AddDays(-14)).ToList()))
+                    .Select(c => new ApptSupervisionRowDto
+                    {
+                        Id = c.Who.Id, Name = c.Who.Name, First = c.Who.First, StaffId = one.Id, Recent = c.Two.Count > 0, Shifts = c.Two.Count,
+                        Hours = (decimal)c.Two.Sum(x => (x.End - x.Start).TotalHours), LastShift = c.Two.Max(x => (DateTime?)x.Start),
+                    })],
+        },
+    };
+}
+app.MapGet("/api/appointment-centre/supervision", (HttpRequest r, string key, int? staff) =>
+    SessionOf(r) is not { } s ? Fail(401, "Signed out") : Ok(ToNode(SupervisionOf(key, s.Account, staff ?? 0))));
+foreach (var (act, refused) in new[] { ("here", "I'm here was not sent"), ("start", "The supervision was not started"), ("finish", "The supervision was not finished") })
+    app.MapPost($"/api/appointment-centre/supervision/{act}", async (HttpRequest r) =>
+    {
+        if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+        var key = (string?)(await BodyOf(r))?["key"] ?? "";
+        var page = SupervisionOf(key, s.Account).Page;
+        if (page is null || !(act == "here" ? page.CanTap : act == "start" ? page.CanStart : page.CanFinish))
+            return Ok(ToNode(new ApptSupervisionResultDto { Problem = refused, Page = page! }));
+        var (held, now, name) = (supervisions.GetValueOrDefault(key), DateTime.Now, (string)s.Account["name"]!);
+        var f = held.Facts ?? new(page.Start, page.BookedEnd, null, 0, null, false, false);
+        supervisions[key] = act == "here" ? (f with { ArrivedAt = now }, (int)s.Account["userId"]!, held.StartedBy, held.FinishedBy)
+            : act == "start" ? (f with { StartedAt = now }, held.TappedBy, name, held.FinishedBy)
+            : (f with { FinishedAt = now }, held.TappedBy, held.StartedBy, name);
+        return Ok(ToNode(new ApptSupervisionResultDto { Page = SupervisionOf(key, s.Account).Page! }));
+    });
 
 // Hours over a span: the period the span asked names on the date asked (none: today), by the roster's rules with no pay
 // calendar held (HoursRules): the day, its week, its pay fortnight, the dates asked, a fortnight from the date, else its
