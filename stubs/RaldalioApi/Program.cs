@@ -953,6 +953,9 @@ app.MapGet("/api/appointment-centre", (HttpRequest r) =>
         held["kinds"] = new JsonArray([.. k.OfType<JsonObject>().Select(o => Shape("ApptKindDto", o))]);
     return Ok(held);
 });
+// A reference list: what was kept at its path, else named by its key with none of its values, so the list whose screen is
+// its own (the shift types) opens it.
+app.MapGet("/api/reference-catalog/{key}", (HttpRequest r, string key) => KeptOr(r, new Raldalio.Application.DTOs.Admin.ReferenceListDetailDto { List = new() { Key = key } }));
 // The shift types' settings list the types added (kept as a list at their path, each as its set-up, as the kinds above read them).
 app.MapGet("/api/appointment-centre/settings/types", (HttpRequest r) => SessionOf(r) is null ? Fail(401, "Signed out")
     : Ok(Shape("ApptTypeSettingsDto", new JsonObject { ["on"] = DateTime.Today, ["types"] = new JsonArray([.. (store.TryGetValue(r.Path.Value!, out var k) && k is JsonArray a ? a : []).Select(t => Shape("ApptTypeSetupDto", t))]) })));
