@@ -55,6 +55,9 @@ var types = typeof(UserPermissionsDto).Assembly.GetExportedTypes().Concat(typeof
 var shifts = data["shifts"]?.AsArray() ?? [];
 // Ids are handed out once across the store, after the accounts' own.
 var lastId = accounts.Max(a => (int)a!["userId"]!);
+// Supervision and Meeting are one shift type each, made by the service (WorkKindSettings.Addable leaves them out).
+store["/api/appointment-centre/settings/types"] = new JsonArray([.. new[] { WorkCategory.Supervision, WorkCategory.Meeting }.Select(c =>
+    (JsonNode)new JsonObject { ["id"] = ++lastId, ["name"] = WorkKindSettings.BehaviourName(c), ["category"] = JsonSerializer.SerializeToNode(c, json), ["isActive"] = true })]);
 var started = DateTime.Now;                                            // when the accounts came into the store
 var holding = new ConcurrentDictionary<Guid, int>();                  // session -> the One Client held
 var viewing = new ConcurrentDictionary<Guid, JsonObject>();           // session -> the view started
