@@ -782,6 +782,9 @@ IEnumerable<JsonObject> Roles() => accounts.OfType<JsonObject>().GroupBy(a => (i
     {
         ["roleName"] = edit["roleName"]?.DeepClone(), ["rank"] = edit["rank"]?.DeepClone(), ["authorityLevel"] = edit["authorityLevel"]?.DeepClone(), ["rostered"] = edit["rostered"]?.DeepClone(),
     })! : o);
+// A position's band as the client names it, and a list of permission keys as held.
+string BandOf(JsonObject o) => ((AuthorityLevel)((int?)o["authorityLevel"] ?? 0)).ToString();
+List<string> KeysOf(JsonNode? keys) => keys is JsonArray k ? [.. k.Select(x => (string)x!)] : [];
 int IdOf(JsonObject p) => (int)(p["userId"] ?? p["id"])!;
 JsonObject? RoleOf(JsonObject p) => Roles().FirstOrDefault(r => (int?)r["id"] == (int?)p["roleId"]);
 // A client by the account's kind, else by its position's kind.
@@ -859,7 +862,7 @@ app.MapGet("/api/roles/positions", (HttpRequest r) =>
     : Ok(new JsonArray([.. Roles().Select(o => ToNode(new Raldalio.Application.DTOs.Roles.PositionSummaryDto
     {
         RoleId = (int)o["id"]!, RoleName = (string?)o["roleName"] ?? "", Rank = (int?)o["rank"] ?? 0,
-        AuthorityLevel = ((AuthorityLevel)((int?)o["authorityLevel"] ?? 0)).ToString(), AuthorityOrder = (int?)o["authorityLevel"] ?? 0,
+        AuthorityLevel = BandOf(o), AuthorityOrder = (int?)o["authorityLevel"] ?? 0,
         HolderCount = People().Count(p => (int?)p["roleId"] == (int?)o["id"]), IsActive = (bool?)o["isActive"] ?? true,
         Rostered = (bool?)o["rostered"] ?? (((int?)o["roleType"] ?? 0) & (int)RoleType.Client) == 0,
         BundleCount = o["bundleIds"] is JsonArray b ? b.Count : 0, DirectKeyCount = o["permissionKeys"] is JsonArray k ? k.Count : 0,
@@ -876,15 +879,15 @@ app.MapGet("/api/roles/permission-editor", (HttpRequest r) => SessionOf(r) is no
         Bands = [.. Raldalio.Client.Admin.AuthorityOption.All.Select(a => new Raldalio.Application.DTOs.Roles.BandDefaultsDto
         {
             AuthorityLevel = a.Level.ToString(), CanEdit = Holds(s.Account, Permissions.TenantAdmin.ManageRoles),
-            Keys = Held($"/api/roles/band-defaults/{a.Level}")?["keys"] is JsonArray k ? [.. k.Select(x => (string)x!)] : [],
+            Keys = KeysOf(Held($"/api/roles/band-defaults/{a.Level}")?["keys"]),
         })],
         Permissions = permissionEntries,
         Positions = [.. Roles().Select(o => new Raldalio.Application.DTOs.Roles.PermissionSubjectDto
         {
             RoleId = (int)o["id"]!, RoleName = (string?)o["roleName"] ?? "", Rank = (int?)o["rank"] ?? 0,
-            AuthorityLevel = ((AuthorityLevel)((int?)o["authorityLevel"] ?? 0)).ToString(),
+            AuthorityLevel = BandOf(o),
             HolderCount = People().Count(p => (int?)p["roleId"] == (int?)o["id"]),
-            Keys = o["permissionKeys"] is JsonArray k ? [.. k.Select(x => (string)x!)] : [],
+            Keys = KeysOf(o["permissionKeys"]),
         })],
     })));
 
@@ -896,8 +899,8 @@ app.MapGet("/api/roles/{id:int}/bundles", (HttpRequest r, int id) =>
     var holders = People().Where(p => (int?)p["roleId"] == id).Select(NameOf).ToList();
     return Ok(ToNode(new Raldalio.Application.DTOs.Roles.PositionBundlesDto
     {
-        RoleId = id, RoleName = (string?)o["roleName"] ?? "", Rank = (int?)o["rank"] ?? 0, AuthorityLevel = ((AuthorityLevel)((int?)o["authorityLevel"] ?? 0)).ToString(),
-        HolderCount = holders.Count, Holders = holders, EffectiveKeys = o["permissionKeys"] is JsonArray k ? [.. k.Select(x => (string)x!)] : [],
+        RoleId = id, RoleName = (string?)o["roleName"] ?? "", Rank = (int?)o["rank"] ?? 0, AuthorityLevel = BandOf(o),
+        HolderCount = holders.Count, Holders = holders, EffectiveKeys = KeysOf(o["permissionKeys"]),
     }));
 });
 
@@ -913,7 +916,7 @@ app.MapGet("/api/screens/search", (HttpRequest r, string? term, int? people) =>
                 : new SearchMatchField("email", "Email", (string?)p["email"] ?? "", true)]))
         .ToList();
     var positions = Roles().Where(o => Has((string?)o["roleName"]))
-        .Select(o => new PositionSearchHitDto((int)o["id"]!, (string?)o["roleName"] ?? "", ((AuthorityLevel)((int?)o["authorityLevel"] ?? 0)).ToString(),
+        .Select(o => new PositionSearchHitDto((int)o["id"]!, (string?)o["roleName"] ?? "", BandOf(o),
             People().Count(p => (int?)p["roleId"] == (int?)o["id"]))).ToList();
     return Ok(ToNode(new GlobalSearchDto(hits, positions, [])));
 });
