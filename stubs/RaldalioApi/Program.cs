@@ -782,8 +782,11 @@ IEnumerable<JsonObject> Roles() => accounts.OfType<JsonObject>().GroupBy(a => (i
     {
         ["roleName"] = edit["roleName"]?.DeepClone(), ["rank"] = edit["rank"]?.DeepClone(), ["authorityLevel"] = edit["authorityLevel"]?.DeepClone(), ["rostered"] = edit["rostered"]?.DeepClone(),
     })! : o);
-// A position's band as the client names it, and a list of permission keys as held.
-string BandOf(JsonObject o) => ((AuthorityLevel)((int?)o["authorityLevel"] ?? 0)).ToString();
+// A position's band as the client names it (AuthorityOption.For): a band of AuthorityOption.All by its own name, not
+// another name of its value (Management, not Managerial), the administrator's position in Administration; and a list
+// of permission keys as held.
+string BandOf(JsonObject o) => (AuthorityLevel)((int?)o["authorityLevel"] ?? 0) is var level && level == AuthorityLevel.SystemAdmin
+    ? nameof(AuthorityLevel.Administration) : Raldalio.Client.Admin.AuthorityOption.All.Any(a => a.Level == level) ? level.GetDisplayName() : level.ToString();
 List<string> KeysOf(JsonNode? keys) => keys is JsonArray k ? [.. k.Select(x => (string)x!)] : [];
 int IdOf(JsonObject p) => (int)(p["userId"] ?? p["id"])!;
 JsonObject? RoleOf(JsonObject p) => Roles().FirstOrDefault(r => (int?)r["id"] == (int?)p["roleId"]);
@@ -919,6 +922,39 @@ app.MapGet("/api/screens/search", (HttpRequest r, string? term, int? people) =>
         .Select(o => new PositionSearchHitDto((int)o["id"]!, (string?)o["roleName"] ?? "", BandOf(o),
             People().Count(p => (int?)p["roleId"] == (int?)o["id"]))).ToList();
     return Ok(ToNode(new GlobalSearchDto(hits, positions, [])));
+});
+
+// The palette's search of what is written about people: the notes and journals held (api/users/{id}/notes,
+// api/clients/{id}/plan/journals) whose text holds the words, and the goals and support needs of the plans held
+// (api/clients/{id}/plan) and the alerts held (api/users/{id}/alerts) likewise, of the organisation's people; each
+// list there, empty where none.
+app.MapGet("/api/search/content", (HttpRequest r, string? q) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    var words = (q ?? "").Trim();
+    bool Has(string? text) => words.Length > 0 && text?.Contains(words, StringComparison.OrdinalIgnoreCase) == true;
+    // The items held at a person's path, in its list (a record's notes, a plan's goals by id) or as the list itself.
+    IEnumerable<(int Id, string Name, JsonObject Item)> HeldAt(string route, string list) => store
+        .Where(e => Matches(route.Split('/'), e.Key.Split('/', StringSplitOptions.RemoveEmptyEntries)))
+        .Select(e => (Person: int.TryParse(e.Key.Split('/')[3], out var id) ? PersonOf(id) : null, Held: e.Value is JsonObject o && o[list] is { } l ? l : e.Value))
+        .Where(e => e.Person is not null && InOrganisation(e.Person, s.TenantId))
+        .SelectMany(e => (e.Held is JsonArray a ? a : e.Held is JsonObject o ? o.Select(kv => kv.Value) : []).OfType<JsonObject>()
+            .Select(i => (IdOf(e.Person!), NameOf(e.Person!), i)));
+    List<ContentHitDto> Plan(MyPlanObjectiveType kind) => [.. HeldAt("api/clients/{id}/plan", "goals")
+        .Where(g => (g.Item["kind"]?.Deserialize<MyPlanObjectiveType>(json) ?? default) == kind && Has((string?)g.Item["statement"]))
+        .Select(g => new ContentHitDto((int?)g.Item["objectiveId"] ?? 0, g.Id, g.Name, (string?)g.Item["statement"] ?? "", (string?)g.Item["category"] ?? "",
+            g.Item["createdOn"]?.Deserialize<DateTime?>(json), $"/people/{g.Id}?tab=plan&view=goal&item={g.Item["objectiveId"]}"))];
+    return Ok(ToNode(new ContentSearchDto(
+        [.. HeldAt("api/users/{id}/notes", "notes").Where(n => Has((string?)n.Item["title"]) || Has((string?)n.Item["body"]))
+            .Select(n => new ContentHitDto((int?)n.Item["id"] ?? 0, n.Id, n.Name, (string?)n.Item["title"] ?? "", (string?)n.Item["body"] ?? "",
+                n.Item["date"]?.Deserialize<DateTime?>(json), $"/people/{n.Id}?tab=notes&open=view:note:{n.Item["id"]}"))],
+        [.. HeldAt("api/clients/{id}/plan/journals", "items").Where(j => Has((string?)j.Item["text"]))
+            .Select(j => new ContentHitDto((int?)j.Item["id"] ?? 0, j.Id, j.Name, (string?)j.Item["type"] ?? "", (string?)j.Item["text"] ?? "",
+                j.Item["written"]?.Deserialize<DateTime?>(json), $"/people/{j.Id}?tab=dashboard&feed=journals&entry={j.Item["id"]}"))],
+        Plan(MyPlanObjectiveType.Goal), Plan(MyPlanObjectiveType.SupportNeed),
+        [.. HeldAt("api/users/{id}/alerts", "alerts").Select(a => (a.Id, a.Name, a.Item, Type: (a.Item["alertType"]?.Deserialize<AlertType>(json) ?? default).ToString()))
+            .Where(a => Has(a.Type) || Has((string?)a.Item["note"]))
+            .Select(a => new ContentHitDto((int?)a.Item["id"] ?? 0, a.Id, a.Name, a.Type, (string?)a.Item["note"] ?? "", null, $"/people/{a.Id}"))])));
 });
 
 // Who a message can be addressed to: the organisation's people held that the search finds (as the people
@@ -1472,10 +1508,11 @@ app.MapPost("/api/forms/sending/complaint", async (HttpRequest r) =>
     }));
 });
 
-// Faults and failures: the issues of the days asked, the platform's crash queue across the organisations, and this
-// server's speed, request and slow-query readings of the days asked, stalls and writes are what was kept at their path,
-// else none; the server now is what the stand-in reads of itself (its machine, build and start), with no database,
-// nothing timed or rolled up, and nothing wrong.
+// Faults and failures: the issues of the days asked, the platform's crash queue across the organisations, this
+// server's speed, request and slow-query readings of the days asked, stalls and writes, and the apps' screen loads,
+// freezes and lag, editor trails, feedback opens, friction, sittings and connections of the days asked (ready) are what
+// was kept at their path, else none; the server now is what the stand-in reads of itself (its machine, build and
+// start), with no database, nothing timed or rolled up, and nothing wrong.
 IResult KeptOr(HttpRequest r, object none) => SessionOf(r) is null ? Fail(401, "Signed out")
     : Ok(store.TryGetValue(r.Path.Value!.TrimEnd('/'), out var kept) ? kept?.DeepClone() : ToNode(none));
 app.MapGet("/api/faults/issues", (HttpRequest r, int days) => KeptOr(r, Raldalio.Application.DTOs.Management.FaultIssueQueue.Empty(days)));
@@ -1492,6 +1529,13 @@ app.MapGet("/api/faults/requests", (HttpRequest r, int days) => KeptOr(r, new Ra
 app.MapGet("/api/faults/queries", (HttpRequest r, int days) => KeptOr(r, new Raldalio.Application.DTOs.Management.SlowQueryReading(Environment.MachineName, days, 0, 0, [])));
 app.MapGet("/api/faults/stalls", (HttpRequest r) => KeptOr(r, new Raldalio.Application.DTOs.Management.StallQueue(Environment.MachineName, default, [])));
 app.MapGet("/api/faults/writes", (HttpRequest r) => KeptOr(r, new Raldalio.Application.DTOs.Management.WritesReading(null, 0, null, null, null, 0, 0, [], [], [], [])));
+app.MapGet("/api/faults/screen-loads", (HttpRequest r, int days) => KeptOr(r, new Raldalio.Application.DTOs.Management.ScreenLoadReading(days, true, [], 0, null)));
+app.MapGet("/api/faults/responsiveness", (HttpRequest r, int days) => KeptOr(r, new Raldalio.Application.DTOs.Management.ScreenLagReading(days, true, [], 0, null)));
+app.MapGet("/api/faults/editor-trails", (HttpRequest r, int days) => KeptOr(r, new Raldalio.Application.DTOs.Management.EditorTrailReading(days, true, [], 0, null)));
+app.MapGet("/api/faults/feedback-opens", (HttpRequest r, int days) => KeptOr(r, new Raldalio.Application.DTOs.Management.FeedbackOpenReading(days, true, [], 0, null)));
+app.MapGet("/api/faults/ui-signals", (HttpRequest r, int days) => KeptOr(r, new Raldalio.Application.DTOs.Management.UiSignalReading(days, true, [], [], 0, null)));
+app.MapGet("/api/faults/sitting-health", (HttpRequest r, int days) => KeptOr(r, new Raldalio.Application.DTOs.Management.SittingHealthReading(days, true, [], 0, null)));
+app.MapGet("/api/faults/connections", (HttpRequest r, int days) => KeptOr(r, new Raldalio.Application.DTOs.Management.ConnectionReading(days, true, [], 0, null)));
 
 // Every other path: the store.
 app.Map("/api/{**rest}", async (HttpRequest r) =>
