@@ -1430,6 +1430,230 @@ List<PreviewMessageDto> ComplaintMessages(ComplaintInviteRequest asked, (JsonNod
             t.Subject is null ? null! : FormSending.Render(t.Subject, values), FormSending.Render(t.Body, values), t.Approved, t.ApprovedBy))];
 }
 async Task<ComplaintInviteRequest> ComplaintAsked(HttpRequest r) => JsonSerializer.Deserialize<ComplaintInviteRequest>(await BodyOf(r) ?? new JsonObject(), json)!;
+// The reads below give the viewer's rights from the account (Holds: an administrator, or the permission the client's own
+// code names for the flag), laid over what is kept at their path (HeldAs: in its type), with the names of the people held.
+T HeldAs<T>(string path) => Shape(typeof(T).Name, store.GetValueOrDefault(path))!.Deserialize<T>(json)!;
+// A client's logins: the main login and those under it, kept at the path, for the client held; the contractors offered are
+// the organisation's people held as contractors, and every tick is offered. Each right is the account's right to change
+// client logins (CLIENTS_LOGINS_CHANGE, as the Logins tab opens). A family member's or a contractor's login given joins
+// those under the main login, and the main login made is the client's own; each answers the logins so read.
+Raldalio.Application.DTOs.Access.ClientLoginsDto LoginsOf(int id, (JsonNode Account, string TenantId) s)
+{
+    var (logins, name, may) = (HeldAs<Raldalio.Application.DTOs.Access.ClientLoginsDto>($"/api/clients/{id}/logins"),
+        PersonOf(id) is { } p ? NameOf(p) : "", Holds(s.Account, Permissions.Clients.ChangeLogins));
+    (logins.ClientId, logins.ClientName, logins.ClientFirst, logins.Givable) = (id, name, name.Split(' ')[0], (uint)Raldalio.Core.People.ClientLoginTicks.All);
+    (logins.CanChange, logins.CanManage, logins.CanAddContractors) = (may, may, may);
+    logins.Contractors = [.. People().Where(c => InOrganisation(c, s.TenantId) && KindOf(c) == UserType.Contractor).Select(c =>
+        new Raldalio.Application.DTOs.Access.ClientLoginCandidateDto { Id = IdOf(c), Name = NameOf(c), Email = (string?)c["email"], AlreadySignsIn = SignInOf(IdOf(c)) is not null })];
+    return logins;
+}
+app.MapGet("/api/clients/{id:int}/logins", (HttpRequest r, int id) => SessionOf(r) is not { } s ? Fail(401, "Signed out")
+    : PersonOf(id) is null ? Fail(404, "That client was not found.") : Ok(ToNode(LoginsOf(id, s))));
+app.MapPost("/api/clients/{id:int}/logins/{kind:regex(^(family|contractor|main)$)}", async (HttpRequest r, int id, string kind) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    var (body, logins) = (await BodyOf(r), LoginsOf(id, s));
+    var who = kind == "main" ? PersonOf(id) : kind == "contractor" ? PersonOf((int?)body?["contractorId"] ?? 0) : null;
+    var ticks = (uint?)body?["ticks"] ?? (uint)Raldalio.Core.People.ClientLoginTicks.All;
+    var row = new Raldalio.Application.DTOs.Access.ClientLoginRowDto
+    {
+        Id = Interlocked.Increment(ref lastId), PersonId = who is null ? 0 : IdOf(who), Name = who is null ? $"{body?["firstName"]} {body?["lastName"]}".Trim() : NameOf(who),
+        Kind = kind == "main" ? Raldalio.Core.People.ClientLoginKind.Client : kind == "contractor" ? Raldalio.Core.People.ClientLoginKind.Contractor : Raldalio.Core.People.ClientLoginKind.Family,
+        Ticks = ticks, On = true, IsClient = kind == "main", Relationship = (string?)body?["relationship"], AddsOwnHours = (bool?)body?["addsOwnHours"] ?? false, CreatedAt = DateTime.Now,
+        TickLabels = kind == "contractor" ? [.. Raldalio.Core.People.ContractorLoginRules.Ticks.Where(t => ((Raldalio.Core.People.ContractorLoginTicks)ticks).HasFlag(t.Tick)).Select(t => t.Label)]
+            : [.. Raldalio.Core.People.ClientLoginRules.Shown((Raldalio.Core.People.ClientLoginTicks)ticks).Select(t => t.Label)],
+    };
+    row.KindLabel = row.Kind.ToString();
+    if (kind == "main") logins.Main = row; else logins.Under.Add(row);
+    store[$"/api/clients/{id}/logins"] = ToNode(logins);
+    return Ok(ToNode(new Raldalio.Application.DTOs.Access.ClientLoginMadeDto { Logins = LoginsOf(id, s), AlreadySignsIn = who is not null && SignInOf(IdOf(who)) is not null }));
+});
+
+// A person's training card: what is kept at the path, with their records kept (api/training/records), the courses on the
+// register (api/training/courses), the organisation's clients to name, and the viewer's rights from the account
+// (USERS_CHANGE_TRAINING records and adds a course, USERS_DELETE_TRAINING deletes); a card is its own holder's to read only.
+// Training recorded gives each person asked a record on the course (a new course joins the register first), at the stage
+// the project's rules give a new record, finished on the date asked, else started on it.
+app.MapGet("/api/training/person/{id:int}", (HttpRequest r, int id) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    var card = KeptAs<Raldalio.Application.DTOs.Training.TrainingPersonCardDto>(r);
+    (card.IsOwn, card.Viewer) = (id == (int)s.Account["userId"]!, new()
+    {
+        CanChange = Holds(s.Account, Permissions.Users.ChangeTraining), CanDelete = Holds(s.Account, Permissions.Users.DeleteTraining),
+        CanAddCourse = Holds(s.Account, Permissions.Users.ChangeTraining),
+    });
+    card.Records.AddRange((store.GetValueOrDefault("/api/training/records") as JsonArray ?? [])
+        .Select(x => x.Deserialize<Raldalio.Application.DTOs.Training.TrainingRecordDto>(json)!).Where(x => x.UserId == id));
+    card.Courses.AddRange(HeldAs<Raldalio.Application.DTOs.Training.TrainingCoursesDto>("/api/training/courses").Courses);
+    card.Clients.AddRange(People().Where(p => InOrganisation(p, s.TenantId) && IsClient(p)).Select(p => new Raldalio.Application.DTOs.Training.TrainingClientDto { UserId = IdOf(p), Name = NameOf(p) }));
+    return Ok(ToNode(card));
+});
+app.MapPost("/api/training/records", async (HttpRequest r) =>
+{
+    if (SessionOf(r) is null) return Fail(401, "Signed out");
+    var asked = JsonSerializer.Deserialize<Raldalio.Application.DTOs.Training.RecordTrainingRequest>(await BodyOf(r) ?? new JsonObject(), json)!;
+    var register = HeldAs<Raldalio.Application.DTOs.Training.TrainingCoursesDto>("/api/training/courses");
+    var course = register.Courses.FirstOrDefault(c => c.Id == asked.CourseId);
+    if (asked.NewCourse is { } made)
+    {
+        register.Courses.Add(course = new()
+        {
+            Id = Interlocked.Increment(ref lastId), Name = made.Name.Trim(), Provider = made.Provider, Type = made.Type, Level = made.Level,
+            ValidMonths = made.ValidMonths, WithClient = made.WithClient, RequiredForPositionIds = made.RequiredForPositionIds,
+        });
+        store["/api/training/courses"] = ToNode(register);
+    }
+    if (course is null) return Ok(ToNode(Raldalio.Application.DTOs.Training.TrainingWriteResultDto.Refused("That course is not on the register.")));
+    var (done, kept, day) = (Raldalio.Application.DTOs.Training.TrainingWriteResultDto.Done(), ListAt("/api/training/records"), asked.Date.Date);
+    foreach (var who in asked.UserIds.Select(PersonOf).OfType<JsonObject>())
+    {
+        var (person, client) = (MatchOf(who), asked.ClientIds.TryGetValue(IdOf(who), out var c) ? PersonOf(c) : null);
+        var record = new Raldalio.Application.DTOs.Training.TrainingRecordDto
+        {
+            Id = Interlocked.Increment(ref lastId), UserId = person.UserId, PersonName = person.Name, Initials = person.Initials, Position = (string?)RoleOf(who)?["roleName"],
+            CourseId = course.Id, CourseName = course.Name, Provider = course.Provider, Type = course.Type, Level = course.Level,
+            Stage = (Raldalio.Application.DTOs.Training.TrainingStage)Raldalio.Core.Training.TrainingRules.NewStage(asked.Finished),
+            StartedOn = asked.Finished ? null : day, FinishedOn = asked.Finished ? day : null,
+            ExpiresOn = asked.Finished && course.ValidMonths is int months ? day.AddMonths(months) : null,
+            ClientId = client is null ? null : IdOf(client), ClientName = client is null ? null : NameOf(client),
+        };
+        lock (kept) kept.Add(ToNode(record));
+        done.Records.Add(new() { UserId = person.UserId, RecordId = record.Id });
+    }
+    return Ok(ToNode(done));
+});
+
+// A person's notes: what is kept at the path, with whether the viewer may add one (a client's by CLIENTS_NOTES_CHANGE, a staff
+// member's by STAFF_NOTES_EDIT) and may change each (NoteTierRules: its author, or an administrator). A note added is the
+// viewer's, dated now, in the category and tier it names of those kept there (none named: the first tier), first in the list.
+app.MapGet("/api/users/{id:int}/notes", (HttpRequest r, int id) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    var notes = KeptAs<Raldalio.Application.DTOs.Notes.PersonNotesDto>(r);
+    (notes.CanAdd, notes.Total) = (Holds(s.Account, PersonOf(id) is { } p && IsClient(p) ? Permissions.Clients.ChangeNotes : Permissions.Users.EditStaffNotes), notes.Notes.Count);
+    foreach (var note in notes.Notes) note.CanChange = NoteTierRules.CanChange(note.AuthorId == (int)s.Account["userId"]!, (bool?)s.Account["isSuperAdmin"] == true);
+    return Ok(ToNode(notes));
+});
+app.MapPost("/api/users/{id:int}/notes", async (HttpRequest r, int id) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    var asked = JsonSerializer.Deserialize<Raldalio.Application.DTOs.Notes.SavePersonNoteRequest>(await BodyOf(r) ?? new JsonObject(), json)!;
+    var notes = KeptAs<Raldalio.Application.DTOs.Notes.PersonNotesDto>(r);
+    var tier = notes.WritableTiers.FirstOrDefault(t => t.Id == asked.NoteTierId) ?? notes.WritableTiers.FirstOrDefault();
+    var added = new Raldalio.Application.DTOs.Notes.PersonNoteDto
+    {
+        Id = Interlocked.Increment(ref lastId), AuthorId = (int)s.Account["userId"]!, AuthorName = (string)s.Account["name"]!, Date = DateTime.Now, CanChange = true,
+        Title = asked.Title.Trim(), Body = asked.Body, CategoryId = asked.CategoryId, CategoryName = notes.Categories.FirstOrDefault(c => c.Id == asked.CategoryId)?.Name ?? "",
+        TierId = tier?.Id ?? 0, TierName = tier?.Name ?? "", IsWidest = tier is null || tier.Rank == NoteTierRules.WidestRank,
+    };
+    notes.Notes.Insert(0, added);
+    store[r.Path.Value!] = ToNode(notes);
+    return Ok(ToNode(added));
+});
+
+// Leave cover: the asks kept on the board (api/leave-cover), those the viewer is in unless they may see all. An account that
+// may change leave cover (LEAVE_COVER_CHANGE) asks, also for others, and sees every ask; one who leads a team held asks for
+// their own. The ask's options are the teams held that the manager asked for (else the viewer) leads, and the organisation's
+// other staff held to cover; an ask keeps one cover asked of the person chosen for each team, and answers the board.
+IEnumerable<JsonObject> TeamsHeld() => (store.GetValueOrDefault("/api/teams") as JsonArray ?? []).OfType<JsonObject>()
+    .Select(t => store.GetValueOrDefault($"/api/teams/{t["id"]}") is JsonObject edit ? (JsonObject)Merge(t, edit)! : t);
+bool Leads(int userId) => TeamsHeld().Any(t => (int?)t["teamLeaderId"] == userId);
+Raldalio.Application.DTOs.Teams.LeaveCoverBoardDto BoardOf(JsonNode a)
+{
+    var (board, me, may) = (HeldAs<Raldalio.Application.DTOs.Teams.LeaveCoverBoardDto>("/api/leave-cover"), (int)a["userId"]!, Holds(a, Permissions.LeaveCover.Change));
+    return board with
+    {
+        Today = DateTime.Today, ViewerUserId = me, CanAsk = may || Leads(me), CanAskForOthers = may, SeesAll = may,
+        Covers = [.. board.Covers.Where(c => may || c.ManagerUserId == me || c.CoverUserId == me)],
+    };
+}
+app.MapGet("/api/leave-cover", (HttpRequest r) => SessionOf(r) is not { } s ? Fail(401, "Signed out") : Ok(ToNode(BoardOf(s.Account))));
+app.MapGet("/api/leave-cover/ask/options", (HttpRequest r, int? managerUserId) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    var manager = managerUserId ?? (int)s.Account["userId"]!;
+    var staff = People().Where(p => InOrganisation(p, s.TenantId) && !IsClient(p)).OrderBy(NameOf).ToList();
+    Raldalio.Application.DTOs.Teams.LeaveCoverPersonDto Person(JsonObject p, int rank) => new() { UserId = IdOf(p), Name = NameOf(p), Role = (string?)RoleOf(p)?["roleName"]!, Rank = rank };
+    return Ok(ToNode(new Raldalio.Application.DTOs.Teams.LeaveCoverAskOptionsDto
+    {
+        ManagerUserId = manager, ManagerName = PersonOf(manager) is { } m ? NameOf(m) : "",
+        Managers = Holds(s.Account, Permissions.LeaveCover.Change) ? [.. staff.Where(p => Leads(IdOf(p))).Select(Person)] : [],
+        Teams = [.. TeamsHeld().Where(t => (int?)t["teamLeaderId"] == manager).Select(t => new Raldalio.Application.DTOs.Teams.LeaveCoverTeamOptionDto { TeamId = (int)t["id"]!, Name = (string?)t["name"] ?? "" })],
+        Coverers = [.. staff.Where(p => IdOf(p) != manager).Select(Person)],
+    }));
+});
+app.MapPost("/api/leave-cover/ask", async (HttpRequest r) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    var asked = JsonSerializer.Deserialize<Raldalio.Application.DTOs.Teams.LeaveCoverAskRequest>(await BodyOf(r) ?? new JsonObject(), json)!;
+    var (board, manager) = (HeldAs<Raldalio.Application.DTOs.Teams.LeaveCoverBoardDto>("/api/leave-cover"), PersonOf(asked.ManagerUserId));
+    foreach (var (team, cover) in asked.Teams.Select(t => (TeamsHeld().FirstOrDefault(x => (int?)x["id"] == t.TeamId), PersonOf(t.CoverUserId))))
+        if (team is not null && cover is not null)
+            board.Covers.Add(new()
+            {
+                Id = Interlocked.Increment(ref lastId), AskId = Guid.NewGuid(), TeamId = (int)team["id"]!, TeamName = (string?)team["name"] ?? "",
+                ManagerUserId = asked.ManagerUserId, ManagerName = manager is null ? "" : NameOf(manager), CoverUserId = IdOf(cover), CoverName = NameOf(cover),
+                CoverRole = (string?)RoleOf(cover)?["roleName"], FromDate = asked.FromDate.Date, ToDate = asked.ToDate.Date, LastDay = asked.ToDate.Date,
+                AskedByUserId = (int)s.Account["userId"]!, AskedByName = (string)s.Account["name"]!, AskedAt = DateTime.UtcNow, State = LeaveCoverState.Asked,
+                Running = asked.FromDate.Date <= DateTime.Today,
+            });
+    store["/api/leave-cover"] = ToNode(board);
+    return Ok(ToNode(BoardOf(s.Account)));
+});
+
+// A meeting's people: those chosen, kept at the path, on the meeting kept, counted by where they stand; the viewer chooses
+// them where the account may run meetings (MEETINGS_RUN) and puts them on the roster where it may change the roster
+// (APPOINTMENTS_ROSTER_CHANGE). A staff member chosen is clear unless a shift booked for them falls in the meeting's time (one
+// to call about); placing the clear people (or those named) books each a shift of the Meeting type in the meeting's time.
+Raldalio.Application.DTOs.Meetings.MeetingRosterDto RosterOf(int id, JsonNode a)
+{
+    var roster = Shape("MeetingRosterDto", Merge(Held($"/api/meetings/{id}"), store.GetValueOrDefault($"/api/meetings/{id}/roster")))!
+        .Deserialize<Raldalio.Application.DTOs.Meetings.MeetingRosterDto>(json)!;
+    int Count(Raldalio.Application.DTOs.Meetings.MeetingPersonState state) => roster.People.Count(p => p.State == state);
+    (roster.MeetingId, roster.CanChoose, roster.CanChangeRosters) = (id, Holds(a, Permissions.Meetings.Run), Holds(a, Permissions.AppointmentCentre.RosterChange));
+    (roster.PeopleInAll, roster.ClearInAll, roster.ToCallInAll, roster.OnRosterInAll) = (roster.People.Count, Count(Raldalio.Application.DTOs.Meetings.MeetingPersonState.Clear),
+        Count(Raldalio.Application.DTOs.Meetings.MeetingPersonState.ToCall), Count(Raldalio.Application.DTOs.Meetings.MeetingPersonState.OnRoster));
+    return roster;
+}
+IResult Rostered(int id, JsonNode a, List<Raldalio.Application.DTOs.Meetings.MeetingPersonDto> people, int count)
+{
+    store[$"/api/meetings/{id}/roster"] = new JsonObject { ["people"] = ToNode(people) };
+    return Ok(ToNode(new Raldalio.Application.DTOs.Meetings.MeetingRosterResultDto { Roster = RosterOf(id, a), Count = count }));
+}
+app.MapGet("/api/meetings/{id:int}/roster", (HttpRequest r, int id) => SessionOf(r) is not { } s ? Fail(401, "Signed out") : Ok(ToNode(RosterOf(id, s.Account))));
+app.MapPost("/api/meetings/{id:int}/roster/people", async (HttpRequest r, int id) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    var asked = JsonSerializer.Deserialize<Raldalio.Application.DTOs.Meetings.MeetingPeopleRequest>(await BodyOf(r) ?? new JsonObject(), json)!;
+    var roster = RosterOf(id, s.Account);
+    var added = asked.AddUserIds.Where(u => roster.People.All(p => p.UserId != u)).Select(PersonOf).OfType<JsonObject>().Where(p => !IsClient(p))
+        .Select(p => new Raldalio.Application.DTOs.Meetings.MeetingPersonDto
+        {
+            UserId = IdOf(p), Name = NameOf(p), Position = (string?)RoleOf(p)?["roleName"],
+            InTheWay = booked.Values.Count(b => b.Start < roster.EndsAt && roster.StartsAt < b.End && b.Staff.Any(w => w.WorkerId == IdOf(p))),
+        }).ToList();
+    foreach (var p in added) p.State = p.InTheWay > 0 ? Raldalio.Application.DTOs.Meetings.MeetingPersonState.ToCall : Raldalio.Application.DTOs.Meetings.MeetingPersonState.Clear;
+    return Rostered(id, s.Account, [.. roster.People.Where(p => !asked.RemoveUserIds.Contains(p.UserId)), .. added], added.Count);
+});
+app.MapPost("/api/meetings/{id:int}/roster/place", async (HttpRequest r, int id) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    var only = (await BodyOf(r))?["userIds"]?.Deserialize<List<int>>(json);
+    var (roster, kind) = (RosterOf(id, s.Account), (store.GetValueOrDefault("/api/appointment-centre/settings/types") as JsonArray ?? [])
+        .FirstOrDefault(t => t?["category"]?.Deserialize<WorkCategory>(json) == WorkCategory.Meeting)?["id"]);
+    if (kind is null || roster.EndsAt <= roster.StartsAt)
+        return Ok(ToNode(new Raldalio.Application.DTOs.Meetings.MeetingRosterResultDto { Roster = roster, Problem = kind is null ? "There is no Meeting shift type." : "The meeting has no end time." }));
+    var placed = roster.People.Where(p => (p.State is Raldalio.Application.DTOs.Meetings.MeetingPersonState.Clear or Raldalio.Application.DTOs.Meetings.MeetingPersonState.Covered) && (only is null || only.Contains(p.UserId))).ToList();
+    foreach (var p in placed)
+    {
+        var key = $"s{Interlocked.Increment(ref lastId)}";
+        booked[key] = new ApptBookRequest { Key = key, Version = 1, KindId = (int)kind, Start = roster.StartsAt, End = roster.EndsAt, Staff = [new() { WorkerId = p.UserId, Role = BookingRole.Lead }] };
+        p.State = Raldalio.Application.DTOs.Meetings.MeetingPersonState.OnRoster;
+    }
+    return Rostered(id, s.Account, roster.People, placed.Count);
+});
+
 app.MapPost("/api/forms/sending/complaint/preview", async (HttpRequest r) =>
 {
     if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
