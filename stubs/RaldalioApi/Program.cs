@@ -1563,10 +1563,18 @@ app.MapPost("/api/training/records", async (HttpRequest r) =>
 // A person's notes: what is kept at the path, with whether the viewer may add one (a client's by CLIENTS_NOTES_CHANGE, a staff
 // member's by STAFF_NOTES_EDIT) and may change each (NoteTierRules: its author, or an administrator). A note added is the
 // viewer's, dated now, in the category and tier it names of those kept there (none named: the first tier), first in the list.
+// The notes kept at the path, with the organisation's note categories (its own records, in the accounts file) where none are kept.
+Raldalio.Application.DTOs.Notes.PersonNotesDto NotesHeld(HttpRequest r, string tenantId)
+{
+    var notes = KeptAs<Raldalio.Application.DTOs.Notes.PersonNotesDto>(r);
+    if (notes.Categories.Count == 0)
+        notes.Categories = organisations.First(o => (string?)o!["id"] == tenantId)!["noteCategories"]?.Deserialize<List<Raldalio.Application.DTOs.Notes.NoteCategoryOptionDto>>(json) ?? [];
+    return notes;
+}
 app.MapGet("/api/users/{id:int}/notes", (HttpRequest r, int id) =>
 {
     if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
-    var notes = KeptAs<Raldalio.Application.DTOs.Notes.PersonNotesDto>(r);
+    var notes = NotesHeld(r, s.TenantId);
     (notes.CanAdd, notes.Total) = (Holds(s.Account, PersonOf(id) is { } p && IsClient(p) ? Permissions.Clients.ChangeNotes : Permissions.Users.EditStaffNotes), notes.Notes.Count);
     foreach (var note in notes.Notes) note.CanChange = NoteTierRules.CanChange(note.AuthorId == (int)s.Account["userId"]!, (bool?)s.Account["isSuperAdmin"] == true);
     return Ok(ToNode(notes));
@@ -1575,7 +1583,7 @@ app.MapPost("/api/users/{id:int}/notes", async (HttpRequest r, int id) =>
 {
     if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
     var asked = JsonSerializer.Deserialize<Raldalio.Application.DTOs.Notes.SavePersonNoteRequest>(await BodyOf(r) ?? new JsonObject(), json)!;
-    var notes = KeptAs<Raldalio.Application.DTOs.Notes.PersonNotesDto>(r);
+    var notes = NotesHeld(r, s.TenantId);
     var tier = notes.WritableTiers.FirstOrDefault(t => t.Id == asked.NoteTierId) ?? notes.WritableTiers.FirstOrDefault();
     var added = new Raldalio.Application.DTOs.Notes.PersonNoteDto
     {
