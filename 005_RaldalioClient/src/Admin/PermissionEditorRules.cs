@@ -339,7 +339,7 @@ public static class PermissionEditorRules
 
     /// <summary>Whether a level sits at the support worker band or below.</summary>
     public static bool IsLowBand(string authorityLevel)
-        => Enum.TryParse<AuthorityLevel>(authorityLevel, true, out var a) && a >= AuthorityLevel.L4_SupportWorker;
+        => Enum.TryParse<AuthorityLevel>(authorityLevel, true, out var a) && a <= AuthorityLevel.L4_SupportWorker;
 
     public static string LowBandTitle(IReadOnlyList<LowBandGrant> grants)
     {
