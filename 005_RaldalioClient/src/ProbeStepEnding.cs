@@ -8,6 +8,6 @@ public enum ProbeStepEnding
     NeverSent,
     NotAnswered,
     TransportFailed,
-    AnsweredResult,
-    NotAnsweredInTime,
+    AnsweredResult = Answered,
+    NotAnsweredInTime = TimedOut,
 }

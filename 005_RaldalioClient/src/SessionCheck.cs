@@ -7,6 +7,6 @@ public enum SessionCheck
     NoSession,
     Ended,
     Open,
-    NotOurs,
-    StillOurs,
+    NotOurs = Ended,
+    StillOurs = Open,
 }

@@ -10,5 +10,5 @@ public enum AgreementBlockTone
     Safeguards,
     Muted = Meta,
     Safeguard = Safeguards,
-    Pair = 5,
+    Pair = Outcome,
 }

@@ -5,7 +5,7 @@ public enum ClaimReadReportSource
 {
     Claims,
     Manual,
-    Captured = 2,
+    Captured = Claims,
     // A file handed in on the reports tab.
     Handed = Manual
 }

@@ -17,7 +17,7 @@ public enum AttendanceStep
     Pending,
     Late,
     AwaitingRecord,
-    BeforeWindow,
-    DocumentsFirst,
     AwaitingBrowser,
+    BeforeWindow = Early,
+    DocumentsFirst = CheckOutHeld,
 }

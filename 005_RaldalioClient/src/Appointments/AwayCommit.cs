@@ -8,8 +8,8 @@ public enum AwayCommit
     SaveOrCancel,
     Save,
     CheckAgain,
-    Checking,
-    ShowChecks,
-    Cancel,
-    Blocked,
+    Checking = Nothing,
+    ShowChecks = CheckAgain,
+    Cancel = SaveOrCancel,
+    Blocked = Fix,
 }

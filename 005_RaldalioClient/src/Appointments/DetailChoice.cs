@@ -12,11 +12,11 @@ public enum DetailChoice
     Sick,
     Cancelled,
     NoMileage,
-    ClientCancelled,
     ClockTime,
     PhoneCalled,
     ManualEntry,
     NoAttendance,
     EarlyFinish,
     Other,
+    ClientCancelled = Cancelled,
 }

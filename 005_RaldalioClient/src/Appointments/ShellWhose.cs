@@ -9,7 +9,7 @@ public enum ShellWhose
     Mine,
     Staff,
     Person,
-    Card,
     Org,
     Teams,
+    Card = Team,
 }

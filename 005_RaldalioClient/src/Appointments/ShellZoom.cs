@@ -6,7 +6,7 @@ public enum ShellZoom
     None,
     Grid,
     Rows,
-    Time,
-    Width,
-    Team,
+    Time = Grid,
+    Width = Rows,
+    Team = Rows,
 }

@@ -16,6 +16,6 @@ public enum ZoneKind
     Unavailable,
     TrainingOrMeeting,
     Sickness,
-    Holiday,
-    HolidayMondayised,
+    Holiday = BankHoliday,
+    HolidayMondayised = BankMonday,
 }

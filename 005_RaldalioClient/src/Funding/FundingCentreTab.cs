@@ -10,5 +10,5 @@ public enum FundingCentreTab
     Contractors,
     Payments,
     History,
-    FundingDocumentSetup,
+    FundingDocumentSetup = Payments,
 }

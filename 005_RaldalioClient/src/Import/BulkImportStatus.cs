@@ -13,5 +13,5 @@ public enum BulkImportStatus
     NoMatchingLine,
     Overlaps,
     NeedsReview,
-    NeedsNominating,
+    NeedsNominating = TwoPossiblePeople,
 }

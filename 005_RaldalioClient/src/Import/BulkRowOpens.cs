@@ -7,7 +7,7 @@ public enum BulkRowOpens
     Profile,
     MatchClient,
     Drawer,
-    Line,
-    NominateClient,
-    Person,
+    Line = Drawer,
+    NominateClient = MatchClient,
+    Person = Profile,
 }

@@ -6,6 +6,6 @@ public enum ClaimFitOutcome
     NotUsable,
     WrongClient,
     Fits,
-    NotAnInvoice,
-    OtherClient,
+    NotAnInvoice = NotUsable,
+    OtherClient = WrongClient,
 }

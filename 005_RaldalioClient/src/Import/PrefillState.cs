@@ -7,6 +7,6 @@ public enum PrefillState
     Unreadable,
     Read,
     Partial,
-    Filled,
     Attention,
+    Filled = Read,
 }

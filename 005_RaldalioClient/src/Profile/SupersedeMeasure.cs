@@ -6,8 +6,8 @@ public enum SupersedeMeasure
     None,
     WeeklyHours,
     AnnualAllocation,
-    AnnualAmount,
-    BankHours,
-    Hours,
-    Allocation,
+    AnnualAmount = AnnualAllocation,
+    BankHours = AnnualAllocation,
+    Hours = WeeklyHours,
+    Allocation = AnnualAllocation,
 }

@@ -8,6 +8,6 @@ public enum HeldDiscardOutcome
     Gone,
     Rewritten,
     Failed,
-    Done,
-    Busy,
+    Done = Gone,
+    Busy = BeingSent,
 }

@@ -6,5 +6,5 @@ public enum HeldItemFaultKind
     NotNow,
     NewerFormat,
     NeverOpens,
-    NotThisBuild,
+    NotThisBuild = NewerFormat,
 }

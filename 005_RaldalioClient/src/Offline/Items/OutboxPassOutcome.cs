@@ -6,7 +6,6 @@ public enum OutboxPassOutcome
     Nothing,
     ViewingAs,
     Barred,
-    DoneForThisRun,
     DailyCapReached,
     AlreadyRunning,
     Later,
@@ -20,4 +19,5 @@ public enum OutboxPassOutcome
     Unanswered,
     Starting,
     ServerDoesNotTakeNotes,
+    DoneForThisRun = Done,
 }

@@ -13,5 +13,5 @@ public enum OfflineEraseReason
     WrongPins,
     NoDeviceCheck,
     Uninstall,
-    OfflineClearedOnUninstall,
+    OfflineClearedOnUninstall = Uninstall,
 }

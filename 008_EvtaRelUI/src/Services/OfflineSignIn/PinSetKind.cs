@@ -4,7 +4,7 @@ namespace EvtaRel.UI.Services.OfflineSignIn;
 public enum PinSetKind
 {
     Set,
-    Made,
+    Made = Set,
     Mismatch,
     Refused,
     Failed,

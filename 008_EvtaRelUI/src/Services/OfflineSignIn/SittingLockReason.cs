@@ -5,6 +5,6 @@ public enum SittingLockReason
 {
     SignedOut,
     Suspend,
-    Suspending,
+    Suspending = Suspend,
     LidClosed,
 }
