@@ -322,7 +322,7 @@ public partial class VisitFoot : ComponentBase, IDisposable
         var c = Detail!.Card;
         return a.Act switch
         {
-            DetailFootAct.Edit => OnSlide.InvokeAsync(new ShiftSlide(c.Key)),
+            DetailFootAct.Edit or DetailFootAct.OpenShift => OnSlide.InvokeAsync(new ShiftSlide(c.Key)),
             DetailFootAct.EditVisit => OnSlide.InvokeAsync(new VisitSlide(c.Key, null, VisitStart.None, DetailWords.ClientSide(Detail!))),
             DetailFootAct.Cover => OnFindCover.InvokeAsync(c.Key!),
             DetailFootAct.Review when c.WorkerId is int w => OnReview.InvokeAsync(new RosterReviewRequest(w, c.Start.Date)),
