@@ -1259,6 +1259,169 @@ app.MapGet("/api/appointment-centre/trends", (HttpRequest r, DateTime? from, Dat
 // body, at the draft's version, and leaves no draft; a draft discarded leaves the published one. Each write answers
 // the design as saved.
 bool Holds(JsonNode a, string permission) => (bool?)a["isSuperAdmin"] == true || a["permissions"]!.AsArray().Any(p => (string?)p == permission);
+// Comms, Governance, Property, Residential and its pharmacies, and a person's availability: each read's rights are the
+// viewer's, from the account (an administrator, or the Permissions constant the client's own code names for the flag;
+// a house's access codes, which no key names, an administrator's), laid over what is kept at its path (else the lists
+// written below it, as the store reads them) in the type the client reads, so what the screens write still reads back.
+JsonNode? KeptAt(string path) => store.TryGetValue(path, out var kept) ? kept : new JsonObject(store
+    .Where(e => e.Key.StartsWith(path + "/", StringComparison.OrdinalIgnoreCase) && e.Key.IndexOf('/', path.Length + 1) < 0 && e.Value is JsonArray)
+    .Select(e => KeyValuePair.Create(e.Key[(path.Length + 1)..], e.Value?.DeepClone())));
+IResult Viewed(HttpRequest r, string type, Func<JsonNode, string, object> worked) => SessionOf(r) is not { } s ? Fail(401, "Signed out")
+    : Ok(Merge(Shape(type, KeptAt(r.Path.Value!.TrimEnd('/'))), ToNode(worked(s.Account, s.TenantId))));
+app.MapGet("/api/comms", (HttpRequest r) => Viewed(r, "CommsCentreDto", (a, _) => new
+{
+    Viewer = new Raldalio.Application.DTOs.Comms.CommsViewerDto
+    {
+        UserId = (int)a["userId"]!, Name = (string)a["name"]!, CanMerge = Holds(a, Permissions.Comms.MergeSend), CanWriteLetters = Holds(a, Permissions.Comms.LettersChange),
+        CanLetterhead = Holds(a, Permissions.Comms.LetterheadChange), CanBroadcastTeams = Holds(a, Permissions.Comms.BroadcastTeams),
+        CanBroadcastEveryone = Holds(a, Permissions.Comms.BroadcastEveryone), CanSeeSent = Holds(a, Permissions.Comms.SentView), CanShareGroups = Holds(a, Permissions.Comms.GroupsManage),
+    },
+}));
+app.MapGet("/api/governance", (HttpRequest r) => Viewed(r, "GovCentreDto", (a, _) => new
+{
+    Today = DateTime.Today, YearStart = Raldalio.Core.Governance.GovernanceRules.YearStart(DateTime.Today),
+    Viewer = new Raldalio.Application.DTOs.Governance.GovViewerDto
+    {
+        UserId = (int)a["userId"]!, CanView = Holds(a, Permissions.Governance.View), CanChange = Holds(a, Permissions.Governance.Change),
+        Board = Holds(a, Permissions.Governance.BoardView), CanBoardChange = Holds(a, Permissions.Governance.BoardChange), CanChangeContracts = Holds(a, Permissions.Governance.ContractsChange),
+    },
+}));
+// Property: an item added is kept in store at its office, in the list the centre reads (api/property/items), of the kind
+// asked for, made first (api/property/kinds) where the request names a new one; issuing moves the items asked out to the
+// person, or the office alone, on the day asked. The centre's offices are the organisation's (kept on Visitors), and its
+// people the organisation's staff held.
+app.MapGet("/api/property", (HttpRequest r) => Viewed(r, "PropertyCentreDto", (a, tenant) => new
+{
+    Viewer = new Raldalio.Application.DTOs.Property.PropertyViewerDto
+    {
+        UserId = (int)a["userId"]!, Name = (string)a["name"]!, CanView = Holds(a, Permissions.Property.View), CanChange = Holds(a, Permissions.Property.Change),
+        CanDelete = Holds(a, Permissions.Property.Delete), CanBook = Holds(a, Permissions.Property.PoolCars),
+    },
+    Offices = (store.TryGetValue("/api/visitors/offices", out var kept) && kept is JsonArray offices ? offices.OfType<JsonObject>() : [])
+        .Select(o => new Raldalio.Application.DTOs.Property.PropertyOfficeDto { Id = (int)o["id"]!, Name = (string?)o["name"] ?? "" }),
+    People = People().Where(p => InOrganisation(p, tenant) && !IsClient(p))
+        .Select(p => new Raldalio.Application.DTOs.Property.PropertyPersonDto { Id = IdOf(p), Name = NameOf(p), Position = (string?)RoleOf(p)?["roleName"] }),
+}));
+app.MapPost("/api/property/items", async (HttpRequest r) =>
+{
+    if (SessionOf(r) is null) return Fail(401, "Signed out");
+    var asked = JsonSerializer.Deserialize<Raldalio.Application.DTOs.Property.AddPropertyItemRequest>(await BodyOf(r) ?? new JsonObject(), json)!;
+    var kindId = asked.KindId ?? Interlocked.Increment(ref lastId);
+    if (asked.KindId is null)
+    {
+        var kinds = ListAt("/api/property/kinds");
+        lock (kinds) kinds.Add(ToNode(new Raldalio.Application.DTOs.Property.PropertyKindDto
+        {
+            Id = kindId, Name = (asked.NewKindName ?? "").Trim(),
+            Details = [.. asked.NewKindDetails.Select((d, n) => new Raldalio.Application.DTOs.Property.PropertyDetailDto
+                { Id = Interlocked.Increment(ref lastId), Name = d.Name, Type = d.Type, WarnDays = d.WarnDays, SortOrder = n })],
+        }));
+    }
+    var item = new Raldalio.Application.DTOs.Property.PropertyItemRowDto
+    {
+        Id = Interlocked.Increment(ref lastId), KindId = kindId, Ident = asked.Ident.Trim(), Model = asked.Model, OfficeId = asked.OfficeId, IsPool = asked.IsPool,
+        Status = Raldalio.Application.DTOs.Property.PropertyStatus.InStore, Details = asked.Values.Where(v => v.Value is not null).ToDictionary(v => v.Key, v => v.Value!),
+    };
+    var items = ListAt("/api/property/items");
+    lock (items) items.Add(ToNode(item));
+    return Ok(ToNode(Raldalio.Application.DTOs.Property.PropertyWriteResultDto.Done(item.Id)));
+});
+app.MapPost("/api/property/issue", async (HttpRequest r) =>
+{
+    if (SessionOf(r) is null) return Fail(401, "Signed out");
+    var asked = JsonSerializer.Deserialize<Raldalio.Application.DTOs.Property.IssuePropertyRequest>(await BodyOf(r) ?? new JsonObject(), json)!;
+    var items = ListAt("/api/property/items");
+    lock (items)
+        foreach (var item in items.OfType<JsonObject>().Where(i => asked.ItemIds.Contains((int)i["id"]!)))
+            (item["status"], item["holderUserId"], item["heldByOffice"], item["officeId"], item["since"]) =
+                (ToNode(Raldalio.Application.DTOs.Property.PropertyStatus.Issued), asked.OfficeOnly ? null : asked.UserId, asked.OfficeOnly, asked.OfficeId, asked.Date);
+    return Ok(ToNode(Raldalio.Application.DTOs.Property.PropertyWriteResultDto.Done()));
+});
+app.MapGet("/api/pharmacies", (HttpRequest r) => Viewed(r, "PharmaciesCentreDto", (a, _) => new
+{
+    Today = DateTime.Today, CanChange = Holds(a, Permissions.ResidentialPharmacies.Change), CanDecide = Holds(a, Permissions.ResidentialPharmacies.Decide),
+}));
+// A house's viewer: Add site and Close need Manage teams as well as changing houses (HouseFlows' words); safety is read,
+// logged (hazards raised) and decided; the property log is the property's own users' or safety's.
+Raldalio.Application.DTOs.ResidentialHouses.HouseViewerDto HouseViewerOf(JsonNode a) => new()
+{
+    CanCreateOrClose = Holds(a, Permissions.ResidentialHouses.Change) && Holds(a, Permissions.Teams.Manage), CanChangeHouse = Holds(a, Permissions.ResidentialHouses.Change),
+    CanDeleteRooms = Holds(a, Permissions.ResidentialHouses.RoomsDelete), CanSeeTenancy = Holds(a, Permissions.ResidentialHouses.TenancyView),
+    CanChangeTenancy = Holds(a, Permissions.ResidentialHouses.TenancyChange), CanChangeResidents = Holds(a, Permissions.ResidentialHouses.ResidentsChange),
+    CanRemovePlacements = Holds(a, Permissions.ResidentialHouses.ResidentsDelete), CanChangeAbsences = Holds(a, Permissions.ResidentialHouses.AbsencesChange),
+    CanDeleteAbsences = Holds(a, Permissions.ResidentialHouses.AbsencesDelete), CanChangeStaff = Holds(a, Permissions.ResidentialHouses.StaffChange),
+    CanWriteNotes = Holds(a, Permissions.ResidentialHouses.LogChange), CanSeeReceipts = Holds(a, Permissions.ResidentialHouses.ReceiptsView),
+    CanChangeSettings = Holds(a, Permissions.ResidentialHouses.SettingsChange), CanSeeFund = Holds(a, Permissions.ResidentialHouses.FundView),
+    CanSpend = Holds(a, Permissions.ResidentialHouses.FundChange), CanDecideFund = Holds(a, Permissions.ResidentialHouses.FundDecide),
+    CanSeeProperty = Holds(a, Permissions.ResidentialHouses.PropertyView), CanChangeProperty = Holds(a, Permissions.ResidentialHouses.PropertyChange),
+    CanSeeSafety = Holds(a, Permissions.ResidentialHouses.SafetyView), CanLogSafety = Holds(a, Permissions.ResidentialHouses.SafetyChange),
+    CanChangeSafety = Holds(a, Permissions.ResidentialHouses.SafetyDecide),
+    CanLogProperty = Holds(a, Permissions.ResidentialHouses.PropertyChange) || Holds(a, Permissions.ResidentialHouses.SafetyChange),
+    CanSeeCodes = (bool?)a["isSuperAdmin"] == true, CanChangeCodes = (bool?)a["isSuperAdmin"] == true, CanSeeMedications = Holds(a, Permissions.Medications.View),
+    CanSeePharmacies = Holds(a, Permissions.ResidentialPharmacies.View), CanSetStaffing = Holds(a, Permissions.ResidentialHouses.StaffingChange),
+};
+// The houses added are kept as a list at api/residential/houses, each as the house page reads it (shapes.txt), open until
+// a status is saved for it: the centre reads a row for each, and a house opened reads as kept, with the viewer laid over it;
+// a viewer whose position does not see houses reaches none.
+JsonNode? HouseOf(JsonNode house) => Merge(Shape("HouseDto", house),
+    (int?)house["status"] is null or 0 ? new JsonObject { ["status"] = (int)Raldalio.Core.Houses.HouseStatus.Active } : null);
+app.MapGet("/api/residential/houses", (HttpRequest r) => SessionOf(r) is not { } s ? Fail(401, "Signed out")
+    : Ok(ToNode(new Raldalio.Application.DTOs.ResidentialHouses.HousesCentreDto
+    {
+        Today = DateTime.Today, Now = DateTime.Now, Viewer = HouseViewerOf(s.Account),
+        Houses = [.. (Holds(s.Account, Permissions.ResidentialHouses.View) && store.TryGetValue("/api/residential/houses", out var kept) && kept is JsonArray houses
+            ? houses.OfType<JsonObject>() : []).Select(h =>
+        {
+            var row = Shape("HouseRowDto", HouseOf(h))!.Deserialize<Raldalio.Application.DTOs.ResidentialHouses.HouseRowDto>(json)!;
+            (row.Suburb, row.AddressLine) = ((string?)h["address"]?["suburb"], (string?)h["address"]?["line1"]);
+            return row;
+        })],
+    })));
+app.MapGet("/api/residential/houses/{id:int}", (HttpRequest r) => SessionOf(r) is not { } s ? Fail(401, "Signed out")
+    : Holds(s.Account, Permissions.ResidentialHouses.View) && Held(r.Path.Value!) is { } house ? Ok(Merge(HouseOf(house), ToNode(new { Today = DateTime.Today, Now = DateTime.Now, Viewer = HouseViewerOf(s.Account) })))
+    : Fail(404, "That house was not found."));
+// Who may lead a new house (its form cannot be sent without one): the organisation's staff held whose name holds the words.
+app.MapGet("/api/residential/candidates/leaders", (HttpRequest r, string? q) => SessionOf(r) is not { } s ? Fail(401, "Signed out")
+    : Ok(ToNode(People().Where(p => InOrganisation(p, s.TenantId) && !IsClient(p) && NameOf(p).Contains((q ?? "").Trim(), StringComparison.OrdinalIgnoreCase))
+        .Select(p => new Raldalio.Application.DTOs.ResidentialHouses.HousePersonDto { Id = IdOf(p), Name = NameOf(p), Position = (string?)RoleOf(p)?["roleName"], Email = (string?)p["email"] }).ToList())));
+// A person's availability: who they are, whether the viewer changes it (the roster's change right) or only asks for it, and
+// the weekly blocks added for them, in BlockRules' words. A weekly block saved is kept, a series of its own (one saved
+// again with its series replaces it), in a list at its path.
+app.MapPost("/api/appointment-centre/blocks/weekly", async (HttpRequest r) =>
+{
+    if (SessionOf(r) is null) return Fail(401, "Signed out");
+    var block = await BodyOf(r) as JsonObject ?? new JsonObject();
+    var series = (int?)block["seriesId"] ?? Interlocked.Increment(ref lastId);
+    block["seriesId"] = series;
+    var blocks = ListAt(r.Path.Value!);
+    lock (blocks)
+    {
+        foreach (var same in blocks.Where(b => (int?)b?["seriesId"] == series).ToList()) blocks.Remove(same);
+        blocks.Add(block);
+    }
+    return Ok(ToNode(new ApptBlockResultDto { SeriesId = series }));
+});
+app.MapGet("/api/appointment-centre/availability", (HttpRequest r, int personId) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    if (PersonOf(personId) is not { } p) return Fail(404, "That person was not found.");
+    var change = Holds(s.Account, Permissions.AppointmentCentre.RosterChange);
+    return Ok(Merge(Shape("ApptAvailabilityDto", KeptAt(r.Path.Value!)), ToNode(new
+    {
+        PersonId = personId, IsClient = IsClient(p), Position = IsClient(p) ? null : (string?)RoleOf(p)?["roleName"], Name = NameOf(p),
+        CanChange = change, CanAsk = !change && Holds(s.Account, Permissions.AppointmentCentre.AvailabilityAsk),
+        Weekly = (store.TryGetValue("/api/appointment-centre/blocks/weekly", out var kept) && kept is JsonArray blocks ? blocks.OfType<JsonObject>() : [])
+            .Select(b => b.Deserialize<ApptWeeklyBlockRequest>(json)!).Where(b => b.PersonId == personId).Select(b =>
+            {
+                var every = BlockRules.Every(b.WeekDays, b.Interval ?? 1);
+                return new ApptWeeklyBlockDto
+                {
+                    SeriesId = b.SeriesId ?? 0, Label = char.ToUpperInvariant(every[0]) + every[1..], ReasonId = b.ReasonId, WeekDays = b.WeekDays,
+                    StartTime = b.StartTime, EndTime = b.EndTime, From = b.From, Until = b.Until, Interval = b.Interval, Note = b.Note,
+                };
+            }),
+    })));
+});
 app.MapGet("/api/forms/viewer", (HttpRequest r) => SessionOf(r) is not { } s ? Fail(401, "Signed out")
     : Ok(ToNode(new Raldalio.Application.DTOs.Forms.FormsViewerDto
     {
