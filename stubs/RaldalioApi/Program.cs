@@ -8,7 +8,9 @@
 // view as, modules, a leave reading and the leave balances, a message preview, a To do list line cleared, the roster and
 // its bookings, a shift's acts, sick leave recorded, cover, a supervision, the people list and records, the positions and
 // permission editor, the search, the surveys sent, a complaint form sent, the holiday calendar, the timesheets, hours,
-// trends, pay run, pay comparison and DSS periods, the fault screens) are worked out from what is held.
+// trends, pay run, pay comparison and DSS periods, the fault screens, the content search, the viewers of Comms,
+// Governance, Property, Residential, availability, a client's logins, training, notes, leave cover and a meeting's
+// people, and what those screens add) are worked out from what is held.
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
 using System.Text.Json;
