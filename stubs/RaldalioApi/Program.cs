@@ -642,6 +642,7 @@ app.MapGet("/api/appointment-centre/holidays", (HttpRequest r, DateTime? date) =
 // those on the shifts, a page of them (skip, take) with the rows they work (the open ones on the first); no pay runs,
 // day figures or leave are held.
 var booked = new ConcurrentDictionary<string, ApptBookRequest>();
+var outcomes = new ConcurrentDictionary<(string Key, int? ClientId), ApptSetOutcomeRequest>(); // a booking's outcomes recorded (below): the shift's, a client's
 IEnumerable<ApptReviewRowDto> RowsIn(DateTime from, DateTime to, bool canChange, Func<ApptBookRequest, bool> whose) => booked
     .Where(k => k.Value.Start < to.Date.AddDays(1) && k.Value.End > from.Date && whose(k.Value)).OrderBy(k => k.Value.Start)
     .Select(k => new ApptReviewRowDto { Type = "shift", Shift = DetailOf(k.Key, k.Value, canChange) });
@@ -969,16 +970,18 @@ ApptShiftCardDto CardOf(string key, ApptBookRequest b, bool canChange)
 {
     var lead = b.Staff.FirstOrDefault();
     var worker = lead?.WorkerId is int w ? PersonOf(w) : null;
+    var kept = outcomes.GetValueOrDefault((key, null));
     return new ApptShiftCardDto
     {
         Key = key, ShiftId = int.Parse(key[1..]), WorkerId = lead?.WorkerId, WorkerName = worker is null ? null : NameOf(worker), KindId = b.KindId,
         Start = b.Start, End = b.End, ShiftStart = b.Start, ShiftEnd = b.End, State = ShiftState.Planned, Role = lead?.Role, PlaceId = b.PlaceId,
+        Outcome = kept?.Outcome, CancelledBy = kept?.CancelledBy, CancelledWhy = OutcomeRules.IsCancellation(kept?.Outcome) ? kept.Reason ?? OutcomeRules.Name(kept.Outcome) : null,
         PlaceAddress = b.PlaceAddress, Notes = b.Notes, InternalNotes = b.InternalNotes, Version = b.Version, ByPhone = b.ByPhone ?? false,
         CanEditTimes = canChange, CanManage = canChange, OpenReason = lead?.WorkerId is null ? OpenReason.NewVisit : null,
         Clients = [.. b.Clients.Select(c => new ApptVisitLineDto
         {
             ClientId = c.ClientId, ClientName = PersonOf(c.ClientId) is { } p ? NameOf(p) : "", ServiceLineId = c.ServiceLineId,
-            Start = c.Start ?? b.Start, End = c.End ?? b.End,
+            Start = c.Start ?? b.Start, End = c.End ?? b.End, Outcome = outcomes.GetValueOrDefault((key, c.ClientId))?.Outcome,
         })],
     };
 }
@@ -1043,8 +1046,8 @@ app.MapPost("/api/appointment-centre/book", async (HttpRequest r) =>
     booked[b.Key] = b;
     return Ok(ToNode(new ApptBookResultDto { Keys = [b.Key], Shift = DetailOf(b.Key, b, ViewerOf(s.Account).CanChange) }));
 });
-// A shift opened: its card, from the booking kept under its key.
-ApptShiftDetailDto DetailOf(string key, ApptBookRequest b, bool canChange) => new() { Card = CardOf(key, b, canChange), CanChange = canChange };
+// A shift opened: its card, from the booking kept under its key, and its acts (as the card's menu gets them).
+ApptShiftDetailDto DetailOf(string key, ApptBookRequest b, bool canChange) => new() { Card = CardOf(key, b, canChange), CanChange = canChange, Actions = ActsOf(key, b, canChange) };
 app.MapGet("/api/appointment-centre/shift", (HttpRequest r, string key) =>
     SessionOf(r) is not { } s ? Fail(401, "Signed out")
     : booked.TryGetValue(key, out var b) ? Ok(ToNode(DetailOf(key, b, ViewerOf(s.Account).CanChange))) : Fail(404, "That shift was not found."));
@@ -1058,13 +1061,15 @@ app.MapGet("/api/appointment-centre/book/draft", (HttpRequest r, string key, boo
     return Ok(ToNode(new ApptBookDraftDto { Booking = draft, MayRepeat = true }));
 });
 // A booked shift's acts, at the booking's version: those a planned shift offers a viewer who can change the roster
-// (Off sick where a worker is on it), none for one who cannot; the menu asks for one key, the roster for many.
+// (Off sick where a worker is on it; Cancel until the shift's outcome is recorded, and Restore, ClearOutcome, once it or
+// a client's is), none for one who cannot; the menu asks for one key, the roster for many.
 ApptActsDto ActsOf(string key, ApptBookRequest b, bool canChange)
 {
     ApptActDto? Act(bool offered) => offered ? new() : null;
     return new ApptActsDto
     {
-        Key = key, Version = b.Version, Edit = Act(canChange), Copy = Act(canChange), ChangeWorker = Act(canChange), Cancel = Act(canChange),
+        Key = key, Version = b.Version, Edit = Act(canChange), Copy = Act(canChange), ChangeWorker = Act(canChange), Cancel = Act(canChange && !outcomes.ContainsKey((key, null))),
+        ClearOutcome = Act(canChange && outcomes.Keys.Any(k => k.Key == key)),
         ChangePlace = Act(canChange), Extend = Act(canChange), Group = Act(canChange), OffSick = Act(canChange && b.Staff.FirstOrDefault()?.WorkerId is not null),
     };
 }
@@ -1100,6 +1105,55 @@ async Task<IResult> OffSick(HttpRequest r, bool record)
 }
 app.MapPost("/api/appointment-centre/off-sick/preview", (HttpRequest r) => OffSick(r, false));
 app.MapPost("/api/appointment-centre/off-sick", (HttpRequest r) => OffSick(r, true));
+// A shift's outcome (a client or the organisation cancelled): the preview reads the booking against the outcome asked,
+// the notice from its start on the default cancellation terms (CancellationTerms, OutcomeRules.Suggested), and what the
+// outcome pays its worker and claims for its clients (the one asked for, else all) in OutcomeRules' words; recorded, it
+// is kept on the booking (the shift's, or the client's asked for), which its card reads, at a new version; cleared, it
+// comes off. A version other than the booking's is refused as a change made meanwhile.
+async Task<IResult> Outcome(HttpRequest r, bool preview, bool record)
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    var asked = JsonSerializer.Deserialize<ApptSetOutcomeRequest>(await BodyOf(r) ?? new JsonObject(), json)!;
+    if (!booked.TryGetValue(asked.Key, out var b)) return Fail(404, "That shift was not found.");
+    var stale = asked.Version != b.Version ? Raldalio.Client.Appointments.DetailWrites.StaleLead + "." : null;
+    if (preview)
+    {
+        var (minutes, worker) = ((int)(b.End - b.Start).TotalMinutes, b.Staff.FirstOrDefault()?.WorkerId is int w && PersonOf(w) is { } p ? NameOf(p) : null);
+        var lines = b.Clients.Select(c => new ApptOutcomeLineDto
+        {
+            ClientId = c.ClientId, Name = PersonOf(c.ClientId) is { } cp ? NameOf(cp) : "", Start = c.Start ?? b.Start, End = c.End ?? b.End,
+            Outcome = asked.ClientId is null || asked.ClientId == c.ClientId ? asked.Outcome : outcomes.GetValueOrDefault((asked.Key, c.ClientId))?.Outcome,
+        }).ToList();
+        var charged = lines.Where(l => asked.ClientId is null || l.ClientId == asked.ClientId).Select(l => l.Name).ToList();
+        return Ok(ToNode(new ApptOutcomePreviewDto
+        {
+            Problem = stale, Suggested = OutcomeRules.Suggested(b.Start, asked.ToldAt ?? DateTime.Now, CancellationTerms.Defaults),
+            NoticeHours = CancellationTerms.Defaults.NoticeHours, NoticeBy = NoticeRules.By(b.Start, CancellationTerms.Defaults), Start = b.Start, End = b.End,
+            Pay = OutcomeRules.PayWords(worker, ShiftRules.OutcomePays(asked.Outcome), minutes), Clients = lines,
+            Charge = charged.Count > 0 ? OutcomeRules.ChargeWords(OutcomeRules.List(charged), OutcomeRules.Charges(asked.Outcome, asked.CancelledBy), minutes) : null,
+        }));
+    }
+    if (stale is not null) return Ok(ToNode(new ApptWriteResultDto { Problem = stale }));
+    if (record) outcomes[(asked.Key, asked.ClientId)] = asked;
+    else outcomes.TryRemove((asked.Key, asked.ClientId), out _);
+    b.Version++;
+    return Ok(ToNode(new ApptWriteResultDto { Shift = DetailOf(asked.Key, b, ViewerOf(s.Account).CanChange) }));
+}
+app.MapPost("/api/appointment-centre/outcome/preview", (HttpRequest r) => Outcome(r, true, false));
+app.MapPost("/api/appointment-centre/outcome", (HttpRequest r) => Outcome(r, false, true));
+app.MapPost("/api/appointment-centre/outcome/clear", (HttpRequest r) => Outcome(r, false, false));
+// A staff member who cannot come (the cancel form's third choice): the shift's worker comes off it (its seat's WorkerId
+// null, as Off sick leaves it), and the shift stays booked, open for cover, at a new version.
+app.MapPost("/api/appointment-centre/book/cannot-come", async (HttpRequest r) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    var asked = JsonSerializer.Deserialize<ApptCannotComeRequest>(await BodyOf(r) ?? new JsonObject(), json)!;
+    if (!booked.TryGetValue(asked.Key, out var b)) return Fail(404, "That shift was not found.");
+    if (asked.Version != b.Version) return Ok(ToNode(new ApptBookResultDto { Problem = Raldalio.Client.Appointments.DetailWrites.StaleLead + "." }));
+    if (b.Staff.FirstOrDefault() is { } lead) lead.WorkerId = null;
+    b.Version++;
+    return Ok(ToNode(new ApptBookResultDto { Keys = [asked.Key], Shift = DetailOf(asked.Key, b, ViewerOf(s.Account).CanChange) }));
+});
 // Who can be booked, and where: the organisation's staff and clients held, and its offices (kept on Visitors).
 app.MapGet("/api/appointment-centre/book/choices", (HttpRequest r) =>
 {
