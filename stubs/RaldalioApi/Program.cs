@@ -6,7 +6,7 @@
 // nothing was written yet. A write is answered with what its caller reads (writes.txt): the new id, true,
 // the list, or the record kept in the answer's type; the few answers the service works out (one client,
 // view as, modules, a leave reading and the leave balances, a message preview, a To do list line cleared, the roster and
-// its bookings, a shift's acts, sick leave recorded, cover, a supervision, the people list and records, the positions and
+// its bookings, a shift's acts and outcome, sick leave recorded, cover, a supervision, the people list and records, the positions and
 // permission editor, the search, the surveys sent, a complaint form sent, the holiday calendar, the timesheets, hours,
 // trends, pay run, pay comparison and DSS periods, the fault screens, the content search, the viewers of Comms,
 // Governance, Property, Residential, availability, a client's logins, training, notes, leave cover and a meeting's
