@@ -558,7 +558,7 @@ app.MapGet("/api/payroll/balances", (HttpRequest r) => SessionOf(r) is not { } s
     : Ok(new JsonObject
     {
         ["today"] = DateTime.Today,
-        ["staff"] = new JsonArray([.. People().Where(p => InOrganisation(p, s.TenantId) && !IsClient(p)).Select(p => (JsonNode)LeaveOf(IdOf(p)).Person)]),
+        ["staff"] = new JsonArray([.. StaffOf(s.TenantId).Select(p => (JsonNode)LeaveOf(IdOf(p)).Person)]),
     }));
 // Address lookup, a plain stand-in for the geocoder the service asks (a register of the country's addresses, which
 // cannot be held here): what is typed is the one match, with no coordinates, and its details are its parts as written
@@ -799,6 +799,9 @@ bool IsClient(JsonObject p) => p["userType"] is JsonValue t && t.TryGetValue<str
 // A person's kind as it was saved; else a service client, or a client where the account's "clientKind" says so, or staff.
 UserType KindOf(JsonObject p) => p["userType"] is JsonValue v && v.TryGetValue<int>(out var saved) && saved > 0 ? (UserType)saved
     : !IsClient(p) ? UserType.Staff : (string?)p["clientKind"] == "Client" ? UserType.Client : UserType.ServiceClient;
+// The organisation's staff held, and the offices kept on Visitors.
+IEnumerable<JsonObject> StaffOf(string tenantId) => People().Where(p => InOrganisation(p, tenantId) && !IsClient(p));
+IEnumerable<JsonObject> OfficesHeld() => (store.GetValueOrDefault("/api/visitors/offices") as JsonArray ?? []).OfType<JsonObject>();
 bool InOrganisation(JsonObject p, string tenantId) =>
     p["organisations"] is not JsonArray orgs || orgs.Any(o => string.Equals((string?)o, tenantId, StringComparison.OrdinalIgnoreCase));
 
@@ -1205,8 +1208,7 @@ app.MapGet("/api/appointment-centre/book/choices", (HttpRequest r) =>
                 Placement = ApptPlacement.Walk,
                 CanSupervise = (bool?)p["isSuperAdmin"] == true || RoleOf(p)?["permissionKeys"] is JsonArray keys && keys.Any(k => (string?)k == Permissions.AppointmentCentre.SupervisionRun) })],
         Clients = [.. held.Where(IsClient).Select(p => new ApptClientChoiceDto { Id = IdOf(p), Name = NameOf(p) })],
-        Offices = [.. (store.TryGetValue("/api/visitors/offices", out var kept) && kept is JsonArray offices ? offices.OfType<JsonObject>() : [])
-            .Select(o => new ApptPlaceChoiceDto { Id = (int)o["id"]!, Name = (string?)o["name"] ?? "", Address = (string?)o["address"], Kind = ApptPlaceKind.Office })],
+        Offices = [.. OfficesHeld().Select(o => new ApptPlaceChoiceDto { Id = (int)o["id"]!, Name = (string?)o["name"] ?? "", Address = (string?)o["address"], Kind = ApptPlaceKind.Office })],
     }));
 });
 
@@ -1261,8 +1263,7 @@ ApptSupervisionAnswerDto SupervisionOf(string key, JsonNode account, int staff =
             Key = key, StaffCardKey = key, ManagerCardKey = key, Version = b.Version, Group = b.Staff.Count > 2,
             IsStaff = isStaff, IsManager = isManager, IsLead = isLead, IsViewer = !isStaff && !isManager && ViewerOf(account).IsLeader,
             Start = f.Start, BookedEnd = f.BookedEnd, End = SupervisionRules.End(f), ByPhone = b.ByPhone ?? false, ByPhoneNotOffered = notOffered,
-            PlaceName = (store.TryGetValue("/api/visitors/offices", out var o) && o is JsonArray offices ? offices : [])
-                .FirstOrDefault(x => (int?)x?["id"] == b.PlaceId)?["name"]?.ToString() ?? b.PlaceAddress,
+            PlaceName = OfficesHeld().FirstOrDefault(x => (int?)x["id"] == b.PlaceId)?["name"]?.ToString() ?? b.PlaceAddress,
             Stage = stage, ArrivedAt = f.ArrivedAt, StartedAt = f.StartedAt, StartedByName = held.StartedBy, FinishedAt = f.FinishedAt, FinishedByName = held.FinishedBy,
             ClosesAt = SupervisionRules.ClosesAt(f, set), TapOpensAt = SupervisionRules.TapOpensAt(f, set), NotesUntil = SupervisionRules.NotesUntil(f, set),
             NotesUntilRule = set.SupervisionNotesUntil, CloseMinutes = set.SupervisionCloseMinutes, ExtendedMinutes = f.ExtendedMinutes,
@@ -1314,7 +1315,9 @@ foreach (var (act, refused) in new[] { ("here", "I'm here was not sent"), ("star
     ApptPeopleHoursSpan.FortnightFromDate => (date, date.AddDays(13)),
     _ => HoursRules.ClaimPeriod([], date),
 };
-T KeptAs<T>(HttpRequest r) => Shape(typeof(T).Name, store.GetValueOrDefault(r.Path.Value!))!.Deserialize<T>(json)!;
+// What is kept at a path (or at the request's), read in its type.
+T HeldAs<T>(string path) => Shape(typeof(T).Name, store.GetValueOrDefault(path))!.Deserialize<T>(json)!;
+T KeptAs<T>(HttpRequest r) => HeldAs<T>(r.Path.Value!);
 app.MapGet("/api/appointment-centre/hours/people", (HttpRequest r, ApptPeopleHoursSpan? span, DateTime? date, DateTime? to) =>
 {
     if (SessionOf(r) is null) return Fail(401, "Signed out");
@@ -1355,9 +1358,7 @@ bool Holds(JsonNode a, string permission) => (bool?)a["isSuperAdmin"] == true ||
 // viewer's, from the account (an administrator, or the Permissions constant the client's own code names for the flag;
 // a house's access codes, which no key names, an administrator's), laid over what is kept at its path (else the lists
 // written below it, as the store reads them) in the type the client reads, so what the screens write still reads back.
-JsonNode? KeptAt(string path) => store.TryGetValue(path, out var kept) ? kept : new JsonObject(store
-    .Where(e => e.Key.StartsWith(path + "/", StringComparison.OrdinalIgnoreCase) && e.Key.IndexOf('/', path.Length + 1) < 0 && e.Value is JsonArray)
-    .Select(e => KeyValuePair.Create(e.Key[(path.Length + 1)..], e.Value?.DeepClone())));
+JsonNode? KeptAt(string path) => store.TryGetValue(path, out var kept) ? kept : new JsonObject(ListsBelow(path));
 IResult Viewed(HttpRequest r, string type, Func<JsonNode, string, object> worked) => SessionOf(r) is not { } s ? Fail(401, "Signed out")
     : Ok(Merge(Shape(type, KeptAt(r.Path.Value!.TrimEnd('/'))), ToNode(worked(s.Account, s.TenantId))));
 app.MapGet("/api/comms", (HttpRequest r) => Viewed(r, "CommsCentreDto", (a, _) => new
@@ -1389,9 +1390,8 @@ app.MapGet("/api/property", (HttpRequest r) => Viewed(r, "PropertyCentreDto", (a
         UserId = (int)a["userId"]!, Name = (string)a["name"]!, CanView = Holds(a, Permissions.Property.View), CanChange = Holds(a, Permissions.Property.Change),
         CanDelete = Holds(a, Permissions.Property.Delete), CanBook = Holds(a, Permissions.Property.PoolCars),
     },
-    Offices = (store.TryGetValue("/api/visitors/offices", out var kept) && kept is JsonArray offices ? offices.OfType<JsonObject>() : [])
-        .Select(o => new Raldalio.Application.DTOs.Property.PropertyOfficeDto { Id = (int)o["id"]!, Name = (string?)o["name"] ?? "" }),
-    People = People().Where(p => InOrganisation(p, tenant) && !IsClient(p))
+    Offices = OfficesHeld().Select(o => new Raldalio.Application.DTOs.Property.PropertyOfficeDto { Id = (int)o["id"]!, Name = (string?)o["name"] ?? "" }),
+    People = StaffOf(tenant)
         .Select(p => new Raldalio.Application.DTOs.Property.PropertyPersonDto { Id = IdOf(p), Name = NameOf(p), Position = (string?)RoleOf(p)?["roleName"] }),
 }));
 app.MapPost("/api/property/items", async (HttpRequest r) =>
@@ -1474,7 +1474,7 @@ app.MapGet("/api/residential/houses/{id:int}", (HttpRequest r) => SessionOf(r) i
     : Fail(404, "That house was not found."));
 // Who may lead a new house (its form cannot be sent without one): the organisation's staff held whose name holds the words.
 app.MapGet("/api/residential/candidates/leaders", (HttpRequest r, string? q) => SessionOf(r) is not { } s ? Fail(401, "Signed out")
-    : Ok(ToNode(People().Where(p => InOrganisation(p, s.TenantId) && !IsClient(p) && NameOf(p).Contains((q ?? "").Trim(), StringComparison.OrdinalIgnoreCase))
+    : Ok(ToNode(StaffOf(s.TenantId).Where(p => NameOf(p).Contains((q ?? "").Trim(), StringComparison.OrdinalIgnoreCase))
         .Select(p => new Raldalio.Application.DTOs.ResidentialHouses.HousePersonDto { Id = IdOf(p), Name = NameOf(p), Position = (string?)RoleOf(p)?["roleName"], Email = (string?)p["email"] }).ToList())));
 // A person's availability: who they are, whether the viewer changes it (the roster's change right) or only asks for it, and
 // the weekly blocks added for them, in BlockRules' words. A weekly block saved is kept, a series of its own (one saved
@@ -1687,7 +1687,6 @@ List<PreviewMessageDto> ComplaintMessages(ComplaintInviteRequest asked, (JsonNod
 async Task<ComplaintInviteRequest> ComplaintAsked(HttpRequest r) => JsonSerializer.Deserialize<ComplaintInviteRequest>(await BodyOf(r) ?? new JsonObject(), json)!;
 // The reads below give the viewer's rights from the account (Holds: an administrator, or the permission the client's own
 // code names for the flag), laid over what is kept at their path (HeldAs: in its type), with the names of the people held.
-T HeldAs<T>(string path) => Shape(typeof(T).Name, store.GetValueOrDefault(path))!.Deserialize<T>(json)!;
 // A client's logins: the main login and those under it, kept at the path, for the client held; the contractors offered are
 // the organisation's people held as contractors, and every tick is offered. Each right is the account's right to change
 // client logins (CLIENTS_LOGINS_CHANGE, as the Logins tab opens). A family member's or a contractor's login given joins
@@ -1781,8 +1780,8 @@ app.MapPost("/api/training/records", async (HttpRequest r) =>
 
 // A person's notes: what is kept at the path, with whether the viewer may add one (a client's by CLIENTS_NOTES_CHANGE, a staff
 // member's by STAFF_NOTES_EDIT) and may change each (NoteTierRules: its author, or an administrator). A note added is the
-// viewer's, dated now, in the category and tier it names of those kept there (none named: the first tier), first in the list.
-// The notes kept at the path, with the organisation's note categories (its own records, in the accounts file) where none are kept.
+// viewer's, dated now, in the category and tier it names of those kept there (none named: the first tier), first in the list;
+// the categories are the organisation's own (its records, in the accounts file) where none are kept at the path.
 Raldalio.Application.DTOs.Notes.PersonNotesDto NotesHeld(HttpRequest r, string tenantId)
 {
     var notes = KeptAs<Raldalio.Application.DTOs.Notes.PersonNotesDto>(r);
@@ -1836,7 +1835,7 @@ app.MapGet("/api/leave-cover/ask/options", (HttpRequest r, int? managerUserId) =
 {
     if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
     var manager = managerUserId ?? (int)s.Account["userId"]!;
-    var staff = People().Where(p => InOrganisation(p, s.TenantId) && !IsClient(p)).OrderBy(NameOf).ToList();
+    var staff = StaffOf(s.TenantId).OrderBy(NameOf).ToList();
     Raldalio.Application.DTOs.Teams.LeaveCoverPersonDto Person(JsonObject p, int rank) => new() { UserId = IdOf(p), Name = NameOf(p), Role = (string?)RoleOf(p)?["roleName"]!, Rank = rank };
     return Ok(ToNode(new Raldalio.Application.DTOs.Teams.LeaveCoverAskOptionsDto
     {
@@ -2042,10 +2041,9 @@ app.Map("/api/{**rest}", async (HttpRequest r) =>
                 return Answer(new JsonObject(store.Where(e => e.Key.StartsWith(path + "/", StringComparison.OrdinalIgnoreCase))
                     .Select(e => KeyValuePair.Create(Uri.UnescapeDataString(e.Key[(path.Length + 1)..]), e.Value?.DeepClone()))));
             // A record whose lists were written on the paths below it (clients/5/taxis/accounts) reads them as its fields.
-            var below = store.Where(e => e.Key.StartsWith(path + "/", StringComparison.OrdinalIgnoreCase)
-                && e.Key.IndexOf('/', path.Length + 1) < 0 && e.Value is JsonArray).ToList();
+            var below = ListsBelow(path).ToList();
             if (below.Count > 0 && bareEmpty is null && !LooksLikeList(path))
-                return Answer(new JsonObject(below.Select(e => KeyValuePair.Create(e.Key[(path.Length + 1)..], e.Value?.DeepClone()))));
+                return Answer(new JsonObject(below));
             if (bareEmpty == "") return Results.NoContent();
             return Answer(bareEmpty is not null ? JsonNode.Parse(bareEmpty) : LooksLikeList(path) ? new JsonArray() : new JsonObject());
         case "DELETE":
@@ -2142,6 +2140,10 @@ app.Run();
 }
 // Whether shapes.txt lists a route as a list (true) or an object (false); null where it does not list it.
 bool? ShapeOf(string path) => ShapeLineOf(path)?.List;
+// The lists written on the paths one step below a path, by their last segment.
+IEnumerable<KeyValuePair<string, JsonNode?>> ListsBelow(string path) => store
+    .Where(e => e.Key.StartsWith(path + "/", StringComparison.OrdinalIgnoreCase) && e.Key.IndexOf('/', path.Length + 1) < 0 && e.Value is JsonArray)
+    .Select(e => KeyValuePair.Create(e.Key[(path.Length + 1)..], e.Value?.DeepClone()));
 // The record type shapes.txt names for what a route reads (a list's items' type); null where it names none.
 string? ReadTypeOf(string path) => ShapeLineOf(path)?.Type;
 
