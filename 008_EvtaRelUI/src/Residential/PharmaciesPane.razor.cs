@@ -846,7 +846,7 @@ public class PharmaciesPane : ComponentBase, IDisposable
                 builder.AddComponentParameter(92, "InitialSort", new GridSort("name", false));
                 // Grouping by pharmacy starts only when there is more than one pharmacy. People
                 // and clients use the same rule.
-                builder.AddComponentParameter(93, "InitialGroup", c.Pharmacies.Count > 1 ? "pharmacy" : null);
+                builder.AddComponentParameter(93, "InitialGroup", c.Pharmacies.Count > 1 ? "pharmacy" : "");
                 builder.AddComponentParameter(94, "PopOut", false);
                 builder.AddComponentParameter(95, "RowActions", new Func<PharmacyPersonDto, IReadOnlyList<GridMenuItem>>(PersonActs));
                 builder.AddComponentParameter(96, "RowMenu", new Func<PharmacyPersonDto, IReadOnlyList<GridMenuItem>>(PersonActs));
@@ -868,7 +868,7 @@ public class PharmaciesPane : ComponentBase, IDisposable
                 // other.
                 builder.AddComponentParameter(105, "RowKey", new Func<PharmacyClientDto, object>(r => $"{(r.IsScope ? 's' : 'l')}{r.AssignmentId}"));
                 builder.AddComponentParameter(106, "InitialSort", new GridSort("client", false));
-                builder.AddComponentParameter(107, "InitialGroup", c.Pharmacies.Count > 1 ? "pharmacy" : null);
+                builder.AddComponentParameter(107, "InitialGroup", c.Pharmacies.Count > 1 ? "pharmacy" : "");
                 builder.AddComponentParameter(108, "PopOut", false);
                 builder.AddComponentParameter(109, "RowActions", new Func<PharmacyClientDto, IReadOnlyList<GridMenuItem>>(ClientActs));
                 builder.AddComponentParameter(110, "RowMenu", new Func<PharmacyClientDto, IReadOnlyList<GridMenuItem>>(ClientActs));

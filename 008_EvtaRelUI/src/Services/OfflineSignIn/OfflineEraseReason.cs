@@ -7,11 +7,11 @@ public enum OfflineEraseReason
     Removed,
     Withdrawn,
     Barred,
-    Terminated,
     Expired,
-    LostOrStolen,
     WrongPins,
     NoDeviceCheck,
     Uninstall,
     OfflineClearedOnUninstall = Uninstall,
+    Terminated = Withdrawn,
+    LostOrStolen = Barred,
 }

@@ -15,5 +15,5 @@ public enum PinRefusal
     HolderBirthDate,
     HolderPhoneNumber,
     HolderStaffNumber,
-    IsUnsafe,
+    IsUnsafe = NotDigits,
 }
