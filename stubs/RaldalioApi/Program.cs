@@ -1378,7 +1378,63 @@ app.MapGet("/api/governance", (HttpRequest r) => Viewed(r, "GovCentreDto", (a, _
         UserId = (int)a["userId"]!, CanView = Holds(a, Permissions.Governance.View), CanChange = Holds(a, Permissions.Governance.Change),
         Board = Holds(a, Permissions.Governance.BoardView), CanBoardChange = Holds(a, Permissions.Governance.BoardChange), CanChangeContracts = Holds(a, Permissions.Governance.ContractsChange),
     },
+    Plan = Merge(Shape("GovPlanDto", KeptAt("/api/governance/plan")), new JsonObject { ["yearStart"] = Raldalio.Core.Governance.GovernanceRules.YearStart(DateTime.Today) }),
+    Incidents = FormsFiled(SystemForms.Incident).Select(f => new Raldalio.Application.DTOs.Governance.GovIncidentDto
+        { FormId = f.Id, Reference = f.Reference, Date = f.Happened ?? f.ModifiedAt, Type = f.TypeName, Severity = f.Level, Closed = f.ClosedAt }),
+    Complaints = FormsFiled(SystemForms.Complaint).Select(f => new Raldalio.Application.DTOs.Governance.GovComplaintDto
+        { FormId = f.Id, Reference = f.Reference, Received = f.SubmittedAt ?? f.ModifiedAt, Status = f.Status, Resolved = f.ClosedAt is not null }),
 }));
+// Governance's registers: a risk, requirement, document, action, interest, resolution or finance setting saved from the drawer
+// is its register's row, in the type the centre lists: what was sent laid over the row it names by its id, else a new row with
+// a new id, numbered after the register's last where its rows are (a risk, an action), a resolution given its reference in its
+// year's count (GovernanceRules), an action made now and open until it is closed, a finance setting set by the decision named. A plan
+// action is the row of the priority it names, or of a new priority named, under the plan. Each write answers the row's id.
+// Incidents and complaints are the forms of those types filed in the Forms centre (api/forms), none where none are.
+IEnumerable<FormListRowDto> FormsFiled(string key) => (store.GetValueOrDefault("/api/forms") as JsonArray ?? []).OfType<JsonObject>()
+    .Where(f => (string?)f["typeKey"] == key).Select(f => f.Deserialize<FormListRowDto>(defaults)!);
+app.MapPost("/api/governance/{register:regex(^(risks|compliance|documents|actions|interests|resolutions|finance)$)}", async (HttpRequest r, string register) =>
+{
+    if (SessionOf(r) is null) return Fail(401, "Signed out");
+    var sent = await BodyOf(r) as JsonObject ?? new JsonObject();
+    var type = typeof(Raldalio.Application.DTOs.Governance.GovCentreDto).GetProperties()
+        .First(p => string.Equals(p.Name, register, StringComparison.OrdinalIgnoreCase)).PropertyType.GetGenericArguments()[0];
+    var rows = ListAt($"/api/governance/{register}");
+    lock (rows)
+    {
+        var held = rows.OfType<JsonObject>().FirstOrDefault(i => (int?)i["id"] is { } id && id == (int?)sent["id"]);
+        if (held is null)
+        {
+            sent["id"] = Interlocked.Increment(ref lastId);
+            if (type.GetProperty("CreatedAt") is not null) sent["createdAt"] = DateTime.Now;
+            if (type.GetProperty("Number") is not null) sent["number"] = rows.Select(i => (int?)i?["number"] ?? 0).DefaultIfEmpty().Max() + 1;
+            if (type.GetProperty("Ref") is not null && DateTime.TryParse((string?)sent["date"], out var on))
+                sent["ref"] = Raldalio.Core.Governance.GovernanceRules.ResolutionRef(on.Year, rows.Count(i => DateTime.TryParse((string?)i?["date"], out var d) && d.Year == on.Year) + 1);
+        }
+        if (type.GetProperty("Status") is not null) sent["status"] = ToNode(sent["closedOn"] is null ? Raldalio.Core.Governance.GovActionStatus.Open : Raldalio.Core.Governance.GovActionStatus.Complete);
+        if (sent["decisionItemId"] is { } decision) sent["setByItemId"] = decision.DeepClone();
+        var row = Shape(type.Name, Merge(held, sent))!;
+        if (held is null) rows.Add(row); else rows[rows.IndexOf(held)] = row;
+        return Ok(ToNode(Raldalio.Application.DTOs.Governance.GovWriteResultDto.Done((int)row["id"]!)));
+    }
+});
+app.MapPost("/api/governance/plan/actions", async (HttpRequest r) =>
+{
+    if (SessionOf(r) is null) return Fail(401, "Signed out");
+    var sent = await BodyOf(r) as JsonObject ?? new JsonObject();
+    var priorities = ListAt("/api/governance/plan/priorities");
+    lock (priorities)
+    {
+        var priority = priorities.OfType<JsonObject>().FirstOrDefault(p => (int?)p["id"] == (int?)sent["priorityId"]);
+        if (priority is null)
+            priorities.Add(priority = new JsonObject { ["id"] = Interlocked.Increment(ref lastId), ["name"] = (string?)sent["newPriority"] ?? "", ["actions"] = new JsonArray() });
+        var held = priorities.SelectMany(p => p!["actions"]!.AsArray()).OfType<JsonObject>().FirstOrDefault(i => (int?)i["id"] is { } id && id == (int?)sent["id"]);
+        held?.Parent?.AsArray().Remove(held);
+        (sent["id"], sent["priorityId"]) = ((int?)held?["id"] ?? Interlocked.Increment(ref lastId), (int)priority["id"]!);
+        var row = Shape("GovPlanActionDto", Merge(held, sent))!;
+        priority["actions"]!.AsArray().Add(row);
+        return Ok(ToNode(Raldalio.Application.DTOs.Governance.GovWriteResultDto.Done((int)row["id"]!)));
+    }
+});
 // Property: an item added is kept in store at its office, in the list the centre reads (api/property/items), of the kind
 // asked for, made first (api/property/kinds) where the request names a new one; issuing moves the items asked out to the
 // person, or the office alone, on the day asked. The centre's offices are the organisation's (kept on Visitors), and its
@@ -1432,7 +1488,18 @@ app.MapPost("/api/property/issue", async (HttpRequest r) =>
 app.MapGet("/api/pharmacies", (HttpRequest r) => Viewed(r, "PharmaciesCentreDto", (a, _) => new
 {
     Today = DateTime.Today, CanChange = Holds(a, Permissions.ResidentialPharmacies.Change), CanDecide = Holds(a, Permissions.ResidentialPharmacies.Decide),
+    Pharmacies = store.GetValueOrDefault("/api/pharmacies/list") as JsonArray ?? [],
 }));
+// A pharmacy added is kept in the list the centre reads (api/pharmacies/list) as its row: what was sent, with a new id, on,
+// and with no login yet.
+app.MapPost("/api/pharmacies/list", async (HttpRequest r) =>
+{
+    if (SessionOf(r) is null) return Fail(401, "Signed out");
+    var row = Shape("PharmacyRowDto", Merge(await BodyOf(r), new JsonObject { ["id"] = Interlocked.Increment(ref lastId), ["isActive"] = true }))!;
+    var list = ListAt("/api/pharmacies/list");
+    lock (list) list.Add(row);
+    return Ok(ToNode(new Raldalio.Application.DTOs.ResidentialHouses.PharmacyWriteResultDto { Done = $"{row["name"]} added." }));
+});
 // A house's viewer: Add site and Close need Manage teams as well as changing houses (HouseFlows' words); safety is read,
 // logged (hazards raised) and decided; the property log is the property's own users' or safety's.
 Raldalio.Application.DTOs.ResidentialHouses.HouseViewerDto HouseViewerOf(JsonNode a) => new()
@@ -1472,6 +1539,27 @@ app.MapGet("/api/residential/houses", (HttpRequest r) => SessionOf(r) is not { }
 app.MapGet("/api/residential/houses/{id:int}", (HttpRequest r) => SessionOf(r) is not { } s ? Fail(401, "Signed out")
     : Holds(s.Account, Permissions.ResidentialHouses.View) && Held(r.Path.Value!) is { } house ? Ok(Merge(HouseOf(house), ToNode(new { Today = DateTime.Today, Now = DateTime.Now, Viewer = HouseViewerOf(s.Account) })))
     : Fail(404, "That house was not found."));
+// A house added is kept in that list with a place of its own (a new id), where its medicines board, residents and rounds are
+// read; a house edited is what was sent laid over it there, so the centre and the house page read the edit.
+app.MapPost("/api/residential/houses", async (HttpRequest r) =>
+{
+    if (SessionOf(r) is null) return Fail(401, "Signed out");
+    var house = Shape("HouseDto", Merge(await BodyOf(r), new JsonObject { ["id"] = Interlocked.Increment(ref lastId), ["placeId"] = Interlocked.Increment(ref lastId) }))!;
+    var houses = ListAt("/api/residential/houses");
+    lock (houses) houses.Add(house);
+    return Ok(ToNode(Raldalio.Application.DTOs.ResidentialHouses.HouseWriteResultDto.Done((int)house["id"]!)));
+});
+app.MapPut("/api/residential/houses/{id:int}", async (HttpRequest r, int id) =>
+{
+    if (SessionOf(r) is null) return Fail(401, "Signed out");
+    var (sent, houses) = (await BodyOf(r), ListAt("/api/residential/houses"));
+    lock (houses)
+    {
+        if (houses.OfType<JsonObject>().FirstOrDefault(h => (int?)h["id"] == id) is not { } house) return Fail(404, "That house was not found.");
+        houses[houses.IndexOf(house)] = Shape("HouseDto", Merge(house, sent));
+    }
+    return Ok(ToNode(Raldalio.Application.DTOs.ResidentialHouses.HouseWriteResultDto.Done(id)));
+});
 // Who may lead a new house (its form cannot be sent without one): the organisation's staff held whose name holds the words.
 app.MapGet("/api/residential/candidates/leaders", (HttpRequest r, string? q) => SessionOf(r) is not { } s ? Fail(401, "Signed out")
     : Ok(ToNode(StaffOf(s.TenantId).Where(p => NameOf(p).Contains((q ?? "").Trim(), StringComparison.OrdinalIgnoreCase))
