@@ -1226,6 +1226,108 @@ app.MapGet("/api/appointment-centre/cover/seats", (HttpRequest r, int days) =>
     }));
 });
 
+// Cover's people: who could take an open seat, the organisation's staff with no shift booked over its time (the booking's
+// check, CheckOf), and those not free, with the clash, or the shift they declined; the offers and answers kept for it, a
+// worker's latest on each seat; managed by a viewer who can change the roster, the offers out at once as CoverRules' window
+// for its start allows. A worker's own side (Available shifts): the open seats offered to them with the offer live, and the
+// open seats from today they are free for, each askable as OpenShiftRules says. An offer, an answer recorded, an ask, a no
+// or one withdrawn is kept as the worker's state on the seat; the seat given, or the worker's yes, puts them on its open
+// seat (as Off sick takes one off) at a new version, so it leaves Cover for the roster.
+var coverOffers = new ConcurrentDictionary<(string Key, int WorkerId), ApptOfferDto>();
+string? ClashOf(string key, ApptBookRequest b, int worker) =>
+    CheckOf(new ApptBookRequest { Key = key, Start = b.Start, End = b.End, Staff = [new() { WorkerId = worker }] }).Checks.FirstOrDefault()?.Text;
+List<ApptOfferDto> OffersOf(string key) => [.. coverOffers.Where(o => o.Key.Key == key).Select(o => o.Value).OrderBy(o => o.At)];
+CoverRules.OfferWindow WindowFor(ApptBookRequest b) => CoverRules.WindowOf(b.Start - DateTime.Now, RosterSettings.Defaults);
+void KeepOffer(string key, ApptBookRequest b, int worker, CoverInterestState state, JsonNode by) => coverOffers[(key, worker)] = new()
+{
+    WorkerId = worker, Name = PersonOf(worker) is { } p ? NameOf(p) : "", State = state, At = DateTime.Now, By = (string?)by["name"],
+    ExpiresAt = state == CoverInterestState.Offered ? DateTime.Now + WindowFor(b).Wait : null,
+};
+ApptWriteResultDto Give(string key, int worker, int? version, JsonNode a)
+{
+    if (!booked.TryGetValue(key, out var b) || b.Staff.FirstOrDefault(w => w.WorkerId is null) is not { } seat)
+        return new() { Problem = OpenShiftRules.Words(OpenShiftRules.Refusal.NotOpen, RosterSettings.Defaults) };
+    if (version is int v && v != b.Version) return new() { Problem = Raldalio.Client.Appointments.DetailWrites.StaleLead + "." };
+    if (ClashOf(key, b, worker) is { } clash) return new() { Problem = clash };
+    seat.WorkerId = worker;
+    b.Version++;
+    KeepOffer(key, b, worker, CoverInterestState.Filled, a);
+    return new() { Shift = DetailOf(key, b, ViewerOf(a).CanChange) };
+}
+app.MapGet("/api/appointment-centre/cover/candidates", (HttpRequest r, string key) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    if (!booked.TryGetValue(key, out var b)) return Fail(404, "That shift was not found.");
+    var (offers, now, window) = (OffersOf(key), DateTime.Now, WindowFor(b));
+    var staff = StaffOf(s.TenantId).Select(p => (Id: IdOf(p), Name: NameOf(p), Offer: offers.FirstOrDefault(o => o.WorkerId == IdOf(p)))).Select(p => (p.Id, p.Name, p.Offer,
+        Why: ClashOf(key, b, p.Id) ?? (p.Offer?.State == CoverInterestState.Declined ? CoverRules.Words(CoverRules.NotFree.Declined) : null))).ToList();
+    return Ok(ToNode(new ApptCoverCandidatesDto
+    {
+        Key = key, CanManage = ViewerOf(s.Account).CanChange, Offers = offers,
+        OfferAtOnce = window.AtOnce, OfferRoom = Math.Max(0, window.AtOnce - offers.Count(o => Raldalio.Client.Appointments.CoverBoard.OfferLive(o, now))),
+        Candidates = [.. CoverRules.Rank(staff.Where(p => p.Why is null).Select(p => new ApptCandidateDto
+        {
+            WorkerId = p.Id, Name = p.Name, Asked = p.Offer?.State == CoverInterestState.Interested,
+            OfferEndsAt = p.Offer is { } o && Raldalio.Client.Appointments.CoverBoard.OfferLive(o, now) ? o.ExpiresAt : null,
+        }), c => c.Asked, _ => CoverRules.Tier.New, c => c.WeekHours, c => c.Name)],
+        NotFree = [.. staff.Where(p => p.Why is not null).Select(p => new ApptNotFreeDto { WorkerId = p.Id, Name = p.Name, Reason = p.Why! })],
+    }));
+});
+foreach (var act in new[] { "offer", "withdraw", "interest" })
+    app.MapPost($"/api/appointment-centre/cover/{act}", async (HttpRequest r) =>
+    {
+        if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+        var body = await BodyOf(r) ?? new JsonObject();
+        var asked = body.Deserialize<ApptRecordInterestRequest>(json)!;   // the key and the worker (an offer's: each of WorkerIds)
+        if (!booked.TryGetValue(asked.Key, out var b)) return Fail(404, "That shift was not found.");
+        foreach (var w in act == "offer" ? body.Deserialize<ApptOfferRequest>(json)!.WorkerIds : [asked.WorkerId])
+            KeepOffer(asked.Key, b, w, act == "offer" ? CoverInterestState.Offered : act == "withdraw" ? CoverInterestState.Withdrawn : asked.Answer, s.Account);
+        return Ok(ToNode(new ApptOffersResultDto { Key = asked.Key, Offers = OffersOf(asked.Key) }));
+    });
+app.MapPost("/api/appointment-centre/cover/give", async (HttpRequest r) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    var asked = JsonSerializer.Deserialize<ApptGiveRequest>(await BodyOf(r) ?? new JsonObject(), json)!;
+    return Ok(ToNode(Give(asked.Key, asked.WorkerId, asked.Version, s.Account)));
+});
+ApptMyCoverDto MineOf(JsonNode a)
+{
+    var (me, now) = ((int)a["userId"]!, DateTime.Now);
+    var open = booked.Where(k => k.Value.End > DateTime.Today && k.Value.Staff.All(w => w.WorkerId is null)).OrderBy(k => k.Value.Start).ToList();
+    ApptOpenShiftDto Row(KeyValuePair<string, ApptBookRequest> k)
+    {
+        var (b, o) = (k.Value, coverOffers.GetValueOrDefault((k.Key, me)));
+        var (live, state) = (o is not null && Raldalio.Client.Appointments.CoverBoard.OfferLive(o, now), o?.State);
+        if (state == CoverInterestState.Offered && !live) state = CoverInterestState.Lapsed;
+        return new()
+        {
+            Key = k.Key, Start = b.Start, End = b.End, Hours = (b.End - b.Start).TotalHours, Asked = state == CoverInterestState.Interested, CanWithdraw = state == CoverInterestState.Interested,
+            Kind = (string?)(store.GetValueOrDefault("/api/appointment-centre/settings/types") as JsonArray ?? []).FirstOrDefault(t => (int?)t?["id"] == b.KindId)?["name"],
+            CanAsk = OpenShiftRules.HandOf(state, null) == OpenShiftRules.Hand.CanAsk && OpenShiftRules.RefusalOf(true, b.Start, now, RosterSettings.Defaults, null, null, null, state) is null,
+            OfferExpiresAt = live ? o!.ExpiresAt : null, OfferLeft = live && o!.ExpiresAt is { } ends ? CoverRules.WaitWords(ends - now) : null,
+        };
+    }
+    return new()
+    {
+        Now = now, Offers = [.. open.Where(k => coverOffers.GetValueOrDefault((k.Key, me)) is { } o && Raldalio.Client.Appointments.CoverBoard.OfferLive(o, now)).Select(Row)],
+        Open = [.. open.Where(k => k.Value.Start >= DateTime.Today && ClashOf(k.Key, k.Value, me) is null).Select(Row)],
+    };
+}
+app.MapGet("/api/appointment-centre/cover/mine", (HttpRequest r) => SessionOf(r) is not { } s ? Fail(401, "Signed out") : Ok(ToNode(MineOf(s.Account))));
+foreach (var act in new[] { "ask", "withdraw", "answer" })
+    app.MapPost($"/api/appointment-centre/cover/mine/{act}", async (HttpRequest r) =>
+    {
+        if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+        var asked = JsonSerializer.Deserialize<ApptMyCoverAnswerRequest>(await BodyOf(r) ?? new JsonObject(), json)!;   // an ask's Key and Note alike
+        var (me, state) = ((int)s.Account["userId"]!, act == "ask" ? CoverInterestState.Interested : act == "withdraw" ? CoverInterestState.Withdrawn
+            : asked.Yes ? CoverInterestState.Filled : CoverInterestState.Declined);
+        var was = coverOffers.GetValueOrDefault((asked.Key, me))?.State;
+        var problem = !booked.TryGetValue(asked.Key, out var b) ? OpenShiftRules.Words(OpenShiftRules.Refusal.NotOpen, RosterSettings.Defaults)
+            : state == CoverInterestState.Filled ? Give(asked.Key, me, null, s.Account).Problem : null;
+        if (problem is null) KeepOffer(asked.Key, b!, me, state, s.Account);
+        return Ok(ToNode(new ApptMyCoverResultDto { Key = asked.Key, Problem = problem, Repeated = was == state, Cover = MineOf(s.Account) }));
+    });
+
 // A supervision: a shift booked (above) of a kind set up in the Supervision category, its Staff seats the staff supervised
 // and the others its supervisors, the first of them leading (as the booking slide reads it). Its page is worked out for the
 // viewer from the booking, with the staff member's clients on the shifts booked before it (those of its last 2 weeks worked
