@@ -802,6 +802,9 @@ UserType KindOf(JsonObject p) => p["userType"] is JsonValue v && v.TryGetValue<i
 // The organisation's staff held, and the offices kept on Visitors.
 IEnumerable<JsonObject> StaffOf(string tenantId) => People().Where(p => InOrganisation(p, tenantId) && !IsClient(p));
 IEnumerable<JsonObject> OfficesHeld() => (store.GetValueOrDefault("/api/visitors/offices") as JsonArray ?? []).OfType<JsonObject>();
+// Visitors' offices in detail (the Offices tab) are the offices kept there.
+app.MapGet("/api/visitors/offices/detail", (HttpRequest r) => SessionOf(r) is null ? Fail(401, "Signed out")
+    : Ok(new JsonArray([.. OfficesHeld().Select(o => o.DeepClone())])));
 bool InOrganisation(JsonObject p, string tenantId) =>
     p["organisations"] is not JsonArray orgs || orgs.Any(o => string.Equals((string?)o, tenantId, StringComparison.OrdinalIgnoreCase));
 
@@ -1361,6 +1364,65 @@ bool Holds(JsonNode a, string permission) => (bool?)a["isSuperAdmin"] == true ||
 JsonNode? KeptAt(string path) => store.TryGetValue(path, out var kept) ? kept : new JsonObject(ListsBelow(path));
 IResult Viewed(HttpRequest r, string type, Func<JsonNode, string, object> worked) => SessionOf(r) is not { } s ? Fail(401, "Signed out")
     : Ok(Merge(Shape(type, KeptAt(r.Path.Value!.TrimEnd('/'))), ToNode(worked(s.Account, s.TenantId))));
+// Broadcasts: the viewer who may broadcast to everyone (Permissions.Comms.BroadcastEveryone) reaches the organisation's other
+// staff held. A broadcast sent is kept (api/comms/broadcasts) with its sender and the people it went to, frozen then,
+// showing from today (NZ) to the day asked; the viewer's own read back as My broadcasts, in CommsRules' state on the day
+// read, and one opened names the people it went to.
+IEnumerable<JsonObject> EveryoneOf(JsonNode a, string tenantId) => StaffOf(tenantId).Where(p => IdOf(p) != (int)a["userId"]!);
+IEnumerable<JsonObject> BroadcastsKept(JsonNode a) => (store.GetValueOrDefault("/api/comms/broadcasts") as JsonArray ?? []).OfType<JsonObject>()
+    .Where(b => (int?)b["sentBy"] == (int)a["userId"]!);
+Raldalio.Application.DTOs.Comms.CommsBroadcastRowDto BroadcastRowOf(JsonObject kept)
+{
+    var row = kept.Deserialize<Raldalio.Application.DTOs.Comms.CommsBroadcastRowDto>(json)!;
+    row.State = Raldalio.Core.Comms.CommsRules.StateOf(row.FromDate, row.UntilDate, false, Raldalio.Core.Time.NzClock.Today);
+    return row;
+}
+IEnumerable<Raldalio.Application.DTOs.Comms.CommsBroadcastRowDto> BroadcastsOf(JsonNode a) => BroadcastsKept(a).Select(BroadcastRowOf);
+app.MapGet("/api/comms/broadcasts", (HttpRequest r) => SessionOf(r) is not { } s ? Fail(401, "Signed out")
+    : Ok(ToNode(new Raldalio.Application.DTOs.Comms.CommsBroadcastsDto
+    {
+        Audience = new() { Everyone = Holds(s.Account, Permissions.Comms.BroadcastEveryone), EveryoneCount = EveryoneOf(s.Account, s.TenantId).Count() },
+        Mine = [.. BroadcastsOf(s.Account)],
+    })));
+app.MapGet("/api/comms/broadcasts/{id:int}", (HttpRequest r, int id) => SessionOf(r) is not { } s ? Fail(401, "Signed out")
+    : BroadcastsKept(s.Account).FirstOrDefault(b => (int?)b["id"] == id) is not { } kept ? Fail(404, "That broadcast was not found.")
+    : Ok(ToNode(new Raldalio.Application.DTOs.Comms.CommsBroadcastDetailDto
+    {
+        Broadcast = BroadcastRowOf(kept),
+        NotConfirmed = [.. kept["recipients"]!.AsArray().Select(p => PersonOf((int)p!)).OfType<JsonObject>().Select(p => new Raldalio.Application.DTOs.Comms.CommsReaderDto { UserId = IdOf(p), Name = NameOf(p) })],
+    })));
+app.MapPost("/api/comms/broadcasts", async (HttpRequest r) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    var asked = JsonSerializer.Deserialize<Raldalio.Application.DTOs.Comms.NewBroadcastRequest>(await BodyOf(r) ?? new JsonObject(), json)!;
+    List<int> to = asked.All && Holds(s.Account, Permissions.Comms.BroadcastEveryone) ? [.. EveryoneOf(s.Account, s.TenantId).Select(IdOf)] : [];
+    if (to.Count == 0) return Ok(ToNode(Raldalio.Application.DTOs.Comms.CommsWriteResultDto.Refused("There is nobody to broadcast to.")));
+    var id = Interlocked.Increment(ref lastId);
+    var kept = (JsonObject)ToNode(new Raldalio.Application.DTOs.Comms.CommsBroadcastRowDto
+    {
+        Id = id, Reference = Raldalio.Core.Comms.CommsRules.BroadcastReference(id), Title = asked.Title.Trim(), Body = asked.Body.Trim(), To = "Everyone",
+        Reached = to.Count, FromDate = Raldalio.Core.Time.NzClock.Today, UntilDate = asked.UntilDate.Date, ConfirmRead = asked.ConfirmRead, CreatedAt = DateTime.UtcNow,
+    })!;
+    (kept["sentBy"], kept["recipients"]) = ((int)s.Account["userId"]!, ToNode(to));
+    var list = ListAt("/api/comms/broadcasts");
+    lock (list) list.Add(kept);
+    return Ok(ToNode(Raldalio.Application.DTOs.Comms.CommsWriteResultDto.Done(id)));
+});
+// A letter saved is kept in the list Letters reads (api/comms/letters), laid over the letter it names (none: a new one, with
+// a new id), with when and by whom it was saved.
+app.MapPost("/api/comms/letters", async (HttpRequest r) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    var (body, letters) = (await BodyOf(r) as JsonObject ?? new JsonObject(), ListAt("/api/comms/letters"));
+    lock (letters)
+    {
+        var held = letters.OfType<JsonObject>().FirstOrDefault(l => body["id"] is { } named && l["id"]?.ToString() == named.ToString());
+        var letter = (JsonObject)Shape("CommsLetterDto", Merge(held, body))!;
+        (letter["id"], letter["savedAt"], letter["savedBy"]) = (held?["id"]?.DeepClone() ?? Interlocked.Increment(ref lastId), DateTime.UtcNow, (string)s.Account["name"]!);
+        if (held is null) letters.Add(letter); else letters[letters.IndexOf(held)] = letter;
+        return Ok(ToNode(Raldalio.Application.DTOs.Comms.CommsWriteResultDto.Done((int)letter["id"]!)));
+    }
+});
 app.MapGet("/api/comms", (HttpRequest r) => Viewed(r, "CommsCentreDto", (a, _) => new
 {
     Viewer = new Raldalio.Application.DTOs.Comms.CommsViewerDto
@@ -1369,6 +1431,7 @@ app.MapGet("/api/comms", (HttpRequest r) => Viewed(r, "CommsCentreDto", (a, _) =
         CanLetterhead = Holds(a, Permissions.Comms.LetterheadChange), CanBroadcastTeams = Holds(a, Permissions.Comms.BroadcastTeams),
         CanBroadcastEveryone = Holds(a, Permissions.Comms.BroadcastEveryone), CanSeeSent = Holds(a, Permissions.Comms.SentView), CanShareGroups = Holds(a, Permissions.Comms.GroupsManage),
     },
+    MyBroadcastsShowing = BroadcastsOf(a).Count(b => b.State == Raldalio.Core.Comms.BroadcastState.Showing),
 }));
 app.MapGet("/api/governance", (HttpRequest r) => Viewed(r, "GovCentreDto", (a, _) => new
 {
@@ -1722,27 +1785,45 @@ app.MapPost("/api/clients/{id:int}/logins/{kind:regex(^(family|contractor|main)$
     store[$"/api/clients/{id}/logins"] = ToNode(logins);
     return Ok(ToNode(new Raldalio.Application.DTOs.Access.ClientLoginMadeDto { Logins = LoginsOf(id, s), AlreadySignsIn = who is not null && SignInOf(IdOf(who)) is not null }));
 });
+// A reset sent on a login answers the logins so read (no code: a login given here has no sign-in of its own).
+app.MapPost("/api/clients/{id:int}/logins/{login:int}/password", (HttpRequest r, int id) => SessionOf(r) is not { } s ? Fail(401, "Signed out")
+    : Ok(ToNode(new Raldalio.Application.DTOs.Access.ClientLoginMadeDto { Logins = LoginsOf(id, s) })));
 
 // A person's training card: what is kept at the path, with their records kept (api/training/records), the courses on the
 // register (api/training/courses), the organisation's clients to name, and the viewer's rights from the account
 // (USERS_CHANGE_TRAINING records and adds a course, USERS_DELETE_TRAINING deletes); a card is its own holder's to read only.
 // Training recorded gives each person asked a record on the course (a new course joins the register first), at the stage
 // the project's rules give a new record, finished on the date asked, else started on it.
+Raldalio.Application.DTOs.Training.TrainingViewerDto TrainingViewerOf(JsonNode a) => new()
+{
+    CanChange = Holds(a, Permissions.Users.ChangeTraining), CanDelete = Holds(a, Permissions.Users.DeleteTraining), CanAddCourse = Holds(a, Permissions.Users.ChangeTraining),
+};
+IEnumerable<Raldalio.Application.DTOs.Training.TrainingRecordDto> TrainingRecordsHeld() => (store.GetValueOrDefault("/api/training/records") as JsonArray ?? [])
+    .Select(x => x.Deserialize<Raldalio.Application.DTOs.Training.TrainingRecordDto>(json)!);
+IEnumerable<Raldalio.Application.DTOs.Training.TrainingClientDto> TrainingClientsOf(string tenantId) => People().Where(p => InOrganisation(p, tenantId) && IsClient(p))
+    .Select(p => new Raldalio.Application.DTOs.Training.TrainingClientDto { UserId = IdOf(p), Name = NameOf(p) });
 app.MapGet("/api/training/person/{id:int}", (HttpRequest r, int id) =>
 {
     if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
     var card = KeptAs<Raldalio.Application.DTOs.Training.TrainingPersonCardDto>(r);
-    (card.IsOwn, card.Viewer) = (id == (int)s.Account["userId"]!, new()
-    {
-        CanChange = Holds(s.Account, Permissions.Users.ChangeTraining), CanDelete = Holds(s.Account, Permissions.Users.DeleteTraining),
-        CanAddCourse = Holds(s.Account, Permissions.Users.ChangeTraining),
-    });
-    card.Records.AddRange((store.GetValueOrDefault("/api/training/records") as JsonArray ?? [])
-        .Select(x => x.Deserialize<Raldalio.Application.DTOs.Training.TrainingRecordDto>(json)!).Where(x => x.UserId == id));
+    (card.IsOwn, card.Viewer) = (id == (int)s.Account["userId"]!, TrainingViewerOf(s.Account));
+    card.Records.AddRange(TrainingRecordsHeld().Where(x => x.UserId == id));
     card.Courses.AddRange(HeldAs<Raldalio.Application.DTOs.Training.TrainingCoursesDto>("/api/training/courses").Courses);
-    card.Clients.AddRange(People().Where(p => InOrganisation(p, s.TenantId) && IsClient(p)).Select(p => new Raldalio.Application.DTOs.Training.TrainingClientDto { UserId = IdOf(p), Name = NameOf(p) }));
+    card.Clients.AddRange(TrainingClientsOf(s.TenantId));
     return Ok(ToNode(card));
 });
+// The training list: a row for each of the organisation's staff held (StaffOf), with the records kept for them, and the
+// register's courses, the clients and the viewer's rights as a card reads them.
+app.MapGet("/api/training", (HttpRequest r) => Viewed(r, "TrainingCentreDto", (a, tenant) =>
+{
+    var staff = StaffOf(tenant).Select(p => (Match: MatchOf(p), Position: (string?)RoleOf(p)?["roleName"])).ToList();
+    return new
+    {
+        Viewer = TrainingViewerOf(a), Courses = HeldAs<Raldalio.Application.DTOs.Training.TrainingCoursesDto>("/api/training/courses").Courses,
+        People = staff.Select(p => new Raldalio.Application.DTOs.Training.TrainingPersonDto { UserId = p.Match.UserId, Name = p.Match.Name, Initials = p.Match.Initials, Position = p.Position }),
+        Records = TrainingRecordsHeld().Where(x => staff.Any(p => p.Match.UserId == x.UserId)), Clients = TrainingClientsOf(tenant),
+    };
+}));
 app.MapPost("/api/training/records", async (HttpRequest r) =>
 {
     if (SessionOf(r) is null) return Fail(401, "Signed out");
@@ -1812,6 +1893,17 @@ app.MapPost("/api/users/{id:int}/notes", async (HttpRequest r, int id) =>
     notes.Notes.Insert(0, added);
     store[r.Path.Value!] = ToNode(notes);
     return Ok(ToNode(added));
+});
+// A note deleted goes from the list kept at the path, where the viewer may change it.
+app.MapDelete("/api/users/{id:int}/notes/{note:int}", (HttpRequest r, int id, int note) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    var notes = HeldAs<Raldalio.Application.DTOs.Notes.PersonNotesDto>($"/api/users/{id}/notes");
+    if (notes.Notes.FirstOrDefault(n => n.Id == note) is not { } gone) return Fail(404, "That note was not found.");
+    if (!NoteTierRules.CanChange(gone.AuthorId == (int)s.Account["userId"]!, (bool?)s.Account["isSuperAdmin"] == true)) return Fail(403, "Only its author or an administrator can delete that note.");
+    notes.Notes.Remove(gone);
+    store[$"/api/users/{id}/notes"] = ToNode(notes);
+    return Ok(null);
 });
 
 // Leave cover: the asks kept on the board (api/leave-cover), those the viewer is in unless they may see all. An account that
