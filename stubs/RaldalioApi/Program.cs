@@ -763,6 +763,24 @@ app.MapGet("/api/payroll/comparison/{userId:int}", (HttpRequest r, int userId, D
     }));
 });
 
+// A person's pay run (a worker's, a client's, else everyone's): the pay fortnight holding the date (above), where it stands on
+// today's date with no pay run ended (ReviewRules.StateOf, no fence), and the figures of the shifts booked in it (as the
+// timesheets read them) that were worked by now: those with no outcome are still to check (none is approved here) and their
+// hours delivered; the hours of all whose outcome pays (ShiftRules.OutcomePays) are paid.
+app.MapGet("/api/appointment-centre/pay-run", (HttpRequest r, DateTime date, int? workerId, int? clientId) =>
+{
+    if (SessionOf(r) is null) return Fail(401, "Signed out");
+    var run = FortnightOf(date).Shown;
+    var worked = RowsIn(run.Start, run.End, false, b => workerId is int w ? b.Staff.Any(x => x.WorkerId == w) : clientId is not int c || b.Clients.Any(x => x.ClientId == c))
+        .Select(x => x.Shift.Card).Where(c => c.End <= DateTime.Now).ToList();
+    double Hours(IEnumerable<ApptShiftCardDto> cards) => cards.Sum(c => (c.End - c.Start).TotalHours);
+    return Ok(ToNode(new ApptPersonSummaryDto
+    {
+        PayRun = new() { Start = run.Start, End = run.End, State = ReviewRules.StateOf(run, DateTime.Today, null), PayDay = run.PayDay, Label = run.Label },
+        ToCheck = worked.Count(c => c.Outcome is null), DeliveredHours = Hours(worked.Where(c => c.Outcome is null)), PaidHours = Hours(worked.Where(c => ShiftRules.OutcomePays(c.Outcome))),
+    }));
+});
+
 // Who on file holds an NHI number: a person kept with it, else nobody (no data).
 app.MapGet("/api/users/nhi-holder", (HttpRequest r, string? number) =>
     SessionOf(r) is null ? Fail(401, "Signed out")
@@ -1053,11 +1071,13 @@ app.MapGet("/api/appointment-centre/roster", (HttpRequest r, DateTime from, Date
         })],
     }));
 });
-// A booking's check: the same worker kept on another shift in the same time refuses it; else it can be saved.
+// A booking's check: the same worker kept on another shift in the same time refuses it (not one cancelled: its outcome, kept on
+// the booking, a cancellation); else it can be saved.
 ApptBookCheckDto CheckOf(ApptBookRequest b)
 {
     var clashes = b.Staff.Where(w => w.WorkerId is not null).SelectMany(w => booked
         .Where(k => k.Key != b.Key && k.Value.Start < b.End && b.Start < k.Value.End && k.Value.Staff.Any(o => o.WorkerId == w.WorkerId))
+        .Where(k => !OutcomeRules.IsCancellation(outcomes.GetValueOrDefault((k.Key, null))?.Outcome))
         .Select(k => new ApptCheckDto
         {
             Code = ApptCheckCode.Clash, Level = ApptCheckLevel.Refuse, PersonId = w.WorkerId, Date = k.Value.Start.Date,
@@ -1194,6 +1214,24 @@ app.MapPost("/api/appointment-centre/book/cannot-come", async (HttpRequest r) =>
     if (b.Staff.FirstOrDefault() is { } lead) lead.WorkerId = null;
     b.Version++;
     return Ok(ToNode(new ApptBookResultDto { Keys = [asked.Key], Shift = DetailOf(asked.Key, b, ViewerOf(s.Account).CanChange) }));
+});
+// Extend…, checked: the booking as booked (its worker, its clients, its times and version) on the service's clock, with why it
+// cannot be extended now (ExtendRules.WindowWhy; an open shift has nobody to extend it for), else ExtendRules' quick picks; a
+// finish asked is checked against the booked one (ExtendRules.EndProblem).
+app.MapPost("/api/appointment-centre/extend/check", async (HttpRequest r) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    var asked = JsonSerializer.Deserialize<ApptExtendRequest>(await BodyOf(r) ?? new JsonObject(), json)!;
+    if (!booked.TryGetValue(asked.Key, out var b)) return Fail(404, "That shift was not found.");
+    var (now, shift) = (DateTime.Now, DetailOf(asked.Key, b, ViewerOf(s.Account).CanChange));
+    var problem = ExtendRules.WindowWhy(b.Start, b.End, now) ?? (shift.Card.WorkerId is null ? ExtendRules.NeedsWorkerWords : null);
+    return Ok(ToNode(new ApptExtendDto
+    {
+        Problem = asked.End is { } end ? problem ?? ExtendRules.EndProblem(end, b.End, now) : problem, Key = asked.Key, WorkerName = shift.Card.WorkerName ?? "",
+        Who = OutcomeRules.List([.. shift.Card.Clients.Select(c => c.ClientName)]), Start = b.Start, End = b.End, Version = b.Version, Now = now,
+        Shift = shift,
+        Picks = problem is null ? [.. ExtendRules.QuickPicks(now, b.End).Select(p => new ApptExtendPickDto { Label = p.Words, End = p.At })] : [],
+    }));
 });
 // Who can be booked, and where: the organisation's staff and clients held, and its offices (kept on Visitors).
 app.MapGet("/api/appointment-centre/book/choices", (HttpRequest r) =>
@@ -1493,6 +1531,34 @@ app.MapPost("/api/appointment-centre/blocks/weekly", async (HttpRequest r) =>
     }
     return Ok(ToNode(new ApptBlockResultDto { SeriesId = series }));
 });
+// A one-day block and a client's time away: each saved is kept as the absence it reads back as (time away from its first day
+// to the day after its last, BlockRules.AwayEnd), keyed "a" and its id (one saved again with its key replaces it), in its
+// reason's zone and name as the roster holds them (else BlockRules' zone, a client's being away, and the zone's name), in a
+// list at its path that the availability below reads as the person's Days and Away.
+async Task<IResult> SaveAbsence(HttpRequest r, Func<JsonObject, ApptAbsenceDto> asAbsence)
+{
+    if (SessionOf(r) is null) return Fail(401, "Signed out");
+    var body = await BodyOf(r) as JsonObject ?? new JsonObject();
+    var a = asAbsence(body);
+    a.Key = (string?)body["key"] is { } k && Raldalio.Client.Appointments.AvailabilityKeys.IsAbsence(k) ? k : $"a{Interlocked.Increment(ref lastId)}";
+    var reason = HeldAs<ApptCentreDto>("/api/appointment-centre").BlockReasons.FirstOrDefault(x => x.Id == a.BlockReasonId);
+    (a.Kind, a.IsClient) = (AbsenceKind.Block, PersonOf(a.PersonId) is { } p && IsClient(p));
+    a.Zone = reason?.Zone ?? BlockRules.Zone(null, a.IsClient);
+    a.Label = reason?.Name ?? Raldalio.Client.Appointments.AvailabilityWords.ZoneWord(a.Zone);
+    var blocks = ListAt(r.Path.Value!);
+    lock (blocks)
+    {
+        foreach (var same in blocks.Where(x => (string?)x?["key"] == a.Key).ToList()) blocks.Remove(same);
+        blocks.Add(ToNode(a));
+    }
+    return Ok(ToNode(new ApptBlockResultDto { Key = a.Key }));
+}
+app.MapPost("/api/appointment-centre/blocks/day", (HttpRequest r) => SaveAbsence(r, body => body.Deserialize<ApptDayBlockRequest>(json) is { } d
+    ? new() { PersonId = d.PersonId, BlockReasonId = d.ReasonId, Start = d.Start, End = d.End, Note = d.Note } : new()));
+app.MapPost("/api/appointment-centre/blocks/away", (HttpRequest r) => SaveAbsence(r, body => body.Deserialize<ApptClientAwayRequest>(json) is { } w
+    ? new() { PersonId = w.ClientId, BlockReasonId = w.ReasonId, Start = w.From.Date, End = BlockRules.AwayEnd(w.To), Note = w.Note, ResidentialKind = w.ResidentialKind, HouseId = w.HouseId } : new()));
+IEnumerable<ApptAbsenceDto> AbsencesAt(string path, int personId) =>
+    (store.GetValueOrDefault(path) as JsonArray ?? []).Select(x => x.Deserialize<ApptAbsenceDto>(json)!).Where(x => x.PersonId == personId).OrderBy(x => x.Start);
 app.MapGet("/api/appointment-centre/availability", (HttpRequest r, int personId) =>
 {
     if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
@@ -1512,6 +1578,7 @@ app.MapGet("/api/appointment-centre/availability", (HttpRequest r, int personId)
                     StartTime = b.StartTime, EndTime = b.EndTime, From = b.From, Until = b.Until, Interval = b.Interval, Note = b.Note,
                 };
             }),
+        Days = AbsencesAt("/api/appointment-centre/blocks/day", personId), Away = AbsencesAt("/api/appointment-centre/blocks/away", personId),
     })));
 });
 app.MapGet("/api/forms/viewer", (HttpRequest r) => SessionOf(r) is not { } s ? Fail(401, "Signed out")
@@ -1863,6 +1930,20 @@ app.MapPost("/api/leave-cover/ask", async (HttpRequest r) =>
     store["/api/leave-cover"] = ToNode(board);
     return Ok(ToNode(BoardOf(s.Account)));
 });
+
+// The teams' hierarchy: the teams held (above), those under no team at its root and the teams directly under one as its
+// children, each as its column reads it, with its leader's name and how many teams sit directly under it.
+JsonNode? ColumnOf(JsonObject t)
+{
+    var item = (JsonObject)Shape("TeamColumnItemDto", t)!;
+    item["teamLeaderName"] = (int?)t["teamLeaderId"] is int leader && PersonOf(leader) is { } p ? NameOf(p) : null;
+    item["childTeamCount"] = TeamsHeld().Count(c => (int?)c["parentTeamId"] == (int?)t["id"]);
+    return item;
+}
+app.MapGet("/api/teams/root", (HttpRequest r) => SessionOf(r) is null ? Fail(401, "Signed out")
+    : Ok(new JsonArray([.. TeamsHeld().Where(t => (int?)t["parentTeamId"] is null).Select(ColumnOf)])));
+app.MapGet("/api/teams/{id:int}/children", (HttpRequest r, int id) => SessionOf(r) is null ? Fail(401, "Signed out")
+    : Ok(new JsonArray([.. TeamsHeld().Where(t => (int?)t["parentTeamId"] == id).Select(ColumnOf)])));
 
 // A meeting's people: those chosen, kept at the path, on the meeting kept, counted by where they stand; the viewer chooses
 // them where the account may run meetings (MEETINGS_RUN) and puts them on the roster where it may change the roster
