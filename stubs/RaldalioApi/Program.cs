@@ -645,6 +645,7 @@ app.MapGet("/api/appointment-centre/holidays", (HttpRequest r, DateTime? date) =
 // day figures or leave are held.
 var booked = new ConcurrentDictionary<string, ApptBookRequest>();
 var outcomes = new ConcurrentDictionary<(string Key, int? ClientId), ApptSetOutcomeRequest>(); // a booking's outcomes recorded (below): the shift's, a client's
+var visits = new ConcurrentDictionary<string, (List<Raldalio.Core.Entities.Tenant.Roster.ApptAttendanceEvent> Taps, List<ApptHistoryRowDto> Notes, List<ApptKmDecideRequest> Km, List<int> Expenses)>(); // a worker's acts on their visit (below)
 IEnumerable<ApptReviewRowDto> RowsIn(DateTime from, DateTime to, bool canChange, Func<ApptBookRequest, bool> whose) => booked
     .Where(k => k.Value.Start < to.Date.AddDays(1) && k.Value.End > from.Date && whose(k.Value)).OrderBy(k => k.Value.Start)
     .Select(k => new ApptReviewRowDto { Type = "shift", Shift = DetailOf(k.Key, k.Value, canChange) });
@@ -1088,10 +1089,138 @@ app.MapPost("/api/appointment-centre/book", async (HttpRequest r) =>
     return Ok(ToNode(new ApptBookResultDto { Keys = [b.Key], Shift = DetailOf(b.Key, b, ViewerOf(s.Account).CanChange) }));
 });
 // A shift opened: its card, from the booking kept under its key, and its acts (as the card's menu gets them).
-ApptShiftDetailDto DetailOf(string key, ApptBookRequest b, bool canChange) => new() { Card = CardOf(key, b, canChange), CanChange = canChange, Actions = ActsOf(key, b, canChange) };
+ApptShiftDetailDto DetailOf(string key, ApptBookRequest b, bool canChange, int me = 0) => Attended(key, b, new() { Card = CardOf(key, b, canChange), CanChange = canChange, Actions = ActsOf(key, b, canChange) }, me);
 app.MapGet("/api/appointment-centre/shift", (HttpRequest r, string key) =>
     SessionOf(r) is not { } s ? Fail(401, "Signed out")
-    : booked.TryGetValue(key, out var b) ? Ok(ToNode(DetailOf(key, b, ViewerOf(s.Account).CanChange))) : Fail(404, "That shift was not found."));
+    : booked.TryGetValue(key, out var b) ? Ok(ToNode(DetailOf(key, b, ViewerOf(s.Account).CanChange, (int)s.Account["userId"]!))) : Fail(404, "That shift was not found."));
+// A worker's own visit (a shift they are on, opened by them; a supervision has its own page): it needs a check-in, and
+// its ask is worked out from the booking on the roster settings' defaults (none being held) and the stand-in's clock:
+// check-in opens CheckInOpensMinutes before the start and is missed CheckInMissedMinutes after it, a late note is asked
+// after ReviewLateInMinutes, check-out is open from the start to CheckOutOpenHours after the end, with a reason asked
+// before the end less ReviewEarlyOutMinutes and after it plus ReviewLateOutMinutes, from the reasons the project's words
+// name (AttendanceFlow.ReasonWords, AttendanceWindows.MissedInWords). Each tap sent (check in, check out, running late,
+// cannot come, one taken back) is kept on the booking, once by its event id, and read by AttendanceRules.Summarise into
+// the ask's status and times and the detail's attendance and taps. The worker's other acts on it are kept there too: a
+// note (read back in its History), the km decided (No mileage or a figure of their own, no route distance being held;
+// read back as its Mileage, at a new version), and an expense started: a draft of the organisation's Expense form (the
+// design kept, else the one shipped), kept as the complaint's is below and listed on the visit.
+(List<Raldalio.Core.Entities.Tenant.Roster.ApptAttendanceEvent> Taps, List<ApptHistoryRowDto> Notes, List<ApptKmDecideRequest> Km, List<int> Expenses) VisitOf(string key) =>
+    visits.GetOrAdd(key, _ => ([], [], [], []));
+bool Works(ApptBookRequest b, int me) => me > 0 && b.Staff.Any(w => w.WorkerId == me) && !IsSupervision(b);
+DateTime? TapTime(Raldalio.Core.Entities.Tenant.Roster.ApptAttendanceEvent? e) => e is null ? null : AttendanceRules.Attendance.TimeOf(e);
+List<ApptAttendanceEventDto> TapsOf(string key)
+{
+    var kept = VisitOf(key).Taps;
+    var back = kept.Where(e => e.Kind == AttendanceKind.Withdraw).Select(e => JsonSerializer.Deserialize<ApptAttendanceAnswers>(e.Payload ?? "{}", json)?.Withdraws).ToHashSet();
+    return [.. kept.Select(e => new ApptAttendanceEventDto
+    {
+        EventId = e.EventId, Key = key, Kind = e.Kind, Source = e.Source, DeviceAt = e.DeviceAt, ReceivedAt = e.ReceivedAt, NoFixReason = e.NoFixReason,
+        Withdrawn = back.Contains(e.EventId), Answers = JsonSerializer.Deserialize<ApptAttendanceAnswers>(e.Payload ?? "null", json),
+    })];
+}
+ApptAttendanceAskDto AskOf(string key, ApptBookRequest b)
+{
+    var (set, now, kept) = (RosterSettings.Defaults, DateTime.Now, VisitOf(key).Taps);
+    var (a, notGoing) = (AttendanceRules.Summarise(kept, set), kept.Any(e => e.Kind == AttendanceKind.CannotCome));
+    var (inAt, outAt, opens, missed, closes) = (TapTime(a.In), TapTime(a.Out), b.Start.AddMinutes(-set.CheckInOpensMinutes), b.Start.AddMinutes(set.CheckInMissedMinutes), b.End.AddHours(set.CheckOutOpenHours));
+    return new()
+    {
+        Key = key, Start = b.Start, End = b.End, Now = now, NowUtc = now.ToUniversalTime(), KindId = b.KindId, NeedsCheckIn = true, InAt = inAt, OutAt = outAt, Events = TapsOf(key),
+        Status = notGoing ? AttendanceStatus.NotGoingAhead : outAt is not null ? AttendanceStatus.CheckedOut : inAt is not null ? AttendanceStatus.CheckedIn
+            : now < opens ? AttendanceStatus.NotYetOpen : AttendanceStatus.Open,
+        CheckInOpensAt = opens, CheckInMissedAt = missed, CheckInOffered = !notGoing && inAt is null && now >= opens && now < missed,
+        LateNoteAfter = b.Start.AddMinutes(set.ReviewLateInMinutes), CheckOutClosesAt = closes, NoCheckOutAt = b.End.AddMinutes(set.NoCheckOutMinutes),
+        CheckOutOffered = !notGoing && inAt is not null && outAt is null && now >= b.Start && now <= closes,
+        EarlyReasonBefore = b.End.AddMinutes(-set.ReviewEarlyOutMinutes), LateReasonAfter = b.End.AddMinutes(set.ReviewLateOutMinutes),
+        EarlyReasons = ["Client Not Home", "Client Refused Support", "Client Ended Support", "Staff Member Unwell", "Staff Had To Leave"],
+        LateReasons = ["Shift Extended", "Forgot"], MissedInReasons = ["Forgot To Check In", "Phone Not Working", "Arrived After Check-In Closed", "Other"],
+    };
+}
+ApptShiftDetailDto Attended(string key, ApptBookRequest b, ApptShiftDetailDto d, int me)
+{
+    var (mine, v) = (Works(b, me), VisitOf(key));
+    var (a, km) = (AttendanceRules.Summarise(v.Taps), v.Km.LastOrDefault());
+    (d.NeedsCheckIn, d.Taps, d.History) = (mine, TapsOf(key), [.. v.Notes]);
+    d.Attendance = a.Any ? new() { InAt = TapTime(a.In), OutAt = TapTime(a.Out), EarlyReason = a.EarlyReason!, Note = a.Note! } : null!;
+    d.Mileage = km is null ? null! : new() { Method = km.Method, ManualKm = km.ManualKm, KmPaid = km.Method == KmMethod.Manual ? km.ManualKm ?? 0 : 0 };
+    d.Expenses = new()
+    {
+        Key = key, CanCreate = mine, Rows = [.. v.Expenses.Select(id => HeldAs<FormRecordDto>($"/api/forms/{id}").Row)
+            .Select(f => new ApptVisitExpenseDto { FormRecordId = f.Id, Reference = f.Reference, State = f.State.ToString(), Amount = f.ClaimTotal })],
+    };
+    if (!mine) return d;
+    (d.Actions.AddNote, d.Actions.DecideKm) = (new(), new());
+    d.KmOptions = new()
+    {
+        Key = key, Version = b.Version, Decided = km is not null, Method = km?.Method ?? KmMethod.Direct,
+        Options = [new() { Method = KmMethod.Direct, Available = false, Why = "No route distance is held for this shift." }, new() { Method = KmMethod.NoMiles, Km = 0 },
+            new() { Method = KmMethod.Manual, Km = km?.Method == KmMethod.Manual ? km.ManualKm : null }],
+    };
+    return d;
+}
+app.MapGet("/api/appointment-centre/attendance/ask", (HttpRequest r, string key) =>
+    SessionOf(r) is not { } s ? Fail(401, "Signed out") : !booked.TryGetValue(key, out var b) ? Fail(404, "That shift was not found.")
+    : Works(b, (int)s.Account["userId"]!) ? Ok(ToNode(AskOf(key, b))) : Fail(403, "This is not one of your shifts."));
+app.MapPost("/api/appointment-centre/attendance", async (HttpRequest r) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    var (asked, me, now) = (JsonSerializer.Deserialize<ApptAttendanceRequest>(await BodyOf(r) ?? new JsonObject(), json)!, (int)s.Account["userId"]!, DateTime.Now);
+    if (!booked.TryGetValue(asked.Key, out var b)) return Fail(404, "That shift was not found.");
+    if (!Works(b, me)) return Fail(403, "This is not one of your shifts.");
+    var kept = VisitOf(asked.Key).Taps;
+    var repeated = kept.Any(e => e.EventId == asked.EventId);
+    if (!repeated) lock (kept) kept.Add(new()
+    {
+        EventId = asked.EventId, ShiftId = int.Parse(asked.Key[1..]), WorkerId = me, Kind = asked.Kind, DeviceAt = asked.Payload?.LeftAt ?? asked.DeviceTime ?? now,
+        ReceivedAt = now, Source = asked.FromComputer ? AttendanceSource.Computer : AttendanceSource.Phone, Lat = asked.Lat, Lng = asked.Lng, NoFixReason = asked.NoFixReason,
+        Payload = asked.Payload is null ? null : JsonSerializer.Serialize(asked.Payload, json),
+    });
+    var ask = AskOf(asked.Key, b);
+    return Ok(ToNode(new ApptAttendanceResultDto
+    {
+        Event = ask.Events.Last(e => e.EventId == asked.EventId), Repeated = repeated,
+        Visit = new() { Key = asked.Key, Start = b.Start, End = b.End, Status = ask.Status, InAt = ask.InAt, OutAt = ask.OutAt },
+    }));
+});
+app.MapPost("/api/appointment-centre/note", async (HttpRequest r) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    var asked = JsonSerializer.Deserialize<ApptAddNoteRequest>(await BodyOf(r) ?? new JsonObject(), json)!;
+    if (!booked.TryGetValue(asked.Key, out var b)) return Fail(404, "That shift was not found.");
+    var notes = VisitOf(asked.Key).Notes;
+    lock (notes) notes.Insert(0, new() { Id = Interlocked.Increment(ref lastId), At = DateTime.Now, Action = "Note", Area = ChangeArea.Roster, Summary = asked.Note ?? "", ShiftKey = asked.Key, By = (string)s.Account["name"]! });
+    return Ok(ToNode(new ApptWriteResultDto { Shift = DetailOf(asked.Key, b, ViewerOf(s.Account).CanChange, (int)s.Account["userId"]!) }));
+});
+app.MapPost("/api/appointment-centre/km/decide", async (HttpRequest r) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    var asked = JsonSerializer.Deserialize<ApptKmDecideRequest>(await BodyOf(r) ?? new JsonObject(), json)!;
+    if (!booked.TryGetValue(asked.Key, out var b)) return Fail(404, "That shift was not found.");
+    if (asked.Version != b.Version) return Ok(ToNode(new ApptWriteResultDto { Problem = Raldalio.Client.Appointments.DetailWrites.StaleLead + "." }));
+    lock (VisitOf(asked.Key).Km) VisitOf(asked.Key).Km.Add(asked);
+    b.Version++;
+    return Ok(ToNode(new ApptWriteResultDto { Shift = DetailOf(asked.Key, b, ViewerOf(s.Account).CanChange, (int)s.Account["userId"]!) }));
+});
+app.MapPost("/api/appointment-centre/expenses/start", async (HttpRequest r) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    var asked = JsonSerializer.Deserialize<ApptStartExpenseRequest>(await BodyOf(r) ?? new JsonObject(), json)!;
+    if (!booked.TryGetValue(asked.Key, out var b)) return Fail(404, "That shift was not found.");
+    var (id, now, me, by, form) = (Interlocked.Increment(ref lastId), DateTime.Now, (int)s.Account["userId"]!, (string)s.Account["name"]!, SystemForms.All.First(f => f.Key == SystemForms.Expense));
+    var body = DesignOf(form.Key)?["published"]?.Deserialize<FormDefinitionBody>(json) ?? form.Body;
+    var client = b.Clients.Select(c => PersonOf(c.ClientId)).FirstOrDefault();
+    var row = new FormListRowDto
+    {
+        Id = id, Reference = $"{body.Settings.Prefix}-{id:D4}", TypeKey = form.Key, TypeName = form.Name, AuthorId = me, AuthorName = by, ClientId = client is null ? null : IdOf(client),
+        ClientName = client is null ? null : NameOf(client), State = FormRecordState.Draft, ModifiedAt = now, IsMine = true,
+    };
+    var list = ListAt("/api/forms");
+    lock (list) list.Add(ToNode(row));
+    store[$"/api/forms/{id}"] = ToNode(new FormRecordDto { Row = row, Body = body, Timeline = [new(now, by, "started it from a shift", "", "")] });
+    var ids = VisitOf(asked.Key).Expenses;
+    lock (ids) ids.Add(id);
+    return Ok(ToNode(new ApptStartExpenseResultDto { FormRecordId = id, Shift = DetailOf(asked.Key, b, ViewerOf(s.Account).CanChange, me) }));
+});
 // A shift's draft: the booking kept under its key (a copy books anew).
 app.MapGet("/api/appointment-centre/book/draft", (HttpRequest r, string key, bool? copy) =>
 {
