@@ -1370,7 +1370,7 @@ app.MapGet("/api/comms", (HttpRequest r) => Viewed(r, "CommsCentreDto", (a, _) =
         CanBroadcastEveryone = Holds(a, Permissions.Comms.BroadcastEveryone), CanSeeSent = Holds(a, Permissions.Comms.SentView), CanShareGroups = Holds(a, Permissions.Comms.GroupsManage),
     },
 }));
-app.MapGet("/api/governance", (HttpRequest r) => Viewed(r, "GovCentreDto", (a, _) => new
+app.MapGet("/api/governance", (HttpRequest r) => Viewed(r, "GovCentreDto", (a, t) => new
 {
     Today = DateTime.Today, YearStart = Raldalio.Core.Governance.GovernanceRules.YearStart(DateTime.Today),
     Viewer = new Raldalio.Application.DTOs.Governance.GovViewerDto
@@ -1378,6 +1378,8 @@ app.MapGet("/api/governance", (HttpRequest r) => Viewed(r, "GovCentreDto", (a, _
         UserId = (int)a["userId"]!, CanView = Holds(a, Permissions.Governance.View), CanChange = Holds(a, Permissions.Governance.Change),
         Board = Holds(a, Permissions.Governance.BoardView), CanBoardChange = Holds(a, Permissions.Governance.BoardChange), CanChangeContracts = Holds(a, Permissions.Governance.ContractsChange),
     },
+    People = StaffOf(t).Select(p => new Raldalio.Application.DTOs.Governance.GovPersonDto
+        { Id = IdOf(p), Name = NameOf(p), Role = (string?)RoleOf(p)?["roleName"], Manager = (AuthorityLevel)((int?)RoleOf(p)?["authorityLevel"] ?? 0) >= AuthorityLevel.Management }),
     Plan = Merge(Shape("GovPlanDto", KeptAt("/api/governance/plan")), new JsonObject { ["yearStart"] = Raldalio.Core.Governance.GovernanceRules.YearStart(DateTime.Today) }),
     Incidents = FormsFiled(SystemForms.Incident).Select(f => new Raldalio.Application.DTOs.Governance.GovIncidentDto
         { FormId = f.Id, Reference = f.Reference, Date = f.Happened ?? f.ModifiedAt, Type = f.TypeName, Severity = f.Level, Closed = f.ClosedAt }),
@@ -1389,7 +1391,8 @@ app.MapGet("/api/governance", (HttpRequest r) => Viewed(r, "GovCentreDto", (a, _
 // a new id, numbered after the register's last where its rows are (a risk, an action), a resolution given its reference in its
 // year's count (GovernanceRules), an action made now and open until it is closed, a finance setting set by the decision named. A plan
 // action is the row of the priority it names, or of a new priority named, under the plan. Each write answers the row's id.
-// Incidents and complaints are the forms of those types filed in the Forms centre (api/forms), none where none are.
+// Incidents and complaints are the forms of those types filed in the Forms centre (api/forms), none where none are. Its people
+// are the organisation's staff, each a manager, who may own a row, where their position's band is Management or above.
 IEnumerable<FormListRowDto> FormsFiled(string key) => (store.GetValueOrDefault("/api/forms") as JsonArray ?? []).OfType<JsonObject>()
     .Where(f => (string?)f["typeKey"] == key).Select(f => f.Deserialize<FormListRowDto>(defaults)!);
 app.MapPost("/api/governance/{register:regex(^(risks|compliance|documents|actions|interests|resolutions|finance)$)}", async (HttpRequest r, string register) =>
@@ -1435,6 +1438,58 @@ app.MapPost("/api/governance/plan/actions", async (HttpRequest r) =>
         return Ok(ToNode(Raldalio.Application.DTOs.Governance.GovWriteResultDto.Done((int)row["id"]!)));
     }
 });
+// A note composed in the drawer on a register's row is laid over that row, where the centre reads it: a risk's review sets its
+// likelihood, consequence and next review; a plan action's or a board action's update sets the progress (in GovernanceRules'
+// words) or status picked, an action completing closed on the update's day, one reopened open again; a requirement done is
+// last done then and next due rolled forward from it (GovernanceRules.RollForward); an interest ceased carries its day and
+// reason. The note heads the row's reviews, updates or done, dated as sent, made now, by the viewer. Each write answers the
+// row's id, or that it is not there.
+async Task<IResult> Composed<T>(HttpRequest r, string register, string? notes, Func<T, int> idOf, Func<JsonObject, T, Raldalio.Application.DTOs.Governance.GovEntryDto?> lay)
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    var sent = (await BodyOf(r) ?? new JsonObject()).Deserialize<T>(json)!;
+    var rows = ListAt($"/api/governance/{register}");
+    lock (rows)
+    {
+        // A plan action is found under its priority.
+        if (rows.OfType<JsonObject>().SelectMany(i => i["actions"] is JsonArray a ? a.OfType<JsonObject>() : [i]).FirstOrDefault(i => (int?)i["id"] == idOf(sent)) is not { } row)
+            return Ok(ToNode(Raldalio.Application.DTOs.Governance.GovWriteResultDto.Refused("That record is not on the register.")));
+        if (lay(row, sent) is { } note)
+        {
+            (note.Id, note.At, note.By) = (Interlocked.Increment(ref lastId), DateTime.Now, (string)s.Account["name"]!);
+            row[notes!]!.AsArray().Insert(0, ToNode(note));
+        }
+        return Ok(ToNode(Raldalio.Application.DTOs.Governance.GovWriteResultDto.Done(idOf(sent))));
+    }
+}
+app.MapPost("/api/governance/risks/reviews", (HttpRequest r) => Composed<Raldalio.Application.DTOs.Governance.GovRiskReviewRequest>(r, "risks", "reviews", q => q.RiskId, (row, q) =>
+{
+    (row["likelihood"], row["consequence"], row["nextReview"]) = (q.Likelihood, q.Consequence, q.NextReview);
+    return new() { OnDate = DateTime.Today, Text = q.Outcome };
+}));
+app.MapPost("/api/governance/plan/updates", (HttpRequest r) => Composed<Raldalio.Application.DTOs.Governance.GovUpdateRequest>(r, "plan/priorities", "updates", q => q.RecordId, (row, q) =>
+{
+    foreach (var p in Raldalio.Core.Governance.GovernanceRules.ProgressOrder.Where(p => Raldalio.Core.Governance.GovernanceRules.Word(p) == q.State)) row["progress"] = ToNode(p);
+    return new() { OnDate = q.OnDate ?? DateTime.Today, Text = q.Text, State = q.State };
+}));
+app.MapPost("/api/governance/actions/updates", (HttpRequest r) => Composed<Raldalio.Application.DTOs.Governance.GovUpdateRequest>(r, "actions", "updates", q => q.RecordId, (row, q) =>
+{
+    var done = q.State == nameof(Raldalio.Core.Governance.GovActionStatus.Complete);
+    (row["status"], row["closedOn"]) = (ToNode(done ? Raldalio.Core.Governance.GovActionStatus.Complete : Raldalio.Core.Governance.GovActionStatus.Open),
+        done ? row["closedOn"]?.DeepClone() ?? (JsonNode)(q.OnDate ?? DateTime.Today) : null);
+    return new() { OnDate = q.OnDate ?? DateTime.Today, Text = q.Text, State = q.State };
+}));
+app.MapPost("/api/governance/compliance/done", (HttpRequest r) => Composed<Raldalio.Application.DTOs.Governance.GovComplianceDoneRequest>(r, "compliance", "done", q => q.ComplianceId, (row, q) =>
+{
+    var held = row.Deserialize<Raldalio.Application.DTOs.Governance.GovComplianceDto>(json)!;
+    (row["lastDone"], row["nextDue"]) = (held.LastDone > q.DoneOn ? held.LastDone : q.DoneOn, Raldalio.Core.Governance.GovernanceRules.RollForward(held.NextDue, held.Frequency, q.DoneOn));
+    return new() { OnDate = q.DoneOn, Text = q.Text };
+}));
+app.MapPost("/api/governance/interests/cease", (HttpRequest r) => Composed<Raldalio.Application.DTOs.Governance.GovCeaseRequest>(r, "interests", null, q => q.InterestId, (row, q) =>
+{
+    (row["ceasedOn"], row["ceasedReason"]) = (q.CeasedOn, q.Reason);
+    return null;
+}));
 // Property: an item added is kept in store at its office, in the list the centre reads (api/property/items), of the kind
 // asked for, made first (api/property/kinds) where the request names a new one; issuing moves the items asked out to the
 // person, or the office alone, on the day asked. The centre's offices are the organisation's (kept on Visitors), and its
@@ -1500,6 +1555,20 @@ app.MapPost("/api/pharmacies/list", async (HttpRequest r) =>
     lock (list) list.Add(row);
     return Ok(ToNode(new Raldalio.Application.DTOs.ResidentialHouses.PharmacyWriteResultDto { Done = $"{row["name"]} added." }));
 });
+// A pharmacy saved is what was sent laid over its row there.
+app.MapPut("/api/pharmacies/list/{id:int}", async (HttpRequest r, int id) =>
+{
+    if (SessionOf(r) is null) return Fail(401, "Signed out");
+    var (sent, list) = (await BodyOf(r), ListAt("/api/pharmacies/list"));
+    lock (list)
+    {
+        if (list.OfType<JsonObject>().FirstOrDefault(p => (int?)p["id"] == id) is not { } held)
+            return Ok(ToNode(new Raldalio.Application.DTOs.ResidentialHouses.PharmacyWriteResultDto { Problem = "That pharmacy was not found." }));
+        var row = Shape("PharmacyRowDto", Merge(held, sent))!;
+        list[list.IndexOf(held)] = row;
+        return Ok(ToNode(new Raldalio.Application.DTOs.ResidentialHouses.PharmacyWriteResultDto { Done = $"{row["name"]} saved." }));
+    }
+});
 // A house's viewer: Add site and Close need Manage teams as well as changing houses (HouseFlows' words); safety is read,
 // logged (hazards raised) and decided; the property log is the property's own users' or safety's.
 Raldalio.Application.DTOs.ResidentialHouses.HouseViewerDto HouseViewerOf(JsonNode a) => new()
@@ -1559,6 +1628,47 @@ app.MapPut("/api/residential/houses/{id:int}", async (HttpRequest r, int id) =>
         houses[houses.IndexOf(house)] = Shape("HouseDto", Merge(house, sent));
     }
     return Ok(ToNode(Raldalio.Application.DTOs.ResidentialHouses.HouseWriteResultDto.Done(id)));
+});
+// A resident placed is a row of the house's residents: the client picked, by name, from the entry date asked (else today),
+// moving in until then (HouseRules), with the room and notes given. Those who may be placed are the organisation's clients
+// held whose name holds the words, but those living in the house already.
+app.MapGet("/api/residential/houses/{id:int}/residents/candidates", (HttpRequest r, int id, string? q) => SessionOf(r) is not { } s ? Fail(401, "Signed out")
+    : Ok(ToNode(People().Where(p => InOrganisation(p, s.TenantId) && IsClient(p) && NameOf(p).Contains((q ?? "").Trim(), StringComparison.OrdinalIgnoreCase)
+            && !(Held($"/api/residential/houses/{id}")?["residents"] as JsonArray ?? []).Any(x => (int?)x?["clientId"] == IdOf(p)))
+        .Select(p => new Raldalio.Application.DTOs.ResidentialHouses.HouseCandidateDto { Id = IdOf(p), Name = NameOf(p) }).ToList())));
+app.MapPost("/api/residential/houses/{id:int}/residents", async (HttpRequest r, int id) =>
+{
+    if (SessionOf(r) is null) return Fail(401, "Signed out");
+    var (sent, houses) = ((await BodyOf(r))?.Deserialize<Raldalio.Application.DTOs.ResidentialHouses.PlaceResidentRequest>(json) ?? new(), ListAt("/api/residential/houses"));
+    lock (houses)
+    {
+        if (houses.OfType<JsonObject>().FirstOrDefault(h => (int?)h["id"] == id) is not { } house) return Fail(404, "That house was not found.");
+        if (PersonOf(sent.ClientId) is not { } client) return Ok(ToNode(Raldalio.Application.DTOs.ResidentialHouses.HouseWriteResultDto.Refused("Choose the resident.")));
+        var entry = (sent.EntryDate ?? DateTime.Today).Date;
+        var row = new Raldalio.Application.DTOs.ResidentialHouses.ResidentRowDto { PlacementId = Interlocked.Increment(ref lastId), ClientId = sent.ClientId, Name = NameOf(client),
+            RoomId = sent.RoomId, EntryDate = entry, State = Raldalio.Core.Houses.HouseRules.Placement(entry, null, DateTime.Today), Notes = sent.Notes };
+        house["residents"]!.AsArray().Add(ToNode(row));
+        return Ok(ToNode(Raldalio.Application.DTOs.ResidentialHouses.HouseWriteResultDto.Done(row.PlacementId)));
+    }
+});
+// A place's medicines board is its house's: the day asked (else today), now, the rounds (MedicationRules' windows, in its
+// words), the round in progress and the one the board opens at, and a row for each resident of the house living there that
+// day (HouseRules), by name, their lines the medicines kept for them (none, as no screen puts one on a chart).
+app.MapGet("/api/medications/places/{placeId:int}/board", (HttpRequest r, int placeId, DateTime? on) =>
+{
+    if (SessionOf(r) is null) return Fail(401, "Signed out");
+    if ((store.GetValueOrDefault("/api/residential/houses") as JsonArray ?? []).OfType<JsonObject>().FirstOrDefault(h => (int?)h["placeId"] == placeId) is not { } house)
+        return Fail(404, "That place was not found.");
+    var (day, now) = ((on ?? Raldalio.Core.Time.NzClock.Today).Date, Raldalio.Core.Time.NzClock.Now);
+    return Ok(ToNode(new Raldalio.Application.DTOs.Medications.PlaceBoardDto
+    {
+        Day = day, Now = now, NowRound = Raldalio.Core.Medications.MedicationRules.RoundNow(now), OpenRound = Raldalio.Core.Medications.MedicationRules.BoardRound(now),
+        Rounds = [.. Raldalio.Core.Medications.MedicationRules.Windows.Select(w => new Raldalio.Application.DTOs.Medications.BoardRoundDto
+            { Label = Raldalio.Core.Medications.MedicationRules.RoundWord(w.Round), Round = w.Round, From = w.From, To = w.To })],
+        Residents = [.. house["residents"]!.Deserialize<List<Raldalio.Application.DTOs.ResidentialHouses.ResidentRowDto>>(json)!
+            .Where(x => Raldalio.Core.Houses.HouseRules.CountsInOccupancy(Raldalio.Core.Houses.HouseRules.Placement(x.EntryDate, x.ExitDate, day)))
+            .Select(x => new Raldalio.Application.DTOs.Medications.BoardResidentDto { ClientId = x.ClientId, Name = x.Name, Room = x.Room })],
+    }));
 });
 // Who may lead a new house (its form cannot be sent without one): the organisation's staff held whose name holds the words.
 app.MapGet("/api/residential/candidates/leaders", (HttpRequest r, string? q) => SessionOf(r) is not { } s ? Fail(401, "Signed out")
