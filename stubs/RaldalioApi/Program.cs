@@ -645,6 +645,7 @@ app.MapGet("/api/appointment-centre/holidays", (HttpRequest r, DateTime? date) =
 // day figures or leave are held.
 var booked = new ConcurrentDictionary<string, ApptBookRequest>();
 var outcomes = new ConcurrentDictionary<(string Key, int? ClientId), ApptSetOutcomeRequest>(); // a booking's outcomes recorded (below): the shift's, a client's
+var coverOffers = new ConcurrentDictionary<(string Key, int WorkerId), ApptOfferDto>(); // an open seat's offers and answers (Cover's people, below), a worker's latest
 IEnumerable<ApptReviewRowDto> RowsIn(DateTime from, DateTime to, bool canChange, Func<ApptBookRequest, bool> whose) => booked
     .Where(k => k.Value.Start < to.Date.AddDays(1) && k.Value.End > from.Date && whose(k.Value)).OrderBy(k => k.Value.Start)
     .Select(k => new ApptReviewRowDto { Type = "shift", Shift = DetailOf(k.Key, k.Value, canChange) });
@@ -1012,7 +1013,7 @@ ApptShiftCardDto CardOf(string key, ApptBookRequest b, bool canChange)
     var lead = b.Staff.FirstOrDefault();
     var worker = lead?.WorkerId is int w ? PersonOf(w) : null;
     var kept = outcomes.GetValueOrDefault((key, null));
-    return new ApptShiftCardDto
+    return CoveredOf(key, new ApptShiftCardDto
     {
         Key = key, ShiftId = int.Parse(key[1..]), WorkerId = lead?.WorkerId, WorkerName = worker is null ? null : NameOf(worker), KindId = b.KindId,
         Start = b.Start, End = b.End, ShiftStart = b.Start, ShiftEnd = b.End, State = ShiftState.Planned, Role = lead?.Role, PlaceId = b.PlaceId,
@@ -1024,7 +1025,7 @@ ApptShiftCardDto CardOf(string key, ApptBookRequest b, bool canChange)
             ClientId = c.ClientId, ClientName = PersonOf(c.ClientId) is { } p ? NameOf(p) : "", ServiceLineId = c.ServiceLineId,
             Start = c.Start ?? b.Start, End = c.End ?? b.End, Outcome = outcomes.GetValueOrDefault((key, c.ClientId))?.Outcome,
         })],
-    };
+    });
 }
 app.MapGet("/api/appointment-centre/roster", (HttpRequest r, DateTime from, DateTime to, int? scope, int? teamId, string? people, int? asClientId) =>
 {
@@ -1233,10 +1234,20 @@ app.MapGet("/api/appointment-centre/cover/seats", (HttpRequest r, int days) =>
 // open seats from today they are free for, each askable as OpenShiftRules says. An offer, an answer recorded, an ask, a no
 // or one withdrawn is kept as the worker's state on the seat; the seat given, or the worker's yes, puts them on its open
 // seat (as Off sick takes one off) at a new version, so it leaves Cover for the roster.
-var coverOffers = new ConcurrentDictionary<(string Key, int WorkerId), ApptOfferDto>();
 string? ClashOf(string key, ApptBookRequest b, int worker) =>
     CheckOf(new ApptBookRequest { Key = key, Start = b.Start, End = b.End, Staff = [new() { WorkerId = worker }] }).Checks.FirstOrDefault()?.Text;
 List<ApptOfferDto> OffersOf(string key) => [.. coverOffers.Where(o => o.Key.Key == key).Select(o => o.Value).OrderBy(o => o.At)];
+// An open seat's card (CardOf, as the Cover list and the roster read it) carries what is kept for it: who asked and how many,
+// the live offers' names with the soonest end, and the offers made.
+ApptShiftCardDto CoveredOf(string key, ApptShiftCardDto card)
+{
+    var (offers, now) = (card.WorkerId is null ? OffersOf(key) : [], DateTime.Now);
+    var live = offers.Where(o => Raldalio.Client.Appointments.CoverBoard.OfferLive(o, now)).OrderBy(o => o.ExpiresAt ?? DateTime.MaxValue).ToList();
+    (card.AskedBy, card.InterestCount) = (offers.FirstOrDefault(o => o.State == CoverInterestState.Interested)?.Name, offers.Count(o => o.State == CoverInterestState.Interested));
+    (card.OfferedTo, card.OfferEndsAt) = (live.Count > 0 ? Raldalio.Client.Appointments.CoverBoard.LiveNames(live) : null, live.FirstOrDefault()?.ExpiresAt);
+    card.OffersMade = offers.Count(o => o.State is CoverInterestState.Offered or CoverInterestState.NoResponse or CoverInterestState.Withdrawn);
+    return card;
+}
 CoverRules.OfferWindow WindowFor(ApptBookRequest b) => CoverRules.WindowOf(b.Start - DateTime.Now, RosterSettings.Defaults);
 void KeepOffer(string key, ApptBookRequest b, int worker, CoverInterestState state, JsonNode by) => coverOffers[(key, worker)] = new()
 {
