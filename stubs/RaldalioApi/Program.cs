@@ -10,7 +10,11 @@
 // permission editor, the search, the surveys sent, a complaint form sent, the holiday calendar, the timesheets, hours,
 // trends, pay run, pay comparison and DSS periods, the fault screens, the content search, the viewers of Comms,
 // Governance, Property, Residential, availability, a client's logins, training, notes, leave cover and a meeting's
-// people, and what those screens add) are worked out from what is held.
+// people, and what those screens add; a worker's check-in and check-out and their note, km and expense on their visit;
+// cover's candidates, offers and a worker's available shifts; a person's pay run, one-day blocks and time away, Extend…
+// checked, the teams' hierarchy; the governance registers, their people, incidents and complaints; the pharmacies added
+// and changed, a house's place, edit, residents and medicines board; the training list, the broadcasts' audience and
+// those sent, a letter's save time, a note deleted, the offices in detail) are worked out from what is held.
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
 using System.Text.Json;
