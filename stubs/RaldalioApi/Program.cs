@@ -1634,23 +1634,35 @@ JsonNode? KeptAt(string path) => store.TryGetValue(path, out var kept) ? kept : 
 IResult Viewed(HttpRequest r, string type, Func<JsonNode, string, object> worked) => SessionOf(r) is not { } s ? Fail(401, "Signed out")
     : Ok(Merge(Shape(type, KeptAt(r.Path.Value!.TrimEnd('/'))), ToNode(worked(s.Account, s.TenantId))));
 // Broadcasts: the viewer who may broadcast to everyone (Permissions.Comms.BroadcastEveryone) reaches the organisation's other
-// staff held. A broadcast sent is kept (api/comms/broadcasts) with its sender and the people it went to, frozen then,
-// showing from today (NZ) to the day asked; the viewer's own read back as My broadcasts, in CommsRules' state on the day
-// read, and one opened names the people it went to.
+// staff held, and may pick any team held; one who may broadcast to teams (BroadcastTeams) picks among the teams they lead;
+// a team reaches its staff (its leader and members held) but the viewer. A broadcast sent is kept (api/comms/broadcasts)
+// with its sender and the people it went to, frozen then, showing from today (NZ) to the day asked; the viewer's own read
+// back as My broadcasts, in CommsRules' state on the day read (withdrawn by its sender), counted confirmed, and one opened
+// names the people it went to, confirmed or not. Those it went to are shown it while CommsRules says it still shows to
+// them, and confirm it read (when it asks them to), which is kept on it with the time.
 IEnumerable<JsonObject> EveryoneOf(JsonNode a, string tenantId) => StaffOf(tenantId).Where(p => IdOf(p) != (int)a["userId"]!);
-IEnumerable<JsonObject> BroadcastsKept(JsonNode a) => (store.GetValueOrDefault("/api/comms/broadcasts") as JsonArray ?? []).OfType<JsonObject>()
-    .Where(b => (int?)b["sentBy"] == (int)a["userId"]!);
+IEnumerable<JsonObject> BroadcastTeamsOf(JsonNode a) => Holds(a, Permissions.Comms.BroadcastEveryone) ? TeamsHeld()
+    : Holds(a, Permissions.Comms.BroadcastTeams) ? TeamsHeld().Where(t => (int?)t["teamLeaderId"] == (int)a["userId"]!) : [];
+IEnumerable<int> ReachedIn(JsonNode a, string tenantId, JsonObject team) => EveryoneOf(a, tenantId).Select(IdOf).Intersect(TeamPeopleOf(team));
+IEnumerable<JsonObject> BroadcastsSent() => (store.GetValueOrDefault("/api/comms/broadcasts") as JsonArray ?? []).OfType<JsonObject>();
+IEnumerable<JsonObject> BroadcastsKept(JsonNode a) => BroadcastsSent().Where(b => (int?)b["sentBy"] == (int)a["userId"]!);
+bool ConfirmedBy(JsonObject kept, int userId) => (kept["confirmedBy"] as JsonObject)?.ContainsKey(userId.ToString()) == true;
 Raldalio.Application.DTOs.Comms.CommsBroadcastRowDto BroadcastRowOf(JsonObject kept)
 {
     var row = kept.Deserialize<Raldalio.Application.DTOs.Comms.CommsBroadcastRowDto>(json)!;
-    row.State = Raldalio.Core.Comms.CommsRules.StateOf(row.FromDate, row.UntilDate, false, Raldalio.Core.Time.NzClock.Today);
+    row.State = Raldalio.Core.Comms.CommsRules.StateOf(row.FromDate, row.UntilDate, (bool?)kept["withdrawn"] == true, Raldalio.Core.Time.NzClock.Today);
+    row.Confirmed = (kept["confirmedBy"] as JsonObject)?.Count ?? 0;
     return row;
 }
 IEnumerable<Raldalio.Application.DTOs.Comms.CommsBroadcastRowDto> BroadcastsOf(JsonNode a) => BroadcastsKept(a).Select(BroadcastRowOf);
 app.MapGet("/api/comms/broadcasts", (HttpRequest r) => SessionOf(r) is not { } s ? Fail(401, "Signed out")
     : Ok(ToNode(new Raldalio.Application.DTOs.Comms.CommsBroadcastsDto
     {
-        Audience = new() { Everyone = Holds(s.Account, Permissions.Comms.BroadcastEveryone), EveryoneCount = EveryoneOf(s.Account, s.TenantId).Count() },
+        Audience = new()
+        {
+            Everyone = Holds(s.Account, Permissions.Comms.BroadcastEveryone), EveryoneCount = EveryoneOf(s.Account, s.TenantId).Count(),
+            Teams = [.. BroadcastTeamsOf(s.Account).Select(t => new Raldalio.Application.DTOs.Comms.CommsAudienceTeamDto { TeamId = (int)t["id"]!, Name = (string?)t["name"] ?? "", Count = ReachedIn(s.Account, s.TenantId, t).Count() })],
+        },
         Mine = [.. BroadcastsOf(s.Account)],
     })));
 app.MapGet("/api/comms/broadcasts/{id:int}", (HttpRequest r, int id) => SessionOf(r) is not { } s ? Fail(401, "Signed out")
@@ -1658,23 +1670,51 @@ app.MapGet("/api/comms/broadcasts/{id:int}", (HttpRequest r, int id) => SessionO
     : Ok(ToNode(new Raldalio.Application.DTOs.Comms.CommsBroadcastDetailDto
     {
         Broadcast = BroadcastRowOf(kept),
-        NotConfirmed = [.. kept["recipients"]!.AsArray().Select(p => PersonOf((int)p!)).OfType<JsonObject>().Select(p => new Raldalio.Application.DTOs.Comms.CommsReaderDto { UserId = IdOf(p), Name = NameOf(p) })],
+        NotConfirmed = [.. kept["recipients"]!.AsArray().Select(p => PersonOf((int)p!)).OfType<JsonObject>().Where(p => !ConfirmedBy(kept, IdOf(p))).Select(p => new Raldalio.Application.DTOs.Comms.CommsReaderDto { UserId = IdOf(p), Name = NameOf(p) })],
+        Confirmed = [.. kept["recipients"]!.AsArray().Select(p => PersonOf((int)p!)).OfType<JsonObject>().Where(p => ConfirmedBy(kept, IdOf(p)))
+            .Select(p => new Raldalio.Application.DTOs.Comms.CommsReaderDto { UserId = IdOf(p), Name = NameOf(p), ConfirmedAt = (DateTime?)kept["confirmedBy"]![IdOf(p).ToString()] })],
     })));
 app.MapPost("/api/comms/broadcasts", async (HttpRequest r) =>
 {
     if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
     var asked = JsonSerializer.Deserialize<Raldalio.Application.DTOs.Comms.NewBroadcastRequest>(await BodyOf(r) ?? new JsonObject(), json)!;
-    List<int> to = asked.All && Holds(s.Account, Permissions.Comms.BroadcastEveryone) ? [.. EveryoneOf(s.Account, s.TenantId).Select(IdOf)] : [];
+    var (everyone, teams) = (asked.All && Holds(s.Account, Permissions.Comms.BroadcastEveryone), BroadcastTeamsOf(s.Account).Where(t => asked.All || asked.TeamIds.Contains((int)t["id"]!)).ToList());
+    List<int> to = everyone ? [.. EveryoneOf(s.Account, s.TenantId).Select(IdOf)] : [.. teams.SelectMany(t => ReachedIn(s.Account, s.TenantId, t)).Distinct()];
     if (to.Count == 0) return Ok(ToNode(Raldalio.Application.DTOs.Comms.CommsWriteResultDto.Refused("There is nobody to broadcast to.")));
     var id = Interlocked.Increment(ref lastId);
     var kept = (JsonObject)ToNode(new Raldalio.Application.DTOs.Comms.CommsBroadcastRowDto
     {
-        Id = id, Reference = Raldalio.Core.Comms.CommsRules.BroadcastReference(id), Title = asked.Title.Trim(), Body = asked.Body.Trim(), To = "Everyone",
+        Id = id, Reference = Raldalio.Core.Comms.CommsRules.BroadcastReference(id), Title = asked.Title.Trim(), Body = asked.Body.Trim(),
+        To = everyone ? "Everyone" : string.Join(", ", teams.Select(t => (string?)t["name"])),
         Reached = to.Count, FromDate = Raldalio.Core.Time.NzClock.Today, UntilDate = asked.UntilDate.Date, ConfirmRead = asked.ConfirmRead, CreatedAt = DateTime.UtcNow,
     })!;
     (kept["sentBy"], kept["recipients"]) = ((int)s.Account["userId"]!, ToNode(to));
     var list = ListAt("/api/comms/broadcasts");
     lock (list) list.Add(kept);
+    return Ok(ToNode(Raldalio.Application.DTOs.Comms.CommsWriteResultDto.Done(id)));
+});
+app.MapGet("/api/comms/broadcasts/showing", (HttpRequest r) => SessionOf(r) is not { } s ? Fail(401, "Signed out")
+    : Ok(ToNode(BroadcastsSent().Where(b => b["recipients"]!.AsArray().Any(p => (int?)p == (int)s.Account["userId"]!)
+        && Raldalio.Core.Comms.CommsRules.StillShows(BroadcastRowOf(b).State, (bool?)b["confirmRead"] == true, ConfirmedBy(b, (int)s.Account["userId"]!)))
+        .Select(b => new Raldalio.Application.DTOs.Comms.CommsShowingBroadcastDto
+        {
+            Id = (int)b["id"]!, Title = (string?)b["title"] ?? "", Body = (string?)b["body"] ?? "", By = PersonOf((int)b["sentBy"]!) is { } by ? NameOf(by) : "",
+            FromDate = (DateTime)b["fromDate"]!, ConfirmRead = (bool?)b["confirmRead"] == true,
+        }))));
+app.MapPost("/api/comms/broadcasts/{id:int}/confirm", (HttpRequest r, int id) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    var me = (int)s.Account["userId"]!;
+    if (BroadcastsSent().FirstOrDefault(b => (int?)b["id"] == id && b["recipients"]!.AsArray().Any(p => (int?)p == me)) is not { } kept)
+        return Ok(ToNode(Raldalio.Application.DTOs.Comms.CommsWriteResultDto.Refused("That broadcast was not sent to you.")));
+    lock (kept) ((JsonObject)(kept["confirmedBy"] ??= new JsonObject()))[me.ToString()] ??= DateTime.UtcNow;
+    return Ok(ToNode(Raldalio.Application.DTOs.Comms.CommsWriteResultDto.Done(id)));
+});
+app.MapPost("/api/comms/broadcasts/{id:int}/withdraw", (HttpRequest r, int id) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    if (BroadcastsKept(s.Account).FirstOrDefault(b => (int?)b["id"] == id) is not { } kept) return Ok(ToNode(Raldalio.Application.DTOs.Comms.CommsWriteResultDto.Refused("That broadcast was not found.")));
+    kept["withdrawn"] = true;
     return Ok(ToNode(Raldalio.Application.DTOs.Comms.CommsWriteResultDto.Done(id)));
 });
 // A letter saved is kept in the list Letters reads (api/comms/letters), laid over the letter it names (none: a new one, with
@@ -2355,6 +2395,40 @@ app.MapGet("/api/teams/root", (HttpRequest r) => SessionOf(r) is null ? Fail(401
     : Ok(new JsonArray([.. TeamsHeld().Where(t => (int?)t["parentTeamId"] is null).Select(ColumnOf)])));
 app.MapGet("/api/teams/{id:int}/children", (HttpRequest r, int id) => SessionOf(r) is null ? Fail(401, "Signed out")
     : Ok(new JsonArray([.. TeamsHeld().Where(t => (int?)t["parentTeamId"] == id).Select(ColumnOf)])));
+
+// A team's members: kept as a list at its path (api/teams/{id}/members), each by its userId, as one added alone is; the
+// batch adds the people held asked for and takes off those asked. A team's people are its leader and its members held;
+// the team read by its id is the team held with them (each with the teams held they are in), and the people who could
+// be added are the organisation's other staff held.
+IEnumerable<int> TeamPeopleOf(JsonObject t) => (store.GetValueOrDefault($"/api/teams/{t["id"]}/members") as JsonArray ?? [])
+    .Select(m => (int?)m?["userId"]).Prepend((int?)t["teamLeaderId"]).OfType<int>().Distinct();
+Raldalio.Application.DTOs.Teams.TeamMemberDto MemberOf(JsonObject p, int? leader)
+{
+    List<int> teams = [.. TeamsHeld().Where(t => TeamPeopleOf(t).Contains(IdOf(p))).Select(t => (int)t["id"]!)];
+    return new() { UserId = IdOf(p), Name = NameOf(p), Email = (string?)p["email"], RoleName = (string?)RoleOf(p)?["roleName"], IsTeamLeader = IdOf(p) == leader, TeamIds = teams, TeamCount = teams.Count };
+}
+app.MapGet("/api/teams/{id:int}", (HttpRequest r, int id) => SessionOf(r) is null ? Fail(401, "Signed out")
+    : TeamsHeld().FirstOrDefault(t => (int?)t["id"] == id) is not { } team ? Fail(404, "That team was not found.")
+    : Ok(Merge(Shape("TeamDetailDto", team), new JsonObject
+    {
+        ["teamLeaderName"] = (int?)team["teamLeaderId"] is int leader && PersonOf(leader) is { } p ? NameOf(p) : null,
+        ["members"] = ToNode(TeamPeopleOf(team).Select(PersonOf).OfType<JsonObject>().Select(m => MemberOf(m, (int?)team["teamLeaderId"])).ToList()),
+    })));
+app.MapGet("/api/teams/{id:int}/available-users", (HttpRequest r, int id) => SessionOf(r) is not { } s ? Fail(401, "Signed out")
+    : Ok(ToNode(StaffOf(s.TenantId).Where(p => TeamsHeld().FirstOrDefault(t => (int?)t["id"] == id) is not { } team || !TeamPeopleOf(team).Contains(IdOf(p)))
+        .Select(p => MemberOf(p, null)).ToList())));
+app.MapPost("/api/teams/{id:int}/members/batch", async (HttpRequest r, int id) =>
+{
+    if (SessionOf(r) is null) return Fail(401, "Signed out");
+    var (asked, members) = (JsonSerializer.Deserialize<Raldalio.Application.DTOs.Teams.BatchUpdateMembersRequest>(await BodyOf(r) ?? new JsonObject(), json)!, ListAt($"/api/teams/{id}/members"));
+    lock (members)
+    {
+        foreach (var gone in members.Where(m => asked.MembersToRemove.Contains((int?)m?["userId"] ?? 0)).ToList()) members.Remove(gone);
+        foreach (var added in asked.MembersToAdd.Where(u => PersonOf(u) is not null && !members.Any(m => (int?)m?["userId"] == u)))
+            members.Add(new JsonObject { ["id"] = added, ["userId"] = added, ["teamId"] = id });
+    }
+    return Ok(ToNode(new Raldalio.Application.DTOs.Teams.BatchUpdateMembersResult()));
+});
 
 // A meeting's people: those chosen, kept at the path, on the meeting kept, counted by where they stand; the viewer chooses
 // them where the account may run meetings (MEETINGS_RUN) and puts them on the roster where it may change the roster
