@@ -1349,14 +1349,25 @@ app.MapPost("/api/appointment-centre/book/cannot-come", async (HttpRequest r) =>
 });
 // Extend…, checked: the booking as booked (its worker, its clients, its times and version) on the service's clock, with why it
 // cannot be extended now (ExtendRules.WindowWhy; an open shift has nobody to extend it for), else ExtendRules' quick picks; a
-// finish asked is checked against the booked one (ExtendRules.EndProblem).
-app.MapPost("/api/appointment-centre/extend/check", async (HttpRequest r) =>
+// finish asked is checked against the booked one (ExtendRules.EndProblem). Extended, a finish the check lets stand, asked at
+// the booking's version (another is refused as a change made meanwhile), is the booking's new end, and its clients' who
+// ended with it, at a new version, answered as the check reads the booking now.
+async Task<IResult> Extend(HttpRequest r, bool write)
 {
     if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
     var asked = JsonSerializer.Deserialize<ApptExtendRequest>(await BodyOf(r) ?? new JsonObject(), json)!;
     if (!booked.TryGetValue(asked.Key, out var b)) return Fail(404, "That shift was not found.");
     var (now, shift) = (DateTime.Now, DetailOf(asked.Key, b, ViewerOf(s.Account).CanChange));
     var problem = ExtendRules.WindowWhy(b.Start, b.End, now) ?? (shift.Card.WorkerId is null ? ExtendRules.NeedsWorkerWords : null);
+    if (write && (asked.Version != b.Version ? Raldalio.Client.Appointments.DetailWrites.StaleLead + "." : problem ?? ExtendRules.EndProblem(asked.End ?? b.End, b.End, now)) is { } refused)
+        return Ok(ToNode(new ApptExtendDto { Problem = refused, Key = asked.Key, Start = b.Start, End = b.End, Version = b.Version, Now = now, Shift = shift }));
+    if (write)
+    {
+        foreach (var c in b.Clients.Where(c => c.End == b.End)) c.End = asked.End;
+        b.End = asked.End!.Value;
+        b.Version++;
+        (asked.End, shift) = (null, DetailOf(asked.Key, b, ViewerOf(s.Account).CanChange));
+    }
     return Ok(ToNode(new ApptExtendDto
     {
         Problem = asked.End is { } end ? problem ?? ExtendRules.EndProblem(end, b.End, now) : problem, Key = asked.Key, WorkerName = shift.Card.WorkerName ?? "",
@@ -1364,7 +1375,9 @@ app.MapPost("/api/appointment-centre/extend/check", async (HttpRequest r) =>
         Shift = shift,
         Picks = problem is null ? [.. ExtendRules.QuickPicks(now, b.End).Select(p => new ApptExtendPickDto { Label = p.Words, End = p.At })] : [],
     }));
-});
+}
+app.MapPost("/api/appointment-centre/extend/check", (HttpRequest r) => Extend(r, false));
+app.MapPost("/api/appointment-centre/extend", (HttpRequest r) => Extend(r, true));
 // Who can be booked, and where: the organisation's staff and clients held, and its offices (kept on Visitors).
 app.MapGet("/api/appointment-centre/book/choices", (HttpRequest r) =>
 {
@@ -1937,8 +1950,47 @@ async Task<IResult> SaveAbsence(HttpRequest r, Func<JsonObject, ApptAbsenceDto> 
 }
 app.MapPost("/api/appointment-centre/blocks/day", (HttpRequest r) => SaveAbsence(r, body => body.Deserialize<ApptDayBlockRequest>(json) is { } d
     ? new() { PersonId = d.PersonId, BlockReasonId = d.ReasonId, Start = d.Start, End = d.End, Note = d.Note } : new()));
-app.MapPost("/api/appointment-centre/blocks/away", (HttpRequest r) => SaveAbsence(r, body => body.Deserialize<ApptClientAwayRequest>(json) is { } w
+app.MapPost("/api/appointment-centre/blocks/away", (HttpRequest r) => SaveAbsence(r, body => CancelAway(body.Deserialize<ApptClientAwayRequest>(json), r) is { } w
     ? new() { PersonId = w.ClientId, BlockReasonId = w.ReasonId, Start = w.From.Date, End = BlockRules.AwayEnd(w.To), Note = w.Note, ResidentialKind = w.ResidentialKind, HouseId = w.HouseId } : new()));
+// The client's visits booked in their time away, each as BlockRules.Plan reads it on the service's clock and the roster's
+// defaults (one with an outcome recorded, the client's or the shift's, is not going ahead), named in the time away's check
+// (its worker, BlockRules.How, whether it is cancelled). Saved with its visits cancelled (CancelVisits; of them, those named
+// in CancelKeys where it names them), each the plan cancels gets BlockRules.OutcomeOf as its outcome (the client's on a shift
+// shared with others, DetailWords.SharedShift, else the shift's), the client having cancelled it for
+// BlockRules.AwayOutcomeReason, kept as a recorded outcome is (above), at a new version.
+IEnumerable<(string Key, ApptBookRequest B, AwayVisitPlan Plan, VisitOutcome? Had)> AwayVisits(ApptClientAwayRequest w, bool mayChange) => booked
+    .Where(k => k.Value.Clients.Any(c => c.ClientId == w.ClientId) && k.Value.Start < BlockRules.AwayEnd(w.To) && k.Value.End > w.From.Date).OrderBy(k => k.Value.Start)
+    .Select(k => (k.Key, k.Value, (outcomes.GetValueOrDefault((k.Key, w.ClientId)) ?? outcomes.GetValueOrDefault((k.Key, null)))?.Outcome))
+    .Select(k => (k.Key, k.Value, BlockRules.Plan(k.Value.Start, DateTime.Now, RosterSettings.Defaults, true, k.Outcome is not null, k.Value.Staff.Any(x => x.WorkerId is not null), mayChange), k.Outcome));
+ApptClientAwayRequest? CancelAway(ApptClientAwayRequest? w, HttpRequest r)
+{
+    if (w is { CancelVisits: true } && SessionOf(r) is { } s)
+        foreach (var (key, b, plan, _) in AwayVisits(w, ViewerOf(s.Account).CanChange).Where(v => BlockRules.OutcomeOf(v.Plan) is not null && (w.CancelKeys?.Contains(v.Key) ?? true)).ToList())
+        {
+            var whose = Raldalio.Client.Appointments.DetailWords.SharedShift(DetailOf(key, b, true)) ? w.ClientId : (int?)null;
+            outcomes[(key, whose)] = new() { Key = key, ClientId = whose, Outcome = BlockRules.OutcomeOf(plan)!.Value, CancelledBy = ApptCancelledBy.Client, Reason = BlockRules.AwayOutcomeReason };
+            b.Version++;
+        }
+    return w;
+}
+app.MapPost("/api/appointment-centre/blocks/away/check", async (HttpRequest r) => SessionOf(r) is not { } s ? Fail(401, "Signed out")
+    : Ok(ToNode(new ApptBlockResultDto
+    {
+        Visits = [.. AwayVisits(JsonSerializer.Deserialize<ApptClientAwayRequest>(await BodyOf(r) ?? new JsonObject(), json)!, ViewerOf(s.Account).CanChange).Select(v => new ApptZoneVisitDto
+        {
+            Key = v.Key, Title = v.B.Staff.FirstOrDefault()?.WorkerId is int wk && PersonOf(wk) is { } p ? NameOf(p) : "Open shift", Start = v.B.Start, End = v.B.End,
+            How = BlockRules.How(v.Plan, RosterSettings.Defaults.ChangeCutoffMinutes, v.Had), WillCancel = BlockRules.OutcomeOf(v.Plan) is not null, InsideCutoff = v.Plan == AwayVisitPlan.InsideCutoff,
+        })],
+    })));
+// A one-day block or time away removed comes off the list it is kept in (above), so the availability no longer reads it.
+app.MapPost("/api/appointment-centre/blocks/remove", async (HttpRequest r) =>
+{
+    if (SessionOf(r) is null) return Fail(401, "Signed out");
+    var asked = JsonSerializer.Deserialize<ApptRemoveBlockRequest>(await BodyOf(r) ?? new JsonObject(), json)!;
+    foreach (var blocks in new[] { "day", "away" }.Select(k => store.GetValueOrDefault($"/api/appointment-centre/blocks/{k}") as JsonArray ?? []))
+        lock (blocks) foreach (var gone in blocks.Where(x => (string?)x?["key"] == asked.Key).ToList()) blocks.Remove(gone);
+    return Ok(ToNode(new ApptBlockResultDto { Key = asked.Key }));
+});
 IEnumerable<ApptAbsenceDto> AbsencesAt(string path, int personId) =>
     (store.GetValueOrDefault(path) as JsonArray ?? []).Select(x => x.Deserialize<ApptAbsenceDto>(json)!).Where(x => x.PersonId == personId).OrderBy(x => x.Start);
 app.MapGet("/api/appointment-centre/availability", (HttpRequest r, int personId) =>
@@ -2351,6 +2403,26 @@ JsonNode? ColumnOf(JsonObject t)
     item["childTeamCount"] = TeamsHeld().Count(c => (int?)c["parentTeamId"] == (int?)t["id"]);
     return item;
 }
+// A team created is kept in the list of teams, as any item added is, with when it was created; opened, it is the team held in
+// its detail's type, with its leader named as in its column (above) and its parent's name from the teams held.
+app.MapPost("/api/teams", async (HttpRequest r) =>
+{
+    if (SessionOf(r) is null) return Fail(401, "Signed out");
+    var team = await BodyOf(r) as JsonObject ?? new JsonObject();
+    (team["id"], team["createdAt"]) = (Interlocked.Increment(ref lastId), DateTime.Now);
+    var teams = ListAt("/api/teams");
+    lock (teams) teams.Add(team);
+    return Ok(team["id"]!.DeepClone());
+});
+app.MapGet("/api/teams/{id:int}", (HttpRequest r, int id) =>
+{
+    if (SessionOf(r) is null) return Fail(401, "Signed out");
+    if (TeamsHeld().FirstOrDefault(t => (int?)t["id"] == id) is not { } team) return Fail(404, "That team was not found.");
+    var detail = (JsonObject)Shape("TeamDetailDto", team)!;
+    detail["teamLeaderName"] = ColumnOf(team)?["teamLeaderName"]?.DeepClone();
+    detail["parentTeamName"] = TeamsHeld().FirstOrDefault(t => (int?)t["id"] == (int?)team["parentTeamId"])?["name"]?.DeepClone();
+    return Ok(detail);
+});
 app.MapGet("/api/teams/root", (HttpRequest r) => SessionOf(r) is null ? Fail(401, "Signed out")
     : Ok(new JsonArray([.. TeamsHeld().Where(t => (int?)t["parentTeamId"] is null).Select(ColumnOf)])));
 app.MapGet("/api/teams/{id:int}/children", (HttpRequest r, int id) => SessionOf(r) is null ? Fail(401, "Signed out")
