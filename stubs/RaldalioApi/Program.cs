@@ -11,10 +11,11 @@
 // trends, pay run, pay comparison and DSS periods, the fault screens, the content search, the viewers of Comms,
 // Governance, Property, Residential, availability, a client's logins, training, notes, leave cover and a meeting's
 // people, and what those screens add; a worker's check-in and check-out and their note, km and expense on their visit;
-// cover's candidates, offers and a worker's available shifts; a person's pay run, one-day blocks and time away, Extend…
-// checked, the teams' hierarchy; the governance registers, their people, incidents and complaints; the pharmacies added
-// and changed, a house's place, edit, residents and medicines board; the training list, the broadcasts' audience and
-// those sent, a letter's save time, a note deleted, the offices in detail) are worked out from what is held.
+// cover's candidates, offers and a worker's available shifts; a person's pay run, one-day blocks and time away (its
+// visits cancelled, a block removed), a shift extended, the teams' hierarchy, a team opened and its members; the
+// governance registers, their people, incidents and complaints; the pharmacies added and changed, a house's place, edit,
+// residents and medicines board; the training list, the broadcasts' audience, those sent, shown to their recipients,
+// confirmed and withdrawn, a letter's save time, a note deleted, the offices in detail) are worked out from what is held.
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
 using System.Text.Json;
@@ -2568,12 +2569,12 @@ JsonNode? ColumnOf(JsonObject t)
     item["childTeamCount"] = TeamsHeld().Count(c => (int?)c["parentTeamId"] == (int?)t["id"]);
     return item;
 }
-// A team created is kept in the list of teams, as any item added is, with when it was created.
+// A team created is kept in the list of teams, as any item added is, active, with when it was created.
 app.MapPost("/api/teams", async (HttpRequest r) =>
 {
     if (SessionOf(r) is null) return Fail(401, "Signed out");
     var team = await BodyOf(r) as JsonObject ?? new JsonObject();
-    (team["id"], team["createdAt"]) = (Interlocked.Increment(ref lastId), DateTime.Now);
+    (team["id"], team["createdAt"], team["isActive"]) = (Interlocked.Increment(ref lastId), DateTime.Now, true);
     var teams = ListAt("/api/teams");
     lock (teams) teams.Add(team);
     return Ok(team["id"]!.DeepClone());
@@ -2585,9 +2586,9 @@ app.MapGet("/api/teams/{id:int}/children", (HttpRequest r, int id) => SessionOf(
 
 // A team's members: kept as a list at its path (api/teams/{id}/members), each by its userId, as one added alone is; the
 // batch adds the people held asked for and takes off those asked. A team's people are its leader and its members held;
-// the team read by its id is the team held in its detail's type, with its leader named as in its column (above), its parent's
-// name from the teams held, and its people (each with the teams held they are in), and the people who could be added are
-// the organisation's other staff held.
+// the team read by its id is the team held in its detail's type, with its leader named as in its column (above), its
+// parent's name from the teams held, its people (each with the teams held they are in) and the teams directly under it;
+// the people who could be added are the organisation's other staff held.
 IEnumerable<int> TeamPeopleOf(JsonObject t) => (store.GetValueOrDefault($"/api/teams/{t["id"]}/members") as JsonArray ?? [])
     .Select(m => (int?)m?["userId"]).Prepend((int?)t["teamLeaderId"]).OfType<int>().Distinct();
 Raldalio.Application.DTOs.Teams.TeamMemberDto MemberOf(JsonObject p, int? leader)
@@ -2602,6 +2603,7 @@ app.MapGet("/api/teams/{id:int}", (HttpRequest r, int id) => SessionOf(r) is nul
         ["teamLeaderName"] = ColumnOf(team)?["teamLeaderName"]?.DeepClone(),
         ["parentTeamName"] = TeamsHeld().FirstOrDefault(t => (int?)t["id"] == (int?)team["parentTeamId"])?["name"]?.DeepClone(),
         ["members"] = ToNode(TeamPeopleOf(team).Select(PersonOf).OfType<JsonObject>().Select(m => MemberOf(m, (int?)team["teamLeaderId"])).ToList()),
+        ["childTeams"] = new JsonArray([.. TeamsHeld().Where(t => (int?)t["parentTeamId"] == id).Select(t => Shape("TeamListDto", t))]),
     })));
 app.MapGet("/api/teams/{id:int}/available-users", (HttpRequest r, int id) => SessionOf(r) is not { } s ? Fail(401, "Signed out")
     : Ok(ToNode(StaffOf(s.TenantId).Where(p => TeamsHeld().FirstOrDefault(t => (int?)t["id"] == id) is not { } team || !TeamPeopleOf(team).Contains(IdOf(p)))
