@@ -107,6 +107,8 @@ async Task<JsonNode?> BodyOf(HttpRequest r)
     // The client writes some bodies in its own names' case (On) and most in camel case (on).
     try { return await JsonNode.ParseAsync(r.Body, new JsonNodeOptions { PropertyNameCaseInsensitive = true }); } catch (JsonException) { return null; }
 }
+// A request's body read in the type its route takes (an empty body: the type's defaults).
+async Task<T> AskedAs<T>(HttpRequest r) => JsonSerializer.Deserialize<T>(await BodyOf(r) ?? new JsonObject(), json)!;
 JsonNode? ToNode<T>(T value) => JsonSerializer.SerializeToNode(value, json);
 
 // The people held: the accounts, and the people written at api/users, each with what was written at
@@ -625,7 +627,7 @@ async Task<IResult> SaveHoliday(HttpRequest r, int id)
 {
     if (SessionOf(r) is null) return Fail(401, "Signed out");
     if (r.Method == "PUT" && !ownHolidays.ContainsKey(id)) return Fail(404, "That holiday was not found.");
-    var asked = JsonSerializer.Deserialize<SaveOwnHolidayRequest>(await BodyOf(r) ?? new JsonObject(), json)!;
+    var asked = await AskedAs<SaveOwnHolidayRequest>(r);
     ownHolidays[id] = new HolidayCalendarDayDto
     {
         Date = asked.Date.Date, Name = asked.Name.Trim(), Kind = HolidayCalendarKind.Company, Priced = true, Paid = true, RowId = id,
@@ -1102,13 +1104,13 @@ ApptBookCheckDto CheckOf(ApptBookRequest b)
 app.MapPost("/api/appointment-centre/book/check", async (HttpRequest r) =>
 {
     if (SessionOf(r) is null) return Fail(401, "Signed out");
-    var asked = JsonSerializer.Deserialize<ApptBookCheckRequest>(await BodyOf(r) ?? new JsonObject(), json);
+    var asked = await AskedAs<ApptBookCheckRequest>(r);
     return Ok(ToNode(CheckOf(asked?.Booking ?? new())));
 });
 app.MapPost("/api/appointment-centre/book", async (HttpRequest r) =>
 {
     if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
-    var b = JsonSerializer.Deserialize<ApptBookRequest>(await BodyOf(r) ?? new JsonObject(), json) ?? new();
+    var b = await AskedAs<ApptBookRequest>(r);
     if (b.Key is { } key && booked.TryGetValue(key, out var was) && was.Version != b.Version)
         return Ok(ToNode(new ApptBookResultDto { Problem = "This shift was changed meanwhile; read it again." }));
     if (CheckOf(b).Problem is { } problem) return Ok(ToNode(new ApptBookResultDto { Problem = problem }));
@@ -1193,7 +1195,7 @@ app.MapGet("/api/appointment-centre/attendance/ask", (HttpRequest r, string key)
 app.MapPost("/api/appointment-centre/attendance", async (HttpRequest r) =>
 {
     if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
-    var (asked, me, now) = (JsonSerializer.Deserialize<ApptAttendanceRequest>(await BodyOf(r) ?? new JsonObject(), json)!, (int)s.Account["userId"]!, DateTime.Now);
+    var (asked, me, now) = (await AskedAs<ApptAttendanceRequest>(r), (int)s.Account["userId"]!, DateTime.Now);
     if (!booked.TryGetValue(asked.Key, out var b)) return Fail(404, "That shift was not found.");
     if (!Works(b, me)) return Fail(403, "This is not one of your shifts.");
     var kept = VisitOf(asked.Key).Taps;
@@ -1214,7 +1216,7 @@ app.MapPost("/api/appointment-centre/attendance", async (HttpRequest r) =>
 app.MapPost("/api/appointment-centre/note", async (HttpRequest r) =>
 {
     if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
-    var asked = JsonSerializer.Deserialize<ApptAddNoteRequest>(await BodyOf(r) ?? new JsonObject(), json)!;
+    var asked = await AskedAs<ApptAddNoteRequest>(r);
     if (!booked.TryGetValue(asked.Key, out var b)) return Fail(404, "That shift was not found.");
     var notes = VisitOf(asked.Key).Notes;
     lock (notes) notes.Insert(0, new() { Id = Interlocked.Increment(ref lastId), At = DateTime.Now, Action = "Note", Area = ChangeArea.Roster, Summary = asked.Note ?? "", ShiftKey = asked.Key, By = (string)s.Account["name"]! });
@@ -1223,7 +1225,7 @@ app.MapPost("/api/appointment-centre/note", async (HttpRequest r) =>
 app.MapPost("/api/appointment-centre/km/decide", async (HttpRequest r) =>
 {
     if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
-    var asked = JsonSerializer.Deserialize<ApptKmDecideRequest>(await BodyOf(r) ?? new JsonObject(), json)!;
+    var asked = await AskedAs<ApptKmDecideRequest>(r);
     if (!booked.TryGetValue(asked.Key, out var b)) return Fail(404, "That shift was not found.");
     if (asked.Version != b.Version) return Ok(ToNode(new ApptWriteResultDto { Problem = Raldalio.Client.Appointments.DetailWrites.StaleLead + "." }));
     lock (VisitOf(asked.Key).Km) VisitOf(asked.Key).Km.Add(asked);
@@ -1233,7 +1235,7 @@ app.MapPost("/api/appointment-centre/km/decide", async (HttpRequest r) =>
 app.MapPost("/api/appointment-centre/expenses/start", async (HttpRequest r) =>
 {
     if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
-    var asked = JsonSerializer.Deserialize<ApptStartExpenseRequest>(await BodyOf(r) ?? new JsonObject(), json)!;
+    var asked = await AskedAs<ApptStartExpenseRequest>(r);
     if (!booked.TryGetValue(asked.Key, out var b)) return Fail(404, "That shift was not found.");
     var (id, now, me, by, form) = (Interlocked.Increment(ref lastId), DateTime.Now, (int)s.Account["userId"]!, (string)s.Account["name"]!, SystemForms.All.First(f => f.Key == SystemForms.Expense));
     var body = DesignOf(form.Key)?["published"]?.Deserialize<FormDefinitionBody>(json) ?? form.Body;
@@ -1278,7 +1280,7 @@ app.MapGet("/api/appointment-centre/acts", (HttpRequest r, string key) =>
 app.MapPost("/api/appointment-centre/acts/many", async (HttpRequest r) =>
 {
     if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
-    var (asked, canChange) = (JsonSerializer.Deserialize<ApptActsManyRequest>(await BodyOf(r) ?? new JsonObject(), json)!, ViewerOf(s.Account).CanChange);
+    var (asked, canChange) = (await AskedAs<ApptActsManyRequest>(r), ViewerOf(s.Account).CanChange);
     return Ok(ToNode(booked.Where(k => asked.Keys.Contains(k.Key)).ToDictionary(k => k.Key, k => ActsOf(k.Key, k.Value, canChange))));
 });
 // Off sick: the worker asked for by name, the whole days asked (From and MoreDays more) in words on the roster's clock
@@ -1287,7 +1289,7 @@ app.MapPost("/api/appointment-centre/acts/many", async (HttpRequest r) =>
 async Task<IResult> OffSick(HttpRequest r, bool record)
 {
     if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
-    var asked = JsonSerializer.Deserialize<ApptOffSickRequest>(await BodyOf(r) ?? new JsonObject(), json)!;
+    var asked = await AskedAs<ApptOffSickRequest>(r);
     var (start, end) = OffSickRules.Days(asked.From, asked.MoreDays, DateTime.Today);
     var theirs = booked.Values.Where(b => b.Start <= end && b.End > start && b.Staff.Any(w => w.WorkerId == asked.WorkerId)).ToList();
     if (record)
@@ -1312,7 +1314,7 @@ app.MapPost("/api/appointment-centre/off-sick", (HttpRequest r) => OffSick(r, tr
 async Task<IResult> Outcome(HttpRequest r, bool preview, bool record)
 {
     if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
-    var asked = JsonSerializer.Deserialize<ApptSetOutcomeRequest>(await BodyOf(r) ?? new JsonObject(), json)!;
+    var asked = await AskedAs<ApptSetOutcomeRequest>(r);
     if (!booked.TryGetValue(asked.Key, out var b)) return Fail(404, "That shift was not found.");
     var stale = asked.Version != b.Version ? Raldalio.Client.Appointments.DetailWrites.StaleLead + "." : null;
     if (preview)
@@ -1346,7 +1348,7 @@ app.MapPost("/api/appointment-centre/outcome/clear", (HttpRequest r) => Outcome(
 app.MapPost("/api/appointment-centre/book/cannot-come", async (HttpRequest r) =>
 {
     if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
-    var asked = JsonSerializer.Deserialize<ApptCannotComeRequest>(await BodyOf(r) ?? new JsonObject(), json)!;
+    var asked = await AskedAs<ApptCannotComeRequest>(r);
     if (!booked.TryGetValue(asked.Key, out var b)) return Fail(404, "That shift was not found.");
     if (asked.Version != b.Version) return Ok(ToNode(new ApptBookResultDto { Problem = Raldalio.Client.Appointments.DetailWrites.StaleLead + "." }));
     if (b.Staff.FirstOrDefault() is { } lead) lead.WorkerId = null;
@@ -1361,7 +1363,7 @@ app.MapPost("/api/appointment-centre/book/cannot-come", async (HttpRequest r) =>
 async Task<IResult> Extend(HttpRequest r, bool write)
 {
     if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
-    var asked = JsonSerializer.Deserialize<ApptExtendRequest>(await BodyOf(r) ?? new JsonObject(), json)!;
+    var asked = await AskedAs<ApptExtendRequest>(r);
     if (!booked.TryGetValue(asked.Key, out var b)) return Fail(404, "That shift was not found.");
     var (now, shift) = (DateTime.Now, DetailOf(asked.Key, b, ViewerOf(s.Account).CanChange));
     var problem = ExtendRules.WindowWhy(b.Start, b.End, now) ?? (shift.Card.WorkerId is null ? ExtendRules.NeedsWorkerWords : null);
@@ -1486,7 +1488,7 @@ foreach (var act in new[] { "offer", "withdraw", "interest" })
 app.MapPost("/api/appointment-centre/cover/give", async (HttpRequest r) =>
 {
     if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
-    var asked = JsonSerializer.Deserialize<ApptGiveRequest>(await BodyOf(r) ?? new JsonObject(), json)!;
+    var asked = await AskedAs<ApptGiveRequest>(r);
     return Ok(ToNode(Give(asked.Key, asked.WorkerId, asked.Version, s.Account)));
 });
 ApptMyCoverDto MineOf(JsonNode a)
@@ -1517,7 +1519,7 @@ foreach (var act in new[] { "ask", "withdraw", "answer" })
     app.MapPost($"/api/appointment-centre/cover/mine/{act}", async (HttpRequest r) =>
     {
         if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
-        var asked = JsonSerializer.Deserialize<ApptMyCoverAnswerRequest>(await BodyOf(r) ?? new JsonObject(), json)!;   // an ask's Key and Note alike
+        var asked = await AskedAs<ApptMyCoverAnswerRequest>(r);   // an ask's Key and Note alike
         var (me, state) = ((int)s.Account["userId"]!, act == "ask" ? CoverInterestState.Interested : act == "withdraw" ? CoverInterestState.Withdrawn
             : asked.Yes ? CoverInterestState.Filled : CoverInterestState.Declined);
         var was = coverOffers.GetValueOrDefault((asked.Key, me))?.State;
@@ -1706,7 +1708,7 @@ app.MapGet("/api/comms/broadcasts/{id:int}", (HttpRequest r, int id) => SessionO
 app.MapPost("/api/comms/broadcasts", async (HttpRequest r) =>
 {
     if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
-    var asked = JsonSerializer.Deserialize<Raldalio.Application.DTOs.Comms.NewBroadcastRequest>(await BodyOf(r) ?? new JsonObject(), json)!;
+    var asked = await AskedAs<Raldalio.Application.DTOs.Comms.NewBroadcastRequest>(r);
     var (everyone, teams) = (asked.All && Holds(s.Account, Permissions.Comms.BroadcastEveryone), BroadcastTeamsOf(s.Account).Where(t => asked.All || asked.TeamIds.Contains((int)t["id"]!)).ToList());
     List<int> to = everyone ? [.. EveryoneOf(s.Account, s.TenantId).Select(IdOf)] : [.. teams.SelectMany(t => ReachedIn(s.Account, s.TenantId, t)).Distinct()];
     if (to.Count == 0) return Ok(ToNode(Raldalio.Application.DTOs.Comms.CommsWriteResultDto.Refused("There is nobody to broadcast to.")));
@@ -1848,7 +1850,7 @@ app.MapPost("/api/governance/plan/actions", async (HttpRequest r) =>
 async Task<IResult> Composed<T>(HttpRequest r, string register, string? notes, Func<T, int> idOf, Func<JsonObject, T, Raldalio.Application.DTOs.Governance.GovEntryDto?> lay)
 {
     if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
-    var sent = (await BodyOf(r) ?? new JsonObject()).Deserialize<T>(json)!;
+    var sent = await AskedAs<T>(r);
     var rows = ListAt($"/api/governance/{register}");
     lock (rows)
     {
@@ -1909,7 +1911,7 @@ app.MapGet("/api/property", (HttpRequest r) => Viewed(r, "PropertyCentreDto", (a
 app.MapPost("/api/property/items", async (HttpRequest r) =>
 {
     if (SessionOf(r) is null) return Fail(401, "Signed out");
-    var asked = JsonSerializer.Deserialize<Raldalio.Application.DTOs.Property.AddPropertyItemRequest>(await BodyOf(r) ?? new JsonObject(), json)!;
+    var asked = await AskedAs<Raldalio.Application.DTOs.Property.AddPropertyItemRequest>(r);
     var kindId = asked.KindId ?? Interlocked.Increment(ref lastId);
     if (asked.KindId is null)
     {
@@ -1933,7 +1935,7 @@ app.MapPost("/api/property/items", async (HttpRequest r) =>
 app.MapPost("/api/property/issue", async (HttpRequest r) =>
 {
     if (SessionOf(r) is null) return Fail(401, "Signed out");
-    var asked = JsonSerializer.Deserialize<Raldalio.Application.DTOs.Property.IssuePropertyRequest>(await BodyOf(r) ?? new JsonObject(), json)!;
+    var asked = await AskedAs<Raldalio.Application.DTOs.Property.IssuePropertyRequest>(r);
     var items = ListAt("/api/property/items");
     lock (items)
         foreach (var item in items.OfType<JsonObject>().Where(i => asked.ItemIds.Contains((int)i["id"]!)))
@@ -2040,7 +2042,7 @@ app.MapGet("/api/residential/houses/{id:int}/residents/candidates", (HttpRequest
 app.MapPost("/api/residential/houses/{id:int}/residents", async (HttpRequest r, int id) =>
 {
     if (SessionOf(r) is null) return Fail(401, "Signed out");
-    var (sent, houses) = ((await BodyOf(r))?.Deserialize<Raldalio.Application.DTOs.ResidentialHouses.PlaceResidentRequest>(json) ?? new(), ListAt("/api/residential/houses"));
+    var (sent, houses) = (await AskedAs<Raldalio.Application.DTOs.ResidentialHouses.PlaceResidentRequest>(r), ListAt("/api/residential/houses"));
     lock (houses)
     {
         if (houses.OfType<JsonObject>().FirstOrDefault(h => (int?)h["id"] == id) is not { } house) return Fail(404, "That house was not found.");
@@ -2142,7 +2144,7 @@ ApptClientAwayRequest? CancelAway(ApptClientAwayRequest? w, HttpRequest r)
 app.MapPost("/api/appointment-centre/blocks/away/check", async (HttpRequest r) => SessionOf(r) is not { } s ? Fail(401, "Signed out")
     : Ok(ToNode(new ApptBlockResultDto
     {
-        Visits = [.. AwayVisits(JsonSerializer.Deserialize<ApptClientAwayRequest>(await BodyOf(r) ?? new JsonObject(), json)!, ViewerOf(s.Account).CanChange).Select(v => new ApptZoneVisitDto
+        Visits = [.. AwayVisits(await AskedAs<ApptClientAwayRequest>(r), ViewerOf(s.Account).CanChange).Select(v => new ApptZoneVisitDto
         {
             Key = v.Key, Title = v.B.Staff.FirstOrDefault()?.WorkerId is int wk && PersonOf(wk) is { } p ? NameOf(p) : "Open shift", Start = v.B.Start, End = v.B.End,
             How = BlockRules.How(v.Plan, RosterSettings.Defaults.ChangeCutoffMinutes, v.Had), WillCancel = BlockRules.OutcomeOf(v.Plan) is not null, InsideCutoff = v.Plan == AwayVisitPlan.InsideCutoff,
@@ -2152,7 +2154,7 @@ app.MapPost("/api/appointment-centre/blocks/away/check", async (HttpRequest r) =
 app.MapPost("/api/appointment-centre/blocks/remove", async (HttpRequest r) =>
 {
     if (SessionOf(r) is null) return Fail(401, "Signed out");
-    var asked = JsonSerializer.Deserialize<ApptRemoveBlockRequest>(await BodyOf(r) ?? new JsonObject(), json)!;
+    var asked = await AskedAs<ApptRemoveBlockRequest>(r);
     foreach (var blocks in new[] { "day", "away" }.Select(k => store.GetValueOrDefault($"/api/appointment-centre/blocks/{k}") as JsonArray ?? []))
         lock (blocks) foreach (var gone in blocks.Where(x => (string?)x?["key"] == asked.Key).ToList()) blocks.Remove(gone);
     return Ok(ToNode(new ApptBlockResultDto { Key = asked.Key }));
@@ -2215,7 +2217,7 @@ IResult Designed(JsonObject design, JsonNode account)
 app.MapPost("/api/forms/types", async (HttpRequest r) =>
 {
     if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
-    var asked = JsonSerializer.Deserialize<Raldalio.Application.DTOs.Forms.CreateFormTypeRequest>(await BodyOf(r) ?? new JsonObject(), json)!;
+    var asked = await AskedAs<Raldalio.Application.DTOs.Forms.CreateFormTypeRequest>(r);
     var (id, name) = (Interlocked.Increment(ref lastId), asked.Name.Trim());
     var key = System.Text.RegularExpressions.Regex.Replace(name.ToLowerInvariant(), "[^a-z0-9]+", "-").Trim('-');
     if (key.Length == 0 || store.ContainsKey($"/api/forms/types/{key}")) key = $"{key}-{id}".TrimStart('-');
@@ -2287,7 +2289,7 @@ app.MapGet("/api/forms/surveys/setup", (HttpRequest r) => SessionOf(r) is not { 
 app.MapPost("/api/forms/surveys", async (HttpRequest r) =>
 {
     if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
-    var asked = JsonSerializer.Deserialize<SendSurveyRequest>(await BodyOf(r) ?? new JsonObject(), json)!;
+    var asked = await AskedAs<SendSurveyRequest>(r);
     var (_, title, body) = SurveyDesigns().FirstOrDefault(d => d.Id == asked.FormTypeId);
     if (body is null) return Ok(ToNode(SurveyWriteResultDto.Refused("That survey is not published.")));
     var (to, link) = (body.Survey?.To ?? default, asked.Channel == SurveyChannel.Link);
@@ -2351,7 +2353,6 @@ List<PreviewMessageDto> ComplaintMessages(ComplaintInviteRequest asked, (JsonNod
         .Select(t => new PreviewMessageDto(t.Key, t.Channel, t.Channel == "Email" ? asked.Email : asked.Mobile,
             t.Subject is null ? null! : FormSending.Render(t.Subject, values), FormSending.Render(t.Body, values), t.Approved, t.ApprovedBy))];
 }
-async Task<ComplaintInviteRequest> ComplaintAsked(HttpRequest r) => JsonSerializer.Deserialize<ComplaintInviteRequest>(await BodyOf(r) ?? new JsonObject(), json)!;
 // The reads below give the viewer's rights from the account (Holds: an administrator, or the permission the client's own
 // code names for the flag), laid over what is kept at their path (HeldAs: in its type), with the names of the people held.
 // A client's logins: the main login and those under it, kept at the path, for the client held; the contractors offered are
@@ -2431,7 +2432,7 @@ app.MapGet("/api/training", (HttpRequest r) => Viewed(r, "TrainingCentreDto", (a
 app.MapPost("/api/training/records", async (HttpRequest r) =>
 {
     if (SessionOf(r) is null) return Fail(401, "Signed out");
-    var asked = JsonSerializer.Deserialize<Raldalio.Application.DTOs.Training.RecordTrainingRequest>(await BodyOf(r) ?? new JsonObject(), json)!;
+    var asked = await AskedAs<Raldalio.Application.DTOs.Training.RecordTrainingRequest>(r);
     var register = HeldAs<Raldalio.Application.DTOs.Training.TrainingCoursesDto>("/api/training/courses");
     var course = register.Courses.FirstOrDefault(c => c.Id == asked.CourseId);
     if (asked.NewCourse is { } made)
@@ -2485,7 +2486,7 @@ app.MapGet("/api/users/{id:int}/notes", (HttpRequest r, int id) =>
 app.MapPost("/api/users/{id:int}/notes", async (HttpRequest r, int id) =>
 {
     if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
-    var asked = JsonSerializer.Deserialize<Raldalio.Application.DTOs.Notes.SavePersonNoteRequest>(await BodyOf(r) ?? new JsonObject(), json)!;
+    var asked = await AskedAs<Raldalio.Application.DTOs.Notes.SavePersonNoteRequest>(r);
     var notes = NotesHeld(r, s.TenantId);
     var tier = notes.WritableTiers.FirstOrDefault(t => t.Id == asked.NoteTierId) ?? notes.WritableTiers.FirstOrDefault();
     var added = new Raldalio.Application.DTOs.Notes.PersonNoteDto
@@ -2544,7 +2545,7 @@ app.MapGet("/api/leave-cover/ask/options", (HttpRequest r, int? managerUserId) =
 app.MapPost("/api/leave-cover/ask", async (HttpRequest r) =>
 {
     if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
-    var asked = JsonSerializer.Deserialize<Raldalio.Application.DTOs.Teams.LeaveCoverAskRequest>(await BodyOf(r) ?? new JsonObject(), json)!;
+    var asked = await AskedAs<Raldalio.Application.DTOs.Teams.LeaveCoverAskRequest>(r);
     var (board, manager) = (HeldAs<Raldalio.Application.DTOs.Teams.LeaveCoverBoardDto>("/api/leave-cover"), PersonOf(asked.ManagerUserId));
     foreach (var (team, cover) in asked.Teams.Select(t => (TeamsHeld().FirstOrDefault(x => (int?)x["id"] == t.TeamId), PersonOf(t.CoverUserId))))
         if (team is not null && cover is not null)
@@ -2611,7 +2612,7 @@ app.MapGet("/api/teams/{id:int}/available-users", (HttpRequest r, int id) => Ses
 app.MapPost("/api/teams/{id:int}/members/batch", async (HttpRequest r, int id) =>
 {
     if (SessionOf(r) is null) return Fail(401, "Signed out");
-    var (asked, members) = (JsonSerializer.Deserialize<Raldalio.Application.DTOs.Teams.BatchUpdateMembersRequest>(await BodyOf(r) ?? new JsonObject(), json)!, ListAt($"/api/teams/{id}/members"));
+    var (asked, members) = (await AskedAs<Raldalio.Application.DTOs.Teams.BatchUpdateMembersRequest>(r), ListAt($"/api/teams/{id}/members"));
     lock (members)
     {
         foreach (var gone in members.Where(m => asked.MembersToRemove.Contains((int?)m?["userId"] ?? 0)).ToList()) members.Remove(gone);
@@ -2644,7 +2645,7 @@ app.MapGet("/api/meetings/{id:int}/roster", (HttpRequest r, int id) => SessionOf
 app.MapPost("/api/meetings/{id:int}/roster/people", async (HttpRequest r, int id) =>
 {
     if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
-    var asked = JsonSerializer.Deserialize<Raldalio.Application.DTOs.Meetings.MeetingPeopleRequest>(await BodyOf(r) ?? new JsonObject(), json)!;
+    var asked = await AskedAs<Raldalio.Application.DTOs.Meetings.MeetingPeopleRequest>(r);
     var roster = RosterOf(id, s.Account);
     var added = asked.AddUserIds.Where(u => roster.People.All(p => p.UserId != u)).Select(PersonOf).OfType<JsonObject>().Where(p => !IsClient(p))
         .Select(p => new Raldalio.Application.DTOs.Meetings.MeetingPersonDto
@@ -2676,7 +2677,7 @@ app.MapPost("/api/meetings/{id:int}/roster/place", async (HttpRequest r, int id)
 app.MapPost("/api/forms/sending/complaint/preview", async (HttpRequest r) =>
 {
     if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
-    var asked = await ComplaintAsked(r);
+    var asked = await AskedAs<ComplaintInviteRequest>(r);
     var messages = ComplaintMessages(asked, s, FormSending.MaskLink);
     return Ok(ToNode(new InvitePreviewDto
     {
@@ -2687,7 +2688,7 @@ app.MapPost("/api/forms/sending/complaint/preview", async (HttpRequest r) =>
 app.MapPost("/api/forms/sending/complaint", async (HttpRequest r) =>
 {
     if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
-    var asked = await ComplaintAsked(r);
+    var asked = await AskedAs<ComplaintInviteRequest>(r);
     foreach (var m in ComplaintMessages(asked, s, link => link))
         Console.WriteLine($"Complaint form for {asked.Name}, by {m.Channel.ToLowerInvariant()} to {m.To}: {m.Subject}\n{m.Body}");
     var (id, invitationId, design, now, by) = (Interlocked.Increment(ref lastId), Interlocked.Increment(ref lastId), ComplaintDesign(), DateTime.Now, (string)s.Account["name"]!);
