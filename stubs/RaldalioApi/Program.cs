@@ -1536,6 +1536,7 @@ foreach (var act in new[] { "ask", "withdraw", "answer" })
 // it to: I'm here (by the staff member), start and finish (by the lead), each where the rules allow it. Any other key does
 // not open.
 var supervisions = new ConcurrentDictionary<string, (SupervisionRules.Facts Facts, int? TappedBy, string? StartedBy, string? FinishedBy)>();
+var supervisionNotes = new ConcurrentDictionary<string, List<Raldalio.Core.Entities.Tenant.Roster.ApptSupervisionNote>>();   // its notes (below), by key
 bool IsSupervision(ApptBookRequest b) => (store.TryGetValue("/api/appointment-centre/settings/types", out var k) && k is JsonArray kinds ? kinds : [])
     .Any(t => (int?)t?["id"] == b.KindId && t!["category"]?.Deserialize<WorkCategory>(json) == WorkCategory.Supervision);
 ApptSupervisionWhoDto WhoOf(int? id) => id is int i && PersonOf(i) is { } p
@@ -1577,6 +1578,7 @@ ApptSupervisionAnswerDto SupervisionOf(string key, JsonNode account, int staff =
             CanClaim = isLead && SupervisionRules.CanWrite(stage), CanFinish = isLead && SupervisionRules.CanWrite(stage),
             Staff = one, Manager = WhoOf(lead?.WorkerId),
             StaffSeats = [.. seats.Select(Seat)], SupervisorSeats = [.. b.Staff.Where(w => w.Role != BookingRole.Staff).Select(Seat)],
+            Notes = NotesOn(key, f, account, isStaff && !isManager, one.Id),
             People = [new() { Id = one.Id, Name = one.Name, First = one.First, IsStaff = true, StaffId = one.Id },
                 .. booked.Values.Where(x => x.Start < f.Start && x.Staff.Any(w => w.WorkerId == one.Id)).SelectMany(x => x.Clients.Select(c => (c.ClientId, Shift: x)))
                     .GroupBy(c => c.ClientId, c => c.Shift).Select(g => (Who: WhoOf(g.Key), Two: g.Where(x => x.Start >= f.Start.AddDays(-14)).ToList()))
@@ -1604,6 +1606,66 @@ foreach (var (act, refused) in new[] { ("here", "I'm here was not sent"), ("star
             : act == "start" ? (f with { StartedAt = now }, held.TappedBy, name, held.FinishedBy)
             : (f with { FinishedAt = now }, held.TappedBy, held.StartedBy, name);
         return Ok(ToNode(new ApptSupervisionResultDto { Page = SupervisionOf(key, s.Account).Page! }));
+    });
+
+// A supervision's notes: each kept on its supervision (ApptSupervisionNote), the writer's, dated now, and read on its page:
+// those on the staff member it is open on (a group's notes name theirs), for that staff member those not read by managers
+// only; a draft until the supervision is finished, kept with it only unless filed on the client's or staff member's notes,
+// read by whom it names (else SupervisionRules.DefaultReadBy). A manager adds one where the page lets them compose; its
+// author or an administrator (NoteTierRules) changes or deletes it while SupervisionRules.CanChangeNotes. A change keeps
+// the quote and staff member it does not carry (SupervisionView.RequestOf); a note deleted is kept marked so.
+List<ApptSupervisionNoteDto> NotesOn(string key, SupervisionRules.Facts f, JsonNode account, bool staffOnly, int staff)
+{
+    var (me, admin, open) = ((int)account["userId"]!, (bool?)account["isSuperAdmin"] == true, SupervisionRules.CanChangeNotes(f, RosterSettings.Defaults, DateTime.Now));
+    var notes = supervisionNotes.GetValueOrDefault(key) ?? [];
+    lock (notes)
+        return [.. notes.Where(n => !n.IsDeleted && (n.StaffId is null || n.StaffId == staff) && !(staffOnly && n.ReadBy == SupervisionReadBy.Managers)).Select(n =>
+        {
+            var read = ToNode(n)!.Deserialize<ApptSupervisionNoteDto>(json)!;
+            (read.AboutName, read.WrittenAt, read.SentAt, read.ActionByName) = (n.About == SupervisionAbout.General ? "The supervision" : WhoOf(n.AboutId).Name,
+                n.CreatedAt, f.FinishedAt, n.ActionBy is { } by ? WhoOf(by).Name : null);
+            read.CanChange = open && NoteTierRules.CanChange(n.CreatedBy == me, admin);
+            return read;
+        })];
+}
+Raldalio.Core.Entities.Tenant.Roster.ApptSupervisionNote Noted(Raldalio.Core.Entities.Tenant.Roster.ApptSupervisionNote n, ApptSupervisionNoteRequest a)
+{
+    (n.About, n.AboutId, n.StaffId, n.Title, n.Body, n.NoteTierId, n.NoteCategoryId) = (a.About, a.AboutId, a.StaffId ?? n.StaffId, a.Title, a.Body.Trim(), a.NoteTierId, a.NoteCategoryId);
+    (n.ReadBy, n.SaveAs) = (a.ReadBy ?? SupervisionRules.DefaultReadBy(a.About), a.About == SupervisionAbout.General || a.SupervisionOnly == true ? SupervisionSaveAs.SupervisionOnly
+        : a.SupervisionOnly == false ? (a.About == SupervisionAbout.Client ? SupervisionSaveAs.Client : SupervisionSaveAs.Staff) : a.SaveAs);
+    (n.ToAssessment, n.GoalId, n.ToReview, n.Competency, n.ActionBy, n.ActionDue, n.ActionWhat) = (a.ToAssessment, a.GoalId, a.ToReview, a.Competency, a.ActionBy, a.ActionDue, a.ActionWhat);
+    (n.QuoteKind, n.QuoteRef, n.QuoteLabel) = (a.QuoteKind ?? n.QuoteKind, a.QuoteRef ?? n.QuoteRef, a.QuoteLabel ?? n.QuoteLabel);
+    return n;
+}
+app.MapPost("/api/appointment-centre/supervision/notes", async (HttpRequest r) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    var asked = await AskedAs<ApptSupervisionNoteRequest>(r);
+    var page = SupervisionOf(asked.Key, s.Account, asked.StaffId ?? 0).Page;
+    if (page is not { CanCompose: true } || string.IsNullOrWhiteSpace(asked.Body))
+        return Ok(ToNode(new ApptSupervisionResultDto { Problem = "The note was not saved", Page = page! }));
+    var n = Noted(new() { Id = Interlocked.Increment(ref lastId), CreatedAt = DateTime.Now, CreatedBy = (int)s.Account["userId"]! }, asked);
+    var notes = supervisionNotes.GetOrAdd(asked.Key, _ => []);
+    lock (notes) notes.Add(n);
+    return Ok(ToNode(new ApptSupervisionResultDto { Page = SupervisionOf(asked.Key, s.Account, n.StaffId ?? 0).Page!, NoteId = n.Id }));
+});
+foreach (var (method, refused) in new[] { ("PUT", "The note was not saved"), ("DELETE", "The note was not deleted") })
+    app.MapMethods("/api/appointment-centre/supervision/notes/{id:int}", [method], async (HttpRequest r, int id, string? key) =>
+    {
+        if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+        var asked = method == "PUT" ? await AskedAs<ApptSupervisionNoteRequest>(r) : new() { Key = key ?? "" };
+        var notes = supervisionNotes.GetValueOrDefault(asked.Key) ?? [];
+        var n = notes.FirstOrDefault(x => x.Id == id);
+        var page = SupervisionOf(asked.Key, s.Account, n?.StaffId ?? 0).Page;
+        if (n is null || page?.Notes.FirstOrDefault(x => x.Id == id) is not { CanChange: true } || method == "PUT" && string.IsNullOrWhiteSpace(asked.Body))
+            return Ok(ToNode(new ApptSupervisionResultDto { Problem = refused, Page = page! }));
+        lock (notes)
+        {
+            if (method == "PUT") Noted(n, asked);
+            else (n.IsDeleted, n.DeletedAt, n.DeletedBy) = (true, DateTime.Now, (int)s.Account["userId"]!);
+            (n.ModifiedAt, n.ModifiedBy) = (DateTime.Now, (int)s.Account["userId"]!);
+        }
+        return Ok(ToNode(new ApptSupervisionResultDto { Page = SupervisionOf(asked.Key, s.Account, n.StaffId ?? 0).Page!, NoteId = id }));
     });
 
 // Hours over a span: the period the span asked names on the date asked (none: today), by the roster's rules with no pay
