@@ -648,15 +648,15 @@ app.MapGet("/api/appointment-centre/holidays", (HttpRequest r, DateTime? date) =
 
 // The timesheets, and a worker's or a client's shifts to review: the shifts booked (kept here, booked on the roster below)
 // in the days asked, as the roster reads them, a row each, over the whole From-To asked; the timesheets' workers are
-// those on the shifts, a page of them (skip, take) with the rows they work (the open ones on the first); no pay runs,
-// day figures or leave are held.
+// those on the shifts, a page of them (skip, take) with the rows they work (the open ones on the first); a row's km paid is
+// its shift's (the km its worker recorded); no pay runs, day figures or leave are held.
 var booked = new ConcurrentDictionary<string, ApptBookRequest>();
 var outcomes = new ConcurrentDictionary<(string Key, int? ClientId), ApptSetOutcomeRequest>(); // a booking's outcomes recorded (below): the shift's, a client's
 var visits = new ConcurrentDictionary<string, (List<Raldalio.Core.Entities.Tenant.Roster.ApptAttendanceEvent> Taps, List<ApptHistoryRowDto> Notes, List<ApptKmDecideRequest> Km, List<int> Expenses)>(); // a worker's acts on their visit (below)
 var coverOffers = new ConcurrentDictionary<(string Key, int WorkerId), ApptOfferDto>(); // an open seat's offers and answers (Cover's people, below), a worker's latest
 IEnumerable<ApptReviewRowDto> RowsIn(DateTime from, DateTime to, bool canChange, Func<ApptBookRequest, bool> whose) => booked
     .Where(k => k.Value.Start < to.Date.AddDays(1) && k.Value.End > from.Date && whose(k.Value)).OrderBy(k => k.Value.Start)
-    .Select(k => new ApptReviewRowDto { Type = "shift", Shift = DetailOf(k.Key, k.Value, canChange) });
+    .Select(k => DetailOf(k.Key, k.Value, canChange)).Select(d => new ApptReviewRowDto { Type = "shift", Shift = d, KmPaid = d.Mileage?.KmPaid });
 app.MapGet("/api/appointment-centre/review/list", (HttpRequest r, DateTime from, DateTime to, int? workerId, int? clientId) =>
 {
     if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
@@ -2118,6 +2118,11 @@ async Task<IResult> SaveAbsence(HttpRequest r, Func<JsonObject, ApptAbsenceDto> 
 }
 app.MapPost("/api/appointment-centre/blocks/day", (HttpRequest r) => SaveAbsence(r, body => body.Deserialize<ApptDayBlockRequest>(json) is { } d
     ? new() { PersonId = d.PersonId, BlockReasonId = d.ReasonId, Start = d.Start, End = d.End, Note = d.Note } : new()));
+// A one-day block's check: its times as BlockRules has them (in the one day, the end after the start, on the quarter hour),
+// else refused in BlockRules' words, marked as the form marks times it cannot read.
+app.MapPost("/api/appointment-centre/blocks/day/check", async (HttpRequest r) => SessionOf(r) is null ? Fail(401, "Signed out")
+    : Ok(ToNode(await AskedAs<ApptDayBlockRequest>(r) is var d && BlockRules.TimesProblem(d.Start, d.End) is { } why
+        ? new ApptBlockResultDto { Checks = [new() { Code = ApptCheckCode.Times, Level = ApptCheckLevel.Refuse, Date = d.Start.Date, Label = "Fix", Text = why }] } : new())));
 app.MapPost("/api/appointment-centre/blocks/away", (HttpRequest r) => SaveAbsence(r, body => CancelAway(body.Deserialize<ApptClientAwayRequest>(json), r) is { } w
     ? new() { PersonId = w.ClientId, BlockReasonId = w.ReasonId, Start = w.From.Date, End = BlockRules.AwayEnd(w.To), Note = w.Note, ResidentialKind = w.ResidentialKind, HouseId = w.HouseId } : new()));
 // The client's visits booked in their time away, each as BlockRules.Plan reads it on the service's clock and the roster's
