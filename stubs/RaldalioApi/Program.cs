@@ -2005,6 +2005,11 @@ app.MapGet("/api/residential/houses", (HttpRequest r) => SessionOf(r) is not { }
         {
             var row = Shape("HouseRowDto", HouseOf(h))!.Deserialize<Raldalio.Application.DTOs.ResidentialHouses.HouseRowDto>(json)!;
             (row.Suburb, row.AddressLine) = ((string?)h["address"]?["suburb"], (string?)h["address"]?["line1"]);
+            // The row names the house's manager, and counts its residents living there today and those moving in (HouseRules).
+            var placed = h["residents"]!.Deserialize<List<Raldalio.Application.DTOs.ResidentialHouses.ResidentRowDto>>(json)!
+                .Select(x => Raldalio.Core.Houses.HouseRules.Placement(x.EntryDate, x.ExitDate, DateTime.Today)).ToList();
+            (row.HouseManager, row.Current, row.MovingIn) = ((string?)h["houseManager"]?["name"],
+                placed.Count(Raldalio.Core.Houses.HouseRules.CountsInOccupancy), placed.Count(x => x == Raldalio.Core.Houses.PlacementState.MovingIn));
             return row;
         })],
     })));
@@ -2012,23 +2017,30 @@ app.MapGet("/api/residential/houses/{id:int}", (HttpRequest r) => SessionOf(r) i
     : Holds(s.Account, Permissions.ResidentialHouses.View) && Held(r.Path.Value!) is { } house ? Ok(Merge(HouseOf(house), ToNode(new { Today = DateTime.Today, Now = DateTime.Now, Viewer = HouseViewerOf(s.Account) })))
     : Fail(404, "That house was not found."));
 // A house added is kept in that list with a place of its own (a new id), where its medicines board, residents and rounds are
-// read; a house edited is what was sent laid over it there, so the centre and the house page read the edit.
+// read; a house edited is what was sent laid over it there, so the centre and the house page read the edit. The leader picked
+// (LeaderId), one of the organisation's staff as the leaders' search names them, is kept as the house's manager: a house is
+// not added without one, and an edit that names one changes it.
+JsonNode? ManagerOf(string tenantId, JsonNode? sent) => StaffOf(tenantId).Where(p => IdOf(p) == (int?)sent?["leaderId"]).Select(p => ToNode(HousePersonOf(p))).FirstOrDefault();
 app.MapPost("/api/residential/houses", async (HttpRequest r) =>
 {
-    if (SessionOf(r) is null) return Fail(401, "Signed out");
-    var house = Shape("HouseDto", Merge(await BodyOf(r), new JsonObject { ["id"] = Interlocked.Increment(ref lastId), ["placeId"] = Interlocked.Increment(ref lastId) }))!;
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    var sent = await BodyOf(r);
+    if (ManagerOf(s.TenantId, sent) is not { } manager) return Ok(ToNode(Raldalio.Application.DTOs.ResidentialHouses.HouseWriteResultDto.Refused("Choose the house leader.")));
+    var house = Shape("HouseDto", Merge(sent, new JsonObject { ["id"] = Interlocked.Increment(ref lastId), ["placeId"] = Interlocked.Increment(ref lastId), ["houseManager"] = manager }))!;
     var houses = ListAt("/api/residential/houses");
     lock (houses) houses.Add(house);
     return Ok(ToNode(Raldalio.Application.DTOs.ResidentialHouses.HouseWriteResultDto.Done((int)house["id"]!)));
 });
 app.MapPut("/api/residential/houses/{id:int}", async (HttpRequest r, int id) =>
 {
-    if (SessionOf(r) is null) return Fail(401, "Signed out");
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
     var (sent, houses) = (await BodyOf(r), ListAt("/api/residential/houses"));
+    var manager = ManagerOf(s.TenantId, sent);
+    if (manager is null && sent?["leaderId"] is not null) return Ok(ToNode(Raldalio.Application.DTOs.ResidentialHouses.HouseWriteResultDto.Refused("Choose the house leader.")));
     lock (houses)
     {
         if (houses.OfType<JsonObject>().FirstOrDefault(h => (int?)h["id"] == id) is not { } house) return Fail(404, "That house was not found.");
-        houses[houses.IndexOf(house)] = Shape("HouseDto", Merge(house, sent));
+        houses[houses.IndexOf(house)] = Shape("HouseDto", Merge(Merge(house, sent), new JsonObject { ["houseManager"] = manager }));
     }
     return Ok(ToNode(Raldalio.Application.DTOs.ResidentialHouses.HouseWriteResultDto.Done(id)));
 });
@@ -2074,9 +2086,9 @@ app.MapGet("/api/medications/places/{placeId:int}/board", (HttpRequest r, int pl
     }));
 });
 // Who may lead a new house (its form cannot be sent without one): the organisation's staff held whose name holds the words.
+Raldalio.Application.DTOs.ResidentialHouses.HousePersonDto HousePersonOf(JsonObject p) => new() { Id = IdOf(p), Name = NameOf(p), Position = (string?)RoleOf(p)?["roleName"], Email = (string?)p["email"] };
 app.MapGet("/api/residential/candidates/leaders", (HttpRequest r, string? q) => SessionOf(r) is not { } s ? Fail(401, "Signed out")
-    : Ok(ToNode(StaffOf(s.TenantId).Where(p => NameOf(p).Contains((q ?? "").Trim(), StringComparison.OrdinalIgnoreCase))
-        .Select(p => new Raldalio.Application.DTOs.ResidentialHouses.HousePersonDto { Id = IdOf(p), Name = NameOf(p), Position = (string?)RoleOf(p)?["roleName"], Email = (string?)p["email"] }).ToList())));
+    : Ok(ToNode(StaffOf(s.TenantId).Where(p => NameOf(p).Contains((q ?? "").Trim(), StringComparison.OrdinalIgnoreCase)).Select(HousePersonOf).ToList())));
 // A person's availability: who they are, whether the viewer changes it (the roster's change right) or only asks for it, and
 // the weekly blocks added for them, in BlockRules' words. A weekly block saved is kept, a series of its own (one saved
 // again with its series replaces it), in a list at its path.
