@@ -2080,15 +2080,14 @@ app.MapGet("/api/residential/houses/{id:int}", (HttpRequest r) => SessionOf(r) i
     : Fail(404, "That house was not found."));
 // A house added is kept in that list with a place of its own (a new id), where its medicines board, residents and rounds are
 // read; a house edited is what was sent laid over it there, so the centre and the house page read the edit. The leader picked
-// (LeaderId), one of the organisation's staff as the leaders' search names them, is kept as the house's manager: a house is
-// not added without one, and an edit that names one changes it.
+// (LeaderId), one of the organisation's staff as the leaders' search names them, is kept as the house's manager; an edit
+// that names one changes it.
 JsonNode? ManagerOf(string tenantId, JsonNode? sent) => StaffOf(tenantId).Where(p => IdOf(p) == (int?)sent?["leaderId"]).Select(p => ToNode(HousePersonOf(p))).FirstOrDefault();
 app.MapPost("/api/residential/houses", async (HttpRequest r) =>
 {
     if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
     var sent = await BodyOf(r);
-    if (ManagerOf(s.TenantId, sent) is not { } manager) return Ok(ToNode(Raldalio.Application.DTOs.ResidentialHouses.HouseWriteResultDto.Refused("Choose the house leader.")));
-    var house = Shape("HouseDto", Merge(sent, new JsonObject { ["id"] = Interlocked.Increment(ref lastId), ["placeId"] = Interlocked.Increment(ref lastId), ["houseManager"] = manager }))!;
+    var house = Shape("HouseDto", Merge(sent, new JsonObject { ["id"] = Interlocked.Increment(ref lastId), ["placeId"] = Interlocked.Increment(ref lastId), ["houseManager"] = ManagerOf(s.TenantId, sent) }))!;
     var houses = ListAt("/api/residential/houses");
     lock (houses) houses.Add(house);
     return Ok(ToNode(Raldalio.Application.DTOs.ResidentialHouses.HouseWriteResultDto.Done((int)house["id"]!)));
@@ -2097,12 +2096,10 @@ app.MapPut("/api/residential/houses/{id:int}", async (HttpRequest r, int id) =>
 {
     if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
     var (sent, houses) = (await BodyOf(r), ListAt("/api/residential/houses"));
-    var manager = ManagerOf(s.TenantId, sent);
-    if (manager is null && sent?["leaderId"] is not null) return Ok(ToNode(Raldalio.Application.DTOs.ResidentialHouses.HouseWriteResultDto.Refused("Choose the house leader.")));
     lock (houses)
     {
         if (houses.OfType<JsonObject>().FirstOrDefault(h => (int?)h["id"] == id) is not { } house) return Fail(404, "That house was not found.");
-        houses[houses.IndexOf(house)] = Shape("HouseDto", Merge(Merge(house, sent), new JsonObject { ["houseManager"] = manager }));
+        houses[houses.IndexOf(house)] = Shape("HouseDto", Merge(Merge(house, sent), new JsonObject { ["houseManager"] = ManagerOf(s.TenantId, sent) }));
     }
     return Ok(ToNode(Raldalio.Application.DTOs.ResidentialHouses.HouseWriteResultDto.Done(id)));
 });
