@@ -1284,24 +1284,40 @@ app.MapPost("/api/appointment-centre/acts/many", async (HttpRequest r) =>
     return Ok(ToNode(booked.Where(k => asked.Keys.Contains(k.Key)).ToDictionary(k => k.Key, k => ActsOf(k.Key, k.Value, canChange))));
 });
 // Off sick: the worker asked for by name, the whole days asked (From and MoreDays more) in words on the roster's clock
-// (OffSickRules), and how many of the worker's booked shifts fall in them; recorded, the worker comes off each of those
-// shifts (its seat's WorkerId null, as a booking with the seat open holds it), which stay booked at a new version.
+// (OffSickRules), and the worker's booked shifts that fall in them, each (in the Preview) opened for cover in
+// LeaveRequestRules' words, with their hours, or OffSickRules' words for none; recorded, the days are kept as the worker's
+// (sickKept, which Cover's people read) and the worker comes off each of those shifts (its seat's WorkerId null, as a
+// booking with the seat open holds it), which stay booked at a new version.
+var sickKept = new ConcurrentBag<(int WorkerId, DateTime Start, DateTime End)>();
 async Task<IResult> OffSick(HttpRequest r, bool record)
 {
     if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
     var asked = await AskedAs<ApptOffSickRequest>(r);
     var (start, end) = OffSickRules.Days(asked.From, asked.MoreDays, DateTime.Today);
-    var theirs = booked.Values.Where(b => b.Start <= end && b.End > start && b.Staff.Any(w => w.WorkerId == asked.WorkerId)).ToList();
+    var theirs = booked.Where(k => k.Value.Start <= end && k.Value.End > start && k.Value.Staff.Any(w => w.WorkerId == asked.WorkerId)).OrderBy(k => k.Value.Start).ToList();
+    var (name, own) = (PersonOf(asked.WorkerId) is { } p ? NameOf(p) : "", asked.WorkerId == (int)s.Account["userId"]!);
+    var preview = new Raldalio.Application.DTOs.Leave.LeavePreviewDto
+    {
+        WorkerId = asked.WorkerId, WorkerName = name, Mine = own, Start = start, End = end, OpensCover = true, Empty = theirs.Count == 0 ? OffSickRules.NothingWords : null,
+        Shifts = [.. theirs.Select(k => new Raldalio.Application.DTOs.Leave.LeavePreviewShiftDto
+        {
+            Key = k.Key, Start = k.Value.Start, End = k.Value.End, ShiftStart = k.Value.Start, ShiftEnd = k.Value.End, Hours = (k.Value.End - k.Value.Start).TotalHours,
+            How = LeaveFormRules.ShiftTake.OpenSeat, Words = LeaveRequestRules.TakeWords(LeaveFormRules.ShiftTake.OpenSeat), When = LeaveRequestRules.Span(k.Value.Start, k.Value.End),
+        })],
+    };
+    preview.Hours = preview.Shifts.Sum(x => x.Hours);
     if (record)
-        foreach (var b in theirs)
+    {
+        sickKept.Add((asked.WorkerId, start, end));
+        foreach (var b in theirs.Select(k => k.Value))
         {
             foreach (var w in b.Staff.Where(w => w.WorkerId == asked.WorkerId)) w.WorkerId = null;
             b.Version++;
         }
+    }
     return Ok(ToNode(new ApptOffSickDto
     {
-        Name = PersonOf(asked.WorkerId) is { } p ? NameOf(p) : "", Days = OffSickRules.DaysWords(start, end, DateTime.Today),
-        Own = asked.WorkerId == (int)s.Account["userId"]!, Opened = theirs.Count,
+        Name = name, Days = OffSickRules.DaysWords(start, end, DateTime.Today), Own = own, Opened = theirs.Count, Preview = preview,
     }));
 }
 app.MapPost("/api/appointment-centre/off-sick/preview", (HttpRequest r) => OffSick(r, false));
@@ -1417,13 +1433,14 @@ app.MapGet("/api/appointment-centre/cover/seats", (HttpRequest r, int days) =>
     }));
 });
 
-// Cover's people: who could take an open seat, the organisation's staff with no shift booked over its time (the booking's
-// check, CheckOf), and those not free, with the clash, or the shift they declined; the offers and answers kept for it, a
-// worker's latest on each seat; managed by a viewer who can change the roster, the offers out at once as CoverRules' window
-// for its start allows. A worker's own side (Available shifts): the open seats offered to them with the offer live, and the
-// open seats from today they are free for, each askable as OpenShiftRules says. An offer, an answer recorded, an ask, a no
-// or one withdrawn is kept as the worker's state on the seat; the seat given, or the worker's yes, puts them on its open
-// seat (as Off sick takes one off) at a new version, so it leaves Cover for the roster.
+// Cover's people: who could take an open seat, the organisation's staff with no shift booked over its time (the
+// booking's check, CheckOf) nor off sick then (sickKept, above), and those not free, with the clash, CoverRules' words
+// for leave, or the shift they declined; the offers and answers kept for it, a worker's latest on each seat; managed by
+// a viewer who can change the roster, the offers out at once as CoverRules' window for its start allows. A worker's own
+// side (Available shifts): the open seats offered to them with the offer live, and the open seats from today they are
+// free for, each askable as OpenShiftRules says. An offer, an answer recorded, an ask, a no or one withdrawn is kept as
+// the worker's state on the seat; the seat given, or the worker's yes, puts them on its open seat (as Off sick takes
+// one off) at a new version, so it leaves Cover for the roster.
 string? ClashOf(string key, ApptBookRequest b, int worker) =>
     CheckOf(new ApptBookRequest { Key = key, Start = b.Start, End = b.End, Staff = [new() { WorkerId = worker }] }).Checks.FirstOrDefault()?.Text;
 List<ApptOfferDto> OffersOf(string key) => [.. coverOffers.Where(o => o.Key.Key == key).Select(o => o.Value).OrderBy(o => o.At)];
@@ -1461,7 +1478,8 @@ app.MapGet("/api/appointment-centre/cover/candidates", (HttpRequest r, string ke
     if (!booked.TryGetValue(key, out var b)) return Fail(404, "That shift was not found.");
     var (offers, now, window) = (OffersOf(key), DateTime.Now, WindowFor(b));
     var staff = StaffOf(s.TenantId).Select(p => (Id: IdOf(p), Name: NameOf(p), Offer: offers.FirstOrDefault(o => o.WorkerId == IdOf(p)))).Select(p => (p.Id, p.Name, p.Offer,
-        Why: ClashOf(key, b, p.Id) ?? (p.Offer?.State == CoverInterestState.Declined ? CoverRules.Words(CoverRules.NotFree.Declined) : null))).ToList();
+        Why: ClashOf(key, b, p.Id) ?? (sickKept.Any(k => k.WorkerId == p.Id && k.Start < b.End && k.End > b.Start) ? CoverRules.Words(CoverRules.NotFree.OnLeave) : null)
+            ?? (p.Offer?.State == CoverInterestState.Declined ? CoverRules.Words(CoverRules.NotFree.Declined) : null))).ToList();
     return Ok(ToNode(new ApptCoverCandidatesDto
     {
         Key = key, CanManage = ViewerOf(s.Account).CanChange, Offers = offers,
