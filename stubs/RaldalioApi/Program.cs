@@ -1,21 +1,22 @@
-// Stand-in for the Raldalio service, which is not in this repository. It answers the paths that
-// Raldalio.Client calls, in the client's envelope (ApiResponse<T>) but for the paths it reads bare
-// (`bare`, below), on 127.0.0.1. Sign-in is real against the accounts held (accounts.json, and set-ups); the probes
-// answer from the stand-in's own state; every other path goes to an in-memory store that keeps what
-// the client writes and gives it back on reads at the same path, with an empty list or object where
-// nothing was written yet. A write is answered with what its caller reads (writes.txt): the new id, true,
-// the list, or the record kept in the answer's type; the few answers the service works out (one client,
-// view as, modules, a leave reading and the leave balances, a message preview, a To do list line cleared, the roster and
-// its bookings, a shift's acts and outcome, sick leave recorded, cover, a supervision, the people list and records, the positions and
-// permission editor, the search, the surveys sent, a complaint form sent, the holiday calendar, the timesheets, hours,
-// trends, pay run, pay comparison and DSS periods, the fault screens, the content search, the viewers of Comms,
+// Stand-in for the Raldalio service, which is not in this repository. It answers the paths that Raldalio.Client calls,
+// in the client's envelope (ApiResponse<T>) but for the paths it reads bare (`bare`, below), on 127.0.0.1. Sign-in is
+// real against the accounts held (accounts.json, and set-ups); the probes answer from the stand-in's own state; every
+// other path goes to an in-memory store that keeps what the client writes and gives it back on reads at the same path,
+// with an empty list or object where nothing was written yet. A write is answered with what its caller reads
+// (writes.txt): the new id, true, the list, or the record kept in the answer's type; the few answers the service works
+// out (one client, view as, modules, a leave reading and the leave balances, a message preview, a To do list line
+// cleared, the roster and its bookings, a shift's acts and outcome, sick leave recorded (its shifts previewed, kept
+// against cover), cover, a supervision and its notes, the people list and records, the positions and permission editor,
+// the search, the surveys sent, a complaint form sent, the holiday calendar, the timesheets (a row's km its shift's),
+// hours, trends, pay run, pay comparison and DSS periods, the fault screens, the content search, the viewers of Comms,
 // Governance, Property, Residential, availability, a client's logins, training, notes, leave cover and a meeting's
 // people, and what those screens add; a worker's check-in and check-out and their note, km and expense on their visit;
-// cover's candidates, offers and a worker's available shifts; a person's pay run, one-day blocks and time away (its
-// visits cancelled, a block removed), a shift extended, the teams' hierarchy, a team opened and its members; the
-// governance registers, their people, incidents and complaints; the pharmacies added and changed, a house's place, edit,
-// residents and medicines board; the training list, the broadcasts' audience, those sent, shown to their recipients,
-// confirmed and withdrawn, a letter's save time, a note deleted, the offices in detail) are worked out from what is held.
+// cover's candidates, offers and a worker's available shifts; a person's pay run, one-day blocks (their times checked)
+// and time away (its visits cancelled, a block removed), a shift extended, the teams' hierarchy, a team opened and its
+// members; the governance registers, their people, incidents and complaints; the pharmacies added and changed, a
+// house's place, edit, manager, residents and medicines board; the training list, the broadcasts' audience, those sent,
+// shown to their recipients, confirmed and withdrawn, a letter's save time, a note deleted, the offices in detail) are
+// worked out from what is held.
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
 using System.Text.Json;
