@@ -11,7 +11,7 @@
 // hours, trends, pay run, pay comparison and DSS periods, the fault screens, the content search, the viewers of Comms,
 // Governance, Property, Residential, availability, a client's logins, training, notes, leave cover and a meeting's
 // people, and what those screens add; a worker's check-in and check-out and their note, km and expense on their visit;
-// cover's candidates, offers and a worker's available shifts; a person's pay run, one-day blocks (their times checked)
+// cover's candidates, offers and a worker's available shifts; a person's pay run, blocks' times checked, one-day blocks
 // and time away (its visits cancelled, a block removed), a shift extended, the teams' hierarchy, a team opened and its
 // members; the governance registers, their people, incidents and complaints; the pharmacies added and changed, a
 // house's place, edit, manager, residents and medicines board; the training list, the broadcasts' audience, those sent,
@@ -2208,11 +2208,14 @@ async Task<IResult> SaveAbsence(HttpRequest r, Func<JsonObject, ApptAbsenceDto> 
 }
 app.MapPost("/api/appointment-centre/blocks/day", (HttpRequest r) => SaveAbsence(r, body => body.Deserialize<ApptDayBlockRequest>(json) is { } d
     ? new() { PersonId = d.PersonId, BlockReasonId = d.ReasonId, Start = d.Start, End = d.End, Note = d.Note } : new()));
-// A one-day block's check: its times as BlockRules has them (in the one day, the end after the start, on the quarter hour),
-// else refused in BlockRules' words, marked as the form marks times it cannot read.
-app.MapPost("/api/appointment-centre/blocks/day/check", async (HttpRequest r) => SessionOf(r) is null ? Fail(401, "Signed out")
-    : Ok(ToNode(await AskedAs<ApptDayBlockRequest>(r) is var d && BlockRules.TimesProblem(d.Start, d.End) is { } why
-        ? new ApptBlockResultDto { Checks = [new() { Code = ApptCheckCode.Times, Level = ApptCheckLevel.Refuse, Date = d.Start.Date, Label = "Fix", Text = why }] } : new())));
+// A one-day or weekly block's check: its times as BlockRules has them (in the one day, the end after the start, on the
+// quarter hour), else refused in BlockRules' words, marked as the form marks times it cannot read.
+IResult BlockChecked(HttpRequest r, string? why, DateTime date) => SessionOf(r) is null ? Fail(401, "Signed out")
+    : Ok(ToNode(why is null ? new ApptBlockResultDto() : new() { Checks = [new() { Code = ApptCheckCode.Times, Level = ApptCheckLevel.Refuse, Date = date, Label = "Fix", Text = why }] }));
+app.MapPost("/api/appointment-centre/blocks/day/check", async (HttpRequest r) =>
+    { var d = await AskedAs<ApptDayBlockRequest>(r); return BlockChecked(r, BlockRules.TimesProblem(d.Start, d.End), d.Start.Date); });
+app.MapPost("/api/appointment-centre/blocks/weekly/check", async (HttpRequest r) =>
+    { var w = await AskedAs<ApptWeeklyBlockRequest>(r); return BlockChecked(r, BlockRules.TimesProblem(w.StartTime, w.EndTime), w.From.Date); });
 app.MapPost("/api/appointment-centre/blocks/away", (HttpRequest r) => SaveAbsence(r, body => CancelAway(body.Deserialize<ApptClientAwayRequest>(json), r) is { } w
     ? new() { PersonId = w.ClientId, BlockReasonId = w.ReasonId, Start = w.From.Date, End = BlockRules.AwayEnd(w.To), Note = w.Note, ResidentialKind = w.ResidentialKind, HouseId = w.HouseId } : new()));
 // The client's visits booked in their time away, each as BlockRules.Plan reads it on the service's clock and the roster's
