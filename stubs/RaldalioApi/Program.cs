@@ -1435,15 +1435,16 @@ app.MapGet("/api/appointment-centre/cover/seats", (HttpRequest r, int days) =>
 });
 
 // Cover's people: who could take an open seat, the organisation's staff with no shift booked over its time (the
-// booking's check, CheckOf) nor off sick then (sickKept, above), and those not free, with the clash, CoverRules' words
-// for leave, or the shift they declined; the offers and answers kept for it, a worker's latest on each seat; managed by
+// booking's check, CheckOf) nor off sick then (sickKept, above; CoverRules' words for leave), and those not free, with
+// the clash or the shift they declined; the offers and answers kept for it, a worker's latest on each seat; managed by
 // a viewer who can change the roster, the offers out at once as CoverRules' window for its start allows. A worker's own
 // side (Available shifts): the open seats offered to them with the offer live, and the open seats from today they are
 // free for, each askable as OpenShiftRules says. An offer, an answer recorded, an ask, a no or one withdrawn is kept as
 // the worker's state on the seat; the seat given, or the worker's yes, puts them on its open seat (as Off sick takes
 // one off) at a new version, so it leaves Cover for the roster.
 string? ClashOf(string key, ApptBookRequest b, int worker) =>
-    CheckOf(new ApptBookRequest { Key = key, Start = b.Start, End = b.End, Staff = [new() { WorkerId = worker }] }).Checks.FirstOrDefault()?.Text;
+    CheckOf(new ApptBookRequest { Key = key, Start = b.Start, End = b.End, Staff = [new() { WorkerId = worker }] }).Checks.FirstOrDefault()?.Text
+    ?? (sickKept.Any(k => k.WorkerId == worker && k.Start < b.End && k.End > b.Start) ? CoverRules.Words(CoverRules.NotFree.OnLeave) : null);
 List<ApptOfferDto> OffersOf(string key) => [.. coverOffers.Where(o => o.Key.Key == key).Select(o => o.Value).OrderBy(o => o.At)];
 // An open seat's card (CardOf, as the Cover list and the roster read it) carries what is kept for it: who asked and how many,
 // the live offers' names with the soonest end, and the offers made.
@@ -1479,8 +1480,7 @@ app.MapGet("/api/appointment-centre/cover/candidates", (HttpRequest r, string ke
     if (!booked.TryGetValue(key, out var b)) return Fail(404, "That shift was not found.");
     var (offers, now, window) = (OffersOf(key), DateTime.Now, WindowFor(b));
     var staff = StaffOf(s.TenantId).Select(p => (Id: IdOf(p), Name: NameOf(p), Offer: offers.FirstOrDefault(o => o.WorkerId == IdOf(p)))).Select(p => (p.Id, p.Name, p.Offer,
-        Why: ClashOf(key, b, p.Id) ?? (sickKept.Any(k => k.WorkerId == p.Id && k.Start < b.End && k.End > b.Start) ? CoverRules.Words(CoverRules.NotFree.OnLeave) : null)
-            ?? (p.Offer?.State == CoverInterestState.Declined ? CoverRules.Words(CoverRules.NotFree.Declined) : null))).ToList();
+        Why: ClashOf(key, b, p.Id) ?? (p.Offer?.State == CoverInterestState.Declined ? CoverRules.Words(CoverRules.NotFree.Declined) : null))).ToList();
     return Ok(ToNode(new ApptCoverCandidatesDto
     {
         Key = key, CanManage = ViewerOf(s.Account).CanChange, Offers = offers,
