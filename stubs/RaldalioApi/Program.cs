@@ -42,6 +42,9 @@ var organisations = data["organisations"]!.AsArray();
 var accounts = data["accounts"]!.AsArray();
 var tickets = new ConcurrentDictionary<string, JsonNode>();            // login ticket -> account
 var sessions = new ConcurrentDictionary<Guid, (JsonNode Account, string TenantId)>();
+var signedIn = new ConcurrentDictionary<Guid, (JsonNode Account, string TenantId, DateTime At)>();   // every session, kept once ended
+var lastSeen = new ConcurrentDictionary<Guid, DateTime>();                                         // session -> its last call
+var revoked = new ConcurrentDictionary<Guid, (int Reason, string? Notes, string By)>();            // session -> how it was ended
 var store = new ConcurrentDictionary<string, JsonNode?>(StringComparer.OrdinalIgnoreCase);
 var json = new JsonSerializerOptions(JsonSerializerDefaults.Web);
 // A type's defaults are made with none of its members required (a form's list row).
@@ -142,6 +145,7 @@ string StampOf(string tenantId) =>
 app.Use(async (context, next) =>
 {
     if (SessionOf(context.Request) is { } s) context.Response.Headers[ModuleSet.StampHeader] = StampOf(s.TenantId);
+    if (SessionOf(context.Request) is not null) lastSeen[SessionIdOf(context.Request)] = Raldalio.Core.Time.NzClock.Now;
     await next();
 });
 JsonObject OrganisationOf(JsonNode o, bool withModules)
@@ -273,6 +277,7 @@ app.MapPost("/api/auth/select-tenant", async (HttpRequest r) =>
         return Results.Json(new { success = false, errorMessage = "This account is not in that organisation." }, json, statusCode: 403);
     var sessionId = Guid.NewGuid();
     sessions[sessionId] = (account, tenantId);
+    signedIn[sessionId] = (account, tenantId, Raldalio.Core.Time.NzClock.Now);
     return Results.Json(new JsonObject
     {
         ["success"] = true, ["sessionId"] = sessionId, ["tenantId"] = tenantId, ["tenantName"] = (string)tenant["name"]!,
@@ -335,6 +340,7 @@ app.MapGet("/api/access/users", (HttpRequest r) =>
         {
             UserId = IdOf(p), Username = (string?)signIn?["username"] ?? "", FirstName = name[0], LastName = name.Length > 1 ? name[1] : "",
             Email = (string?)p["email"], RoleName = (string?)RoleOf(p)?["roleName"] ?? "", RoleRank = (int?)RoleOf(p)?["rank"] ?? 0, PCActive = signIn is not null,
+            IsTestUser = (bool?)p["isTestUser"] == true,
         });
     })]));
 });
@@ -371,6 +377,87 @@ app.MapPost("/api/access/users/{id:int}/invitation", async (HttpRequest r, int i
     Console.WriteLine($"Invitation code for {NameOf(person)}, {(to is null ? "to hand over" : $"by {channel.ToLowerInvariant()} to {to}")}: {AccountSetUpRules.Format(code)}");
     return Ok(ToNode(new Raldalio.Application.DTOs.Access.SendInvitationResultDto(true, to is null
         ? $"Give {NameOf(person)} this code. It works once, for {(int)AccountSetUpRules.InvitationLife.TotalDays} days." : $"The invitation is on its way to {to}.", to is null ? AccountSetUpRules.Format(code) : null)));
+});
+
+// Make a test person (ACCESS_TEST_PEOPLE): a person held as one payroll adds (api/users), in the organisation, flagged a
+// test person, their first name after [TEST], with the tagged copy of the mailbox given (+test and their id): staff in the
+// lowest staff position held, a client in the lowest client position with their own main login, a family member with a
+// login under a test client's main login (as a client's logins keep them, below), an agency a contractor. Nothing is
+// sent: they are listed in People and Logins, not yet set up. The test clients are the test people held as clients, each
+// with whether it has its main login.
+IEnumerable<Raldalio.Application.DTOs.Access.TestClientChoiceDto> TestClients((JsonNode Account, string TenantId) s) => People()
+    .Where(p => (bool?)p["isTestUser"] == true && InOrganisation(p, s.TenantId) && KindOf(p) == UserType.Client)
+    .Select(p => new Raldalio.Application.DTOs.Access.TestClientChoiceDto(IdOf(p), NameOf(p), LoginsOf(IdOf(p), s).Main is not null));
+app.MapGet("/api/access/test-people/clients", (HttpRequest r) => SessionOf(r) is not { } s ? Fail(401, "Signed out") : Ok(ToNode(TestClients(s).ToList())));
+app.MapPost("/api/access/test-people", async (HttpRequest r) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    if (!Holds(s.Account, Permissions.Access.TestPeople)) return Fail(403, "You do not have permission to make test people.");
+    var asked = await AskedAs<Raldalio.Application.DTOs.Access.MakeTestPersonRequest>(r);
+    var (kind, mailbox) = (asked.Kind ?? "", asked.Email?.Trim() ?? "");
+    var (at, family) = (mailbox.IndexOf('@'), kind == Raldalio.Application.DTOs.Access.TestPersonKinds.Family);
+    var client = family ? TestClients(s).FirstOrDefault(c => c.ClientId == asked.ClientId && c.HasMainLogin) : null;
+    IResult Refuse(string words) => Ok(ToNode(new Raldalio.Application.DTOs.Access.MakeTestPersonResultDto(false, words)));
+    if (!Raldalio.Application.DTOs.Access.TestPersonKinds.All.Contains(kind)) return Refuse("Choose the kind of test person.");
+    if (string.IsNullOrWhiteSpace(asked.FirstName) || at <= 0) return Refuse("Give their name and the email of a mailbox you can read.");
+    if (family && client is null) return Refuse("Choose a test client with their own login.");
+    var type = kind switch { "Staff" => UserType.Staff, "Client" => UserType.Client, "Family" => UserType.ContactPerson, _ => UserType.Contractor };
+    var role = type is UserType.Staff or UserType.Client ? Roles().Where(o => (((int?)o["roleType"] ?? 0) & (int)(type == UserType.Client ? RoleType.Client : RoleType.Staff)) != 0)
+        .MinBy(o => (int?)o["rank"] ?? 0) : null;
+    var id = Interlocked.Increment(ref lastId);
+    var email = $"{mailbox[..at].Split('+')[0]}+test{id:D4}{mailbox[at..]}";
+    var person = new JsonObject
+    {
+        ["id"] = id, ["firstName"] = $"[TEST] {asked.FirstName.Trim()}", ["lastName"] = asked.LastName?.Trim() ?? "", ["email"] = email, ["mobileNumber"] = asked.Mobile,
+        ["roleId"] = role?["id"]?.DeepClone(), ["userType"] = (int)type, ["organisations"] = new JsonArray(s.TenantId), ["isTestUser"] = true, ["createdAt"] = DateTime.Now,
+    };
+    var people = ListAt("/api/users");
+    lock (people) people.Add(person);
+    if (type == UserType.Client || family)
+    {
+        var logins = LoginsOf(client?.ClientId ?? id, s);
+        var row = new Raldalio.Application.DTOs.Access.ClientLoginRowDto
+        {
+            Id = Interlocked.Increment(ref lastId), PersonId = id, Name = NameOf(person), IsClient = !family, On = true, CreatedAt = DateTime.Now,
+            Kind = family ? Raldalio.Core.People.ClientLoginKind.Family : Raldalio.Core.People.ClientLoginKind.Client, Ticks = (uint)Raldalio.Core.People.ClientLoginTicks.All,
+            TickLabels = [.. Raldalio.Core.People.ClientLoginRules.Shown(Raldalio.Core.People.ClientLoginTicks.All).Select(t => t.Label)],
+        };
+        row.KindLabel = row.Kind.ToString();
+        if (family) logins.Under.Add(row); else logins.Main = row;
+        store[$"/api/clients/{client?.ClientId ?? id}/logins"] = ToNode(logins);
+    }
+    return Ok(ToNode(new Raldalio.Application.DTOs.Access.MakeTestPersonResultDto(true,
+        $"{NameOf(person)} is made, a test person with the email {email}. They are not set up yet: send them an invitation from their record.", id, NameOf(person), email)));
+});
+
+// Sessions: the organisation's sign-ins, held as desktop sessions (no team), each with who signed in, when, when it last
+// called (online within the five minutes the pane counts), and active until signed out or ended. The viewer may end one
+// who may revoke sessions and outranks its person (RankRules); ending it signs it out, and it is listed as revoked, with
+// its reason, notes and who ended it. One already over is not ended again.
+bool MayEnd(JsonNode viewer, JsonNode account) => Holds(viewer, Permissions.Access.RevokeSessions) && RankRules.OutranksOrSelf(
+    (int)viewer["userId"]!, (int)viewer["roleRank"]!, (int)account["userId"]!, (int)account["roleRank"]!, (bool?)viewer["isSuperAdmin"] == true);
+app.MapGet("/api/access/sessions", (HttpRequest r) => SessionOf(r) is not { } s ? Fail(401, "Signed out")
+    : Ok(new JsonArray([.. signedIn.Where(e => e.Value.TenantId == s.TenantId).Select(e =>
+    {
+        var (a, seen, active) = (e.Value.Account, lastSeen.GetValueOrDefault(e.Key, e.Value.At), sessions.ContainsKey(e.Key));
+        var ended = revoked.TryGetValue(e.Key, out var end) ? end : ((int Reason, string? Notes, string By)?)null;
+        return ToNode(new Raldalio.Application.DTOs.Access.AccessMobileSessionDto
+        {
+            Id = e.Key, UserId = (int)a["userId"]!, UserFullName = (string)a["name"]!, RoleName = (string?)a["roleName"] ?? "", RoleRank = (int?)a["roleRank"],
+            Channel = "Desktop", DeviceName = "Desktop", Platform = "", ActivatedAt = e.Value.At, LastSeenAt = seen,
+            Status = active ? 0 : ended is null ? 3 : 1, IsOnline = active && Raldalio.Core.Time.NzClock.Now - seen < TimeSpan.FromMinutes(5),
+            RevokeReason = ended?.Reason ?? 0, RevokeNotes = ended?.Notes, RevokedByName = ended?.By, CanManage = MayEnd(s.Account, a),
+        });
+    })])));
+app.MapPost("/api/access/sessions/{id:guid}/revoke", async (HttpRequest r, Guid id) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    if (!signedIn.TryGetValue(id, out var held) || held.TenantId != s.TenantId) return Fail(404, "That session was not found.");
+    if (!MayEnd(s.Account, held.Account)) return Fail(403, "You do not have permission to end this session.");
+    var asked = await AskedAs<Raldalio.Application.DTOs.Access.RevokeSessionRequest>(r);
+    if (!sessions.TryRemove(id, out _)) return Fail(409, "That session had already ended.");
+    revoked[id] = (asked.Reason, asked.Notes, (string)s.Account["name"]!);
+    return Ok(true);
 });
 
 // Setting up from an invitation code, signed out: the invitation held for the code gives the person
@@ -908,8 +995,8 @@ app.MapGet("/api/roles/positions", (HttpRequest r) =>
         BundleCount = o["bundleIds"] is JsonArray b ? b.Count : 0, DirectKeyCount = o["permissionKeys"] is JsonArray k ? k.Count : 0,
     }))])));
 
-// The permission editor: the positions held, each with its band and keys; each band of AuthorityOption.All with the
-// defaults kept for it (api/roles/band-defaults/{band}), changed by a viewer who may manage positions; and every key
+// The permission editor: the positions held, each with its band and keys, and each band of AuthorityOption.All with the
+// defaults kept for it (api/roles/band-defaults/{band}), both changed by a viewer who may manage positions; and every key
 // Raldalio.Core.Permissions declares, named by its key, under the class that declares it.
 var permissionEntries = typeof(Permissions).GetNestedTypes().SelectMany(t => t.GetFields().Where(f => f.IsLiteral && f.FieldType == typeof(string))
     .Select(f => new Raldalio.Application.DTOs.Roles.PermissionEntryDto((string)f.GetRawConstantValue()!, (string)f.GetRawConstantValue()!, t.Name, ""))).ToList();
@@ -927,9 +1014,22 @@ app.MapGet("/api/roles/permission-editor", (HttpRequest r) => SessionOf(r) is no
             RoleId = (int)o["id"]!, RoleName = (string?)o["roleName"] ?? "", Rank = (int?)o["rank"] ?? 0,
             AuthorityLevel = BandOf(o),
             HolderCount = People().Count(p => (int?)p["roleId"] == (int?)o["id"]),
-            Keys = KeysOf(o["permissionKeys"]),
+            Keys = KeysOf(o["permissionKeys"]), CanEdit = Holds(s.Account, Permissions.TenantAdmin.ManageRoles),
         })],
     })));
+// A position's key set saved, by a viewer who may manage positions: the keys its holders' sign-ins hold, and so the
+// position's (Roles, from the accounts), or kept on the position where it was added here (api/roles).
+app.MapPut("/api/roles/{id:int}/key-set", async (HttpRequest r, int id) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    if (!Holds(s.Account, Permissions.TenantAdmin.ManageRoles)) return Fail(403, "Changing a position's permissions needs the right to manage positions.");
+    if (Roles().All(o => (int?)o["id"] != id)) return Fail(404, "That position was not found.");
+    var keys = (await AskedAs<Raldalio.Application.DTOs.Roles.UpdateKeySetRequest>(r)).Keys.Distinct().ToList();
+    var held = new JsonArray([.. keys.Select(k => (JsonNode)k)]);
+    foreach (var holder in SignIns().Where(a => (int?)a["roleId"] == id)) holder["permissions"] = held.DeepClone();
+    foreach (var added in (store.GetValueOrDefault("/api/roles") as JsonArray ?? []).OfType<JsonObject>().Where(o => (int?)o["id"] == id)) added["permissionKeys"] = held.DeepClone();
+    return Ok(ToNode(new Raldalio.Application.DTOs.Roles.KeySetResultDto { Keys = keys }));
+});
 
 // A position's pane: the position held, with who holds it and its keys.
 app.MapGet("/api/roles/{id:int}/bundles", (HttpRequest r, int id) =>
