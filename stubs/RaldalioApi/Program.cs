@@ -650,14 +650,17 @@ app.MapGet("/api/appointment-centre/holidays", (HttpRequest r, DateTime? date) =
 // The timesheets, and a worker's or a client's shifts to review: the shifts booked (kept here, booked on the roster below)
 // in the days asked, as the roster reads them, a row each, over the whole From-To asked; the timesheets' workers are
 // those on the shifts, a page of them (skip, take) with the rows they work (the open ones on the first); a row's km paid is
-// its shift's (the km its worker recorded); no pay runs, day figures or leave are held.
+// its shift's (the km its worker recorded), and a worker's day figures its rows' km paid, the day closed once its clock
+// has stopped (JourneyRules.ClosesAt on the roster's defaults); no pay runs or leave are held.
 var booked = new ConcurrentDictionary<string, ApptBookRequest>();
 var outcomes = new ConcurrentDictionary<(string Key, int? ClientId), ApptSetOutcomeRequest>(); // a booking's outcomes recorded (below): the shift's, a client's
 var visits = new ConcurrentDictionary<string, (List<Raldalio.Core.Entities.Tenant.Roster.ApptAttendanceEvent> Taps, List<ApptHistoryRowDto> Notes, List<ApptKmDecideRequest> Km, List<int> Expenses)>(); // a worker's acts on their visit (below)
 var coverOffers = new ConcurrentDictionary<(string Key, int WorkerId), ApptOfferDto>(); // an open seat's offers and answers (Cover's people, below), a worker's latest
+var decisions = new ConcurrentDictionary<string, (ApptApproveRequest Asked, string By, DateTime At)>(); // a shift's decision at review (below), and
+var earlier = new ConcurrentDictionary<string, (ApptApproveRequest Asked, string By, DateTime At)>();   // the one before it was reopened
 IEnumerable<ApptReviewRowDto> RowsIn(DateTime from, DateTime to, bool canChange, Func<ApptBookRequest, bool> whose) => booked
     .Where(k => k.Value.Start < to.Date.AddDays(1) && k.Value.End > from.Date && whose(k.Value)).OrderBy(k => k.Value.Start)
-    .Select(k => DetailOf(k.Key, k.Value, canChange)).Select(d => new ApptReviewRowDto { Type = "shift", Shift = d, KmPaid = d.Mileage?.KmPaid });
+    .Select(k => DetailOf(k.Key, k.Value, canChange)).Select(d => new ApptReviewRowDto { Type = "shift", Shift = d, KmPaid = d.Mileage?.KmPaid, Suggestion = SuggestionOf(d) });
 app.MapGet("/api/appointment-centre/review/list", (HttpRequest r, DateTime from, DateTime to, int? workerId, int? clientId) =>
 {
     if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
@@ -679,6 +682,95 @@ app.MapGet("/api/appointment-centre/timesheets", (HttpRequest r, DateTime from, 
     {
         From = from.Date, To = to.Date, TeamId = teamId, WorkerCount = workers.Count, Workers = page,
         Rows = [.. rows.Where(x => x.Shift.Card.WorkerId is int w ? page.Any(p => p.Id == w) : (skip ?? 0) == 0)],
+        Days = [.. rows.Where(x => x.Shift.Card.WorkerId is not null).GroupBy(x => (Worker: x.Shift.Card.WorkerId!.Value, x.Shift.Card.Start.Date)).Select(g => new ApptReviewDayFiguresDto
+        {
+            WorkerId = g.Key.Worker, Date = g.Key.Date, KmPaid = g.Sum(x => x.KmPaid ?? 0),
+            Closed = DateTime.Now >= JourneyRules.ClosesAt([.. g.Select(x => new JourneyRules.Stop(x.Shift.Card.Key, x.Shift.Card.Start, x.Shift.Card.End,
+                x.Shift.Attendance?.OutAt, x.Shift.Card.PlaceId, WorkKmPolicy.ClaimedOnly, false, false))], RosterSettings.Defaults),
+        })],
+    }));
+});
+
+// A shift's review: a booked shift with a worker that has ended and is not yet decided awaits review (AttendanceRules), with
+// the exceptions its taps give, the outcome and cut proposed from them and, for a viewer who can change the roster, the
+// decision to make; its row carries ReviewRules' suggestion. Approved, the decision sent is kept (the shift decided, paid its
+// booked hours, or to the cut sent, where its outcome pays) and read back in its words with who approved it and when; Approve
+// suggested approves each key sent that has a suggestion as it says. Undo and Reopen put it back to awaiting review, Reopen
+// keeping the decision for Keep earlier to put back. Each is at a new version; a version sent other than the booking's is
+// refused as a change made meanwhile. Who has shifts to check: the workers of the shifts worked in the days asked (else up
+// to today), with those days and how many await review.
+ShiftState StateOf(string key) => decisions.ContainsKey(key) ? ShiftState.Confirmed : ShiftState.Planned;
+string WordsOf(ApptApproveRequest q) => q.Sick ? "Sick" : q.ClientCancelled ? "Client cancelled" : OutcomeRules.Name(q.Outcome);
+ApptShiftDetailDto Reviewed(string key, ApptBookRequest b, ApptShiftDetailDto d, bool canChange)
+{
+    var a = AttendanceRules.Summarise(VisitOf(key).Taps);
+    d.Exceptions = [.. AttendanceRules.Exceptions(b.Start, b.End, Works(b, d.Card.WorkerId ?? 0), d.Card.Outcome, a, RosterSettings.Defaults, DateTime.Now)
+        .Select(f => new ApptExceptionDto { Code = f.Code, Text = f.Text })];
+    (d.Proposed, d.ProposedCut, d.CutChoices, d.CanDecide) = (AttendanceRules.ProposedOutcome(a), AttendanceRules.ProposedCutOf(b.Start, b.End, a),
+        [.. AttendanceRules.CutChoices(b.Start, b.End)], canChange && d.Card.AwaitsReview);
+    if (d.Card.AwaitsReview && earlier.TryGetValue(key, out var was)) (d.CanKeepEarlier, d.EarlierDecision) = (true, WordsOf(was.Asked));
+    if (decisions.TryGetValue(key, out var now))
+        (d.Decision, d.ApprovedByName, d.ApprovedAt, d.AttendanceBasis, d.ReviewNote, d.CanUndo, d.PaidHours) = (WordsOf(now.Asked), now.By, now.At,
+            now.Asked.Basis, now.Asked.Note!, canChange, ShiftRules.OutcomePays(now.Asked.Outcome) ? ((now.Asked.CutAt ?? b.End) - b.Start).TotalHours : 0);
+    return d;
+}
+ApptSuggestionDto? SuggestionOf(ApptShiftDetailDto d) => d.Card.AwaitsReview
+    && ReviewRules.Suggest([.. d.Exceptions.Select(e => e.Code)], d.Card.Start, d.Card.End, d.Attendance?.OutAt, false) is { } g
+    ? new() { Kind = g.Kind, Label = g.Label, CutAt = g.CutAt, PaidHours = ((g.CutAt ?? d.Card.End) - d.Card.Start).TotalHours } : null;
+IResult Decide(HttpRequest r, string key, int? version, Action<JsonNode> act)
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    if (!booked.TryGetValue(key, out var b)) return Fail(404, "That shift was not found.");
+    if (version is { } v && v != b.Version) return Ok(ToNode(new ApptWriteResultDto { Problem = Raldalio.Client.Appointments.DetailWrites.StaleLead + "." }));
+    act(s.Account);
+    b.Version++;
+    return Ok(ToNode(new ApptWriteResultDto { Shift = DetailOf(key, b, ViewerOf(s.Account).CanChange) }));
+}
+app.MapPost("/api/appointment-centre/review/approve", async (HttpRequest r) =>
+{
+    var q = await AskedAs<ApptApproveRequest>(r);
+    return Decide(r, q.Key, q.Version, a => decisions[q.Key] = (q, (string)a["name"]!, DateTime.Now));
+});
+app.MapPost("/api/appointment-centre/review/undo", async (HttpRequest r) =>
+{
+    var q = await AskedAs<ApptUndoRequest>(r);
+    return Decide(r, $"s{q.ShiftId}", q.Version, a => decisions.TryRemove($"s{q.ShiftId}", out _));
+});
+app.MapPost("/api/appointment-centre/review/reopen", async (HttpRequest r) =>
+{
+    var q = await AskedAs<ApptReopenRequest>(r);
+    return Decide(r, q.Key, q.Version, a => { if (decisions.TryRemove(q.Key, out var was)) earlier[q.Key] = was; });
+});
+app.MapPost("/api/appointment-centre/review/keep-earlier", async (HttpRequest r) =>
+{
+    var q = await AskedAs<ApptReopenRequest>(r);
+    return Decide(r, q.Key, q.Version, a => { if (earlier.TryRemove(q.Key, out var was)) decisions[q.Key] = was; });
+});
+app.MapPost("/api/appointment-centre/review/approve-suggested", async (HttpRequest r) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    var (asked, canChange, done) = (await AskedAs<ApptApproveSuggestedRequest>(r), ViewerOf(s.Account).CanChange, new ApptApproveSuggestedResultDto());
+    foreach (var key in asked.Keys.Distinct())
+    {
+        if (!booked.TryGetValue(key, out var b) || SuggestionOf(DetailOf(key, b, canChange)) is not { } g) continue;
+        if (asked.Versions?.TryGetValue(key, out var v) == true && v != b.Version) { done.Refused.Add(Raldalio.Client.Appointments.DetailWrites.StaleLead + "."); continue; }
+        decisions[key] = (new() { Key = key, Version = b.Version, CutAt = g.CutAt }, (string)s.Account["name"]!, DateTime.Now);
+        b.Version++;
+        done.Approved.Add(int.Parse(key[1..]));
+        done.PaidHours += g.PaidHours;
+    }
+    return Ok(ToNode(done));
+});
+app.MapGet("/api/appointment-centre/review/workers", (HttpRequest r, DateTime? from, DateTime? to) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    var worked = RowsIn(from ?? DateTime.MinValue, to ?? DateTime.Today, ViewerOf(s.Account).CanChange, _ => true)
+        .Select(x => x.Shift.Card).Where(c => c.WorkerId is not null && c.End <= DateTime.Now).ToList();
+    return Ok(ToNode(new ApptReviewWorkersDto
+    {
+        From = (from ?? worked.Select(c => c.Start).DefaultIfEmpty(DateTime.Today).Min()).Date, To = (to ?? DateTime.Today).Date,
+        Workers = [.. worked.GroupBy(c => c.WorkerId!.Value).Select(g => new ApptReviewWorkerDto
+            { Id = g.Key, Name = g.First().WorkerName ?? "", Days = [.. g.Select(c => c.Start.Date).Distinct()], ToCheck = g.Count(c => c.AwaitsReview) }).OrderBy(w => w.Name)],
     }));
 });
 
@@ -775,8 +867,7 @@ app.MapGet("/api/payroll/comparison/{userId:int}", (HttpRequest r, int userId, D
 
 // A person's pay run (a worker's, a client's, else everyone's): the pay fortnight holding the date (above), where it stands on
 // today's date with no pay run ended (ReviewRules.StateOf, no fence), and the figures of the shifts booked in it (as the
-// timesheets read them) that were worked by now: those with no outcome are still to check (none is approved here) and their
-// hours delivered; the hours of all whose outcome pays (ShiftRules.OutcomePays) are paid.
+// timesheets read them) that were worked by now: those awaiting review are still to check and their hours delivered; the hours of all whose outcome pays (ShiftRules.OutcomePays) are paid.
 app.MapGet("/api/appointment-centre/pay-run", (HttpRequest r, DateTime date, int? workerId, int? clientId) =>
 {
     if (SessionOf(r) is null) return Fail(401, "Signed out");
@@ -787,7 +878,7 @@ app.MapGet("/api/appointment-centre/pay-run", (HttpRequest r, DateTime date, int
     return Ok(ToNode(new ApptPersonSummaryDto
     {
         PayRun = new() { Start = run.Start, End = run.End, State = ReviewRules.StateOf(run, DateTime.Today, null), PayDay = run.PayDay, Label = run.Label },
-        ToCheck = worked.Count(c => c.Outcome is null), DeliveredHours = Hours(worked.Where(c => c.Outcome is null)), PaidHours = Hours(worked.Where(c => ShiftRules.OutcomePays(c.Outcome))),
+        ToCheck = worked.Count(c => c.AwaitsReview), DeliveredHours = Hours(worked.Where(c => c.AwaitsReview)), PaidHours = Hours(worked.Where(c => ShiftRules.OutcomePays(c.Outcome))),
     }));
 });
 
@@ -1046,7 +1137,8 @@ ApptShiftCardDto CardOf(string key, ApptBookRequest b, bool canChange)
     return CoveredOf(key, new ApptShiftCardDto
     {
         Key = key, ShiftId = int.Parse(key[1..]), WorkerId = lead?.WorkerId, WorkerName = worker is null ? null : NameOf(worker), KindId = b.KindId,
-        Start = b.Start, End = b.End, ShiftStart = b.Start, ShiftEnd = b.End, State = ShiftState.Planned, Role = lead?.Role, PlaceId = b.PlaceId,
+        Start = b.Start, End = b.End, ShiftStart = b.Start, ShiftEnd = b.End, State = StateOf(key), Role = lead?.Role, PlaceId = b.PlaceId,
+        AwaitsReview = lead?.WorkerId is not null && AttendanceRules.AwaitsReview(StateOf(key), b.End, DateTime.Now),
         Outcome = kept?.Outcome, CancelledBy = kept?.CancelledBy, CancelledWhy = OutcomeRules.IsCancellation(kept?.Outcome) ? kept.Reason ?? OutcomeRules.Name(kept.Outcome) : null,
         PlaceAddress = b.PlaceAddress, Notes = b.Notes, InternalNotes = b.InternalNotes, Version = b.Version, ByPhone = b.ByPhone ?? false,
         CanEditTimes = canChange, CanManage = canChange, OpenReason = lead?.WorkerId is null ? OpenReason.NewVisit : null,
@@ -1121,7 +1213,7 @@ app.MapPost("/api/appointment-centre/book", async (HttpRequest r) =>
     return Ok(ToNode(new ApptBookResultDto { Keys = [b.Key], Shift = DetailOf(b.Key, b, ViewerOf(s.Account).CanChange) }));
 });
 // A shift opened: its card, from the booking kept under its key, and its acts (as the card's menu gets them).
-ApptShiftDetailDto DetailOf(string key, ApptBookRequest b, bool canChange, int me = 0) => Attended(key, b, new() { Card = CardOf(key, b, canChange), CanChange = canChange, Actions = ActsOf(key, b, canChange) }, me);
+ApptShiftDetailDto DetailOf(string key, ApptBookRequest b, bool canChange, int me = 0) => Reviewed(key, b, Attended(key, b, new() { Card = CardOf(key, b, canChange), CanChange = canChange, Actions = ActsOf(key, b, canChange) }, me), canChange);
 app.MapGet("/api/appointment-centre/shift", (HttpRequest r, string key) =>
     SessionOf(r) is not { } s ? Fail(401, "Signed out")
     : booked.TryGetValue(key, out var b) ? Ok(ToNode(DetailOf(key, b, ViewerOf(s.Account).CanChange, (int)s.Account["userId"]!))) : Fail(404, "That shift was not found."));
