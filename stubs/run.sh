@@ -5,6 +5,8 @@ set -euo pipefail
 cd "$(dirname "$0")/.."
 API_URL="${API_URL:-http://127.0.0.1:5080}"
 WEB_URL="${WEB_URL:-http://127.0.0.1:5000}"
+# The service and the desktop keep New Zealand time (NzClock); the stand-in's clock is this machine's.
+export TZ="${TZ:-Pacific/Auckland}"
 dotnet build stubs/RaldalioApi/RaldalioApi.csproj -v:q -nologo
 dotnet build stubs/WebHead/WebHead.csproj -v:q -nologo
 dotnet run --no-build --project stubs/RaldalioApi -- --urls "$API_URL" &

@@ -5,9 +5,13 @@
 // with an empty list or object where nothing was written yet. A write is answered with what its caller reads
 // (writes.txt): the new id, true, the list, or the record kept in the answer's type; the few answers the service works
 // out (one client, view as, modules, a leave reading and the leave balances, a message preview, a To do list line
-// cleared, the roster and its bookings, a shift's acts and outcome, sick leave recorded (its shifts previewed, kept
-// against cover), cover, a supervision and its notes, the people list and records, the positions and permission editor,
-// the search, the surveys sent, a complaint form sent, the holiday calendar, the timesheets (a row's km its shift's),
+// cleared, the roster and its bookings, a shift's acts and outcome, a worked shift's review (awaiting review with its
+// exceptions, proposals and suggestion; approved, approved as suggested, undone, reopened, the earlier decision kept)
+// and who has shifts to check, sick leave recorded (its shifts previewed, kept against cover), cover, a supervision and
+// its notes, the people list and records, the positions and permission editor, a position's permissions changed (its
+// holders' keys), a test person made (staff, a client with their main login, a family member under it, an agency) and
+// the test clients, the sessions (the sign-ins, their last call, one ended), the search, the surveys sent, a complaint
+// form sent, the holiday calendar, the timesheets (a row's km its shift's, a worker's day closed once its clock stops),
 // hours, trends, pay run, pay comparison and DSS periods, the fault screens, the content search, the viewers of Comms,
 // Governance, Property, Residential, availability, a client's logins, training, notes, leave cover and a meeting's
 // people, and what those screens add; a worker's check-in and check-out and their note, km and expense on their visit;
