@@ -449,7 +449,9 @@ app.MapGet("/api/access/sessions", (HttpRequest r) => SessionOf(r) is not { } s 
         {
             Id = e.Key, UserId = (int)a["userId"]!, UserFullName = (string)a["name"]!, RoleName = (string?)a["roleName"] ?? "", RoleRank = (int?)a["roleRank"],
             Channel = "Desktop", DeviceName = "Desktop", Platform = "", ActivatedAt = e.Value.At, LastSeenAt = seen,
-            Status = active ? 0 : ended is null ? 3 : 1, IsOnline = active && Raldalio.Core.Time.NzClock.Now - seen < TimeSpan.FromMinutes(5),
+            Status = active ? Raldalio.Application.DTOs.Access.SessionStatuses.Active
+                : ended is null ? Raldalio.Application.DTOs.Access.SessionStatuses.SignedOut : Raldalio.Application.DTOs.Access.SessionStatuses.Revoked,
+            IsOnline = active && Raldalio.Core.Time.NzClock.Now - seen < TimeSpan.FromMinutes(5),
             RevokeReason = ended?.Reason ?? 0, RevokeNotes = ended?.Notes, RevokedByName = ended?.By, CanManage = MayEnd(s.Account, a),
         });
     })])));
@@ -958,7 +960,8 @@ app.MapGet("/api/payroll/comparison/{userId:int}", (HttpRequest r, int userId, D
 
 // A person's pay run (a worker's, a client's, else everyone's): the pay fortnight holding the date (above), where it stands on
 // today's date with no pay run ended (ReviewRules.StateOf, no fence), and the figures of the shifts booked in it (as the
-// timesheets read them) that were worked by now: those awaiting review are still to check and their hours delivered; the hours of all whose outcome pays (ShiftRules.OutcomePays) are paid.
+// timesheets read them) that were worked by now: those awaiting review are still to check and their hours delivered; the
+// hours of all whose outcome pays (ShiftRules.OutcomePays) are paid.
 app.MapGet("/api/appointment-centre/pay-run", (HttpRequest r, DateTime date, int? workerId, int? clientId) =>
 {
     if (SessionOf(r) is null) return Fail(401, "Signed out");
