@@ -5,7 +5,8 @@ set -euo pipefail
 cd "$(dirname "$0")/.."
 API_URL="${API_URL:-http://127.0.0.1:5080}"
 WEB_URL="${WEB_URL:-http://127.0.0.1:5000}"
-# The service and the desktop keep New Zealand time (NzClock); the stand-in's clock is this machine's.
+# The service and the desktop keep New Zealand time (NzClock); both stand-ins read this machine's
+# clock, so they run in that zone unless TZ says otherwise.
 export TZ="${TZ:-Pacific/Auckland}"
 dotnet build stubs/RaldalioApi/RaldalioApi.csproj -v:q -nologo
 dotnet build stubs/WebHead/WebHead.csproj -v:q -nologo
