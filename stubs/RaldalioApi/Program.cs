@@ -7,20 +7,20 @@
 // out (one client, view as, modules, a leave reading and the leave balances, a message preview, a To do list line
 // cleared, the roster and its bookings, a shift's acts and outcome, a worked shift's review (awaiting review with its
 // exceptions, proposals and suggestion; approved, approved as suggested, undone, reopened, the earlier decision kept)
-// and who has shifts to check, sick leave recorded (its shifts previewed, kept against cover), cover, a supervision and
-// its notes, the people list and records, the positions and permission editor, a position's permissions changed (its
-// holders' keys), a test person made (staff, a client with their main login, a family member under it, an agency) and
-// the test clients, the sessions (the sign-ins, their last call, one ended), the search, the surveys sent, a complaint
-// form sent, the holiday calendar, the timesheets (a row's km its shift's, a worker's day closed once its clock stops),
-// hours, trends, pay run, pay comparison and DSS periods, the fault screens, the content search, the viewers of Comms,
-// Governance, Property, Residential, availability, a client's logins, training, notes, leave cover and a meeting's
-// people, and what those screens add; a worker's check-in and check-out and their note, km and expense on their visit;
-// cover's candidates, offers and a worker's available shifts; a person's pay run, blocks' times checked, one-day blocks
-// and time away (its visits cancelled, a block removed), a shift extended, the teams' hierarchy, a team opened and its
-// members; the governance registers, their people, incidents and complaints; the pharmacies added and changed, a
-// house's place, edit, manager, residents and medicines board; the training list, the broadcasts' audience, those sent,
-// shown to their recipients, confirmed and withdrawn, a letter's save time, a note deleted, the offices in detail) are
-// worked out from what is held.
+// and who has shifts to check, a worker's timeline days, sick leave recorded (its shifts previewed, kept against cover,
+// the worker's leave), cover, a supervision and its notes, the people list and records, the positions and permission
+// editor, a position's permissions changed (its holders' keys), a test person made (staff, a client with their main
+// login, a family member under it, an agency) and the test clients, the sessions (the sign-ins, their last call, one
+// ended), the search, the surveys sent, a complaint form sent, the holiday calendar, the timesheets (a row's km its
+// shift's, a worker's day closed once its clock stops), hours, trends, pay run, pay comparison and DSS periods, the
+// fault screens, the content search, the viewers of Comms, Governance, Property, Residential, availability, a client's
+// logins, training, notes, leave cover and a meeting's people, and what those screens add; a worker's check-in and
+// check-out and their note, km and expense on their visit; cover's candidates, offers and a worker's available shifts;
+// a person's pay run, blocks' times checked, one-day blocks and time away (its visits cancelled, a block removed), a
+// shift extended, the teams' hierarchy, a team opened and its members; the governance registers, their people,
+// incidents and complaints; the pharmacies added and changed, a house's place, edit, manager, residents and medicines
+// board; the training list, the broadcasts' audience, those sent, shown to their recipients, confirmed and withdrawn, a
+// letter's save time, a note deleted, the offices in detail) are worked out from what is held.
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
 using System.Text.Json;
@@ -778,8 +778,28 @@ app.MapGet("/api/appointment-centre/timesheets", (HttpRequest r, DateTime from, 
         Days = [.. rows.Where(x => x.Shift.Card.WorkerId is not null).GroupBy(x => (Worker: x.Shift.Card.WorkerId!.Value, x.Shift.Card.Start.Date)).Select(g => new ApptReviewDayFiguresDto
         {
             WorkerId = g.Key.Worker, Date = g.Key.Date, KmPaid = g.Sum(x => x.KmPaid ?? 0),
-            Closed = DateTime.Now >= JourneyRules.ClosesAt([.. g.Select(x => new JourneyRules.Stop(x.Shift.Card.Key, x.Shift.Card.Start, x.Shift.Card.End,
-                x.Shift.Attendance?.OutAt, x.Shift.Card.PlaceId, WorkKmPolicy.ClaimedOnly, false, false))], RosterSettings.Defaults),
+            Closed = DateTime.Now >= ClosesOn(g.Select(x => x.Shift)),
+        })],
+    }));
+});
+DateTime? ClosesOn(IEnumerable<ApptShiftDetailDto> day) => JourneyRules.ClosesAt([.. day.Select(x => new JourneyRules.Stop(x.Card.Key, x.Card.Start, x.Card.End,
+    x.Attendance?.OutAt, x.Card.PlaceId, WorkKmPolicy.ClaimedOnly, false, false))], RosterSettings.Defaults);
+// A worker's timeline: each date asked (from to to) a day, with the worker's shifts booked that day opened as the shift
+// read opens them, and closed as the timesheets' day figures close it; 404 where there is no such person.
+app.MapGet("/api/appointment-centre/timeline", (HttpRequest r, int workerId, DateTime from, DateTime to) =>
+{
+    if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
+    if (PersonOf(workerId) is not { } p) return Fail(404, "That person was not found.");
+    var (canChange, me) = (ViewerOf(s.Account).CanChange, (int)s.Account["userId"]!);
+    return Ok(ToNode(new ApptTimelineDto
+    {
+        WorkerId = workerId, WorkerName = NameOf(p), From = from.Date, To = to.Date,
+        Days = [.. Enumerable.Range(0, Math.Max((to.Date - from.Date).Days + 1, 0)).Select(n => from.Date.AddDays(n)).Select(d =>
+        {
+            var shifts = booked.Where(k => k.Value.Start.Date == d && k.Value.Staff.Any(w => w.WorkerId == workerId)).OrderBy(k => k.Value.Start)
+                .Select(k => DetailOf(k.Key, k.Value, canChange, me)).ToList();
+            var closes = ClosesOn(shifts);
+            return new ApptReviewDayDto { WorkerId = workerId, WorkerName = NameOf(p), Date = d, Shifts = shifts, ClosesAt = closes, Closed = DateTime.Now >= closes };
         })],
     }));
 });
@@ -1484,17 +1504,19 @@ app.MapPost("/api/appointment-centre/acts/many", async (HttpRequest r) =>
     return Ok(ToNode(booked.Where(k => asked.Keys.Contains(k.Key)).ToDictionary(k => k.Key, k => ActsOf(k.Key, k.Value, canChange))));
 });
 // Off sick: the worker asked for by name, the whole days asked (From and MoreDays more) in words on the roster's clock
-// (OffSickRules), and the worker's booked shifts that fall in them, each (in the Preview) opened for cover in
-// LeaveRequestRules' words, with their hours, or OffSickRules' words for none; recorded, the days are kept as the worker's
-// (sickKept, which Cover's people read) and the worker comes off each of those shifts (its seat's WorkerId null, as a
-// booking with the seat open holds it), which stay booked at a new version.
+// (OffSickRules), and the worker's booked shifts that fall in them and are worked (LeaveJoin.Works: none whose outcome
+// cancels it), each (in the Preview) opened for cover in LeaveRequestRules' words, with their hours, or OffSickRules' words
+// for none; recorded, the days are kept as the worker's (sickKept, which Cover's people and their availability's Leave
+// read) and the worker comes off each of those shifts (its seat's WorkerId null, as a booking with the seat open holds
+// it), which stay booked at a new version.
 var sickKept = new ConcurrentBag<(int WorkerId, DateTime Start, DateTime End)>();
 async Task<IResult> OffSick(HttpRequest r, bool record)
 {
     if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
     var asked = await AskedAs<ApptOffSickRequest>(r);
     var (start, end) = OffSickRules.Days(asked.From, asked.MoreDays, DateTime.Today);
-    var theirs = booked.Where(k => k.Value.Start <= end && k.Value.End > start && k.Value.Staff.Any(w => w.WorkerId == asked.WorkerId)).OrderBy(k => k.Value.Start).ToList();
+    var theirs = booked.Where(k => k.Value.Start <= end && k.Value.End > start && k.Value.Staff.Any(w => w.WorkerId == asked.WorkerId)
+        && Raldalio.Client.Appointments.LeaveJoin.Works(CardOf(k.Key, k.Value, false))).OrderBy(k => k.Value.Start).ToList();
     var (name, own) = (PersonOf(asked.WorkerId) is { } p ? NameOf(p) : "", asked.WorkerId == (int)s.Account["userId"]!);
     var preview = new Raldalio.Application.DTOs.Leave.LeavePreviewDto
     {
@@ -2367,7 +2389,8 @@ Raldalio.Application.DTOs.ResidentialHouses.HousePersonDto HousePersonOf(JsonObj
 app.MapGet("/api/residential/candidates/leaders", (HttpRequest r, string? q) => SessionOf(r) is not { } s ? Fail(401, "Signed out")
     : Ok(ToNode(StaffOf(s.TenantId).Where(p => NameOf(p).Contains((q ?? "").Trim(), StringComparison.OrdinalIgnoreCase)).Select(HousePersonOf).ToList())));
 // A person's availability: who they are, whether the viewer changes it (the roster's change right) or only asks for it, and
-// the weekly blocks added for them, in BlockRules' words. A weekly block saved is kept, a series of its own (one saved
+// the weekly blocks added for them, in BlockRules' words; their Leave is each sick spell kept for them (above), from its
+// first day to its end, as leave named as the sick leave balance is (LeaveRequestRules.NameOf). A weekly block saved is kept, a series of its own (one saved
 // again with its series replaces it), in a list at its path.
 app.MapPost("/api/appointment-centre/blocks/weekly", async (HttpRequest r) =>
 {
@@ -2478,6 +2501,11 @@ app.MapGet("/api/appointment-centre/availability", (HttpRequest r, int personId)
                 };
             }),
         Days = AbsencesAt("/api/appointment-centre/blocks/day", personId), Away = AbsencesAt("/api/appointment-centre/blocks/away", personId),
+        Leave = sickKept.Where(k => k.WorkerId == personId).OrderBy(k => k.Start).Select(k => new ApptAbsenceDto
+        {
+            Key = $"sick{personId}:{k.Start:yyyyMMddHHmm}", PersonId = personId, Kind = AbsenceKind.Leave, Zone = AbsenceZone.Leave, Start = k.Start, End = k.End,
+            Label = LeaveRequestRules.NameOf(Raldalio.Core.Payroll.LeaveBalanceType.SICK),
+        }),
     })));
 });
 app.MapGet("/api/forms/viewer", (HttpRequest r) => SessionOf(r) is not { } s ? Fail(401, "Signed out")
