@@ -2390,8 +2390,8 @@ app.MapGet("/api/residential/candidates/leaders", (HttpRequest r, string? q) => 
     : Ok(ToNode(StaffOf(s.TenantId).Where(p => NameOf(p).Contains((q ?? "").Trim(), StringComparison.OrdinalIgnoreCase)).Select(HousePersonOf).ToList())));
 // A person's availability: who they are, whether the viewer changes it (the roster's change right) or only asks for it, and
 // the weekly blocks added for them, in BlockRules' words; their Leave is each sick spell kept for them (above), from its
-// first day to its end, as leave named as the sick leave balance is (LeaveRequestRules.NameOf). A weekly block saved is kept, a series of its own (one saved
-// again with its series replaces it), in a list at its path.
+// first day to its end, as leave named as the sick leave balance is (LeaveRequestRules.NameOf). A weekly block saved is
+// kept, a series of its own (one saved again with its series replaces it), in a list at its path.
 app.MapPost("/api/appointment-centre/blocks/weekly", async (HttpRequest r) =>
 {
     if (SessionOf(r) is null) return Fail(401, "Signed out");
