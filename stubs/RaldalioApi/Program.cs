@@ -8,11 +8,11 @@
 // cleared, the roster and its bookings, a shift's acts and outcome, a worked shift's review (awaiting review with its
 // exceptions, proposals and suggestion; approved, approved as suggested, undone, reopened, the earlier decision kept)
 // and who has shifts to check, a worker's timeline days, sick leave recorded (its shifts previewed, kept against cover,
-// the worker's leave), cover, a supervision and its notes, the people list and records, the positions and permission
+// the worker's leave and absences), cover, a supervision and its notes, the people list and records, the positions and permission
 // editor, a position's permissions changed (its holders' keys), a test person made (staff, a client with their main
 // login, a family member under it, an agency) and the test clients, the sessions (the sign-ins, their last call, one
 // ended), the search, the surveys sent, a complaint form sent, the holiday calendar, the timesheets (a row's km its
-// shift's, a worker's day closed once its clock stops), hours, trends, pay run, pay comparison and DSS periods, the
+// shift's, a worker's day closed once its clock stops; a review list's pay runs), hours, trends, pay run, pay comparison and DSS periods, the
 // fault screens, the content search, the viewers of Comms, Governance, Property, Residential, availability, a client's
 // logins, training, notes, leave cover and a meeting's people, and what those screens add; a worker's check-in and
 // check-out and their note, km and expense on their visit; cover's candidates, offers and a worker's available shifts;
@@ -744,13 +744,16 @@ app.MapGet("/api/appointment-centre/holidays", (HttpRequest r, DateTime? date) =
 // in the days asked, as the roster reads them, a row each, over the whole From-To asked; the timesheets' workers are
 // those on the shifts, a page of them (skip, take) with the rows they work (the open ones on the first); a row's km paid is
 // its shift's (the km its worker recorded), and a worker's day figures its rows' km paid, the day closed once its clock
-// has stopped (JourneyRules.ClosesAt on the roster's defaults); no pay runs or leave are held.
+// has stopped (JourneyRules.ClosesAt on the roster's defaults). The review list's pay runs are the pay fortnights its
+// From-To touches, read as the pay run reads one (below), with the worker's day figures; the people read have their sick
+// days kept (SickOf, below) as their absences, as the roster and a timeline day have.
 var booked = new ConcurrentDictionary<string, ApptBookRequest>();
 var outcomes = new ConcurrentDictionary<(string Key, int? ClientId), ApptSetOutcomeRequest>(); // a booking's outcomes recorded (below): the shift's, a client's
 var visits = new ConcurrentDictionary<string, (List<Raldalio.Core.Entities.Tenant.Roster.ApptAttendanceEvent> Taps, List<ApptHistoryRowDto> Notes, List<ApptKmDecideRequest> Km, List<int> Expenses)>(); // a worker's acts on their visit (below)
 var coverOffers = new ConcurrentDictionary<(string Key, int WorkerId), ApptOfferDto>(); // an open seat's offers and answers (Cover's people, below), a worker's latest
 var decisions = new ConcurrentDictionary<string, (ApptApproveRequest Asked, string By, DateTime At)>(); // a shift's decision at review (below), and
 var earlier = new ConcurrentDictionary<string, (ApptApproveRequest Asked, string By, DateTime At)>();   // the one before it was reopened
+var sickKept = new ConcurrentBag<(int WorkerId, DateTime Start, DateTime End)>(); // a worker's sick days kept (off sick, below)
 IEnumerable<ApptReviewRowDto> RowsIn(DateTime from, DateTime to, bool canChange, Func<ApptBookRequest, bool> whose) => booked
     .Where(k => k.Value.Start < to.Date.AddDays(1) && k.Value.End > from.Date && whose(k.Value)).OrderBy(k => k.Value.Start)
     .Select(k => DetailOf(k.Key, k.Value, canChange)).Select(d => new ApptReviewRowDto { Type = "shift", Shift = d, KmPaid = d.Mileage?.KmPaid, Suggestion = SuggestionOf(d) });
@@ -758,10 +761,14 @@ app.MapGet("/api/appointment-centre/review/list", (HttpRequest r, DateTime from,
 {
     if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
     var viewer = ViewerOf(s.Account);
+    var rows = RowsIn(from, to, viewer.CanChange, b => workerId is int w ? b.Staff.Any(x => x.WorkerId == w) : clientId is not int c || b.Clients.Any(x => x.ClientId == c)).ToList();
+    var runs = new List<ApptPayRunDto>();
+    for (var run = FortnightOf(from.Date).Shown; run.Start <= to.Date; run = FortnightOf(run.End.Date.AddDays(1)).Shown) runs.Add(PayRunOf(run));
     return Ok(ToNode(new ApptReviewListDto
     {
-        From = from.Date, To = to.Date, ClientId = clientId, CanReview = viewer.CanReview,
-        Rows = [.. RowsIn(from, to, viewer.CanChange, b => workerId is int w ? b.Staff.Any(x => x.WorkerId == w) : clientId is not int c || b.Clients.Any(x => x.ClientId == c))],
+        From = from.Date, To = to.Date, ClientId = clientId, CanReview = viewer.CanReview, Rows = rows, PayRuns = runs,
+        Days = [.. DayFiguresOf(rows).Where(d => workerId is int w && d.WorkerId == w)],
+        Absences = [.. SickOf(workerId is int w ? [w] : clientId is int c ? [c] : rows.Select(x => x.Shift.Card.WorkerId ?? 0), from.Date, to.Date.AddDays(1))],
     }));
 });
 app.MapGet("/api/appointment-centre/timesheets", (HttpRequest r, DateTime from, DateTime to, int? teamId, int? skip, int? take) =>
@@ -775,13 +782,15 @@ app.MapGet("/api/appointment-centre/timesheets", (HttpRequest r, DateTime from, 
     {
         From = from.Date, To = to.Date, TeamId = teamId, WorkerCount = workers.Count, Workers = page,
         Rows = [.. rows.Where(x => x.Shift.Card.WorkerId is int w ? page.Any(p => p.Id == w) : (skip ?? 0) == 0)],
-        Days = [.. rows.Where(x => x.Shift.Card.WorkerId is not null).GroupBy(x => (Worker: x.Shift.Card.WorkerId!.Value, x.Shift.Card.Start.Date)).Select(g => new ApptReviewDayFiguresDto
-        {
-            WorkerId = g.Key.Worker, Date = g.Key.Date, KmPaid = g.Sum(x => x.KmPaid ?? 0),
-            Closed = DateTime.Now >= ClosesOn(g.Select(x => x.Shift)),
-        })],
+        Days = [.. DayFiguresOf(rows)], Absences = [.. SickOf(page.Select(p => p.Id), from.Date, to.Date.AddDays(1))],
     }));
 });
+IEnumerable<ApptReviewDayFiguresDto> DayFiguresOf(IEnumerable<ApptReviewRowDto> rows) => rows.Where(x => x.Shift.Card.WorkerId is not null)
+    .GroupBy(x => (Worker: x.Shift.Card.WorkerId!.Value, x.Shift.Card.Start.Date)).Select(g => new ApptReviewDayFiguresDto
+    {
+        WorkerId = g.Key.Worker, Date = g.Key.Date, KmPaid = g.Sum(x => x.KmPaid ?? 0),
+        Closed = DateTime.Now >= ClosesOn(g.Select(x => x.Shift)),
+    });
 DateTime? ClosesOn(IEnumerable<ApptShiftDetailDto> day) => JourneyRules.ClosesAt([.. day.Select(x => new JourneyRules.Stop(x.Card.Key, x.Card.Start, x.Card.End,
     x.Attendance?.OutAt, x.Card.PlaceId, WorkKmPolicy.ClaimedOnly, false, false))], RosterSettings.Defaults);
 // A worker's timeline: each date asked (from to to) a day, with the worker's shifts booked that day opened as the shift
@@ -799,7 +808,8 @@ app.MapGet("/api/appointment-centre/timeline", (HttpRequest r, int workerId, Dat
             var shifts = booked.Where(k => k.Value.Start.Date == d && k.Value.Staff.Any(w => w.WorkerId == workerId)).OrderBy(k => k.Value.Start)
                 .Select(k => DetailOf(k.Key, k.Value, canChange, me)).ToList();
             var closes = ClosesOn(shifts);
-            return new ApptReviewDayDto { WorkerId = workerId, WorkerName = NameOf(p), Date = d, Shifts = shifts, ClosesAt = closes, Closed = DateTime.Now >= closes };
+            return new ApptReviewDayDto { WorkerId = workerId, WorkerName = NameOf(p), Date = d, Shifts = shifts, ClosesAt = closes, Closed = DateTime.Now >= closes,
+                Absences = [.. SickOf([workerId], d, d.AddDays(1))] };
         })],
     }));
 });
@@ -982,6 +992,8 @@ app.MapGet("/api/payroll/comparison/{userId:int}", (HttpRequest r, int userId, D
 // today's date with no pay run ended (ReviewRules.StateOf, no fence), and the figures of the shifts booked in it (as the
 // timesheets read them) that were worked by now: those awaiting review are still to check and their hours delivered; the
 // hours of all whose outcome pays (ShiftRules.OutcomePays) are paid.
+ApptPayRunDto PayRunOf(Raldalio.Core.Payroll.PayFortnight run) =>
+    new() { Start = run.Start, End = run.End, State = ReviewRules.StateOf(run, DateTime.Today, null), PayDay = run.PayDay, Label = run.Label };
 app.MapGet("/api/appointment-centre/pay-run", (HttpRequest r, DateTime date, int? workerId, int? clientId) =>
 {
     if (SessionOf(r) is null) return Fail(401, "Signed out");
@@ -991,7 +1003,7 @@ app.MapGet("/api/appointment-centre/pay-run", (HttpRequest r, DateTime date, int
     double Hours(IEnumerable<ApptShiftCardDto> cards) => cards.Sum(c => (c.End - c.Start).TotalHours);
     return Ok(ToNode(new ApptPersonSummaryDto
     {
-        PayRun = new() { Start = run.Start, End = run.End, State = ReviewRules.StateOf(run, DateTime.Today, null), PayDay = run.PayDay, Label = run.Label },
+        PayRun = PayRunOf(run),
         ToCheck = worked.Count(c => c.AwaitsReview), DeliveredHours = Hours(worked.Where(c => c.AwaitsReview)), PaidHours = Hours(worked.Where(c => ShiftRules.OutcomePays(c.Outcome))),
     }));
 });
@@ -1295,7 +1307,7 @@ app.MapGet("/api/appointment-centre/roster", (HttpRequest r, DateTime from, Date
         .OrderBy(k => k.Value.Start).Select(k => CardOf(k.Key, k.Value, viewer.CanChange)).ToList();
     return Ok(ToNode(new ApptRosterDto
     {
-        From = from.Date, To = to.Date, AsClientId = asClientId, Shifts = cards,
+        From = from.Date, To = to.Date, AsClientId = asClientId, Shifts = cards, Absences = [.. SickOf(ids, from.Date, to.Date.AddDays(1))],
         People = [.. lanes.Select(p => new ApptPersonDto
         {
             Id = IdOf(p), IsClient = IsClient(p), Position = (string?)RoleOf(p)?["roleName"], Name = NameOf(p),
@@ -1504,19 +1516,24 @@ app.MapPost("/api/appointment-centre/acts/many", async (HttpRequest r) =>
     return Ok(ToNode(booked.Where(k => asked.Keys.Contains(k.Key)).ToDictionary(k => k.Key, k => ActsOf(k.Key, k.Value, canChange))));
 });
 // Off sick: the worker asked for by name, the whole days asked (From and MoreDays more) in words on the roster's clock
-// (OffSickRules), and the worker's booked shifts that fall in them and are worked (LeaveJoin.Works: none whose outcome
-// cancels it), each (in the Preview) opened for cover in LeaveRequestRules' words, with their hours, or OffSickRules' words
-// for none; recorded, the days are kept as the worker's (sickKept, which Cover's people and their availability's Leave
-// read) and the worker comes off each of those shifts (its seat's WorkerId null, as a booking with the seat open holds
+// (OffSickRules), and the worker's booked shifts that fall in them and are worked (none whose outcome kept is a
+// cancellation, as the booking's check reads it: OutcomeRules.IsCancellation), each (in the Preview) opened for cover in LeaveRequestRules' words, with their hours, or OffSickRules' words
+// for none; recorded, the days are kept as the worker's (sickKept, which Cover's people read, and SickOf as the
+// worker's leave for their availability, roster, timesheets and timeline) and the worker comes off each of those shifts (its seat's WorkerId null, as a booking with the seat open holds
 // it), which stay booked at a new version.
-var sickKept = new ConcurrentBag<(int WorkerId, DateTime Start, DateTime End)>();
+IEnumerable<ApptAbsenceDto> SickOf(IEnumerable<int> people, DateTime from, DateTime to) => sickKept
+    .Where(k => people.Contains(k.WorkerId) && k.Start < to && k.End > from).OrderBy(k => k.Start).Select(k => new ApptAbsenceDto
+    {
+        Key = $"sick{k.WorkerId}:{k.Start:yyyyMMddHHmm}", PersonId = k.WorkerId, Kind = AbsenceKind.Leave, Zone = AbsenceZone.Leave, Start = k.Start, End = k.End,
+        Label = LeaveRequestRules.NameOf(Raldalio.Core.Payroll.LeaveBalanceType.SICK),
+    });
 async Task<IResult> OffSick(HttpRequest r, bool record)
 {
     if (SessionOf(r) is not { } s) return Fail(401, "Signed out");
     var asked = await AskedAs<ApptOffSickRequest>(r);
     var (start, end) = OffSickRules.Days(asked.From, asked.MoreDays, DateTime.Today);
     var theirs = booked.Where(k => k.Value.Start <= end && k.Value.End > start && k.Value.Staff.Any(w => w.WorkerId == asked.WorkerId)
-        && Raldalio.Client.Appointments.LeaveJoin.Works(CardOf(k.Key, k.Value, false))).OrderBy(k => k.Value.Start).ToList();
+        && !OutcomeRules.IsCancellation(outcomes.GetValueOrDefault((k.Key, null))?.Outcome)).OrderBy(k => k.Value.Start).ToList();
     var (name, own) = (PersonOf(asked.WorkerId) is { } p ? NameOf(p) : "", asked.WorkerId == (int)s.Account["userId"]!);
     var preview = new Raldalio.Application.DTOs.Leave.LeavePreviewDto
     {
@@ -2389,8 +2406,8 @@ Raldalio.Application.DTOs.ResidentialHouses.HousePersonDto HousePersonOf(JsonObj
 app.MapGet("/api/residential/candidates/leaders", (HttpRequest r, string? q) => SessionOf(r) is not { } s ? Fail(401, "Signed out")
     : Ok(ToNode(StaffOf(s.TenantId).Where(p => NameOf(p).Contains((q ?? "").Trim(), StringComparison.OrdinalIgnoreCase)).Select(HousePersonOf).ToList())));
 // A person's availability: who they are, whether the viewer changes it (the roster's change right) or only asks for it, and
-// the weekly blocks added for them, in BlockRules' words; their Leave is each sick spell kept for them (above), from its
-// first day to its end, as leave named as the sick leave balance is (LeaveRequestRules.NameOf). A weekly block saved is
+// the weekly blocks added for them, in BlockRules' words; their Leave is each sick spell kept for them (SickOf, above),
+// from its first day to its end, as leave named as the sick leave balance is (LeaveRequestRules.NameOf). A weekly block saved is
 // kept, a series of its own (one saved again with its series replaces it), in a list at its path.
 app.MapPost("/api/appointment-centre/blocks/weekly", async (HttpRequest r) =>
 {
@@ -2501,11 +2518,7 @@ app.MapGet("/api/appointment-centre/availability", (HttpRequest r, int personId)
                 };
             }),
         Days = AbsencesAt("/api/appointment-centre/blocks/day", personId), Away = AbsencesAt("/api/appointment-centre/blocks/away", personId),
-        Leave = sickKept.Where(k => k.WorkerId == personId).OrderBy(k => k.Start).Select(k => new ApptAbsenceDto
-        {
-            Key = $"sick{personId}:{k.Start:yyyyMMddHHmm}", PersonId = personId, Kind = AbsenceKind.Leave, Zone = AbsenceZone.Leave, Start = k.Start, End = k.End,
-            Label = LeaveRequestRules.NameOf(Raldalio.Core.Payroll.LeaveBalanceType.SICK),
-        }),
+        Leave = SickOf([personId], DateTime.MinValue, DateTime.MaxValue),
     })));
 });
 app.MapGet("/api/forms/viewer", (HttpRequest r) => SessionOf(r) is not { } s ? Fail(401, "Signed out")

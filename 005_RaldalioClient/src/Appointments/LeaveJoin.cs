@@ -180,7 +180,7 @@ public static class LeaveJoin
         && z.Kind is ZoneKind.Leave or ZoneKind.Sickness;
 
     /// <summary>A shift that is worked: it has a worker, no leave, nobody cancelling, and is not over.</summary>
-    public static bool Works(ApptShiftCardDto s) =>
+    internal static bool Works(ApptShiftCardDto s) =>
         s.WorkerId.HasValue && s.Leave == null && s.CannotComeOf == null && s.State != ShiftState.Cancelled
         && s.Outcome is not (VisitOutcome.Complete or VisitOutcome.Cancelled or VisitOutcome.Missed or VisitOutcome.Refused);
 
