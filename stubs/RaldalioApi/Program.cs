@@ -8,19 +8,20 @@
 // cleared, the roster and its bookings, a shift's acts and outcome, a worked shift's review (awaiting review with its
 // exceptions, proposals and suggestion; approved, approved as suggested, undone, reopened, the earlier decision kept)
 // and who has shifts to check, a worker's timeline days, sick leave recorded (its shifts previewed, kept against cover,
-// the worker's leave and absences), cover, a supervision and its notes, the people list and records, the positions and permission
-// editor, a position's permissions changed (its holders' keys), a test person made (staff, a client with their main
-// login, a family member under it, an agency) and the test clients, the sessions (the sign-ins, their last call, one
-// ended), the search, the surveys sent, a complaint form sent, the holiday calendar, the timesheets (a row's km its
-// shift's, a worker's day closed once its clock stops; a review list's pay runs), hours, trends, pay run, pay comparison and DSS periods, the
-// fault screens, the content search, the viewers of Comms, Governance, Property, Residential, availability, a client's
-// logins, training, notes, leave cover and a meeting's people, and what those screens add; a worker's check-in and
-// check-out and their note, km and expense on their visit; cover's candidates, offers and a worker's available shifts;
-// a person's pay run, blocks' times checked, one-day blocks and time away (its visits cancelled, a block removed), a
-// shift extended, the teams' hierarchy, a team opened and its members; the governance registers, their people,
-// incidents and complaints; the pharmacies added and changed, a house's place, edit, manager, residents and medicines
-// board; the training list, the broadcasts' audience, those sent, shown to their recipients, confirmed and withdrawn, a
-// letter's save time, a note deleted, the offices in detail) are worked out from what is held.
+// the worker's leave and absences), cover, a supervision and its notes, the people list and records, the positions and
+// permission editor, a position's permissions changed (its holders' keys), a test person made (staff, a client with
+// their main login, a family member under it, an agency) and the test clients, the sessions (the sign-ins, their last
+// call, one ended), the search, the surveys sent, a complaint form sent, the holiday calendar, the timesheets (a row's
+// km its shift's, a worker's day closed once its clock stops; a review list's pay runs), hours, trends, pay run, pay
+// comparison and DSS periods, the fault screens, the content search, the viewers of Comms, Governance, Property,
+// Residential, availability, a client's logins, training, notes, leave cover and a meeting's people, and what those
+// screens add; a worker's check-in and check-out and their note, km and expense on their visit; cover's candidates,
+// offers and a worker's available shifts; a person's pay run, blocks' times checked, one-day blocks and time away (its
+// visits cancelled, a block removed), a shift extended, the teams' hierarchy, a team opened and its members; the
+// governance registers, their people, incidents and complaints; the pharmacies added and changed, a house's place,
+// edit, manager, residents and medicines board; the training list, the broadcasts' audience, those sent, shown to their
+// recipients, confirmed and withdrawn, a letter's save time, a note deleted, the offices in detail) are worked out from
+// what is held.
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
 using System.Text.Json;
@@ -1517,10 +1518,11 @@ app.MapPost("/api/appointment-centre/acts/many", async (HttpRequest r) =>
 });
 // Off sick: the worker asked for by name, the whole days asked (From and MoreDays more) in words on the roster's clock
 // (OffSickRules), and the worker's booked shifts that fall in them and are worked (none whose outcome kept is a
-// cancellation, as the booking's check reads it: OutcomeRules.IsCancellation), each (in the Preview) opened for cover in LeaveRequestRules' words, with their hours, or OffSickRules' words
-// for none; recorded, the days are kept as the worker's (sickKept, which Cover's people read, and SickOf as the
-// worker's leave for their availability, roster, timesheets and timeline) and the worker comes off each of those shifts (its seat's WorkerId null, as a booking with the seat open holds
-// it), which stay booked at a new version.
+// cancellation, as the booking's check reads it: OutcomeRules.IsCancellation), each (in the Preview) opened for cover
+// in LeaveRequestRules' words, with their hours, or OffSickRules' words for none; recorded, the days are kept as the
+// worker's (sickKept, which Cover's people read, and SickOf as the worker's leave for their availability, roster,
+// timesheets and timeline) and the worker comes off each of those shifts (its seat's WorkerId null, as a booking with
+// the seat open holds it), which stay booked at a new version.
 IEnumerable<ApptAbsenceDto> SickOf(IEnumerable<int> people, DateTime from, DateTime to) => sickKept
     .Where(k => people.Contains(k.WorkerId) && k.Start < to && k.End > from).OrderBy(k => k.Start).Select(k => new ApptAbsenceDto
     {
@@ -2405,10 +2407,10 @@ app.MapGet("/api/medications/places/{placeId:int}/board", (HttpRequest r, int pl
 Raldalio.Application.DTOs.ResidentialHouses.HousePersonDto HousePersonOf(JsonObject p) => new() { Id = IdOf(p), Name = NameOf(p), Position = (string?)RoleOf(p)?["roleName"], Email = (string?)p["email"] };
 app.MapGet("/api/residential/candidates/leaders", (HttpRequest r, string? q) => SessionOf(r) is not { } s ? Fail(401, "Signed out")
     : Ok(ToNode(StaffOf(s.TenantId).Where(p => NameOf(p).Contains((q ?? "").Trim(), StringComparison.OrdinalIgnoreCase)).Select(HousePersonOf).ToList())));
-// A person's availability: who they are, whether the viewer changes it (the roster's change right) or only asks for it, and
-// the weekly blocks added for them, in BlockRules' words; their Leave is each sick spell kept for them (SickOf, above),
-// from its first day to its end, as leave named as the sick leave balance is (LeaveRequestRules.NameOf). A weekly block saved is
-// kept, a series of its own (one saved again with its series replaces it), in a list at its path.
+// A person's availability: who they are, whether the viewer changes it (the roster's change right) or only asks for it,
+// and the weekly blocks added for them, in BlockRules' words; their Leave is each sick spell kept for them (SickOf,
+// above), from its first day to its end, as leave named as the sick leave balance is (LeaveRequestRules.NameOf). A
+// weekly block saved is kept, a series of its own (one saved again with its series replaces it), in a list at its path.
 app.MapPost("/api/appointment-centre/blocks/weekly", async (HttpRequest r) =>
 {
     if (SessionOf(r) is null) return Fail(401, "Signed out");
