@@ -1318,11 +1318,12 @@ app.MapGet("/api/appointment-centre/roster", (HttpRequest r, DateTime from, Date
 });
 // A booking's check: the same worker kept on another shift in the same time refuses it (not one cancelled: its outcome, kept on
 // the booking, a cancellation); else it can be saved.
+bool Cancelled(string key) => OutcomeRules.IsCancellation(outcomes.GetValueOrDefault((key, null))?.Outcome);
 ApptBookCheckDto CheckOf(ApptBookRequest b)
 {
     var clashes = b.Staff.Where(w => w.WorkerId is not null).SelectMany(w => booked
         .Where(k => k.Key != b.Key && k.Value.Start < b.End && b.Start < k.Value.End && k.Value.Staff.Any(o => o.WorkerId == w.WorkerId))
-        .Where(k => !OutcomeRules.IsCancellation(outcomes.GetValueOrDefault((k.Key, null))?.Outcome))
+        .Where(k => !Cancelled(k.Key))
         .Select(k => new ApptCheckDto
         {
             Code = ApptCheckCode.Clash, Level = ApptCheckLevel.Refuse, PersonId = w.WorkerId, Date = k.Value.Start.Date,
@@ -1518,9 +1519,9 @@ app.MapPost("/api/appointment-centre/acts/many", async (HttpRequest r) =>
 });
 // Off sick: the worker asked for by name, the whole days asked (From and MoreDays more) in words on the roster's clock
 // (OffSickRules), and the worker's booked shifts that fall in them and are worked (none whose outcome kept is a
-// cancellation, as the booking's check reads it: OutcomeRules.IsCancellation), each (in the Preview) opened for cover
-// in LeaveRequestRules' words, with their hours, or OffSickRules' words for none; recorded, the days are kept as the
-// worker's (sickKept, which Cover's people read, and SickOf as the worker's leave for their availability, roster,
+// cancellation, as the booking's check reads it: Cancelled), each (in the Preview) opened for cover in
+// LeaveRequestRules' words, with their hours, or OffSickRules' words for none; recorded, the days are kept as the
+// worker's (sickKept, read through SickOf by Cover's people and as the worker's leave in their availability, roster,
 // timesheets and timeline) and the worker comes off each of those shifts (its seat's WorkerId null, as a booking with
 // the seat open holds it), which stay booked at a new version.
 IEnumerable<ApptAbsenceDto> SickOf(IEnumerable<int> people, DateTime from, DateTime to) => sickKept
@@ -1535,7 +1536,7 @@ async Task<IResult> OffSick(HttpRequest r, bool record)
     var asked = await AskedAs<ApptOffSickRequest>(r);
     var (start, end) = OffSickRules.Days(asked.From, asked.MoreDays, DateTime.Today);
     var theirs = booked.Where(k => k.Value.Start <= end && k.Value.End > start && k.Value.Staff.Any(w => w.WorkerId == asked.WorkerId)
-        && !OutcomeRules.IsCancellation(outcomes.GetValueOrDefault((k.Key, null))?.Outcome)).OrderBy(k => k.Value.Start).ToList();
+        && !Cancelled(k.Key)).OrderBy(k => k.Value.Start).ToList();
     var (name, own) = (PersonOf(asked.WorkerId) is { } p ? NameOf(p) : "", asked.WorkerId == (int)s.Account["userId"]!);
     var preview = new Raldalio.Application.DTOs.Leave.LeavePreviewDto
     {
@@ -1675,7 +1676,7 @@ app.MapGet("/api/appointment-centre/cover/seats", (HttpRequest r, int days) =>
 });
 
 // Cover's people: who could take an open seat, the organisation's staff with no shift booked over its time (the
-// booking's check, CheckOf) nor off sick then (sickKept, above; CoverRules' words for leave), and those not free, with
+// booking's check, CheckOf) nor off sick then (SickOf, above; CoverRules' words for leave), and those not free, with
 // the clash or the shift they declined; the offers and answers kept for it, a worker's latest on each seat; managed by
 // a viewer who can change the roster, the offers out at once as CoverRules' window for its start allows. A worker's own
 // side (Available shifts): the open seats offered to them with the offer live, and the open seats from today they are
@@ -1684,7 +1685,7 @@ app.MapGet("/api/appointment-centre/cover/seats", (HttpRequest r, int days) =>
 // one off) at a new version, so it leaves Cover for the roster.
 string? ClashOf(string key, ApptBookRequest b, int worker) =>
     CheckOf(new ApptBookRequest { Key = key, Start = b.Start, End = b.End, Staff = [new() { WorkerId = worker }] }).Checks.FirstOrDefault()?.Text
-    ?? (sickKept.Any(k => k.WorkerId == worker && k.Start < b.End && k.End > b.Start) ? CoverRules.Words(CoverRules.NotFree.OnLeave) : null);
+    ?? (SickOf([worker], b.Start, b.End).Any() ? CoverRules.Words(CoverRules.NotFree.OnLeave) : null);
 List<ApptOfferDto> OffersOf(string key) => [.. coverOffers.Where(o => o.Key.Key == key).Select(o => o.Value).OrderBy(o => o.At)];
 // An open seat's card (CardOf, as the Cover list and the roster read it) carries what is kept for it: who asked and how many,
 // the live offers' names with the soonest end, and the offers made.
