@@ -121,10 +121,12 @@ public partial class RosterPane
    {
       // The handler is registered only once, and only when the pane has a reference to itself for
       // the script to call back.
-      if (_escape is not null || _self is null)
+      if (_escapeAsked || _self is null)
       {
          return;
       }
+      // Noted before the first await, so a render that comes while this awaits leaves it alone.
+      _escapeAsked = true;
       try
       {
          // The module is imported on first use and shared by the focus, Escape and restore calls;

@@ -19,6 +19,7 @@ public partial class RosterPane : ComponentBase, IAsyncDisposable
     private int _moveSeq;
     private IJSObjectReference? _rosterJs;
     private IJSObjectReference? _escape;
+    private bool _escapeAsked;
 
     private const string NotYoursToMove = "That shift is not one you can change, so it was not moved";
 
