@@ -515,8 +515,8 @@ public static partial class AgreementDocumentReader
         {
             lines.Add($"**Goal {goal.Number}: {goal.Statement}**");
             if (goal.Starting.Length > 0) lines.Add("**Where we are starting:** " + goal.Starting);
-            if (goal.Staff.Count > 0) lines.Add("**What staff do:** " + string.Join(" ", goal.Staff));
-            if (goal.Safeguards.Count > 0) lines.Add("**Safeguards:** " + string.Join(" ", goal.Safeguards));
+            if (goal.Staff.Count > 0) lines.Add("**What staff do:** " + string.Join("\n", goal.Staff));
+            if (goal.Safeguards.Count > 0) lines.Add("**Safeguards:** " + string.Join("\n", goal.Safeguards));
             // This label has to stay one that GoalLabel reads back as closing, so that the text
             // survives a round trip through ParseGoals.
             if (goal.Closing.Length > 0) lines.Add("**" + ClosingHeading(group) + ":** " + goal.Closing);
