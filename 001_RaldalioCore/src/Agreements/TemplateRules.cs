@@ -70,6 +70,7 @@ public static class TemplateRules
     [
         (SaSectionKind.Clause, "Clause", "Insert fixed prose from the clause library"),
         (SaSectionKind.Plan, "Plan", "Insert a section that pulls live content out of the client's plan"),
+        (SaSectionKind.PartHeader, "Heading", "Insert a heading that starts a new part of the agreement"),
     ];
 
     /// <summary>

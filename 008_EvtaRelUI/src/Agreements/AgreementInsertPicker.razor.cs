@@ -277,12 +277,18 @@ public class AgreementInsertPicker : ComponentBase
     /// </summary>
     protected override void OnParametersSet() => _kind ??= Kind;
 
-    protected override async Task OnParametersSetAsync() => await LoadIfClauseAsync();
+    protected override async Task OnParametersSetAsync()
+    {
+        // A heading has nothing to pick from, so choosing it inserts one at once.
+        if (Chosen == SaSectionKind.PartHeader) await PickPlan(SaSectionType.PartHeader);
+        else await LoadIfClauseAsync();
+    }
 
     private async Task ChooseAsync(SaSectionKind kind)
     {
         _kind = kind;
-        await LoadIfClauseAsync();
+        if (kind == SaSectionKind.PartHeader) await PickPlan(SaSectionType.PartHeader);
+        else await LoadIfClauseAsync();
     }
 
     private async Task LoadIfClauseAsync()
