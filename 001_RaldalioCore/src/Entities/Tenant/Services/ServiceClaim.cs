@@ -123,7 +123,8 @@ namespace Raldalio.Core.Entities.Tenant.Services
         /// otherwise deleting a denied claim would "restore" the money, the very confusion FN-62 names.
         /// Returned claims have encumbered no allocation (FN-35) and never drew one, so they sit outside
         /// this flag for the same reason.</summary>
-        public bool DrawsDownFunding => Status != ServiceClaimStatus.Denied;
+        public bool DrawsDownFunding =>
+            Status != ServiceClaimStatus.Denied && ReviewStatus != ClaimReviewStatus.Returned;
 
         /// <summary>The agency's review position on this claim (FN-20): Untouched
         /// until a reviewer marks it, Returned while it is back with support awaiting
