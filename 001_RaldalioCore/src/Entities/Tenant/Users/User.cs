@@ -280,10 +280,10 @@ public abstract class User
             : $"{DisplayFirstName} {DisplayLastName}".Trim();
 
     /// <summary>
-    /// Built from AlsoKnownAs, not FirstName or LastName. A null becomes an empty string.
+    /// Built from FirstName and LastName, not AlsoKnownAs or the preferred names.
     /// </summary>
     [NotMapped]
-    public string LegalName => (AlsoKnownAs ?? string.Empty).Trim();
+    public string LegalName => $"{FirstName} {LastName}".Trim();
 
     /// <summary>
     /// The comparison ignores case. PreferredName "ann" with FirstName "Ann" does not count as
