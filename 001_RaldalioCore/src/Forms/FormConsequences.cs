@@ -171,10 +171,9 @@ public static class FormConsequences
         answers.TryGetValue(field.Key, out var rows);
         var forced = WorstLevel(target, rows);
         var declared = answers.TryGetValue(rule.Field, out var d) ? d.Keys.FirstOrDefault() : null;
-        // The declared level wins only when strictly higher than the forced one. At an equal
-        // index, or with no rows levelled, the forced level stands. With no rows levelled that can
-        // clear a declared level.
-        var chosen = declared != null && forced != null && FormRules.LevelIndex(target, declared) > FormRules.LevelIndex(target, forced)
+        // The declared level wins when strictly higher than the forced one, or when no rows are
+        // levelled. At an equal index the forced level stands.
+        var chosen = declared != null && (forced == null || FormRules.LevelIndex(target, declared) > FormRules.LevelIndex(target, forced))
             ? declared : forced;
 
         if (chosen == null)
