@@ -47,9 +47,9 @@ public static class FormLocks
     {
         var problems = new List<FormProblem>();
         void Add(string message, string field = "") => problems.Add(new FormProblem(field, message));
-        // ToDictionary throws on a repeated key, so a form with two fields sharing a key fails
-        // here before the duplicate check below can report it.
-        var nextFields = next.AllFields().ToDictionary(f => f.Key);
+        // A repeated key keeps the first field that carries it, so a form with two fields sharing
+        // a key still reaches the duplicate check below.
+        var nextFields = next.AllFields().GroupBy(f => f.Key).ToDictionary(g => g.Key, g => g.First());
 
         // The key is the identity of a field, so it has to be unique.
         foreach (var dupe in next.AllFields().Select(f => f.Key).ToList().GroupBy(k => k).Where(g => g.Count() > 1))
