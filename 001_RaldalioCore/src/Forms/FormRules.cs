@@ -223,8 +223,10 @@ public static class FormRules
             if (NumberOf(v) is { } n)
             {
                 // Below the minimum and above the maximum share one message: the first limit
-                // phrase, such as "5 to 50 minutes".
-                if (limits.Min is { } lo && n < lo) return String.Concat(LimitWords(f).First(), ".");
+                // phrase, such as "5 to 50 minutes". A minimum with no maximum is stated on its own.
+                if (limits.Min is { } lo && n < lo) return limits.Max is null
+                    ? "At least " + (f.Kind == FormFieldKind.Money ? Money(lo) : Num(lo) + Unit(f, lo)) + "."
+                    : String.Concat(LimitWords(f).First(), ".");
                 if (limits.Max is { } hi && n > hi) return String.Concat(LimitWords(f).First(), ".");
                 // The step is measured from zero, not from Min. For example, with a step of 15, 45
                 // passes and 50 fails. A step of zero or less is ignored.
