@@ -51,12 +51,15 @@ public sealed record NewStaffName(
             return new NewStaffName(first, middleOrNone, last, Joined(first, middle, last));
         }
 
-        // Without a last name, everything after the first word counts as the last name: "Ana Maria
-        // Lopez" gives first "Ana" and last "Maria Lopez".
+        // Without a last name, everything after the first word and any given middle name counts as
+        // the last name: "Ana Maria Lopez" gives first "Ana" and last "Maria Lopez".
         var words = Words(legal.Length > 0 ? legal : invited);
         var firstWord = words.FirstOrDefault() ?? "";
         if (words.Length > 1) {
             var rest = string.Join(' ', words.Skip(1));
+            if (middle.Length > 0 && rest.StartsWith(middle + " ", StringComparison.OrdinalIgnoreCase)) {
+                rest = rest[(middle.Length + 1)..];
+            }
             return new NewStaffName(firstWord, middleOrNone, rest, Joined(firstWord, middle, rest));
         }
         // A single legal word takes the invited name's last word as the last name.
