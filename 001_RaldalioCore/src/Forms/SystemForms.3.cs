@@ -123,7 +123,6 @@ public static partial class SystemForms
         // same rules class. Keep the two in step with what the roster uses to count days, or the
         // form could offer a relationship the roster cannot price.
         var bereavement = Is("type", Raldalio.Core.Roster.LeaveRequestRules.BereavementKeys.ToArray());
-        var military = Is("type", "3");
         // "for" has no Required and no default. Until the author picks "Someone else", every field
         // gated on this condition stays hidden, and "person" is not demanded at submit.
         var other = Is("for", "other");
@@ -158,7 +157,7 @@ public static partial class SystemForms
                     new FormFieldDef { Key = "firstweek", Label = "The first week is paid as", Kind = FormFieldKind.OneChoice, IsSystem = true, Required = "submit", When = Is("atwork", "no") with { And = vol },
                         Options = [new("sick", "Sick leave"), new("unpaid", "Unpaid")],
                         Help = "We do not pay the first week of an injury outside work. ACC pays you from the second week once your claim is accepted." },
-                    new FormFieldDef { Key = "over", Label = "Days over the allowance", Kind = FormFieldKind.OneChoice, IsSystem = true, When = military,
+                    new FormFieldDef { Key = "over", Label = "Days over the allowance", Kind = FormFieldKind.OneChoice, IsSystem = true, When = bereavement,
                         Options = [new("annual", "Annual leave"), new("unpaid", "Unpaid bereavement leave")],
                         Help = "Only needed when the leave is longer than the days the relationship allows. The form splits it for you." },
                     new FormFieldDef { Key = "shifts", Label = "Shifts this leave covers", Kind = FormFieldKind.SystemPart, IsSystem = true,
