@@ -100,6 +100,7 @@ public static class AdministrationDraw
         double total = 0;
         foreach (var week in WeeksIn(input.PreviouslyProcessed, input.ProcessTo))
         {
+            if (totalWeeksLeft <= 0) break;
             // The allocation shrinks with the weeks left: with 52 weeks in total and 13 left, a
             // quarter of the annual amount.
             var allocation = input.AnnualAllocation * (totalWeeksLeft / totalWeeks);
