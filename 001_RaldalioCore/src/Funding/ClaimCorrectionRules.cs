@@ -172,7 +172,7 @@ public static class ClaimCorrectionRules
             && c.ClaimStartDate.Date == claim.ClaimStartDate.Date
             && c.ClaimEndDate.Date == claim.ClaimEndDate.Date
             && ((c.IRDClaim
-                 && c.PaymentInformationId == claim.PaymentInformationId
+                 && c.DirectCreditId == claim.DirectCreditId
                  && c.Status == claim.Status)
 
                 // A wage reimbursement is made towards its day's accrual draw.
