@@ -193,7 +193,7 @@ public static class ClaimRules
     public static bool SubmitterMayChange(
         bool addedIt, ServiceClaimStatus status, ClaimReviewStatus review) =>
         addedIt
-        && (review is ClaimReviewStatus.None or ClaimReviewStatus.Returned or ClaimReviewStatus.Approved)
+        && (review is ClaimReviewStatus.None or ClaimReviewStatus.Returned)
         && (IsUnsettled(status, review) || status == ServiceClaimStatus.PayInAdvance);
 
     /// <summary>
