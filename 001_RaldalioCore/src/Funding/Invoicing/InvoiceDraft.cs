@@ -29,14 +29,14 @@ public sealed class InvoiceDraft
     {
         // The subtotal is rounded to cents before GST is taken from it. A subtotal of 100.00 gives
         // GST 15.00 and a total of 115.00.
-        var subtotal = Math.Round(OnInvoice.Sum(l => (double)l.Amount), 2);
+        var subtotal = Math.Round(OnInvoice.Sum(l => l.Amount), 2);
         // For NZ invoices, add GST.
         // For EGL, there is no GST.
-        var gst = Stream is InvoiceStream.Egl ? 0
-            : Math.Round(subtotal * 0.15, 2);
+        var gst = Stream is InvoiceStream.Egl ? 0m
+            : Math.Round(subtotal * 0.15m, 2);
 
         // The total is rounded again so the three figures stay in cents.
-        return ((decimal)subtotal, (decimal)gst, (decimal)Math.Round(subtotal + gst, 2));
+        return (subtotal, gst, Math.Round(subtotal + gst, 2));
     }
 
     public List<InvoiceDraftLine> Lines { get; } = [];
