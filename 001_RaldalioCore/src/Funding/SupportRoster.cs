@@ -56,7 +56,7 @@ public static class SupportRoster
                     // Payable-only shifts still add to the holiday total but never to the worked
                     // or sleepover holiday splits.
                     holiday += hours;
-                    if (claimable)
+                    if (claimable && !attributes.HasFlag(AppointmentAttributes.Coordination))
                     {
                         if (attributes.HasFlag(AppointmentAttributes.Sleepover)) holidaySleepover += hours;
                         else holidayWorked += hours;
