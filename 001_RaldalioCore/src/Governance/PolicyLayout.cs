@@ -79,6 +79,7 @@ public static partial class PolicyLayout {
         var blocks = new List<PolicyLaidBlock>();
         PolicyBlockKind? kind = null;
         var from = -1;
+        var prev = -1;
         void Close(int to) {
             // The block runs to the line before the one that closed it. That line may be
             // furniture, so a proposed block can span furniture lines, which Build then drops as
@@ -112,11 +113,12 @@ public static partial class PolicyLayout {
                 // A heading is always a single line. The next unmarked line opens a paragraph
                 // because kind is null again.
                 if (k == PolicyBlockKind.Heading) Close(i);
-            } else if (kind == null || (i > 0 && EndsParagraph(lines, i - 1))) {
+            } else if (kind == null || (prev >= 0 && EndsParagraph(lines, prev))) {
                 Close(i - 1);
                 kind = PolicyBlockKind.Paragraph;
                 from = i;
             }
+            prev = i;
         }
         // The last block runs to the final line, even when that line is furniture.
         Close(lines.Count - 1);
