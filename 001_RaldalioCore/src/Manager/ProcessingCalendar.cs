@@ -42,12 +42,12 @@ public static class ProcessingCalendar
         // The two pay days are one task, with a cycle key per day.
         new("pay-contractors", "Pay contractors", "Build and send the direct credit",
             "Tue & Thu · pay week", "Payments · Direct credits", "/payments?tab=credits",
-            // Due on the pay week's Tuesday, moving to its Thursday once that is within the lookback reach.
+            // Due on the pay week's Tuesday, moving to its Thursday once the Tuesday has passed.
             (t,p) => { var due = WalkBack(PayWeekDay(p, t, DayOfWeek.Tuesday), t, 14);
-                // Thursday is two days after the Tuesday. It takes over once it is no more than
-                // LookbackDays ahead of today, so from the Tuesday before onward the Thursday is
+                // Thursday is two days after the Tuesday. It takes over once the Tuesday has
+                // passed, so from the Wednesday onward the Thursday is
                 // the due day and its "-thu" key is what closes it.
-                return due.AddDays(2) <= t.Date.AddDays(LookbackDays) ? due.AddDays(2) : due; },
+                return t.Date > due ? due.AddDays(2) : due; },
             14, d => "fortnight-" + Iso(d) + (d.DayOfWeek == DayOfWeek.Thursday ? "-thu" : "-tue"), PayWeek: 1,
             Days: new[] { DayOfWeek.Tuesday, DayOfWeek.Thursday }),
         // One task, two streams: QUAVAVAN and EGL are invoiced together.

@@ -16,4 +16,9 @@ public class ProcessingCalendarTests
     [Fact]
     public void A_weekly_task_steps_by_seven_days() =>
         Assert.Equal(new DateTime(2026, 3, 9), Task("admin-claims").Step(new DateTime(2026, 3, 2), 1));
+
+    [Fact]
+    public void Contractor_pay_recorded_on_the_pay_Tuesday_closes_the_Tuesday() =>
+        Assert.Equal("fortnight-2026-03-03-tue", ProcessingCalendar.CycleKeyForRecord(Task("pay-contractors"),
+            new DateTime(2026, 3, 3), ProcessingCalendar.PeriodFor(new DateTime(2026, 3, 3), new DateTime(2026, 3, 2), null)));
 }
