@@ -303,7 +303,8 @@ public sealed class ModuleLookups
 
     /// <summary>The module that answers for a job, of any kind, or null (25i).</summary>
     public string? ModuleOfJob(string job)
-        => Owner("SurfaceJobs", job) ?? Owner("StateJobs", job);
+        => Owner("SurfaceJobs", job) ?? Owner("StateJobs", job)
+            ?? Owner("UpkeepJobs", job) ?? Owner("HostJobs", job);
 
     /// <summary>Which of the ways a job is declared, or null (25i).</summary>
     public ModuleJobKind? KindOfJob(string job)
