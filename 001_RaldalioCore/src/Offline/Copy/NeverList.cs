@@ -27,7 +27,15 @@ public static class NeverList
 
     public static bool NameMatches(string? memberName) => memberName is not null && Name.IsMatch(memberName);
 
-    public static bool IsMarked(MemberInfo member) => member.IsDefined(typeof(NeverOfflineAttribute), true);
+    public static bool IsMarked(MemberInfo member) => member.IsDefined(typeof(NeverOfflineAttribute), true) || IsMarkedParameter(member);
+
+    // A positional record parameter carries the marker on the constructor parameter, not the property.
+    private static bool IsMarkedParameter(MemberInfo member) =>
+        member is PropertyInfo property && property.DeclaringType is { } declaring &&
+        declaring.GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+            .SelectMany(constructor => constructor.GetParameters())
+            .Any(parameter => parameter.Name == property.Name && parameter.ParameterType == property.PropertyType
+                && parameter.IsDefined(typeof(NeverOfflineAttribute), false));
 
     /// <summary>
     /// Every public instance property and field reachable from <paramref name="root"/> that is marked or
