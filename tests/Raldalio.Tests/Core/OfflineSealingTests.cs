@@ -37,4 +37,13 @@ public class OfflineSealingTests
         var session = new UserSession { LastActivityTime = last, SessionType = type, EndTime = endedHoursAfter is { } h ? last.AddHours(h) : null };
         Assert.Equal(expected, SessionStandingRules.Of(session, last.AddHours(hoursLater)));
     }
+
+    [Fact]
+    public void A_sealed_key_ring_reads_back_as_written()
+    {
+        using var rsa = System.Security.Cryptography.RSA.Create(2048);
+        using var ring = new KeyRing();
+        var file = ring.Seal(new SealScope(Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid()).At("keys.ring"), RsaPublicKey.FromRsa(rsa), "1.0.0");
+        Assert.Equal(0, KeyRing.CountPending(file).Value);
+    }
 }

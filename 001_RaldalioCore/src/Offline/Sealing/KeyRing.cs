@@ -464,7 +464,7 @@ public sealed class KeyRing : IContentKeySource, IDisposable
         if (erased.Count > MaxErased)
             throw new InvalidOperationException($"A ring file lists at most {MaxErased} erased keys.");
 
-        var total = 8                                                   // magic + version
+        var total = 6                                                   // magic + version
             + 2 + wrappedRingKey.Length                                  // ring key
             + 4 + sealedList.Length                                      // list
             + 2 + pending.Sum(wrap => 2 + wrap.Length)                   // pending
