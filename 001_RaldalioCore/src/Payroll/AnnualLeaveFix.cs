@@ -118,8 +118,8 @@ public static class AnnualLeaveFix
             splits.Add(LeaveAdjustmentRules.SplitForPayroll(a, cut, a.End, unpaidTypeId));
             // The kept head ends at the cut; the split carries cut to the old end as unpaid.
             a.End = cut;
-            // Added as 0 rather than the appointment's own id.
-            updatedAppointmentIds.Add(0);
+            // Added under the appointment's own id so the shortened end is written.
+            updatedAppointmentIds.Add(a.Id);
         }
     }
 }

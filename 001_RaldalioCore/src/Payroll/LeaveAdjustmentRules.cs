@@ -1114,7 +1114,7 @@ public static class LeaveAdjustmentRules
                     splits.Add(SplitForPayroll(leaveAppointment, splitPoint, leaveAppointment.End, unpaidTypeId));
 
                     leaveAppointment.End = splitPoint;
-                    updatedAppointmentIds.Add(0);
+                    updatedAppointmentIds.Add(leaveAppointment.Id);
                 }
                 else
                 {
@@ -1179,7 +1179,7 @@ public static class LeaveAdjustmentRules
                     // The split keeps the source's original occurrence times.
                     splits.Add(SplitForPayroll(leaveAppointment, splitPoint, leaveAppointment.End, unpaidTypeId));
                     leaveAppointment.End = splitPoint;
-                    updatedAppointmentIds.Add(0);
+                    updatedAppointmentIds.Add(leaveAppointment.Id);
 
                     remainingMinutes = 0;
                 }
