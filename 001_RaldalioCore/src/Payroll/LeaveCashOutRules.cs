@@ -236,6 +236,10 @@ public static class LeaveCashOutRules
         {
             problem = $"You can cash out up to {Days(paid)}: that is the alternative leave you have.";
         }
+        else if (drawing > 0 && Math.Abs(Math.Floor(drawing + 0.0001) - drawing) > 0.0001)
+        {
+            problem = "Alternative leave is cashed out in whole days.";
+        }
 
         return new Plan(paid, lines, problem, null, $"Whole days, up to the alternative leave you have.");
     }
