@@ -199,10 +199,11 @@ namespace Raldalio.Core.Rail
             // FindIndex below relies on the group being there.
             if (!CanGroup(key) || !HasGroup(layout, groupId)) return layout;
 
-            // Without may drop the group the module left if that group is now empty, but the
-            // target still holds members, so it survives.
+            // Without may drop the group the module left if that group is now empty. When that
+            // was the target, the module was its only member and the layout stays as it was.
             var entries = Without(layout, key);
             var at = entries.FindIndex(e => e.GroupId == groupId);
+            if (at < 0) return layout;
             // The module goes at the end of the group.
             entries[at] = entries[at] with { Members = [.. entries[at].Members, key] };
             return new RailLayout { Entries = entries };
