@@ -44,7 +44,7 @@ public static class CentreKmRules
             var ahead = KmOf(undecided, homePlaceId, route, settings, splits).TryGetValue(stop.Key, out var held) ? (decimal?)held : null;
             // An undecided stop never reaches here, so the approved figure is the decided pool,
             // read as 0 when the walk has none for this key.
-            answers[stop.Key] = Of(ahead, pool ?? 0m, pool);
+            answers[stop.Key] = Of(ahead, pool ?? 0m, ahead);
         }
         return answers;
     }
