@@ -39,10 +39,10 @@ public static class HouseOutings
             }
 
             pieces.Add(new Piece(from, to, clientId));
-            // The next run starts where this gap ends. For a 09:00 to 17:00 window with one gap
+            // The next run starts where the latest-ending gap so far ends. For a 09:00 to 17:00 window with one gap
             // from 11:00 to 13:00, the result is 09:00 to 11:00 with no id, then 11:00 to 13:00
             // with the id, then 13:00 to 17:00 with no id.
-            cursor = to;
+            cursor = to > cursor ? to : cursor;
         }
 
         // With no gaps and end at or before start, the list comes back empty.
