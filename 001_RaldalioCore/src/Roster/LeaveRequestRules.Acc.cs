@@ -101,7 +101,7 @@ public static partial class LeaveRequestRules
             var days = BereavementDays(d.Relationship);
             // The switch comes on the first working day after the allowed ones: with 3 days
             // allowed it is the 4th distinct working day. A given split takes its place.
-            var switchOn = split ?? workingDays.Distinct().OrderBy(x => x).Skip(days).Select(x => (DateTime?)x.Date).FirstOrDefault();
+            var switchOn = split ?? workingDays.Select(x => x.Date).Distinct().OrderBy(x => x).Skip(days).Select(x => (DateTime?)x).FirstOrDefault();
             // A switch at or outside the ends leaves the whole leave as bereavement.
             if (switchOn is { } at && at > start && at < end)
             {
