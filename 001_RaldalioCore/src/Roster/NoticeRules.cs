@@ -178,7 +178,7 @@ public static class NoticeRules
         // Clamped to one day, so a negative or too large value still reads as a clock time rather
         // than spilling into another day.
         DateTime of = DateTime.MinValue.AddMinutes(Math.Clamp(minutes, 0, 1439));
-        return of.ToString(of.Minute == 0 ? "h" : "h:mm", CultureInfo.InvariantCulture)
+        return of.ToString(of.Minute == 0 ? "%h" : "h:mm", CultureInfo.InvariantCulture)
             + (of.Hour < 12 ? " a.m." : " p.m.");
     }
 
