@@ -14,7 +14,7 @@ public static class OutcomeRules
 		VisitOutcome.CancelledShortNotice => true,
 		VisitOutcome.CancelledRedeployed => true,
 		VisitOutcome.StoodDown => true,
-		VisitOutcome.LeftEarly => true,
+		VisitOutcome.LeftEarly => false,
 		_ => false,
 	};
 
