@@ -90,7 +90,7 @@ public static class SeriesRules
                     .Select(d => new DateTime(day.Year, day.Month, d))
                     .Where(d => OnMask(v.WeekDays == 0 ? Bit(anchor.DayOfWeek) : v.WeekDays, d))
                     .ToList() is var onTheWeekDay
-                && ((v.WeekOfMonth ?? 1) is < 5 and var week
+                && ((v.WeekOfMonth ?? 1) is >= 1 and < 5 and var week
                         ? (week > onTheWeekDay.Count ? default(DateTime?) : onTheWeekDay[week - 1])
                         : onTheWeekDay[^1]) == day,
             SeriesRuleType.Yearly =>
