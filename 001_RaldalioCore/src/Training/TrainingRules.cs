@@ -602,8 +602,8 @@ public static class TrainingRules
         @"\s*[-–—]?\s*(audio module|spanish version|mini module)\s*$",
         RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
 
-    // A title that is nothing but one of the regulator's course codes — three or more
+    // A title that is nothing but one of the regulator's course codes — two or more
     // letters and three or more numbers, with perhaps one letter after.
     private static readonly Regex BareCode = new(
-        "^[A-Za-z]{3,}[0-9]{3,}[A-Za-z]?$", RegexOptions.CultureInvariant);
+        "^[A-Za-z]{2,}[0-9]{3,}[A-Za-z]?$", RegexOptions.CultureInvariant);
 }
