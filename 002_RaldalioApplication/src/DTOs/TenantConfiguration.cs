@@ -53,7 +53,7 @@ public class TenantConfiguration
     /// <summary>
     /// The first work-type module the organisation has.
     /// </summary>
-    public ModuleKey? WorkTypeModule => EnabledModuleKeys.FirstOrDefault(m => m.IsWorkType());
+    public ModuleKey? WorkTypeModule => EnabledModuleKeys.Where(m => m.IsWorkType()).Select(m => (ModuleKey?)m).FirstOrDefault();
 
     /// <summary>
     /// Whether the organisation has any service module switched on.
