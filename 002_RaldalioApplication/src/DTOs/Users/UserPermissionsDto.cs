@@ -66,7 +66,7 @@ public class UserPermissionsDto
             CanManageRoles = permissions.Contains("TENANT_ADMIN_MANAGE_ROLES"),
             CanManageUsers = permissions.Contains("USERS_CREATE") || permissions.Contains("USERS_EDIT") || permissions.Contains("USERS_DELETE"),
             CanViewAllUsers = permissions.Contains("STAFF_NOTES_VIEW"),
-            CanViewAllClients = permissions.Contains("CLIENTS_VIEW_OWN"),
+            CanViewAllClients = permissions.Contains("CLIENTS_VIEW_ALL"),
             CanViewAllRosters = permissions.Contains("ROSTER_VIEW_ALL")
         };
     }
