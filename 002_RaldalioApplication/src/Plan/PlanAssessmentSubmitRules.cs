@@ -603,9 +603,9 @@ public static class PlanAssessmentSubmitRules
                 .Where(o => o.LifeDomainId == d.LifeDomainId)
                 .ToList();
 
-            // One objective in the domain that is not ending is enough. A goal put on hold counts
-            // as ending, so holds alone do not satisfy the rule.
-            if (inDomain.Any(o => !IsEnding(assessment, o))) continue;
+            // One objective in the domain that is neither ending nor left ended is enough. A goal
+            // put on hold counts as ending, so holds alone do not satisfy the rule.
+            if (inDomain.Any(o => !IsEnding(assessment, o) && !IsLeftEnded(assessment, o))) continue;
 
             blocks.Add(new PlanAssessmentBlockDto
             {
@@ -641,7 +641,10 @@ public static class PlanAssessmentSubmitRules
         if (o is null || !InAssessment(assessment, o.LifeDomainId)) return;
         // Reopening alone does not count as addressing it; the goal must be ending, resuming or
         // updated.
-        if (IsEnding(assessment, o) || IsResuming(assessment, o) || IsUpdated(o)) return;
+        if (IsEnding(assessment, o) || IsUpdated(o)
+            || IsResuming(assessment, o)
+               && (ActionOf(assessment, o) is not null || o.LiveStatus == MyPlanObjectiveStatus.Hold))
+            return;
 
         blocks.Add(new PlanAssessmentBlockDto
         {

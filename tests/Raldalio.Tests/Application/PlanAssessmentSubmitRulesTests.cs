@@ -34,4 +34,30 @@ public class PlanAssessmentSubmitRulesTests
         Assert.True(PlanAssessmentSubmitRules.IsLeftEnded(Assessment(), ended));
         Assert.True(PlanAssessmentSubmitRules.IsReopening(Assessment(), Goal(MyPlanObjectiveDecision.ContinueAsIs, MyPlanObjectiveStatus.Closed)));
     }
+
+    [Fact]
+    public void A_low_rated_domain_whose_only_goal_stays_ended_still_needs_something_running()
+    {
+        var a = Assessment();
+        a.ObjectiveRatings.Add(1);
+        a.Domains.Add(new PlanAssessmentDomainDto { LifeDomainId = 3, Name = "Health", IsRated = true, NewRating = 1, SupportSource = MyPlanDomainSupportSource.VelneRex });
+        var ended = Goal(MyPlanObjectiveDecision.Achieved, MyPlanObjectiveStatus.Achieved, new DateTime(2026, 1, 1));
+        ended.LifeDomainId = 3;
+        a.Objectives.Add(ended);
+        Assert.Contains(PlanAssessmentSubmitRules.GetBlocks(a), b => b.Code == "DOMAIN_LOW_RATED_NEEDS_OBJECTIVE");
+    }
+
+    [Fact]
+    public void A_goal_whose_alert_opened_the_checkpoint_left_as_it_was_blocks_the_submit()
+    {
+        var a = Assessment();
+        a.TriggerObjectiveId = 7;
+        var goal = Goal(MyPlanObjectiveDecision.None, MyPlanObjectiveStatus.Active);
+        goal.ObjectiveId = 7;
+        a.Objectives.Add(goal);
+        Assert.Contains(PlanAssessmentSubmitRules.GetBlocks(a), b => b.Code == "ALERT_TRIGGERED_OBJECTIVE_UNADDRESSED");
+
+        a.Extras.ObjectiveExtras["o1"] = new PlanAssessmentObjectiveExtrasDto { Action = "resume" };
+        Assert.DoesNotContain(PlanAssessmentSubmitRules.GetBlocks(a), b => b.Code == "ALERT_TRIGGERED_OBJECTIVE_UNADDRESSED");
+    }
 }
