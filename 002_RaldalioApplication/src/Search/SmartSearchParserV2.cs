@@ -202,6 +202,8 @@ public sealed partial class SmartSearchParserV2
                     ? i + 2
                     : -1;
             if (bodyStart < 0) continue;
+            // "non binary" written as two words is a gender, not a negation.
+            if (tokens[i].Value == "non" && i + 1 < tokens.Count && tokens[i + 1].Value == "binary") continue;
 
             var end = bodyStart;
             while (end < tokens.Count && !ClauseBreaks.Contains(tokens[end].Value)) end++;
@@ -476,6 +478,16 @@ public sealed partial class SmartSearchParserV2
             if (tokens[i].Consumed || tokens[i + 1].Consumed) continue;
 
             var bigram = $"{tokens[i].Value} {tokens[i + 1].Value}";
+
+            // Gender phrase written as two words
+            if (bigram == "non binary")
+            {
+                result.Gender = Gender.NonBinary;
+                tokens[i].Consumed = true;
+                tokens[i + 1].Consumed = true;
+                result.Consumed.Add(new ConsumedRule { RuleName = "Keyword:GenderPhrase", ConsumedText = bigram, ResultValue = $"Gender={Gender.NonBinary}", TokenIndices = [i, i + 1] });
+                continue;
+            }
 
             // Status phrases
             if (StatusPhraseKeywords.TryGetValue(bigram, out var status))
@@ -905,6 +917,9 @@ public sealed partial class SmartSearchParserV2
 
         if (result.SupervisorId is not null)
             parts.Add("your direct reports");
+
+        if (result.FilterByCurrentUserTeam)
+            parts.Add("your team");
 
         if (result.AssignedToId is not null)
             parts.Add("your assigned clients");
