@@ -395,7 +395,7 @@ internal sealed class TpmKeyVault : IKeyVault
         {
             if (status != WinStatus.Success)
             {
-                return Failure<byte[]>("open the provider", status);
+                return NotDeleted("open the provider", status);
             }
 
             status = NCrypt.NCryptOpenKey(provider, out var key, name, NCrypt.NoFlags, 64);
