@@ -74,13 +74,14 @@ public sealed class AlertSwitchesDraft
     /// The row the user has clicked, for the card beside the matrix. Null until
     /// they click one.
     public string? Picked { get; private set; }
+    private AlertList _pickedList;
     /// <summary>
-    /// Only the Key is kept, not the list. PickedKind looks that Key up among to-do items alone.
+    /// The Key is kept with its list. PickedKind looks that Key up in the list it was picked from.
     /// </summary>
-    public void Pick(AlertKind kind) => Picked = kind.Key;
+    public void Pick(AlertKind kind) => (Picked, _pickedList) = (kind.Key, kind.List);
 
     /// The row that is showing.
-    public AlertKind? PickedKind => Picked is null ? null : AlertSwitches.Find(AlertList.ToDo, Picked);
+    public AlertKind? PickedKind => Picked is null ? null : AlertSwitches.Find(_pickedList, Picked);
 
     /// How many teams have no leader, as the board reports it.
     public int TeamsWithNoLeader => _saved.TeamsWithNoLeader;
