@@ -112,9 +112,9 @@ public static class LeaveJoin
             var next = lastDay.AddDays(1);
 
             var start = z.Start;
-            // The start is pulled back to midnight only if no work starts earlier that day; other
+            // The start is pulled back to midnight only if no work falls earlier that day; other
             // leave ending before the start stops it at that leave's end.
-            if (z.Start > day && !work.Any(w => w.Start >= day && w.Start < z.Start))
+            if (z.Start > day && !work.Any(w => w.End > day && w.Start < z.Start))
             {
                 start = others.Where(o => o.End <= z.Start && o.End > day)
                     .Select(o => o.End).DefaultIfEmpty(day).Max();
