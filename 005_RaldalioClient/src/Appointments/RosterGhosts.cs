@@ -82,6 +82,11 @@ public static partial class RosterGhosts
             // uncovered stretches.
             if (ctx.ReaderIsClient)
             {
+                foreach (var h in host)
+                {
+                    if (!ghostsOf.TryGetValue(h, out var mine)) ghostsOf[h] = mine = [];
+                    mine.Add(ghost);
+                }
                 gone.Add(c);
                 continue;
             }
