@@ -103,7 +103,7 @@ public static class RosterLayout
             var start  = p.Item.Start;
             // A tail counts as opening at the card's end when it starts within half a unit of it,
             // so a small rounding gap still keeps the real end rather than the drawn one.
-            var end    = p.Item.Tails.Any(t => t.Start >= p.Item.End - 0.5)
+            var end    = p.Item.Tails.Any(t => Math.Abs(t.Start - p.Item.End) <= 0.5)
                       ? p.Item.End : p.DrawnEnd;
             yield return Card(content, start, end, p, ctx, columnPx);
         }
