@@ -285,8 +285,10 @@ public class CacheService : ICacheService, ICacheIsolation
 
         // Only materialised collections are inspected; a lazy sequence is not enumerated, so it is
         // never run twice and is treated as not from the copy.
-        IEnumerable<object?>? elements = value as IReadOnlyCollection<object?> ??
-                       (value as System.Collections.ICollection) as IEnumerable<object?>;
+        IEnumerable<object?>? elements = value is System.Collections.IDictionary dictionary
+            ? dictionary.Values.Cast<object?>()
+            : value as IReadOnlyCollection<object?> ??
+                       (value as System.Collections.ICollection)?.Cast<object?>();
         // A scalar or an unrecognised enumerable is taken as not from the offline copy.
         if (elements is null)
             return false;
