@@ -220,9 +220,14 @@ public partial class CachedRaldalioApiClient : IRaldalioApiClient
         // Invalidate team-específico cache
         _cache.Remove(CacheKeys.Team(teamId));
         _cache.Remove(CacheKeys.TeamMembers(teamId));
-        // Only team entries are cleared here. The ids in the two member lists are not used for
-        // per-user removal.
+        // Team entries are cleared, then each added or removed user's entry and the user lists.
         _cache.RemoveByPattern(CacheKeys.Patterns.AllTeams);
+
+        foreach (var userId in membersToAdd.Concat(membersToRemove))
+        {
+            _cache.Remove(CacheKeys.User(userId));
+        }
+        _cache.RemoveByPattern(CacheKeys.Patterns.AllUsers);
 
         return result;
     }
