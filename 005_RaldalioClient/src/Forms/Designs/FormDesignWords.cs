@@ -95,6 +95,7 @@ public static class FormDesignWords
         FormWhoKind.NamedPositions => "Chosen positions",
         FormWhoKind.SeniorManagement => "Senior management and up",
         FormWhoKind.TierAndUp => "A tier and up",
+        FormWhoKind.Positions => "Positions",
         FormWhoKind.Administrators => "Administrators",
         FormWhoKind.Respondent => "The author",
         FormWhoKind.PatientNamed => "The staff member",
