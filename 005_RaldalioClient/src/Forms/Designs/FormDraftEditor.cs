@@ -435,14 +435,21 @@ public sealed class FormDraftEditor
         if (WhySectionStays(si) is not null) return;
         var key = Body.Sections[si].Key;
 
+        var gone = Body.Sections[si].Fields.Select(f => f.Key).ToHashSet();
+
         var body = Body with { Sections = Lists.Remove(Body.Sections, si) };
         // Skips that named the deleted section are pruned, and a skip left with no sections
-        // becomes null rather than an empty list.
+        // becomes null rather than an empty list. Conditions and link maps on its fields are
+        // cleared as a single field delete clears them.
         Set(body with
         {
             Sections = body.Sections.Select(s => s with
             {
-                Fields = s.Fields.Select(f => f.Skips is not null && f.Skips.Sections.Contains(key)
+                Fields = s.Fields.Select(f => f with
+                {
+                    When = f.When is { Field: var w } && gone.Contains(w) ? null : f.When,
+                    LabelWhen = f.LabelWhen is { Field: var lw } && gone.Contains(lw) ? null : f.LabelWhen,
+                }).Select(f => f.Skips is not null && f.Skips.Sections.Contains(key)
                     ? f with
                     {
                         Skips = f.Skips.Sections.Count == 1
@@ -450,6 +457,19 @@ public sealed class FormDraftEditor
                             : f.Skips with { Sections = f.Skips.Sections.Where(k => k != key).ToList() },
                     }
                     : f).ToList(),
+            }).ToList(),
+            Outcomes = body.Outcomes.Select(o => o with
+            {
+                When = o.When is { Field: var w } && gone.Contains(w) ? null : o.When,
+            }).ToList(),
+            Suggestions = body.Suggestions.Select(x => x with
+            {
+                When = x.When is { Field: var w } && gone.Contains(w) ? null : x.When,
+            }).ToList(),
+            Links = body.Links.Select(l => l with
+            {
+                When = l.When is { Field: var w } && gone.Contains(w) ? null : l.When,
+                Map = l.Map.Where(m => !gone.Contains(m.From)).ToList(),
             }).ToList(),
         });
     }
