@@ -37,7 +37,7 @@ public static class FormToldChoices
                                      && Senior(tiers) == null;
 
         if (seniorToldWithoutTier)
-            options.Add(("SeniorManagementBand", FormDesignWords.WhoKind(FormWhoKind.SeniorManagement)));
+            options.Add((FormWhoKind.SeniorManagement.ToString(), FormDesignWords.WhoKind(FormWhoKind.SeniorManagement)));
 
         // The "p" and "t" prefixes keep position ids and tier ids apart, so position 5 and tier 5
         // give "p5" and "t5".
