@@ -386,8 +386,8 @@ public static partial class AgencyInvoiceReader
     [GeneratedRegex(@"^\s*(?<d>\d{1,2}/\d{1,2}/\d{4})\b")]
     private static partial Regex DateLine();
 
-    // A 24-hour clock: 09:30, 16:00.
-    [GeneratedRegex(@"\b(?:[01]?\d|2[0-3]):[0-5]\d\b")]
+    // A 24-hour clock: 09:30, 16:00, or one with am/pm: 3:00 pm, 3:00pm.
+    [GeneratedRegex(@"\b(?:[01]?\d|2[0-3]):[0-5]\d(?:\s*[ap]m)?\b", RegexOptions.IgnoreCase)]
     private static partial Regex Clock24();
 
     // CGL1..CGL12 and the SO codes; an SO code is a sleepover.
