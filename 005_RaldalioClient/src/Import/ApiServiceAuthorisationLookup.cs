@@ -43,12 +43,12 @@ public class ApiServiceAuthorisationLookup : IServiceAuthorisationLookup
             // The full record carries the details the list does not: date of birth, and the
             // other name which lets a matched surname be recognised for what it is.
             var detail = await _api.GetUserByIdAsync(holder.Id);
-            // The record's NHI is compared with its spaces stripped, but the number passed in is
-            // used exactly as given.
+            // The record's NHI is compared with its spaces stripped, and so is the number passed
+            // in.
             var holderNhi = detail?.ServiceClientDetails?.NHINumber?.Replace(" ", string.Empty);
             // A client whose full record cannot be fetched is dropped rather than matched on the
             // list's details alone.
-            if (detail != null && string.Equals(holderNhi, nhi, StringComparison.OrdinalIgnoreCase))
+            if (detail != null && string.Equals(holderNhi, nhi?.Replace(" ", string.Empty), StringComparison.OrdinalIgnoreCase))
                 matches.Add(new AuthorisationClient(
                     detail.Id, detail.FirstName, detail.LastName, holderNhi,
                     detail.DateOfBirth, detail.AlsoKnownAs));
