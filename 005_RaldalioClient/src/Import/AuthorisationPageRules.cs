@@ -209,8 +209,7 @@ public static class AuthorisationPageRules
         // refused, not merged.
         var held = AuthorisationContinuity
             .Check(start, end, documents, holdsOn?.Invoke(existing.Id))
-            .FirstOrDefault(p => p.Kind == ContinuityProblemKind.AlreadyHeld
-                                 || p.Kind == ContinuityProblemKind.LeavesUncovered);
+            .FirstOrDefault(p => p.Kind == ContinuityProblemKind.AlreadyHeld);
         if (held is not null)
         {
             service.Outcome = PageServiceOutcome.Overlaps;
