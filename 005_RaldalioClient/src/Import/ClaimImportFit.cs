@@ -34,7 +34,7 @@ public static class ClaimImportFit
         string billNhi = TaxNumber.NormaliseNhi(parsed.NhiNumber);
 
         // Client first — an invoice not for her is not something the other findings are worth giving.
-        if (billNhi != null && billNhi != ownNhi)
+        if (billNhi != null && ownNhi != null && billNhi != ownNhi)
         {
             return new ClaimInvoiceFit(ClaimFitOutcome.WrongClient, OtherClientName: parsed.ClientName, OtherClientNhi: parsed.NhiNumber);
         }
