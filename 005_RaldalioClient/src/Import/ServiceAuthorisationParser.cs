@@ -266,7 +266,9 @@ public static class ServiceAuthorisationParser
             ("serviceId", Col("ServiceID")),
             ("units", Col("Units")),
             ("frequency", Col("Frequency")),
-            ("rate", Col("Service Rate") ?? Col("Rate")),
+            ("rate", Col("Service Rate") ?? Col("Rate")
+                ?? header.Cells.Where(c => c.Text.Trim().Equals("Service", StringComparison.OrdinalIgnoreCase))
+                    .Select(c => (double?)c.X).FirstOrDefault()),
             ("start", Col("Start Date")),
             ("review", Col("Review Date")),
         }
