@@ -244,7 +244,8 @@ public static class TaxiConfirmationParser
             // The cast to nullable lets a miss come back as null. Without it, FirstOrDefault would
             // return default(DayOfWeek), which is Sunday.
             var hit = MondayFirst.Cast<DayOfWeek?>().FirstOrDefault(
-                d => d!.Value.ToString().ToLowerInvariant().StartsWith(word.Value, StringComparison.Ordinal));
+                d => d!.Value.ToString().ToLowerInvariant() is var n
+                    && (n.StartsWith(word.Value, StringComparison.Ordinal) || word.Value == n + "s"));
             if (hit is { } day)
             {
                 found.Add((word.Index, word.Index + word.Length, day));
