@@ -436,8 +436,10 @@ public sealed class OfflineCopyStore : ICopyStore, ICopyOnDisk, ICommittedCopyRe
         using var lockHandle = await _files.TryLockAsync(account, OfflineLock.Copy, OfflineLocks.DiskWait, cancellationToken)
             .ConfigureAwait(false);
         // The ring goes first, so a partial erase leaves no key ring that could open the pages
-        // still on disk.
-        var gone = await _files.DeleteAsync(account, "offline/keyring.bin", cancellationToken).ConfigureAwait(false);
+        // still on disk. Without the copy lock a reseal may still write the ring back, so the
+        // erase is then not whole.
+        var gone = await _files.DeleteAsync(account, "offline/keyring.bin", cancellationToken).ConfigureAwait(false)
+                   && lockHandle is not null;
 
         // The copy's records: the record, picks, and recents — three independent deletes, so one that
         // fails does not keep another from going.
