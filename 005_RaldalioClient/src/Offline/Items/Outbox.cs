@@ -256,14 +256,16 @@ public sealed class Outbox : IDisposable
                 lock (_gate)
                 {
                     // Only a pass asked for meanwhile for the same person runs again right away; one
-                    // asked for another person is scheduled once this one is done.
+                    // asked for another person, or for the same person after a Done or Nothing pass,
+                    // is scheduled once this one is done.
                     again = _again && repeat;
                     if (!again)
                     {
                         // This is worked out inside the lock, before _running is cleared, so a
                         // request that came in during the pass is not lost between the check and
                         // the release.
-                        other = _again && now.HasValue && now.Value != account;
+                        other = _again && now.HasValue
+                                && (now.Value != account || pass.Outcome is OutboxPassOutcome.Done or OutboxPassOutcome.Nothing);
                         _again = false;
                         _running = false;
                         ended = true;
