@@ -90,15 +90,15 @@ public static class OfflineEnrolmentIndexFormat
             if (body.Format > OfflineEnrolmentIndexBody.CurrentFormat)
                 return (OfflineReadOutcome.Failed, null);
 
-            // An entry that names nothing cannot be enrolled against, so a body holding one is not
-            // taken at all.
-            if (body.Accounts is null || body.Accounts.Any(entry =>
-                    entry is null || entry.TenantId == Guid.Empty || entry.AccountId == Guid.Empty))
+            // A body with no list names no account.
+            if (body.Accounts is null)
                 return (OfflineReadOutcome.Absent, null);
 
-            // Entries are not re-ordered or de-duplicated here; With and Without put them in order
-            // on the next change.
-            return (OfflineReadOutcome.Found, body);
+            // An entry that names nothing cannot be enrolled against, so it is left out and the
+            // accounts the body names are kept. Entries are not re-ordered or de-duplicated here;
+            // With and Without put them in order on the next change.
+            return (OfflineReadOutcome.Found, body with { Accounts = [.. body.Accounts.Where(entry =>
+                    entry is not null && entry.TenantId != Guid.Empty && entry.AccountId != Guid.Empty)] });
         }
         catch (System.Text.Json.JsonException)
         {
