@@ -104,12 +104,12 @@ public static class PeopleQuickFilterRules
 
         // Matched exactly and case-sensitively against the kind value the server returns; any
         // other value, including an unknown one, is counted as staff.
-        const string client = "ServiceClient";
+        const string client = nameof(UserType.Client);
 
         // Summed rather than taken once, so repeated rows for the same kind add up instead of one
         // hiding the others.
         int clients = byKind.Where(b => b.Value == client).Sum(b => b.Count);
-        // With counts ServiceClient 40, Staff 25 and Contractor 5, the chips read clients 40 and
+        // With counts Client 40, Staff 25 and Contractor 5, the chips read clients 40 and
         // staff 30.
         int staff = byKind.Where(b => b.Value != client).Sum(b => b.Count);
         var list = new List<PeopleQuickFigure>
