@@ -49,8 +49,8 @@ public static class ClientHealthRules
             // A missing reference leaves entry null, and the name falls back to the saved name at
             // the same index; this assumes Disabilities runs parallel to DisabilityIds.
             byId.TryGetValue(id, out var entry);
-            var name = entry?.Name
-                ?? (i < client.Disabilities.Count ? client.Disabilities[i] : null);
+            var name = !string.IsNullOrWhiteSpace(entry?.Name) ? entry!.Name
+                : (i < client.Disabilities.Count ? client.Disabilities[i] : null);
             // An id with neither a reference name nor a saved name gives no row, so it cannot
             // count as the primary either.
             if (string.IsNullOrWhiteSpace(name))
@@ -67,7 +67,7 @@ public static class ClientHealthRules
             && !rows.Any(r => r.IsPrimary))
         {
             byId.TryGetValue(primary, out var entry);
-            var name = entry?.Name ?? client.PrimaryDisabilityName;
+            var name = !string.IsNullOrWhiteSpace(entry?.Name) ? entry!.Name : client.PrimaryDisabilityName;
             if (!string.IsNullOrWhiteSpace(name))
             {
                 rows.Add(new DisabilityRow(name, entry?.Description, entry?.TypeName, true, primary));
