@@ -51,7 +51,7 @@ public static class ClientPlanRules
     public static GoalState StateOf(MyPlanObjectiveDecision? decision, bool isNew) => (decision, isNew) switch
     {
         (_, true) => new GoalState("New", "new", null),
-        (MyPlanObjectiveDecision.Continue or MyPlanObjectiveDecision.Revised, _) => new GoalState("Active", "info", "Updated"),
+        (MyPlanObjectiveDecision.Revised, _) => new GoalState("Active", "info", "Updated"),
         (MyPlanObjectiveDecision.Achieved, _) => new GoalState("Achieved", "ok", null),
         (MyPlanObjectiveDecision.NotAchieved, _) => new GoalState("Not achieved", "bad", null),
         (MyPlanObjectiveDecision.Cancelled or MyPlanObjectiveDecision.Discontinued, _) => new GoalState("Cancelled", "neutral", null),
