@@ -217,7 +217,8 @@ public static partial class PlanGrammar
         {
             // The lookup ignores case, so "Dont" and "DONT" expand too; Written restores only the
             // first capital.
-            if (!Bare.TryGetValue(m.Groups["w"].Value, out var full))
+            // "IM" in capitals is the intramuscular route, not "I'm", so it is left as typed.
+            if (m.Groups["w"].Value == "IM" || !Bare.TryGetValue(m.Groups["w"].Value, out var full))
             {
                 return m.Value;
             }
