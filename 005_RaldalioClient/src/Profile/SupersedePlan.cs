@@ -16,7 +16,7 @@ public sealed record SupersedePlan
 {
     /// <summary>The plan used when no change applies.</summary>
     public static readonly SupersedePlan NotApplicable = new(
-        SupersedeKind.NotApplicable, null, Array.Empty<SupersedeEdit>(), CreatesNew: true, FollowOnFrom: null,
+        SupersedeKind.NotApplicable, null, Array.Empty<SupersedeEdit>(), CreatesNew: false, FollowOnFrom: null,
         AdminRule: null, Message: string.Empty);
 
     /// <summary>Creates a plan.</summary>
