@@ -1,4 +1,5 @@
 using System.Net.Http.Json;
+using System.Text.Json;
 using Raldalio.Core.Rail;
 
 namespace Raldalio.Client;
@@ -48,7 +49,12 @@ public partial class RaldalioApiClient
                 null, response.StatusCode, false, null, null);
         }
         // The server echoes the save; without a body the sent layout stands.
-        return await response.Content.ReadFromJsonAsync<RailLayout>(_jsonOptions) ?? layout;
+        var body = await response.Content.ReadAsStringAsync();
+        if (string.IsNullOrWhiteSpace(body))
+        {
+            return layout;
+        }
+        return JsonSerializer.Deserialize<RailLayout>(body, _jsonOptions) ?? layout;
     }
 
     /// <summary>
