@@ -99,10 +99,9 @@ public static partial class HouseFlows
         // An empty field clears the budget. Text that does not parse as a whole number still sets
         // it, as 0, rather than clearing it.
         int? budget = Text(BudgetKey) is not null ? Number(BudgetKey).GetValueOrDefault() : null;
-        // The reference field's value is "id|name", which does not parse as a whole number, so
-        // this is null unless the value holds only the id. Either way SetManager is true, so a
-        // null here clears the manager.
-        int? managerId = Number(ManagerKey);
+        // The reference field's value is "id|name", so only the part before the bar is read as
+        // the id. SetManager is always true, so an empty field clears the manager.
+        int? managerId = int.TryParse(Text(ManagerKey)?.Split('|')[0], NumberStyles.Integer, CultureInfo.InvariantCulture, out var m) ? m : null;
 
         return new()
         {
