@@ -81,11 +81,11 @@ public static partial class HouseFlows
                 fields.Add(new("for", Kind.Line, "", false, Defs: [("For", DoseTimingWord(b, line, c.MedRound))]));
                 if (line.IsPrn) fields.Add(new("why", Kind.Text, "Why it was needed", true, Hint: line.PrnIndication ?? "What it was given for", When: ("status", "Administered"), Help: ResidentialCentreRules.AsNeeded(b, r).FirstOrDefault(p => p.Line.Id == line.Id)?.Sub));
                 // A "notes" field is added for each status, each shown only while that status is
-                // chosen. Refused, withheld and missed doses make the reason required, and a
-                // missed dose also gets an optional notes field from the next loop.
+                // chosen. Refused, withheld and missed doses make the reason required, and an
+                // administered dose gets an optional notes field from the next loop.
                 foreach (Option s in DoseStatuses.Where(s => s.Value != "Administered"))
                     fields.Add(new("notes", Kind.Area, "Why it was not given", true, Hint: "What they said, or what stopped it being given", When: ("status", s.Value)));
-                foreach (Option s in DoseStatuses.Where(s => s.Value is "Administered" or "Missed"))
+                foreach (Option s in DoseStatuses.Where(s => s.Value is "Administered"))
                     fields.Add(new("notes", Kind.Area, "Notes", false, When: ("status", s.Value)));
 
                 return new Spec(
