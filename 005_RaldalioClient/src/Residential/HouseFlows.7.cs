@@ -50,7 +50,7 @@ public static partial class HouseFlows
                         new("what", Kind.Text, "What it was", true, e.Description),
                         new("amount", Kind.Money, e.Type == HouseFundEntryType.Adjustment ? "Amount, plus or minus" : "Amount", true,
                             (e.Type == HouseFundEntryType.Adjustment ? e.Amount : Math.Abs(e.Amount)).ToString("0.00", Inv)),
-                        .. e.Type == HouseFundEntryType.MoneyIn ? new[] { StaffField(h, e) } : Array.Empty<Field>(),
+                        .. e.Type is not (HouseFundEntryType.MoneyIn or HouseFundEntryType.Adjustment) ? new[] { StaffField(h, e) } : Array.Empty<Field>(),
                         new("warn", Kind.Warn, "Adds a reversal of the entry and a corrected one. Both stay in the ledger.", false, null, null, null, null, null, "info"),
                         Reason("Why it is being corrected")
                     ], notice: "Entry corrected");
