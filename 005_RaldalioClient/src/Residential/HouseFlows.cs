@@ -173,13 +173,13 @@ public static partial class HouseFlows
         teams.Select(t => new Option(t.Id.ToString(CultureInfo.InvariantCulture), t.Name)).ToList();
 
     /// <summary>
-    /// Lists rooms that are Occupied or Cleaning and not held. The room passed as except, usually
+    /// Lists rooms that are Vacant or Cleaning and not held. The room passed as except, usually
     /// the one the resident already has, is left out so it cannot be picked again. The value is the
     /// room id in invariant digits, and the label is the room label plus its state word, e.g. "Room
     /// 2 (Cleaning)".
     /// </summary>
     private static IReadOnlyList<Option> FreeRooms(HouseDto h, int? except = null) =>
-        h.Rooms.Where(r => r.Id != except && r.State is RoomState.Occupied or RoomState.Cleaning && !r.Held)
+        h.Rooms.Where(r => r.Id != except && r.State is RoomState.Vacant or RoomState.Cleaning && !r.Held)
             .Select(r => new Option(r.Id.ToString(CultureInfo.InvariantCulture), r.Label + " (" + ResidentialCentreRules.RoomStateWord(r.State) + ")"))
             .ToList();
 

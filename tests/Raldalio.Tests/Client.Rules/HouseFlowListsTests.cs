@@ -32,6 +32,19 @@ public class HouseFlowListsTests
         Assert.Equal(["patient", "medication", "dose", "route", "time"], Field(spec, "rights").Options!.Select(o => o.Value));
     }
 
+    // A resident is placed only in a room that is free: vacant or being cleaned, never occupied.
+    [Fact]
+    public void Placing_a_resident_offers_the_free_rooms_and_not_the_occupied_ones()
+    {
+        var house = new HouseDto { Name = "Kauri", Today = House.Today, Rooms =
+        [
+            new() { Id = 1, Label = "Room 1", State = RoomState.Occupied },
+            new() { Id = 2, Label = "Room 2", State = RoomState.Vacant },
+        ] };
+        var spec = HouseFlows.For(HouseFlows.Place, new HouseFlows.Ctx(house));
+        Assert.Equal(["", "2"], Field(spec, "room").Options!.Select(o => o.Value));
+    }
+
     // A maintenance task's frequency is sent as a MaintenanceFrequency name.
     [Fact]
     public void A_maintenance_task_offers_the_maintenance_frequencies()
