@@ -52,7 +52,7 @@ public static partial class ResidentialCentreRules
             case Notes:
                 if (pane == PaneIncidents)
                 {
-                    return h.Residents.Count > 0 ? ("Report an incident", "inc.report") : null;
+                    return viewer.CanWriteNotes && h.Residents.Count > 0 ? ("Report an incident", "inc.report") : null;
                 }
                 if (pane == PaneReadBy)
                 {
