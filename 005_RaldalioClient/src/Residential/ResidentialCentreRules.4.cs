@@ -162,7 +162,7 @@ public static partial class ResidentialCentreRules
             }
 
             // A return due today is drawn too.
-            if (a.ReturnDate?.Date == h.Today.Date)
+            if (a.ReturnDate?.Date == h.Today.Date && a.State != Raldalio.Core.Houses.AbsenceState.Cancelled)
             {
                 // A return with no time falls in with the untimed entries and reads `Today`.
                 var back = Minutes(a.ReturnTime);
