@@ -75,10 +75,10 @@ public static class TerminalPlaceRules
                 if (seg.Length < 2 || !int.TryParse(seg[1], out _)) return false; // a bare id is the banked back-hop
                 if (seg.Length > 2)                                               // someone's room
                     return seg[2].Equals("assessment", StringComparison.OrdinalIgnoreCase);
-                // No tab opens the profile's default page; a named tab must be one of ProfileTabs,
+                // No tab is the bare id and is refused; a named tab must be one of ProfileTabs,
                 // compared without regard to case.
                 var tab = Value(query, "tab"); // their page (US-OPB8.1) — unbound if not one the profile carries
-                return tab is null || ProfileTabs.Contains(tab);
+                return tab is not null && ProfileTabs.Contains(tab);
             default:
                 // Any first segment not listed here is refused.
                 return false;
