@@ -88,11 +88,12 @@ public static class TeamChartLayout
         // The route down from a root to the team above the one in focus -
         // one crumb per step, the team in focus itself left out.
         var trail = new List<ChartCrumb>();
+        var seen = new HashSet<int> { focus.Id };
         // The walk stops at the first parent this person cannot see, so the trail begins at the
         // same root the Root test picks.
         for (var step = focus.ParentId is int p1 && byId.TryGetValue(p1, out var p)
                 ? p : (TeamNode?)null;
-             step is not null;
+             step is not null && seen.Add(step.Id);
              step = step.ParentId is int p2 && byId.TryGetValue(p2, out var up)
                 ? up : null)
             trail.Insert(0, new ChartCrumb(step.Id, step.Name));
