@@ -643,7 +643,11 @@ public class Login : ComponentBase, IAsyncDisposable
             // raised on top of it.
             WaitOnBoxAsync();
         else
-            await InvokeAsync(() => PasskeySignInAsync(true));
+            await InvokeAsync(async () =>
+            {
+                await PasskeySignInAsync(true);
+                StateHasChanged();
+            });
     }
 
     private async Task WaitOnBoxAsync()
