@@ -43,7 +43,7 @@ public static class SignInRefusalWords
 
     /// <summary>True when the server judged the password - only then do the fields show as wrong.</summary>
     public static bool MarksFields(LoginResponse response) =>
-        !IsPaused(response.ErrorCode) && !response.NotJudged;
+        !response.IsConnectionError && !IsPaused(response.ErrorCode) && !response.NotJudged;
 
     /// <summary>
     /// When nameChanged is true, a paused code reads as not accepted instead of paused.
