@@ -455,6 +455,7 @@ public class TenantSelect : ComponentBase
                 // cleared model and says what went wrong, and "Sign out" ends the
                 // whole sign-in.
                 _code = null;
+                _showChoice = true;
                 // Connection errors keep the remembered choice, so a later reload can still open
                 // it straight away.
                 if (!response.IsConnectionError)
