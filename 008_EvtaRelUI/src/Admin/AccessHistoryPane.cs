@@ -148,8 +148,11 @@ public class AccessHistoryPane : ComponentBase, IDisposable
     /// </summary>
     private async Task RefreshForPillAsync()
     {
-        await LoadAsync();
-        await InvokeAsync(StateHasChanged);
+        await InvokeAsync(async () =>
+        {
+            await LoadAsync();
+            StateHasChanged();
+        });
     }
 
     protected override async Task OnParametersSetAsync()
@@ -295,7 +298,7 @@ public class AccessHistoryPane : ComponentBase, IDisposable
                     _fallback = false;
                     return entries;
                 }
-                catch (Exception) when (!_fallback)
+                catch (Exception)
                 {
                     var entries = await ReadUserAuditAsync();
                     _fallback = true;
