@@ -72,10 +72,14 @@ public partial class AccountInvitationSection : IDisposable
 
     private async Task LoadAsync()
     {
+        var forUser = UserId;
         try
         {
             _failure = null;
-            _state = await Api.GetAccessInvitationAsync(UserId);
+            var state = await Api.GetAccessInvitationAsync(forUser);
+            // A load for a person no longer shown is dropped.
+            if (forUser != UserId) return;
+            _state = state;
             if (_state is null)
                 _failure = "Raldalio did not answer. Try again in a moment.";
             else
@@ -90,6 +94,7 @@ public partial class AccountInvitationSection : IDisposable
         catch (Exception ex) when (
             ex is HttpRequestException or TaskCanceledException or ApiException or UnauthorizedAccessException)
         {
+            if (forUser != UserId) return;
             // Clearing the state makes the card show the failure instead of the last account that
             // loaded.
             _state = null;
@@ -112,10 +117,13 @@ public partial class AccountInvitationSection : IDisposable
     /// </summary>
     public async Task RefreshAsync()
     {
-        await LoadAsync();
-        // Called through InvokeAsync because the freshness tracker may run this refresh outside
+        // Run through InvokeAsync because the freshness tracker may run this refresh outside
         // the renderer's context.
-        await InvokeAsync(StateHasChanged);
+        await InvokeAsync(async () =>
+        {
+            await LoadAsync();
+            StateHasChanged();
+        });
     }
 
     private async Task SendAsync(string channel)
