@@ -83,7 +83,7 @@ public partial class LoginsPane : ComponentBase, IDisposable
 
     private IReadOnlyList<GridToggle> Lifecycle => new GridToggle[]
     {
-        new("Current", !_showTerminated, EventCallback.Factory.Create(this, () => ShowTerminated(false)), _all.Count - _terminated),
+        new("Current", !_showTerminated, EventCallback.Factory.Create(this, () => ShowTerminated(false)), _all.Count(r => TeamScopeRules.InScope(r.TeamIds, _appliedScope) && !r.IsTerminated)),
         new("Terminated", _showTerminated, EventCallback.Factory.Create(this, () => ShowTerminated(true)), _terminated),
     };
 
