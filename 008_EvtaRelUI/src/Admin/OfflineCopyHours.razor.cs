@@ -214,10 +214,12 @@ public class OfflineCopyHours : ComponentBase, IDisposable
         }
         catch (ApiException ex) when (ex.StatusCode == HttpStatusCode.Forbidden)
         {
+            _settings = null;
             _notYours = true;
         }
         catch (Exception ex)
         {
+            _settings = null;
             _failure = ex.ToUserMessage();
         }
     }
