@@ -361,9 +361,9 @@ public class OfflineTasksBoard : ComponentBase, IDisposable
             return;
         }
 
-        await LoadAsync();
         // The freshness tracker calls this from outside the component's own event handling, so the
-        // re-render goes through InvokeAsync to reach the renderer's context.
+        // load and the re-render go through InvokeAsync to reach the renderer's context.
+        await InvokeAsync(LoadAsync);
         await InvokeAsync(StateHasChanged);
     }
 
