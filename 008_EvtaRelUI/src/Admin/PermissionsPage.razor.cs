@@ -1417,7 +1417,13 @@ public class PermissionsPage : ComponentBase, IDisposable
 
     private void DiscardKey(string key)
     {
-        foreach (var s in TouchedBy(key)) _drafts.Remove(s.Id);
+        foreach (var s in TouchedBy(key))
+        {
+            // Only this key goes back to its saved state; the draft's other changes stay.
+            var n = new HashSet<string>(Effective(s), StringComparer.Ordinal);
+            if (s.Keys.Contains(key)) n.Add(key); else n.Remove(key);
+            if (n.SetEquals(s.Keys)) _drafts.Remove(s.Id); else _drafts[s.Id] = n;
+        }
         _saveFailure = null;
     }
 
