@@ -65,10 +65,13 @@ public class RateLimitsPanel : ComponentBase, IDisposable
 
     async Task RefreshForPillAsync()
     {
-        // Reloads, then renders through InvokeAsync, because the freshness tracker may call this
+        // Reloads and renders through InvokeAsync, because the freshness tracker may call this
         // outside the renderer's context.
-        await LoadAsync();
-        await InvokeAsync(StateHasChanged);
+        await InvokeAsync(async () =>
+        {
+            await LoadAsync();
+            StateHasChanged();
+        });
     }
 
     [Inject] IRaldalioApiClient Api { get; set; } = null!;
