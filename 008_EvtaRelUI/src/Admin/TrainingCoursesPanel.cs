@@ -369,9 +369,12 @@ namespace EvtaRel.UI.Admin
     private async Task RefreshForPillAsync()
     {
       // Called by the freshness tracker, possibly off the render context. InvokeAsync marshals the
-      // re-render back onto it.
-      await LoadAsync();
-      await InvokeAsync(StateHasChanged);
+      // load and the re-render back onto it.
+      await InvokeAsync(async () =>
+      {
+        await LoadAsync();
+        StateHasChanged();
+      });
     }
     /// <summary>
     /// Every edit, add and remove control depends on this single permission.
