@@ -296,7 +296,11 @@ public class WorkPhonePrepareSection : ComponentBase
         _busy = true; _failure = null; _notice = null;
         try
         {
-            var r = await Api.PreparePhoneAsync(UserId);
+            var forUser = UserId;
+            var r = await Api.PreparePhoneAsync(forUser);
+            // The parent may have switched to another person while the call ran. The reply
+            // belongs to the earlier person and is not shown on this record.
+            if (UserId != forUser) return;
             // A reply with Made true but no code is treated as a failure, and r.Says is shown as
             // it is, which may be null.
             if (!r.Made || string.IsNullOrEmpty(r.Code))
