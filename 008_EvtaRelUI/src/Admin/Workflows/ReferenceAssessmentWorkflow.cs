@@ -291,6 +291,8 @@ public sealed class ReferenceAssessmentWorkflow : AdminWorkflow
         _supportTypes != _type.SupportTypes
         || _holds != PlanHoldsRules.FromDto(_type.Holds)
         || _type.Domains.Any(d => CoverageOf(d.LifeDomainId) != d.Coverage)
+        || _coverage.Any(c => _type.Domains.All(d => d.LifeDomainId != c.Key)
+                              && c.Value != PlanDomainCoverage.Optional)
         || !_ratings.SetEquals(_type.ObjectiveRatings);
 
     public override string DiscardLine =>
