@@ -313,7 +313,7 @@ public class AgreementInsertPicker : ComponentBase
             _clauses = (await Api.GetAgreementClausesAsync()).Where(c => !c.IsAbandoned).ToList();
             // Enough of the wording to judge a clause by, fetched ahead of the search box so that it
             // is already there when the first letter goes in.
-            foreach (var c in _clauses.Take(12)) await LoadProseAsync(c.Id);
+            foreach (var c in _clauses) await LoadProseAsync(c.Id);
         }
         catch (Exception ex) { _failure = ex.ToUserMessage(); }
         finally
