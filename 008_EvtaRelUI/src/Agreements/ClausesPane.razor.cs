@@ -131,9 +131,9 @@ public partial class ClausesPane : ComponentBase, IDisposable
             return;
         }
 
-        await ReloadAsync();
-        // The tracker may call this from outside the renderer's context, so the re-render is
-        // marshalled through InvokeAsync.
+        // The tracker may call this from outside the renderer's context, so the reload and the
+        // re-render are marshalled through InvokeAsync.
+        await InvokeAsync(ReloadAsync);
         await InvokeAsync(StateHasChanged);
     }
 
