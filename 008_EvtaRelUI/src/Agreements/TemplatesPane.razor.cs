@@ -165,7 +165,7 @@ public class TemplatesPane : ComponentBase, IDisposable
             // Called only after a successful read, so a failed load never marks the screen as
             // fresh.
             _freshnessSource?.Loaded();
-            await CountChanged.InvokeAsync((_rows.Count, _rows.Count));
+            await CountChanged.InvokeAsync((_rows.Count, _archivedCount));
             // Keeps the open template when it is still listed; otherwise, such as after archiving
             // it or flipping the archived filter, the first row opens so the card is never left on
             // a template the list no longer shows.
