@@ -11,7 +11,7 @@ public sealed record FeedbackOpening(FeedbackKind? Kind = null, int? Conversatio
     /// </summary>
     public static readonly FeedbackOpening Problem = new();
 
-    public static readonly FeedbackOpening Idea = new(FeedbackKind.Assistance);
+    public static readonly FeedbackOpening Idea = new(FeedbackKind.Suggestion);
 
     /// <summary>Feedback on an assistant conversation: its id, its messages counted as two per turn, and its first question.</summary>
     public static FeedbackOpening FromConversation(int conversationId, int turns, string? firstQuestion) => new(null, conversationId, turns * 2, firstQuestion);
