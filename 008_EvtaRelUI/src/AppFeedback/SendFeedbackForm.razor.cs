@@ -926,8 +926,9 @@ public class SendFeedbackForm : ComponentBase, IAsyncDisposable
                 DoneMarking();
                 return Task.CompletedTask;
             case Phase.Sending:
-                // Closing during a send never drops the report. It moves it to the background.
-                KeepWorking();
+                // Closing during a send never drops the report. It moves it to the background,
+                // unless this form has no reports list, where the send stays in the dialog.
+                if (!NoReportsList) KeepWorking();
                 return Task.CompletedTask;
             default:
                 return CloseAsync();
@@ -1499,8 +1500,17 @@ public class SendFeedbackForm : ComponentBase, IAsyncDisposable
             return;
         }
 
+        var shown = _job;
+        _job = null;
         _phase = Phase.Sent;
         StateHasChanged();
+
+        if (shown is not null)
+        {
+            await shown.CompletedAsync($"Report sent · #{id}",
+                "Thank you. It is under Your reports in Help.",
+                "Open it", () => Nav.NavigateTo($"/settings?tab=feedback&report={id}"));
+        }
     }
 
     /// <summary>
@@ -1558,7 +1568,7 @@ public class SendFeedbackForm : ComponentBase, IAsyncDisposable
         _background = true;
         // The job opens with the step now working, or "Waiting to send" when offline, so the
         // status shows the same thing the dialog did.
-        _job = SaveStatus.BeginJob("Sending your report", _waiting ? "Waiting to send" : _stepSaid, "Feedback");
+        _job ??= SaveStatus.BeginJob("Sending your report", _waiting ? "Waiting to send" : _stepSaid, "Feedback");
 
         _job.Report(FeedbackFormRules.Progress(_steps), null, null);
 
