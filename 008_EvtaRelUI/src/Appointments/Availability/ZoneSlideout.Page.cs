@@ -454,6 +454,9 @@ public class ZoneSlideout : ComponentBase, IAsyncDisposable
             return;
         }
 
+        // The check is tied to the current read, so a reply that arrives after a newer read began
+        // is dropped.
+        var seq = _loadSeq;
         try
         {
             var result = await Api.CheckDayBlockAsync(new()
@@ -465,10 +468,20 @@ public class ZoneSlideout : ComponentBase, IAsyncDisposable
             });
             // A check that reports a problem shows no rows rather than a partial list. A thrown
             // error is treated the same way.
+            if (seq != _loadSeq)
+            {
+                return;
+            }
+
             _dayRows = result.Problem is null ? result.Visits : null;
         }
         catch
         {
+            if (seq != _loadSeq)
+            {
+                return;
+            }
+
             _dayRows = null;
         }
     }
