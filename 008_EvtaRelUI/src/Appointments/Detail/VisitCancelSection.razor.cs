@@ -413,7 +413,7 @@ public class VisitCancelSection : ComponentBase, IDisposable
         b.AddComponentParameter(67, "Show", _who != Asker.StaffCannotCome
             && (Centre?.Viewer.CanChange == true || Detail.Actions?.CancelAsAbsence == true));
         b.AddComponentParameter(68, "Value", _noNotice);
-        b.AddComponentParameter(69, "ValueChanged", EventCallback.Factory.Create<bool>(this, value => _noNotice = value));
+        b.AddComponentParameter(69, "ValueChanged", EventCallback.Factory.Create<bool>(this, value => { _noNotice = value; return PreviewAsync(debounce: false); }));
         b.CloseComponent();
 
         b.OpenComponent<NotifyNote>(71);
