@@ -1435,7 +1435,9 @@ public partial class VisitCheckForm : ComponentBase, IDisposable
         || !string.IsNullOrWhiteSpace(_form.KmNote)
         || !string.IsNullOrWhiteSpace(_tellNote)
         || !string.IsNullOrWhiteSpace(_form.MissedIn.Note)
-        || !string.IsNullOrWhiteSpace(_form.MissedIn.Who);
+        || !string.IsNullOrWhiteSpace(_form.MissedIn.Who)
+        || !string.IsNullOrWhiteSpace(_form.MedicationNote)
+        || _form.Routines.Answers.Values.Any(a => !string.IsNullOrWhiteSpace(a.Note));
 
     // The heading names the answer being given; the tell sub-forms name what
     // is asked.
