@@ -140,7 +140,7 @@ public partial class VisitMileage : Micro.ComponentBase, IDisposable
     {
         if (DetailKeys.Step(e.Key, options.Count, at) is { } next)
         {
-            Pick(options[next]);
+            await PickAsync(options[next]);
             // Focus failures are ignored; the pick has already changed even if the element is
             // gone.
             try { await _options[next].FocusAsync(); } catch { }
