@@ -543,11 +543,11 @@ public class VisitPoolCar : ComponentBase, IDisposable
         // The refresh is registered only once for the life of the picker. When it fires it
         // re-reads the cars and re-renders on the renderer's thread, because the call may come
         // from outside a UI event.
-        _freshnessSource ??= Freshness?.Register(async () =>
+        _freshnessSource ??= Freshness?.Register(() => InvokeAsync(async () =>
         {
             await ReadAsync();
-            await InvokeAsync(StateHasChanged);
-        });
+            StateHasChanged();
+        }));
         await ReadAsync();
     }
 
