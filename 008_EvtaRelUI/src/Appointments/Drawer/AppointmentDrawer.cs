@@ -975,23 +975,7 @@ public partial class AppointmentDrawer : ComponentBase, IAsyncDisposable
             _internalNotes = await notesTask;
             _house = seed.House;
             _offices = _choices?.Offices.ToList() ?? new List<ApptPlaceChoiceDto>();
-            var house = _house;
-            // For a house booking the choices are narrowed to the house's staff, residents and
-            // places. The list is filtered in place, so later reads of _choices see only the
-            // house.
-            if (house is not null && _choices is { } choices)
-            {
-                choices.Staff = choices.Staff.Where(s => house.StaffIds.Contains(s.Id)).ToList();
-                choices.Clients = choices.Clients.Where(c => house.ResidentIds.Contains(c.Id)).ToList();
-                // When the house lists no places of its own, its single place stands in as the
-                // only office.
-                choices.Offices = house.Places is { Count: > 0 } places
-                    ? places.ToList()
-                    : new List<ApptPlaceChoiceDto>
-                    {
-                        new ApptPlaceChoiceDto { Id = house.PlaceId, Name = house.PlaceName, Address = house.PlaceAddress, Kind = ApptPlaceKind.House },
-                    };
-            }
+            NarrowToHouse();
 
             _draft = draftTask is null ? null : await draftTask;
             _clickLength = (ServiceProvider.GetService(typeof(PersonalPreferences)) as PersonalPreferences)?.NewAppointmentLength
@@ -1156,6 +1140,27 @@ public partial class AppointmentDrawer : ComponentBase, IAsyncDisposable
         await EmitDraftAsync();
     }
 
+    private void NarrowToHouse()
+    {
+        var house = _house;
+        // For a house booking the choices are narrowed to the house's staff, residents and
+        // places. The list is filtered in place, so later reads of _choices see only the
+        // house.
+        if (house is not null && _choices is { } choices)
+        {
+            choices.Staff = choices.Staff.Where(s => house.StaffIds.Contains(s.Id)).ToList();
+            choices.Clients = choices.Clients.Where(c => house.ResidentIds.Contains(c.Id)).ToList();
+            // When the house lists no places of its own, its single place stands in as the
+            // only office.
+            choices.Offices = house.Places is { Count: > 0 } places
+                ? places.ToList()
+                : new List<ApptPlaceChoiceDto>
+                {
+                    new ApptPlaceChoiceDto { Id = house.PlaceId, Name = house.PlaceName, Address = house.PlaceAddress, Kind = ApptPlaceKind.House },
+                };
+        }
+    }
+
     /// <summary>
     /// Called by the freshness tracker. Only the choices are reloaded, and the booking being edited
     /// is kept. A reload failure is shown as a check failure and the check still runs.
@@ -1177,6 +1182,8 @@ public partial class AppointmentDrawer : ComponentBase, IAsyncDisposable
             }
             _choices = choices;
             _offices = choices?.Offices.ToList() ?? new List<ApptPlaceChoiceDto>();
+            // A house booking keeps its choices narrowed to the house, as on open.
+            NarrowToHouse();
             _freshnessSource?.Loaded();
         }
         catch (Exception e)
