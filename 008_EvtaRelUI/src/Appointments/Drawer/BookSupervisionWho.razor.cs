@@ -440,7 +440,9 @@ public class BookSupervisionWho : ComponentBase, IAsyncDisposable
         {
             // Closing one to open another is not an exit, so a row that
             // walked away needs its slot taken back too.
+            var count = Booking.Staff.Count;
             LeaveEmpty(w);
+            if (Booking.Staff.Count != count && _open is int at && at > w) _open = at - 1;
         }
     }
 
