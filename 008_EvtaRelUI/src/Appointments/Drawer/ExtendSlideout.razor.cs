@@ -31,6 +31,7 @@ public partial class ExtendSlideout : ComponentBase
 
     private bool _busy;
     private int _seq;
+    private int _readSeq;
 
     // The server's reading of the shift, its check of the chosen finish, and the saved result.
     private ApptExtendDto? _facts;
@@ -90,16 +91,17 @@ public partial class ExtendSlideout : ComponentBase
 
     private async Task ReadAsync()
     {
-        // Every read or check takes a new sequence number; a reply is kept only if nothing started
-        // after it, so a slow answer for an older finish or an earlier shift never overwrites a
-        // newer one.
-        var seq = ++_seq;
+        // Every read or check takes a new sequence number; a check is kept only if nothing started
+        // after it, and a reading only if no later reading started, so a slow answer for an older
+        // finish or an earlier shift never overwrites a newer one.
+        ++_seq;
+        var seq = ++_readSeq;
         try
         {
             var read = await Api.CheckExtendShiftAsync(new ApptExtendRequest { Key = Request!.Key });
-            if (seq == _seq) _facts = read;
+            if (seq == _readSeq) _facts = read;
         }
-        catch (Exception ex) { if (seq == _seq) _failure = ex.ToUserMessage(); }
+        catch (Exception ex) { if (seq == _readSeq) _failure = ex.ToUserMessage(); }
     }
 
     private async Task CheckAsync()
