@@ -505,8 +505,11 @@ public class GroupDialog : ComponentBase, IAsyncDisposable
         // renderer's context.
         _freshnessSource ??= Freshness?.Register(async () =>
         {
-            await ReadMembersAsync();
-            await InvokeAsync(StateHasChanged);
+            await InvokeAsync(async () =>
+            {
+                await ReadMembersAsync();
+                StateHasChanged();
+            });
         });
 
         if (Request.Group is { } group)
@@ -732,6 +735,7 @@ public class GroupDialog : ComponentBase, IAsyncDisposable
 
         _busy = true;
         _problem = null;
+        var serial = _serial;
 
         try
         {
@@ -766,22 +770,35 @@ public class GroupDialog : ComponentBase, IAsyncDisposable
                     Repeats = _repeats ? true : null,
                 });
 
+            if (_serial != serial)
+            {
+                // The write still landed, so the roster is told; the form open now is left alone.
+                if (result.Problem is null) await OnChanged.InvokeAsync();
+                return;
+            }
+
             await LandedAsync(result);
         }
         catch (Exception e)
         {
-            _problem = e.ToUserMessage();
+            if (_serial == serial)
+            {
+                _problem = e.ToUserMessage();
+            }
         }
         finally
         {
             // _busy is cleared before focus moves to the footer, so the buttons it lands on are
             // usable again.
-            _busy = false;
-            if (_problem != null)
+            if (_serial == serial)
             {
-                // Focus is moved to the footer only when there is a problem to show. On success
-                // the dialog has already closed.
-                LandOnFoot();
+                _busy = false;
+                if (_problem != null)
+                {
+                    // Focus is moved to the footer only when there is a problem to show. On success
+                    // the dialog has already closed.
+                    LandOnFoot();
+                }
             }
         }
     }
@@ -795,24 +812,37 @@ public class GroupDialog : ComponentBase, IAsyncDisposable
 
         _busy = true;
         _problem = null;
+        var serial = _serial;
 
         try
         {
             // Ungrouping is checked against the group's version as well, so a stale ungroup is
             // refused and not applied.
             var result = await Api.UngroupVisitsAsync(new() { GroupId = group.Id, Version = group.Version });
+            if (_serial != serial)
+            {
+                if (result.Problem is null) await OnChanged.InvokeAsync();
+                return;
+            }
+
             await LandedAsync(result);
         }
         catch (Exception e)
         {
-            _problem = e.ToUserMessage();
+            if (_serial == serial)
+            {
+                _problem = e.ToUserMessage();
+            }
         }
         finally
         {
-            _busy = false;
-            if (_problem != null)
+            if (_serial == serial)
             {
-                LandOnFoot();
+                _busy = false;
+                if (_problem != null)
+                {
+                    LandOnFoot();
+                }
             }
         }
     }
