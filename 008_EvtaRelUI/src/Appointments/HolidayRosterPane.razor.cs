@@ -289,6 +289,10 @@ public class HolidayRosterPane : ComponentBase, IDisposable
             // whichever step the roster was left on.
             _step = Clients;
             // Whatever one date was looked at with does not carry to the next.
+            _staff = null;
+            _suggestion = null;
+            _outcome = null;
+            _ticked = new List<object>();
             _version = -1;
         }
 
