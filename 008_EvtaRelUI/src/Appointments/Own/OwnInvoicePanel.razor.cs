@@ -133,9 +133,9 @@ public partial class OwnInvoicePanel : ComponentBase, IDisposable
             // state as it was.
             _freshnessSource?.Loaded();
         }
-        catch (Exception ex) when (seq == _seq)
+        catch (Exception ex)
         {
-            _failure = ex.ToUserMessage();
+            if (seq == _seq) _failure = ex.ToUserMessage();
         }
     }
 
