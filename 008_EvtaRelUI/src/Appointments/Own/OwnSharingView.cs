@@ -166,6 +166,11 @@ public class OwnSharingView : ComponentBase, IDisposable {
         if (_readFor == read) {
             return;
         }
+        if (_readFor?.ClientId != ClientId) {
+            _sharing = null;
+            _failure = null;
+            _pick = 0;
+        }
         _readFor = read;
         await LoadAsync();
     }
