@@ -92,16 +92,19 @@ public partial class OwnShiftDrawer : ComponentBase, IDisposable
         if (Request == _for) return;
         _for = Request;
         if (Request is null) return;
+        var req = Request;
         // Everything from the last opening is cleared before any await, so a half-loaded drawer
         // never shows an earlier shift's choices, check or saved result.
         _choices = null; _detail = null; _check = null; _failure = null;
         _busy = false; _andLater = false; _repeat = 0; _until = null; _notes = null; _opened = null;
-        _asking = false; _saved = null; _leftOut = null;
+        _asking = false; _saved = null; _leftOut = null; _seq++;
         try
         {
             if (Request.ShiftId is int id)
             {
-                _detail = await Api.GetOwnShiftAsync(id);
+                var detail = await Api.GetOwnShiftAsync(id);
+                if (req != _for) return;
+                _detail = detail;
                 // A missing shift stops the load here, and the body keeps showing its status line
                 // with the failure in the foot.
                 if (_detail is null) { _failure = "That shift is no longer there."; return; }
@@ -109,7 +112,9 @@ public partial class OwnShiftDrawer : ComponentBase, IDisposable
             // The anchor is the stored start when changing, otherwise the requested start,
             // otherwise tomorrow at 09:00. The choices are read for that anchor's date.
             var mark = _detail?.Start ?? Request.Start ?? NextNine();
-            _choices = await Api.GetOwnBookChoicesAsync(Request.ClientId, mark.Date);
+            var choices = await Api.GetOwnBookChoicesAsync(Request.ClientId, mark.Date);
+            if (req != _for) return;
+            _choices = choices;
             if (_choices is null) { _failure = "You cannot book shifts on this roster."; return; }
             // A requested end is used only when it is after the start; otherwise the new shift
             // gets two hours, e.g. 09:00 gives 11:00.
@@ -139,7 +144,7 @@ public partial class OwnShiftDrawer : ComponentBase, IDisposable
             // The cost is checked once on opening, so it shows before any field is touched.
             await CheckAsync();
         }
-        catch (Exception x) { _failure = x.ToUserMessage(); }
+        catch (Exception x) { if (req == _for) _failure = x.ToUserMessage(); }
     }
 
     private static DateTime NextNine()
