@@ -656,6 +656,7 @@ public partial class RosterPane
    /// </summary>
    private async Task KeepLastAsync()
    {
+      await (_picksRead ??= ReadPicksAsync());
       RosterPicksDto next = Raldalio.Client.Appointments.RosterPicks.WithLast(
          _picks, _title, _people.Count > 0 ? _people.Select(p => p.Id) : _wanted ?? []);
       await StoreAsync(next);

@@ -45,6 +45,7 @@ public partial class RosterPane : ComponentBase, IAsyncDisposable
     /// <summary>Saves the people under the given name; the error is shown where the save was made.</summary>
     private async Task<string?> SaveViewAsync(string name, IReadOnlyList<int> people)
     {
+        await (_picksRead ??= ReadPicksAsync());
         // A rejected name or list returns its reason here, and nothing is sent to the server.
         var mistake = RosterPicks.CannotSave(_picks, name, people);
         if (mistake is not null)
@@ -58,6 +59,7 @@ public partial class RosterPane : ComponentBase, IAsyncDisposable
     /// <summary>Removes a saved team.</summary>
     private async Task<string?> DropViewAsync(string name)
     {
+        await (_picksRead ??= ReadPicksAsync());
         var error = await StoreAsync(RosterPicks.Drop(_picks, name));
         StateHasChanged();
         return error;
