@@ -256,6 +256,8 @@ public partial class SupervisionPage : ComponentBase, IDisposable
     /// <summary>Who an action point is for, or when it falls due - kept as it stands.</summary>
     private Task ActionPartAsync(ApptSupervisionNoteDto n, int? by = null, DateTime? due = null)
     {
+        // A change on a note other than the one being drafted starts that note's own draft.
+        if (_actionDraft != n.Id) (_actionDraft, _actionWhat, _actionBy, _actionDue) = (n.Id, null, null, null);
         if (by is not null) _actionBy = by;
         if (due is not null) _actionDue = due;
         // A change of person or date is held locally until there are words for the action point.

@@ -188,6 +188,7 @@ public partial class SupervisionPage : IDisposable
         // The action area stays open while a draft is pending for this note, even before any
         // wording is saved, so ticking the box shows the fields without writing an empty action.
         var inAction = n.ActionWhat != null || _actionDraft == n.Id;
+        var ownDraft = _actionDraft == n.Id;
         b.OpenElement(796, "div"); b.AddAttribute(797, "class", "sv-lnk");
         b.OpenElement(798, "label"); b.AddAttribute(799, "class", "sv-tick");
         b.OpenElement(800, "input"); b.AddAttribute(801, "type", "checkbox");
@@ -207,11 +208,11 @@ public partial class SupervisionPage : IDisposable
             // Typing only keeps the page-local draft; the change saves it.
             b.OpenElement(811, "textarea"); b.AddAttribute(812, "class", "sv-inp");
             b.AddAttribute(813, "rows", "2");
-            // The page-local draft wins over the saved wording, so text typed but not yet saved
-            // survives a re-render.
-            b.AddAttribute(814, "value", _actionWhat ?? n.ActionWhat);
+            // This note's page-local draft wins over the saved wording, so text typed but not yet
+            // saved survives a re-render.
+            b.AddAttribute(814, "value", (ownDraft ? _actionWhat : null) ?? n.ActionWhat);
             b.AddAttribute(815, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this,
-                (ChangeEventArgs e) => { _actionWhat = e.Value as string; }));
+                (ChangeEventArgs e) => { if (_actionDraft != n.Id) (_actionDraft, _actionBy, _actionDue) = (n.Id, null, null); _actionWhat = e.Value as string; }));
             b.AddAttribute(816, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this,
                 () => SaveActionAsync(n)));
             b.AddAttribute(817, "maxlength", "500"); b.AddAttribute(818, "placeholder", "What is to be done");
@@ -222,7 +223,7 @@ public partial class SupervisionPage : IDisposable
             // Fed the same draft-or-saved text as the textarea, so its check follows what is on
             // screen.
             b.OpenComponent<EvtaRel.UI.Components.DsGrammar>(823);
-            b.AddComponentParameter(824, nameof(EvtaRel.UI.Components.DsGrammar.Value), _actionWhat ?? n.ActionWhat);
+            b.AddComponentParameter(824, nameof(EvtaRel.UI.Components.DsGrammar.Value), (ownDraft ? _actionWhat : null) ?? n.ActionWhat);
             b.AddComponentParameter(825, nameof(EvtaRel.UI.Components.DsGrammar.Label), "What is to be done");
             b.CloseComponent();
             b.AddMarkupContent(826, "\r\n                            ");
@@ -231,7 +232,7 @@ public partial class SupervisionPage : IDisposable
             b.AddMarkupContent(831, "<span class=\"sv-lb\">Who does it</span>\r\n                                    ");
             b.OpenElement(832, "select"); b.AddAttribute(833, "class", "sv-inp");
             // As with the wording, a pending draft choice of person shows ahead of the saved one.
-            b.AddAttribute(834, "value", _actionBy ?? n.ActionBy);
+            b.AddAttribute(834, "value", (ownDraft ? _actionBy : null) ?? n.ActionBy);
             b.AddAttribute(835, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this,
                 (ChangeEventArgs e) => ActionPartAsync(n, by: int.TryParse(e.Value as string, out var w) ? w : null)));
             foreach (var o in p.ActionPeople)
@@ -244,7 +245,7 @@ public partial class SupervisionPage : IDisposable
             b.AddComponentParameter(844, nameof(EvtaRel.UI.Components.DsDateField<string>.Class), "sv-inp");
             // The date field works on strings, so the due date is shown as yyyy-MM-dd; a draft
             // date wins over the saved one.
-            b.AddComponentParameter(845, nameof(EvtaRel.UI.Components.DsDateField<string>.Value), (_actionDue ?? n.ActionDue)?.ToString("yyyy-MM-dd"));
+            b.AddComponentParameter(845, nameof(EvtaRel.UI.Components.DsDateField<string>.Value), ((ownDraft ? _actionDue : null) ?? n.ActionDue)?.ToString("yyyy-MM-dd"));
             b.AddComponentParameter(846, nameof(EvtaRel.UI.Components.DsDateField<string>.OnChange), EventCallback.Factory.Create<ChangeEventArgs>(this,
                 (ChangeEventArgs e) => ActionPartAsync(n, due: DateTime.TryParse(e.Value as string, out var d) ? d : null)));
             b.CloseComponent();
