@@ -264,15 +264,16 @@ public class TimesheetsPane : ComponentBase, IDisposable
         {
             await KeptRun.ShowAsync(KeptScreens.Key("roster.payrun", anchor.ToString("yyyyMMdd")),
                 () => Api.GetApptPayRunAsync(anchor),
-                p => _run = p.PayRun,
+                p => { if (anchor == _anchor) _run = p.PayRun; },
                 null);
         }
         catch (Exception)
         {
             // The run is optional: without it the spans are worked out from the anchor alone, and
             // the timesheets still load.
-            _run = null;
+            if (anchor == _anchor) _run = null;
         }
+        if (anchor != _anchor) return;
         await LoadAsync();
     }
 
