@@ -433,10 +433,18 @@ public class TrendPersonSlideout : ComponentBase, IDisposable
         _person = null;
         _failure = null;
         _copied = null;
+        var key = _readKey;
 
         try
         {
-            _person = await Api.GetTrendPersonAsync(row.PersonId, read.From, read.To);
+            var person = await Api.GetTrendPersonAsync(row.PersonId, read.From, read.To);
+            // An answer for a person or range no longer asked for is dropped.
+            if (key != _readKey)
+            {
+                return;
+            }
+
+            _person = person;
             // A null answer means this manager no longer reviews them. That is shown as a failure,
             // not as an empty person.
             if (_person is null)
@@ -452,7 +460,10 @@ public class TrendPersonSlideout : ComponentBase, IDisposable
         catch (Exception e)
         {
             // The exception text is shown as the message of the inline error.
-            _failure = e.Message;
+            if (key == _readKey)
+            {
+                _failure = e.Message;
+            }
         }
     }
 
