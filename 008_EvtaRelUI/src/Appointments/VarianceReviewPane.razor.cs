@@ -437,6 +437,8 @@ public class VarianceReviewPane : ComponentBase, IAsyncDisposable
             // The page hands back the day this pane just reported. Re-opening on that echo would
             // re-read the whole range after every scroll or jump.
             if (_reported == date) return;
+            // The page moved to a day of its own, so the last report no longer stands.
+            _reported = null;
             // The timeline only scrolls when the day is both inside the range and already read.
             // Otherwise the range is rebuilt around the new day.
             if (TimelineScroll.Holds(_range, date) && _days.ContainsKey(date))
