@@ -124,12 +124,14 @@ public partial class CommsSentPane : ComponentBase, IDisposable
         try
         {
             var detail = await Api.GetCommsSendAsync(id);
+            // Another send was opened while this one was being read.
+            if (_openId != id) return;
             // A null detail sets the message but still clears _open, so the drawer shows the error
             // rather than an old send.
             if (detail is null) _openFailure = "That send is not there any more.";
             _open = detail;
         }
-        catch (Exception ex) { _openFailure = ex.ToUserMessage(); }
+        catch (Exception ex) { if (_openId == id) _openFailure = ex.ToUserMessage(); }
     }
 
     private string? _stopLine;
