@@ -118,10 +118,13 @@ public class CommsUndeliverablePane : ComponentBase, IDisposable
     {
         // _changing is not touched here, so a refresh arriving mid-clear cannot reopen the guard
         // against a second click.
-        await LoadAsync();
-        // Called from a non-renderer thread, so the re-render is marshalled through InvokeAsync
-        // rather than calling StateHasChanged directly.
-        await InvokeAsync(StateHasChanged);
+        // Called from a non-renderer thread, so the load and the re-render are marshalled through
+        // InvokeAsync rather than touching state or calling StateHasChanged directly.
+        await InvokeAsync(async () =>
+        {
+            await LoadAsync();
+            StateHasChanged();
+        });
     }
 
     /// <summary>
