@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
@@ -22,7 +23,19 @@ public class DsAbout : ComponentBase
     /// </summary>
     private bool _open;
 
+    private ElementReference _drawer;
+    private bool _focusDrawer;
+
     private void Close() => _open = false;
+
+    protected override async Task OnAfterRenderAsync(bool firstRender)
+    {
+        if (_focusDrawer && _open)
+        {
+            _focusDrawer = false;
+            await _drawer.FocusAsync();
+        }
+    }
 
     private void OnKeyDown(KeyboardEventArgs e)
     {
@@ -40,7 +53,7 @@ public class DsAbout : ComponentBase
         __builder.AddAttribute(5, "aria-haspopup", "dialog");
         // bool.ToString gives "True" or "False", and ARIA expects the lowercase words.
         __builder.AddAttribute(6, "aria-expanded", _open.ToString().ToLowerInvariant());
-        __builder.AddAttribute(7, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { _open = true; }));
+        __builder.AddAttribute(7, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { _open = true; _focusDrawer = true; }));
         __builder.AddMarkupContent(8, "<svg viewBox=\"0 0 16 16\" aria-hidden=\"true\"><circle cx=\"8\" cy=\"8\" r=\"6.85\" fill=\"none\" stroke=\"currentColor\" stroke-width=\"1.3\"></circle><circle cx=\"8\" cy=\"4.85\" r=\"1.05\" fill=\"currentColor\"></circle><rect x=\"7.25\" y=\"6.75\" width=\"1.5\" height=\"5.4\" rx=\"0.45\" fill=\"currentColor\"></rect></svg>");
         __builder.CloseElement();
         // While the drawer is closed, only the button is rendered.
@@ -66,6 +79,7 @@ public class DsAbout : ComponentBase
         // lets its keydown handler see Escape.
         __builder.AddAttribute(21, "tabindex", "-1");
         __builder.AddAttribute(22, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, OnKeyDown));
+        __builder.AddElementReferenceCapture(46, r => _drawer = r);
         __builder.OpenElement(23, "div");
         __builder.AddAttribute(24, "class", "dhead");
         __builder.OpenElement(25, "span");
