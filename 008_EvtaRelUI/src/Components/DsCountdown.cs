@@ -48,6 +48,8 @@ public class DsCountdown : ComponentBase, IDisposable
         if (Still is int still)
         {
             _ticking?.Cancel();
+            _ticking?.Dispose();
+            _ticking = null;
             _left = _firstLeft = Math.Max(0, still);
             _fraction = Span > TimeSpan.Zero ? Math.Clamp(still / Span.TotalSeconds, 0, 1) : 0;
             return;
