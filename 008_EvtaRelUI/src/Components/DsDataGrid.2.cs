@@ -325,7 +325,7 @@ public partial class DsDataGrid<TRow> : ComponentBase, IAsyncDisposable
         var others = ActiveFilterKeys.Where(k => k != column.Key && !FieldFor(k).ServerFilter).ToList();
         string needle = _query.Trim();
         var narrowed = (OptionRows ?? Rows)
-            .Where(r => others.All(k => Picked(k).Contains(FieldFor(k).Value(r)))
+            .Where(r => others.All(k => Picked(k).Contains(FieldFor(k).Value(r)) == !IsLeftOut(k))
                 && (needle.Length == 0 || Matches(r, needle)));
         var counts = new Dictionary<string, int>(StringComparer.Ordinal);
         foreach (var row in narrowed)
