@@ -430,7 +430,7 @@ public partial class DsDataGrid<TRow> : ComponentBase, IAsyncDisposable
         // Hidden columns are left out, but ExportAlways and FilterOnly columns are added after the
         // drawn ones.
         IEnumerable<GridColumn<TRow>> drawn = _hidden.Count == 0 ? Drawable : Drawable.Where(c => !_hidden.Contains(c.Key)).ToList();
-        foreach (GridColumn<TRow> c in drawn.Concat(Drawable.Where(c => c.ExportAlways)).Concat(Columns.Where(c => c.FilterOnly)))
+        foreach (GridColumn<TRow> c in drawn.Concat(Drawable.Where(c => c.ExportAlways && _hidden.Contains(c.Key))).Concat(Columns.Where(c => c.FilterOnly)))
         {
             if (c.Export)
             {
