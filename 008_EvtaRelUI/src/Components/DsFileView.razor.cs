@@ -177,9 +177,12 @@ public partial class DsFileView : ComponentBase, IAsyncDisposable
         // same array passed again is left alone.
         if (ReferenceEquals(made, _made)) return;
         _made = made;
-        // Only the first unrevoked frame is kept here; a later frame replaced before disposal is
-        // overwritten and not revoked by this component.
-        _stale ??= _frame;
+        // The frame being replaced is kept for disposal; a frame kept before it is revoked here.
+        if (_frame is not null)
+        {
+            if (_stale is not null) _ = RevokeAsync(_module!, _stale);
+            _stale = _frame;
+        }
         _picture = null;
         _frame = null;
         _frameFailed = false;
@@ -199,6 +202,7 @@ public partial class DsFileView : ComponentBase, IAsyncDisposable
         // Cleared before the first await so a render that happens during the call does not start a
         // second one.
         _frameWanted = false;
+        var asked = _made;
         try
         {
             _module ??= await Js.InvokeAsync<IJSObjectReference>("import", Module);
@@ -206,6 +210,11 @@ public partial class DsFileView : ComponentBase, IAsyncDisposable
             // The component may have been disposed while the call was pending; setting state then
             // would touch a dead component.
             if (_gone) return;
+            if (!ReferenceEquals(asked, _made))
+            {
+                if (made is not null) await RevokeAsync(_module, made);
+                return;
+            }
             // A null from the script means it could not hang the file, which is shown as failed
             // rather than left loading forever.
             if (made is null) _frameFailed = true;
@@ -213,7 +222,7 @@ public partial class DsFileView : ComponentBase, IAsyncDisposable
         }
         catch (Exception error)
         {
-            if (_gone) return;
+            if (_gone || !ReferenceEquals(asked, _made)) return;
             Console.Error.WriteLine($"DsFileView hung the file on the screen: {error}");
             _frameFailed = true;
         }
