@@ -62,6 +62,9 @@ public class DsSectionRail : ComponentBase
         __builder.AddMultipleAttributes(7, Extra);
 
         string? lastGroup = null;
+        // The tab stop falls back to the first section when Value matches no key.
+        string? stopKey = Sections.Count > 0 ? Sections[0].Key : null;
+        foreach (var s in Sections) if (s.Key == Value) { stopKey = s.Key; break; }
         foreach (var section in Sections)
         {
             // A group heading opens each new run of sections sharing a group.
@@ -87,9 +90,9 @@ public class DsSectionRail : ComponentBase
             __builder.AddAttribute(15, "role", "tab");
             __builder.AddAttribute(16, "aria-selected", selected ? "true" : "false");
             // Roving tab stop: only the selected tab can be reached with Tab. If Value matches no
-            // key, no tab has tabindex 0 and Tab skips the whole rail. The arrow keys still start
+            // key, the first section takes tabindex 0 instead. The arrow keys still start
             // from the first section.
-            __builder.AddAttribute(17, "tabindex", selected ? "0" : "-1");
+            __builder.AddAttribute(17, "tabindex", section.Key == stopKey ? "0" : "-1");
             __builder.AddAttribute(18, "data-on", selected ? "1" : "0");
             __builder.AddAttribute(19, "title", section.Title);
             __builder.AddAttribute(20, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => PickAsync(section.Key)));
