@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using Microsoft.AspNetCore.Components;
 
 namespace EvtaRel.UI.Components;
@@ -70,7 +71,7 @@ public class DsStrokeIcon : ComponentBase
         builder.AddAttribute(7, "stroke", "currentColor");
         // The stroke width is written unitless, in viewBox units, so it scales with the rendered
         // size rather than staying a fixed pixel width.
-        builder.AddAttribute(8, "stroke-width", Stroke);
+        builder.AddAttribute(8, "stroke-width", Stroke.ToString(CultureInfo.InvariantCulture));
         builder.AddAttribute(9, "stroke-linecap", "round");
         builder.AddAttribute(10, "stroke-linejoin", "round");
         // The icon is decorative: it is hidden from assistive technology, and any meaning must
@@ -223,9 +224,9 @@ public class DsStrokeIcon : ComponentBase
     private static RenderFragment Circle(double cx, double cy, double r) => builder =>
     {
         builder.OpenElement(16, "circle");
-        builder.AddAttribute(17, "cx", cx);
-        builder.AddAttribute(18, "cy", cy);
-        builder.AddAttribute(19, "r", r);
+        builder.AddAttribute(17, "cx", cx.ToString(CultureInfo.InvariantCulture));
+        builder.AddAttribute(18, "cy", cy.ToString(CultureInfo.InvariantCulture));
+        builder.AddAttribute(19, "r", r.ToString(CultureInfo.InvariantCulture));
         builder.CloseElement();
     };
 
@@ -236,11 +237,11 @@ public class DsStrokeIcon : ComponentBase
     private static RenderFragment Rect(double x, double y, double w, double h, double rx) => builder =>
     {
         builder.OpenElement(20, "rect");
-        builder.AddAttribute(21, "x", x);
-        builder.AddAttribute(22, "y", y);
-        builder.AddAttribute(23, "width", w);
-        builder.AddAttribute(24, "height", h);
-        builder.AddAttribute(25, "rx", rx);
+        builder.AddAttribute(21, "x", x.ToString(CultureInfo.InvariantCulture));
+        builder.AddAttribute(22, "y", y.ToString(CultureInfo.InvariantCulture));
+        builder.AddAttribute(23, "width", w.ToString(CultureInfo.InvariantCulture));
+        builder.AddAttribute(24, "height", h.ToString(CultureInfo.InvariantCulture));
+        builder.AddAttribute(25, "rx", rx.ToString(CultureInfo.InvariantCulture));
         builder.CloseElement();
     };
 }
