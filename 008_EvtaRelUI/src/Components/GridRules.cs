@@ -289,10 +289,10 @@ public static class GridRules
     public static List<GridBucketWindow<T>> WindowBuckets<T>(
         IReadOnlyList<KeyValuePair<string, List<T>>> buckets, IReadOnlySet<string> collapsed, int page, int pageSize)
     {
-        // An unpaged grid shows every bucket whole, collapsed ones included, because the collapsed
-        // set is not consulted here.
+        // An unpaged grid shows every open bucket whole and every collapsed one as its head alone.
         if (pageSize <= 0)
-            return buckets.Select(b => new GridBucketWindow<T>(b.Key, b.Value, b.Value)).ToList();
+            return buckets.Select(b => new GridBucketWindow<T>(b.Key, b.Value,
+                collapsed.Contains(b.Key) ? new List<T>() : b.Value)).ToList();
         var total = OpenRowCount(buckets, collapsed);
         // The page is clamped against open rows only, so collapsing buckets can pull a later page
         // back into range.
