@@ -200,6 +200,11 @@ public class JournalPhotos : ComponentBase
     /// </summary>
     protected override async Task OnParametersSetAsync()
     {
+        // A shorter list closes a view that is open past its end.
+        if (_open >= PhotoIds.Count)
+        {
+            _open = null;
+        }
         if (!Strip)
         {
             return;
