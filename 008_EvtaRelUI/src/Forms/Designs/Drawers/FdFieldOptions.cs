@@ -169,7 +169,7 @@ public class FdFieldOptions : ComponentBase
                     __builder.AddAttribute(70, "class", "fd-tbtn");
                     __builder.AddAttribute(71, "aria-label", "Remove " + o.Label);
                     __builder.AddAttribute(72, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () =>
-                        Emit(Field with { Options = Field.Options.Where((_, j) => j != at).ToList() })));
+                        Emit(Field with { Options = Field.Options.Where((_, j) => j != at).ToList(), Default = o.Key == Field.Default ? null : Field.Default })));
                     __builder.AddContent(73, "Remove");
                     __builder.CloseElement();
                 }
