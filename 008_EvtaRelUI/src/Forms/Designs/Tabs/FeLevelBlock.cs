@@ -328,11 +328,12 @@ public class FeLevelBlock : ComponentBase
         // This must be read before the new unit goes into the dictionary, because DueNumber
         // formats with the unit that is current at the time of the call.
         var shown = DueNumber(t, st);
+        var was = UnitOf(t, st);
         _units[st.Key] = unit == "days" ? "days" : "hours";
         // Changing the unit keeps the same stored duration and only changes how it is shown. The
-        // number on screen is read back in the new unit, so 48 shown in hours becomes 2 days and
-        // is stored again as 48 hours. An empty field stores nothing.
-        if (shown.Length > 0) SetDue(t, st, shown, _units[st.Key]);
+        // number on screen is read back in the unit it was shown in, so 48 shown in hours becomes
+        // 2 days and is stored again as 48 hours. An empty field stores nothing.
+        if (shown.Length > 0) SetDue(t, st, shown, was);
     }
 
     /// <summary>Replaces the level at this block's index in the scale field.</summary>
