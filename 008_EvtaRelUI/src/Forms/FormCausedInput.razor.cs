@@ -351,6 +351,7 @@ public class FormCausedInput : ComponentBase
         // Edits go to a fresh copy and reach the parent only through Emit. The rows held in Value
         // are never changed in place.
         var rows = Copy();
+        var before = FormConsequences.KindOf(rows[at]);
         // A null or empty value removes the key instead of storing it. An unset cell and a cleared
         // cell then look the same.
         if (value is null || value.IsEmpty) rows[at].Remove(key);
@@ -358,7 +359,7 @@ public class FormCausedInput : ComponentBase
 
         // Changing the kind removes what that kind's questions asked: an injury row is not left
         // carrying a cost because it used to be a damage row.
-        if (key == "kind")
+        if (key == "kind" && FormConsequences.KindOf(rows[at]) != before)
             foreach (var k in rows[at].Keys.Where(k => k is not ("kind" or "level")).ToList())
                 rows[at].Remove(k);
 
