@@ -36,10 +36,13 @@ public class FormChangePart : ComponentBase, IDisposable
 
     private async Task RefreshForPillAsync()
     {
-        await LoadAsync();
-        // A freshness refresh can arrive outside a render, so the re-render goes through
-        // InvokeAsync.
-        await InvokeAsync(StateHasChanged);
+        // A freshness refresh can arrive outside a render, so the reload and re-render go
+        // through InvokeAsync.
+        await InvokeAsync(async () =>
+        {
+            await LoadAsync();
+            StateHasChanged();
+        });
     }
 
     private FormChangeReviewDto? _review;
