@@ -25,7 +25,7 @@ public class FormsHistoryPane : ComponentBase, IDisposable
     /// Called by the freshness tracker from outside the render cycle, so the re-render goes through
     /// InvokeAsync.
     /// </summary>
-    private async Task RefreshForPillAsync() { await LoadAsync(); await InvokeAsync(StateHasChanged); }
+    private Task RefreshForPillAsync() => InvokeAsync(async () => { await LoadAsync(); StateHasChanged(); });
     /// <summary>
     /// Unregisters from the freshness tracker so a disposed pane is no longer refreshed.
     /// </summary>
