@@ -72,8 +72,7 @@ public class FormsListPane : ComponentBase, IDisposable
     private async Task RefreshForPillAsync()
     {
         // InvokeAsync is used because the pill's reload may not arrive on the renderer's context.
-        await LoadAsync();
-        await InvokeAsync(StateHasChanged);
+        await InvokeAsync(async () => { await LoadAsync(); StateHasChanged(); });
     }
 
     public void Dispose()
