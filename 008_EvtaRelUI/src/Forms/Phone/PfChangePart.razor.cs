@@ -29,12 +29,15 @@ public class PfChangePart : ComponentBase, IDisposable
 
     /// <summary>
     /// Runs when the tracker asks for fresh data. It may come from outside the render context, so
-    /// the redraw is marshalled with InvokeAsync.
+    /// the load and the redraw are marshalled with InvokeAsync.
     /// </summary>
     private async Task RefreshForPillAsync()
     {
-        await LoadAsync();
-        await InvokeAsync(StateHasChanged);
+        await InvokeAsync(async () =>
+        {
+            await LoadAsync();
+            StateHasChanged();
+        });
     }
 
     /// <summary>The record the choices are written into.</summary>
@@ -225,6 +228,9 @@ public class PfChangePart : ComponentBase, IDisposable
         // contents is not reloaded here; RefreshForPillAsync covers that.
         if (ReferenceEquals(_loadedFor, Record)) return;
 
+        // Another form starts all ticked; the same form sent again, as after a bank check, keeps
+        // what was unticked.
+        if (_loadedFor?.Row.Id != Record.Row.Id) _untick.Clear();
         _loadedFor = Record;
         await LoadAsync();
     }
@@ -243,7 +249,7 @@ public class PfChangePart : ComponentBase, IDisposable
             // the pill stale.
             if (_review != null) _freshnessSource?.Loaded();
         }
-        catch (Exception ex) { _failure = ex.Message; }
+        catch (Exception ex) { _review = null; _failure = ex.Message; }
 
         // Reports the keys even after a failure, so the parent never keeps keys from an earlier
         // record. With no review, what Keys returns is up to PfChangeRules.
