@@ -619,8 +619,11 @@ public class PfField : ComponentBase
         if (ClientId is not int id) return;
         // A failed call leaves an empty list rather than null. The select then offers only
         // "Somewhere else" instead of staying on the loading note forever.
-        try { _places = await Api.GetMeetingPlacesAsync(id); }
-        catch (Exception) { _places = new(); }
+        List<MeetingPlaceDto>? loaded;
+        try { loaded = await Api.GetMeetingPlacesAsync(id); }
+        catch (Exception) { loaded = new(); }
+        // Only the places of the client still chosen are kept.
+        if (_placesFor == id) _places = loaded;
     }
 
     private List<MeetingPlaceDto>? _places;
