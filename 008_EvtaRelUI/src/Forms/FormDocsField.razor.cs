@@ -74,9 +74,9 @@ public partial class FormDocsField
     private Task RemoveAsync(Guid id)
     {
         var remaining = (Value?.Documents ?? new List<Guid>()).Where(d => d != id).ToList();
-        // Removing the last file sets the value to null instead of an empty list; when Value is
-        // null the list is empty and null is sent.
-        return Changed.InvokeAsync(remaining.Count == 0 ? null : Value! with { Documents = remaining });
+        // Removing the last file keeps what else was written, and sends null only where nothing
+        // is left.
+        return Changed.InvokeAsync(Phone.PfValues.OrNull((Value ?? new FormValue()) with { Documents = remaining }));
     }
 
     private async Task OpenAsync(FormDocumentDto doc)

@@ -45,8 +45,8 @@ public static class PfValues
     public static FormValue? Date(FormValue? current, string? iso, string? time = null) =>
         DateTime.TryParse(iso, CultureInfo.InvariantCulture, DateTimeStyles.None, out var d)
             ? new FormValue { Date = d.Date, Time = time ?? current?.Time }
-            : time is { Length: > 0 }
-                ? new FormValue { Time = time }
+            : (time ?? current?.Time) is { Length: > 0 } kept
+                ? new FormValue { Time = kept }
                 : null;
 
     // The time takes its day with it, whichever comes first.
@@ -116,7 +116,7 @@ public static class PfValues
         var left = (v?.Documents ?? []).Where(d => d != id).ToList();
 
         // Keeps the rest of the answer through a copy with only the documents changed.
-        return left.Count == 0 ? null : (v ?? new FormValue()) with { Documents = left };
+        return OrNull((v ?? new FormValue()) with { Documents = left });
     }
 
     // A grid always answers with every row, blank ones included, so that a blank first row does
