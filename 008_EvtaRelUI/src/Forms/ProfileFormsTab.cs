@@ -49,6 +49,8 @@ public class ProfileFormsTab : ComponentBase, IDisposable
     /// reloads the tab and re-setting the same parameters does not.
     /// </summary>
     private (int Id, bool Staff) _loadedFor;
+    /// <summary>Counts loads, so only the latest one started may write the register.</summary>
+    private int _loadSeq;
 
     private readonly IReadOnlyList<GridColumn<FormListRowDto>> _clientColumns =
     [
@@ -216,15 +218,18 @@ public class ProfileFormsTab : ComponentBase, IDisposable
     /// by and about them.</summary>
     private async Task LoadAsync()
     {
+        var seq = ++_loadSeq;
         _loading = new GridLoading(IsStaff
             ? $"Loading {PersonFirst}'s forms"
             : "Loading the client's forms", null);
         _failure = null;
         try
         {
-            _rows = IsStaff
+            List<FormListRowDto> rows = IsStaff
                 ? await Api.GetStaffFormsAsync(PersonId)
                 : await Api.GetClientFormsAsync(PersonId);
+            if (seq != _loadSeq) return;
+            _rows = rows;
             // The freshness source is told only after a successful fetch, so a failed load never
             // counts as having caught up.
             _freshnessSource?.Loaded();
@@ -232,6 +237,7 @@ public class ProfileFormsTab : ComponentBase, IDisposable
         }
         catch (Exception ex)
         {
+            if (seq != _loadSeq) return;
             // On failure the rows are cleared, so stale rows are never shown under the error. It
             // is still reported, so the footer rail shows nothing loaded.
             _rows = [];
@@ -240,7 +246,7 @@ public class ProfileFormsTab : ComponentBase, IDisposable
             _failure = ex is ApiException ae ? ae.Message : "The server did not answer. Check the connection and try again.";
             ReportShown();
         }
-        finally { _loading = null; }
+        finally { if (seq == _loadSeq) _loading = null; }
     }
 
     private static GridColumn<FormListRowDto> FormColumn() => new()
