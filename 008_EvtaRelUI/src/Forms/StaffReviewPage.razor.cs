@@ -147,12 +147,14 @@ public partial class StaffReviewPage : ComponentBase, IAsyncDisposable
             _person = await Api.GetStaffReviewPersonAsync(UserId);
             _freshnessSource?.Loaded();
 
-            // When both checks pass, _failure is not cleared. An error from an earlier load stays
-            // set after a later load succeeds.
+            // When both checks pass, _failure is cleared, so an error from an earlier load does not
+            // stay set after a later load succeeds.
             if (_person is null)
                 _failure = "These reviews are not ones you can read.";
             else if (Selected is null)
                 _failure = "That review is not on this person's schedule.";
+            else
+                _failure = null;
 
             // The order matters. The self assessment and the flow read Selected, which needs
             // _person. Evidence is forced, so data for a review that is still selected is fetched
