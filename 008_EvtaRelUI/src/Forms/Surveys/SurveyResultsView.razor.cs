@@ -80,12 +80,12 @@ public partial class SurveyResultsView
     public void Dispose() => _freshnessSource?.Dispose();
 
     /// <summary>
-    /// The pill calls from outside the component's own event flow, so the redraw goes through
-    /// InvokeAsync.
+    /// The pill calls from outside the component's own event flow, so the load and the redraw go
+    /// through InvokeAsync.
     /// </summary>
     private async Task RefreshForPillAsync()
     {
-        await LoadAsync();
+        await InvokeAsync(LoadAsync);
         await InvokeAsync(StateHasChanged);
     }
     private async Task LoadAsync()
