@@ -36,11 +36,29 @@ public class AgencyLoginSection : ComponentBase, IDisposable
     private bool _busy;
     private bool _confirmOff;
     private string? _problem;
+    private string? _loadProblem;
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         var login = _login;
-        if (login is null) return;
+        if (login is null)
+        {
+            var loadProblem = _loadProblem;
+            if (loadProblem is not null)
+            {
+                builder.OpenComponent<DsStateInlineError>(118);
+                builder.AddComponentParameter(119, "Title", "The agency login could not be loaded");
+                builder.AddComponentParameter(120, "Message", loadProblem);
+                builder.CloseComponent();
+                builder.OpenElement(121, "button");
+                builder.AddAttribute(122, "type", "button");
+                builder.AddAttribute(123, "class", "fp-slink");
+                builder.AddAttribute(124, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, LoadAsync));
+                builder.AddContent(125, "Try again ›");
+                builder.CloseElement();
+            }
+            return;
+        }
 
         // The login itself.
         builder.OpenElement(0, "div");
@@ -309,11 +327,13 @@ public class AgencyLoginSection : ComponentBase, IDisposable
         try
         {
             _login = await Api.GetAgencyLoginAsync(AgencyId);
+            _loadProblem = null;
             _freshnessSource?.Loaded();
         }
-        catch
+        catch (Exception ex)
         {
             _login = null;
+            _loadProblem = ex.ToUserMessage();
         }
 
         // Rebuilt from the server's ticks on every load, so any unsaved ticking is dropped
