@@ -373,15 +373,20 @@ public partial class ClaimPaymentBlock : ComponentBase, IDisposable
     private async Task Run(Func<Task> write, Outcome outcome)
     {
         _busy = true; _error = null;
+        var forPanel = _for;
         try
         {
             await write();
-            // The block keeps what was decided until the queue reads again.
-            _outcome = outcome;
-            _confirming = false;
+            // The block keeps what was decided until the queue reads again, and only while the
+            // same claim is still selected.
+            if (ReferenceEquals(forPanel, _for))
+            {
+                _outcome = outcome;
+                _confirming = false;
+            }
             await OnDecided.InvokeAsync();
         }
-        catch (Exception ex) { _error = ex.ToUserMessage(); }
+        catch (Exception ex) { if (ReferenceEquals(forPanel, _for)) _error = ex.ToUserMessage(); }
         finally { _busy = false; }
     }
 
