@@ -23,6 +23,7 @@ public partial class ClaimRosterBlock : ComponentBase, IDisposable
     [Parameter, EditorRequired] public ClaimPanel Panel { get; set; } = null!;
 
     int? _loadedFor;
+    int _loadSeq;
     AgencyRosterCheckDto? _check;
     AgencyRosterCheckState? _state;
     bool _dirty;
@@ -62,27 +63,32 @@ public partial class ClaimRosterBlock : ComponentBase, IDisposable
     private async Task LoadAsync()
     {
         // A claim whose read has not been saved has no row yet. That is not a failure.
+        var seq = ++_loadSeq;
+        var source = Panel.Source;
         _check = null;
         _state = null;
         _dirty = false;
 
         try
         {
-            _check = await Api.GetAgencyRosterCheckAsync(Panel.Source.Id);
+            var check = await Api.GetAgencyRosterCheckAsync(source.Id);
+            if (seq != _loadSeq) return;
+            _check = check;
             if (_check is null) return;
 
             var roster = await Api.GetAgencyRosterAsync(_check.AgencyId, _check.ClientId,
-                Panel.Source.ClaimStartDate, Panel.Source.ClaimEndDate, Panel.Source.Id);
+                source.ClaimStartDate, source.ClaimEndDate, source.Id);
+            if (seq != _loadSeq) return;
             if (roster is not null)
                 _state = new AgencyRosterCheckState(roster, AgencyRosterCheckState.ReadingOf(_check),
-                    Panel.Source.ClaimStartDate, Panel.Source.ClaimEndDate, Raldalio.Core.Time.NzClock.Now,
+                    source.ClaimStartDate, source.ClaimEndDate, Raldalio.Core.Time.NzClock.Now,
                     _check.Reference, _check.Lines, _check.Note, _check.ManualAnswer);
         }
         catch (Exception)
         {
             // A failed roster read leaves only the summary and note. The block stays visible if
             // the check itself loaded.
-            _state = null;
+            if (seq == _loadSeq) _state = null;
         }
     }
 
