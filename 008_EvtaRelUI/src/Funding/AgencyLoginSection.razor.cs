@@ -324,14 +324,19 @@ public class AgencyLoginSection : ComponentBase, IDisposable
 
     private async Task LoadAsync()
     {
+        // A reply for an agency this section has since left is dropped.
+        var agency = AgencyId;
         try
         {
-            _login = await Api.GetAgencyLoginAsync(AgencyId);
+            var login = await Api.GetAgencyLoginAsync(agency);
+            if (agency != AgencyId) return;
+            _login = login;
             _loadProblem = null;
             _freshnessSource?.Loaded();
         }
         catch (Exception ex)
         {
+            if (agency != AgencyId) return;
             _login = null;
             _loadProblem = ex.ToUserMessage();
         }

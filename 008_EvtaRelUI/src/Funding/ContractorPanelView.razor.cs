@@ -113,23 +113,25 @@ public class ContractorPanelView : ComponentBase
         // A fresh loading line is needed because the finally below sets it to null after every
         // load.
         _claimsLoading = new GridLoading("Loading the claims");
+        var loadingFor = Panel.Id;
         try
         {
             // If this throws, _claims stays null and the reading renders as an empty list with the
             // failure foot.
-            _claims = await Api.GetFundingContractorClaimsAsync(Panel.Id);
+            var claims = await Api.GetFundingContractorClaimsAsync(loadingFor);
+            if (loadingFor == _loadedForId) _claims = claims;
         }
         catch (Exception ex)
         {
             // Only the message is kept. The failure foot in RenderClaims takes precedence over
             // both grids.
-            _claimsFailure = ex.ToUserMessage();
+            if (loadingFor == _loadedForId) _claimsFailure = ex.ToUserMessage();
         }
         finally
         {
             // The loading line is cleared on success and on failure alike, so the grid never stays
             // in its loading state and the foot under the payment advice can appear.
-            _claimsLoading = null;
+            if (loadingFor == _loadedForId) _claimsLoading = null;
         }
     }
 
