@@ -316,6 +316,7 @@ public partial class FundingAdjustPanel : ComponentBase, IDisposable
         _counterparties = new();
         _scope = new();
         _otherQuery = string.Empty;
+        _claim = null;
         _refusal = null;
         _counterpartyFailure = null;
         // Each generation is bumped so that a counterparty, accrual or deposit read still in
