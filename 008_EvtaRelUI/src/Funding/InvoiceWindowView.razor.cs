@@ -60,6 +60,10 @@ public class InvoiceWindowView : ComponentBase, IAsyncDisposable
     /// list stays usable.
     /// </summary>
     private string? _previewFailure;
+    /// <summary>
+    /// Counts calls to ShowAsync, so a download that finishes after a later choice is dropped.
+    /// </summary>
+    private int _showVersion;
 
     #region Injected services
 
@@ -327,6 +331,7 @@ public class InvoiceWindowView : ComponentBase, IAsyncDisposable
         }
 
         _current = file;
+        var version = ++_showVersion;
         _bytes = null;
         _previewFailure = null;
         // The previous blob URL is revoked before the new download, so only one URL is ever alive.
@@ -336,6 +341,11 @@ public class InvoiceWindowView : ComponentBase, IAsyncDisposable
         try
         {
             var (bytes, name, contentType) = await Api.DownloadDocumentAsync(file.Id);
+            if (version != _showVersion)
+            {
+                return;
+            }
+
             _bytes = bytes;
             _contentType = contentType;
             // InlineLimit is 12 MiB, which is 12,582,912 bytes. A file larger than that, or one
@@ -345,12 +355,22 @@ public class InvoiceWindowView : ComponentBase, IAsyncDisposable
                 _module ??= await Js.InvokeAsync<IJSObjectReference>("import", DocumentModule);
                 // A PDF is always passed on as application/pdf, so the iframe renders it even when
                 // the server reported another type.
-                _url = await _module.InvokeAsync<string>("toObjectUrl", bytes, IsPdf ? "application/pdf" : contentType);
+                var url = await _module.InvokeAsync<string>("toObjectUrl", bytes, IsPdf ? "application/pdf" : contentType);
+                if (version != _showVersion)
+                {
+                    await _module.InvokeVoidAsync("revoke", url);
+                    return;
+                }
+
+                _url = url;
             }
         }
         catch (Exception ex)
         {
-            _previewFailure = ex.ToUserMessage();
+            if (version == _showVersion)
+            {
+                _previewFailure = ex.ToUserMessage();
+            }
         }
     }
 
