@@ -733,6 +733,8 @@ public class PaymentPanelView : ComponentBase, IDisposable
             _openDocument = null;
             _documents = new List<DocumentListDto>();
             _documentsFailure = null;
+            // A read still out for the record before is dropped when it returns, so its loading line goes now.
+            _documentsLoading = false;
             _verifyFailure = null;
         }
 
@@ -798,13 +800,18 @@ public class PaymentPanelView : ComponentBase, IDisposable
     private async Task LoadDocumentsAsync()
     {
         // While this is set, the section shows the loading line instead of rows, so a half-read
-        // list is never drawn.
+        // list is never drawn. A result that arrives after another record opened is dropped.
+        var loadingFor = _for;
         _documentsLoading = true;
         // On failure the previous list stays. For a newly opened record that list is the empty one
         // set when it opened.
-        try { _documents = await Api.GetDocumentsForEntityAsync("PaymentInformation", Panel!.Id.ToString()); }
-        catch (System.Exception ex) { _documentsFailure = ex.ToUserMessage(); }
-        finally { _documentsLoading = false; }
+        try
+        {
+            var documents = await Api.GetDocumentsForEntityAsync("PaymentInformation", Panel!.Id.ToString());
+            if (ReferenceEquals(_for, loadingFor)) _documents = documents;
+        }
+        catch (System.Exception ex) { if (ReferenceEquals(_for, loadingFor)) _documentsFailure = ex.ToUserMessage(); }
+        finally { if (ReferenceEquals(_for, loadingFor)) _documentsLoading = false; }
     }
 
     /// <summary>
