@@ -524,7 +524,7 @@ public class PaymentReviewBlock : ComponentBase
             // Parses the date field's text; when it does not parse, EffectiveFrom keeps its
             // previous value rather than being cleared. Unlike the other handlers, this one does
             // not raise Changed, so the page only sees the new date on its next render.
-            builder.AddComponentParameter(268, "ValueChanged", EventCallback.Factory.Create<ChangeEventArgs>(this, (ChangeEventArgs e) => { if (DateTime.TryParse(e.Value?.ToString(), out var d)) State.EffectiveFrom = d; }));
+            builder.AddComponentParameter(268, "ValueChanged", EventCallback.Factory.Create<string>(this, (string v) => { if (DateTime.TryParse(v, out var d)) State.EffectiveFrom = d; }));
             builder.CloseComponent();
             builder.CloseElement();
             builder.CloseElement();

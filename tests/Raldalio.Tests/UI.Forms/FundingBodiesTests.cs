@@ -1,0 +1,24 @@
+using Bunit;
+using EvtaRel.UI.Components;
+using EvtaRel.UI.Funding;
+using Raldalio.Application.DTOs.Funding;
+using Raldalio.Core.Enums;
+
+namespace Raldalio.Tests.UI.Forms;
+
+// Funding's record and workflow bodies (issue 87): each draws on plain input and takes what is typed.
+public class FundingBodiesTests
+{
+    [Fact]
+    public void Finance_sets_the_date_the_GST_answer_takes_effect_from()
+    {
+        using var ctx = new BunitContext();
+        ctx.JSInterop.Mode = JSRuntimeMode.Loose;
+        var panel = new PaymentPanel(new FundingPaymentRowDto { Id = 4, ClientName = "Ana Lee", PayeeName = "Harbour Care", ReviewStatus = PaymentReviewStatus.AwaitingFinance });
+        var state = new PaymentReviewState(panel, null!, reviewsHere: false, canFinance: true);
+        var cut = ctx.Render<PaymentReviewBlock>(p => p.Add(x => x.Panel, panel).Add(x => x.State, state));
+        var date = cut.FindComponent<DsDateField<string>>();
+        cut.InvokeAsync(() => date.Instance.ValueChanged.InvokeAsync("2026-03-02"));
+        Assert.Equal(new DateTime(2026, 3, 2), state.EffectiveFrom);
+    }
+}
