@@ -221,7 +221,8 @@ public class RecordDocumentsSection : ComponentBase
         // The key is recorded before the await, so a repeat parameter set for the same record
         // during the fetch does not start a second one. The resets drop the previous record's
         // list, error and open file.
-        _loadedFor = (EntityType, EntityId);
+        (string Type, int Id) key = (EntityType, EntityId);
+        _loadedFor = key;
         _documents = null;
         _failure = null;
         _open = null;
@@ -229,8 +230,13 @@ public class RecordDocumentsSection : ComponentBase
         // instead.
         if (EntityId <= 0) return;
         // Any failure becomes a user message on screen rather than an unhandled exception.
-        try { _documents = await Api.GetDocumentsForEntityAsync(EntityType, EntityId.ToString()); }
-        catch (Exception ex) { _failure = ex.ToUserMessage(); }
+        // A fetch that finishes after the record has changed is dropped.
+        try
+        {
+            var documents = await Api.GetDocumentsForEntityAsync(EntityType, EntityId.ToString());
+            if (_loadedFor == key) _documents = documents;
+        }
+        catch (Exception ex) { if (_loadedFor == key) _failure = ex.ToUserMessage(); }
     }
 
     private PaymentDocumentScreen.Document Row(DocumentListDto file)
