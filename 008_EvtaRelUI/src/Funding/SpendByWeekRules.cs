@@ -31,8 +31,8 @@ public sealed record SpendTerm(
     /// <summary>What is booked but not yet claimed, across all the term's weeks.</summary>
     public decimal ProjectedToDate => Weeks.Sum(w => w.Projected);
 
-    /// <summary>Spent, and booked but not yet claimed, against the allowance to date.</summary>
-    public decimal DifferenceWithProjected => SpentToDate + ProjectedToDate - AllowedToDate;
+    /// <summary>Spent, and booked but not yet claimed in the weeks gone, against the allowance to date.</summary>
+    public decimal DifferenceWithProjected => SpentToDate + Weeks.Where(w => w.Index < WeeksGone).Sum(w => w.Projected) - AllowedToDate;
 }
 
 public static class SpendByWeekRules
