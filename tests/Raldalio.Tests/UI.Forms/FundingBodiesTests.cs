@@ -1,6 +1,8 @@
 using Bunit;
 using EvtaRel.UI.Components;
 using EvtaRel.UI.Funding;
+using EvtaRel.UI.Funding.Workflows;
+using Microsoft.AspNetCore.Components.Forms;
 using Raldalio.Application.DTOs.Funding;
 using Raldalio.Core.Enums;
 
@@ -20,5 +22,16 @@ public class FundingBodiesTests
         var date = cut.FindComponent<DsDateField<string>>();
         cut.InvokeAsync(() => date.Instance.ValueChanged.InvokeAsync("2026-03-02"));
         Assert.Equal(new DateTime(2026, 3, 2), state.EffectiveFrom);
+    }
+
+    [Fact]
+    public void A_bank_proof_over_20_MB_is_refused_with_a_message()
+    {
+        using var ctx = new BunitContext();
+        var flow = new ProviderEditWorkflow(null!, new ProviderRecordDto { LegalName = "Harbour Care" }, ProviderScope.Bank);
+        var cut = ctx.Render<ProviderEditBody>(p => p.Add(x => x.Flow, flow));
+        cut.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(new byte[21 * 1024 * 1024], "statement.pdf"));
+        Assert.Contains("larger than 20 MB", cut.Markup);
+        Assert.Null(flow.ProofFileName);
     }
 }

@@ -22,6 +22,8 @@ public class ProviderEditBody : ComponentBase
     /// <summary>Largest proof file read from the browser: 20 MB.</summary>
     private const long MaxProofBytes = 20L * 1024 * 1024;
 
+    private string? proofError;
+
     [Parameter]
     [EditorRequired]
     public ProviderEditWorkflow Flow { get; set; } = default!;
@@ -88,7 +90,7 @@ public class ProviderEditBody : ComponentBase
             builder.OpenElement(27, "label");
             builder.AddAttribute(28, "class", "wf-hint");
             builder.AddAttribute(29, "style", "display:grid;gap:4px");
-            builder.AddContent(30, Flow.ProofFileName ?? "The bank's confirmation — a statement header or a letter naming the account.");
+            builder.AddContent(30, proofError ?? Flow.ProofFileName ?? "The bank's confirmation — a statement header or a letter naming the account.");
             builder.AddMarkupContent(31, " ");
             builder.OpenComponent<InputFile>(32);
             builder.AddComponentParameter(33, "OnChange", EventCallback.Factory.Create<InputFileChangeEventArgs>(this, OnProofPicked));
@@ -203,11 +205,19 @@ public class ProviderEditBody : ComponentBase
         var file = e.File;
         // OpenReadStream refuses a file larger than MaxProofBytes by throwing while it is read, so
         // nothing past 20 MB is ever attached to the flow.
-        using var stream = file.OpenReadStream(MaxProofBytes);
-        using var buffer = new MemoryStream();
-        await stream.CopyToAsync(buffer);
-        // The whole proof is handed over as one byte array, so AttachProof receives the complete
-        // file and never a partly read stream.
-        Flow.AttachProof(file.Name, buffer.ToArray());
+        try
+        {
+            using var stream = file.OpenReadStream(MaxProofBytes);
+            using var buffer = new MemoryStream();
+            await stream.CopyToAsync(buffer);
+            proofError = null;
+            // The whole proof is handed over as one byte array, so AttachProof receives the complete
+            // file and never a partly read stream.
+            Flow.AttachProof(file.Name, buffer.ToArray());
+        }
+        catch (IOException) when (file.Size > MaxProofBytes)
+        {
+            proofError = "That file is larger than 20 MB and was not attached. Choose a smaller file.";
+        }
     }
 }
