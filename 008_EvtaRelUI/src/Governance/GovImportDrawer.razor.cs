@@ -359,9 +359,8 @@ public class GovImportDrawer : ComponentBase, IDisposable
 
     private async Task AddAsync(InputFileChangeEventArgs e)
     {
-        // A policy that already exists takes a single file. Otherwise up to 200 files are taken,
-        // and more than that makes GetMultipleFiles throw.
-        var files = For is not null ? new[] { e.File } : e.GetMultipleFiles(maximumFileCount: 200);
+        // A policy that already exists takes a single file. Otherwise every file given is taken.
+        var files = For is not null ? new[] { e.File } : e.GetMultipleFiles(maximumFileCount: e.FileCount);
         foreach (var file in files)
         {
             var row = new Row { FileName = file.Name, ContentType = file.ContentType, Match = For, ForcedMatch = For is not null };

@@ -146,6 +146,18 @@ public class DrawnPanesTests
     }
 
     [Fact]
+    public void More_than_200_policy_files_dropped_at_once_are_all_taken()
+    {
+        using var ctx = With(_ => null);
+        var cut = ctx.Render<GovImportDrawer>(p => p
+            .Add(x => x.Index, new GovIndex(new GovCentreDto { Today = new DateTime(2026, 3, 2) }))
+            .Add(x => x.Open, true));
+        cut.FindComponent<Microsoft.AspNetCore.Components.Forms.InputFile>().UploadFiles(
+            Enumerable.Range(1, 201).Select(i => InputFileContent.CreateFromText("Purpose", $"policy-{i}.pdf")).ToArray());
+        cut.WaitForAssertion(() => Assert.Contains("policy-201.pdf", cut.Markup), TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
     public void A_new_letter_is_written_and_saved()
     {
         using var ctx = With(name => name == "SaveCommsLetterAsync" ? Task.FromResult(new CommsWriteResultDto { Id = 3 }) : null);
