@@ -1479,37 +1479,27 @@ public class SendFeedbackForm : ComponentBase, IAsyncDisposable
         // Sent in the background, the dialog goes straight to Closed without the finish. The job
         // is taken off the field first, so nothing else can report into it once the report is
         // sent.
+        var job = _job;
+        _job = null;
         if (_background)
         {
-            var job = _job;
-            _job = null;
-
-            // The link to the report in Help.
-            var route = $"/settings?tab=feedback&report={id}";
             _phase = Phase.Closed;
             _background = false;
             _sent = null;
-            StateHasChanged();
-
-            if (job is not null)
-            {
-                await job.CompletedAsync($"Report sent · #{id}",
-                    "Thank you. It is under Your reports in Help.",
-                    "Open it", () => Nav.NavigateTo(route));
-            }
-            return;
         }
-
-        var shown = _job;
-        _job = null;
-        _phase = Phase.Sent;
+        else
+        {
+            _phase = Phase.Sent;
+        }
         StateHasChanged();
 
-        if (shown is not null)
+        // The link to the report in Help.
+        var route = $"/settings?tab=feedback&report={id}";
+        if (job is not null)
         {
-            await shown.CompletedAsync($"Report sent · #{id}",
+            await job.CompletedAsync($"Report sent · #{id}",
                 "Thank you. It is under Your reports in Help.",
-                "Open it", () => Nav.NavigateTo($"/settings?tab=feedback&report={id}"));
+                "Open it", () => Nav.NavigateTo(route));
         }
     }
 

@@ -63,8 +63,7 @@ public class DsSectionRail : ComponentBase
 
         string? lastGroup = null;
         // The tab stop falls back to the first section when Value matches no key.
-        string? stopKey = Sections.Count > 0 ? Sections[0].Key : null;
-        foreach (var s in Sections) if (s.Key == Value) { stopKey = s.Key; break; }
+        string? stopKey = Sections.Any(s => s.Key == Value) ? Value : Sections.FirstOrDefault()?.Key;
         foreach (var section in Sections)
         {
             // A group heading opens each new run of sections sharing a group.

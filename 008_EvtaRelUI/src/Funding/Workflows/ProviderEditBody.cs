@@ -22,7 +22,7 @@ public class ProviderEditBody : ComponentBase
     /// <summary>Largest proof file read from the browser: 20 MB.</summary>
     private const long MaxProofBytes = 20L * 1024 * 1024;
 
-    private string? proofError;
+    private string? _proofError;
 
     [Parameter]
     [EditorRequired]
@@ -90,7 +90,7 @@ public class ProviderEditBody : ComponentBase
             builder.OpenElement(27, "label");
             builder.AddAttribute(28, "class", "wf-hint");
             builder.AddAttribute(29, "style", "display:grid;gap:4px");
-            builder.AddContent(30, proofError ?? Flow.ProofFileName ?? "The bank's confirmation — a statement header or a letter naming the account.");
+            builder.AddContent(30, _proofError ?? Flow.ProofFileName ?? "The bank's confirmation — a statement header or a letter naming the account.");
             builder.AddMarkupContent(31, " ");
             builder.OpenComponent<InputFile>(32);
             builder.AddComponentParameter(33, "OnChange", EventCallback.Factory.Create<InputFileChangeEventArgs>(this, OnProofPicked));
@@ -204,20 +204,18 @@ public class ProviderEditBody : ComponentBase
     {
         var file = e.File;
         // OpenReadStream refuses a file larger than MaxProofBytes by throwing while it is read, so
-        // nothing past 20 MB is ever attached to the flow.
-        try
+        // nothing past 20 MB is ever attached to the flow. Such a file is not read but told of.
+        if (file.Size > MaxProofBytes)
         {
-            using var stream = file.OpenReadStream(MaxProofBytes);
-            using var buffer = new MemoryStream();
-            await stream.CopyToAsync(buffer);
-            proofError = null;
-            // The whole proof is handed over as one byte array, so AttachProof receives the complete
-            // file and never a partly read stream.
-            Flow.AttachProof(file.Name, buffer.ToArray());
+            _proofError = "That file is larger than 20 MB and was not attached. Choose a smaller file.";
+            return;
         }
-        catch (IOException) when (file.Size > MaxProofBytes)
-        {
-            proofError = "That file is larger than 20 MB and was not attached. Choose a smaller file.";
-        }
+        _proofError = null;
+        using var stream = file.OpenReadStream(MaxProofBytes);
+        using var buffer = new MemoryStream();
+        await stream.CopyToAsync(buffer);
+        // The whole proof is handed over as one byte array, so AttachProof receives the complete
+        // file and never a partly read stream.
+        Flow.AttachProof(file.Name, buffer.ToArray());
     }
 }
