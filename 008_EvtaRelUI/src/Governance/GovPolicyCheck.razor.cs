@@ -180,6 +180,7 @@ public partial class GovPolicyCheck : ComponentBase, IDisposable
     public void Dispose()
     {
         _idle?.Dispose();
+        _idle = null;
         _tracked?.Dispose();
         // Unsaved work is sent once more as the component goes away. The call is not awaited,
         // because Dispose cannot wait.
@@ -436,6 +437,8 @@ public partial class GovPolicyCheck : ComponentBase, IDisposable
     {
         // Stops the idle timer so it cannot start a second save while this one is in flight.
         _idle?.Change(System.Threading.Timeout.InfiniteTimeSpan, System.Threading.Timeout.InfiniteTimeSpan);
+        // Cleared before the call, so an edit made while it is awaited marks the check dirty again.
+        _dirty = false;
         try
         {
             // Empty blocks are never saved.
@@ -452,18 +455,17 @@ public partial class GovPolicyCheck : ComponentBase, IDisposable
                 HistoryNewestIsThis = _newestIsThis,
                 ChangedLines = Draft.History is null ? null : [.. _changed],
             });
-            if (!saved.Ok) { _problem = saved.Problem; return false; }
+            if (!saved.Ok) { _problem = saved.Problem; _dirty = true; return false; }
 
             // Keeps the previous save time when the reply carries none.
             _savedAt = saved.SavedAt ?? _savedAt;
-            _dirty = false;
             _problem = null;
             // Shown in New Zealand time, formatted with GovIndex.Nz.
             _saveLine = $"Saved {NzClock.FromUtc(_savedAt).ToString("h:mm tt", GovIndex.Nz)}. " +
                         "Nothing is the policy until it is saved as a version.";
             return true;
         }
-        catch (Exception ex) { _problem = $"The check was not saved: {ex.ToUserMessage()}"; return false; }
+        catch (Exception ex) { _problem = $"The check was not saved: {ex.ToUserMessage()}"; _dirty = true; return false; }
     }
 
     /// <summary>Saves and closes, so the check can be finished later.</summary>
