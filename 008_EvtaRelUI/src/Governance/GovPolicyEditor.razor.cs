@@ -214,6 +214,10 @@ public partial class GovPolicyEditor : ComponentBase, IAsyncDisposable
             _start = Start is StartPaste or StartClaude ? Start : StartWrite;
             _brought = null;
             _pasteBox = "";
+            _accepted.Clear();
+            _suggestions = [];
+            _answered.Clear();
+            _lastApplied = null;
         }
         else if (_view is not StepWrite && _startedEmpty)
         {
@@ -1191,6 +1195,8 @@ public partial class GovPolicyEditor : ComponentBase, IAsyncDisposable
         // The pending idle save is stopped first, so it cannot send the same text a second time
         // while this save is in flight.
         _idle?.Change(Timeout.InfiniteTimeSpan, Timeout.InfiniteTimeSpan);
+        // Cleared before the call, so an edit made while it is awaited marks the draft dirty again.
+        _dirty = false;
         try
         {
             var saved = await Api.SaveGovPolicyDraftAsync(new SaveGovPolicyDraftRequest
@@ -1206,12 +1212,12 @@ public partial class GovPolicyEditor : ComponentBase, IAsyncDisposable
             if (!saved.Ok)
             {
                 _problem = saved.Problem;
+                _dirty = true;
                 return false;
             }
             // The server's SavedAt is kept and sent with the next save or approval, so a draft
             // saved elsewhere in between can be refused rather than overwritten.
             _savedAt = saved.SavedAt ?? _savedAt;
-            _dirty = false;
             _problem = null;
             _saveLine = "Saved " + NzClock.FromUtc(_savedAt).ToString("h:mm tt", GovIndex.Nz) + ". This draft is not live: only positions with Governance access read it until it is approved.";
             return true;
@@ -1219,6 +1225,7 @@ public partial class GovPolicyEditor : ComponentBase, IAsyncDisposable
         catch (Exception ex)
         {
             _problem = "The draft was not saved: " + ex.ToUserMessage();
+            _dirty = true;
             return false;
         }
     }

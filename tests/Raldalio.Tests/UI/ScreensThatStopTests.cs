@@ -3,15 +3,19 @@ using Bunit;
 using EvtaRel.UI.Admin;
 using EvtaRel.UI.Components;
 using EvtaRel.UI.Forms;
+using EvtaRel.UI.Governance;
 using EvtaRel.UI.Manager;
 using EvtaRel.UI.Profile;
 using EvtaRel.UI.Profile.Edit;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Raldalio.Application.DTOs.AppointmentCentre;
+using Raldalio.Application.DTOs.Governance;
 using Raldalio.Application.DTOs.Users;
 using Raldalio.Client;
+using Raldalio.Client.Governance;
 using Raldalio.Core;
+using Raldalio.Core.Governance;
 using Raldalio.Core.Enums;
 using Raldalio.Core.Forms;
 using WebHead;
@@ -167,5 +171,28 @@ public class ScreensThatStopTests
         };
         var mileage = ctx.Render<EvtaRel.UI.Appointments.Detail.VisitMileage>(p => p.Add(m => m.Detail, detail));
         Assert.DoesNotContain("_reason", mileage.Markup);
+    }
+
+    // What is typed into a policy draft while its save is out is saved after it, not taken as saved.
+    [Fact]
+    public async Task Typing_during_a_policy_draft_save_is_saved_after_it()
+    {
+        var first = new TaskCompletionSource<GovPolicyDraftSavedDto?>();
+        var saves = 0;
+        using var ctx = Ui(name => name != "SaveGovPolicyDraftAsync" ? null
+            : ++saves == 1 ? first.Task : Task.FromResult<GovPolicyDraftSavedDto?>(new GovPolicyDraftSavedDto()));
+        var editor = ctx.Render<GovPolicyEditor>(p => p
+            .Add(e => e.Index, new GovIndex(new GovCentreDto { Today = new DateTime(2026, 3, 2) }))
+            .Add(e => e.Document, new GovDocumentDto { Id = 7, Title = "Privacy" })
+            .Add(e => e.Draft, new GovPolicyDraftDto { DocumentId = 7, Blocks = [new PolicyBlock("a", PolicyBlockKind.Heading, "Purpose")] }));
+
+        editor.Find(".gvp-et").Input("Purpose of it");
+        var saving = editor.InvokeAsync(() => editor.Instance.SaveNowAsync());
+        editor.Find(".gvp-et").Input("Purpose of it all");
+        first.SetResult(new GovPolicyDraftSavedDto());
+        await saving;
+        await editor.InvokeAsync(() => editor.Instance.SaveNowAsync());
+
+        Assert.Equal(2, saves);
     }
 }
