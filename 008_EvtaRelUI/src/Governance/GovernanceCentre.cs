@@ -569,10 +569,10 @@ public partial class GovernanceCentre : ComponentBase, IDisposable
     }
 
     /// <summary>
-    /// Closing a meeting always lands on the "mtg" view. This is not stored in the per-tab memory,
+    /// Closing a meeting on the Meetings tab lands on the "mtg" view. This is not stored in the per-tab memory,
     /// so a later visit to the tab restores whatever SetView last recorded.
     /// </summary>
-    private void CloseMeeting() { _meetingId = null; _newMeeting = false; _view = "mtg"; }
+    private void CloseMeeting() { _meetingId = null; _newMeeting = false; if (_tab == "meetings") _view = "mtg"; }
 
     /// <summary>Reads the saved meeting back and shows it.</summary>
     private async Task MeetingSavedAsync(int id)
@@ -610,7 +610,11 @@ public partial class GovernanceCentre : ComponentBase, IDisposable
         _newPolicy = false;
         _policyId = id;
         // A policy opened from another tab is shown on the Documents tab.
-        if (_tab != "documents") _tab = "documents";
+        if (_tab != "documents")
+        {
+            _tab = "documents";
+            _view = _views.TryGetValue(_tab, out var v) ? v : GovernanceCentreRules.DefaultView(_tab);
+        }
     }
 
     private void ClosePolicy() => _policyId = null;
