@@ -730,18 +730,22 @@ public sealed partial class HelpState
             _mineFor = person;
             Mine = null;
             MineProblem = null;
+            _loading = null;
         }
 
-        // While a load is running, every caller gets that same task, so the reports are fetched
-        // only once at a time.
+        // While a load is running for this person, every caller gets that same task, so the
+        // reports are fetched only once at a time.
         return _loading ??= LoadAsync(api);
     }
 
     private async Task LoadAsync(IRaldalioApiClient api)
     {
+        string? forWhom = _mineFor;
         try
         {
-            Mine = await api.GetMyFeedbackAsync();
+            var mine = await api.GetMyFeedbackAsync();
+            if (_mineFor != forWhom) return;
+            Mine = mine;
             MineProblem = null;
             MineNotReady = false;
         }
@@ -749,6 +753,7 @@ public sealed partial class HelpState
         {
             // The organisation is not there yet, so there is nothing to show; asked again
             // when the person comes back.
+            if (_mineFor != forWhom) return;
             Mine = null;
             // MineProblem is left alone here, so the not-found case shows no error text.
             MineNotReady = true;
@@ -757,13 +762,14 @@ public sealed partial class HelpState
         {
             // Mine keeps whatever it held before; only the message is set. A cancellation is not
             // caught here and goes to the caller.
+            if (_mineFor != forWhom) return;
             MineProblem = e.ToUserMessage();
         }
         finally
         {
-            // Cleared whatever the outcome, so the next call fetches again, including after a
-            // not-found or a failure.
-            _loading = null;
+            // Cleared whatever the outcome while still for this person, so the next call fetches
+            // again, including after a not-found or a failure.
+            if (_mineFor == forWhom) _loading = null;
             Changed?.Invoke();
         }
     }
