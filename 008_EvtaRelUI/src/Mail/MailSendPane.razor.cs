@@ -521,9 +521,9 @@ public partial class MailSendPane : ComponentBase, IAsyncDisposable
         {
             var back = await Api.TakeMailBackAsync(messageId);
 
-            // With no answer, or with another send now open, nothing is put back here. The reread
-            // shows whatever state the server holds.
-            if (back is null || id != SendId)
+            // With no answer, nothing is put back here. The reread shows whatever state the server
+            // holds.
+            if (back is null)
             {
                 await LoadAsync();
 
@@ -536,7 +536,7 @@ public partial class MailSendPane : ComponentBase, IAsyncDisposable
             var to = Drafts.PutBack(back);
 
             // Put back as something to write to all, so it opens here again for writing.
-            if (to == MailDrafts.Returned.WriteToAll)
+            if (to == MailDrafts.Returned.WriteToAll && id == SendId)
             {
                 _draft = Drafts.OnSend(id);
                 _caretToEnd = true;

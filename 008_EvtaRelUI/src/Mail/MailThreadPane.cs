@@ -1681,9 +1681,9 @@ public class MailThreadPane : ComponentBase, IAsyncDisposable
         try
         {
             var takenBack = await Api.TakeMailBackAsync(messageId);
-            // With nothing taken back, or with the pane on another thread, the reading is
-            // refreshed rather than putting anything into a draft.
-            if (takenBack is null || loaded != ThreadId)
+            // With nothing taken back, the reading is refreshed rather than putting anything into
+            // a draft.
+            if (takenBack is null)
             {
                 await LoadAsync(byReader: true);
                 // Read as the reader, so the new messages shown after this count as opened.
@@ -1714,18 +1714,20 @@ public class MailThreadPane : ComponentBase, IAsyncDisposable
                 return;
             }
 
-            // Put back ahead of what is in the writer now.
-            _draft.Text = string.IsNullOrWhiteSpace(_draft.Text)
+            // Put back ahead of what is in the writer now, or in that thread's draft when the pane
+            // has moved to another thread.
+            var draft = loaded == ThreadId ? _draft : Drafts.On(loaded);
+            draft.Text = string.IsNullOrWhiteSpace(draft.Text)
                 ? takenBack.Body
-                : takenBack.Body + "\n\n" + _draft.Text;
+                : takenBack.Body + "\n\n" + draft.Text;
             // Asking stays on if either the current draft or the taken back message asked.
-            _draft.Asks = _draft.Asks || takenBack.AsksReply;
-            _draft.PutBackLinks(takenBack.Links);
-            _draft.PutBackFiles(takenBack.Files);
-            foreach (var id in takenBack.AskedUserIds) _draft.Ask(id, true);
-            foreach (var id in takenBack.RepliesTo) _draft.ReplyTo(id, true);
+            draft.Asks = draft.Asks || takenBack.AsksReply;
+            draft.PutBackLinks(takenBack.Links);
+            draft.PutBackFiles(takenBack.Files);
+            foreach (var id in takenBack.AskedUserIds) draft.Ask(id, true);
+            foreach (var id in takenBack.RepliesTo) draft.ReplyTo(id, true);
 
-            _draft.ForgetKey();
+            draft.ForgetKey();
             _caretToEnd = true;
             // The read after a take back pulls the pending message off the screen before the other
             // copies are touched.
