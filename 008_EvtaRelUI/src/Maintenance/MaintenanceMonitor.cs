@@ -289,6 +289,8 @@ public sealed class MaintenanceMonitor : IDisposable
                 _windowInProgress.ScheduledEndUtc ?? now, HoldingWork);
             _windowInProgress = null;   // the come-back stands once; don't re-derive it
         }
+        else if (derived is null && Notice is { Kind: SystemNoticeKind.BackUp })
+            derived = Notice;   // a shown come-back stays until the worker dismisses it
 
         // Once the worker has closed the all-clear it stays closed; any other notice
         // makes a later all-clear showable again.
