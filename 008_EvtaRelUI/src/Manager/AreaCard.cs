@@ -25,6 +25,7 @@ public class AreaCard : ComponentBase
     private string? _levelProblem;
 
     private DashboardScope? _readFor;
+    private int _readNo;
     private bool _read;
     private AreaFigure? _figure;
     private string? _problem;
@@ -331,6 +332,7 @@ public class AreaCard : ComponentBase
         _read = true;
         _readFor = Scope;
         _readChanged = Changed;
+        var no = ++_readNo;
         if (!same)
         {
             // A new scope drops the old figure, so the card shows "Reading the figures" rather
@@ -346,19 +348,20 @@ public class AreaCard : ComponentBase
         // leaves this method and reaches the renderer.
         try
         {
-            _figure = await Reads.ReadAsync(Card.Id, Api, Scope);
+            var figure = await Reads.ReadAsync(Card.Id, Api, Scope);
+            if (no == _readNo) _figure = figure;
         }
         catch (Exception e) when (AreaCardReads.Refused(e))
         {
             // The figure stays as it was read before, so a card that was read once keeps its old
             // figure and its message is not shown. The message appears only when no figure has
             // been read.
-            _problem = "Not available to you now";
+            if (no == _readNo) _problem = "Not available to you now";
         }
         catch (Exception e)
             when (e is ApiException or HttpRequestException or TaskCanceledException)
         {
-            _problem = "Could not be read just now";
+            if (no == _readNo) _problem = "Could not be read just now";
         }
     }
 
@@ -445,6 +448,7 @@ public class AreaCard : ComponentBase
         // The loading view shows only for in-card reads. A read for OnSide leaves the card as it
         // is until it ends.
         _levelReading = inCard;
+        var scope = Scope;
         AreaLevel? level = null;
         try
         {
@@ -459,6 +463,8 @@ public class AreaCard : ComponentBase
         {
             _levelProblem = "It could not be read just now. Try again in a moment.";
         }
+        // A new scope has closed the level meanwhile, so a level read for the old one is dropped.
+        if (!Same(scope, Scope)) return;
         _levelReading = false;
         // A read that returns nothing and raises nothing still gets a message. This keeps
         // BuildLevel from staying on the loading view forever.
