@@ -87,11 +87,11 @@ public sealed partial class AreaCardReads
     // Seats still uncovered in the next two weeks.
     async Task<List<ApptShiftCardDto>> RosterSeatsAsync(IRaldalioApiClient api)
     {
-        var cover = await Shared("cover-cover", () => api.GetCoverSeatsAsync(14));
-        // The cached list is shared under one key, so it is filtered here to seats not yet cleared
+        var cover = await Shared($"cover-cover-{Today:yyyyMMdd}", () => api.GetCoverSeatsAsync(14));
+        // The cached list is shared under one key per day, so it is filtered here to seats not yet cleared
         // that start within fourteen days of today. Today itself counts, and day fourteen does
         // not.
-        return cover.Seats.Where(s => !s.Cleared && s.Start.Date < Today.AddDays(14)).ToList();
+        return cover.Seats.Where(s => !s.Cleared && s.Start.Date >= Today && s.Start.Date < Today.AddDays(14)).ToList();
     }
 
     // Shifts with nobody on them yet over the next two weeks.
