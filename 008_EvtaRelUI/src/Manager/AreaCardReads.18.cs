@@ -546,7 +546,7 @@ public sealed partial class AreaCardReads
         IReadOnlyList<Raldalio.Application.DTOs.Property.PropertyItemRowDto> items) =>
         items.GroupBy(i => i.OfficeId ?? 0)
             .Select(g => new AreaCategory(
-                g.Key == 0 ? "No office" : HoursTrendBuilder.Plural(g.Count(), "item", "items"),
-                N(g.Count()) + (g.Key == 0 ? "" : " " + g.First().OfficeName!.ToLowerInvariant())))
+                g.Key == 0 ? "No office" : g.First().OfficeName!,
+                N(g.Count())))
             .ToList();
 }
