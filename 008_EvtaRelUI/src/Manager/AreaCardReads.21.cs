@@ -36,11 +36,10 @@ public sealed partial class AreaCardReads
             .OrderBy(x => x.Risk.NextReview)
             .ToList();
 
-        // Has returns a number rather than a bool. A positive result is used as the framework
-        // itself, so it must be a valid framework value.
-        int hasHigh = _framework.Has(GovernanceFramework.NZUltimateHighestImpact);
+        // Has returns a bool. When it is true, the checked framework itself is used.
+        bool hasHigh = _framework.Has(GovernanceFramework.NZUltimateHighestImpact);
         // Otherwise this falls back to the eleven-category framework.
-        int framework = hasHigh > 0 ? hasHigh : GovernanceFramework.ElevenCategory;
+        int framework = hasHigh ? GovernanceFramework.NZUltimateHighestImpact : GovernanceFramework.ElevenCategory;
         List<EvidenceObligation> art19 = await _deps.Governance.EvidenceOfMattersAsync(framework, ct);
         List<EvidenceObligation> open = GovernanceRules.Outstanding(art19).ToList();
 
@@ -304,7 +303,7 @@ public sealed partial class AreaCardReads
                 new AreaStat("Never signed in", N(never.Count)),
             },
             $"Telephone-only and switched-off accounts are excluded — {N(scoped.Count(u => u.PhoneAccess))} start by telephone, not desktop.",
-            stuck.Count > 0 ? stuck : never, tone: tone);
+            stuck.Concat(never).ToList(), tone: tone);
     }
 
     public async Task<AreaData> OfflineComputersDrillAsync(CancellationToken ct = default)
