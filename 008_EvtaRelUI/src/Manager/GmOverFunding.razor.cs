@@ -279,7 +279,11 @@ namespace EvtaRel.UI.Manager
             // re-renders do not restart or duplicate the fetch.
             if (Selected is { } selected && _claims?.ServiceDocumentId != selected.Source.ServiceDocumentId
                 && _loadingDoc != selected.Source.ServiceDocumentId)
+            {
+                _claim = null;
+                _claimFailure = null;
                 await LoadAsync(selected);
+            }
         }
 
         async Task SelectAsync(GmOverFundingRow row)
