@@ -577,7 +577,8 @@ public partial class JournalQueue : ComponentBase, IDisposable
                 // shown and B (index 1) decided, the rest is A, C, D; skipping 1 gives C. If D
                 // (index 3) was decided, skipping 3 on A, B, C gives nothing, so the last one
                 // left, C, is chosen.
-                var next = before
+                var next = (index >= 0 && !done.Contains(before[index].JournalId) ? before[index] : null)
+                    ?? before
                     .Where(r => !done.Contains(r.JournalId))
                     .Skip(Math.Max(0, index))
                     .FirstOrDefault()

@@ -77,4 +77,18 @@ public class JournalQueueTests
         Assert.Contains("Say what she cooked.", page.Find(".ds-callout blockquote").TextContent);
         Assert.Equal("return-note-1", page.Find("textarea.jr-note").Id);
     }
+
+    [Fact]
+    public void Approving_the_checked_entries_leaves_the_open_one_open()
+    {
+        using var ctx = Context(name => name == "ApproveJournalsAsync" ? Task.FromResult(new JournalDecisionResultDto { Done = [1] }) : null);
+        var queue = new JournalReviewQueueDto { ToReview = [Row(1, "Ana", 3), Row(2, "Ben", 1), Row(3, "Cai", 2)] };
+
+        var page = ctx.Render<JournalQueue>(p => p.Add(q => q.Queue, queue));
+        page.FindAll(".jr-card-b")[1].Click();
+        page.FindAll(".jr-cb")[0].Change(true);
+        page.FindAll("button").First(b => b.TextContent.Contains("Approve their entries")).Click();
+
+        Assert.Equal("Cai", page.Find(".jr-card-b[aria-current=true] b").TextContent);
+    }
 }
