@@ -200,7 +200,7 @@ public static class JournalQueueWords
         var markers = x.MarkerGroups.SelectMany(g => g.Markers.Select(m => (m.Count, g.Target))).ToList();
         // Every marker is checked against its group's target, so a group of three markers counts
         // three times in the total.
-        return $"{markers.Count(m => m.Count >= m.Target)} of {markers.Count}";
+        return $"{markers.Count(m => m.Count >= m.Target && m.Target > 0)} of {markers.Count}";
     }
 
     /// <summary>
