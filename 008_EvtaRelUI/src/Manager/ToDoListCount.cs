@@ -112,6 +112,7 @@ public sealed class ToDoListCount {
 	/// <summary>Forgets what was read and seen: the person changed.</summary>
 	public void Clear() {
 		Latest = null;
+		_whole = null;
 		_known = null;
 		_arrivals = [];
 		_visits = [];
