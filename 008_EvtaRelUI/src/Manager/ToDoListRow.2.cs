@@ -107,14 +107,15 @@ public static class UrgentToDoListRows
     }
 
     /// <summary>
-    /// RoutineMissed with more than one line reads lines[0], so an empty line list makes the
-    /// count-then-first form throw; NotCheckedIn alone guards against no lines.
+    /// RoutineMissed with more than one line reads lines[0]; NotCheckedIn and RoutineMissed
+    /// guard against no lines.
     /// </summary>
     private static string Why(string what, IReadOnlyList<string> lines) => what switch
     {
         NotCheckedIn when lines.Count > 0 => lines[0],
         NotCheckedIn => "The staff member has not checked in",
         RoutineMissed when lines.Count == 1 => lines[0],
+        RoutineMissed when lines.Count == 0 => "A Must do routine was missed",
         RoutineMissed => $"{lines.Count} Must do routines were missed. {lines[0]}",
         RoutineNoShift when lines.Count == 1 => lines[0] + ". Roster a shift, or change the routine",
         RoutineNoShift => string.Join(" · ", lines) + ". Roster a shift, or change the routine",
