@@ -681,6 +681,7 @@ public class MeetingAgendaPane : ComponentBase, IDisposable
             // The withdrawn item leaves the agenda, so the selection is dropped. The next
             // parameter update selects the first remaining item.
             _open = null;
+            _form = null;
             await OnChanged.InvokeAsync();
         }
         catch (Exception ex) { _problem = ex.ToUserMessage(); }
