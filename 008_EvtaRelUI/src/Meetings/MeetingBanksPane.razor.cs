@@ -136,7 +136,12 @@ public class MeetingBanksPane : ComponentBase, IDisposable
             builder.AddMarkupContent(45, "<span class=\"mt-sp\"></span>");
             builder.OpenComponent<DsButtonControl>(46);
             builder.AddComponentParameter(47, "Label", "Rename");
-            builder.AddComponentParameter(48, "OnClick", EventCallback.Factory.Create(this, () => _editingBank = true));
+            builder.AddComponentParameter(48, "OnClick", EventCallback.Factory.Create(this, () =>
+            {
+                _bankName = open.Name;
+                _bankDescription = open.Description;
+                _editingBank = true;
+            }));
             builder.CloseComponent();
             builder.OpenComponent<DsButtonControl>(50);
             builder.AddComponentParameter(51, "Label", "Delete");
