@@ -238,8 +238,8 @@ public partial class MeetingDrawer : ComponentBase, IDisposable
         _title = Meeting.Title;
         _kind = Meeting.Kind;
         _day = Meeting.StartsAt.Date;
-        _start = Meeting.StartsAt.ToString("HH:mm");
-        _end = Meeting.EndsAt?.ToString("HH:mm");
+        _start = Meeting.StartsAt.ToString("HH:mm", System.Globalization.CultureInfo.InvariantCulture);
+        _end = Meeting.EndsAt?.ToString("HH:mm", System.Globalization.CultureInfo.InvariantCulture);
         _place = Meeting.Place;
         _audience = Meeting.Audience;
         _invited = Meeting.InvitedCount?.ToString(System.Globalization.CultureInfo.InvariantCulture);
