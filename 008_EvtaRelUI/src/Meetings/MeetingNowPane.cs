@@ -37,6 +37,7 @@ public class MeetingNowPane : ComponentBase, IDisposable
     private int? _handedTo;
     private System.Threading.Timer? _timer;
     private long _handRead;
+    private bool _disposed;
 
     /// <summary>May run it: the host handed it to this user and it is their item.</summary>
     private bool MayDriveNext =>
@@ -222,6 +223,7 @@ public class MeetingNowPane : ComponentBase, IDisposable
         // The timer fires on a thread-pool thread, so the work goes through InvokeAsync to run on
         // the renderer's context. It first fires three seconds in because the reads above have
         // just run.
+        if (_disposed) return;
         _timer = new System.Threading.Timer(_ => InvokeAsync(async () => { await ReadAsync(); StateHasChanged(); }), null,
             TimeSpan.FromSeconds(3), TimeSpan.FromSeconds(3));
     }
@@ -305,6 +307,7 @@ public class MeetingNowPane : ComponentBase, IDisposable
     /// </summary>
     public void Dispose()
     {
+        _disposed = true;
         _timer?.Dispose();
         _freshnessSource?.Dispose();
         _tracked?.Dispose();
