@@ -552,6 +552,7 @@ public class MeetingPage : ComponentBase, IDisposable
             // The old meeting is dropped first, so a different id shows the loading state instead
             // of the previous meeting's panes.
             _meeting = null;
+            _rosterOnly = null;
             await LoadAsync();
         }
     }
