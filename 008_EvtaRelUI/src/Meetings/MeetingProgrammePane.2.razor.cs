@@ -36,6 +36,7 @@ public partial class MeetingProgrammePane : ComponentBase, IDisposable
             var under = pt.Under && k > 0;
 
             builder.OpenElement(2, "div");
+            builder.SetKey(pt);
             builder.AddAttribute(3, "class", "mt-pt");
             builder.AddAttribute(4, "data-under", under ? "1" : null);
 
