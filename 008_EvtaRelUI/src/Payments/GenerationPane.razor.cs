@@ -474,6 +474,7 @@ public class GenerationPane : ComponentBase, IDisposable
     private async Task OpenAsync(int id, bool skipped, bool raise = true)
     {
         _error = null;
+        _proposal = null;
         try
         {
             _record = await Api.GetGenerationPassAsync(id);
