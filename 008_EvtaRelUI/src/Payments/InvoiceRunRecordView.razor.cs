@@ -156,6 +156,7 @@ public partial class InvoiceRunRecordView
         _writeOffBankLine = line;
         _actError = null;
         _confirm = Confirm.WriteOffBank;
+        StateHasChanged();
     }
 
     private GridMenuItem WriteOffBankItem(InvoiceLineDto line) => new(
