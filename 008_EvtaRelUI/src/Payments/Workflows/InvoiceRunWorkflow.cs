@@ -42,6 +42,9 @@ public sealed class InvoiceRunWorkflow(IRaldalioApiClient api, SaveStatusState? 
     /// <summary>True while <see cref="PickAsync"/> is reading what is owing.</summary>
     public bool Loading { get; private set; }
 
+    // Counts picks, so only the reply to the latest one is kept.
+    private int _picks;
+
     /// <summary>The run once it has been made.</summary>
     public InvoiceRunDetailDto? Made { get; private set; }
 
@@ -62,6 +65,7 @@ public sealed class InvoiceRunWorkflow(IRaldalioApiClient api, SaveStatusState? 
     {
         // The stream is set before the read, so a failed read still leaves the chosen stream
         // showing, with Setup null.
+        int pick = ++_picks;
         Stream = stream;
         // A failure from an earlier pick is cleared so it does not stand over the new read.
         Failure = null;
@@ -70,13 +74,16 @@ public sealed class InvoiceRunWorkflow(IRaldalioApiClient api, SaveStatusState? 
 
         try
         {
-            Setup = await api.GetInvoiceSetupAsync(stream);
+            InvoiceSetupDto setup = await api.GetInvoiceSetupAsync(stream);
+            if (pick != _picks) return;
+            Setup = setup;
             PaidTo = Setup.PaidTo;
             PeriodStart = Setup.PeriodStart;
             PeriodEnd = Setup.PeriodEnd;
         }
         catch (Exception ex)
         {
+            if (pick != _picks) return;
             // Setup is cleared on failure so a stream that could not be read never shows another
             // stream's dates or subtitle.
             Setup = null;
