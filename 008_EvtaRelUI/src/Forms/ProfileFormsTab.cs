@@ -196,10 +196,10 @@ public class ProfileFormsTab : ComponentBase, IDisposable
         // it was built with.
         var export = Ctx?.Export;
         if (export is null)
-            return [new GridMenuItem("Open the form", () => OpenForm(r), false, null)];
+            return [new GridMenuItem("Open the form", () => { OpenForm(r); StateHasChanged(); }, false, null)];
         return
         [
-            new GridMenuItem("Open the form", () => OpenForm(r), false, null),
+            new GridMenuItem("Open the form", () => { OpenForm(r); StateHasChanged(); }, false, null),
             new GridMenuItem("Print or export", () => export(new RecordExportRequest(RecordExportKind.Form) { Forms = [r] }), false, null),
         ];
     }

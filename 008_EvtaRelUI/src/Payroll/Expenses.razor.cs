@@ -191,7 +191,7 @@ public class PayrollExpensesPane : ComponentBase, IDisposable
     /// <summary>
     /// Row actions and the row menu share one list, so both offer the same single action.
     /// </summary>
-    private IReadOnlyList<GridMenuItem> RowActs(PayrollExpenseDto r) => new[] { new GridMenuItem("Open the claim", () => Open(r)) };
+    private IReadOnlyList<GridMenuItem> RowActs(PayrollExpenseDto r) => new[] { new GridMenuItem("Open the claim", () => { Open(r); StateHasChanged(); }) };
     private GridTiles<PayrollExpenseDto> Tiles => new()
     {
         Column = "standing", Label = "Where it stands", AllLabel = "Every claim",

@@ -1879,7 +1879,7 @@ public partial class PayrollRunPane : ComponentBase
     private IReadOnlyList<GridMenuItem> LineActs(PayLineDto l)
     {
         if (ClaimOf(l) is not { } id) return [];
-        return [new GridMenuItem("Open the claim", () => { _openClaim = id; }, false, null)];
+        return [new GridMenuItem("Open the claim", () => { _openClaim = id; StateHasChanged(); }, false, null)];
     }
 
     private static string? HolidayPart(PayLineDto l)
