@@ -954,6 +954,7 @@ public sealed partial class PayRunState
         FileLineCount = 0;
         FileError = null;
         FileHeldBack = null;
+        CodesRefused = null;
         Paid = null;
         PaidCashOuts = null;
         LockMovedTo = null;
