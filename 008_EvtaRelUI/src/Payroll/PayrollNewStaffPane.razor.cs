@@ -417,7 +417,7 @@ public class PayrollNewStaffPane : ComponentBase, IDisposable
             var p = await Api.PreviewInviteAgainAsync(row.InvitationId);
             _dialog = new Dialog($"Send the payroll form again to {row.Name}", p.To, p, null, row, null);
         }
-        catch (Exception ex) { _dialog = _dialog! with { Failure = ex is ApiException api ? api.Message : "The messages could not be shown." }; }
+        catch (Exception ex) { _dialog = (_dialog ?? new Dialog($"Send the payroll form again to {row.Name}", Contacts(row), null, null, row, null)) with { Failure = ex is ApiException api ? api.Message : "The messages could not be shown." }; }
     }
 
     private async Task RevokeAsync(NewStaffRowDto row)
