@@ -145,9 +145,13 @@ public partial class PayrollTimesheets : ComponentBase, IDisposable
         if (State?.Timesheet is { } kept && kept.Item2.From == Start.Date &&
             kept.Item2.FileMadeAt == State.Period?.FileMade?.MadeAt)
         {
+            // A new sequence number drops any load still running for an earlier stretch.
+            ++_seq;
             (_centre, _sheet) = kept;
             // A kept answer is always whole, so it shows the file line straight away.
             _partial = false;
+            _absent = false;
+            _failure = null;
             _version++;
             _freshnessSource?.Loaded();
             return;
