@@ -939,7 +939,7 @@ public class PeoplePane : ComponentBase, IDisposable
         string trimmed = term.Trim();
         // An equal term will not reload through the grid's search callback, because SearchAsync
         // ignores unchanged text. It is loaded here instead, as it is when no grid exists yet.
-        bool sameTerm = _typed == trimmed;
+        bool sameTerm = _typed == (trimmed.Length == 0 ? null : trimmed);
         bool wasSoon = SoonActive;
         _quick = null;
         FollowComingUp(wasSoon);
