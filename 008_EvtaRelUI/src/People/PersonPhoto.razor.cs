@@ -47,6 +47,7 @@ public class PersonPhoto : ComponentBase
         if (_loadedFor == UserId)
             return;
         _loadedFor = UserId;
+        var requested = UserId;
         // Clears the previous person's photo, so a render during the fetch never shows the wrong
         // face.
         _src = null;
@@ -55,9 +56,9 @@ public class PersonPhoto : ComponentBase
         // own request, and the stale one drops its result in the check below.
         try
         {
-            var bytes = await Api.GetUserPhotoAsync(UserId);
+            var bytes = await Api.GetUserPhotoAsync(requested);
             // A later UserId landed while this request was out — leave it clean.
-            if (_loadedFor != UserId)
+            if (_loadedFor != requested)
                 return;
             // Uses PNG only when the first four bytes match the PNG signature, and treats every
             // other non-empty payload as JPEG. A null or empty array leaves _src null, so the
@@ -66,7 +67,8 @@ public class PersonPhoto : ComponentBase
         }
         catch (Exception)
         {
-            _src = null; // no photo service, or none for this user
+            if (_loadedFor == requested)
+                _src = null; // no photo service, or none for this user
         }
     }
 
