@@ -270,7 +270,7 @@ public class FaultIssuesPane : ComponentBase, IDisposable
 
     private async Task RefreshForPillAsync()
     {
-        await LoadAsync();
+        await LoadAsync(quiet: true);
         await InvokeAsync(StateHasChanged);
     }
 
