@@ -388,10 +388,11 @@ public class FaultNowPane : ComponentBase, IDisposable
         // The first load completes before polling starts, so the first poll comes a full interval
         // after the pane has a reading or an error, never in parallel with it.
         await LoadAsync();
-        StartPolling();
+        if (!_disposed) StartPolling();
     }
 
     private CancellationTokenSource? _poll;
+    private bool _disposed;
 
     private void StartPolling()
     {
@@ -437,6 +438,7 @@ public class FaultNowPane : ComponentBase, IDisposable
         _poll?.Cancel();
         _poll?.Dispose();
         _poll = null;
+        _disposed = true;
         _freshnessSource?.Dispose();
     }
 

@@ -29,6 +29,7 @@ public partial class FaultsCentre : ComponentBase, IDisposable
     private int? _issueCount;
     private FreshnessSource? _freshnessSource;
     private CancellationTokenSource? _watch;
+    private bool _disposed;
     private int _issuesRefresh;
     private int _feedbackRefresh;
     private bool _filterIgnored;
@@ -178,6 +179,7 @@ public partial class FaultsCentre : ComponentBase, IDisposable
         _watch?.Cancel();
         _watch?.Dispose();
         _watch = null;
+        _disposed = true;
         _freshnessSource?.Dispose();
         FaultLive.Changed -= OnLiveChanged;
         FaultLive.Began -= OnLiveBegan;
@@ -383,7 +385,7 @@ public partial class FaultsCentre : ComponentBase, IDisposable
         // not flagged as new.
         await _watcher.TurnAsync(Api);
         await _feedbackWatcher.TurnAsync(Api);
-        StartWatching();
+        if (!_disposed) StartWatching();
     }
 
     private async Task CountFeedbackAsync()

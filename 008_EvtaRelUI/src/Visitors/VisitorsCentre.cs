@@ -279,7 +279,7 @@ public class VisitorsCentre : ComponentBase, IDisposable
             _offices is { Count: > 0 })
             _signingIn = true;
 
-        StartPolling();
+        if (!_disposed) StartPolling();
     }
 
     /// <summary>
@@ -459,9 +459,11 @@ public class VisitorsCentre : ComponentBase, IDisposable
     }
 
     private CancellationTokenSource? _poll;
+    private bool _disposed;
 
     public void Dispose()
     {
+        _disposed = true;
         // Stopping the poll here keeps the loop from calling into a component that has left the
         // page. Disposing the freshness source removes this screen's refresh from the pill.
         StopPolling();
