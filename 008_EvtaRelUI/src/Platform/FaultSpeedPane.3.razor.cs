@@ -187,11 +187,11 @@ public partial class FaultSpeedPane : ComponentBase, IDisposable
         // The application's own actions and screens.
         try
         {
-            // Only ApiException is caught here, so any other exception from this call leaves
-            // LoadAsync; the finally still clears the spinner first.
+            // Any exception from this call is caught here, so a failed reading still reaches the
+            // restate below; the finally clears the spinner.
             _reading = await Api.GetSpeedReadingAsync(7);
         }
-        catch (ApiException ex)
+        catch (Exception ex)
         {
             _error = ex.Message;
             _reading = null;
