@@ -359,6 +359,7 @@ namespace EvtaRel.UI.Platform
                 r => r.People == 1 ? "1 person" : $"{r.People:N0} people")
                 {
                     HeaderColumnClass = "fsv-num",
+                    Sort = r => (IComparable?)r.People,
                 },
             new GridColumn<ScreenStayRow>("Opens",
                 r => (decimal)r.Opens,
