@@ -36,6 +36,7 @@ public class FaultStallsPane : ComponentBase, IDisposable
     private int _snap;
     private bool _copied;
     private bool _reviewing;
+    private string? _reviewError;
     private long? _opened;
     private GridLoading? _loading = new("Reading the stalls");
 
@@ -325,6 +326,14 @@ public class FaultStallsPane : ComponentBase, IDisposable
             builder.AddAttribute(184, "class", "fsv-v");
             builder.AddContent(185, ServerRules.StallReview(s));
             builder.CloseElement();
+            if (_reviewError is { } reviewError)
+            {
+                builder.OpenElement(222, "p");
+                builder.AddAttribute(223, "class", "fq-partial");
+                builder.AddAttribute(224, "role", "alert");
+                builder.AddContent(225, reviewError);
+                builder.CloseElement();
+            }
             builder.CloseElement();
 
             builder.CloseElement();
@@ -484,6 +493,7 @@ public class FaultStallsPane : ComponentBase, IDisposable
             // from the stall shown before.
             _snap = 0;
             _copied = false;
+            _reviewError = null;
             if (announce)
             {
                 await OnOpenIdChanged.InvokeAsync(id);
@@ -502,6 +512,7 @@ public class FaultStallsPane : ComponentBase, IDisposable
     {
         _record = null;
         _copied = false;
+        _opened = null;
         await OnOpenIdChanged.InvokeAsync(null);
     }
 
@@ -557,6 +568,7 @@ public class FaultStallsPane : ComponentBase, IDisposable
     private async Task ReviewAsync(StallRow stall)
     {
         _reviewing = true;
+        _reviewError = null;
         try
         {
             // On success the open stall is reloaded first, so its review state and the hidden
@@ -568,12 +580,12 @@ public class FaultStallsPane : ComponentBase, IDisposable
             }
             else
             {
-                _error = "That stall could not be marked reviewed.";
+                _reviewError = "That stall could not be marked reviewed.";
             }
         }
         catch (Exception ex)
         {
-            _error = $"That stall could not be marked reviewed. {ex.ToUserMessage()}";
+            _reviewError = $"That stall could not be marked reviewed. {ex.ToUserMessage()}";
         }
         finally
         {
