@@ -246,8 +246,9 @@ public class PoliciesCentre : ComponentBase, IDisposable
         {
             _all = await Api.GetPoliciesAsync();
             // A search that is in force is asked again, so its results are refreshed with the full
-            // list.
-            if (_query.Length > 0) _found = await Api.GetPoliciesAsync(_query);
+            // list. Its answer is dropped when the search box has moved on meanwhile.
+            var asked = _query;
+            if (asked.Length > 0) { var found = await Api.GetPoliciesAsync(asked); if (_query == asked) _found = found; }
         }
         catch (Exception ex)
         {
@@ -273,8 +274,10 @@ public class PoliciesCentre : ComponentBase, IDisposable
         if (_query.Length == 0) { _found = null; return; }
         // A search failure sets the list failure, so the grid shows the failure content and its
         // Try again button. That button reloads the list and reruns the query.
-        try { _found = await Api.GetPoliciesAsync(_query); }
-        catch (Exception ex) { _failure = ex.ToUserMessage(); }
+        // An answer for a query that is no longer in the search box is dropped.
+        var asked = _query;
+        try { var found = await Api.GetPoliciesAsync(asked); if (_query == asked) _found = found; }
+        catch (Exception ex) { if (_query == asked) _failure = ex.ToUserMessage(); }
     }
 
     /// <summary>
