@@ -124,9 +124,15 @@ public class PolicyResourceFile : ComponentBase, IAsyncDisposable
         // at most one URL held.
         await ReleaseAsync();
 
+        var id = DocumentId;
         try
         {
-            var file = await Api.GetPolicyResourceFileAsync(DocumentId);
+            var file = await Api.GetPolicyResourceFileAsync(id);
+            // A newer DocumentId has started its own load, so this answer no longer applies.
+            if (id != DocumentId)
+            {
+                return;
+            }
             // A null answer is the server refusing: the file is on no policy the caller may read.
             if (file is null)
             {
@@ -147,24 +153,39 @@ public class PolicyResourceFile : ComponentBase, IAsyncDisposable
         }
         catch (Exception ex)
         {
-            _failure = ex.ToUserMessage();
+            if (id == DocumentId)
+            {
+                _failure = ex.ToUserMessage();
+            }
         }
     }
 
     private async Task HoldAsync()
     {
+        var id = DocumentId;
         try
         {
             // The module is imported once and kept across reloads. It is disposed only in
             // DisposeAsync.
             _module ??= await Js.InvokeAsync<IJSObjectReference>("import", "./_content/EvtaRel.UI/docview.js");
             // The inline frame always uses application/pdf, whatever ContentType says.
-            _url = await _module.InvokeAsync<string>("toObjectUrl", _bytes, "application/pdf");
+            var url = await _module.InvokeAsync<string>("toObjectUrl", _bytes, "application/pdf");
+            if (id != DocumentId)
+            {
+                // The document changed meanwhile; this URL is not shown, so it is revoked at once.
+                await _module.InvokeVoidAsync("revoke", url);
+                return;
+            }
+
+            _url = url;
         }
         catch
         {
             // A failed URL only hides the frame. The file can still be opened through the button.
-            _url = null;
+            if (id == DocumentId)
+            {
+                _url = null;
+            }
         }
     }
 
