@@ -124,7 +124,7 @@ public static class AssessmentParts
                     .OrderBy(d => d.SortOrder)
                     .Select(d => new Page(
                         d.Name,
-                        false,
+                        d.IsRated,
                         s.Place.Step == AssessmentStep.Domain && s.Place.DomainId == d.LifeDomainId,
                         new AssessmentPlace(AssessmentStep.Domain, DomainId: d.LifeDomainId)))
                     .ToList();
