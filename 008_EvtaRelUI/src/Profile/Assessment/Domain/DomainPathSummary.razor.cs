@@ -408,6 +408,7 @@ public class DomainPathSummary : ComponentBase, IDisposable
             // the typed note stay, and the message shows under the row.
             _open = null;
             _note = string.Empty;
+            _failure = null;
             // Notify lets other parts of the session that show these counts pick up the change.
             Session.Notify();
         }
