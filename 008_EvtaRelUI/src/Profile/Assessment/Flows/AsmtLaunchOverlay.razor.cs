@@ -836,6 +836,7 @@ public class AsmtLaunchOverlay : ComponentBase
         builder.AddAttribute(20, "type", "button");
         builder.AddAttribute(21, "title", "Cancel");
         builder.AddAttribute(22, "aria-label", "Cancel");
+        builder.AddAttribute(25, "disabled", Busy);
         builder.AddAttribute(23, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => OnCancel.InvokeAsync()));
         builder.AddContent(24, "✕");
         builder.CloseElement();
