@@ -35,6 +35,7 @@ public class ClientContributionCell : ComponentBase, IDisposable
     private WfWorkflow? _workflow;
     private string? _failure;
     private int _loadedFor;
+    private int _loadVersion;
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
@@ -196,14 +197,18 @@ public class ClientContributionCell : ComponentBase, IDisposable
         // A retry clears the old failure before the call, and any failure replaces the whole cell
         // with the message and a retry button.
         _failure = null;
+        var version = ++_loadVersion;
         try
         {
-            _history = await Api.GetClientContributionsAsync(ClientId);
+            var history = await Api.GetClientContributionsAsync(ClientId);
+            if (version != _loadVersion) return;
+            _history = history;
             // Reported only after a successful load; a failed call leaves the source unmarked.
             _freshnessSource?.Loaded();
         }
         catch (Exception ex)
         {
+            if (version != _loadVersion) return;
             _failure = "The contribution did not load: " + ex.ToUserMessage();
         }
     }

@@ -1,0 +1,48 @@
+using Bunit;
+using EvtaRel.UI.Profile;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Raldalio.Application.DTOs.Access;
+using Raldalio.Application.DTOs.Services;
+using Raldalio.Application.DTOs.StaffReviews;
+using Raldalio.Client;
+using Raldalio.Core.People;
+using Raldalio.Tests.UI.Roster;
+using WebHead;
+
+namespace Raldalio.Tests.UI.Profile;
+
+/// <summary>A profile card or tab kept on screen while the profile moves to another person.</summary>
+public class ProfileAnotherPersonTests
+{
+    private static BunitContext Ui(Func<string, object?[]?, object?> answer)
+    {
+        var ctx = new BunitContext();
+        ctx.JSInterop.Mode = JSRuntimeMode.Loose;
+        ctx.Services.Options.ValidateScopes = false;
+        var config = new ConfigurationBuilder()
+            .AddInMemoryCollection(new Dictionary<string, string?> { ["ApiSettings:BaseUrl"] = "http://127.0.0.1:9/" }).Build();
+        ctx.Services.AddSingleton<IConfiguration>(config);
+        ctx.Services.AddWebHead(config);
+        ctx.Services.AddSingleton(ApiStub.With(answer));
+        return ctx;
+    }
+
+    [Fact]
+    public void A_contribution_read_for_the_last_client_that_answers_late_is_not_shown()
+    {
+        var first = new TaskCompletionSource<List<ClientContributionDto>>();
+        var second = new TaskCompletionSource<List<ClientContributionDto>>();
+        using var ctx = Ui((name, args) => name == "SendJsonAsync"
+            ? ((string)args![1]!).Contains("/1/") ? first.Task : second.Task
+            : null);
+        var cell = ctx.Render<ClientContributionCell>(p => p.Add(c => c.ClientId, 1));
+        cell.Render(p => p.Add(c => c.ClientId, 2));
+        var since = DateTime.Today.AddDays(-3);
+        cell.InvokeAsync(() => second.SetResult([new() { FromDate = since, DailyAmount = 20m }])).Wait();
+        cell.InvokeAsync(() => first.SetResult([new() { FromDate = since, DailyAmount = 10m }])).Wait();
+
+        cell.WaitForAssertion(() => Assert.Contains("$20.00 a day", cell.Markup));
+        Assert.DoesNotContain("$10.00", cell.Markup);
+    }
+}
