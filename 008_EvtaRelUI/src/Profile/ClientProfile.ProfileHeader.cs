@@ -141,8 +141,12 @@ public class ProfileAvatar : ComponentBase
         _src = null;
         _menu = false;
         _failure = null;
+        var requested = _loadedFor;
+        var photo = await Api.GetUserPhotoAsync(requested);
+        // A reply for a person no longer shown is dropped.
+        if (_loadedFor != requested) return;
         // A missing or empty answer leaves no photo, because Src returns null for it.
-        _src = Src(await Api.GetUserPhotoAsync(UserId));
+        _src = Src(photo);
     }
 
     private async Task PickedAsync(InputFileChangeEventArgs e)
