@@ -805,6 +805,7 @@ public sealed class LookupField : EditField
     public void Pick(LookupOption option)
     {
         _debounce?.Cancel();
+        IsSearching = false;
         // Seed sets the label as Value directly and does not call SetText, so no new search starts
         // after a pick.
         Seed(option);
