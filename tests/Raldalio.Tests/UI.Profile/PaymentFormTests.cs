@@ -81,4 +81,21 @@ public class PaymentFormTests
         Assert.Null(editor.Failure);
         Assert.Contains("CreatePaymentArrangementAsync", calls);
     }
+
+    // A lookup that answers after the number was changed does not show its payee for the new number (issue 89).
+    [Fact]
+    public async Task A_lookup_answering_after_the_number_changed_finds_nobody()
+    {
+        var answer = new TaskCompletionSource<IReadOnlyList<PayeeSearchResultDto>>();
+        var lookup = new PayeeLookupField(_ => answer.Task, 41, "Ana Lee");
+        lookup.ChooseRoute(PayeeRoute.Company);
+        lookup.SetText("49-091-850");
+        for (var i = 0; i < 100 && !lookup.IsSearching; i++) await Task.Delay(20);
+
+        lookup.SetText("49-091-85");
+        answer.SetResult([new PayeeSearchResultDto { ContractorId = 3, Name = "Kowhai Care Ltd", IRDNumber = "49-091-850" }]);
+        for (var i = 0; i < 25 && lookup.Found is null; i++) await Task.Delay(20);
+
+        Assert.Null(lookup.Found);
+    }
 }

@@ -273,6 +273,8 @@ public sealed class PayeeLookupField : EditItem {
         Found = null;
         Answered = false;
         _debounce?.Cancel();
+        _searching++;
+        IsSearching = false;
 
         // Lookups run only on a complete, valid number and use its digits alone, whatever
         // separators were typed.
