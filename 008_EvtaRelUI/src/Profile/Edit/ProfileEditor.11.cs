@@ -132,8 +132,8 @@ public sealed partial class ProfileEditor
         Items.Add(new GroupHead("Arrangement", When: chosen));
         Items.Add(new FieldRow(description, When: isSelf));
         Items.Add(new FieldRow(selfType, When: isSelf));
-        // Shown only for an existing self record.
-        Items.Add(new FieldRow(bureauType, When: () => isSelf() && !isNew));
+        // Shown only for an existing payroll bureau record.
+        Items.Add(new FieldRow(bureauType, When: () => isBureau() && !isNew));
         Items.Add(new FieldRow(bureauPurpose, When: isBureau));
         Items.Add(new FieldRow(purpose, When: () => isContractor()));
         // Every other route but a bureau's is saved with a purpose too (the bureau's is fixed), so it is asked of each.
