@@ -361,6 +361,7 @@ public sealed partial class ProfileEditor
         _askingMove = false;
         _moveConfirmed = false;
         OverrideRules = [];
+        Overspend = null;
     }
 
     bool BuildExitService(UserDetailDto user)
