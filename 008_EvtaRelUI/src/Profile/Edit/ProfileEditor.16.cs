@@ -228,6 +228,8 @@ public sealed partial class ProfileEditor
                     // the passport number stays.
                     if (IdentityDocumentRules.Held(staff) != Raldalio.Core.Enums.IdentityDocumentType.BirthCertificate)
                         change.PassportNumber = null;
+                    else
+                        change.BirthCertificateNumber = null;
                     // The document type is set to None in every branch, including the
                     // birth-certificate one where the passport number is kept.
                     change.IdentityDocumentType = Raldalio.Core.Enums.IdentityDocumentType.None;
@@ -504,6 +506,7 @@ public sealed partial class ProfileEditor
         // kept is set only when the seed came from a stored free-text value. A structured recorded
         // place leaves it null, so its answer is always rebuilt from the picker parts.
         string? kept = null;
+        var keptName = name.Value;
         // A recorded place with a street seeds the picker part by part. Otherwise any stored text
         // goes in whole as the street line.
         if (recorded is not null && recorded.Street is { Length: > 0 })
@@ -516,7 +519,7 @@ public sealed partial class ProfileEditor
         return (name, address, () =>
         {
             // Untouched, the picker hands back exactly what was loaded, so it is not a change.
-            if (kept is not null && address.Value == kept) return null;
+            if (kept is not null && address.Value == kept && name.Value == keptName) return null;
             return Raldalio.Client.Profile.TaxiRules.Parts(name.Blank, address.Line1, address.Suburb, address.City, address.PostCode);
         });
     }
