@@ -207,9 +207,9 @@ public sealed partial class ProfileEditor
                 // itself is saved; if that fails the account is not saved at all.
                 var archive = RemovedTaxiCards(account).Select(c =>
                 {
-                    // Every archived card is sent with the first offered company's id and name, or
-                    // the account's company name when none is offered.
-                    var detail = offered.FirstOrDefault();
+                    // Every archived card is sent with the account's own company id and name, or
+                    // just the account's company name when that company is not offered.
+                    var detail = offered.FirstOrDefault(o => o.Name == account.CompanyName);
                     return new TaxiVoucherCardRequest { CompanyId = detail?.Id, CompanyName = detail?.Name ?? account.CompanyName, CardNumber = c.CardNumber, State = TaxiRules.Card(c.State), StateDate = c.Since };
                 }).ToList();
                 if (archive.Count > 0)
