@@ -51,6 +51,14 @@ public sealed partial class ProfileEditor
         return "Pick the address from the list so it can be mapped.";
         }
 
+      // Every new access code needs its code text before anything is saved.
+      CodeEntry? blank = changesCodes ? codes.FirstOrDefault(c => c.Id is null && c.Code.Blank is null) : null;
+      if (blank is not null)
+        {
+        blank.Code.Touch();
+        return "Type the code for each new access code, or remove it.";
+        }
+
       MeetingPlaceRequest request = Request();
 
       // Save the address first, and for a new place take the id it comes back with.
@@ -67,15 +75,6 @@ public sealed partial class ProfileEditor
       // way removing every code still saves an empty set.
       if (changesCodes && (codes.Count > 0 || place?.AccessCodes.Count > 0))
         {
-        // This check runs after the address has been created or updated. Returning here leaves the
-        // address saved and its codes unsaved.
-        CodeEntry? blank = codes.FirstOrDefault(c => c.Id is null && c.Code.Blank is null);
-        if (blank is not null)
-          {
-          blank.Code.Touch();
-          return "Type the code for each new access code, or remove it.";
-          }
-
         // The complete set, in order.
         await editor.rnb.SaveAccessCodesAsync(placeId, new SaveAccessCodesRequest
           {
