@@ -389,7 +389,7 @@ public sealed partial class ProfileEditor
     // The two exception-rate fields: the daily rate, and why the NASC approved it.
     private static ExceptionRateFields NewExceptionRateFields(Raldalio.Application.DTOs.Services.ServiceDocumentListDto document) => new(
         new TextField("Exception rate",
-            document?.ExceptionRateReason == null ? null : document.DailyRate.ToString("0.00"),
+            document?.ExceptionRateReason == null ? null : document.DailyRate.ToString("0.00", CultureInfo.InvariantCulture),
             false, null, "Only where the NASC approved a daily rate other than the band's. A day, in dollars.", null),
         new AreaField("Why the exception", document?.ExceptionRateReason, "Required with an exception rate: what the NASC approved, and from when.", true, null));
 

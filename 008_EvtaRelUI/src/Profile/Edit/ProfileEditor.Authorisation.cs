@@ -1,3 +1,4 @@
+using System.Globalization;
 using Raldalio.Application.DTOs.Services;
 using Raldalio.Client;
 using Raldalio.Client.Funding;
@@ -173,7 +174,7 @@ public sealed partial class ProfileEditor
 
         // A zero figure shows as blank rather than 0, so an empty field means nothing was set.
         TextField? hours = shape.Hours
-            ? new TextField("Weekly hours", document.WeeklyHours > 0 ? document.WeeklyHours.ToString("0.##") : null) : null;
+            ? new TextField("Weekly hours", document.WeeklyHours > 0 ? document.WeeklyHours.ToString("0.##", CultureInfo.InvariantCulture) : null) : null;
         (SelectField? band, ResidentialBand?[] bandValues) = shape.Band
             ? EnumSelect("Residential band", document.Band, true)
             : (null, []);
@@ -188,14 +189,14 @@ public sealed partial class ProfileEditor
         // Units and a dollar allocation never both appear. Units win when the shape asks for both,
         // and the dollar figure is derived from them.
         TextField? units = shape.AllocationInUnits
-            ? new TextField("Allocation units", document.AnnualAllocation > 0 ? AllocationUnits.FromDollars(document.AnnualAllocation).ToString("0.##") : null, false, null, "As printed on the service authorisation.") : null;
+            ? new TextField("Allocation units", document.AnnualAllocation > 0 ? AllocationUnits.FromDollars(document.AnnualAllocation).ToString("0.##", CultureInfo.InvariantCulture) : null, false, null, "As printed on the service authorisation.") : null;
         TextField? allocation = shape.Allocation && !shape.AllocationInUnits
-            ? new TextField("Annual allocation", document.AnnualAllocation > 0 ? document.AnnualAllocation.ToString("0.##") : null) : null;
+            ? new TextField("Annual allocation", document.AnnualAllocation > 0 ? document.AnnualAllocation.ToString("0.##", CultureInfo.InvariantCulture) : null) : null;
         // Only lines measured in units show the dollar figure derived at 10 a unit. For example,
         // 52 units show as 520.
         DerivedField? allotted = units is null ? null : new("Annual allocation", () => AllocationText(units), $"{10m:C0} a unit.");
         TextField? coordination = shape.Hours
-            ? new TextField("Coordination hours", document.CoordinationHours > 0 ? document.CoordinationHours.ToString("0.##") : null, false, null, "Within the weekly hours.") : null;
+            ? new TextField("Coordination hours", document.CoordinationHours > 0 ? document.CoordinationHours.ToString("0.##", CultureInfo.InvariantCulture) : null, false, null, "Within the weekly hours.") : null;
         TextField purchaseOrder = new("PO number", document.PurchaseOrderNumber, false, null, "As printed on the service authorisation. Optional.",
             value => value.Trim().Length > 40 ? $"At most {40} characters." : null);
         AreaField notes = new("Notes", document.Notes);
