@@ -2,6 +2,8 @@ using EvtaRel.UI.Profile.Edit;
 using Raldalio.Application.DTOs.Plan;
 using Raldalio.Application.DTOs.Teams;
 using Raldalio.Application.DTOs.Users;
+using Raldalio.Client;
+using Raldalio.Core.Enums;
 using Raldalio.Tests.UI.Roster;
 
 namespace Raldalio.Tests.UI.Profile;
@@ -56,5 +58,33 @@ public class ProfileEditorPeopleTests
         await editor.SaveAsync();
 
         Assert.Equal("The primary team has to be one of the teams selected.", editor.Failure);
+    }
+
+    // Adding a disability that is not the primary one leaves the client's primary as it was (issue 89).
+    [Fact]
+    public async Task A_disability_added_as_not_primary_keeps_the_primary_one()
+    {
+        UpdateUserRequest? sent = null;
+        var editor = new ProfileEditor(ApiStub.With((name, args) => name switch
+        {
+            "GetDisabilitiesAsync" => Task.FromResult(new List<DisabilityDto>
+            {
+                new(1, "Autism", DisabilityType.Intellectual, null, 1, true),
+                new(2, "Low vision", DisabilityType.Sensory, null, 2, true),
+            }),
+            "UpdateUserAsync" => Task.FromResult(sent = (UpdateUserRequest)args![1]!),
+            _ => null,
+        }));
+        await editor.EnsureReferenceListsAsync(offices: false);
+        var client = new UserDetailDto { Id = 7, FirstName = "Ann", LastName = "Smith", ServiceClientDetails = new() { DisabilityIds = [1], PrimaryDisabilityId = 1 } };
+
+        Assert.True(editor.Open(client, "addDisability"));
+        Field<SelectField>(editor, "Disability").Set("Low vision");
+        Field<SelectField>(editor, "Primary").Set("No");
+        await editor.SaveAsync();
+
+        Assert.Null(editor.Failure);
+        Assert.Equal([1, 2], sent!.DisabilityIds!);
+        Assert.Equal(1, sent.PrimaryDisabilityId);
     }
 }

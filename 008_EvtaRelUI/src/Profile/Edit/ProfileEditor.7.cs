@@ -269,10 +269,10 @@ public sealed partial class ProfileEditor
 
             request.DisabilityIds = map.Select(m => m.Id).ToList();
             request.DisabilityComments = map.Select(m => m.Comment).ToList();
-            // Answering "No" sends null, which clears the primary even if this entry was not the
-            // one marked.
+            // Answering "No" clears the primary only when this entry was the one marked; otherwise
+            // the current primary is kept.
             request.PrimaryDisabilityId = primaryField.SelectedIndex == 1
-                ? offered[picker.SelectedIndex].Id : null;
+                ? offered[picker.SelectedIndex].Id : primary ? null : client.PrimaryDisabilityId;
             return null;
         };
         return true;
