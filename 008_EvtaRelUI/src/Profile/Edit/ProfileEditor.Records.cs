@@ -428,6 +428,15 @@ namespace EvtaRel.UI.Profile.Edit
 
 			_apply = request =>
 			{
+				// Blank hours are sent as none; unreadable hours stop the save before anything
+				// is written to the request.
+				float? payrollHours = null;
+				if (hours.Blank is { } typedHours)
+				{
+					if (!float.TryParse(typedHours, out var parsedHours))
+						return "Expected hours must be a number.";
+					payrollHours = parsedHours;
+				}
 				// The IRD number is sent as typed, not as Blank, so the formatting shown in the
 				// field travels with it.
 				request.IRDNumber = ird.Value;
@@ -436,10 +445,8 @@ namespace EvtaRel.UI.Profile.Edit
 				request.TaxCode = taxCode.SelectedIndex < 1
 					? null : TaxCodeRules.Options("Not set")[taxCode.SelectedIndex];
 				request.PayBasis = basis.SelectedIndex < 0 ? null : basisValues[basis.SelectedIndex];
-				// Unlike the Employment card, unreadable hours are not reported here; they are
-				// sent as none, which clears the stored value.
-				request.AvailableHours = hours.Blank is { } typedHours
-					&& float.TryParse(typedHours, out var parsedHours) ? parsedHours : null;
+				// As on the Employment card, the hours were checked above.
+				request.AvailableHours = payrollHours;
 				// Index 0 "Not set" sends null, 1 "On" sends true and 2 "Off" sends false.
 				request.OnPhonePlan = phonePlan.SelectedIndex == 0 ? null
 					: phonePlan.SelectedIndex == 1;
