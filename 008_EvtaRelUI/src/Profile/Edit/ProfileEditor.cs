@@ -369,7 +369,7 @@ public sealed partial class ProfileEditor
                 no: () => { }));
 
             Items.Add(new LiveNote(() => WarmPair(payee.Value, purpose.Selected) is { } warm && saidDefault != warm.Payee
-                ? $"From now on it asks for {payee.Value} on {lineLabel}, for {purpose.Selected.Or($"no funding purpose at all (it has asked for {WarmPair(default, default)!.Label} until now)")}. " +
+                ? $"From now on it asks for {payee.Value} on {lineLabel}, for {purpose.Selected.Or($"no funding purpose at all (it has asked for {WarmPair(default, default)?.Label} until now)")}. " +
                   $"{_queueRow?.ForLine} is not asked, on any other line."
                 : null));
 
