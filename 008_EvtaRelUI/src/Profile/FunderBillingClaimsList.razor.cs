@@ -54,14 +54,22 @@ public class FunderBillingClaimsList : ComponentBase
             _rows = Array.Empty<InvoiceLineClaimDto>();
             return;
         }
+        var forLine = Line.Id;
         try
         {
-            _rows = await Api.GetInvoiceLineClaimsAsync(Line.Id);
+            var rows = await Api.GetInvoiceLineClaimsAsync(forLine);
+            if (forLine == Line.Id)
+            {
+                _rows = rows;
+            }
         }
         catch (Exception failure)
         {
             // The exception is swallowed here and only its user message is kept for display.
-            _failure = failure.ToUserMessage();
+            if (forLine == Line.Id)
+            {
+                _failure = failure.ToUserMessage();
+            }
         }
     }
 
