@@ -401,6 +401,9 @@ public class ProfileOffboardingTab : ComponentBase, IDisposable
         // spinner stays.
         if (UserId <= 0 || _loadedFor == UserId) return;
         _loadedFor = UserId;
+        _dto = null;
+        _loadFailure = null;
+        _loaded = false;
         await LoadAsync();
     }
 
