@@ -57,6 +57,7 @@ public partial class ProfileOnboardingTab : ComponentBase, IDisposable
         // Reload only when the person changed or nothing has loaded yet. A failed load leaves
         // _record null, so the next parameter pass tries again.
         if (_loadedFor == ClientId && _record is not null) return;
+        if (_loadedFor != ClientId) _record = null;
         _loadedFor = ClientId;
         await LoadAsync();
     }
