@@ -167,6 +167,7 @@ public class ProfileConsentCard : ComponentBase, IDisposable
         // Clearing the error first lets the retry button and the pill refresh drop the error view
         // as soon as a load starts again.
         _failure = null;
+        var clientId = ClientId;
         try
         {
             // The key is scoped to the person, so each client has its own kept reading. Every
@@ -176,6 +177,10 @@ public class ProfileConsentCard : ComponentBase, IDisposable
                                 () => Api.GetClientConsentsAsync(ClientId),
                                 cached =>
                                 {
+                                    if (clientId != ClientId)
+                                    {
+                                        return;
+                                    }
                                     _consents = cached;
                                     _freshnessSource?.Loaded();
                                     Ctx.ConsentsLoaded?.Invoke(_consents);
@@ -184,6 +189,10 @@ public class ProfileConsentCard : ComponentBase, IDisposable
         }
         catch (Exception ex)
         {
+            if (clientId != ClientId)
+            {
+                return;
+            }
             // The stale reading goes too.
             _consents = null;
             _failure = ex.ToUserMessage();
