@@ -1358,6 +1358,7 @@ public class ProfileCostingPane : ComponentBase, IAsyncDisposable
             _saved = null;
             _draft = null;
             _open = 0;
+            _dirty = false;
             await LoadAsync();
         }
         // While "Now" is open and untouched, it is rebuilt on every parameter set so it follows
