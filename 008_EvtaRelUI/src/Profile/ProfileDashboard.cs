@@ -372,6 +372,7 @@ public sealed record ProfileDashboard(
     private static List<DashboardContact> BuildContacts(UserDetailDto? user)
     {
         var result = new List<DashboardContact>(2);
+        if (user is null) return result;
         // For a Client user, the client's own record is filtered out of their contacts, matched by
         // IsSelf or by name.
         var names = new ClientOwnContact.Names(user.FirstName, user.LastName, user.FullName, user.AlsoKnownAs);
