@@ -827,11 +827,6 @@ public class ProfileDashboardTab : ComponentBase
                         __builder.AddAttribute(383, "data-k", "projected");
                         __builder.AddAttribute(384, "style", "width:" + Pct(line.ProjectedPercent));
                         __builder.CloseElement();
-                        __builder.AddMarkupContent(385, "\r\n                                        ");
-                        __builder.OpenElement(386, "i");
-                        __builder.AddAttribute(387, "data-k", "projected");
-                        __builder.AddAttribute(388, "style", "width:" + Pct(line.ProjectedPercent));
-                        __builder.CloseElement();
                         __builder.CloseElement();
                     }
                     if (line.LoadFailure is null && line.Between is { Length: > 0 } between)
