@@ -208,16 +208,20 @@ public class ProfileFunderBillingPane : ComponentBase, IDisposable
         // page has resolved the authorisation/client ids that unlock the query.
         // Guarded by the identity last loaded for, so a re-render of the page
         // does not load again.
-        if (_loadedFor == (ClientId, DocumentId)) return;
+        if (_loadedFor == (ClientId, DocumentId) && _loadedLine == LineId) return;
 
         // Recorded before the await so a parameter pass arriving mid-load for the same ids does
         // not start a second load.
         _loadedFor = (ClientId, DocumentId);
+        _loadedLine = LineId;
         await LoadAsync();
     }
 
     // (ClientId, DocumentId). Null until the first load.
     (int, int)? _loadedFor;
+
+    // The LineId last loaded for.
+    int? _loadedLine;
 
     FunderBillingDto? _read;
 
