@@ -362,7 +362,7 @@ public static class ProfileFunding
             a.PurposeDisplay.Or(), a.Rate <= 0 ? "Per invoice" : string.IsNullOrWhiteSpace(a.RateDisplay) ? a.Rate.Cents() : a.RateDisplay,
             NullIfEmpty(a.FrequencyDisplay), a.Rate, a.GSTRegistered ? "Yes" : "No", a.PayDirect ? "Yes" : "No",
             a.IsArchived ? "Archived" : a.ReviewStatusDisplay,
-            a.IsArchived ? null : a.ReviewStatus switch { PaymentReviewStatus.Confirmed => "ok", PaymentReviewStatus.NotRequired => "bad", PaymentReviewStatus.PendingReview => null, _ => "warn" },
+            a.IsArchived ? null : a.ReviewStatus switch { PaymentReviewStatus.Confirmed => "ok", PaymentReviewStatus.NotRequired => null, _ => "warn" },
             a.IsArchived, a.IsProvider || a.Type == PaymentInformationType.Provider, NullIfEmpty(a.PayeePhone), NullIfEmpty(a.PayeeEmail))).ToList();
 
     /// <summary>Where to reach a payee; "Not on file" is said, never a dash.</summary>
