@@ -108,7 +108,7 @@ public partial class ProfileFundingTab : ComponentBase
             try
             {
                 List<PlannedPurchaseDto>? read = null;
-                var shown = await (_keptPlanned ??= KeptLoad.For(Provider)).ShowAsync<List<PlannedPurchaseDto>>(
+                await (_keptPlanned ??= KeptLoad.For(Provider)).ShowAsync<List<PlannedPurchaseDto>>(
                     KeptScreens.Key(KeptKeys.Person(Services.ClientId) + "planned", lineId),
                     () => Api.GetPlannedPurchasesAsync(lineId),
                     fresh =>
@@ -124,7 +124,9 @@ public partial class ProfileFundingTab : ComponentBase
                         }
                     },
                     StateHasChanged);
-                if (!shown || read == null) return;
+                // A kept copy whose live read failed is shown as it stands, as ShowAsync keeps it,
+                // rather than leaving the planned section loading.
+                if (read == null) return;
                 planned = read;
             }
             catch (Exception ex)
