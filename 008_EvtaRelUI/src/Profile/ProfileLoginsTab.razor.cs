@@ -67,6 +67,11 @@ public partial class ProfileLoginsTab : ComponentBase, IDisposable
         // load.
         if (_loadedFor == ClientId) return;
         _loadedFor = ClientId;
+        Close();
+        _made = null;
+        _ending = null;
+        _logins = null;
+        _loaded = false;
         await LoadAsync();
     }
 

@@ -29,6 +29,25 @@ public class ProfileAnotherPersonTests
     }
 
     [Fact]
+    public void The_logins_tab_of_another_client_keeps_none_of_the_last_clients_logins()
+    {
+        var logins = new ClientLoginsDto
+        {
+            ClientId = 1, ClientFirst = "Ana", CanManage = true,
+            Under = [new ClientLoginRowDto { Id = 5, Name = "Mere Tui", Kind = ClientLoginKind.Family, On = true }],
+        };
+        using var ctx = Ui((name, args) => name == "GetClientLoginsAsync"
+            ? (int)args![0]! == 1 ? Task.FromResult(logins) : new TaskCompletionSource<ClientLoginsDto>().Task
+            : null);
+        var tab = ctx.Render<ProfileLoginsTab>(p => p.Add(t => t.ClientId, 1));
+        tab.FindAll("button").First(b => b.TextContent == "Take away").Click();
+
+        tab.Render(p => p.Add(t => t.ClientId, 2));
+
+        Assert.DoesNotContain("Mere Tui", tab.Markup);
+    }
+
+    [Fact]
     public void A_contribution_read_for_the_last_client_that_answers_late_is_not_shown()
     {
         var first = new TaskCompletionSource<List<ClientContributionDto>>();
