@@ -87,6 +87,7 @@ public partial class ProfileMedicationsTab : ComponentBase, IDisposable
         // Parameters are set again on every parent render, so the chart reloads only when the
         // client changes or no chart has loaded yet.
         if (_loadedFor == ClientId && _chart != null) return;
+        if (_loadedFor != ClientId) _chart = null;
         _loadedFor = ClientId;
         _pane = Pane == "medicines" ? "medicines" : "chart";
         await LoadAsync();
@@ -233,6 +234,10 @@ public partial class ProfileMedicationsTab : ComponentBase, IDisposable
             // its old state.
             m.IsCritical = on;
             ShowDone(on ? $"{m.Name} marked critical" : $"{m.Name} no longer critical");
+        }
+        catch (Exception ex)
+        {
+            ShowDone(ex.ToUserMessage());
         }
         finally
         {
