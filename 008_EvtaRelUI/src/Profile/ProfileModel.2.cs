@@ -294,7 +294,8 @@ public sealed class ProfileModel
                 LeaveBalancesAccess = access.LeaveBalancesAccess
                     && !OnRequest(recordAccess, "payroll"),
                 BankAccess = access.BankAccess && !OnRequest(recordAccess, "bank"),
-                StaffReviewAccess = !OnRequest(recordAccess, "staffreviews"),
+                StaffReviewAccess = access.StaffReviewAccess
+                    && !OnRequest(recordAccess, "staffreviews"),
                 AccessCodesAccess = access.AccessCodesAccess
                     && !OnRequest(recordAccess, "accesscodes"),
                 Locked = locked,
