@@ -261,11 +261,13 @@ public class ProfilePayrollTab : ComponentBase, IDisposable
         // Both messages are cleared so a reload starts from no error.
         _formFailure = null;
         _openFailure = null;
+        var requested = UserId;
 
         try
         {
             var all = await Api.GetDocumentsForEntityAsync(
-                "User", UserId.ToString(CultureInfo.InvariantCulture));
+                "User", requested.ToString(CultureInfo.InvariantCulture));
+            if (requested != _formsOf) return;
             _forms = PayrollFormFiles.From(all);
             // The stamp advances only when the read succeeded.
             _freshnessSource?.Loaded();
@@ -274,13 +276,14 @@ public class ProfilePayrollTab : ComponentBase, IDisposable
         {
             // On failure the groups are emptied, so the error shows without files from an earlier
             // load.
+            if (requested != _formsOf) return;
             _forms = Array.Empty<PayrollFormFiles.Group>();
             _formFailure = ex.ToUserMessage();
         }
         finally
         {
             // Cleared in finally so a failure can never leave the card stuck on loading.
-            _formLoading = false;
+            if (requested == _formsOf) _formLoading = false;
         }
     }
 
