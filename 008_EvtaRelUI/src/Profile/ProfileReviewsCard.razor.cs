@@ -293,6 +293,7 @@ public class ProfileReviewsCard : ComponentBase, IDisposable
         // _loadedFor is set before the await, so a second parameter set for the same id during the
         // load does not start another one.
         if (UserId <= 0 || _loadedFor == UserId) return;
+        if (_loadedFor != 0) _person = null;
         _loadedFor = UserId;
         await LoadAsync();
     }
@@ -373,8 +374,8 @@ public class ProfileReviewsCard : ComponentBase, IDisposable
     }
 
     /// <summary>
-    /// The contracted stages in order, with each one's verdict. Imported stages always count;
-    /// the others only when due on or after the start date.
+    /// The contracted stages in order, with each one's verdict. Stages that are not Imported always
+    /// count; Imported ones only when due on or after the start date.
     /// </summary>
     /// <param name="p">The read.</param>
     /// <returns>The stages.</returns>

@@ -48,6 +48,22 @@ public class ProfileAnotherPersonTests
     }
 
     [Fact]
+    public void The_reviews_card_of_another_person_whose_reviews_fail_shows_the_failure()
+    {
+        var ana = new StaffReviewPersonDto { UserId = 1, Name = "Ana Tui", ProbationLine = "Ana's probation ends on 1 March" };
+        using var ctx = Ui((name, args) => name == "GetStaffReviewPersonAsync"
+            ? (int)args![0]! == 1 ? Task.FromResult(ana) : Task.FromException<StaffReviewPersonDto>(new HttpRequestException("down"))
+            : null);
+        var card = ctx.Render<ProfileReviewsCard>(p => p.Add(c => c.UserId, 1));
+        card.WaitForAssertion(() => Assert.Contains("Ana's probation", card.Markup));
+
+        card.Render(p => p.Add(c => c.UserId, 2));
+
+        card.WaitForAssertion(() => Assert.Contains("The reviews did not load", card.Markup));
+        Assert.DoesNotContain("Ana's probation", card.Markup);
+    }
+
+    [Fact]
     public void A_contribution_read_for_the_last_client_that_answers_late_is_not_shown()
     {
         var first = new TaskCompletionSource<List<ClientContributionDto>>();
