@@ -200,6 +200,7 @@ public class ProfileSupervisionsTab : ComponentBase, IDisposable
         // A new GridLoading object on every load, including a retry, so the grid sees a fresh
         // loading state rather than the one it already finished.
         _loading = new GridLoading("Loading the supervisions");
+        int person = PersonId;
         // Cleared first so a retry hides the previous error while loading.
         _failure = null;
         try {
@@ -209,16 +210,19 @@ public class ProfileSupervisionsTab : ComponentBase, IDisposable
                 // Both requests start before either is awaited, so they run in parallel; WhenAll
                 // then surfaces a failure from either one into the catch below.
                 var meTask = Api.GetCurrentUserPermissionsAsync();
-                var supervisionsTask = Api.GetPersonSupervisionsAsync(PersonId);
+                var supervisionsTask = Api.GetPersonSupervisionsAsync(person);
                 await Task.WhenAll(meTask, supervisionsTask);
                 UserPermissionsDto me = await meTask;
                 // The viewer owns this profile only when the permissions' user id equals the
                 // person shown; this flips the grid's note and empty-state wording between own and
                 // other.
-                bool own = me.UserId == PersonId;
+                bool own = me.UserId == person;
                 ApptPersonSupervisionsDto answer = await supervisionsTask;
                 return new SupervisionsRead(own, answer);
             }, read => {
+                if (person != PersonId) {
+                    return;
+                }
                 _own = read.Own;
                 _rows = read.Answer.Rows;
                 // The server can answer with rows and a problem together; a non-null Problem shows
@@ -232,6 +236,9 @@ public class ProfileSupervisionsTab : ComponentBase, IDisposable
                 StateHasChanged();
             });
         } catch (Exception ex) {
+            if (person != PersonId) {
+                return;
+            }
             // On a thrown failure the old rows are dropped so the grid never shows one person's
             // supervisions under an error about another load.
             _rows = [];
