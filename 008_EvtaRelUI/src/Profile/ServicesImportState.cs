@@ -385,7 +385,29 @@ public sealed partial class ServicesImportState(IRaldalioApiClient api, ServiceA
                 // ??= keeps any value the page's own document carried. The file-level purchase
                 // order is trimmed and only fills a gap.
                 document.PurchaseOrderNumber ??= preview.Source.PurchaseOrderNumber?.Trim();
-                var documentId = await _api.CreateServiceDocumentAsync(document);
+                int documentId;
+                try
+                {
+                    documentId = await _api.CreateServiceDocumentAsync(document);
+                }
+                catch (Exception) when (lineCreatedNow)
+                {
+                    // A line created in this pass has nothing on it yet, so it is taken off again
+                    // before the failure is reported.
+                    try
+                    {
+                        using (Continuation.Begin())
+                        {
+                            await _api.DeleteServiceLineAsync(lineId);
+                            createdByType.Remove(typeId);
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        // The original failure is the one reported below.
+                    }
+                    throw;
+                }
                 try
                 {
                     using (Continuation.Begin())
