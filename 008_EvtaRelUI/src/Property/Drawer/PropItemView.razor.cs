@@ -68,9 +68,9 @@ public class PropItemView : ComponentBase, IDisposable
         // A re-render that brings the same item and version does not refetch. Only a new ItemId or
         // a new Version gets past this check.
         if (_loaded == (ItemId, Version)) return;
-        // Only a change of item folds the holder list back to HoldersShown. A version bump on the
-        // same item keeps "show all" open.
-        if (_loaded.Item != ItemId) _allHolders = false;
+        // Only a change of item folds the holder list back to HoldersShown and drops the previous
+        // item's detail. A version bump on the same item keeps "show all" open.
+        if (_loaded.Item != ItemId) { _allHolders = false; _detail = null; }
         // The key is stored before the await, so a second parameter pass for the same pair returns
         // early instead of starting another load.
         _loaded = (ItemId, Version);
