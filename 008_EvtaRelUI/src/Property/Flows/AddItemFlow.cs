@@ -397,6 +397,7 @@ public class AddItemFlow : PropFlowBase
         OfficeId = _officeId,
         Values = _values
             .Where(v => !string.IsNullOrWhiteSpace(v.Value))
+            .Where(v => Details.Any(d => d.Name == v.Key))
             .ToDictionary(v => v.Key, v => v.Value.Trim()),
         IsPool = _kind?.IsVehicle == true ? _pool : null,
     }));
