@@ -473,7 +473,11 @@ public class PropertyCarsPane : ComponentBase, IDisposable
 
         // Only a single earlier span that wholly contains this one counts. Two spans that together
         // cover it still cause a fresh read.
-        if (_read.Any(r => r.Item1 <= from && r.Item2 >= to)) return;
+        if (_read.Any(r => r.Item1 <= from && r.Item2 >= to))
+        {
+            _failure = null;
+            return;
+        }
 
         // The old error is cleared before the request so the view shows its normal state, unless
         // this read fails too.
