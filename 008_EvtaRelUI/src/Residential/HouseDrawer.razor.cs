@@ -348,7 +348,7 @@ public partial class HouseDrawer : ComponentBase
     private bool Missing(Spec s) => Shown(s).Any(f => f.Required && f.Kind switch
     {
         Kind.Picked => !_picked.ContainsKey(f.Key),
-        Kind.Choice or Kind.Files or Kind.Info => false,
+        Kind.Choice or Kind.Info => false,
         Kind.Tick when f.Options is not { Count: > 0 } => _values.GetValueOrDefault(f.Key) != "1",
         Kind.Checks when f.AllRequired => (f.Options ?? Array.Empty<Option>()).Any(o => !Checked(f, o.Value)),
         _ => string.IsNullOrWhiteSpace(_values.GetValueOrDefault(f.Key))

@@ -74,6 +74,18 @@ public class HouseDrawerTests
         Assert.Equal([6], sent!.AlsoHouseIds);
     }
 
+    // A form whose file is required cannot be saved with nothing attached (issue 89).
+    [Fact]
+    public void A_receipt_cannot_be_saved_without_its_file()
+    {
+        using var ctx = Context((_, _) => null);
+        var cut = ctx.Render<HouseDrawer>(p => p
+            .Add(x => x.Flow, HouseFlows.FundReceipt)
+            .Add(x => x.Ctx, new HouseFlows.Ctx(House, Entry: new FundEntryDto { Id = 4, Description = "Groceries" })));
+
+        Assert.Contains("Fill in everything marked Required.", cut.Markup);
+    }
+
     private static BunitContext Context(Func<string, object?[]?, object?> api)
     {
         var ctx = new BunitContext();
