@@ -73,8 +73,8 @@ public partial class HouseNotePage : ComponentBase, IDisposable
 
     private async Task LoadAsync()
     {
-        // A reload after an error leaves the old failure set, so the error panel keeps showing
-        // even when this read succeeds.
+        // A reload clears any earlier failure, so the error panel only shows for this read.
+        _failure = null;
         _loading = true;
         try
         {
