@@ -907,6 +907,7 @@ public class HouseOverview : ComponentBase, IDisposable
         }
         // Fetches every resident's bookings in parallel. With no residents this awaits an empty
         // set and yields an empty list.
+        var houseId = House.Id;
         var byResident = await Task.WhenAll(House.Residents.Select(async r =>
         {
             // A failed fetch for one resident becomes an empty list, so that resident is left out
@@ -914,6 +915,10 @@ public class HouseOverview : ComponentBase, IDisposable
             try { return (await Api.GetClientTaxisAsync(r.ClientId)).Bookings; }
             catch (Exception) { return new List<TaxiBookingDto>(); }
         }));
+        if (houseId != House.Id)
+        {
+            return;
+        }
         // Flattens the per-resident lists in resident order. A booking returned for two residents
         // would appear twice.
         _taxis = byResident.SelectMany(b => b).ToList();
