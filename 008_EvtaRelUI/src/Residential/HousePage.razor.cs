@@ -513,6 +513,7 @@ public class HousePage : ComponentBase, IDisposable
 			// drawer belong to the previous house and must not leak into this one.
 			_house = null; _briefing = null; _gateApplied = false; _readHere = false; _opened = false;
 			_flow = null; _record = null;
+			_notes = null; _incidents = null; _fund = null; _property = null; _safety = null;
 			await LoadAsync();
 			// The switcher list is not awaited, so the house itself shows without waiting for it;
 			// the list renders when it arrives, and a failure only leaves the switcher hidden.
