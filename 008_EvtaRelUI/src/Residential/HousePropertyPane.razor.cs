@@ -305,7 +305,7 @@ __builder.CloseComponent();
     /// one carries over to the other. Damage and maintenance rows are not filtered here.
     /// </summary>
     private IReadOnlyList<HouseItemDto> Shown(IReadOnlyList<HouseItemDto> items)
-        => items.Where(i => i.Removed == _removed).ToList();
+        => items.Where(i => i.Removed == (_removed && items.Any(r => r.Removed))).ToList();
 
     /// <summary>
     /// The Current and Removed toggles, but only where something has been removed: before that
