@@ -108,7 +108,7 @@ public class HouseRosterPane : ComponentBase, IDisposable
                 inner.OpenElement(14, "button");
                 inner.AddAttribute(15, "class", "pctl");
                 inner.AddAttribute(16, "type", "button");
-                inner.AddAttribute(17, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, LoadAsync));
+                inner.AddAttribute(17, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => _centre is null ? OnInitializedAsync() : LoadAsync()));
                 inner.AddContent(18, "Try again");
                 inner.CloseElement();
             }));
@@ -456,8 +456,8 @@ public class HouseRosterPane : ComponentBase, IDisposable
         }
         catch (Exception e)
         {
-            // No retry load runs here. The Try again button calls LoadAsync, but that returns at
-            // once while _centre is still null.
+            // No retry load runs here. While _centre is still null, the Try again button runs
+            // this method again.
             _failure = e.ToUserMessage();
             return;
         }
