@@ -146,7 +146,11 @@ public class PharmacyClientPicker : ComponentBase
     {
         // A chosen client that is no longer among the candidates is forgotten,
         // so it is never submitted.
-        if (Value != 0 && Chosen is null) Value = 0;
+        if (Value != 0 && Chosen is null)
+        {
+            Value = 0;
+            _ = ValueChanged.InvokeAsync(0);
+        }
 
         Refresh();
     }
