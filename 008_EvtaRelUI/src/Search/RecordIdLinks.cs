@@ -106,7 +106,7 @@ public static partial class RecordIdLinks
 
     /// <summary>
     /// Whether the typed words name the kind: the kind starts with them, and either equals them
-    /// or the last typed word stops short of the kind's word at that position.
+    /// or the last typed word stops short of, or completes, the kind's word at that position.
     /// </summary>
     private static bool Names(string kind, string typed)
     {
@@ -114,10 +114,10 @@ public static partial class RecordIdLinks
         if (!kind.StartsWith(typed, StringComparison.Ordinal)) { return false; }
         if (kind.Length == typed.Length) { return true; }
         // For "staff mem" against "staff member", the second words differ, so it names the kind;
-        // "staff" equal to the first word of "staff member" is left to the shorter name "Staff".
+        // "staff" equal to the first word of "staff member" names it as well.
         var typedWords = typed.Split(' ');
         // Assumes typed has no more words than kind, which holds since kind starts with typed.
-        return kind.Split(' ')[typedWords.Length - 1] != typedWords[typedWords.Length - 1];
+        return kind.Split(' ')[typedWords.Length - 1].StartsWith(typedWords[typedWords.Length - 1], StringComparison.Ordinal);
     }
 
     private static IEnumerable<Link> Open(IEnumerable<Target> targets, string id, IReadOnlySet<string> centres) =>
