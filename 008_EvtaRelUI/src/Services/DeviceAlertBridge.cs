@@ -117,8 +117,7 @@ public sealed class DeviceAlertBridge : IDisposable
 
     /// <summary>
     /// The check uses the whole poll's rows, but the alert names only this poll's arrivals; if rows
-    /// hold work yet no arrival is work, an alert with zero arrivals and the general words is still
-    /// shown.
+    /// hold work yet no arrival is work, no alert is shown.
     /// </summary>
     private void OnToDoList(IReadOnlyList<ToDoListRow> rows)
     {
@@ -127,6 +126,7 @@ public sealed class DeviceAlertBridge : IDisposable
 
         // Only the work that arrived this poll is told.
         var arrived = _toDoList.Arrivals.Where(ToDoListRows.IsWork).ToList();
+        if (arrived.Count == 0) return;
         // One arrival leads straight to its own route; more, or an empty route, lead to the list.
         var route = arrived.Count == 1 ? ToDoListRows.PhoneRoute(arrived[0]) : ToDoListRoute;
 
