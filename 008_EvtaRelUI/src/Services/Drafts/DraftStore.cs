@@ -234,7 +234,12 @@ public sealed class DraftStore : IDraftStore, IDraftInventory, IDisposable
         // A change of account or organisation makes the next use reload from that key's file.
         if (loaded && loadedFor == FileKey) return;
         // Drafts held for the previous key are dropped without being written.
-        drafts.Clear();
+        using var _ = gate.EnterScope();
+        using (state.EnterScope())
+        {
+            drafts.Clear();
+            dirty = false;
+        }
         loadedFor = FileKey;
         // Marked loaded before reading, so a read that fails is not tried again for this key and
         // the store starts empty.
@@ -242,7 +247,6 @@ public sealed class DraftStore : IDraftStore, IDraftInventory, IDisposable
 
         try
         {
-            using var _ = gate.EnterScope();
             // This account's own file. Failing that, its pre-organisation file,
             // ONCE, and only while in a recognised organisation
             // (<see cref="MayTakeOldDrafts"/>).
@@ -291,6 +295,7 @@ public sealed class DraftStore : IDraftStore, IDraftInventory, IDisposable
                 DraftWrite done;
                 using (state.EnterScope())
                 {
+                    if (!dirty) return;
                     wroteUpTo = version;
                     rows = drafts.Select(kv => new StoredDraft(kv.Key, kv.Value.Scope.ScopeType, kv.Value.Scope.ScopeKey, kv.Value.Json, kv.Value.Summary, kv.Value.SavedAtUtc)).ToList();
                 }
