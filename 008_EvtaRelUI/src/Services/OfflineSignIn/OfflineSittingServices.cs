@@ -95,7 +95,7 @@ public static class OfflineSittingServices
             TimeProvider.System));
 
         // Asks for IOfflineSitting, which is registered only when the sitting is on; with the
-        // sitting off, resolving this service throws.
+        // sitting off, a ClosedOfflineSitting stands in.
         services.AddSingleton(sp => new OfflinePinChange(
             sp.GetRequiredService<OfflinePin>(),
             sp.GetRequiredService<IOfflineEnrolmentStore>(),
@@ -105,7 +105,7 @@ public static class OfflineSittingServices
             sp.GetRequiredService<IDeviceSignerSource>(),
             sp.GetRequiredService<ISessionStorage>(),
             sp.GetRequiredService<IViewingAs>(),
-            sp.GetRequiredService<IOfflineSitting>(),
+            sp.GetService<IOfflineSitting>() ?? new ClosedOfflineSitting(),
             TimeProvider.System,
             logger: sp.GetService<ILogger<OfflinePinChange>>()));
 
@@ -154,8 +154,7 @@ public static class OfflineSittingServices
             null,
             outbox: sp.GetService<Outbox>()));
 
-        // The schedule also resolves IOfflineSitting, so with the sitting off it cannot be built
-        // and Start logs the failure instead.
+        // The schedule also resolves IOfflineSitting, with a ClosedOfflineSitting when the sitting is off.
         services.AddSingleton(sp =>
         {
             // Resolved only when the sitting is on; otherwise no decline callback is passed.
@@ -166,7 +165,7 @@ public static class OfflineSittingServices
                 sp.GetRequiredService<OfflineCopyHousekeeping>(),
                 sp.GetRequiredService<IConnectionState>(),
                 sp.GetRequiredService<IWindowsNetwork>(),
-                sp.GetRequiredService<IOfflineSitting>(),
+                sp.GetService<IOfflineSitting>() ?? new ClosedOfflineSitting(),
                 TimeProvider.System,
                 null,
                 logger: sp.GetService<ILogger<DeviceCheckSchedule>>(),
