@@ -86,9 +86,10 @@ public sealed class OneClientState
 
         if (ClientId != clientId)
         {
-            // A different client does not keep the last one's tabs.
+            // A different client does not keep the last one's tabs or name.
             Tabs = [];
             Tab = null;
+            ClientName = null;
         }
 
         ClientId = clientId;
