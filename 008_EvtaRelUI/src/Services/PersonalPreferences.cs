@@ -116,6 +116,8 @@ public sealed class PersonalPreferences(IRaldalioApiClient api, ThemeState theme
         catch
         {
             // no preferences to read (not signed in, or the body unreachable) defaults left standing.
+            IsLoaded = true;
+            Changed?.Invoke();
             return;
         }
         // The look is applied before the readings fetch, so if that fetch fails the account's
