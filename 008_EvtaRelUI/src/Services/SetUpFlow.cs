@@ -12,6 +12,7 @@ namespace EvtaRel.UI.Services
     public sealed class SetUpFlow
     {
         private readonly IRaldalioApiClient _api;
+        private string _provedEmail = string.Empty;
         public SetUpFlow(IRaldalioApiClient api)
         {
             _api = api;
@@ -126,6 +127,7 @@ namespace EvtaRel.UI.Services
         public async Task CheckAsync()
         {
             if (!CanCheck) return;
+            Code = AccountSetUpRules.Normalise(Code)!;
             Busy = true;
             try
             {
@@ -146,6 +148,7 @@ namespace EvtaRel.UI.Services
                 // Proved only counts when an email actually came with it, so an empty address
                 // never skips the email code.
                 EmailProved = checks.EmailProved && Email.Length > 0;
+                _provedEmail = Email.Trim();
                 Mobile = checks.Mobile ?? string.Empty;
                 Name = checks.SuggestedName ?? string.Empty;
                 // A name suggested by the server is treated as free. An empty suggestion is not.
@@ -202,7 +205,7 @@ namespace EvtaRel.UI.Services
         public async Task NextFromDetailsAsync()
         {
             // The email is not proved yet, so a code is sent to it first.
-            if (!EmailProved)
+            if (!EmailProved || Email.Trim() != _provedEmail)
             {
                 await SendEmailCodeAsync();
                 return;
