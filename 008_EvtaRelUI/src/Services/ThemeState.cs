@@ -82,9 +82,9 @@ public sealed class ThemeState
             // Without the watcher the window still wears what it is told.
         }
 
-        // Once any choice has been made this session, a newly opened window is brought up to it
-        // instead of being read from.
-        if (_applied)
+        // Once any choice has been made or adopted this session, a newly opened window is brought
+        // up to it instead of being read from.
+        if (_applied || _adopted)
         {
             try
             {
