@@ -121,7 +121,7 @@ public sealed class ViewAsState
         }
         catch (HttpRequestException)
         {
-            return Unreachable;
+            return await UnsureAsync();
         }
 
         if (!response.Success)
@@ -159,7 +159,7 @@ public sealed class ViewAsState
         }
         catch (HttpRequestException)
         {
-            return Unreachable;
+            return await UnsureAsync();
         }
 
         if (!response.Success)
@@ -323,6 +323,12 @@ public sealed class ViewAsState
             return "The server did not answer in time, so the view may still start. Sign out and back in to be sure you are yourself.";
         }
 
+        return await UnsureAsync();
+    }
+
+    /// <summary>A request that may have reached the server: both kinds are stopped, and status says what stands.</summary>
+    private async Task<string> UnsureAsync()
+    {
         // The request may have started a view, so both kinds are stopped before status is asked.
         await StopBothQuietlyAsync();
 
