@@ -49,7 +49,9 @@ public class PasskeyRows : ComponentBase, IDisposable
     {
         // Nothing is drawn until OnInitializedAsync has passed every check, so a person who may
         // not hold passkeys never sees even the heading.
-        if (!_shown)
+        // Both view-as checks are made again here, because viewing as another can start after the
+        // panel was first shown.
+        if (!_shown || ViewAs.IsActive || ViewingAs.IsViewingAs)
         {
             return;
         }
@@ -233,7 +235,7 @@ public class PasskeyRows : ComponentBase, IDisposable
     {
         // A second click while one run is under way is dropped, not queued; the aria-disabled
         // buttons can still fire onclick.
-        if (_busy)
+        if (_busy || ViewAs.IsActive || ViewingAs.IsViewingAs)
         {
             return;
         }
