@@ -718,7 +718,7 @@ public class YourFeedbackRecord : ComponentBase, IAsyncDisposable
 		// addition, and no read-mark from the last report. _loadedId starts at -1, so the first
 		// parameters set always loads, as long as no report number is -1.
 		_loadedId = ReportId; _report = null; _new = false; _readFor = null; _mode = Mode.None;
-		_add = null; _message = null;
+		_add = null; _addError = null; _message = null; _addFiles.Clear(); Cancel();
 		await LoadAsync();
 	}
 
