@@ -65,6 +65,7 @@ public class ProblemNotice : ComponentBase, IDisposable
         // _done is set even if the acknowledge throws, so the dialog always moves on to the result
         // view. _sent then stays false and the failure wording is shown.
         try { _sent = await Reporter.AcknowledgeAsync(_problem.Reference, _note); }
+        catch (Exception) { _sent = false; }
         finally { _busy = false; _done = true; }
     }
 
