@@ -46,6 +46,11 @@ public class UpNextStrip : ComponentBase, IDisposable
     private bool _ticking;
     private string? _failure;
 
+    /// <summary>Set while a drop of dangling pins is in flight, and kept set when
+    /// that drop left them in place, so the read its restore triggers does not
+    /// start the same drop again.</summary>
+    private bool _dropBlocked;
+
     /// <summary>An answer can be older than the screen: each read takes a number
     /// and steps aside for a later one (lesson B.3). Two badge events or a fast
     /// navigation start two reads in quick succession, and the one that began
@@ -266,8 +271,12 @@ public class UpNextStrip : ComponentBase, IDisposable
 
         // Dangling pins are dropped only after the new items are on screen, and only by a read
         // that is still current.
-        if (unresolved.Count > 0)
+        if (unresolved.Count > 0 && !_dropBlocked)
+        {
+            _dropBlocked = true;
             await Pins.DropAsync(Api, unresolved);
+            _dropBlocked = unresolved.Any(k => Pins.Keys.Contains(k));
+        }
     }
 
     private void Open(UpNextItem item) => Nav.NavigateTo(item.Route);

@@ -7,10 +7,12 @@ using EvtaRel.UI.Governance;
 using EvtaRel.UI.Manager;
 using EvtaRel.UI.Profile;
 using EvtaRel.UI.Profile.Edit;
+using EvtaRel.UI.Shell;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Raldalio.Application.DTOs.AppointmentCentre;
 using Raldalio.Application.DTOs.Governance;
+using Raldalio.Application.DTOs.Manager;
 using Raldalio.Application.DTOs.Users;
 using Raldalio.Client;
 using Raldalio.Client.Governance;
@@ -194,5 +196,25 @@ public class ScreensThatStopTests
         await editor.InvokeAsync(() => editor.Instance.SaveNowAsync());
 
         Assert.Equal(2, saves);
+    }
+
+    // A pin gone from the to do list whose drop the service refuses is not asked to drop again and again.
+    [Fact]
+    public async Task A_refused_drop_of_a_stale_pin_is_not_retried_in_a_loop()
+    {
+        var drops = 0;
+        using var ctx = Ui(name => name switch
+        {
+            "GetUpNextPinsAsync" => Task.FromResult<IReadOnlyList<string>>(["gone"]),
+            "GetManagerToDoListAsync" => Task.FromResult(new List<ManagerToDoListRowDto>()),
+            // After ten the refusal stays waiting, so a loop ends the test and not the run.
+            "SetUpNextPinsAsync" when ++drops < 10 => Task.FromException<IReadOnlyList<string>>(new HttpRequestException("refused")),
+            _ => null,
+        });
+        await ctx.Services.GetRequiredService<UpNextPins>().LoadAsync(ctx.Services.GetRequiredService<IRaldalioApiClient>());
+
+        ctx.Render<UpNextStrip>();
+
+        Assert.Equal(1, drops);
     }
 }
