@@ -661,11 +661,11 @@ public class TeamDetailRail : ComponentBase, IDisposable
         }
         catch (KeyNotFoundException)
         {
-            _failure = "That team is not there any more.";
+            if (_loaded.Team == id) _failure = "That team is not there any more.";
         }
         catch (Exception e)
         {
-            _failure = e.ToUserMessage();
+            if (_loaded.Team == id) _failure = e.ToUserMessage();
         }
     }
 
