@@ -1,6 +1,8 @@
 using EvtaRel.UI.Teams.Workflows;
 using Raldalio.Application.DTOs.Teams;
 using Raldalio.Client.Teams;
+using EvtaRel.UI.Teams;
+using Raldalio.Tests.UI.Roster;
 
 namespace Raldalio.Tests.UI.People;
 
@@ -53,5 +55,33 @@ public class TeamWorkflowRulesTests
         var flow = new GrantWorkflow(null!, [Option(1)], viewerTeamId: 1, replacing: old);
         Assert.Null(flow.TargetId);
         Assert.NotNull(flow.Failure);
+    }
+
+    // A split out of the source takes nobody out of it when an add to the new team failed (issue 89).
+    [Fact]
+    public async Task A_split_whose_add_failed_leaves_everyone_in_the_source()
+    {
+        var removedFrom = new List<int>();
+        var api = ApiStub.With((name, args) => name switch
+        {
+            "GetTeamByIdAsync" => Task.FromResult<TeamDetailDto?>(new TeamDetailDto { Id = 1, Name = "T1", Members = [new() { UserId = 5, Name = "Ana" }] }),
+            "CreateTeamAsync" => Task.FromResult(2),
+            "BatchUpdateTeamMembersAsync" => Batch((int)args![0]!, (IEnumerable<int>)args[2]!),
+            _ => null,
+        });
+        Task<BatchUpdateMembersResult> Batch(int team, IEnumerable<int> remove)
+        {
+            if (remove.Any()) removedFrom.Add(team);
+            return Task.FromResult(new BatchUpdateMembersResult { Errors = team == 2 ? ["Ana could not be added."] : [] });
+        }
+        var flow = new ComposeTeamWorkflow(api, new TeamsModel(), [Option(1)], ComposeMode.Split, 1);
+        await flow.NextAsync();
+        flow.ToggleMover(flow.Members[0]);
+        await flow.NextAsync();
+        flow.SetName("T2");
+        flow.PickLeader(new LeaderOption(5, "Ana", "A", ""));
+        await flow.NextAsync();
+        await flow.NextAsync();
+        Assert.Empty(removedFrom);
     }
 }

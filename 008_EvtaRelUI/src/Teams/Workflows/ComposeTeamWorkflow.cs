@@ -540,8 +540,8 @@ public sealed class ComposeTeamWorkflow : TeamWorkflow
             will.Add("The source teams are untouched, so everyone belongs to both.");
         WillLines = will;
 
-        // Only archived sources count, because only they are repointed in WriteMergeAsync. Primary
-        // teams in emptied or kept sources are left as they are.
+        // Only archived sources count here. Emptied sources are repointed in WriteMergeAsync too, when
+        // they are emptied, and primary teams in kept sources are left as they are.
         var keepingPrimary = Sources.Where(s => s.Outcome == SourceOutcome.Archive).Sum(s => s.PrimaryHereCount);
         if (keepingPrimary > 0)
             CheckLine = keepingPrimary == 1
@@ -761,16 +761,18 @@ public sealed class ComposeTeamWorkflow : TeamWorkflow
     {
         // Members are deduplicated here, so someone who sat in two sources is added once.
         var (people, _, _, _) = MergedMembership();
+        var addFailed = false;
         if (people.Count > 0)
         {
             var result = await _api.BatchUpdateTeamMembersAsync(newTeamId, people, []);
             problems.AddRange(result.Errors);
+            addFailed = result.Errors.Count > 0;
             done.Add($"{people.Count - result.Errors.Count} of {people.Count} members moved into it.");
         }
 
         // Primaries BEFORE archiving — otherwise a member is left naming a team which is no longer
         // live, and the merged team is the wrong answer for them until somebody notices.
-        foreach (var source in Sources.Where(s => s.Outcome == SourceOutcome.Archive))
+        foreach (var source in Sources.Where(s => s.Outcome == SourceOutcome.Archive || (s.Outcome == SourceOutcome.KeepAsEmpty && !addFailed)))
         {
             // Uses the membership fetched on the pick step. Anyone who joined a source after that
             // is not repointed.
@@ -793,10 +795,16 @@ public sealed class ComposeTeamWorkflow : TeamWorkflow
                 {
                     // Emptied rather than archived — the members leave, the team does not.
                     var members = _membersOf.TryGetValue(source.Id, out var m) ? m : [];
+                    if (members.Count > 0 && addFailed)
+                    {
+                        // Not everyone reached the merged team, so nobody is taken out of this source.
+                        problems.Add($"{source.Name} was not emptied, because not everyone reached {Name.Trim()}.");
+                        continue;
+                    }
                     if (members.Count > 0)
                     {
                         // Everyone fetched for this source is removed, including terminated
-                        // members and anyone whose add to the merged team failed.
+                        // members.
                         var emptied = await _api.BatchUpdateTeamMembersAsync(source.Id, [], members.Select(x => x.UserId));
                         problems.AddRange(emptied.Errors);
                     }
@@ -828,6 +836,15 @@ public sealed class ComposeTeamWorkflow : TeamWorkflow
         // because the source still holds these people.
         if (!MoveOutOfSource || Source is not { } source) return;
 
+        // If any add failed above, nobody is removed, so no one can end up in neither team; the
+        // source still holds them all, so primaries do not change either. The problems list
+        // already names the failed adds.
+        if (added.Errors.Count > 0)
+        {
+            problems.Add($"Nobody was taken out of {source.Name}, because not everyone reached {Name.Trim()}.");
+            return;
+        }
+
         // A moved member whose primary team was the source keeps naming it otherwise.
         foreach (var member in moving.Where(m => m.PrimaryHere))
         {
@@ -838,8 +855,6 @@ public sealed class ComposeTeamWorkflow : TeamWorkflow
             { problems.Add($"{member.Name} keeps {source.Name} as their primary team: {ex.ToUserMessage()}"); }
         }
 
-        // Everyone picked is removed, including anyone whose add failed above. That person can end
-        // up in neither team, and the problems list will name it.
         var removed = await _api.BatchUpdateTeamMembersAsync(source.Id, [], moving.Select(m => m.UserId));
         problems.AddRange(removed.Errors);
         // "They left" is reported only for a clean removal. Partial errors are already in
