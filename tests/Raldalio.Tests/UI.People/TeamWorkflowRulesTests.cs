@@ -48,6 +48,23 @@ public class TeamWorkflowRulesTests
         Assert.True(flow.CanNext);
     }
 
+    // Pressing finish again after the old grant could not be ended makes no second grant (issue 89).
+    [Fact]
+    public async Task A_replacement_finished_twice_makes_one_grant()
+    {
+        var created = 0;
+        var api = ApiStub.With((name, _) => name switch
+        {
+            "CreateVisibilityGrantAsync" => Task.FromResult<VisibilityGrantDto?>(new() { Id = ++created }),
+            "DeleteVisibilityGrantAsync" => Task.FromException(new InvalidOperationException("The server did not answer.")),
+            _ => null,
+        });
+        var old = new VisibilityGrantDto { Id = 9, FromTeamName = "T1", ToTeamName = "T2", ToTeamId = 2, Reason = "r" };
+        var flow = new GrantWorkflow(api, [Option(1), Option(2)], viewerTeamId: 1, replacing: old);
+        for (var i = 0; i < 5; i++) await flow.NextAsync();
+        Assert.Equal(1, created);
+    }
+
     [Fact]
     public void A_replacement_across_an_unseen_team_opens_with_a_failure()
     {

@@ -14,6 +14,7 @@ public sealed class GrantWorkflow : TeamWorkflow
 {
     private readonly IRaldalioApiClient _api;
     private readonly VisibilityGrantDto? _replacing;
+    private (int Viewer, int Target, bool Descendants, string Reason)? _created;
     private readonly (int? Viewer, int? Target, string Reason, bool Descendants) _start;
 
     public GrantWorkflow(IRaldalioApiClient api, IReadOnlyList<TeamOption> teams, int? viewerTeamId, VisibilityGrantDto? replacing = null)
@@ -173,13 +174,16 @@ public sealed class GrantWorkflow : TeamWorkflow
         // being deleted.
         if (!await RunAsync(async () =>
         {
-            await _api.CreateVisibilityGrantAsync(new CreateVisibilityGrantRequest
+            // A finish pressed again after the old grant failed to end does not make the same grant twice.
+            var grant = (Viewer.Id, Target.Id, IncludeDescendants, Reason.Trim());
+            if (_created != grant) await _api.CreateVisibilityGrantAsync(new CreateVisibilityGrantRequest
             {
                 FromTeamId = Viewer.Id,
                 ToTeamId = Target.Id,
                 IncludeDescendants = IncludeDescendants,
                 Reason = Reason.Trim(),
             });
+            _created = grant;
 
             // A new grant ends here; only a replacement goes on to remove the old one.
             if (_replacing is null) return;
