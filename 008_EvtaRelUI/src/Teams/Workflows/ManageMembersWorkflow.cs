@@ -327,14 +327,17 @@ public sealed class ManageMembersWorkflow : TeamWorkflow
             var add = _allCandidates.Where(c => c.IsPicked).Select(c => c.UserId).ToList();
             // Movers are removed here too, because the move above only added them elsewhere.
             var remove = _allMembers.Where(m => m.IsMarked || m.IsMoving).Select(m => m.UserId).ToList();
+            var batchFailed = false;
             if (add.Count > 0 || remove.Count > 0)
             {
                 var result = await _api.BatchUpdateTeamMembersAsync(teamId, add, remove);
                 problems.AddRange(result.Errors);
+                batchFailed = result.Errors.Any();
             }
 
-            // Then the people added here leave their other teams where asked.
-            foreach (var c in _allCandidates.Where(c => c.IsPicked && c.RemoveFromOthers))
+            // Then, once the batch reports no errors, the people added here leave their other
+            // teams where asked.
+            foreach (var c in _allCandidates.Where(c => !batchFailed && c.IsPicked && c.RemoveFromOthers))
             {
                 // This team is skipped in case it is among their listed teams.
                 foreach (var otherId in c.OtherTeamIds.Where(id => id != teamId))
