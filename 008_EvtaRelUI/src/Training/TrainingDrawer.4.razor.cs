@@ -150,7 +150,7 @@ public partial class TrainingDrawer
     private async Task PickPersonFileAsync(Microsoft.AspNetCore.Components.Forms.InputFileChangeEventArgs e, int userId)
     {
         _failure = null;
-        if (await ReadAsync(e.File) is not { } file) return;
+        if (e.GetMultipleFiles(e.FileCount).FirstOrDefault() is not { } picked || await ReadAsync(picked) is not { } file) return;
         _files[userId] = file;
         // The open person's own certificate is read at once, to pre-pick their course and date.
         if (userId == One) await ReadOneAsync(file);
