@@ -136,7 +136,7 @@ public class VisitorsCentre : ComponentBase, IDisposable
                 retry.OpenElement(29, "button");
                 retry.AddAttribute(30, "class", "pctl");
                 retry.AddAttribute(31, "type", "button");
-                retry.AddAttribute(32, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, LoadAsync));
+                retry.AddAttribute(32, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => _viewer is null ? OnInitializedAsync() : LoadAsync()));
                 retry.AddContent(33, "Try again");
                 retry.CloseElement();
             }));
@@ -403,16 +403,17 @@ public class VisitorsCentre : ComponentBase, IDisposable
     private async Task SignedInAsync(VisitorLogEntryDto entry)
     {
         _signingIn = false;
-        _action = entry.HostAlerted
+        var done = entry.HostAlerted
             ? $"{entry.FullName} is signed in, and {entry.HostName} has been told."
             : $"{entry.FullName} is signed in. {entry.HostName} could not be told in Raldalio: let them know.";
         await ReadOnSiteAsync();
+        _action = done;
     }
 
     private async Task SignedOutAsync(VisitorLogEntryDto entry)
     {
-        _action = $"{entry.FullName} is signed out.";
         await ReadOnSiteAsync();
+        _action = $"{entry.FullName} is signed out.";
     }
 
     /// <summary>How often the roster tabs read the board again.</summary>
