@@ -3,7 +3,7 @@ using Raldalio.Core.Forms;
 
 namespace Raldalio.Tests.Client.Rules;
 
-/// <summary>The kinds a form designer's Kind picker offers a new field (issue 45).</summary>
+/// <summary>The kinds a form designer's Kind picker offers a new field.</summary>
 public class FormFieldKindPickerTests
 {
     [Theory]

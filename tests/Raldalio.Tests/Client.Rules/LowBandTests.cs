@@ -2,7 +2,7 @@ using Raldalio.Client.Admin;
 
 namespace Raldalio.Tests.Client.Rules;
 
-// Issue 63: the permissions page asks before a save gives keys to a band at the support worker band or below.
+// The permissions page asks before a save gives keys to a band at the support worker band or below.
 public class LowBandTests
 {
     [Theory]

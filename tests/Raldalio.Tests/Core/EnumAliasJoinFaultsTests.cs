@@ -4,7 +4,7 @@ using Raldalio.Core.Enums;
 
 namespace Raldalio.Tests.Core;
 
-public class EnumAliasJoin29fTests
+public class EnumAliasJoinFaultsTests
 {
     [Fact]
     public void FaultFeed_reads_the_senders_withdrawn_note_as_withdrawn()

@@ -12,8 +12,8 @@ using Raldalio.Core.Roster;
 
 namespace Raldalio.Tests.Core;
 
-/// <summary>Issue 29: a name a reader tests is the member the writer sets.</summary>
-public class EnumAliasJoin29bTests
+/// <summary>A name a reader tests is the member the writer sets.</summary>
+public class EnumAliasJoinFundingTests
 {
     [Fact]
     public void A_compliance_item_due_within_the_window_is_toned_as_a_warning()

@@ -15,8 +15,8 @@ using Raldalio.Tests.UI.Roster;
 
 namespace Raldalio.Tests.Core;
 
-/// <summary>Issue 29, a third share: a name a reader tests is the member the writer sets.</summary>
-public class EnumAliasJoin29cTests
+/// <summary>A name a reader tests is the member the writer sets.</summary>
+public class EnumAliasJoinMeetingsTests
 {
     [Theory]
     [InlineData(PayeeRoute.IndependentContractor, "Independent contractor")]

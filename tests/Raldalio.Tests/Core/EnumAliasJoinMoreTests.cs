@@ -37,7 +37,7 @@ using WebHead;
 
 namespace Raldalio.Tests.Core;
 
-/// <summary>Issue 29, the rest: a name a reader tests is the member the writer sets.</summary>
+/// <summary>A name a reader tests is the member the writer sets.</summary>
 public class EnumAliasJoinMoreTests
 {
     [Fact]

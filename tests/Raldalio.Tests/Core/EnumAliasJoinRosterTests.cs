@@ -20,8 +20,8 @@ using Raldalio.Tests.UI.Roster;
 
 namespace Raldalio.Tests.Core;
 
-/// <summary>Issue 29 (enums P to Z): a name a reader tests is the member the writer sets.</summary>
-public class EnumAliasJoin29dTests
+/// <summary>A name a reader tests is the member the writer sets.</summary>
+public class EnumAliasJoinRosterTests
 {
     [Fact]
     public void A_gap_too_short_for_the_drive_reads_as_too_tight()

@@ -11,8 +11,8 @@ using Raldalio.Client.Profile;
 
 namespace Raldalio.Tests.Core;
 
-/// <summary>Issue 29, the audit's last share: a name a reader tests is the member the service sends.</summary>
-public class EnumAliasJoin29eTests
+/// <summary>A name a reader tests is the member the service sends.</summary>
+public class EnumAliasJoinServicesTests
 {
     [Fact]
     public void A_week_projected_from_the_roster_is_not_said_to_wait_for_the_claim_run()

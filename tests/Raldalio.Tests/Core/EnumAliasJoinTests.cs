@@ -13,7 +13,7 @@ using Raldalio.Core.Funding;
 
 namespace Raldalio.Tests.Core;
 
-/// <summary>Issue 29: a name a reader tests is the member the writer sets, not a value of its own.</summary>
+/// <summary>A name a reader tests is the member the writer sets, not a value of its own.</summary>
 public class EnumAliasJoinTests
 {
     [Fact]

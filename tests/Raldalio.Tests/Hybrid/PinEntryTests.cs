@@ -3,7 +3,7 @@ using EvtaRel.UI.Services.OfflineSignIn;
 
 namespace Raldalio.Tests.Hybrid;
 
-// The PIN box at sign-in says why what was typed is refused (issue 66).
+// The PIN box at sign-in says why what was typed is refused.
 public class PinEntryTests
 {
     [Fact]

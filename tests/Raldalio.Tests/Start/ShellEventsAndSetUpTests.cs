@@ -10,7 +10,7 @@ using WebHead;
 
 namespace Raldalio.Tests.Start;
 
-// Issue 23: the shell's events reach AppLayout, and /set-up's buttons are bound, through the web head's
+// The shell's events reach AppLayout, and /set-up's buttons are bound, through the web head's
 // registrations, RaldalioApiClient and the service stand-in.
 public class ShellEventsAndSetUpTests(StandInService service) : IClassFixture<StandInService>
 {

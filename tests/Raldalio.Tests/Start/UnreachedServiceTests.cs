@@ -9,7 +9,7 @@ using WebHead;
 
 namespace Raldalio.Tests.Start;
 
-// Issue 36: a request that does not reach the service is told to the connection state, through the web
+// A request that does not reach the service is told to the connection state, through the web
 // head's registrations and the client's handler chain as AddRaldalioApiClient builds it.
 public class UnreachedServiceTests
 {

@@ -9,7 +9,7 @@ using WebHead;
 
 namespace Raldalio.Tests.UI.Comms;
 
-// Writing a letter (issue 33): a text can be chosen and saved as one, and the preview draws the letterhead's logo.
+// Writing a letter: a text can be chosen and saved as one, and the preview draws the letterhead's logo.
 public class LetterEditorTests
 {
     private readonly List<(string Name, object?[]? Args)> _calls = [];

@@ -25,7 +25,7 @@ using WebHead;
 
 namespace Raldalio.Tests.UI.Forms;
 
-// Panes whose markup was missing (issue 25): each draws what its job is for and its action reaches the client.
+// Panes whose markup was missing: each draws what its job is for and its action reaches the client.
 public class DrawnPanesTests
 {
     // Every call the component makes, in order: its name and arguments.

@@ -9,7 +9,7 @@ using Raldalio.Tests.UI.Roster;
 
 namespace Raldalio.Tests.UI.Forms;
 
-// A person field with no form record behind it, as Issue property and New form use it (issue 33).
+// A person field with no form record behind it, as Issue property and New form use it.
 public class FormPersonPickTests
 {
     private readonly List<(string Name, object?[]? Args)> _calls = [];

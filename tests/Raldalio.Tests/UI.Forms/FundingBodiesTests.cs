@@ -8,7 +8,7 @@ using Raldalio.Core.Enums;
 
 namespace Raldalio.Tests.UI.Forms;
 
-// Funding's record and workflow bodies (issue 87): each draws on plain input and takes what is typed.
+// Funding's record and workflow bodies: each draws on plain input and takes what is typed.
 public class FundingBodiesTests
 {
     [Fact]

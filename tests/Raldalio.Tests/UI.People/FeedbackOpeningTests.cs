@@ -3,7 +3,7 @@ using Raldalio.Core.Enums;
 
 namespace Raldalio.Tests.UI.People;
 
-// "Suggest an idea" (issue 33): the form opened for an idea asks for one and sends it as an idea.
+// "Suggest an idea": the form opened for an idea asks for one and sends it as an idea.
 public class FeedbackOpeningTests
 {
     [Fact]

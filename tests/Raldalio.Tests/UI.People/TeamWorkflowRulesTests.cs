@@ -48,7 +48,7 @@ public class TeamWorkflowRulesTests
         Assert.True(flow.CanNext);
     }
 
-    // Pressing finish again after the old grant could not be ended makes no second grant (issue 89).
+    // Pressing finish again after the old grant could not be ended makes no second grant.
     [Fact]
     public async Task A_replacement_finished_twice_makes_one_grant()
     {
@@ -74,7 +74,7 @@ public class TeamWorkflowRulesTests
         Assert.NotNull(flow.Failure);
     }
 
-    // A split out of the source takes nobody out of it when an add to the new team failed (issue 89).
+    // A split out of the source takes nobody out of it when an add to the new team failed.
     [Fact]
     public async Task A_split_whose_add_failed_leaves_everyone_in_the_source()
     {

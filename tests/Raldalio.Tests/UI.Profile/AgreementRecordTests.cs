@@ -12,7 +12,7 @@ namespace Raldalio.Tests.UI.Profile;
 
 public class AgreementRecordTests
 {
-    // The agreement's buttons are Blazor handlers (issue 33): "Change it" asks, and the answer unlocks it.
+    // The agreement's buttons are Blazor handlers: "Change it" asks, and the answer unlocks it.
     [Fact]
     public void Change_it_asks_and_then_unlocks_the_agreement()
     {

@@ -12,7 +12,7 @@ using WebHead;
 
 namespace Raldalio.Tests.UI.Profile;
 
-// The consent form's Kind picker offers each kind once, and a pick lights one (issue 41).
+// The consent form's Kind picker offers each kind once, and a pick lights one.
 public class ConsentKindPickerTests
 {
     [Fact]

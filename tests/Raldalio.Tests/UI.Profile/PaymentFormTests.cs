@@ -6,7 +6,7 @@ using Raldalio.Tests.UI.Roster;
 
 namespace Raldalio.Tests.UI.Profile;
 
-/// <summary>The payment form: a new payee is saved through the fields the form shows (issue 35).</summary>
+/// <summary>The payment form: a new payee is saved through the fields the form shows.</summary>
 public class PaymentFormTests
 {
     // A new reimbursement account has to name the person it is for (PayeeRouteRules.NameAppearsOnAccount).
@@ -40,7 +40,7 @@ public class PaymentFormTests
         Assert.Equal(saved, calls.Contains("CreatePaymentArrangementAsync"));
     }
 
-    // A new company is paid into a contractor account, not refused as the client's reimbursement (issue 45).
+    // A new company is paid into a contractor account, not refused as the client's reimbursement.
     [Fact]
     public async Task A_new_company_payee_with_its_details_is_saved()
     {
@@ -82,7 +82,7 @@ public class PaymentFormTests
         Assert.Contains("CreatePaymentArrangementAsync", calls);
     }
 
-    // A lookup that answers after the number was changed does not show its payee for the new number (issue 89).
+    // A lookup that answers after the number was changed does not show its payee for the new number.
     [Fact]
     public async Task A_lookup_answering_after_the_number_changed_finds_nobody()
     {

@@ -60,7 +60,7 @@ public class ProfileEditorPeopleTests
         Assert.Equal("The primary team has to be one of the teams selected.", editor.Failure);
     }
 
-    // Adding a disability that is not the primary one leaves the client's primary as it was (issue 89).
+    // Adding a disability that is not the primary one leaves the client's primary as it was.
     [Fact]
     public async Task A_disability_added_as_not_primary_keeps_the_primary_one()
     {

@@ -8,7 +8,7 @@ namespace Raldalio.Tests.UI.Profile;
 
 public class ServiceExitFormTests
 {
-    // End service: the exit form's save label is read when the form is painted (issue 33).
+    // End service: the exit form's save label is read when the form is painted.
     [Fact]
     public async Task Ending_a_service_opens_its_form_with_its_save_label()
     {

@@ -10,7 +10,7 @@ using WebHead;
 
 namespace Raldalio.Tests.UI.Residential;
 
-// The house drawer's forms as they are drawn and sent (issue 33).
+// The house drawer's forms as they are drawn and sent.
 public class HouseDrawerTests
 {
     private static readonly HouseDto House = new() { Name = "Kauri", Today = new DateTime(2026, 5, 4) };
@@ -74,7 +74,7 @@ public class HouseDrawerTests
         Assert.Equal([6], sent!.AlsoHouseIds);
     }
 
-    // A form whose file is required cannot be saved with nothing attached (issue 89).
+    // A form whose file is required cannot be saved with nothing attached.
     [Fact]
     public void A_receipt_cannot_be_saved_without_its_file()
     {

@@ -8,7 +8,7 @@ using WebHead;
 
 namespace Raldalio.Tests.UI.Residential;
 
-// The pharmacies' People segment opens when the organisation has one pharmacy (issue 66).
+// The pharmacies' People segment opens when the organisation has one pharmacy.
 public class PharmaciesPaneTests
 {
     [Fact]

@@ -8,7 +8,7 @@ using WebHead;
 
 namespace Raldalio.Tests.UI.Roster;
 
-// Issue 63: the acts the shift's foot offers (DetailFoot.Acts) reach the handlers the foot runs (VisitFoot).
+// The acts the shift's foot offers (DetailFoot.Acts) reach the handlers the foot runs (VisitFoot).
 public class FootActsTests
 {
     [Fact]

@@ -48,7 +48,7 @@ public class NotingApi : DispatchProxy
     }
 }
 
-// Screens whose markup was missing (issue 25): each draws what its job is for, and its action reaches the client.
+// Screens whose markup was missing: each draws what its job is for, and its action reaches the client.
 public class AssessmentReviewScreensTests
 {
     private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);

@@ -9,7 +9,7 @@ using WebHead;
 
 namespace Raldalio.Tests.UI;
 
-// The broadcasts pane (issue 33): an opened broadcast shows in the UI's drawer, and what was done is said on the pane.
+// The broadcasts pane: an opened broadcast shows in the UI's drawer, and what was done is said on the pane.
 public class CommsBroadcastsPaneTests
 {
     [Fact]

@@ -5,7 +5,7 @@ using Raldalio.Client.Offline;
 
 namespace Raldalio.Tests.UI;
 
-// A computer the device check ends has its offline copy erased (issue 66).
+// A computer the device check ends has its offline copy erased.
 public class CopyStoreEraserTests
 {
     public class ErasingStore : DispatchProxy

@@ -2,7 +2,7 @@ using EvtaRel.UI.Components;
 
 namespace Raldalio.Tests.UI;
 
-// The date fields tell the user to type "16 11 2026" (DatePickRules.MaskHelp); that example is taken (issue 33).
+// The date fields tell the user to type "16 11 2026" (DatePickRules.MaskHelp); that example is taken.
 public class DateFieldExampleTests
 {
     [Fact]

@@ -11,7 +11,7 @@ using WebHead;
 
 namespace Raldalio.Tests.UI;
 
-// Signing in on this computer when Raldalio is not answering (issue 33): the sign-in page draws what the offline
+// Signing in on this computer when Raldalio is not answering: the sign-in page draws what the offline
 // gate decides and says how the offline sign-in ended. The web head's registrations, with offline sign-in
 // switched on and added as the desktop host adds it, and a service that does not answer.
 public class OfflineSignInOfferTests

@@ -11,7 +11,7 @@ using WebHead;
 
 namespace Raldalio.Tests.UI;
 
-// The end-of-pay-run dialog names the lock date as a day, as the line beside it does (issue 33).
+// The end-of-pay-run dialog names the lock date as a day, as the line beside it does.
 public class PayrollEndWordsTests
 {
     [Fact]

@@ -4,7 +4,7 @@ using Raldalio.Client;
 
 namespace Raldalio.Tests.UI;
 
-// Issue 63: a probe step ends as ProbeClient tells it, and ConnectionMonitor names the side from that ending.
+// A probe step ends as ProbeClient tells it, and ConnectionMonitor names the side from that ending.
 public class ProbeSideTests
 {
     private sealed class Later : TimeProvider

@@ -5,7 +5,7 @@ using Microsoft.AspNetCore.Components;
 
 namespace Raldalio.Tests.UI;
 
-// /reminders opens inside the shell, as every other centre does (issue 33).
+// /reminders opens inside the shell, as every other centre does.
 public class RemindersPageTests
 {
     [Fact]

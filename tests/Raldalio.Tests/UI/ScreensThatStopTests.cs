@@ -50,7 +50,7 @@ public class WaitingApi : DispatchProxy
     }
 }
 
-// Screens that stopped, or sent the wrong thing, when used (issue 24): the components with the web head's registrations.
+// Screens that stopped, or sent the wrong thing, when used: the components with the web head's registrations.
 public class ScreensThatStopTests
 {
     private static BunitContext Ui(Func<string, object?>? answer = null)

@@ -4,7 +4,7 @@ using EvtaRel.UI.Shell;
 
 namespace Raldalio.Tests.UI;
 
-// What the C# tells the UI's scripts, and what it does with their answers (issue 28).
+// What the C# tells the UI's scripts, and what it does with their answers.
 public class ScriptCallsTests
 {
     // shell.js watchPopover says "escape" for Escape and "press" for a press outside; only Escape is passed on
