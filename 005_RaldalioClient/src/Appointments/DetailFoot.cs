@@ -104,7 +104,7 @@ public static class DetailFoot
         }
         else if (DetailWords.NotGoing(d2) && !d2.Cleared)
         {
-            // A note belongs to nothing else (FS-PAY-012) and costs nothing: writing it is not a decision
+            // A note belongs to nothing else and costs nothing: writing it is not a decision
             // about the record, and the decision below is available besides, not instead.
             act.add(DetailFootAct.AddNote, "Add a note", a?.AddNote);
             // Changing what happened is a decision about the record – available wherever the act is, not
@@ -126,12 +126,12 @@ public static class DetailFoot
             act.add(DetailFootAct.Remove, "Remove", a?.Remove);
             // Cover is offered only for a slot still ahead of now. A shift that has ended or been
             // cleared never shows the act.
-            if (r.CanFindCover && !d2.Cleared && d2.End > now)         // a slot that has gone is not covered (FS-CHG-006)
+            if (r.CanFindCover && !d2.Cleared && d2.End > now)         // a slot that has gone is not covered
                 act.list.Add(new DetailFootItem(DetailFootAct.FindCover, "Find cover", null, Primary: true));
         }
         else if (!split && DetailHold.UnderWay(d, cutoffMinutes, now))
         {
-            // A client who cancels on the day still has the visit (FS-2.7): the one thing the editor
+            // A client who cancels on the day still has the visit: the one thing the editor
             // would put right (blanking the client) is withheld, and writing about it is not.
             act.add(DetailFootAct.AddNote, "Add a note", a?.AddNote);
             // On a supervised shift the cancel keeps its plain label, but only when the service
@@ -139,7 +139,7 @@ public static class DetailFoot
             // cancellation.
             if (d2.Supervision is not null && a?.Cancel is { Why: null }) act.add(DetailFootAct.CancelVisit, "Cancel shift", a.Cancel);
             else if (d2.Clients.Count > 0) act.add(DetailFootAct.CancelVisit, "Client cancelled", a?.Cancel);
-            // FS-EDIT-012 – the shift stays open while the work is done, so editing it is not "changing
+            // The shift stays open while the work is done, so editing it is not "changing
             // what happened": it is how the time, the place or the worker is put right. Allowed every
             // day, and asked for a reason.
             if (r.CanSlide) act.add(DetailFootAct.EditAppointment, "Edit", a?.Edit, primary: true);
@@ -147,7 +147,7 @@ public static class DetailFoot
         else if (d2.Fenced)
         {
             // The pay period is closed: only a note goes on, and the foot says that corrections go
-            // ahead – through the audited route, which names who closed it and came through it (FS-ROSTER-030).
+            // ahead – through the audited route, which names who closed it and came through it.
             act.add(DetailFootAct.AddNote, "Add a note", a?.AddNote);
             // Only the note and the audited edit are offered here. Remove, cancel and plain edit
             // never appear for a closed pay period.
@@ -156,20 +156,20 @@ public static class DetailFoot
         else if (d2.State == ShiftState.Worked || d2.Auto)
         {
             act.add(DetailFootAct.AddNote, "Add a note", a?.AddNote);
-            if (d2.Contractor) act.add(DetailFootAct.Remove, "Remove", a?.Remove);    // funded by a client allocation, not a pay week (FS-ROSTER-014)
+            if (d2.Contractor) act.add(DetailFootAct.Remove, "Remove", a?.Remove);    // funded by a client allocation, not a pay week
             // Without CanChange and without CanSlide, a worked shift offers only the note, plus
             // Remove for a contractor.
             if (d.CanChange)
             {
-                // FS-CORRECT-002 – changing the thing that stood is offered last, and named as what it
+                // Changing the thing that stood is offered last, and named as what it
                 // is: a decision about the record, not an edit. It sits behind the register, so one
-                // who may not decide at all never meets it (FS-EDIT-008, NFR-SEC-002).
+                // who may not decide at all never meets it.
                 if (r.CanSlide) act.add(DetailFootAct.EditAppointment, "Edit shift", a?.Edit);
                 act.list.Add(new DetailFootItem(DetailFootAct.ChangeDecision, "Change the decision", null, true));
             }
             else if (r.CanSlide)
             {
-                // FS-EDIT-001 – editing an approved shift without the right to decide means it
+                // Editing an approved shift without the right to decide means it
                 // has to be approved again.
                 act.add(DetailFootAct.EditApproveAgain, "Edit and approve again", a?.Edit);
             }
@@ -177,7 +177,7 @@ public static class DetailFoot
         else if (d2.AwaitsReview)
         {
             // The shift waits on its worker's sign-off: the one thing that must not be put right ahead
-            // of that is his own account of his hour (FS-APPR-007) – but a note is not his record.
+            // of that is his own account of his hour – but a note is not his record.
             act.add(DetailFootAct.AddNote, "Add a note", a?.AddNote);
         }
         else if (!split)
@@ -198,7 +198,7 @@ public static class DetailFoot
         if (split && !d2.AwaitsReview && r.CanSlide)
             act.list.Insert(0, new DetailFootItem(DetailFootAct.OpenShift, "Open the shift", null));
 
-        // The home makes the review its whole subject (FS-APPR-006): the act of going to review it is the
+        // The home makes the review its whole subject: the act of going to review it is the
         // most likely – so it is the button the panel asked for first.
         if (d.ReviewOnStaffSide && d2.AwaitsReview && r.CanSlide)
         {
@@ -234,7 +234,7 @@ public static class DetailFoot
             if (extend is not null) act.list.Insert(0, new DetailFootItem(DetailFootAct.Extend, "Extend…", extend.Why));
         }
 
-        // The act is offered to overseers only (FS-CORRECT-014) – a labelled control
+        // The act is offered to overseers only – a labelled control
         // rather than an ambiguous star, so it earns its place beside the others.
         if (!split && r.CanPutRight)
         {
@@ -266,20 +266,20 @@ public static class DetailFoot
         return act.list;
     }
 
-    /// <summary>Note, remove or cancel – to hand a support's hours to, or to take back (FS-2.2b).</summary>
+    /// <summary>Note, remove or cancel – to hand a support's hours to, or to take back.</summary>
     public static bool AgencyFix(ApptShiftCardDto c) => c is { Contractor: true, WorkerId: not null, State: ShiftState.Planned };
 
-    /// <summary>Still free of the service's sign-off rules (FS-CHG-008).</summary>
+    /// <summary>Still free of the service's sign-off rules.</summary>
     public static bool Free(ApptShiftCardDto c) => c.ChangedFreely && !c.Fenced && c.State != ShiftState.Removed;
 
     /// <summary>
     /// What may come off the roster without a reason – a shift still freely changeable, and one
-    /// that has not happened, which anyone may cancel as far as a corrective reason (FS-2.12.14) goes.
+    /// that has not happened, which anyone may cancel as far as a corrective reason goes.
     /// </summary>
     public static bool RemovesWithoutReason(ApptShiftCardDto c, DateTime today) =>
         Free(c) || c is { OnTheDayCorrections: true, State: not ShiftState.Removed } && c.Start.Date > today;
 
-    /// <summary>The client's decision was taken at review (FS-APPR-016) – even if today they say it did not happen.</summary>
+    /// <summary>The client's decision was taken at review – even if today they say it did not happen.</summary>
     private static bool Decided(ApptShiftDetailDto d) => d.Card.State == ShiftState.Worked || DetailHold.DecidedAtReview(d);
 
     /// <summary>One line per distinct act reason – a filed note that several controls reference shows once.</summary>

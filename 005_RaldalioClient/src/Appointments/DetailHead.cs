@@ -24,7 +24,7 @@ public static class DetailHead
             DetailHead.Title(d, kind), sub, tag.text, tag.tone, DetailStory.InPlaceOf(d));
     }
 
-    /// <summary>The client's name – and for a shared shift, how many times over (FS-ROSTER-018/017).</summary>
+    /// <summary>The client's name – and for a shared shift, how many times over.</summary>
     public static string Title(ApptShiftDetailDto d, ApptKindDto? kind)
     {
         var d2 = d.Card;
@@ -53,7 +53,7 @@ public static class DetailHead
         if (c.State == ShiftState.Removed) return ("Removed", "");
 
         // Still yours to change – awaiting your sign-off as the reviewer, or under supervision –
-        // said plainly, since "approved" then would be true and wrong in the same word (FS-APPR-013/022).
+        // said plainly, since "approved" then would be true and wrong in the same word.
         if (c.AwaitsReview) return ("Awaiting " + (d.Module is not null ? "sign-off" : "review"), "warn");
         // Awaiting review is checked before this line, so a shift waiting on sign-off never reads
         // Cleared, Cancelled or Approved.

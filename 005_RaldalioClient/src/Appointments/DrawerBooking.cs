@@ -5,14 +5,14 @@ using Raldalio.Core.Roster;
 namespace Raldalio.Client.Appointments;
 
 /// <summary>
-/// Pure questions about a shift being put together (ADR-0103 phase 7b):
+/// Pure questions about a shift being put together:
 /// duration, roles, the open shift, titles.
 /// </summary>
 public static class DrawerBooking
 {
     /// <summary>
     /// Opening a saved shift puts the working copy on the paper; every
-    /// question after that reads only the copy. Phase 11b: a draft is a
+    /// question after that reads only the copy. A draft is a
     /// copy of what Book returns, so the two serialise identically or a
     /// restored draft opens looking changed.
     /// </summary>
@@ -69,7 +69,7 @@ public static class DrawerBooking
     /// context -- offering to move her is nonsense). 2:1 and anything with
     /// several people on the paper stay: the client has two staff, and
     /// choosing one of them does not remove the other. Billing is not
-    /// asked about at all when there is only one worker (ADR-0103 phase 6).</summary>
+    /// asked about at all when there is only one worker.</summary>
     public static void Take(ApptBookRequest b, int workerId, bool swaps)
     {
         // A swap happens only when the paper holds exactly one worker who is set; an open seat or
@@ -90,7 +90,7 @@ public static class DrawerBooking
     }
 
     /// <summary>The one change the drawer makes alone: the same shift now
-    /// books that other person (phase 7c:e). Everything the coordinator
+    /// books that other person. Everything the coordinator
     /// built by hand -- a 2:1, a different room, a note, a tag, one caring
     /// job striking lines -- is what makes this no longer "only the worker
     /// changed", and anything else in the drawer then leads the save as
@@ -128,7 +128,7 @@ public static class DrawerBooking
     /// with, CANCELLED_SEAT for a made seat only she may fill -- so the
     /// override the coordinator already ticked authorises the swap instead
     /// of tripping again on Save. The scope and 'from' it carries are the
-    /// drawer's own (phase 11b).
+    /// drawer's own.
     /// </summary>
     public static ApptChangeWorkerRequest ChangeWorker(ApptBookRequest b)
     {
@@ -181,7 +181,7 @@ public static class DrawerBooking
         return c;
     }
 
-    /// <summary>The paper, as the booking takes it (ADR-0112): staff then
+    /// <summary>The paper, as the booking takes it: staff then
     /// clients, de-duplicated.</summary>
     public static IReadOnlyList<int> People(ApptBookRequest b) =>
         b.Staff.Where(s => s.WorkerId is not null).Select(s => s.WorkerId!.Value)

@@ -253,7 +253,7 @@ public static class PanelRoutines
             ?? Timed(d.Windows).Count(i => i.State == RoutineItemState.At_Risk);
     }
 
-    /// <summary>The tip on the count box – how many there are with no shift to do them, for a hover (PP-NFR-03); null at zero (PlannerForecast.CountTip).</summary>
+    /// <summary>The tip on the count box – how many there are with no shift to do them, for a hover; null at zero (PlannerForecast.CountTip).</summary>
     public static string? CountTip(int notCovered)
     {
         // A zero or negative count gives no tip, so nothing shows on hover.

@@ -5,7 +5,7 @@ using Raldalio.Core.Roster;
 
 /// <summary>
 /// What one pay line in the Worked and next shift on Payroll says - the mockup's payLineCode and wireLineRows, and the payslip's
-/// figures, which are the same figures (AP-59). A pay code in a shift's non-working time, a period at the shift's rate, a run of
+/// figures, which are the same figures. A pay code in a shift's non-working time, a period at the shift's rate, a run of
 /// hours at a set rate (PayRunBank.Run), and how far the carer drove to reach that shift.
 /// </summary>
 public static class PayLineWords
@@ -82,7 +82,7 @@ public static class PayLineWords
     }
 
     /// <summary>
-    /// One line's figures for the worked and next shift on Payroll's Details panel (PP-028 B2.2) - the explanation behind the
+    /// One line's figures for the worked and next shift on Payroll's Details panel - the explanation behind the
     /// line: the code and why it is that code, how much was paid and when it becomes payable, the kilometres and travel, and a
     /// warning that one of them rests on a driven distance the carer has not confirmed.
     /// </summary>

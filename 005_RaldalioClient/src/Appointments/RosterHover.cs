@@ -15,7 +15,7 @@ public static class RosterHover
     // thing, and a hint that prints twice in one popover reads as careless.
     public const string LeaveAskedWords = "Requested, not approved. The shift stays as it is until the leave is approved.";
 
-    // The hover strings, beside every other piece of copy on the roster (#3597).
+    // The hover strings, beside every other piece of copy on the roster.
     public const string NotesLabel = "Notes";
     public const string ManagementNotesLabel = "Management notes";
 
@@ -92,8 +92,8 @@ public static class RosterHover
 
     private static Hover OfVisit(RosterCardModel.Content c, LayoutVisit v, RosterContext ctx)
     {
-        // a leave entry carries the three things: who, which leave, and paid or unpaid
-        // (#3511). On a client card the 'who' is the staff member it is for, so that
+        // a leave entry carries the three things: who, which leave, and paid or unpaid.
+        // On a client card the 'who' is the staff member it is for, so that
         // line stays — the name on the face is the leave, and naming it twice is what
         // had the boxed entry saying 'Annual leave' ×3.
         var onClient = ctx.Side == RosterSide.Client;
@@ -103,16 +103,16 @@ public static class RosterHover
         var what = v.IsLeave || c.Holiday ? v.Clients.Count == 0 ? v.KindName : other : c.Title;
         // what the shift actually is, where the name says something else of it: when a
         // gap carries a business payroll name, the line the client reads above this card
-        // is that name (#3008). Naming the same place twice is what had Town Hall saying
+        // is that name. Naming the same place twice is what had Town Hall saying
         // itself; and this line exists for the gap allowance, which makes a gap read
-        // 'Client travel · Travel' — the line says the one thing it is (#3251)
+        // 'Client travel · Travel' — the line says the one thing it is
         var kind = string.Equals(v.KindName, what, StringComparison.Ordinal) ? null : v.KindName;
 
         // the service this day is delivered under, named where the day is — the visit
         // card repeats what the client's own roster says, and the job card repeats the
-        // client beneath it (#3118)
+        // client beneath it
         // The day's service, deduped for the staff. On the client card the active one is
-        // shown (#3492).
+        // shown.
         var agreed = RosterCardModel.DrawnClient(v, ctx)?.Service
             ?? (onClient ? null : string.Join(", ", v.Clients.Select(x => x.Service).Where(s => !string.IsNullOrEmpty(s)).Distinct()));
 
@@ -124,7 +124,7 @@ public static class RosterHover
         // the leave turnaround travel each drew once, so the wages report, the timesheet, the
         // wage finalisation, the cancellation pay and the stretch bill cannot disagree about what the
         // gap was. In the body and not under the face because the face names the span the visit
-        // occupies, and the paid keeper is not one (#4503).
+        // occupies, and the paid keeper is not one.
         if (v is not null && v.ShiftStart is { } _s && v.ShiftEnd is { } _e)
             rows.Add(new Row("Whole shift", RosterView.Span(_s, _e)));
 
@@ -153,7 +153,7 @@ public static class RosterHover
         if (!string.IsNullOrEmpty(agreed))
             rows.Add(new Row("Service", agreed));
         // the leave rows — which, paid or unpaid, and who got covered — name the staff
-        // leave. Agency leave on a client's card names the client regardless (#3545)
+        // leave. Agency leave on a client's card names the client regardless
         if (v.IsLeave)
         {
             rows.AddRange(LeaveWords.Rows(v));
@@ -166,7 +166,7 @@ public static class RosterHover
         {
             // the first round ran out: there is no open vacancy now, and saying there was would
             // be a lie. The board re-opens it in a moment; until then it reads as what it is — a
-            // vacancy that has lapsed, and why (#4433)
+            // vacancy that has lapsed, and why
             if (v.VacatedName is not null && v.OpenWhy is { } lastWhy)
                 rows.Add(new Row("Why", lastWhy));
         }
@@ -188,7 +188,7 @@ public static class RosterHover
             // twice: 'Reassigned · to the other staff' next to an arrow already pointing there
             var was = g.Name + ", " + Lower(g.Word.Split(" · ")[0]);
             // on the client's card, a covering shift whose sickness was logged already
-            // says what it was, off the claim (#3454)
+            // says what it was, off the claim
             if (onClient)
             {
                 // On a client card with a cover reason, the "Covering" row above already said it,
@@ -202,10 +202,10 @@ public static class RosterHover
 
         // back-end links in place, where the name alone said nothing: which staff won the
         // shift, who the sickness was passed to, and which staff takes the shift
-        // over from another — each with what the shift there became (#3032)
+        // over from another — each with what the shift there became
         // A link the ghosts already told of said nothing here — the end term reads
         // 'out to the other staff, claimed' while its own row says 'Covered by the
-        // other staff, claimed' (#3057)
+        // other staff, claimed'
         var drawn = c.Ghosts.Select(g => g.Visit.Key).ToHashSet();
 
         foreach (var l in v.ReassignedTo)
@@ -222,7 +222,7 @@ public static class RosterHover
 
         // the client card whites out the visit a covering shift badges in place, the
         // way it whites out the one a reassignment badges — this is that the inside
-        // and not the outside (#3055)
+        // and not the outside
         if (v.CoverWhy is null)
             foreach (var l in v.Covering.Where(l => !drawn.Contains(l.Key)))
                 rows.Add(new Row("Covering", LinkWhat(l)));
@@ -244,7 +244,7 @@ public static class RosterHover
             rows.Add(new Row("Repeats", c.SeriesTip));
 
         // the notes, clipped — a wall of text is what stopped anyone reading them at all.
-        // Both notes, in the same order they read on the shift sheet (#4335)
+        // Both notes, in the same order they read on the shift sheet
         if (Clip(v.Note) is { } note) rows.Add(new Row(NotesLabel, note));
         if (Clip(v.ManagementNote) is { } management) rows.Add(new Row(ManagementNotesLabel, management));
 
@@ -317,8 +317,8 @@ public static class RosterHover
         IReadOnlyList<Row> Rows,
         bool Holiday = false)
     {
-        // 'warn', 'err', 'review', '' — what the hover paints the word as, computed once
-        // (#577): on a stack this word is drawn again above every card inside it, and the
+        // 'warn', 'err', 'review', '' — what the hover paints the word as, computed once:
+        // on a stack this word is drawn again above every card inside it, and the
         // rule cascaded from a class the way each card had its own mouth
         public string WordKey => Review ? "review" : WordTone switch
         {
@@ -332,14 +332,14 @@ public static class RosterHover
 
         // every coloured symbol on this one card, read back from the same words it
         // was drawn from — names itself, so a symbol beats any other naming of it;
-        // appended after Rows because init-only properties fill in any order (#530)
+        // appended after Rows because init-only properties fill in any order
         public IReadOnlyList<RosterKey.Line> Key { get; init; } = [];
 
-        // a leave entry that is wholly unpaid (#3548)
+        // a leave entry that is wholly unpaid
         public bool LeaveUnpaid { get; init; }
 
         // what stopped being there while this card is shown — most of the time there is
-        // nothing, and the section stays off the popover (#968)
+        // nothing, and the section stays off the popover
         public IReadOnlyList<Gone> Cancelled { get; init; } = [];
     }
 
@@ -372,7 +372,7 @@ public static class RosterHover
         var claimed = now == VisitOutcome.Billed || RosterCardModel.LateClaimed(v, ctx, now);
         // what the invoice line did — 'on the agency's invoice' on the side that pays
         // carries a colour that nothing at this point had, though it is reason enough
-        // for the position of the line (#577); opposite claims are one falsehood
+        // for the position of the line; opposite claims are one falsehood
         var money = ctx.Side == RosterSide.Client
             ? claimed ? v.Contractor ? "On the agency's invoice" : "Claimed" : "Not claimed"
             : (v.Paid ? "Paid" : "Not paid") + ", " + (claimed ? v.Contractor ? "on the agency's invoice" : "claimed" : "not claimed");
@@ -380,7 +380,7 @@ public static class RosterHover
     }
 
     // the other end of a link, with its words only when they add something — the link
-    // row above already names which kind the shift there is (#3040)
+    // row above already names which kind the shift there is
     private static string LinkWhat(LayoutLink l) => l.Title + (string.IsNullOrEmpty(l.Words)
         ? "" : ", " + Lower(RosterView.Short(l.Words)));
 

@@ -2,12 +2,12 @@
 namespace Raldalio.Client.Appointments;
 
 /// <summary>
-/// Moving a shift by hand (RO-31): arithmetic, landing places and prose.
+/// Moving a shift by hand: arithmetic, landing places and prose.
 /// Nothing here renders or reads the clock: the clicked page owns Local.
 /// </summary>
 public static class RosterMoves
 {
-    /// <summary>Step for a keyboard arrow, Home and End (RO-31): a quarter of an hour.</summary>
+    /// <summary>Step for a keyboard arrow, Home and End: a quarter of an hour.</summary>
     public const int StepMinutes = 15;
 
     /// <summary>Title of a movable card on the vertical grid.</summary>
@@ -15,14 +15,14 @@ public static class RosterMoves
 
     /// <summary>
     /// Title of a drag on the horizontal map: the time sits on the left and
-    /// right edges there, as it does on top and bottom vertically (RO-39).
+    /// right edges there, as it does on top and bottom vertically.
     /// </summary>
     public const string MoveHintAlong = "Drag to move. Drag the left or right edge to change the time.";
 
     /// <summary>Words a title carries where now held the move.</summary>
     public const string HeldWords = "cannot start before now";
 
-    /// <summary>The drag a key code names (RO-32).</summary>
+    /// <summary>The drag a key code names.</summary>
     public static Mode? ModeOf(string code) => code switch
     {
         "m" => Mode.Move,
@@ -31,7 +31,7 @@ public static class RosterMoves
         _ => null,
     };
 
-    /// <summary>Whether the seam panel may move a card (RO-37): a single own shift, nothing else.</summary>
+    /// <summary>Whether the seam panel may move a card: a single own shift, nothing else.</summary>
     public static bool Movable(RosterCardModel.Content c, RosterContext ctx) =>
         (c.Kind is RosterCardModel.CardKind.Visit or RosterCardModel.CardKind.Assigned)
         && !c.OpensPopup
@@ -41,7 +41,7 @@ public static class RosterMoves
         && c.Members[0].Phase != VisitPhase.Removed;
 
     /// <summary>
-    /// The cause behind a lit amber seam (RO-37): the one reason a card cannot
+    /// The cause behind a lit amber seam: the one reason a card cannot
     /// move, or null where none is known.
     /// </summary>
     public static string? NotMovableWhy(RosterCardModel.Content c) => c.Kind switch
@@ -54,7 +54,7 @@ public static class RosterMoves
     };
 
     /// <summary>
-    /// A card's title while the cursor sits on it (RO-39): the drag's hint on
+    /// A card's title while the cursor sits on it: the drag's hint on
     /// a movable block, the reason it cannot move where one of its visits is
     /// editable, else null.
     /// </summary>
@@ -96,7 +96,7 @@ public static class RosterMoves
 
     /// <summary>
     /// <see cref="Span"/> with whether now held it, so the page can say the
-    /// shift <c>cannot start before now</c> once (RO-2.4). A drag across lanes passes the day the
+    /// shift <c>cannot start before now</c> once. A drag across lanes passes the day the
     /// card's own lane shows as <paramref name="fromDay"/>, so the minutes carry across the days it passes.
     /// </summary>
     public static Placed Place(DateTime start, DateTime end, Mode mode, DateTime toDay, double deltaMinutes, DateTime? now = null, DateTime? fromDay = null)
@@ -155,7 +155,7 @@ public static class RosterMoves
     }
 
     /// <summary>
-    /// The title a dropped card reads as (RO-32): the day it lands on where
+    /// The title a dropped card reads as: the day it lands on where
     /// that is not its own, the drag label against the worker's other
     /// visits, and the held words where now held it.
     /// </summary>
@@ -169,7 +169,7 @@ public static class RosterMoves
     }
 
     /// <summary>
-    /// Where a move ends across lanes (RO-31.1): a move into another lane of
+    /// Where a move ends across lanes: a move into another lane of
     /// the same row lands on that lane's day, any other drag stays on the
     /// lane it started in. Null where the visit or its lane is unknown.
     /// </summary>
@@ -190,7 +190,7 @@ public static class RosterMoves
         return new Landing(v, p.Start, p.End, lane, Label(v, p.Start, p.End, sameWorker, p.Held));
     }
 
-    /// <summary>Whether a dropped card's title says it crossed another (RO-32).</summary>
+    /// <summary>Whether a dropped card's title says it crossed another.</summary>
     public static bool Overlaps(string label) => label.Contains(" · overlaps ", StringComparison.Ordinal);
 
     /// <summary>The note shown once a moved shift is saved.</summary>
@@ -202,7 +202,7 @@ public static class RosterMoves
     private static DateTime Clamp(DateTime t, DateTime lo, DateTime hi) => t < lo ? lo : t > hi ? hi : t;
 
     /// <summary>
-    /// Where a card lands before it is written (RO-32): the visit, where it
+    /// Where a card lands before it is written: the visit, where it
     /// lands, the lane and the title it carries.
     /// </summary>
     public sealed record Landing(LayoutVisit Visit, DateTime Start, DateTime End, string Lane, string Label)
@@ -216,6 +216,6 @@ public static class RosterMoves
     /// <summary>Where a card lands, and whether now held it.</summary>
     public sealed record Placed(DateTime Start, DateTime End, bool Held);
 
-    /// <summary>What a moved shift asked for: M anywhere, S or E at the edges alone (RO-31 §5).</summary>
+    /// <summary>What a moved shift asked for: M anywhere, S or E at the edges alone.</summary>
     public enum Mode { Move, Start, End }
 }

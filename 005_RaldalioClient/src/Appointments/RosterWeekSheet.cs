@@ -14,8 +14,8 @@ public static class RosterWeekSheet
 {
     /// <summary>
     /// Never taller than this, so a busy person erases their row instead of the
-    /// page (§8.8). The fourth card opens a proper day popup (§8.4), so capping the
-    /// cell costs no access; the workbench's (§8.13) must still fit.
+    /// page. The fourth card opens a proper day popup, so capping the
+    /// cell costs no access; the workbench's must still fit.
     /// </summary>
     public const int CellLines = 3;
     public const string OpenShiftsName = "Open shifts";
@@ -28,7 +28,7 @@ public static class RosterWeekSheet
     {
         var rows = new List<Row>();
 
-        // Open shifts, subtracted once, whatever the team (§8.3).
+        // Open shifts, subtracted once, whatever the team.
         var ctxSlips = ctx with { Side = RosterSide.Staff, ClientId = null };
         var open = visits.Where(v => v.IsOpen).ToList();
         // Counts only open visits that start on one of the shown days, so open shifts outside the
@@ -42,7 +42,7 @@ public static class RosterWeekSheet
             if (p.Inert)
             {
                 // Inert people stay in the placing panel and the picker, but don't
-                // get a lane (§8.2).
+                // get a lane.
                 rows.Add(new Row(TeamLanes.RowKey(p.Id), p.Name, "Not shown · same rank or higher", p.Id, p.IsClient, OpenShifts: false, Inert: true, Side: ctx,
                     Cells: [], Hours: ""));
                 continue;
@@ -67,7 +67,7 @@ public static class RosterWeekSheet
             // fewer the full list is reused as is.
             var lines = all.Count > CellLines ? all.Take(CellLines).ToList() : all;
             // The More card only exists when there's something to open: a cell
-            // showing every visit has nothing behind it (§8.8). It carries the
+            // showing every visit has nothing behind it. It carries the
             // layout so the access is honest per view.
             var more = all.Count > CellLines
                 ? RosterCardModel.Run(all, [], side)
@@ -78,7 +78,7 @@ public static class RosterWeekSheet
         }).ToList();
 
     /// <summary>The groups-then-standalone content for one lane on one day — what a
-    /// card shows, and what the More card enumerates (grouping-aware, §8.4).</summary>
+    /// card shows, and what the More card enumerates (grouping-aware).</summary>
     public static IReadOnlyList<RosterCardModel.Content> Items(DateTime day, IReadOnlyList<LayoutVisit> visits, RosterContext side)
         => RosterGhosts.Absorb(RosterGroups.Fold(day, visits, side, true), side).Select(i => i.Content).ToList();
 
@@ -115,7 +115,7 @@ public static class RosterWeekSheet
     }
 
     /// <summary>Paid hours in a cell, a day's shifts or a row's week — straight off
-    /// the shift's own time, gross (§8.7).</summary>
+    /// the shift's own time, gross.</summary>
     public static string Hours(IReadOnlyList<DateTime> days, IReadOnlyList<LayoutVisit> visits, RosterContext side)
         => RosterTeamLayout.HoursText(days.Sum(d => visits.Sum(v => RosterTeamLayout.HoursOn(d, v, side))));
 
