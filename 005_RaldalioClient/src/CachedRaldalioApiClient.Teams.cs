@@ -243,7 +243,7 @@ public partial class CachedRaldalioApiClient : IRaldalioApiClient
     }
 
     /// <summary>
-    /// Get unassigned users - pass-through, not cached in Phase 1.
+    /// Get unassigned users - pass-through, not cached.
     /// </summary>
     public async Task<List<UserListDto>> GetUnassignedUsersAsync()
     {

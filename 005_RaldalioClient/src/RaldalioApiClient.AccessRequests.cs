@@ -4,7 +4,7 @@ using System.Net.Http.Json;
 namespace Raldalio.Client;
 
 /// <summary>
-/// Time-limited access Admin grants to Explorable records, and the queue that asks for them (story #159).
+/// Time-limited access Admin grants to Explorable records, and the queue that asks for them.
 /// </summary>
 public partial class RaldalioApiClient
 {

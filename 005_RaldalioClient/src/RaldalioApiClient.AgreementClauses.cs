@@ -22,7 +22,7 @@ namespace Raldalio.Client
     public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IReceiptVerifier, IHeldNoteSender, IHeldJournalSender
     {
         // GetAgreementClausesAsync, GetAgreementClauseAsync, CreateAgreementClauseAsync, SaveAgreementClauseAsync, SetAgreementClauseArchivedAsync
-        // Support Agreements (Computable Documents) Step 4 (SA-C) - the clause library.
+        // Support Agreements (Computable Documents) - the clause library.
         public async Task<List<Raldalio.Application.DTOs.Agreements.SaClauseListDto>> GetAgreementClausesAsync(bool archived = false)
         {
             // The flag is always sent explicitly as true or false, so the server never falls back
@@ -83,7 +83,7 @@ namespace Raldalio.Client
         }
 
         // GetAgreementPlaceholdersAsync
-        // Support Agreements (Computable Documents) Step 4 (SA-C) - the placeholder catalogue; a preview client resolves the chosen recipient's data.
+        // Support Agreements (Computable Documents) - the placeholder catalogue; a preview client resolves the chosen recipient's data.
         public async Task<List<Raldalio.Application.DTOs.Agreements.SaPlaceholderDto>> GetAgreementPlaceholdersAsync(int? previewClientId = null)
         {
             var url = "api/agreements/placeholders";
@@ -98,7 +98,7 @@ namespace Raldalio.Client
         }
 
         // GetAgreementSubmissionsAsync, GetAgreementSubmissionAsync, SendAgreementToNascAsync, ReopenAgreementSubmissionAsync
-        // Support Agreements (Computable Documents) Step 6 (SA-E) - the agreements list on the sponsor side.
+        // Support Agreements (Computable Documents) - the agreements list on the sponsor side.
         public async Task<List<Raldalio.Application.DTOs.Agreements.SaSubmissionRowDto>> GetAgreementSubmissionsAsync(bool unsentOnly = false)
         {
             var url = "api/agreements/submissions?unsentOnly=" + (unsentOnly ? "true" : "false");
@@ -137,7 +137,7 @@ namespace Raldalio.Client
         }
 
         // GetAgreementMailWordingAsync, SaveAgreementMailWordingAsync
-        // Support Agreements (Computable Documents) Step 6 (SA-F) - this partner's email wording.
+        // Support Agreements (Computable Documents) - this partner's email wording.
         public async Task<Raldalio.Application.DTOs.Agreements.SaMailWordingDto> GetAgreementMailWordingAsync()
         {
             var request = CreateAuthenticatedRequest(HttpMethod.Get, "api/agreements/mail-wording");
@@ -155,7 +155,7 @@ namespace Raldalio.Client
         }
 
         // SuggestClauseWordingAsync, SuggestClauseNameAsync
-        // Support Agreements (Computable Documents) Step 5 (SA-D) - Raldalio Assist: a model writes the text, so the request is marked as one that asks Claude.
+        // Support Agreements (Computable Documents) - Raldalio Assist: a model writes the text, so the request is marked as one that asks Claude.
         public async Task<Raldalio.Application.DTOs.Agreements.SaClauseAssistResult> SuggestClauseWordingAsync(
             Raldalio.Application.DTOs.Agreements.SaClauseAssistRequest assistRequest)
         {

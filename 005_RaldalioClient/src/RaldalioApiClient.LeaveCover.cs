@@ -4,7 +4,7 @@ using System.Net.Http.Json;
 namespace Raldalio.Client;
 
 /// <summary>
-/// Taking tasks to cover leave or a secondment (story #163). The board asks for covers, answers asks,
+/// Taking tasks to cover leave or a secondment. The board asks for covers, answers asks,
 /// and ends the ones that have run their course.
 /// </summary>
 public partial class RaldalioApiClient

@@ -259,8 +259,8 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
 
     #endregion Dashboard charts
 
-    #region ─────────────────────────────────────────────────────────────────── Plan Agreements (PRD §7 / §15.1) ─── (RaldalioApiClient.Agreements)
-    #region Agreements (PRD §7 / §15.1 item 13)
+    #region ─────────────────────────────────────────────────────────────────── Plan Agreements ─── (RaldalioApiClient.Agreements)
+    #region Agreements
 
     /// <summary>Where a record lives, with its numbers filled in — the small endpoints all look the same.</summary>
     private static string Url(string format, params object[] ids) =>
@@ -373,7 +373,7 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
 #endregion
     #endregion ─────────────────────────────────────────────────────────────
 
-    #region Hazard Assessment (PRD §15.1 item B.6)
+    #region Hazard Assessment
 
     /// <inheritdoc />
     public Task<HazardAssessmentDto?> GetHazardAssessmentAsync(int clientId) =>
@@ -392,8 +392,8 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
 
     #endregion
 
-    #region ─────────────────────────────────────────────────────────────────── Client Logins (Item 20) ─── (RaldalioApiClient.ClientLogins)
-    #region Client logins (item 20)
+    #region ─────────────────────────────────────────────────────────────────── Client Logins ─── (RaldalioApiClient.ClientLogins)
+    #region Client logins
 
     /// <inheritdoc />
     public async Task<ClientLoginsDto?> GetClientLoginsAsync(int clientId)
@@ -480,8 +480,8 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
     #endregion
     #endregion ─────────────────────────────────────────────────────────────
 
-    #region ─────────────────────────────────────────────────────────────────── Communications (Item 25) ─── (RaldalioApiClient.Comms)
-    #region Communications (item 25)
+    #region ─────────────────────────────────────────────────────────────────── Communications ─── (RaldalioApiClient.Comms)
+    #region Communications
 
     /// <summary>A route with its id filled in.</summary>
     private static string CommsAt(string format, int id) =>

@@ -10,7 +10,7 @@ namespace Raldalio.Client;
 public partial class RaldalioApiClient
 {
     /// <summary>
-    /// Whether entries wait for a manager's OK. #167.
+    /// Whether entries wait for a manager's OK.
     /// </summary>
     public async Task<PlanReviewSettingsDto> GetPlanReviewSettingsAsync()
     {
@@ -83,7 +83,7 @@ public partial class RaldalioApiClient
         request.Content = JsonContent.Create(dismissRequest);
 
         // A 4xx carries a reason that belongs on screen, so it is read before
-        // ValidateApiResponseAsync deals it a code (#169).
+        // ValidateApiResponseAsync deals it a code.
 
         var response = await _httpClient.SendAsync(request);
 
@@ -119,7 +119,7 @@ public partial class RaldalioApiClient
         var request = CreateAuthenticatedRequest(HttpMethod.Get, ApiEndpoints.JournalReview.Detail(journalId));
         var response = await _httpClient.SendAsync(request);
 
-        // Gone from the queue since this page was drawn (#166).
+        // Gone from the queue since this page was drawn.
 
         if (response.StatusCode == HttpStatusCode.NotFound)
             return null;

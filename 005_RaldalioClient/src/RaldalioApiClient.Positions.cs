@@ -66,7 +66,7 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
                 "Who sees what was not saved"));
     }
 
-    /// <summary>One person's reach - the bands over each Explorer their positions belong to (#161).</summary>
+    /// <summary>One person's reach - the bands over each Explorer their positions belong to.</summary>
     public async Task<WhoSeesWhatPersonDto> GetWhoSeesWhatPersonAsync(int userId)
     {
         var request = CreateAuthenticatedRequest(HttpMethod.Get, ApiEndpoints.Roles.WhoSeesWhatPerson(userId));
@@ -100,7 +100,7 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
             "The people did not load") ?? new WhoSeesWhatPeopleDto();
     }
 
-    /// <summary>The starter Key Set a level's positions share (#142).</summary>
+    /// <summary>The starter Key Set a level's positions share.</summary>
     public async Task<KeySetResultDto> UpdateBandDefaultsAsync(string authorityLevel,
         UpdateKeySetRequest updateRequest)
     {
@@ -121,7 +121,7 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
             "The band defaults were not saved") ?? new KeySetResultDto();
     }
 
-    /// <summary>Keep a permission with the administrators (#142).</summary>
+    /// <summary>Keep a permission with the administrators.</summary>
     public async Task KeepPermissionWithAdministratorsAsync(string key)
     {
         // The permission key is the whole instruction; the call sends no body.

@@ -24,7 +24,7 @@ namespace Raldalio.Client;
 public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IReceiptVerifier, IHeldNoteSender, IHeldJournalSender
 {
     /// <summary>
-    /// Search client content at every visibility (QE-510).
+    /// Search client content at every visibility.
     /// </summary>
     public async Task<ContentSearchDto?> SearchContentAsync(
         string term,
@@ -39,7 +39,7 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
     }
 
     /// <summary>
-    /// Decline an exit record that was recorded in error (QE-602).
+    /// Decline an exit record that was recorded in error.
     /// </summary>
     public async Task<DeclinedExitDto?> DeclineServiceLineExitAsync(
         int serviceLineId,
@@ -56,7 +56,7 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
     }
 
     /// <summary>
-    /// Set whether a service's hours count on their own, or only when the list that takes them is marked (QE-325).
+    /// Set whether a service's hours count on their own, or only when the list that takes them is marked.
     /// </summary>
     public async Task<ServiceTypeAssessmentsDto?> SetServiceTypeCountsOnHoursAsync(int serviceTypeId,
         bool counts)
@@ -71,7 +71,7 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
     }
 
     /// <summary>
-    /// Set whether leaving a service ends one of its agreements (QE-341, QE-412, QE-413).
+    /// Set whether leaving a service ends one of its agreements.
     /// </summary>
     public async Task<ServiceTypeAssessmentsDto?> SetServiceTypeDocumentEndAsync(int serviceTypeId,
         bool? hours, bool? claims)
@@ -104,7 +104,7 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
     }
 
     /// <summary>
-    /// Get one staff member's reviews, for the staff member card (QE-320, SC-368).
+    /// Get one staff member's reviews, for the staff member card.
     /// </summary>
     public async Task<StaffReviewPersonDto?> GetStaffReviewPersonAsync(int userId)
     {
@@ -117,7 +117,7 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
     }
 
     /// <summary>
-    /// Get the staff reviews that fall due (QE-320).
+    /// Get the staff reviews that fall due.
     /// </summary>
     public async Task<StaffReviewsDueDto?> GetStaffReviewsDueAsync()
     {
@@ -127,7 +127,7 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
     }
 
     /// <summary>
-    /// Open a review that has been brought forward, before its date (SC-360).
+    /// Open a review that has been brought forward, before its date.
     /// </summary>
     public async Task<OpenStaffReviewResultDto?> OpenStaffReviewAsync(int reviewId)
     {
@@ -139,7 +139,7 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
     }
 
     /// <summary>
-    /// Read back the evidence for a staff review (QE-327).
+    /// Read back the evidence for a staff review.
     /// </summary>
     public async Task<StaffReviewEvidenceDto?> GetStaffReviewEvidenceAsync(int reviewId)
     {
@@ -161,7 +161,7 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
     }
 
     /// <summary>
-    /// Changes the agency's rules for staff reviews (SC-368).
+    /// Changes the agency's rules for staff reviews.
     /// </summary>
     /// <remarks>
     /// Raises with the server's reason on a refusal, because a rejected change must say why.
@@ -185,7 +185,7 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
             "The staff reviews settings were not saved");
     }
 
-    #region Staff review folders (QE-363)
+    #region Staff review folders
 
     /// <summary>
     /// The template has a single {0} slot for the review ID, formatted invariantly. For example,
@@ -213,7 +213,7 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
     }
 
     /// <summary>
-    /// Where a review stands and what its actor may do (QE-363s, staff reviews).
+    /// Where a review stands and what its actor may do.
     /// </summary>
     public async Task<StaffReviewWorkflowDto?> GetStaffReviewWorkflowAsync(int reviewId)
     {
@@ -260,7 +260,7 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
             request, "The review was not removed");
 
     /// <summary>
-    /// Record the review's signatures (SC-449).
+    /// Record the review's signatures.
     /// </summary>
     public Task<FormMoveResultDto?> SignStaffReviewAsync(int reviewId,
         SignStaffReviewRequest request)
@@ -269,7 +269,7 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
             request, "The signatures were not saved");
 
     /// <summary>
-    /// File a signed copy that arrived by post or in person (SC-358sc).
+    /// File a signed copy that arrived by post or in person.
     /// </summary>
     /// <remarks>
     /// The one multipart write among the review actions, like <see cref="AddStaffReviewFileAsync"/>.
@@ -286,7 +286,7 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
         pdfContent.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/pdf");
         content.Add(pdfContent, MailFileField, fileName);
         request.Content = content;
-        // QE-433: a scanned copy can run to tens of megabytes over a slow link.
+        // A scanned copy can run to tens of megabytes over a slow link.
         request.Options.Set(HttpConfig.TimeoutOption, TimeSpan.FromSeconds(300));
         request.Options.Set(HttpConfig.NoRetryOption, true);
         var response = await _httpClient.SendAsync(request);
@@ -295,7 +295,7 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
     }
 
     /// <summary>
-    /// Record that the review went ahead on paper (SC-337, SC-356).
+    /// Record that the review went ahead on paper.
     /// </summary>
     public Task<FormMoveResultDto?> RecordStaffReviewOnPaperAsync(
         int reviewId, RecordStaffReviewOnPaperRequest request)
@@ -304,10 +304,10 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
             request, "The review was not recorded");
 
     /// <summary>
-    /// File a signed copy of the review (SC-360).
+    /// File a signed copy of the review.
     /// </summary>
     /// <remarks>
-    /// SC-457: the bytes post as a multipart file part, never inline.
+    /// The bytes post as a multipart file part, never inline.
     /// </remarks>
     public async Task<StaffReviewFileResultDto?> AddStaffReviewFileAsync(
         int reviewId, string fileName, string? contentType, byte[] bytes)
@@ -325,7 +325,7 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
         // Same part name as message attachments.
         content.Add(part, MailFileField, fileName);
         request.Content = content;
-        // QE-433: a scan can run to tens of megabytes over a slow link.
+        // A scan can run to tens of megabytes over a slow link.
         request.Options.Set(HttpConfig.TimeoutOption, TimeSpan.FromSeconds(300));
         request.Options.Set(HttpConfig.NoRetryOption, true);
         var response = await _httpClient.SendAsync(request);
@@ -346,7 +346,7 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
 
     /// <summary>
     /// Read the staging answer as the standard envelope, or null when anything refuses: not
-    /// JSON at all (a host's static error page, CO-560) or a JSON body in some other shape.
+    /// JSON at all (a host's static error page) or a JSON body in some other shape.
     /// </summary>
     private ApiResponse<StagedUploadDto>? StagedEnvelope(byte[] body)
     {
@@ -367,7 +367,7 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
         }
     }
 
-    // -- Surveys in your community (Cd-116, QE-646) --------------------------------
+    // -- Surveys in your community --------------------------------
 
     /// <summary>Read the surveys this account holds.</summary>
     public Task<SurveyListDto?> GetSurveysAsync()
@@ -414,10 +414,10 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
         => SendJsonAsync<SurveyWriteResultDto>(HttpMethod.Post, Id("api/forms/surveys/{0}/answer", sendId),
             request, "Your answers were not sent");
 
-    // -- System teams (QE-423) --------------------------------
+    // -- System teams --------------------------------
 
     /// <summary>
-    /// Read the teams the agency administers and who is in each (QE-423).
+    /// Read the teams the agency administers and who is in each.
     /// </summary>
     public async Task<List<SystemTeamDto>?> GetSystemTeamsAsync()
     {
@@ -430,7 +430,7 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
     }
 
     /// <summary>
-    /// Find the staff the picker may add to a team, by name (QE-423).
+    /// Find the staff the picker may add to a team, by name.
     /// </summary>
     /// <remarks>
     /// GET with a query string: a search that changes nothing.
@@ -444,7 +444,7 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
     }
 
     /// <summary>
-    /// Replace who is in one of the agency's teams (QE-423) - the inclusive set.
+    /// Replace who is in one of the agency's teams - the inclusive set.
     /// </summary>
     /// <remarks>
     /// The answer is the team itself, with the new membership.
@@ -460,10 +460,10 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
         return await UnwrapApiResponseAsync<SystemTeamDto>(response, "Who is in the team was not saved");
     }
 
-    #region Test people (QE-15)
+    #region Test people
 
     /// <summary>
-    /// Filed clients a test person may be attached to (QE-15d).
+    /// Filed clients a test person may be attached to.
     /// </summary>
     public async Task<List<TestClientChoiceDto>?> GetTestClientsAsync()
     {
@@ -480,7 +480,7 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
 
     #endregion
 
-    #region Training record (QE-199)
+    #region Training record
 
     /// <summary>
     /// TrainingAt works like ReviewUrl: one invariant {0} slot, so record 7 gives
@@ -500,7 +500,7 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
             TrainingAt("api/training/courses/{0}", courseId),
             null, "Failed to read the course");
 
-    /// <summary>Read one person's end-to-end Training record (QE-199).</summary>
+    /// <summary>Read one person's end-to-end Training record.</summary>
     public Task<TrainingPersonCardDto?> GetTrainingPersonCardAsync(int userId)
         => SendJsonAsync<TrainingPersonCardDto>(HttpMethod.Get,
             TrainingAt("api/training/person/{0}", userId),
@@ -511,55 +511,55 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
         => SendJsonAsync<TrainingWriteResultDto>(HttpMethod.Post, "api/training/records",
             request, "The training was not recorded");
 
-    /// <summary>Finish a record of training (QE-562).</summary>
+    /// <summary>Finish a record of training.</summary>
     public Task<TrainingWriteResultDto?> FinishTrainingAsync(int recordId, FinishTrainingRequest request)
         => SendJsonAsync<TrainingWriteResultDto>(HttpMethod.Post,
             TrainingAt("api/training/records/{0}/finish", recordId),
             request, "The record was not saved");
 
-    /// <summary>Correct a record of training on the record (QE-466).</summary>
+    /// <summary>Correct a record of training on the record.</summary>
     public Task<TrainingWriteResultDto?> CorrectTrainingRecordAsync(int recordId,
         CorrectTrainingRequest request)
         => SendJsonAsync<TrainingWriteResultDto>(HttpMethod.Put,
             TrainingAt("api/training/records/{0}", recordId),
             request, "The correction was not saved");
 
-    /// <summary>Attach the certificate to a record of training (QE-469).</summary>
+    /// <summary>Attach the certificate to a record of training.</summary>
     public Task<TrainingWriteResultDto?> AttachTrainingCertificateAsync(int recordId,
         AttachTrainingCertificateRequest request)
         => SendJsonAsync<TrainingWriteResultDto>(HttpMethod.Post,
             TrainingAt("api/training/records/{0}/certificate", recordId),
             request, "The certificate was not attached");
 
-    /// <summary>Delete a record of training on the record (QE-466).</summary>
+    /// <summary>Delete a record of training on the record.</summary>
     public Task<TrainingWriteResultDto?> DeleteTrainingRecordAsync(int recordId)
         => SendJsonAsync<TrainingWriteResultDto>(HttpMethod.Delete,
             TrainingAt("api/training/records/{0}", recordId),
             null, "The record was not deleted");
 
-    /// <summary>Read the record's list of courses (QE-467).</summary>
+    /// <summary>Read the record's list of courses.</summary>
     public Task<TrainingCoursesDto?> GetTrainingCoursesAsync()
         => SendJsonAsync<TrainingCoursesDto>(HttpMethod.Get, "api/training/courses",
             null, "Failed to read the training courses");
 
-    /// <summary>Add a course to the record's list (QE-467).</summary>
+    /// <summary>Add a course to the record's list.</summary>
     public Task<TrainingWriteResultDto?> AddTrainingCourseAsync(SaveTrainingCourseRequest request)
         => SendJsonAsync<TrainingWriteResultDto>(HttpMethod.Post, "api/training/courses",
             request, "The course was not added");
 
-    /// <summary>Edit a course on the record's list (QE-467).</summary>
+    /// <summary>Edit a course on the record's list.</summary>
     public Task<TrainingWriteResultDto?> EditTrainingCourseAsync(int courseId,
         SaveTrainingCourseRequest request)
         => SendJsonAsync<TrainingWriteResultDto>(HttpMethod.Put,
             TrainingAt("api/training/courses/{0}", courseId), request, "The course was not saved");
 
-    /// <summary>Remove a course from the record's list (QE-467).</summary>
+    /// <summary>Remove a course from the record's list.</summary>
     public Task<TrainingWriteResultDto?> RemoveTrainingCourseAsync(int courseId)
         => SendJsonAsync<TrainingWriteResultDto>(HttpMethod.Delete,
             TrainingAt("api/training/courses/{0}", courseId),
             null, "The course was not removed");
 
-    /// <summary>Read a pasted or picked certificate, for the record's Add dialog to prefill (QE-464).</summary>
+    /// <summary>Read a pasted or picked certificate, for the record's Add dialog to prefill.</summary>
     public async Task<TrainingCertificateReadDto?> ReadTrainingCertificateAsync(ReadTrainingCertificateRequest request)
     {
         var httpRequest = CreateAuthenticatedRequest(HttpMethod.Post, "api/training/read");
@@ -573,7 +573,7 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
 
     #endregion
 
-    #region Tidy up (TD-10, QE-524)
+    #region Tidy up
 
     /// <summary>Read the tidy-up home state.</summary>
     public Task<TrainingTidyDto?> GetTrainingTidyAsync()
