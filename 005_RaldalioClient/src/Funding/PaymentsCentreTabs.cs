@@ -11,10 +11,9 @@ namespace Raldalio.Client.Funding;
 /// Where Payments admits the office to <b>any</b> of its six tabs, so does
 /// the Payments rail tab - it sits once <b>any</b> of those keys does,
 /// which the workspace rule states and nothing here restates. Which of
-/// them shows is a question for the module's menu (four-class menu,
-/// principle 4).
+/// them shows is a question for the module's menu.
 ///
-/// <para>FER #5, payments workspace. <c>Generate</c> holds the batch tools
+/// <para>The payments workspace. <c>Generate</c> holds the batch tools
 /// and opens to all three of their forms, which is what the old Payment
 /// Management page did. The six views are layout only: every number is the
 /// server's, and no tab recomputes a claim, a total or a tax line.</para>
@@ -112,7 +111,7 @@ public static class PaymentsCentreTabs
 
     /// <summary>
     /// The item behind an arriving route, landed where this office may
-    /// reach from wherever it actually arrived (FER #60): a held tab reads as
+    /// reach from wherever it actually arrived: a held tab reads as
     /// itself, and one the office cannot open - a Payments workspace link
     /// that names a Generate the office does not hold, even the module's
     /// own landing - resolves by the same fallback as the sidebar, first

@@ -3,11 +3,11 @@ using Raldalio.Application.DTOs.Services;
 namespace Raldalio.Client.Import;
 
 /// <summary>
-/// A claims file handed to a worker, and what Raldalio reads from it (SPEC 78.17).
+/// A claims file handed to a worker, and what Raldalio reads from it.
 ///
 /// The invoice says who it is for and what it is for — never which service authorisation to put it
 /// against, which is a choice, and never which of the client's approved payees is paid, which is read
-/// off the invoice and left for the worker to confirm (SPEC 75.2 — it is never guessed).
+/// off the invoice and left for the worker to confirm (it is never guessed).
 ///
 /// Adding goes through the claim's own form, so a worker clears a queue without being sent at the rule
 /// one claim at a time.
@@ -19,7 +19,7 @@ public sealed class BulkClaimRow
     public required string Note { get; set; }
 
     /// <summary>Null when no name or NHI in the invoice held up. The same fields the claim form matches
-    /// by, so the name reads the way the form reads it (SPEC 58.11).</summary>
+    /// by, so the name reads the way the form reads it.</summary>
     public int? ClientId { get; set; }
     public string? ClientName { get; set; }
     public string? Nhi { get; set; }
@@ -120,7 +120,7 @@ public static class BulkClaimRules
     public static string TallyFor(BulkClaimStatus status, int n) => $"{n} {WordFor(status).ToLowerInvariant()}";
 
     /// <summary>
-    /// Where a status sits in the file list (SPEC 78.17): the ones that stand between the queue and done
+    /// Where a status sits in the file list: the ones that stand between the queue and done
     /// read first, the ones that are finished last, and the order they were read in breaks ties — so a
     /// batch that reads back as it was filed reads back as it was filed.
     /// </summary>
@@ -139,9 +139,9 @@ public static class BulkClaimRules
         + (added > 0 ? $" · {added} added" : string.Empty);
 
     /// <summary>
-    /// What the row's button takes a worker to (SPEC 54.7 for the destination, SPEC 78 for the rule).
+    /// What the row's button takes a worker to.
     ///
-    /// A claim is added where a client's claims are kept, their profile's Funding tab (SPEC 67.2). A row's
+    /// A claim is added where a client's claims are kept, their profile's Funding tab. A row's
     /// button opens the form there with the invoice already matched to a client, to a service
     /// authorisation and to a payee, so the claim is checked exactly as it would be there. A row still
     /// without a client opens the matching, and a row with more than one service authorisation opens the
@@ -159,8 +159,8 @@ public static class BulkClaimRules
         _ => BulkClaimOpens.Nothing,
     };
 
-    /// <summary>The Funding tab a client's claims are kept on, which the form opens over (SPEC 67.2,
-    /// SPEC 78.10).</summary>
+    /// <summary>The Funding tab a client's claims are kept on, which the form opens over.
+    /// </summary>
     public static string FundingRoute(int clientId) => $"/people/{clientId}?tab=funding";
 
     /// <summary>How a row names its client: the name, then the NHI when there is one.</summary>
@@ -168,7 +168,7 @@ public static class BulkClaimRules
         string.IsNullOrEmpty(nhi) ? "For " + name : "For " + name + " · " + nhi;
 
     /// <summary>
-    /// Which of the client's service authorisations an invoice can be claimed against (SPEC 75.4): on
+    /// Which of the client's service authorisations an invoice can be claimed against: on
     /// lines that take claims and are switched on, leaving out exit notices. Those in force on the first
     /// day of the invoice's period come first; failing those, any that overlap the period. Latest first.
     /// </summary>
@@ -177,7 +177,7 @@ public static class BulkClaimRules
         => Covering(start, end, today, lines, switchedOff: false);
 
     /// <summary>
-    /// The same, over the lines this organisation has switched off (SPEC 79.15), so the page can say the
+    /// The same, over the lines this organisation has switched off, so the page can say the
     /// funding is here but this organisation does not use it, not that there is nothing here to carry it.
     /// </summary>
     public static List<ClaimAuthorisation> CoveringWhileOff(DateTime? start, DateTime? end, DateTime today,
@@ -223,7 +223,7 @@ public static class BulkClaimRules
             : $"The name reads as {clientName}, but the invoice's NHI, {printedNhi}, is not theirs. Match it to the right client to go on.";
 
     /// <summary>What to say when the client holds no service authorisation taking claims, or holds them
-    /// only on lines this organisation has not switched on (SPEC 79.15).</summary>
+    /// only on lines this organisation has not switched on.</summary>
     public static string NoAuthorisationNote(string? period, bool onlySwitchedOff = false) => !onlySwitchedOff
         ? $"This client holds no service authorisation taking claims "
           + (period is null ? "in force today" : $"for {period}") + ". Open their Funding tab to see what they hold."
@@ -236,21 +236,21 @@ public static class BulkClaimRules
     public static string ChooseNote(int count) =>
         $"{count} of this client's service authorisations cover the invoice's period. Choose the one it is claimed against.";
 
-    /// <summary>FINDINGS Q3: two claims on one invoice number for one client + payee is the same claim
+    /// <summary>Two claims on one invoice number for one client + payee is the same claim
     /// twice.</summary>
     public static string AlreadyClaimedNote(string invoiceNumber, string payee) =>
         $"{payee} already has a claim on invoice {invoiceNumber}. The form names it; add this one only if it is a different invoice.";
 
     /// <summary>
-    /// Two rows in the queue that are one claim, twice: the same client, payee and invoice number
-    /// (FINDINGS Q3). The duplicate check proper lives on the server, so the queue marks the pair itself
+    /// Two rows in the queue that are one claim, twice: the same client, payee and invoice number.
+    /// The duplicate check proper lives on the server, so the queue marks the pair itself
     /// rather than leaving both to read as ready.
     /// </summary>
     public static string DuplicateInQueueNote(string invoiceNumber, string otherFile) =>
         $"Invoice {invoiceNumber} is also {otherFile}, further up this queue. Add only one of them.";
 
-    /// <summary>What to say when who the invoice is from matched none of the client's approved payees
-    /// (FINDINGS Q5, SPEC 75.7): the form still says who is paid. A worker who may not add payees is sent
+    /// <summary>What to say when who the invoice is from matched none of the client's approved payees:
+    /// the form still says who is paid. A worker who may not add payees is sent
     /// to their manager.</summary>
     public static string CheckPayeeNote(string? printed, bool mayAddPayee = true) =>
         string.IsNullOrEmpty(printed)
@@ -261,7 +261,7 @@ public static class BulkClaimRules
               + (mayAddPayee ? "or add their payment information first." : "or ask your manager to add their payment information.");
 
     /// <summary>
-    /// Which status a row carries, from what the matching found (SPEC 78). One client is the only reason
+    /// Which status a row carries, from what the matching found. One client is the only reason
     /// to go on; a second service authorisation is a choice for the worker, never made here.
     /// </summary>
     public static BulkClaimStatus Classify(int clients, int authorisations, bool payeeMatched,
@@ -274,8 +274,8 @@ public static class BulkClaimRules
         payeeMatched ? BulkClaimStatus.Ready : BulkClaimStatus.CheckPayee;
 
     /// <summary>
-    /// The duplicates of this one queue (FINDINGS Q3), run in the order the invoices were read in (SPEC
-    /// 54.13): the first of a claim is the one it continues, and the claims later in the stack name it.
+    /// The duplicates of this one queue, run in the order the invoices were read in:
+    /// the first of a claim is the one it continues, and the claims later in the stack name it.
     /// </summary>
     public static void MarkRepeats(IReadOnlyList<BulkClaimRow> rows)
     {

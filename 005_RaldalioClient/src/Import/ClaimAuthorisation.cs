@@ -1,6 +1,6 @@
 namespace Raldalio.Client.Import;
 
-/// <summary>One service authorisation a client holds, as the claims utility matches invoices against (SPEC 75.4).</summary>
+/// <summary>One service authorisation a client holds, as the claims utility matches invoices against.</summary>
 /// <param name="DocumentId">The service_document a claim is set on.</param>
 /// <param name="ServiceLineId">The service_line it belongs to.</param>
 /// <param name="LineName">The service name, for the row to show.</param>

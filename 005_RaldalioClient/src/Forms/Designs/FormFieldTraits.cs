@@ -32,7 +32,7 @@ public static class FormFieldTraits
         FormFieldKind.YesNo, FormFieldKind.RadioGroup, FormFieldKind.Select
     ];
 
-    /// <summary>Two answers share a page row at the half size only where there are not many to tell (§5.2).</summary>
+    /// <summary>Two answers share a page row at the half size only where there are not many to tell.</summary>
     public static bool Halfable(FormFieldKind k) =>
         k is FormFieldKind.ShortText or FormFieldKind.Integer or FormFieldKind.Decimal
             or FormFieldKind.Date or FormFieldKind.Time or FormFieldKind.Age or FormFieldKind.Email or FormFieldKind.Phone
@@ -79,7 +79,7 @@ public static class FormFieldTraits
                 or FormFieldKind.Checkbox)
             || (from.Kind == FormFieldKind.Age && into.Kind is FormFieldKind.Date or FormFieldKind.Time);
 
-    /// <summary>Whether the row is one a person's answers are FOR, so the words asking after the page being about them apply (§7.2).</summary>
+    /// <summary>Whether the row is one a person's answers are FOR, so the words asking after the page being about them apply.</summary>
     public static bool Answers(FormFieldDef f) => f.Kind is not (FormFieldKind.Counter or FormFieldKind.Signature or FormFieldKind.Statement or FormFieldKind.Score);
 
     /// <summary>
