@@ -20,8 +20,6 @@ namespace Raldalio.Client;
 
 public partial class CachedRaldalioApiClient : IRaldalioApiClient
 {
-    #region Minute 1
-
     /// <inheritdoc />
     public Task<PharmacyAppResultDto> VerifyPharmacyRequestAsync(int requestId, PharmacyCodeRequest request)
         => _innerClient.VerifyPharmacyRequestAsync(requestId, request);
@@ -109,9 +107,6 @@ public partial class CachedRaldalioApiClient : IRaldalioApiClient
     /// <inheritdoc />
     public Task<CaseloadFeedDto> GetCaseloadFeedAsync(CaseloadFeedScope scope, int? clientId = null)
         => _innerClient.GetCaseloadFeedAsync(scope, clientId);
-    #endregion
-
-    #region Minute 2
 
     /// <inheritdoc />
     public Task<PhoneCall<PhoneSetupCodeResponse>> TakePhoneSetupCodeAsync(string code, CancellationToken cancellationToken = default)
@@ -176,9 +171,6 @@ public partial class CachedRaldalioApiClient : IRaldalioApiClient
     /// <inheritdoc />
     public Task<SelectTenantResponse> SwitchTenantOnPhoneAsync(SelectTenantRequest request)
         => _innerClient.SwitchTenantOnPhoneAsync(request);
-    #endregion
-
-    #region Minute 3
 
     /// <inheritdoc />
     public Task<PhoneCall<PhoneChallengeResponse>> GetPhoneChallengeAsync(Guid phoneId, CancellationToken cancellationToken = default)
@@ -447,9 +439,6 @@ public partial class CachedRaldalioApiClient : IRaldalioApiClient
     /// <inheritdoc />
     public Task<ServiceTypeAssessmentsDto> SetServiceTypeDocumentEndAsync(int serviceTypeId, bool? hours, bool? claims)
         => _innerClient.SetServiceTypeDocumentEndAsync(serviceTypeId, hours, claims);
-    #endregion
-
-    #region Minute 4
 
     /// <inheritdoc />
     public Task<List<CaseloadFeedItemDto>> GetJournalsWrittenByAsync(int authorId, int? take = null)
@@ -494,5 +483,4 @@ public partial class CachedRaldalioApiClient : IRaldalioApiClient
     /// <inheritdoc />
     public Task<FormMoveResultDto> ApproveStaffReviewAsync(int reviewId, ApproveStaffReviewRequest? request = null)
         => _innerClient.ApproveStaffReviewAsync(reviewId, request);
-    #endregion
 }

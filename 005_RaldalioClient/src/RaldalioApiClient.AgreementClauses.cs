@@ -436,13 +436,13 @@ namespace Raldalio.Client
             return fallbackMessage;
         }
         // GetMyDashboardAsync, GetViewedDashboardAsync, SetMyDashboardAsync, ResetMyDashboardAsync
-        // Support Principle 5 (One Box To Right of Title) - the workbench dashboard's own tabs and boxes, per operator. A 204 or 404 surfaces as null.
+        // The workbench dashboard's own tabs and boxes, per operator. A 204 or 404 surfaces as null.
         public Task<Raldalio.Core.Dashboards.DashboardTabs?> GetMyDashboardAsync()
         {
             return ReadDashboardAsync("api/me/dashboard");
         }
 
-        /// <summary>Support Principle 5: the dashboard currently being viewed, read-only.</summary>
+        /// <summary>The dashboard currently being viewed, read-only.</summary>
         public Task<Raldalio.Core.Dashboards.DashboardTabs?> GetViewedDashboardAsync()
         {
             return ReadDashboardAsync("api/me/dashboard/viewed");

@@ -174,7 +174,7 @@ public static class DrawerBooking
         c.Scope = ApptEditScope.ThisOccurrence;
         c.FromDate = null;
         c.FromHoldKey = null;                    // a copy holds no pins
-        c.Recurrence = null;                     // a copied visit is once (decision 110m/110n)
+        c.Recurrence = null;                     // a copied visit is once
         c.Overrides = new();                     // reasons were for the old day
         c.TravelOverride = null;
         (c.Start, c.End) = DrawerTimes.MoveToDay(b.Start, b.End, day.Date);
@@ -188,7 +188,7 @@ public static class DrawerBooking
             .Concat(b.Clients.Select(c => c.ClientId))
             .Distinct().ToList();
 
-    /// <summary>Title line (UX/07, login-visits-control.md 1.5): the client
+    /// <summary>Title line: the client
     /// names, never "Support client N". An open shift
     /// with no client falls back to the greyed lead's own prompt.</summary>
     public static string Title(IReadOnlyList<string> clients, string lead) => clients.Count switch
@@ -209,7 +209,7 @@ public static class DrawerBooking
 
     /// <summary>How a change from a date is sent. The visit keeps whatever
     /// it has until then; the own-past-edit check is the server's, and its
-    /// sentence is what names the day (UX/07 2.1).</summary>
+    /// sentence is what names the day.</summary>
     public static string FromWords(DateTime from) => $"From {from.ToString("ddd d MMM", RosterView.En)} on";
     /// <summary>
     /// Only the date parts are compared, so a visit earlier today still counts as today and gives

@@ -264,8 +264,7 @@ public static class RosterPopupRows
     /// <c>RosterPopup.jsx</c>'s anchoring: to the card's left when it sits within
     /// roughly <c>popupWidth + 8</c> pixels of the window's right edge, vertically
     /// adjusted into the window. The pinned popup keeps these anchors, so switching
-    /// between hover and click reads as the same panel changing how it is used
-    /// (rosters.md).
+    /// between hover and click reads as the same panel changing how it is used.
     /// </summary>
     public static (double X, double Y) Place(double cardLeft, double cardRight, double cardTop,
         double popupWidth, double popupHeight, double windowWidth, double windowHeight)
