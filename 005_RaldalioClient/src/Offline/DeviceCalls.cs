@@ -12,7 +12,7 @@ using Raldalio.Core.Offline.Sealing;
 namespace Raldalio.Client.Offline;
 
 /// <summary>
-/// The client side of the device routes (ADR-012 §6) — the same sober shape as the
+/// The client side of the device routes — the same sober shape as the
 /// invitation client: an abandoned attempt becomes a <i>verdict</i> by budget, a refusal a
 /// typed <see cref="DeviceCall{T}"/>, and the endpoints an older server never
 /// registered are told apart from a refusal by <b>how</b> a reply is dressed rather than by
@@ -68,7 +68,7 @@ public sealed class OfflineDeviceClient : IOfflineDeviceClient
         if (budget <= TimeSpan.Zero) return DeviceCall<T>.NotComplete;
 
         // The ceiling is the caller's own bound, not the service's deadline — a slow answer
-        // met there is a verdict, not a failure (DEVELOPMENT_GUIDELINE.md §A5.9).
+        // met there is a verdict, not a failure.
         using var limit = new CancellationTokenSource(budget, _clock);
         using var linked = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, limit.Token);
 
@@ -77,7 +77,7 @@ public sealed class OfflineDeviceClient : IOfflineDeviceClient
         // differently from an ordinary call.
         request.Options.Set(HttpConfig.ProbeOption, true);
         if (sessionId is { } id) request.Headers.Add("X-Session-Id", id.ToString());
-        // Carrying the signature is the device's act (ADR-012 §4): it has to travel
+        // Carrying the signature is the device's act: it has to travel
         // unchanged, whichever handler dressed the request on the way up — and the client
         // neither computes nor knows it.
         if (signature is not null)
@@ -104,7 +104,7 @@ public sealed class OfflineDeviceClient : IOfflineDeviceClient
                        linked.Token).ConfigureAwait(false))
             {
                 status = (int)response.StatusCode;
-                // The device has no login redirect to fail quietly on (the portal's §D11):
+                // The device has no login redirect to fail quietly on:
                 // the guard says a gateway page "consented" and requests carry no token, so
                 // only the dressing separates the answer from the older world. A wrongly
                 // served 200 is no answer — it must not be taken as one at any layer above.
@@ -130,7 +130,7 @@ public sealed class OfflineDeviceClient : IOfflineDeviceClient
                 // An envelope carrying ROUTE_NOT_FOUND is a registered route meeting no
                 // record — a refusal with a body. Only an undressed 404 is an endpoint the
                 // older server never registered, and that verdict lets a remembered device be
-                // worked on this computer as the trust (ADR-012 §7).
+                // worked on this computer as the trust.
                 if (status == (int)HttpStatusCode.NotFound && refusal is null)
                     return DeviceCall<T>.NoSuchRoute;
 
@@ -139,7 +139,7 @@ public sealed class OfflineDeviceClient : IOfflineDeviceClient
             }
         }
         // An end the caller did not choose — its ceiling, the connection, a dropped body —
-        // is "no answer yet" at every layer (§A5.9): the budget spent or the words will
+        // is "no answer yet" at every layer: the budget spent or the words will
         // come, and either way the remembered device keeps meaning what it did.
         catch (OperationCanceledException) when (limit.IsCancellationRequested && !cancellationToken.IsCancellationRequested)
         {
@@ -157,7 +157,7 @@ public sealed class OfflineDeviceClient : IOfflineDeviceClient
         }
     }
 
-    /// <summary>Reads the whole answer, stopping at the ceiling (§"Connections").</summary>
+    /// <summary>Reads the whole answer, stopping at the ceiling.</summary>
     private static async Task<byte[]> ReadAsync(HttpResponseMessage response, CancellationToken cancellationToken)
     {
         await using var source = await response.Content.ReadAsStreamAsync(cancellationToken).ConfigureAwait(false);
@@ -175,7 +175,7 @@ public sealed class OfflineDeviceClient : IOfflineDeviceClient
 
     /// <summary>The <c>ApiResponse</c> envelope the device routes answer in, reading the
     /// data as the route's own type — the same compatibility the typed clients keep with
-    /// the strongly-typed result and its legacy alias (§A5.11).</summary>
+    /// the strongly-typed result and its legacy alias.</summary>
     private static ApiResponse<T>? Envelope<T>(byte[] answer)
     {
         if (answer.Length == 0) return null;
@@ -194,7 +194,7 @@ public sealed class OfflineDeviceClient : IOfflineDeviceClient
     /// <summary>Whether the body was the service's error envelope (IsSuccess false plus the
     /// code) rather than an arbitrary page some component dressed with the same status:
     /// returns the envelope when it reads as one, null otherwise — "no body" at every call
-    /// site (§A5.10).</summary>
+    /// site.</summary>
     private static ApiResponse? Refusal(byte[] answer)
     {
         if (answer.Length == 0) return null;

@@ -7,7 +7,7 @@ using Raldalio.Core.Offline;
 namespace Raldalio.Client.Offline;
 
 /// <summary>The byte layer without a disk to read bytes from: every read comes back absent,
-/// the list is empty, and a write keeps nothing and names why — §A5.9.</summary>
+/// the list is empty, and a write keeps nothing and names why.</summary>
 public sealed class NoOfflineEnrolmentStore : IOfflineEnrolmentStore
 {
     /// <summary>

@@ -7,7 +7,7 @@ using Raldalio.Core.Offline.Copy;
 namespace Raldalio.Client.Offline;
 
 /// <summary>
-/// The version-buddy plumbing for enrolment records (ADR-004 §3): the store reads what it
+/// The version-buddy plumbing for enrolment records: the store reads what it
 /// wrote plus one newer field, and a block missing from an older file reads present-empty —
 /// so an older computer keeps the enrolment rather than discarding it. The same contract as
 /// every other client store.
@@ -27,14 +27,14 @@ public sealed record OfflineEnrolmentRecord(
     string NamingKeyId,
     /// <summary>
     /// Whether an accepted replacement demand waits this computer's PIN re-entry
-    /// (ADR-012 §4) — set the moment a signed check accepts
+    /// — set the moment a signed check accepts
     /// <see cref="DeviceVerdicts.KeyReplaceRequired"/>, cleared when the re-entry replaces
     /// the key; a record an older computer rewrote reads <c>false</c> — "no pending".
     /// </summary>
     bool PinKeyReplacePending)
 {
     /// <summary>When the service said the collected status holds — one opposite are
-    /// rendered as exactly that, limited (ADR-012 §1.3) rather than fact.</summary>
+    /// rendered as exactly that, limited rather than fact.</summary>
     [JsonConverter(typeof(CopyUtcConverter))]
     public DateTime? StatusServerUtc { get; init; }
 
@@ -43,8 +43,8 @@ public sealed record OfflineEnrolmentRecord(
     [JsonConverter(typeof(CopyUtcConverter))]
     public DateTime? CheckedAtUtc { get; init; }
 
-    /// <summary>The computer account this enrolment serves — the file's address
-    /// (ADR-012 §2).</summary>
+    /// <summary>The computer account this enrolment serves — the file's address.
+    /// </summary>
     [JsonIgnore]
     public OfflineAccount Account => new(TenantId, AccountId);
 }
