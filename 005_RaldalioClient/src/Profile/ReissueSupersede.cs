@@ -8,7 +8,7 @@ namespace Raldalio.Client.Profile;
 //
 // When a service authorisation is reissued with the hours (or allocation) the client is
 // approved for now, the page can carry that figure onto the service authorisations already
-// on the file (supersede-on-reissue, GH #2). The rule below decides what that does to
+// on the file (supersede-on-reissue). The rule below decides what that does to
 // them; the dialogue that asks about it shows the outcome this returns, unchanged.
 //
 // This class writes nothing: its output is a plain description of the change, decided
