@@ -46,7 +46,7 @@ public static class HousePartRules
     /// rebooked names surface as the two shifts they are (the status filter is the
     /// cancelled handling), while a both-days series is the one place a genuinely
     /// overlapping shift can slip the per-row test — stacking is non-blocking by
-    /// design (SCH-27), so that downside belongs to the roster columns and the
+    /// design, so that downside belongs to the roster columns and the
     /// centre, not to this card;
     /// </description></item>
     /// <item><description>

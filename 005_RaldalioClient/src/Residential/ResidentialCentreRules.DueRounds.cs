@@ -5,7 +5,7 @@ using Raldalio.Core.Time;
 
 namespace Raldalio.Client.Residential;
 
-/// <summary>The decisions behind the Residential centre's medication surfaces (US-RES8.8 · F-3):
+/// <summary>The decisions behind the Residential centre's medication surfaces:
 /// which residents have doses a round window is bringing into view, what a resident's queue row
 /// reads, and what a refusal's second offer may do. The server is the authority; the centre only
 /// renders what the terminal's board carries.

@@ -2,11 +2,11 @@ using Raldalio.Core.Enums;
 
 namespace Raldalio.Client.Residential;
 
-/// <summary>Site-feed language (DP3 v2i): what the summary reads and what each item is called. Pure
+/// <summary>Site-feed language: what the summary reads and what each item is called. Pure
 /// text, so it stays client-testable next to the other Residential copy.</summary>
 public static class SiteFeedText
 {
-    /// <summary>Why Continue stays refused until the site feed is put away (di-006 F-2a): the refusal in
+    /// <summary>Why Continue stays refused until the site feed is put away: the refusal in
     /// words, or nothing when the click goes through. A house with no acknowledging policy never gates.</summary>
     public static string? GateMessage(bool mustAcknowledge, int pending) =>
         mustAcknowledge && pending != 0
@@ -81,7 +81,7 @@ public static class SiteFeedText
         _ => "item",
     };
 
-    /// <summary>One site as a human reads it — its name with its code in brackets (DP10.2's selector).</summary>
+    /// <summary>One site as a human reads it — its name with its code in brackets.</summary>
     public static string SiteLabel(Application.DTOs.Residential.ResidentialSiteListDto s) =>
         string.IsNullOrWhiteSpace(s.ShortCode) ? s.Name : $"{s.Name} ({s.ShortCode})";
 }

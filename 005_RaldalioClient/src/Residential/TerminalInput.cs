@@ -2,7 +2,7 @@ using System.Globalization;
 
 namespace Raldalio.Client.Residential;
 
-/// <summary>TryDate (Strict14.25): a date limit entry parsed (blank allowed) or rejected.</summary>
+/// <summary>TryDate: a date limit entry parsed (blank allowed) or rejected.</summary>
 public static class TerminalInput
 {
     /// <summary>

@@ -3,7 +3,7 @@ namespace Raldalio.Client.Residential;
 /// <summary>What the Terminal will open on someone's say-so — a clicked link, a pasted Web Address.
 /// The Terminal is the one place the check lands that opens the profile's home, which accepts
 /// any free text and stores it; so a person's launcher must answer that text the way the site it
-/// stands in for would (Strict14.26). Pure: the session, the place and the place's surface are
+/// stands in for would. Pure: the session, the place and the place's surface are
 /// the caller's.</summary>
 public static class TerminalPlaceRules
 {
@@ -19,7 +19,7 @@ public static class TerminalPlaceRules
         };
 
     /// <summary>One Shift's address with nothing in it yet — the party's name continues from
-    /// the slash, so the prefix has to end on one (TRO3, US-ATT6.8). Opaque past that slash;
+    /// the slash, so the prefix has to end on one. Opaque past that slash;
     /// the Admin Portal's own parse is the authority for the rest.</summary>
     private static readonly string OneShiftPrefix =
         Client.Appointments.AttendanceFlow.AttendRoute("", "").Split('&')[0];
@@ -27,7 +27,7 @@ public static class TerminalPlaceRules
     /// <summary>Whether <paramref name="route"/> is a place the Terminal will take you to —
     /// the landings and lists parties answer to, plus the person they announce only with a page
     /// attached (the bare id is the banked Terminal's own profile address back). The rooms a
-    /// profile hands over are gated the same way one hop down (OPB5.4): a room the Admin Portal
+    /// profile hands over are gated the same way one hop down: a room the Admin Portal
     /// will not open from here would land on a blank page, so it is refused here too — where it is
     /// known — and answered where it is not. This is the one place Residential's paths are known, so the one
     /// place a bounce can be refused; the Admin Portal's own parse remains the source of truth behind
@@ -42,7 +42,7 @@ public static class TerminalPlaceRules
         var query = mark < 0 ? string.Empty : route[(mark + 1)..];
         var seg = path.Split('/', StringSplitOptions.RemoveEmptyEntries);
         // One Shift's address carries the reason on its question string and the party's ids on
-        // the way in (TRO3, US-ATT6.8) — so it is a place once it names one, whatever the ids are.
+        // the way in — so it is a place once it names one, whatever the ids are.
         if (seg.Length == 0) return false;
         // Slashes are added on both sides so the prefix test matches the bare path too; a
         // supervision address opens only with exactly one segment after the prefix.
@@ -77,7 +77,7 @@ public static class TerminalPlaceRules
                     return seg[2].Equals("assessment", StringComparison.OrdinalIgnoreCase);
                 // No tab is the bare id and is refused; a named tab must be one of ProfileTabs,
                 // compared without regard to case.
-                var tab = Value(query, "tab"); // their page (US-OPB8.1) — unbound if not one the profile carries
+                var tab = Value(query, "tab"); // their page — unbound if not one the profile carries
                 return tab is not null && ProfileTabs.Contains(tab);
             default:
                 // Any first segment not listed here is refused.

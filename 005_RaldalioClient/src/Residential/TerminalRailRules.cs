@@ -2,7 +2,7 @@ using Raldalio.Core.Modules;
 
 namespace Raldalio.Client.Residential;
 
-/// <summary>The Shell rail's extra verbs (TM4.6 · US-SHELL13.9): the launcher-only Admin Portal
+/// <summary>The Shell rail's extra verbs: the launcher-only Admin Portal
 /// buttons. The banked myDay rail is this same shape — its admin button reads the same "viewas"
 /// query the Shell rail's <c>CentresFor</c> adds on top of the centres the signed-in person
 /// already holds — so the committed default is bank-identical while a browser pointed anywhere
@@ -10,17 +10,17 @@ namespace Raldalio.Client.Residential;
 public static class TerminalRailRules
 {
     /// <summary>A person's own house — the MY group's door into their assigned residential site
-    /// (TM4.6 D2): its verbs live on the house's own page, the banked client's tabs being those pages.</summary>
+    /// — its verbs live on the house's own page, the banked client's tabs being those pages.</summary>
     public const string House = "house";
 
-    /// <summary>A person's own profile (US-SHELL13.10) — the default pane (US-SITE13.1), the person's
+    /// <summary>A person's own profile — the default pane, the person's
     /// self-face — presented as "My profile" in the My group, the one page every person opens on.</summary>
     public const string MyProfile = "my-profile";
 
     /// <summary>The MY group's title — a named section, not the person's name.</summary>
     public const string HouseSection = "House";
 
-    /// <summary>The MY group's title — the named section for the person's own pages (TM4.6 D2).</summary>
+    /// <summary>The MY group's title — the named section for the person's own pages.</summary>
     public const string MeSection = "Me";
 
     public const string ViewAs = "view-as";
@@ -31,8 +31,8 @@ public static class TerminalRailRules
 
     /// <summary>Whether <paramref name="route"/> is somewhere in Residential a person is already
     /// looking at their house's surface — the house's overview and its one room, a site list and
-    /// its one room: exactly what the local/remote seam's "house" button does when it is current
-    /// (NAV24.7 · US-SITE13.1). Every other route is somewhere else, where that button opens the
+    /// its one room: exactly what the local/remote seam's "house" button does when it is current.
+    /// Every other route is somewhere else, where that button opens the
     /// house instead. Judged on the route's own path, not the live page: the rail is built off
     /// the page before it, so the page's own route is what "current" means there.</summary>
     public static bool IsHouseOrSitePage(string? route)
@@ -53,7 +53,7 @@ public static class TerminalRailRules
         };
     }
 
-    /// <summary>The MY group (US-SHELL13.9 + 13.10 + 13.13): the three personal pages — To-Do,
+    /// <summary>The MY group: the three personal pages — To-Do,
     /// Forms, Policies — that the person's centres carry, followed by My profile, which is always
     /// there.</summary>
     /// <param name="modules">Which business applications this install sells, or null for
@@ -75,11 +75,11 @@ public static class TerminalRailRules
         return list;
     }
 
-    /// <summary>Whether the person may enter THE HOUSE AT ALL (NAV24.7 · US-SITE13.1): the house group
+    /// <summary>Whether the person may enter THE HOUSE AT ALL: the house group
     /// must be on for this install and the person must be allowed to view residential houses.</summary>
     /// <param name="modules">Which business applications this install sells, or null for everything:
     /// a module turned off takes the whole residential group off rather than leaving a door that
-    /// opens nothing (NAV24.7).</param>
+    /// opens nothing.</param>
     public static bool MayEnter(bool allAccess, Func<string, bool> holds, ModuleSet? modules = null,
         ModuleLookups? owners = null)
     {
@@ -93,7 +93,7 @@ public static class TerminalRailRules
                && Client.Modules.ModuleSurfaces.May(allAccess, holds, off, "RESIDENTIAL_HOUSES_VIEW", by);
     }
 
-    /// <summary>Why the house click is off for this install, or null when it is on (NAV24.7): the terminal
+    /// <summary>Why the house click is off for this install, or null when it is on: the terminal
     /// application being off comes first, then the module that owns the houses view.</summary>
     public static string? EntryOff(ModuleSet modules, ModuleLookups? owners = null)
     {

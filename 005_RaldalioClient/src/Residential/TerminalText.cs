@@ -2,7 +2,7 @@ using Raldalio.Core.Enums;
 
 namespace Raldalio.Client.Residential;
 
-/// <summary>How a resident registration reads on a person's terminal (DP10.2): the same words on
+/// <summary>How a resident registration reads on a person's terminal: the same words on
 /// its case record, so a capacity and classification share their vocabulary.</summary>
 public static class TerminalText
 {
