@@ -9,15 +9,14 @@ namespace Raldalio.Client.ValraNix;
 ///     Every fact a card states was read from the record: the kind of work, the count of
 ///     Raldalio parts on and their names, whether it is the ValraNix one, the standing, the
 ///     date of the last change, and the accounts that are signed in. Nothing is a guess
-///     about the organisation, so anything that reads as one would mislead (audit finding
-///     AC04).
+///     about the organisation, so anything that reads as one would mislead.
 /// </remarks>
 public static class OrganisationListRules
 {
     /// <summary>The kind of work an organisation runs, as the card and the quick find agree on</summary>
     /// <remarks>
     ///     A rostering-only company never has a policy expiring or a person without
-    ///     training, so the card says which kind each organisation is (audit finding AC04).
+    ///     training, so the card says which kind each organisation is.
     /// </remarks>
     public const string Services = "Services";
 
@@ -39,7 +38,7 @@ public static class OrganisationListRules
     /// <remarks>
     ///     Words for what is true, not a date: a date carried from the tenant's own creation would print the day it
     ///     was set up as though
-    ///     someone had last acted on it then, and an invented change would print over the truth (AC04).
+    ///     someone had last acted on it then, and an invented change would print over the truth.
     /// </remarks>
     public const string NoChange = "None since set-up";
 
@@ -87,7 +86,7 @@ public static class OrganisationListRules
     ///     opened with its quick find filled in with the name.
     /// </summary>
     /// <remarks>
-    ///     How ValraNix reaches an organisation that is not one of its own (audit finding AC04).
+    ///     How ValraNix reaches an organisation that is not one of its own.
     /// </remarks>
     public static string FindAddress(string name) => "/organisations?find=" + Uri.EscapeDataString(name);
 
