@@ -389,8 +389,7 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
         var url = $"api/paymentarrangements/client/{serviceClientId}/search" + $"?query={Uri.EscapeDataString(query ?? string.Empty)}";
         var httpRequest = CreateAuthenticatedRequest(HttpMethod.Get, url);
         var response = await _httpClient.SendAsync(httpRequest);
-        var result = await UnwrapApiResponseAsync<List<PayeeSearchResultDto>>(response, "Failed to search payees");
-        return result;
+        return await UnwrapApiResponseAsync<List<PayeeSearchResultDto>>(response, "Failed to search payees");
     }
 
     /// <summary>

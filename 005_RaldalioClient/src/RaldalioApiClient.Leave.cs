@@ -543,8 +543,7 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
         var response = await _httpClient.SendAsync(request);
         // Any failure throws from UnwrapApiResponseAsync, including a form that is not there, as
         // the summary states.
-        var res = await UnwrapApiResponseAsync<LeaveAdvanceResultDto>(response, "The Leave form was not started");
-        return res;
+        return await UnwrapApiResponseAsync<LeaveAdvanceResultDto>(response, "The Leave form was not started");
     }
 
     /// <summary>

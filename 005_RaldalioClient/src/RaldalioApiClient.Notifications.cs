@@ -422,8 +422,7 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
         var request = CreateAuthenticatedRequest(HttpMethod.Post, $"api/agreements/templates/{templateId}/sections");
         request.Content = JsonContent.Create(addRequest);
         var response = await _httpClient.SendAsync(request);
-        var newId = await UnwrapApiResponseAsync<int>(response, "Failed to add the section");
-        return newId;
+        return await UnwrapApiResponseAsync<int>(response, "Failed to add the section");
     }
 
     public async Task RemoveAgreementSectionAsync(int templateId, int sectionId)

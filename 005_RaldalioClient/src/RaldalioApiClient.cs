@@ -38,8 +38,7 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
             throw new HttpRequestException(await ExtractErrorMessageAsync(r, "Whether they are an administrator did not load"));
         // A success with an empty payload comes back as a record for this user with every other
         // field at its default, so callers never get null.
-        var p = await UnwrapApiResponseAsync<PersonAdministratorDto>(r, "Whether they are an administrator did not load") ?? new PersonAdministratorDto { UserId = userId };
-        return p;
+        return await UnwrapApiResponseAsync<PersonAdministratorDto>(r, "Whether they are an administrator did not load") ?? new PersonAdministratorDto { UserId = userId };
     }
     public async Task SetPersonAdministratorAsync(int userId, bool isAdministrator)
     {
