@@ -59,7 +59,7 @@ public partial class RaldalioApiClient
         form.Add(content, "File", fileName);
         request.Content = form;
         // A large file can outlive the default timeout, and a retry here could store the file twice.
-        request.Options.Set(HttpConfig.TimeoutOption, TimeSpan.FromSeconds(300));
+        request.Options.Set(HttpConfig.TimeoutOption, TimeSpan.FromSeconds(HttpConfig.FileTransferTimeoutSeconds));
         request.Options.Set(HttpConfig.NoRetryOption, true);
 
         var response = await _httpClient.SendAsync(request);
@@ -85,7 +85,7 @@ public partial class RaldalioApiClient
         request.Content = form;
         // Like a file upload, this gets a 300-second timeout and no retry, so a slow send cannot
         // store the picture twice.
-        request.Options.Set(HttpConfig.TimeoutOption, TimeSpan.FromSeconds(300));
+        request.Options.Set(HttpConfig.TimeoutOption, TimeSpan.FromSeconds(HttpConfig.FileTransferTimeoutSeconds));
         request.Options.Set(HttpConfig.NoRetryOption, true);
 
         var response = await _httpClient.SendAsync(request);

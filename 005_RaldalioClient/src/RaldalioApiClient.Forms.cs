@@ -292,7 +292,7 @@ public partial class RaldalioApiClient
         // Uploads get a five-minute timeout and are not retried, so a large file has time to
         // finish and is never posted twice if a retry would repeat a send that already reached the
         // server.
-        req.Options.Set(HttpConfig.TimeoutOption, TimeSpan.FromSeconds(300));
+        req.Options.Set(HttpConfig.TimeoutOption, TimeSpan.FromSeconds(HttpConfig.FileTransferTimeoutSeconds));
         req.Options.Set(HttpConfig.NoRetryOption, true);
 
         var response = await _httpClient.SendAsync(req);
@@ -330,7 +330,7 @@ public partial class RaldalioApiClient
 
         // Same as document uploads: attachments make the body large, so the request gets five
         // minutes and no retry, which also keeps the invitations from going out twice.
-        req.Options.Set(HttpConfig.TimeoutOption, TimeSpan.FromSeconds(300));
+        req.Options.Set(HttpConfig.TimeoutOption, TimeSpan.FromSeconds(HttpConfig.FileTransferTimeoutSeconds));
         req.Options.Set(HttpConfig.NoRetryOption, true);
 
         var response = await _httpClient.SendAsync(req);

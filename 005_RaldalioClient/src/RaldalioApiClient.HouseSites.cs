@@ -294,7 +294,7 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
         // Receipt uploads and downloads carry whole files, so this request gets a 300-second
         // timeout in place of the client's usual one; the option is set on this request only and
         // leaves other calls unchanged.
-        request.Options.Set(HttpConfig.TimeoutOption, TimeSpan.FromSeconds(300));
+        request.Options.Set(HttpConfig.TimeoutOption, TimeSpan.FromSeconds(HttpConfig.FileTransferTimeoutSeconds));
         var form = new MultipartFormDataContent();
         var file = new ByteArrayContent(content);
         // A blank or whitespace content type falls back to application/octet-stream, so the file
@@ -311,7 +311,7 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
     public async Task<Application.DTOs.ResidentialHouses.FundReceiptFileDto> DownloadHouseFundReceiptAsync(int houseId, int receiptId)
     {
         var request = CreateAuthenticatedRequest(HttpMethod.Get, H(houseId, "/fund/receipts/" + N(receiptId) + "/file"));
-        request.Options.Set(HttpConfig.TimeoutOption, TimeSpan.FromSeconds(300));
+        request.Options.Set(HttpConfig.TimeoutOption, TimeSpan.FromSeconds(HttpConfig.FileTransferTimeoutSeconds));
         // Downloads skip UnwrapApiResponseAsync because the body is raw file bytes, not an API
         // envelope. So failures are checked by status code and raised here as an ApiException with
         // no further detail.

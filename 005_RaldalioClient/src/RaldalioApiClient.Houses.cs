@@ -19,7 +19,7 @@ public partial class RaldalioApiClient
         // File transfers get a 300-second limit through the request options rather than a change
         // to the shared client. This leaves other calls on the same HttpClient with their usual
         // timeout.
-        req.Options.Set(HttpConfig.TimeoutOption, TimeSpan.FromSeconds(300));
+        req.Options.Set(HttpConfig.TimeoutOption, TimeSpan.FromSeconds(HttpConfig.FileTransferTimeoutSeconds));
         // With the default completion option, SendAsync returns only after the whole body has been
         // buffered. The 300-second limit therefore covers the full download, not just the headers.
         var response = await _httpClient.SendAsync(req);
@@ -50,7 +50,7 @@ public partial class RaldalioApiClient
         var req = CreateAuthenticatedRequest(HttpMethod.Post, url);
         // This is the same 300-second per-request limit as the download, because uploads can be
         // large. It is set before the content is attached and does not depend on it.
-        req.Options.Set(HttpConfig.TimeoutOption, TimeSpan.FromSeconds(300));
+        req.Options.Set(HttpConfig.TimeoutOption, TimeSpan.FromSeconds(HttpConfig.FileTransferTimeoutSeconds));
         var form = new MultipartFormDataContent();
         var file = new ByteArrayContent(content);
         // A null, empty or whitespace content type falls back to application/octet-stream. Passing

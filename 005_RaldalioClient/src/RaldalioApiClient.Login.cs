@@ -130,7 +130,7 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
         var request = CreateAuthenticatedRequest(HttpMethod.Get, $"api/documents/{documentId}/download");
         // Downloads get 300 seconds in place of the client's default timeout, because whole files
         // are read into memory here.
-        request.Options.Set(HttpConfig.TimeoutOption, TimeSpan.FromSeconds(300));
+        request.Options.Set(HttpConfig.TimeoutOption, TimeSpan.FromSeconds(HttpConfig.FileTransferTimeoutSeconds));
         var response = await _httpClient.SendAsync(request);
         if (!response.IsSuccessStatusCode)
             throw new ApiException("The file could not be downloaded.", null, response.StatusCode, false, null, null);
@@ -147,7 +147,7 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
     public async Task<(byte[] Bytes, string FileName, string? ContentType)> DownloadFormDocumentAsync(int id, Guid documentId)
     {
         var request = CreateAuthenticatedRequest(HttpMethod.Get, $"api/forms/{id}/documents/{documentId}");
-        request.Options.Set(HttpConfig.TimeoutOption, TimeSpan.FromSeconds(300));
+        request.Options.Set(HttpConfig.TimeoutOption, TimeSpan.FromSeconds(HttpConfig.FileTransferTimeoutSeconds));
         var response = await _httpClient.SendAsync(request);
         if (!response.IsSuccessStatusCode)
             throw new ApiException("The file could not be downloaded.", null, response.StatusCode, false, null, null);

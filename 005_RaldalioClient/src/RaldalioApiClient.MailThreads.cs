@@ -36,7 +36,7 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
         // gets a longer one. And attaching is deliberately NOT the kind of call that is
         // retried: making a second file with the request actually having gone through
         // would be worse than a failure.
-        request.Options.Set(HttpConfig.TimeoutOption, TimeSpan.FromSeconds(300));
+        request.Options.Set(HttpConfig.TimeoutOption, TimeSpan.FromSeconds(HttpConfig.FileTransferTimeoutSeconds));
         request.Options.Set(HttpConfig.NoRetryOption, true);
         var response = await _httpClient.SendAsync(request);
         return await UnwrapApiResponseAsync<MailFileDto>(response, "The file was not attached");
@@ -91,7 +91,7 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
         var request = CreateAuthenticatedRequest(HttpMethod.Get, url);
         // Opening, previewing and exporting all share this 300-second timeout, because each reads
         // a whole file into memory.
-        request.Options.Set(HttpConfig.TimeoutOption, TimeSpan.FromSeconds(300));
+        request.Options.Set(HttpConfig.TimeoutOption, TimeSpan.FromSeconds(HttpConfig.FileTransferTimeoutSeconds));
         var response = await _httpClient.SendAsync(request);
         // "There is not one" comes back as nothing; any other failure says what is wrong.
         if (response.StatusCode == HttpStatusCode.NotFound)

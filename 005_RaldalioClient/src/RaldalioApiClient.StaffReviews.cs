@@ -287,7 +287,7 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
         content.Add(pdfContent, MailFileField, fileName);
         request.Content = content;
         // A scanned copy can run to tens of megabytes over a slow link.
-        request.Options.Set(HttpConfig.TimeoutOption, TimeSpan.FromSeconds(300));
+        request.Options.Set(HttpConfig.TimeoutOption, TimeSpan.FromSeconds(HttpConfig.FileTransferTimeoutSeconds));
         request.Options.Set(HttpConfig.NoRetryOption, true);
         var response = await _httpClient.SendAsync(request);
         return await UnwrapApiResponseAsync<FormMoveResultDto>(
@@ -326,7 +326,7 @@ public partial class RaldalioApiClient : ICommunityApi, IRaldalioApiClient, IRec
         content.Add(part, MailFileField, fileName);
         request.Content = content;
         // A scan can run to tens of megabytes over a slow link.
-        request.Options.Set(HttpConfig.TimeoutOption, TimeSpan.FromSeconds(300));
+        request.Options.Set(HttpConfig.TimeoutOption, TimeSpan.FromSeconds(HttpConfig.FileTransferTimeoutSeconds));
         request.Options.Set(HttpConfig.NoRetryOption, true);
         var response = await _httpClient.SendAsync(request);
         return await UnwrapApiResponseAsync<StaffReviewFileResultDto>(
