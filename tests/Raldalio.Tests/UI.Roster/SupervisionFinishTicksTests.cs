@@ -11,7 +11,7 @@ using WebHead;
 
 namespace Raldalio.Tests.UI.Roster;
 
-// A supervision's finish sheet (SupervisionPage.5): the clients talked about are ticked on the sheet,
+// A supervision's finish sheet (SupervisionPage.Render.razor.cs): the clients talked about are ticked on the sheet,
 // the time is shared between them, and finishing claims it (issue 41).
 public class SupervisionFinishTicksTests
 {

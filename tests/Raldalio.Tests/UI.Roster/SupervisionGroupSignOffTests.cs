@@ -10,7 +10,7 @@ using WebHead;
 
 namespace Raldalio.Tests.UI.Roster;
 
-// The group supervision's sign-off (SupervisionPage.5): the sheet lists each worker's accounts, and
+// The group supervision's sign-off (SupervisionPage.Render.razor.cs): the sheet lists each worker's accounts, and
 // finishing sends each worker's claim and then the one sign-off.
 public class SupervisionGroupSignOffTests
 {
