@@ -4,7 +4,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 namespace __Blazor.EvtaRel.UI.Training.TrainingDrawer;
 
 /// <summary>
-/// The date fields of the drawer's written-out render (TrainingDrawer.3.cs): each opens a
+/// The date fields of the drawer's written-out render (TrainingDrawer.StepsView.cs): each opens a
 /// <see cref="global::EvtaRel.UI.Components.DsDateField{TValue}"/> with its Value, Max and OnChange.
 /// </summary>
 internal static class TypeInference
