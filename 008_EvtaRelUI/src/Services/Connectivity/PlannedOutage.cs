@@ -1,91 +1,142 @@
 using Raldalio.Application.DTOs.Maintenance;
-using Raldalio.Core.Enums;
-using EvtaRel.UI.Maintenance;
+using Microsoft.Extensions.Logging;
 
 namespace EvtaRel.UI.Services.Connectivity;
 
 /// <summary>
-/// A planned outage in force, with its end when one is known.
+/// Whether a planned outage is in force, from the most recent status and from what the connection says, and
+/// when it ends. A timer recomputes the state once the known end passes.
 /// </summary>
-public sealed record PlannedWindow(DateTime? EndUtc);
-
-/// <summary>
-/// Tells a planned outage apart from any other outage, and finds when it ends, from what Raldalio said.
-/// </summary>
-public static class PlannedOutageRules
+public sealed class PlannedOutage : IDisposable
 {
-    /// <summary>The notice's caption words, before the end is added.</summary>
-    public const string CaptionWords = "Planned maintenance";
+    readonly IConnectionState _connection;
+    readonly TimeProvider _clock;
+    readonly ILogger<PlannedOutage>? _logger;
+    readonly Lock _gate = new();
+    readonly ITimer? _timer;
+    MaintenanceStatusDto? _last;
+    PlannedWindow? _current;
+    MaintenanceStatusDto? _said;
+    bool _saidByRaldalio;
+    bool _disposed;
 
-    /// <summary>The notice's lead, before the end is added.</summary>
-    public const string BandWords = "Raldalio is down for planned maintenance";
-
-    /// <summary>What is said about signing in while Raldalio cannot be reached.</summary>
-    public const string SignInRest = "Leave Raldalio open: you cannot sign in again until it is back.";
-
-    /// <summary>What a room that keeps typing on this computer says.</summary>
-    public const string KeptRest = "A note you add is kept on this computer and will be sent when it is back. Save anything else again once it is back. Leave Raldalio open: you cannot sign in again until it is back.";
-
-    /// <summary>What a room that keeps nothing says.</summary>
-    public const string SaveAgainRest = "Save again once it is back. Leave Raldalio open: you cannot sign in again until it is back.";
-
-    /// <summary>The outage in force now, or <see langword="null"/> when there is none.</summary>
-    public static PlannedWindow? Covering(MaintenanceStatusDto? last, DateTime nowUtc)
+    public PlannedOutage(IConnectionState connection, bool on, TimeProvider? clock = null, ILogger<PlannedOutage>? logger = null)
     {
-        // Only a planned status counts; any other mode, or no status at all, is never read as a
-        // planned outage.
-        if (last is null || last.Mode != MaintenanceMode.Hard) return null;
-        // In force either because Raldalio says it is in maintenance now, or because the scheduled
-        // start has passed.
-        if (!(last.IsInMaintenance || last.ScheduledStartUtc is { } start && Utc(start) <= nowUtc)) return null;
-        // An end at or before now means the window is over, even when the status still says it is
-        // in maintenance.
-        if (last.ScheduledEndUtc is { } e && Utc(e) <= nowUtc) return null;
-        // A missing end stays null, so the notice carries no "until" part rather than a made-up
-        // time.
-        return new PlannedWindow(last.ScheduledEndUtc is { } end ? Utc(end) : null);
+        _connection = connection;
+        _clock = clock ?? TimeProvider.System;
+        _logger = logger;
+        On = on;
+        if (!on) return;
+        // Created stopped; Recompute arms it for the known end, so no timer fires while no end is
+        // known.
+        _timer = _clock.CreateTimer(_ => Recompute(), null, Timeout.InfiniteTimeSpan, Timeout.InfiniteTimeSpan);
+        // Subscribed only when on, which is why Dispose unsubscribes only when on.
+        _connection.Changed += Recompute;
     }
 
-    /// <summary>The outage Raldalio said itself, with its end only while that end is still ahead.</summary>
-    public static PlannedWindow FromRaldalio(DateTime? endsUtc, DateTime nowUtc)
-        => new(endsUtc is { } end && Utc(end) > nowUtc ? Utc(end) : null);
+    public static PlannedOutage Off(IConnectionState connection) => new(connection, false);
+
+    /// <summary>Whether this is read at all: with it off no planned outage is ever in force.</summary>
+    public bool On { get; }
+
+    /// <summary>The planned outage in force now, or <see langword="null"/> when there is none.</summary>
+    public PlannedWindow? Current { get { lock (_gate) return _current; } }
 
     /// <summary>
-    /// What Raldalio said itself, as a planned maintenance status, so one place reads it.
+    /// Whether a planned outage is in force that Raldalio did not state itself on the current connection, so a
+    /// room may step aside from the lockout.
     /// </summary>
-    public static MaintenanceStatusDto SaidByRaldalio(DateTime? endsUtc)
-        => new(true, MaintenanceMode.Hard, null, null,
-            endsUtc is { } end ? Utc(end) : null, null, false, null, null);
+    public bool StepsLockoutAside
+    {
+        get
+        {
+            // False while Raldalio stated the outage itself on this connection, even though an
+            // outage is in force.
+            lock (_gate) return _current != null && !_saidByRaldalio;
+        }
+    }
 
-    /// <summary>How the end reads on the page: today's time, tomorrow's time, or a day and a time.</summary>
-    public static string Until(PlannedWindow window, DateTime nowUtc)
-        => window.EndUtc is not { } endUtc ? string.Empty
-            : NoticeTime.Local(endUtc).Date switch
+    /// <summary>Now, UTC, from the same clock the timer reads.</summary>
+    public DateTime NowUtc => _clock.GetUtcNow().UtcDateTime;
+
+    /// <summary>
+    /// The planned outage in force as caption words, or <see langword="null"/> when no planned outage is in force.
+    /// </summary>
+    public string? CaptionWords => Current is { } window ? PlannedOutageRules.Caption(window, NowUtc) : null;
+
+    /// <summary>Raised when the planned outage in force changes.</summary>
+    public event Action? Changed;
+
+    /// <summary>Told each status read from Raldalio.</summary>
+    public void Remember(MaintenanceStatusDto? status)
+    {
+        if (!On) return;
+        lock (_gate)
+        {
+            if (_disposed) return;
+            _last = status;
+        }
+        Recompute();
+    }
+
+    void Recompute()
+    {
+        if (!On) return;
+        bool changed;
+        lock (_gate)
+        {
+            if (_disposed) return;
+            var now = _clock.GetUtcNow().UtcDateTime;
+            PlannedWindow? window = null;
+            var status = _connection.Status;
+            // Only a lost connection can carry a planned outage; while connected or connecting the
+            // window stays null.
+            if (status == ConnectionStatus.NotConnected)
             {
-                var day when day == NoticeTime.Local(nowUtc).Date => "until " + NoticeTime.Clock(endUtc),
-                var day when day == NoticeTime.Local(nowUtc).Date.AddDays(1) => "until tomorrow at " + NoticeTime.Clock(endUtc),
-                _ => "until " + NoticeTime.DayAndClock(endUtc),
-            };
+                // What the connection says now wins over a remembered statement, which wins over
+                // the last status read.
+                if (_connection.Side == ConnectionSide.Maintenance)
+                {
+                    // Raldalio said the outage itself: remember it as a planned status.
+                    var endsUtc = _connection.MaintenanceEndsUtc;
+                    _said = PlannedOutageRules.SaidByRaldalio(endsUtc);
+                    window = PlannedOutageRules.FromRaldalio(endsUtc, now);
+                }
+                else if (PlannedOutageRules.Covering(_said, now) is { } said) window = said;
+                else if (PlannedOutageRules.Covering(_last, now) is { } remembered) window = remembered;
+            }
+            else if (status is ConnectionStatus.Online)
+            {
+                // Cleared only on Connected or Connecting, so any other status keeps the earlier
+                // statement for the next loss.
+                _said = null; // the connection is back: what Raldalio said earlier no longer applies
+            }
+            // Wakes exactly at the known end so the window drops without waiting for another
+            // change; an end already past, or none, stops the timer.
+            var wake = window?.EndUtc is { } end && end > now ? end - now : Timeout.InfiniteTimeSpan;
+            _timer?.Change(wake, Timeout.InfiniteTimeSpan);
+            var withRaldalio = window is not null && _connection.Side == ConnectionSide.Maintenance;
+            // Both values are compared because a record compares by its end, and the lockout
+            // answer can change while the window stays equal.
+            changed = window != _current || withRaldalio != _saidByRaldalio;
+            _current = window;
+            _saidByRaldalio = withRaldalio;
+        }
+        // Raised outside the lock so a subscriber reading Current cannot deadlock against it.
+        if (!changed) return;
+        try { Changed?.Invoke(); }
+        catch (Exception ex) { _logger?.LogWarning(ex, "A planned outage subscriber failed"); }
+    }
 
-    /// <summary>The notice's caption: the caption words plus the end.</summary>
-    public static string Caption(PlannedWindow window, DateTime nowUtc) => Join(CaptionWords, Until(window, nowUtc));
-
-    /// <summary>The notice's lead sentence, full stop included.</summary>
-    public static string Lead(PlannedWindow window, DateTime nowUtc)
-        => Join(BandWords, Until(window, nowUtc)) + ".";
-
-    /// <summary>What the room's refusal says, depending on whether it keeps typing on this computer.</summary>
-    public static string Rest(bool keepsTyping) => keepsTyping ? KeptRest : SaveAgainRest;
-
-    /// <summary>
-    /// An empty end leaves the words alone, so no trailing space appears before the full stop.
-    /// </summary>
-    static string Join(string words, string until)
-        => until.Length == 0 ? words : words + " " + until;
-
-    /// <summary>
-    /// Unspecified times are taken as already UTC, not converted; only a local time is shifted.
-    /// </summary>
-    static DateTime Utc(DateTime value)
-        => value.Kind == DateTimeKind.Local ? value.ToUniversalTime() : DateTime.SpecifyKind(value, DateTimeKind.Utc);
+    public void Dispose()
+    {
+        lock (_gate)
+        {
+            if (_disposed) return;
+            _disposed = true;
+        }
+        // Disposed outside the lock; a Recompute still running sees the flag and returns.
+        _timer?.Dispose();
+        if (On) _connection.Changed -= Recompute;
+    }
 }
