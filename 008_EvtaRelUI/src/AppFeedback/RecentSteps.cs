@@ -7,12 +7,12 @@ using EvtaRel.UI.Services.Diagnostics;
 namespace EvtaRel.UI.AppFeedback;
 
 /// <summary>
-/// The story of the last few screens and calls behind a piece of feedback (R5g, AF-3).
+/// The story of the last few screens and calls behind a piece of feedback.
 ///
-/// Together with the reference numbers of the app's own problems (AF-3), it is what a report
+/// Together with the reference numbers of the app's own problems, it is what a report
 /// sends by default.
 ///
-/// Deliberately off the clock (AF-6): a thing's UTC, like a trace's, because it is only ever put
+/// Deliberately off the clock: a thing's UTC, like a trace's, because it is only ever put
 /// next to another UTC instant.
 ///
 /// Its only subscriptions are to singletons that already live for the whole app (auth, connection).
@@ -99,7 +99,7 @@ public sealed class RecentSteps : IRequestSteps
     }
 
     /// <summary>
-    /// The story in time order, with the app's own problems (AF-3) merged in for the part of it
+    /// The story in time order, with the app's own problems merged in for the part of it
     /// they also cover.
     ///
     /// Problems from before the story begins are left out: two different questions ("what did you

@@ -6,9 +6,9 @@ using Raldalio.Core.Time;
 namespace EvtaRel.UI.AppFeedback;
 
 /// <summary>
-/// The honest, small picture of a person's own feedback on their "Your reports" page (AF-2).
+/// The honest, small picture of a person's own feedback on their "Your reports" page.
 ///
-/// Their own page, so plain words only: <em>sent</em>, <em>answered</em>, <em>new answer</em> (R10).
+/// Their own page, so plain words only: <em>sent</em>, <em>answered</em>, <em>new answer</em>.
 ///
 /// All pure: a DTO in, text out.
 /// </summary>
