@@ -46,7 +46,7 @@ public sealed class DetailKeyboard(IJSRuntime js) : IAsyncDisposable
         }
         catch (InvalidOperationException)
         {
-            // unrendered pre-render (954)
+            // unrendered pre-render
             return true;
         }
     }

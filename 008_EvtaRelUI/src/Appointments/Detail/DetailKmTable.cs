@@ -3,7 +3,7 @@ using Raldalio.Client.Appointments;
 using Raldalio.Core.Roster;
 namespace EvtaRel.UI.Appointments.Detail;
 
-/// <summary>What the open ledger shows - the paid method's legs, or what the pool car said (974).</summary>
+/// <summary>What the open ledger shows - the paid method's legs, or what the pool car said.</summary>
 public static class DetailKmTable
 {
     /// <summary>Null when the open method has no legs to show.</summary>

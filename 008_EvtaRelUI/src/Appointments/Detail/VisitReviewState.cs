@@ -13,7 +13,7 @@ public sealed class VisitReviewState(Func<string> note)
     public string? ToldTime { get; private set; }
     public string? CancelReason { get; private set; }
 
-    /// <summary>The not-there. Its own condition, never the basis (958).</summary>
+    /// <summary>The not-there. Its own condition, never the basis.</summary>
     public bool CheckedNotThere { get; private set; }
 
     /// <summary>
@@ -39,7 +39,7 @@ public sealed class VisitReviewState(Func<string> note)
         Changed?.Invoke();
     }
 
-    /// <summary>The instant being recorded, or null to leave it out (962).</summary>
+    /// <summary>The instant being recorded, or null to leave it out.</summary>
     public DateTime? Told(DateTime shiftStart) => DetailReview.ToldOf(ToldDay, ToldTime, shiftStart);
 
     public void PickToldDay(DateTime? day)

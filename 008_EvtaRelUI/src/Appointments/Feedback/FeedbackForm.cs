@@ -3,11 +3,10 @@ using Raldalio.Client;
 using Raldalio.Core.Roster;
 namespace EvtaRel.UI.Appointments.Feedback;
 /// <summary>What the form is in at a given moment - kept apart from
-/// <see cref="FeedbackAsk"/> because it is the part that has to be right
-/// (Roster.md 918/972).</summary>
+/// <see cref="FeedbackAsk"/> because it is the part that has to be right.</summary>
 /// <remarks>
 /// A client's first answer is the face most of them will ever give, so a face alone asks
-/// nothing more and sends (918), and the no-show does not carry a satisfaction reading (972).
+/// nothing more and sends, and the no-show does not carry a satisfaction reading.
 /// </remarks>
 public sealed class FeedbackForm
 {
@@ -54,7 +53,7 @@ public sealed class FeedbackForm
         return form;
     }
 
-    /// <summary>Picks a face, which is all it takes: nothing else is owed (918).</summary>
+    /// <summary>Picks a face, which is all it takes: nothing else is owed.</summary>
     public void Pick(int rating)
     {
         Rating = rating;
@@ -62,7 +61,7 @@ public sealed class FeedbackForm
         NoShow = false;
     }
 
-    /// <summary>The other answer - the face and the no-show never share a shift (972).</summary>
+    /// <summary>The other answer - the face and the no-show never share a shift.</summary>
     public void PickNoShow()
     {
         // The face is dropped here and Request also sends a null rating whenever NoShow is set, so
@@ -81,7 +80,7 @@ public sealed class FeedbackForm
 
     public bool Ready => Rating is not null || NoShow;
 
-    /// <summary>Whether more may be asked - the answers that go to the managers (918).</summary>
+    /// <summary>Whether more may be asked - the answers that go to the managers.</summary>
     public bool AsksMore => VisitFeedbackRules.ToManagers(Rating, NoShow);
 
     /// <summary>What is posted - the reasons and the contact are void below the line so a casual

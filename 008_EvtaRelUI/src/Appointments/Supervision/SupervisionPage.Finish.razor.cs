@@ -8,7 +8,7 @@ using Microsoft.AspNetCore.Components;
 
 namespace EvtaRel.UI.Appointments.Supervision;
 
-// The supervision on its own page (reqs 083-301–304): dialogue, not duration.
+// The supervision on its own page: dialogue, not duration.
 public partial class SupervisionPage : ComponentBase, IDisposable
 {
     // a tick on the room: this client is seen to today's working, and the
@@ -51,7 +51,7 @@ public partial class SupervisionPage : ComponentBase, IDisposable
             .ToList(), Away: []);
     }
 
-    // the room as drawn — each one's parking (reqs 163–165) only when it
+    // the room as drawn — each one's parking only when it
     // fits theirs; a day changed since, redrawn even. The count is by the folk.
     static List<int> GroupSplit(GroupFinishStaff s) =>
         s.Split.Count == s.Rows.Count && s.Split.Sum() == s.Quarters * 15 && s.Split.All(m => m >= 15)
@@ -60,8 +60,8 @@ public partial class SupervisionPage : ComponentBase, IDisposable
 
     static bool GroupSplitFits(GroupFinishStaff s) => GroupSplit(s).Count == s.Rows.Count;
 
-    // the claim that'll stand, same logic the server applies (§121):
-    // staff sharing a person divide what her legs can carry (35)
+    // the claim that'll stand, same logic the server applies:
+    // staff sharing a person divide what her legs can carry
     static string SharedLine(ApptSupervisionPageDto p, GroupFinishSheet g)
     {
         // Staff with no clients, or whose split doesn't fit their rows, are left out of the shared
@@ -96,7 +96,7 @@ public partial class SupervisionPage : ComponentBase, IDisposable
         };
     }
 
-    // each staff member's own claim is sent, then the one sign-off (req 124)
+    // each staff member's own claim is sent, then the one sign-off
     async Task ConfirmGroupFinishAsync()
     {
         // Nothing is sent unless a page is loaded, a group sheet is open, no write is running and
@@ -135,7 +135,7 @@ public partial class SupervisionPage : ComponentBase, IDisposable
         => SupervisionRules.ShareCapped(p.Quarters, CapList(p, clients))
             .Select(q => q * 15).ToList();
 
-    // no client past her week (reqs 298 410–414): the room's even share is
+    // no client past her week: the room's even share is
     // capped, the left over hers; any one at her cap's waiting at the sheet
     static List<int?> CapList(ApptSupervisionPageDto p, IReadOnlyList<(int Id, string Name)> clients)
     {
@@ -148,7 +148,7 @@ public partial class SupervisionPage : ComponentBase, IDisposable
             && caps.All(c => c is not null) && caps.Sum(c => c!.Value) < p.Quarters;
 
     // the planner's own slide: a slide that puts a client past her cap
-    // is simply not taken (req 298).
+    // is simply not taken.
     void FinishSlid(ApptSupervisionPageDto p, FinishSheet f, IReadOnlyList<int> split)
     {
         var caps = CapList(p, f.Rows);
@@ -158,9 +158,9 @@ public partial class SupervisionPage : ComponentBase, IDisposable
         _finish = f with { Split = [.. split] };
     }
 
-    // the room at its drawing (reqs 98–102), the parked leg at its minutes;
-    // the same quarter-hour legs the server checks with (req 176), every one
-    // within her week (298 410)
+    // the room at its drawing, the parked leg at its minutes;
+    // the same quarter-hour legs the server checks with, every one
+    // within her week
     static List<int> FinishSplit(ApptSupervisionPageDto p, FinishSheet f)
     {
         // When every client has a cap and the caps add up to fewer quarters than the session, the
@@ -196,7 +196,7 @@ public partial class SupervisionPage : ComponentBase, IDisposable
         }), reloadRecords: false);
         // A failed claim leaves its message on screen and the sign-off isn't sent.
         if (_problem != null) return;
-        // a redo's claim stands and the written note stays as it was (req 93)
+        // a redo's claim stands and the written note stays as it was
         if (reclaim)
         {
             _reclaim = false;
@@ -204,7 +204,7 @@ public partial class SupervisionPage : ComponentBase, IDisposable
             return;
         }
         // the claim collected the day; the day finishes, and the partner's
-        // copy (107) with it.
+        // copy with it.
         if (_page is { CanFinish: true } now)
             await WriteAsync(() => Api.FinishSupervisionAsync(new ApptSupervisionActRequest
             {
@@ -268,7 +268,7 @@ public partial class SupervisionPage : ComponentBase, IDisposable
             : $"Write a note about {p.Staff.First}";
     }
 
-    // reqs 336–370: about the staff → staff categories; about a client →
+    // about the staff → staff categories; about a client →
     // client categories; about the supervision → none
     static List<ApptSupervisionOptionDto> TypesFor(ApptSupervisionPageDto p, string about)
         => about == AboutTheSupervision ? NoTypes
@@ -279,11 +279,11 @@ public partial class SupervisionPage : ComponentBase, IDisposable
             : OtherStaffOf(about) is { } other ? p.StaffSeats.FirstOrDefault(s => s.Id == other)?.First ?? "Someone"
             : p.Staff.First) + "'s";
 
-    // the drafted category; always on the server's list (req 84)
+    // the drafted category; always on the server's list
     int? TypeValue(List<ApptSupervisionOptionDto> types)
         => _typeChoice is { } t && types.Any(x => x.Id == t) ? t : SupervisionView.DefaultCategory(types);
 
-    // their evaluation proposal (reqs 140, 313, 534): the writer's own choice,
+    // their evaluation proposal: the writer's own choice,
     // else the first offered, else none.
     int? TierValue(ApptSupervisionPageDto p)
         => _tierChoice is { } t && p.Tiers.Any(x => x.Id == t) ? t
