@@ -10,7 +10,7 @@ using Microsoft.JSInterop;
 namespace EvtaRel.UI.Comms;
 
 /// <summary>
-/// The compose half of the Comms letters view (mockup cm2..cm7): who receives it, the letter, and the
+/// The compose half of the Comms letters view: who receives it, the letter, and the
 /// check that runs before anything leaves.
 /// </summary>
 public partial class CommsMergePane : ComponentBase, IDisposable
