@@ -266,13 +266,13 @@ public partial class DsDataGrid<TRow> : ComponentBase, IAsyncDisposable
         }
         catch (SaveCancelledException)
         {
-            return;      // nothing happened, which is not an error (issue 293)
+            return;      // nothing happened, which is not an error
         }
         catch (InvalidOperationException ex) when (PageTotal is not null || ex is ExportRefused)
         {
             // Exporting reads the whole query one page at a time; an error
             // part way through must not strand the button disabled and
-            // "Exporting…" displayed (issue 76). ExportRefused has said what
+            // "Exporting…" displayed. ExportRefused has said what
             // to do about it, so that sentence is kept rather than replaced.
             _exportNote = ex.Message;
             // Returning skips the delay below, so the error note stays until the next export.

@@ -4,7 +4,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 namespace EvtaRel.UI.Components;
 
 /// <summary>
-/// DsSegmentScope T3-(ii) v1 §3.1 — inline segmented control. A
+/// DsSegmentScope — inline segmented control. A
 /// controlled (ValueChanged — the scope belongs to the caller) set of small adjacent buttons.
 /// Optional per-segment count chip. NOT a page-level tab strip
 /// and NOT a pill/chip filter row.
@@ -13,7 +13,7 @@ public class DsSegmentScope : ComponentBase
 {
     /// <summary>One segment. Count is optional (real count, real fetch — never an
     /// invented 0). Flag/CountText/Tone are opt-in decorations — leave null for the
-    /// plain §3.1 segmented control.</summary>
+    /// plain segmented control.</summary>
     public sealed record Segment(
         string Key,
         string Label,

@@ -4,7 +4,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 namespace EvtaRel.UI.Components;
 
 /// <summary>
-/// DsSelectOptionCard T3-(ii) v1 §3.1 — single choice between N peers, each a hairline
+/// DsSelectOptionCard — single choice between N peers, each a hairline
 /// open card carrying its own consequence (not a dropdown; not a segmented control).
 /// Mark, when supplied, renders as a reference glyph/number and is the only
 /// accent-reserved element — selection uses weight/edge/check, never a fill.

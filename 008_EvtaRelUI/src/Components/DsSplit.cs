@@ -4,7 +4,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 namespace EvtaRel.UI.Components;
 
 /// <summary>
-/// DsSplit T3-(ii) v1 §3.1 — fixed side column and a flexible main column
+/// DsSplit — fixed side column and a flexible main column
 /// (styles in `.ds-split` / `.ds-split-side` / `.ds-split-main`; this
 /// component only adds the side/main slot structure).
 /// Slot container only — no state of its own; Side/Main are

@@ -5,7 +5,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 namespace EvtaRel.UI.Components;
 
 /// <summary>
-/// DsStageStrip T3-(ii) v1 §3.3 — small stage strip: dot/number → done-check,
+/// DsStageStrip — small stage strip: dot/number → done-check,
 /// sentence-case labels, current stage marked via aria-current and an optional
 /// "about" info tip. Selecting a stage raises ValueChanged with its key.
 /// NOT step navigation (DsStepper) and NOT episode progress (DsStepper too).
@@ -26,16 +26,16 @@ public class DsStageStrip : ComponentBase
     /// <summary>aria-label for the strip; defaults to "Stages".</summary>
     [Parameter] public string AriaLabel { get; set; } = "Stages";
 
-    /// <summary>T3 §10.3 "as-of" — plain sentence about the current stage.
+    /// <summary>"as-of" — plain sentence about the current stage.
     /// DsInfoTip icon appended on the current stage.</summary>
     [Parameter] public string? About { get; set; }
 
-    /// <summary>T3 v2 §6.1 — flush variant. The hairline box hosts a surface that owns its
+    /// <summary>Flush variant. The hairline box hosts a surface that owns its
     /// own border + chrome, so the box and its gap
     /// suppress; the DOM stays unchanged (no class churn).</summary>
     [Parameter] public bool Flush { get; set; }
 
-    /// <summary>T3 v2 §6.1 — single leading slot rendered above the strip (right-aligned by
+    /// <summary>Single leading slot rendered above the strip (right-aligned by
     /// the caller's markup). When omitted the strip markup is byte-unchanged.</summary>
     [Parameter] public RenderFragment? Head { get; set; }
 

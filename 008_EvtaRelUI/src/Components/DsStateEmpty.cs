@@ -4,7 +4,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 namespace EvtaRel.UI.Components;
 
 /// <summary>
-/// DsStateEmpty T3-(ii) v1 §3.2 — quiet one-line empty-state notice (e.g. "No sessions
+/// DsStateEmpty — quiet one-line empty-state notice (e.g. "No sessions
 /// here yet"). Default cascade inside `.ds-stateBlock`; NOT the card-borderless
 /// variant (that's `.ds-empty-state`, H).
 /// </summary>

@@ -5,12 +5,12 @@ using Raldalio.Client;
 namespace EvtaRel.UI.Components;
 
 /// <summary>
-/// DsStateInlineError T3-(ii) v1 §3.2 — inline state block: small glyph, one-line
+/// DsStateInlineError — inline state block: small glyph, one-line
 /// title in sentence case, optional message, then a reference line
 /// ("Reference: " + id + a small <see cref="DsCopyGlyph"/>) when a reference
 /// exists, optional retry slot.
-/// NEVER a red catch-all — red does not act as a blanket fourth tone
-/// (T3 §1.2/§3.1). NOT the card-borderless
+/// NEVER a red catch-all — red does not act as a blanket fourth tone.
+/// NOT the card-borderless
 /// <c>ds-empty-state</c> variant (that's `.ds-empty-state`, H).
 /// <para/>
 /// This component ACCEPTS the caller's message string rather than requiring the caller to

@@ -22,8 +22,8 @@ namespace EvtaRel.UI.Components
         public string Tone { get; set; } = "neutral";
 
         /// <summary>
-        ///     Allow the label to wrap to a second line (container-constrained entity chips,
-        ///     DESIGN_SYSTEM.md §10.4). Default keeps it one line.
+        ///     Allow the label to wrap to a second line (container-constrained entity chips).
+        ///     Default keeps it one line.
         /// </summary>
         [Parameter]
         public bool Wrap { get; set; }
