@@ -12,7 +12,7 @@ using Microsoft.JSInterop;
 
 namespace EvtaRel.UI.Forms.Phone;
 
-/// <summary>Fill in an open stage on a phone (Org.1.8.031): the action and
+/// <summary>Fill in an open stage on a phone: the action and
 /// the words that accompany it.</summary>
 public class PfCompose : ComponentBase, IDisposable
 {
@@ -54,8 +54,8 @@ public class PfCompose : ComponentBase, IDisposable
 
     private FormFieldDef? Scale => Record.Body.Levels is { } l ? Record.Body.Field(l.Field) : null;
 
-    /// <summary>The level the form says the person is at: its first answer
-    /// (Org.1.8.057), so a record a second leader already moved is shown where
+    /// <summary>The level the form says the person is at: its first answer,
+    /// so a record a second leader already moved is shown where
     /// it stands rather than where it started.</summary>
     private string? CurrentKey
         => Record.Body.Levels is { } l
@@ -667,7 +667,7 @@ public class PfCompose : ComponentBase, IDisposable
     /// </summary>
     private FormActShape Shape(ThreadAct act)
     {
-        // The move presses are not open things to fill in (Org.1.8.035): one
+        // The move presses are not open things to fill in: one
         // word each, in the words the bar used.
         if (act == ThreadAct.Discard)
             return new FormActShape("Discard this draft", "Discard draft", string.Empty, string.Empty,

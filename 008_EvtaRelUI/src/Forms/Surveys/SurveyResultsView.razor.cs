@@ -20,7 +20,7 @@ using System.Threading.Tasks;
 namespace EvtaRel.UI.Forms.Surveys;
 
 /// <summary>
-/// The answers to one survey (N91.a).
+/// The answers to one survey.
 ///
 /// <para>
 /// The export carries the same privacy line the screen does, so a sheet that leaves the
@@ -258,7 +258,7 @@ public partial class SurveyResultsView
         _copied = false;
     }
 
-    /// <summary>Start a Comms letter that carries the link (N91.a).</summary>
+    /// <summary>Start a Comms letter that carries the link.</summary>
     private async Task StartLetterAsync(string link)
     {
         var r = _r;
