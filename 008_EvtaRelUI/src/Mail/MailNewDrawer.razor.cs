@@ -59,11 +59,11 @@ public partial class MailNewDrawer : IAsyncDisposable
     private bool _wasOpen;
     private int _opening;
 
-    // The records on screen, read when this opens (2026-05-09-2), offered as links.
+    // The records on screen, read when this opens, offered as links.
     private List<MailLinkDto>? _onPage;
     private int _pageReads;
 
-    // What you wrote and where it went, while the thread is held (2026-05-08-4 §5.3).
+    // What you wrote and where it went, while the thread is held.
     // Set when the host hands it back.
     private Begun? _begun;
     // The hold is over: it was sent now.
@@ -73,7 +73,7 @@ public partial class MailNewDrawer : IAsyncDisposable
     private bool _toLine;
     private bool _keepOnLine;      // the hold has run out, by this clock
     private CancellationTokenSource? _due;
-    // What was said, for a screen reader (2026-05-09-4 §1): some of it happens inside the
+    // What was said, for a screen reader: some of it happens inside the
     // drawer and must be spoken too.
     private string? _said;
     private int _saidAt;
@@ -120,7 +120,7 @@ public partial class MailNewDrawer : IAsyncDisposable
     private void FilesChanged() => _failure = null;
 
     /// <summary>
-    /// Clear: throws away what you had begun, says nothing and goes nowhere (2026-05-08-2 §10).
+    /// Clear: throws away what you had begun, says nothing and goes nowhere.
     /// </summary>
     private void ClearAll()
     {
@@ -320,16 +320,16 @@ public partial class MailNewDrawer : IAsyncDisposable
     // -------------------------------------------------------------------- view
 
     /// <summary>Whether something is on its way to being attached: it has to land first, or it
-    /// is lost there and then (2026-05-06-12 §5.3).</summary>
+    /// is lost there and then.</summary>
     private bool Attaching => _draft.Attaching is not null;
 
     /// <summary>
-    /// Whether the hold is over: sent now, or its time has come by this clock (2026-05-08-4 §5.3).
+    /// Whether the hold is over: sent now, or its time has come by this clock.
     /// </summary>
     private bool Released => _begun is { } b && (_sentNow || DateTime.UtcNow >= b.ReleaseAtUtc);
 
     /// <summary>
-    /// What the screen has on it that the message does not carry yet (2026-05-09-2): nothing
+    /// What the screen has on it that the message does not carry yet: nothing
     /// once the links are full, and nothing before it has been read.
     /// </summary>
     private IReadOnlyList<MailLinkDto> Offered => _onPage is not null && !_draft.LinksFull
@@ -350,7 +350,7 @@ public partial class MailNewDrawer : IAsyncDisposable
         // Asked again on each opening, because the writer may have changed since the first load;
         // Separate is forced off after it so a client's draft never splits.
         _writerIsClient = await MailReader.IsClientAsync(Api);
-        // A client's thread is one thread (2026-05-08-4 §8).
+        // A client's thread is one thread.
         if (_writerIsClient) _draft.Separate = false;
 
         await ReadOnPageAsync();
@@ -384,7 +384,7 @@ public partial class MailNewDrawer : IAsyncDisposable
             offered = await Api.ReadMailLinksAsync([.. asked.Select(l => new MailLinkRequest { Kind = l.Kind, RecordKey = l.Key })]);
             // A newer read has taken over.
             if (read != _pageReads) return;
-            // Kept in the order it was asked for, so what is on the screen reads down it (§3.6).
+            // Kept in the order it was asked for, so what is on the screen reads down it.
             var open = (offered ?? []).Where(l => l.CanOpen && !string.IsNullOrWhiteSpace(l.Title)).ToList();
             // Matches answers back to the asked order: kind ignores case, the record key must
             // match exactly, both trimmed. Asked records with no openable, titled answer drop out,
@@ -405,7 +405,7 @@ public partial class MailNewDrawer : IAsyncDisposable
         _mayAssist = await MailReader.MayAssistAsync(Api);
     }
 
-    /// <summary>Raldalio' words, put in her message where they were asked for (2026-05-09-4 §8).</summary>
+    /// <summary>Raldalio' words, put in her message where they were asked for.</summary>
     private void UseAssist(string body)
     {
         _assist = false;
@@ -484,7 +484,7 @@ public partial class MailNewDrawer : IAsyncDisposable
     {
         _draft.To = chosen;
         MailToGroup.Tidy(_draft.Groups, chosen);
-        // Only when the writer is staff (2026-05-08-4 §4.2). With a client and anyone else,
+        // Only when the writer is staff. With a client and anyone else,
         // the thread is split by person.
         if (!_writerIsClient) _draft.FollowSize();
         // Checked after FollowSize so the one-client rule always wins over it.
@@ -518,7 +518,7 @@ public partial class MailNewDrawer : IAsyncDisposable
     ];
 
     /// <summary>
-    /// What was written and where it went, kept while it is held (2026-05-08-4 §5.3).
+    /// What was written and where it went, kept while it is held.
     /// </summary>
     private sealed partial record Begun(MailSentDto Sent, MailDrafts.Start Was)
     {
@@ -529,7 +529,7 @@ public partial class MailNewDrawer : IAsyncDisposable
 
         /// <summary>
         /// When it goes, read as UTC so every machine makes the same decision about it; the
-        /// server is what actually acts on it (audit 2026-05-12-4).
+        /// server is what actually acts on it.
         /// </summary>
         public DateTime ReleaseAtUtc => DateTime.SpecifyKind(Sent.ReleaseAt, DateTimeKind.Utc);
     }
