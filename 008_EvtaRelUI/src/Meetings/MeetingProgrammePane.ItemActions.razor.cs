@@ -12,7 +12,7 @@ using EvtaRel.UI.Services.Editors;
 namespace EvtaRel.UI.Meetings;
 
 /// <summary>
-/// The programme of a meeting (T16.4): the items that make up the screens
+/// The programme of a meeting: the items that make up the screens
 /// or the slides, shown as a reading order. Adding opens the form below
 /// for it, to be picked and filled in. Deleting asks first, and takes the
 /// item's questions with it.
@@ -63,7 +63,7 @@ public partial class MeetingProgrammePane : ComponentBase, IDisposable
     }
 
     /// <summary>
-    /// Brings a PowerPoint in as programme items (T24.3). Refused if it is
+    /// Brings a PowerPoint in as programme items. Refused if it is
     /// bigger than <see cref="MaxDeckBytes"/>.
     /// </summary>
     private async Task ImportAsync(InputFileChangeEventArgs e)
