@@ -15,7 +15,7 @@ using Microsoft.AspNetCore.Components.Web;
 namespace EvtaRel.UI.Payments;
 
 /// <summary>
-/// The confirm surface for a draft claim run after Suggest (PG-4, SC-SERVICE-LINE-00008).
+/// The confirm surface for a draft claim run after Suggest.
 /// The same screen proposes a weekly claim run and the quarterly support payment, because
 /// both are the same act over two lines: this is the proposed slate, and asks nothing of
 /// the person but <b>Create these claims</b>.
