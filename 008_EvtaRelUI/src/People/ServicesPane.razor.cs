@@ -416,8 +416,8 @@ public class ServicesPane : ComponentBase, IDisposable
             // DaysLeftWords receives null.
             var daysLeft = dto.DaysUntilExpiry ?? -dto.DaysSinceAuthorisationRanOut;
 
-            // A line that never existed outside this record is not "overdue" (§14.2) and has never
-            // run at all (§14.3) — saying 390 days overdue of a line added in error is the correction
+            // A line that never existed outside this record is not "overdue" and has never
+            // run at all — saying 390 days overdue of a line added in error is the correction
             // doing exactly what it was built to stop, so the column gets the truth instead.
             var createdInError = dto.Status == ServiceLineStatus.Ended
                 && dto.ExitReason == ReasonForExit.CreatedInError;
