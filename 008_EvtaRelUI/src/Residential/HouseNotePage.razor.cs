@@ -11,7 +11,7 @@ using Microsoft.AspNetCore.Components.Web;
 namespace EvtaRel.UI.Residential;
 
 /// <summary>
-/// One note by itself (R56-V) — the page the shell's pop-out opens in its own window,
+/// One note by itself — the page the shell's pop-out opens in its own window,
 /// because a note kept open beside the table you copy from is worth the bigger window.
 /// It reads the note, its position's house or site notes are fetched and the one note
 /// chosen, where the list's panel reads the list already on screen; routed at its place,
@@ -61,7 +61,7 @@ public partial class HouseNotePage : ComponentBase, IDisposable
     protected override async Task OnParametersSetAsync()
     {
         // A window not yet signed in holds no account for the note's role checks; the shell
-        // is about to take it to the login page (R57-A), so the note is not read out from
+        // is about to take it to the login page, so the note is not read out from
         // under that.
         if (Auth.UserAccountId is null) { Nav.NavigateTo("/", false, false); return; }
 
