@@ -58,12 +58,12 @@ public static class UiServiceCollectionExtensions
             sp.GetRequiredService<AuthFlow>().Cleared += state.Forget;
             return state;
         }, lifetime));
-        // The one-client scope is on this tablet's login for good or ill and is not the session being viewed (BIZAPP-9656).
+        // The one-client scope is on this tablet's login for good or ill and is not the session being viewed.
         services.Add(new ServiceDescriptor(typeof(OneClientState), typeof(OneClientState), lifetime));
         // The shift open on the tablet, and its clocking-in hour. Opening a shift holds up nothing the worker reads on.
         services.Add(new ServiceDescriptor(typeof(OneClientShiftStart), typeof(OneClientShiftStart), lifetime));
         // The worker this tablet has said it is working on behalf of. It is the person reading, not the one the
-        // editor is open on, and it changes only on a deliberate act (BIZAPP-9681).
+        // editor is open on, and it changes only on a deliberate act.
         services.Add(new ServiceDescriptor(typeof(ActingForState), typeof(ActingForState), lifetime));
         // SessionTrail resolves ViewAsState. Building the trail therefore also builds ViewAsState
         // and attaches it to AuthFlow.
@@ -71,26 +71,26 @@ public static class UiServiceCollectionExtensions
         {
             var trail = new SessionTrail();
             var viewAs = sp.GetRequiredService<ViewAsState>();
-            // The coach follows the acting-on-someone-else view, not just an explicit view - whose data was loaded is what matters (BIZAPP-9131).
+            // The coach follows the acting-on-someone-else view, not just an explicit view - whose data was loaded is what matters.
             viewAs.Changed += () => trail.FollowView(viewAs.IsActive);
             sp.GetRequiredService<AuthFlow>().Cleared += trail.Clear;
             return trail;
         }, lifetime));
         // The whole work dock's record of where the user is and what is open. Registered per head alongside the rest so
         // the one shell reads it from whichever host it runs under; the server host's wiring that closed a document instead
-        // of remembering it stops on its own once the dock's own tracker is in place (BIZAPP-9548).
+        // of remembering it stops on its own once the dock's own tracker is in place.
         services.Add(new ServiceDescriptor(typeof(NavigationTracker), typeof(NavigationTracker), lifetime));
         services.Add(new ServiceDescriptor(typeof(RecordPopoutHub), sp =>
         {
             var hub = new RecordPopoutHub();
-            // Each head's own service instance; the head supplies how a record is shown once it has arrived (BIZAPP-9548).
+            // Each head's own service instance; the head supplies how a record is shown once it has arrived.
             sp.GetRequiredService<AuthFlow>().Cleared += hub.ClearPending;
             return hub;
         }, lifetime));
         // The round in hand, handed from a screen to the one on that opens next; held in memory and
-        // never written to the phone, so it cannot outwait the person it was for (BIZAPP-9603).
+        // never written to the phone, so it cannot outwait the person it was for.
         // A singleton carries a round between the head's two worlds, which the one circuit a user has
-        // keeps separate, so the state is reset when the session leaves (BIZAPP-9967).
+        // keeps separate, so the state is reset when the session leaves.
         services.Add(new ServiceDescriptor(typeof(ReferralFileHandoff), sp =>
         {
             var hand = new ReferralFileHandoff();
@@ -102,9 +102,9 @@ public static class UiServiceCollectionExtensions
         // against what the record can take. Both held until the job is made, so a version
         // pushed while the four steps are still being walked through cannot reach the result,
         // and so the name you typed last time is there when you open a blank table again. One
-        // instance per person on the head, emptied when the session leaves (BIZAPP-9533).
+        // instance per person on the head, emptied when the session leaves.
         // Reset whenever the session leaves, so a workbook patterned and read during one visit cannot still be driving
-        // the next; keeping it across sessions was BIZAPP-9967.
+        // the next.
         services.Add(new ServiceDescriptor(typeof(BulkImportSession), sp =>
         {
             var session = new BulkImportSession();
@@ -118,7 +118,7 @@ public static class UiServiceCollectionExtensions
         // on a file, the date, who is taking which office, and the individuals to leave
         // off, held until it is confirmed, and valid for as long as the referral stays
         // open. One instance per head, read by the register and the file alike, and
-        // never carried into another session (BIZAPP-9776, BIZAPP-2032).
+        // never carried into another session.
         services.Add(new ServiceDescriptor(typeof(BulkClaimSession), sp =>
         {
             var session = new BulkClaimSession();
@@ -130,12 +130,12 @@ public static class UiServiceCollectionExtensions
         // How each owned grid is being read - this one shows columns to tick - shared by the session so that
         // the same list looked at again is put back exactly as it was last time, and not the old way again.
         // Held with the one circuit this session lives on, so one person's choice of how they read a list is not
-        // open to the next (BIZAPP-9688). A per-person setting you keep across sessions cannot qualify: the web
+        // open to the next. A per-person setting you keep across sessions cannot qualify: the web
         // head has no isolated scope to write it to - cookies are written by the response, which the user has
-        // adjusted the grid after - so every grid would go back to its default each session instead (BIZAPP-9688,
-        // BIZAPP-10238). Making it survive a visit needs that storage to be worked out first.
+        // adjusted the grid after - so every grid would go back to its default each session instead.
+        // Making it survive a visit needs that storage to be worked out first.
         // Reset when a different worker is looked at, and when the session leaves, so one's way of reading a
-        // list is not put can by another (BIZAPP-9688, BIZAPP-9967, BIZAPP-9979).
+        // list is not put can by another.
         services.Add(new ServiceDescriptor(typeof(GridViewStates), sp =>
         {
             var states = new GridViewStates();
@@ -148,26 +148,26 @@ public static class UiServiceCollectionExtensions
         // The views that were written to share or as the place a grid opens to from now on,
         // held where the state and the session storage are one instance per visit.
         // Filtered for this person on a shared tablet: a view is one person's own way of
-        // reading a grid, and has to be shown to no one else (BIZAPP-9688).
+        // reading a grid, and has to be shown to no one else.
         services.Add(new ServiceDescriptor(typeof(GridViewLibrary), sp =>
         {
             // Takes the head's ISessionStorage. A head that registers none makes this factory
             // throw on first use.
             var library = new GridViewLibrary(sp.GetRequiredService<ISessionStorage>());
-            // Each head's own session storage: which cookies it can say to the browser (BIZAPP-9688).
+            // Each head's own session storage: which cookies it can say to the browser.
             sp.GetRequiredService<AuthFlow>().Cleared += library.Clear;
             return library;
         }, lifetime));
         // What an update does next, and whether another tab of the app already has the question open
-        // (BIZAPP-9153). This one is deliberately shared: a singleton is right here, since the whole application in
+        // This one is deliberately shared: a singleton is right here, since the whole application in
         // the process is one installation whichever circuit some operation is begun on, so the prompt cannot be
         // answered once per circuit. It is a piece of the process rather than of any one user's session, though,
         // so when the heads are joined in one process it needs a per-circuit placement, the same as ProcessMetrics
-        // and SessionLockStore (BIZAPP-9290), and the sign-in wiring is the larger half (BIZAPP-7069).
+        // and SessionLockStore, and the sign-in wiring is the larger half.
         services.Add(new ServiceDescriptor(typeof(UI.Updates.WhatsNewHub), typeof(UI.Updates.WhatsNewHub), lifetime));
         services.Add(new ServiceDescriptor(typeof(LastRead), sp =>
         {
-            // The copy each head keeps apart from the others rather than the fixed place one process shared it (BIZAPP-7069).
+            // The copy each head keeps apart from the others rather than the fixed place one process shared it.
             var cache = sp.GetService<ICacheIsolation>() ?? NoCacheIsolation.Instance;
             var lastRead = new LastRead(cache);
             var auth = sp.GetRequiredService<AuthFlow>();
@@ -197,7 +197,7 @@ public static class UiServiceCollectionExtensions
             var kept = new KeptScreens(() => KeptScreens.IdentityOf(auth, viewAs, oneClient), sp.GetService<ICacheIsolation>());
             // A screen stored while saveChanges was not on holds a copy that is stale the moment the
             // save goes through, and as a screen left on rather than one the user came away from, nothing
-            // sweeps that copy out for the next visit (BIZAPP-7830). The identity is what keeps one
+            // sweeps that copy out for the next visit. The identity is what keeps one
             // person's write from clearing another's, and the matching identity is how the tablet can
             // clear its copy even though the write failed. Held to what the write applied to, so a write
             // that fails leaves the copy in place and the same record stays offline-capable.
@@ -230,7 +230,7 @@ public static class UiServiceCollectionExtensions
         {
             var count = new ToDoListCount();
             sp.GetRequiredService<AuthFlow>().Cleared += count.Clear;
-            // A different person's to do list is not the same one (BIZAPP-9131).
+            // A different person's to do list is not the same one.
             sp.GetRequiredService<ViewAsState>().Changed += count.Clear;
             return count;
         }, lifetime));
@@ -240,12 +240,12 @@ public static class UiServiceCollectionExtensions
             sp.GetRequiredService<AuthFlow>().Cleared += reads.Clear;
             // Another person's unread counts are not yours - and standing in for someone
             // would otherwise carry the absence a care worker learnt on to the clients they
-            // stood in for (BIZAPP-9672, BIZAPP-9131).
+            // stood in for.
             sp.GetRequiredService<ViewAsState>().Changed += reads.Clear;
             return reads;
         }, lifetime));
         // The signed-in account and how it grants use is resolved once per session here,
-        // rather than being asked for again by each user control that needs it (BIZAPP-6313).
+        // rather than being asked for again by each user control that needs it.
         services.Add(new ServiceDescriptor(typeof(MyRecord), sp =>
         {
             // Cleared on view change as well as sign-out. The record is resolved again for whoever
@@ -255,7 +255,7 @@ public static class UiServiceCollectionExtensions
             // The account actually worked under. Under remote control that is another
             // circuit's account, so this reads the target rather than this head's own
             // account, which is what would make it reattach the host's alerts to the
-            // container rather than to the controlled session (BIZAPP-9911).
+            // container rather than to the controlled session.
             sp.GetRequiredService<ViewAsState>().Changed += record.Clear;
             return record;
         }, lifetime));
@@ -281,8 +281,8 @@ public static class UiServiceCollectionExtensions
             return owed;
         }, lifetime));
         // A Hospital Referrals worker's week-ahead pharmacy work the pharmacy has not taken up, with the
-        // worker a transfer could be let back to where one is (BIZAPP-9645): data this whole session reads,
-        // so gone with the session rather than kept across them (BIZAPP-9967).
+        // worker a transfer could be let back to where one is: data this whole session reads,
+        // so gone with the session rather than kept across them.
         services.Add(new ServiceDescriptor(typeof(PharmacyRequestsWaiting), sp =>
         {
             // Cleared only on sign-out, not on a view change.
@@ -322,10 +322,10 @@ public static class UiServiceCollectionExtensions
             viewAs.Changed += feed.Clear;
             return feed;
         }, lifetime));
-        // The week's clients the clock box could be point at, watched for the arrivals coming up
-        // (BIZAPP-9652). One for the open session on this head, and dropped with it: the rows it
+        // The week's clients the clock box could be point at, watched for the arrivals coming up.
+        // One for the open session on this head, and dropped with it: the rows it
         // books rest on what this head's view is and which guard today is kept on, which is not
-        // something another one of these can share (BIZAPP-9967).
+        // something another one of these can share.
         services.Add(new ServiceDescriptor(typeof(VisitorArrivals), sp =>
         {
             var viewAs = sp.GetRequiredService<UI.Services.ViewAs.ViewAsState>();
@@ -339,7 +339,7 @@ public static class UiServiceCollectionExtensions
                 sp.GetRequiredService<IRaldalioApiClient>(),
                 viewingAs: () => viewAs.IsActive,
                 // Off while the register is open too, which is when it writes: what the confirmation
-                // closes down is the only picture this desk has of those timetables (BIZAPP-9112)
+                // closes down is the only picture this desk has of those timetables
                 covered: () => locks.IsCovered);
             // Uncovered is called each time the lock monitor changes and the register is no longer
             // covered, which can be more than once per unlock.
@@ -369,9 +369,9 @@ public static class UiServiceCollectionExtensions
             feed.Arrived += answers.Heard;
             return answers;
         }, lifetime));
-        // Per head: web has no alerting code at all, so its DesktopAlerts (the one container-only service,
-        // BIZAPP-6940) and AppAlerts read this no-op; startup wires a device's own real alerting on the app
-        // (BIZAPP-6627). PresenceAlerts (alerting while the worker's desktop session is locked, BIZAPP-6951)
+        // Per head: web has no alerting code at all, so its DesktopAlerts (the one container-only service)
+        // and AppAlerts read this no-op; startup wires a device's own real alerting on the app.
+        // PresenceAlerts (alerting while the worker's desktop session is locked)
         // drives DesktopAlerts rather than DeviceAlerts, so it reaches every AnywhereOS device; the SSE-muted
         // web heads register none of either. Try*, not Add*, so a caller may choose this instead.
         services.TryAddSingleton<IDeviceAlerts, NoDeviceAlerts>();
@@ -380,8 +380,8 @@ public static class UiServiceCollectionExtensions
         // Same: a singleton default that is kept only if nothing was registered before.
         services.TryAddSingleton<IHostPlaces, EveryPlace>();
         // The one path by which a message reaches every device this person's account is signed in to, and its
-        // own theme, whichever device set it last (BIZAPP-9643). A head hosting a running session fires into it
-        // (NotificationPresenter, to every signed-in phone and tablet - the locked-screen alert, BIZAPP-6963) and
+        // own theme, whichever device set it last. A head hosting a running session fires into it
+        // (NotificationPresenter, to every signed-in phone and tablet - the locked-screen alert) and
         // subscribes to push a reachable device's own through (the startup wiring).
         services.Add(new ServiceDescriptor(typeof(DeviceAlertBridge), typeof(DeviceAlertBridge), lifetime));
         // Per worker, with the rest of this session's state rather than one process's: each session
@@ -402,12 +402,12 @@ public static class UiServiceCollectionExtensions
             return reminders;
         }, lifetime));
         // Per session, and a title held for one session cannot be shown on the desktop of
-        // the next one (BIZAPP-9967).
+        // the next one.
         services.Add(new ServiceDescriptor(typeof(BroadcastFeed), sp =>
         {
             var feed = new BroadcastFeed();
             sp.GetRequiredService<AuthFlow>().Cleared += feed.Clear;
-            // A different person's broadcasts are not the same stream (BIZAPP-9131).
+            // A different person's broadcasts are not the same stream.
             sp.GetRequiredService<ViewAsState>().Changed += feed.Clear;
             return feed;
         }, lifetime));
@@ -415,8 +415,8 @@ public static class UiServiceCollectionExtensions
         {
             var invites = new SurveyInvites();
             sp.GetRequiredService<AuthFlow>().Cleared += invites.Clear;
-            // The forms on offer here are one person's: worn from a shift is the one to do (BIZAPP-9667), and
-            // "already done" counts against who is here (BIZAPP-9668) - so standing in for anyone else is a view
+            // The forms on offer here are one person's: worn from a shift is the one to do, and
+            // "already done" counts against who is here - so standing in for anyone else is a view
             // of them, not of whoever is at the desk.
             sp.GetRequiredService<ViewAsState>().Changed += invites.Clear;
             return invites;
@@ -429,7 +429,7 @@ public static class UiServiceCollectionExtensions
             return pins;
         }, lifetime));
         // Live count of open system events for the top bar, and the feed of them for the
-        // shell's slide-out panel to subscribe to rather than poll (BIZAPP-8904).
+        // shell's slide-out panel to subscribe to rather than poll.
         services.Add(new ServiceDescriptor(typeof(FaultLiveCount), sp =>
         {
             var count = new FaultLiveCount();
@@ -444,23 +444,23 @@ public static class UiServiceCollectionExtensions
         // last registration wins for single resolution.
         services.Add(new ServiceDescriptor(typeof(FaultFeed), typeof(FaultFeed), lifetime));
         // The new version the server is running and the tablet wants, so its bar can say
-        // so (BIZAPP-9059).
+        // so.
         services.Add(new ServiceDescriptor(typeof(EvtaRel.UI.Updates.UpdateWatch), typeof(EvtaRel.UI.Updates.UpdateWatch), lifetime));
         // The update check that tells a running web head it is behind, which reports on the head's
-        // own daily timer (BIZAPP-9060).
+        // own daily timer.
         services.Add(new ServiceDescriptor(typeof(EvtaRel.UI.Updates.TrayUpdate), typeof(EvtaRel.UI.Updates.TrayUpdate), lifetime));
         // The put-for-now signal between this one and the desktop application, which the
         // desktop is what listens to. Standing down asks for a "promise" that the host
         // has used the tray before suppressing the window close, or a tablet that never
-        // opened it would just vanish when its booking went to sleep (BIZAPP-9133).
+        // opened it would just vanish when its booking went to sleep.
         services.Add(new ServiceDescriptor(typeof(UI.Shell.PutAwaySignal), typeof(UI.Shell.PutAwaySignal), lifetime));
-        // Light or dark, chosen on each device rather than for the person (BIZAPP-8982). One of these
+        // Light or dark, chosen on each device rather than for the person. One of these
         // is the only copy of the wrapper classes the theme runs under, which is why there is no way
-        // to register something else in its place without also shipping those classes (BIZAPP-9081).
+        // to register something else in its place without also shipping those classes.
         services.Add(new ServiceDescriptor(typeof(ThemeState), typeof(ThemeState), lifetime));
         // Per session, like the other preference layers: under remote control this shows the target
         // session's preferences and settings, so the RCSI operator works in the target's regional
-        // style and theme rather than their own. (BIZAPP-7878)
+        // style and theme rather than their own.
         services.Add(new ServiceDescriptor(typeof(PersonalPreferences), sp =>
         {
             // Built through ActivatorUtilities so its dependencies come from the container, then
@@ -469,12 +469,12 @@ public static class UiServiceCollectionExtensions
             sp.GetRequiredService<AuthFlow>().Cleared += personal.ForgetPerson;
             return personal;
         }, lifetime));
-        // View stacking charts as columns or bars, by this person's choice (BIZAPP-9453); the database-side fix the
-        // pixel-ratio rasterisation was masking for the column view (BIZAPP-9455).
+        // View stacking charts as columns or bars, by this person's choice; the database-side fix the
+        // pixel-ratio rasterisation was masking for the column view.
         services.Add(new ServiceDescriptor(typeof(ChartColours), typeof(ChartColours), lifetime));
         // One per Blazor component tree, so scoped rather than registered per host.
         // Bound where its buttons are put in place rather than in the layout, where
-        // the centre it asks is not placed yet (BIZAPP-7070).
+        // the centre it asks is not placed yet.
         services.AddScoped<ShellActions>();
         // One per Blazor tree, so a screen that opens has its own state, and never a
         // process singleton.
@@ -498,20 +498,20 @@ public static class UiServiceCollectionExtensions
             };
             return pages;
         });
-        // Per circuit, like ShellActions, for the same reason (BIZAPP-7070).
+        // Per circuit, like ShellActions, for the same reason.
         services.Add(new ServiceDescriptor(typeof(LeaveGuard), typeof(LeaveGuard), lifetime));
         // Servicing is scheduled centrally, so there is one of these across the farm
-        // and one user's navigation does not ask another's (BIZAPP-6726).
+        // and one user's navigation does not ask another's.
         services.Add(new ServiceDescriptor(typeof(UI.Maintenance.MaintenanceMonitor), typeof(UI.Maintenance.MaintenanceMonitor), lifetime));
         // Same for "is this database safe to put through", which otherwise went
-        // back to the server on every page in the session (BIZAPP-6727).
+        // back to the server on every page in the session.
         services.Add(new ServiceDescriptor(typeof(UI.Session.SessionLockMonitor), typeof(UI.Session.SessionLockMonitor), lifetime));
         // Registers the connection state that HeldFormAnswers below resolves. HeldFormAnswers
         // takes it with GetService, so it still builds if none is there.
         services.AddConnectionState();
         // The head that can hold a crash across a switch (AppHeads.Android) registers a
         // different one instead - there are two because one of the two halves of the Blazor page cannot
-        // keep a record at all, let alone across a restart (BIZAPP-9626).
+        // keep a record at all, let alone across a restart.
         services.Add(new ServiceDescriptor(typeof(UI.Services.Diagnostics.ICrashReporter), sp => new UI.Services.Diagnostics.CrashReporter(
             () => sp.GetRequiredService<IRaldalioApiClient>(), sp.GetRequiredService<UI.Services.Diagnostics.IProblemStore>(),
             sp.GetService<Microsoft.Extensions.Logging.ILogger<UI.Services.Diagnostics.CrashReporter>>()), lifetime));
@@ -520,16 +520,15 @@ public static class UiServiceCollectionExtensions
         // TryAdd: a head that registered its own diagnostics sink earlier keeps it.
         services.TryAdd(new ServiceDescriptor(typeof(IApiDiagnosticsSink), typeof(UI.Services.Diagnostics.CrashReporterDiagnosticsSink), lifetime));
         // So the assistance person is given a trail of what was actually done on
-        // the request that failed, rather than asked to reconstruct it (BIZAPP-7847).
+        // the request that failed, rather than asked to reconstruct it.
         services.Add(new ServiceDescriptor(typeof(UI.AppFeedback.RecentSteps), typeof(UI.AppFeedback.RecentSteps), lifetime));
         // Registered with the lifetime argument and never cleared here.
         services.Add(new ServiceDescriptor(typeof(UI.Help.HelpState), typeof(UI.Help.HelpState), lifetime));
         // What was just written, so a screen that still holds the copy of that record that it
         // read before it knows that copy is stale. A writer of its own rather than a reader,
-        // so nothing registers it as one of the singletons it is there to leave out
-        // (BIZAPP-8490).
+        // so nothing registers it as one of the singletons it is there to leave out.
         services.Add(new ServiceDescriptor(typeof(KeptWrites), typeof(KeptWrites), lifetime));
-        // Both trails, not one in place of the other (BIZAPP-7814). The app's own trail is what a
+        // Both trails, not one in place of the other. The app's own trail is what a
         // shareholder reads from one place, both heads, both tenants and the tablet. A controlling
         // session's overrides its, because there the app's own may belong to a different installation
         // entirely, and what each one is told about is not the whole picture.
@@ -543,26 +542,25 @@ public static class UiServiceCollectionExtensions
         // editing gate's index, so this is a writer of its own rather than a reader: nothing
         // registers it as one of the singletons IEnumerable would hand every editor. Where the
         // bytes are written is the head's choice; the hosted one keeps them in memory until a
-        // server-side filing is confirmed, and the phone head will use its app-owned folder
-        // (BIZAPP-1850).
+        // server-side filing is confirmed, and the phone head will use its app-owned folder.
         services.Add(new ServiceDescriptor(typeof(DraftStore), typeof(DraftStore), lifetime));
         // Forwards to the DraftStore registration, so IDraftStore, IDraftInventory and DraftStore
         // resolve to the same instance within one lifetime.
         services.Add(new ServiceDescriptor(typeof(IDraftStore),
             sp => sp.GetRequiredService<DraftStore>(), lifetime));
         // The inventory only. A head with nothing to file from - the device switch, where this page
-        // keeps and shows the offline drafts itself (BIZAPP-7043) - injects this instead, so it does
+        // keeps and shows the offline drafts itself - injects this instead, so it does
         // not record changes it cannot act on.
         services.Add(new ServiceDescriptor(typeof(IDraftInventory),
             sp => sp.GetRequiredService<DraftStore>(), lifetime));
         // Try* so a host with real file storage registers it instead
         services.TryAdd(new ServiceDescriptor(typeof(IDraftFile), typeof(MemoryDraftFile), lifetime));
         // Client-side answers held offline, so they carry across a sign-out without filing,
-        // with no slot when offline storage is not registered (BIZAPP-7222 phase 7) and with them
-        // now wanting to be filed (BIZAPP-1884). After the connection state it listens to.
+        // with no slot when offline storage is not registered and with them
+        // now wanting to be filed. After the connection state it listens to.
         // Built with its dependencies spelled out rather than left to the container to count:
         // a head must be able to register this itself ahead of the defaults, which it cannot do
-        // if the container has to find every one of them (BIZAPP-6973).
+        // if the container has to find every one of them.
         services.Add(new ServiceDescriptor(typeof(HeldFormAnswers), sp => new HeldFormAnswers(
             sp.GetRequiredService<IDraftStore>(),
             sp.GetRequiredService<IRaldalioApiClient>(),
@@ -574,15 +572,15 @@ public static class UiServiceCollectionExtensions
         services.AddOfflineSignIn();
         services.AddOfflineUi();
         // Kept in host-process memory, the machine-only store a computer-only sign-in uses;
-        // the platform heads that can replace it do so before calling this (BIZAPP-7568).
+        // the platform heads that can replace it do so before calling this.
         services.TryAddSingleton<IComputerSignInRecords, NoComputerSignInRecords>();
         // Also unregistered in a hosted head, which is what makes "Use this computer"
-        // wait out docking there (BIZAPP-9303); the face auth that does the quick
-        // unlock gets a passkey device before it gets this (BIZAPP-9295). The platform
+        // wait out docking there; the face auth that does the quick
+        // unlock gets a passkey device before it gets this. The platform
         // heads register one of each when they can.
         services.TryAddSingleton<IHelloKeys, NoHelloKeys>();
         // Protected with the sign-in's own link rather than a key of their own, so the Android
-        // head's record can stand against its own platform key (BIZAPP-9303); unregistered where
+        // head's record can stand against its own platform key; unregistered where
         // there is nothing to protect one with.
         services.TryAddSingleton<IComputerPinKey, NoComputerPinKey>();
         // TryAddSingleton: the computer sign-in flow stays a singleton even when the lifetime
@@ -591,44 +589,42 @@ public static class UiServiceCollectionExtensions
         // The browser all of this runs in cannot make a passkey at all, so a page that can raise a
         // native prompt has to be found and asked. Added only where there is one, which is what makes
         // the choice point fall away: Native.Net's pages run inside its PasskeyActivity, and on a
-        // phone that prompt is the phone's own rather than anything inside the page (BIZAPP-9578).
+        // phone that prompt is the phone's own rather than anything inside the page.
         services.TryAdd(new ServiceDescriptor(typeof(IPasskeyBrowser), typeof(NoPasskeyBrowser), lifetime));
         // Placed kept so each circuit has its own flow state, with the same unwiring as the rest.
         services.TryAdd(new ServiceDescriptor(typeof(PasskeyFlow), typeof(PasskeyFlow), lifetime));
 
         // Host-specific behaviour with an inert default, so shared components inject an
-        // abstraction and never branch on where they run (BIZAPP-6620). A Java Web Start head
+        // abstraction and never branch on where they run. A Java Web Start head
         // that has no popout runs without one; whatever a head that has one could reach is
         // wired at startup by the caller that backs it.
         services.TryAdd(new ServiceDescriptor(typeof(IRecordPopout), typeof(NoRecordPopout), lifetime));
         // FormFactor's own default is Phone, which is how client-side assumption code tells
         // an unregistered host (the unit tests) apart from a browser head that wants the
-        // breadcrumb back (IsRestrictedEnvironment, BIZAPP-7975). Registered explicitly, all
+        // breadcrumb back (IsRestrictedEnvironment). Registered explicitly, all
         // three hosts' heads inherit that default through AddWebHead, and it meant the web
         // was treated as locked down exactly where it is not - so this workspace ended up
-        // with no breadcrumb at all (BIZAPP-9893).
+        // with no breadcrumb at all.
         services.TryAdd(new ServiceDescriptor(typeof(FormFactor), FormFactor.Desktop));
-        // How mail goes out of the app: Mailto for the browser, Outlook for the desktop, Native for the phone (BIZAPP-9037).
+        // How mail goes out of the app: Mailto for the browser, Outlook for the desktop, Native for the phone.
         services.TryAdd(new ServiceDescriptor(typeof(IMailDrafter), typeof(NoMailDrafter), lifetime));
-        // The JWS head's direct Outlook providers, registered before the shared Mail panel
-        // (BIZAPP-9135).
+        // The JWS head's direct Outlook providers, registered before the shared Mail panel.
         services.TryAdd(new ServiceDescriptor(typeof(IOutlookMail), typeof(NoOutlookMail), lifetime));
         // TryAdd default, kept only when the head has not supplied a mailbox.
         services.TryAdd(new ServiceDescriptor(typeof(IMicrosoftMailbox), typeof(NoMicrosoftMailbox), lifetime));
-        // Where a page, file or export is sent for the user's machine - a new tab in the browser, the platform's own share on the phone, a client file elsewhere (BIZAPP-9437).
+        // Where a page, file or export is sent for the user's machine - a new tab in the browser, the platform's own share on the phone, a client file elsewhere.
         services.TryAdd(new ServiceDescriptor(typeof(IDocumentExport), typeof(NoDocumentExport), lifetime));
         // Where a downloaded file is put on the worker's machine where the browser keeps no Downloads
-        // folder of its own, which is the Windows tablet (BIZAPP-1919). The head uses the OS picker;
+        // folder of its own, which is the Windows tablet. The head uses the OS picker;
         // the browser hands the file over and opens it.
         services.TryAdd(new ServiceDescriptor(typeof(IDownloadSaver), typeof(OpenerDownloadSaver), lifetime));
         // Scoped, so each circuit gets its own viewer; TryAdd leaves any earlier registration in
         // place.
         services.TryAddScoped<FileViewer>();
-        // One per open of the mail page (BIZAPP-3992, BIZAPP-9904)
+        // One per open of the mail page
         // and the startup registration only ever looked at ITechnicalLogSink, so every head silently fell back to
         // the default that did nothing. Scoped rather than registered per head, so the web head gets one per
-        // circuit: a SharePoint write is the running user's own, and was shared by every user of the process
-        // (BIZAPP-7069).
+        // circuit: a SharePoint write is the running user's own, and was shared by every user of the process.
         services.TryAddScoped<MailStartPanel>(sp =>
         {
             // OpenRecords is optional here. A host that does not register it hands the panel null.
@@ -674,15 +670,15 @@ public static class UiServiceCollectionExtensions
         });
         // Also outside the WebAssembly Head: registered through AddScoped, so a node head
         // that adds it after this one would find it already there and keep its own file
-        // method (BIZAPP-7765). Scoped so that two people's knowledge of what has changed
+        // method. Scoped so that two people's knowledge of what has changed
         // are not joined up, which would make one of them wrong about what is stale.
         services.TryAddScoped<ExportLog>();
         // Try* rather than Add*: the WebAssembly Head registers its own ahead of the
         // defaults in its Program.cs, as AnywhereOS's WorkerDevice and AnywhereOS.JWS's
         // D2XmlWorkerDevice each do, so no second corpus reader is left registered against
-        // an endpoint that head does not carry (BIZAPP-9783).
+        // an endpoint that head does not carry.
         services.TryAdd(new ServiceDescriptor(typeof(IDocumentTextReader), typeof(PdfTextLayerReader), lifetime));
-        // No-op in proxy mode; the assemblies host registers their real release cache (BIZAPP-9439).
+        // No-op in proxy mode; the assemblies host registers their real release cache.
         services.TryAdd(new ServiceDescriptor(typeof(UI.Updates.IUpdateService), typeof(UI.Updates.NoUpdateService), lifetime));
         // Reading a service authorisation's file looks its client and lines up over the API: the
         // profile's Services tab, Add person and both bulk imports inject the importer.

@@ -5,8 +5,7 @@ using Microsoft.Extensions.Logging;
 namespace EvtaRel.UI.Services.Connectivity;
 
 /// <summary>
-/// The saved work the device is holding, as the belongings place reads it (CO-21,
-/// BIS-1052): does the home action wear the offline look and say how much it keeps,
+/// The saved work the device is holding, as the belongings place reads it: does the home action wear the offline look and say how much it keeps,
 /// and what does the list say. Each part answers from its own level — above L0 only
 /// when it is turned on; at L0 the home action carries the verbs as it always did.
 /// </summary>
@@ -33,7 +32,7 @@ public sealed class HeldWorkWatch : IDisposable
     private string? _notice;
     private IReadOnlyList<DateTime> _setAside = [];
     private bool _setAsideOpen;
-    // The latest set-aside read this screen asked for (BIS-1068): only the last one
+    // The latest set-aside read this screen asked for: only the last one
     // counts — a reader arriving after a newer one was asked for no longer puts a stale list up.
     private long _setAsideReads;
     private string? _band;
@@ -61,7 +60,7 @@ public sealed class HeldWorkWatch : IDisposable
         }
 
         // The clock goes to sleep the minute the link has been out long enough for the
-        // phone band, and wakes exactly when the day passes (CO-19).
+        // phone band, and wakes exactly when the day passes.
         _bandTimer = _clock.CreateTimer(_ => Recompute(), null,
             Timeout.InfiniteTimeSpan, Timeout.InfiniteTimeSpan);
         // Every source change reruns Recompute, so the band, notice and timer always follow the
@@ -92,7 +91,7 @@ public sealed class HeldWorkWatch : IDisposable
     public int SavingItself => _screens.On ? HeldWorkRules.SavingItselfCount(_ledger.Entries, SafeItems()) : 0;
 
     /// <summary>
-    /// The rows the list shows (BIS-1058): the saved work with its saving state the
+    /// The rows the list shows: the saved work with its saving state the
     /// way of the written path, one label per item — empty at L0, where no ledger has
     /// been read.
     /// </summary>
@@ -150,7 +149,7 @@ public sealed class HeldWorkWatch : IDisposable
     }
 
     /// <summary>
-    /// The company was left (BIS-1088): what the list showed belonged to that company
+    /// The company was left: what the list showed belonged to that company
     /// and must not stay on screen for whoever signs in next, and what had been shown
     /// to it may be shown again. Drawn in the open list at once — the clearing must not
     /// wait for a repaint that may never come. The cleanup path is called the pass
@@ -169,7 +168,7 @@ public sealed class HeldWorkWatch : IDisposable
             _thrownAway.Clear();
             _setAside = [];
             // A set-aside question this company asked may still be in flight: its stamp
-            // must not set a list for whoever signs in next (BIS-1068).
+            // must not set a list for whoever signs in next.
             Interlocked.Increment(ref _setAsideReads);
         }
         Recompute();
@@ -187,7 +186,7 @@ public sealed class HeldWorkWatch : IDisposable
     /// <summary>True when Send now would meet a helper to send with — online, turned on, not answered no.</summary>
     public bool CanSendNow => EndOn && _connection.Status == ConnectionStatus.Online;
 
-    /// <summary>The rows the ending screen shows (BIS-1067, BIS-1073) — empty off.</summary>
+    /// <summary>The rows the ending screen shows — empty off.</summary>
     public IReadOnlyList<NeedsYouRow> NeedsYouRows() => EndOn
         ? HeldWorkEndRules.NeedsYouRows(SafeItems(), _clock.GetUtcNow().UtcDateTime, SafeLines())
         : [];
@@ -198,20 +197,20 @@ public sealed class HeldWorkWatch : IDisposable
         using (_gate.EnterScope()) return _typed.ContainsKey(itemId);
     }
 
-    /// <summary>The body read for a row, held here so the re-render can put it back (CO-19).</summary>
+    /// <summary>The body read for a row, held here so the re-render can put it back.</summary>
     public HeldTypedText? TypedFor(Guid itemId)
     {
         using (_gate.EnterScope()) return _typed.TryGetValue(itemId, out var t) ? t : null;
     }
 
-    /// <summary>The notice line on the list, or null when none is due (BIS-1073).</summary>
+    /// <summary>The notice line on the list, or null when none is due.</summary>
     public string? Notice
     {
         get { using (_gate.EnterScope()) return _notice; }
     }
 
     /// <summary>
-    /// The list was drawn (BIS-1073): the items it showed as due to go may be taken as
+    /// The list was drawn: the items it showed as due to go may be taken as
     /// told of by the helper's eyes — the flag is added off the screen, so the ending
     /// helper never waits on it, and a failed marking is forgotten so the next draw
     /// asks again. A notice the list put away is no notice drawn, so it tells nothing.
@@ -241,24 +240,24 @@ public sealed class HeldWorkWatch : IDisposable
         }
     }
 
-    /// <summary>Put the notice away from here — the list's close (BIS-1073).</summary>
+    /// <summary>Put the notice away from here — the list's close.</summary>
     public void PutNoticeAway()
     {
         using (_gate.EnterScope()) _noticeAway = true;
         Recompute();
     }
 
-    /// <summary>The thing the old choice is being asked about, or null (BIS-1073).</summary>
+    /// <summary>The thing the old choice is being asked about, or null.</summary>
     public Guid? Asking { get { using (_gate.EnterScope()) return _asking; } }
 
     /// <summary>True for a thing the ending helper will see again where it is typed up — the old choice for it is not shown.</summary>
     public bool KeptInForm(Guid itemId) =>
         _screens.On && _ledger.Entries.Any(entry => entry.OutboxItem == itemId);
 
-    /// <summary>The endedness words for a row (BIS-1073).</summary>
+    /// <summary>The endedness words for a row.</summary>
     public string? OldLine(WaitingRow row) => HeldWorkEndRules.OldLineFor(row.Ended, row.CanSend, DiscardAllowed);
 
-    /// <summary>Ask before a thing is thrown away (BIS-1073) — off while the server does not allow it.</summary>
+    /// <summary>Ask before a thing is thrown away — off while the server does not allow it.</summary>
     public void Ask(Guid itemId)
     {
         if (!DiscardAllowed) return;
@@ -268,14 +267,14 @@ public sealed class HeldWorkWatch : IDisposable
         Raise();
     }
 
-    /// <summary>Back out of the question with the row as it was (BIS-1073).</summary>
+    /// <summary>Back out of the question with the row as it was.</summary>
     public void CancelAsk()
     {
         using (_gate.EnterScope()) _asking = null;
         Raise();
     }
 
-    /// <summary>Really throw it away — the helper's say-so says so, and what they had typed goes with it (BIS-1073).</summary>
+    /// <summary>Really throw it away — the helper's say-so says so, and what they had typed goes with it.</summary>
     public async Task ThrowAwayAsync(Guid itemId)
     {
         if (!DiscardAllowed) return;
@@ -316,17 +315,17 @@ public sealed class HeldWorkWatch : IDisposable
         Raise();
     }
 
-    /// <summary>The words the row says for a result this screen caused (BIS-1073).</summary>
+    /// <summary>The words the row says for a result this screen caused.</summary>
     public string? RowSays(Guid itemId) { using (_gate.EnterScope()) return _rowSays.TryGetValue(itemId, out var said) ? said : null; }
 
-    /// <summary>True when this row is old AND its old choice has not been taken — BIS-1073.</summary>
+    /// <summary>True when this row is old AND its old choice has not been taken.</summary>
     public bool OldChoiceShows(WaitingRow row)
     {
         if (!EndOn || !row.Old || row.Item is not { } itemId) return false;
         using (_gate.EnterScope()) return !_keptOld.Contains(itemId);
     }
 
-    /// <summary>Keep is the default and keep is free: the choice leaves the row alone and the sweep repeats (BIS-1073).</summary>
+    /// <summary>Keep is the default and keep is free: the choice leaves the row alone and the sweep repeats.</summary>
     public void KeepOld(Guid itemId)
     {
         if (!EndOn) return;
@@ -340,7 +339,7 @@ public sealed class HeldWorkWatch : IDisposable
         Raise();
     }
 
-    /// <summary>Send now — a pass holding thing to send is asked for now (BIS-1073).</summary>
+    /// <summary>Send now — a pass holding thing to send is asked for now.</summary>
     public void SendNow()
     {
         if (!CanSendNow) return;
@@ -352,10 +351,10 @@ public sealed class HeldWorkWatch : IDisposable
         }
     }
 
-    /// <summary>Work the sending day set aside — empty when nothing of it was set aside any more (BIS-1073). Newest first.</summary>
+    /// <summary>Work the sending day set aside — empty when nothing of it was set aside any more. Newest first.</summary>
     public IReadOnlyList<DateTime> SetAside { get { using (_gate.EnterScope()) return _setAside; } }
 
-    /// <summary>The line over the needed-again work's filler row (BIS-1073) — null when there is nothing set aside.</summary>
+    /// <summary>The line over the needed-again work's filler row — null when there is nothing set aside.</summary>
     public string? SetAsideLine
     {
         get
@@ -364,10 +363,10 @@ public sealed class HeldWorkWatch : IDisposable
         }
     }
 
-    /// <summary>True while the set-aside day reads on this device (BIS-1073).</summary>
+    /// <summary>True while the set-aside day reads on this device.</summary>
     public bool SetAsideOpen { get { using (_gate.EnterScope()) return _setAsideOpen; } }
 
-    /// <summary>Open or close the set-aside day — opening asks (BIS-1073).</summary>
+    /// <summary>Open or close the set-aside day — opening asks.</summary>
     public void ToggleSetAside()
     {
         if (!EndOn) return;
@@ -377,10 +376,10 @@ public sealed class HeldWorkWatch : IDisposable
         Raise();
     }
 
-    /// <summary>The set-aside read the last draw asked for (BIS-1073, BIS-1083) — nothing while no read was asked for.</summary>
+    /// <summary>The set-aside read the last draw asked for — nothing while no read was asked for.</summary>
     public Task? LastSetAsideRead { get; private set; }
 
-    /// <summary>The bodies read the last draw asked for (BIS-1073) — the typed-up list is where they are asked again.</summary>
+    /// <summary>The bodies read the last draw asked for — the typed-up list is where they are asked again.</summary>
     public Task? LastTypedRead { get; private set; }
 
     private Task ReadSetAsideAsync()
@@ -545,7 +544,7 @@ public sealed class HeldWorkWatch : IDisposable
         }
     }
 
-    /// <summary>The rows' lines now — read when drawn, not when the list opened (CO-19, BIS-1058).</summary>
+    /// <summary>The rows' lines now — read when drawn, not when the list opened.</summary>
     private IReadOnlyList<HeldItemLines> SafeLines()
     {
         if (_itemLines == null) return [];

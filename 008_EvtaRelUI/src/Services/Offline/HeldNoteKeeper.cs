@@ -7,7 +7,7 @@ using Raldalio.Core.Enums;
 namespace EvtaRel.UI.Services.Offline;
 
 /// <summary>
-/// The hold that keeps a note no one answered for (P44). One question it answers: may THIS note
+/// The hold that keeps a note no one answered for. One question it answers: may THIS note
 /// be held here, and if so, for which account? It is held only while the hold is running, never
 /// from a review session, and only under the sign-in the note went out on while that is still the
 /// one here.
@@ -99,7 +99,7 @@ public sealed class HeldNoteKeeper : IHeldNoteKeeper
 }
 
 /// <summary>
-/// The choice of "off" for the rendering layer (P44): nothing is kept, and nothing is ever still
+/// The choice of "off" for the rendering layer: nothing is kept, and nothing is ever still
 /// being held.
 /// </summary>
 public sealed class NoHeldNoteKeeper : IHeldNoteKeeper

@@ -5,7 +5,7 @@ using Raldalio.Core.Enums;
 namespace EvtaRel.UI.Services.Offline;
 
 /// <summary>
-/// Everything the hold is asked to keep about a note that could not be answered (P44): the person it
+/// Everything the hold is asked to keep about a note that could not be answered: the person it
 /// is about, whether that is a client or someone on the payee side, WHOSE record it would have been,
 /// the book it is filed under and how it goes to people, the request exactly as it would have been
 /// sent, and the sign-in it went out on.

@@ -6,31 +6,31 @@ using Microsoft.Extensions.Configuration;
 namespace EvtaRel.UI.Services.Offline;
 
 /// <summary>
-/// Reads the switches that decide whether held work may be taken on this computer (P33) and what
-/// the end of holding does (P37).
+/// Reads the switches that decide whether held work may be taken on this computer and what
+/// the end of holding does.
 /// </summary>
 public static class HeldWorkSettings
 {
     /// <summary>
-    /// The switch that lets a save be taken while the server cannot be seen (P33). Absent, or
+    /// The switch that lets a save be taken while the server cannot be seen. Absent, or
     /// anything but exactly <c>true</c>, this machine keeps no held work.
     /// </summary>
     public const string OutboxEnabledKey = "Offline:OutboxEnabled";
 
     /// <summary>
     /// Whether a later queued case of a client whose client needs eyes is set aside at the end of
-    /// holding (P37).
+    /// holding.
     /// </summary>
     public const string NeedsYouDiscardKey = "Offline:NeedsYouDiscard";
 
     /// <summary>
     /// Whether held work tied to a client whose client needs eyes is removed from this machine at the
-    /// end of holding (P37). Absent, or anything but exactly <c>true</c>, nothing is removed.
+    /// end of holding. Absent, or anything but exactly <c>true</c>, nothing is removed.
     /// </summary>
     public const string HeldWorkEraseKey = "Offline:HeldWorkErase";
 
     /// <summary>
-    /// Whether this workstation is allowed to take a save while the server cannot be seen (P33). Only
+    /// Whether this workstation is allowed to take a save while the server cannot be seen. Only
     /// the value <c>true</c> turns the hold on; anything else - an absent key, <c>"false"</c>,
     /// <c>"1"</c> - leaves it off, because an absent key is not assent.
     /// </summary>
@@ -43,7 +43,7 @@ public static class HeldWorkSettings
     }
 
     /// <summary>
-    /// Reads the two switches that decide what the end of holding does (P37), each exactly
+    /// Reads the two switches that decide what the end of holding does, each exactly
     /// as <see cref="OutboxEnabled"/> reads its own: only the value <c>true</c> turns a switch on,
     /// and an absent key means both are off.
     /// </summary>
@@ -59,7 +59,7 @@ public static class HeldWorkSettings
 }
 
 /// <summary>
-/// The choice of "empty" for the rendering layer (P57): it lists no accounts holding work and
+/// The choice of "empty" for the rendering layer: it lists no accounts holding work and
 /// notes none.
 /// </summary>
 public sealed class NoHeldWorkAccounts : IHeldWorkAccounts

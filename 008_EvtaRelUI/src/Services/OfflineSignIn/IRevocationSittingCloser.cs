@@ -3,14 +3,14 @@ using Raldalio.Client.Offline;
 namespace EvtaRel.UI.Services.OfflineSignIn;
 
 /// <summary>
-/// Closes an open sitting for <c>UserRevoked</c> (Lifecycle.md UserRevoked), and blocks
+/// Closes an open sitting for <c>UserRevoked</c>, and blocks
 /// until the close has finished: removing a wrap first would leave the records sealed
 /// under it for good.
 /// </summary>
 /// <remarks>
 /// <para>
 /// A sitting that is there but belongs to another account is left alone: its own parties
-/// own it (SessionManagement.md).
+/// own it.
 /// </para>
 /// <para>
 /// When the sitting has reached <see cref="OfflineSittingPhase.Closed"/> already nothing is
@@ -48,8 +48,7 @@ public sealed class NoRevocationSittingCloser : IRevocationSittingCloser
 /// <summary>
 /// Closes the window's one sitting when it is open for the revoked account: the
 /// source of truth has said the sign-in is over, and an unmanaged sitting is never
-/// handed back with its keys standing (Lifecycle.md, UserLicense.md "When a user's
-/// offline sign-in is ended").
+/// handed back with its keys standing.
 /// </summary>
 public sealed class SittingRevocationCloser : IRevocationSittingCloser
 {

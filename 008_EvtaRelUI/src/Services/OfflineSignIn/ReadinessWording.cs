@@ -23,7 +23,7 @@ public static class ReadinessWording
     /// <summary>The verdict when the posture meets the offline floor.</summary>
     public const string Ready = "Ready";
 
-    /// <summary>The replacement for the negative sentence while BitLocker is encrypting (UserLicense.md, Interfaces).</summary>
+    /// <summary>The replacement for the negative sentence while BitLocker is encrypting.</summary>
     public const string EncryptingTheDisk = "Encrypting the disk";
 
     /// <summary>Recall is only opt-in by policy: on and off are both an answer (Scope & contract section 3).</summary>
@@ -41,7 +41,7 @@ public static class ReadinessWording
     /// <summary>A TPM 2.0 is there but is not ready for use.</summary>
     public const string SecurityChipNotReady = "the security chip is not ready";
 
-    /// <summary>The status interface is missing or was not answered, so readiness is not asserted (Readiness.md).</summary>
+    /// <summary>The status interface is missing or was not answered, so readiness is not asserted.</summary>
     public const string SecurityChipNotKnown = "Windows did not say whether the security chip is ready";
 
     /// <summary>Ready, but Windows did not say what version it is.</summary>
@@ -149,7 +149,7 @@ public static class ReadinessWording
     }
 
     /// <summary>
-    /// The recall answer the central record keeps (Readiness.md: "Recall off" and
+    /// The recall answer the central record keeps ("Recall off" and
     /// "Recall not known").
     /// </summary>
     public static string Recall(RecallState recall)
