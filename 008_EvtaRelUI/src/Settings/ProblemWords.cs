@@ -7,8 +7,8 @@ using EvtaRel.UI.Services.Diagnostics;
 namespace EvtaRel.UI.Settings;
 
 /// <summary>
-/// The words a held report's problem takes, on the settings page that answers what it has (SCR-1087,
-/// SCR-1147) and on the strip, by <see cref="HeldWorkAttention.Problem"/> (BCR-1268). One set.
+/// The words a held report's problem takes, on the settings page that answers what it has
+/// and on the strip, by <see cref="HeldWorkAttention.Problem"/>. One set.
 ///
 /// What the page says is the plainest statement of it anywhere in the client, so the strip says the
 /// same words.
@@ -39,7 +39,7 @@ public static class ProblemWords
         state != null && (state.Status == ConnectionStatus.SignedOutByRaldalio || state.HoldsEndedSession);
 
     /// <summary>Telling Raldalio to take this report now: the promise the strip's attention exists to
-    /// act on, BCR-1268.</summary>
+    /// act on.</summary>
     public const string SendNow = "Send now";
 
     public static string SendNowName(string reference) => "Send report " + reference + " now";
@@ -49,7 +49,7 @@ public static class ProblemWords
     public static bool OffersSendNow(bool reported, bool goes) => !reported && goes;
 
     /// <summary>The sentence the attempt left. What did not go is one sentence, stated from what
-    /// that answer said now (BCR-1268). <paramref name="sendFailure"/>'s name is what "now" is; it is
+    /// that answer said now. <paramref name="sendFailure"/>'s name is what "now" is; it is
     /// not quoted at the user.</summary>
     public static string AfterSendNow(string reference, bool sent, string? sendFailure, bool goes, bool awaitsSignIn)
     {
