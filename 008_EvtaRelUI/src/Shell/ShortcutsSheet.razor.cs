@@ -6,13 +6,12 @@ using Microsoft.JSInterop;
 
 namespace EvtaRel.UI.Shell;
 
-/// <summary>The keyboard-shortcuts sheet (BU-1466; <c>user-interface.md</c> §7.9).
+/// <summary>The keyboard-shortcuts sheet.
 /// A centred card over a scrim, and a <see cref="SurfaceBehind"/> surface: keys hold, a
-/// drag keeps the rectangle selectable, the scroll escapes into the page (BU-1475).
+/// drag keeps the rectangle selectable, the scroll escapes into the page.
 /// Opened by <c>Ctrl+/</c> (<see cref="GlobalShortcuts"/>). The entries and their
 /// predicates live in <see cref="Shortcuts"/> — the sheet owns none; a shortcut appears
-/// here exactly when it also fires. The close control is the <c>Esc</c> keycap
-/// (<c>ux-compliance.md</c> §3.11).</summary>
+/// here exactly when it also fires. The close control is the <c>Esc</c> keycap.</summary>
 public class ShortcutsSheet : ComponentBase, IAsyncDisposable
 {
     private bool _open;
@@ -150,7 +149,7 @@ public class ShortcutsSheet : ComponentBase, IAsyncDisposable
     protected override async Task OnAfterRenderAsync(bool firstRender)
     {
         // The one moment a shown sheet becomes hidden here: it was keeping the focus from
-        // the moment it opened, and the close hands it back (BU-1513).
+        // the moment it opened, and the close hands it back.
         if (!_open && _shown)
         {
             _shown = false;

@@ -9,8 +9,7 @@ using Microsoft.JSInterop;
 
 /// <summary>
 /// Starts the session-hours meter: <see cref="SittingMeter"/> only measures
-/// when it is sampled, so something has to wake it (<c>performance-diagnostics.md</c>
-/// §8.3).
+/// when it is sampled, so something has to wake it.
 /// </summary>
 /// <remarks>
 /// Renders nothing and writes no screen; it exists to be referenced by a

@@ -8,7 +8,7 @@ namespace EvtaRel.UI.Shell;
 
 /// <summary>
 /// Keeps the <see cref="ToDoListCount"/> badge fresh from inside the shell — the
-/// <c>turns.md</c> count-poll reconciliation (deployment 8, BU-1349).
+/// count-poll reconciliation.
 /// </summary>
 /// <remarks>
 /// A <b>null</b> component: it draws nothing and exists only so it can own the
@@ -17,7 +17,7 @@ namespace EvtaRel.UI.Shell;
 /// stays correct ON the To-do list page and everywhere else. It runs
 /// <see cref="PollTurns.ToDoListAsync"/> every minute, started from
 /// <see cref="OnInitialized"/> — shell start — so it falls in the
-/// <c>pr-protocol.md</c> §3 shell-start window and never looks like a session read.
+/// shell-start window and never looks like a session read.
 /// </remarks>
 public class ToDoListPoll : ComponentBase, IDisposable
 {
@@ -33,8 +33,8 @@ public class ToDoListPoll : ComponentBase, IDisposable
         _poll = new CancellationTokenSource();
         var token = _poll.Token;
         
-        // A phone is level zero too: turns.md §4's case (c) is a poll the shell
-        // answers alone, and a phone's shell never opens a socket (I-7866).
+        // A phone is level zero too: its case is a poll the shell
+        // answers alone, and a phone's shell never opens a socket.
         var levelZero = LevelZero.IsOn(Provider) || Form.IsPhone;
         _ = Task.Run(async () =>
         {
@@ -48,7 +48,7 @@ public class ToDoListPoll : ComponentBase, IDisposable
     }
 
     /// <summary>Stop the poll with the shell — so an after-sign-out RCL poke can't
-    /// clear the badge, and a dead session isn't polled (§3).</summary>
+    /// clear the badge, and a dead session isn't polled.</summary>
     public void Dispose()
     {
         _poll?.Cancel();

@@ -69,7 +69,7 @@ public class UnderTheCover : ComponentBase, IDisposable
     }
 
     // Both events arrive from the monitor's background tick, never from inside a
-    // render, so StateHasChanged is not called directly (pr-protocol.md §3).
+    // render, so StateHasChanged is not called directly.
     private void OnLockChanged()
     {
         // The check is done here and done again on the dispatcher, because the state can change

@@ -11,7 +11,7 @@ using Microsoft.AspNetCore.Components.Web;
 namespace EvtaRel.UI.Shell;
 
 /// <summary>
-/// "Up next" — the headline slot (user-interface.md §11.4, BU-1586).
+/// "Up next" — the headline slot.
 ///
 /// It lists the operator's pinned tasks as the task cards they would be anywhere
 /// else: in pin order, each the same shape, each a button opening what it shows.
@@ -20,7 +20,7 @@ namespace EvtaRel.UI.Shell;
 /// launcher asks, so Up next and Tasks can never disagree about one run.
 ///
 /// It draws nothing while there is nothing to show — a seeded tour pins none,
-/// and guiding the home page never rests on anything in here (BU-1451).
+/// and guiding the home page never rests on anything in here.
 /// </summary>
 public class UpNextStrip : ComponentBase, IDisposable
 {
@@ -33,8 +33,8 @@ public class UpNextStrip : ComponentBase, IDisposable
     /// injection: the shell's tracker reaches every feature page through
     /// <c>PageFreshnessAttribute</c>, but Home is a spine file the task does not
     /// touch, so injecting there would give this one view no timer and no Refresh.
-    /// The parameter is independent of the attribute and works from any page
-    /// (BU-1447), so Home hands it the tracker it already creates. Optional with
+    /// The parameter is independent of the attribute and works from any page,
+    /// so Home hands it the tracker it already creates. Optional with
     /// no features registered it changes nothing.</summary>
     [Parameter] public FreshnessTracker? Freshness { get; set; }
 
@@ -54,7 +54,7 @@ public class UpNextStrip : ComponentBase, IDisposable
     /// <summary>An answer can be older than the screen: each read takes a number
     /// and steps aside for a later one (lesson B.3). Two badge events or a fast
     /// navigation start two reads in quick succession, and the one that began
-    /// first can finish second — that older answer is never shown (BU-1587).</summary>
+    /// first can finish second — that older answer is never shown.</summary>
     private int _version;
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
@@ -168,10 +168,10 @@ public class UpNextStrip : ComponentBase, IDisposable
 
     /// <summary>
     /// The badge's event fires only when the count's <i>value</i> changes, and
-    /// the schedule's job-launch flash (BU-1415) changes the list, not the count
+    /// the schedule's job-launch flash changes the list, not the count
     /// — so a screen already open onto it would wait for the five-minute poll.
     /// An operator standing on Home while someone launches the job behind them
-    /// is exactly the case this guards (BU-1587).
+    /// is exactly the case this guards.
     /// </summary>
     private void OnLocationChanged(object? sender, LocationChangedEventArgs e)
     {
@@ -185,7 +185,7 @@ public class UpNextStrip : ComponentBase, IDisposable
     /// <summary>
     /// A pin whose source line has left the list (tracking changed, the schedule
     /// renamed it) is dropped here, after the read — effective pins round trip,
-    /// so a saved set never carries one forward (Shell.md §11.23).
+    /// so a saved set never carries one forward.
     /// </summary>
     private async Task ReadAsync()
     {
@@ -209,7 +209,7 @@ public class UpNextStrip : ComponentBase, IDisposable
         if (pins.Count == 0)
         {
             // Nothing pinned is an empty slot, and an empty slot is a read that
-            // succeeded (user-interface.md §15) — say so, or the page's Refresh
+            // succeeded — say so, or the page's Refresh
             // never settles and the freshness chip sticks on "Last updated".
             _freshnessSource?.Loaded();
             _items = Array.Empty<UpNextItem>();
@@ -250,7 +250,7 @@ public class UpNextStrip : ComponentBase, IDisposable
         // `_version` is never reset, so the version this read took is the
         // highest in flight ever returned. A superseded read steps aside rather
         // than writing its older list over the newer rows or over the shell's own
-        // drop of a dangling pin (BU-1587).
+        // drop of a dangling pin.
         if (version != _version) return;
 
         _readAt = DateTime.UtcNow;
@@ -284,12 +284,12 @@ public class UpNextStrip : ComponentBase, IDisposable
     private void OpenToDoList() => Nav.NavigateTo("/to-do-list");
 
     /// <summary>
-    /// A run task is completed from here (PI-2604): <c>MarkRunDone</c> settles
+    /// A run task is completed from here: <c>MarkRunDone</c> settles
     /// the execution row and — for a RECURRING task — advances the cadence (the
-    /// gap-free <c>next_run</c>, user-interface.md §16), so the card leaves
+    /// gap-free <c>next_run</c>), so the card leaves
     /// Up next's actionable set without leaving the page. No immediate
-    /// relaunch: the advanced cycle holds its own <c>ReadyToday</c> lease
-    /// (BU-1564), and Up next never owns <c>RunScheduledTask.aspx</c> — that
+    /// relaunch: the advanced cycle holds its own <c>ReadyToday</c> lease,
+    /// and Up next never owns <c>RunScheduledTask.aspx</c> — that
     /// is the Tasks schedule's action. An ondemand task needs no cycle: its
     /// marker is the undone execution row itself.
     /// </summary>
@@ -315,7 +315,7 @@ public class UpNextStrip : ComponentBase, IDisposable
         catch (Exception ex)
         {
             // The card keeps its state and the reason is said beneath the
-            // strip — once, not on every resolution (user-interface.md §3.1).
+            // strip — once, not on every resolution.
             _failure = ex.ToUserMessage();
         }
         finally

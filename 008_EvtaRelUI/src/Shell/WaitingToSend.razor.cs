@@ -10,7 +10,7 @@ using Microsoft.JSInterop;
 namespace EvtaRel.UI.Shell;
 
 /// <summary>
-/// "What is waiting to send" for a computer that can hold work (SCR-1154).
+/// "What is waiting to send" for a computer that can hold work.
 ///
 /// The list is the one place where the held work and its state meet: rows still waiting, rows
 /// Raldalio did not take, and rows set aside because they could not be opened.
@@ -86,7 +86,7 @@ public class WaitingToSend : ComponentBase, IDisposable
         if (asideLine is { } line)
         {
             // It has its own disclosure button rather than styled text. Styling plain text
-            // as a link promises nothing a screen reader can use (BCR-1126, ICONS #34).
+            // as a link promises nothing a screen reader can use.
             builder.OpenElement(24, "span");
             builder.AddAttribute(25, "class", "dhead-s");
             builder.OpenElement(26, "button");
