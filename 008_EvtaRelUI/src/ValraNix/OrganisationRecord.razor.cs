@@ -18,7 +18,7 @@ public class OrganisationRecord : ComponentBase, IDisposable
     [Parameter, EditorRequired] public EventCallback OnBack { get; set; }
     [Parameter] public EventCallback OnChanged { get; set; }
 
-    /// <summary>The app's freshness register (1.1.216): the organisation can
+    /// <summary>The app's freshness register: the organisation can
     /// change under the platform operator (the cadence, the introduction, another
     /// operator's switch) - so the record is watched.</summary>
     [CascadingParameter] public FreshnessTracker? Freshness { get; set; }
@@ -34,21 +34,21 @@ public class OrganisationRecord : ComponentBase, IDisposable
     /// <summary>Which organisation the reads belong to.</summary>
     private Guid _readFor;
 
-    // The health read (1.1.482): not a module the operator switches, so a quiet
+    // The health read: not a module the operator switches, so a quiet
     // amber note rather than a chip. The organisation found serving no clients,
     // empty until the read reports so.
     private Guid _noClientsFor;
 
-    // The six switches (1.1.232) on the shared switch grammar (1.1.236).
+    // The six switches on the shared switch grammar.
     private bool _loading;
     private string? _failure;
     private string? _done;
 
     /// <summary>The toggled module, held until the operator decides the reason
-    /// and whether to notify - the comms drawer (1.1.233).</summary>
+    /// and whether to notify - the comms drawer.</summary>
     private OrganisationSwitchDrawer.SwitchTarget? _target;
 
-    // The history (1.1.233): newest first, one page at a time, the shared grid.
+    // The history: newest first, one page at a time, the shared grid.
     private int _historyVersion;
     /// <summary>
     /// The last page read, where 0 means none yet.
@@ -388,7 +388,7 @@ public class OrganisationRecord : ComponentBase, IDisposable
 
     protected override async Task OnParametersSetAsync()
     {
-        // A fresh read runs while the operator looks here (1.1.216) - the cadence,
+        // A fresh read runs while the operator looks here - the cadence,
         // an introduction, another operator's switch all show within the floor.
         _freshnessSource ??= Freshness?.Register(RefreshForPillAsync);
         // Parameters are set again on every parent render, so the reads only rerun when the
@@ -408,7 +408,7 @@ public class OrganisationRecord : ComponentBase, IDisposable
 
     /// <summary>The organisation and the six modules - the contract's defaults
     /// read back, never resolved here. When the organisation is simply not
-    /// serving anybody, also reads the health so the note can say so (1.1.482).</summary>
+    /// serving anybody, also reads the health so the note can say so.</summary>
     private async Task LoadAsync()
     {
         var reading = TenantId;
@@ -439,7 +439,7 @@ public class OrganisationRecord : ComponentBase, IDisposable
     }
 
     /// <summary>Asks how the organisation's clients are - a note, not a failure:
-    /// a quiet amber line where "Client requests" would have been (1.1.482).</summary>
+    /// a quiet amber line where "Client requests" would have been.</summary>
     private async Task AskClientsAsync(Guid reading)
     {
         try
@@ -520,7 +520,7 @@ public class OrganisationRecord : ComponentBase, IDisposable
     }
 
     /// <summary>The app's tracker asks the open organisation to read again - the
-    /// pill's union reload or the periodic cadence (1.1.216). Re-reads where
+    /// pill's union reload or the periodic cadence. Re-reads where
     /// LoadAsync's own guards drop anything a fresher refresh overtook, and the
     /// history reads again from the top.</summary>
     private async Task RefreshForPillAsync()
@@ -538,7 +538,7 @@ public class OrganisationRecord : ComponentBase, IDisposable
     /// operator leaves.</summary>
     public void Dispose() => _freshnessSource?.Dispose();
 
-    /// <summary>A toggle arrives - the comms drawer asks why (1.1.233), through
+    /// <summary>A toggle arrives - the comms drawer asks why, through
     /// nothing when the row cannot move.</summary>
     private void Ask(OrganisationRecordRules.Row row, bool on)
     {
@@ -552,7 +552,7 @@ public class OrganisationRecord : ComponentBase, IDisposable
     }
 
     /// <summary>The switch happened: say so, read the record again, and read
-    /// the history again from the top (1.1.233).</summary>
+    /// the history again from the top.</summary>
     private async Task SwitchedAsync(ModuleSwitchResultDto result)
     {
         // The target is copied before it is cleared, because the confirmation wording below still

@@ -12,7 +12,7 @@ namespace EvtaRel.UI.ValraNix;
 
 /// <summary>
 /// <b>ValraNix → Organisations.</b> Every organisation on the platform, and
-/// what each one has been given (<c>Design/Table.Centre.md</c> §11.3).
+/// what each one has been given.
 /// </summary>
 /// <remarks>
 /// <para>
@@ -50,8 +50,7 @@ public class OrganisationsCentre : ComponentBase, IDisposable
 
     /// <summary>
     /// Where the account pill's own freshness sits, so a refresh from the pill
-    /// re-reads this grid
-    /// (<c>Tables/Centre.Shell.md §8</c>); held while this page is on screen
+    /// re-reads this grid; held while this page is on screen
     /// and dropped when it leaves.
     /// </summary>
     private FreshnessSource? _freshnessSource;
@@ -235,7 +234,7 @@ public class OrganisationsCentre : ComponentBase, IDisposable
     /// The narrowing the grid shows at once. Suspension and the demonstration
     /// organisation are facts a reader reaches for, so they are toggles rather
     /// than sections; each names how many rows it would keep, and being laid
-    /// beside the search they are part of the narrowing (§5.5).
+    /// beside the search they are part of the narrowing.
     /// </summary>
     private IReadOnlyList<GridToggle> Toggles =>
     [
@@ -360,8 +359,7 @@ public class OrganisationsCentre : ComponentBase, IDisposable
 
     protected override async Task OnInitializedAsync()
     {
-        // Each page has its own freshness: ValraNix is this page's page
-        // (Design/Table.Centre.md §9.1).
+        // Each page has its own freshness: ValraNix is this page's page.
         _freshnessSource ??= Freshness?.Register(RefreshForPillAsync);
 
         await LoadAsync();
