@@ -181,7 +181,7 @@ public partial class DsDataGrid<TRow> : ComponentBase, IAsyncDisposable
     /// Capped by the total, so page 5 of 101 rows at 25 a page runs from 101 to 101, not 101 to
     /// 125.
     /// </summary>
-    private int LastOnPage => System.Math.Min(CurrentPage * EffectivePageSize, (int)(EffectivePageTotal ?? 0));
+    private int LastOnPage => System.Math.Min(CurrentPage * EffectivePageSize, EffectivePageTotal ?? 0);
 
     private void GoToPage(int page)
     {
@@ -198,7 +198,7 @@ public partial class DsDataGrid<TRow> : ComponentBase, IAsyncDisposable
 
     /// <summary>Many rows on screen, with nothing loading and nothing failed.</summary>
     private bool LongList => Loading is null && Failure is null
-        && (LocalPaging ? System.Math.Min(EffectivePageSize, LocalRowTotal) : LocalRowTotal) > 150;
+        && (LocalPaging ? System.Math.Min(EffectivePageSize, LocalRowTotal) : LocalRowTotal) > LongListRows;
 
     private List<TRow> Windowed
     {

@@ -266,7 +266,7 @@ public partial class DsDataGrid<TRow> : ComponentBase, IAsyncDisposable
             return;
         }
         _skipRender = true;
-        try { await Task.Delay(150, cts.Token); }
+        try { await Task.Delay(InMemorySearchPauseMs, cts.Token); }
         catch (TaskCanceledException) { _skipRender = true; return; }
         _skipRender = false;
         // Local search filters on the client after a 150 ms pause; if nothing changed since the
