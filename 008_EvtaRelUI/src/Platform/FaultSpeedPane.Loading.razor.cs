@@ -59,8 +59,8 @@ public partial class FaultSpeedPane : ComponentBase, IDisposable
     /// the span names its own count.</summary>
     private IReadOnlyList<DsSegmentScope.Segment> SpanSegments => new[]
     {
-        new DsSegmentScope.Segment("recent", SittingHealthRules.SpanLabel("recent", 7)),
-        new DsSegmentScope.Segment("months", SittingHealthRules.SpanLabel("months", 7)),
+        new DsSegmentScope.Segment("recent", SittingHealthRules.SpanLabel("recent", Window)),
+        new DsSegmentScope.Segment("months", SittingHealthRules.SpanLabel("months", Window)),
     };
 
     /// <summary>The editor flow whose timeline is open, if it is still among the flows read.
@@ -159,8 +159,8 @@ public partial class FaultSpeedPane : ComponentBase, IDisposable
 
         // Started before the application's readings are awaited so both server calls overlap with
         // them; an exception from either surfaces only at the WhenAll below, not here.
-        var requestsTask = Api.GetRequestSpeedAsync(7);
-        var queriesTask = Api.GetSlowQueriesAsync(7);
+        var requestsTask = Api.GetRequestSpeedAsync(Window);
+        var queriesTask = Api.GetSlowQueriesAsync(Window);
         await ReadAppReadingsAsync();
 
         // The server's readings, started first and awaited once the application's are in.
@@ -189,7 +189,7 @@ public partial class FaultSpeedPane : ComponentBase, IDisposable
         {
             // Any exception from this call is caught here, so a failed reading still reaches the
             // restate below; the finally clears the spinner.
-            _reading = await Api.GetSpeedReadingAsync(7);
+            _reading = await Api.GetSpeedReadingAsync(Window);
         }
         catch (Exception ex)
         {
@@ -223,13 +223,13 @@ public partial class FaultSpeedPane : ComponentBase, IDisposable
     {
         // All eight calls start here, before any await, so they run at once; the awaits below only
         // collect them in turn, and a slow one holds up the rest without blocking their requests.
-        var loadsTask = Api.GetScreenLoadsAsync(7, _app);
-        var lagsTask = Api.GetScreenLagsAsync(7, _app);
-        var frictionTask = Api.GetUiSignalsAsync(7, _app);
-        var editorsTask = Api.GetEditorTrailsAsync(7, _app);
-        var feedbackTask = Api.GetFeedbackOpensAsync(7, _app);
-        var sittingsTask = Api.GetSittingHealthAsync(7, _app);
-        var connectionsTask = Api.GetConnectionsAsync(7, _app);
+        var loadsTask = Api.GetScreenLoadsAsync(Window, _app);
+        var lagsTask = Api.GetScreenLagsAsync(Window, _app);
+        var frictionTask = Api.GetUiSignalsAsync(Window, _app);
+        var editorsTask = Api.GetEditorTrailsAsync(Window, _app);
+        var feedbackTask = Api.GetFeedbackOpensAsync(Window, _app);
+        var sittingsTask = Api.GetSittingHealthAsync(Window, _app);
+        var connectionsTask = Api.GetConnectionsAsync(Window, _app);
         var monthsTask = Api.GetSpeedMonthsAsync(24, _app);
         // Each await sits in its own try so a failure is recorded against that one reading; the
         // field keeps whatever it held before, so a failed reload still shows the last good answer
