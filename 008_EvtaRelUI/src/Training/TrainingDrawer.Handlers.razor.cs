@@ -299,7 +299,7 @@ public partial class TrainingDrawer
         StateHasChanged();
         // At most three certificate reads are in flight at once; the rest wait here. The gate is
         // disposed only after Task.WhenAll, so every Release runs before disposal.
-        using var gate = new SemaphoreSlim(3);
+        using var gate = new SemaphoreSlim(ReadAtOnce);
         await Task.WhenAll(added.Select(async row =>
         {
             await gate.WaitAsync();
