@@ -120,7 +120,7 @@ public sealed partial class ProfileEditor
                 Ending(Raldalio.Client.Profile.ConsentRules.EndWord(consent.Kind), $"withdrawconsent:{consent.Id}");
         }
 
-        // The checks ConsentForm's save (ProfileEditor.26.cs) makes stand before this save too: a
+        // The checks ConsentForm's save (ProfileEditor.LineTransfer.cs) makes stand before this save too: a
         // kind is picked, photos and video say what they may be used for, and where the rows for
         // who gave it are shown, a person or an organisation is named.
         _refuse = () =>
@@ -589,7 +589,7 @@ public sealed partial class ProfileEditor
         return true;
 
         // The readings, checks and save above, in the form this builder calls them: each is the
-        // claim form's own (its cup, ProfileEditor.24.cs and .25.cs), which holds the same fields.
+        // claim form's own (its cup, ProfileEditor.ClaimChecks.cs and ProfileEditor.ClaimSave.cs), which holds the same fields.
         string ClaimStatusText(Raldalio.Application.DTOs.Services.ServiceClaimListDto shown) => form.Status();
         string ClaimFootnote(Raldalio.Application.DTOs.Services.ServiceDocumentClaimsDto against, TextField typed) => form.Footnote();
         string ClaimRefusal(Raldalio.Application.DTOs.Services.ServiceClaimListDto edited, decimal remaining,

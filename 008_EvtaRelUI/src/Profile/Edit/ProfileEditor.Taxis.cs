@@ -444,7 +444,7 @@ public sealed partial class ProfileEditor
         // The file's id comes back from the standing-booking call.
         Guid? confirmationFiled = null;
         TaxiConfirmationUpload? upload = null;
-        // The built copy of the save (ProfileEditor.23.cs), over the fields above: it opens the dropped
+        // The built copy of the save (ProfileEditor.TaxiBooking.cs), over the fields above: it opens the dropped
         // confirmation, and its reading and checks are joined into the reading and save below.
         var form = new ctw
         {
