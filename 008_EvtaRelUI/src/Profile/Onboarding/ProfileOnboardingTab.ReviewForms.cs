@@ -8,10 +8,10 @@ using Microsoft.AspNetCore.Components;
 
 namespace EvtaRel.UI.Profile.Onboarding;
 
-/// <summary>Onboarding, the provider lens (§16).</summary>
+/// <summary>Onboarding, the provider lens.</summary>
 public partial class ProfileOnboardingTab : ComponentBase, IDisposable
 {
-    /// <summary>The one-month review form (§16.7): seven ticks and the comments.</summary>
+    /// <summary>The one-month review form: seven ticks and the comments.</summary>
     private OnboardingForm MonthForm()
     {
         // The ticks come from the record's current values, so reopening the form shows what was
@@ -46,7 +46,7 @@ public partial class ProfileOnboardingTab : ComponentBase, IDisposable
         };
     }
 
-    /// <summary>The My Plan due preparation (§16.8): the due date, the status of the
+    /// <summary>The My Plan due preparation: the due date, the status of the
     /// preparation, its ticks and comments. Once the document is saved, that status is kept
     /// and no longer asked for.</summary>
     private OnboardingForm PlanDueForm()
@@ -105,7 +105,7 @@ public partial class ProfileOnboardingTab : ComponentBase, IDisposable
         };
     }
 
-    /// <summary>The My Plan published record (§16.9): the published date and status are
+    /// <summary>The My Plan published record: the published date and status are
     /// kept as the record holds them; the form saves the ticks and the comments.</summary>
     private OnboardingForm PlanPublishedForm()
     {
@@ -139,7 +139,7 @@ public partial class ProfileOnboardingTab : ComponentBase, IDisposable
         };
     }
 
-    /// <summary>One observation (§16.3, §16.9): its date, area, what was learned and the
+    /// <summary>One observation: its date, area, what was learned and the
     /// action taken. A new one is added, an existing one is saved over. The date defaults
     /// to today.</summary>
     private OnboardingForm ObservationForm(OnboardingTransitionObservationDto? o) => new()
