@@ -12,7 +12,7 @@ public sealed record AssessmentFlowRequest(
     int? Routine = null);
 
 /// <summary>
-/// Where the worker is in the assessessment. Named gestures at a phase, not page numbers (D-24).
+/// Where the worker is in the assessessment. Named gestures at a phase, not page numbers.
 /// </summary>
 public sealed record AssessmentPlace(
     AssessmentStep Step,

@@ -4,7 +4,7 @@ using Raldalio.Application.DTOs.Plan;
 namespace EvtaRel.UI.Profile.Assessment;
 
 /// <summary>
-/// Where a part begins and what is in it — derived, not stored (D-37).
+/// Where a part begins and what is in it — derived, not stored.
 /// </summary>
 public static class AssessmentParts
 {
@@ -12,7 +12,7 @@ public static class AssessmentParts
 
     public sealed record Page(string Label, bool Done, bool On, AssessmentPlace Place);
 
-    /// <summary>The parts, derived from the records themselves (D-37).</summary>
+    /// <summary>The parts, derived from the records themselves.</summary>
     public static System.Collections.Generic.IReadOnlyList<Part> Of(AssessmentSession s)
     {
         var parts = new System.Collections.Generic.List<Part>
@@ -105,7 +105,7 @@ public static class AssessmentParts
     }
 
     /// <summary>The steps a part is made of, what is done in them, and where the worker is now.
-    /// Derived, not stored (D-37).</summary>
+    /// Derived, not stored.</summary>
     public static System.Collections.Generic.IReadOnlyList<Page> Inside(AssessmentSession s, string partKey)
     {
         switch (partKey)
@@ -135,12 +135,12 @@ public static class AssessmentParts
     }
 
     /// <summary>The review part's label — signing off for the worker, approving for the
-    /// approver (D-38).</summary>
+    /// approver.</summary>
     public static string ReviewLabel(AssessmentSession s) => s.IsApproverMode
         ? "Approve or return"
         : "Review and submit";
 
-    /// <summary>How many about-me areas carry anything — written, or read and unchanged (D-54).</summary>
+    /// <summary>How many about-me areas carry anything — written, or read and unchanged.</summary>
     public static int AboutWritten(AssessmentSession s) => AssessmentAboutMe.All
         .Count(x => !string.IsNullOrWhiteSpace(s.AboutMeText(x.Key))
             || s.Assessment.Extras.AboutMeUnchanged.Contains(x.Key));

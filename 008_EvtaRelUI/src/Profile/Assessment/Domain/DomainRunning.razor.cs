@@ -12,12 +12,12 @@ namespace EvtaRel.UI.Profile.Assessment.Domain;
 
 /// <summary>
 /// The domain page's running column — Goals, Support needs and Risks in one.
-/// The three moved down the page as one column (layout-notes §3 Option D), so
+/// The three moved down the page as one column, so
 /// they reflow together as the other column grows.
 ///
 /// The heads carry the "+ Add" controls. Notes carry no +: they fill on their
 /// own from the conversation, and populating one is the Organize step's job,
-/// never a placed note's (layout-notes §3 / locked decision 4).
+/// never a placed note's.
 /// </summary>
 public partial class DomainRunning : ComponentBase
 {
@@ -85,7 +85,7 @@ public partial class DomainRunning : ComponentBase
 
     /// <summary>A kind shows when the client's type takes it, or when work of
     /// that kind already sits here — the form holds work its type does not take
-    /// (rules page §1) and that work earns its place on the page.</summary>
+    /// and that work earns its place on the page.</summary>
     private bool Shows(PlanHoldsRules.Kind kind, int here) => Session.Takes(kind) || here > 0;
 
     /// <summary>
