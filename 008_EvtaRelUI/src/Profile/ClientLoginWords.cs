@@ -9,8 +9,8 @@ namespace EvtaRel.UI.Profile;
 /// The words the Logins tab speaks to the organisation — a provider staff member
 /// preparing the login.
 /// <para>
-/// Two things this holds on to. The caption names who makes the login (ADR-0003:
-/// organisational logins are staff actions) and who may change the access. And a
+/// Two things this holds on to. The caption names who makes the login
+/// (organisational logins are staff actions) and who may change the access. And a
 /// login's state reads differently for the service provider than for the client —
 /// "On" means the login works, not that someone is looking at it right now.
 /// </para>

@@ -21,11 +21,11 @@ public partial class ProfileFundingTab : ComponentBase
     private string? _loadFailure;
     private FundingDocChip? _selected;
 
-    // TAB-FOOT-1: the figures' definition. The info mark's answer, centred — the same
+    // The figures' definition. The info mark's answer, centred — the same
     // shape the home tile's mark opens, so the two say the same thing one way.
     private bool _infoFootOpen;
 
-    // TAB-FOOT-1: a row's info mark names a payment; the note beside the foot reads it section by section.
+    // A row's info mark names a payment; the note beside the foot reads it section by section.
     private int? _selectedPaymentId;
     /// <summary>
     /// The flash flag and the token source below go together. A newer flash can cancel an older
@@ -39,12 +39,12 @@ public partial class ProfileFundingTab : ComponentBase
     /// </summary>
     private CancellationTokenSource? _flashOff;
 
-    // Step 5 — the claims foot, its own read. One bundle holds every claim on the row's
+    // The claims foot, its own read. One bundle holds every claim on the row's
     // client's register (newest first), each with its own content and its run wording, so
     // this is the simplest surface on the tab: one read, one fetch, no client view threaded.
     private ServiceDocumentClaimsDto? _claimsDto;
 
-    // Step 2 — the committed facts the tab reads; left of the head, beside the spine. The
+    // The committed facts the tab reads; left of the head, beside the spine. The
     // case of the sheet's own is its project page, through the seam Profile already holds —
     // one page for this programme's claims (Accrual), another for its rates (ProGRESS), both
     // open a tab of the worker.
@@ -54,7 +54,7 @@ public partial class ProfileFundingTab : ComponentBase
     // travel on its own: the figures a queryall mail showed, minus the second week's.
     private List<FundingHeadFigure>? _head;
 
-    // Step 3 — the projection, read once through the same seam Profile already holds, and
+    // The projection, read once through the same seam Profile already holds, and
     // the week it holds open.
     private SupportProjectionDto? _projection;
     /// <summary>
@@ -62,13 +62,13 @@ public partial class ProfileFundingTab : ComponentBase
     /// </summary>
     private ProjectedWeekDto? _openWeek;
 
-    // Step 4 — the foot's own read. PP's opening discipline: a fresh grid is provisional
+    // The foot's own read. PP's opening discipline: a fresh grid is provisional
     // until its rows arrive, then a second paint. The originals never question the failure
     // — Read's single false — and the layer may.
     private GridLoading _claimsLoading = new();
     private string? _claimsFailure;
 
-    // Step 6 — the deposit read, its own step. The originals' read, path and hand fixed:
+    // The deposit read, its own step. The originals' read, path and hand fixed:
     // the committed take over getarrangement's rows (state -1 and unsigned are questions,
     // not facts), the due from PrepareProgressFile, agreed time keeping its honest empty.
     private ClientDepositDto? _deposit;
@@ -84,7 +84,7 @@ public partial class ProfileFundingTab : ComponentBase
     private GridLoading _depositLoading = new();
     private string? _depositFailure;
 
-    // Slice 1 — the line's own window, its own read, its own grid, beside the window's
+    // The line's own window, its own read, its own grid, beside the window's
     // own. The originals' ps_GetServiceFundingInformationList: window, total, effective
     // authorisation, rate and its source in one role-checked call; the one screen the
     // figures had read somewhere else, done here against the router's seam.
@@ -95,13 +95,13 @@ public partial class ProfileFundingTab : ComponentBase
     private bool _fundingLoaded;
     private string? _fundingFailure;
 
-    // Slice 2 — the old windows: the same grid, read again with the archives folded in. The
+    // The old windows: the same grid, read again with the archives folded in. The
     // originals' IFC002 chk_showarchived — the rows only, the header card untouched, the
     // read-path key kept false so the picked window holds. Off, the archived rows do not
     // exist; on, they bind on the picked authorisation's project.
     private bool _showArchived;
 
-    // Step 7 — the running payments, their own grid and their own read.
+    // The running payments, their own grid and their own read.
     private bool _paymentsRead;
     /// <summary>
     /// Created up front for the same reason as the other grids' loading state.
@@ -109,16 +109,16 @@ public partial class ProfileFundingTab : ComponentBase
     private GridLoading _paymentsLoading = new();
     private string? _paymentsFailure;
 
-    // Step 7 slice 2 — paying a provider. A worker line's provider is its employer;
+    // Paying a provider. A worker line's provider is its employer;
     // adding one names the company, the dates and the house notes it ever has been
     // or still is.
     private bool _addingProvider;
     private string? _providerFailure;
 
-    // Step 8 — the planned-payments foot's own read, the same provisional discipline.
+    // The planned-payments foot's own read, the same provisional discipline.
     private bool _plannedRead;
 
-    // Step 9 — what has been committed, read on the tap; the model's own Failure.
+    // What has been committed, read on the tap; the model's own Failure.
     private bool _accrualRead;
     /// <summary>
     /// Created up front like the other loading states; a failed accrual read is held in the string
@@ -127,7 +127,7 @@ public partial class ProfileFundingTab : ComponentBase
     private GridLoading _accrualLoading = new();
     private string? _accrualFailure;
 
-    // Step 8 — the planned grid, its own read. Not PP's, where the grid's rows are the
+    // The planned grid, its own read. Not PP's, where the grid's rows are the
     // least-planned surface there is — this surface's EF grid is CLI's working set, its
     // own flow onto the same route table.
     private GridLoading _plannedLoading = new();
@@ -147,7 +147,7 @@ public partial class ProfileFundingTab : ComponentBase
     private KeptLoad? _keptLine;
     private KeptLoad? _keptPayments;
 
-    // FREEPLAN-1 slice 2 (c) — the Funding tab's free plan. The command cuts on the
+    // The Funding tab's free plan. The command cuts on the
     // page's own projection; the device verifies it landed — and, because this surface
     // is the range-source reader's one home, too: the make-up rows are the range join's
     // own, so every client of this worker with a plan out across this range is refreshed

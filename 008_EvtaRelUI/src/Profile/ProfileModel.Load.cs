@@ -100,7 +100,7 @@ public sealed class ProfileModel
     /// <summary>Whether the record access closes the section until it is requested.</summary>
     private static bool OnRequest(ProfileRecordAccessDto access, string key) => access.Closes(key);
 
-    /// <summary>The open record a person may see open but must say why to enter (PR-031).</summary>
+    /// <summary>The open record a person may see open but must say why to enter.</summary>
     private static bool WantsReason(ProfileRecordAccessDto access, string key) => access.WantsReason(key);
 
     private static async Task<ProfileRecordAccessDto?> LoadRecordAccessAsync(IRaldalioApiClient api, int userId, ScreenBundle? screen)
@@ -140,7 +140,7 @@ public sealed class ProfileModel
             .Select(x => x.Key).ToHashSet(StringComparer.Ordinal);
 
     /// <summary>
-    /// The sections copied out of her care (PR-015).
+    /// The sections copied out of her care.
     /// </summary>
     public IReadOnlySet<string> NotInCopySections => RecordAccess is null
         ? new HashSet<string>(StringComparer.Ordinal)
@@ -178,7 +178,7 @@ public sealed class ProfileModel
     /// <summary>Whether a locked section closes the tab.</summary>
     public bool IsTabLocked(string tabKey) => this.LockedSectionOf(tabKey) is not null;
 
-    /// <summary>Is the section copied out of her care? (PR-015)</summary>
+    /// <summary>Is the section copied out of her care?</summary>
     public bool IsNotInCopy(string sectionKey) => NotInCopySections.Contains(sectionKey);
 
     /// <summary>The user's meeting places, read by the Information tab.</summary>
@@ -207,7 +207,7 @@ public sealed class ProfileModel
         LifecycleVisible(this.User, this.Access) ||
         (this.IsClient && ClientExitShown(this.Access, this.ServiceEnd));
 
-    /// <summary>The staff row (ADM-022): the commands' own access, the status the person is in.</summary>
+    /// <summary>The staff row: the commands' own access, the status the person is in.</summary>
     public static bool LifecycleVisible(UserDetailDto u, ProfileAccess a) =>
         u.UserType == UserType.Staff
         && (u.Status == UserStatus.Terminated ? a.CanRehire : a.CanRequestTermination);
@@ -221,7 +221,7 @@ public sealed class ProfileModel
     public bool HasMaps => this.IsClient && !string.IsNullOrEmpty(this.Information.MapsValue);
 
     /// <summary>
-    /// Was the call refused as outside the person's service (OA-018)?
+    /// Was the call refused as outside the person's service?
     /// </summary>
     public static bool IsRefusedOpen(Exception ex) =>
         ex is ApiException { StatusCode: HttpStatusCode.Forbidden }
@@ -263,7 +263,7 @@ public sealed class ProfileModel
         var recordAccess = await LoadRecordAccessAsync(api, userId, screen);
 
         var locked = new HashSet<string>(StringComparer.Ordinal);
-        // Enter-with-reason matches (PR-031), kept apart as well as in
+        // Enter-with-reason matches, kept apart as well as in
         // the union.
         var reasonLocked = new HashSet<string>(StringComparer.Ordinal);
         // Records a section as locked only when the viewer holds it. A section that wants a reason
@@ -372,8 +372,7 @@ public sealed class ProfileModel
                 payroll = ProfilePayroll.Build(user, sd, access);
         }
 
-        // Services and money are one record's — supports sheets and funds
-        // (OP-028).
+        // Services and money are one record's — supports sheets and funds.
         ProfileServices? services = null;
         if (user.UserType == UserType.Client)
         {

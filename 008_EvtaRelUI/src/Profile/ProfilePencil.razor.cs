@@ -10,7 +10,7 @@ using System.Net.Http;
 namespace EvtaRel.UI.Profile;
 
 /// <summary>
-/// The per-panel edit affordance (S10): hairline pencil for ruled
+/// The per-panel edit affordance: hairline pencil for ruled
 /// panels or the small-square chip. Hidden when the panel's rule
 /// denies, so surfaces that never render it are untouched.
 /// </summary>

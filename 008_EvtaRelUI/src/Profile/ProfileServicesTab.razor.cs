@@ -297,7 +297,7 @@ public partial class ProfileServicesTab : ComponentBase
         return _selected.Shape.Allocation ? row.Allocation : _selected.Shape.Hours ? row.Hours : row.Band;
     }
 
-    /// <summary>The client's first name only; words.md Address, and neither label nor value is a pronoun.</summary>
+    /// <summary>The client's first name only, and neither label nor value is a pronoun.</summary>
     private string? FirstName => ClientName?.Split(' ', StringSplitOptions.RemoveEmptyEntries).FirstOrDefault();
 
     private void CloseResolve()
@@ -350,8 +350,8 @@ public partial class ProfileServicesTab : ComponentBase
     }
 
     /// <summary>
-    /// The flexible columns a line's shape calls for, built once per shape. Band is named first per
-    /// anchors.md: it is what a colleague recites. Allocation, not ceiling: NEXT's funding fields say
+    /// The flexible columns a line's shape calls for, built once per shape. Band is named first:
+    /// it is what a colleague recites. Allocation, not ceiling: NEXT's funding fields say
     /// ceiling and the user reads "Annual allocation".
     /// </summary>
     private void EnsureColumns(AuthorisationShape shape)
@@ -402,7 +402,7 @@ public partial class ProfileServicesTab : ComponentBase
         if (shape.Hours) columns.Add(hours);
         if (shape.Allocation) columns.Add(allocation);
 
-        // Source order above; science before dates when recited before asked (anchors.md).
+        // Source order above; science before dates when recited before asked.
         _columns =
         [
             new GridColumn<ServiceDocumentRow>

@@ -15,7 +15,7 @@ using Microsoft.JSInterop;
 namespace EvtaRel.UI.Profile;
 
 /// <summary>
-/// One person's record (spec §6.4). Everyone — client, staff, anybody you add — is
+/// One person's record. Everyone — client, staff, anybody you add — is
 /// reached here on <c>/people/{Id}</c>. <c>/me</c> lands on this too, when the thing
 /// being viewed is yourself.
 /// </summary>
@@ -60,7 +60,7 @@ public partial class UserProfile : ComponentBase, IDisposable
         catch (InvalidOperationException) { }
     }
 
-    /// <summary>This window has been looked back at (spec §4.8, §4.18): the record is
+    /// <summary>This window has been looked back at: the record is
     /// reloaded when its access has changed since it was read.</summary>
     [JSInvokable]
     public async Task OnWindowFocus()
@@ -130,11 +130,11 @@ public partial class UserProfile : ComponentBase, IDisposable
 
     /// <summary>The service-authorisation note the back link returns to, highlighted when it
     /// gets there: the note behind a flagged claim, so the service officer works the queue
-    /// record to record rather than starting over at <em>Missing</em> (spec §7.9.12).</summary>
+    /// record to record rather than starting over at <em>Missing</em>.</summary>
     [SupplyParameterFromQuery(Name = "entry")] public int? EntryQuery { get; set; }
 
-    /// <summary>Where the back link returns to: the roster the viewer was sent here from
-    /// (spec §4.8), else the people list.</summary>
+    /// <summary>Where the back link returns to: the roster the viewer was sent here from,
+    /// else the people list.</summary>
     [SupplyParameterFromQuery(Name = "from")] public string? From { get; set; }
     /// <summary>
     /// Only "missing" and "hours" return to a filtered list. Any other value, or none, returns to
@@ -151,14 +151,14 @@ public partial class UserProfile : ComponentBase, IDisposable
     [SupplyParameterFromQuery(Name = "open")] public string? OpenQuery { get; set; }
 
     /// <summary>Which row a one-on-one roster chosen in the online window was opened
-    /// on (spec §4.8, §7.9.12).</summary>
+    /// on.</summary>
     [SupplyParameterFromQuery(Name = "line")] public int? LineQuery { get; set; }
 
     /// <summary>Which calendar day a one-on-one roster chosen in the online window was
-    /// opened on, as yyyy-MM-dd (spec §4.8, §7.9.12).</summary>
+    /// opened on, as yyyy-MM-dd.</summary>
     [SupplyParameterFromQuery(Name = "date")] public string? DateQuery { get; set; }
 
-    /// <summary>Which event gap the claims queue chose to open, in clock time (spec §7.9.12).
+    /// <summary>Which event gap the claims queue chose to open, in clock time.
     /// A position in the day rather than a database number: gaps carry none, so this is the
     /// one thing that tells one gap from the rest on the day it opens.</summary>
     [SupplyParameterFromQuery(Name = "gap")] public string? GapQuery { get; set; }
@@ -172,7 +172,7 @@ public partial class UserProfile : ComponentBase, IDisposable
     [Inject] private EvtaRel.UI.Services.IDesktopAlerts DesktopAlerts { get; set; } = default!;
 
     /// <summary>A complete service authorisation form handed back as a file is opened in the
-    /// editor (spec §7.9.5), unless a new referral is blocked on this record.</summary>
+    /// editor, unless a new referral is blocked on this record.</summary>
     private async Task ReturnFromFileAsync(string fileName, byte[] bytes)
     {
         if (_model is null) return;
@@ -190,7 +190,7 @@ public partial class UserProfile : ComponentBase, IDisposable
     }
 
     /// <summary>Once the lists and the service context are read, opens a form handed back as a
-    /// file, else a new referral when every line has ended (spec §7.9.5).</summary>
+    /// file, else a new referral when every line has ended.</summary>
     private async Task OpenReferralWhenReadyAsync(Task lists, Task serviceContext)
     {
         // Failures of either read are swallowed so the referral hand-off below still runs. It then
@@ -223,7 +223,7 @@ public partial class UserProfile : ComponentBase, IDisposable
         });
     }
 
-    /// <summary>The agreement behind the line being opened, spent on the view that carries it — the plan's agreement overlay (spec §3.3.8, §7.3.3.6).</summary>
+    /// <summary>The agreement behind the line being opened, spent on the view that carries it — the plan's agreement overlay.</summary>
     private void StartAgreement(EvtaRel.UI.Profile.Agreements.AgreementOpen open)
     {
         // The line is picked and the tab set before the agreement is stored, so the services view
@@ -234,9 +234,9 @@ public partial class UserProfile : ComponentBase, IDisposable
     }
 
     /// <summary>What the URL names: the review being examined, or — with none demanded —
-    /// the latest review once there is one, else the assessment going down on the form
-    /// (spec §7.3.1.4, "the record's own repertoire"). A document that no longer exists
-    /// holds nothing: the URL is a reference the service printed earlier (spec §7.2.5.1).</summary>
+    /// the latest review once there is one, else the assessment going down on the form.
+    /// A document that no longer exists
+    /// holds nothing: the URL is a reference the service printed earlier.</summary>
     private int? ExportId
     {
         get
@@ -295,10 +295,10 @@ public partial class UserProfile : ComponentBase, IDisposable
         }
     }
 
-    /// <summary>The taxi tab's own export, painted from the schedule the tab has on screen
-    /// (spec §7.9.12). Offered only where the viewer may read the bookings and the tab is
+    /// <summary>The taxi tab's own export, painted from the schedule the tab has on screen.
+    /// Offered only where the viewer may read the bookings and the tab is
     /// open. The range may be asked again at the click and may reach a year back, since a
-    /// wider period is what taxi moneys settle over (spec §7.9.5).</summary>
+    /// wider period is what taxi moneys settle over.</summary>
     private EvtaRel.UI.Components.DsExportMenu.Item? TaxiExport()
     {
         if (_model is not { } m || Restricted || _tab != "taxis"
@@ -353,7 +353,7 @@ public partial class UserProfile : ComponentBase, IDisposable
 
     /// <summary>Hands out what the band has offered for the action that was asked: the handed
     /// request when it matches the kind, else what the tab has since declared it reads — a
-    /// sheet that has not been read yet is a notice saying so, not nothing (spec §7.9.12).</summary>
+    /// sheet that has not been read yet is a notice saying so, not nothing.</summary>
     private void RunBandExport(RecordExportKind kind)
     {
         // A held export is used only when it was handed for this same client, so a request left
@@ -408,12 +408,12 @@ public partial class UserProfile : ComponentBase, IDisposable
     private RecordAccessState AccessState => RecordAccessRules.State(_model?.Access.Restricted ?? false, _basis, Raldalio.Core.Time.NzClock.Now);
     private bool Restricted => AccessState == RecordAccessState.Restricted;
 
-    /// <summary>Which sub-feed of a client's record the Notes tab shows — client notes or journals (spec §6.4.3).
+    /// <summary>Which sub-feed of a client's record the Notes tab shows — client notes or journals.
     /// Ignored for any other person: a client's journals are a client surface, never anyone else's.</summary>
     private bool ReadsClientJournal => _model is { IsClient: true, Access.JournalsAccess: true }
         && !_model.Access.IsLocked("journals") && !_journalRefused;
 
-    /// <summary>Journals turned out unreadable here — the policy held and the answer said why (spec §4.8).</summary>
+    /// <summary>Journals turned out unreadable here — the policy held and the answer said why.</summary>
     private void JournalRefused()
     {
         _journalRefused = true;
@@ -425,15 +425,15 @@ public partial class UserProfile : ComponentBase, IDisposable
 
     private bool ShowsClientJournal => _tab == "notes" && ReadsClientJournal && _notesFeed == "journals";
 
-    /// <summary>The feed-type dropdown put the other feed on (spec §6.4.3).</summary>
+    /// <summary>The feed-type dropdown put the other feed on.</summary>
     private void PickNotesFeed(string feed)
     {
         _notesFeed = feed;
         RegisterPrimary();
     }
 
-    /// <summary>Whether the reader holds an unexpired grant for the feed on screen, and until when
-    /// (spec §7.9.6.2).</summary>
+    /// <summary>Whether the reader holds an unexpired grant for the feed on screen, and until when.
+    /// </summary>
     private ProfileNoteFeed.Approval? NotesApproval =>
         _model?.RecordAccess?.Sections.FirstOrDefault(x => x.Key == NotesSectionKey)?.ApprovedUntil is { } until
             ? new ProfileNoteFeed.Approval(
@@ -443,16 +443,16 @@ public partial class UserProfile : ComponentBase, IDisposable
                     ? Raldalio.Core.Time.NzClock.ToNz(applied) : null)
             : null;
 
-    /// <summary>The feed whose grant holds Notes open — staff notes for a staff file, notes on a client's (spec §7.9.6.2).</summary>
+    /// <summary>The feed whose grant holds Notes open — staff notes for a staff file, notes on a client's.</summary>
     private string NotesSectionKey => _model?.IsStaff == true ? "staffnotes" : "notes";
 
     /// <summary>The sections the re-request modal names as Ask-for, read off the model under the
-    /// record's rule (spec §7.9.11). Empty when there is no record or nothing is withholdable.</summary>
+    /// record's rule. Empty when there is no record or nothing is withholdable.</summary>
     private IReadOnlyList<RequestAccessButton.RequestableSection> RequestableSections =>
         _model?.Requestable.Select(x => new RequestAccessButton.RequestableSection(x.Key, x.Label)).ToList()
         ?? new List<RequestAccessButton.RequestableSection>();
 
-    /// <summary>The people worth naming as a decider, read off the model (spec §7.9.6.4). Empty
+    /// <summary>The people worth naming as a decider, read off the model. Empty
     /// when there is no record.</summary>
     private IReadOnlyList<RequestAccessButton.AccessDecider> AccessDeciders =>
         _model?.RecordAccess is { } access
@@ -460,14 +460,14 @@ public partial class UserProfile : ComponentBase, IDisposable
             : new List<RequestAccessButton.AccessDecider>();
 
     /// <summary>Awaiting an answer — the viewer's own thread with the person whose
-    /// approval they asked — from the model the page already has (spec §7.9.11).</summary>
+    /// approval they asked — from the model the page already has.</summary>
     private RequestAccessButton.PendingRequest? PendingAccessRequest =>
         _model?.RecordAccess?.Pending is { } mine
             ? new RequestAccessButton.PendingRequest(mine.ToName, Raldalio.Core.Time.NzClock.ToNz(mine.SentOn),
                 mine.What, mine.Days)
             : null;
 
-    /// <summary>A grant they are holding now and may give back early (spec §7.9.6.7).</summary>
+    /// <summary>A grant they are holding now and may give back early.</summary>
     private RequestAccessButton.OpenApprovalView? OpenAccessApproval =>
         _model?.RecordAccess?.OpenApproval is { } given
             ? new RequestAccessButton.OpenApprovalView(
@@ -475,7 +475,7 @@ public partial class UserProfile : ComponentBase, IDisposable
                 given.ApprovedByName, Raldalio.Core.Time.NzClock.ToNz(given.ApprovedOn), given.Days)
             : null;
 
-    /// <summary>Hands a grant held here back early, on the live record (spec §7.9.14.1), and
+    /// <summary>Hands a grant held here back early, on the live record, and
     /// reloads. Returns the failure to show, <c>null</c> on success.</summary>
     private async Task<string?> GiveBackAccessAsync()
     {
@@ -504,7 +504,7 @@ public partial class UserProfile : ComponentBase, IDisposable
         await InvokeAsync(StateHasChanged);
     }
 
-    /// <summary>Whose the viewer is asking, as the model names them (spec §7.9.6.1) — the
+    /// <summary>Whose the viewer is asking, as the model names them — the
     /// same noun the menu gave them and the reason appeal names; <c>null</c> off a file.</summary>
     private string? OwnPeopleOf(string section) =>
         _model?.RecordAccess is { } access
@@ -512,7 +512,7 @@ public partial class UserProfile : ComponentBase, IDisposable
             : null;
 
     /// <summary>Asks for one section: through the reason overlay when the record's locks call
-    /// for a reason first (spec §7.9.6.1), else through the request-access modal.</summary>
+    /// for a reason first, else through the request-access modal.</summary>
     private void AskForSection(string section)
     {
         var locks = LockRequests;
@@ -527,7 +527,7 @@ public partial class UserProfile : ComponentBase, IDisposable
     }
 
     /// <summary>Opens the reason overlay — the whole-record appeal, which never
-    /// carries the section box (spec §7.9.6.1).</summary>
+    /// carries the section box.</summary>
     private void OpenReasonOverlay()
     {
         AskReason(ReasonPrompt.Open);
@@ -535,7 +535,7 @@ public partial class UserProfile : ComponentBase, IDisposable
     }
 
     /// <summary>The re-request modal's Send — addressed to one person, the same model the
-    /// first request uses (spec §7.9.11). Returns the failure to show, `null` on success.</summary>
+    /// first request uses. Returns the failure to show, `null` on success.</summary>
     private async Task<string?> SendAccessRequestAsync(RequestAccessButton.Draft draft)
     {
         try
@@ -559,8 +559,8 @@ public partial class UserProfile : ComponentBase, IDisposable
         return null;
     }
 
-    /// <summary>Takes the viewer's own pending request back, on the live record
-    /// (spec §7.9.11.1), and reloads.</summary>
+    /// <summary>Takes the viewer's own pending request back, on the live record,
+    /// and reloads.</summary>
     private async Task<string?> WithdrawAccessRequestAsync()
     {
         // With no pending request, there is nothing to withdraw and null is returned.
@@ -573,10 +573,10 @@ public partial class UserProfile : ComponentBase, IDisposable
     }
 
     /// <summary>The primary slot's content, in this view's own terms — a control this
-    /// view decides, a value it lets a control report (spec §4.19).</summary>
+    /// view decides, a value it lets a control report.</summary>
     private bool HasPrimary => _primaryLabel.Length > 0;
 
-    /// <summary>The tab strip (spec §4.19, §5.6.2).</summary>
+    /// <summary>The tab strip.</summary>
     private IReadOnlyList<EvtaRel.UI.Components.DsTabBar.Tab> StripTabs =>
         _model is not null
         ? _model.Tabs.Select(t =>
