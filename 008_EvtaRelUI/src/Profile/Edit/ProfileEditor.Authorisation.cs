@@ -402,7 +402,7 @@ public sealed partial class ProfileEditor
             drawer.effective, drawer.coordination, drawer.picker, options, drawer.pickerLines, drawer.pickerTypes,
             drawer.coordinator, drawer.CurrentLine, drawer.purchaseOrder));
         // Picking a line loads its documents, which the period checks read.
-        if (drawer.picker is not null) _afterWire.Add(new czo { pick = drawer.picker, asbe = drawer }.asbf);
+        if (drawer.picker is not null) _afterWire.Add(new PickWiring { pick = drawer.picker, drawer = drawer }.Wire);
         _confirmSave = drawer.SupersedeQuestion;
         _commit = drawer.SaveAuthorisationAsync;
         return true;

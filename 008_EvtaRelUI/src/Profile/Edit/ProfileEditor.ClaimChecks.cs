@@ -16,18 +16,18 @@ public sealed partial class ProfileEditor
 
     /// <summary>
     /// Saves the alert BuildAlert drew, with the fields as they stand when it runs: its form
-    /// (<see cref="cul"/>) reads them again.
+    /// (<see cref="AlertForm"/>) reads them again.
     /// </summary>
     private Task<string?> SaveAlertAsync(UserDetailDto user, ServiceClientDetailsDto client, UserAlertDto? current,
         SelectField kind, AreaField headline, TextField planLabel, AreaField plan, AreaField forStaff, DateField expires)
-        => new cul
+        => new AlertForm
         {
             editor = this, user = user, client = client, current = current, kind = kind, headline = headline,
             planLabel = planLabel, plan = plan, forStaff = forStaff, expires = expires,
         }.SaveAsync();
 
     /// <summary>An alert being added or edited: the fields BuildAlert builds, read by its save.</summary>
-    private sealed partial class cul
+    private sealed partial class AlertForm
     {
     public Task<string?> SaveAsync() => SaveAlertAsync();
 
@@ -89,9 +89,9 @@ public sealed partial class ProfileEditor
     #region For the client side's own record
     /// <summary>The claim form's own state: the fields BuildClaimForm builds, read
     /// again by the checks and the save below.</summary>
-    private sealed partial class cup
+    private sealed partial class ClaimFormScope
     {
-    public ProfileEditor arjs;
+    public ProfileEditor editor;
     public int documentId;
     public ServiceDocumentClaimsDto doc;
     public ServiceClaimListDto? claim;
@@ -116,12 +116,12 @@ public sealed partial class ProfileEditor
     private SameInvoiceFinding? _sameInvoice;
 
     // What the checks read of the editor.
-    private bool ManagesClaims => arjs.ManagesClaims;
-    private bool ReadsOwnRecord => arjs.ReadsOwnRecord;
-    private UserDetailDto _user => arjs._user;
-    private Raldalio.Client.IRaldalioApiClient rnb => arjs.rnb;
-    private Action? Changed => arjs.Changed;
-    private string? Rule(string? refusal) => arjs.Rule(refusal);
+    private bool ManagesClaims => editor.ManagesClaims;
+    private bool ReadsOwnRecord => editor.ReadsOwnRecord;
+    private UserDetailDto _user => editor._user;
+    private Raldalio.Client.IRaldalioApiClient rnb => editor.rnb;
+    private Action? Changed => editor.Changed;
+    private string? Rule(string? refusal) => editor.Rule(refusal);
 
     // What the editor's builder reads of the form.
     internal bool Offers(PaymentArrangementDto p) => OffersPayee(p);

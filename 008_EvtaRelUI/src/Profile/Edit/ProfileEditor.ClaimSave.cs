@@ -15,7 +15,7 @@ namespace EvtaRel.UI.Profile.Edit;
 
 public sealed partial class ProfileEditor
 {
-  private sealed partial class cup
+  private sealed partial class ClaimFormScope
   {
     public async Task<string> DoSaveAsync()
     {
@@ -26,13 +26,13 @@ public sealed partial class ProfileEditor
       // correction is not a new claim and is never asked.
       if (isNew)
       {
-        string? overCap = arjs.Rule(ClaimRules.AfterDocumentEnd(line?.ClaimsStopAtDocumentEnd ?? false, lineLabel, doc.EndDate, today, arjs.ReadsOwnRecord));
+        string? overCap = editor.Rule(ClaimRules.AfterDocumentEnd(line?.ClaimsStopAtDocumentEnd ?? false, lineLabel, doc.EndDate, today, editor.ReadsOwnRecord));
         if (overCap is not null) return overCap;
       }
 
       // A new claim that breaks a rule can be held for an override; its message stops the save
       // here.
-      if (isNew && arjs.HoldForOverride() is { } held) return held;
+      if (isNew && editor.HoldForOverride() is { } held) return held;
 
       // The null-forgiving operator relies on the earlier checks having refused a save with no
       // payee.
@@ -56,9 +56,9 @@ public sealed partial class ProfileEditor
           if (created is int recorded) { ID = recorded; }
           else
           {
-            ID = await arjs.rnb.CreateClaimAsync(new CreateServiceClaimRequest
+            ID = await editor.rnb.CreateClaimAsync(new CreateServiceClaimRequest
             {
-              ServiceDocumentId = documentId, OverrideRules = arjs.Overriding, Date = today, ClaimStartDate = datedFrom.Value, ClaimEndDate = datedTo.Value, Amount = money,
+              ServiceDocumentId = documentId, OverrideRules = editor.Overriding, Date = today, ClaimStartDate = datedFrom.Value, ClaimEndDate = datedTo.Value, Amount = money,
               FundingPurpose = chosenPurpose, IsAdministrationFee = admin,
               PaymentInformationId = payee.Id, Reference = reference.Blank,
               Notes = note.Blank, AdminNotes = adminNote.Blank, PayInAdvance = PaidInAdvance(),
@@ -66,12 +66,12 @@ public sealed partial class ProfileEditor
               HasInvoice = invoices.HasAny,
               InvoiceGstShown = null,
               InvoiceAddressedTo = SelectedAddressedTo(), InvoiceBankAccount = bankOnInvoice.Blank,
-              OwnRosterInvoiceId = arjs._ownInvoiceId,
+              OwnRosterInvoiceId = editor._ownInvoiceId,
             });
           }
           created = ID;
 
-          string? filing = await arjs.FlushFilesAsync(ID);
+          string? filing = await editor.FlushFilesAsync(ID);
           if (filing is not null)
           {
             // The claim is right, the write is what failed: take it back
@@ -83,12 +83,12 @@ public sealed partial class ProfileEditor
               // The delete runs inside a Continuation scope so it is carried out as part of this
               // same save, after the failed write.
               using (Continuation.Begin())
-                await arjs.rnb.DeleteClaimAsync(ID, null);
+                await editor.rnb.DeleteClaimAsync(ID, null);
               // Cleared only after the delete succeeds, so a retry creates a fresh claim instead
               // of reusing an id that no longer exists on the account.
               created = null;
               // The claim is gone, so the warning that a commit may have landed no longer applies.
-              arjs._commitMayHaveLanded = false;
+              editor._commitMayHaveLanded = false;
               return "The claim was not added: its invoice could not be attached. "
                 // The filing's own wording, less what the line above
                 // already says.
@@ -103,18 +103,18 @@ public sealed partial class ProfileEditor
               // Item2 of the flush outcome, or a connectivity failure that may still land, both
               // mean the record can change after this message; the user is told to wait a few
               // minutes before looking.
-              bool stillThere = arjs._flushOutcome.Item2
+              bool stillThere = editor._flushOutcome.Item2
                 || abandoning is ConnectivityException { MayStillLand: true };
               string look = "Look at the client's claims" + (stillThere ? " in a few minutes" : "");
               // With no connection the delete's fate is unknown, so the form keeps the flag saying
               // the claim may be on the record.
-              if (offline) arjs._commitMayHaveLanded = true;
+              if (offline) editor._commitMayHaveLanded = true;
 
               // Item1 of the flush outcome takes precedence: the claim, the invoice, or both may
               // already be stored, so the user must check before re-adding either. Only when the
               // delete is known to have reached the server and failed is the claim stated to be on
               // the record.
-              string detail = arjs._flushOutcome.Item1
+              string detail = editor._flushOutcome.Item1
                 ? $"The claim may be on the record, with or without its invoice: {abandoning.ToClause()} {look} before adding it or its invoice again."
                 : offline
                 ? $"The claim's invoice could not be attached, and the claim may still be on the record: {abandoning.ToClause()} {look} before adding it again."
@@ -125,16 +125,16 @@ public sealed partial class ProfileEditor
 
           // Runs only after the files are attached and the claim is kept, so answers are never
           // sent for a claim that was withdrawn.
-          await arjs.SendClaimReadAnswersAsync(ID, payee, reference.Blank, money,
+          await editor.SendClaimReadAnswersAsync(ID, payee, reference.Blank, money,
             datedFrom, datedTo, bankOnInvoice.Blank);
-          return await arjs.SaveAgencyRosterAsync(ID);
+          return await editor.SaveAgencyRosterAsync(ID);
         }
 
         // Reached only when claim is set; an edit keeps the original date, status and GST flag
         // rather than taking them from the form.
         var original = claim!;
         ID = original.Id;
-        await arjs.rnb.UpdateClaimAsync(ID, new UpdateServiceClaimRequest
+        await editor.rnb.UpdateClaimAsync(ID, new UpdateServiceClaimRequest
         {
           Date = original.Date, ClaimStartDate = datedFrom.Value, ClaimEndDate = datedTo.Value, Amount = money,
           FundingPurpose = chosenPurpose, IsAdministrationFee = admin,
@@ -147,14 +147,14 @@ public sealed partial class ProfileEditor
 
         // On an edit the claim already existed before, so a failed attachment is reported and the
         // claim is not removed.
-        if (await arjs.FlushFilesAsync(ID) is string notFiled) return notFiled;
-        return await arjs.SaveAgencyRosterAsync(ID);
+        if (await editor.FlushFilesAsync(ID) is string notFiled) return notFiled;
+        return await editor.SaveAgencyRosterAsync(ID);
       }
       catch (Exception saveFailed)
       {
         // Any failure not handled above, including the create itself, becomes the user's message
         // rather than propagating.
-        return arjs.Refused(saveFailed);
+        return editor.Refused(saveFailed);
       }
     }
   }
@@ -167,7 +167,7 @@ public sealed partial class ProfileEditor
     // What was done with the default, in words.
     public string? saidDefault;
 
-    public cup form;
+    public ClaimFormScope form;
 
     /// <summary>
     /// Wraps any existing Edited handler instead of replacing it, so earlier subscribers still run
@@ -215,7 +215,7 @@ public sealed partial class ProfileEditor
 
       try
       {
-        await form.arjs.rnb.SetPaymentArrangementDefaultPurposeAsync(paidTo.Id, chosen);
+        await form.editor.rnb.SetPaymentArrangementDefaultPurposeAsync(paidTo.Id, chosen);
         // The local payee is updated only after the server call succeeds, so later claims prefill
         // without reloading.
         paidTo.FundingPurpose = chosen;
@@ -230,14 +230,14 @@ public sealed partial class ProfileEditor
       // Marked answered whether or not setting the default worked, so the offer is not repeated
       // for this payee.
       answered.Add(paidTo.Id);
-      form.arjs.Changed?.Invoke();
+      form.editor.Changed?.Invoke();
     }
 
     public void Decline()
     {
       var paidTo = form.PaidTo();
       if (paidTo is not null) answered.Add(paidTo.Id);
-      form.arjs.Changed?.Invoke();
+      form.editor.Changed?.Invoke();
     }
 
     public string? Result()

@@ -9,7 +9,7 @@ partial class ProfileEditor
 	private sealed class EditedRelay
 	{
 		public System.Action inner;
-		public ProfileEditor.czo owner;
+		public ProfileEditor.PickWiring owner;
 		
 		public EditedRelay() { }
 		/// <summary>
@@ -19,12 +19,12 @@ partial class ProfileEditor
 		internal void OnEdited()
 		{
 			this.inner?.Invoke();
-			ServiceLineListDto line = this.owner.asbe.CurrentLine();
+			ServiceLineListDto line = this.owner.drawer.CurrentLine();
 			if (line is not null)
 			{
-				if (line.Id > 0 && !this.owner.asbe.editor._lineDocuments.ContainsKey(line.Id))
+				if (line.Id > 0 && !this.owner.drawer.editor._lineDocuments.ContainsKey(line.Id))
 				{
-					this.owner.asbe.editor.EnsureLineDocumentsAsync(line.Id);
+					this.owner.drawer.editor.EnsureLineDocumentsAsync(line.Id);
 				}
 			}
 		}

@@ -8,11 +8,11 @@ namespace EvtaRel.UI.Profile.Edit;
 
 partial class ProfileEditor
 {
-	private sealed class czq
+	private sealed class EmploymentForm
 	{
 		public DateField start;
 		public TextField hours;
-		public ProfileEditor asbi;
+		public ProfileEditor editor;
 		public TextField guaranteed;
 		public System.Collections.Generic.List<RoleDto> roles;
 		public SelectField role;
@@ -23,12 +23,12 @@ partial class ProfileEditor
 		public SelectField source;
 		public Raldalio.Core.Enums.RecruitmentSource?[] sourceValues;
 		
-		public czq() { }
+		public EmploymentForm() { }
 		/// <summary>
 		/// Fills the request from the form and returns a message on the first bad field, or null
 		/// when all read. Fields are written only after every check passes.
 		/// </summary>
-		internal string asbk(UpdateUserRequest request)
+		internal string Apply(UpdateUserRequest request)
 		{
 			if (!this.start.TryParse(out System.DateTime? begins))
 			{
@@ -47,7 +47,7 @@ partial class ProfileEditor
 				prefers = p;
 			}
 			
-			if (this.asbi.CanSetGuaranteedHours)
+			if (this.editor.CanSetGuaranteedHours)
 			{
 				float? guarantee = null;
 				var raw = this.guaranteed.Blank;
@@ -68,7 +68,7 @@ partial class ProfileEditor
 				request.GuaranteedHoursSent = true;
 			}
 			
-			if (this.asbi.CanChangePosition)
+			if (this.editor.CanChangePosition)
 			{
 				// An unmatched role name leaves RoleId untouched.
 				var position = this.roles.FirstOrDefault(r => r.RoleName == this.role.Selected);

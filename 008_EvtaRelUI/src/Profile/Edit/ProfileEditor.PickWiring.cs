@@ -7,13 +7,13 @@ partial class ProfileEditor
 	/// <summary>
 	/// Wraps the pick field's Edited handler so the existing handler still runs first.
 	/// </summary>
-	private sealed class czo
+	private sealed class PickWiring
 	{
 		public SelectField pick;
-		public ProfileEditor.ServicePeriodDrawer asbe;
+		public ProfileEditor.ServicePeriodDrawer drawer;
 		
-		public czo() { }
-		internal void asbf()
+		public PickWiring() { }
+		internal void Wire()
 		{
 			ProfileEditor.EditedRelay a = new();
 			a.owner = this;

@@ -10,7 +10,7 @@ namespace EvtaRel.UI.Profile.Edit;
 
 public sealed partial class ProfileEditor
 {
-    private sealed partial class ctw
+    private sealed partial class TaxiBookingForm
     {
         // BuildTaxiBooking's fields, and the rules over them that the save reads.
         public ProfileEditor argq;
@@ -268,7 +268,7 @@ public sealed partial class ProfileEditor
     private sealed class ConfirmationDrop
     {
         public PrefillBlock prefill;
-        public ctw form;
+        public TaxiBookingForm form;
 
         internal Task ReadAsync(string fileName, byte[] bytes)
         {
@@ -474,7 +474,7 @@ public sealed partial class ProfileEditor
         }
     }
 
-    private sealed partial class cul
+    private sealed partial class AlertForm
     {
         public SelectField kind;
         public AreaField headline;

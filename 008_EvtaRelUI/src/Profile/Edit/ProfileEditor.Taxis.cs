@@ -446,7 +446,7 @@ public sealed partial class ProfileEditor
         TaxiConfirmationUpload? upload = null;
         // The built copy of the save (ProfileEditor.TaxiBooking.cs), over the fields above: it opens the dropped
         // confirmation, and its reading and checks are joined into the reading and save below.
-        var form = new ctw
+        var form = new TaxiBookingForm
         {
             argq = this, user = user, booking = booking, today = today, first = first,
             accounts = accounts, bookedOn = bookedOn, account = account, date = date, time = time,
@@ -574,7 +574,7 @@ public sealed partial class ProfileEditor
             else if (await TaxiAccountSavedAsync(account, user) is { } taxiErr) return taxiErr;
             return null;
         };
-        // The save above runs once the form passes the checks the built save (ctw) makes, in its
+        // The save above runs once the form passes the checks the built save (TaxiBookingForm) makes, in its
         // order, as the refusal before any save begins, and the places ticked to keep are among the client's places.
         _refuse = TaxiBookingRefusal;
         var book = _commit;

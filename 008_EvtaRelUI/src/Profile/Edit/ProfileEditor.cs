@@ -199,9 +199,9 @@ public sealed partial class ProfileEditor
         decimal left = administrationFee ? doc.Pots.AdminLeft : Raldalio.Client.Profile.ClientFundingRules.LeftFor(doc.Pots.SupportLeft, claim);
 
         // The form's state, which the checks and the save read again when they run.
-        var form = new cup
+        var form = new ClaimFormScope
         {
-            arjs = this, documentId = documentId, doc = doc, claim = claim, line = line, lineLabel = lineLabel,
+            editor = this, documentId = documentId, doc = doc, claim = claim, line = line, lineLabel = lineLabel,
             isNew = isNew, readOnly = readOnly, left = left, today = today, pid = claim?.PaymentInformationId,
         };
 
@@ -589,7 +589,7 @@ public sealed partial class ProfileEditor
         return true;
 
         // The readings, checks and save above, in the form this builder calls them: each is the
-        // claim form's own (its cup, ProfileEditor.ClaimChecks.cs and ProfileEditor.ClaimSave.cs), which holds the same fields.
+        // claim form's own (its ClaimFormScope, ProfileEditor.ClaimChecks.cs and ProfileEditor.ClaimSave.cs), which holds the same fields.
         string ClaimStatusText(Raldalio.Application.DTOs.Services.ServiceClaimListDto shown) => form.Status();
         string ClaimFootnote(Raldalio.Application.DTOs.Services.ServiceDocumentClaimsDto against, TextField typed) => form.Footnote();
         string ClaimRefusal(Raldalio.Application.DTOs.Services.ServiceClaimListDto edited, decimal remaining,
@@ -607,8 +607,8 @@ public sealed partial class ProfileEditor
             => form.DoSaveAsync();
     }
 
-    /// <summary>The claim form open now (its cup), which <see cref="WarmPair"/> reads.</summary>
-    cup _openClaim;
+    /// <summary>The claim form open now (its ClaimFormScope), which <see cref="WarmPair"/> reads.</summary>
+    ClaimFormScope _openClaim;
 
     /// <summary>
     /// A claim already on this service period (the document's claims, as the server holds them now)

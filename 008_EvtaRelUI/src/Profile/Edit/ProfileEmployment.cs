@@ -192,7 +192,7 @@ public abstract class EditField : EditItem
     /// <summary>The field's value as text.</summary>
     public abstract string Raw { get; }
 
-    /// <summary>The text the field shows once its form is done with it, as a paid claim is (<c>cup.LockDone</c>); null where none was given.</summary>
+    /// <summary>The text the field shows once its form is done with it, as a paid claim is (<c>ClaimFormScope.LockDone</c>); null where none was given.</summary>
     public string? DoneText { get; private set; }
 
     /// <summary>Keeps the text the field shows on a form that is read-only, and gives the field.</summary>
