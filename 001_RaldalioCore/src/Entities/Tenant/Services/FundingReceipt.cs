@@ -4,7 +4,7 @@ namespace Raldalio.Core.Entities.Tenant.Services
 {
     /// <summary>
     /// A dated record of funds the fund-holder actually received. Exactly one of the two
-    /// shapes FN-133 names: tied to a claim (<see cref="ServiceClaimId"/> set), or simply
+    /// shapes it comes in: tied to a claim (<see cref="ServiceClaimId"/> set), or simply
     /// entered and filed under the service agreement (<see cref="ServiceClaimId"/> null).
     /// Declared arrival rows sit beside these; they are a different record and nothing here
     /// reaches into them.
@@ -16,10 +16,10 @@ namespace Raldalio.Core.Entities.Tenant.Services
         /// </summary>
         public int Id { get; set; }
 
-        /// <summary>Opaque token — never the integer (FN-69).</summary>
+        /// <summary>Opaque token — never the integer.</summary>
         public string Reference { get; set; } = string.Empty;
 
-        /// <summary>The agreement's service document. Required (FN-110).</summary>
+        /// <summary>The agreement's service document. Required.</summary>
         public int ServiceDocumentId { get; set; }
 
         /// <summary>The client this funding belongs to.</summary>
@@ -27,7 +27,7 @@ namespace Raldalio.Core.Entities.Tenant.Services
 
         /// <summary>
         /// The claim this funding arrived against. Null where funding was entered directly
-        /// against the agreement rather than against a claim (FN-133).
+        /// against the agreement rather than against a claim.
         /// </summary>
         public int? ServiceClaimId { get; set; }
 
@@ -37,7 +37,7 @@ namespace Raldalio.Core.Entities.Tenant.Services
         /// </summary>
         public DateTime ReceiptDate { get; set; }
 
-        /// <summary>Dollars and cents, not units (FN-67).</summary>
+        /// <summary>Dollars and cents, not units.</summary>
         public decimal Amount { get; set; }
 
         /// <summary>
@@ -65,8 +65,8 @@ namespace Raldalio.Core.Entities.Tenant.Services
         public string? BankReference { get; set; }
 
         /// <summary>
-        /// Why the money arrived — the bank narrative, exactly as the money itself shows it
-        /// (S042). Optional; empty where only an amount and a date were recorded.
+        /// Why the money arrived — the bank narrative, exactly as the money itself shows it.
+        /// Optional; empty where only an amount and a date were recorded.
         /// </summary>
         public string Reason { get; set; } = string.Empty;
 

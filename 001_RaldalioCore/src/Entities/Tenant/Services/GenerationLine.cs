@@ -1,7 +1,7 @@
 namespace Raldalio.Core.Entities.Tenant.Services
 {
     /// <summary>
-    /// One claim a generation pass commits (FN-55, FN-57) — everything the client-level
+    /// One claim a generation pass commits — everything the client-level
     /// detail dialog needs, copied from the period report as it stood at the moment of the
     /// commit so the dialog reads off the snapshot and no longer depends on the report query.
     /// </summary>
@@ -24,21 +24,21 @@ namespace Raldalio.Core.Entities.Tenant.Services
 
         /// <summary>
         /// Traces the claim back to the entitlement the pass filed against, so the one-off
-        /// end-of-agreement bill can exclude the service time already covered (FN-25) without
-        /// re-running the calculation. Null where the line was one-off all along (FN-47).
+        /// end-of-agreement bill can exclude the service time already covered without
+        /// re-running the calculation. Null where the line was one-off all along.
         /// </summary>
         public int? ServiceLineId { get; set; }
 
-        /// <summary>The claim the pass created. Null where nothing was filed (FN-53, FN-58).</summary>
+        /// <summary>The claim the pass created. Null where nothing was filed.</summary>
         public int? ServiceClaimId { get; set; }
 
-        /// <summary>The entitlement this claim filled, where it repaired one (FN-52, FN-54).</summary>
+        /// <summary>The entitlement this claim filled, where it repaired one.</summary>
         public int? SourceLineId { get; set; }
 
-        /// <summary>Claims filed for the opening portion — 0, 1, or 2 (FN-51, FN-54).</summary>
+        /// <summary>Claims filed for the opening portion — 0, 1, or 2.</summary>
         public int? ClaimsCreated { get; set; }
 
-        /// <summary>The corridor [Start, End), half-open (FN-11 - FN-13).</summary>
+        /// <summary>The corridor [Start, End), half-open.</summary>
         public DateTime? LineStart { get; set; }
 
         /// <summary>
@@ -59,8 +59,8 @@ namespace Raldalio.Core.Entities.Tenant.Services
         /// Per-category support/sleepover/coordination cost for the corridor — the same
         /// breakdown the period report carries, snapshotted here so the "Service time run"
         /// detail dialog can render per-category sections straight off the generation line
-        /// (FN-58) without re-running the report. Warrants and GST are excluded from this
-        /// breakdown by definition (FN-59, FN-18).
+        /// without re-running the report. Warrants and GST are excluded from this
+        /// breakdown by definition.
         /// </summary>
         public decimal? DirectSupportHours { get; set; }
 

@@ -13,7 +13,7 @@ namespace Raldalio.Core.Entities.Tenant.Services
     {
         public int Id { get; set; }
 
-        /// <summary>Opaque token — never the integer (FN-69).</summary>
+        /// <summary>Opaque token — never the integer.</summary>
         public string Reference { get; set; } = string.Empty;
 
         /// <summary>
@@ -22,24 +22,24 @@ namespace Raldalio.Core.Entities.Tenant.Services
         public GenerationKind Kind { get; set; }
 
         /// <summary>
-        /// First day the pass covered, midnight (FN-11) — stamped from the pass-through
+        /// First day the pass covered, midnight — stamped from the pass-through
         /// criteria, so it's the edge a watermark accepts next.
         /// </summary>
         public DateTime PeriodStart { get; set; }
 
-        /// <summary>Last day the pass covered, midnight (FN-12).</summary>
+        /// <summary>Last day the pass covered, midnight.</summary>
         public DateTime PeriodEnd { get; set; }
 
-        /// <summary>How many claims the pass filed (FN-52).</summary>
+        /// <summary>How many claims the pass filed.</summary>
         public int ClaimCount { get; set; }
 
         /// <summary>
         /// How many entitlements the pass left out, stored once on the header rather than
-        /// carried on every claim beside it (FN-52, FN-58).
+        /// carried on every claim beside it.
         /// </summary>
         public int? SkippedCount { get; set; }
 
-        /// <summary>Money generated (FN-108: never in Units).</summary>
+        /// <summary>Money generated (never in Units).</summary>
         public decimal Total { get; set; }
 
         /// <summary>
@@ -50,22 +50,22 @@ namespace Raldalio.Core.Entities.Tenant.Services
         public int? CommittedBy { get; set; }
 
         /// <summary>
-        /// Whether committing this pass advanced the LastServiceFunding watermark (FN-53,
-        /// FN-115). False for a pass that was entirely a repair or a one-off end-of-agreement
-        /// bill (FN-47) — it must neither push the watermark back nor pull it forward.
+        /// Whether committing this pass advanced the LastServiceFunding watermark.
+        /// False for a pass that was entirely a repair or a one-off end-of-agreement
+        /// bill — it must neither push the watermark back nor pull it forward.
         /// </summary>
         public bool WatermarkRolled { get; set; } = true;
 
-        /// <summary>Which funding report this pass was run from (FN-117).</summary>
+        /// <summary>Which funding report this pass was run from.</summary>
         public int? SourceReportId { get; set; }
 
         /// <summary>
-        /// The snapshot of what every agreement contributed to this pass (FN-52).
+        /// The snapshot of what every agreement contributed to this pass.
         /// Navigation maintained in code, never from an include (TENANT FK-TRAP).
         /// </summary>
         public virtual ICollection<GenerationSkip> Skips { get; set; } = [];
 
-        /// <summary>The claims the pass filed (FN-55, FN-57). Navigation loaded in code.</summary>
+        /// <summary>The claims the pass filed. Navigation loaded in code.</summary>
         public virtual ICollection<GenerationLine> Lines { get; set; } = [];
 
         public DateTime CreatedAt { get; set; }

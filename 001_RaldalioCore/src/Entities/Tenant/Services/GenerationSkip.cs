@@ -1,9 +1,9 @@
 namespace Raldalio.Core.Entities.Tenant.Services
 {
     /// <summary>
-    /// One agreement a generation pass left out, and the fixed reason why (FN-14, FN-52) —
-    /// named criteria rather than a guessed date range (FN-38). Written as a snapshot on the
-    /// pass rather than carried on every claim beside it (FN-58): the cure for "I ran it and
+    /// One agreement a generation pass left out, and the fixed reason why —
+    /// named criteria rather than a guessed date range. Written as a snapshot on the
+    /// pass rather than carried on every claim beside it: the cure for "I ran it and
     /// lost track of what didn't get done" is one place naming every gap and the way out.
     /// </summary>
     public class GenerationSkip
@@ -18,7 +18,7 @@ namespace Raldalio.Core.Entities.Tenant.Services
         public int ClientId { get; set; }
 
         /// <summary>
-        /// The exact agreement left out — not "all of the client's agreements" (FN-38).
+        /// The exact agreement left out — not "all of the client's agreements".
         /// Null only for a client-level reason with no agreement behind it.
         /// </summary>
         public int? ServiceDocumentId { get; set; }
@@ -27,14 +27,14 @@ namespace Raldalio.Core.Entities.Tenant.Services
         public int? ServiceLineId { get; set; }
 
         /// <summary>
-        /// The fixed reason (FN-14) — one of the strings on Raldalio.Core.Funding.FundingSkipReason.
+        /// The fixed reason — one of the strings on Raldalio.Core.Funding.FundingSkipReason.
         /// </summary>
         public string Reason { get; set; } = string.Empty;
 
         /// <summary>
         /// Which part of the agreement was unreadable, so "Fix it" can take the user to the
-        /// exact surface (FN-78): "End", "Share" or "Entitlement". Null where the reason is
-        /// not a per-day inconsistency (FN-27).
+        /// exact surface: "End", "Share" or "Entitlement". Null where the reason is
+        /// not a per-day inconsistency.
         /// </summary>
         public string? FixSurface { get; set; }
 
@@ -43,8 +43,7 @@ namespace Raldalio.Core.Entities.Tenant.Services
 
         /// <summary>
         /// The Users row listed on the skip — the premise support driving behind the day,
-        /// or, on an office day, the supervisor. Null when no user row could be proven
-        /// (FN-46).
+        /// or, on an office day, the supervisor. Null when no user row could be proven.
         /// </summary>
         public int? MarkedByUserId { get; set; }
 

@@ -3,14 +3,13 @@ using Raldalio.Core.Enums;
 namespace Raldalio.Core.Entities.Tenant.Services
 {
     /// <summary>
-    /// One client's line on an invoice run, in the shape the reviewer thinks about the work
-    /// (FN-22, FN-27, FN-32).
+    /// One client's line on an invoice run, in the shape the reviewer thinks about the work.
     /// </summary>
     public class InvoiceLine
     {
         /// <summary>
         /// Opening validation decisions. <see cref="InvoiceLineDisposition.OnInvoice"/> is the ordinary state on every
-        /// run that predates these headers (FN-79).
+        /// run that predates these headers.
         /// </summary>
         public InvoiceLineDisposition Disposition { get; set; } = InvoiceLineDisposition.OnInvoice;
 
@@ -43,7 +42,7 @@ namespace Raldalio.Core.Entities.Tenant.Services
         /// </summary>
         public DateTime LineStart { get; set; }
 
-        /// <summary>Exclusive like everything else in the corridor (FN-13).</summary>
+        /// <summary>Exclusive like everything else in the corridor.</summary>
         public DateTime LineEnd { get; set; }
 
         /// <summary>
@@ -51,13 +50,13 @@ namespace Raldalio.Core.Entities.Tenant.Services
         /// </summary>
         public decimal Volume { get; set; }
 
-        /// <summary>The actual method, not the Units→(15% admin→15% GST) chain (FN-12). Null where the stream has no rate — new station; reactive.</summary>
+        /// <summary>The actual method, not the Units→(15% admin→15% GST) chain. Null where the stream has no rate — new station; reactive.</summary>
         public decimal? Rate { get; set; }
 
-        /// <summary>Roster Monthly only, never a separate number (FN-20).</summary>
+        /// <summary>Roster Monthly only, never a separate number.</summary>
         public decimal? ExcessHoursBanked { get; set; }
 
-        /// <summary>Net of GST (FN-1).</summary>
+        /// <summary>Net of GST.</summary>
         public decimal Amount { get; set; }
 
         /// <summary>"All of the client's allowance", "shifts from May 2", "10h of a worker's excess". Null and the kind word is enough.</summary>
@@ -70,31 +69,31 @@ namespace Raldalio.Core.Entities.Tenant.Services
 
         public DateTime? DecidedAt { get; set; }
 
-        /// <summary>Set where the hours were paid from a banked credit rather than raised now (FN-39). Null when they were raised fresh.</summary>
+        /// <summary>Set where the hours were paid from a banked credit rather than raised now. Null when they were raised fresh.</summary>
         public int? CreditId { get; set; }
 
         /// <summary>
-        /// How many credit hours this line banked instead of raised now (FN-39), set the moment
+        /// How many credit hours this line banked instead of raised now, set the moment
         /// the reviewer chose that. The hours themselves are still on the line — they are work
         /// done; the decision is where they were paid from.
         /// </summary>
         public decimal? TakenFromCredit { get; set; }
 
         /// <summary>
-        /// What the line was raised at, and what this corrects (FN-137,
-        /// FN-136). Null on every ordinary line, so what a run answered
+        /// What the line was raised at, and what this corrects.
+        /// Null on every ordinary line, so what a run answered
         /// before this change is unmoved.
         ///
         /// <para>Kept deliberately as ONE pair of columns rather than the
         /// two the design proposed (<c>CorrectionType</c>,
-        /// <c>SupersedesInvoiceLineId</c>, with a second pair to be added at
-        /// FN-139): with one value, two might as well not exist.</para>
+        /// <c>SupersedesInvoiceLineId</c>, with a second pair to be added
+        /// later): with one value, two might as well not exist.</para>
         /// </summary>
         public int? SourceLineId { get; set; }
 
         /// <summary>
         /// What the funder did with this line, reconciled from its payment
-        /// file (FN-149). Null on every run that isn't lodged and reconciled
+        /// file. Null on every run that isn't lodged and reconciled
         /// — every run before this change, and every line lodged the old way.
         ///
         /// <para>Deliberately not an <c>On*</c>-prefixed <c>*Id</c>: Npgsql
@@ -108,10 +107,10 @@ namespace Raldalio.Core.Entities.Tenant.Services
 
         public string? FunderReason { get; set; }
 
-        /// <summary>What the reviewer did with a rejected or observed line (FN-178).</summary>
+        /// <summary>What the reviewer did with a rejected or observed line.</summary>
         public RejectionRoute? RejectionRoute { get; set; }
 
-        /// <summary>Who routed the line — the credit that travels with the action (FN-126).</summary>
+        /// <summary>Who routed the line — the credit that travels with the action.</summary>
         public int? RouteBy { get; set; }
 
         /// <summary>
@@ -122,16 +121,16 @@ namespace Raldalio.Core.Entities.Tenant.Services
 
         /// <summary>
         /// Set on the new draft line a re-invoice placed on a fresh run, naming the line
-        /// it replaces. The link runs one way (FN-179) — the routed line carries no
+        /// it replaces. The link runs one way — the routed line carries no
         /// pointer back, because the reinvoice filter (<c>RouteBy IS NULL</c>) is what
         /// stops the same line being re-invoiced twice, not a flag.
         /// </summary>
         public int? ReinvoiceOfLineId { get; set; }
 
         /// <summary>
-        /// The stamp on THIS line that the reviewer moved the service dates (FN-140), so
+        /// The stamp on THIS line that the reviewer moved the service dates, so
         /// the outgoing invoice carries the dates they last looked at rather than the
-        /// ones the computer first produced — <i>"what was asked for"</i>, FN-27. Null on
+        /// ones the computer first produced — <i>"what was asked for"</i>. Null on
         /// every line that was never moved: null IS the stamp of a line still at its
         /// computed dates, which is why this needs no seeding, no flag and no backfill.
         ///
@@ -148,7 +147,7 @@ namespace Raldalio.Core.Entities.Tenant.Services
         public DateTime? DatesChangedAt { get; set; }
 
         /// <summary>
-        /// The same stamp FN-140 gave the dates, for an edited amount (FN-142), which can be
+        /// The same stamp the dates have, for an edited amount, which can be
         /// changed with or without the dates — so it gets its own pair rather than being
         /// folded into the one above. Stamps only the dollar amount; the hours, the method
         /// and the rate are untouched, which is what <see cref="AmountReason"/> explains.
@@ -161,16 +160,16 @@ namespace Raldalio.Core.Entities.Tenant.Services
         public DateTime? AmountChangedAt { get; set; }
 
         /// <summary>
-        /// Why the reviewer changed the amount (FN-142). Required wherever the amount itself
+        /// Why the reviewer changed the amount. Required wherever the amount itself
         /// is edited, and nowhere else: it is what makes the changed amount <i>"becoming
         /// authoritative without overwriting the computed answer"</i>, because the rate, the
-        /// method and the hours stay exactly as the proof produced them (FN-12) while the
+        /// method and the hours stay exactly as the proof produced them while the
         /// dollar figure on the invoice is the one that moves.
         /// </summary>
         public string? AmountReason { get; set; }
 
         /// <summary>
-        /// FN-77: the amount the funder paid in EXCESS of what was claimed — its file carried
+        /// The amount the funder paid in EXCESS of what was claimed — its file carried
         /// more than this line's claim, which pays nothing. Stamped from the import, never
         /// typed (that would mislead one run's worked example into every run). Null on every
         /// exact payment — and on every run lodged before this change.
@@ -178,7 +177,7 @@ namespace Raldalio.Core.Entities.Tenant.Services
         public decimal? OverFunding { get; set; }
 
         /// <summary>
-        /// FN-78: the amount that settled a shortfall — the gap between what was claimed and
+        /// The amount that settled a shortfall — the gap between what was claimed and
         /// what the narrative of <see cref="FunderReason"/> proved applied. Stamped by the
         /// reviewer who decided it, never typed, and separate from <see cref="OverFunding"/>:
         /// settling a shortfall PAYS the gap, conceding an over leaves the entitlement as the
@@ -196,7 +195,7 @@ namespace Raldalio.Core.Entities.Tenant.Services
         public virtual ICollection<InvoiceLineLeg> Legs { get; set; } = [];
 
         /// <summary>
-        /// The service claims behind this line (FN-45, migration 000330).
+        /// The service claims behind this line (migration 000330).
         /// </summary>
         public virtual ICollection<InvoiceLineClaim> Claims { get; set; } = [];
 
@@ -216,9 +215,9 @@ namespace Raldalio.Core.Entities.Tenant.Services
 
     /// <summary>
     /// The citable standing of one invoice line: one underlying appointment and how many
-    /// hours of it the line contributed (FN-32). Total Hours is therefore the SUM of these
+    /// hours of it the line contributed. Total Hours is therefore the SUM of these
     /// rows, so every figure traces to its source the same way the claim ledger's does
-    /// (FN-45) — and the same UI renders both.
+    /// — and the same UI renders both.
     /// </summary>
     public class InvoiceLineAppointment
     {

@@ -2,7 +2,7 @@ namespace Raldalio.Core.Entities.Tenant.Services
 {
     /// <summary>
     /// One service claim behind an invoice line, with the exact amount it contributed
-    /// (FN-45, migration 000330).
+    /// (migration 000330).
     ///
     /// <para>This is the same shape <see cref="InvoiceLineAppointment"/> has always
     /// been, one table over. These rows say which claims an invoice line IS, and the
@@ -22,7 +22,7 @@ namespace Raldalio.Core.Entities.Tenant.Services
         /// </summary>
         public int ServiceClaimId { get; set; }
 
-        /// <summary>Dollars and cents, not units (FN-67).</summary>
+        /// <summary>Dollars and cents, not units.</summary>
         public decimal Amount { get; set; }
 
         /// <summary>Navigation loaded in code (TENANT FK-TRAP).</summary>

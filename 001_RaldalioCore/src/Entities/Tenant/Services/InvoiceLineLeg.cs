@@ -1,6 +1,6 @@
 namespace Raldalio.Core.Entities.Tenant.Services
 {
-    /// <summary>One adjustment-leg contribution behind an invoice line (FN-31).</summary>
+    /// <summary>One adjustment-leg contribution behind an invoice line.</summary>
     public class InvoiceLineLeg
     {
         /// <summary>
@@ -15,7 +15,7 @@ namespace Raldalio.Core.Entities.Tenant.Services
         /// </summary>
         public int AdjustmentLegId { get; set; }
 
-        /// <summary>Dollars and cents, not units (FN-67).</summary>
+        /// <summary>Dollars and cents, not units.</summary>
         public decimal Amount { get; set; }
 
         public virtual InvoiceLine? Line { get; set; }

@@ -3,7 +3,7 @@ using Raldalio.Core.Enums;
 namespace Raldalio.Core.Entities.Tenant.Services
 {
     /// <summary>
-    /// One funder answer against the line it belongs to (FN-149).
+    /// One funder answer against the line it belongs to.
     ///
     /// <para>Deliberately NOT a second status on <see cref="InvoiceLine"/>: a line
     /// can be answered more than once — a second file, a correction — and "has it
@@ -47,7 +47,7 @@ namespace Raldalio.Core.Entities.Tenant.Services
 
         public string? ErrorCode { get; set; }
 
-        /// <summary>1-based position inside the funder's file, 1:1 with ImportError.FunderLine (FN-160).</summary>
+        /// <summary>1-based position inside the funder's file, 1:1 with ImportError.FunderLine.</summary>
         public int? FunderLineId { get; set; }
 
         public virtual InvoiceLine? Line { get; set; }

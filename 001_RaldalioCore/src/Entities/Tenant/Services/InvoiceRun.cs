@@ -4,13 +4,13 @@ namespace Raldalio.Core.Entities.Tenant.Services
 {
     /// <summary>
     /// The periodic reconciliation that gathers a period's service activity into a pack of
-    /// invoices and a sheet of lines for one person to review (FN-30).
+    /// invoices and a sheet of lines for one person to review.
     /// </summary>
     public class InvoiceRun
     {
         public int Id { get; set; }
 
-        /// <summary>Opaque token — never the integer (FN-69).</summary>
+        /// <summary>Opaque token — never the integer.</summary>
         public string Reference { get; set; } = string.Empty;
 
         /// <summary>
@@ -52,7 +52,7 @@ namespace Raldalio.Core.Entities.Tenant.Services
         /// </summary>
         public int? CatchUpOfRunId { get; set; }
 
-        /// <summary>Net of GST (FN-1).</summary>
+        /// <summary>Net of GST.</summary>
         public decimal SubTotal { get; set; }
 
         public decimal Gst { get; set; }
@@ -66,17 +66,17 @@ namespace Raldalio.Core.Entities.Tenant.Services
 
         public int? GeneratedBy { get; set; }
 
-        /// <summary>Set when marked invoiced, which also freezes every line (FN-32).</summary>
+        /// <summary>Set when marked invoiced, which also freezes every line.</summary>
         public DateTime? InvoicedAt { get; set; }
 
         public int? InvoicedBy { get; set; }
 
         public string? Notes { get; set; }
 
-        /// <summary>Which export VALIDATED this run's pack (FN-55). Null until then.</summary>
+        /// <summary>Which export VALIDATED this run's pack. Null until then.</summary>
         public byte? SourceKind { get; set; }
 
-        /// <summary>The validated export's row id (FN-55).</summary>
+        /// <summary>The validated export's row id.</summary>
         public int? SourceId { get; set; }
 
         public DateTime CreatedAt { get; set; }
@@ -97,7 +97,7 @@ namespace Raldalio.Core.Entities.Tenant.Services
         public virtual ICollection<InvoiceAlert> Alerts { get; set; } = [];
     }
 
-    /// <summary>One row on the period's alert list (FN-25, FN-26).</summary>
+    /// <summary>One row on the period's alert list.</summary>
     public class InvoiceAlert
     {
         /// <summary>
@@ -120,14 +120,14 @@ namespace Raldalio.Core.Entities.Tenant.Services
         public int? ServiceDocumentId { get; set; }
 
         /// <summary>
-        /// How THIS alert is settled (FN-18). Null on every alert written before that
+        /// How THIS alert is settled. Null on every alert written before that
         /// column existed, which is the honest answer: nothing decided what to do with
         /// them then, so they are not backfilled into an action that never happened.
         ///
         /// <para>A column rather than being parsed out of <see cref="What"/> — the
         /// register is written for a reader, and matching on its wording would silently
-        /// stop deciding the moment someone edits a sentence. Same reason FN-17 named
-        /// the headers on their own.</para>
+        /// stop deciding the moment someone edits a sentence. The same reason the headers
+        /// have their own.</para>
         /// </summary>
         public InvoiceAlertAction? Action { get; set; }
 

@@ -4,9 +4,9 @@ namespace Raldalio.Core.Entities.Tenant.Services
 {
     /// <summary>
     /// What the GST's own read of a service, for a particular claim, what it has
-    /// compared with the period's shifts in the NHD, and what it has concluded (FN-245).
+    /// compared with the period's shifts in the NHD, and what it has concluded.
     ///
-    /// <para>One row per (claim, agency) — an agency without FMS no-ops FN-215 and has
+    /// <para>One row per (claim, agency) — an agency without FMS no-ops the check and has
     /// nothing to record — and the latest comparison wins, because a second agency's
     /// comparison is made against a different FMS rather than a different answer to the
     /// same one.</para>
@@ -14,7 +14,7 @@ namespace Raldalio.Core.Entities.Tenant.Services
     /// <para>Navigation to the claim, and the claim's own reverse navigation, are
     /// maintained in code rather than from an include: <see cref="ServiceClaim"/> will
     /// carry a <c>ServiceClaimRosterCheck</c> collection once the Lodge check lands
-    /// (FN-247) and Npgsql's inversion trap applies — no-FK, see TENANT FK-TRAP.</para>
+    /// and Npgsql's inversion trap applies — no-FK, see TENANT FK-TRAP.</para>
     /// </summary>
     public class ServiceClaimRosterCheck
     {
@@ -26,12 +26,12 @@ namespace Raldalio.Core.Entities.Tenant.Services
         public int AgencyId { get; set; }
 
         /// <summary>Denormalised off the agreement's client, because the check screen
-        /// reads it in order to open the NHD it is comparing against (FN-217).</summary>
+        /// reads it in order to open the NHD it is comparing against.</summary>
         public int ClientId { get; set; }
 
         /// <summary>
         /// Whether the invoice's own detail lines were read against the roster before
-        /// comparing the service period to a shift span (FN-215) — the March 2026
+        /// comparing the service period to a shift span — the March 2026
         /// claim's rows ran 16 to 22 March against a service of 16 March to 23 April,
         /// which no amount of invoice-to-agreement checking could ever see, because the
         /// invoice agreed with itself.
@@ -45,21 +45,21 @@ namespace Raldalio.Core.Entities.Tenant.Services
         public bool ReadLines { get; set; }
 
         /// <summary>What the comparison concluded. All four states are stored rather
-        /// than "skipped" being represented by the absence of a row (FN-45, the
+        /// than "skipped" being represented by the absence of a row (the
         /// missing-row law — a missing row tells an auditor nothing about whether the
         /// control ran).</summary>
         public AgencyManualAnswer ManualAnswer { get; set; }
 
         /// <summary>The entry's neighbours, which lives in a different module from the
-        /// claim (FN-210). Required where the check says there is something to say,
-        /// because "Yes" with nobody behind it is exactly what the FN-209 citation
+        /// claim. Required where the check says there is something to say,
+        /// because "Yes" with nobody behind it is exactly what the citation
         /// archive exists to prevent — and the design's own default was leaving it out.</summary>
         public string? Note { get; set; }
 
         /// <summary>What was found, in plain words, as the plan's own truth rule asks
         /// ("0 shifts found; service 25 Dec–30 Apr") — written at check time because it
         /// is about that moment rather than any later one, the same reasoning
-        /// FN-234's diagnostic set gives. Null until a check has been run.</summary>
+        /// the diagnostic set gives. Null until a check has been run.</summary>
         public string? Summary { get; set; }
 
         /// <summary>

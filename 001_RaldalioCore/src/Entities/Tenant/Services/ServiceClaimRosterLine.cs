@@ -4,10 +4,10 @@ namespace Raldalio.Core.Entities.Tenant.Services
 {
     /// <summary>
     /// One line of a claim as it was billed, and what the agency's roster found for it
-    /// the last time the claim was checked (FN-247).
+    /// the last time the claim was checked.
     ///
     /// <para>The billed side is denormalised because a claim's lines can be changed or
-    /// lost entirely (FN-41) while the result of the check has to stand —
+    /// lost entirely while the result of the check has to stand —
     /// <see cref="ServiceClaimRosterCheck"/> holds the caught, which holds one of these.
     /// The outcome is denormalised off the parcel <see cref="State"/> was read from,
     /// for the same reason <see cref="ShiftId"/> is a number rather than a foreign key:
@@ -33,8 +33,8 @@ namespace Raldalio.Core.Entities.Tenant.Services
         public AgencyLineResolution Resolution { get; set; }
 
         /// <summary>The shift the agency read this band from, or null where there was no
-        /// shift behind it — the FN-215 caught line, or an encumbrance with no published
-        /// time. Plain data, no foreign key (FN-247: a check has to survive a shift being
+        /// shift behind it — the caught line, or an encumbrance with no published
+        /// time. Plain data, no foreign key (a check has to survive a shift being
         /// deleted when a roster's hours change).</summary>
         public int? ShiftId { get; set; }
         /// <summary>

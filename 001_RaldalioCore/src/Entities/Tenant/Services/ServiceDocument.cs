@@ -33,8 +33,8 @@ namespace Raldalio.Core.Entities.Tenant.Services
         /// <summary>What the portal shows as when an agreement was entered (migration 000350) —
         /// the recorded time where there is one, the date where it is all there is.
         ///
-        /// <para>A computed property rather than a stored one, for the reason FN-110's own call
-        /// made: no new column, no backfill, and nothing for a date correction to leave stale.
+        /// <para>A computed property rather than a stored one, for the usual
+        /// reasons: no new column, no backfill, and nothing for a date correction to leave stale.
         /// <see cref="ReceivedDate"/> is the date the agency received it; shoving a time onto
         /// that would change what "received" means, and the whole point of this change is that
         /// it shouldn't.</para>
@@ -55,32 +55,32 @@ namespace Raldalio.Core.Entities.Tenant.Services
         public float AnnualAllocation { get; set; }
 
         
-        /// <summary>The SIL band a day of a residential agreement is priced under (FN-84).
+        /// <summary>The SIL band a day of a residential agreement is priced under.
         /// Null for SDA and every other kind — those are priced by their own rate and must
         /// not be read against the residential catalogue.</summary>
         public ResidentialBand? Band { get; set; }
 
-        /// <summary>The agreement's disability type (FN-179), held on the agreement and read
+        /// <summary>The agreement's disability type, held on the agreement and read
         /// for both of its facets — the SIL band and the SDA Design Category share one money
-        /// and one tier, so a Robust fact funds SIL and SDA together (FN-195), and the
+        /// and one tier, so a Robust fact funds SIL and SDA together, and the
         /// disability flag is a clause on the SIL band rather than a band in its own right.
         /// Null on SDA (which carries a Design Category) and on every agreement that predates
-        /// this column — those keep the base rate (FN-176), since an agreement that never said
+        /// this column — those keep the base rate, since an agreement that never said
         /// is the same as one whose key stopped resolving.</summary>
         public ResidentialDisabilityType? DisabilityType { get; set; }
 
-        /// <summary>The daily rate the agreement is priced at, set directly (FN-84). Zero means
+        /// <summary>The daily rate the agreement is priced at, set directly. Zero means
         /// the band's standard price and exists ONLY for agreements entered before the
-        /// residential model, which is the single softening of FN-38's refusal: silently
+        /// residential model, which is the single softening of the refusal: silently
         /// repricing an arrangement nobody entered is invoicing a client at a rate they never
-        /// agreed, whereas declining is not. New residential agreements (FN-90) and imports
-        /// (FN-98) must supply a band with a catalogue rate instead.</summary>
+        /// agreed, whereas declining is not. New residential agreements and imports
+        /// must supply a band with a catalogue rate instead.</summary>
         public decimal DailyRate { get; set; }
 
-        /// <summary>Why this agreement is priced above the band's standard rate (FN-175). Null and
+        /// <summary>Why this agreement is priced above the band's standard rate. Null and
         /// empty both mean the band's standard price. Stored as NULL rather than empty so one
         /// predicate — <c>IS NULL OR = ''</c> — matches both, and every agreement that
-        /// predates this column reads as standard without a backfill (FN-176).</summary>
+        /// predates this column reads as standard without a backfill.</summary>
         public string? ExceptionRateReason { get; set; }
 
         /// <summary>
@@ -91,26 +91,26 @@ namespace Raldalio.Core.Entities.Tenant.Services
         public bool HasExceptionRate => ExceptionRateReason != null;
 
         /// <summary>The SIL purchase-unit code the agreement is funded under, where the
-        /// provider doesn't purchase in the nationally standard set (FN-54). Null and empty
-        /// both mean the standard set (FN-52) — stored as NULL, as FN-95 set out, so one
+        /// provider doesn't purchase in the nationally standard set. Null and empty
+        /// both mean the standard set — stored as NULL, so one
         /// predicate reads both and every agreement that predates this column reads as
         /// standard without a backfill.</summary>
         public string? PurchaseUnitCode { get; set; }
 
         /// <summary>The NDIS purchase order number (PON) this agreement is loaded against,
         /// where one exists — the number the agency bills the NDIA by, and the field Central
-        /// Link's payment export carries against PON (FN-220). NDIS-specific and specific
+        /// Link's payment export carries against PON. NDIS-specific and specific
         /// ONLY to a core-supports Service Agreement: the number a client's Service Agreement
         /// is carried to Finance against. Deliberately not a general "purchase order" field,
         /// and it does not apply to NDS SIL or SDA, whose arrangements are keyed on fund type
-        /// and purchase unit, not a PON (FN-221). This is NOT a National Product Number — no
+        /// and purchase unit, not a PON. This is NOT a National Product Number — no
         /// PON currently corresponds to one — and this field is deliberately not named or
         /// described as a product/catalogue number. Null and empty both mean none recorded;
         /// stored as NULL for the same reason as <see cref="ExceptionRateReason"/>, so one
         /// <c>IS NULL OR = ''</c> predicate reads both and every agreement that predates this
         /// column reads as not-recorded without a backfill. A disability-support agreement
         /// with no PON is queued as an email instead and simply blocks the provider group's
-        /// submission (FN-217) — this is not a validation gate and does NOT block save.</summary>
+        /// submission — this is not a validation gate and does NOT block save.</summary>
         public string? PurchaseOrderNumber { get; set; }
 
         public ReasonForExit ReasonForExit { get; set; }
@@ -127,15 +127,15 @@ namespace Raldalio.Core.Entities.Tenant.Services
         /// </summary>
         public bool HasExitLetterBeenSent => ExitLetterSentDate > DateTime.MinValue;
 
-        // An allocation is *worked out from the agreement* (FN-254) — one annual figure for the
+        // An allocation is *worked out from the agreement* — one annual figure for the
         // whole service, never separate weekday / weeknight / weekend amounts — and MAY be
         // AMENDED, REPLACED or RE-ASSIGNED, every move recorded via FundingReassignment and the
         // agreement's headline [AnnualAllocationUnits] re-derived. The computer derives the FIRST
         // allocation (FundingCalculationEngine); the amendment UX is its own corridor
-        // (PDM Principles 42 & 45, FN-253). NEVER hand-entered as a standalone number, and a
+        // NEVER hand-entered as a standalone number, and a
         // manual edit must NEVER silently change the baseline.
-        /// <summary>The agreement's total value in allocation units, FN-53. No new column, because
-        /// [AnnualAllocation] is dollars and units are always a whole number of those dollars (FN-67)
+        /// <summary>The agreement's total value in allocation units. No new column, because
+        /// [AnnualAllocation] is dollars and units are always a whole number of those dollars
         /// — so this and that can never disagree, and the legacy dollar column and every calculation
         /// over it are untouched.</summary>
         public decimal AllocationUnits => Raldalio.Core.Funding.AllocationUnits.FromDollars((decimal)AnnualAllocation);
@@ -146,9 +146,9 @@ namespace Raldalio.Core.Entities.Tenant.Services
         public DateTime? SubmittedAt { get; set; }
 
         // ==============================================================================
-        // APPROVAL STATE — split off [PaymentsApproved] (FN-201 Phase 2a, S023).
+        // APPROVAL STATE — split off [PaymentsApproved].
         // [PaymentsApproved] is internal draft work; THIS is the agency's approval of the
-        // agreement OR OF A SPECIFIC ENTITLEMENT. This block is the agreement's (FN-217 / FN-218);
+        // agreement OR OF A SPECIFIC ENTITLEMENT. This block is the agreement's;
         // a funding decision on an individual ENTITLEMENT carries its own APPROVED State — an
         // explicit, non-nullable state on the entitlement's resolved value, approved or denied —
         // whose resolved boundary is approved before its calculated annual amount reaches
@@ -204,12 +204,12 @@ namespace Raldalio.Core.Entities.Tenant.Services
         /// </summary>
         public bool IsActive => StartDate.Date <= DateTime.Today && EndDate.Date >= DateTime.Today;
 
-        // Whether the portal recorded a received date on the screen (PDM Principle 42):
+        // Whether the portal recorded a received date on the screen:
         // true where the user ENTERED one — even the reason-for-exit auto-fill — and
         // false where the authoring surface nulled the date and the server filled in
         // the creation day. The column itself is not nullable (the screen always posts
         // a value), so without this flag the two cases are indistinguishable later and
-        // an exit-group member can never reach its sibling's received date (FN-85).
+        // an exit-group member can never reach its sibling's received date.
         public bool HasReceivedDate { get; set; } = true;
     }
 }

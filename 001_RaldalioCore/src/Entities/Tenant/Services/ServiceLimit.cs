@@ -19,16 +19,16 @@ namespace Raldalio.Core.Entities.Tenant.Services
         /// fall back to the service-line ceiling.
         /// </summary>
         public int ServiceTypeId { get; set; }
-        /// <summary>FN-125: which ceiling this row answers. One row per (ServiceType, LimitType).</summary>
+        /// <summary>Which ceiling this row answers. One row per (ServiceType, LimitType).</summary>
         public ServiceLimitType LimitType { get; set; }
-        /// <summary>Optional floor surfaced as an amber warning ("under the typical minimum" —
-        /// FN-125 softens the old "minimum" wording). A floor is advisory, not refusable.</summary>
+        /// <summary>Optional floor surfaced as an amber warning ("under the typical minimum"
+        /// softens the old "minimum" wording). A floor is advisory, not refusable.</summary>
         public decimal? MinValue { get; set; }
-        /// <summary>Hard ceiling (FN-124): an agreement holding more than this for its service
+        /// <summary>Hard ceiling: an agreement holding more than this for its service
         /// line is refused outright, for a direct price or one derived from an exception rate
         /// alike. Null = no high limit configured.</summary>
         public decimal? MaxValue { get; set; }
-        /// <summary>Reserved (FN-124): a raised ceiling for Administrators. Read NULL-safely by
+        /// <summary>Reserved: a raised ceiling for Administrators. Read NULL-safely by
         /// <see cref="CeilingFor"/> and disabled in the UI until the Funding page adds the
         /// "Administrator override" radio group, so seeded defaults stay at "no override".</summary>
         public decimal? AdminValue { get; set; }
@@ -42,7 +42,7 @@ namespace Raldalio.Core.Entities.Tenant.Services
         /// </summary>
         public bool IsEnabled { get; set; } = true;
 
-        /// <summary>The ceiling that applies to the caller (FN-124). Administrators read the
+        /// <summary>The ceiling that applies to the caller. Administrators read the
         /// override where one is set, everyone else reads the hard grid; a null answer means no
         /// limit applies at all — the NULL-safe form the plan asks for.</summary>
         public decimal? CeilingFor(bool isAdministrator)
