@@ -92,13 +92,13 @@ public class TenantSettings
     /// </summary>
     public int? SaSendMailSavedBy { get; set; }
 
-    /// <summary>The client policy document has an org-chosen logo at its head (options Part 38.8).</summary>
+    /// <summary>The client policy document has an org-chosen logo at its head.</summary>
     public bool? PolicyLogoInApp { get; set; }
 
     /// <summary>The default for numbering it once Revision 14 exists to number it against.</summary>
     public bool? PolicyNumberedDefault { get; set; }
 
-    /// <summary>The tenant-wide defaults for the rail-layout keys the user has not overridden, as a JSON object (Part 46.5.3).</summary>
+    /// <summary>The tenant-wide defaults for the rail-layout keys the user has not overridden, as a JSON object.</summary>
     public string? HomeWidgetDefaultsJson { get; set; }
 
     public DateTime CreatedAt { get; set; }

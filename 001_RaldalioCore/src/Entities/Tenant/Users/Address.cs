@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace Raldalio.Core.Entities.Tenant.Users;
 
-/// <summary>Street address. Lat/lon nullable for POBox / rural address types (step 28).</summary>
+/// <summary>Street address. Lat/lon nullable for POBox / rural address types.</summary>
 public class Address
 {
     /// <summary>

@@ -1,6 +1,6 @@
 namespace Raldalio.Core.Entities.Tenant.Users;
 
-/// <summary>Current and end-dated kiosk on/off state per link (Backlog Part 54.5).</summary>
+/// <summary>Current and end-dated kiosk on/off state per link.</summary>
 public class AgencyLogin
 {
     public int AgencyId { get; set; }

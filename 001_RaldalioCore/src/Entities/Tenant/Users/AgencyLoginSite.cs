@@ -1,6 +1,6 @@
 namespace Raldalio.Core.Entities.Tenant.Users;
 
-/// <summary>The sites a non-bypass login is scoped to (Backlog Part 54.9); absent rows confine it to nothing rather than everything.</summary>
+/// <summary>The sites a non-bypass login is scoped to; absent rows confine it to nothing rather than everything.</summary>
 public class AgencyLoginSite
 {
     /// <summary>

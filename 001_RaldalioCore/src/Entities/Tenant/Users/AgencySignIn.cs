@@ -1,6 +1,6 @@
 namespace Raldalio.Core.Entities.Tenant.Users;
 
-/// <summary>One staff sign-in and its window: who, and from when until signed out or told to go (Backlog Part 54.5.3).</summary>
+/// <summary>One staff sign-in and its window: who, and from when until signed out or told to go.</summary>
 public class AgencySignIn
 {
     public int Id { get; set; }

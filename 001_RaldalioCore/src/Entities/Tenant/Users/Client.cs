@@ -20,9 +20,9 @@ public class Client : User
 
     public string? ClientNumber { get; set; }
 
-    /// <summary>How far ahead of the line this client marks their work (options Part 65.2). Neither setting here opens a visibility grant - that is a separate, still-wanted QA2 call, and nothing in the entry opens one.</summary>
+    /// <summary>How far ahead of the line this client marks their work. Neither setting here opens a visibility grant - that is a separate, still-wanted call, and nothing in the entry opens one.</summary>
     public CoveragePriority CoveragePriority { get; set; } = CoveragePriority.Standard;
 
-    /// <summary>Whether their work is open to every agency or named to certain ones (options Part 65.1).</summary>
+    /// <summary>Whether their work is open to every agency or named to certain ones.</summary>
     public CoverageVisibility CoverageVisibility { get; set; } = CoverageVisibility.Open;
 }

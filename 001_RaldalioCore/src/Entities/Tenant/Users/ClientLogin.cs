@@ -3,8 +3,8 @@ using Raldalio.Core.People;
 namespace Raldalio.Core.Entities.Tenant.Users;
 
 /// <summary>
-/// Where a client's own login sits in the precedence rule
-/// (Backlog Part 37.7.8), with the client added only when the client's ticks
+/// Where a client's own login sits in the precedence rule,
+/// with the client added only when the client's ticks
 /// differ from the primary's - a client on exactly the same ticks as their
 /// representative stores nothing of their own and falls through to the
 /// representative's dates and window. Same chooser as phone access:
@@ -22,10 +22,10 @@ public class ClientLogin
     public ClientLoginTicks Ticks { get; set; }
     public bool AddsOwnHours { get; set; }
 
-    /// <summary>Whether this login gave the client app their staff sign-in options (Backlog Part 52.3.3).</summary>
+    /// <summary>Whether this login gave the client app their staff sign-in options.</summary>
     public bool GaveSignIn { get; set; }
 
-    /// <summary>When the representative suspended it (options Part 54.5.1). Never cleared by switching back on: the center keeps showing it against 'Turned on herself', which is what you are re-doing.</summary>
+    /// <summary>When the representative suspended it. Never cleared by switching back on: the center keeps showing it against 'Turned on herself', which is what you are re-doing.</summary>
     public DateTime? SuspendedByPrimaryAt { get; set; }
 
     public DateTime CreatedAt { get; set; }

@@ -6,7 +6,7 @@ namespace Raldalio.Core.Entities.Tenant.Users;
 /// A person paid by invoice rather than payroll (operator definition: 16 April).
 /// A natural person in their own access record, like every other person the
 /// backend holds. Who the invoice is paid to - the account - is a provider
-/// record (Part 48), and that is what names a trading business, with which
+/// record, and that is what names a trading business, with which
 /// person inside it having an access record of their own.
 /// </summary>
 public class Contractor : User
@@ -18,9 +18,9 @@ public class Contractor : User
 
     /// <summary>
     /// Whether the org records this as its own contractor - someone it pays
-    /// even though they live somewhere else (options Part 53.4). A flag rather
+    /// even though they live somewhere else. A flag rather
     /// than a third record kind, decided 19 May after seeing four types was one
-    /// too many to hold at once; see options Part 53. False (not designated) is
+    /// too many to hold at once. False (not designated) is
     /// the default for every existing person. Invalid once the person leaves
     /// Employee or Contractor - validation carries that rule, not a constraint.
     /// </summary>

@@ -3,7 +3,7 @@ using System.ComponentModel.DataAnnotations;
 namespace Raldalio.Core.Entities.Tenant.Users;
 
 /// <summary>
-/// The org default for a group (options Part 66.3.1): stock's, an agency's,
+/// The org default for a group: stock's, an agency's,
 /// or a position's (replacing a user's when they hold it), already resolved
 /// to tiles. Falls below a user's own record; a missing tile in it falls to
 /// the next layer too.

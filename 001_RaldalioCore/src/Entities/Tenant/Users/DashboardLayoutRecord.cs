@@ -4,10 +4,10 @@ using System.Linq;
 namespace Raldalio.Core.Entities.Tenant.Users;
 
 /// <summary>
-/// One person's own arrangement of the home page tiles (options Part 22),
-/// stored resolved (options Part 66.3): user, then agency, then position,
+/// One person's own arrangement of the home page tiles,
+/// stored resolved: user, then agency, then position,
 /// then the stock layout, with atoms missing from the winner falling to
-/// the next layer. Viable atoms only, flat order (options Part 66.1.6).
+/// the next layer. Viable atoms only, flat order.
 /// A blank layout is how a dashboard is turned off for that person, which
 /// is available to anyone whether or not they can design one. A person with no
 /// row in the table has never arranged the default.

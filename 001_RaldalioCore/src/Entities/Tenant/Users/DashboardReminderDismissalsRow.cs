@@ -3,7 +3,7 @@ using System;
 namespace Raldalio.Core.Entities.Tenant.Users;
 
 /// <summary>
-/// One personal reminder dismissed for one cycle (options Part 24.16). Several
+/// One personal reminder dismissed for one cycle. Several
 /// rows while there are several reminders; none once the last is done.
 /// </summary>
 public class DashboardReminderDismissalsRow

@@ -5,7 +5,7 @@ namespace Raldalio.Core.Entities.Tenant.Users;
 
 /// <summary>
 /// A district within a region - the list an Address's district comes from, mirroring
-/// the region list (options Part 34.10). A district knows its own region; an address
+/// the region list. A district knows its own region; an address
 /// picks a district from the chosen region's list.
 /// </summary>
 public class District
@@ -20,7 +20,7 @@ public class District
     public string Name { get; set; } = string.Empty;
     public int DisplayOrder { get; set; }
 
-    /// <summary>Some councils have more than one kind of district - a ward for each of their duties - so the kind is kept beside the name (options Part 48.1.2).</summary>
+    /// <summary>Some councils have more than one kind of district - a ward for each of their duties - so the kind is kept beside the name.</summary>
     public DistrictType Type { get; set; } = DistrictType.District;
 
     public string Code { get; set; } = string.Empty;

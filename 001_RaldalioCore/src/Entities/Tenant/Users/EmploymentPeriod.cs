@@ -35,7 +35,7 @@ public class EmploymentPeriod
     public int? ClosedById { get; set; }
 
     /// <summary>
-    /// Set when a holding moment is released at Phase 3 sign-in. Null while the
+    /// Set when a holding moment is released at sign-in. Null while the
     /// hold stands; a new period starts open again either way.
     /// </summary>
     public DateTime? SignInRestoredAt { get;  set; }

@@ -2,7 +2,7 @@ namespace Raldalio.Core.Entities.Tenant.Users;
 
 /// <summary>
 /// Leaving reservations for one person, layered beside the employment period
-/// rather than rewriting it (options Part 26.14.3, resolution 18 May). For the
+/// rather than rewriting it. For the
 /// same reason employment is a sequence of periods: a person may be
 /// terminated within hours two years running, and "was this one done?" has to
 /// be one seek with a boolean answer rather than a walk.

@@ -1,9 +1,9 @@
 namespace Raldalio.Core.Entities.Tenant.Users;
 
 /// <summary>Tenant-wide claims window: termination the stage reaches for is
-/// this many months back plus the current one (options Part 26.14.4). Null at
+/// this many months back plus the current one. Null at
 /// a tenant that has never opened the settings form: the account-dashboard
-/// button stays through the window (options Part 26.14.2), and nothing
+/// button stays through the window, and nothing
 /// silently ends at a threshold nobody agreed - the cost alert HARD rule,
 /// held through seed data upgrades the same way. Not timezoned.</summary>
 public class OffboardingSettings

@@ -2,7 +2,7 @@ using System;
 
 namespace Raldalio.Core.Entities.Tenant.Users;
 
-/// <summary>A reminder a person keeps for themselves on their dashboard (options Part 24.16).</summary>
+/// <summary>A reminder a person keeps for themselves on their dashboard.</summary>
 public class PersonalReminder
 {
     /// <summary>
@@ -38,7 +38,7 @@ public class PersonalReminder
     public TimeSpan? SnoozedFromTime { get; set; }
 }
 
-/// <summary>When a reminder comes round again after it is dismissed (options Part 24.16).</summary>
+/// <summary>When a reminder comes round again after it is dismissed.</summary>
 public enum ReminderRepeat
 {
     /// <summary>
@@ -50,13 +50,13 @@ public enum ReminderRepeat
     Monthly = 3,
     Yearly = 4,
 
-    /// <summary>Every N months, kept free rather than fixed at let's say three: a quarterly demand exists and a fixed set of six is not enough shape (options Part 24.16.1).</summary>
+    /// <summary>Every N months, kept free rather than fixed at let's say three: a quarterly demand exists and a fixed set of six is not enough shape.</summary>
     EveryNMonths = 5,
 
-    /// <summary>Once, on the first working day of the month the reminder first appears, return or no return (options Part 24.16.1).</summary>
+    /// <summary>Once, on the first working day of the month the reminder first appears, return or no return.</summary>
     FirstWorkingDayOfMonth = 6,
 
-    /// <summary>The movable dates a local body fixes - the rates instalment days (options Part 24.16.1).</summary>
+    /// <summary>The movable dates a local body fixes - the rates instalment days.</summary>
     LocalBodyDate = 7,
 
     /// <summary>Every three months.</summary>

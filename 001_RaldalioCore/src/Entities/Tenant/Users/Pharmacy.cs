@@ -3,7 +3,7 @@ using Raldalio.Core.Enums;
 namespace Raldalio.Core.Entities.Tenant.Users;
 
 /// <summary>
-/// A pharmacy person (options Parts 59-60, Phase 1): the dispensers, section
+/// A pharmacy person: the dispensers, section
 /// heads and leaders who work tasks and hold the pharmacy access switches.
 /// The pharmacy they belong to is PharmacyOrganizationId.
 /// </summary>
@@ -19,7 +19,7 @@ public class Pharmacy : User
 
     public virtual Entities.Tenant.Pharmacies.PharmacyOrganization? PharmacyOrganization { get; set; }
 
-    /// <summary>Section Head and Leader are administrative roles, not workload buckets (options Part 59.1.5).</summary>
+    /// <summary>Section Head and Leader are administrative roles, not workload buckets.</summary>
     public PharmacyStaffRole StaffRole { get; set; }
 
     /// <summary>Displayed, and sits beside Position like the agency's record number does.</summary>

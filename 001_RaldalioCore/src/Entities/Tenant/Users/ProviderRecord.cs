@@ -4,17 +4,17 @@ using System.Linq;
 namespace Raldalio.Core.Entities.Tenant.Users;
 
 /// <summary>
-/// The business a contractor invoices as (options Part 48.1.3). Not a user: the
+/// The business a contractor invoices as. Not a user: the
 /// identity fields a person-table would impose on it - a required birthdate,
 /// a required GivenName, an address role that says always Physical
-/// (options Part 48.1.13) - describe a natural person, and a business is not
+/// - describe a natural person, and a business is not
 /// one. The person being paid is the linked User.
 /// </summary>
 public class ProviderRecord
 {
     public int Id { get; set; }
 
-    /// <summary>The User behind the account the payment is made to, one provider per contractor (options Part 48.1.3).</summary>
+    /// <summary>The User behind the account the payment is made to, one provider per contractor.</summary>
     public int ContractorUserId { get; set; }
 
     public string LegalName { get; set; } = string.Empty;
@@ -26,20 +26,20 @@ public class ProviderRecord
 
     public bool GstRegistered { get; set; }
 
-    /// <summary>Copied from the return, never derived from it; corrections to the source need not reach this (options Part 48.1.2).</summary>
+    /// <summary>Copied from the return, never derived from it; corrections to the source need not reach this.</summary>
     public string? RegisteredAddress { get; set; }
 
     public string? BankAccountName { get; set; }
 
     public string? BankAccount { get; set; }
 
-    /// <summary>The account's own bank, which names it at a glance (options Part 48.1.13).</summary>
+    /// <summary>The account's own bank, which names it at a glance.</summary>
     public string? BankName { get; set; }
 
-    /// <summary>What appears on the contractor's own statement of the particulars the organisation writes - the payee reference of options Part 48.1.13.</summary>
+    /// <summary>What appears on the contractor's own statement of the particulars the organisation writes - the payee reference.</summary>
     public string? StatementNarration { get; set; }
 
-    /// <summary>Who verified the account. A payment made before this pairs the account as entered with what the return says, and counts what does not match (options Part 48.4.3).</summary>
+    /// <summary>Who verified the account. A payment made before this pairs the account as entered with what the return says, and counts what does not match.</summary>
     public int? VerifiedById { get; set; }
 
     public DateTime? VerifiedOn { get; set; }
@@ -55,6 +55,6 @@ public class ProviderRecord
 
     public DateTime? ModifiedOn { get; set; }
 
-    /// <summary>Coarse scope of the last edit - account, person or address - which is all the database kept of what it changed, per the row's own note in options Part 48.1.11.</summary>
+    /// <summary>Coarse scope of the last edit - account, person or address - which is all the database kept of what it changed, per the row's own note.</summary>
     public string? ModifiedScope { get; set; }
 }

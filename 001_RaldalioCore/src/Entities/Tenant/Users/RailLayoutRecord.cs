@@ -3,7 +3,7 @@ using System;
 namespace Raldalio.Core.Entities.Tenant.Users;
 
 /// <summary>
-/// One person's own rail arrangement (options Part 46.5.3), the layout
+/// One person's own rail arrangement, the layout
 /// record's sibling: a blank layout is how the rail is turned off for this
 /// person, stored as simply as the dashboard one is.
 /// </summary>
