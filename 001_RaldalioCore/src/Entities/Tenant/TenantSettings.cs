@@ -75,8 +75,8 @@ public class TenantSettings
     public bool FormsSendingOn { get; set; }
 
     /// <summary>
-    /// The org's second layer for the 'Send a form' email (engineering Section
-    /// 12.2). The catch goes out in the library's own subject, body and snippet;
+    /// The org's second layer for the 'Send a form' email.
+    /// The catch goes out in the library's own subject, body and snippet;
     /// what is here is what the org says after it. Null or blank means that part
     /// is not used - both can be used, or either can, and a catch can always
     /// have been sent with neither.

@@ -3,9 +3,9 @@ using System;
 namespace Raldalio.Core.Entities.Tenant.Authorization;
 
 /// <summary>
-/// A section's record-status rule (sections-and-settings §2): one row for
+/// A section's record-status rule: one row for
 /// the section's whole dated page, with Scope decided by the date of what is
-/// reached. The dated roots carry no staff tie (dated-roots-and-ties §2), so
+/// reached. The dated roots carry no staff tie, so
 /// the rule is a standing fact — there is no person to record attendance
 /// against. SectionKey is an open string, our pattern, no fixed values.
 /// </summary>

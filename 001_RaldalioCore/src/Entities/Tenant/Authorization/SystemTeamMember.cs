@@ -3,7 +3,7 @@ using System;
 namespace Raldalio.Core.Entities.Tenant.Authorization;
 
 /// <summary>
-/// A member of a system-written management team (§6.4). Without a row, a
+/// A member of a system-written management team. Without a row, a
 /// user is on none of them. The system teams' own Core.Entities.Team rows
 /// supply the name, the team manager and the archive columns, so the task
 /// pages read two tables.

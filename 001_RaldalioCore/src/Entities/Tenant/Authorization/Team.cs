@@ -128,7 +128,7 @@ namespace Raldalio.Core.Entities.Tenant.Authorization
         public virtual User? TeamLeader { get; set; }
 
         /// <summary>
-        /// Who stopped the team. The column is a user id (72.400)
+        /// Who stopped the team. The column is a user id
         /// </summary>
         public virtual User? ArchivedByUser { get; set; }
 

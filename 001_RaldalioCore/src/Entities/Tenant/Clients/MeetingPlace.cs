@@ -60,7 +60,7 @@ namespace Raldalio.Core.Entities.Tenant.Clients
         public string City { get; set; }
         public string? PostCode { get; set; }
 
-        // Two-stage geocoding (ADR 0001): the snapped display point and the
+        // Two-stage geocoding: the snapped display point and the
         // precise/verified point. Null until the address is geocoded.
         public decimal? LocationLatitude { get; set; }
         /// <summary>

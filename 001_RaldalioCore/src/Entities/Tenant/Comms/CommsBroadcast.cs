@@ -3,13 +3,13 @@ using System;
 namespace Raldalio.Core.Entities.Tenant.Comms;
 
 /// <summary>
-/// One announcement (Broadcasts §5.4). To everyone, or to the teams
+/// One announcement. To everyone, or to the teams
 /// listed in its CommsBroadcastTeam rows — the teams are just how the
 /// audience is entered; each recipient gets their own
 /// CommsBroadcastRecipient row, so a person who later leaves a team can
 /// be removed individually. The audience is frozen at send time.
-/// ConfirmRead turns on Must-read mode (§9.4). The shape is the same as
-/// Broadcasts' own §3 Broadcasts table, which Comms reuses rather than
+/// ConfirmRead turns on Must-read mode. The shape is the same as
+/// Broadcasts' own Broadcasts table, which Comms reuses rather than
 /// duplicating for now.
 /// </summary>
 public class CommsBroadcast
@@ -18,7 +18,7 @@ public class CommsBroadcast
     /// The row stays after withdrawal; WithdrawnAt and WithdrawnBy mark it instead of a delete.
     /// </summary>
     public int Id { get; set; }
-    /// <summary>The sender — a user, as Broadcasts §3 had it.</summary>
+    /// <summary>The sender — a user, as Broadcasts had it.</summary>
     public int SentBy { get; set; }
     public string Title { get; set; } = "";
     public string Body { get; set; } = "";
@@ -31,14 +31,14 @@ public class CommsBroadcast
     public DateTime FromDate { get; set; }
     public DateTime UntilDate { get; set; }
     /// <summary>
-    /// Must-read (§9.4): each recipient must tick, then wait for the
+    /// Must-read: each recipient must tick, then wait for the
     /// close down, before pressing Finished.
     /// </summary>
     public bool ConfirmRead { get; set; }
     public DateTime CreatedAt { get; set; }
     /// <summary>
     /// Set = withdrawn by its sender. The announcement stays on
-    /// record; withdrawn is not deleted (§11).
+    /// record; withdrawn is not deleted.
     /// </summary>
     public DateTime? WithdrawnAt { get; set; }
     /// <summary>
@@ -47,9 +47,9 @@ public class CommsBroadcast
     public int? WithdrawnBy { get; set; }
 
     /// <summary>
-    /// The group the audience was chosen from (§9 — a group, a team or
+    /// The group the audience was chosen from (a group, a team or
     /// a filter; here a group). Optional, because an announcement's
-    /// audience is FROZEN at send time (§12, Broadcasts §5.3): the
+    /// audience is FROZEN at send time: the
     /// group may change or vanish afterwards and the record must not
     /// follow it. The group's name is copied in too, for the same
     /// reason — a deleted group must not make old announcements go

@@ -3,12 +3,12 @@ using System;
 namespace Raldalio.Core.Entities.Tenant.Comms;
 
 /// <summary>
-/// One recipient of an announcement (Broadcasts §5.3), from the team
+/// One recipient of an announcement, from the team
 /// membership would produce at send time — kept per person so leaving a
-/// team can be reflected without touching the broadcast row itself
-/// (Broadcasts §8). ConfirmedAt is the confirm-read receipt (§9.4): null
+/// team can be reflected without touching the broadcast row itself.
+/// ConfirmedAt is the confirm-read receipt: null
 /// until the recipient ticks the checkbox, stamped at the moment of
-/// confirming, and the overdue list (§10) is exactly the recipients with
+/// confirming, and the overdue list is exactly the recipients with
 /// this still null once the appointed time has passed.
 /// </summary>
 public class CommsBroadcastRecipient

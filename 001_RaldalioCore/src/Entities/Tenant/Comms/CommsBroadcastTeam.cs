@@ -1,7 +1,7 @@
 namespace Raldalio.Core.Entities.Tenant.Comms;
 
 /// <summary>
-/// A team an announcement is aimed at (Broadcasts §5.3) — only present
+/// A team an announcement is aimed at — only present
 /// when the announcement is not to everyone. TeamName is copied at send
 /// time, for the same reason the CommsBroadcast row itself is frozen:
 /// the record keeps meaning even if the team is changed or deleted later.

@@ -5,11 +5,11 @@ using Raldalio.Core.Comms;
 namespace Raldalio.Core.Entities.Tenant.Comms;
 
 /// <summary>
-/// A group of people (§5.2 — the owner's word was GROUP, so this table
+/// A group of people (the owner's word was GROUP, so this table
 /// is not CommsList). The shape follows Users' Team deliberately
-/// (Comms §8) — a group, its members, one accountable (the owner), and
+/// — a group, its members, one accountable (the owner), and
 /// the same members-not-staff rule. <see cref="Filter"/> is the block
-/// expression (§5.1) for a Dynamic group, otherwise left untouched.
+/// expression for a Dynamic group, otherwise left untouched.
 /// </summary>
 public class CommsGroup
 {
@@ -20,7 +20,7 @@ public class CommsGroup
     /// </summary>
     public CommsGroupKind Kind { get; set; }
     public bool IsShared { get; set; }
-    /// <summary>Block expression (§5.1). Present only on a Dynamic group.</summary>
+    /// <summary>Block expression. Present only on a Dynamic group.</summary>
     public string? Filter { get; set; }
     public DateTime CreatedAt { get; set; }
     public int CreatedBy { get; set; }
@@ -28,7 +28,7 @@ public class CommsGroup
     public int? ModifiedBy { get; set; }
 
     // The group is its own group, deliberately not Core.Entities.Team
-    // (Comms §8) — no ArchivedAt, because the convention is Core's
+    // — no ArchivedAt, because the convention is Core's
     // three-column set and nothing says a shared T2 row may not have
     // it. Zero is not a real user id; none is recorded by the migration.
     public bool IsDeleted { get; set; }

@@ -3,8 +3,8 @@ using System;
 namespace Raldalio.Core.Entities.Tenant.Comms;
 
 /// <summary>
-/// Personal to one owner (§6) — another owner's group is never
-/// shared. A member is a person only, never a staff member (§8).
+/// Personal to one owner — another owner's group is never
+/// shared. A member is a person only, never a staff member.
 /// LeftOut records who the owner left off a dynamic group.
 /// </summary>
 public class CommsGroupMember

@@ -14,12 +14,11 @@ public class Note
     public int Id { get; set; }
     /// <summary>One of <see cref="TargetType"/>'s four living values; WorkerClient's stored 2 is retired.</summary>
     public NoteTargetType TargetType { get; set; }
-    /// <summary>The engine user this note is about — never the author (SVR-109 §18.29).</summary>
+    /// <summary>The engine user this note is about — never the author.</summary>
     public int? UserId { get; set; }
-    /// <summary>The site this note is about — never the author's own site (SVR-109 §18.29).</summary>
+    /// <summary>The site this note is about — never the author's own site.</summary>
     public int? SiteId { get; set; }
-    /// <summary>When the note was entered (machine clock, 三-5 — non-ms instant,
-    /// 付1 §A.2).</summary>
+    /// <summary>When the note was entered (machine clock — non-ms instant).</summary>
     public DateTime Date { get; set; }
     /// <summary>
     /// Required: every note has a category.
@@ -29,7 +28,7 @@ public class Note
     /// Virtual, so it can be loaded lazily when the data layer allows it.
     /// </summary>
     public virtual NoteCategory Category { get; set; }
-    /// <summary>The held numeric Code (01_A1.1); Level is retired (SVR-109).</summary>
+    /// <summary>The held numeric Code; Level is retired.</summary>
     public string? Title { get; set; }
     /// <summary>
     /// Null when the note has no body.
@@ -45,11 +44,10 @@ public class Note
     public int AuthorId { get; set; }
     /// <summary>The staff member behind the survivor account named in <see cref="AuthorId"/> — the person the screen shows, never the account's name.</summary>
     public string? ActorName { get; set; }
-    /// <summary>SVR-153 §三-2 — the full account-name VALUE of the last person to
+    /// <summary>The full account-name VALUE of the last person to
     /// <i>change</i> a note carrying this tenancy handle, kept with the handle so the
-    /// bodies still pointing at it can display the rename (二4.3.9.10.17). Null on a
-    /// body whose handle was never corrected, so the tag names the author alone
-    /// (二4.3.9.10.51).</summary>
+    /// bodies still pointing at it can display the rename. Null on a
+    /// body whose handle was never corrected, so the tag names the author alone.</summary>
     public string? EditedBy { get; set; }
     /// <summary>
     /// Null where the writer sent no key; a repeated key lets a replayed save be recognised.

@@ -7,7 +7,7 @@ namespace Raldalio.Core.Entities.Tenant.Notes;
 /// <see cref="CareMapThreadRow"/>'s design-central set. One-way (CareMap's
 /// thread membership never changes because of a pin). The whole row (the
 /// pin plus note) is deleted when a note is removed via the existing Remove
-/// option — voluntary, no sweep (decided SVR-132). SVR-109 §09.87.
+/// option — voluntary, no sweep.
 /// </summary>
 public class NotePin
 {

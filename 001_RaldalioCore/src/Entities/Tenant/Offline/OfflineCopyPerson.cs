@@ -4,8 +4,8 @@ using System;
 namespace Raldalio.Core.Entities.Tenant.Offline;
 
 /// <summary>
-/// A record that a device may hold a copy of that person (03_OFFLINE_Q11,
-/// decided). The engine tears down every person copy it recorded when the
+/// A record that a device may hold a copy of that person.
+/// The engine tears down every person copy it recorded when the
 /// device leaves, when an administrator signs it out, and when fifteen days
 /// pass without it leaving showing anywhere — the three situations listed,
 /// and no others. There is no bounded-grace time: a connection lost
@@ -35,7 +35,7 @@ public class OfflineCopyPerson
     public string Tier { get; set; } = string.Empty;
 
     /// <summary>
-    /// The bytes this grant delivered (03_OFFLINE_Q17): a repeat grant imports
+    /// The bytes this grant delivered: a repeat grant imports
     /// only when this changes. One per row, exactly as the format says — the
     /// missing-file grant holds no bytes and stores this blank.
     /// </summary>
@@ -43,7 +43,7 @@ public class OfflineCopyPerson
 
     /// <summary>
     /// The access generation the server advanced to when this dispatch was
-    /// restated, fencing the grant that produced it (03_OFFLINE_Q10) — so the
+    /// restated, fencing the grant that produced it — so the
     /// same generation also bounds the dispatches a device answers.
     /// </summary>
     public int Generation { get; set; }
@@ -51,14 +51,14 @@ public class OfflineCopyPerson
     /// <summary>When the server handed this entry over.</summary>
     public DateTime ServedAt { get; set; }
 
-    /// <summary>When the device said this entry finished (Q16).</summary>
+    /// <summary>When the device said this entry finished.</summary>
     public DateTime? AckedAt { get; set; }
 
-    /// <summary>When an administrator signed this copy out (Q11).</summary>
+    /// <summary>When an administrator signed this copy out.</summary>
     public DateTime? RemovedAt { get; set; }
 
     /// <summary>
-    /// When the device confirmed a removal ask (12_OFFLINE_Q26): a backward
+    /// When the device confirmed a removal ask: a backward
     /// removal that meets a device imports nothing of that person and
     /// replaces the ask's empty file, and the ask stays age-live until this
     /// is set — an ack that arrives after the write is answered as it is.

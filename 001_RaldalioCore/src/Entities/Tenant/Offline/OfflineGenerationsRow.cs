@@ -4,12 +4,12 @@ using System;
 namespace Raldalio.Core.Entities.Tenant.Offline;
 
 /// <summary>
-/// One attempt to apply delivered change records (03_OFFLINE_Q30,
-/// decided): bookkeeping, not a copy register — nothing joins to it and it
-/// joins into nothing, so it takes none of the isolation rules Q28 puts on
+/// One attempt to apply delivered change records:
+/// bookkeeping, not a copy register — nothing joins to it and it
+/// joins into nothing, so it takes none of the isolation rules put on
 /// the copy-database tables (<see cref="OfflineRegisterRow"/>).
 /// Applying never overwrites a copy the server has changed since the
-/// delivery (03_OFFLINE_Q30, Reaction to Apply Failure).
+/// delivery.
 /// </summary>
 public class OfflineGenerationsRow
 {
@@ -26,7 +26,7 @@ public class OfflineGenerationsRow
     /// </summary>
     public DateTime StartedAt { get; set; }
 
-    /// <summary>Null while the device is still applying (03_OFFLINE_Q26).</summary>
+    /// <summary>Null while the device is still applying.</summary>
     public DateTime? FinishedAt { get; set; }
 
     /// <summary>Copies applied; null where the operation applied nothing of its own.</summary>

@@ -3,13 +3,12 @@ using System;
 namespace Raldalio.Core.Entities.Tenant.Offline;
 
 /// <summary>
-/// Someone named as carrying a working copy (03_OFFLINE_Q13): a person who
+/// Someone named as carrying a working copy: a person who
 /// is not among the recipients already having it — instruction on the spot,
 /// a service's own reserve device, a tour computer. Checking this tenant
 /// for the person never confirms a named holder; only the naming
 /// administrator's accreditation does. <see cref="ReviewBy"/> carries an
-/// absolute date with no built-in end (Q12) and is fixed at naming
-/// (12_OFFLINE_Q11).
+/// absolute date with no built-in end and is fixed at naming.
 /// </summary>
 public class OfflineNamedHolder
 {
@@ -39,7 +38,7 @@ public class OfflineNamedHolder
     /// </summary>
     public DateTime NamedAt { get; set; }
 
-    /// <summary>Distinct from the cleaning administrator (Q13); null until someone with accreditation approves.</summary>
+    /// <summary>Distinct from the cleaning administrator; null until someone with accreditation approves.</summary>
     public int? ApprovedByUserId { get; set; }
 
     /// <summary>
@@ -48,8 +47,8 @@ public class OfflineNamedHolder
     public DateTime? ApprovedAt { get; set; }
 
     /// <summary>
-    /// After-the-fact book-up of a holder named at the controlled address
-    /// (12_OFFLINE_Q12): null on the normal name-it approval; set when
+    /// After-the-fact book-up of a holder named at the controlled address:
+    /// null on the normal name-it approval; set when
     /// approval was by filling the queue's <see cref="ReviewedByUserId"/>
     /// accounting instead. Question-inactive — no screen writes or reads it
     /// until that question is answered.
@@ -62,14 +61,14 @@ public class OfflineNamedHolder
     public DateTime? ReviewedAt { get; set; }
 
     /// <summary>
-    /// The book-up-answer accounting (12_OFFLINE_Q2/Q4): who filled
+    /// The book-up-answer accounting: who filled
     /// <see cref="ReviewedAt"/> and who may settle the retention. Question-
     /// inactive as written and read.
     /// </summary>
     public int? ReviewedByUserId { get; set; }
 
     /// <summary>
-    /// Null means still named as holding (Q14). Question-inactive — no
+    /// Null means still named as holding. Question-inactive — no
     /// screen writes or reads it.
     /// </summary>
     public DateTime? EndedAt { get; set; }

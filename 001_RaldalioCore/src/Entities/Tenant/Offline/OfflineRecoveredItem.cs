@@ -3,8 +3,8 @@ using System;
 namespace Raldalio.Core.Entities.Tenant.Offline;
 
 /// <summary>
-/// A message a device could not send where it stood, carried back up
-/// (12_OFFLINE_Q13): stored whole, never read as a reason to keep holding
+/// A message a device could not send where it stood, carried back up:
+/// stored whole, never read as a reason to keep holding
 /// anything, and its Send answered only after Sharp Data holds every byte —
 /// so the caller's first phase waits for the answer before it discards.
 /// </summary>
@@ -26,7 +26,7 @@ public class OfflineRecoveredItem
     public int AuthorId { get; set; }
 
     /// <summary>
-    /// A person's own record (12_OFFLINE_Q26): a surviving entry of this kind
+    /// A person's own record: a surviving entry of this kind
     /// disconnects the device regardless of what it is written about —
     /// checked without reading <see cref="SealedTyped"/>, since access to a
     /// person is allowed to become private while a copy of them survives.
@@ -40,7 +40,7 @@ public class OfflineRecoveredItem
     public string SealedContext { get; set; }
 
     /// <summary>
-    /// The record the text was written on (03_OFFLINE_Q27): opaque type:id,
+    /// The record the text was written on: opaque type:id,
     /// decrypted only on the tenant's deciding screen, never on a line with
     /// a name. Null where the text is not about one record.
     /// </summary>
@@ -54,7 +54,7 @@ public class OfflineRecoveredItem
     /// </summary>
     public DateTime ReceivedAt { get; set; }
 
-    /// <summary>Null until an administrator opens it (Q16).</summary>
+    /// <summary>Null until an administrator opens it.</summary>
     public int? ReadByUserId { get; set; }
 
     /// <summary>

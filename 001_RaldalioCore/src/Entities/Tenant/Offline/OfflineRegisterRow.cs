@@ -3,7 +3,7 @@ using System;
 namespace Raldalio.Core.Entities.Tenant.Offline;
 
 /// <summary>
-/// The cleanup register (03_OFFLINE_Q28): the second of the two databases
+/// The cleanup register: the second of the two databases
 /// (200_DATABASE_ARCHITECTURE.md appendix), STRICTLY ISOLATED — nothing
 /// joins into it and it joins into nothing. There is no createdDevice:
 /// the creating device is recorded only on the seed-list item the cleanup
@@ -16,7 +16,7 @@ public class OfflineRegisterRow
 
     /// <summary>
     /// Section x gate class — the anonymous aggregate nobody names from
-    /// outside the engine (03_OFFLINE_Q28).
+    /// outside the engine.
     /// </summary>
     public string Section { get; set; } = "";
 
@@ -26,7 +26,7 @@ public class OfflineRegisterRow
     public string GateClass { get; set; } = "";
 
     /// <summary>
-    /// The bytes and the gate-bearing content of the copy (same Q28 item):
+    /// The bytes and the gate-bearing content of the copy:
     /// a re-seed is answered from here alone, and only bytes NEWER than this
     /// answer may enrol the item again.
     /// </summary>
@@ -43,9 +43,9 @@ public class OfflineRegisterRow
     /// </summary>
     public int CopySchemaVersion { get; set; }
 
-    /// <summary>The generation that registered the copy; removal retires every row at or below it (03_OFFLINE_Q29).</summary>
+    /// <summary>The generation that registered the copy; removal retires every row at or below it.</summary>
     public long Generation { get; set; }
 
-    /// <summary>The execution rules have no clock (03_OFFLINE_Q31): the timestamp stays provenance only.</summary>
+    /// <summary>The execution rules have no clock: the timestamp stays provenance only.</summary>
     public DateTime ChangedAt { get; set; }
 }

@@ -4,13 +4,13 @@ using System;
 namespace Raldalio.Core.Entities.Tenant.Offline;
 
 /// <summary>
-/// The tenant's offline settings (03_OFFLINE_Q40, decided): proposed
+/// The tenant's offline settings: proposed
 /// numbers written into each database's own singleton <c>Settings</c> row —
 /// seeded when the database starts, read whenever it holds a copy of this
 /// tenant, changed only by a signed local administrator, and questions made
 /// against this tenant wait here. Majority of votes against an item's
-/// settings version at creation, highest number under a multi-item claim
-/// (03_OFFLINE_Q36); the client cap is a hard cap. Every change is an
+/// settings version at creation, highest number under a multi-item claim;
+/// the client cap is a hard cap. Every change is an
 /// ordinary syncing table change, plus the <see cref="ChangedAt"/> audit
 /// gap.
 /// </summary>
@@ -19,7 +19,7 @@ public class TenantOfflineSettings
     /// <summary>The one singleton row per tenant database.</summary>
     public int Id { get; set; } = 1;
 
-    /// <summary>Every open trouble item's version when set (03_OFFLINE_Q36): max-vote capacity applies.</summary>
+    /// <summary>Every open trouble item's version when set: max-vote capacity applies.</summary>
     public int RecordsHours { get; set; } = 72;
 
     /// <summary>
@@ -62,16 +62,16 @@ public class TenantOfflineSettings
     /// </summary>
     public int PhoneLeaseHours { get; set; } = 72;
 
-    /// <summary>Faults a person rides out before removal (03_OFFLINE_Q51).</summary>
+    /// <summary>Faults a person rides out before removal.</summary>
     public int RestorationAdmitted { get; set; } = 4;
 
     /// <summary>Who may look at held house money; null = nobody, and nobody may set it.</summary>
     public int? PrivacyOfficerUserId { get; set; }
 
-    /// <summary>The money never reopens while this is in the future; null = no window (03_OFFLINE_Q56).</summary>
+    /// <summary>The money never reopens while this is in the future; null = no window.</summary>
     public DateTime? StormWatchUntil { get; set; }
 
-    /// <summary>Null where never changed; kept after a change is undone (二4.3.9.14.100): recording who ever set them.</summary>
+    /// <summary>Null where never changed; kept after a change is undone: recording who ever set them.</summary>
     public int? ChangedByUserId { get; set; }
 
     /// <summary>
@@ -79,9 +79,9 @@ public class TenantOfflineSettings
     /// </summary>
     public DateTime? ChangedAt { get; set; }
 
-    /// <summary>Who was inside the privacy window when held house money was opened (03_OFFLINE_Q54); provenance, not an exemption.</summary>
+    /// <summary>Who was inside the privacy window when held house money was opened; provenance, not an exemption.</summary>
     public int? HouseMoneyOpenedBy { get; set; }
 
-    /// <summary>The numbers as the offline engine reads them (二14.36) — the only place the capped legs are written.</summary>
+    /// <summary>The numbers as the offline engine reads them — the only place the capped legs are written.</summary>
     public OfflineSettingsRules.Limits Limits() => new(RecordsHours, KitHours, NotesMonths, JournalDays, PeopleCap, PicksCap, RecentCap, NamedLeaseHours, PhoneLeaseHours);
 }

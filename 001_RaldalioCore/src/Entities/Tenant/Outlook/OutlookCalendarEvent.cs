@@ -3,11 +3,11 @@ using System;
 namespace Raldalio.Core.Entities.Tenant.Outlook;
 
 /// <summary>
-/// One thing an IN link read off its Outlook calendar (Q7): what comes in is
+/// One thing an IN link read off its Outlook calendar: what comes in is
 /// shown only — no request, approval, notification, away annotation or
 /// booking is made from it. Outlook's own recurrence stays behind the event;
-/// the per-occurrence rows are a later decision (SVR-084 outside-read §o5).
-/// Carries no keys but <see cref="UserId"/> (SVR-020).
+/// the per-occurrence rows are a later decision.
+/// Carries no keys but <see cref="UserId"/>.
 /// </summary>
 public class OutlookCalendarEvent
 {

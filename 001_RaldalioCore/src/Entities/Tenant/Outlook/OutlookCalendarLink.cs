@@ -4,7 +4,7 @@ namespace Raldalio.Core.Entities.Tenant.Outlook;
 
 /// <summary>
 /// At most one PERSON calendar per Raldalio user — never a group or a shared
-/// resource. Each <c>Send*</c> flag is one kind of fact from Q1: all on by
+/// resource. Each <c>Send*</c> flag is one kind of fact: all on by
 /// default, each turned off alone. <see cref="BringIn"/> stays here so a
 /// later change can read it; only Send is drawn for the organiser today.
 /// </summary>
@@ -25,7 +25,7 @@ public class OutlookCalendarLink
     /// </summary>
     public string Address { get; set; } = "";
 
-    /// <summary>The mailbox's stable Entra account GUID (Q2/Q9).</summary>
+    /// <summary>The mailbox's stable Entra account GUID.</summary>
     public string MicrosoftUserId { get; set; } = "";
 
     /// <summary>
@@ -54,7 +54,7 @@ public class OutlookCalendarLink
     /// </summary>
     public bool SendPlanned { get; set; } = true;
 
-    /// <summary>Turning it on needs a named Raldalio path into <see cref="UserId"/>'s calendar (Q6).</summary>
+    /// <summary>Turning it on needs a named Raldalio path into <see cref="UserId"/>'s calendar.</summary>
     public bool BringIn { get; set; } = true;
 
     /// <summary>
@@ -64,13 +64,13 @@ public class OutlookCalendarLink
 
     /// <summary>
     /// Worker/Invited mail accepted automatically, only where Exchange
-    /// leaves the decision to the recipient rule (Q5a).
+    /// leaves the decision to the recipient rule.
     /// </summary>
     public bool SendLeave { get; set; }
 
     /// <summary>
     /// The mailbox's CURRENT calendar id, kept because Graph follows a move
-    /// from the original <c>id</c> (SVR-047/SVR-080 §1.2.1) — null until the
+    /// from the original <c>id</c> — null until the
     /// matching phase finds or creates it.
     /// </summary>
     public string RaldalioCalendarId { get; set; }
@@ -82,20 +82,20 @@ public class OutlookCalendarLink
 
     /// <summary>
     /// The condition that stopped passes on this calendar, named for the
-    /// screen (SVR-079 B2.2/B2.3). Null = trusted; published passes refuse
+    /// screen. Null = trusted; published passes refuse
     /// to send things anywhere while this is set.
     /// </summary>
     public string Problem { get; set; }
 
     /// <summary>
-    /// First pass that found no usable calendar on this mailbox (Q3) — when
+    /// First pass that found no usable calendar on this mailbox — when
     /// a second clear pass follows, Raldalio makes its own. Null again the
     /// moment one is found.
     /// </summary>
     public DateTime? WantedAt { get; set; }
 
     /// <summary>
-    /// Set when the organiser stopped this connection (Q7): the row STAYS so
+    /// Set when the organiser stopped this connection: the row STAYS so
     /// the promise holds while the cleanup attempts run on later passes;
     /// never cleared.
     /// </summary>

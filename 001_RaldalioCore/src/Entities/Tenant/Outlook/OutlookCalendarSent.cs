@@ -3,10 +3,10 @@ using System;
 namespace Raldalio.Core.Entities.Tenant.Outlook;
 
 /// <summary>
-/// One ledger row per this Raldalio item — per user, not shared (Q10). The
-/// row IS the decision to publish, even before Graph confirms in phase 8;
+/// One ledger row per this Raldalio item — per user, not shared. The
+/// row IS the decision to publish, even before Graph confirms;
 /// <see cref="EventId"/> is filled in by <c>CapturedSnapshot.RecordSent</c>
-/// on a result. Carries no keys (SVR-020).
+/// on a result. Carries no keys.
 /// </summary>
 public class OutlookCalendarSent
 {
@@ -33,11 +33,11 @@ public class OutlookCalendarSent
     /// </summary>
     public string Hash { get; set; } = "";
 
-    /// <summary>When the hash left the box (phase 8).</summary>
+    /// <summary>When the hash left the box.</summary>
     public DateTime SentAt { get; set; }
 
     /// <summary>
-    /// The event's part of the change number (3.16/3.3): the secret arm's
+    /// The event's part of the change number: the secret arm's
     /// three generations are not comparable with each other or with an
     /// account grant's change number (12) — observed live, oldest 316091988,
     /// middle 828090373, newest 1815606885, and the creation answer's

@@ -18,25 +18,25 @@ public class OutlookCalendarSettingsRow
     /// </summary>
     public int Id { get; set; }
 
-    /// <summary>Q5 — publication stays off until the organiser turns it on.</summary>
+    /// <summary>Publication stays off until the organiser turns it on.</summary>
     public bool Enabled { get; set; }
 
-    /// <summary>Q3: 0 unknown · 1 none · 2 limited · 3 full (<see cref="OutlookCalendarShiftDetail"/>).</summary>
+    /// <summary>0 unknown · 1 none · 2 limited · 3 full (<see cref="OutlookCalendarShiftDetail"/>).</summary>
     public byte ShiftDetail { get; set; }
 
-    /// <summary>Q4: 0 unknown · 1 free/busy only · 2 normal.</summary>
+    /// <summary>0 unknown · 1 free/busy only · 2 normal.</summary>
     public byte OthersSee { get; set; }
 
     /// <summary>
     /// Who the organiser account can act as — its account GUID from the
-    /// account lookup. Stored whether the road found it or someone wrote it
-    /// (Q1); <see cref="Problem"/> carries the finding about it, the value
+    /// account lookup. Stored whether the road found it or someone wrote it;
+    /// <see cref="Problem"/> carries the finding about it, the value
     /// itself changes only if someone changes it.
     /// </summary>
     public string DirectoryId { get; set; }
 
     /// <summary>
-    /// Q3 only: the first time the organiser opened the page after being told
+    /// For shift detail only: the first time the organiser opened the page after being told
     /// a light shift now shows its time as busy AND named, and after pressing
     /// the one control that keeps it otherwise. Null = not yet acknowledged —
     /// the tenant switch is blocked until this is set (there is no separate
@@ -57,7 +57,7 @@ public class OutlookCalendarSettingsRow
     /// away annotation into a meeting against the invitation — so the
     /// organiser alone can approve, cancel, or change its time, and signing
     /// in to a device the road no longer controls can no longer let the
-    /// company dismiss it. Off reverts to SVR-085: booking's recurring-must-
+    /// company dismiss it. Off reverts to the earlier rule: booking's recurring-must-
     /// not-fall-in-Outlook-away warning works again, and the service-guarding
     /// signs stop being sent.
     /// </summary>

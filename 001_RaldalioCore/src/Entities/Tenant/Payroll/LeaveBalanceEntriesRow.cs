@@ -9,9 +9,9 @@ namespace Raldalio.Core.Entities.Tenant.Payroll;
 /// this effect landed — the step you must not lose.
 /// <para>
 /// <paramref name="CountedFrom"/>/<paramref name="CountedTo"/> are the
-/// road's OWN period lock (01/06 §3.3), NOT SIMPLE's
+/// road's OWN period lock, NOT SIMPLE's
 /// <c>balance_counted_*</c> columns; those were unused since 10/04/2003
-/// and §3.4 ignores them. SIMPLE stamped <c>CountedTo = At</c>; §3.7
+/// and the import ignores them. SIMPLE stamped <c>CountedTo = At</c>; the road
 /// deliberately stamps the tally's own dates instead. Real periods only
 /// arrive with the reversal-driven adjustment, so the import never
 /// supplies them — <c>0001-01-01</c> is the honest "no such period" and

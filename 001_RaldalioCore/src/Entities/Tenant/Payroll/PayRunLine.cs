@@ -32,7 +32,7 @@ public class PayRunLine
     public string Irdno { get; set; }
 
     /// <summary>
-    /// The ninth field, verbatim (03_PAYROLL_Q0): in every fixture it reads
+    /// The ninth field, verbatim: in every fixture it reads
     /// today's date while the worked time is on the SHIFT DAY, so it is the
     /// day the file was run — and the third-party user's own "factor". Not
     /// in LineDate; the two are deliberately different dates.
@@ -73,7 +73,7 @@ public class PayRunLine
     /// </summary>
     public string Name { get; set; }
 
-    /// <summary>The staff member's payroll reference, VERBATIM — the core never validates it (12_PAYROLL_Q1).</summary>
+    /// <summary>The staff member's payroll reference, VERBATIM — the core never validates it.</summary>
     public string PayrollCode { get; set; }
 
     /// <summary>One open claim per kind per base: the at-most-one index lets several SUSPENDED rows coexist in open states.</summary>
@@ -94,10 +94,10 @@ public class PayRunLine
     /// </summary>
     public string VisitKey { get; set; }
 
-    /// <summary>Null = no code — a fresh refusal awaiting its mark, an OPEN Reject Kept (§12.18-F), or a claim a reject never reached.</summary>
+    /// <summary>Null = no code — a fresh refusal awaiting its mark, an OPEN Reject Kept, or a claim a reject never reached.</summary>
     public int? PayCodeId { get; set; }
 
-    /// <summary>True where the code came from the round-trip rule (§12.32).</summary>
+    /// <summary>True where the code came from the round-trip rule.</summary>
     public bool CodeFromServiceType { get; set; }
 
     /// <summary>

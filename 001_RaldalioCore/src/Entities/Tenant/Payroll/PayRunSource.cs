@@ -4,7 +4,7 @@ using System;
 namespace Raldalio.Core.Entities.Tenant.Payroll;
 
 /// <summary>
-/// One source decision a run made, whatever it decided (12_PAYROLL_Q3): a
+/// One source decision a run made, whatever it decided: a
 /// shift it paid, a pending KM row it covered, or the verdict the file
 /// repeats unchanged (Pass or Not Worked).
 /// </summary>

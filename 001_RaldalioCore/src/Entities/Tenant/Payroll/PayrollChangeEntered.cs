@@ -4,8 +4,8 @@ namespace Raldalio.Core.Entities.Tenant.Payroll;
 
 /// <summary>
 /// <c>simple.PayrollChanges</c> — the day a payroll change was ENTERED,
-/// which SIMPLE tells apart from the day it takes effect
-/// (03_SIMPLE_ATTACH_Q16). The change itself lives in
+/// which SIMPLE tells apart from the day it takes effect.
+/// The change itself lives in
 /// <c>simple.UserAudit</c> under this Id.
 /// </summary>
 public class PayrollChangeEntered

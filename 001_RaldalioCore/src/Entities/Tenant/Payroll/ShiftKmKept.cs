@@ -4,7 +4,7 @@ namespace Raldalio.Core.Entities.Tenant.Payroll;
 
 /// <summary>
 /// The kilometres and the seat minutes a run was KEPT at, held for exactly
-/// that run (12_PAYROLL_Q3). Each run writes everything it keeps and deletes
+/// that run. Each run writes everything it keeps and deletes
 /// EVERYTHING the previous run of the base wrote: an amended base keeps its
 /// aged attendant's minutes at the staff rate as well as the fresh
 /// minimum-rate pay. Whatever a run did not keep returns to the queue.
@@ -45,12 +45,12 @@ public class ShiftKmKept
     /// </summary>
     public decimal? Mileage { get; set; }
 
-    // The two mileages the mileage rule adjusts between (12_PAYROLL_Q5b) —
+    // The two mileages the mileage rule adjusts between —
     // Mileage above is the FILE's field, these are the rule's. Calculated
     // Direct is the raw direct distance the calculated base holds, kept so
     // a later rule run decides from the same number its source did.
     // Approved Mileage is the figure the accounting system compares and
-    // approves (12_PAYROLL_Q5h).
+    // approves.
     public decimal? CalculatedMileageDirect { get; set; }
 
     /// <summary>

@@ -4,7 +4,7 @@ namespace Raldalio.Core.Entities.Tenant.Visitors;
 
 /// <summary>
 /// One visit: signed in, and (once) signed out. A person's name and company
-/// are the fair-work records the sign-in sheet keeps (Part 34.15.1); both are
+/// are the fair-work records the sign-in sheet keeps; both are
 /// kept as typed on the day, so a later rename of the person does not rewrite
 /// the visit. Office-scoped at the model edge (Core/Common/OfficeEdge.cs), not
 /// on the entity.
@@ -22,8 +22,8 @@ public class VisitorLogEntry
     public string? Company { get; set; }
 
     /// <summary>
-    /// The person they are here to see, if identified. Free text registers
-    /// (process step 3): most people here are visitors, not staff. The id is
+    /// The person they are here to see, if identified. Free text registers:
+    /// most people here are visitors, not staff. The id is
     /// kept alongside so reporting can separate visitors out later.
     /// </summary>
     public string HostName { get; set; } = string.Empty;
@@ -34,7 +34,7 @@ public class VisitorLogEntry
 
     /// <summary>
     /// They said they need help leaving - a meeting over the fire, a fall, a
-    /// medical event (process steps 13 and 16). Reporting only; nothing
+    /// medical event. Reporting only; nothing
     /// branches on it in software.
     /// </summary>
     public bool NeedsAssistance { get; set; }
@@ -43,7 +43,7 @@ public class VisitorLogEntry
 
     /// <summary>
     /// Stamped when someone taps "I've left", or by the nightly sweep if
-    /// nobody did (process step 17).
+    /// nobody did.
     /// </summary>
     public DateTime? SignedOutAt { get; set; }
     /// <summary>
@@ -61,8 +61,8 @@ public class VisitorLogEntry
     public int? OfficeId { get; set; }
 
     /// <summary>
-    /// If this signature was taken against a managed visitor profile
-    /// (Part 40) this is that person, and release-note delivery needs no
+    /// If this signature was taken against a managed visitor profile,
+    /// this is that person, and release-note delivery needs no
     /// identification. Null for everyone identified free-text, and always
     /// null until the profile path ships: the column exists so the receipt
     /// needs no change when it does.
@@ -70,8 +70,8 @@ public class VisitorLogEntry
     public int? VisitorUserId { get; set; }
 
     /// <summary>
-    /// True when a staff member entered it on the visitor's behalf at the desk
-    /// (options Part 40.14); false when the visitor did it on the kiosk. Shown
+    /// True when a staff member entered it on the visitor's behalf at the desk;
+    /// false when the visitor did it on the kiosk. Shown
     /// beside the person in the office's own view only, so nobody reads a name
     /// down the line and infers another signed in behind them - the flag never
     /// leaves the office.
@@ -79,7 +79,7 @@ public class VisitorLogEntry
     public bool SignedInByStaff { get; set; }
 
     /// <summary>
-    /// When the office gave the host their message (options Part 40.10). Null
+    /// When the office gave the host their message. Null
     /// until the host's telling is recorded; once it is, the host's own landing
     /// page shows it no further.
     /// </summary>

@@ -3,7 +3,7 @@ using System;
 namespace Raldalio.Core.Entities.Tenant.Visitors;
 
 /// <summary>
-/// One office (point of sale) an org runs (Part 34.16.2). A kiosk's office is
+/// One office (point of sale) an org runs. A kiosk's office is
 /// fixed on the kiosk; the model's office is the one signed in as, and every
 /// list, total and export is stamped with one.
 /// </summary>
@@ -18,32 +18,32 @@ public class VisitorOffice
 
     /// <summary>
     /// Hard-disables everything about this office without losing its history:
-    /// sign-in refuses, nothing is pushed to it (Part 34.26).
+    /// sign-in refuses, nothing is pushed to it.
     /// </summary>
     public bool IsActive { get; set; } = true;
 
     /// <summary>Whether sign-in asks for a mobile number at all.</summary>
     public VisitorMobileAsk AskMobile { get; set; } = VisitorMobileAsk.Optional;
 
-    /// <summary>The office's fixed welcome line. Null uses the tenant-wide default (step 11).</summary>
+    /// <summary>The office's fixed welcome line. Null uses the tenant-wide default.</summary>
     public string? WelcomeLine { get; set; }
 
     /// <summary>The day's time for the once-daily "N still signed in" reminder. Null turns it off.</summary>
     public TimeSpan? ReminderAt { get; set; }
 
-    /// <summary>Who the reminder goes to. Null sends it to nobody, which is allowed (step 17.6).</summary>
+    /// <summary>Who the reminder goes to. Null sends it to nobody, which is allowed.</summary>
     public int? ReceptionUserId { get; set; }
 
     /// <summary>
-    /// Plain-language host bands this office shows at sign-in (Part 36); stored
+    /// Plain-language host bands this office shows at sign-in; stored
     /// comma-separated like TaskTypes.Tags, empty meaning people see no one.
     /// </summary>
     public string HostBands { get; set; } = string.Empty;
 
-    /// <summary>Head-office roles this office shows as hosts, comma-separated (Part 60.11); empty shows no staff.</summary>
+    /// <summary>Head-office roles this office shows as hosts, comma-separated; empty shows no staff.</summary>
     public string HostRoleIds { get; set; } = string.Empty;
 
-    /// <summary>Shown on the station at sign-in; never sent to the central store (Part 34.9.2).</summary>
+    /// <summary>Shown on the station at sign-in; never sent to the central store.</summary>
     public string? FireSafety { get; set; }
     /// <summary>
     /// Kept on the station only, like FireSafety.
@@ -51,7 +51,7 @@ public class VisitorOffice
     public string? HealthSafety { get; set; }
 
     /// <summary>
-    /// Secret for the office's visitor QR (Part 41.1). Generated on first pairing
+    /// Secret for the office's visitor QR. Generated on first pairing
     /// of a kiosk, printed on the wall card, placed in the kiosk codes table. A
     /// get-in card should not be permanent: a regenerate action is planned, which
     /// stops both renderings of the old card (the wall card and the kiosk
@@ -60,11 +60,11 @@ public class VisitorOffice
     public string QrSecret { get; set; } = string.Empty;
 
     /// <summary>
-    /// Sign-in station credential as Argon2 PHC, not the secret itself; same
-    /// stance as step 25. A self-check kiosk supplies no per-visitor sender
+    /// Sign-in station credential as Argon2 PHC, not the secret itself.
+    /// A self-check kiosk supplies no per-visitor sender
     /// identity, so this is the rate-limit key for the real reloadable
     /// self-check sign-in seam and for suspend attempts; recovery is a
-    /// tenant-admin reset. Null until one is set. (Part 34.28.)
+    /// tenant-admin reset. Null until one is set.
     /// </summary>
     public string? KioskPasswordVerifier { get; set; }
 
@@ -77,8 +77,8 @@ public class VisitorOffice
     public Guid? ModifiedBy { get; set; }
 
     /// <summary>
-    /// The day the once-a-day sweep last sent a still-signed-in count here
-    /// (options Part 43.1). Stamped with the send, so a tenant does not write
+    /// The day the once-a-day sweep last sent a still-signed-in count here.
+    /// Stamped with the send, so a tenant does not write
     /// more than one mail a day to a reception desk when its staff's clocks
     /// disagree about which day it is. We compare the office's calendar day
     /// against this, never a local midnight. Null until the office has been
