@@ -4,8 +4,8 @@ using System;
 namespace Raldalio.Core.Entities.Tenant.Meetings;
 
 /// <summary>
-/// One entry in a meeting's follow-up list (二 Design 2026-08-14, question
-/// 14-Q21) — the Follow-up tenancy's complete record of an action team. Ready
+/// One entry in a meeting's follow-up list
+/// — the Follow-up tenancy's complete record of an action team. Ready
 /// for use at launch; none of this tenancy's host screens, participant screens,
 /// chart overlays, attendance screens or event rows consume it yet.
 /// </summary>
@@ -32,21 +32,21 @@ public class MeetingAction
     public int? ItemId { get; set; }
     /// <summary>Longest <see cref="WhatMax"/> characters; the column's <c>HasMaxLength</c> mirrored in the configuration.</summary>
     public string What { get; set; } = string.Empty;
-    /// <summary>A calendar <c>date</c>, midnight — never a computed date time, decided with the model's own "add a week" and the attendance view's own every x weeks (二 Design 2026-08-14, question 14-Q21). <c>New</c> only on a date that is before today, and only ever written once played; nothing here overwrites a due date whose status the caller passed explicitly, and a passed value is kept whether or not it fits the new carry-forward rule (二 Family 3, 例外).</summary>
+    /// <summary>A calendar <c>date</c>, midnight — never a computed date time, decided with the model's own "add a week" and the attendance view's own every x weeks. <c>New</c> only on a date that is before today, and only ever written once played; nothing here overwrites a due date whose status the caller passed explicitly, and a passed value is kept whether or not it fits the new carry-forward rule (二 Family 3, 例外).</summary>
     public DateTime DueOn { get; set; }
     /// <summary>
     /// New, Done and the other states; DoneInMeetingId and CarriedInMeetingId depend on it.
     /// </summary>
     public MeetingActionState State { get; set; }
-    /// <summary>The Follow-up tenancy's only completion trace outside the item itself (二 Design 2026-08-14, question 14-Q21) — never this meeting's own modification record.</summary>
+    /// <summary>The Follow-up tenancy's only completion trace outside the item itself — never this meeting's own modification record.</summary>
     public DateTime? DoneAt { get; set; }
     /// <summary>
     /// Set together with DoneAt.
     /// </summary>
     public int? DoneBy { get; set; }
-    /// <summary>Set only when <see cref="State"/> is <see cref="MeetingActionState.Done"/>, to the current meeting's own id; a control endpoint that carries a Done item forward fills it if it is still unset (二 Design 2026-08-14, question 14-Q21) — nothing else this endpoint wrote is ever overwritten by that fill.</summary>
+    /// <summary>Set only when <see cref="State"/> is <see cref="MeetingActionState.Done"/>, to the current meeting's own id; a control endpoint that carries a Done item forward fills it if it is still unset — nothing else this endpoint wrote is ever overwritten by that fill.</summary>
     public int? DoneInMeetingId { get; set; }
-    /// <summary>Set only when <see cref="State"/> is <see cref="MeetingActionState.New"/> on a date passed deliberately (二 Design 2026-08-14, question 14-Q21), so the Action screen can point back at the meeting a carried item came from; the Follow-up tenancy itself stores only the date. May name this meeting — the dissertation record this one's predecessor reads off wrote it twice that way (二 Family 3, 矛盾, contradiction 1/2) — and is never overwritten by a later carry, its own propagation or a clear.</summary>
+    /// <summary>Set only when <see cref="State"/> is <see cref="MeetingActionState.New"/> on a date passed deliberately, so the Action screen can point back at the meeting a carried item came from; the Follow-up tenancy itself stores only the date. May name this meeting — the dissertation record this one's predecessor reads off wrote it twice that way (二 Family 3, 矛盾, contradiction 1/2) — and is never overwritten by a later carry, its own propagation or a clear.</summary>
     public int? CarriedInMeetingId { get; set; }
     /// <summary>
     /// When the action was made.

@@ -1,8 +1,8 @@
 namespace Raldalio.Core.Entities.Tenant.Meetings;
 
 /// <summary>
-/// One of an action's responsible people, in screen order (二 Design
-/// 2026-08-14, question 14-Q22) — half of the one insert-and-replace this
+/// One of an action's responsible people, in screen order
+/// — half of the one insert-and-replace this
 /// model replaces the hand-maintained <c>UserAudit</c> string with. Deleted by
 /// <see cref="MeetingAction.Id"/> only, never tied to an ordinary user
 /// lifecycle — a removed person's row remains a row, same as this family's

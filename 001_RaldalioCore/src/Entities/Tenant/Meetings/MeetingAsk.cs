@@ -3,8 +3,8 @@ using System;
 namespace Raldalio.Core.Entities.Tenant.Meetings;
 
 /// <summary>
-/// A question a participant still wants on the screen (二 Design
-/// 2026-08-14, question 14-Q4) — persisted exactly as asked, never
+/// A question a participant still wants on the screen
+/// — persisted exactly as asked, never
 /// normalised or trimmed server-side; a deliberately blank
 /// <see cref="Text"/> is legitimate data. Ready for use at launch; none of
 /// this tenancy's host screens, participant screens, chart overlays,
@@ -20,9 +20,9 @@ public class MeetingAsk
     /// The meeting the question was asked in.
     /// </summary>
     public int MeetingId { get; set; }
-    /// <summary>Nullable: a plain column python's undefined would otherwise be inexpressible (二 Design 2026-08-14, question 14-Q4); no write path here ever omits it yet, every future endpoint's job to say what belongs when it does (二 Family 4, 既知の落とし穴 of the family record).</summary>
+    /// <summary>Nullable: a plain column python's undefined would otherwise be inexpressible; no write path here ever omits it yet, every future endpoint's job to say what belongs when it does.</summary>
     public int? ItemId { get; set; }
-    /// <summary>A parameter's own value, always stored as text — the choice itself, for a button question; the free-text entry's own content, even if blank (二 Design 2026-08-14, question 14-Q4).</summary>
+    /// <summary>A parameter's own value, always stored as text — the choice itself, for a button question; the free-text entry's own content, even if blank.</summary>
     public string Text { get; set; } = string.Empty;
     /// <summary>
     /// The participant who asked.
@@ -32,6 +32,6 @@ public class MeetingAsk
     /// When the question was asked.
     /// </summary>
     public DateTime AskedAt { get; set; }
-    /// <summary>Sticky once a concern meeting has marked it taken (二 Design 2026-08-14, question 14-Q8) — nothing else in this tenancy writes or clears it, ever.</summary>
+    /// <summary>Sticky once a concern meeting has marked it taken — nothing else in this tenancy writes or clears it, ever.</summary>
     public DateTime? TakenAt { get; set; }
 }

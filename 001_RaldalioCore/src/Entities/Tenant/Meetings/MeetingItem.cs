@@ -4,8 +4,8 @@ using System;
 namespace Raldalio.Core.Entities.Tenant.Meetings;
 
 /// <summary>
-/// One agenda entry (二 53): a slide or a question, in <see cref="Ordinal"/>
-/// order, with its own projector scale (二 Design Decisions 5, 33).
+/// One agenda entry: a slide or a question, in <see cref="Ordinal"/>
+/// order, with its own projector scale.
 /// </summary>
 public class MeetingItem
 {
@@ -34,23 +34,23 @@ public class MeetingItem
     public string Title { get; set; } = string.Empty;
     /// <summary>Longest <see cref="BodyMax"/> characters; the column's <c>HasMaxLength</c> mirrored in the configuration.</summary>
     public string? Body { get; set; }
-    /// <summary>Speaker notes, host only, never on a projector (二 Design 2026-08-14, question 14-Q3).</summary>
+    /// <summary>Speaker notes, host only, never on a projector.</summary>
     public string? Notes { get; set; }
-    /// <summary>TRUE makes the first ensure-shaped pass land on step 1, so one plain forward click can start a built slide (二 Design 2026-08-14, question 14-Q3). Never on a Question item (二 Construction ensure rules); nothing else in the persisted model is ever derived from it.</summary>
+    /// <summary>TRUE makes the first ensure-shaped pass land on step 1, so one plain forward click can start a built slide. Never on a Question item; nothing else in the persisted model is ever derived from it.</summary>
     public bool Builds { get; set; }
-    /// <summary>Nullable tri-state as the five phone-answer columns' <c>MeetingQuestion.Kind</c> is, decoded absent to <see cref="MeetingSlideLayout.Title"/> so no non-picking path persists a wrong value (二 Design 2026-08-14, question 14-Q14); never on a Question item (二 Construction ensure rules).</summary>
+    /// <summary>Nullable tri-state as the five phone-answer columns' <c>MeetingQuestion.Kind</c> is, decoded absent to <see cref="MeetingSlideLayout.Title"/> so no non-picking path persists a wrong value; never on a Question item.</summary>
     public MeetingSlideLayout Layout { get; set; }
-    /// <summary>Never on a Question item (二 Construction ensure rules).</summary>
+    /// <summary>Never on a Question item.</summary>
     public bool LargeText { get; set; }
-    /// <summary>Null =&gt; the meeting's own value wins at display time; a non-null value wins there regardless of <c>Layout</c> (二 Design 2026-08-14, question 14-Q14). Never on a Question item (二 Construction ensure rules).</summary>
+    /// <summary>Null =&gt; the meeting's own value wins at display time; a non-null value wins there regardless of <c>Layout</c>. Never on a Question item.</summary>
     public MeetingSlideBackground? Background { get; set; }
-    /// <summary>Never on a Question item (二 Construction ensure rules).</summary>
+    /// <summary>Never on a Question item.</summary>
     public MeetingSlideFont? Font { get; set; }
-    /// <summary>Never on a Question item (二 Construction ensure rules).</summary>
+    /// <summary>Never on a Question item.</summary>
     public MeetingSlidePattern? Pattern { get; set; }
-    /// <summary>Nullable tri-state as the six wiring booleans do, decoded absent to false so no non-picking path persists a wrong value (二 Design 2026-08-14, question 14-Q15).</summary>
+    /// <summary>Nullable tri-state as the six wiring booleans do, decoded absent to false so no non-picking path persists a wrong value.</summary>
     public bool ScoresAfterEach { get; set; }
-    /// <summary>Unchanged semantics (二 54), kept sound where every slide is now a real control question.</summary>
+    /// <summary>Unchanged semantics, kept sound where every slide is now a real control question.</summary>
     public DateTime? StartedAt { get; set; }
     /// <summary>
     /// Null while the item has not ended.
@@ -72,13 +72,13 @@ public class MeetingItem
     /// Null where no time is planned.
     /// </summary>
     public int? PlannedMinutes { get; set; }
-    /// <summary>The item's discussion and decision fields (二 Design 2026-08-14, question 14-Q23).</summary>
+    /// <summary>The item's discussion and decision fields.</summary>
     public string? Discussion { get; set; }
     /// <summary>
     /// Null until a decision is written.
     /// </summary>
     public string? Decision { get; set; }
-    /// <summary>The small text strip across the top of the projected agenda row (二 App 7.5); the store never otherwise learned what the managed slide's content means.</summary>
+    /// <summary>The small text strip across the top of the projected agenda row; the store never otherwise learned what the managed slide's content means.</summary>
     public string? Callout { get; set; }
     /// <summary>Deleting the picture row leaves this behind for a meeting that keeps the slide, so the store decodes no picture at all for it and the projector's orphan path draws its notice, rather than this simply clearing to null. A picture deleted with its meeting is a different end: the whole meeting ends, and there is no projector standing on a deleted store (云 Render, "plain notice").</summary>
     public int? PictureId { get; set; }

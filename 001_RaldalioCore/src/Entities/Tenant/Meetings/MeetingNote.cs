@@ -3,9 +3,9 @@ using System;
 namespace Raldalio.Core.Entities.Tenant.Meetings;
 
 /// <summary>
-/// A saved agenda note (二 catalogue, 落5) — deliberately NOT
+/// A saved agenda note — deliberately NOT
 /// <c>WorkerClientText</c>, which mixes client and user categories and stays
-/// out of this tenancy (二 Design 2026-08-14, question 14-A-Q1). Ready for
+/// out of this tenancy. Ready for
 /// use at launch; none of this tenancy's host screens, participant screens,
 /// chart overlays, attendance screens or event rows consume it yet.
 /// </summary>
@@ -24,15 +24,15 @@ public class MeetingNote
     public int MeetingId { get; set; }
     /// <summary>
     /// Nullable: a plain column python's undefined would otherwise be
-    /// inexpressible (二 Design 2026-08-14, question 14-A-Q1 tweak 9); no write
+    /// inexpressible; no write
     /// path here ever omits it yet, every future endpoint's job to say what
-    /// belongs when it does (二 Family 4, 既知の落とし穴 of the family record).
+    /// belongs when it does.
     /// </summary>
     public int? ItemId { get; set; }
     /// <summary>Longest <see cref="TextMax"/> characters; the column's <c>HasMaxLength</c> mirrored in the configuration.</summary>
     public string Text { get; set; } = string.Empty;
     /// <summary>
-    /// An id, not a name (二 Design 2026-08-14, question 14-A-Q1 tweak 9):
+    /// An id, not a name:
     /// the host's "Meetings — host names only" choice later resolves it to a
     /// display name, never to anyone's login or identity number.
     /// </summary>
@@ -41,6 +41,6 @@ public class MeetingNote
     /// When the note was saved.
     /// </summary>
     public DateTime CreatedAt { get; set; }
-    /// <summary>Nullable by construction, 二 146 — nothing in this model ever needs this field's own non-null value.</summary>
+    /// <summary>Nullable by construction — nothing in this model ever needs this field's own non-null value.</summary>
     public DateTime? ModifiedAt { get; set; }
 }

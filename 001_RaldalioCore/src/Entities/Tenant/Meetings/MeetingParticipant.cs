@@ -3,9 +3,9 @@ using System;
 namespace Raldalio.Core.Entities.Tenant.Meetings;
 
 /// <summary>
-/// A joined person (二 53). <see cref="UserId"/> set means this person is
+/// A joined person. <see cref="UserId"/> set means this person is
 /// logged in; null means an invite-code guest. Credential material lives
-/// only in <see cref="TokenHash"/> (二 68, 76).
+/// only in <see cref="TokenHash"/>.
 /// </summary>
 public class MeetingParticipant
 {
@@ -30,25 +30,25 @@ public class MeetingParticipant
     public int? TableId { get; set; }
     /// <summary>Longest <see cref="NameMax"/> characters; the column's <c>HasMaxLength</c> mirrored in the configuration.</summary>
     public string Name { get; set; } = string.Empty;
-    /// <summary>Nullable until the credential-material pass stores a hash; deliberately not derived for any staged-import row (二 65, 影2).</summary>
+    /// <summary>Nullable until the credential-material pass stores a hash; deliberately not derived for any staged-import row.</summary>
     public string? TokenHash { get; set; }
     /// <summary>
     /// True when this participant has been given extra answer time.
     /// </summary>
     public bool MoreTime { get; set; }
-    // Kept after Remove, cleared only by Join (二 風3.2).
+    // Kept after Remove, cleared only by Join.
     public DateTime JoinedAt { get; set; }
     /// <summary>
     /// Moved forward on activity; it can drift far from JoinedAt.
     /// </summary>
     public DateTime LastSeenAt { get; set; }
-    /// <summary>Set once on the first correct answer and kept forever — the only attendance counter with memory across an Unjoin; every other count keyed on this column covers the running session only (二 Family 2 二4.4.187).</summary>
+    /// <summary>Set once on the first correct answer and kept forever — the only attendance counter with memory across an Unjoin; every other count keyed on this column covers the running session only.</summary>
     public DateTime? AttendedAt { get; set; }
     /// <summary>
     /// Running total of the Points from this participant's answers.
     /// </summary>
     public int Score { get; set; }
-    /// <summary>Rights, answered and fastest count the running session only — no improvement save (二 Design 2026-08-14, question 14-Q12).</summary>
+    /// <summary>Rights, answered and fastest count the running session only — no improvement save.</summary>
     public int Right { get; set; }
     /// <summary>
     /// Counted for the running session only, like Right.

@@ -3,16 +3,16 @@ using System;
 namespace Raldalio.Core.Entities.Tenant.Meetings;
 
 /// <summary>
-/// One uploaded picture belonging to one meeting (二 61), carried verbatim
+/// One uploaded picture belonging to one meeting, carried verbatim
 /// inside its own meeting's package instead of sitting under
-/// <c>wwwroot/uploads/</c> from the one single shared tenant database (雲 Q11).
+/// <c>wwwroot/uploads/</c> from the one single shared tenant database.
 /// A garbage upload may persist this row before any readability decision is
 /// made there; its own endpoint then named the file unusable rather than
 /// pretending it was a particular brand of file it could not read — a
 /// browser-signalled Excel workbook and an Excel slideshow are not told
-/// apart by the browser at all (二 61), so <c>ContentType</c> stored here is
+/// apart by the browser at all, so <c>ContentType</c> stored here is
 /// never used either to decline userland content or to route it anywhere.
-/// Deleted rows keep their file — an undo of deletion needs it (二 61).
+/// Deleted rows keep their file — an undo of deletion needs it.
 /// </summary>
 public class MeetingPicture
 {
@@ -36,7 +36,7 @@ public class MeetingPicture
     /// Size in bytes; long so files over 2 GB still fit.
     /// </summary>
     public long Bytes { get; set; }
-    /// <summary>App-root-confined storage path (三-7, 付5 §6.1).</summary>
+    /// <summary>App-root-confined storage path.</summary>
     public string StoragePath { get; set; } = string.Empty;
     /// <summary>Always the current host, Rule U2.</summary>
     public DateTime CreatedAt { get; set; }

@@ -5,7 +5,7 @@ namespace Raldalio.Core.Entities.Tenant.Meetings;
 
 /// <summary>
 /// A worker's proposed discussion item, entered while a meeting is still a
-/// draft (二 Design 2026-08-14, question 14-Q4). Nothing else in the live
+/// draft. Nothing else in the live
 /// meetings tenancy reads this. Ready for use at launch; none of this
 /// tenancy's host screens, participant screens, chart overlays, attendance
 /// screens or event rows consume it yet.
@@ -47,7 +47,7 @@ public class MeetingProposal
     /// Where the proposal stands; ItemId is filled only on Accepted.
     /// </summary>
     public MeetingProposalState State { get; set; }
-    /// <summary>Set only on <see cref="MeetingProposalState.Accepted"/> (二 Design 2026-08-14, question 14-Q6) — a proposal never crosses tenancies, so nothing here relates to a follow-up tenancy that has yet to be built (二 147).</summary>
+    /// <summary>Set only on <see cref="MeetingProposalState.Accepted"/> — a proposal never crosses tenancies, so nothing here relates to a follow-up tenancy that has yet to be built.</summary>
     public int? ItemId { get; set; }
     /// <summary>Longest <see cref="NoteMax"/> characters; the column's <c>HasMaxLength</c> mirrored in the configuration.</summary>
     public string? DecisionNote { get; set; }

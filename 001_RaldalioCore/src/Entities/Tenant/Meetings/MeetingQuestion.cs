@@ -4,12 +4,12 @@ using System;
 namespace Raldalio.Core.Entities.Tenant.Meetings;
 
 /// <summary>
-/// One control question (二 Design 2026-07-16 country rules); the seven-row
+/// One control question; the seven-row
 /// table lives in <c>Raldalio.Core.Seeding</c>.
 /// A built-in question's answer is one of
 /// its <c>OptionsJson</c> indices, a personal question's box holds the
-/// three right options <c>C</c> until its own right index is saved (二 62 —
-/// never the four-choice grid).
+/// three right options <c>C</c> until its own right index is saved (never
+/// the four-choice grid).
 /// </summary>
 public class MeetingQuestion
 {
@@ -32,27 +32,27 @@ public class MeetingQuestion
     public int Id { get; set; }
     /// <summary>Only a question whose item is gone, and the searchable pick bank below, sets this null.</summary>
     public int? MeetingItemId { get; set; }
-    /// <summary>Set only on the 13-Q1 searchable pick-bank — the moderator curates which bank questions a given grouping may use, and a meeting item may take one of these instead of having been authored from scratch (二 Design 2026-08-14, question 13-Q1) — no catalogue-side refactor rewrites this from one add path to another.</summary>
+    /// <summary>Set only on the searchable pick-bank — the moderator curates which bank questions a given grouping may use, and a meeting item may take one of these instead of having been authored from scratch — no catalogue-side refactor rewrites this from one add path to another.</summary>
     public int? BankId { get; set; }
     /// <summary>
     /// Order among the questions of one item or bank.
     /// </summary>
     public int Ordinal { get; set; }
-    /// <summary>Carries no authored wording of its own and is not shown to guests (二 Design 2026-08-14, question 14-Q31).</summary>
+    /// <summary>Carries no authored wording of its own and is not shown to guests.</summary>
     public MeetingQuestionKind Kind { get; set; }
     /// <summary>Longest <see cref="TextMax"/> characters; the column's <c>HasMaxLength</c> mirrored in the configuration.</summary>
     public string Text { get; set; } = string.Empty;
-    /// <summary>Stage-2 authoring rule: exactly one of these and <see cref="RightNumber"/> is non-null per personal question, checked at the same endpoint that wrote them, so the column itself stays plainly nullable — one more row than the IsVisible-wins free-text pick's four, because a three-answer one has a home here too (二 Design 2026-08-14, question 14-Q31).</summary>
+    /// <summary>Authoring rule: exactly one of these and <see cref="RightNumber"/> is non-null per personal question, checked at the same endpoint that wrote them, so the column itself stays plainly nullable — one more row than the IsVisible-wins free-text pick's four, because a three-answer one has a home here too.</summary>
     public int? RightIndex { get; set; }
-    /// <summary>Stage-2 authoring rule: exactly one of <see cref="RightIndex"/> and this is non-null per personal question, checked at the same endpoint that wrote them, so the column itself stays plainly nullable — one more row than the IsVisible-wins free-text pick's four, because a free-text one has a home here too (二 Design 2026-08-14, question 14-Q31).</summary>
+    /// <summary>Authoring rule: exactly one of <see cref="RightIndex"/> and this is non-null per personal question, checked at the same endpoint that wrote them, so the column itself stays plainly nullable — one more row than the IsVisible-wins free-text pick's four, because a free-text one has a home here too.</summary>
     public decimal? RightNumber { get; set; }
-    /// <summary>Nullable, visible on the host screen only and never projected (二 Design 2026-08-14, question 14-Q31); the three-answer choice's own "create another after saving" action clears it, 二 Design 2026-08-14 question 13-Q26.</summary>
+    /// <summary>Nullable, visible on the host screen only and never projected; the three-answer choice's own "create another after saving" action clears it.</summary>
     public string? Source { get; set; }
-    /// <summary>Search metadata only, never a new category of its own: hidden while a picker has free-text present, filtered by the bank's own filter otherwise (二 Design 2026-08-14, question 13-Q30).</summary>
+    /// <summary>Search metadata only, never a new category of its own: hidden while a picker has free-text present, filtered by the bank's own filter otherwise.</summary>
     public string? Topic { get; set; }
-    /// <summary>Host-only, sanitised before every host-returned display (二 question 16-Q1).</summary>
+    /// <summary>Host-only, sanitised before every host-returned display.</summary>
     public string? Explanation { get; set; }
-    // Stage-3 accounting (雲 "5.4Non-Score…"): Raldalio's distinct-key arm,
+    // Accounting: Raldalio's distinct-key arm,
     // no Diagnosis object. Incremented once per item that reaches a final
     // phone answer (items only — Time uses, aids, changed enabled sets and
     // control-screen work never count). `LastRightPercent` is null when the
@@ -64,7 +64,7 @@ public class MeetingQuestion
     /// Null until the question is first asked; moves with TimesAsked.
     /// </summary>
     public DateTime? LastAskedAt { get; set; }
-    /// <summary>A JSON array of strings, stored as JSON rather than normalised child rows, by decision of 2026-08-13 (二 Design 2026-08-14, question 14-Q4).</summary>
+    /// <summary>A JSON array of strings, stored as JSON rather than normalised child rows, by decision of 2026-08-13.</summary>
     public string OptionsJson { get; set; } = "[]";
     /// <summary>
     /// Default 20 seconds to answer.

@@ -3,7 +3,7 @@ using System;
 namespace Raldalio.Core.Entities.Tenant.Meetings;
 
 /// <summary>
-/// A meeting question bank (PaySauce_Q26/Q27) — a meeting name and its
+/// A meeting question bank — a meeting name and its
 /// questions, kept separately so one bank is reused instead of rewritten for
 /// every rerun. The name uniqueness rule lives on a database index, not here.
 /// </summary>
@@ -18,15 +18,15 @@ public class MeetingQuestionBank
     /// The bank's own key; MeetingQuestion.BankId points here.
     /// </summary>
     public int Id { get; set; }
-    /// <summary>The status switch is this flag (二 Design 2026-08-14 question 13-Q23) — Inactive hides the bank from the searchable picker below, nothing else here learns about it.</summary>
+    /// <summary>The status switch is this flag — Inactive hides the bank from the searchable picker below, nothing else here learns about it.</summary>
     public bool IsActive { get; set; } = true;
     /// <summary>Longest <see cref="NameMax"/> characters; the column's <c>HasMaxLength</c> mirrored in the configuration.</summary>
     public string Name { get; set; } = string.Empty;
     /// <summary>Longest <see cref="DescriptionMax"/> characters; the column's <c>HasMaxLength</c> mirrored in the configuration.</summary>
     public string? Description { get; set; }
-    /// <summary>Null falls back to <see cref="CreatedBy"/> when the bank is used (二 Design 2026-08-14 question 13-Q23) — the engine's own "keeper of bank" field every participant-role check compares against. A write may ask "made" (the authenticated caller) or "not set" (the fallback) for it; neither path is an authored value (二 Design 2026-08-14 question 13-Q26).</summary>
+    /// <summary>Null falls back to <see cref="CreatedBy"/> when the bank is used — the engine's own "keeper of bank" field every participant-role check compares against. A write may ask "made" (the authenticated caller) or "not set" (the fallback) for it; neither path is an authored value.</summary>
     public int? KeeperUserId { get; set; }
-    /// <summary>Refreshed by every use of this bank (二 Design 2026-08-14 question 13-Q23), never otherwise written by it.</summary>
+    /// <summary>Refreshed by every use of this bank, never otherwise written by it.</summary>
     public DateTime? LastUsedAt { get; set; }
     /// <summary>
     /// When the bank was made.

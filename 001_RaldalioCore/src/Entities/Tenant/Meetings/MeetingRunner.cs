@@ -1,7 +1,7 @@
 namespace Raldalio.Core.Entities.Tenant.Meetings;
 
 /// <summary>
-/// One person authorised at the control screen (二 53, 16-Q25): the host's
+/// One person authorised at the control screen: the host's
 /// own identity, not a privilege level — a runner has the same launch/start/
 /// control rights as the host, and the Lobby roster marks who is authorised.
 /// </summary>
