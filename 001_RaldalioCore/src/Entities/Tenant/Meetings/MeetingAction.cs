@@ -32,7 +32,7 @@ public class MeetingAction
     public int? ItemId { get; set; }
     /// <summary>Longest <see cref="WhatMax"/> characters; the column's <c>HasMaxLength</c> mirrored in the configuration.</summary>
     public string What { get; set; } = string.Empty;
-    /// <summary>A calendar <c>date</c>, midnight — never a computed date time, decided with the model's own "add a week" and the attendance view's own every x weeks. <c>New</c> only on a date that is before today, and only ever written once played; nothing here overwrites a due date whose status the caller passed explicitly, and a passed value is kept whether or not it fits the new carry-forward rule (二 Family 3, 例外).</summary>
+    /// <summary>A calendar <c>date</c>, midnight — never a computed date time, decided with the model's own "add a week" and the attendance view's own every x weeks. <c>New</c> only on a date that is before today, and only ever written once played; nothing here overwrites a due date whose status the caller passed explicitly, and a passed value is kept whether or not it fits the new carry-forward rule.</summary>
     public DateTime DueOn { get; set; }
     /// <summary>
     /// New, Done and the other states; DoneInMeetingId and CarriedInMeetingId depend on it.
@@ -46,7 +46,7 @@ public class MeetingAction
     public int? DoneBy { get; set; }
     /// <summary>Set only when <see cref="State"/> is <see cref="MeetingActionState.Done"/>, to the current meeting's own id; a control endpoint that carries a Done item forward fills it if it is still unset — nothing else this endpoint wrote is ever overwritten by that fill.</summary>
     public int? DoneInMeetingId { get; set; }
-    /// <summary>Set only when <see cref="State"/> is <see cref="MeetingActionState.New"/> on a date passed deliberately, so the Action screen can point back at the meeting a carried item came from; the Follow-up tenancy itself stores only the date. May name this meeting — the dissertation record this one's predecessor reads off wrote it twice that way (二 Family 3, 矛盾, contradiction 1/2) — and is never overwritten by a later carry, its own propagation or a clear.</summary>
+    /// <summary>Set only when <see cref="State"/> is <see cref="MeetingActionState.New"/> on a date passed deliberately, so the Action screen can point back at the meeting a carried item came from; the Follow-up tenancy itself stores only the date. May name this meeting — the dissertation record this one's predecessor reads off wrote it twice that way — and is never overwritten by a later carry, its own propagation or a clear.</summary>
     public int? CarriedInMeetingId { get; set; }
     /// <summary>
     /// When the action was made.

@@ -80,7 +80,7 @@ public class MeetingItem
     public string? Decision { get; set; }
     /// <summary>The small text strip across the top of the projected agenda row; the store never otherwise learned what the managed slide's content means.</summary>
     public string? Callout { get; set; }
-    /// <summary>Deleting the picture row leaves this behind for a meeting that keeps the slide, so the store decodes no picture at all for it and the projector's orphan path draws its notice, rather than this simply clearing to null. A picture deleted with its meeting is a different end: the whole meeting ends, and there is no projector standing on a deleted store (云 Render, "plain notice").</summary>
+    /// <summary>Deleting the picture row leaves this behind for a meeting that keeps the slide, so the store decodes no picture at all for it and the projector's orphan path draws its notice, rather than this simply clearing to null. A picture deleted with its meeting is a different end: the whole meeting ends, and there is no projector standing on a deleted store.</summary>
     public int? PictureId { get; set; }
     /// <summary>
     /// Soft delete: the row stays, and reads must filter on this flag.
