@@ -55,8 +55,7 @@ public enum ResidentialHistoryKind : short
     AbsenceReturned = 41,
     AbsenceCorrected = 42,
     AbsenceDeleted = 43,
-    // The absence ran past the placement's ending and was clipped to it
-    // (part-2B.4 S2.14).
+    // The absence ran past the placement's ending and was clipped to it.
     AbsenceClippedAtExit = 44,
 
     StaffAdded = 60,
@@ -66,8 +65,8 @@ public enum ResidentialHistoryKind : short
     /// 63 follows MembershipAligned directly. The staff kinds run 60-66 with no gaps.
     /// </summary>
     StintEndedAtTermination = 63,
-    // A file was popped into place (part-2B.3 S3.4) and marker begun, ended —
-    // the provenance trail (which file it came from and when) (5 Diag-2B.3-1).
+    // A file was popped into place and marker begun, ended —
+    // the provenance trail (which file it came from and when).
     MembershipApplied = 64,
     MembershipBlocked = 65,
     MarkerEnded = 66,
@@ -84,10 +83,10 @@ public enum ResidentialHistoryKind : short
     HouseNoteChanged = 201,
     HouseNoteDeleted = 202,
 
-    // Money, Part 2C (stage 1): the per-placement money schedule.
+    // Money: the per-placement money schedule.
     /// <summary>Money set up on a placement (a placement fund's policy started).</summary>
     FundSetUp = 300,
-    /// <summary>The fortnight and print day changed (cost ticket 31, point 9).</summary>
+    /// <summary>The fortnight and print day changed.</summary>
     FundScheduleChanged = 301,
     /// <summary>A bulk top-up skipped one with a move in hand; the reason is in the reason.</summary>
     FundTopUpsSkipped = 302,
@@ -97,95 +96,94 @@ public enum ResidentialHistoryKind : short
     FundBankReferenceChanged = 304,
     /// <summary>
     /// Someone saw the reference written on the policy — only the reveal command,
-    /// be it the giving screen or the policy screen (cost ticket 31, Q7/Q23;
-    /// Diag-2C-S1-4). Its reason records <i>where</i> it
+    /// be it the giving screen or the policy screen.
+    /// Its reason records <i>where</i> it
     /// showed; an opening of the form never writes this.
     /// </summary>
     FundBankReferenceRevealed = 305,
-    /// <summary>An entry reversed, per budget, with the reason recorded (stage 3).</summary>
+    /// <summary>An entry reversed, per budget, with the reason recorded.</summary>
     FundEntryReversed = 310,
-    /// <summary>An entry corrected, per budget, with the reason recorded (stage 3).</summary>
+    /// <summary>An entry corrected, per budget, with the reason recorded.</summary>
     FundEntryCorrected = 311,
     /// <summary>
-    /// Money received through one of the others' Give screens — the cost ticket
-    /// 31 point 13 stranded-money work.
+    /// Money received through one of the others' Give screens — the
+    /// stranded-money work.
     /// </summary>
     FundReceiptAddedToOthersEntry = 320,
     /// <summary>
-    /// A placement's receipts were taken off its entry — re-given elsewhere
-    /// (ticket 33 B.2).
+    /// A placement's receipts were taken off its entry — re-given elsewhere.
     /// </summary>
     FundReceiptRemoved = 321,
 
-    // Assets, Part 1C (stage 3a): the placement assets that ride the split (D87.4).
-    /// <summary>An asset added to a placement (D87.4 — household furniture and electronics).</summary>
+    // Assets: the placement assets that ride the split.
+    /// <summary>An asset added to a placement (household furniture and electronics).</summary>
     AssetAdded = 400,
-    /// <summary>An asset's details edited (D87.4 — no recurrence is set here, the editor declines one).</summary>
+    /// <summary>An asset's details edited (no recurrence is set here, the editor declines one).</summary>
     AssetEdited = 401,
-    /// <summary>An asset marked removed (D87.4 — the register's gone tick, with the reason written).</summary>
+    /// <summary>An asset marked removed (the register's gone tick, with the reason written).</summary>
     AssetRemoved = 402,
     /// <summary>A loaned item marked returned.</summary>
     AssetReturned = 403,
-    /// <summary>An asset event logged (D87.4 — found damaged, a test and check, a repair; ticket 34, cost ticket 31 note 20).</summary>
+    /// <summary>An asset event logged (found damaged, a test and check, a repair).</summary>
     AssetEventLogged = 404,
-    /// <summary>An asset event deleted, for a duplicate — with the reason recorded (D87.4 — ticket 34, cost ticket 31 note 20).</summary>
+    /// <summary>An asset event deleted, for a duplicate — with the reason recorded.</summary>
     AssetEventDeleted = 405,
 
-    // Belongings, Part 1C (stage 3b): loose, portable, owned (D87.4).
-    /// <summary>A belonging added to a placement (D87.4 — coats, bags, the client's own phone).</summary>
+    // Belongings: loose, portable, owned.
+    /// <summary>A belonging added to a placement (coats, bags, the client's own phone).</summary>
     BelongingAdded = 410,
-    /// <summary>A belonging's name or a category decision edited (D87.4).</summary>
+    /// <summary>A belonging's name or a category decision edited.</summary>
     BelongingEdited = 411,
-    /// <summary>A belonging removed — with the reason (D87.4 — the client left them behind).</summary>
+    /// <summary>A belonging removed — with the reason (the client left them behind).</summary>
     BelongingRemoved = 412,
-    /// <summary>A belonging's location changed (D87.4 — with them to hospital, their bedroom).</summary>
+    /// <summary>A belonging's location changed (with them to hospital, their bedroom).</summary>
     BelongingMoved = 413,
-    /// <summary>A belonging recorded as lost (D87.4 — the event).</summary>
+    /// <summary>A belonging recorded as lost (the event).</summary>
     BelongingEventLogged = 414,
-    /// <summary>A belonging event deleted, for a duplicate (D87.4 — ticket 34, cost ticket 31 note 20).</summary>
+    /// <summary>A belonging event deleted, for a duplicate.</summary>
     BelongingEventDeleted = 415,
-    // A leave placement's belonging came back (part-1C Diag-1C-6.5): distinct from
+    // A leave placement's belonging came back: distinct from
     // an edited belonging so the leave's audit attributes differently.
     BelongingReturned = 416,
 
-    // Maintenance, Part 1C (stage 4): what needs doing at a placement (D87.7).
-    /// <summary>A maintenance item added at a placement (D87.7).</summary>
+    // Maintenance: what needs doing at a placement.
+    /// <summary>A maintenance item added at a placement.</summary>
     MaintenanceAdded = 420,
-    /// <summary>A maintenance item's details or category edited (D87.7).</summary>
+    /// <summary>A maintenance item's details or category edited.</summary>
     MaintenanceEdited = 421,
-    /// <summary>A maintenance item started (D87.7 — ticket 33, B.3, the half decided).</summary>
+    /// <summary>A maintenance item started (the half decided).</summary>
     MaintenanceStarted = 422,
-    /// <summary>A maintenance item completed (D87.7 — what is now fixed, and the next one).</summary>
+    /// <summary>A maintenance item completed (what is now fixed, and the next one).</summary>
     MaintenanceCompleted = 423,
-    /// <summary>A maintenance item cancelled (D87.7 — with the reason).</summary>
+    /// <summary>A maintenance item cancelled (with the reason).</summary>
     MaintenanceCancelled = 424,
-    /// <summary>A cancelled maintenance item reopened (D87.7).</summary>
+    /// <summary>A cancelled maintenance item reopened.</summary>
     MaintenanceReactivated = 425,
-    /// <summary>An appointment booked for a maintenance item (D87.7 — the booking, through the board).</summary>
+    /// <summary>An appointment booked for a maintenance item (the booking, through the board).</summary>
     MaintenanceBooked = 426,
-    /// <summary>A booking cleared from a maintenance item (D87.7 — with the reason the calendar gave).</summary>
+    /// <summary>A booking cleared from a maintenance item (with the reason the calendar gave).</summary>
     MaintenanceBookingCleared = 427,
-    /// <summary>A maintenance item deleted (D87.7 — a mistake, outright, with the scheduled date and booking kept).</summary>
+    /// <summary>A maintenance item deleted (a mistake, outright, with the scheduled date and booking kept).</summary>
     MaintenanceDeleted = 428,
-    /// <summary>A past completion edited or detailed (D87.7 — ticket 34, piece 5; cost ticket 31 note 19).</summary>
+    /// <summary>A past completion edited or detailed.</summary>
     CompletionCorrected = 429,
-    /// <summary>A past completion deleted (D87.7 — ticket 34).</summary>
+    /// <summary>A past completion deleted.</summary>
     CompletionDeleted = 430,
-    /// <summary>An invoice or quote added to a completion (D87.7 — ticket 34).</summary>
+    /// <summary>An invoice or quote added to a completion.</summary>
     InvoiceAdded = 431,
-    /// <summary>An invoice replaced (the old one keeps its trail) (D87.7 — ticket 34).</summary>
+    /// <summary>An invoice replaced (the old one keeps its trail).</summary>
     InvoiceReplaced = 432,
-    /// <summary>An invoice removed from a completion, without the completion (D87.7 — ticket 34).</summary>
+    /// <summary>An invoice removed from a completion, without the completion.</summary>
     InvoiceRemoved = 433,
-    /// <summary>A manual last-done date recorded (D87.7 — ticket 34, piece 6; cost ticket 31 note 21).</summary>
+    /// <summary>A manual last-done date recorded.</summary>
     LastDoneSetByHand = 434,
 
-    // Damage, Part 1C (stage 5): what the resident did to the place (D87.6 — cost
-    // ticket 31 notes 10 to 12). Recorded as the owner's, so the abuse and neglect
-    // forms can gather from it later (D87.6.7 — ticket 28, which is meant).
-    /// <summary>Damage reported at a placement (D87.6 — the first record).</summary>
+    // Damage: what the resident did to the place.
+    // Recorded as the owner's, so the abuse and neglect
+    // forms can gather from it later.
+    /// <summary>Damage reported at a placement (the first record).</summary>
     DamageReported = 435,
-    /// <summary>A damage record's details or category changed (D87.6).</summary>
+    /// <summary>A damage record's details or category changed.</summary>
     DamageChanged = 436,
     /// <summary>An appointment booked for damage needing a repair (repair mode, or the booking path for conversion).</summary>
     DamageBooked = 437,
@@ -193,12 +191,12 @@ public enum ResidentialHistoryKind : short
     DamageBookingCleared = 438,
     /// <summary>A damage repaired — it still counts toward the residence until someone confirms, or if nobody ever does.</summary>
     DamageRepaired = 439,
-    /// <summary>A damage record deleted (D87.6 — a mistake, outright).</summary>
+    /// <summary>A damage record deleted (a mistake, outright).</summary>
     DamageDeleted = 443,
-    /// <summary>A picture attached to a damage record (D87.6 — a real document, watermarked).</summary>
+    /// <summary>A picture attached to a damage record (a real document, watermarked).</summary>
     DamageDocumentAdded = 444,
 
-    // House utilities: the bills a house itself carries (RStage 2) — electricity,
+    // House utilities: the bills a house itself carries — electricity,
     // gas, water, internet.
     /// <summary>A utility (electricity, gas, water, internet) added to a house.</summary>
     UtilityAdded = 440,
@@ -216,51 +214,51 @@ public enum ResidentialHistoryKind : short
     /// <summary>A staff work type deleted from a house's list.</summary>
     TradeDeleted = 447,
 
-    // Hazards, Part 1C (stage 6): what could happen to a person or the house
-    // (D87.8 — cost ticket 31 16; Hazard Log Diag-1C-8.7(1)). Recorded as the
-    // owner's, so the abuse and neglect form can gather from it later (D87.6.7 —
-    // ticket 28, which it names); for the same reason the hazard photos kinds
+    // Hazards: what could happen to a person or the house.
+    // Recorded as the
+    // owner's, so the abuse and neglect form can gather from it later;
+    // for the same reason the hazard photos kinds
     // below stand apart from the damage photos kinds, whose sum is checked where
     // those are refused at the removed placement.
-    /// <summary>A hazard identified at a placement (D87.8 — raised).</summary>
+    /// <summary>A hazard identified at a placement (raised).</summary>
     HazardRaised = 450,
-    /// <summary>A hazard record's identification, control or place edited (D87.8 — no photo, no review).</summary>
+    /// <summary>A hazard record's identification, control or place edited (no photo, no review).</summary>
     HazardEdited = 451,
-    /// <summary>A hazard reviewed for still being there (D87.8 — a review is a review, whether anything changed).</summary>
+    /// <summary>A hazard reviewed for still being there (a review is a review, whether anything changed).</summary>
     HazardReviewed = 452,
-    /// <summary>A hazard closed — with the reason written (D87.8 — still visible afterwards, and still counting toward a residence's record).</summary>
+    /// <summary>A hazard closed — with the reason written (still visible afterwards, and still counting toward a residence's record).</summary>
     HazardClosed = 453,
-    /// <summary>A closed hazard reopened (D87.8).</summary>
+    /// <summary>A closed hazard reopened.</summary>
     HazardReopened = 454,
-    /// <summary>A hazard record deleted (D87.8 — a mistake, outright).</summary>
+    /// <summary>A hazard record deleted (a mistake, outright).</summary>
     HazardDeleted = 455,
-    /// <summary>A picture attached to a hazard record (D87.6 — a real document, watermarked).</summary>
+    /// <summary>A picture attached to a hazard record (a real document, watermarked).</summary>
     HazardPhotoAdded = 456,
-    /// <summary>A hazard's picture removed (D87.6 — outright, with this line).</summary>
+    /// <summary>A hazard's picture removed (outright, with this line).</summary>
     HazardPhotoDeleted = 457,
 
-    // Emergency, Part 1C (stage 7): a place's emergency packet — its evacuation
+    // Emergency: a place's emergency packet — its evacuation
     // plan, the documents that are the plan, the fire inspections, drills and
-    // alarms (still D87.8), and the codes/instructions card (D87.6). Recorded as
+    // alarms, and the codes/instructions card. Recorded as
     // the owner's (ResidencySiteChange), so an abuse form can gather from them
-    // later (D87.6.7 — ticket 28, which it names); for the same reason the kinds
+    // later; for the same reason the kinds
     // below stand apart from the damage photos kinds, whose sum is checked where
-    // those are refused at the removed placement (S1.15 C5 not revisited at 1C.7).
-    /// <summary>An evacuation plan recorded at a placement (D87.8.11 — the first).</summary>
+    // those are refused at the removed placement.
+    /// <summary>An evacuation plan recorded at a placement (the first).</summary>
     EvacuationPlanChanged = 460,
-    /// <summary>A placement's evacuation plan reviewed (D87.8.11).</summary>
+    /// <summary>A placement's evacuation plan reviewed.</summary>
     EvacuationPlanReviewed = 461,
-    /// <summary>A document attached to a placement's evacuation plan (D87.8.11 — the plan's existing document frame).</summary>
+    /// <summary>A document attached to a placement's evacuation plan (the plan's existing document frame).</summary>
     PlanDocumentAdded = 462,
-    /// <summary>A placement plan's document replaced (D87.8.11 — the old file's name on the line).</summary>
+    /// <summary>A placement plan's document replaced (the old file's name on the line).</summary>
     PlanDocumentReplaced = 463,
-    /// <summary>A placement plan's document removed (D87.8.11 — the file too, with its name on the line).</summary>
+    /// <summary>A placement plan's document removed (the file too, with its name on the line).</summary>
     PlanDocumentRemoved = 464,
-    /// <summary>A fire inspection recorded at a placement (D87.8.11 — day and who had it done).</summary>
+    /// <summary>A fire inspection recorded at a placement (day and who had it done).</summary>
     FireInspectionRecorded = 465,
-    /// <summary>A fire inspection changed (D87.8.11).</summary>
+    /// <summary>A fire inspection changed.</summary>
     FireInspectionChanged = 466,
-    /// <summary>A fire inspection record deleted (D87.8.11 — a mistake, outright).</summary>
+    /// <summary>A fire inspection record deleted (a mistake, outright).</summary>
     FireInspectionDeleted = 467,
     /// <summary>A fire drill recorded at a placement.</summary>
     FireDrillRecorded = 468,
@@ -274,10 +272,10 @@ public enum ResidentialHistoryKind : short
     FireAlarmChanged = 475,
     /// <summary>A fire alarm record deleted.</summary>
     FireAlarmDeleted = 476,
-    /// <summary>The codes/instructions card changed (D87.6 — its form storm).</summary>
+    /// <summary>The codes/instructions card changed (its form storm).</summary>
     CodesChanged = 480,
-    /// <summary>The security notes changed (D87.6 — kept apart from the codes, and gathered into the form later, D87.6.7).</summary>
+    /// <summary>The security notes changed (kept apart from the codes, and gathered into the form later).</summary>
     SecurityNotesChanged = 481,
-    /// <summary>The whole codes card revealed, in one line naming the sections shown (D83.8.2 — written even when nothing was filled there yet, as Q16 pins).</summary>
+    /// <summary>The whole codes card revealed, in one line naming the sections shown (written even when nothing was filled there yet).</summary>
     CodeRevealed = 482,
 }

@@ -2,8 +2,8 @@ namespace Raldalio.Core.Houses;
 
 /// <summary>
 /// How bad a hazard is if it happens: small and easily handled (low), meaningful
-/// (medium), serious or likely to do someone harm (high). One grain through all three kinds
-/// (D87.8, ticket 28). Low-to-high, so sorting the column sorts the meaning.
+/// (medium), serious or likely to do someone harm (high). One grain through all three kinds.
+/// Low-to-high, so sorting the column sorts the meaning.
 /// </summary>
 public enum RiskLevel : byte
 {

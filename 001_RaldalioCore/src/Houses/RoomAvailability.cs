@@ -1,7 +1,7 @@
 namespace Raldalio.Core.Houses;
 
 /// <summary>
-/// Whether a room can be put to use (D119.2). Held on the room, so it
+/// Whether a room can be put to use. Held on the room, so it
 /// survives who is in it — a room sits between two stays today, and a
 /// room can need work done while someone is living in another one.
 /// </summary>

@@ -1,7 +1,7 @@
 namespace Raldalio.Core.Houses;
 
 /// <summary>
-/// What a room in a house's simple layout is doing at a given moment (D110.1, Q3).
+/// What a room in a house's simple layout is doing at a given moment.
 /// <see cref="Occupied"/> is computed from the residents' stays; the others are
 /// held on the room and say what it is doing when nobody is living in it.
 /// </summary>

@@ -1,10 +1,10 @@
 namespace Raldalio.Core.Houses;
 
 /// <summary>
-/// Where a staff member's association with a house is (D118.3). Two of these are
+/// Where a staff member's association with a house is. Two of these are
 /// manager holds rather than timed states: <see cref="Starting"/> until someone opens
 /// it, and <see cref="Ending"/> while the handover note is written. The dates deliver
-/// each one (D118.6).
+/// each one.
 /// </summary>
 public enum StintState : byte
 {

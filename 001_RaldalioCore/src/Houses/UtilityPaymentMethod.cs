@@ -2,7 +2,7 @@ namespace Raldalio.Core.Houses;
 
 /// <summary>
 /// How a utility bill is paid — what sets whose name goes to the provider for the
-/// account (RStage 2). Held on each utility, so a house can run one item one way
+/// account. Held on each utility, so a house can run one item one way
 /// and another the other.
 /// </summary>
 public enum UtilityPaymentMethod : byte
