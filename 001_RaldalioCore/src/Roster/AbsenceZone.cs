@@ -2,12 +2,12 @@ namespace Raldalio.Core.Roster;
 
 /// <summary>
 /// The bands drawn behind a timeline row. Where They Are's zone click wrote the
-/// "single unavailable reason" directly (WB179 p.20-21) — the only place a 2C
-/// write simplified rather than resolved — the view states it (part-2D Decisions D20.2(j),
-/// D20.3(c)) and the click opens the editor. A different rendering of the same
+/// "single unavailable reason" directly — the only place a 2C
+/// write simplified rather than resolved — the view states it
+/// and the click opens the editor. A different rendering of the same
 /// underlying data than 2C's, which is the point.
 /// <para>
-/// Bands 1-6 the old calendar already drew (part-2D Diag-2D-5.1; 2C's ROSTER_TIMELINE code,
+/// Bands 1-6 the old calendar already drew (2C's ROSTER_TIMELINE code,
 /// RosteringDataObject.vb:5233-5293).
 /// </para>
 /// </summary>
@@ -23,7 +23,7 @@ public enum AbsenceZone : byte
     Reserved = 5,
     ClientAway = 6,
     Available = 7,
-    /// <summary>Available, but the worker is asking for more work — could cover for someone (part-4 5B register row 11, BG3.S5.2).</summary>
+    /// <summary>Available, but the worker is asking for more work — could cover for someone.</summary>
     CouldCover = 8,
     NotOffered = 9,
     ApprovedLeave = Leave,

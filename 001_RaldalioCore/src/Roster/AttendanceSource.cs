@@ -9,10 +9,10 @@ public enum AttendanceSource : byte
     /// This starts at 1, so 0 names no source.
     /// </summary>
     Phone = 1,
-    /// <summary>The manager's own end-of-day step (7.25), and the note a Nothing-owed day writes.</summary>
+    /// <summary>The manager's own end-of-day step, and the note a Nothing-owed day writes.</summary>
     ManagerEntry = 2,
     Import = 3,
-    /// <summary>The Raldalio Skywire computer app (Diag-2D-6.3).</summary>
+    /// <summary>The Raldalio Skywire computer app.</summary>
     Computer = 4,
     Desktop = Computer,
     Backfilled = ManagerEntry,

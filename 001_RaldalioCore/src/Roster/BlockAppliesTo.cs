@@ -1,7 +1,7 @@
 namespace Raldalio.Core.Roster;
 
 /// <summary>
-/// A conflict rule's scope (part-2D D20.2(d)). A worker rule and a client rule may share one logical rule
+/// A conflict rule's scope. A worker rule and a client rule may share one logical rule
 /// id — a "both" rule lives as two instances sharing a <c>SeriesId</c>.
 /// </summary>
 public enum BlockAppliesTo : byte

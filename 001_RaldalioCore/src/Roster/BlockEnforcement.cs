@@ -1,8 +1,8 @@
 namespace Raldalio.Core.Roster;
 
 /// <summary>
-/// How a conflict rule bites when the arrangement window crosses it (part-2D Decisions D20.2(e),
-/// note N40.8). Personal blocks are always Warn in 2D's UI.
+/// How a conflict rule bites when the arrangement window crosses it.
+/// Personal blocks are always Warn in 2D's UI.
 /// </summary>
 public enum BlockEnforcement : byte
 {

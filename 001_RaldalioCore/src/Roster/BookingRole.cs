@@ -1,8 +1,8 @@
 namespace Raldalio.Core.Roster;
 
 /// <summary>
-/// The role of a worker's booking line on one appointment instance
-/// (part-2D Decisions D20.2(b), D25.22). <see cref="Buddy"/> stands in for 2C's TraineeClinician.
+/// The role of a worker's booking line on one appointment instance.
+/// <see cref="Buddy"/> stands in for 2C's TraineeClinician.
 /// </summary>
 public enum BookingRole : byte
 {
@@ -11,7 +11,7 @@ public enum BookingRole : byte
     /// </summary>
     Lead = 1,
     Second = 2,
-    /// <summary>Working with me, no facilitation — no Lead/Second obligation, no Assignment wall check (stage 2B decision, Diag-CW-19).</summary>
+    /// <summary>Working with me, no facilitation — no Lead/Second obligation, no Assignment wall check.</summary>
     Buddy = 3,
     Primary = Lead,
     Support = Second,

@@ -1,11 +1,11 @@
 namespace Raldalio.Core.Roster;
 
 /// <summary>
-/// A client's own hour accounting for the window (D12.3 stage 2F): the rostered
+/// A client's own hour accounting for the window: the rostered
 /// worked hours against the authorisation's in-force hours. A <i>present</i>
 /// authorisation with <b>no</b> hours record reads <see cref="InForceNoHours"/> —
-/// it is there, it just has no hours yet — and is never averaged over the period
-/// (D12.3): the average is the hours divided by the days it is in force.
+/// it is there, it just has no hours yet — and is never averaged over the period:
+/// the average is the hours divided by the days it is in force.
 /// </summary>
 public enum ClientHoursStatus : byte
 {
@@ -21,7 +21,7 @@ public enum ClientHoursStatus : byte
     NoAuthorisation = 5,
     /// <summary>The client has ended.</summary>
     Ended = 6,
-    /// <summary>There is an authorisation in force but no hours record for it — carried with no fabricated total, never averaged (D12.3, A 90).</summary>
+    /// <summary>There is an authorisation in force but no hours record for it — carried with no fabricated total, never averaged.</summary>
     InForceNoHours = 7,
     NotAuthTime = NoAuthorisation,
     UnderPlanned = Short,

@@ -1,7 +1,7 @@
 namespace Raldalio.Core.Roster;
 
 /// <summary>
-/// A notice about a check-in at a client's (Diag-2F, cost 8 note 1): a sign the
+/// A notice about a check-in at a client's: a sign the
 /// client may want to hear before it is too late — independent of the earlier/late
 /// timing notices on the same form.
 /// </summary>

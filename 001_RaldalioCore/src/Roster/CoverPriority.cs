@@ -2,9 +2,9 @@ namespace Raldalio.Core.Roster;
 
 /// <summary>
 /// How urgent a vacancy is, for the "Available" workers panel's announcement gate
-/// (BG5 point 6 / D28.7) and the report's three-tier sort. Weekdays, ascending —
+/// and the report's three-tier sort. Weekdays, ascending —
 /// the first values occupy the slots where the original set's notifications sat
-/// (3900-3916 out), so no data row means anything new (Diag-S5-3.11).
+/// (3900-3916 out), so no data row means anything new.
 /// </summary>
 public enum CoverPriority : byte
 {
@@ -14,7 +14,7 @@ public enum CoverPriority : byte
     Low = 1,
     Standard = 2,
     High = 3,
-    /// <summary>Top of the set; carries a faster revisit cadence so the anyone-announcement can reach a critical vacancy (BG3.S5.5).</summary>
+    /// <summary>Top of the set; carries a faster revisit cadence so the anyone-announcement can reach a critical vacancy.</summary>
     Critical = 4,
     Normal = Standard,
     Urgent = Critical,

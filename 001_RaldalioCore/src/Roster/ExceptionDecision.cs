@@ -2,7 +2,7 @@ namespace Raldalio.Core.Roster;
 
 /// <summary>
 /// Whether an exception was accepted or not at the review — "no action" stands in
-/// for 2C's C_Exception_N_actionTaken zero (WB179 Appendix A), which landed on
+/// for 2C's C_Exception_N_actionTaken zero, which landed on
 /// about 1776 of the 2364 migrated review rows.
 /// </summary>
 public enum ExceptionDecision : byte

@@ -1,7 +1,7 @@
 namespace Raldalio.Core.Roster;
 
 /// <summary>
-/// How far along a decided request's approval is (decision 5.34).
+/// How far along a decided request's approval is.
 /// </summary>
 public enum ExtraKmDecision : byte
 {

@@ -1,8 +1,7 @@
 namespace Raldalio.Core.Roster;
 
 /// <summary>
-/// How a share's travel is charged where the arrival could not be reproduced
-/// (decision 5.30).
+/// How a share's travel is charged where the arrival could not be reproduced.
 /// </summary>
 public enum GroupShareCharge : byte
 {
@@ -10,7 +9,7 @@ public enum GroupShareCharge : byte
     NextAppointment = 1,
     /// <summary>Against the author's travel.</summary>
     ToLine = 2,
-    /// <summary>Either the author's share valued nothing to charge, or there is no author — the divided arrival takes it (5.30).</summary>
+    /// <summary>Either the author's share valued nothing to charge, or there is no author — the divided arrival takes it.</summary>
     NotCharged = 3,
     None = NotCharged,
     InsideVisit = ToLine,

@@ -1,6 +1,6 @@
 namespace Raldalio.Core.Roster;
 
-/// <summary>The rule the hours field passes to the group rule (decision 5.4).</summary>
+/// <summary>The rule the hours field passes to the group rule.</summary>
 public enum GroupSplitMode : byte
 {
     /// <summary>

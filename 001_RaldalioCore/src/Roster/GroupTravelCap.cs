@@ -1,8 +1,7 @@
 namespace Raldalio.Core.Roster;
 
 /// <summary>
-/// How the rostered travel cap on a clients-together booking is read
-/// (decision 5.17).
+/// How the rostered travel cap on a clients-together booking is read.
 /// </summary>
 public enum GroupTravelCap : byte
 {

@@ -1,10 +1,9 @@
 namespace Raldalio.Core.Roster;
 
 /// <summary>
-/// The worker's answer to a public holiday (part-2D Decisions D23.2-D23.7, 5.3A, 5.3B adjudicated;
-/// WB179 pp.27-29 corrected — 2C's check-only record, which stamped 0:00 times the list takes
-/// over and recorded the broken-taken shape 5.3B forbids/repairs (design 2D.19)).
-/// Where the roster shows it (D23.7) is the display layer's business.
+/// The worker's answer to a public holiday (2C's check-only record, which stamped 0:00 times
+/// the list takes over and recorded the broken-taken shape this forbids and repairs).
+/// Where the roster shows it is the display layer's business.
 /// </summary>
 public enum HolidayDecision : byte
 {
@@ -12,7 +11,7 @@ public enum HolidayDecision : byte
     Worked = 1,
     /// <summary>Had the day off — hours locked at zero, the accrued day recorded as taken.</summary>
     Taken = 2,
-    /// <summary>Worked despite it not being a working day in the roster's view (5.3A-2 resolution; same genuine fact as <see cref="Worked"/>, flags the pay-claim mismatch).</summary>
+    /// <summary>Worked despite it not being a working day in the roster's view (same genuine fact as <see cref="Worked"/>, flags the pay-claim mismatch).</summary>
     WorkedNotWorkingDay = 3,
     Paid = Taken,
     NotTheirDay = WorkedNotWorkingDay,

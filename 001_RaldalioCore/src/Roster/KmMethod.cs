@@ -1,17 +1,17 @@
 namespace Raldalio.Core.Roster;
 
 /// <summary>
-/// Where an appointment's distance came from (D43.8). Figures the Raldalio Skywire database's
-/// own work gave (Decision D25.24 mode 2, the address work of RosteringDataObject.vb
+/// Where an appointment's distance came from. Figures the Raldalio Skywire database's
+/// own work gave (the address work of RosteringDataObject.vb
 /// 2747-2760): home to its first stop, home from its last — the two held on the
 /// worker's staff file — and the same address as the client's own unless an
-/// alternative one was given (D113.4's alternative, H 3.1.13).
+/// alternative one was given.
 /// </summary>
 public enum KmMethod : byte
 {
-    /// <summary>Rostered: entered, copied down the run from the client's usual path (5.4.D99.5 "Use same"), or found — overridable (5.25.11, D24.1(c)).</summary>
+    /// <summary>Rostered: entered, copied down the run from the client's usual path ("Use same"), or found — overridable.</summary>
     Direct = 1,
-    /// <summary>Home to the first stop and/or from the last on an out-and-back — distance only, the time rule not applied (D62.7, 5.25).</summary>
+    /// <summary>Home to the first stop and/or from the last on an out-and-back — distance only, the time rule not applied.</summary>
     HomeAndBack = 2,
     /// <summary>
     /// Two members share this line. AltAddress is 3 and NoMileage is 4, in the same order as

@@ -2,7 +2,7 @@ namespace Raldalio.Core.Roster;
 
 /// <summary>
 /// Raldalio Skywire's two columns: 'Lunch' (client away) and 'Break' (worker's own time) — presentation's words for the
-/// worker's choice (2C capture: the new roster's own strings W173). The
+/// worker's choice (the new roster's own strings). The
 /// break rows and lunch rows in the data are the same shape (worker driver);
 /// what the choice says is who is elsewhere and which break applies to them.
 /// </summary>

@@ -1,6 +1,6 @@
 namespace Raldalio.Core.Roster;
 
-/// <summary>How it went, as judged by the system rather than stated by the worker (decision 7.6).</summary>
+/// <summary>How it went, as judged by the system rather than stated by the worker.</summary>
 public enum ModuleResult : byte
 {
     /// <summary>

@@ -1,7 +1,7 @@
 namespace Raldalio.Core.Roster;
 
 /// <summary>
-/// The new roster's phone states (W29.1 point 36, decision capture-closing amendment): each
+/// The new roster's phone states: each
 /// keeps the meaning it carried in 2C's Skywire (<see cref="Sick"/> on its own, not
 /// folded into Can't make it); <see cref="ManagerMoved"/> is 2C's Skywire
 /// reason 3, still there and still the only path a worker's appointments

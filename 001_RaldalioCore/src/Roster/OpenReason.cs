@@ -2,9 +2,9 @@ namespace Raldalio.Core.Roster;
 
 /// <summary>
 /// Why a <i>client's</i> slot opened — what the shift list and the next plan count under
-/// "Open shifts today" (decision 2D.5): each source keeps its n-columns count
+/// "Open shifts today": each source keeps its n-columns count
 /// (view-shifts-list.jsp:291/666/686, view-next-plan.vm:368). <see cref="NewVisit"/>
-/// is the plan's own placement (W29.1 point 52); the rest stand for 2C's fixed migration
+/// is the plan's own placement; the rest stand for 2C's fixed migration
 /// label, available to any route that opens a client's slot. A worker
 /// withdrawal puts their own removal phone in the open's place.
 /// </summary>
@@ -22,11 +22,11 @@ public enum OpenReason : byte
     Termination = 7,
     /// <summary>Open but in a rule conflict the People card carries (2C get_more_shifts_list.vm ts_conflictFlag).</summary>
     RuleConflict = 8,
-    /// <summary>A public holiday the client still has on, worked or not (2C next_plan.vm:18-43; closed by decision 5.3B's pattern — 2C's own space in the reason is its own defect).</summary>
+    /// <summary>A public holiday the client still has on, worked or not (2C next_plan.vm:18-43; closed by the holiday answer's pattern — 2C's own space in the reason is its own defect).</summary>
     HolidayStillSupported = 9,
-    /// <summary>The carried-together line: the manager moved the visit, and that ends it too — counted with worker-removed, visited on its own marker (2C's own correction of 2B's N+NS list; part-4 V23.10.3 5B.3.1, X-42.3, replay-3 part B, Audit 7.2 23, D90.7.17).</summary>
+    /// <summary>The carried-together line: the manager moved the visit, and that ends it too — counted with worker-removed, visited on its own marker (2C's own correction of 2B's N+NS list).</summary>
     ManagerMoved = 10,
-    /// <summary>The phone conversion's sibling reasons (cost ticket 6 point 4, Diag-HANDOVER-2).</summary>
+    /// <summary>The phone conversion's sibling reasons.</summary>
     ClientAsked = 11,
     StaffMeeting = 12,
     OffSick = Leave,

@@ -1,10 +1,10 @@
 namespace Raldalio.Core.Roster;
 
 /// <summary>
-/// An own-roster booking's person kind (part-2D decisions D25.20, Q25.13.2). Only
+/// An own-roster booking's person kind. Only
 /// <see cref="Staff"/> has a writer: a family login books under its client, a
 /// contractor's booking is the existing contractor invoice's lines, so the
-/// Helps reach of colleague help is empty until the bookings live there (Q25.9.3).
+/// Helps reach of colleague help is empty until the bookings live there.
 /// </summary>
 public enum OwnRosterPersonKind : byte
 {

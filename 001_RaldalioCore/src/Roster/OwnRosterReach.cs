@@ -1,8 +1,8 @@
 namespace Raldalio.Core.Roster;
 
 /// <summary>
-/// How much of an own-roster item a person may see — the face level (part-2D decisions D25.20,
-/// Q25.2.2). Three levels only: the organisation reads in
+/// How much of an own-roster item a person may see — the face level.
+/// Three levels only: the organisation reads in
 /// full like every other 2D surface. Per client + kind columns only ever replace
 /// these entries, default to them exactly, and never grant more than Owner.
 /// </summary>
@@ -14,7 +14,7 @@ public enum OwnRosterReach : byte
     None = 0,
     Owner = 1,
     SeesAll = 2,
-    /// <summary>Work only (5H5, part-4 V23.10.3 replay-3 parts K and L, Diag-CW-1) — the manager of staff.</summary>
+    /// <summary>Work only — the manager of staff.</summary>
     OwnWork = 3,
     /// <summary>Facilitator with Buddy — the order he gave to work it out (carried, 1959-1996).</summary>
     Helps = 4,

@@ -30,14 +30,14 @@ public sealed record RosterSettings {
 
 	/// <summary>
 	/// The Add/change spinners snap their duration to this many minutes — 15 by default. Set on
-	/// the settings screen (PLAN.md A2).
+	/// the settings screen.
 	/// </summary>
 	public int DurationStepMinutes { get; init; } = 15;
 
 	/// <summary>
 	/// The Add/change spinners snap their start time to this many minutes — 5 by default, which
 	/// is what the roster has always rounded worker start times to (see <c>WorkerDayView</c>).
-	/// Set on the settings screen (PLAN.md A2).
+	/// Set on the settings screen.
 	/// </summary>
 	public int StartStepMinutes { get; init; } = 5;
 
@@ -50,14 +50,14 @@ public sealed record RosterSettings {
 	/// </remarks>
 	public int GroupMinMinutesPerClient { get; init; } = 15;
 
-	/// <summary>The longest covered interval time is paid to travel for (G11).</summary>
+	/// <summary>The longest covered interval time is paid to travel for.</summary>
 	public int TravelCapMinutes { get; init; } = 30;
 
-	/// <summary>Travel time is rounded UP to the next multiple of this many minutes (G11). 0 = no rounding.</summary>
+	/// <summary>Travel time is rounded UP to the next multiple of this many minutes. 0 = no rounding.</summary>
 	public int TravelRoundUpMinutes { get; init; } = 5;
 
 	/// <summary>
-	/// Whether the agreed travel time is paid at all (G11) — the office's switch for charging
+	/// Whether the agreed travel time is paid at all — the office's switch for charging
 	/// travel separately from the worker's hours.
 	/// </summary>
 	public bool PayTravelTime { get; init; } = false;
@@ -71,12 +71,12 @@ public sealed record RosterSettings {
 
 	/// <summary>
 	/// The home leg is assumed this many km SHORTER than the day's straight-line distance — a
-	/// crow-flies reading off the GPS run the route did not take (G11). Each leg is capped at its
+	/// crow-flies reading off the GPS run the route did not take. Each leg is capped at its
 	/// big measured gap, since the shorter of the two real drives must exist.
 	/// </summary>
 	public int HomeLegDeductionKm { get; init; } = 10;
 
-	/// <summary>Minutes past the shift's end Time sheet close: the day shows <i>still open</i> until then (PLAN J4).</summary>
+	/// <summary>Minutes past the shift's end Time sheet close: the day shows <i>still open</i> until then.</summary>
 	public int DayCloseMinutes { get; init; } = 30;
 
 	/// <summary>
@@ -98,7 +98,7 @@ public sealed record RosterSettings {
 	public int ReviewLateOutMinutes { get; init; } = 15;
 
 	/// <summary>
-	/// A worker is flagged for review when his check-out location is at least this many metres from the client's home (G16).
+	/// A worker is flagged for review when his check-out location is at least this many metres from the client's home.
 	/// </summary>
 	public int ReviewFarMetres { get; init; } = 200;
 
@@ -113,7 +113,7 @@ public sealed record RosterSettings {
 
 	/// <summary>
 	/// A period counts as reaching the persistence target when the staff provided at least this
-	/// percentage of the planned hours (G4 — persistence of four). Complete owns its own rule
+	/// percentage of the planned hours (persistence of four). Complete owns its own rule
 	/// for the last week (see <see cref="StaffMostWeeklyHours"/>).
 	/// </summary>
 	public int ClientHoursTargetPercent { get; init; } = 85;
@@ -121,13 +121,13 @@ public sealed record RosterSettings {
 	/// <summary>
 	/// The last week may fall this many percent short and still count as reaching the
 	/// persistence target — the asked rule, resting on the week's length: a period that has
-	/// not closed cannot expect the full measure (PLAN.md Q14).
+	/// not closed cannot expect the full measure.
 	/// </summary>
 	public int StaffMostWeeklyHours { get; init; }
 
 	/// <summary>
-	/// A period sitting at at least this percentage of the planned hours reads On track (G4
-	/// flag shares); below it and at least <see cref="ClientShortPercent"/>, Attention; below
+	/// A period sitting at at least this percentage of the planned hours reads On track (flag
+	/// shares); below it and at least <see cref="ClientShortPercent"/>, Attention; below
 	/// that, Short.
 	/// </summary>
 	public int ClientOnTrackPercent { get; init; } = 10;
@@ -140,13 +140,13 @@ public sealed record RosterSettings {
 
 	/// <summary>
 	/// How many of the most recent PAST service checks reassessment reads — two calendar months
-	/// of service checks, in periods (PLAN.md Q15): the service check is what closes a period,
+	/// of service checks, in periods: the service check is what closes a period,
 	/// so trailing the last N periods is the last N service checks.
 	/// </summary>
 	public int ClientHoursCheckPeriods { get; init; } = 2;
 
 	/// <summary>
-	/// G4 persistence of four: a client who has spent weeks out of reach seems built on sand
+	/// Persistence of four: a client who has spent weeks out of reach seems built on sand
 	/// until they reach it this many weeks running — 0 turns the flag off.
 	/// </summary>
 	public int PersistenceOfFour { get; init; } = 3;
@@ -156,10 +156,10 @@ public sealed record RosterSettings {
 	/// </summary>
 	public int LongHoursMinutes { get; init; } = 720;
 
-	/// <summary>Compose suggests notice periods up to this many hours (G3). The tenant's manual lists 24.</summary>
+	/// <summary>Compose suggests notice periods up to this many hours. The tenant's manual lists 24.</summary>
 	public int NoticeSuggestHours { get; init; } = 24;
 
-	/// <summary>Whether compose counts notice in WORKING hours — off is straight clock (G7).</summary>
+	/// <summary>Whether compose counts notice in WORKING hours — off is straight clock.</summary>
 	public bool NoticeWorkingDays { get; init; } = true;
 
 	/// <summary>Compose offers customers only appointments starting at least this many clock minutes ahead.</summary>
@@ -180,43 +180,43 @@ public sealed record RosterSettings {
 	/// <summary>
 	/// Holiday determination: the exemption is written notice before the holiday is taken —
 	/// enough time to plan the cover — expressed as the last calendar day a application may
-	/// have been taken to count (inclusive). Customer settings screen (PLAN.md A2).
+	/// have been taken to count (inclusive). Customer settings screen.
 	/// </summary>
 	public int HolidayNoticeBy { get; init; } = 1210;
 
 	/// <summary>
 	/// Telephone notice logged to Annual Leave counts toward the service notice period in the
 	/// same way — "Notice given by telephone… should be logged to Annual Leave" (Booking
-	/// Procedures p.6). Off by default (G7).
+	/// Procedures p.6). Off by default.
 	/// </summary>
 	public bool ServiceNoticeOn { get; init; } = false;
 
-	/// <summary>How far the group-mode travel cap reaches across a shift — the day's first home departure only, or every journey (PLAN.md G6).</summary>
+	/// <summary>How far the group-mode travel cap reaches across a shift — the day's first home departure only, or every journey.</summary>
 	public GroupTravelCap GroupTravelCap { get; init; } = GroupTravelCap.WholeGroup;
 
 	/// <summary>How a group session's worker time is divided between its clients when a person has no gps-derived share.</summary>
 	public GroupShareSplit GroupShareSplit { get; init; } = GroupShareSplit.Even;
 
-	/// <summary>Whose new ticket carries the group's unattributed session time by default — the next appointment on the person's day, or the previous one (PLAN.md G7).</summary>
+	/// <summary>Whose new ticket carries the group's unattributed session time by default — the next appointment on the person's day, or the previous one.</summary>
 	public GroupShareCharge GroupShareCharge { get; init; } = GroupShareCharge.NextAppointment;
 
-	/// <summary>Notice from this many days ahead counts as <i>far ahead</i> in the cover screen — the visual far/near boundary (G5). The agency's first figure.</summary>
+	/// <summary>Notice from this many days ahead counts as <i>far ahead</i> in the cover screen — the visual far/near boundary. The agency's first figure.</summary>
 	public int CoverFarDays { get; init; } = 3;
 
 	/// <summary>
-	/// Minimum notice to offer a <b>far-ahead</b> vacancy (G5). The agency's first figure.
+	/// Minimum notice to offer a <b>far-ahead</b> vacancy. The agency's first figure.
 	/// </summary>
 	public int CoverFarOfferHours { get; init; } = 12;
 
-	/// <summary>Minimum notice to offer a <b>near-term</b> vacancy (G5, agency's first cut).</summary>
+	/// <summary>Minimum notice to offer a <b>near-term</b> vacancy (agency's first cut).</summary>
 	public int CoverNearOfferHours { get; init; } = 4;
 
-	/// <summary>Notice under this many hours makes a vacancy urgent on the list — the <b>urgent soon</b> boundary (G5). The agency's first figure.</summary>
+	/// <summary>Notice under this many hours makes a vacancy urgent on the list — the <b>urgent soon</b> boundary. The agency's first figure.</summary>
 	public int CoverUrgentHours { get; init; } = 24;
 
 	/// <summary>
 	/// A far-ahead vacancy shown as <b>urgent</b> is also requested right away, not held for the
-	/// morning of the offer (G5).
+	/// morning of the offer.
 	/// </summary>
 	public int CoverUrgentTop { get; init; } = 3;
 
@@ -225,13 +225,13 @@ public sealed record RosterSettings {
 	/// </summary>
 	public int CoverUrgentOfferMinutes { get; init; } = 30;
 
-	/// <summary>Open shifts may be created for appointments on today since these many hours ago (G14) — 1 keeps the whole day reachable off hours.</summary>
+	/// <summary>Open shifts may be created for appointments on today since these many hours ago — 1 keeps the whole day reachable off hours.</summary>
 	public int OpenShiftsFromHours { get; init; } = 1;
 
-	/// <summary>An open shift is no longer open once this many days old, and the browse's upper window edge — customer settings screen (PLAN.md A1, A2; Start System, 5. Appointment cancellation).</summary>
+	/// <summary>An open shift is no longer open once this many days old, and the browse's upper window edge — customer settings screen.</summary>
 	public int OpenShiftsDays { get; init; } = 14;
 
-	/// <summary>Minutes after an open shift's END time the offer leaves the list (G14) — late check-outs stay claimable.</summary>
+	/// <summary>Minutes after an open shift's END time the offer leaves the list — late check-outs stay claimable.</summary>
 	public int OpenShiftsBufferMinutes { get; init; } = 30;
 
 	/// <summary>Minutes before the scheduled START a worker may check in.</summary>
@@ -243,7 +243,7 @@ public sealed record RosterSettings {
 	/// <summary>A worker not checked in this many minutes past the scheduled START raises a review alert for the agency.</summary>
 	public int MissedCheckInAlertMinutes { get; init; } = 10;
 
-	/// <summary>Hours past the scheduled END a check-out may still be taken — the claim window's other edge (G14). Chosen, not law.</summary>
+	/// <summary>Hours past the scheduled END a check-out may still be taken — the claim window's other edge. Chosen, not law.</summary>
 	public int CheckOutOpenHours { get; init; } = 2;
 
 	/// <summary>
@@ -289,11 +289,11 @@ public sealed record RosterSettings {
 
 	/// <summary>
 	/// What the worker is commanded to produce with his manual write-up before the check-out
-	/// closes (G16, former ticket P.g.2) — named, not hardcoded.
+	/// closes — named, not hardcoded.
 	/// </summary>
 	public AttendanceDocumentation CheckOutDocumentation { get; init; } = AttendanceDocumentation.BeforeCheckOut;
 
-	/// <summary>What kind of document satisfies the requirement — anything the worker photographs counts (G16).</summary>
+	/// <summary>What kind of document satisfies the requirement — anything the worker photographs counts.</summary>
 	public AttendanceDocumentKind DocumentationKind { get; init; } = AttendanceDocumentKind.JournalForSilElseNote;
 
 	/// <summary>How far back, in days, a hospital visit's appointment history may reach when its journal is kept. Chosen, not law.</summary>
@@ -314,12 +314,12 @@ public sealed record RosterSettings {
 	/// <summary>Whether hospital visits add their site offset to the minutes the trend watch measures. Pilot.</summary>
 	public bool TrendCountFar { get; init; } = false;
 
-	/// <summary>The working alias of the one MEDICATION subject-defined spectrum — the NOTE CODE whose stop flags a declaration «Stopped» (PLAN.md Q22).</summary>
+	/// <summary>The working alias of the one MEDICATION subject-defined spectrum — the NOTE CODE whose stop flags a declaration «Stopped».</summary>
 	public int MedicationNoteCategory { get; init; } = 0;
 
 	/// <summary>
 	/// The first CLEAN check-out in a run of defaulted ones is stored as work signed off — the
-	/// self-sign may become manager approval (Q17).
+	/// self-sign may become manager approval.
 	/// </summary>
 	public bool ApproveCleanCheckOut { get; init; } = true;
 

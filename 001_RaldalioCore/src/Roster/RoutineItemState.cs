@@ -1,7 +1,7 @@
 namespace Raldalio.Core.Roster;
 
-/// <summary>Where one care-plan item stands for one visit, judged by the arrangement (Part 3-A, replay-3 parts K and L D90.7).</summary>
-/// <remarks>Decided by arrival, never the clock (the plan table the cost-7 note's Diag-COST7-RESUME-1 settled; H ch 10, page 200 amended). Derived, so a correction ripples (D90.1). The outcome window (midday, noon, or the plan window) shapes how these read by visit in the daily detail (D90.7.2's end; part-4 V23.10.3 5H4, replay-3 parts K and L).</remarks>
+/// <summary>Where one care-plan item stands for one visit, judged by the arrangement.</summary>
+/// <remarks>Decided by arrival, never the clock. Derived, so a correction ripples. The outcome window (midday, noon, or the plan window) shapes how these read by visit in the daily detail.</remarks>
 public enum RoutineItemState : byte
 {
     /// <summary>
@@ -12,9 +12,9 @@ public enum RoutineItemState : byte
     NotCovered = 3,
     NotRecorded = 4,
     AsNeeded = 5,
-    /// <summary>Done (cost ticket 7 note 4, H 204; part-4 V23.10.3 replay-3 parts K and L, D90.7) — carries the worker's name and their note where they wrote one.</summary>
+    /// <summary>Done — carries the worker's name and their note where they wrote one.</summary>
     Done = 6,
-    /// <summary>Did not get to it (closed note 4, H 204; part-4 V23.10.3 replay-3 parts K and L, D90.7) — an honest worker's untouched Done box lands here, never done.</summary>
+    /// <summary>Did not get to it — an honest worker's untouched Done box lands here, never done.</summary>
     NotDone = 7,
     At_Risk = NotCovered,
     Uncovered = NotCovered,

@@ -2,8 +2,8 @@ namespace Raldalio.Core.Roster;
 
 /// <summary>
 /// Which kind of miss a roll-up counts. The three were always the same thing
-/// under different names (Diag-COST7-ROLLUP-1), and the quieting reads them
-/// together as "we don't know how much to do" (cost ticket 7, note 4, H 199).
+/// under different names, and the quieting reads them
+/// together as "we don't know how much to do".
 /// </summary>
 public enum RoutineMissKind : byte
 {

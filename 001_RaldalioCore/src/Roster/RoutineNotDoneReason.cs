@@ -1,11 +1,11 @@
 namespace Raldalio.Core.Roster;
 
 /// <summary>
-/// The five reasons a worker can record, in the order the cost-7 note offers
-/// them (H 199). Two of them are what the client said no to or no longer needs;
+/// The five reasons a worker can record, in the order they are
+/// offered. Two of them are what the client said no to or no longer needs;
 /// the others are anything else — what fed a miss count in the prototype, and
 /// still must. A refusal is a decision, not a shortfall, and keeps its reason's
-/// words intact for the client to read (cost ticket 7, H 207; worker driver).
+/// words intact for the client to read (worker driver).
 /// </summary>
 public enum RoutineNotDoneReason : byte
 {

@@ -1,10 +1,9 @@
 namespace Raldalio.Core.Roster;
 
 /// <summary>
-/// A recurring rule's shape, in W25.3's five-kind collapse (closed human decision,
-/// V23.1SPA.txt 3610-3624): the old set held both patterns under one
+/// A recurring rule's shape, in a five-kind collapse: the old set held both patterns under one
 /// type and refused 2C's old data — the migration splits the mn/mp rows
-/// (ROSTER_RULESERIES, MD5.11, D1.12). The display
+/// (ROSTER_RULESERIES). The display
 /// name reads "Date pattern" / "Days pattern" where the spec uses the stale
 /// "cyclic" words.
 /// </summary>

@@ -4,7 +4,7 @@ namespace Raldalio.Core.Roster;
 
 /// <summary>
 /// The arithmetic a recurring booking needs, with no database or calendar in it — which is what makes
-/// it worth having. A series earns no row per shift (G29/I1/G25): every shift of it is one DATE and one
+/// it worth having. A series earns no row per shift: every shift of it is one DATE and one
 /// TIME away, and that arithmetic is here, testable without a database.
 /// </summary>
 /// <remarks>
@@ -23,7 +23,7 @@ public static class SeriesRules
     /// <summary>
     /// The occurrences a series falls on between <paramref name="from"/> and <paramref name="to"/>, each
     /// as the version that governed it then — the whole point of versions is that an edit here does not
-    /// reach back over the past (G31).
+    /// reach back over the past.
     /// </summary>
     public static IEnumerable<Occurrence> Expand(
         ApptSeries series, IReadOnlyList<ApptSeriesVersion> versions, DateTime from, DateTime to)
@@ -137,7 +137,7 @@ public static class SeriesRules
     }
 
     /// <summary>
-    /// The line that closes a letter after such a change (G31): what now repeats, at what time, for how
+    /// The line that closes a letter after such a change: what now repeats, at what time, for how
     /// long, and since when — in plain words.
     /// </summary>
     public static string RepeatsLine(ApptSeriesVersion v, DateTime since, DateTime on)

@@ -1,12 +1,12 @@
 namespace Raldalio.Core.Roster;
 
 /// <summary>
-/// What the attendance record became, judged by its own standard (Part 3-A, replay-3 parts K and L D90.7). The cost-7 note's taxonomy is what this list follows, one untracked timing/location condition folded into <see cref="NoCheckOut"/> (D81.7.7), plus retracted's <see cref="Reopened"/>+<see cref="EarlyIn"/> (2B.2) — a ninth arrival condition was considered and refused by the BG24 starter (cost 7 note 14).
+/// What the attendance record became, judged by its own standard. The taxonomy is what this list follows, one untracked timing/location condition folded into <see cref="NoCheckOut"/>, plus retracted's <see cref="Reopened"/>+<see cref="EarlyIn"/> — a ninth arrival condition was considered and refused.
 /// </summary>
-/// <remarks>Derived, never stored (D81.7.7, W21 point 3) — so a correction that changes the record changes what the list says, with no separate write: <see cref="NoCheckIn"/> from a visit that had an arrival window and no record after it (a missing record is arrival, migration parts K and L), <see cref="NoCheckOut"/> when it checked in and never out (cost ticket 7's one absence, C3). End judgements (<see cref="NoCheckOut"/>) need the revision's <c>AttendedInFull</c> bit where a place recorded one, the departure's own shape where one did not (1.17.C6i).</remarks>
+/// <remarks>Derived, never stored — so a correction that changes the record changes what the list says, with no separate write: <see cref="NoCheckIn"/> from a visit that had an arrival window and no record after it (a missing record is arrival), <see cref="NoCheckOut"/> when it checked in and never out. End judgements (<see cref="NoCheckOut"/>) need the revision's <c>AttendedInFull</c> bit where a place recorded one, the departure's own shape where one did not.</remarks>
 public enum ShiftException : byte
 {
-    /// <summary>The late notice alone never writes an exception — that is a notification, not an exception (W29.6 point 50). Values 1-29 mirror 2C's (WB179.1, Record_Attendance.vm:435-453 where 2C palettes them) — the fixed ones unchanged, everything else after them (Add row 18); the cost-7 note's taxonomy follows this list, not the other way round.</summary>
+    /// <summary>The late notice alone never writes an exception — that is a notification, not an exception. Values 1-29 mirror 2C's (Record_Attendance.vm:435-453 where 2C palettes them) — the fixed ones unchanged, everything else after them; the taxonomy follows this list, not the other way round.</summary>
     LateIn = 1,
     /// <summary>
     /// Exception values 1-20 are explicit and stable. Add new ones at the end.
@@ -15,7 +15,7 @@ public enum ShiftException : byte
     FarOut = 3,
     NoGpsIn = 4,
     NoGpsOut = 5,
-    /// <summary>Left before time with a recorded reason — comment as qualifier (W29.3, BL 9.8), so <see cref="EarlyOut"/> never fires alongside it.</summary>
+    /// <summary>Left before time with a recorded reason — comment as qualifier, so <see cref="EarlyOut"/> never fires alongside it.</summary>
     EarlyFinishReason = 6,
     EarlyOut = 7,
     LateOut = 8,
@@ -27,19 +27,19 @@ public enum ShiftException : byte
     NoAttendance = 11,
     Unrostered = 12,
     AttendedDespiteOutcome = 13,
-    /// <summary>An appointment the window had called a no-show whose record came afterwards — decisions 2D.12 and 2D.17.</summary>
+    /// <summary>An appointment the window had called a no-show whose record came afterwards.</summary>
     Reopened = 14,
-    /// <summary>Arrived more than lead time ahead of the slot's start (wp21Rostering.txt W3.2.27-29, BL 9.5): the worker is on site before the arrival window opens, which reads differently from arriving early inside it and needs its own notice.</summary>
+    /// <summary>Arrived more than lead time ahead of the slot's start: the worker is on site before the arrival window opens, which reads differently from arriving early inside it and needs its own notice.</summary>
     EarlyIn = 15,
-    /// <summary>A location fix taken through a device location the operating system reports as mocked (W40.1, BL 9.13): the record is kept and nothing in someone's standing is written — the notification is where the event goes on record, with the bias/latency figures the operating system reported alongside (session 15.4).</summary>
+    /// <summary>A location fix taken through a device location the operating system reports as mocked: the record is kept and nothing in someone's standing is written — the notification is where the event goes on record, with the bias/latency figures the operating system reported alongside.</summary>
     MockLocation = 16,
-    /// <summary>A confirmed clock change: the record stays corrected, and the client-facing end judgements read only age-confirmed days (replay-3 part P decision BP7, cost 7 note 16). The exception's thirteen-day window plus the supervisor's age-confirmed read (5.33.4, W25.12.25, RosteringDataObject.vb 2188-2197) bound what the list holds.</summary>
+    /// <summary>A confirmed clock change: the record stays corrected, and the client-facing end judgements read only age-confirmed days. The exception's thirteen-day window plus the supervisor's age-confirmed read (RosteringDataObject.vb 2188-2197) bound what the list holds.</summary>
     ClockUnverified = 17,
-    /// <summary>Arrival is judged on its own terms, then against the routine's cut-off (Part 3-A, D65.16).</summary>
+    /// <summary>Arrival is judged on its own terms, then against the routine's cut-off.</summary>
     MedicationNotTaken = 18,
-    /// <summary>The routine's companion sentence for a worker's named "not done" reason (cost ticket 7, note 5, H 202; part-4 V23.10.3 replay-3 parts K and L, decisions 5.29.13, 5.29.14) — a refusal already shows as the Routine card's own title and sentence, so a question only fires for the other reasons, and only where the organisation asked one on the roster. No minimum length, no profanity gate (worker driver: minimal software — any data may be entered).</summary>
+    /// <summary>The routine's companion sentence for a worker's named "not done" reason — a refusal already shows as the Routine card's own title and sentence, so a question only fires for the other reasons, and only where the organisation asked one on the roster. No minimum length, no profanity gate (worker driver: minimal software — any data may be entered).</summary>
     RoutineMissed = 19,
-    /// <summary>The must-do's miss (D87.1.9), OR-ed with the no-medications-record-today miss (2B.5.3 N4); no percentage rides an exception.</summary>
+    /// <summary>The must-do's miss, OR-ed with the no-medications-record-today miss; no percentage rides an exception.</summary>
     MustDoMissed = 20,
     MissedCheckOut = NoCheckOut,
     NoShow = NoAttendance,

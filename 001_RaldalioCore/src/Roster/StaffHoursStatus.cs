@@ -1,14 +1,14 @@
 namespace Raldalio.Core.Roster;
 
 /// <summary>
-/// Where a person's rostered hours stand against their target over the period (D12.3 stage 2F):
-/// the exact D200.29.5 grades (Head L 58170), the cost screen's vocabulary (85272-85273).
+/// Where a person's rostered hours stand against their target over the period:
+/// the exact grades, the cost screen's vocabulary.
 /// </summary>
 public enum StaffHoursStatus : byte
 {
-    /// <summary>Under, and not within the quarter of it (Notes23 57-61 names the boundary).</summary>
+    /// <summary>Under, and not within the quarter of it.</summary>
     Under = 1,
-    /// <summary>Worked within one quarter either side (D200.29.5, 200.54) — flagged, but not over.</summary>
+    /// <summary>Worked within one quarter either side — flagged, but not over.</summary>
     OnTarget = 2,
     /// <summary>
     /// Values run Under, OnTarget, Over, so sorting by value follows the hours.

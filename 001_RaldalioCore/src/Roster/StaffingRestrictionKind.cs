@@ -1,6 +1,6 @@
 namespace Raldalio.Core.Roster;
 
-/// <summary>The authorisation system's one power today (vacancies PS2.3; D19.7 in the editor).</summary>
+/// <summary>The authorisation system's one power today.</summary>
 public enum StaffingRestrictionKind : byte
 {
     /// <summary>

@@ -1,6 +1,6 @@
 namespace Raldalio.Core.Roster;
 
-/// <summary>How the row came about (vacancies PS17.12; D19.3's migration customers).</summary>
+/// <summary>How the row came about.</summary>
 public enum StaffingRestrictionSource : byte
 {
     /// <summary>

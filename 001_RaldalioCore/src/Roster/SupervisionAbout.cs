@@ -1,7 +1,7 @@
 namespace Raldalio.Core.Roster;
 
-/// <summary>What a supervision session is about — the client, the worker, or neither; decision 5.10.6.
-/// Stored 1-3 (5.33.3) — never renumber.</summary>
+/// <summary>What a supervision session is about — the client, the worker, or neither.
+/// Stored 1-3 — never renumber.</summary>
 public enum SupervisionAbout : byte
 {
     /// <summary>

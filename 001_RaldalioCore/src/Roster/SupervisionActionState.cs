@@ -1,6 +1,6 @@
 namespace Raldalio.Core.Roster;
 
-/// <summary>What happened on a given date to an action agreed earlier (decision 5.33.3 (4)).</summary>
+/// <summary>What happened on a given date to an action agreed earlier.</summary>
 public enum SupervisionActionState : byte
 {
     /// <summary>
