@@ -5,7 +5,7 @@ using Raldalio.Core.Time;
 namespace Raldalio.Core.Funding;
 
 /// <summary>
-/// The rules of payee payment-channel review, NZ#-679. One static source both applications read
+/// The rules of payee payment-channel review. One static source both applications read
 /// — the reviewing manager, the submitter watching their record, and the claim form that cannot
 /// name a payee until they are approved — so a button, a badge and a save can never disagree about
 /// what must happen next.
@@ -15,7 +15,7 @@ namespace Raldalio.Core.Funding;
 /// orphans what was filed against it.
 /// </summary>
 public static class PaymentReviewRules {
-	// --- What each payee kind must produce, NZ#-679 §2 ---
+	// --- What each payee kind must produce ---
 
 	/// <summary>Stored on <c>PaymentDocument.Entity</c>.</summary>
 	public const string PaymentEntity = "PaymentInformation";
@@ -26,7 +26,7 @@ public static class PaymentReviewRules {
 
 	/// <summary>
 	/// What a payee must hand over by kind. A declaration keeps an independent contractor's payee
-	/// record able to answer for itself if an audit comes — NZ#-679's open debate ends at the mode.
+	/// record able to answer for itself if an audit comes — the open debate ends at the mode.
 	/// An agreement is kept where one exists but is not demanded.
 	/// </summary>
 	public static IReadOnlyList<RequiredDocument> Documents(PayeeKind? kind, bool isSelf) {
@@ -265,7 +265,7 @@ public static class PaymentReviewRules {
 		status != PaymentReviewStatus.Reverification;
 
 	/// <summary>
-	/// NZ#-679 §2's bar: a return, a decline and a refusal each say what the submitter must correct,
+	/// The bar: a return, a decline and a refusal each say what the submitter must correct,
 	/// in words, so they fix it without a phone call.
 	/// </summary>
 	public const int ReasonMinimumLength = 12;
@@ -378,7 +378,7 @@ public static class PaymentReviewRules {
 	public static string PhoneConfirmedMeta(string by, string on) =>
 		"Confirmed by phone by " + (string.IsNullOrWhiteSpace(by) ? "the submitter" : by) + ", " + on;
 
-	// --- Workspace wording (NZ#-679 §7: the labels the people doing it read) ---------------
+	// --- Workspace wording (the labels the people doing it read) ---------------
 
 	public const string VerifiedLabel = "Verified", ToVerifyLabel = "To verify", OnFileLabel = "On file";
 
@@ -458,7 +458,7 @@ public static class PaymentReviewRules {
 		wasReturnedBefore ? "Resubmitted after a return" :
 		"New or changed payee";
 
-	// --- The approval notification, NZ#-679 §7 ---------------------------------------------
+	// --- The approval notification ---------------------------------------------
 
 	/// <summary>
 	/// The first day an approval shows on the dashboard, so approvals made before it do not all
@@ -475,7 +475,7 @@ public static class PaymentReviewRules {
 		approvedOn != null && approvedOn >= SubmitterApprovalsFrom && approverId != null && approverId != submitterId
 		&& (lastSeen == null || lastSeen < approvedOn);
 
-	// --- The review rule on the payee record's editor (NZ#-679 §2's reconciled wording) ----
+	// --- The review rule on the payee record's editor (the reconciled wording) ----
 
 	public const string ReviewRuleChangeNote = "Changing how claims to this payee are reviewed sends the record back for review. Until a manager approves it, claims to this payee wait.";
 	/// <summary>
@@ -488,8 +488,8 @@ public static class PaymentReviewRules {
 
 	/// <summary>
 	/// <paramref name="approvesOnEntry"/>: operators approve what they enter, so a change of the
-	/// review rule is approved as it is saved (NZ#-682) — and the note says so, where a payee can
-	/// only say the change goes back for review (NZ#-672).
+	/// review rule is approved as it is saved — and the note says so, where a payee can
+	/// only say the change goes back for review.
 	/// </summary>
 	public static string ReviewRuleChangeNoteFor(bool approvesOnEntry) =>
 		approvesOnEntry ? ReviewRuleChangeNoteOnEntry : ReviewRuleChangeNote;
@@ -501,21 +501,21 @@ public static class PaymentReviewRules {
 			: "The reviewing manager confirms or changes this at approval.";
 
 	/// <summary>
-	/// NZ#-679 §2's reconciled sentence for the account fields on the payee record's editor, like
-	/// <see cref="ReviewRuleChangeNoteFor"/> (NZ#-682 §3).
+	/// The reconciled sentence for the account fields on the payee record's editor, like
+	/// <see cref="ReviewRuleChangeNoteFor"/>.
 	/// </summary>
 	public static string BankChangeNoteFor(bool approvesOnEntry) =>
 		approvesOnEntry ? BankChangeNoteOnEntry : BankChangeNote;
 
 	/// <summary>
-	/// The form's one save button, labelled for the review state it leaves the record in
-	/// (NZ#-679 §2.4). One button, because what saving means is a property of the record, and
+	/// The form's one save button, labelled for the review state it leaves the record in.
+	/// One button, because what saving means is a property of the record, and
 	/// naming it is what makes that true rather than a guess about the reader.
 	/// <para>
-	/// A person who approves payment information can never make a save leave the record in review
-	/// (NZ#-682): every state it leaves resolves to approved as the save commits, for an operator
+	/// A person who approves payment information can never make a save leave the record in review:
+	/// every state it leaves resolves to approved as the save commits, for an operator
 	/// and a client alike — operators approve what they enter, and the change is logged, named and
-	/// where restriction says so time-capped. The line says what §1's rule means for the button,
+	/// where restriction says so time-capped. The line says what the rule means for the button,
 	/// not a metaphor about a seat.
 	/// </para>
 	/// </summary>
@@ -549,7 +549,7 @@ public static class PaymentReviewRules {
 
 	/// <summary>
 	/// Whether the change made to a client's payment settings changed the review rule — the one
-	/// edit that goes back for review on an engine-configured record (NZ#-679 §2.2). A changed
+	/// edit that goes back for review on an engine-configured record. A changed
 	/// rule counts, and so does a changed limit or period under an over-limit rule.
 	/// </summary>
 	public static bool ReviewRuleChanged(
@@ -566,7 +566,7 @@ public static class PaymentReviewRules {
 	}
 
 	/// <summary>
-	/// The refusal shown where a claim would name a payee who is not yet approved (NZ#-679 §2.4).
+	/// The refusal shown where a claim would name a payee who is not yet approved.
 	/// </summary>
 	public static string NotApprovedRefusal(string payee, PaymentReviewStatus status) =>
 		status == PaymentReviewStatus.AwaitingFinance ? payee + " is with Finance and not yet approved — a claim cannot name them until the record is approved."
