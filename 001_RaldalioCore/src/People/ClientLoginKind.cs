@@ -1,10 +1,10 @@
 namespace Raldalio.Core.People;
 
 /// <summary>
-/// Who a client-login address belongs to (3F.2): the client's own login, a
-/// family member's, or a contractor's (D69.2, D69.4). All three wear the
+/// Who a client-login address belongs to: the client's own login, a
+/// family member's, or a contractor's. All three wear the
 /// client face; the kind only decides which tick set they carry and which
-/// client state they may be offered on (D69.4.3).
+/// client state they may be offered on.
 /// </summary>
 public enum ClientLoginKind : byte
 {
@@ -19,8 +19,8 @@ public enum ClientLoginKind : byte
 
     /// <summary>
     /// The client's own login — a person investigated on the portal, or a
-    /// client identity the central register gave a person (D81.4) and certified
-    /// at first use (Part 5 stage 5C.2).
+    /// client identity the central register gave a person and certified
+    /// at first use.
     /// </summary>
     Client = 4
 }

@@ -2,10 +2,10 @@ namespace Raldalio.Core.People;
 
 /// <summary>
 /// The per-login ticks on a client (family) login, each an integer in the flags
-/// column and a tickbox on the portal (D69.2, 3G.2 Q4), in page order. They gate
+/// column and a tickbox on the portal, in page order. They gate
 /// only the face a login wears on the client portal; no tick touches the stored
-/// secret or the sign-in path (D72.23.1). These are login-wide; per-client
-/// flags appear later as a client grid (D69.2.4).
+/// secret or the sign-in path. These are login-wide; per-client
+/// flags appear later as a client grid.
 /// </summary>
 [Flags]
 public enum ClientLoginTicks : uint
@@ -16,9 +16,9 @@ public enum ClientLoginTicks : uint
     None = 0,
     RosterSee = 1u << 0,
     RosterAsk = 1u << 1,
-    // 3G.7's family flags (D72.29), the contractor set's page order.
+    // The family flags, the contractor set's page order.
     OwnRosterSee = 1u << 2,
-    /// <summary>Family: book into the roster without an item occurring (D72.29.2).</summary>
+    /// <summary>Family: book into the roster without an item occurring.</summary>
     OwnRosterBook = 1u << 3,
     OwnRosterInvoices = 1u << 4,
     FundingSee = 1u << 5,
@@ -38,7 +38,7 @@ public enum ClientLoginTicks : uint
     /// </summary>
     JournalSee = 1u << 17,
 
-    /// <summary>Every tick set: the default for a newly created login (D69.2.2).</summary>
+    /// <summary>Every tick set: the default for a newly created login.</summary>
     All = RosterSee | RosterAsk | OwnRosterSee | OwnRosterBook | OwnRosterInvoices | FundingSee
         | Claims | PlanSee | PlanChange | MedicationSee | ContactDetails | Documents
         | Notes | DetailsSee | HealthSee | MentalHealthSee | NotesSee | JournalSee

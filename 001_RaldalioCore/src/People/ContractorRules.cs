@@ -5,9 +5,7 @@ using Raldalio.Core.Enums;
 namespace Raldalio.Core.People;
 
 /// <summary>
-/// The agency contractor, who is a shift rather than a wage; see
-/// hidden/sprints/SPRINT-18.md → "Part A" and the down-cookie table in
-/// hidden/sprints/SPRINT-19.md.
+/// The agency contractor, who is a shift rather than a wage.
 /// </summary>
 public static class ContractorRules
 {
@@ -17,7 +15,7 @@ public static class ContractorRules
     public const string RosteredPosition = "Rostered Contractor";
 
     /// <summary>Kept for the saved data and for anyone whose grant still carries it. Nothing
-    /// chooses it any more. See SPRINT-19.md.</summary>
+    /// chooses it any more.</summary>
     public const string ClientFundedPosition = "Client-funded Contractor";
 
     /// <summary>What a timesheet entry reads as, wherever the person has the rostered
@@ -111,7 +109,7 @@ public static class ContractorRules
     /// approve (Sprint-18 Part B), so when an edit re-opens the day it must not come
     /// back as approved. The band question left with <see cref="ApprovedWords"/>: the
     /// position alone falls a member to Staff, and falling must still take a contractor
-    /// out of contractor clothing (SPRINT-19.md).
+    /// out of contractor clothing.
     /// </summary>
     public static bool ChangedAfterTheFact(bool rosteredContractor) => rosteredContractor;
 

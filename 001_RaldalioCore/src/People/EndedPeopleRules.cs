@@ -5,7 +5,7 @@ namespace Raldalio.Core.People;
 /// <summary>
 /// Who may see a person who is no longer working, decided in one place so that the
 /// two people-pages, the system-wide search and the activity log's client finder all
-/// agree. Part C of SPRINT-10-JOBS.md.
+/// agree.
 ///
 /// The rule: a Leader and above always sees the row, marked <c>Ended</c>; anyone below
 /// a Leader must hold <see cref="DataViewLabels.ViewTerminated"/> on top of the permission
@@ -16,7 +16,7 @@ public static class EndedPeopleRules
     /// <summary>
     /// The rank at which the display of ended people switches on.  From v1.1.17 this is
     /// <see cref="AuthorityLevel.Supervisor"/> — the lowest of the four leadership bands — so that
-    /// Supervisors, Managers and Directors are one group (hidden/agreed-decisions.md §IF.1).
+    /// Supervisors, Managers and Directors are one group.
     /// </summary>
     public static int LeaderRank => AuthorityLevel.Supervisor.GetMinRank();
 

@@ -6,8 +6,8 @@ namespace Raldalio.Core.People;
 /// date once there already means.
 /// </summary>
 /// <remarks>
-/// Whether an expiry counts at all, and how near is near, are NOT settled (Sprint 13
-/// brief; Always visible and Agreed 17/5/2026). Both are read from cookies by their
+/// Whether an expiry counts at all, and how near is near, are NOT settled (Always
+/// visible and Agreed 17/5/2026). Both are read from cookies by their
 /// callers so that one switch makes a date count and one setting moves it. The numbers
 /// held here are only what those cookies start from, which is why <see cref="SeedWindowDays"/>
 /// carries the word <c>Seed</c> as <see cref="ComingUpRules"/> does.

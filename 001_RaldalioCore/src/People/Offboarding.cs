@@ -4,9 +4,9 @@ namespace Raldalio.Core.People;
 
 /// <summary>
 /// Every number the sign-off list reads, none of them read here: the caller must look
-/// them all up first and hand them over in one go (D96 forbids reading the database from
+/// them all up first and hand them over in one go (nothing may read the database from
 /// this assembly). Keeping the list out of the database is the point — no cookie, no
-/// Program.cs mapping, and Sprint 19 says open until a leadership view needs it.
+/// Program.cs mapping, and it stays open until a leadership view needs it.
 /// </summary>
 public sealed record OffboardingFacts
 {
@@ -18,7 +18,7 @@ public sealed record OffboardingFacts
     public required bool IsClient { get; init; }
     public required DateTime LeftOn { get; init; }
 
-    // What a click recorded, and when with whom (SPRINT-11 Decision 5).
+    // What a click recorded, and when with whom.
     public required bool Confirmed { get; init; }
 
     // Going now, so the click comes before anything is done with it.
