@@ -9,7 +9,7 @@ public enum InvoiceMatchResult
     /// <summary>
     /// Settled in full. The structured case: the claim ran free and the provider originated
     /// the payment instruction against this invoice's own ID, which takes precedence over
-    /// either description code (<c>Invoices.md</c> section 12.15).
+    /// either description code.
     /// </summary>
     Matched = 1,
 

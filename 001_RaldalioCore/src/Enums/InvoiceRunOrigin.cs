@@ -2,7 +2,7 @@ namespace Raldalio.Core.Enums;
 
 /// <summary>
 /// Where a run's lines and amounts came from, and which statement of record it belongs to
-/// under the two-statements rule (Invoices.md section 9.6). A run raised in the app against
+/// under the two-statements rule. A run raised in the app against
 /// delivered services is an indicative calculation; a run created from a PC3 report is the
 /// settlement record members are defended against.
 /// </summary>

@@ -1,8 +1,8 @@
 namespace Raldalio.Core.Enums;
 
 /// <summary>
-/// Operational, evidence-based flags raised by the weekly alert engine
-/// (`docs/features/Planning/AlertsAndRecommendations.md` §10). These drive admin-facing alerts and may be
+/// Operational, evidence-based flags raised by the weekly alert engine.
+/// These drive admin-facing alerts and may be
 /// visible to participants as plain-language wording — never visible to a family member or allied professional.
 /// </summary>
 public enum MyPlanAlertKind

@@ -1,7 +1,7 @@
 namespace Raldalio.Core.Enums;
 
 /// <summary>
-/// Supporter-only checkpoint priority field (`docs/features/Planning/CheckpointsAndReminders.md` §3.3).
+/// Supporter-only checkpoint priority field.
 /// Never exposed to SupportServices or family. Acting checkpoints (`ActionRequired=true`) MUST use Urgent.
 /// </summary>
 public enum MyPlanCheckpointPriority

@@ -1,8 +1,7 @@
 namespace Raldalio.Core.Enums;
 
 /// <summary>
-/// Decision recorded on a goal progress review
-/// (`docs/features/Planning/GoalsAndSupportNeeds.md` §8.3, `docs/features/Planning/AutomationTriggers.md` §1.2).
+/// Decision recorded on a goal progress review.
 /// Drives the matching status change on the objective: ContinueAsIs/CarryForward leave the parent goal
 /// Active; Adjust re-snapshots a new tier; Achieved transitions to Achieved with completion date;
 /// NoLongerRelevant/OnHold/Close transition accordingly.

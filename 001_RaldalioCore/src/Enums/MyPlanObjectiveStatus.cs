@@ -1,9 +1,9 @@
 namespace Raldalio.Core.Enums;
 
 /// <summary>
-/// Lifecycle states of an objective (`docs/features/Planning/GoalsAndSupportNeeds.md` §5.2).
+/// Lifecycle states of an objective.
 /// Closed stays for back-compat (existing data, `IsReviewDue` filter); NoLongerRelevant/OnHold carry the
-/// richer reasons produced by checkpoint outcomes. AutomationTriggers.md §1.1, §5.5.
+/// richer reasons produced by checkpoint outcomes.
 /// </summary>
 public enum MyPlanObjectiveStatus
 {

@@ -1,7 +1,7 @@
 namespace Raldalio.Core.Enums;
 
 /// <summary>
-/// What an objective is for (GoalsAndSupportNeeds.md §5). Goal: desired outcome, NDCA five categories apply.
+/// What an objective is for. Goal: desired outcome, NDCA five categories apply.
 /// SupportNeed: removes a barrier, nil selectable categories, excluded from Achieved by any automation.
 /// MedicationTracking: functioning as intended, same lifecycle, excluded from NDCA/@Complies.
 /// </summary>

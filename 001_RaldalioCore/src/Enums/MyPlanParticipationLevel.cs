@@ -1,7 +1,7 @@
 namespace Raldalio.Core.Enums;
 
 /// <summary>
-/// How the participant themselves was involved in a planning meeting (Meeting.md §10.6; issue #781).
+/// How the participant themselves was involved in a planning meeting.
 /// Distinct from the participation half of the 2x2 for NDCA goals: NDCA's "by or with the person"
 /// counts either way; this records the actual mode. A meeting without the data to set this leaves
 /// the column null, and nothing downstream treats that as a problem.

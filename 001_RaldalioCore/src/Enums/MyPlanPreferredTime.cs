@@ -2,7 +2,7 @@ namespace Raldalio.Core.Enums;
 
 /// <summary>
 /// Preferred timing band for a routine/goal — used by the (deferred) weekly planner and nudges.
-/// Migrated to MyPlan_PreferredTime (planning/data/Lookups.md §4.3).
+/// Migrated to MyPlan_PreferredTime.
 /// </summary>
 public enum MyPlanPreferredTime
 {

@@ -1,8 +1,7 @@
 namespace Raldalio.Core.Enums;
 
 /// <summary>
-/// Priority of a recurring daily routine. Migrated to MyPlan_Routine_Priority
-/// (planning/data/Lookups.md §4.3).
+/// Priority of a recurring daily routine. Migrated to MyPlan_Routine_Priority.
 /// </summary>
 public enum MyPlanRoutinePriority
 {

@@ -149,10 +149,10 @@ public enum OnboardingObservationArea
 }
 
 /// <summary>
-/// Processing-window status (Onboarding.md §4.2.2 `PlanDueStatusId`; §6.1) — derived from the
+/// Processing-window status (`PlanDueStatusId`) — derived from the
 /// 60/90-day clock and the plan's current status, not stored independently. NotStarted = days
 /// 0–59 with no plan record; InProgress = days 0–59 with a plan record; ReadyForReview = days
-/// 60–89 awaiting managerial decision; Overdue = 90+ days past entry (§9.11.X).
+/// 60–89 awaiting managerial decision; Overdue = 90+ days past entry.
 /// </summary>
 public enum OnboardingPlanDueStatus
 {
@@ -169,8 +169,8 @@ public enum OnboardingPlanDueStatus
 }
 
 /// <summary>
-/// Whether staff/management have marked the plan as published and available to support providers
-/// (Onboarding.md §4.3; §6.2). EntryRecordClosed is set when the person moves on from the
+/// Whether staff/management have marked the plan as published and available to support providers.
+/// EntryRecordClosed is set when the person moves on from the
 /// onboarding entry period into the core service journey.
 /// </summary>
 public enum OnboardingPlanPublishedStatus
@@ -213,7 +213,7 @@ public enum OnboardingReviewStatus
 }
 
 /// <summary>
-/// A self-care area the person was observed handling themselves (Onboarding.md §9.11.5).
+/// A self-care area the person was observed handling themselves.
 /// </summary>
 public enum OnboardingSelfCareArea
 {
@@ -234,8 +234,7 @@ public enum OnboardingSelfCareArea
 }
 
 /// <summary>
-/// What a support provider decides to do about one observed activity at the start of entry
-/// (Onboarding.md §9.11.8).
+/// What a support provider decides to do about one observed activity at the start of entry.
 /// </summary>
 public enum OnboardingActivityPreference
 {
