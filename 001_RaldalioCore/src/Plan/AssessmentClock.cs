@@ -2,15 +2,15 @@ namespace Raldalio.Core.Plan;
 
 /// <summary>
 /// The central's third clock — the report findable in SQL, here because the
-/// database does the comparing: it cannot contact a device whose clock is broken
-/// (D80.24, W26 S44). Nothing is switched off or stamped from it.
+/// database does the comparing: it cannot contact a device whose clock is broken.
+/// Nothing is switched off or stamped from it.
 /// </summary>
 public enum AssessmentClock
 {
     /// <summary>No next due date to speak of: never done, or planned.</summary>
     None = 0,
 
-    /// <summary>Inside the twenty-one-day period (BD62.4.19.8.10.1).</summary>
+    /// <summary>Inside the twenty-one-day period.</summary>
     Due = 1,
 
     /// <summary>Past the next due date.</summary>

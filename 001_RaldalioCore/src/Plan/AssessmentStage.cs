@@ -1,8 +1,8 @@
 namespace Raldalio.Core.Plan;
 
 /// <summary>
-/// Where an assessment record stands, named for who holds it NOW (D80.5-D80.8,
-/// D80.14) — the one calculation every list and the two momentum bars reads.
+/// Where an assessment record stands, named for who holds it NOW
+/// — the one calculation every list and the two momentum bars reads.
 /// </summary>
 public enum AssessmentStage
 {
@@ -12,22 +12,22 @@ public enum AssessmentStage
     /// <summary>With the writer: being written, or still writable.</summary>
     InProgress = 1,
 
-    /// <summary>With the writer after their own "can't find my words" (D80.14).</summary>
+    /// <summary>With the writer after their own "can't find my words".</summary>
     Returned = 2,
 
-    /// <summary>With the lead or the compliance officer: sent to check, not yet approved (BD62.4.19.15).</summary>
+    /// <summary>With the lead or the compliance officer: sent to check, not yet approved.</summary>
     WithReviewer = 3,
 
-    /// <summary>Checked but the record has not been published yet (D80.5) — the client is waiting.</summary>
+    /// <summary>Checked but the record has not been published yet — the client is waiting.</summary>
     Approved = 4,
 
-    /// <summary>Published to the client's device; the paper not yet signed (D80.5) — bar step 1 done.</summary>
+    /// <summary>Published to the client's device; the paper not yet signed — bar step 1 done.</summary>
     NotPublished = 5,
 
-    /// <summary>Had, never updated; the paper not yet signed (D80.5) — published without signing declared.</summary>
+    /// <summary>Had, never updated; the paper not yet signed — published without signing declared.</summary>
     NotSigned = 6,
 
-    /// <summary>Signed, but the client's agreement was never recorded as reached (D80.17, W26 S53-56).</summary>
+    /// <summary>Signed, but the client's agreement was never recorded as reached.</summary>
     ToFinalise = 7,
 
     /// <summary>Published, and the client's agreement recorded reached — the arc's last stop.</summary>

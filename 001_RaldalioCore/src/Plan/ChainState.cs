@@ -1,8 +1,8 @@
 namespace Raldalio.Core.Plan;
 
 /// <summary>
-/// Where one step of an arc stands against its own clock and the arc's
-/// (D80.25): Ok inside the step's period, Soon inside the thirty days, Late
+/// Where one step of an arc stands against its own clock and the arc's:
+/// Ok inside the step's period, Soon inside the thirty days, Late
 /// after — count from when the step came due, never from when it happened.
 /// Nothing is ever late of its own accord.
 /// </summary>

@@ -28,9 +28,9 @@ public sealed record PlanAlertSwitches(
 	public static readonly PlanAlertSwitches Off = new(null, null, null, null, null, null, null);
 
 	/// <summary>
-	/// The earliest armed-in time — the floor for review look-back windows
-	/// (criterion 4), which a clinician's choice may shorten — NEVER the
-	/// parent's slider (the deal echo governs how loud, PR #887).
+	/// The earliest armed-in time — the floor for review look-back windows,
+	/// which a clinician's choice may shorten — NEVER the
+	/// parent's slider (the deal echo governs how loud).
 	/// </summary>
 	public DateTime? EarliestOn => new[] { BarriersOn, StalledOn, NoJournalsOn, RiskConcernOn, RoutinesOn }.Where(d => d != null).Min();
 
