@@ -1,8 +1,8 @@
 namespace Raldalio.Core.Offline;
 
 /// <summary>
-/// Where a desktop-offline device is, as the organisation means it (part-2B
-/// decision D48; built on main version 13). The centre stores no status — it
+/// Where a desktop-offline device is, as the organisation means it (built on
+/// main version 13). The centre stores no status — it
 /// derives this from what the device holds, the organisation's key, and the
 /// holder. A device is Pending (waiting for approval), Active (holds a credential
 /// now), Suspended (held right now, able to come back with a new key), Withdrawn

@@ -3,13 +3,13 @@ namespace Raldalio.Core.Offline;
 /// <summary>
 /// Why a desktop-offline sign-in is refused, at the first sign-in on the device or
 /// at the refresh — and, through the entitlement, the wall of the whole without
-/// desktop access (platform-2B decision D48; BG11.7/BG9.F5; built v13+1) — while
+/// desktop access (built v13+1) — while
 /// the organisation has offline yet this account may not use it. Six refusals:
 /// "your account has been switched off", "you've been taken off the organisation",
 /// "the organisation has been switched off", "this account is switched off", "no
 /// profile on side", "deactivated" — and "this account is no longer with the
 /// organisation" when a termination date has passed, and "sign-in held" for the
-/// Part 3B hold (Audit 7.27 added these; D118.14/D118.15).
+/// sign-in hold.
 /// </summary>
 public enum SignInRefusal
 {
@@ -35,30 +35,30 @@ public enum SignInRefusal
     Deactivated,
 
     /// <summary>
-    /// The person's termination date has passed (Audit 7.27): from that date they
+    /// The person's termination date has passed: from that date they
     /// are no longer with the organisation, so this sign-in, and the desktop door,
     /// refuse — while the well-being record is still readable at the organisation.
     /// </summary>
     TerminationDatePassed,
 
     /// <summary>
-    /// A HOLD_ON_SIGN (Part 3B part 1C, decision D118.14): the account may not
+    /// A HOLD_ON_SIGN: the account may not
     /// sign in right now — every offline path (new sign-ins, restores, the rolling
     /// refresh) that already holds that outage.
     /// </summary>
     SignInHeld,
 
     /// <summary>
-    /// The account may not come in at any door: the desktop-access tick is off
-    /// (BL 12.38, decision D65.13). No profile is required, so this reason
+    /// The account may not come in at any door: the desktop-access tick is off.
+    /// No profile is required, so this reason
     /// outranks a missing profile at the entitlement wall.
     /// </summary>
     DesktopAccessOff,
 
     /// <summary>
     /// The account is not wanted on ValraNix — every platform account has a
-    /// same-number organisation-side copy carrying ClientLogin=off (BL 12.50) —
-    /// however old its preferences say it greeted there (part-1C Diag-1C-5.4).
+    /// same-number organisation-side copy carrying ClientLogin=off —
+    /// however old its preferences say it greeted there.
     /// </summary>
     ClientLoginOff
 }

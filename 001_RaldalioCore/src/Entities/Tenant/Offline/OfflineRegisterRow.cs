@@ -3,8 +3,8 @@ using System;
 namespace Raldalio.Core.Entities.Tenant.Offline;
 
 /// <summary>
-/// The cleanup register: the second of the two databases
-/// (200_DATABASE_ARCHITECTURE.md appendix), STRICTLY ISOLATED — nothing
+/// The cleanup register: the second of the two databases,
+/// STRICTLY ISOLATED — nothing
 /// joins into it and it joins into nothing. There is no createdDevice:
 /// the creating device is recorded only on the seed-list item the cleanup
 /// read, and never becomes an ongoing operational link.
