@@ -20,15 +20,15 @@ public enum PayChangeReason
     /// <summary>The leaver had gone but appeared again later.</summary>
     LeftLastFortnight,
 
-    /// <summary>Paid holidays worked — on a run that is not the last one the organisation makes, because the last one is where a legacy holiday pays its premium (decision S31.5, FinancialControlDataObject.vb:7280-7281; Q31.1).</summary>
+    /// <summary>Paid holidays worked — on a run that is not the last one the organisation makes, because the last one is where a legacy holiday pays its premium (FinancialControlDataObject.vb:7280-7281).</summary>
     HolidaysWorked,
 
-    /// <summary>Payslip-only lines — cash-ins, passed down from the within-a-year run (D90.8 bullet 1).</summary>
+    /// <summary>Payslip-only lines — cash-ins, passed down from the within-a-year run.</summary>
     CashOut,
 
-    /// <summary>Leave passed down from the within-a-year run (D90.8 bullet 2).</summary>
+    /// <summary>Leave passed down from the within-a-year run.</summary>
     Leave,
 
-    /// <summary>Unpaid leave passed down from the within-a-year run (D90.8 bullet 2 — for the record, not the wages).</summary>
+    /// <summary>Unpaid leave passed down from the within-a-year run (for the record, not the wages).</summary>
     UnpaidLeave,
 }
