@@ -2,7 +2,7 @@ namespace Raldalio.Core.Interfaces;
 
 /// <summary>
 /// The shape a reference-data row is edited as on an Administration maintenance
-/// screen (part-2C decisions D83.8.9, D83.8.13): a name and an archive tick.
+/// screen: a name and an archive tick.
 /// Widening <see cref="IReferenceData"/> would have widened every reference-data
 /// type in the system, so the archivable shape is its own interface.
 /// </summary>
@@ -10,7 +10,7 @@ public interface IArchivableReferenceData : IReferenceData
 {
     /// <summary>
     /// False once the row has been archived — no longer offered for new rows, but
-    /// already-chosen rows keep their value (implementation notes §5.5).
+    /// already-chosen rows keep their value.
     /// </summary>
     bool IsActive { get; set; }
 }

@@ -4,7 +4,7 @@ namespace Raldalio.Core.Interfaces;
 /// The shape of a reference-data row: an int key and a display name. Shared by
 /// the Telecommunications lists (RequestTypes, CallerDetails, PersonDetails) and
 /// the Payroll ones (StaffCategories, UnitsOfMeasurement), which share the very
-/// same framework page UI (part-E Diag-E-3.2), so the framework can address any
+/// same framework page UI, so the framework can address any
 /// of them through this one interface.
 /// </summary>
 public interface IReferenceData
