@@ -1,7 +1,7 @@
 namespace Raldalio.Core.Mail;
 
 /// <summary>
-/// The wording mail screens and their help speak with (D247.4). Pure — no
+/// The wording mail screens and their help speak with. Pure — no
 /// platform calls — so a test reads the screens' actual text rather than a
 /// copy.
 /// </summary>

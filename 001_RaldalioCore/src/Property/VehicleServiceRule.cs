@@ -1,8 +1,8 @@
 namespace Raldalio.Core.Property;
 
 /// <summary>
-/// Which measure a recurring maintenance rule counts against (D87.7.5). A vehicle
-/// has a mileage, a boat a hours counter (D76.1); whichever the rule is measured
+/// Which measure a recurring maintenance rule counts against. A vehicle
+/// has a mileage, a boat a hours counter; whichever the rule is measured
 /// against must be one the vehicle or boat actually has — the check lives in
 /// RecurrenceRules.Validate.
 /// </summary>
