@@ -1,7 +1,7 @@
 namespace Raldalio.Core.Modules;
 
 /// <summary>
-/// A route no module has yet claimed (Catalogue.md, record 25m). A method and a
+/// A route no module has yet claimed. A method and a
 /// path is how a route is named: the path carries {id} where a controller
 /// carries {id:guid}, which a route compared as text would not match.
 /// </summary>

@@ -3,7 +3,7 @@ using System.Collections.Frozen;
 namespace Raldalio.Core.Modules;
 
 /// <summary>
-/// The routes no module has claimed (Catalogue.md, record 25m), each with the
+/// The routes no module has claimed, each with the
 /// reason it stays open to an application whatever its switch says.
 /// </summary>
 public static class ModuleAppRoutes

@@ -5,7 +5,7 @@ namespace Raldalio.Core.Modules;
 
 /// <summary>
 /// Which client application a request came from, as decided from the request
-/// alone (Catalogue.md, record 25l). Apps are a way of getting at the same
+/// alone. Apps are a way of getting at the same
 /// records, so each one answers to the same controls plus whatever switch is its
 /// own.
 /// </summary>
@@ -17,16 +17,16 @@ public static class ModuleApps
     /// <summary>The sign-in and sign-out terminal.</summary>
     public const string Terminal = "terminal";
 
-    /// <summary>The visitor log (system-form.md, the date-stamped register).</summary>
+    /// <summary>The visitor log (the date-stamped register).</summary>
     public const string VisitorLog = "visitor-log";
 
-    /// <summary>The shared pharmacy app (pharmacy-app.md).</summary>
+    /// <summary>The shared pharmacy app.</summary>
     public const string Pharmacy = "pharmacy";
 
-    /// <summary>The forms site (forms-site.md).</summary>
+    /// <summary>The forms site.</summary>
     public const string FormsSite = "forms-site";
 
-    /// <summary>The meeting-room screen (meeting-room-screen.md).</summary>
+    /// <summary>The meeting-room screen.</summary>
     public const string MeetingRoom = "meeting-room";
 
     /// <summary>

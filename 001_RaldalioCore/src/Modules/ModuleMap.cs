@@ -5,8 +5,8 @@ using Raldalio.Core.Enums;
 namespace Raldalio.Core.Modules;
 
 /// <summary>
-/// The fixed word map every question about a record is asked through (record 25f,
-/// Catalogue.md). Each area's names are the ones its backend already answers to, so
+/// The fixed word map every question about a record is asked through.
+/// Each area's names are the ones its backend already answers to, so
 /// a switch stops exactly what the area calls that name and a phrase the backend
 /// does not say means nothing here. Routes are normalised before looking: they
 /// lose their query string and a trailing slash, so the switch matches what is
