@@ -165,7 +165,7 @@ public sealed record RosterSettings {
 	/// <summary>Compose offers customers only appointments starting at least this many clock minutes ahead.</summary>
 	public int NoticeCutoffMinutes { get; init; } = 990;
 
-	/// <summary>The holiday determination: a written application counts toward holidays only for long absences — about 8 weeks' notice (intelligence/holidays.md, Holiday Policy p.2).</summary>
+	/// <summary>The holiday determination: a written application counts toward holidays only for long absences — about 8 weeks' notice (Holiday Policy p.2).</summary>
 	public bool HolidayNoticeOn { get; init; } = true;
 
 	/// <summary>
@@ -299,7 +299,7 @@ public sealed record RosterSettings {
 	/// <summary>How far back, in days, a hospital visit's appointment history may reach when its journal is kept. Chosen, not law.</summary>
 	public int DocumentationLookBackDays { get; init; } = 7;
 
-	/// <summary>The trend watch's stretch: a client's three most recent measurable visits are weighed across this many days — the settled rule. Pilot: bursts outside the stretch are unnoticed (intelligence/trend-detection.md).</summary>
+	/// <summary>The trend watch's stretch: a client's three most recent measurable visits are weighed across this many days — the settled rule. Pilot: bursts outside the stretch are unnoticed.</summary>
 	public int TrendTimes { get; init; } = 3;
 
 	/// <summary>The trend watch's bar as a percentage: the gap to the LEADING medication declaration flags once it reaches this share of that declaration. The settled rule's own number. Pilot.</summary>
