@@ -194,20 +194,20 @@ public static partial class SystemForms
                 Sub = "Rate your work across the full review period and add a brief example where you can.",
                 Fields =
                 [
-                    dbb("sa1", "Supporting choices, goals and aspirations", "I find out what matters to the person, support choice and control, and help turn goals into practical actions."),
-                    dbb("sa2", "Respecting rights, dignity, culture and identity", "I protect privacy, dignity and rights and respect the person's identity, culture and communication needs."),
-                    dbb("sa3", "Keeping people safe and reporting concerns", "I notice risks, hazards and possible abuse or neglect. I act promptly and report concerns to the right person."),
-                    dbb("sa4", "Communication and accurate record keeping", "I communicate respectfully and record accurate, useful and timely information."),
-                    dbb("sa5", "Being professional, reliable and responsible", "I follow policies and role boundaries, protect confidential information, take responsibility and use feedback."),
-                    dbb("sa6", "Teamwork, positive attitude and adapting to change", "I contribute positively, share information, adapt to change and ask for help when needed."),
-                    dbb("sar7", "Supporting health and wellbeing", "I support healthy routines and appointments, notice changes in wellbeing and take the right action.", Residential),
-                    dbb("sar8", "Supporting community participation and relationships", "I support meaningful community activities, natural relationships and valued roles based on the person's choices.", Residential),
-                    dbb("sar9", "Safe medication support", "I keep medication training current, follow medication procedures and report concerns or errors promptly.", Residential),
-                    dbb("sar10", "Supporting daily living and consistent support", "I support daily living and independence, use agreed strategies and provide clear handovers.", Residential),
-                    dbb("sac7", "Supporting community participation and goals", "I support valued community opportunities, relationships and progress toward goals without creating dependence.", Community),
-                    dbb("sac8", "Working alone, planning sessions and responding to changing risks", "I plan sessions, stay alert to changing risks, take safe action and report concerns promptly.", Community),
-                    dbb("sac9", "Supporting independent travel and community access", "I teach independent travel using options such as public transport. I do not use my personal vehicle.", Community),
-                    dbb("sac10", "Supporting independent purchasing and financial safety", "I teach independent purchasing and do not manage money. For approved cash purchases, I follow procedure and keep receipts.", Community)
+                    SelfAssessLine("sa1", "Supporting choices, goals and aspirations", "I find out what matters to the person, support choice and control, and help turn goals into practical actions."),
+                    SelfAssessLine("sa2", "Respecting rights, dignity, culture and identity", "I protect privacy, dignity and rights and respect the person's identity, culture and communication needs."),
+                    SelfAssessLine("sa3", "Keeping people safe and reporting concerns", "I notice risks, hazards and possible abuse or neglect. I act promptly and report concerns to the right person."),
+                    SelfAssessLine("sa4", "Communication and accurate record keeping", "I communicate respectfully and record accurate, useful and timely information."),
+                    SelfAssessLine("sa5", "Being professional, reliable and responsible", "I follow policies and role boundaries, protect confidential information, take responsibility and use feedback."),
+                    SelfAssessLine("sa6", "Teamwork, positive attitude and adapting to change", "I contribute positively, share information, adapt to change and ask for help when needed."),
+                    SelfAssessLine("sar7", "Supporting health and wellbeing", "I support healthy routines and appointments, notice changes in wellbeing and take the right action.", Residential),
+                    SelfAssessLine("sar8", "Supporting community participation and relationships", "I support meaningful community activities, natural relationships and valued roles based on the person's choices.", Residential),
+                    SelfAssessLine("sar9", "Safe medication support", "I keep medication training current, follow medication procedures and report concerns or errors promptly.", Residential),
+                    SelfAssessLine("sar10", "Supporting daily living and consistent support", "I support daily living and independence, use agreed strategies and provide clear handovers.", Residential),
+                    SelfAssessLine("sac7", "Supporting community participation and goals", "I support valued community opportunities, relationships and progress toward goals without creating dependence.", Community),
+                    SelfAssessLine("sac8", "Working alone, planning sessions and responding to changing risks", "I plan sessions, stay alert to changing risks, take safe action and report concerns promptly.", Community),
+                    SelfAssessLine("sac9", "Supporting independent travel and community access", "I teach independent travel using options such as public transport. I do not use my personal vehicle.", Community),
+                    SelfAssessLine("sac10", "Supporting independent purchasing and financial safety", "I teach independent purchasing and do not manage money. For approved cash purchases, I follow procedure and keep receipts.", Community)
                 ]
             },
             new()
@@ -280,7 +280,7 @@ public static partial class SystemForms
     /// the order the caller passes is kept within each group. For example, if the ids (3, 5, 7) are
     /// passed and only 7 is asked first, the order becomes 7, 3, 5.
     /// </summary>
-    internal static FormSectionDef daw(
+    internal static FormSectionDef HazardSection(
         int id, string key, string title, string sub,
         params (int id, string stem)[] questions) => new()
     {
@@ -314,7 +314,7 @@ public static partial class SystemForms
 
     /// A self assessment line: an own-work rating optioned to a service when
     /// one is named.
-    internal static FormFieldDef dbb(string key, string label, string standard,
+    internal static FormFieldDef SelfAssessLine(string key, string label, string standard,
         string? role = null) =>
         Rate(key, label, standard, evidence: null!, scale: "appr", role: role);
 }
