@@ -14,7 +14,7 @@ public static class MedicationRules
     public const int NotesMax = 4000;
     public const byte EveryDay = 127;
 
-    // --- Doses not given. ---
+    // --- Doses not given. ---
     public const string ReasonLabel = "Why it was not given";
     public const string ReasonNeeded = "Say why it was not given, so the next shift knows.";
     public const string CriticalTitle = "A critical medicine: if a dose is refused, withheld or not available, the house team leader is told at once.";
@@ -71,8 +71,8 @@ public static class MedicationRules
         new System.DateTime(2000, 1, 1).Add(t).ToString("h:mmtt",
             System.Globalization.CultureInfo.InvariantCulture).ToLowerInvariant();
 
-    // --- Rounds. ---
-    // A round has a time of day and a later time it ends. A round that ends at or
+    // --- Rounds. ---
+    // A round has a time of day and a later time it ends. A round that ends at or
     // before it begins, 10pm to 2am, ends the next day.
 
     /// <summary>The rounds in order, each a time of day and a later time it ends.</summary>
@@ -107,7 +107,7 @@ public static class MedicationRules
     /// <summary>How a dose given at <paramref name="givenNz"/> (a New Zealand time) to the round on
     /// <paramref name="roundOn"/> reads: more than 60 minutes before the window begins is early;
     /// up to the window's end is on time; up to an hour past the end is late; up to two hours past
-    /// it is overdue; after that it is missed .</summary>
+    /// it is overdue; after that it is missed.</summary>
     public static DoseTimeliness Timeliness(RoundWindow w, DateTime roundOn, DateTime givenNz)
     {
         var (from, to) = Span(w, roundOn);
@@ -159,8 +159,8 @@ public static class MedicationRules
             : all[^1].Round;
     }
 
-    /// <summary>Which round, and on which day, a dose given at <paramref name="givenNz"/> is for
-    /// from the rounds on the day before and the day itself: the round whose window it
+    /// <summary>Which round, and on which day, a dose given at <paramref name="givenNz"/> is for,
+    /// from the rounds on the day before and the day itself: the round whose window it
     /// falls in; else the latest round whose window closed within the last 24 hours and that has
     /// not been given; else today's next round. Null when there is none.</summary>
     public static (MedicationRound Round, DateTime RoundOn)? PickOccurrence(
@@ -202,7 +202,7 @@ public static class MedicationRules
         return next.Round == 0 ? null : (next.Round, next.On);
     }
 
-    // --- Days a round runs on. ---
+    // --- Days a round runs on. ---
     /// <summary>Monday is the first bit. A round that runs every day is 127.</summary>
     public static bool FallsOn(byte days, DateTime day)
     {
@@ -213,14 +213,14 @@ public static class MedicationRules
         return (days & (1 << monOne)) != 0;
     }
 
-    // --- Window dates. ---
+    // --- Window dates. ---
     // A course has a start and may have an end. An instant falls inside when it is at the
     // start or after it and, where there is an end, before that.
     /// <summary>Whether an instant sits at its start or later and, where it has one, before its end.</summary>
     public static bool IsOpen(DateTime startsAt, DateTime? endsAt, DateTime atUtc)
         => startsAt <= atUtc && (endsAt is null || atUtc < endsAt.Value);
 
-    // --- Supply. ---
+    // --- Supply. ---
     /// <summary>How many days a pack is meant to last.</summary>
     public static int PeriodDays(SupplyPeriod p) => p switch
     {
@@ -229,7 +229,7 @@ public static class MedicationRules
         _ => SupplyWarningDays
     };
 
-    // --- Reviews. ---
+    // --- Reviews. ---
     /// <summary>Where a medicine's review date puts it. Not reviewed unless it is active and has
     /// a date; overdue once the date is past; due once it is within 14 days, today included;
     /// otherwise up to date.</summary>
@@ -262,9 +262,9 @@ public static class MedicationRules
         _ => "Continue",
     };
 
-    // --- Allergies. ---
+    // --- Allergies. ---
     /// <summary>Which of a client's allergens the name or description of a medicine names, each
-    /// once. The word matches whole and ignoring case: a name inside another word does not,
+    /// once. The word matches whole and ignoring case: a name inside another word does not,
     /// so Morphine does not match Morphinan.</summary>
     public static IReadOnlyList<string> AllergyMatches(IEnumerable<string> allergens, string name, string description)
     {
@@ -281,15 +281,15 @@ public static class MedicationRules
             .Distinct(StringComparer.OrdinalIgnoreCase).ToList();
     }
 
-    // --- Not given. ---
-    /// <summary>A dose that was not given needs its reason: so the next shift knows .</summary>
+    // --- Not given. ---
+    /// <summary>A dose that was not given needs its reason: so the next shift knows.</summary>
     public static bool NeedsReason(DoseStatus s) => s is DoseStatus.Refused or DoseStatus.Withheld
         or DoseStatus.NotAvailable;
 
-    // --- Another attempt. ---
+    // --- Another attempt. ---
 
-    /// <summary>Whether a dose may still be offered, at this hour, for the round it was refused at
-    /// until its window's end.</summary>
+    /// <summary>Whether a dose may still be offered, at this hour, for the round it was refused at:
+    /// until its window's end.</summary>
     public static bool CanOfferAgain(RoundWindow w, DateTime roundOn, DateTime atNz)
         => atNz < Span(w, roundOn).To;
 
@@ -303,7 +303,7 @@ public static class MedicationRules
     public static bool AfterRefusal(DoseStatus s) =>
         s == DoseStatus.Administered || s == DoseStatus.Refused;
 
-    /// <summary>Whether, and why, the house team leader is told about a dose: a critical
+    /// <summary>Whether, and why, the house team leader is told about a dose: a critical
     /// medicine that was not given, or a dose refused after it was also refused at the last round.</summary>
     public static LeaderTold TellsLeader(DoseStatus status, bool critical, bool refusedLastRound) =>
         critical && NeedsReason(status) ? LeaderTold.Critical
@@ -312,7 +312,7 @@ public static class MedicationRules
 
     /// <summary>The dose before this one in the course: among the course's rounds on the day before
     /// and the day itself, the one whose window ended latest at or before this round's window began.
-    /// Null when there is none .</summary>
+    /// Null when there is none.</summary>
     public static (MedicationRound Round, DateTime RoundOn)? PreviousOccurrence(
         IEnumerable<(MedicationRound Round, byte Days)> slots,
         MedicationRound round,
@@ -340,7 +340,7 @@ public static class MedicationRules
     }
 
     /// <summary>The board's line about a dose that was not given: what was not given, to whom, and at
-    /// which round, or that it was refused at two rounds in a row .</summary>
+    /// which round, or that it was refused at two rounds in a row.</summary>
     public static string NotGivenLine(string person, string medicine, DoseStatus status,
         MedicationRound? round, LeaderTold why)
     {
@@ -360,7 +360,7 @@ public static class MedicationRules
     }
 
     /// <summary>The subject of the email to the house team leader about a dose that was not given.
-    /// A critical medicine announces itself as such .</summary>
+    /// A critical medicine announces itself as such.</summary>
     public static string NotGivenSubject(string house, LeaderTold why) =>
         (why == LeaderTold.Critical ? "Critical medicine · " : "") + house + " · Open the house's medicines";
 }
