@@ -4,7 +4,7 @@ using Raldalio.Core.Enums;
 namespace Raldalio.Core.Plan;
 
 /// <summary>
-/// The assessment chain's step rules, free of the database (F340): which step a row stands at, what
+/// The assessment chain's step rules, free of the database: which step a row stands at, what
 /// counts as agreement, what bars the person's next one. Call, x1418 and x1416 each decide this and
 /// each used to slightly differ (a review with no reviewer date counted as finished by two of the
 /// three, as a live draft by the other), and x1416 missed that a draft hands the clock to the reviewer
@@ -22,7 +22,7 @@ public static class AssessmentChainRules
     /// What has to happen before a row leaves the assessor: a document pack may still be being worked
     /// on, or be waiting while an earlier one is. The agreement checks stop at a superseded pack, since
     /// whatever replaced it starts its own chase (x1416 QueryDocumentChaseStep's stop, moved here from
-    /// the query F340).
+    /// the query).
     /// </summary>
     public readonly record struct AgreementFacts(SaDocumentStatus Status, AgreementChase? Step);
 
@@ -68,8 +68,8 @@ public static class AssessmentChainRules
                  : steps.Min() is AgreementChase.NotSigned    ? AssessmentStage.NotSigned
                  : AssessmentStage.ToFinalise;
 
-        // The chain has reached out of its own accord by paper or e-mail and never come back (F347
-        // finalising x1416, which had dropped it as part of the move).
+        // The chain has reached out of its own accord by paper or e-mail and never come back
+        // (finalising x1416, which had dropped it as part of the move).
         if (status is MyPlanAssessmentStatus.Finalized) return null;
         // Only a Reviewed row gets this far. It counts as published once any live pack is signed,
         // otherwise as not published, and that includes the case of no packs at all.
@@ -77,19 +77,19 @@ public static class AssessmentChainRules
     }
 
     /// <summary>Whether a row standing at this step has dealt with every (assessment-until) end date the
-    /// line has had so far (x1416 QueryOutstanding's rule, moved here from the query F340).</summary>
+    /// line has had so far (x1416 QueryOutstanding's rule, moved here from the query).</summary>
     public static bool Follows(AssessmentStage stage, bool authorisationEnded) =>
         stage == AssessmentStage.WithReviewer
         || (stage == AssessmentStage.NotSigned && !authorisationEnded);
 
-    /// <summary>Whether something pulling people together (x1417, x1419) expects one on a row standing at this step (F341).</summary>
+    /// <summary>Whether something pulling people together (x1417, x1419) expects one on a row standing at this step.</summary>
     public static bool Arrives(AssessmentStage stage) => stage is AssessmentStage.Due
         or AssessmentStage.Returned or AssessmentStage.Approved
         or AssessmentStage.ToFinalise;
 
     /// <summary>Whether a row standing at this step needs something done now (x1417's flag on the same sets x1416
     /// lists, close order first; badge on x2339, just plans x2313 MakeOutstanding).</summary>
-    /// <param name="makesAgreement">Signing is the clock: late against the deadline, or behind the agreement route (both themselves in F279's terms). Upkeep (documents F344 and assessments F350) is not, signing just stops it: nothing to chase (F245), urgent only in the room.</param>
+    /// <param name="makesAgreement">Signing is the clock: late against the deadline, or behind the agreement route. Upkeep (documents and assessments) is not, signing just stops it: nothing to chase, urgent only in the room.</param>
     public static bool Urgent(AssessmentStage stage, bool makesAgreement, bool pastDeadline, bool authorisationEnded) => stage switch
     {
         AssessmentStage.WithReviewer => false,

@@ -2,7 +2,7 @@ namespace Raldalio.Core.Plan;
 
 /// <summary>
 /// One service line's span of a provider move, and what happened when it ended (x6907, alongside x4629
-/// whose DEAL LINE EXITS were exits from a line's point of view; the transfer reading F270 files and
+/// whose DEAL LINE EXITS were exits from a line's point of view; the transfer reading files and
 /// MoveTrail's module 9.04.03 both stand on is the have/not beside the line named as the exit's
 /// destination). MoveLines is already a span per service type for when's leave, so this is the start
 /// date and the exit row the exit reading would have kept otherwise; Raldalio.Core.Plan.ServicePeriod
@@ -23,7 +23,7 @@ public sealed record ServiceMoveLine(
 
 /// <param name="IsTransfer">The exit's destination is real, a named provider (MoveToProvider) rather than Not Known or nothing: the other side's only records of its deals are the Declaration
 /// Deals and duration rollups it rebuilds (x6912 BuildDurations), not rows on its assessment chain,
-/// so losing those has to be expected rather than chased (F227, F238, F268, F270). x6907 exposes it
+/// so losing those has to be expected rather than chased. x6907 exposes it
 /// for a consumer to use when a transfer's deal and duration pull moves across with the line like
 /// x1413's Int01 = 7 path does (x1413:1262); x6913's own FACT_CLIENT_DEAL_DURATION_DETS pulls
 /// move_uploads straight from x4629 and says those are dropped (x6913:1275).</param>
