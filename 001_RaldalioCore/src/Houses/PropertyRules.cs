@@ -4,7 +4,7 @@ using System.Globalization;
 
 /// <summary>
 /// Pure rules for What Is Here: risk rating, maintenance cycles &amp; states, asset lifecycle,
-/// utility presentation, subsidiary rooms and what a residential document may hold (ADR-005).
+/// utility presentation, subsidiary rooms and what a residential document may hold.
 /// No I/O and no framework dependencies — the web and server layers keep no such
 /// rules of their own.
 /// </summary>
@@ -269,7 +269,7 @@ public static class PropertyRules
     };
 
     /// <summary>
-    /// What a residential document may be, by its bytes (ADR-005). A service
+    /// What a residential document may be, by its bytes. A service
     /// history is a PDF, a hazard photo a picture.
     /// </summary>
     public static string? FileContentType(ResidentialFileKind kind, ReadOnlySpan<byte> head)
