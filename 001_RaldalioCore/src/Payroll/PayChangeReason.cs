@@ -1,8 +1,8 @@
 namespace Raldalio.Core.Payroll;
 
 /// <summary>
-/// Why a pay run's staff list was opened from the roster (decision S31.5;
-/// precedent FinancialControlDataObject.ts_PayChangeReason, lines 6315-6322).
+/// Why a pay run's staff list was opened from the roster (precedent
+/// FinancialControlDataObject.ts_PayChangeReason, lines 6315-6322).
 /// The caller decides the reason in the same priority order and offers the date
 /// control only when it needs one (frmPayRuns/P7182-P7183).
 /// </summary>

@@ -3,7 +3,7 @@ using Raldalio.Core.Enums;
 namespace Raldalio.Core.Interfaces.Audit;
 
 /// <summary>
-/// The envelope every audit trail line carries (decision S1.15 AR2): when, who,
+/// The envelope every audit trail line carries: when, who,
 /// by what route, and — where a route that gathers writes more than one line —
 /// the one operation those lines belong to. Each audit surface keeps its own
 /// EF type and each owner-changes kind keeps its own text; what they share is
