@@ -75,8 +75,8 @@ public class TenantSettings
     public bool FormsSendingOn { get; set; }
 
     /// <summary>
-    /// The org's second layer for the 'Send a form' email (engineering Section
-    /// 12.2). The catch goes out in the library's own subject, body and snippet;
+    /// The org's second layer for the 'Send a form' email.
+    /// The catch goes out in the library's own subject, body and snippet;
     /// what is here is what the org says after it. Null or blank means that part
     /// is not used - both can be used, or either can, and a catch can always
     /// have been sent with neither.
@@ -92,13 +92,13 @@ public class TenantSettings
     /// </summary>
     public int? SaSendMailSavedBy { get; set; }
 
-    /// <summary>The client policy document has an org-chosen logo at its head (options Part 38.8).</summary>
+    /// <summary>The client policy document has an org-chosen logo at its head.</summary>
     public bool? PolicyLogoInApp { get; set; }
 
     /// <summary>The default for numbering it once Revision 14 exists to number it against.</summary>
     public bool? PolicyNumberedDefault { get; set; }
 
-    /// <summary>The tenant-wide defaults for the rail-layout keys the user has not overridden, as a JSON object (Part 46.5.3).</summary>
+    /// <summary>The tenant-wide defaults for the rail-layout keys the user has not overridden, as a JSON object.</summary>
     public string? HomeWidgetDefaultsJson { get; set; }
 
     public DateTime CreatedAt { get; set; }
