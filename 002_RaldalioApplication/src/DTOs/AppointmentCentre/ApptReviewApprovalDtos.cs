@@ -6,7 +6,7 @@ namespace Raldalio.Application.DTOs.AppointmentCentre;
 /// <summary>
 /// The fields a reviewer can set when a record is checked.
 /// Only what the reviewer changed is sent; the rest stays as it is.
-/// KM is not here - it is a balance push from Wave 3, not typed at desk.
+/// KM is not here - it is a balance push, not typed at desk.
 /// </summary>
 public sealed class ApptApproveRequest
 {

@@ -124,7 +124,7 @@ public sealed record FormRecordDto
     public bool ReadsFeedback { get; init; }
     /// <summary>Whether this caller may put a state's feedback — the system's write gate; this single-purpose read names no state, the cockpit's open path names one.</summary>
     public bool CanWriteFeedback { get; init; }
-    /// <summary>The name of whoever a watcher-put state's next read directs a remaining watcher to act; null through the system's current states in Phase 1, and always null on a legacy form.</summary>
+    /// <summary>The name of whoever a watcher-put state's next read directs a remaining watcher to act; null through the system's current states, and always null on a legacy form.</summary>
     public string? FeedbackTo { get; init; }
     /// <summary>The name of the remaining watcher who put the feedback the form is sitting with — a feedback-directed bounce's actor (the resolution event names them and acts in their role); null on anything else.</summary>
     public string? SentBackFrom { get; init; }

@@ -4,7 +4,7 @@ using Raldalio.Core.Forms;
 
 // The shapes the PUBLIC (anonymous, unauthenticated) form endpoints exchange with
 // the form page in the browser, relocated out of Raldalio.Api/PublicForms/
-// (prerules/server-rules.md D1.1 - endpoint files MAP requests onto DTOs and call the
+// (endpoint files MAP requests onto DTOs and call the
 // API; shapeless records are not in the codebase). These are API layer-4 -> browser
 // sync contracts; the page spells the matching camelCase JSON by hand (JSON-ARCH).
 

@@ -15,7 +15,7 @@ public record CreateMaintenanceWindowRequest(
     bool ForceDisconnect = false);
 
 /// <summary>
-/// What a refused write earns the caller (ADR-013).
+/// What a refused write earns the caller.
 ///
 /// The envelope codes live here so the desktop client can match them without
 /// a hard-coded string (see Raldalio.Client.Data.AppCode).

@@ -42,7 +42,7 @@ public sealed record SittingHealthEntry(
 /// <summary>
 /// One upload packet: a time range and the participant's app version, carried
 /// separately from the entries because they are stamped once per batch, not
-/// once per hour (Model.md §3.10).
+/// once per hour.
 /// </summary>
 public sealed record SittingHealthBatch(
     Guid BatchId,

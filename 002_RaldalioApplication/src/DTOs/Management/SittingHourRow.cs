@@ -1,7 +1,7 @@
 namespace Raldalio.Application.DTOs.Management;
 
 /// <summary>
-/// One device's memory hour, exactly as the wire provides it (Model.md §14.4):
+/// One device's memory hour, exactly as the wire provides it:
 /// per-hour scalars computed by the participant's device. No cross-device
 /// arithmetic touches a median or a max here.
 /// </summary>

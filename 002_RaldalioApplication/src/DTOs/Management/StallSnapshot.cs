@@ -12,8 +12,7 @@ namespace Raldalio.Application.DTOs.Management;
 /// scope carries everything the stall triptych and the SQL-connections pill need.
 ///
 /// Server-scoped on purpose: stalls and connection pools are connection-level, so
-/// this endpoint takes no database argument (see
-/// _architecture/REQUEST_ARCHITECTURE.md §1).
+/// this endpoint takes no database argument.
 /// </summary>
 public sealed record StallSnapshot(
     DateTime AtUtc,

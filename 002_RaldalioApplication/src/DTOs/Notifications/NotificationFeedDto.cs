@@ -4,7 +4,7 @@ namespace Raldalio.Application.DTOs.Notifications;
 ///  The notifications for the in-app bell + notification window, <see cref="Dropped"/>
 ///  counting the older ones left out. <see cref="ModulesStamp"/> rides every feed response
 ///  so a device whose Copy is still serving, e.g. parked in <c>app_unlock</c>, re-pulls
-///  versions without waiting out its staleness window (copy.md §copy-versioning).
+///  versions without waiting out its staleness window.
 /// </summary>
 public sealed class NotificationFeedDto
 {

@@ -14,7 +14,7 @@ public sealed class PcAlertListenRequest
     /// <summary>
     ///  Agent self-heal — the id this install held before its keyed file vanished: the
     ///  server retires that listener when this one is created, so losing the file leaves
-    ///  no orphan row (§desktop-presence-routing). Optional.
+    ///  no orphan row. Optional.
     /// </summary>
     public Guid? Replaces { get; set; }
 }

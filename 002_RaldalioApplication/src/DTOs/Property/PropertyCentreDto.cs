@@ -39,7 +39,7 @@ public sealed class PropertyCentreDto
     /// </summary>
     public List<PropertyAttentionDto> Attention { get; set; } = new();
 
-    /// <summary>How a service falling due is warned of (issue #1251).</summary>
+    /// <summary>How a service falling due is warned of.</summary>
     public VehicleServiceSettingsDto Service { get; set; } = new();
 
     /// <summary>How many tidy-up jobs are still waiting.</summary>
@@ -49,7 +49,7 @@ public sealed class PropertyCentreDto
     public string? TidyLine { get; set; }
 }
 
-/// <summary>How the property screen should warn of a service falling due (issue #1251).</summary>
+/// <summary>How the property screen should warn of a service falling due.</summary>
 public sealed class VehicleServiceSettingsDto
 {
     /// <summary>
@@ -100,7 +100,7 @@ public sealed class PropertyKindDto
     public bool IsActive { get; set; } = true;
 
     /// <summary>The system made key of the kind, or null for a kind a manager
-    /// made. A name a manager types is never matched on (#1263).</summary>
+    /// made. A name a manager types is never matched on.</summary>
     public string? ReadyKey { get; set; }
 
     /// <summary>Whether the kind was made by the system rather than by a manager.</summary>
@@ -137,7 +137,7 @@ public sealed class PropertyDetailDto
     /// one thing it is safe for a kind's items to hang together on.</summary>
     public bool IsModel { get; set; }
 
-    /// <summary>Part of a system kind's skeleton (issue #1263).</summary>
+    /// <summary>Part of a system kind's skeleton.</summary>
     public bool IsFixed { get; set; }
 }
 
@@ -182,7 +182,7 @@ public sealed class PropertyItemRowDto
 
     /// <summary>Whether a car is a pool car, carried on the row so the screen
     /// can answer "why is this amber" without a trip per car. Null where it is
-    /// not a car at all (issue #1247).</summary>
+    /// not a car at all.</summary>
     public bool? IsPool { get; set; }
 
     /// <summary>A car's warrant and registration due dates. Null off a car.</summary>
@@ -200,7 +200,7 @@ public sealed class PropertyItemRowDto
     public int? OdometerByUserId { get; set; }
 
     /// <summary>The rule a car's service warns to, carried so the service
-    /// record can be rebuilt (issue #1251).</summary>
+    /// record can be rebuilt.</summary>
     public VehicleServiceRule? ServiceRule { get; set; }
     public int? ServiceEveryKm { get; set; }
     public int? ServiceEveryMonths { get; set; }
@@ -231,11 +231,11 @@ public sealed class PropertyPersonDto
     public string Name { get; set; } = "";
     public int? OfficeId { get; set; }
 
-    /// <summary>Their position, when they have one (issue #1246).</summary>
+    /// <summary>Their position, when they have one.</summary>
     public string? Position { get; set; }
 
     /// <summary>Their leaving date, where they are going; null where they
-    /// are staying (issue #1216).</summary>
+    /// are staying.</summary>
     public string? Leaving { get; set; }
 }
 
@@ -263,14 +263,14 @@ public sealed class PropertyAttentionDto
 }
 
 /// <summary>
-/// One property, opened up (issue #1271): the row as the screen has it, who has
+/// One property, opened up: the row as the screen has it, who has
 /// had it and how long, and what has been done to it.
 /// </summary>
 public sealed class PropertyItemDetailDto
 {
     public PropertyItemRowDto Item { get; set; } = new();
 
-    /// <summary>Whose odometer figure it is, if there is one (issue #1244).</summary>
+    /// <summary>Whose odometer figure it is, if there is one.</summary>
     public string? OdometerBy { get; set; }
 
     /// <summary>Whose work it was, if the last service was recorded on one.</summary>
@@ -301,7 +301,7 @@ public sealed class PropertyHolderSpanDto
     public string Tone { get; set; } = "";
 }
 
-/// <summary>One thing done to a property (issue #1248).</summary>
+/// <summary>One thing done to a property.</summary>
 public sealed class PropertyHistoryDto
 {
     public DateTime Date { get; set; }
@@ -353,7 +353,7 @@ public sealed class IssuePropertyRequest
     public int OfficeId { get; set; }
 
     /// <summary>Remember the chosen office on the person, so they are not
-    /// asked next time (issue #1213).</summary>
+    /// asked next time.</summary>
     public bool SaveOfficeToProfile { get; set; }
 
     public DateTime Date { get; set; }
@@ -391,7 +391,7 @@ public sealed class AddPropertyItemRequest
     public int? KindId { get; set; }
 
     /// <summary>Set instead to make the kind, with these details, and put the
-    /// item in it (issue #1262).</summary>
+    /// item in it.</summary>
     public string? NewKindName { get; set; }
     /// <summary>
     /// Read only alongside NewKindName; ignored where KindId names an existing kind.
@@ -411,7 +411,7 @@ public sealed class AddPropertyItemRequest
     public int OfficeId { get; set; }
 
     /// <summary>Whether it is a pool item; null where the kind's nature
-    /// decides it (issue #1241).</summary>
+    /// decides it.</summary>
     public bool? IsPool { get; set; }
 }
 
@@ -449,8 +449,7 @@ public sealed class EditPropertyKindRequest
 
 public sealed class EditPropertyKindDetail
 {
-    /// <summary>Null on a detail that did not exist, so it arrives as new
-    /// (issue #1262).</summary>
+    /// <summary>Null on a detail that did not exist, so it arrives as new.</summary>
     public int? Id { get; set; }
     public string Name { get; set; } = "";
     public PropertyDetailType Type { get; set; }
@@ -467,7 +466,7 @@ public sealed class PropertyStatusRequest
     public PropertyStatusAct Act { get; set; }
     public DateTime Date { get; set; }
 
-    /// <summary>Where Repaired comes back to (issue #980). Optional.</summary>
+    /// <summary>Where Repaired comes back to. Optional.</summary>
     public int? OfficeId { get; set; }
     /// <summary>
     /// Defaults to empty rather than null, so an omitted reason arrives as "".
@@ -480,7 +479,7 @@ public sealed class PropertyStatusRequest
 }
 
 /// <summary>Recording a car's service, and the rule it is serviced by from
-/// here on (issue #1251).</summary>
+/// here on.</summary>
 public sealed class RecordServiceRequest
 {
     public DateTime Date { get; set; }
@@ -511,7 +510,7 @@ public sealed class RecordOdometerRequest
 /// free text, who did it, and what it cost.</summary>
 public sealed class AddPropertyNoteRequest
 {
-    /// <summary>When the work happened, not when somebody typed it in (issue #1244).</summary>
+    /// <summary>When the work happened, not when somebody typed it in.</summary>
     public DateTime Date { get; set; }
 
     /// <summary>What was done, in somebody's own words.</summary>
@@ -520,7 +519,7 @@ public sealed class AddPropertyNoteRequest
     public int? RepairerId { get; set; }
 }
 
-// ─── Car bookings (issue #1277) ──
+// ─── Car bookings ──
 
 public sealed class PropertyBookingDto
 {
@@ -539,7 +538,7 @@ public sealed class PropertyBookingDto
     public DateTime End { get; set; }
     public int? OfficeId { get; set; }
 
-    /// <summary>Where the booking is in its life (issue #1277).</summary>
+    /// <summary>Where the booking is in its life.</summary>
     public PropertyBookingState State { get; set; }
 
     /// <summary>
@@ -563,11 +562,11 @@ public sealed class PropertyBookingDto
     /// <summary>Whether the caller may cancel or finish this booking.</summary>
     public bool CanAct { get; set; }
 
-    /// <summary>Where this was asked for repeatedly rather than once (issue #1278) -
+    /// <summary>Where this was asked for repeatedly rather than once -
     /// shared by every entry a repeat wrote. Null for one that stands alone.</summary>
     public int? RepeatId { get; set; }
 
-    /// <summary>The repeat, in words (issue #1281); null for one that stands alone.</summary>
+    /// <summary>The repeat, in words; null for one that stands alone.</summary>
     public string? RepeatWords { get; set; }
 }
 
@@ -581,10 +580,10 @@ public sealed class BookCarRequest
     /// <summary>The office the car is collected from.</summary>
     public int OfficeId { get; set; }
 
-    /// <summary>Whether, and how often, this is to happen (issue #1278).</summary>
+    /// <summary>Whether, and how often, this is to happen.</summary>
     public ApptRecurrenceDto? Repeat { get; set; }
 
-    /// <summary>Whether later entries in the same run are meant too (issue #1281).
+    /// <summary>Whether later entries in the same run are meant too.
     /// Only meaningful while <see cref="Repeat"/> is carried.</summary>
     public bool AndLater { get; set; }
 }
@@ -622,7 +621,7 @@ public sealed class PropertyPersonCardDto
     public string? Leaving { get; set; }
     public List<PropertyPersonCardRowDto> Rows { get; set; } = new();
 
-    /// <summary>The car bookings somebody holds (issue #1277).</summary>
+    /// <summary>The car bookings somebody holds.</summary>
     public List<PropertyBookingDto> Bookings { get; set; } = new();
 }
 
@@ -646,7 +645,7 @@ public sealed class PropertySettingsDto
     public List<PropertyPlaceDto> Places { get; set; } = new();
     public List<PropertyRepairerDto> Repairers { get; set; } = new();
 
-    /// <summary>How the service counter is worked (issue #1251).</summary>
+    /// <summary>How the service counter is worked.</summary>
     public VehicleServiceSettingsDto Service { get; set; } = new();
 }
 
@@ -659,18 +658,18 @@ public sealed class PropertyPlaceDto
     /// on the places that are not houses.</summary>
     public string? Address { get; set; }
 
-    /// <summary>Whether it is one of the estate's staffed offices (issue #1201).</summary>
+    /// <summary>Whether it is one of the estate's staffed offices.</summary>
     public bool IsOffice { get; set; }
 
     /// <summary>The name the recruitment CSV gives the house,
-    /// where it is one (issue #909).</summary>
+    /// where it is one.</summary>
     public string? HouseName { get; set; }
 
     /// <summary>How many people the house says it has.</summary>
     public int Staff { get; set; }
 }
 
-/// <summary>Set up a named house with its address and coordinates (issue #1175).</summary>
+/// <summary>Set up a named house with its address and coordinates.</summary>
 public sealed class AddOfficeRequest
 {
     public string Name { get; set; } = "";
@@ -692,7 +691,7 @@ public sealed class PropertyRepairerDto
 }
 
 /// <summary>
-/// The tidy-up jobs watching over the property system (issue #1244).
+/// The tidy-up jobs watching over the property system.
 /// </summary>
 public sealed class PropertyTidyDto
 {
@@ -711,7 +710,7 @@ public sealed class PropertyTidyJobDto
     public int Total { get; set; }
 
     /// <summary>The job's line, in words. Spelled here because the client
-    /// paints it but owns no month names (issue #1155).</summary>
+    /// paints it but owns no month names.</summary>
     public string Line { get; set; } = "";
     public List<PropertyTidyRowDto> Rows { get; set; } = new();
 }
@@ -721,15 +720,15 @@ public sealed class PropertyTidyRowDto
 {
     public int Id { get; set; }
 
-    /// <summary>The other end, for a job about two of the same kind (issue #1263).
+    /// <summary>The other end, for a job about two of the same kind.
     /// Null off those jobs.</summary>
     public int? OtherId { get; set; }
 
     /// <summary>An office to confirm rather than answer. Null where nobody is
-    /// pointing anywhere (issue #1248).</summary>
+    /// pointing anywhere.</summary>
     public int? SuggestedOfficeId { get; set; }
 
-    /// <summary>A suggested pool answer (issue #1252). Null where nobody is
+    /// <summary>A suggested pool answer. Null where nobody is
     /// pointing anywhere.</summary>
     public bool? SuggestedPool { get; set; }
 
@@ -768,7 +767,7 @@ public sealed class PropertyTidyAnswer
     public int Id { get; set; }
 
     /// <summary>Mirrors <see cref="PropertyTidyRowDto.OtherId"/>, for two of the
-    /// same kind (issue #1252).</summary>
+    /// same kind.</summary>
     public int? OtherId { get; set; }
     /// <summary>
     /// Answers SuggestedOfficeId for a held row; null leaves the office where it is.
@@ -776,7 +775,7 @@ public sealed class PropertyTidyAnswer
     public int? OfficeId { get; set; }
 
     /// <summary>A pool row's answer to the same question <see cref="OfficeId"/>
-    /// answers for a held one (issue #1252) - true is a pool, false is one
+    /// answers for a held one - true is a pool, false is one
     /// saying it is not; null leaves it where it is.</summary>
     public bool? IsPool { get; set; }
 

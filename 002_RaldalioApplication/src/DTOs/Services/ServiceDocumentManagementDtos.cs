@@ -42,7 +42,7 @@ public class ServiceDocumentListDto
     public decimal AnnualAllocation { get; set; }
 
     /// <summary>
-    /// <see cref="AnnualAllocation"/> as the pots carry it — whole units (P54-C10c).
+    /// <see cref="AnnualAllocation"/> as the pots carry it — whole units.
     /// </summary>
     public decimal AllocationUnits => Raldalio.Core.Funding.AllocationUnits.FromDollars(AnnualAllocation);
 
@@ -51,11 +51,11 @@ public class ServiceDocumentListDto
     public ResidentialDisabilityType? DisabilityType { get; set; }
 
     /// <summary>
-    /// The daily rate the document resolves to (P48-C6b-L).
+    /// The daily rate the document resolves to.
     /// </summary>
     public decimal DailyRate { get; set; }
 
-    /// <summary>Why the daily rate is an exceptional rate, if it is one (P48-C6b-L).</summary>
+    /// <summary>Why the daily rate is an exceptional rate, if it is one.</summary>
     public string? ExceptionRateReason { get; set; }
 
     public string? PurchaseUnitCode { get; set; }
@@ -152,7 +152,7 @@ public class ServiceDocumentListDto
     /// </summary>
     public bool IsDeletable => ClaimCount == 0 && InvoicedLineCount == 0;
 
-    /// <summary>Whether the document is its line's current one (P54-C3).</summary>
+    /// <summary>Whether the document is its line's current one.</summary>
     public bool IsCurrent { get; set; }
 
     public bool IsResidential { get; set; }
@@ -230,8 +230,8 @@ public class CreateServiceDocumentRequest
     public DateTime? EffectiveDate { get; set; }
 
     /// <summary>
-    /// Mirrored on the document only — P54-C5: a notice to leave is never a line's
-    /// exit date, and the exit that ends the service stands alone (P51-C9).
+    /// Mirrored on the document only: a notice to leave is never a line's
+    /// exit date, and the exit that ends the service stands alone.
     /// </summary>
     public bool IsExitNotice { get; set; }
 
@@ -241,7 +241,7 @@ public class CreateServiceDocumentRequest
 
     /// <summary>
     /// Dollars on the request — what a person reads off a tile and types in. The
-    /// domain holds units (P54-C10c); conversion happens once, here, on the way in,
+    /// domain holds units; conversion happens once, here, on the way in,
     /// so no caller has to know.
     /// </summary>
     public decimal AnnualAllocation { get; set; }
@@ -252,7 +252,7 @@ public class CreateServiceDocumentRequest
 
     /// <summary>
     /// The exceptional daily rate for the cell, when the implementation's rate names one and
-    /// the case needs more than that (P48-C6b-L / Q4). Left null, the document resolves the
+    /// the case needs more than that. Left null, the document resolves the
     /// rate from the lookup table as it always has.
     /// </summary>
     public decimal? ExceptionRate { get; set; }
@@ -302,7 +302,7 @@ public class ReissueMoveRequest
 
     /// <summary>
     /// The follow-on it gives rise to — bounded at the reissue's start by the service's own
-    /// move (<c>MoveService</c> / P51-C10).
+    /// move (<c>MoveService</c>).
     /// </summary>
     public CreateServiceDocumentRequest FollowOn { get; set; } = new();
 }
@@ -331,7 +331,7 @@ public class UpdateServiceDocumentRequest : CreateServiceDocumentRequest
     public bool CompletesNotice { get; set; }
 
     /// <summary>
-    /// Pulls a provisional document back from its plan meeting to submitted-not-processed, clearing its anchor (<c>Processed</c> + <c>Reverse</c>, P51-C1), so the plan concerns Request 1 for a while longer and can then be
+    /// Pulls a provisional document back from its plan meeting to submitted-not-processed, clearing its anchor (<c>Processed</c> + <c>Reverse</c>), so the plan concerns Request 1 for a while longer and can then be
     /// re-anchored on a later <c>Process</c> when a new plan meeting takes place. Only a provisionally plan-met document uncompletes; others ignore it.
     /// </summary>
     public bool Resubmits { get; set; }

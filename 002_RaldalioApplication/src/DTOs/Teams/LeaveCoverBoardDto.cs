@@ -11,7 +11,7 @@ namespace Raldalio.Application.DTOs.Teams
     /// no paging: a week router would hide a decision in another week, and a single manager's
     /// open asks are a handful of rows. The not-yet-covered queue is the deliberate exception
     /// - it is capped to the oldest ~15 (<see cref="Raldalio.Application.Requests.LeaveCover.LeaveCoverReads.NotCovered"/>),
-    /// so a busy company does not swap cells and stretch the board off-screen (#1354). That cap
+    /// so a busy company does not swap cells and stretch the board off-screen. That cap
     /// is at serve time, never at authoring, and the Covered/Missed history stays uncapped.
     /// </para>
     /// </summary>
@@ -31,20 +31,20 @@ namespace Raldalio.Application.DTOs.Teams
 
         /// <summary>
         /// Whether the viewer can open the new-ask flow, which turns the board into a DECISION
-        /// surface (#2424). False for a viewer with nobody to ask and nobody they could ask on
+        /// surface. False for a viewer with nobody to ask and nobody they could ask on
         /// behalf of, so the page drops the FAB (and the "Ask someone" group) rather than
         /// greeting them with the red error absence cover sub-bullet 2 otherwise produces.
         /// </summary>
         public bool CanAsk { get; init; }
 
         /// <summary>
-        /// Whether the viewer is an ENTERED manager, who may file an ask for someone else (#5374)
+        /// Whether the viewer is an ENTERED manager, who may file an ask for someone else
         /// rather than only ask a manager pick their own emerging setup.
         /// </summary>
         public bool CanAskForOthers { get; init; }
 
         /// <summary>
-        /// True for a lead/HR viewer, who reads every cover (#5456) rather than only their own
+        /// True for a lead/HR viewer, who reads every cover rather than only their own
         /// hierarchy - mirroring <see cref="Raldalio.Application.Requests.Leave.LeaveReads.GetTimeOffQueue"/>.
         /// Drives the page's heading wording only; the list itself arrives already scoped.
         /// </summary>
@@ -54,7 +54,7 @@ namespace Raldalio.Application.DTOs.Teams
         /// Kinds whose covering REASSIGNS the managing interval rather than merely minding the
         /// team home - the ones the end-transfer CC reaches. Residency (WorkLocation) is
         /// deliberately absent: covering a WFH day asks "who minds the team?", not "who's the
-        /// manager?", so it carries the looser hover wording (#1262).
+        /// manager?", so it carries the looser hover wording.
         /// </summary>
         public List<string> MovingKinds { get; init; } = new List<string>();
 
@@ -69,14 +69,14 @@ namespace Raldalio.Application.DTOs.Teams
 
     /// <summary>
     /// One selectable person, pre-digested for the new-ask form so the page never re-derives a
-    /// verdict with its own copy of the rule (#1345).
+    /// verdict with its own copy of the rule.
     ///
     /// <para><see cref="Rank"/> is the client's own ordering key: managers first, the viewer at
     /// the head of them, then by name; and for a covering list additionally non-conflicted
     /// people before clashing or unknown ones, so asking the person who would genuinely help is
-    /// the path of least resistance (#1867). The client does NOT re-read <see cref="Flag"/> and
+    /// the path of least resistance. The client does NOT re-read <see cref="Flag"/> and
     /// use that as the sort key - doing so buried every available person below every flagged
-    /// one regardless of rank (#1865); it filters on <see cref="FlagWarns"/> and sorts on
+    /// one regardless of rank; it filters on <see cref="FlagWarns"/> and sorts on
     /// <see cref="Rank"/>.</para>
     /// </summary>
     public sealed record LeaveCoverPersonDto
@@ -104,13 +104,13 @@ namespace Raldalio.Application.DTOs.Teams
 
         /// <summary>
         /// A move that would leave them opposite their line manager, or null when the move is
-        /// clean (or the flag is Unknown - no flag, per #1257). Leave it to HR, mirroring the
+        /// clean (or the flag is Unknown - no flag). Leave it to HR, mirroring the
         /// time-off board's own suggestion rule.
         /// </summary>
         public string? Flag { get; init; }
 
         /// <summary>
-        /// Whether <see cref="Flag"/> is a genuine CONFLICT which BLOCKS an ask (#5281 follow-up),
+        /// Whether <see cref="Flag"/> is a genuine CONFLICT which BLOCKS an ask,
         /// as opposed to leadership cover, which only suggests. A cross-team cover suggests: it can
         /// genuinely be the right call (a manager covering their OWN team's leave is "above" the
         /// absentee because the absentee reports to them, which is the point), so the form shows the
@@ -121,7 +121,7 @@ namespace Raldalio.Application.DTOs.Teams
 
         /// <summary>
         /// Distinct named teams they're an effective member of, comma-joined, or null when
-        /// there's genuinely nothing to say. Mirrors the time-off board's suggestion (#2322).
+        /// there's genuinely nothing to say. Mirrors the time-off board's suggestion.
         /// </summary>
         public string? Teams { get; init; }
     }
@@ -136,18 +136,18 @@ namespace Raldalio.Application.DTOs.Teams
 
     /// <summary>
     /// A team the absentee sits in but the manager will not be covering - the child of a parent
-    /// the manager does (not) lead (#5214 for the name; #5560 for the leader). Carrying the
+    /// the manager does (not) lead. Carrying the
     /// leader as well as the name pops out a child whose name repeats a parent the manager DOES
-    /// own, which polish on the name alone cannot (#5519).
+    /// own, which polish on the name alone cannot.
     /// </summary>
     public sealed record LeaveCoverChildTeamDto(int TeamId, string Name, string? LeaderName);
 
     /// <summary>
     /// One team the manager may cover on, carrying its roster as <see cref="LeaveCoverTeamMemberDto"/>
     /// rows: managers first, then by cover rank, then name, which is what makes autopick's
-    /// "one of them" the most central delegate (#5214). StaffCount counts the manager's staff
+    /// "one of them" the most central delegate. StaffCount counts the manager's staff
     /// members, and ClientCount the clients: a Client-kind team has no staff, and a count of
-    /// zero on an Absence row (#5441) read as a team with nobody on it.
+    /// zero on an Absence row read as a team with nobody on it.
     /// </summary>
     public sealed record LeaveCoverTeamOptionDto
     {
@@ -178,7 +178,7 @@ namespace Raldalio.Application.DTOs.Teams
         public List<LeaveCoverTeamMemberDto> Staff { get; init; } = new List<LeaveCoverTeamMemberDto>();
 
         /// <summary>
-        /// The team's CHILDREN the manager will not therefore be covering - #5214. A manager
+        /// The team's CHILDREN the manager will not therefore be covering. A manager
         /// leading a parent is not responsible for its children's own rosters, so their membership
         /// of a child is not a claim on the parent, and the form shows the wider coverage as a
         /// footnote: the child teams are absent here and the manager's staff is under
@@ -187,7 +187,7 @@ namespace Raldalio.Application.DTOs.Teams
         public List<LeaveCoverChildTeamDto> NotIncluded { get; init; } = new List<LeaveCoverChildTeamDto>();
 
         /// <summary>
-        /// The period check WAVED THROUGH for this team (#5258): a precomputed run of days this
+        /// The period check WAVED THROUGH for this team: a precomputed run of days this
         /// team's picks opposite-leave, cover for several absentees alike, which form the
         /// requester has decided should not block the ask. The team half of the
         /// LeaveCoverFlagDismissal seam - the server names the dismissible conflict, the client
@@ -199,12 +199,12 @@ namespace Raldalio.Application.DTOs.Teams
     }
 
     /// <summary>
-    /// Everything the new-ask drawer needs in one load instead of three racing requests (#1345):
+    /// Everything the new-ask drawer needs in one load instead of three racing requests:
     /// the managers the viewer may ask, BY the viewer, and, when they enter managers for
-    /// anyone (#5374), on someone else's behalf too.
+    /// anyone, on someone else's behalf too.
     /// <para>
     /// One level deep, not the transitive chain: the sign-off delegates down when it suits the
-    /// person it lands on (#5365), so the name shown is a good guess rather than the final
+    /// person it lands on, so the name shown is a good guess rather than the final
     /// word, and the server knows the depth it needs. A viewer with no resolvable manager gets
     /// an empty <see cref="Managers"/> and the form's existing no-manager nudge.
     /// </para>
@@ -212,7 +212,7 @@ namespace Raldalio.Application.DTOs.Teams
     public sealed record LeaveCoverAskOptionsDto
     {
         /// <summary>
-        /// Who the viewer could sign the cover off to (#2692).
+        /// Who the viewer could sign the cover off to.
         /// </summary>
         public List<LeaveCoverPersonDto> Managers { get; init; } = new List<LeaveCoverPersonDto>();
 
@@ -228,19 +228,19 @@ namespace Raldalio.Application.DTOs.Teams
         public string ManagerName { get; init; } = string.Empty;
 
         /// <summary>
-        /// The teams the viewer may cover on (#5214, #5441), each with its roster: a manager sits
+        /// The teams the viewer may cover on, each with its roster: a manager sits
         /// on ESTABLISHMENT teams not only a hierarchy they own, so a covering list built from
         /// <see cref="Managers"/> left them without a picker at all. Empty for a viewer who entered
-        /// SIGN-OFF managers see no team level (#3823) and are indifferent to the roster, a director
-        /// priced separately (#2590), and anyone who has nobody to ask at all (#2424), so those
+        /// SIGN-OFF managers see no team level and are indifferent to the roster, a director
+        /// priced separately, and anyone who has nobody to ask at all, so those
         /// surfaces keep working unchanged.
         /// </summary>
         public List<LeaveCoverTeamOptionDto> Teams { get; init; } = new List<LeaveCoverTeamOptionDto>();
 
         /// <summary>
-        /// Who the viewer could ask ON BEHALF OF (#5374): the drawer's "Ask for" gate opens on
+        /// Who the viewer could ask ON BEHALF OF: the drawer's "Ask for" gate opens on
         /// the reporting line alone, so this is what an entered manager fills it with rather
-        /// than reading straight across it (#3057). Empty for an ordinary staff viewer, and for
+        /// than reading straight across it. Empty for an ordinary staff viewer, and for
         /// a manager with nobody beneath them. Each entry's <see cref="LeaveCoverPersonDto.Flag"/>
         /// reads against <i>their</i> line manager, so the hint follows whoever was picked.
         /// </summary>

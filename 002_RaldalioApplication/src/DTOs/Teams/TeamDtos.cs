@@ -274,7 +274,7 @@ public class TeamObservationDto
 }
 
 /// <summary>
-/// Cross-visibility grant DTO (Slice 3)
+/// Cross-visibility grant DTO
 /// </summary>
 public class VisibilityGrantDto
 {
@@ -294,7 +294,7 @@ public class VisibilityGrantDto
 }
 
 /// <summary>
-/// Request to create a visibility grant (Slice 3)
+/// Request to create a visibility grant
 /// </summary>
 public class CreateVisibilityGrantRequest
 {
@@ -309,7 +309,7 @@ public class CreateVisibilityGrantRequest
 }
 
 /// <summary>
-/// Visibility grant statistics (Slice 3)
+/// Visibility grant statistics
 /// </summary>
 public class VisibilityGrantStatsDto
 {

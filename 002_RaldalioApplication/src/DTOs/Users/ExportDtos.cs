@@ -3,7 +3,7 @@ using Raldalio.Core.Enums;
 namespace Raldalio.Application.DTOs.Users;
 
 /// <summary>
-/// The User Index download (IX-33). Built by the same query as the page it came
+/// The User Index download. Built by the same query as the page it came
 /// from, so sort, search and chips are whatever the screen showed.
 /// </summary>
 public sealed class UserExportDto
@@ -62,7 +62,7 @@ public sealed class UserExportRowDto
     public DateTime? DateOfBirth { get; set; }
 
     // Human Resources employment fields, null where the exporting user may not
-    // see them (IX-33). EmploymentType travels as the enum itself, like Gender —
+    // see them. EmploymentType travels as the enum itself, like Gender —
     // a spreadsheet wants the value the person holds, and the offboarding specs
     // read off it — so the writer owns the wording, as it does for Gender.
     public EmploymentType? EmploymentType { get; set; }

@@ -1,7 +1,7 @@
 namespace Raldalio.Application.DTOs.Users;
 
 // One holder of an NHI number. Same flatness argument as IrdHolderDto, plus
-// IRD-83's add-time warning needs a flag that names which kind of record the
+// the add-time warning needs a flag that names which kind of record the
 // number already sits on. A past holder carries when their service with us ended
 // — a number returning to its own previous holder is a re-surfacing, not a
 // duplicate, and the flag has to say so — and what that service was, so the card

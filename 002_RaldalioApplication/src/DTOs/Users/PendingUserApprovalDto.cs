@@ -5,7 +5,7 @@ namespace Raldalio.Application.DTOs.Users
     /// stub awaiting activation — pass it to ActivateUserAsync/RejectUserAsync to join
     /// them to this tenant or clean up their stub.
     /// Submission carries the registration form's safety answers for the certifier's
-    /// desktop verification (Safeguarding §4.2.7.5); null for accounts awaiting
+    /// desktop verification; null for accounts awaiting
     /// approval that predate those fields.
     /// </summary>
     public record PendingUserApprovalDto(

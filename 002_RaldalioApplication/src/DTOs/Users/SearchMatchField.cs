@@ -1,7 +1,7 @@
 namespace Raldalio.Application.DTOs.Users;
 
 /// <summary>
-/// One matched field on a search result (IX-29): which field it is, how to label
+/// One matched field on a search result: which field it is, how to label
 /// it, and its value. Computed identically for the query and sample passes so a
 /// match line never changes as the proportion of loaded results moves.
 /// </summary>

@@ -28,13 +28,13 @@ public sealed record CopyHolder
 
     /// <summary>
     /// Tenant-configured idle auto-lock, in minutes (0 = off). The client arms its idle
-    /// countdown from this at sign-in (operations.md §4); 0 means the countdown stays off.
+    /// countdown from this at sign-in; 0 means the countdown stays off.
     /// </summary>
     public int IdleLockMinutes { get; init; }
 
     /// <summary>
     /// The tenant's name — the one place the client learns it, so it can brand a lock
-    /// screen seconds after a relaunch where the block is still loading (operations.md §5).
+    /// screen seconds after a relaunch where the block is still loading.
     /// </summary>
     public string TenantName { get; init; } = string.Empty;
 
