@@ -3,7 +3,7 @@ using Raldalio.Core.Funding;
 namespace Raldalio.Application.Interfaces;
 
 /// <summary>Copy-from-costing pure report for one service client: each planned step with
-/// the plan detail it touches; DTO-free (the service maps it to <c>CostingCopyResultDto</c>) (FND-2).</summary>
+/// the plan detail it touches; DTO-free (the service maps it to <c>CostingCopyResultDto</c>).</summary>
 public sealed record CostingCopyOutcome(
     int ServiceClientId,
     string? CostingName,

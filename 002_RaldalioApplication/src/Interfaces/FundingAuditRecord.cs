@@ -3,7 +3,7 @@ using Raldalio.Core.Enums;
 namespace Raldalio.Application.Interfaces;
 
 /// <summary>What auditor-grade event one funding action records. Identical every call;
-/// owned here as data so the audit WORDING lives in one place (FND-9 — a caller never
+/// owned here as data so the audit WORDING lives in one place (a caller never
 /// hand-builds the audit text).</summary>
 public sealed record FundingAuditRecord(
     FundingAuditType Type,

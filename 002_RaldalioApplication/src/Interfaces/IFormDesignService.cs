@@ -3,7 +3,7 @@ using Raldalio.Application.DTOs.Forms;
 namespace Raldalio.Application.Interfaces;
 
 /// <summary>
-/// The manager-side of PLAN-58: <see cref="Raldalio.Core.Forms.FormDefinitionCatalogue"/> supplies what the page
+/// The manager-side of form design: <see cref="Raldalio.Core.Forms.FormDefinitionCatalogue"/> supplies what the page
 /// lets the manager change, and these are the gestures that change it.
 /// </summary>
 public interface IFormDesignService

@@ -5,9 +5,8 @@ namespace Raldalio.Application.Interfaces;
 /// cref="IFormSendingService"/> because these are the things the person being registered has phoned or emailed in,
 /// written on the form themselves — not something the company sent, so they belong wherever a manager reads people.
 ///
-/// This reads what was already written, in full. The discipline in PLAN-36.md (every masked read audited with a
-/// reason) applies to the things the starter's own forms hold about a *worker's personal* details, not to this —
-/// before adding any, re-read §6 of that file.
+/// This reads what was already written, in full. The discipline of auditing every masked read with a
+/// reason applies to the things the starter's own forms hold about a *worker's personal* details, not to this.
 /// </summary>
 public interface IFormRegisterReads
 {

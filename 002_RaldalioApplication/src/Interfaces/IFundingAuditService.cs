@@ -1,7 +1,7 @@
 namespace Raldalio.Application.Interfaces;
 
 /// <summary>
-/// Reads and writes the financial audit trail added in v2.7.14 (PLAN-22.md).
+/// Reads and writes the financial audit trail added in v2.7.14.
 ///
 /// One immutable record per financially meaningful event, kept in their own
 /// tables, projected into the projection every source already writes. The
@@ -15,7 +15,7 @@ namespace Raldalio.Application.Interfaces;
 ///
 /// What it never does:
 ///   - true up an accepted table because its own authoring path did not write
-///     through — that is the not-undecided claim resolution of §5 / §7.8
+///     through — that is the not-undecided claim resolution
 ///   - stand in for a decision — the adjustment is the decision's only output
 ///     and its only mutation of state
 ///

@@ -17,7 +17,7 @@ namespace Raldalio.Application.Interfaces;
 /// dependency at open and close, not re-checked here: every change that can
 /// touch funds is gated once, because there is one path and no second way in.
 ///
-/// Tenant isolation (C4.3.5 / C4.5.7): tenants are separate databases, so
+/// Tenant isolation: tenants are separate databases, so
 /// there is no TenantId to supply. The single record service is still the
 /// single, auditable path that writes it.
 ///
@@ -30,10 +30,10 @@ public interface IFundingAuditWriter
     /// AuditEntryId under which it was committed.
     ///
     /// Every adjustment event runs under one such record with Category =
-    /// Adjustment, so no balance change is writable except through this path
-    /// (PLAN-22.md, PERMITTED CHANGE PATHS). The claim-number sequence does
+    /// Adjustment, so no balance change is writable except through this path.
+    /// The claim-number sequence does
     /// not call this — it has no reason and no acting user, so it writes one
-    /// table directly and is named once in PLAN-22.md.
+    /// table directly.
     /// </summary>
     /// <exception cref="InvalidOperationException">When the ledger's running balance at service <paramref name="record"/>'s <c>ServiceClientId</c> does not equal the sum of its <see cref="AdjustmentLogEntry"/> rows — that client's ledger has diverged and needs reconciling before another write is accepted. Scoped to the one client the entry is about, so one client's balance never decides whether another client's write goes through.</exception>
     /// <remarks>
@@ -51,7 +51,7 @@ public interface IFundingAuditWriter
     /// an event can do so without re-deciding which chain it belongs to.
     ///
     /// Not a second recording seam — it writes nothing and takes no reason.
-    /// Recording stays this interface's single responsibility (C4.5.1).
+    /// Recording stays this interface's single responsibility.
     /// ContractorResolutionAdjustment has no client: it is a balance
     /// correction against the ledgers, which record no client anywhere.
     /// </summary>

@@ -3,7 +3,7 @@ using Raldalio.Application.DTOs.Funding;
 namespace Raldalio.Application.Interfaces;
 
 /// <summary>
-/// Service-level funding summaries (PLAN-28.md §1.1, C4.5.1). Owns the contractors/claims-scoped read over the remote
+/// Service-level funding summaries. Owns the contractors/claims-scoped read over the remote
 /// client {0103}Support_Claims_{0109}(): who may see a contractor, and only their own.
 /// </summary>
 public interface IFundingService
@@ -11,7 +11,7 @@ public interface IFundingService
     /// <summary>
     /// The Funding Centre overview totals over the caller's scope — contractors and claims counted only where they are
     /// the caller's, never the whole database. The caller's contractors and clients come from the signed-in user's
-    /// tenant-local company memberships and verified person link (PLAN-11.md Amendment 3.9; the earlier
+    /// tenant-local company memberships and verified person link (the earlier
     /// "ICurrentUserContext" this named is a Program.cs-comment artefact that was never registered in the DI container and
     /// kept-organisation/$"this id" org resolution since).
     /// </summary>

@@ -25,7 +25,7 @@ public interface IGeocodingService
 
     /// <summary>
     /// Coordinates together with the suburb, city and state Nominatim already knows for them
-    /// (PLAN-27.md section 9.4) — the same lookup and the same cache as
+    /// — the same lookup and the same cache as
     /// <see cref="ResolveCoordinatesAsync"/>, holding out what that discards.
     /// </summary>
     Task<AddressDetailsDto> ResolveAddressDetailsAsync(string address, CancellationToken cancellationToken = default);

@@ -8,7 +8,7 @@ namespace Raldalio.Application.Interfaces;
 /// This is the last place the dropped RaldalioDbContext still did the work it was keeping — a raw LIKE over
 /// ServiceClient/Person — so search is moved onto the new access interfaces alone, and the context used to
 /// serve it goes. It searches less than the context did: the name and the date of birth columns the old
-/// searches filtered on are the ones PLAN-27.md section 4.3's migration emptied, so those two conditions are
+/// searches filtered on are the ones a migration emptied, so those two conditions are
 /// gone rather than matching nothing. What it keeps is everything that was accepted and is still held.
 /// </summary>
 public interface IGlobalSearchService

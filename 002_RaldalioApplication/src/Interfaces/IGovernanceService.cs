@@ -72,7 +72,7 @@ public interface IGovernanceService
     Task<GovWriteResultDto> AddDocumentVersionAsync(GovDocumentVersionRequest request);
 
     /// <summary>
-    /// A policy's own text, for the reader to print or read (PLAN-37.md §1.1) — a named register document or a
+    /// A policy's own text, for the reader to print or read — a named register document or a
     /// maintenance document alike. Null versionId reads what the document currently holds; any other, that version's
     /// own folder — each version holds its own (GovernancePolicyDocumentModuleStore.cs). Null where the document or
     /// folder is missing or the reader may not see it.
@@ -80,13 +80,13 @@ public interface IGovernanceService
     Task<GovPolicyTextDto?> GetPolicyTextAsync(int documentId, int? versionId);
 
     /// <summary>
-    /// PLAN-55.md §1: the draft in progress on this policy, if somebody else isn't editing it right now, or if they
+    /// The draft in progress on this policy, if somebody else isn't editing it right now, or if they
     /// aren't held in an old lock any longer — see PolicyDraftLock.cs. Null where there's no such policy.
     /// </summary>
     Task<GovPolicyDraftDto?> GetPolicyDraftAsync(int documentId);
 
     /// <summary>
-    /// PLAN-56.md §1 — see PolicyShapeModule.cs.
+    /// See PolicyShapeModule.cs.
     /// </summary>
     Task<GovWriteResultDto> ImportPolicyAsync(GovPolicyImportRequest request);
 
@@ -117,33 +117,33 @@ public interface IGovernanceService
     Task<GovWriteResultDto> ApprovePolicyDraftAsync(GovPolicyApproveRequest request);
 
     /// <summary>
-    /// PLAN-56.md §1.4 — see PolicyShapeModule.cs.
+    /// See PolicyShapeModule.cs.
     /// </summary>
     Task<GovWriteResultDto> KeepImportAsDraftAsync(GovPolicyNotApprovedRequest request);
 
     /// <summary>
-    /// Taking an approved version back (PLAN-37.md §2.2 item 5) — see PolicyVersionLifecycle.cs.
+    /// Taking an approved version back — see PolicyVersionLifecycle.cs.
     /// </summary>
     Task<GovWriteResultDto> TakeBackPolicyVersionAsync(GovPolicyTakeBackRequest request);
 
     /// <summary>
-    /// PLAN-56.md §1.5 — see PolicyShapeModule.cs.
+    /// See PolicyShapeModule.cs.
     /// </summary>
     Task<GovWriteResultDto> ArchivePolicyAsync(GovPolicyArchiveRequest request);
 
     /// <summary>
-    /// PLAN-56.md §1.5 — see PolicyShapeModule.cs.
+    /// See PolicyShapeModule.cs.
     /// </summary>
     Task<GovWriteResultDto> RestorePolicyAsync(int documentId);
 
     /// <summary>
-    /// PLAN-56.md §1.5 — see PolicyShapeModule.cs. Every folder goes with it (PLAN-37.md §2.2 item 6), a copy some
-    /// other policy was sharing included — that one just loses a page (PLAN-19.md §5.3).
+    /// See PolicyShapeModule.cs. Every folder goes with it, a copy some
+    /// other policy was sharing included — that one just loses a page.
     /// </summary>
     Task<GovWriteResultDto> DeletePolicyAsync(int documentId);
 
     /// <summary>
-    /// The brief a reviewing tool opens Copilot with (PLAN-37.md §3.4). <paramref name="likeOurs"/> makes it the
+    /// The brief a reviewing tool opens Copilot with. <paramref name="likeOurs"/> makes it the
     /// revision brief instead — see PolicyRevisionBrief.
     /// </summary>
     Task<GovPolicyBriefContext?> GetPolicyBriefContextAsync(int documentId, bool likeOurs);
@@ -159,7 +159,7 @@ public interface IGovernanceService
     /// </summary>
     Task<GovWriteResultDto> UsePolicyProposalAsync(int documentId);
 
-    // ---- This tenant's own logo, PLAN-58.md §2.3.0 ----
+    // ---- This tenant's own logo ----
 
     /// <summary>
     /// What the logo is right now — see PolicyLogoModule.cs.

@@ -17,8 +17,8 @@ public interface IHolidayCalendarService
     Task<HolidayCalendarDto> GetAsync();
 
     /// <summary>
-    /// Writes in whatever the national schedule has gained since this tenant last read it (PLAN-39.md §5.1). Not data
-    /// it finds — data it is told, because no website lists a date this far ahead (§5.4).
+    /// Writes in whatever the national schedule has gained since this tenant last read it. Not data
+    /// it finds — data it is told, because no website lists a date this far ahead.
     /// </summary>
     Task<HolidayCalendarWriteResultDto> AddMissingAsync();
 
@@ -36,7 +36,7 @@ public interface IHolidayCalendarService
 
     /// <summary>
     /// Taking one out actually takes it out — a row belongs either to the schedule or to one tenant, so this can only
-    /// ever reach a row somebody added (PLAN-39.md §5.2).
+    /// ever reach a row somebody added.
     /// </summary>
     Task<HolidayCalendarWriteResultDto> RemoveOwnAsync(int id);
 }

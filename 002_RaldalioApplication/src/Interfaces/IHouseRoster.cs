@@ -3,14 +3,14 @@ using Raldalio.Core.Houses;
 namespace Raldalio.Application.Interfaces;
 
 /// <summary>
-/// What the house roster has to ask somewhere else — the one contract §11.2 step 2's test mocks where the old app
+/// What the house roster has to ask somewhere else — the one contract the test mocks where the old app
 /// let the SQL join the two. Nothing here is shaped for screen, which is the point: Houses cannot reach a screen
-/// concern (§1), so the reads the controller ran off the one context file move here untouched.
+/// concern, so the reads the controller ran off the one context file move here untouched.
 ///
-/// Two of these are the contract resolving itself (PLAN-35-8.md §2.8). Houses asks what sits where somebody lives, and
+/// Two of these are the contract resolving itself. Houses asks what sits where somebody lives, and
 /// where somebody's hours are drawn from — the roster has <b>never read a contract</b>, and going to one now is what
 /// lets Support hold real ones. The site roster then spends agent hours against each client's hourly agreement, which
-/// before this answered 0 for every site (PLAN-35-8.md §2.8.3 finding 3) — and the figures had never stood next to the
+/// before this answered 0 for every site — and the figures had never stood next to the
 /// house roster's own to be noticed. A client on no hourly agreement spends nothing, which is the old app's own 0;
 /// a client is only left out altogether where there are no records at all, which is its "Not Returned".
 /// </summary>
@@ -31,7 +31,7 @@ public interface IHouseRoster
     /// <summary>
     /// Which house a placement sits at, read from the placement itself — the same C4217 the contract's own pairing of a
     /// facility to a house reads, and not this place's ADDRESS COSTING field, which on an accepted house is no longer
-    /// filled in at all (PLAN-27.md §19.1). Null where there is no such placement or the placement names no house.
+    /// filled in at all. Null where there is no such placement or the placement names no house.
     /// </summary>
     Task<int?> HouseOfPlaceAsync(int placeId);
 
@@ -46,11 +46,11 @@ public interface IHouseRoster
     /// request per house rather than per client: a house's rosters show every tenant, so reading the house's own list
     /// once is the whole of the agents' pass. Returned as the IDs rather than resolved to people, because only the
     /// roster knows which names it is going to print. The range is the house's own date window, the one the agents'
-    /// schedule (C8.12) cuts the pass to. An agent recorded once for each placement reaches the set once — see
+    /// schedule cuts the pass to. An agent recorded once for each placement reaches the set once — see
     /// CONTRACT_TRAN_CACHED.DistinctWorkerIds.
     ///
     /// Null where no contractor runs the house — which is <i>not</i> the same as a house with no agent at it, and had
-    /// to become different when the manager entered his own (PLAN-40.md §2.4). Before Phase 3 the two were one thing
+    /// to become different when the manager entered his own. Before that the two were one thing
     /// and the roster tried a workforce it could not have: the old app's own DEFAULT, two agents picked up off a
     /// constant, is why the bundled tenant still holds four outside agencies.
     /// </summary>
@@ -62,17 +62,17 @@ public interface IHouseRoster
     /// somebody else is that somebody else's hours, not his own. A house whose agent agreements name nobody gets nothing,
     /// which is what the report prints.
     ///
-    /// What an agent did in his OWN right, where the house itself is his own (PLAN-40.md §2.5) — the manager's warden
+    /// What an agent did in his OWN right, where the house itself is his own — the manager's warden
     /// working her site draws that site's clients and no one else's, and the old app's agent ride-along was where she
     /// could not. This is <em>keyed by the manager, not by the person he put to work</em>: an outside agency on the same
-    /// job is the agents' own workforce and never this (PLAN-40.md §2.3), so a named worker of his own here is the
+    /// job is the agents' own workforce and never this, so a named worker of his own here is the
     /// roster speaking to somebody whose id would otherwise have appeared nowhere in it.
     ///
     /// Keyed by the house's OPERATOR, not by the agent's own account: every worker on an agreement at a house the agent
-    /// runs assists that house on the agent's own roster (PLAN-40.md Phase 3.5 — a house's own
+    /// runs assists that house on the agent's own roster (a house's own
     /// contractor assisting himself held no agreement at the house, no kind worked with 0 committed documents, and came
     /// out not-returned). The manager query is the exact narrowing of this one — (host operator = the agent's own
-    /// <see cref="RosterOwnStaff.ContractorId"/>) AND (this §2.4 operator rule) AND (that § own-workforce rule) — so
+    /// <see cref="RosterOwnStaff.ContractorId"/>) AND (this operator rule) AND (that own-workforce rule) — so
     /// there is one definition of "works for the house's operator on its hours," not two, and a manager's own roster
     /// can never fall out at the rows this scheme keeps.
     ///
@@ -96,7 +96,7 @@ public interface IHouseRoster
     Task<RosterPoolSite?> PoolSiteOfPlaceAsync(int placeId);
 
     /// <summary>
-    /// Every site a login's own worker is paid up to, for the report's drop-down (PLAN-44.md) — see <see cref="RosterPoolMine"/>.
+    /// Every site a login's own worker is paid up to, for the report's drop-down — see <see cref="RosterPoolMine"/>.
     /// </summary>
     Task<IReadOnlyList<RosterPoolSite>> PoolSitesToldAsync(int userId);
 }

@@ -4,7 +4,7 @@ using Raldalio.Application.DTOs.Manager;
 namespace Raldalio.Application.Interfaces;
 
 /// <summary>
-/// Induction moves through caller-supplied person ids — no login ties a move to one person (PLAN-9.md Amendment 3.5).
+/// Induction moves through caller-supplied person ids — no login ties a move to one person.
 /// </summary>
 public interface IInductionService
 {

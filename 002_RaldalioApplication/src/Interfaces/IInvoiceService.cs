@@ -4,7 +4,7 @@ using Raldalio.Core.Enums;
 namespace Raldalio.Application.Interfaces;
 
 /// <summary>
-/// Invoicing — Phase M3e (Part 1 & 2). Business logic for generating an invoice from a service-capacity expiry:
+/// Invoicing. Business logic for generating an invoice from a service-capacity expiry:
 /// mass generation (all clients due up, with each client's band monies), single-client regenerate (carrying
 /// the newest valid file's finances/status), preview, verification (agreement-type/pack checks), correction,
 /// FND08 export & "invoiced", top-up invoices, deferred-income recognition & move-on rollover, write-off & D5

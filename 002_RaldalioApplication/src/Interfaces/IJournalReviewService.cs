@@ -3,7 +3,7 @@ using Raldalio.Application.DTOs.Plan;
 namespace Raldalio.Application.Interfaces;
 
 /// <summary>Service-layer journal review: the review queue, approvals, returns, pins,
-/// undo and hold-back of journals. FND-2/FND-9.</summary>
+/// undo and hold-back of journals.</summary>
 public interface IJournalReviewService
 {
     Task<JournalReviewQueueDto> GetQueueAsync();

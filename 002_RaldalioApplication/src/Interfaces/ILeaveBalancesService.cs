@@ -4,7 +4,7 @@ using Raldalio.Core.Payroll;
 namespace Raldalio.Application.Interfaces;
 
 /// <summary>
-/// Phase 2 — leave: the balances your people actually have.
+/// Leave: the balances your people actually have.
 ///
 /// One settlement path rather than three entry points, because an override is only trustworthy if it lands on the
 /// same ledger a scheduled accrual writes — otherwise "set it" and "the run adds it on Monday" are two disagreeing truths.

@@ -17,7 +17,7 @@ public interface ILoginInfoService
     /// <summary>
     /// Every page open for one person in the current tenancy, newest first — drill-down under
     /// tenant login info. Pages only: "System → "; unmapped cold pages render their explanation.
-    /// <paramref name="limit"/> caps the read (plan-log-off-time-F2).
+    /// <paramref name="limit"/> caps the read.
     /// </summary>
     Task<List<PageActivityDto>> GetUserPageActivityAsync(int userId, int limit = 100);
 }

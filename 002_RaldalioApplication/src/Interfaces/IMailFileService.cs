@@ -18,7 +18,7 @@ public interface IMailFileService
     Task<bool> RemoveAsync(int id, CancellationToken cancellationToken = default);
 
     /// <summary>Read a file back for a recipient — or for you, previewing what you've staged. Null when
-    /// it isn't yours (mail-recipient side, slice 4). <paramref name="preview"/> serves a picture INLINE
+    /// it isn't yours (mail-recipient side). <paramref name="preview"/> serves a picture INLINE
     /// — RTE drafts show their images (every other file opens aside); every other type the same headered
     /// vocabulary decides the when (late F1). Opening audits a standalone file; reading a picture does not.</summary>
     Task<MailFileContentDto?> OpenAsync(int id, bool preview, CancellationToken cancellationToken = default);

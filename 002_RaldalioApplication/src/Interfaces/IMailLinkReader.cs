@@ -6,7 +6,7 @@ namespace Raldalio.Application.Interfaces;
 /// The card to show a plan or journal link with — gathered once, built once, then read again for your own
 /// and once per recipient. This is the defence in depth under hyperlink-sharing's trust handling: a link
 /// whose proceeding has come down, or whose holder has lost their way in, reads as "no way in" instead of
-/// reading anyone else's name (plan-mail-compose Step 7b, V10). Authorisation beyond that is not this
+/// reading anyone else's name. Authorisation beyond that is not this
 /// module's to decide — the file autonomy lines are respected and their mistakes accepted.
 /// </summary>
 public interface IMailLinkReader

@@ -30,7 +30,7 @@ public interface IMailService
     /// <summary>
     /// Send a written letter now, whether you wrote it (leaves the outbox) or an addressee wrote their reply
     /// to a live letter (leaves that doorstep; the in-tray stays, now aimed at you). The two scopes are exclusive.
-    /// Bodies stored beyond the per-letter ceiling are refused — the writing assistant's own limit, slice 2.
+    /// Bodies stored beyond the per-letter ceiling are refused — the writing assistant's own limit.
     /// </summary>
     Task<MailSentDto> SendNowAsync(int messageId);
 
@@ -40,7 +40,7 @@ public interface IMailService
     /// </summary>
     Task<MailTakenBackDto> TakeBackAsync(int messageId);
 
-    /// <summary>Put away your unanswered asks on any letter (Step 6; manager-finance-Q1 Amendment 2): all
+    /// <summary>Put away your unanswered asks on any letter: all
     /// pending ask rows become HiddenByRecipient (ledger retained) and their file links archive the same moment,
     /// AskToOpen links too. Work already done — a reply landed, or a grant applied — is never undone. HIDES your
     /// asks on one letter across the tenant; obsoletes changes nothing.</summary>
@@ -55,8 +55,8 @@ public interface IMailService
 
     /// <summary>
     /// Put a card in your mail system away: your in-tray message adopts the card's own message folder,
-    /// deeper into anyone else's next-out schedule if it sits there (Step 8c). No card row exists — created
-    /// on demand is the string-key shape (late F1).
+    /// deeper into anyone else's next-out schedule if it sits there. No card row exists — created
+    /// on demand is the string-key shape.
     /// </summary>
     Task<bool> PutAwayAsync(int threadId);
 
@@ -64,7 +64,7 @@ public interface IMailService
     Task<bool> BringBackAsync(int threadId);
 
     /// <summary>A confirmed export of a whole card — the proved latest-open moment, full conversation
-    /// and attachments (Step 8d). Null when the card has no proved open yet.</summary>
+    /// and attachments. Null when the card has no proved open yet.</summary>
     Task<MailThreadExport?> ExportThreadAsync(int threadId);
 
     /// <summary>
@@ -82,27 +82,27 @@ public interface IMailService
     Task<List<MailPersonPickDto>> GetPeopleAsync(string? search, int? threadId, IReadOnlyCollection<int>? readsFor = null);
 
     /// <summary>Your own personal groups plus the shared ones — see <b>how</b> groups behave in mail (at send). Each group
-    /// carries whether <i>you</i> may manage it: your own yes, a shared one only an administrator (rule 49).</summary>
+    /// carries whether <i>you</i> may manage it: your own yes, a shared one only an administrator.</summary>
     Task<List<MailGroupChoiceDto>> GetGroupsAsync();
 
     /// <summary>Every current member of one of those groups, by name — the team picker's "Current people in this group".</summary>
     Task<MailGroupPeopleDto> GetGroupPeopleAsync(string kind, int id);
 
-    // ---- Own groups (plan-own-mail-groups G1/G2) -------------------------------------
+    // ---- Own groups -------------------------------------
 
     /// <summary>Save one of your own personal groups: <b>Insert</b> when <i>Id</i> is zero, otherwise edit that group (old members are released to member-empty via
-    /// the fold mechanism — their open work reroutes to it, rule 41).</summary>
+    /// the fold mechanism — their open work reroutes to it).</summary>
     Task<MailGroupChoiceDto> SaveOwnGroupAsync(MailOwnGroupRequest request);
 
-    /// <summary>Remove one of your own personal groups — its members are released to member-empty-by-removal, either condition reached exactly once (G3; plan-group-setup-C2a) — exactly like an admin's. False
-    /// when it isn't yours (shared groups are administrators', rule 49).</summary>
+    /// <summary>Remove one of your own personal groups — its members are released to member-empty-by-removal, either condition reached exactly once — exactly like an admin's. False
+    /// when it isn't yours (shared groups are administrators').</summary>
     Task<bool> RemoveOwnGroupAsync(int id);
 
     /// <summary>The people settled on one of this client's plans, by name — the plan-link "Recipients must
     /// know this client" sender gate. Null when that proceeding says nothing.</summary>
     Task<MailPlanPeopleDto?> GetPlanPeopleAsync(int clientId);
 
-    /// <summary>Unreads in your message files — each letter's own in-tray message (plan-mail-diet Step 2).</summary>
+    /// <summary>Unreads in your message files — each letter's own in-tray message.</summary>
     Task<int> GetUnreadCountAsync();
 
     /// <summary>
@@ -113,28 +113,27 @@ public interface IMailService
     Task<int> GetWaitingCountAsync();
 
     /// <summary>The mail-link cards for a letter's plan and journal links — then the caller JSON-stores the RESULT
-    /// so the recipient reads the gathered facts (Step 7d defence), never a live re-read.</summary>
+    /// so the recipient reads the gathered facts, never a live re-read.</summary>
     Task<List<MailLinkDto>> ReadLinksAsync(MailLinksRequest request);
 
-    // ---- Sent once (send set) — plan-mail conversation split ---------------------------------
+    // ---- Sent once (send set) ---------------------------------
     // Manager-side SendToHolders letters: one durable send and one compose-time set are the held
     // facts; MailSend* outbox rows, recipient file letters, ownership folders and unread
     // indexes do not copy the letter per holder. Checkpoints are audited separately.
 
     /// <summary>Live compose-edit body for a <b>sent</b> <b>sendId</b>; null on a retired id
-    /// (Decision 4: never a held "recall").</summary>
+    /// (never a held "recall").</summary>
     Task<MailSendDto?> GetSendAsync(int sendId);
 
     /// <summary>Save the compose-edit body — requester's own sent only, while the CURRENT latest checkpoint is
-    /// still "awaiting recipients". Tenant-wide: every recipient evicts/refreshes on next read (Amendment 1 group 3).
+    /// still "awaiting recipients". Tenant-wide: every recipient evicts/refreshes on next read.
     /// Null when the send id is retired.</summary>
     Task<MailSentDto?> WriteToSendAsync(int sendId, MailSendWriteRequest request);
 
-    /// <summary>Put a <b>read</b> <b>sent</b> letter out of sight (F0) — MemoryState, no holder read — but only once its
+    /// <summary>Put a <b>read</b> <b>sent</b> letter out of sight — MemoryState, no holder read — but only once its
     /// response is complete: send-hidden means the conversation is finished, never a way to bury an open
-    /// group reply (audit fix 2). False while any group holder's response is open, covering every return
-    /// shape — told off, declined, or taken back undated. Restore lifts either kind (plan-send-hide Decision
-    /// 6).</summary>
+    /// group reply. False while any group holder's response is open, covering every return
+    /// shape — told off, declined, or taken back undated. Restore lifts either kind.</summary>
     Task<bool> PutSendAwayAsync(int sendId);
 
     /// <summary>The sender's wider "back to the outbox" after <see cref="PutSendAwayAsync"/> (F0 Option B).
@@ -144,7 +143,7 @@ public interface IMailService
     Task<bool> BringSendBackAsync(int sendId);
 
     /// <summary>The sender's "back to the outbox" clears the bridge but keeps the send visible — the
-    /// withdrawal promise (plan-mail-withdrawal-bridge Step 1): the row LEAVES the sent window (tr-mail's "needs dealing
+    /// withdrawal promise: the row LEAVES the sent window (tr-mail's "needs dealing
     /// with" rule). False for non-sender / not-current.</summary>
     Task<bool> ReadSendAsync(int sendId);
 
@@ -154,7 +153,7 @@ public interface IMailService
     /// archive in one transaction, no audit row per message (mass archive audits green.
     /// HIDES your asks across the tenant; already-done work — replies landed, grants applied — is
     /// never undone. Null when the send id is retired.
-    /// Lifted send letters count (plan-self-read-void — stopping is not reading).
+    /// Lifted send letters count (stopping is not reading).
     /// </summary>
     Task<MailSendDto?> StopSendAsksAsync(int sendId);
 }

@@ -12,6 +12,6 @@ public interface IMailSettingsService
     Task<MailSettingsDto> GetAsync(CancellationToken ct = default);
 
     /// <summary>Persist the changes. The secret is encrypted here and goes back to disk as ciphertext only;
-    /// a blank secret keeps the one already stored. Settings save never changes identity state (Decision 7).</summary>
+    /// a blank secret keeps the one already stored. Settings save never changes identity state.</summary>
     Task<MailSettingsDto> SaveAsync(UpdateMailSettingsRequest request, CancellationToken ct = default);
 }

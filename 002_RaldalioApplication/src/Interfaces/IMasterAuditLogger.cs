@@ -11,7 +11,7 @@ public interface IMasterAuditLogger
     /// </summary>
     /// <param name="email">Email address associated with the attempt</param>
     /// <param name="reason">Reason for failure (e.g., "invalid_password", "account_inactive")</param>
-    /// <param name="ipAddress">The IP the attempt came from, read at the endpoint boundary (plan-login-page-audit Step 2c). Null forwards as the service's NA.</param>
+    /// <param name="ipAddress">The IP the attempt came from, read at the endpoint boundary. Null forwards as the service's NA.</param>
     Task LogLoginFailedAsync(string email, string reason, string? ipAddress = null);
 
     /// <summary>

@@ -4,10 +4,10 @@ using Raldalio.Application.DTOs.ResidentialHouses;
 namespace Raldalio.Application.Interfaces;
 
 /// <summary>
-/// Medication management — plan-medication-management. The board endpoints (GetPlaceBoard ... GetClientChart)
+/// Medication management. The board endpoints (GetPlaceBoard ... GetClientChart)
 /// answer staff with their own place in hand: placeId is every endpoint's health field; a placeless caller gets
 /// PlaceRequired, a foreign id PlaceNotFound, no second lookup surface. Client endpoints answer the clinical
-/// permission (CanAccessClientClinical, the bedpan drawer's gate) before any body read (Decision 2).
+/// permission (CanAccessClientClinical, the bedpan drawer's gate) before any body read.
 /// </summary>
 public interface IMedicationService
 {
@@ -33,7 +33,7 @@ public interface IMedicationService
     /// </summary>
     Task<ClientChartDto> GetClientChartAsync(int clientId);
 
-    // ---- Clinical side, ward-change home (MEM-S13) ----
+    // ---- Clinical side, ward-change home ----
 
     /// <summary>CanAccessClientClinical — staff `", <i>name</i>"` / work `", <i>name</i>, <i>role</i>"`.</summary>
     Task<ClientChartDto> GetClientChartForPharmacyAsync(int clientId);

@@ -1,7 +1,7 @@
 namespace Raldalio.Application.Interfaces;
 
 /// <summary>
-/// How the application layer tells a conducted meeting's room something changed — rule 48's one channel
+/// How the application layer tells a conducted meeting's room something changed — the one channel
 /// for a proceeding: write least (one fact per change, the version the room already holds),
 /// and read back only what the room won't have asked for. The hub lives in the API host, which
 /// Application never references; an implementation there pushes to the room's group

@@ -11,19 +11,19 @@ public interface IMeetingPlaceService
     /// <summary>
     /// Display block for one user's own places — manager-assigned global ones show the same through
     /// <see cref="GetGlobalMeetingPlacesAsync"/>, their own default flagged here too (the allocation says so).
-    /// User-from-claims only; never a userId parameter from a browser (tenant boundary ledger rule 16–18).
+    /// User-from-claims only; never a userId parameter from a browser.
     /// </summary>
     Task<List<MeetingPlaceDto>> GetMeetingPlacesAsync(int userId);
 
     /// <summary>
-    /// The manager's global meeting places (plan-ordered-places Phase 1): one block every signed-in person pick from
+    /// The manager's global meeting places: one block every signed-in person pick from
     /// and gets defaulted by.
     /// </summary>
     Task<List<MeetingPlaceDto>> GetGlobalMeetingPlacesAsync();
 
     /// <summary>
-    /// Create a global meeting place — manager-only at the endpoint. Validates the rule 43 reject set (Find set 5) on
-    /// every text field; stamps LastUpdated + LastUpdatedById (ledger rule 25).
+    /// Create a global meeting place — manager-only at the endpoint. Validates the reject set on
+    /// every text field; stamps LastUpdated + LastUpdatedById.
     /// </summary>
     Task<int> CreateGlobalMeetingPlaceAsync(MeetingPlaceRequest request);
 
@@ -43,14 +43,14 @@ public interface IMeetingPlaceService
 
     /// <summary>
     /// Delete a place the user owns — definitive, no recycle bin, and FKs do not cascade. In one transaction:
-    /// each dependent's recorded string is read first, THEN every dependent is released one by one (rule 43),
-    /// then the row is removed. Spec 2 §21 / rule 43.
+    /// each dependent's recorded string is read first, THEN every dependent is released one by one,
+    /// then the row is removed.
     /// </summary>
     Task DeleteMeetingPlaceAsync(int id);
 
     /// <summary>
-    /// Reconciliation release (rule 43): the store reads its held references the mail dependents' way and then
-    /// calls here. Order (44): check <paramref name="newHomeId"/> resolves, then gate on <c>IsDefault</c> and
+    /// Reconciliation release: the store reads its held references the mail dependents' way and then
+    /// calls here. Order: check <paramref name="newHomeId"/> resolves, then gate on <c>IsDefault</c> and
     /// either refuse WithdrawTheDefault, or stamp the successor in one transaction. Wrong-tenant ids fail the
     /// same way as missing (44).
     /// </summary>

@@ -4,8 +4,8 @@ using Raldalio.Application.DTOs.Meetings;
 namespace Raldalio.Application.Interfaces;
 
 /// <summary>
-/// Meetings proper — plan-meetings-proper-p2.md. The proceeding's state and its logic live here in full; what an
-/// invitee does NOT do here is a social judgment either (rule 52). The conducted-run machinery
+/// Meetings proper. The proceeding's state and its logic live here in full; what an
+/// invitee does NOT do here is a social judgment either. The conducted-run machinery
 /// — the three passes, rounds, chair, the live clock, every state broadcast, an administrator acting on
 /// someone's behalf — arrives with the conducted slice and lives in <c>MeetingConductedService</c>;
 /// conducted-only invocations on this surface say so (Notice).
@@ -15,7 +15,7 @@ public interface IMeetingProperService
     // ---- The list ---------------------------------------------------------
 
     /// <summary>
-    /// The caller's rows — their organised ones and the ones they're invited to (Decision 1) — plus, for a
+    /// The caller's rows — their organised ones and the ones they're invited to — plus, for a
     /// person who can run meetings, open drafts <b>independent of having an invitation</b>: nobody is written
     /// down until they organise, and every way of starting a meeting ends here as a draft (the meeting
     /// liveness rule — an in-progress run is the list entry, never a pane).
@@ -45,7 +45,7 @@ public interface IMeetingProperService
     /// </summary>
     Task<MeetingProposalDto> DecideAsync(int meetingId, int proposalId, DecideProposalRequest request);
 
-    // ---- An invitee's own drafts (M9, Decision 14) ------------------------
+    // ---- An invitee's own drafts ------------------------
 
     /// <summary>An <b>invitee</b> writes their own row on an open or prepared sitting — a note about a minute
     /// that's theirs, or spotting their own proposal on.</summary>
@@ -55,14 +55,14 @@ public interface IMeetingProperService
     Task SetApologiesAsync(int meetingId, ApologiesRequest request);
 
     /// <summary>
-    /// Notes — the document's minutes, recorded against the item (Decision 5). An invitee notes their own item
+    /// Notes — the document's minutes, recorded against the item. An invitee notes their own item
     /// where <see cref="UpdateOwnItemAsync"/> allows (open/prepared — notes go with the item, design note 2's
     /// spirit); the case's <i>settle</i> is the participant own-slot clear. Save silently when nothing changed —
     /// no audit row per no-op save (rule ledger 19).
     /// </summary>
     Task<bool> SaveMinutesAsync(int meetingId, int itemId, SaveItemMinutesRequest request);
 
-    // ---- Minutes — actions (Decision 6) -----------------------------------
+    // ---- Minutes — actions -----------------------------------
 
     /// <summary>Add an action; a <i>body</i> names who owns it, a <i>note</i> leaves it nobody's.</summary>
     Task<MeetingActionDto> AddActionAsync(int meetingId, SaveMeetingActionRequest request);
@@ -75,16 +75,16 @@ public interface IMeetingProperService
 
     /// <summary>
     /// Record that this task has arisen — stamps the current sitting's headers with the meeting's own
-    /// series/number/date (open.meeting-numbering G1, Decision 3) as the teammate area. The administrator's
+    /// series/number/date as the teammate area. The administrator's
     /// own one-step button is conducted-run work (<c>MeetingConductedService</c>).
     /// </summary>
     Task<MeetingActionDto> ArisingAsync(int meetingId, int actionId, ArisingRequest request);
 
     // ---- Minutes — archive, my tasks and my minutes -----------------------
 
-    /// <summary>Send the minutes out — the senders' mail (plan-meetings-mail.md), stamping the time read as the bell.
-    /// The administrator's own one-step button runs carry-on THEN this (Op2 Decision 4); this verb alone stays
-    /// append-only re-sendable (Step 11 decision 4).</summary>
+    /// <summary>Send the minutes out — the senders' mail, stamping the time read as the bell.
+    /// The administrator's own one-step button runs carry-on THEN this; this verb alone stays
+    /// append-only re-sendable.</summary>
     Task SendMinutesAsync(int meetingId);
 
     /// <summary>Stamp the time read — the bell at Op1's page is this verb's caller.</summary>
@@ -100,15 +100,15 @@ public interface IMeetingProperService
     /// scheduled or held, in progress counting as still coming. Open minutes only.</summary>
     Task<List<MyNotesMeetingDto>> MyNotesAsync();
 
-    /// <summary>Write a note against your own thing at a sitting you have one at — rule 50 makes that
-    /// sitting's minutes yours to keep. A note a sitting has already gone out with is withdrawn (rule 52).</summary>
+    /// <summary>Write a note against your own thing at a sitting you have one at — that makes that
+    /// sitting's minutes yours to keep. A note a sitting has already gone out with is withdrawn.</summary>
     Task<MeetingNoteDto> AddNoteAsync(SaveMeetingNoteRequest request);
 
-    /// <summary>Change one of your own notes, from the meeting's own copy of your minutes. Tidy-equal assigns skip the write (D4 fix).</summary>
+    /// <summary>Change one of your own notes, from the meeting's own copy of your minutes. Tidy-equal assigns skip the write.</summary>
     Task<MeetingNoteDto> UpdateNoteAsync(int noteId, SaveMeetingNoteRequest request);
 
     /// <summary>Take one of your notes off. A note you wrote from the standing archive goes back there, where
-    /// rule 26 already put it — the direction never loses what the standing keeps.</summary>
+    /// it already was — the direction never loses what the standing keeps.</summary>
     Task DeleteNoteAsync(int noteId);
 
     // ---- Starting a meeting -----------------------------------------------
@@ -116,16 +116,16 @@ public interface IMeetingProperService
     /// <summary>
     /// Open a meeting card for someone — themselves, when <paramref name="userId"/> is <c>null</c>; anyone
     /// else, when the caller can run meetings (held at point of writing: deferred locking = no
-    /// documents locked while waiting, plan-meetings-mail Decision 8). Idempotent through the meeting columns.
+    /// documents locked while waiting). Idempotent through the meeting columns.
     /// </summary>
     Task HandNextAsync(int meetingId, int? userId);
 
-    /// <summary>One-per-canonical administrator standing, the TypeKey+Locality set-listing shape (Step 3B):
+    /// <summary>One-per-canonical administrator standing, the TypeKey+Locality set-listing shape:
     /// creates the row when missing, reactivates one left inactive.</summary>
     Task EnsureInvitedAsync(int meetingId);
 
     // ---- Manager dashboard --------------------------------------------------
 
-    /// <summary>Meeting-minutes manager to-do rows (plan-utc-mass-catchup W1b Decision 7). Own standing only.</summary>
+    /// <summary>Meeting-minutes manager to-do rows. Own standing only.</summary>
     Task<List<ManagerToDoListRowDto>> ToDoListRowsAsync();
 }

@@ -29,7 +29,7 @@ public interface IMeetingRunService
     /// </summary>
     Task<MeetingDeskStateDto> DeskAsync(int meetingId);
 
-    /// <summary>Play the meeting — "RUN THE MEETING NOW" (rule 18 minutes).</summary>
+    /// <summary>Play the meeting — "RUN THE MEETING NOW".</summary>
     Task<MeetingDeskStateDto> RunAsync(int meetingId, MeetingRunRequest request);
 
     /// <summary>The sitting, as each reader sees it.</summary>
@@ -38,8 +38,8 @@ public interface IMeetingRunService
     /// <summary>
     /// A reader swipes its card and the meeting anchors an anonymous session.
     ///
-    /// Name and any identifying field the middleware sends are DISCARDED and not stored
-    /// (rule 17). One lookup, one action — never a list.
+    /// Name and any identifying field the middleware sends are DISCARDED and not stored.
+    /// One lookup, one action — never a list.
     /// </summary>
     Task<JoinMeetingResponse> JoinAsync(JoinMeetingRequest request);
 
@@ -49,7 +49,7 @@ public interface IMeetingRunService
     /// <summary>
     /// A reader's tap.
     ///
-    /// One tap carries three things and nothing else (rule 15):
+    /// One tap carries three things and nothing else:
     ///   * CAN SEE   — required (1) or not (0)
     ///   * CAN PLAY  — required (1) or not (0)
     ///   * WHAT CAN  — the tubes this attender must carry, as a bit choice

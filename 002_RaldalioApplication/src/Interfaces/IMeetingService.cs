@@ -43,7 +43,7 @@ public interface IMeetingService
 
     /// <summary>
     /// The address becomes a latitude and a longitude here, and only here,
-    /// and an unfound place is drawn rather than sent on (rule 12): the
+    /// and an unfound place is drawn rather than sent on: the
     /// place is the one fact every meeting under it shares, so a meeting
     /// that held its own copy of it would start to disagree with it.
     /// </summary>
@@ -66,7 +66,7 @@ public interface IMeetingService
     /// <summary>Rule 14 — no magic index: an order is written down, and handed in written down.</summary>
     Task ReorderItemsAsync(int meetingId, ReorderRequest request);
 
-    /// <summary>HP-VAL-28 — four looks, "drawn as request from client site".</summary>
+    /// <summary>Four looks, "drawn as request from client site".</summary>
     Task SetSlideLookAsync(int meetingId, MeetingSlideLookRequest request);
 
     /// <summary>
@@ -91,10 +91,10 @@ public interface IMeetingService
     /// </summary>
     Task ReorderQuestionsAsync(int meetingId, int itemId, ReorderRequest request);
 
-    /// <summary>HP-VAL-18 PICK — "selected are copied on to the meeting item list".</summary>
+    /// <summary>PICK — "selected are copied on to the meeting item list".</summary>
     Task<List<MeetingQuestionDto>> AddFromBankAsync(int meetingId, int itemId, int bankId, CopyQuestionsRequest request);
 
-    // ---- Stations on the meeting (VAL4) --------------------------------
+    // ---- Stations on the meeting --------------------------------
 
     Task<MeetingTableDto> AddTableAsync(int meetingId);
     /// <summary>
@@ -106,7 +106,7 @@ public interface IMeetingService
     /// </summary>
     Task DeleteTableAsync(int meetingId, int tableId);
 
-    // ---- Banks (rule 1 — the bank is the master of its copies) ----------
+    // ---- Banks (the bank is the master of its copies) ----------
 
     Task<List<MeetingQuestionBankDto>> ListBanksAsync();
     /// <summary>
@@ -141,7 +141,7 @@ public interface IMeetingService
     /// </summary>
     Task DeleteBankQuestionAsync(int bankId, int questionId);
 
-    /// <summary>HP-VAL-18 ADD-BANK — "the group of meeting items is saved to the question bank".</summary>
+    /// <summary>ADD-BANK — "the group of meeting items is saved to the question bank".</summary>
     Task<List<MeetingQuestionDto>> SaveToBankAsync(int meetingId, int itemId, int bankId, CopyQuestionsRequest request);
 
     /// <summary>

@@ -3,21 +3,21 @@ using Raldalio.Application.DTOs.PlatformAdmin;
 namespace Raldalio.Application.Interfaces;
 
 /// <summary>
-/// Organisation module administration — the SOP's steps 2 to 4, over the two BDDD atoms.
+/// Organisation module administration, over the two BDDD atoms.
 ///
-/// Deliberately separate from the co-owned plan surface (step 6's lifecycle calls live there):
+/// Deliberately separate from the co-owned plan surface (its lifecycle calls live there):
 /// the plan endpoints predate this and are co-owned with their own in-flight edits, and this
 /// service starts its own.
 /// </summary>
 public interface IModuleAdministrationService
 {
-    /// <summary>The organisation's stored module keys (step 2's rule base).</summary>
+    /// <summary>The organisation's stored module keys.</summary>
     Task<List<TenantModuleDto>> GetTenantModulesAsync(Guid tenantId);
 
     /// <summary>Replace the module set on the two BDDD atoms and let the write move the substrate.</summary>
     Task<bool> UpdateTenantModulesAsync(UpdateTenantModulesRequest request, Guid modifiedBy);
 
-    /// <summary>Step 3's tenant counts per module.</summary>
+    /// <summary>The tenant counts per module.</summary>
     Task<List<ModuleAdoptionDto>> GetModuleAdoptionStatsAsync();
 
     /// <summary>
@@ -34,7 +34,7 @@ public interface IModuleAdministrationService
     // of its own truth settled (model 2026-07-02-B, P5). NOT_CHANGED is answered by this
     // service as nothing, never as a changed switch.
 
-    /// <summary>Which kind of organisation this is, for the page mode (model P5, step 1).</summary>
+    /// <summary>Which kind of organisation this is, for the page mode.</summary>
     Task<OrganisationKind> KindOfAsync(Guid tenantId, CancellationToken ct = default);
 
     /// <summary>Every organisation, for the page's switcher to pick among them.</summary>

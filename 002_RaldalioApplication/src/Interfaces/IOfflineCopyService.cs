@@ -19,7 +19,7 @@ public interface IOfflineCopyService
 
     /// <summary>
     /// The device states what it holds. Markers are written only by this call — never by a
-    /// batch, never by retrieval of data (rule 16). A spent one arrives here too: it pays the
+    /// batch, never by retrieval of data. A spent one arrives here too: it pays the
     /// upload it spent, and is answered CLOSED, which is the client's terminal instruction.
     /// </summary>
     Task<OfflineCopyAnswer<CopyAckResponse>> AckAsync(Guid deviceId, SignedDeviceRequest request, string? clientVersion, CancellationToken ct = default);

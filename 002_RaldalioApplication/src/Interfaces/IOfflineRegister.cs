@@ -10,7 +10,7 @@ namespace Raldalio.Application.Interfaces;
 public interface IOfflineRegister
 {
     /// <summary>
-    /// The adopting device's call — the place of rule 19. Anonymous; the account is the signed column.
+    /// The adopting device's call. Anonymous; the account is the signed column.
     /// </summary>
     Task<OfflineOutcome<EnrolDeviceResponse>> EnrolAsync(EnrolDeviceRequest request, CancellationToken ct = default);
 
@@ -45,8 +45,8 @@ public interface IOfflineRegister
     /// <summary>
     /// An org action, reversible by its restore twin: the client's late
     /// credentials must meet the same wall held truths meet, and a suspension
-    /// carries its own reason rather than leaving the decision out of sight
-    /// (SOP Part 1, sign-off F). Carries the surface transition: Approved → Suspended.
+    /// carries its own reason rather than leaving the decision out of sight.
+    /// Carries the surface transition: Approved → Suspended.
     /// </summary>
     Task<OfflineOutcome<OfflineDeviceDto>> SuspendAsync(Guid deviceId, string? reason, CancellationToken ct = default);
 
@@ -64,16 +64,16 @@ public interface IOfflineRegister
     Task<OfflineOutcome<OfflineDeviceDto>> RestoreAsync(Guid deviceId, string? reason, CancellationToken ct = default);
 
     /// <summary>
-    /// The OWN sheets — the first self-service verb, and it needs no security permission (SOP
-    /// Part 1, the compiled own declarations). The service layer fixes the grip to the
+    /// The OWN sheets — the first self-service verb, and it needs no security permission (the
+    /// compiled own declarations). The service layer fixes the grip to the
     /// authenticated account: a token cannot name whose device to read, and the own surface has no
     /// method that takes an id to misuse. Own tenant only.
     /// </summary>
     Task<OfflineOutcome<List<OwnOfflineDeviceDto>>> ListOwnDevicesAsync(CancellationToken ct = default);
 
     /// <summary>
-    /// The explicit manager authorisation the withdraw contract names (SOP Part 1 — Explicit
-    /// authorisation is required for: withdrawing a device) — carries the change-of-mind rule: a
+    /// The explicit manager authorisation the withdraw contract names (explicit
+    /// authorisation is required for withdrawing a device) — carries the change-of-mind rule: a
     /// device the organisation has touched is the organisation's sheet, and withdrawing it is a
     /// setter action, not self-service. The operating account is not recorded — this codebase's
     /// notification does not carry an authorising account.
@@ -82,14 +82,14 @@ public interface IOfflineRegister
 
     /// <summary>
     /// The explicit manager authorisation the lost-or-stolen report contract names
-    /// (the setting-out report: the act that cancels it for the customer's security) — carries rule 9
+    /// (the setting-out report: the act that cancels it for the customer's security) — carries the rule
     /// IN CODE: a report naming a device with no anchor is refused, typed no-session. The withdraw
     /// counterpart's change-of-mind rule: an organisation sheet is the setter's decision, and the
     /// report against it belongs to the setter act.
     /// </summary>
     Task<OfflineOutcome<OwnOfflineDeviceDto>> ReportOwnLostOrStolenAsync(Guid deviceId, string? reason, CancellationToken ct = default);
 
-    // ---- OFFLINE NAMING OF APP HOLDERS (item 11) -----------------------------
+    // ---- OFFLINE NAMING OF APP HOLDERS -----------------------------
 
     /// <summary>The roster of in-app holders on a device, with its status — the office's register.</summary>
     Task<OfflineOutcome<List<OfflineNamedHolderDto>>> ListNamedHoldersAsync(CancellationToken ct = default);
@@ -112,7 +112,7 @@ public interface IOfflineRegister
     /// The office's switch for the overnight check — the toggle that decides whether new devices
     /// issue a grant time. The site is the tenant, as every register here; <b>opening</b> the page
     /// creates the tenant's row, so a tenant that has never been asked answers switched off, never a
-    /// fault (SOP Part 7, intake 10 — "off unless the office switches it on"). Once any MODE and the
+    /// fault ("off unless the office switches it on"). Once any MODE and the
     /// switch are populated, the grant time is SIGNED into the device's client row — so a switch
     /// back off does not void credentials already given away.
     /// </summary>

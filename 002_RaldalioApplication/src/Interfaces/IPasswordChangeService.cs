@@ -4,7 +4,7 @@ namespace Raldalio.Application.Interfaces;
 
 /// <summary>
 /// Changing a password on the account, and moving the gate the offline copy
-/// answers to. Doctrine 2024 §54.5.3 / §54.6.3: the offline copy of any
+/// answers to. The offline copy of any
 /// computer answers to the password an hour later, a stolen computer for a
 /// week, so the password can be changed wherever and whatever is doing the
 /// work. The server is asked about nothing here; it keeps a count of the

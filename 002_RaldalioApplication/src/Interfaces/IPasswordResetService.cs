@@ -4,21 +4,21 @@ namespace Raldalio.Application.Interfaces;
 
 /// <summary>stages 45 and 46: a code sent to a chosen channel, then the
 /// password set, and the reason for ignoring the policy on file so that
-/// an exception is a thing written down (doctrine 2024 §40.2.2 / §54.4.4).
+/// an exception is a thing written down.
 ///
 /// Sessions live in one process. A restart while one is waiting loses it,
 /// which costs the account one fresh request after a rare failure. OTP
 /// codes are hashed and attempt-limited wherever they are kept.</summary>
 public interface IPasswordResetService
 {
-    /// <summary>Stage 45: stores the code locked to its channel and the address
-    /// the server looked up itself. Refuses what it cannot send to (45.4) and
-    /// says when that channel is down (task 78). Throws on an unknown account.
-    /// Always queues the mail channel (task 124).</summary>
+    /// <summary>Stores the code locked to its channel and the address
+    /// the server looked up itself. Refuses what it cannot send to and
+    /// says when that channel is down. Throws on an unknown account.
+    /// Always queues the mail channel.</summary>
     StartPasswordResetResponse Start(StartPasswordResetRequest request, string address);
 
-    /// <summary>Stage 46: sets the password. One use, merely expiring on a wrong
-    /// code. The ignored doctrine reason goes on the audit trail (doctrine 2024 §54.4.4).</summary>
+    /// <summary>Sets the password. One use, merely expiring on a wrong
+    /// code. The ignored doctrine reason goes on the audit trail.</summary>
     Task<FinishPasswordResetResponse> FinishAsync(FinishPasswordResetRequest request, string address);
 
     /// <summary>Staff-initiated reset: sends the account's code to the

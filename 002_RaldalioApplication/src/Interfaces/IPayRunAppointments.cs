@@ -4,7 +4,7 @@ using Raldalio.Application.DTOs.Payroll;
 namespace Raldalio.Application.Interfaces;
 
 /// <summary>
-/// Doctrine 2024 §51.19 / §101: one visit, one record of what it did, and the
+/// One visit, one record of what it did, and the
 /// record the pay cycle works from. A visit out of a roster is a plain row with
 /// only its times.
 ///
@@ -15,38 +15,38 @@ namespace Raldalio.Application.Interfaces;
 /// </summary>
 public interface IPayRunAppointments
 {
-    /// <summary>Stage 91: the reminder a selected staff member's leader sent last, as
-    /// the one preview names, 16.31. From one pull, not one per line: eighty
+    /// <summary>The reminder a selected staff member's leader sent last, as
+    /// the one preview names. From one pull, not one per line: eighty
     /// staff is eighty statements over one query.</summary>
     Task<IReadOnlyDictionary<int, (DateTime SentAt, string Name)>> ApprovalRemindersAsync(DateTime payStart);
 
-    /// <summary>Stage 91: the person on a leadership line, by name (22.17).</summary>
+    /// <summary>The person on a leadership line, by name.</summary>
     Task<IReadOnlyDictionary<int, (string Name, List<string> Emails)>> LeadersAsync(
         IReadOnlyCollection<int> leaderIds);
 
-    /// <summary>The pay run's turn of the approvals reminder, from stage 92's
-    /// place in the record to the date it is left on (16.31). From one
+    /// <summary>The pay run's turn of the approvals reminder, from its
+    /// place in the record to the date it is left on. From one
     /// read, not one per staff line.</summary>
     Task<PayrollApprovalsDueResultDto> SetApprovalsDueAsync(PayrollApprovalsDueRequest request);
 
-    /// <summary>Stage 92's reading of the approvals reminder (16.31): for each member's
+    /// <summary>The reading of the approvals reminder: for each member's
     /// leadership line, the lead time the actual admin has set, or the
     /// organisation's where none is set. From one read, not one per
     /// staff member.</summary>
     Task<(int Days, int Organisation)> ApprovalsDueSettingAsync();
 
     /// <summary>Remind each named staff member's leader, by line, until each is in
-    /// the record ready to pay (doctrine 2024 §51.19.1, 16.31), and say where a
+    /// the record ready to pay, and say where a
     /// staff member has no one to remind.</summary>
     Task<PayrollRemindResultDto> RemindApprovalsAsync(int leaderId, DateTime payStart, int count);
 
-    /// <summary>Stage 90's read of a run. One pull of its people's visits
+    /// <summary>The read of a run. One pull of its people's visits
     /// and each one's record, instead of one pull and one record per person:
     /// eighty staff in, ninety queries out.</summary>
     Task<PayRunAppointmentsRead> ReadForPayAsync(IReadOnlyCollection<int> workers, DateTime from, DateTime end);
 
     /// <summary>What a run knows of the corrections approved between two instants,
-    /// one row per line corrected (doctrine 2024 §51.6.5, 24.9).</summary>
+    /// one row per line corrected.</summary>
     Task<IReadOnlyList<PayRunLateVisit>> ApprovedLateForAsync(DateTime from);
 
     /// <summary>Writes each payable line the key it was keyed into, on the
@@ -57,8 +57,8 @@ public interface IPayRunAppointments
     /// visit's lines is on all of them.
     ///
     /// <paramref name="keyed"/> is whether <paramref name="key"/> is the one
-    /// the outing keyed: the ATO write is retryable, the commit is not
-    /// (doctrine 2024 §51.19.2), so a retry carries the same key.</summary>
+    /// the outing keyed: the ATO write is retryable, the commit is not,
+    /// so a retry carries the same key.</summary>
     Task<string> KeyLateAsync(DateTime from, string key, bool keyed);
 
     /// <summary>Writes each correction approved after a run was paid the key that
@@ -72,32 +72,32 @@ public interface IPayRunAppointments
     /// only this return says who is owed (19.15, 44.57).</summary>
     Task<int> CarryLateAsync(DateTime from, IReadOnlyCollection<string> keys);
 
-    /// <summary>Doctrine 2024 §51.19.1: whether a visit carries an approval a
+    /// <summary>Whether a visit carries an approval a
     /// pay run may be based on. A visit with no approval wants checking by hand first.</summary>
     Task<bool> ApprovesForPayAsync();
 
-    /// <summary>Stage 93's export, read from the record: each staff member's
+    /// <summary>The export, read from the record: each staff member's
     /// roster and the shifts a client gave them, side by side, a visit a fact
-    /// (eleven columns, 16.32). The rate stays out because it is not the
-    /// record's to keep (doctrine 2024 §51.17.4), so the export carries no pay rate.</summary>
+    /// (eleven columns). The rate stays out because it is not the
+    /// record's to keep, so the export carries no pay rate.</summary>
     Task<ApptTimesheetsDto> TimesheetsForPayAsync(IReadOnlyCollection<int> payStaff, DateTime from, DateTime to,
         int skip, int? take, PayFileCut? file = null);
 
     /// <summary>The subset JSON lines for one run, straight from the record, which is
     /// doctrine's whole point: what the file says is only ever the data in
-    /// the database (doctrine 2024 §51.18.3). Only plain visits and shifts feed a line
-    /// (§51.6.1, §51.6.3); one wanting checking because two visits overlap in
-    /// time is left out whole rather than one of it's hours chosen (§79/26).
+    /// the database. Only plain visits and shifts feed a line;
+    /// one wanting checking because two visits overlap in
+    /// time is left out whole rather than one of it's hours chosen.
     ///
     /// A person's visits and shifts cross in one pass over the two a query
     /// hands back knowing nothing of each other, so a person whose second
     /// visit is what makes their two overlap is no different from one
-    /// wanting checking by hand first (§51.6.4).</summary>
+    /// wanting checking by hand first.</summary>
     Task<IReadOnlyList<PayRunReviewVisit>> ReviewForPayAsync(IReadOnlyCollection<int> workers,
         DateTime from, DateTime end);
 
     /// <summary>Approving a run straight out of the record: every visit with
     /// nothing the eye still needs on it, then every shift one visit was
-    /// transcribed to and nothing still wants the eye on it (doctrine 2024 §50.15, 16.26).</summary>
+    /// transcribed to and nothing still wants the eye on it.</summary>
     Task<ApptApproveSuggestedResultDto> ApproveForPayAsync(PayrollApproveRequest request, IReadOnlySet<int> workers);
 }

@@ -3,8 +3,8 @@ using Raldalio.Application.DTOs.Payroll;
 namespace Raldalio.Application.Interfaces;
 
 /// <summary>
-/// Stage 94: leave and loading into a person's pay, and fixing one that went
-/// in wrong. Doctrine 2024 §51.3 / §51.4 / §51.5.
+/// Leave and loading into a person's pay, and fixing one that went
+/// in wrong.
 /// </summary>
 public interface IPayRunLeaveService
 {
@@ -12,7 +12,7 @@ public interface IPayRunLeaveService
     /// Step 2: the adjustment each pay item has the period owes, from the
     /// people's approved leave and the rules of each one's Draft Payroll
     /// Agreement. Written nowhere; <see cref="ProcessAsync"/> writes the ones
-    /// the run accepts (doctrine 2024 §51.4.3 / §51.4.4).
+    /// the run accepts.
     /// </summary>
     Task<List<PayrollLeaveAdjustmentDto>> CalculateAsync(DateTime start, DateTime end,
         IReadOnlyList<UseAccruedLeave>? useAccrued = null);
@@ -28,12 +28,12 @@ public interface IPayRunLeaveService
     /// pay, numbered in the order of the ID list with a letter for each
     /// further leg and `Q` on the row pinning the deduction from last pay,
     /// so any one of them can be undone and repaired without changing the
-    /// others (doctrine 2024 §51.5.6 / §51.5.7).
+    /// others.
     /// </summary>
     Task<List<int>> ProcessAsync(IReadOnlyList<PayrollLeaveAdjustmentDto> adjustments);
 
     /// <summary>
-    /// Doctrine 2024 §51.5.5 / §51.5.7: older writings, undone as they were
+    /// Older writings, undone as they were
     /// written, for the part put back to the row's own pay item by the
     /// corrections side screen.
     /// </summary>
@@ -43,9 +43,9 @@ public interface IPayRunLeaveService
     /// Fix one operation by number: every writing that operation made goes,
     /// the part put back to the pay item the Base is paid as goes, and the
     /// rest is written again on the row's own pay item from that deduction
-    /// pay (doctrine 2024 §51.5.7).
+    /// pay.
     ///
-    /// This change is approved by signing a person in, doctrine 2024 §51.15.
+    /// This change is approved by signing a person in.
     /// </summary>
     Task<int> UndoFixAsync(string operationId);
 }

@@ -5,56 +5,54 @@ namespace Raldalio.Application.Interfaces;
 
 /// <summary>
 /// The lines behind step 3 of the pay run: every shift and visit in the pay
-/// period, valued from the rates and with the overtime rules applied. Doctrine 2024 §51.23.
+/// period, valued from the rates and with the overtime rules applied.
 /// </summary>
 public interface IPayRunService
 {
     /// <summary>The pay period the screen opens on: the one selected when the
     /// anchor falls inside it, the most recent one before it when an anchor is
-    /// supplied but falls between periods, otherwise the one the date is in
-    /// (Doctrine 2024 §51.15). Carries every Pay Rule's Pay Date for the list.</summary>
+    /// supplied but falls between periods, otherwise the one the date is in.
+    /// Carries every Pay Rule's Pay Date for the list.</summary>
     Task<PayRunPeriodDto> GetPeriodAsync(DateTime? start);
 
     /// <summary>The grouped lines with their overtime breakdown. Written nowhere. Read-only:
-    /// no run row is written until the user commits the run in Approved (doctrine 2024 §51.6.7).</summary>
+    /// no run row is written until the user commits the run in Approved.</summary>
     Task<PayRunLinesDto> GenerateAsync(DateTime start, DateTime end);
 
-    /// <summary>Stage 90's preview (§51.19): each selected staff member's
+    /// <summary>The preview: each selected staff member's
     /// visits, ticked off against the shifts they had over the visits'
     /// own span. Read-only like <see cref="GenerateAsync"/>.</summary>
     Task<ApptTimesheetsDto> TimesheetsAsync(DateTime start, DateTime end, int skip, int? take);
 
     /// <summary>
-    /// Staff who joined during the pay period (doctrine 2024 §51.1.3, §51.18.4).
+    /// Staff who joined during the pay period.
     /// </summary>
     Task<List<PayRunNewStaffDto>> NewStaffAsync(DateTime start, DateTime end, bool seesBank);
 
-    /// <summary>Doctrine 2024 §51.20.3.</summary>
     Task<List<PayrollDetailChangeDto>> DetailChangesAsync(DateTime? since, bool seesBank, bool seesHr);
 
-    /// <summary>Marks one entered on the external system, or back off (Doctrine 2024 §51.20.4).</summary>
+    /// <summary>Marks one entered on the external system, or back off.</summary>
     Task<bool> SetDetailChangeEnteredAsync(int id, bool entered);
 
     /// <summary>
-    /// The pay file as the committed run filed it, and the name it was given
-    /// (Doctrine 2024 §51.18.1, §91.10.1). Nothing the approve gets
+    /// The pay file as the committed run filed it, and the name it was given.
+    /// Nothing the approve gets
     /// blocked on stops or changes this: it restates what <see cref="MakeFileAsync"/>
-    /// filed, so reading it never filed a second run (doctrine 2024 §51.18.3).
+    /// filed, so reading it never filed a second run.
     /// </summary>
     Task<(byte[] Bytes, string Filename)> FileAsync(DateTime start, DateTime end);
 
     /// <summary>
-    /// Doctrine 2024 §51.18: builds the pay file for the selected period and files it between the person
+    /// Builds the pay file for the selected period and files it between the person
     /// and the system. Refuses while a leave wanting a fix has not reached the
     /// file, unless <paramref name="overrideRules"/> is the RULESOVERRIDE the
-    /// confirmation sends (§6.9, §51.15).
+    /// confirmation sends.
     /// </summary>
     Task<(byte[] Bytes, string Filename)> MakeFileAsync(DateTime start, DateTime end, bool overrideRules);
 
     /// <summary>
-    /// The runs already filed: stage 89's lost-file list, one per run,
-    /// whichever of store and filing path still has its file, newest first
-    /// (Doctrine 2024 §51.18.3).
+    /// The runs already filed: the lost-file list, one per run,
+    /// whichever of store and filing path still has its file, newest first.
     /// </summary>
     Task<IReadOnlyList<PayRunRecordDto>> GetRunsAsync();
 
@@ -102,12 +100,12 @@ public interface IPayRunService
     /// </summary>
     Task<PayRunCloseResult> CloseRunAsync(int runId);
     /// <summary>
-    /// Doctrine 2024 §51.21(g): whether a run will go through with what it says
+    /// Whether a run will go through with what it says
     /// now, before anyone says what it became.
     ///
     /// Read-only and idempotent: it writes nothing and answers the same from
     /// the same database state on every call, which is what lets the page ask
-    /// it on open and the answer survive a refresh (doctrine 2024 §63.10).
+    /// it on open and the answer survive a refresh.
     /// </summary>
     Task<PayRunCloseCheckDto> CloseCheckAsync(int runId);
     /// <summary>
@@ -116,7 +114,7 @@ public interface IPayRunService
     /// </summary>
     Task<PayRunKeyLateResult> KeyLateAsync(PayRunKeyLateRequest request);
 
-    /// <summary>Stage 96 (doctrine 2024 §51.17): the rate cards the support worker
+    /// <summary>The rate cards the support worker
     /// paid from, fund by fund as well as general ones.</summary>
     Task<List<PayRateRowDto>> PayRatesAsync();
     /// <summary>
@@ -126,11 +124,11 @@ public interface IPayRunService
     Task<PayRatesImportDto> ImportPayRatesAsync(PayRatesImportRequest request);
 
     /// <summary>Also backdates the shifts a rate must already have been readable
-    /// against (doctrine 2024 §51.3.1): a new card stands from when it says, not from when it
-    /// was keyed, so nothing changes underneath a run already paid and filed
-    /// (doctrine 2024 §51.3.5). <c>BackdateDays</c> is the champion's reason overriding
+    /// against: a new card stands from when it says, not from when it
+    /// was keyed, so nothing changes underneath a run already paid and filed.
+    /// <c>BackdateDays</c> is the champion's reason overriding
     /// the client default; <c>Warning</c> asks for it before the looking-up
     /// starts; <c>HolidayRatesWrong</c>, set by hand, lets the save pass over
-    /// the public-holiday rates the default fills in (task 104).</summary>
+    /// the public-holiday rates the default fills in.</summary>
     Task<PayRateSetResult> SetPayRateAsync(PayRateSetRequest request);
 }

@@ -3,29 +3,29 @@ using Raldalio.Application.DTOs.Funding;
 namespace Raldalio.Application.Interfaces;
 
 /// <summary>
-/// Stage 88: the money out to a plan's nominee. Doctrine 2024 §44.4.3.
+/// The money out to a plan's nominee.
 /// </summary>
 public interface IPaymentsService
 {
-    /// <summary>Doctrine 2024 §44.1.6. The claims awaiting a decision, one row each.</summary>
+    /// <summary>The claims awaiting a decision, one row each.</summary>
     Task<List<FundingClaimRowDto>> GetQueueAsync();
 
-    /// <summary>Batched (doctrine 2024 §44.4.4): one row per claim decided. The auto
-    /// rule is read claim by claim (§44.1.4): decided once when the
+    /// <summary>Batched: one row per claim decided. The auto
+    /// rule is read claim by claim: decided once when the
     /// nominee's record is built, not on each pass.</summary>
     Task<List<int>> ConfirmAsync(ConfirmClaimsRequest request);
 
-    /// <summary>Doctrine 2024 §44.4.5: the whole of a service ahead of time.</summary>
+    /// <summary>The whole of a service ahead of time.</summary>
     Task<List<int>> PayInAdvanceAsync(int claimId, AdvanceClaimRequest request);
 
     /// <summary>
-    /// Doctrine 2024 §44.1.7: writes the credit against the claim and marks
+    /// Writes the credit against the claim and marks
     /// the claim <c>'Paid, waiting for credit'</c> in one step.
     /// </summary>
     Task ApplyCreditAsync(int creditId, int claimId);
 
     /// <summary>
-    /// Doctrine 2024 §44.1.7. Put the credit back in the pool and return the
+    /// Put the credit back in the pool and return the
     /// claim to <c>'Credit available'</c> in one step, for when the
     /// wrong credit gets applied to a claim.
     /// </summary>
@@ -34,14 +34,13 @@ public interface IPaymentsService
     /// <summary>Review rule moved to <c>'Hold claims for review'</c>.</summary>
     Task HoldAsync(int claimId, HoldClaimRequest request);
 
-    /// <summary>Doctrine 2024 §44.4.6: review to queued in one step.</summary>
+    /// <summary>Review to queued in one step.</summary>
     Task ReleaseAsync(int claimId);
 
-    /// <summary>Doctrine 2024 §44.4.7.</summary>
     Task SetReviewRuleAsync(int paymentInformationId, SetClaimReviewRuleRequest request);
 
     /// <summary>
-    /// Doctrine 2024 §44.4.9: constitution investment woulds non-payment as 'Deny.',
+    /// Constitution investment woulds non-payment as 'Deny.',
     /// so this is the one with a reason attached.
     /// </summary>
     Task DenyAsync(int claimId, DenyClaimRequest request);
@@ -62,7 +61,6 @@ public interface IPaymentsService
     /// </summary>
     Task<DirectCreditRecordDto> GetDirectCreditAsync(int id);
 
-    /// <summary>Doctrine 2024 §44.2.4.</summary>
     Task<int> OpenDirectCreditAsync();
 
     /// <summary>
@@ -76,21 +74,21 @@ public interface IPaymentsService
     /// </summary>
     Task<BankFileDto> MakeBankFileAsync(int id);
 
-    /// <summary>Doctrine 2024 §44.2.6: points the bank's records at what the file
+    /// <summary>Points the bank's records at what the file
     /// recorded, then asks Payments what is still open.</summary>
     Task RunAsync(int id, RunDirectCreditRequest? request = null);
 
-    /// <summary>Doctrine 2024 §44.2.8: wrong file, state returns to 'Made'.</summary>
+    /// <summary>Wrong file, state returns to 'Made'.</summary>
     Task CancelBankFileAsync(int id, CancelBankFileRequest request);
 
     /// <summary>
-    /// Doctrine 2024 §44.3: the old system's request does not whatever else is on the
+    /// The old system's request does not whatever else is on the
     /// credit, and a credit that came back unpaid has already come
     /// off it, so marking it paid again must not knock payments twice
     /// off what is left over.
     /// </summary>
     Task<RunAsMadeResultDto> RunAsMadeAsync(int id, RunAsMadeRequest request);
 
-    /// <summary>Doctrine 2024 §44.4.10: read-only review queue.</summary>
+    /// <summary>Read-only review queue.</summary>
     Task<List<PaidTwiceClaimDto>> GetPaidTwiceAsync();
 }

@@ -2,10 +2,8 @@ using Raldalio.Application.DTOs.Manager;
 
 namespace Raldalio.Application.Interfaces;
 
-/// <summary>A user's reminder list on their own computer (Champion Manager
-/// stage 61 / Administrators stage 24): no visibility values, no routing,
-/// credentials or password needed; fresh each time they sign in
-/// (Doctrine 2024 §91.6.1).</summary>
+/// <summary>A user's reminder list on their own computer: no visibility values, no routing,
+/// credentials or password needed; fresh each time they sign in.</summary>
 public interface IPersonalReminderService
 {
     /// <summary>
@@ -18,7 +16,7 @@ public interface IPersonalReminderService
     /// the changed fields.
     /// </summary>
     Task<PersonalReminderDto> UpdateAsync(int id, AddPersonalReminderRequest request);
-    /// <summary>Ticks done, and renews the day's it snoozed (doctrine 2024 §91.8.1).</summary>
+    /// <summary>Ticks done, and renews the day's it snoozed.</summary>
     Task<ReminderDoneDto> DoneAsync(int id);
     /// <summary>
     /// Returns whether a reminder was cleared. False covers an id that is not there.

@@ -4,11 +4,11 @@ namespace Raldalio.Application.Interfaces;
 
 /// <summary>
 /// The services the person at the pharmacy counter uses: the sitting's own
-/// page and the back-office computer login (Doctrine 2024 §53.3). No login screen; the
+/// page and the back-office computer login. No login screen; the
 /// person after a past starts the application and signs in, sets the
-/// computer up and ends the sitting (Doctrine 2024 §45.8.2).
+/// computer up and ends the sitting.
 ///
-/// Signing the sitting in is its own rule (Doctrine 2024 §45.8.2 / §53.3.1), with
+/// Signing the sitting in is its own rule, with
 /// no code and no drawn driver's licence signature. A code is resent only
 /// when the person asks; nothing is sent twice on its own, so every email
 /// that goes out is answered for.
@@ -27,19 +27,19 @@ public interface IPharmacyAppService
     /// <summary>Asks for a code for an engagement already on the person's file.</summary>
     Task<PharmacyAppResultDto> VerifyRequestAsync(int requestId, PharmacyCodeRequest request, CancellationToken ct = default);
 
-    /// <summary>Signs a person with an account in, with the password set to her account (Doctrine 2024 §45.8.2).
-    /// The code following (Doctrine 2024 §53.3.1).</summary>
+    /// <summary>Signs a person with an account in, with the password set to her account.
+    /// The code following.</summary>
     Task<PharmacyAppResultDto> SignInAsync(PharmacyPersonSignIn request, CancellationToken ct = default);
 
-    /// <summary>Signs the sitting in on the code read out (Doctrine 2024 §53.3.1).</summary>
+    /// <summary>Signs the sitting in on the code read out.</summary>
     Task<PharmacySittingDto> ConfirmAsync(PharmacyPersonCode request, CancellationToken ct = default);
 
-    /// <summary>Asks for a password reset from a computer not signed in (Doctrine 2024 §53.3.7).</summary>
+    /// <summary>Asks for a password reset from a computer not signed in.</summary>
     Task<PharmacyAppResultDto> AskPasswordResetAsync(PharmacyPasswordResetAsk request, CancellationToken ct = default);
 
     /// <summary>The code and the new password, from the same page as the ask.</summary>
     Task<PharmacyAppResultDto> ConfirmPasswordResetAsync(PharmacyPasswordResetConfirm request, CancellationToken ct = default);
 
-    /// <summary>Ends the sitting, and the console and any login opening off it (Doctrine 2024 §53.4).</summary>
+    /// <summary>Ends the sitting, and the console and any login opening off it.</summary>
     Task EndAsync(CancellationToken ct = default);
 }

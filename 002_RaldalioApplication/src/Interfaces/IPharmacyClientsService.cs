@@ -3,13 +3,13 @@ using Raldalio.Application.DTOs.Pharmacies;
 namespace Raldalio.Application.Interfaces;
 
 /// <summary>Back-office console page 1: the clients whose Overview
-/// appointment list this computer's pharmacy is listed on (Doctrine 2024 §53.4.5).</summary>
+/// appointment list this computer's pharmacy is listed on.</summary>
 public interface IPharmacyClientsService
 {
     /// <summary>Every client linked to the signed-in pharmacy; nothing is
     /// refused, so a client who has signed the pharmacy away shows with
-    /// the consent withdrawn (Doctrine 2024 §45.10.3) and a draft record is shown
-    /// as unfinished (Doctrine 2024 §33.1.8).</summary>
+    /// the consent withdrawn and a draft record is shown
+    /// as unfinished.</summary>
     Task<List<PharmacyClientRowDto>> ListAsync(CancellationToken ct = default);
 
     /// <summary>One client's columns: name, date of birth, details of

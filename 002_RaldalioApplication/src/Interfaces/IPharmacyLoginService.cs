@@ -3,8 +3,7 @@ using Raldalio.Application.DTOs.Pharmacies;
 namespace Raldalio.Application.Interfaces;
 
 /// <summary>Back-office console page 2, switching from the <c>USERREQUEST</c>:
-/// when each pharmacy's login window opens and closes (Champion Manager stage 87,
-/// doctrine 2024 §53.4.7).</summary>
+/// when each pharmacy's login window opens and closes.</summary>
 public interface IPharmacyLoginService
 {
     /// <summary>The state of each of these pharmacies' login window.</summary>

@@ -4,7 +4,7 @@ using Raldalio.Application.DTOs.Pharmacies;
 namespace Raldalio.Application.Interfaces;
 
 /// <summary>Back-office console page 3: recording what a pharmacy is told
-/// about one of its clients (champion's stage 85, doctrine 2024 §53.4.2-§53.4.4 / §54g).</summary>
+/// about one of its clients.</summary>
 public interface IPharmacyMedicinesService
 {
     /// <summary>The labels a medicine entry carries. One pharmacy

@@ -28,7 +28,7 @@ public interface IPharmacyService
 
     // Pharmacy Client Assignments
     Task<List<PharmacyClientAssignmentDto>> GetPharmacyClientAssignmentsAsync(int pharmacyOrganizationId, bool includeInactive = false);
-    /// <summary>Doctrine 2024 §45.10.3: refused where the client has open
+    /// <summary>Refused where the client has open
     /// appointments with anyone beyond the pharmacies they authorised,
     /// and nobody else may be shared with at all; 'ConsentPending' wherever
     /// the link has not been signed.</summary>

@@ -3,9 +3,9 @@ using Raldalio.Application.DTOs.Auth;
 namespace Raldalio.Application.Interfaces;
 
 /// <summary>
-/// Moving a phone that is already working onto a new one (Doctrine 2024 §54.11).
+/// Moving a phone that is already working onto a new one.
 /// The carried password, the refusal two people in one day are told to explain,
-/// and the service's details the new phone is to be shown (§54g 44.8).
+/// and the service's details the new phone is to be shown.
 /// </summary>
 public interface IPhoneCarryOver
 {

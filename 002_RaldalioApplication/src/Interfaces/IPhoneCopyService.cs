@@ -4,10 +4,10 @@ namespace Raldalio.Application.Interfaces;
 
 /// <summary>
 /// Sending a phone's copy of its people to it, and hearing back what it kept.
-/// The rule is in doctrine §54.2.1: on, once, anyone who has been here, and
+/// The rule: on, once, anyone who has been here, and
 /// then on through the same call answered with the progress marked off so
-/// far (§54.2.2). Which phone is asking is the card the request is signed
-/// with (§54.7.5), never an id the caller named: a request without one of
+/// far. Which phone is asking is the card the request is signed
+/// with, never an id the caller named: a request without one of
 /// those gets nothing, the way a request without a login's session does.
 /// </summary>
 public interface IPhoneCopyService

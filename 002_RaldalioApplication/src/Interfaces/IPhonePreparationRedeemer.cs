@@ -3,11 +3,11 @@ using Raldalio.Application.DTOs.Auth;
 namespace Raldalio.Application.Interfaces;
 
 /// <summary>
-/// The phone's side of preparing a phone ahead of time (Doctrine 2024 §54.4): taking
+/// The phone's side of preparing a phone ahead of time: taking
 /// the token the login screen found in the link, and at the last answering its
 /// code and naming its password to be kept. Both run in the account's
-/// database; the token is a clue which, the way the phone-setup codes of
-/// §54.3.1 are, and not a place to look.
+/// database; the token is a clue which, the way the phone-setup codes
+/// are, and not a place to look.
 /// </summary>
 public interface IPhonePreparationRedeemer
 {
@@ -19,7 +19,7 @@ public interface IPhonePreparationRedeemer
 
     /// <summary>Waited on by the thing displaying it, always by token. The
     /// account's database may be nobody's default database, but the pending
-    /// work is what the token led to in it, so it is read there (§53.4.7).
+    /// work is what the token led to in it, so it is read there.
     /// </summary>
     Task<PhonePrepareStatusResponse> StatusAsync(string token, string? address,
         CancellationToken ct = default);
@@ -33,8 +33,8 @@ public interface IPhonePreparationRedeemer
 
     /// <summary>The phone's last call on a preparation: makes sure a code
     /// record (creating one this time if the work is not there at all),
-    /// has the phone's key, and keeps its password to be set (Doctrine 2024
-    /// §54.4.6). The staff member's own request is where this fails
+    /// has the phone's key, and keeps its password to be set.
+    /// The staff member's own request is where this fails
     /// see <see cref="IPhonePreparationService.PrepareAsync"/>, because
     /// nothing is waiting to receive a refusal there.</summary>
     Task<PhonePrepareActivateResponse> ActivateAsync(PhonePrepareActivateRequest request, string? address,

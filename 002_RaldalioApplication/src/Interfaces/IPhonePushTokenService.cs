@@ -1,7 +1,7 @@
 namespace Raldalio.Application.Interfaces;
 
 /// <summary>
-/// The bit of trust between a USB drive and a cloud service (Doctrine 2024 §54.6.4, 52s/54.6.4):
+/// The bit of trust between a USB drive and a cloud service:
 /// a Firebase registration token, kept as the phone's standing push signature.
 /// The server neither has nor keeps a token of its own, it keeps, per phone, one
 /// <b>anchor</b>: a hash of what issued at setup and a hash of what the phone can

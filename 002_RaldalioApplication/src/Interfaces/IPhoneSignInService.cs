@@ -5,7 +5,7 @@ namespace Raldalio.Application.Interfaces;
 
 /// <summary>
 /// The phone sign-in core -- the enrolment ritual, sign-in, PIN change and
-/// biometric (MED-6). The endpoint that calls it is anonymous and the tenant is
+/// biometric. The endpoint that calls it is anonymous and the tenant is
 /// chosen by the path, so it opens its own tenant scope, carrying no user. Working
 /// from the phone id (or the browser's challenge) keeps the screen unsure whether
 /// the number is even registered.
@@ -31,20 +31,20 @@ public interface IPhoneSignInService
     /// <summary>Change the PIN from signed in -- the proof for the OLD one.</summary>
     Task<PhoneOutcome<PhonePinChangedResponse>> ChangePinAsync(Guid phoneId, SignedDeviceRequest request, CancellationToken ct = default);
 
-    /// <summary>Register biometric sign-in on a signed-in phone (MED-6; 201 when new).</summary>
+    /// <summary>Register biometric sign-in on a signed-in phone (201 when new).</summary>
     Task<PhoneOutcome<PhoneBiometricRegisteredResponse>> RegisterBiometricAsync(Guid phoneId, SignedDeviceRequest request, CancellationToken ct = default);
 
-    /// <summary>Take it off from signed in (MED-6).</summary>
+    /// <summary>Take it off from signed in.</summary>
     Task<PhoneOutcome<PhoneBiometricRemovedResponse>> RemoveBiometricAsync(Guid phoneId, SignedDeviceRequest request, CancellationToken ct = default);
 
-    /// <summary>One step instead of a PIN: open the session the BIOMETRIC earns (MED-6).
+    /// <summary>One step instead of a PIN: open the session the BIOMETRIC earns.
     /// The signed invitation's client_type and user agent attach to the session as
     /// the PIN path's do. Anything amiss reads as Invalid (THE LOGIN TEST holds).</summary>
     Task<PhoneOutcome<PhoneSignInResponse>> BiometricSignInAsync(Guid phoneId, SignedDeviceRequest request, string userAgent, CancellationToken ct = default);
 
-    /// <summary>Remove this phone -- ending every session it runs and deleting its undrained actions (MED-4; Unlinked).</summary>
+    /// <summary>Remove this phone -- ending every session it runs and deleting its undrained actions (Unlinked).</summary>
     Task<PhoneOutcome<PhoneRemovedResponse>> RemoveAsync(Guid phoneId, SignedDeviceRequest request, CancellationToken ct = default);
 
-    /// <summary>Arm offline working from the server after a score-backed failure -- a one-time allowance (MED-13).</summary>
+    /// <summary>Arm offline working from the server after a score-backed failure -- a one-time allowance.</summary>
     Task<PhoneOutcome<PhoneOfflineGrant>> ArmOfflineAsync(Guid phoneId, SignedDeviceRequest request, CancellationToken ct = default);
 }

@@ -1,7 +1,7 @@
 namespace Raldalio.Application.Interfaces;
 
 /// <summary>
-/// Whether a place is the staff person's own or sits in place-scope (GOV-H4). The
+/// Whether a place is the staff person's own or sits in place-scope. The
 /// real implementation reads PlacesOfCurrentUserAsync(); a parked endpoint is not
 /// wired to a tenant context, so its tests hand in a stand-in. Mirrors
 /// PlanAssessmentService's PlaceReach and records' IAttendancePlaceReach -- one

@@ -5,23 +5,23 @@ using Raldalio.Core.Plan;
 namespace Raldalio.Application.Interfaces;
 
 /// <summary>
-/// The proactive nudges of PLAN F4 -- freshness and report-to-plan (PLAN-PLAN-REVISE §7, rules 9-13).
+/// The proactive nudges -- freshness and report-to-plan.
 /// Guidance only: nothing here writes.
 /// </summary>
 public interface IPlanAlertService
 {
-    /// <summary>The role-aware to-do list (rule 13; §6.2).</summary>
+    /// <summary>The role-aware to-do list.</summary>
     Task<List<Application.DTOs.Manager.ManagerToDoListRowDto>> ToDoListRowsAsync(CancellationToken cancellationToken = default);
 
-    /// <summary>The specific durable alert behind a to-do row (FLOW-MP.md §4) -- its heading and
-    /// sub-list (which domain, which objective, which note, own plan or sub-plan). GOV-F2.</summary>
+    /// <summary>The specific durable alert behind a to-do row -- its heading and
+    /// sub-list (which domain, which objective, which note, own plan or sub-plan).</summary>
     Task<PlanAlert> AlertAsync(
         int clientId,
         int objectiveId,
         MyPlanAlertKind kind,
         CancellationToken cancellationToken = default);
 
-    /// <summary>Dismiss or reaffirm an alert (rule 12). Refused where the note was KEPT (D15).
+    /// <summary>Dismiss or reaffirm an alert. Refused where the note was KEPT.
     /// Returns the logged change wording, for the caller's audit line.</summary>
     Task<string> DismissAsync(
         int clientId,
@@ -29,7 +29,7 @@ public interface IPlanAlertService
         int userId,
         CancellationToken cancellationToken = default);
 
-    /// <summary>The administrator's switches and cycle sizes (FRESH-2).</summary>
+    /// <summary>The administrator's switches and cycle sizes.</summary>
     Task<PlanAlertSettingsDto> GetSettingsAsync(CancellationToken cancellationToken = default);
 
     /// <summary>Save the switches and cycle sizes. Returns the logged change wording.</summary>

@@ -9,14 +9,14 @@ namespace Raldalio.Application.Interfaces;
 /// </summary>
 public interface IPlanAssessmentService
 {
-    /// <summary>The client's unsubmitted drafts (rule 4) -- for the chooser that
+    /// <summary>The client's unsubmitted drafts -- for the chooser that
     /// stands between "Set up a care record" and the opening step.</summary>
     Task<List<PlanAssessmentDraftSummaryDto>> GetDraftsAsync(
         int clientId,
         int currentUserId);
 
     /// <summary>The client's unfinished assessments, then the catalogue of service
-    /// types for starting a new one (rule 4, §18.1).</summary>
+    /// types for starting a new one.</summary>
     Task<PlanAssessmentLaunchDto> GetLaunchAsync(
         int clientId);
 
@@ -29,7 +29,7 @@ public interface IPlanAssessmentService
         StartPlanAssessmentRequest request,
         int currentUserId);
 
-    /// <summary>Open an assessment to work on it (rule 16). On a clash it hands back
+    /// <summary>Open an assessment to work on it. On a clash it hands back
     /// the read-only view instead; takeOver claims it from the lapsed holder first.
     /// viewOnly is what a reviewer in holding passes, to see the officer's right-now view.</summary>
     Task<PlanAssessmentOpenResult> OpenAsync(
@@ -39,7 +39,7 @@ public interface IPlanAssessmentService
         bool viewOnly,
         bool viewerIsGm);
 
-    /// <summary>Save writing. Refused if another user now holds the work (rule 16)
+    /// <summary>Save writing. Refused if another user now holds the work
     /// unless force; the collision comes back with both views for comparison.</summary>
     Task<PlanAssessmentOpenResult> SaveAsync(
         int assessmentId,
@@ -48,25 +48,25 @@ public interface IPlanAssessmentService
         bool force,
         bool mayReview = false);
 
-    /// <summary>Tick a step off (rule 5) -- likewise refused over a lost lock (rule 16).</summary>
+    /// <summary>Tick a step off -- likewise refused over a lost lock.</summary>
     Task<PlanStepTickResultDto> TickAsync(
         int assessmentId,
         PlanStepTickRequest request,
         int currentUserId,
         bool mayReview = false);
 
-    /// <summary>Submit for the architect's review (rule 4; PLAN-OLD.md D8) -- shared or
-    /// personal work only (PLAN-REVIEW-L4 §3). The caller passes whether it has read the
+    /// <summary>Submit for the architect's review -- shared or
+    /// personal work only. The caller passes whether it has read the
     /// assessment this last sitting (false only on a second look through a collision) and
-    /// whether a manager was named for it (D17); where none was, the assessment takes
-    /// forms-style completion -- no review step (PLAN-REVIEW-L4 §4).</summary>
+    /// whether a manager was named for it; where none was, the assessment takes
+    /// forms-style completion -- no review step.</summary>
     Task<PlanAssessmentSubmitResult> SubmitAsync(
         int assessmentId,
         int currentUserId,
         bool authorReviewed = true,
         bool authorHasReviewer = true);
 
-    /// <summary>Ask for work or request final review (D8 / D24): needsWork in question,
+    /// <summary>Ask for work or request final review: needsWork in question,
     /// otherwise a sore-spot-free review sought.</summary>
     Task<PlanAssessmentDto> ReviewAsync(
         int assessmentId,
@@ -74,7 +74,7 @@ public interface IPlanAssessmentService
         int currentUserId);
 
     /// <summary>Manager acts (L4c/R1): Hold refuses submissions; Finalise seals; Withdraw
-    /// returns the work to its author. All alert the author as "on hold" (D15).</summary>
+    /// returns the work to its author. All alert the author as "on hold".</summary>
     Task<PlanAssessmentDto> HoldAsync(
         int assessmentId,
         PlanReviewHoldAct act,
@@ -102,19 +102,19 @@ public interface IPlanAssessmentService
         int assessmentId,
         int currentUserId);
 
-    /// <summary>Keep writing alive while the page stays open (rule 16): extend the lock
+    /// <summary>Keep writing alive while the page stays open: extend the lock
     /// and return whether this user still holds the work.</summary>
     Task<bool> HeartbeatAsync(
         int assessmentId,
         int currentUserId);
 
-    /// <summary>Let work be taken once this user steps away (rule 16) -- the lock wears
+    /// <summary>Let work be taken once this user steps away -- the lock wears
     /// off within the hour whether or not this call is made.</summary>
     Task ReleaseAsync(
         int assessmentId,
         int currentUserId);
 
-    /// <summary>Throw the work away entirely (rule 4) -- assessments only.</summary>
+    /// <summary>Throw the work away entirely -- assessments only.</summary>
     Task DiscardAsync(
         int assessmentId,
         int currentUserId);

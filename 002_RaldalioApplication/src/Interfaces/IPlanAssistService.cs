@@ -48,7 +48,7 @@ public interface IPlanAssistService
         PlanWriteUpDraftRequest request,
         CancellationToken cancellationToken = default);
 
-    /// <summary>PRE-AUTH-2 §4.3. Gathers the pooled prompt and checks the AI budget NOW,
+    /// <summary>Gathers the pooled prompt and checks the AI budget NOW,
     /// while the caller may still write the friendly message, then returns the slow model
     /// step as a closure for the background job (<see cref="DraftWriteUpAsync"/> after its
     /// up-front checks). A refusal throws <see cref="Application.Plan.PlanDevilsAdvocateException"/>.</summary>

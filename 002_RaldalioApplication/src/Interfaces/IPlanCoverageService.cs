@@ -4,7 +4,7 @@ using Raldalio.Application.Plan;
 namespace Raldalio.Application.Interfaces;
 
 /// <summary>
-/// The per-service-type assessment-type settings (§3.8; TENANTS.md T3): which coverages
+/// The per-service-type assessment-type settings: which coverages
 /// each type requires and entitles, whether a reissue supersedes or stacks, and whether
 /// document ends and hours count. All administrator-editable, nest-smart, audited.
 /// </summary>
@@ -25,7 +25,7 @@ public interface IPlanCoverageService
     /// a third assessment form. Returns the refreshed grid.</summary>
     Task<(ServiceTypeAssessmentsDto Grid, bool Ok)> SetReissueAsync(int serviceTypeId, bool supersedes);
 
-    /// <summary>Set whether document ends (PLAN-V6) count toward a coverage's hours
+    /// <summary>Set whether document ends count toward a coverage's hours
     /// (required coverage only; no-op elsewhere). Returns the refreshed grid.</summary>
     Task<(ServiceTypeAssessmentsDto Grid, bool Ok)> SetDocumentEndAsync(int serviceTypeId, bool? hours, bool? claims);
 
@@ -35,10 +35,10 @@ public interface IPlanCoverageService
     Task<(ServiceTypeAssessmentsDto Grid, bool Ok)> SetCountsOnHoursAsync(int serviceTypeId, bool counts);
 
     /// <summary>Set a service type's whittled-side hazard condition (Optional, or None to clear) -- the
-    /// same state a client's own service purchase can set. Returns the refreshed grid. VISUAL-EDITOR-IDS §1a.</summary>
+    /// same state a client's own service purchase can set. Returns the refreshed grid.</summary>
     Task<(ServiceTypeAssessmentsDto Grid, bool Ok)> SetHazardAsync(int serviceTypeId, Core.Enums.ServicePurchase optional);
 
-    /// <summary>The effective combined grid for one client's purchased service types (§4.2).</summary>
+    /// <summary>The effective combined grid for one client's purchased service types.</summary>
     Task<PlanCoverageRules.Combined> ForClientAsync(int clientId);
 
     /// <summary>The effective support-plan signature actors for a client's purchased service types.</summary>

@@ -4,15 +4,14 @@ namespace Raldalio.Application.Interfaces;
 
 /// <summary>
 /// The platform admin's crash queue -- the privileged READ of recent startup FATAL
-/// markers across every onboarded tenant (PLATFORM-REQUIREMENTS.md PM-2; RESILIENCE-TODO
-/// §9.3), and the privileged WRITE of marking one reviewed -- which makes it display-only
-/// (PLATFORM-REQUIREMENTS.md PM-4 step 13).
+/// markers across every onboarded tenant, and the privileged WRITE of marking one reviewed
+/// -- which makes it display-only.
 /// </summary>
 public interface IPlatformCrashQueueService
 {
     /// <summary>
     /// Reads recent crash markers from every active tenant's <c>{VaultPath}/Logs/</c> area
-    /// and returns the merged queue (PLATFORM-REQUIREMENTS.md PM-2). Not audited: reading
+    /// and returns the merged queue. Not audited: reading
     /// -- including the read an unread marker surfaces on -- is not an administrative write
     /// (the IPlatformTenants precedent -- its queries are not audited either).
     /// </summary>
@@ -24,9 +23,9 @@ public interface IPlatformCrashQueueService
     Task<PlatformCrashQueue> GetQueueAsync(bool unreviewedOnly, int perTenantLimit);
 
     /// <summary>
-    /// Marks one crash marker reviewed on the central file (PLATFORM-REQUIREMENTS.md PM-4
-    /// step 13) -- there is NO "no, not reviewed" path, only this one-way act. Never
-    /// touches the marker on disk (GOV-G2). False when the tenant is unknown or inactive
+    /// Marks one crash marker reviewed on the central file
+    /// -- there is NO "no, not reviewed" path, only this one-way act. Never
+    /// touches the marker on disk. False when the tenant is unknown or inactive
     /// (no statement is made across an opaque tenant id -- matching the GetVaultForTenant
     /// refusal), or the platform database is unavailable; true on success and on an
     /// already-reviewed id (idempotent). Audited as a platform administrative write.

@@ -4,8 +4,7 @@ namespace Raldalio.Application.Interfaces;
 
 /// <summary>
 /// Edits to a tenant's OWN provider details -- the Settings → Provider screen and the
-/// client provider-field edit path. Local path: §11 of
-/// FUNDING-PROVIDER-CLIENT-RETENTION-REVIEW.md. A tenant edits its own provider
+/// client provider-field edit path. A tenant edits its own provider
 /// record only; another tenant's provider is another database.
 /// </summary>
 public interface IProviderService

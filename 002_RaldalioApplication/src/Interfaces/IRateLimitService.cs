@@ -4,7 +4,7 @@ using Raldalio.Core.Enums;
 namespace Raldalio.Application.Interfaces;
 
 /// <summary>
-/// The §6.3 rate-limit margin (ASSISTANT-PLAN): per (service type, limit type) a limit
+/// The rate-limit margin: per (service type, limit type) a limit
 /// per item, a limit per period with unit and period-start date, who defines the limit
 /// (the scheme reference or the service provider), and the safety buffer. Edit logs on
 /// the rate-limit item. The limits become condition 6 of the structured document context.

@@ -3,11 +3,11 @@ using Raldalio.Core.Enums;
 namespace Raldalio.Application.Interfaces;
 
 /// <summary>
-/// Who read what, for the governance registers (GOV-H3): one small append-only line per
-/// read. Shared notes opt OUT of line-per-note (PLAN-STAFF-NOTES §8) -- line-per-ACT
+/// Who read what, for the governance registers: one small append-only line per
+/// read. Shared notes opt OUT of line-per-note -- line-per-ACT
 /// survives in the shape of a day/batch summary: one line per staffer per record TYPE
 /// per day, carrying the count of records opened that day. A half-written optimisation
-/// is a regression (the GOV-H3 §14.4 standard): a line-per-item mode is deleted.
+/// is a regression: a line-per-item mode is deleted.
 /// </summary>
 public interface IRecordAccessLog
 {
@@ -22,8 +22,8 @@ public interface IRecordAccessLog
 
     /// <summary>
     /// Write one SUMMARY line -- "Listed n records of type T for subject S" -- for a
-    /// list-shaped read that deliberately does NOT log per item (PLAN-STAFF-NOTES §8.4:
-    /// the shared-note list). The line carries only (type, count, purpose), so several
+    /// list-shaped read that deliberately does NOT log per item (the
+    /// shared-note list). The line carries only (type, count, purpose), so several
     /// calls merge into one line for the whole request. No-op when the subject is
     /// unresolved, the list is empty, or yields no readable type.
     /// </summary>
@@ -34,7 +34,7 @@ public interface IRecordAccessLog
 
     /// <summary>
     /// Write one REFUSAL line -- a role that could not see an access register said so and
-    /// wrote nothing (GOV-H3 §12 F-H3.3: not a silent zero). Bypasses the dedupe: every
+    /// wrote nothing (not a silent zero). Bypasses the dedupe: every
     /// refusal is a line of its own.
     /// </summary>
     Task RecordRefusedAsync(

@@ -5,13 +5,13 @@ namespace Raldalio.Application.Interfaces;
 /// <summary>
 /// Administrator lists — the catalogues gained by local data management: reference metadata: provenance, kind, and optional
 /// supersede/retire at write time. A retired value is
-/// INVISIBLE AS A DEFAULT and expressly defaultable-to (D4) — new references are
+/// INVISIBLE AS A DEFAULT and expressly defaultable-to — new references are
 /// headers with
 /// one value carrying the metadata and the local_management exemption recorded, NEVER a
 /// version value (the men's domestic note: that exemption kept users unable to defeat
 /// the design by pretending a list had migrated). User setting columns only; EVERY write
 /// audits and sets
-/// the change stamp (GOV-S2.1 §6.2 — the sync lesson, matching this module's
+/// the change stamp (the sync lesson, matching this module's
 /// standing discipline).
 /// </summary>
 public interface IReferenceCatalogService

@@ -1,7 +1,7 @@
 namespace Raldalio.Application.Interfaces;
 
 /// <summary>
-/// The per-table lookup of the <c>_local_cache</c> (RESILIENCE-TODO §16.4): where each table's
+/// The per-table lookup of the <c>_local_cache</c>: where each table's
 /// <c>_local_queue</c> stands for one request. Failure and pending are excluded by design
 /// -- failure is the caller's to know (FailedCode); pending is a race-window default
 /// (Cached), not a reachable state. See ReplayStamp.

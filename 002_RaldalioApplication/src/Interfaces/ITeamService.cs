@@ -100,7 +100,7 @@ public interface ITeamService
     Task<List<TeamColumnItemDto>> GetChildTeamsAsync(int userId, int parentTeamId);
     Task<UserTeamRelationshipDto?> GetUserTeamRelationshipAsync(int userId, int teamId);
 
-    // Team Observation (time-limited cross-team visibility per DataModel.md §4.3)
+    // Team Observation (time-limited cross-team visibility)
     Task<TeamObservationDto> StartObservingAsync(int userId, StartObservingRequest request);
     /// <summary>
     /// Ends this user's observation of one team, keyed by user and team rather than by an

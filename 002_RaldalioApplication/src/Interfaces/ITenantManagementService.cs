@@ -42,7 +42,7 @@ public interface ITenantManagementService
         Guid modifiedBy);
 
     /// <summary>
-    /// C-001 slice 2C — one tenant's health snapshot panel.
+    /// One tenant's health snapshot panel.
     /// Open for Designer + SysAdmin — this is the acute "hotspot" panel IT
     /// lingers on when a tenant has a problem.
     /// </summary>

@@ -3,8 +3,8 @@ namespace Raldalio.Application.Interfaces;
 using Raldalio.Application.DTOs.Users;
 
 /// <summary>
-/// Staff Alert management — runtime data (DataModel.md §18.3), tenant-scoped, no DML
-/// triggers. Add and Remove only, never edit in place (CS22).
+/// Staff Alert management — runtime data, tenant-scoped, no DML
+/// triggers. Add and Remove only, never edit in place.
 /// </summary>
 public interface IUserAlertService
 {

@@ -23,8 +23,8 @@ namespace Raldalio.Application.Interfaces
         /// by default), TeamMembership IsDeleted=true → false, label back to IsActive=false (not
         /// terminated), audit StaffTerminated → TerminationUndone. Login access stays off — the
         /// separate Activate AccessToSystem step restores it. Outside the 24h window a rollback is
-        /// blocked at the service layer. Widen the cutoff via st.Parameters 'TerminationUndoWindowHours'
-        /// (CS01 + CS15). The optional primaryTeamId backs declaring a primary team when the record on
+        /// blocked at the service layer. Widen the cutoff via st.Parameters 'TerminationUndoWindowHours'.
+        /// The optional primaryTeamId backs declaring a primary team when the record on
         /// file had none — the same rule as reinstating access, so the access gate never names the very
         /// permission reinstating it needs.
         /// </summary>
@@ -43,7 +43,7 @@ namespace Raldalio.Application.Interfaces
         Task CancelTerminationAsync(int id, Raldalio.Core.Enums.TerminationWithdrawalReason reason, string note);
 
         /// <summary>
-        /// Re-hires a person who has left, as a NEW employment (DataModel.md §1.5.6). They owe every
+        /// Re-hires a person who has left, as a NEW employment. They owe every
         /// prior one, and which role, team, position and split they resume them in is recorded on the
         /// new employment, not taken as the new employment's own.
         ///

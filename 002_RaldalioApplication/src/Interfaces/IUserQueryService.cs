@@ -95,7 +95,7 @@ namespace Raldalio.Application.Interfaces
         /// Whether an email is already on a person's record anywhere in the tenant.
         /// Nothing here remembers the email, so
         /// the answer is computed again on the server that decides — one that would otherwise
-        /// create a record never having asked, and now arrives as a dead letter (§2.7).
+        /// create a record never having asked, and now arrives as a dead letter.
         /// <paramref name="excludeUserId"/> keeps a person's own email from counting
         /// against them when their record is being corrected.
         /// </summary>

@@ -6,7 +6,7 @@ namespace Raldalio.Application.Interfaces
     /// <summary>
     /// User cross-domain service interface. The People side used to host CRUD,
     /// query, statistics, lifecycle, and the cross-domain resolvers in one
-    /// god-class; CS_CODING_STANDARDS.md §2.15 (god-class split) split it.
+    /// god-class; the god-class split split it.
     /// </summary>
     /// <remarks>
     /// Historically kept the cross-domain resolver (<see cref="GetAssignableRolesAsync"/>)

@@ -39,7 +39,7 @@ namespace Raldalio.Application.Interfaces
         Task<VisitorKioskUnlockResult> UnlockKioskAsync(int officeId, string password);
 
         /// <summary>
-        /// CS_CODING_STANDARDS.md §9.6: resolves the staff accounts delegated a
+        /// Resolves the staff accounts delegated a
         /// kiosk-unlock capability to their account display names, tenant-scoped.
         /// </summary>
         Task<Dictionary<Guid, string>> GetStaffNamesAsync(IReadOnlyCollection<Guid> accountIds);

@@ -21,7 +21,7 @@ namespace Raldalio.Application.Interfaces
 
         /// <summary>
         /// Whether the caller may hand lines to a teacher at all — and so whether
-        /// the screen asks before letting one go (CS09: decides only).
+        /// the screen asks before letting one go (it decides only).
         /// </summary>
         Task<bool> CallerSendsLinesAsync(CancellationToken ct = default);
 

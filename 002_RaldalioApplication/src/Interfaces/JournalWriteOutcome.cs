@@ -3,8 +3,8 @@ using Raldalio.Application.DTOs.Plan;
 namespace Raldalio.Application.Interfaces;
 
 /// <summary>Result of a journal append through the API service: the written row, or a
-/// typed refusal (the sample <c>errorCode</c> protocol, DATA-INBOUND RULE 5 — no
-/// locale-keyed strings in business flow). FND-2/LOG-7/LOG-11.</summary>
+/// typed refusal (the sample <c>errorCode</c> protocol — no
+/// locale-keyed strings in business flow).</summary>
 public sealed record JournalWriteOutcome(
     JournalWriteResultDto? Result,
     JournalWriteRefusal? Refusal = null,

@@ -73,7 +73,7 @@ public class PersonHistoryEntryDto
     /// money grounds and slot retirements (source README:399 and :427). Null on every
     /// other audit row. Safeguarding detail on an "incident grounds" row is already
     /// redacted in <c>IAuditService.WriteAsync</c>; one that slips past to here is the
-    /// server prompt's job (ADR-0067), not this screen's.
+    /// server prompt's job, not this screen's.
     /// </summary>
     public string? OldValue { get; set; }
     /// <summary>
@@ -106,7 +106,7 @@ public class PersonHistoryEntryDto
 
     /// <summary>
     /// Whether <see cref="Reason"/> and the two printed values are exact. False on a row
-    /// written before PSL-275 (no snapshot on the row) and on a change that could not be
+    /// written without a snapshot on the row and on a change that could not be
     /// folded back to one owner - both rendered at bigger text instead: the fix arrives
     /// on the render-time path and the wording must not look more certain than it is.
     /// </summary>

@@ -5,7 +5,7 @@ namespace Raldalio.Application.Interfaces;
 /// the write failed.</summary>
 public sealed record JournalPhotoWriteOutcome(List<int> PhotoIds, string? Problem = null);
 
-/// <summary>Staff leave-balance (carry-over / adjust) write outcome (LBA-2, sample
+/// <summary>Staff leave-balance (carry-over / adjust) write outcome (the sample
 /// <c>SaveOutcome</c>): refusals as data, the service writes nothing on a failure.</summary>
 public sealed record LeaveBalanceAdjustResult(
     Raldalio.Application.DTOs.Payroll.LeaveBalanceStaffDto? Person,

@@ -4,7 +4,7 @@ namespace Raldalio.Application.Interfaces;
 public interface IPlaceOccupancy
 {
     /// <summary>
-    /// Each client's current <b>room</b> - their day-to-day address (PSL-307). AWAY records
+    /// Each client's current <b>room</b> - their day-to-day address. AWAY records
     /// are annotations on top, surfaced as BDM's "NOT FOUND" leaf; they never remove anyone.
     /// </summary>
     Task<IReadOnlyList<PlaceOccupant>> OccupantsAsync(int placeId, DateTime day);

@@ -2,8 +2,8 @@ namespace Raldalio.Application.Interfaces;
 
 /// <summary>
 /// What a browser push address was answered with, out of the service that decides it. The
-/// controller owns the words that tell the phone what to do with this (CS_CODING_STANDARDS
-/// .md §9.6) — the service only decides.
+/// controller owns the words that tell the phone what to do with this — the service
+/// only decides.
 ///
 /// Carried twice, deliberately: once to the browser that answered the question, and once
 /// to every other browser the same sign in is open in — something that state but not the

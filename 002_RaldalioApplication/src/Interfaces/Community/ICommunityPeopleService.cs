@@ -69,7 +69,7 @@ public interface ICommunityPeopleService
     /// no side effects and no chat-keyed STAFF_OPEN, so staff searching a resident's
     /// conversation still resolves it by room: the room resource is the surface
     /// being searched, not the conversation. Trigram ILIKE under pg_trgm, LIKE on
-    /// SQLite. The member's own hidden copy already resolves to nothing (AND26), so
+    /// SQLite. The member's own hidden copy already resolves to nothing, so
     /// search and readback cannot diverge.</summary>
     Task<List<CommunitySearchHitDto>> SearchDirectAsync(int chatId, string text);
     /// <summary>U22 — raise a staff review of one DIRECT message of a conversation
