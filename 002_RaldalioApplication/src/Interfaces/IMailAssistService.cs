@@ -11,7 +11,7 @@ namespace Raldalio.Application.Interfaces;
 public interface IMailAssistService
 {
     /// <summary>The draft's own length limit — writing down is the cheap failure mode, so a check past it is
-    /// clear rather than silent history. A draft up to here checks eagerly, on pausing (L23a).</summary>
+    /// clear rather than silent history. A draft up to here checks eagerly, on pausing.</summary>
     public const int MaxLength = 20000;
 
     /// <summary>

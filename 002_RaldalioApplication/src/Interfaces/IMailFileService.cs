@@ -8,7 +8,7 @@ public interface IMailFileService
 {
     /// <summary>
     /// Take a file in — a drop in the pane or an OS-clipboard paste. The stored name is opaque and the
-    /// uploader's file name is never turned into a path (V1). Refused past the per-file ceiling or when
+    /// uploader's file name is never turned into a path. Refused past the per-file ceiling or when
     /// the staging box has filled; the bytes and their count are read back, never the caller's numbers.
     /// </summary>
     Task<MailFileDto> AttachAsync(string fileName, Stream content, CancellationToken cancellationToken = default);
@@ -20,9 +20,9 @@ public interface IMailFileService
     /// <summary>Read a file back for a recipient — or for you, previewing what you've staged. Null when
     /// it isn't yours (mail-recipient side). <paramref name="preview"/> serves a picture INLINE
     /// — RTE drafts show their images (every other file opens aside); every other type the same headered
-    /// vocabulary decides the when (late F1). Opening audits a standalone file; reading a picture does not.</summary>
+    /// vocabulary decides the when. Opening audits a standalone file; reading a picture does not.</summary>
     Task<MailFileContentDto?> OpenAsync(int id, bool preview, CancellationToken cancellationToken = default);
 
-    /// <summary>Remove every staged file untouched past its day — no file outlives a stop AskToFile is waiting on (V4).</summary>
+    /// <summary>Remove every staged file untouched past its day — no file outlives a stop AskToFile is waiting on.</summary>
     Task SweepAsync(CancellationToken cancellationToken = default);
 }

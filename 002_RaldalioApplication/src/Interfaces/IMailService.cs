@@ -76,8 +76,8 @@ public interface IMailService
     /// <summary>Candidate people to program into a message row — the doolally's staff, each with their home locality's display
     /// name as Hint, for the side panel's People picks and the team picker's Employees tab.
     /// <paramref name="threadId"/> is the card when the picker is on a card: file-allowance candidates are then a bridge check (a
-    /// WRITTEN ask reaches), without one a sender who grants a file may be shown uneditable rows (G1 cut;
-    /// send-time remains the truth). <paramref name="readsFor"/> narrows that bridge read to a given reader set (the
+    /// WRITTEN ask reaches), without one a sender who grants a file may be shown uneditable rows (send-time
+    /// remains the truth). <paramref name="readsFor"/> narrows that bridge read to a given reader set (the
     /// compose edit shape's "who will read this edit"); null keeps the recipients' bridge.</summary>
     Task<List<MailPersonPickDto>> GetPeopleAsync(string? search, int? threadId, IReadOnlyCollection<int>? readsFor = null);
 
@@ -136,7 +136,7 @@ public interface IMailService
     /// shape — told off, declined, or taken back undated. Restore lifts either kind.</summary>
     Task<bool> PutSendAwayAsync(int sendId);
 
-    /// <summary>The sender's wider "back to the outbox" after <see cref="PutSendAwayAsync"/> (F0 Option B).
+    /// <summary>The sender's wider "back to the outbox" after <see cref="PutSendAwayAsync"/>.
     /// Phase (1): clears <see cref="PutSendAwayAsync"/> off the sent row (bridge withdrawal's promise). Phase
     /// (2): returns the lifted letter to <b>Composing</b> with <b>SelfHiddenAt</b> cleared; both legs in one
     /// transaction, one mailAudit entry per leg; false for any non-sender / not-current / no-longer-lifted state.</summary>

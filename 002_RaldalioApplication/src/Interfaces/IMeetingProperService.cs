@@ -56,9 +56,9 @@ public interface IMeetingProperService
 
     /// <summary>
     /// Notes — the document's minutes, recorded against the item. An invitee notes their own item
-    /// where <see cref="UpdateOwnItemAsync"/> allows (open/prepared — notes go with the item, design note 2's
-    /// spirit); the case's <i>settle</i> is the participant own-slot clear. Save silently when nothing changed —
-    /// no audit row per no-op save (rule ledger 19).
+    /// where <see cref="UpdateOwnItemAsync"/> allows (open/prepared — notes go with the item);
+    /// the case's <i>settle</i> is the participant own-slot clear. Save silently when nothing changed —
+    /// no audit row per no-op save.
     /// </summary>
     Task<bool> SaveMinutesAsync(int meetingId, int itemId, SaveItemMinutesRequest request);
 

@@ -27,7 +27,7 @@ public interface IMeetingRoomService
     /// one concealed answer, so a caller cannot tell which part was wrong.
     /// </summary>
     /// <param name="callerAddress">
-    /// The caller's own address, taken at the entry seam and nowhere else (model note 7). The
+    /// The caller's own address, taken at the entry seam and nowhere else. The
     /// POST /observe that records this reader is made by the desk, never by the reader, so the
     /// address observed there belongs to the desk; reading it at /join is what puts the reader's
     /// place on the tree rather than the desk's.

@@ -11,13 +11,13 @@ public interface IMeetingRosterService
     /// <summary>
     /// The full surface a sitting draws on, in one call. The clear board is not fetched here:
     /// it is NOT_CHANGED and must not answer while the board is open, so a build that put it in
-    /// this read would answer the one character that failed (decisions model, point 6). The
+    /// this read would answer the one character that failed. The
     /// board is read separately, and only while the table is filled.
     /// </summary>
     Task<MeetingRosterDto?> MeetingRosterAsync(int meetingId);
 
     /// <summary>
-    /// VAL8 MEETING-PEOPLE — read and save. Any change opens the seating board again, and a
+    /// MEETING-PEOPLE — read and save. Any change opens the seating board again, and a
     /// paper sheet that already agreed must not be overwritten in order to do it.
     /// </summary>
     Task<MeetingRosterResultDto> MeetingPeopleAsync(int meetingId, MeetingPeopleRequest request);
@@ -39,12 +39,12 @@ public interface IMeetingRosterService
     Task<MeetingRosterResultDto> MeetingCallAsync(int meetingId, MeetingCallRequest request);
 
     /// <summary>
-    /// VAL8 MEETING-PEOPLE method replace — moves one person off a table and opens the board.
+    /// MEETING-PEOPLE method replace — moves one person off a table and opens the board.
     /// Default is non-cascading: the others do not move (vet 2026-07-21).
     /// </summary>
     Task<MeetingRosterResultDto> MeetingReplaceAsync(int meetingId, MeetingReplaceRequest request);
 
-    /// <summary>VAL14 MEETING deal — the button that runs the attendance the table drew.</summary>
+    /// <summary>MEETING deal — the button that runs the attendance the table drew.</summary>
     Task<MeetingRosterResultDto> MeetingDealAsync(int meetingId, MeetingDealRequest request);
 
     /// <summary>
@@ -53,7 +53,7 @@ public interface IMeetingRosterService
     /// This is the manager's verb, not a decision step: it helps build the name list the tree is
     /// matched against (model: "The meeting places are applied IN THE MEMORY of the BASE node
     /// only"), so it reads the meeting's own drawn table and carries none of the four
-    /// idempotency concerns the step verbs answer for (note 4). Refuses a bare stance — the base
+    /// idempotency concerns the step verbs answer for. Refuses a bare stance — the base
     /// is what the placements build (the model: the base node influences a set).
     /// </summary>
     Task<List<MeetingForManagerDto>> MeetingsForManagerAsync();

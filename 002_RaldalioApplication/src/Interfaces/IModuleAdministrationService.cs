@@ -31,7 +31,7 @@ public interface IModuleAdministrationService
 
     // The module page's own surface — the organisation and markers the administration
     // page shows above its two boards, and the read that paints a board with both sides
-    // of its own truth settled (model 2026-07-02-B, P5). NOT_CHANGED is answered by this
+    // of its own truth settled. NOT_CHANGED is answered by this
     // service as nothing, never as a changed switch.
 
     /// <summary>Which kind of organisation this is, for the page mode.</summary>
@@ -50,7 +50,7 @@ public interface IModuleAdministrationService
     Task<ModuleHistoryPageDto> GetHistoryAsync(Guid tenantId, int page, CancellationToken ct = default);
 
     // The four organisation-managed toggles' own pair — the preview before the switch, and
-    // the switch that carries its declaration (model 2026-07-03, P6).
+    // the switch that carries its declaration.
 
     /// <summary>The preview: what switching this key would move, and whether any of it is staff's to recognise.</summary>
     Task<ModuleSwitchPreviewDto?> PreviewAsync(Guid tenantId, string key, bool on, CancellationToken ct = default);

@@ -4,7 +4,7 @@ namespace Raldalio.Application.Interfaces;
 
 /// <summary>
 /// The two numbers a manager tunes when new staff is added
-/// (modules model → Access & Permissions, P2; vet 2026-07-03): how many dials on the
+/// (modules model → Access & Permissions): how many dials on the
 /// shared tree, and how long the dialled sheet stands before re-keying.
 /// </summary>
 public interface INewStaffSettingsService

@@ -29,7 +29,7 @@ public interface IOfflineRegister
     Task<OfflineOutcome<List<OfflineDeviceDto>>> ListDevicesAsync(CancellationToken ct = default);
 
     /// <summary>
-    /// Approve. Carries the surface transition: Pending or Suspended above Approved. Profile 2 Z6 —
+    /// Approve. Carries the surface transition: Pending or Suspended above Approved. The
     /// approval claims IMMEDIATE SUBSTRATE FINALISATION because the shape actually exists on the
     /// listener right now; a client staged ahead of the shape waits for the profile-3
     /// transition codes rather than being finalised here.
@@ -37,7 +37,7 @@ public interface IOfflineRegister
     Task<OfflineOutcome<OfflineDeviceDto>> ApproveAsync(Guid deviceId, CancellationToken ct = default);
 
     /// <summary>
-    /// VAL15-B6. Carries the surface transition: every pre-anchor state to Withdrawn — no
+    /// Carries the surface transition: every pre-anchor state to Withdrawn — no
     /// restore (reapply creates a fresh anchoring).
     /// </summary>
     Task<OfflineOutcome<OfflineDeviceDto>> WithdrawAsync(Guid deviceId, string? reason, CancellationToken ct = default);

@@ -73,7 +73,7 @@ public interface IPlanAssessmentService
         ReviewPlanAssessmentRequest request,
         int currentUserId);
 
-    /// <summary>Manager acts (L4c/R1): Hold refuses submissions; Finalise seals; Withdraw
+    /// <summary>Manager acts: Hold refuses submissions; Finalise seals; Withdraw
     /// returns the work to its author. All alert the author as "on hold".</summary>
     Task<PlanAssessmentDto> HoldAsync(
         int assessmentId,
@@ -90,7 +90,7 @@ public interface IPlanAssessmentService
         int currentUserId,
         bool viewerIsGm);
 
-    /// <summary>Seal the work (L4c/R1). Author may finalise own plan.</summary>
+    /// <summary>Seal the work. Author may finalise own plan.</summary>
     Task<PlanAssessmentDto> FinalizeAsync(
         int assessmentId,
         int currentUserId,

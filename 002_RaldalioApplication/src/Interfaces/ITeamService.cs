@@ -118,7 +118,7 @@ public interface ITeamService
     /// </summary>
     Task<TeamScopeDto> GetTeamScopeAsync(int userId, IReadOnlyCollection<int>? visibleUserIds = null); // Combined teams user should see
 
-    // Visibility Grants (per CS013 7.2)
+    // Visibility Grants
     Task<List<VisibilityGrantDto>> GetAllVisibilityGrantsAsync();
     Task<VisibilityGrantStatsDto> GetVisibilityGrantStatsAsync();
     Task<VisibilityGrantDto> CreateVisibilityGrantAsync(CreateVisibilityGrantRequest request, Guid createdBy);

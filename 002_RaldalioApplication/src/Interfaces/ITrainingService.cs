@@ -6,7 +6,7 @@ using Raldalio.Application.DTOs.Training;
 /// The lifetime training record for a person — what the study did, what is scheduled, what has
 /// been certified — and the course catalogue for that person's agency.
 ///
-/// Architecture point 0: a person's training is part of them, not a tenant's concern, so nothing
+/// A person's training is part of them, not a tenant's concern, so nothing
 /// here reads one tenant's tables on the strength that another happens to be current.
 ///
 /// Availability is different: a course an agency runs is that agency's to say.

@@ -18,7 +18,7 @@ namespace Raldalio.Application.Interfaces
         Task TerminateUserAsync(int id, string reason);
 
         /// <summary>
-        /// CS11: undo a termination within 24 hours — Employment back to IsActive=true, Entity
+        /// Undo a termination within 24 hours — Employment back to IsActive=true, Entity
         /// va.IsDeleted=false (the Entity underlying an inactive staff member is EntityIsDeleted=true
         /// by default), TeamMembership IsDeleted=true → false, label back to IsActive=false (not
         /// terminated), audit StaffTerminated → TerminationUndone. Login access stays off — the

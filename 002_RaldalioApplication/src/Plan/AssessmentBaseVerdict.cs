@@ -1,7 +1,7 @@
 namespace Raldalio.Application.Plan;
 
 /// <summary>What a save should do once the drawer has been reread against the
-/// question it was read for (U30.R9).</summary>
+/// question it was read for.</summary>
 public enum AssessmentBaseVerdict
 {
     /// <summary>The drawer is on the question it was read for. Save.</summary>

@@ -3,10 +3,10 @@ namespace Raldalio.Application.Replay;
 /// <summary>Whether a phone's upload may be accepted at all, and the record's standing
 /// within one phone's keep-on.</summary>
 /// <remarks>
-/// <para>The session standing (U15) is deliberately the whole-account switch, not this
+/// <para>The session standing is deliberately the whole-account switch, not this
 /// phone's: a fairly stopped upload gates every device the person signed in on, which
-/// U15 keeps because putting a second, root-scoped switch beside it failed to re-enable
-/// one and was withdrawn. U30.R9 adds the narrow meaning to the switch already built:
+/// it keeps because putting a second, root-scoped switch beside it failed to re-enable
+/// one and was withdrawn. This adds the narrow meaning to the switch already built:
 /// that phone will not take another operation for that record until you ask again.</para>
 /// <para>Removing the device's key lifts the hold as it lifts its own; a second
 /// acceptance does not lift it silently. Session standing is read where the session

@@ -2,7 +2,7 @@ using Raldalio.Application.Interfaces;
 
 namespace Raldalio.Application.Replay;
 
-/// <summary>The two server-side tables the offline copy reads (design note 2, §"server-side table").</summary>
+/// <summary>The two server-side tables the offline copy reads.</summary>
 public static class OfflineCopyTables
 {
     public const string People = "offline_copy_people";
@@ -17,7 +17,7 @@ public static class OfflineCopyTables
 }
 
 /// <summary>
-/// Replay's own view of feature capability (design note 4 §"The endpoint"), assembled from
+/// Replay's own view of feature capability, assembled from
 /// <see cref="ISwitchboard"/> + <see cref="IReplayTables"/>.
 /// </summary>
 public sealed class ReplayCapabilities

@@ -3,7 +3,7 @@ using Raldalio.Application.Interfaces;
 namespace Raldalio.Application.Replay;
 
 /// <summary>
-/// A filled-in <see cref="IReplayContext"/> (mark:offline-replay §2). KEPT OUT OF
+/// A filled-in <see cref="IReplayContext"/>. KEPT OUT OF
 /// <see cref="ReplayHeaders"/> DELIBERATELY: that file is one of the shared header block — a
 /// replay-only concern has no business riding along in it.
 /// </summary>

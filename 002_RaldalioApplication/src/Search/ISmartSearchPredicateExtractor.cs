@@ -1,7 +1,7 @@
 namespace Raldalio.Application.Search;
 
 /// <summary>
-/// U30.R12 — lifts a typed query's residual free text into the structured predicates
+/// Lifts a typed query's residual free text into the structured predicates
 /// the replay folder already filters on: an employee's name, and the block's own
 /// controlled-vocabulary labels (role, team, region, district, ethnicity, disability,
 /// language).

@@ -1,7 +1,7 @@
 namespace Raldalio.Application.Updates;
 
 /// <summary>The five kinds of commit allowed to say something about the change
-/// they ship (U41).</summary>
+/// they ship.</summary>
 /// <remarks>The names are the wire format and match what the staff app sends;
 /// the integer values are this build's own, and are not the wire format.</remarks>
 public enum ChangeKind

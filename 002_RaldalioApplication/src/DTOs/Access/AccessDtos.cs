@@ -79,12 +79,12 @@ public class AccessUserDto
     public string? AccountState { get; set; }
     public DateTime? InvitationExpiresAt { get; set; }
 
-    /// <summary>When this person was last sent something, by whom, and what it was (T3288).</summary>
+    /// <summary>When this person was last sent something, by whom, and what it was.</summary>
     public DateTime? LastSentAt { get; set; }
     public string? LastSentBy { get; set; }
     public string? LastSentWhat { get; set; }
 
-    /// <summary>The client this person is the outside provider for (T2506).</summary>
+    /// <summary>The client this person is the outside provider for.</summary>
     public string? ForClient { get; set; }
 }
 
@@ -117,7 +117,7 @@ public class UpdateAccessLoginRequest
 }
 
 /// <summary>
-/// One phone or tablet a person has signed in with — T2180. A manager sees
+/// One phone or tablet a person has signed in with. A manager sees
 /// who holds which phone.
 /// </summary>
 public class AccessPhoneDto
@@ -147,7 +147,7 @@ public class AccessPhoneDto
     /// </summary>
     public int WrongPinsInARow { get; set; }
 
-    /// <summary>Whether the phone is carried for work (T3287).</summary>
+    /// <summary>Whether the phone is carried for work.</summary>
     public bool IsWorkPhone { get; set; }
 
     /// <summary>May the caller say whether it is a work phone?</summary>
@@ -157,11 +157,11 @@ public class AccessPhoneDto
     public bool? CanManage { get; set; }
 }
 
-/// <summary>Whether the phone is carried for work (T3287).</summary>
+/// <summary>Whether the phone is carried for work.</summary>
 public sealed record SetWorkPhoneRequest(bool WorkPhone);
 
 /// <summary>What changed when a person's phone-sign-in was switched — so
-/// the caller can say who was signed out of what (T3287).</summary>
+/// the caller can say who was signed out of what.</summary>
 public sealed record PhoneAccessChange(
     bool WasOn,
     bool IsOn,
@@ -184,14 +184,14 @@ public class ResetPasswordResultDto
 /// <summary>
 /// What the login code says about the username and password that were given:
 /// whether they were given at all, and — if they were — what it says about
-/// them, so the sign-in can record what was offered (T2158).
+/// them, so the sign-in can record what was offered.
 /// </summary>
 public sealed record LoginGiven(
     bool Gave,
     string Username,
     string CodeSays);
 
-/// <summary>One sign-in on one device (T2347): a person may have a phone, a
+/// <summary>One sign-in on one device: a person may have a phone, a
 /// tablet and a desktop going at once.</summary>
 public class AccessMobileSessionDto
 {
@@ -226,7 +226,7 @@ public class AccessMobileSessionDto
     public string? RevokeNotes { get; set; }
     public string? RevokedByName { get; set; }
 
-    /// <summary>True while the person is signed in (T3468).</summary>
+    /// <summary>True while the person is signed in.</summary>
     public bool IsOnline { get; set; }
 
     public string? Channel { get; set; }
@@ -248,10 +248,10 @@ public class AccessMobileSessionDto
     public string DeviceIdentifier { get; set; } = string.Empty;
 }
 
-/// <summary>The person a sign-in belongs to, and whether they still exist (T2347).</summary>
+/// <summary>The person a sign-in belongs to, and whether they still exist.</summary>
 public sealed record ActiveSessionOwner(int UserId, bool PersonExists);
 
-/// <summary>Ending one sign-in (T2070). The reason is MobileRevokeReason, sent
+/// <summary>Ending one sign-in. The reason is MobileRevokeReason, sent
 /// as a number.</summary>
 public class RevokeSessionRequest
 {
@@ -266,9 +266,9 @@ public class RevokeSessionRequest
     public string? Notes { get; set; }
 }
 
-// ===== Agency Login — an outside provider's sign-in into the portal (T2954) =====
+// ===== Agency Login — an outside provider's sign-in into the portal =====
 
-/// <summary>One agency's sign-in card (T2954).</summary>
+/// <summary>One agency's sign-in card.</summary>
 public sealed class AgencyLoginDto
 {
     public int AgencyId { get; set; }
@@ -307,7 +307,7 @@ public sealed class AgencyLoginSiteDto
     public bool Reaches { get; set; }
 }
 
-/// <summary>One sign-in by an agency person, as the card shows it (T2605).</summary>
+/// <summary>One sign-in by an agency person, as the card shows it.</summary>
 public sealed class AgencySignInRowDto
 {
     public string? SiteName { get; set; }
@@ -336,26 +336,26 @@ public sealed class SetAgencySitesRequest
     public List<int> SiteIds { get; set; } = new();
 }
 
-/// <summary>A sign-in for an agency person (T3653), found by name.</summary>
+/// <summary>A sign-in for an agency person, found by name.</summary>
 public sealed class AgencySignInRequest
 {
     public string FirstName { get; set; } = "";
     public string LastName { get; set; } = "";
 }
 
-/// <summary>Names a site (T3653).</summary>
+/// <summary>Names a site.</summary>
 public sealed class AgencySiteRequest
 {
     public int SiteId { get; set; }
 }
 
-/// <summary>What was not in place for an agency's sitting (T3120).</summary>
+/// <summary>What was not in place for an agency's sitting.</summary>
 public sealed class AgencySittingDto
 {
     public bool IsAgency { get; set; }
     public string? AgencyName { get; set; }
 
-    /// <summary>What was typed to work — kept exactly as typed for the record (T3659).</summary>
+    /// <summary>What was typed to work — kept exactly as typed for the record.</summary>
     public string? TypedName { get; set; }
 
     public int? SiteId { get; set; }

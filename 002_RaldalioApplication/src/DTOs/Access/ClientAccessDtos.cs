@@ -23,24 +23,24 @@ public sealed class ClientLoginsDto
     /// <summary>People not assigned to the client at all.</summary>
     public List<ClientLoginCandidateDto> Contractors { get; set; } = [];
 
-    /// <summary>The last changes that were refused, and why (T3444).</summary>
+    /// <summary>The last changes that were refused, and why.</summary>
     public List<ClientLoginChangeDto> Recent { get; set; } = [];
 
     public bool CanChange { get; set; }
 
-    /// <summary>The caller holds the main login (T3250).</summary>
+    /// <summary>The caller holds the main login.</summary>
     public bool IsHolder { get; set; }
 
-    /// <summary>Who may share the main login out (T3250).</summary>
+    /// <summary>Who may share the main login out.</summary>
     public bool CanShare { get; set; }
 
-    /// <summary>Why a change is refused (T3325). Null when it is allowed.</summary>
+    /// <summary>Why a change is refused. Null when it is allowed.</summary>
     public string? CannotMake { get; set; }
 
-    /// <summary>May take someone on or off the account at all (T3340).</summary>
+    /// <summary>May take someone on or off the account at all.</summary>
     public bool CanManage { get; set; }
 
-    /// <summary>May hand a contractor in as a login (T3277).</summary>
+    /// <summary>May hand a contractor in as a login.</summary>
     public bool CanAddContractors { get; set; }
 
     /// <summary>
@@ -59,14 +59,14 @@ public sealed class ClientLoginCandidateDto
     /// share a name apart.</summary>
     public string? Relationship { get; set; }
 
-    /// <summary>Their work email (T3297). Null where we hold none.</summary>
+    /// <summary>Their work email. Null where we hold none.</summary>
     public string? Email { get; set; }
 
-    /// <summary>Already signed in at the client — as the main login or a carer (T3229).</summary>
+    /// <summary>Already signed in at the client — as the main login or a carer.</summary>
     public bool AlreadySignsIn { get; set; }
 }
 
-/// <summary>One thing that was refused about the client's logins (T3444).</summary>
+/// <summary>One thing that was refused about the client's logins.</summary>
 public sealed class ClientLoginChangeDto
 {
     public DateTime At { get; set; }

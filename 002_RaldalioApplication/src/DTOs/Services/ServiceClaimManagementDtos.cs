@@ -38,7 +38,7 @@ public class CreateServiceClaimRequest
     public bool HasProofOfPayment { get; set; }
 
     /// <summary>
-    /// P90b (C14): an invoice is RAISED with the claim — a self-entered claim
+    /// An invoice is RAISED with the claim — a self-entered claim
     /// run against an external invoice carries its reference, GST and addressee
     /// rather than going round the generator.
     ///
@@ -62,7 +62,7 @@ public class CreateServiceClaimRequest
     public string? InvoiceBankAccount { get; set; }
 
     /// <summary>
-    /// P90b (C14): the claim-card invoice the line belongs to.
+    /// The claim-card invoice the line belongs to.
     ///
     /// <para><b>REQUIRED for a HAND-raised period</b> — whose amount nothing
     /// generates, so the office names its own. A day-in-arrears claim on an

@@ -74,7 +74,7 @@ public class ServiceDocumentListDto
 
     /// <summary>
     /// The kept end of a Cancellation-added-in-error pair — the document that stands
-    /// in the estimate while the one beside it does not (P63b).
+    /// in the estimate while the one beside it does not.
     /// </summary>
     public bool IsAddedInError =>
         DocumentType == ServiceDocumentType.ServiceExit &&
@@ -275,7 +275,7 @@ public class CreateServiceDocumentRequest
 
     /// <summary>
     /// A cancellation the client never used: it goes on the record, but nothing
-    /// is raised against it and nothing is a reduction in anything (P63b).
+    /// is raised against it and nothing is a reduction in anything.
     /// </summary>
     public bool AddedInError { get; set; }
 

@@ -39,7 +39,7 @@ public class UpdateServiceClaimRequest
 
     public bool HasProofOfPayment { get; set; }
 
-    /// <summary>P90b (C14): GST and the addressee, for an invoice-raising claim.
+    /// <summary>GST and the addressee, for an invoice-raising claim.
     /// See on <see cref="CreateServiceClaimRequest"/>.</summary>
     public bool? InvoiceGstShown { get; set; }
 

@@ -29,7 +29,7 @@ public class ServiceClientDetailsDto
     public bool? HasTotalMobilityCard { get; set; }
     public bool HasEpa { get; set; }
     public string? EpaHolderName { get; set; }
-    // Alert layer (B3). HasAlert drives the compact header pill; the detail sits
+    // Alert layer. HasAlert drives the compact header pill; the detail sits
     // here for the modal without changing that weight.
     public bool HasAlert { get; set; }
     /// <summary>

@@ -2,7 +2,7 @@ using Raldalio.Application.DTOs.Community;
 
 namespace Raldalio.Application.Interfaces.Community;
 
-/// <summary>The U20e sign-in management surface: list clients, issue a sign-in,
+/// <summary>The sign-in management surface: list clients, issue a sign-in,
 /// reset a sign-in, and turn sign-in access on or off. These sit on the staff
 /// Community chrome and are gated by CommunityCapabilities.StaffUse; they never
 /// give back a password except to show it once at issue or reset.</summary>

@@ -8,11 +8,11 @@ namespace Raldalio.Application.Interfaces.Community;
 /// </summary>
 public interface ICommunityPeopleService
 {
-    /// <summary>AND32/AND33 — the viewer's own broadcast and direct-message
+    /// <summary>The viewer's own broadcast and direct-message
     /// preferences, seeded with the all-on defaults where routes have never set
     /// them.</summary>
     Task<CommunityMeDto> GetMeAsync();
-    /// <summary>AND32/AND33 — persist either or both of the viewer's opt-ins.</summary>
+    /// <summary>Persist either or both of the viewer's opt-ins.</summary>
     Task<CommunityResultDto> SaveMySettingsAsync(SaveMySettingsRequest request);
     Task<List<CommunityPersonDto>> SearchPeopleAsync(string? search);
     Task<CommunityFriendsDto> GetFriendsAsync();
@@ -39,7 +39,7 @@ public interface ICommunityPeopleService
     /// land on the same chat.
     /// </summary>
     Task<CommunityResultDto> OpenChatAsync(int otherParticipantId);
-    /// <summary>AND29 — the room-shaped history branches the same three ways: the first
+    /// <summary>The room-shaped history branches the same three ways: the first
     /// open (no cursor), a live poll past a known id, or a page back through earlier
     /// turns. The unread deep link rides in on <paramref name="beforeId"/> so the
     /// conversation lands on the newest unread turn instead of fetching everything
@@ -58,26 +58,26 @@ public interface ICommunityPeopleService
     /// does not fetch each message apart.
     /// </summary>
     Task<List<CommunityMessageReactionsDto>> GetDirectReactionsAsync(int chatId);
-    /// <summary>AND30 — the messages this conversation pinned, newest first, so the
+    /// <summary>The messages this conversation pinned, newest first, so the
     /// open chat can carry a pinned bar above the turns.</summary>
     Task<List<CommunityPinnedMessageDto>> GetDirectPinnedAsync(int chatId);
-    /// <summary>AND30 — set or clear the viewer's personal pin on one message. Either
+    /// <summary>Set or clear the viewer's personal pin on one message. Either
     /// party may act (a saved message must stay findable), and a removed message is
     /// not addressable, mirroring edit and delete.</summary>
     Task<CommunityResultDto> SetDirectMessagePinnedAsync(int chatId, long messageId, bool pinned);
-    /// <summary>AND31 — search this conversation's own messages. A member-read with
+    /// <summary>Search this conversation's own messages. A member-read with
     /// no side effects and no chat-keyed STAFF_OPEN, so staff searching a resident's
     /// conversation still resolves it by room: the room resource is the surface
     /// being searched, not the conversation. Trigram ILIKE under pg_trgm, LIKE on
     /// SQLite. The member's own hidden copy already resolves to nothing, so
     /// search and readback cannot diverge.</summary>
     Task<List<CommunitySearchHitDto>> SearchDirectAsync(int chatId, string text);
-    /// <summary>U22 — raise a staff review of one DIRECT message of a conversation
+    /// <summary>Raise a staff review of one DIRECT message of a conversation
     /// you are in (DIRECT_MESSAGE). The review records the conversation's room as
     /// the source room; a bad room id is 404. Idempotent while open for the same
     /// viewer and target.</summary>
     Task<CommunityResultDto> ReportDirectMessageAsync(int chatId, long messageId, CommunityReportRequest request);
-    /// <summary>AND28 — report a PERSON, not a message (USER_PROFILE): staff review a
+    /// <summary>Report a PERSON, not a message (USER_PROFILE): staff review a
     /// conversation that may not exist yet, where there is no message to point at and
     /// the review's reason is the whole account on that participant.</summary>
     Task<CommunityResultDto> ReportPersonAsync(int participantId, CommunityReportRequest request);

@@ -24,7 +24,7 @@ public interface ICommunityRoomService
     /// implementation.
     /// </summary>
     Task<CommunityResultDto> SetNotificationLevelAsync(int roomId, string level);
-    /// <summary>U22 — raise a staff review of a room (ROOM); the host or a staff
+    /// <summary>Raise a staff review of a room (ROOM); the host or a staff
     /// manager. Idempotent while open for the same viewer and target.</summary>
     Task<CommunityResultDto> ReportRoomAsync(int roomId, CommunityReportRequest request);
     Task<CommunityResultDto> SaveSettingsAsync(int roomId, SaveCommunityRoomSettingsRequest request);
@@ -64,7 +64,7 @@ public interface ICommunityRoomService
     /// </summary>
     Task<CommunityResultDto> SetNotifyMuteAsync(int roomId, int? minutes);
     Task<CommunityResultDto> SetPausedAsync(int roomId, bool paused);
-    /// <summary>U18 — host closes this route's room, even with members in it. Its
+    /// <summary>Host closes this route's room, even with members in it. Its
     /// history stays readable; posting, joining, and requesting stop.</summary>
     Task<CommunityResultDto> CloseAsync(int roomId);
     Task SetTypingAsync(int roomId);

@@ -1,6 +1,6 @@
 namespace Raldalio.Application.Interfaces.Community;
 
-/// <summary>AND34 — the in-process wake-up the long poll rests on.
+/// <summary>The in-process wake-up the long poll rests on.
 ///
 /// A posted message notifies its tenant, and every waiter for that tenant wakes
 /// and re-reads its own room or conversation. The signal carries only the tenant,

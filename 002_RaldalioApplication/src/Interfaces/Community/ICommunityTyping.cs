@@ -3,7 +3,7 @@ namespace Raldalio.Application.Interfaces.Community;
 /// <summary>Ephemeral per-channel "who is typing" state. Deliberately NOT persisted — a
 /// restart clears it, and nothing here is sensitive (it is which resident slug is typing
 /// into a room or conversation). The channel key is opaque to this seam: the caller owns
-/// the naming (room id today, direct chat id at AND-B8). Same-tenant notification compares
+/// the naming (room id today, direct chat id later). Same-tenant notification compares
 /// the channel against that tenant's own allow-listed rows only.</summary>
 public interface ICommunityTyping
 {

@@ -599,14 +599,14 @@ public static class CopyFieldClassification
     private static IEnumerable<CopyFieldRule> ComputedAll(Type source, params string[] members) =>
         members.Select(member => Computed(source, member));
 
-    /// <summary>Every group type, by the kind it keeps under (Slices §10.1; Copy.cs's group header).</summary>
+    /// <summary>Every group type, by the kind it keeps under (Copy.cs's group header).</summary>
     public static IReadOnlyDictionary<Type, string> ContainerKinds { get; } = new Dictionary<Type, string>
     {
         [typeof(ServiceClientDetailsDto)] = "client",
         [typeof(ClientDetailsDto)] = "business",
     };
 
-    /// <summary>Every source object's reader type in Copy (native-app-continuation-slice-3.md §4: one each).</summary>
+    /// <summary>Every source object's reader type in Copy (one each).</summary>
     public static IReadOnlyDictionary<Type, Type> CopyTypes { get; } = new Dictionary<Type, Type>
     {
         [typeof(PhoneNumberDto)] = typeof(CopyPhoneNumber),
