@@ -449,7 +449,7 @@ public class TenantSelect : ComponentBase
             }
             if (!response.Success || response.SessionId is null)
             {
-                // No session in the reply (RALDALIO-651): the access was refused or
+                // No session in the reply: the access was refused or
                 // the reply came out wrong — nothing to switch over to. Whatever the
                 // reply left behind is torn down here; the page below mounts with a
                 // cleared model and says what went wrong, and "Sign out" ends the
