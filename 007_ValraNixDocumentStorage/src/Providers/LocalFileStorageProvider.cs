@@ -59,8 +59,7 @@ public class LocalFileStorageProvider : IDocumentStorageProvider
         }
 
         // The whole file is read into memory, so large documents cost their full size in RAM.
-        var memoryStream = new MemoryStream(await File.ReadAllBytesAsync(fullPath));
-        return memoryStream;
+        return new MemoryStream(await File.ReadAllBytesAsync(fullPath));
     }
 
     public Task DeleteAsync(string storagePath)
