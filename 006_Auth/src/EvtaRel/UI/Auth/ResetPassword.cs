@@ -13,10 +13,10 @@ namespace EvtaRel.UI.Auth
     public class ResetPassword : ComponentBase
     {
         /// <summary>
-        /// F is assigned in OnInitialized, which runs before the first BuildRenderTree, so the
+        /// _flow is assigned in OnInitialized, which runs before the first BuildRenderTree, so the
         /// render code never reads it while it is still null.
         /// </summary>
-        private ResetPasswordFlow F = null!;
+        private ResetPasswordFlow _flow = null!;
 
         [Inject]
         private NavigationManager Nav { get; set; } = null!;
@@ -31,13 +31,13 @@ namespace EvtaRel.UI.Auth
         {
             // The flow is created here instead of being injected, so each visit to this page gets
             // its own state. Api is already injected when OnInitialized runs.
-            F = new ResetPasswordFlow(Api);
+            _flow = new ResetPasswordFlow(Api);
 
             // The name is taken, not read, before Begin runs. Begin therefore sees whatever
             // sign-in name the user came in with, so the name field can start filled. Calling this
             // again would not give the same value.
             var forgot = Auth.TakeForgotName();
-            F.Begin(forgot);
+            _flow.Begin(forgot);
         }
 
         void BackToSignIn()
@@ -62,17 +62,17 @@ namespace EvtaRel.UI.Auth
             builder.AddAttribute(7, "class", "auth-brand");
             builder.OpenComponent<DsBrandLockup>(8);
             builder.AddComponentParameter(9, "Stacked", true);
-            builder.AddComponentParameter(10, "Caption", F.Caption);
+            builder.AddComponentParameter(10, "Caption", _flow.Caption);
             builder.CloseComponent();
             builder.CloseElement();
             builder.AddMarkupContent(11, " ");
 
             builder.OpenElement(12, "div");
             builder.AddAttribute(13, "class", "auth-card");
-            // Only one branch is emitted per render, chosen by F.Now. Done shows only the
+            // Only one branch is emitted per render, chosen by _flow.Now. Done shows only the
             // confirmation. Ask shows the status line and the request form. Any other step shows
             // the status line and the code-and-password form.
-            if (F.Now == ResetPasswordFlow.Step.Done)
+            if (_flow.Now == ResetPasswordFlow.Step.Done)
             {
                 RenderDone(builder);
             }
@@ -80,7 +80,7 @@ namespace EvtaRel.UI.Auth
             {
                 RenderWhy(builder);
 
-                if (F.Now == ResetPasswordFlow.Step.Ask)
+                if (_flow.Now == ResetPasswordFlow.Step.Ask)
                 {
                     RenderAsk(builder);
                 }
@@ -117,7 +117,7 @@ namespace EvtaRel.UI.Auth
             builder.AddMarkupContent(17, "<p class=\"sp-done-lede\">Your password is changed. Sign in with it now.</p>");
             // The name line appears only when DoneName is non-null and non-empty. A null or empty
             // name skips the line and leaves only the generic confirmation.
-            if (F.DoneName is { Length: > 0 } doneName)
+            if (_flow.DoneName is { Length: > 0 } doneName)
             {
                 builder.OpenElement(18, "p");
                 builder.AddAttribute(19, "class", "sp-done-name");
@@ -143,13 +143,13 @@ namespace EvtaRel.UI.Auth
 
         private void RenderWhy(RenderTreeBuilder builder)
         {
-            // WhyIsBad picks an error box over a plain status line. Both show F.Why, and only the
+            // WhyIsBad picks an error box over a plain status line. Both show _flow.Why, and only the
             // error box also shows WhyTitle.
-            if (F.WhyIsBad)
+            if (_flow.WhyIsBad)
             {
                 builder.OpenComponent<DsStateInlineError>(30);
-                builder.AddComponentParameter(31, "Title", F.WhyTitle);
-                builder.AddComponentParameter(32, "Message", F.Why);
+                builder.AddComponentParameter(31, "Title", _flow.WhyTitle);
+                builder.AddComponentParameter(32, "Message", _flow.Why);
                 builder.CloseComponent();
             }
             else
@@ -157,7 +157,7 @@ namespace EvtaRel.UI.Auth
                 builder.OpenElement(33, "p");
                 builder.AddAttribute(34, "class", "sp-why");
                 builder.AddAttribute(35, "role", "status");
-                builder.AddContent(36, F.Why);
+                builder.AddContent(36, _flow.Why);
                 builder.CloseElement();
             }
         }
@@ -168,7 +168,7 @@ namespace EvtaRel.UI.Auth
             builder.AddAttribute(38, "class", "auth-fields");
             // While a request is running the fields fade to 0.55 opacity. The buttons handle Busy
             // and Disabled themselves.
-            builder.AddAttribute(39, "style", "opacity:" + (F.Busy ? "0.55" : "1"));
+            builder.AddAttribute(39, "style", "opacity:" + (_flow.Busy ? "0.55" : "1"));
             builder.OpenComponent<DsFormField>(40);
             builder.AddComponentParameter(41, "Label", "Sign-in name or email");
             builder.AddComponentParameter(42, "For", "rp-name");
@@ -183,11 +183,11 @@ namespace EvtaRel.UI.Auth
             builder.AddComponentParameter(50, "Label", "Email me a code");
             builder.AddComponentParameter(51, "Size", "form");
             builder.AddComponentParameter(52, "FullWidth", true);
-            builder.AddComponentParameter(53, "Busy", F.Busy);
-            // All three request actions are blocked by !F.CanAsk, so none of them can start while
+            builder.AddComponentParameter(53, "Busy", _flow.Busy);
+            // All three request actions are blocked by !_flow.CanAsk, so none of them can start while
             // the name field does not allow a request.
-            builder.AddComponentParameter(54, "Disabled", !F.CanAsk);
-            builder.AddComponentParameter(55, "OnClick", EventCallback.Factory.Create(this, new Func<Task>(() => F.AskAsync(PasswordResetChannel.Email))));
+            builder.AddComponentParameter(54, "Disabled", !_flow.CanAsk);
+            builder.AddComponentParameter(55, "OnClick", EventCallback.Factory.Create(this, new Func<Task>(() => _flow.AskAsync(PasswordResetChannel.Email))));
             builder.CloseComponent();
             builder.AddMarkupContent(56, " ");
 
@@ -195,14 +195,14 @@ namespace EvtaRel.UI.Auth
             builder.AddAttribute(58, "class", "auth-row sp-cancel");
             builder.OpenComponent<DsButtonTextPrimary>(59);
             builder.AddComponentParameter(60, "Label", "Text me a code instead");
-            builder.AddComponentParameter(61, "Disabled", !F.CanAsk);
-            builder.AddComponentParameter(62, "OnClick", EventCallback.Factory.Create(this, new Func<Task>(() => F.AskAsync(PasswordResetChannel.Text))));
+            builder.AddComponentParameter(61, "Disabled", !_flow.CanAsk);
+            builder.AddComponentParameter(62, "OnClick", EventCallback.Factory.Create(this, new Func<Task>(() => _flow.AskAsync(PasswordResetChannel.Text))));
             builder.CloseComponent();
             builder.AddMarkupContent(63, " ");
             builder.OpenComponent<DsButtonTextPrimary>(64);
             builder.AddComponentParameter(65, "Label", "I already have a code");
-            builder.AddComponentParameter(66, "Disabled", !F.CanAsk);
-            builder.AddComponentParameter(67, "OnClick", EventCallback.Factory.Create(this, new Action(F.HaveCode)));
+            builder.AddComponentParameter(66, "Disabled", !_flow.CanAsk);
+            builder.AddComponentParameter(67, "OnClick", EventCallback.Factory.Create(this, new Action(_flow.HaveCode)));
             builder.CloseComponent();
             builder.CloseElement();
             builder.AddMarkupContent(68, " ");
@@ -220,12 +220,12 @@ namespace EvtaRel.UI.Auth
         {
             builder.OpenComponent<DsInputText>(44);
             builder.AddComponentParameter(45, "Id", "rp-name");
-            builder.AddComponentParameter(46, "Value", F.Name);
-            builder.AddComponentParameter(47, "ValueChanged", EventCallback.Factory.Create<string>(this, new Action<string>(v => F.Name = v)));
+            builder.AddComponentParameter(46, "Value", _flow.Name);
+            builder.AddComponentParameter(47, "ValueChanged", EventCallback.Factory.Create<string>(this, new Action<string>(v => _flow.Name = v)));
             // Pressing Enter in the name field asks for a code by email, the same as the main
             // button. It calls AskAsync directly, so it does not check CanAsk the way the disabled
             // buttons do.
-            builder.AddComponentParameter(48, "OnEnter", EventCallback.Factory.Create(this, new Func<Task>(() => F.AskAsync(PasswordResetChannel.Email))));
+            builder.AddComponentParameter(48, "OnEnter", EventCallback.Factory.Create(this, new Func<Task>(() => _flow.AskAsync(PasswordResetChannel.Email))));
             builder.CloseComponent();
         }
 
@@ -233,12 +233,12 @@ namespace EvtaRel.UI.Auth
         {
             builder.OpenElement(74, "div");
             builder.AddAttribute(75, "class", "auth-fields");
-            builder.AddAttribute(76, "style", "opacity:" + (F.Busy ? "0.55" : "1"));
+            builder.AddAttribute(76, "style", "opacity:" + (_flow.Busy ? "0.55" : "1"));
 
             builder.OpenComponent<DsFormField>(77);
             builder.AddComponentParameter(78, "Label", "Code");
             builder.AddComponentParameter(79, "For", "rp-code");
-            builder.AddComponentParameter(80, "Error", F.CodeError);
+            builder.AddComponentParameter(80, "Error", _flow.CodeError);
             builder.AddAttribute(81, "ChildContent", (RenderFragment)RenderCodeInput);
             builder.CloseComponent();
             builder.AddMarkupContent(88, " ");
@@ -257,7 +257,7 @@ namespace EvtaRel.UI.Auth
             // each rule, which is how the render tree handles loops.
             foreach (var rule in ResetPasswordFlow.Rules)
             {
-                var met = rule.Met(F.NewPassword);
+                var met = rule.Met(_flow.NewPassword);
                 builder.OpenElement(104, "li");
                 builder.AddAttribute(105, "class", "sp-rule");
                 builder.AddAttribute(106, "data-met", met ? "1" : "0");
@@ -287,7 +287,7 @@ namespace EvtaRel.UI.Auth
             builder.AddComponentParameter(121, "For", "rp-confirm");
             // Passing null as Error means the field shows no error. The message appears only while
             // ConfirmIsBad is true.
-            builder.AddComponentParameter(122, "Error", F.ConfirmIsBad ? "The two passwords do not match." : null);
+            builder.AddComponentParameter(122, "Error", _flow.ConfirmIsBad ? "The two passwords do not match." : null);
             builder.AddAttribute(123, "ChildContent", (RenderFragment)RenderConfirmInput);
             builder.CloseComponent();
             builder.CloseElement();
@@ -296,9 +296,9 @@ namespace EvtaRel.UI.Auth
             builder.AddComponentParameter(133, "Label", "Set password");
             builder.AddComponentParameter(134, "Size", "form");
             builder.AddComponentParameter(135, "FullWidth", true);
-            builder.AddComponentParameter(136, "Busy", F.Busy);
-            builder.AddComponentParameter(137, "Disabled", !F.CanFinish);
-            builder.AddComponentParameter(138, "OnClick", EventCallback.Factory.Create(this, new Func<Task>(F.FinishAsync)));
+            builder.AddComponentParameter(136, "Busy", _flow.Busy);
+            builder.AddComponentParameter(137, "Disabled", !_flow.CanFinish);
+            builder.AddComponentParameter(138, "OnClick", EventCallback.Factory.Create(this, new Func<Task>(_flow.FinishAsync)));
             builder.CloseComponent();
             builder.AddMarkupContent(139, " ");
 
@@ -306,22 +306,22 @@ namespace EvtaRel.UI.Auth
             builder.AddAttribute(141, "class", "auth-row sp-cancel");
             // Only one channel switch is shown: the channel opposite to the one in OtherChannel's
             // logic. Any value other than Sms falls through to the email option.
-            if (F.OtherChannel == PasswordResetChannel.Text)
+            if (_flow.OtherChannel == PasswordResetChannel.Text)
             {
                 builder.OpenComponent<DsButtonTextPrimary>(142);
                 builder.AddComponentParameter(143, "Label", "Text me a code instead");
                 // These switches are disabled only by Busy, not by CanAsk, because the name was
                 // already accepted to reach this step.
-                builder.AddComponentParameter(144, "Disabled", F.Busy);
-                builder.AddComponentParameter(145, "OnClick", EventCallback.Factory.Create(this, new Func<Task>(() => F.AskAsync(PasswordResetChannel.Text))));
+                builder.AddComponentParameter(144, "Disabled", _flow.Busy);
+                builder.AddComponentParameter(145, "OnClick", EventCallback.Factory.Create(this, new Func<Task>(() => _flow.AskAsync(PasswordResetChannel.Text))));
                 builder.CloseComponent();
             }
             else
             {
                 builder.OpenComponent<DsButtonTextPrimary>(146);
                 builder.AddComponentParameter(147, "Label", "Email me a code instead");
-                builder.AddComponentParameter(148, "Disabled", F.Busy);
-                builder.AddComponentParameter(149, "OnClick", EventCallback.Factory.Create(this, new Func<Task>(() => F.AskAsync(PasswordResetChannel.Email))));
+                builder.AddComponentParameter(148, "Disabled", _flow.Busy);
+                builder.AddComponentParameter(149, "OnClick", EventCallback.Factory.Create(this, new Func<Task>(() => _flow.AskAsync(PasswordResetChannel.Email))));
                 builder.CloseComponent();
             }
             builder.OpenComponent<DsButtonTextPrimary>(150);
@@ -335,14 +335,14 @@ namespace EvtaRel.UI.Auth
         {
             builder.OpenComponent<DsInputText>(82);
             builder.AddComponentParameter(83, "Id", "rp-code");
-            builder.AddComponentParameter(84, "Value", F.Code);
-            // Code edits go through F.TypeCode, not a plain setter. Other inputs assign their
+            builder.AddComponentParameter(84, "Value", _flow.Code);
+            // Code edits go through _flow.TypeCode, not a plain setter. Other inputs assign their
             // property directly.
-            builder.AddComponentParameter(85, "ValueChanged", EventCallback.Factory.Create<string>(this, new Action<string>(F.TypeCode)));
+            builder.AddComponentParameter(85, "ValueChanged", EventCallback.Factory.Create<string>(this, new Action<string>(_flow.TypeCode)));
             // The input state follows CodeError. Any non-null message, even an empty one, shows
             // the field in its error state.
-            builder.AddComponentParameter(86, "State", F.CodeError == null ? "rest" : "error");
-            builder.AddComponentParameter(87, "OnEnter", EventCallback.Factory.Create(this, new Func<Task>(F.FinishAsync)));
+            builder.AddComponentParameter(86, "State", _flow.CodeError == null ? "rest" : "error");
+            builder.AddComponentParameter(87, "OnEnter", EventCallback.Factory.Create(this, new Func<Task>(_flow.FinishAsync)));
             builder.CloseComponent();
         }
 
@@ -352,12 +352,12 @@ namespace EvtaRel.UI.Auth
             builder.AddComponentParameter(94, "Id", "rp-new");
             builder.AddComponentParameter(95, "Type", "password");
             builder.AddComponentParameter(96, "Reveal", true);
-            builder.AddComponentParameter(97, "Value", F.NewPassword);
-            builder.AddComponentParameter(98, "ValueChanged", EventCallback.Factory.Create<string>(this, new Action<string>(v => F.NewPassword = v)));
-            builder.AddComponentParameter(99, "State", F.PasswordIsBad ? "error" : "rest");
+            builder.AddComponentParameter(97, "Value", _flow.NewPassword);
+            builder.AddComponentParameter(98, "ValueChanged", EventCallback.Factory.Create<string>(this, new Action<string>(v => _flow.NewPassword = v)));
+            builder.AddComponentParameter(99, "State", _flow.PasswordIsBad ? "error" : "rest");
             // Enter in any of the three finish fields calls FinishAsync directly. Only the Set
-            // password button is blocked by !F.CanFinish.
-            builder.AddComponentParameter(100, "OnEnter", EventCallback.Factory.Create(this, new Func<Task>(F.FinishAsync)));
+            // password button is blocked by !_flow.CanFinish.
+            builder.AddComponentParameter(100, "OnEnter", EventCallback.Factory.Create(this, new Func<Task>(_flow.FinishAsync)));
             builder.CloseComponent();
         }
 
@@ -367,10 +367,10 @@ namespace EvtaRel.UI.Auth
             builder.AddComponentParameter(125, "Id", "rp-confirm");
             builder.AddComponentParameter(126, "Type", "password");
             builder.AddComponentParameter(127, "Reveal", true);
-            builder.AddComponentParameter(128, "Value", F.Confirm);
-            builder.AddComponentParameter(129, "ValueChanged", EventCallback.Factory.Create<string>(this, new Action<string>(v => F.Confirm = v)));
-            builder.AddComponentParameter(130, "State", F.ConfirmIsBad ? "error" : "rest");
-            builder.AddComponentParameter(131, "OnEnter", EventCallback.Factory.Create(this, new Func<Task>(F.FinishAsync)));
+            builder.AddComponentParameter(128, "Value", _flow.Confirm);
+            builder.AddComponentParameter(129, "ValueChanged", EventCallback.Factory.Create<string>(this, new Action<string>(v => _flow.Confirm = v)));
+            builder.AddComponentParameter(130, "State", _flow.ConfirmIsBad ? "error" : "rest");
+            builder.AddComponentParameter(131, "OnEnter", EventCallback.Factory.Create(this, new Func<Task>(_flow.FinishAsync)));
             builder.CloseComponent();
         }
     }
