@@ -10,7 +10,7 @@ using Raldalio.Core.Time;
 
 namespace EvtaRel.UI.Manager;
 
-/// <summary>What LevelAsync and the payroll reads of AreaCardReads.9 call and no other part holds.</summary>
+/// <summary>What LevelAsync and the payroll reads of AreaCardReads.Payroll call and no other part holds.</summary>
 public sealed partial class AreaCardReads
 {
     /// <summary>The line of a card whose read failed.</summary>
