@@ -20,7 +20,7 @@ public class ClientLoginSection : ComponentBase, System.IDisposable
     /// </summary>
     [Parameter, EditorRequired] public int PersonId { get; set; }
 
-    // Their being open is what asks whether they changed anywhere else. §22.13.1
+    // Their being open is what asks whether they changed anywhere else.
     [CascadingParameter] public FreshnessTracker? Freshness { get; set; }
     [Parameter] public EventCallback OnLoginGiven { get; set; }
 

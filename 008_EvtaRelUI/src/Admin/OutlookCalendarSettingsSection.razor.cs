@@ -12,7 +12,7 @@ using EvtaRel.UI.Components;
 namespace EvtaRel.UI.Admin;
 
 /// <summary>
-/// The §18 answers of Settings, Outlook calendar. The page holds the draft and the save; this draws
+/// The answers of Settings, Outlook calendar. The page holds the draft and the save; this draws
 /// it, every answer handed on the moment it changes.
 /// </summary>
 public class OutlookCalendarSettingsSection : ComponentBase
