@@ -15,7 +15,7 @@ namespace EvtaRel.UI.Teams;
 
 /// <summary>The team centre's loaded state: who the viewer is, what they
 /// manage, where they stand in the tree (some team they lead, or the system one),
-/// and the team nodes (ADR-099).</summary>
+/// and the team nodes.</summary>
 public sealed class TeamsModel
 {
     public TeamsAccess Access {get; private set;} = TeamsAccess.None;
@@ -28,7 +28,7 @@ public sealed class TeamsModel
     public bool Rostered {get; private set;}
     public int MyUserId {get; private set;}
 
-    /// <summary>The viewer's Modules surfaces (ADR-115) — the Team page's
+    /// <summary>The viewer's Modules surfaces — the Team page's
     /// Modules tab shows a team's grants as chips filtered to these.</summary>
     public ModuleSet Modules {get; private set;} = ModuleSet.Everything;
 
@@ -38,18 +38,18 @@ public sealed class TeamsModel
     public bool CanManage => Rank >= 2;
     public string MetaLine => TeamHierarchyRules.MetaLine(Rank, Rows.Count, LedTeamIds.Count);
 
-    /// <summary>The teams the viewer belongs to — for the "Your team" tag (ADR-116).</summary>
+    /// <summary>The teams the viewer belongs to — for the "Your team" tag.</summary>
     public HashSet<int> MyTeamIds {get; private set;} = new();
 
     /// <summary>The teams the viewer leads.</summary>
     public HashSet<int> LedTeamIds {get; private set;} = new();
 
-    /// <summary>The teams the viewer observes — "view-only" marks them
-    /// (ADR-117), so the card + Observe toggle can flip per action.</summary>
+    /// <summary>The teams the viewer observes — "view-only" marks them,
+    /// so the card + Observe toggle can flip per action.</summary>
     public HashSet<int> ObservedTeamIds {get; private set;} = new();
 
     /// <summary>The role names whose authority level is Client — "Client"
-    /// badges per card (ADR-116).</summary>
+    /// badges per card.</summary>
     private HashSet<string> _clientRoleNames =
         new(System.StringComparer.OrdinalIgnoreCase);
 
@@ -97,10 +97,10 @@ public sealed class TeamsModel
             .Select(o => o.TeamId).ToHashSet();
 
         // A team you *view* through Observation wears "view-only", not "Your
-        // team" — only the teams you belong to are "yours" (ADR-117).
+        // team" — only the teams you belong to are "yours".
         MyTeamIds = mine.Select(t => t.Id)
             .Where(id => !ObservedTeamIds.Contains(id)).ToHashSet();
-        // A manager is everything; a non-admin is where they stand (ADR-108/110).
+        // A manager is everything; a non-admin is where they stand.
         Rank = TeamCentreRules.Rank(admin, LedTeamIds.Count);
         // A rostered position only counts for non-admins.
         Rostered = permissions.RosteredPosition && !admin;
@@ -191,7 +191,7 @@ public sealed class TeamsModel
     public bool IsClientRole(string roleName) => roleName != null && _clientRoleNames.Contains(roleName);
 
     /// <summary>A just-confirmed observation updates the model's view of it, so
-    /// the card and the Observe toggle follow without a reload (ADR-117).</summary>
+    /// the card and the Observe toggle follow without a reload.</summary>
     public void MarkObserving(int teamId) => ObservedTeamIds.Add(teamId);
     /// <summary>
     /// Removing an id that is not present does nothing, so repeated calls are harmless.
