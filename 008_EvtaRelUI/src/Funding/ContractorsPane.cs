@@ -12,10 +12,10 @@ namespace EvtaRel.UI.Funding
     //    a pane never carries a draft or an IsSaving flag of its own. What a
     //    pane does own is the grid and the open panel; the drawer renders
     //    through DsWorkflowDrawer. A write is re-read before the grid
-    //    repaints (ss69 R2 §4a). ──
+    //    repaints. ──
 
     /// <summary>Contractors — the provider is a row here (IsProvider).
-    /// Rows arrive as FundingContractorDto (ss69 R4), which carries the
+    /// Rows arrive as FundingContractorDto, which carries the
     /// contact/IRD columns.</summary>
     public class ContractorsPane : FundingPaneBase<ContractorRow, ContractorPanel>
     {
@@ -42,7 +42,7 @@ namespace EvtaRel.UI.Funding
             GridColumn<ContractorRow>.RecordId(r => r.Id),
         };
 
-        // Archived contractors stay hidden until asked (ss70 R4 §2 · W2-1).
+        // Archived contractors stay hidden until asked.
         private bool _showArchived;
         private int _archivedInScope;
 
@@ -191,7 +191,7 @@ namespace EvtaRel.UI.Funding
             Mount(new ProviderEditWorkflow(Api, provider, scope));
         }
 
-        /// <summary>A contractor's own contact detail (ss76 D20), edited here.</summary>
+        /// <summary>A contractor's own contact detail, edited here.</summary>
         private void EditContractor(ContractorScope scope)
         {
             // Only a non-provider row takes the contractor form. The provider row is edited
@@ -205,7 +205,7 @@ namespace EvtaRel.UI.Funding
             workflow.Changed += StateHasChanged;
             // Every save, provider or contractor, reloads the list and reopens the panel, so the
             // grid and the detail never show a value older than the write.
-            workflow.Saved += _ => ReloadAfterProviderWriteAsync();   // R2 §4a
+            workflow.Saved += _ => ReloadAfterProviderWriteAsync();
             // Closing clears the drawer slot. A later Mount replaces _workflow without unhooking
             // the earlier workflow's handlers.
             workflow.Closed += () => { _workflow = null; StateHasChanged(); };
@@ -234,7 +234,7 @@ namespace EvtaRel.UI.Funding
         }
 
         // After an edit the row may carry new detail, and the open panel still
-        // holds the old one until it is reopened from a fresh load (ss69 R2 §4a).
+        // holds the old one until it is reopened from a fresh load.
         private async Task ReloadAfterProviderWriteAsync()
         {
             // Capture the open panel's id before reloading, because RetryAsync replaces All and

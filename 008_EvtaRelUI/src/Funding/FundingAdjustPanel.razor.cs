@@ -103,21 +103,21 @@ public partial class FundingAdjustPanel : ComponentBase, IDisposable
     private int _anchorClaimsGeneration;
 
     // Moving a claim chooses a period of the same child, not an account's
-    // other service authorisation (adjust-move-claim.md).
+    // other service authorisation.
     private int? _moveTargetId;
 
     /// <summary>True when a claim is being corrected but none is chosen yet.</summary>
     private bool ClaimPickerShown => Claim is null && IsClaimMovement && _subject is not null;
 
     // The slot is the credit's own day when there is a credit and none was
-    // chosen (adjust-credit-run-link.md), so the entry lands in the week it
+    // chosen, so the entry lands in the week it
     // corrects rather than today's. Once the office picks a date it is kept.
     private DateTime Effective =>
         !_effectiveChosen && CarriesRunCredit && Paying?.RunCreditDate is { } run
             ? run
             : _effective;
 
-    // ---- freshness (shared-behaviours/runs-are-live.md s2, s3) -----
+    // ---- freshness -----
 
     [CascadingParameter] private EvtaRel.UI.Services.FreshnessTracker? Freshness { get; set; }
 
@@ -658,8 +658,8 @@ public partial class FundingAdjustPanel : ComponentBase, IDisposable
         ? AdjustmentRules.CarryOnLimit(paying.Remaining, RunCredit, paying.CarriedOnBelowZero)
         : paying.Remaining;
 
-    // Read when the form opens and when the window is next in focus
-    // (runs-are-live.md s2,s3). Its own generation, and the balance is
+    // Read when the form opens and when the window is next in focus.
+    // Its own generation, and the balance is
     // cleared before the read so a slow one cannot revalidate against a
     // stale one.
     private decimal? _accrualHeld;
@@ -1490,7 +1490,7 @@ public partial class FundingAdjustPanel : ComponentBase, IDisposable
         (c.ClaimStartDate.Year > 1900 ? c.ClaimStartDate : c.Date).Date;
 
     // Every other funded service authorisation of the claim's child that
-    // covers the day the claim is for (adjust-move-claim.md).
+    // covers the day the claim is for.
     private List<FundedAuthorisationDto> MoveOptions => Claim is { } claim && _subject is { } at
         ? AdjustmentRules.PickerOrder(
                 _scope.Where(r => r.ClientId == at.ClientId && r.ServiceDocumentId != claim.ServiceDocumentId
@@ -1653,7 +1653,7 @@ public partial class FundingAdjustPanel : ComponentBase, IDisposable
         if (refused is not null) { _postFailure = refused; return; }
         _posted = created;
         // The held balance belongs to the client, so the next figure is a new
-        // read rather than this one spent down (adjust-accrual-deposit.md).
+        // read rather than this one spent down.
         if (IsAccrualMovement)
         {
             // The client's held balance changed with this posting. Clearing the cache forces the

@@ -46,14 +46,14 @@ public class FundingCentre : ComponentBase, IDisposable
     private ContractorsPane? _contractors;
     private PaymentsPane? _payments;
 
-    /// <summary>Review + finance overrides - funding spine Slice 7.</summary>
+    /// <summary>Review + finance overrides.</summary>
     private ReviewPane? _review;
     private bool _canReview;
     private bool _canFinance;
     private bool _canPay;
     private bool _canAddClaims;
 
-    /// <summary>Funding change history - Slice 8. Its version moves on each visit so it shows rows written since the last look.</summary>
+    /// <summary>Funding change history. Its version moves on each visit so it shows rows written since the last look.</summary>
     private FundingHistoryPane? _history;
     private int _historyVersion;
 
@@ -416,7 +416,7 @@ public class FundingCentre : ComponentBase, IDisposable
         _action = null;
         // Once added, a tab stays in _visited, so its pane stays mounted and only toggles display;
         // switching back keeps its state and its loaded rows.
-        _visited.Add(tab);   // CM-2198: mounted on first visit only
+        _visited.Add(tab);   // mounted on first visit only
         // SyncRoute compares against the query as it stood, so it runs after _tab is set but needs
         // no return trip through the router.
         SyncRoute(tab);

@@ -530,7 +530,7 @@ public sealed class ClaimRow
     public decimal? EnteredRange { get; }
 
     public string Status { get; }
-    /// "Credit" — null on every ordinary claim (0039).
+    /// "Credit" — null on every ordinary claim.
     public string? CreditTag { get; }
     public string? StatusSub { get; }
     public string InvoiceStatus { get; }
@@ -579,7 +579,7 @@ public sealed class ClaimRow
 
 /// <summary>
 /// One contractor collapsed one-row-per-credential — the shape the People
-/// centre's list and the click-to-sort header both work in. Reads 3c.M4's
+/// centre's list and the click-to-sort header both work in. Reads
 /// <see cref="FundingContractorDto"/> and nothing else.
 /// </summary>
 public sealed class ContractorRow
@@ -629,7 +629,7 @@ public sealed class PaymentRow
     public FundingPaymentRowDto Source { get; }
     public int Id => Source.Id;
     public int[] TeamIds => Source.TeamIds;
-    /// Ended clients (SubMilestone-3B-3A §1.2) are history, not absence.
+    /// Ended clients are history, not absence.
     public bool Archived => Source.IsArchived;
 
     public string Status { get; }
@@ -638,10 +638,10 @@ public sealed class PaymentRow
     public string Codes { get; }
     public string Payee { get; }
     public string BankAccount { get; }
-    /// Particulars · Code · Reference (§2c) — the identifier IS the line.
+    /// Particulars · Code · Reference — the identifier IS the line.
     public string BankSub { get; }
     public string Purpose { get; }
-    /// "As claimed" for the zeroed master default (ACC44) — later claims refine it.
+    /// "As claimed" for the zeroed master default — later claims refine it.
     public string Rate { get; }
     public string RateSub { get; }
     public decimal RateSort => Source.Rate;

@@ -43,7 +43,7 @@ public sealed class ReviewRow
     public int SinceSort { get; }
 
     /// When it was received — the row's own timestamp, not the week it covers
-    /// (a v3.1 claim covers SEVERAL weeks). Null on the rare row recorded WITHOUT
+    /// (a claim covers SEVERAL weeks). Null on the rare row recorded WITHOUT
     /// one; shown blank rather than as a stamp nobody recorded (17 Dec 1549).
     public DateTime? EnteredOn { get; }
     public string Entered { get; }
@@ -51,13 +51,13 @@ public sealed class ReviewRow
     public decimal? EnteredRange { get; }
 
     public string Status { get; }
-    /// "Credit" — null on every ordinary claim (0039). The status column already
+    /// "Credit" — null on every ordinary claim. The status column already
     /// shows this, so the marker rides with it into the table's own search.
     public string? CreditTag { get; }
     public FundingTone Tone { get; }
 
     /// <summary>
-    /// The ACTION's Amount (v6 m3aa). Defaults to the claim row's own
+    /// The ACTION's Amount. Defaults to the claim row's own
     /// ExcludingGst, so every existing caller is unchanged; a split row passes
     /// its TAKEN SHARE, because the action acts on a share and the heading
     /// carries the figure the person clicked.
@@ -71,10 +71,10 @@ public sealed class ReviewRow
         Item = source.Item;
         ItemSub = source.ItemSub;
         Client = source.ClientName;
-        // A claim made on the money page TYPES its payee (m4c) — a credit note
-        // has none, it names the funder instead (m4e), so a note that names one
+        // A claim made on the money page TYPES its payee — a credit note
+        // has none, it names the funder instead, so a note that names one
         // is the credit's own and a claim id can never dereference it, since
-        // credit ids are OWN sequence (ADR-015 round 3 #11). A claim whose payee
+        // credit ids are OWN sequence. A claim whose payee
         // id names nothing now reads the master as "Not recorded" rather than
         // borrowing the payment row's name.
         var credit = source.Credit;
@@ -94,8 +94,8 @@ public sealed class ReviewRow
         AmountSort = split?.AmountExcludingGst ?? source.Amount ?? -1m;
         Reason = source.Reason;
         ReasonSub = source.ReasonNote;
-        // The coordinator named on the claim itself — a claim SENT (m4b) carries
-        // who entered it as its CreatedByName. A claim is an event (0034 §2.1);
+        // The coordinator named on the claim itself — a claim SENT carries
+        // who entered it as its CreatedByName. A claim is an event;
         // the claim's CreatedByName is its enterer; a schedule-made claim has
         // none, a hand-inserted one no list row — two different "not recorded"s.
         EnteredBy = Claim is { } cl
@@ -139,7 +139,7 @@ public sealed class ReviewRow
 
 /// <summary>
 /// A selected review item carrying whichever panel it reads — payment and claim
-/// row are UNRELATED records (Payment R-2 §6c) — plus the credit review when
+/// row are UNRELATED records — plus the credit review when
 /// the item is a credit.
 /// </summary>
 public sealed record ReviewSelection(PaymentPanel? Payment, ClaimPanel? Claim,
