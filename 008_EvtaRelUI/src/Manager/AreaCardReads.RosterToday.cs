@@ -7,7 +7,7 @@ namespace EvtaRel.UI.Manager;
 
 public sealed partial class AreaCardReads
 {
-    /// <summary>1.1: the home team's shifts for today — how many are done, under way, missed, open for
+    /// <summary>The home team's shifts for today — how many are done, under way, missed, open for
     /// cover and cancelled, with today's shifts as the rows.</summary>
     public async Task<AreaFigure?> RosterAreaAsync(IRaldalioApiClient api)
     {
@@ -53,7 +53,7 @@ public sealed partial class AreaCardReads
         };
     }
 
-    /// <summary>1.1: one read per key, shared by every card that asks for it within <see cref="Keep"/>;
+    /// <summary>One read per key, shared by every card that asks for it within <see cref="Keep"/>;
     /// a read that faulted or was cancelled is started again.</summary>
     private async Task<T> Shared<T>(string key, Func<Task<T>> read)
     {
@@ -82,7 +82,7 @@ public sealed partial class AreaCardReads
 
     // ── Visitors ─────────────────────────────────────────────────────────────
 
-    /// <summary>1.1: everyone currently signed in and not yet signed out, earliest first.</summary>
+    /// <summary>Everyone currently signed in and not yet signed out, earliest first.</summary>
     public async Task<AreaFigure?> VisitorsOnSiteAreaAsync(IRaldalioApiClient api)
     {
         var onSite = await Shared("visitors-on-site", () => VisitorLogApi.GetVisitorsOnSiteAsync(api));

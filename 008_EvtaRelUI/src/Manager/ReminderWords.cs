@@ -24,7 +24,7 @@ public static class ReminderWords
     /// <summary>The toast's close button title: closing it does not clear the reminder.</summary>
     public const string ToastCloseTitle = "Close. It stays on your reminders list until it is done or snoozed.";
 
-    /// <summary>The group summary speaks when more than this many reminders are due at once (§3.3).</summary>
+    /// <summary>The group summary speaks when more than this many reminders are due at once.</summary>
     public const int BatchRows = 6;
 
     /// <summary>The group summary's headline button: snooze every one of them to tomorrow at its own time.</summary>
@@ -45,7 +45,7 @@ public static class ReminderWords
     // ---- the toast ------------------------------------------------------------------
 
     /// <summary>Where the toast sits when the system has not chosen one. Bottom centre. The options
-    /// themselves are PopUpPlaces' (§2.4), shared with every other toast, not redefined here.</summary>
+    /// themselves are PopUpPlaces', shared with every other toast, not redefined here.</summary>
     public const string ToastPlaceDefault = "bottom-centre";
 
     /// <summary>The places a toast can sit, in the order its settings offer them.</summary>
@@ -75,7 +75,7 @@ public static class ReminderWords
 
     /// <summary>
     /// Reminders that plainly say the same as what is being typed, for the notice that offers them
-    /// instead of letting a repeat be typed again (§3.5): at least two shared words of four letters
+    /// instead of letting a repeat be typed again: at least two shared words of four letters
     /// or more, the closest first, at most three.
     /// </summary>
     public static IReadOnlyList<PersonalReminderDto> AlreadyHave(IReadOnlyList<PersonalReminderDto> list, string text)
@@ -126,7 +126,7 @@ public static class ReminderWords
     /// The whole list, grouped Overdue / Today / No date / Upcoming, leaving out any group
     /// that is empty.
     ///
-    /// Within a dated group the order is by date, then by time (§4.4). An entry with a date but no
+    /// Within a dated group the order is by date, then by time. An entry with a date but no
     /// time has no moment, so it sits with everything on that day but after the timed ones. The
     /// dateless group keeps the order they were put on the list, since none of them has anything
     /// else to be ordered by.
@@ -149,7 +149,7 @@ public static class ReminderWords
         var stale = warn.Where(r => IsStale(r, today, staleDays)).ToList();
         var groups = new List<ReminderGroup>();
         groups.Add(new ReminderGroup("Overdue", true, [.. overdue.ThenBy(T)]));
-        // Today lists its stale reminders last — they want a decision (§6.16).
+        // Today lists its stale reminders last — they want a decision.
         var todayRows = new List<PersonalReminderDto>();
         todayRows.AddRange(items.Where(r => r.DueDate is { } d && d.Date == today).OrderBy(T));
         // The stale rows go after the dated Today rows, so the decisions wait at the bottom of the
@@ -166,11 +166,11 @@ public static class ReminderWords
     }
 
     /// <summary>A reminder left alone for <paramref name="staleDays"/> — moved into Today and asked
-    /// about (§6.16).</summary>
+    /// about.</summary>
     public static bool IsStale(PersonalReminderDto r, DateTime today, int staleDays) =>
         ReminderRules.IsStale(r.DueDate, r.AddedAt, today, staleDays);
 
-    /// <summary>How long since the user put it down — for one with no due date (§3.3).</summary>
+    /// <summary>How long since the user put it down — for one with no due date.</summary>
     public static string AddedAgo(DateTime addedAt, DateTime today)
     {
         // Days are counted by ReminderRules. Zero and one get their own wording, and larger counts
@@ -184,7 +184,7 @@ public static class ReminderWords
         };
     }
 
-    /// <summary>What a snooze adds to the row's reading (§4.4): nothing when it has not been snoozed,
+    /// <summary>What a snooze adds to the row's reading: nothing when it has not been snoozed,
     /// otherwise the date, and the time when it can be read, it was snoozed from.</summary>
     public static string Snoozed(PersonalReminderDto r)
     {
@@ -208,7 +208,7 @@ public static class ReminderWords
         DateTime today = now.Date;
         if (r.DueDate is not { } due)
         {
-            // No date (§6.16): a reminder that has been left alone for a while becomes a question;
+            // No date: a reminder that has been left alone for a while becomes a question;
             // until then, only how long it has sat on the list.
             return IsStale(r, today, staleDays)
                 ? new(AddedAgo(r.AddedAt, today) + " · " + StillNeed, "now")
@@ -270,7 +270,7 @@ public static class ReminderWords
         r.DueDate is { } d && d.Date < today ? "Overdue" : Time(r) is not null ? "Due now" : "Due today";
 
     /// <summary>
-    /// How often a reminder comes back (§6.16), worded for the line above its text (§4.4). A monthly
+    /// How often a reminder comes back, worded for the line above its text. A monthly
     /// one that records how many months says those.
     /// </summary>
     public static string RepeatWord(ReminderRepeat repeat, int? everyMonths = null) => repeat switch
@@ -359,7 +359,7 @@ public static class ReminderWords
     }
 
     /// <summary>
-    /// The banner's snooze: the same choices, with "In 2 hours" after the first (§3.4).
+    /// The banner's snooze: the same choices, with "In 2 hours" after the first.
     /// </summary>
     public static IReadOnlyList<SnoozeChoice> QuickSnoozeChoices(DateTime now)
     {
@@ -374,7 +374,7 @@ public static class ReminderWords
             .Concat(rest.Skip(1)).ToList();
     }
 
-    /// <summary>Snooze until a specific day, at 9am — the picker's own choice (§6.16).</summary>
+    /// <summary>Snooze until a specific day, at 9am — the picker's own choice.</summary>
     public static SnoozeChoice SnoozeOn(DateTime day)
     {
         TimeSpan nine = new(9, 0, 0);
@@ -406,7 +406,7 @@ public static class ReminderWords
         string.Join(" · ", new[] { DueWord(r, today), DueMeta(r, today), r.MustDo ? MustDoWord : null }.Where(x => !string.IsNullOrEmpty(x)));
 
     /// <summary>When it is due, in the order a kicker reads — its clock, with the date before it only
-    /// when the date has gone (§4.4).</summary>
+    /// when the date has gone.</summary>
     private static string? DueMeta(PersonalReminderDto r, DateTime today)
     {
         string? at = Time(r) is { } clock ? Clock(clock) : null;
@@ -432,14 +432,14 @@ public static class ReminderWords
     /// </summary>
     public static string BatchMore(int more) => $"And {more} more, on your list";
 
-    /// <summary>Tomorrow at the same clock — the group snooze's default for a reminder (§3.3); 9am for
+    /// <summary>Tomorrow at the same clock — the group snooze's default for a reminder; 9am for
     /// one with no time.</summary>
     public static (DateTime day, TimeSpan time) SameTimeTomorrow(PersonalReminderDto r, DateTime today) =>
         (today.Date.AddDays(1), Time(r) ?? new TimeSpan(9, 0, 0));
 
     /// <summary>
     /// How the firing reminders split into the summary's two lines, each to be snoozed
-    /// as a whole (§3.3): anything lapsed on one, the rest on the other. Null when there are
+    /// as a whole: anything lapsed on one, the rest on the other. Null when there are
     /// not more than <see cref="BatchRows"/>, or there is only one kind.
     /// </summary>
     public static IReadOnlyList<BatchGroup>? BatchGroups(IReadOnlyList<PersonalReminderDto> firing, DateTime today)
@@ -460,11 +460,11 @@ public static class ReminderWords
         ];
     }
 
-    /// <summary>A row's second line: when it is due, and how many other reminders are waiting beside it (§4.4).</summary>
+    /// <summary>A row's second line: when it is due, and how many other reminders are waiting beside it.</summary>
     public static string BandMeta(PersonalReminderDto r, int others, DateTime today) =>
         string.Join(" · ", new[] { DueMeta(r, today), others > 0 ? $"{others} more" : null }.Where(x => !string.IsNullOrEmpty(x)));
 
-    /// <summary>Its record, for saving it back — what the row says, in the shape the save reads (§3.6).</summary>
+    /// <summary>Its record, for saving it back — what the row says, in the shape the save reads.</summary>
     public static AddPersonalReminderRequest AsRequest(PersonalReminderDto r) => new()
     {
         Text = r.Text, AddedAt = r.AddedAt, DueDate = r.DueDate, DueBy = r.DueBy, DueTime = r.DueTime,
@@ -475,7 +475,7 @@ public static class ReminderWords
     };
 
     /// <summary>
-    /// A person's screen's own tabs (EvtaRel.UI/README.md §5.8), the ones a reminder can be
+    /// A person's screen's own tabs, the ones a reminder can be
     /// sent to. "Client" and "Staff" are what a person is — what a link's
     /// <see cref="ReminderLink.Kind"/> records. Any other kind has none.
     /// </summary>
@@ -498,7 +498,7 @@ public static class ReminderWords
         _ => Array.Empty<(string, string)>(),
     };
 
-    /// <summary>Which tab a link lands on (EvtaRel.UI/README.md §5.8) — whatever follows its
+    /// <summary>Which tab a link lands on — whatever follows its
     /// route's "?tab=", or nothing when it has none.</summary>
     public static string? LinkTab(ReminderLink link)
     {
@@ -529,13 +529,13 @@ public static class ReminderWords
     }
 
     /// <summary>Whether a link can be opened from here — it has a route, and when modules are known,
-    /// the route guard lets it through (EvtaRel.UI/README.md §8.5).</summary>
+    /// the route guard lets it through.</summary>
     public static bool LinkOn(string route, Raldalio.Core.Modules.ModuleSet? modules,
         Raldalio.Core.Modules.ModuleLookups? owners = null) =>
         !string.IsNullOrWhiteSpace(route) && (modules is null || Raldalio.Client.Modules.ModuleRouteGuard.ForRoute(route, modules, false, owners) == Raldalio.Client.Modules.RouteAnswer.Ok);
 
     /// <summary>The pages of this install a reminder can be sent to — those of <see cref="Pages"/> whose
-    /// route can be opened with these modules (EvtaRel.UI/README.md §5.7).</summary>
+    /// route can be opened with these modules.</summary>
     public static IReadOnlyList<ReminderLink> PagesFor(Raldalio.Core.Modules.ModuleSet modules,
         Raldalio.Core.Modules.ModuleLookups? owners = null) =>
         [.. Pages.Where(p => LinkOn(p.Route, modules, owners))];
