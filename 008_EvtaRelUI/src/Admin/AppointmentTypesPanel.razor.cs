@@ -369,7 +369,7 @@ public class AppointmentTypesPanel : ComponentBase, IDisposable
         b.AddContent(0, Row(draft, AppointmentTypeDraft.Field.Name, n =>
         {
             n.OpenElement(0, "input"); n.AddAttribute(1, "class", "stg-search aty-name"); n.AddAttribute(2, "type", "text");
-            n.AddAttribute(3, "maxlength", 100); n.AddAttribute(4, "value", draft.Name); n.AddAttribute(5, "spellcheck", "true");
+            n.AddAttribute(3, "maxlength", AppointmentTypeDraft.NameMax); n.AddAttribute(4, "value", draft.Name); n.AddAttribute(5, "spellcheck", "true");
             n.AddAttribute(6, "disabled", !CanWrite);
             n.AddAttribute(7, "aria-labelledby", Id(AppointmentTypeDraft.Field.Name) + "-nm");
             n.AddAttribute(8, "aria-describedby", Id(AppointmentTypeDraft.Field.Name) + "-cap");

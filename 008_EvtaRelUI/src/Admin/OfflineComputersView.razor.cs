@@ -220,7 +220,7 @@ public class OfflineComputersView : ComponentBase, IDisposable
             dialog.OpenElement(43, "textarea");
             dialog.AddAttribute(44, "class", "tdl-reason-box");
             dialog.AddAttribute(45, "rows", "3");
-            dialog.AddAttribute(46, "maxlength", 500);
+            dialog.AddAttribute(46, "maxlength", OfflineComputerRules.ReasonMax);
             dialog.AddAttribute(47, "spellcheck", "true");
             dialog.AddAttribute(48, "lang", "en-NZ");
             dialog.AddAttribute(49, "readonly", _busy);

@@ -332,7 +332,7 @@ public sealed partial class AreaCardReads
     /// <remarks>One shared read of the whole inbox, with sends gathered in.</remarks>
     private async Task<AreaFigure> ThreadsAsync(IRaldalioApiClient api) =>
         ThreadsFigure(await Shared("mail-list",
-            () => api.GetMailListAsync(new MailListRequest { View = "all", Take = 5, GathersSends = true })),
+            () => api.GetMailListAsync(new MailListRequest { View = "all", Take = ThreadsListed, GathersSends = true })),
             Raldalio.Core.Time.NzClock.Now);
 
     /// <summary>
@@ -364,7 +364,7 @@ public sealed partial class AreaCardReads
                 new AreaCount("with something new", N(newest), newest > 0),
                 new AreaCount("waiting on you", N(waiting), waiting > 0),
             ],
-            Rows = list.Rows.Take(5).Select(r => ThreadRow(r, nowNz)).ToList(),
+            Rows = list.Rows.Take(ThreadsListed).Select(r => ThreadRow(r, nowNz)).ToList(),
             Empty = "You have no threads yet.",
         };
     }

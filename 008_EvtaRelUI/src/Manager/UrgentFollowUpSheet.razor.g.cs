@@ -84,7 +84,7 @@ namespace EvtaRel.UI.Manager
                     __builder2.OpenElement(39, "textarea");
                     __builder2.AddAttribute(40, "class", "tdl-reason-box");
                     __builder2.AddAttribute(41, "rows", "3");
-                    __builder2.AddAttribute(42, "maxlength", 2000);
+                    __builder2.AddAttribute(42, "maxlength", UrgentToDoListRows.NoteMaxLength);
                     __builder2.AddAttribute(43, "spellcheck", "true");
                     __builder2.AddAttribute(44, "lang", "en-NZ");
                     __builder2.AddAttribute(45, "readonly", _busy);
