@@ -374,17 +374,17 @@ public class GovPolicyCompare : ComponentBase
 
     private async Task<(List<PolicyBlock> Blocks, bool Numbered)> TextAsync(string key)
     {
-        if (_texts.TryGetValue(key, out var t))
+        if (_texts.TryGetValue(key, out var cached))
         {
-            return t;
+            return cached;
         }
         // Only version keys reach here, since the draft key is always cached first. A missing
         // version becomes an exception, which CompareAsync turns into the message shown.
-        var t2 = await Api.GetGovPolicyTextAsync(Document.Id, int.Parse(key, System.Globalization.CultureInfo.InvariantCulture))
+        var loaded = await Api.GetGovPolicyTextAsync(Document.Id, int.Parse(key, System.Globalization.CultureInfo.InvariantCulture))
             ?? throw new InvalidOperationException("That version was not found.");
         // Only a successful load is cached, so a failed version is asked for again on the next
         // pick.
-        return _texts[key] = (t2.Blocks, t2.Numbered);
+        return _texts[key] = (loaded.Blocks, loaded.Numbered);
     }
 
     /// <summary>What a changed rule reads as, on its own, above its words.</summary>

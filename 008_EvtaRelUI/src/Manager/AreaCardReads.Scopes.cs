@@ -18,7 +18,7 @@ public sealed partial class AreaCardReads
         {
             var group = new TeamGroupScope { g = g };
             var plannedLines = group.g.Where(Selectors.IsPlannedLine).ToList();
-            group.tp = plannedLines.Sum(Selectors.PlannedOf);
+            group.planned = plannedLines.Sum(Selectors.PlannedOf);
             double rostered = plannedLines.Sum(Selectors.RosteredOf);
             double worked = plannedLines.Sum(Selectors.WorkedOf);
             // Unplanned hours come only from lines that are not planned lines, so they never add
@@ -27,8 +27,8 @@ public sealed partial class AreaCardReads
             string name = group.g.Key ?? "No team";
             // Percent is rostered over planned, rounded to whole: 30 rostered of 40 planned gives
             // 75; with nothing planned it stays null and the end label shows a dash.
-            int? pct = group.tp > 0d ? (int)Math.Round(100d * rostered / group.tp) : null;
-            double diff = rostered - group.tp;
+            int? pct = group.planned > 0d ? (int)Math.Round(100d * rostered / group.planned) : null;
+            double diff = rostered - group.planned;
             // A grouping with no key has no team to match, so the link falls back to the
             // unfiltered hours tab.
             int? teamId = group.g.Key != null ? teams.FirstOrDefault(group.IsTeam)?.Id : null;
@@ -36,7 +36,7 @@ public sealed partial class AreaCardReads
             string?[] parts =
             [
                 name,
-                $"{Hrs(worked)} worked, {Hrs(Math.Max(0d, rostered - worked))} still to come, {Hrs(group.tp)} planned",
+                $"{Hrs(worked)} worked, {Hrs(Math.Max(0d, rostered - worked))} still to come, {Hrs(group.planned)} planned",
                 pct is int p ? $"{p}% rostered of planned" : "Nothing planned",
                 unplanned > 0d ? Hrs(unplanned) + " on lines with no hours planned" : null,
             ];
@@ -45,15 +45,15 @@ public sealed partial class AreaCardReads
             string says = string.Join(". ", parts.Where(Selectors.IsPart)) + ".";
             // Segments are drawn against the plan as 100, so with no plan the bar has no parts at
             // all.
-            IReadOnlyList<DsChartPart> chart = group.tp > 0d
+            IReadOnlyList<DsChartPart> chart = group.planned > 0d
                 ? [new DsChartPart("plan", 100d, null), new DsChartPart("rost", group.PercentOfPlan(rostered), null), new DsChartPart("work", group.PercentOfPlan(worked), null)]
                 : [];
             var bar = new DsChartBar(name, chart)
             {
                 Sub = unplanned > 0d ? (leader ?? "No leader") + " · +" + Hrs(unplanned) + " not planned" : leader,
                 End = pct is int e ? $"{e}%" : "–",
-                EndSub = group.tp <= 0d ? "nothing planned" : diff < 0d ? Hrs(-diff) + " short" : Hrs(diff) + " over",
-                Marker = group.tp > 0d ? 100d : null,
+                EndSub = group.planned <= 0d ? "nothing planned" : diff < 0d ? Hrs(-diff) + " short" : Hrs(diff) + " over",
+                Marker = group.planned > 0d ? 100d : null,
                 Says = says,
                 Opens = teamId is int id ? $"/appointments?tab=hours&team={id}" : "/appointments?tab=hours",
                 // Teams with nothing planned have no percent and are never flagged; flagged teams are
@@ -73,7 +73,7 @@ public sealed partial class AreaCardReads
     private sealed class TeamGroupScope
     {
         public IGrouping<string, ApptPeopleHoursLineDto> g;
-        public double tp;
+        public double planned;
 
         internal bool IsTeam(TeamListDto t) => t.IsActive && t.Name == g.Key;
 
@@ -81,7 +81,7 @@ public sealed partial class AreaCardReads
         /// Chart segments are capped at 150 so an overrun still fits the bar: 70 of 40 planned
         /// gives 150, not 175. With no plan every segment is 0.
         /// </summary>
-        internal double PercentOfPlan(double h) => !(tp > 0d) ? 0d : Math.Min(150d, 100d * h / tp);
+        internal double PercentOfPlan(double h) => !(planned > 0d) ? 0d : Math.Min(150d, 100d * h / planned);
     }
 
     private sealed class ClientHoursScope

@@ -140,19 +140,18 @@ public sealed partial class AreaCardReads
     {
         var rows = await CommsToDoListWorkAsync(api);
         // Undated rows have no meaningful age, so they stay out of every band. They are reported
-        // separately through the count on line 127.
+        // separately through the undated count below.
         var work = rows.Where(r => r.Dated).ToList();
         int aWeek = work.Count(r => r.AgeDays >= 7);
         // DefaultIfEmpty keeps Max from throwing when no dated row is left. In that case the
         // oldest shows 0 days.
         int most = work.Select(r => r.AgeDays).DefaultIfEmpty(0).Max();
 
-        int band7(int low, int high)
+        int band(int low, int high)
         {
-            var m = work.Count(r => r.AgeDays >= low && r.AgeDays <= high);
-            return m;
+            return work.Count(r => r.AgeDays >= low && r.AgeDays <= high);
         }
-        int month = band7(7, 30), far = work.Count(r => r.AgeDays > 30);
+        int month = band(7, 30), far = work.Count(r => r.AgeDays > 30);
         int undated = rows.Count - work.Count;
         return new AreaFigure(
             N(aWeek),
@@ -163,8 +162,8 @@ public sealed partial class AreaCardReads
                 new AreaCount("a week or more", N(aWeek), aWeek > 0),
                 new AreaCount(most == 1 ? "day for the oldest" : "days for the oldest", N(most), false)]),
             Rows = work.Count == 0 ? [] : [
-                new AreaRow("Today, or not yet due · " + N(band7(0, 0)), null, false),
-                new AreaRow("1 to 6 days · " + N(band7( 1, 6)), null, false),
+                new AreaRow("Today, or not yet due · " + N(band(0, 0)), null, false),
+                new AreaRow("1 to 6 days · " + N(band( 1, 6)), null, false),
                 new AreaRow("7 to 30 days · " + N(month), null, month > 0),
                 new AreaRow("Over 30 days · " + N(far), null, far > 0)],
             Empty = "Nothing waiting for you.",
