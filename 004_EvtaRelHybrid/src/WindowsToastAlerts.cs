@@ -18,7 +18,7 @@ namespace EvtaRel.Hybrid;
 /// again later.</summary>
 public sealed class WindowsToastAlerts : IDesktopAlerts
 {
-    private ILogger<WindowsToastAlerts> lx;
+    private ILogger<WindowsToastAlerts> _log;
 
     /// <summary>The name Windows knows this application by. Changing it changes the
     /// identity the registry entries are filed under.</summary>
@@ -39,7 +39,7 @@ public sealed class WindowsToastAlerts : IDesktopAlerts
 
     public WindowsToastAlerts(ILogger<WindowsToastAlerts> log)
     {
-        lx = log;
+        _log = log;
         _gate = new object();
         _shown = new ConcurrentDictionary<string, ToastNotification>(StringComparer.Ordinal);
     }
@@ -152,7 +152,7 @@ public sealed class WindowsToastAlerts : IDesktopAlerts
         catch (Exception ex)
         {
             // The taskbar mark is what still carries the alert.
-            lx.LogWarning(
+            _log.LogWarning(
 
                 "A Windows notification could not be shown ({Kind}).",
                     ex.GetType().Name);
@@ -216,7 +216,7 @@ public sealed class WindowsToastAlerts : IDesktopAlerts
             catch (Exception e)
             {
                 _failed = true;
-                lx.LogWarning(
+                _log.LogWarning(
 
                     "Windows notifications are not available here ({Kind}); the taskbar button is lit instead.",
                         e.GetType().Name);
