@@ -13,25 +13,25 @@ public sealed class InvoiceLineBreakdown
   {
     var s = new List<(String Label, String Value)>();
     s.Add(("Service authorisation", source.AuthorisationStart is { } from && source.AuthorisationEnd is { } to
-      ? FundingText.Range(from, to) + (source.WeeklyHours is { } ha ? " · " + svl(ha) + " a week"
+      ? FundingText.Range(from, to) + (source.WeeklyHours is { } ha ? " · " + HoursText(ha) + " a week"
                                                                     : String.Empty)
       : "None on this line"));
-    s.Add(("Shifts", svl(source.ShiftHours) + " over " + FundingText.Plural(source.Shifts.Count, "shift", "shifts")));
-    s.Add(("Rounded up to the quarter hour", svl(source.RoundedUp)));
+    s.Add(("Shifts", HoursText(source.ShiftHours) + " over " + FundingText.Plural(source.Shifts.Count, "shift", "shifts")));
+    s.Add(("Rounded up to the quarter hour", HoursText(source.RoundedUp)));
 
     // The allowance step shows only when both the allowance and the weekly hours are known, e.g.
     // 10.00 hrs a week × 2.5 weeks = 25.00 hrs.
     if (source.Allowed is { } allowed && source.WeeklyHours is { } weekHours)
-      s.Add(("Allowed for these dates", $"{svl(weekHours)} a week × {source.Weeks.ToString("0.##", NzCulture.Nz)} weeks = {svl(allowed)}"));
+      s.Add(("Allowed for these dates", $"{HoursText(weekHours)} a week × {source.Weeks.ToString("0.##", NzCulture.Nz)} weeks = {HoursText(allowed)}"));
 
     // With a rate the amount is shown as hours × rate; without one, hours and amount stand side by
     // side.
     s.Add(("Invoiced", source.Rate is { } rate
-      ? $"{svl(source.Billed)} × {FundingText.Cents(rate)} = {FundingText.Cents(source.Amount)}"
-      : svl(source.Billed) + " · " + FundingText.Cents(source.Amount)));
+      ? $"{HoursText(source.Billed)} × {FundingText.Cents(rate)} = {FundingText.Cents(source.Amount)}"
+      : HoursText(source.Billed) + " · " + FundingText.Cents(source.Amount)));
 
     // Shown only when some hours were held back; zero or less adds no step.
-    if (source.Banked > 0) s.Add(("Banked for a top-up", svl(source.Banked)));
+    if (source.Banked > 0) s.Add(("Banked for a top-up", HoursText(source.Banked)));
 
     Steps = s;
 
@@ -52,5 +52,5 @@ public sealed class InvoiceLineBreakdown
   /// <summary>
   /// Hours always show two places and the hrs unit, e.g. 7.5 reads 7.50 hrs.
   /// </summary>
-  internal static String svl(Decimal hours) => hours.ToString("0.00", NzCulture.Nz) + " hrs";
+  internal static String HoursText(Decimal hours) => hours.ToString("0.00", NzCulture.Nz) + " hrs";
 }
