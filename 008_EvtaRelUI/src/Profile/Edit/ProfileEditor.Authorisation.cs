@@ -292,7 +292,7 @@ public sealed partial class ProfileEditor
             {
                 // Fields the form did not show, such as type, processed date, and a band or
                 // disability on a line without a band, go back unchanged from the loaded document.
-                await rnb.UpdateServiceDocumentAsync(documentId, new()
+                await _apiClient.UpdateServiceDocumentAsync(documentId, new()
                 {
                     ServiceLineId = document.ServiceLineId,
                     DocumentType = document.DocumentType,
@@ -470,7 +470,7 @@ public sealed partial class ProfileEditor
                 return withheld;
             try
             {
-                await rnb.DeleteServiceDocumentAsync(documentId);
+                await _apiClient.DeleteServiceDocumentAsync(documentId);
                 return null;
             }
             catch (Exception ex) { return Refused(ex); }
@@ -539,7 +539,7 @@ public sealed partial class ProfileEditor
         {
             try
             {
-                await rnb.DeleteServiceLineAsync(lineId);
+                await _apiClient.DeleteServiceLineAsync(lineId);
                 return null;
             }
             catch (Exception ex) { return Said(ex); }

@@ -145,7 +145,7 @@ public sealed partial class ProfileEditor
 
             try
             {
-                await rnb.PlaceServiceLineHoldAsync(line.Id, new PlaceHoldRequest
+                await _apiClient.PlaceServiceLineHoldAsync(line.Id, new PlaceHoldRequest
                 {
                     StartDate = start.Value.Date,
                     EndDate = finish?.Date,
@@ -202,7 +202,7 @@ public sealed partial class ProfileEditor
                 return "The service cannot resume before the hold started.";
             try
             {
-                await rnb.ResumeServiceLineAsync(line.Id, new ResumeServiceRequest { ResumeDate = day.Value.Date });
+                await _apiClient.ResumeServiceLineAsync(line.Id, new ResumeServiceRequest { ResumeDate = day.Value.Date });
                 return null;
             }
             catch (Exception ex) { return Refused(ex); }

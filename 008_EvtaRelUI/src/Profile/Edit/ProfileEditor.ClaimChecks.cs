@@ -31,7 +31,7 @@ public sealed partial class ProfileEditor
     {
     public Task<string?> SaveAsync() => SaveAlertAsync();
 
-    private Raldalio.Client.IRaldalioApiClient rnb => editor.rnb;
+    private Raldalio.Client.IRaldalioApiClient _apiClient => editor._apiClient;
     private string Said(Exception ex) => editor.Said(ex);
 
     /// <summary>The expiry rule, told whether the alert is on file already (and so has Remove).</summary>
@@ -77,7 +77,7 @@ public sealed partial class ProfileEditor
         {
             // The whole alert list goes to the server, not just this one. That way the other
             // alerts are sent back as they were read, and this record is changed among them.
-            await rnb.UpdateUserAlertsAsync(user.Id,
+            await _apiClient.UpdateUserAlertsAsync(user.Id,
                 new UpdateUserAlertsRequest { Alerts = items });
             return null;
         }
@@ -119,7 +119,7 @@ public sealed partial class ProfileEditor
     private bool ManagesClaims => editor.ManagesClaims;
     private bool ReadsOwnRecord => editor.ReadsOwnRecord;
     private UserDetailDto _user => editor._user;
-    private Raldalio.Client.IRaldalioApiClient rnb => editor.rnb;
+    private Raldalio.Client.IRaldalioApiClient _apiClient => editor._apiClient;
     private Action? Changed => editor.Changed;
     private string? Rule(string? refusal) => editor.Rule(refusal);
 
@@ -266,7 +266,7 @@ public sealed partial class ProfileEditor
         // not asked.
         if (payee is null) return;
         SameInvoiceFinding? finding = await ClaimInvoiceImport.FindSameInvoiceAsync(
-            rnb, payee.ServiceClientId, payee.Id, reference.Value);
+            _apiClient, payee.ServiceClientId, payee.Id, reference.Value);
         // A null finding leaves any earlier finding in place, and the drawer is not redrawn for
         // it.
         if (finding is null) return;
@@ -451,7 +451,7 @@ public sealed partial class ProfileEditor
         from.TryParse(out DateTime? start);
         to.TryParse(out DateTime? end);
         TryAmount(out decimal total);
-        return await rnb.CheckDraftClaimAsync(new Raldalio.Application.DTOs.Funding.DraftClaimCheckRequest
+        return await _apiClient.CheckDraftClaimAsync(new Raldalio.Application.DTOs.Funding.DraftClaimCheckRequest
         {
             ServiceDocumentId = documentId,
             PaymentInformationId = PaidTo()?.Id,

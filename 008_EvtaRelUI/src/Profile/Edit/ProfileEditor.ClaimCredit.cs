@@ -47,8 +47,8 @@ public sealed partial class ProfileEditor
             };
             try
             {
-                if (record is null) await editor.rnb.CreatePlannedPurchaseAsync(serviceLineId, request);
-                else await editor.rnb.UpdatePlannedPurchaseAsync(record.Id, request);
+                if (record is null) await editor._apiClient.CreatePlannedPurchaseAsync(serviceLineId, request);
+                else await editor._apiClient.UpdatePlannedPurchaseAsync(record.Id, request);
                 return null;
             }
             catch (Exception ex) { return editor.Said(ex); }
@@ -135,7 +135,7 @@ public sealed partial class ProfileEditor
             {
                 // The recorded credit id is kept, so a retry after a failed file upload does not
                 // credit the claim twice.
-                editor._creditRecorded ??= await editor.rnb.CreditClaimAsync(claim.Id, new CreditClaimRequest { Amount = value, Reference = reference.Blank, AdminNotes = note.Blank });
+                editor._creditRecorded ??= await editor._apiClient.CreditClaimAsync(claim.Id, new CreditClaimRequest { Amount = value, Reference = reference.Blank, AdminNotes = note.Blank });
             }
             catch (Exception ex) { return editor.Said(ex); }
             // This runs outside the try because the credit already exists; a file failure is
@@ -169,10 +169,10 @@ public sealed partial class ProfileEditor
         internal bool IsOpened(MeetingPlaceDto p) => p.Id.ToString() == key;
 
         internal async Task<IReadOnlyList<AddressSuggestionDto>> SuggestAsync(string query) =>
-            await editor.rnb.GeocodeAutocompleteAsync(query);
+            await editor._apiClient.GeocodeAutocompleteAsync(query);
 
         internal async Task<AddressDetailsDto> DetailsAsync(string picked) =>
-            await editor.rnb.GeocodeDetailsAsync(picked);
+            await editor._apiClient.GeocodeDetailsAsync(picked);
 
         internal void FillFromAddress(AddressField picked)
         {

@@ -56,7 +56,7 @@ public sealed partial class ProfileEditor
           if (created is int recorded) { ID = recorded; }
           else
           {
-            ID = await editor.rnb.CreateClaimAsync(new CreateServiceClaimRequest
+            ID = await editor._apiClient.CreateClaimAsync(new CreateServiceClaimRequest
             {
               ServiceDocumentId = documentId, OverrideRules = editor.Overriding, Date = today, ClaimStartDate = datedFrom.Value, ClaimEndDate = datedTo.Value, Amount = money,
               FundingPurpose = chosenPurpose, IsAdministrationFee = admin,
@@ -83,7 +83,7 @@ public sealed partial class ProfileEditor
               // The delete runs inside a Continuation scope so it is carried out as part of this
               // same save, after the failed write.
               using (Continuation.Begin())
-                await editor.rnb.DeleteClaimAsync(ID, null);
+                await editor._apiClient.DeleteClaimAsync(ID, null);
               // Cleared only after the delete succeeds, so a retry creates a fresh claim instead
               // of reusing an id that no longer exists on the account.
               created = null;
@@ -134,7 +134,7 @@ public sealed partial class ProfileEditor
         // rather than taking them from the form.
         var original = claim!;
         ID = original.Id;
-        await editor.rnb.UpdateClaimAsync(ID, new UpdateServiceClaimRequest
+        await editor._apiClient.UpdateClaimAsync(ID, new UpdateServiceClaimRequest
         {
           Date = original.Date, ClaimStartDate = datedFrom.Value, ClaimEndDate = datedTo.Value, Amount = money,
           FundingPurpose = chosenPurpose, IsAdministrationFee = admin,
@@ -215,7 +215,7 @@ public sealed partial class ProfileEditor
 
       try
       {
-        await form.editor.rnb.SetPaymentArrangementDefaultPurposeAsync(paidTo.Id, chosen);
+        await form.editor._apiClient.SetPaymentArrangementDefaultPurposeAsync(paidTo.Id, chosen);
         // The local payee is updated only after the server call succeeds, so later claims prefill
         // without reloading.
         paidTo.FundingPurpose = chosen;
@@ -281,7 +281,7 @@ public sealed partial class ProfileEditor
       received.TryParse(out var when);
       try
       {
-        return await editor.rnb.RecordDepositAsync(person.Id, new RecordDepositRequest
+        return await editor._apiClient.RecordDepositAsync(person.Id, new RecordDepositRequest
         {
           Amount = money,
           ReceivedOn = when ?? DateTime.Today,
@@ -329,7 +329,7 @@ public sealed partial class ProfileEditor
       on.TryParse(out var when);
       try
       {
-        return await editor.rnb.RefundDepositAsync(person.Id, new RefundDepositRequest
+        return await editor._apiClient.RefundDepositAsync(person.Id, new RefundDepositRequest
         {
           Amount = money,
           RefundedOn = when ?? DateTime.Today,
@@ -357,7 +357,7 @@ public sealed partial class ProfileEditor
 
       try
       {
-        return await editor.rnb.RecordDepositExitDecisionAsync(person.Id, new RecordDepositExitDecisionRequest
+        return await editor._apiClient.RecordDepositExitDecisionAsync(person.Id, new RecordDepositExitDecisionRequest
         {
           Outcome = ProfileEditor.ExitOutcomes[Math.Max(0, outcome.SelectedIndex)],
           Reason = reason.Blank ?? string.Empty,

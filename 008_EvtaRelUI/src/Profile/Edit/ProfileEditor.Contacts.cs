@@ -114,7 +114,7 @@ public sealed partial class ProfileEditor
 
             try
             {
-                await CreateOrUpdateContactAsync(rnb, request);
+                await CreateOrUpdateContactAsync(_apiClient, request);
                 return null;
             }
             catch (Exception ex) { return Refused(ex); }
@@ -148,7 +148,7 @@ public sealed partial class ProfileEditor
             // Blank is null when the field is empty, and is used only for this check. Value is
             // what gets sent.
             if (reason.Blank is null) { return "Give the reason for the termination."; }
-            await rnb.RequestTerminationAsync(user.Id, date, reason.Value);
+            await _apiClient.RequestTerminationAsync(user.Id, date, reason.Value);
             return null;
         };
 
@@ -218,7 +218,7 @@ public sealed partial class ProfileEditor
 
         Items.Add(new FieldRow(new LockedField("This person's History", "Records the removal, who they were and what they held")));
 
-        _commit = () => RemoveContactAsync(rnb, user.Id, contact.Id);
+        _commit = () => RemoveContactAsync(_apiClient, user.Id, contact.Id);
         return true;
     }
 
@@ -288,7 +288,7 @@ public sealed partial class ProfileEditor
         // Any failure leaves _teams null. NewReferralBlocker then refuses a referral for an ended
         // client, and PrimaryTeamQuestion returns no field. A later call tries again because the
         // list is still null.
-        try { _teams = await rnb.GetTeamsAsync(); } catch { }
+        try { _teams = await _apiClient.GetTeamsAsync(); } catch { }
     }
 
     private ReturningTeam? PrimaryTeamQuestion(int? previousTeamId, string noPreviousHint, Func<string, string> archivedHint, string previousHint)
@@ -445,7 +445,7 @@ public sealed partial class ProfileEditor
             if (HoldForOverride() is { } hold) { return hold; }
             try
             {
-                await rnb.CreateServiceLineAsync(new CreateServiceLineRequest
+                await _apiClient.CreateServiceLineAsync(new CreateServiceLineRequest
                 {
                     ServiceClientId = clientId,
                     ServiceTypeId = selected.Id,

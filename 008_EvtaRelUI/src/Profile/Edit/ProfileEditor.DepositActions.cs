@@ -61,7 +61,7 @@ public sealed partial class ProfileEditor
             {
                 // The label's position in ArrivalLabels picks the matching Arrivals value, so the
                 // two arrays have to stay in the same order and length.
-                await rnb.AddClientDepositAsync(person.Id, new(at.Value, cents, Arrivals[Array.IndexOf(ArrivalLabels, how.Value)], from.Blank, reference.Blank));
+                await _apiClient.AddClientDepositAsync(person.Id, new(at.Value, cents, Arrivals[Array.IndexOf(ArrivalLabels, how.Value)], from.Blank, reference.Blank));
                 return null;
             }
             catch (Exception ex) { return Refused(ex); }
@@ -129,7 +129,7 @@ public sealed partial class ProfileEditor
             {
                 // The server's reply is dropped. A save that does not throw always counts as a
                 // success.
-                return await rnb.AdministerClientDepositAsync(person.Id, _deposit, new()
+                return await _apiClient.AdministerClientDepositAsync(person.Id, _deposit, new()
                 {
                     Action = DepositAction.Refund,
                     Amount = cents,
@@ -274,9 +274,9 @@ public sealed partial class ProfileEditor
     private async Task<(ClientDepositDto? result, string? failure)> ApplyDepositActionAsync(int clientId,
         ClientDepositDto deposit, AdministerDepositRequest request)
     {
-        try { await rnb.AdministerClientDepositAsync(clientId, deposit, request); }
+        try { await _apiClient.AdministerClientDepositAsync(clientId, deposit, request); }
         catch (ApiException refused) when (refused.IsRefusal) { return (null, refused.Message); }
-        return (await rnb.GetDepositAsync(clientId) ?? deposit, null);
+        return (await _apiClient.GetDepositAsync(clientId) ?? deposit, null);
     }
 }
 

@@ -43,7 +43,7 @@ public sealed partial class ProfileEditor
         {
             // Any load error is swallowed, leaving the deposit unset, which means exits are not
             // stopped for deposit money.
-            var deposit = await rnb.GetDepositAsync(clientId);
+            var deposit = await _apiClient.GetDepositAsync(clientId);
             DepositLoaded(deposit, DepositRules.Figures(Movements(deposit)));
         }
         catch

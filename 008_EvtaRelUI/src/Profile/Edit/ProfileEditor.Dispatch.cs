@@ -642,7 +642,7 @@ public sealed partial class ProfileEditor
             }
             try
             {
-                await rnb.DeleteClaimAsync(claimId, reason?.Blank);
+                await _apiClient.DeleteClaimAsync(claimId, reason?.Blank);
                 return null;
             }
             catch (System.Exception exception)

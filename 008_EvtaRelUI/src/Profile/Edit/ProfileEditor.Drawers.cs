@@ -63,20 +63,20 @@ public sealed partial class ProfileEditor
 
       // Save the address first, and for a new place take the id it comes back with.
       int placeId = isNew
-        ? await editor.rnb.CreateMeetingPlaceAsync(user!.Id, request)
+        ? await editor._apiClient.CreateMeetingPlaceAsync(user!.Id, request)
         : place!.Id;
 
       // An existing place is updated only when the request serialises differently from the
       // snapshot in opened, so an unchanged address makes no update call.
       if (!isNew && JsonSerializer.Serialize(request) != opened)
-        await editor.rnb.UpdateMeetingPlaceAsync(placeId, request);
+        await editor._apiClient.UpdateMeetingPlaceAsync(placeId, request);
 
       // The codes are also sent when the list is now empty but the place had codes before. That
       // way removing every code still saves an empty set.
       if (changesCodes && (codes.Count > 0 || place?.AccessCodes.Count > 0))
         {
         // The complete set, in order.
-        await editor.rnb.SaveAccessCodesAsync(placeId, new SaveAccessCodesRequest
+        await editor._apiClient.SaveAccessCodesAsync(placeId, new SaveAccessCodesRequest
           {
           Codes = codes.Select(c => new AccessCodeInput
             {
@@ -245,7 +245,7 @@ public sealed partial class ProfileEditor
         }
 
       // The whole list is sent, including contacts this drawer did not touch.
-      await editor.rnb.SaveContactsAsync(user.Id, all);
+      await editor._apiClient.SaveContactsAsync(user.Id, all);
       return null;
       }
     }
@@ -276,7 +276,7 @@ public sealed partial class ProfileEditor
         IsEmergencyContact = c.IsEmergencyContact, IsPrimaryContact = c.IsPrimaryContact, Notes = c.Notes,
         }).ToList();
 
-      await editor.rnb.SaveContactsAsync(user.Id, remaining);
+      await editor._apiClient.SaveContactsAsync(user.Id, remaining);
       return null;
       }
     }
@@ -341,7 +341,7 @@ public sealed partial class ProfileEditor
 
       try
         {
-        await editor.rnb.CreateServiceLineAsync(new CreateServiceLineRequest
+        await editor._apiClient.CreateServiceLineAsync(new CreateServiceLineRequest
         {
         ServiceClientId = clientId,
         ServiceTypeId = picked.Id,

@@ -173,7 +173,7 @@ public sealed partial class ProfileEditor
                 {
                     try
                     {
-                        var result = await rnb.ApproveServiceLineExitAsync(line.Id,
+                        var result = await _apiClient.ApproveServiceLineExitAsync(line.Id,
                             new ApproveExitRequest { ExitDocumentId = document.Id });
                         NoteLastLine(result);
                         return null;

@@ -213,12 +213,12 @@ public sealed partial class ProfileEditor
                 int id;
                 if (correcting is not null)
                 {
-                    await rnb.UpdateServiceDocumentAsync(correcting.Id, request);
+                    await _apiClient.UpdateServiceDocumentAsync(correcting.Id, request);
                     id = correcting.Id;
                 }
                 else
                 {
-                    id = await rnb.CreateServiceDocumentAsync(request);
+                    id = await _apiClient.CreateServiceDocumentAsync(request);
                 }
 
                 string? filed = await FlushFilesAsync(id);
@@ -359,7 +359,7 @@ public sealed partial class ProfileEditor
                     IsExitNotice = true,
                     OverrideRules = Overriding,
                 };
-                int documentId = await rnb.CreateServiceDocumentAsync(request);
+                int documentId = await _apiClient.CreateServiceDocumentAsync(request);
                 string? filed = await FlushFilesAsync(documentId);
 
                 // A notice whose files fail is rolled back, so the service managers never get a
@@ -462,7 +462,7 @@ public sealed partial class ProfileEditor
                 };
                 // The notice document itself is updated with CompletesNotice, so the notice
                 // becomes the exit rather than a second document being created.
-                await rnb.UpdateServiceDocumentAsync(notice.Id, request);
+                await _apiClient.UpdateServiceDocumentAsync(notice.Id, request);
 
                 // No rollback here: the notice existed before, so a file failure only returns its
                 // message and the completed update stands.

@@ -36,7 +36,7 @@ public sealed partial class ProfileEditor
             try
             {
                 // A whitespace-only note is sent as null, not as an empty note.
-                await editor.rnb.ResubmitJournalAsync(user.Id, entry.JournalId, new ResubmitJournalRequest(text.Value, typeId, string.IsNullOrWhiteSpace(note.Value) ? null : note.Value));
+                await editor._apiClient.ResubmitJournalAsync(user.Id, entry.JournalId, new ResubmitJournalRequest(text.Value, typeId, string.IsNullOrWhiteSpace(note.Value) ? null : note.Value));
                 return null;
             }
             catch (Exception ex)
@@ -75,7 +75,7 @@ public sealed partial class ProfileEditor
             if (Problem() is string problem) return problem;
             try
             {
-                await editor.rnb.CancelTerminationAsync(user.Id, new CancelTerminationRequest { Reason = PickedReason(), Note = note.Blank });
+                await editor._apiClient.CancelTerminationAsync(user.Id, new CancelTerminationRequest { Reason = PickedReason(), Note = note.Blank });
                 return null;
             }
             catch (Exception ex) when (ex.IsRefusal())
@@ -115,7 +115,7 @@ public sealed partial class ProfileEditor
         public UserDetailDto user;
 
         internal async Task<IReadOnlyList<LookupOption>> FindWorkersAsync(string query) =>
-            (await editor.rnb.FindApptPeopleAsync(query, ApptPeopleKind.Staff)).Where(IsEligible)
+            (await editor._apiClient.FindApptPeopleAsync(query, ApptPeopleKind.Staff)).Where(IsEligible)
                                                                             .Select(p => new LookupOption(p.Id, p.Name, p.Position ?? p.TeamName))
                                                                             .ToList();
 
@@ -139,7 +139,7 @@ public sealed partial class ProfileEditor
             if (startsOn.Value.Date > NzClock.Today) return "Give today or a day already passed. The rule applies from the moment you add it.";
             try
             {
-                await editor.rnb.AddNotToBeSentAsync(user.Id, new AddNotToBeSentRequest { WorkerId = workerId, Reason = why, StartsOn = startsOn.Value });
+                await editor._apiClient.AddNotToBeSentAsync(user.Id, new AddNotToBeSentRequest { WorkerId = workerId, Reason = why, StartsOn = startsOn.Value });
                 return null;
             }
             catch (Exception ex)
@@ -157,7 +157,7 @@ public sealed partial class ProfileEditor
         public Func<bool> person;
         public Func<bool> company;
         public ProfileEditor.NewParty party;
-        internal AddressField AddressFieldFor(bool required) => new("Address", async query => await editor.rnb.GeocodeAutocompleteAsync(query), async picked => await editor.rnb.GeocodeDetailsAsync(picked), required, "Start typing and pick the match.");
+        internal AddressField AddressFieldFor(bool required) => new("Address", async query => await editor._apiClient.GeocodeAutocompleteAsync(query), async picked => await editor._apiClient.GeocodeDetailsAsync(picked), required, "Start typing and pick the match.");
         internal bool IsIndividualWithGst() => creating() && lookup.Route == PayeeRoute.IndividualWithGst;
         internal bool IsBureau() => creating() && lookup.Route == PayeeRoute.BureauAdministering;
         internal bool IsIndividual() => creating() && lookup.Route == PayeeRoute.Individual;
@@ -229,8 +229,8 @@ public sealed partial class ProfileEditor
         public SelectField reviewPeriod;
         public int? added;
         public SelectField state;
-        internal async Task<IReadOnlyList<PayeeSearchResultDto>> SearchPayeesAsync(string digits) => await editor.rnb.SearchPayeesAsync(editor._serviceClientId, digits);
-        internal async Task<PayeeSearchResultDto> GetPayeeAsync(int contractorId) => await editor.rnb.GetPayeeAsync(editor._serviceClientId, contractorId);
+        internal async Task<IReadOnlyList<PayeeSearchResultDto>> SearchPayeesAsync(string digits) => await editor._apiClient.SearchPayeesAsync(editor._serviceClientId, digits);
+        internal async Task<PayeeSearchResultDto> GetPayeeAsync(int contractorId) => await editor._apiClient.GetPayeeAsync(editor._serviceClientId, contractorId);
         internal void NotifyChanged() { editor.Changed?.Invoke(); }
         /// <summary>
         /// Picks one arrangement for the contractor, preferring a live one: OrderBy on IsArchived

@@ -22,7 +22,7 @@ public sealed partial class ProfileEditor
         if (entity == PaymentEntity && !ReadsPayeeFiles) { foreach (var g in groups) g.SetLoadFailure(PayeeFilesNotRead); Changed?.Invoke(); return; }
         try
         {
-            var listed = await rnb.GetDocumentsForEntityAsync(entity, documentId.ToString());
+            var listed = await _apiClient.GetDocumentsForEntityAsync(entity, documentId.ToString());
             // Narrowed to this exact document only when every field sharing the read is tied to
             // one; a single field without ForDocument keeps the whole entity list for all of them.
             if (groups.All(g => g.DocumentId.HasValue)) listed = listed.Where(d => d.EntityId == documentId.ToString()).ToList();
@@ -84,7 +84,7 @@ public sealed partial class ProfileEditor
     {
         try
         {
-            var (bytes, fileName, contentType) = await rnb.DownloadDocumentAsync(documentId);
+            var (bytes, fileName, contentType) = await _apiClient.DownloadDocumentAsync(documentId);
             if (_fileOpener is null) return "Opening files is not available in this client.";
             await _fileOpener.OpenAsync(fileName, contentType, bytes);
             return null;
@@ -102,7 +102,7 @@ public sealed partial class ProfileEditor
             {
                 try
                 {
-                    await rnb.UploadDocumentAsync(
+                    await _apiClient.UploadDocumentAsync(
                         files.Entity, documentId.ToString(), pending.Category ?? files.Category,
                         pending.Name, pending.ContentType, pending.Bytes);
                 }
@@ -125,7 +125,7 @@ public sealed partial class ProfileEditor
                 // An upload that may already have committed is dropped from Pending so a retry
                 // cannot add it twice; the save is then treated as possibly landed and the flush
                 // stops at the first failure.
-                try { await rnb.UploadDocumentAsync(files.Entity, documentId.ToString(), pending.Category ?? files.Category, pending.Name, pending.ContentType, pending.Bytes); files.Pending.Remove(pending); }
+                try { await _apiClient.UploadDocumentAsync(files.Entity, documentId.ToString(), pending.Category ?? files.Category, pending.Name, pending.ContentType, pending.Bytes); files.Pending.Remove(pending); }
                 catch (ConnectivityException ex) when (ex.Kind == ConnectivityKind.MightAlreadyHaveCommitted) { files.Pending.Remove(pending); _flushOutcome = (true, ex.MayStillLand); _flushWasOutage = true; _commitMayHaveLanded = true; return MayNotBeAttached + ex.Clause + "." + (ex.MayStillLand ? LookLaterBeforeAddingAgain : LookBeforeAddingAgain); }
                 catch (Exception ex) { _flushWasOutage = FailureOf(ex) == ProfileFailure.Connectivity; return NotAttached + ex.ToClause(); }
             }
@@ -136,7 +136,7 @@ public sealed partial class ProfileEditor
             {
                 // An id leaves Removed only once its delete has returned, so a failed delete is
                 // tried again on the next flush.
-                try { await rnb.DeleteDocumentAsync(id); files.Removed.Remove(id); }
+                try { await _apiClient.DeleteDocumentAsync(id); files.Removed.Remove(id); }
                 catch (ConnectivityException ex) when (ex.Kind == ConnectivityKind.MightAlreadyHaveCommitted) { files.Removed.Remove(id); _flushOutcome = (true, ex.MayStillLand); _flushWasOutage = true; _commitMayHaveLanded = true; return "The document was saved, but a file may not have been removed: " + ex.Clause + "." + (ex.MayStillLand ? " It may still go, so look at its files in a few minutes before removing it again." : " Look at its files before removing it again."); }
                 catch (Exception ex) { _flushWasOutage = FailureOf(ex) == ProfileFailure.Connectivity; return "The document was saved, but a file could not be removed. " + ex.ToClause(); }
             }

@@ -105,11 +105,11 @@ public sealed partial class ProfileEditor
             {
                 if (record is null)
                 {
-                    await rnb.CreatePlannedPurchaseAsync(serviceLineId, body);
+                    await _apiClient.CreatePlannedPurchaseAsync(serviceLineId, body);
                 }
                 else
                 {
-                    await rnb.UpdatePlannedPurchaseAsync(record.Id, body);
+                    await _apiClient.UpdatePlannedPurchaseAsync(record.Id, body);
                 }
 
                 // Null is done here, exactly as every other editor reads it.
@@ -161,7 +161,7 @@ public sealed partial class ProfileEditor
 
             try
             {
-                await rnb.SetServicesPurchasedAsync(serviceLineId, set);
+                await _apiClient.SetServicesPurchasedAsync(serviceLineId, set);
                 // Null is done here, as every other editor reads it; the page reloads.
                 return null;
             }
@@ -309,7 +309,7 @@ public sealed partial class ProfileEditor
 
             try
             {
-                await rnb.SetServiceLineRatesAsync(serviceLineId, body);
+                await _apiClient.SetServiceLineRatesAsync(serviceLineId, body);
                 // Null is done here, as every other editor reads it; Close
                 // reloads what the page was showing.
                 return null;
@@ -389,7 +389,7 @@ public sealed partial class ProfileEditor
 
             try
             {
-                await rnb.AddAdminPercentageAsync(serviceLineId,
+                await _apiClient.AddAdminPercentageAsync(serviceLineId,
                     new AddAdminPercentageRequest { Percentage = value, StartDate = day.Value });
 
                 // Null is done here, as every other editor reads it; Close
@@ -431,7 +431,7 @@ public sealed partial class ProfileEditor
         {
             try
             {
-                await rnb.DeleteAdminPercentageAsync(serviceLineId, entryId);
+                await _apiClient.DeleteAdminPercentageAsync(serviceLineId, entryId);
                 return null;
             }
             catch (Exception exception)
@@ -501,7 +501,7 @@ private bool BuildPlaceArchive(UserDetailDto user, string key)
     // rather than as a message.
     _commit = async () =>
     {
-        await rnb.DeleteMeetingPlaceAsync(place.Id);
+        await _apiClient.DeleteMeetingPlaceAsync(place.Id);
         return null;
     };
 

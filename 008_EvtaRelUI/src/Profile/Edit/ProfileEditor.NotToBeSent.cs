@@ -58,7 +58,7 @@ public sealed partial class ProfileEditor
         Items.Add(new FieldRow(new LockedField("This person's History", "Records the deletion and who wrote it")));
         _commit = async () =>
         {
-            try { await rnb.DeletePersonNoteAsync(user.Id, note.Id); return null; }
+            try { await _apiClient.DeletePersonNoteAsync(user.Id, note.Id); return null; }
             catch (Exception exception) { return Said(exception); }
         };
         return true;
@@ -163,7 +163,7 @@ public sealed partial class ProfileEditor
         {
             // A blank reason stops the commit before any call is made.
             if (why.Blank is not { } reason) return "Say why it no longer applies.";
-            try { await rnb.EndNotToBeSentAsync(user.Id, rule.Id, new EndNotToBeSentRequest { Reason = reason }); return null; }
+            try { await _apiClient.EndNotToBeSentAsync(user.Id, rule.Id, new EndNotToBeSentRequest { Reason = reason }); return null; }
             catch (Exception exception) { return Said(exception); }
         };
         return true;
@@ -257,7 +257,7 @@ public sealed partial class ProfileEditor
                 // The display name is looked up before the delete, since the stored entry may be
                 // gone afterwards.
                 var name = file.Stored.FirstOrDefault(s => s.Id == removed)?.OriginalFileName ?? "The file";
-                try { await rnb.DeleteDocumentAsync(removed); file.Removed.Remove(removed); }
+                try { await _apiClient.DeleteDocumentAsync(removed); file.Removed.Remove(removed); }
                 catch (Exception exception) when (exception.MayHaveLanded())
                 {
                     file.Removed.Remove(removed);
@@ -349,7 +349,7 @@ public sealed partial class ProfileEditor
     {
         // On failure the local record is left unchanged, and the editor stays where it was with
         // the error shown.
-        try { await rnb.SetPaymentArrangementArchivedAsync(arrangementId, false); }
+        try { await _apiClient.SetPaymentArrangementArchivedAsync(arrangementId, false); }
         catch (Exception exception) { Failure = exception.ToUserMessage(); FailureKind = FailureOf(exception); Changed?.Invoke(); return; }
         // The cached copy is flipped only after the server accepts the change, so the list never
         // shows a restore that did not happen.
@@ -381,7 +381,7 @@ public sealed partial class ProfileEditor
         _commit = async () =>
         {
             // The cached record and SavedRecordId change only after the call succeeds.
-            try { await rnb.SetPaymentArrangementArchivedAsync(arrangementId, archive); record.IsArchived = archive; SavedRecordId = arrangementId; return (string?)null; }
+            try { await _apiClient.SetPaymentArrangementArchivedAsync(arrangementId, archive); record.IsArchived = archive; SavedRecordId = arrangementId; return (string?)null; }
             catch (Exception exception) { return Refused(exception); }
         };
         return true;

@@ -41,13 +41,13 @@ public sealed partial class ProfileEditor
         PayeeLookupField lookup = null;
         if (isNew)
         {
-            lookup = new PayeeLookupField(term => rnb.SearchPayeesAsync(_serviceClientId, term), _serviceClientId, clientName,
-                CanManageFunding ? id => rnb.GetPayeeAsync(_serviceClientId, id) : null)
+            lookup = new PayeeLookupField(term => _apiClient.SearchPayeesAsync(_serviceClientId, term), _serviceClientId, clientName,
+                CanManageFunding ? id => _apiClient.GetPayeeAsync(_serviceClientId, id) : null)
             {
                 CanCreate = CanAddContractors,
                 Changed = () => LookupChanged(),
                 OpenExisting = id => OpenPayment(id),
-                BringBack = CanManageFunding ? id => rnb.ReinstateFundingPayeeAsync(id) : null,
+                BringBack = CanManageFunding ? id => _apiClient.ReinstateFundingPayeeAsync(id) : null,
                 ModeChanged = Edited,
                 Restart = seed =>
                 {
@@ -397,7 +397,7 @@ public sealed partial class ProfileEditor
         {
             if (added == null)
                 {
-                    try { added = (await rnb.AddFundingPayeeAsync(BuildNewPayee())).Id; }
+                    try { added = (await _apiClient.AddFundingPayeeAsync(BuildNewPayee())).Id; }
                     catch (Exception e) { return e.ToUserMessage(); }
                 }
                 var files = new[] { bankProof, firstInvoice, declaration, agreements };
@@ -421,7 +421,7 @@ public sealed partial class ProfileEditor
         }
         foreach (var f in new[] { bankProof, firstInvoice, declaration, agreements })
         {
-            f.Upload = file => rnb.UploadDocumentAsync(f.Entity, added.ToString(), file.Category ?? f.Category, file.Name, file.ContentType, file.Bytes);
+            f.Upload = file => _apiClient.UploadDocumentAsync(f.Entity, added.ToString(), file.Category ?? f.Category, file.Name, file.ContentType, file.Bytes);
         }
 
         // The new payee's request, as the scope's save builds it.
@@ -656,7 +656,7 @@ public sealed partial class ProfileEditor
             {
                 try
                 {
-                    await rnb.UploadDocumentAsync("User", user.Id.ToString(), "General", file.Name, file.ContentType, file.Bytes);
+                    await _apiClient.UploadDocumentAsync("User", user.Id.ToString(), "General", file.Name, file.ContentType, file.Bytes);
                     files.Pending.Remove(file);
                 }
                 catch (Exception e)
@@ -690,7 +690,7 @@ public sealed partial class ProfileEditor
             try
             {
                 // Success returns null, and a failure returns its message to show.
-                await rnb.DeleteDocumentAsync(file.Id);
+                await _apiClient.DeleteDocumentAsync(file.Id);
                 return null;
             }
             catch (Exception e)

@@ -156,7 +156,7 @@ public sealed partial class ProfileEditor
                 {
                     // The created id is kept, so a retry after a failed file upload reuses the new
                     // payee instead of creating a second one.
-                    added ??= await editor.rnb.CreatePaymentArrangementAsync(editor._serviceClientId, request);
+                    added ??= await editor._apiClient.CreatePaymentArrangementAsync(editor._serviceClientId, request);
                     editor.SavedRecordId = added;
                     // The payee already exists at this point, so the message says it was added and
                     // asks for another save to attach the files.
@@ -164,7 +164,7 @@ public sealed partial class ProfileEditor
                 }
                 else
                 {
-                    await editor.rnb.UpdatePaymentArrangementAsync(record.Id, request);
+                    await editor._apiClient.UpdatePaymentArrangementAsync(record.Id, request);
                     editor.SavedRecordId = record.Id;
                     // Archiving is skipped when files fail to attach, so the state change waits
                     // for the next save.
@@ -172,7 +172,7 @@ public sealed partial class ProfileEditor
                     // Active or Not in use is the same either way.
                     var archived = state.Selected == "Archived";
                     // Only a change is sent, and only by someone who may manage funding.
-                    if (editor.CanManageFunding && archived != record.IsArchived) await editor.rnb.SetPaymentArrangementArchivedAsync(record.Id, archived);
+                    if (editor.CanManageFunding && archived != record.IsArchived) await editor._apiClient.SetPaymentArrangementArchivedAsync(record.Id, archived);
                 }
                 return null;
             }

@@ -228,7 +228,7 @@ public sealed partial class ProfileEditor
     async Task LoadRateCardAsync((int LineId, DateTime Day, int? DocumentId) key)
     {
         ResidentialRateCardDto? card = null;
-        try { card = await rnb.GetResidentialRatesAsync(key.LineId, key.Day, key.DocumentId); }
+        try { card = await _apiClient.GetResidentialRatesAsync(key.LineId, key.Day, key.DocumentId); }
         catch { }
         // A failed read is stored as null too, so it is not retried on later reprices for this
         // page; the key leaves the loading set either way.
@@ -261,7 +261,7 @@ public sealed partial class ProfileEditor
         if (newAllocation >= wasAllocation - 0.005m) return null;
 
         ServiceDocumentClaimsDto? on;
-        try { on = await rnb.GetClaimsForDocumentAsync(documentId); }
+        try { on = await _apiClient.GetClaimsForDocumentAsync(documentId); }
         catch (Exception) { return null; }   // not the checker's to turn a save off
 
         if (on is null) return null;
@@ -414,7 +414,7 @@ public sealed partial class ProfileEditor
             {
                 // Only a refusal from the host becomes the override question or a message; other
                 // exceptions are not caught here.
-                try { await rnb.ExitClientServiceAsync(clientId); return null; }
+                try { await _apiClient.ExitClientServiceAsync(clientId); return null; }
                 catch (Exception ex) when (ex.IsRefusal()) { return Refused(ex); }
             };
         }
@@ -482,7 +482,7 @@ public sealed partial class ProfileEditor
                 {
                     // Inactive types are read too; what gets offered is decided from IsActive and
                     // SwitchedOff.
-                    _serviceTypes = await rnb.GetServiceLineTypesAsync(includeInactive: true) ?? [];
+                    _serviceTypes = await _apiClient.GetServiceLineTypesAsync(includeInactive: true) ?? [];
 
                     // Empty may mean the active types are there but switched off for the organisation.
                     _activeTypesSwitchedOff = _serviceTypes.Count == 0
@@ -491,7 +491,7 @@ public sealed partial class ProfileEditor
                 catch { _typesUnreadable = true; }   // cached once a good read is had; a retry is the caller's before opening
             }
             if (_nascs.Count == 0)
-                try { _nascs = await rnb.GetServiceLineNascsAsync() ?? []; }
+                try { _nascs = await _apiClient.GetServiceLineNascsAsync() ?? []; }
                 catch { _nascsUnreadable = true; }   // likewise cached on success only
         }
         finally { _referenceLoading = false; }
@@ -501,7 +501,7 @@ public sealed partial class ProfileEditor
     {
         try
         {
-            var full = await rnb.GetServiceLineTypesAsync(includeInactive: false) ?? [];
+            var full = await _apiClient.GetServiceLineTypesAsync(includeInactive: false) ?? [];
             return full.Any(t => t.IsActive && t.SwitchedOff);
         }
         catch { return false; }

@@ -279,7 +279,7 @@ public sealed partial class ProfileEditor
                 var body = BuildBaseline(_user);
                 var message = _apply(body);
                 if (message != null) { Failure = message; FailureKind = ProfileFailure.Refusal; if (status != null) await status.FailedAsync(message); return; }
-                await rnb.UpdateUserAsync(_user.Id, body);
+                await _apiClient.UpdateUserAsync(_user.Id, body);
                 // Documents stand alone — the record is saved first, then
                 // anything cached or queued for the credential rows goes over.
                 if (_credentialFiles != null)
@@ -384,18 +384,18 @@ public sealed partial class ProfileEditor
         // A failed office load is swallowed and leaves _offices null, so the next call tries
         // again.
         if (offices && _offices == null)
-            try { _offices = await rnb.GetPropertyOfficesAsync(); } catch { }
+            try { _offices = await _apiClient.GetPropertyOfficesAsync(); } catch { }
         if (_languages != null && _ethnicities != null && _assignableRoles != null
             && _disabilities != null && _teams != null && _regions != null && _districts != null) return;
         // Only missing lists are fetched; lists already held are wrapped so all seven can be
         // awaited the same way.
-        var langs = _languages == null ? OrNull(rnb.GetLanguagesAsync()) : Task.FromResult(_languages);
-        var ethnicities = _ethnicities == null ? OrNull(rnb.GetEthnicitiesAsync()) : Task.FromResult(_ethnicities);
-        var roles = _assignableRoles == null ? OrNull(rnb.GetAssignableRolesAsync()) : Task.FromResult(_assignableRoles);
-        var disabilities = _disabilities == null ? OrNull(rnb.GetDisabilitiesAsync(true)) : Task.FromResult(_disabilities);
-        var teams = _teams == null ? OrNull(rnb.GetTeamsAsync()) : Task.FromResult(_teams);
-        var regions = _regions == null ? OrNull(rnb.GetRegionsAsync()) : Task.FromResult(_regions);
-        var districts = _districts == null ? OrNull(rnb.GetDistrictsAsync()) : Task.FromResult(_districts);
+        var langs = _languages == null ? OrNull(_apiClient.GetLanguagesAsync()) : Task.FromResult(_languages);
+        var ethnicities = _ethnicities == null ? OrNull(_apiClient.GetEthnicitiesAsync()) : Task.FromResult(_ethnicities);
+        var roles = _assignableRoles == null ? OrNull(_apiClient.GetAssignableRolesAsync()) : Task.FromResult(_assignableRoles);
+        var disabilities = _disabilities == null ? OrNull(_apiClient.GetDisabilitiesAsync(true)) : Task.FromResult(_disabilities);
+        var teams = _teams == null ? OrNull(_apiClient.GetTeamsAsync()) : Task.FromResult(_teams);
+        var regions = _regions == null ? OrNull(_apiClient.GetRegionsAsync()) : Task.FromResult(_regions);
+        var districts = _districts == null ? OrNull(_apiClient.GetDistrictsAsync()) : Task.FromResult(_districts);
         // All fetches are started before the first await, so they run together rather than one
         // after another.
         _languages = await langs; _ethnicities = await ethnicities; _assignableRoles = await roles;

@@ -114,7 +114,7 @@ public sealed partial class ProfileEditor
                 return "Pick the NASC that funds this line.";
             try
             {
-                await rnb.UpdateServiceLineAsync(lineId, new UpdateServiceLineRequest
+                await _apiClient.UpdateServiceLineAsync(lineId, new UpdateServiceLineRequest
                 {
                     NascId = nascId,
                     NascCoordinator = coordinator.Blank,
@@ -207,7 +207,7 @@ public sealed partial class ProfileEditor
 
             try
             {
-                await rnb.CreateServiceLineAsync(new CreateServiceLineRequest
+                await _apiClient.CreateServiceLineAsync(new CreateServiceLineRequest
                 {
                     ServiceClientId = clientId,
                     ServiceTypeId = offered[type.SelectedIndex].Id,
@@ -288,7 +288,7 @@ public sealed partial class ProfileEditor
         {
             // A failed read is ignored and the cached documents are kept. Changed is still raised
             // so the view re-renders either way.
-            var detail = await rnb.GetServiceLineByIdAsync(lineId);
+            var detail = await _apiClient.GetServiceLineByIdAsync(lineId);
             if (detail != null)
                 SetServiceDocuments(lineId, detail.Documents, detail.Holds);
         }
@@ -311,9 +311,9 @@ public sealed partial class ProfileEditor
             // that the authorisation may still be on the line without its file.
             using (Continuation.Begin())
             {
-                await rnb.DeleteServiceDocumentAsync(documentId);
+                await _apiClient.DeleteServiceDocumentAsync(documentId);
                 if (createdLineId > 0)
-                    await rnb.DeleteServiceLineAsync(createdLineId);
+                    await _apiClient.DeleteServiceLineAsync(createdLineId);
             }
         }
         catch (Exception ex)

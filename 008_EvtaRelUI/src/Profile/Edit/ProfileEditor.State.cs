@@ -57,7 +57,7 @@ public sealed partial class ProfileEditor(
             if (!from.TryParse(out DateTime? day) || !day.HasValue) return "Give the day.";
             try
             {
-                await rnb.WithdrawClientConsentAsync(user.Id, consent.Id,
+                await _apiClient.WithdrawClientConsentAsync(user.Id, consent.Id,
                     new WithdrawClientConsentRequest { WithdrawnOn = day.Value });
                 return null;
             }
@@ -315,7 +315,7 @@ public sealed partial class ProfileEditor(
     public int? ViewerUserId { get; set; }
     public event Action? Changed;
 
-    private readonly IRaldalioApiClient rnb = api;
+    private readonly IRaldalioApiClient _apiClient = api;
     /// <summary>
     /// The map holds, per service document, its claims.
     /// </summary>

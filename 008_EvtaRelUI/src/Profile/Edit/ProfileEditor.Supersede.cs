@@ -235,7 +235,7 @@ public sealed partial class ProfileEditor
                     change.IdentityDocumentType = Raldalio.Core.Enums.IdentityDocumentType.None;
                     break;
             }
-            await rnb.UpdateStaffLicensingComplianceAsync(user.Id, change);
+            await _apiClient.UpdateStaffLicensingComplianceAsync(user.Id, change);
             return null;
         };
         return true;
@@ -266,7 +266,7 @@ public sealed partial class ProfileEditor
             var note = edit.NoteFor(today, added.ReceivedDate == default ? today : added.ReceivedDate, source);
             try
             {
-                await rnb.UpdateServiceDocumentAsync(edit.Original.Id,
+                await _apiClient.UpdateServiceDocumentAsync(edit.Original.Id,
                     edit.InPlace ? InPlaceRequest(edit, added, note) : ShortenedRequest(edit, note));
             }
             catch (Exception ex)
@@ -292,7 +292,7 @@ public sealed partial class ProfileEditor
                 // The continuation scope is opened only when earlier edits have landed. With
                 // nothing written yet, the add runs as an ordinary first write.
                 using var warnings = written.Count > 0 ? Continuation.Begin() : null;
-                attachTo = await rnb.CreateServiceDocumentAsync(added);
+                attachTo = await _apiClient.CreateServiceDocumentAsync(added);
             }
             catch (Exception ex)
             {
@@ -348,7 +348,7 @@ public sealed partial class ProfileEditor
         Raldalio.Application.DTOs.Services.ReissueMoveResultDto result;
         try
         {
-            result = await rnb.ReissueAndMoveAsync(edit.Original.Id, new Raldalio.Application.DTOs.Services.ReissueMoveRequest
+            result = await _apiClient.ReissueAndMoveAsync(edit.Original.Id, new Raldalio.Application.DTOs.Services.ReissueMoveRequest
             {
                 Update = InPlaceRequest(edit, added, note),
                 FollowOn = followOn,
@@ -500,8 +500,8 @@ public sealed partial class ProfileEditor
     {
         var name = new TextField(what + " place name", recorded?.Name, note: "Optional, such as the hospital or the shop.");
         var address = new AddressField(what + " address",
-            async query => await rnb.GeocodeAutocompleteAsync(query),
-            async picked => await rnb.GeocodeDetailsAsync(picked),
+            async query => await _apiClient.GeocodeAutocompleteAsync(query),
+            async picked => await _apiClient.GeocodeDetailsAsync(picked),
             true, "Start typing and pick the match.");
         // kept is set only when the seed came from a stored free-text value. A structured recorded
         // place leaves it null, so its answer is always rebuilt from the picker parts.

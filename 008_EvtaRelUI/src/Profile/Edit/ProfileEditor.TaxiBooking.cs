@@ -215,7 +215,7 @@ public sealed partial class ProfileEditor
                     // ??= reuses the document filed by an earlier attempt, so a save that fails
                     // after the upload and is tried again does not file the same confirmation
                     // twice. ReadAsync clears it whenever a new file is dropped.
-                    confirmationFiled ??= await argq.rnb.UploadDocumentAsync(
+                    confirmationFiled ??= await argq._apiClient.UploadDocumentAsync(
                         "User", user.Id.ToString(), "TaxiConfirmation", file.Item1, "application/pdf", file.Item2);
                     confirmationId = confirmationFiled;
                 }
@@ -251,9 +251,9 @@ public sealed partial class ProfileEditor
             try
             {
                 if (booking is null)
-                    await argq.rnb.AddTaxiBookingAsync(user.Id, request);
+                    await argq._apiClient.AddTaxiBookingAsync(user.Id, request);
                 else
-                    await argq.rnb.UpdateTaxiBookingAsync(user.Id, booking.Id, request);
+                    await argq._apiClient.UpdateTaxiBookingAsync(user.Id, booking.Id, request);
 
                 return null;
             }
@@ -458,7 +458,7 @@ public sealed partial class ProfileEditor
 
             try
             {
-                await editor.rnb.CancelTaxiBookingAsync(booking.ClientId, booking.Id, new CancelTaxiBookingRequest {
+                await editor._apiClient.CancelTaxiBookingAsync(booking.ClientId, booking.Id, new CancelTaxiBookingRequest {
                     Reason = reason,
                     CancelledWithCompany = TaxiRules.Told.First(t => t.Item1 == toldLabel).Item2,
                     AndLater = AndLater(),

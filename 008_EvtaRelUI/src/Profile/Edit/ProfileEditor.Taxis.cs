@@ -65,7 +65,7 @@ public sealed partial class ProfileEditor
         if (named == null) return (null, $"Give the {what} a name to add it to {TaxiFirst(user)}'s places.");
         try
         {
-            await rnb.CreateMeetingPlaceAsync(user.Id, new MeetingPlaceRequest
+            await _apiClient.CreateMeetingPlaceAsync(user.Id, new MeetingPlaceRequest
             {
                 AddressType = MeetingPlaceAddressType.Other,
                 Name = named,
@@ -213,7 +213,7 @@ public sealed partial class ProfileEditor
                     return new TaxiVoucherCardRequest { CompanyId = detail?.Id, CompanyName = detail?.Name ?? account.CompanyName, CardNumber = c.CardNumber, State = TaxiRules.Card(c.State), StateDate = c.Since };
                 }).ToList();
                 if (archive.Count > 0)
-                    try { await rnb.UpdateTaxiAccountCardsAsync(user.Id, account.Id, archive); }
+                    try { await _apiClient.UpdateTaxiAccountCardsAsync(user.Id, account.Id, archive); }
                     catch (Exception ex) { return Refused(ex); }
             }
             // The request carries the account's whole card list, so a card taken out of the form is
@@ -221,8 +221,8 @@ public sealed partial class ProfileEditor
             try
             {
                 // The same request shape serves both adding and changing; only the call differs.
-                if (adding) await rnb.CreateTaxiAccountAsync(user.Id, TaxiAccountRequest());
-                else await rnb.UpdateTaxiAccountAsync(user.Id, account!.Id, TaxiAccountRequest());
+                if (adding) await _apiClient.CreateTaxiAccountAsync(user.Id, TaxiAccountRequest());
+                else await _apiClient.UpdateTaxiAccountAsync(user.Id, account!.Id, TaxiAccountRequest());
             }
             catch (Exception ex) { return Refused(ex); }
             return null;
@@ -303,7 +303,7 @@ public sealed partial class ProfileEditor
         _commit = async () =>
         {
             // Archives under the account's own client id, not the editor's user.
-            try { await rnb.ArchiveTaxiAccountAsync(account.ClientId, account.Id); return null; }
+            try { await _apiClient.ArchiveTaxiAccountAsync(account.ClientId, account.Id); return null; }
             catch (Exception ex) { return Refused(ex); }
         };
         return true;
@@ -490,7 +490,7 @@ public sealed partial class ProfileEditor
             _taxiRead = async (name, bytes) =>
             {
                 TaxiConfirmationReading reading;
-                try { reading = await rnb.ReadTaxiConfirmationAsync(user.Id, name, bytes); }
+                try { reading = await _apiClient.ReadTaxiConfirmationAsync(user.Id, name, bytes); }
                 catch (Exception ex) { _prefill!.Notice = ex.ToUserMessage(); return; }
 
                 // The file is held only once it has been read, so it is filed with the booking it
@@ -546,7 +546,7 @@ public sealed partial class ProfileEditor
         {
             bool setUp = SetsUpTaxiBooking();
             if (booking != null)
-                try { await rnb.UpdateTaxiBookingAsync(user.Id, booking.Id, TaxiBookingChange()); }
+                try { await _apiClient.UpdateTaxiBookingAsync(user.Id, booking.Id, TaxiBookingChange()); }
                 catch (Exception ex) { return Refused(ex); }
             else if (setUp)
             {
@@ -558,7 +558,7 @@ public sealed partial class ProfileEditor
                     var taxi = StandingTaxiAccount(account, user);
                     var confirmation = ConfirmationUpload(confirmationFile, user.Id);
                     TaxiBookingTrail? trail;
-                    try { trail = await rnb.ConfirmStandingTaxisAsync(user.Id, taxi.Account, request, confirmation); }
+                    try { trail = await _apiClient.ConfirmStandingTaxisAsync(user.Id, taxi.Account, request, confirmation); }
                     catch (Exception ex) { return Refused(ex); }
                     confirmationFiled = trail?.ConfirmationDocumentId;
                     AddBookingAlert(BookingAlert(user.FirstName + "'s standing taxi booking", request, taxi.NeedsRecall, taxi.RecallNote, user.Id));
@@ -566,7 +566,7 @@ public sealed partial class ProfileEditor
                 else
                 {
                     TaxiBookingDto? created;
-                    try { created = await rnb.CreateTaxiBookingAsync(user.Id, request); }
+                    try { created = await _apiClient.CreateTaxiBookingAsync(user.Id, request); }
                     catch (Exception ex) { return Refused(ex); }
                     AddBookingAlert(BookingAlert(user.FirstName + "'s taxi booking", created));
                 }

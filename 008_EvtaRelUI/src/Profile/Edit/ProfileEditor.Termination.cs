@@ -23,7 +23,7 @@ public sealed partial class ProfileEditor
         {
             // A null answer becomes empty facts, so the screens still build with "Not recorded"
             // lines.
-            _lifecycle = await rnb.GetLifecycleFactsAsync(u.Id) ?? new LifecycleFactsDto();
+            _lifecycle = await _apiClient.GetLifecycleFactsAsync(u.Id) ?? new LifecycleFactsDto();
             // Remembered so the builders can tell that these facts belong to this user.
             _lifecycleFor = u.Id;
         }
@@ -38,7 +38,7 @@ public sealed partial class ProfileEditor
         // from showing, so it is the only read that is allowed to fail quietly.
         try
         {
-            var docs = await rnb.GetDocumentsForEntityAsync("User", u.Id.ToString());
+            var docs = await _apiClient.GetDocumentsForEntityAsync("User", u.Id.ToString());
             _documentCount = docs.Count;
         }
         catch
@@ -103,7 +103,7 @@ public sealed partial class ProfileEditor
             if (reason.SelectedIndex < 0) return "Choose why the request is being withdrawn.";
             try
             {
-                await rnb.CancelTerminationAsync(u.Id, new CancelTerminationRequest
+                await _apiClient.CancelTerminationAsync(u.Id, new CancelTerminationRequest
                 {
                     Reason = TerminationWithdrawalReasons.All[reason.SelectedIndex],
                     Note = note.Value.Length == 0 ? null : note.Value,
@@ -190,7 +190,7 @@ public sealed partial class ProfileEditor
                 return $"The new engagement has to start after the one that ended on {Long(ended)}.";
             try
             {
-                await rnb.RehireAsync(u.Id, new RehireRequest
+                await _apiClient.RehireAsync(u.Id, new RehireRequest
                 {
                     StartDate = date,
                     EmploymentType = et,
@@ -336,7 +336,7 @@ public sealed partial class ProfileEditor
             try
             {
                 if (current is null) return await AddNoteAsync(user, request);
-                await rnb.UpdatePersonNoteAsync(user.Id, current.Id, request);
+                await _apiClient.UpdatePersonNoteAsync(user.Id, current.Id, request);
                 return null;
             }
             catch (Exception ex) { return Said(ex); }
@@ -354,7 +354,7 @@ public sealed partial class ProfileEditor
         // repeated.
         if (_noteLanded is { } landed)
         {
-            await rnb.UpdatePersonNoteAsync(user.Id, landed, Unkeyed(typed));
+            await _apiClient.UpdatePersonNoteAsync(user.Id, landed, Unkeyed(typed));
             return null;
         }
         // A resend always carries the copy first sent under this key, never the words now in the
@@ -371,7 +371,7 @@ public sealed partial class ProfileEditor
         NoteHold = null;
 
         PersonNoteDto note;
-        try { note = await rnb.CreatePersonNoteAsync(user.Id, send); }
+        try { note = await _apiClient.CreatePersonNoteAsync(user.Id, send); }
         catch (Exception ex)
         {
             // A note kept for later may still have reached the server, so the copy and key stay
@@ -413,7 +413,7 @@ public sealed partial class ProfileEditor
             // update branch above and does not create a second note.
             _noteLanded = note.Id;
             HoldDraft();
-            await rnb.UpdatePersonNoteAsync(user.Id, note.Id, Unkeyed(typed));
+            await _apiClient.UpdatePersonNoteAsync(user.Id, note.Id, Unkeyed(typed));
             return null;
         }
         // From here on, a success under this key means the server matched the first note, not that

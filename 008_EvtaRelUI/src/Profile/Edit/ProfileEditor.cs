@@ -156,7 +156,7 @@ public sealed partial class ProfileEditor
             // succeeded.
             try
             {
-                await rnb.SaveClientConsentAsync(user.Id, dto);
+                await _apiClient.SaveClientConsentAsync(user.Id, dto);
             }
             catch (System.Exception ex)
             {
@@ -619,12 +619,12 @@ public sealed partial class ProfileEditor
     {
         if (!TryDecimal(amount.Value, out decimal total) || amount.Value.Trim().Length == 0) return null;
         if (_openClaim?.from is not { } from || !from.TryParse(out System.DateTime? start) || start is not { } on) return null;
-        return await ClaimInvoiceImport.FindSameInvoiceAsync(rnb, documentId, total, on, reference.Value);
+        return await ClaimInvoiceImport.FindSameInvoiceAsync(_apiClient, documentId, total, on, reference.Value);
     }
 
     /// <summary>The organisation's terms and calls the claim form reads; it is drawn again once
     /// they are in.</summary>
-    Raldalio.Client.Funding.TenantApi tenant => _tenant ??= new(rnb, () => Changed?.Invoke());
+    Raldalio.Client.Funding.TenantApi tenant => _tenant ??= new(_apiClient, () => Changed?.Invoke());
     Raldalio.Client.Funding.TenantApi _tenant;
 
     /// <summary>

@@ -16,7 +16,7 @@ partial class ProfileEditor
 		ServiceDocumentClaimsDto claims;
 		try
 		{
-			claims = await rnb.GetClaimsForDocumentAsync(edit.Original.Id);
+			claims = await _apiClient.GetClaimsForDocumentAsync(edit.Original.Id);
 		}
 		catch (Exception)
 		{

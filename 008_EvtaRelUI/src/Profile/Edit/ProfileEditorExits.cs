@@ -135,7 +135,7 @@ public sealed partial class ProfileEditor
             {
                 // The end document uses the same date for start and end. ended.Value is never null
                 // here: either it kept document.EndDate or it passed the check above.
-                await rnb.UpdateServiceDocumentAsync(documentId, new UpdateServiceDocumentRequest
+                await _apiClient.UpdateServiceDocumentAsync(documentId, new UpdateServiceDocumentRequest
                 {
                     ServiceLineId = line.Id,
                     DocumentType = ServiceDocumentType.End,
@@ -235,7 +235,7 @@ public sealed partial class ProfileEditor
             if (HoldForOverride() is { } overrideFirst) return overrideFirst;
             try
             {
-                await rnb.DeleteServiceDocumentAsync(documentId);
+                await _apiClient.DeleteServiceDocumentAsync(documentId);
                 return null;
             }
             catch (Exception ex)
@@ -326,7 +326,7 @@ public sealed partial class ProfileEditor
             if (HoldForOverride() is { } overrideFirst) return overrideFirst;
             try
             {
-                var saved = await rnb.ApproveServiceLineExitAsync(line.Id, new ApproveExitRequest
+                var saved = await _apiClient.ApproveServiceLineExitAsync(line.Id, new ApproveExitRequest
                 {
                     ExitDocumentId = document.Id,
                     ExitLetterSentDate = letterOn?.Date,
@@ -384,7 +384,7 @@ public sealed partial class ProfileEditor
             if (HoldForOverride() is { } overrideFirst) return overrideFirst;
             try
             {
-                await rnb.DeleteServiceDocumentAsync(documentId);
+                await _apiClient.DeleteServiceDocumentAsync(documentId);
                 return null;
             }
             catch (Exception ex)
@@ -443,7 +443,7 @@ public sealed partial class ProfileEditor
             if (why.Blank is null) return "Say why the exit is declined. It goes back to the person who submitted it, in your words.";
             try
             {
-                await rnb.DeclineServiceLineExitAsync(line.Id, new DeclineExitRequest { ExitDocumentId = document.Id, Reason = why.Value.Trim() });
+                await _apiClient.DeclineServiceLineExitAsync(line.Id, new DeclineExitRequest { ExitDocumentId = document.Id, Reason = why.Value.Trim() });
                 return null;
             }
             catch (Exception ex)

@@ -207,7 +207,7 @@ partial class ProfileEditor
 				int lineId = line.Id;
 				if (newLine)
 				{
-					createdLineId = await editor.rnb.CreateServiceLineAsync(new CreateServiceLineRequest
+					createdLineId = await editor._apiClient.CreateServiceLineAsync(new CreateServiceLineRequest
 					{
 						ServiceClientId = clientId,
 						ServiceTypeId = line.ServiceTypeId,
@@ -220,7 +220,7 @@ partial class ProfileEditor
 					lineId = createdLineId;
 				}
 				
-				int documentId = await editor.rnb.CreateServiceDocumentAsync(new CreateServiceDocumentRequest
+				int documentId = await editor._apiClient.CreateServiceDocumentAsync(new CreateServiceDocumentRequest
 				{
 					ServiceLineId = lineId,
 					DocumentType = ServiceDocumentType.ServiceAuthorisation,
@@ -257,7 +257,7 @@ partial class ProfileEditor
 					{
 						using (Continuation.Begin())
 						{
-							await editor.rnb.DeleteServiceLineAsync(createdLineId);
+							await editor._apiClient.DeleteServiceLineAsync(createdLineId);
 						}
 					}
 					catch (Exception removal)
