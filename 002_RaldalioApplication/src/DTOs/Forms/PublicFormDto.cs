@@ -26,7 +26,7 @@ public sealed record PublicFormDto
     /// office-typed free text - the address_member source for this form is the office
     /// email operators enter, which names no one (SCOPE-NOTES 2026-05-31).</summary>
     public string FirstName { get; init; } = "";
-    /// <summary>The form blocks as sections-stage JSON (form-blocks.md), or "[]".</summary>
+    /// <summary>The form blocks as sections-stage JSON, or "[]".</summary>
     public string SectionsJson { get; init; } = "[]";
     /// <summary>Saved answers.</summary>
     public Dictionary<string, FormValue> Answers { get; init; } = new();

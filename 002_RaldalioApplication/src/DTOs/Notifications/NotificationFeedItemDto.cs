@@ -1,8 +1,8 @@
 namespace Raldalio.Application.DTOs.Notifications;
 
 /// <summary>
-///  The honest metadata of one feed row — never the notified act's content (alerting.md
-///  — exactly who and when, not what someone did). <see cref="Route"/> is null with the
+///  The honest metadata of one feed row — never the notified act's content
+///  (exactly who and when, not what someone did). <see cref="Route"/> is null with the
 ///  module off: an inert row, no link and not an error.
 /// </summary>
 public sealed class NotificationFeedItemDto

@@ -152,7 +152,7 @@ public class SavePaymentArrangementRequest
     public string? SubmitNote { get; set; }
     /// <summary>Why: the worker's statement that the payee's bank details and IRD number were confirmed with the payee themselves, not read off an invoice.</summary>
     public bool PayeeConfirmedByPhone { get; set; }
-    /// <summary>Why: concepts.md: Invoice Numbers per Payee, Not Per Payment: the payee's invoice number is the payment's own reference.</summary>
+    /// <summary>Why: invoice numbers are per payee, not per payment: the payee's invoice number is the payment's own reference.</summary>
     public bool UseInvoiceNumberAsReference { get; set; }
 
     /// <summary>

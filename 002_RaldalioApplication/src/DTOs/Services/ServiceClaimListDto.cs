@@ -34,11 +34,11 @@ public class ServiceClaimListDto
     public FundingPurpose FundingPurpose { get; set; }
     public string PurposeDisplay { get; set; } = string.Empty;
 
-    /// <summary>Why: the charge GST was worked off on determines whether the split stands, so the screen keeps it. Kept by payment and amounted at the rate in force since 2025-10-01, concepts.md: Two GST Rates.</summary>
+    /// <summary>Why: the charge GST was worked off on determines whether the split stands, so the screen keeps it. Kept by payment and amounted at the rate in force since 2025-10-01 (two GST rates).</summary>
     public decimal Amount { get; set; }
     /// <summary>Why: the amount is who's scan represents; kept on the claim at signing so a re-costing can't retro-invalidate one already issued.</summary>
     public decimal AmountExcludingGst { get; set; }
-    /// <summary>Why: concepts.md: Amounts Read Off an Invoice.</summary>
+    /// <summary>Why: amounts are read off an invoice.</summary>
     public decimal Gst { get; set; }
     /// <summary>Why: a typed or file-less charge carried none of it and is GST-Free; an amount we could not split passes into the GST-free amount rather than inventing the tax on it.</summary>
     public bool GstUnsplit { get; set; }

@@ -41,7 +41,7 @@ public sealed record CopyHolder
     /// <summary>
     /// The tenant's active modules, by key — the client's offline mirror of the same
     /// rule <c>RequireModuleAttribute</c> enforces live: a module the Enterprise
-    /// implementation removed is disabled, not merely hidden (features.md). Omitted from
+    /// implementation removed is disabled, not merely hidden. Omitted from
     /// the wire when empty so a widened-again tenant's old Copy block, which defaults
     /// this to nothing, does not read as "every module off" (see <c>ModulesStamp</c>).
     /// </summary>
@@ -51,7 +51,7 @@ public sealed record CopyHolder
     /// <summary>
     /// The version token the server stamps whenever the active module set changes —
     /// the one signal a device parked in <c>app_unlock</c> too long to refresh still
-    /// receives, so it knows to ask the server for a fresh Copy (features.md), matching
+    /// receives, so it knows to ask the server for a fresh Copy, matching
     /// the copy-versioning rule that the server version-bumps every downstream block the
     /// instant its source data changes. Null/empty on a Copy issued before the tenant
     /// first changes an Enterprise level, or against an older block that predates this
