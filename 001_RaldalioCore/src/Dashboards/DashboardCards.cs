@@ -58,13 +58,13 @@ public static class DashboardCards
         "My record", [DashboardSize.Content],
         Allowed: v => v.Client);
     /// <summary>
-    /// This card is shown only to a viewer for whom Client is true, the same test as the client's
-    /// own dashboard. Its only size is Content, so it can only ever fill the content shape.
+    /// This card is shown only to a viewer whose position has a manager dashboard (a Role), as
+    /// the card shows that dashboard. Its only size is Content, so it can only ever fill the content shape.
     /// </summary>
     public static readonly DashboardCardDef RolePageCard = new(
         RolePage, "Your manager dashboard",
         "The dashboard of your position, as it was, with its own views.",
-        "Dashboard", [DashboardSize.Content], Allowed: v => v.Client);
+        "Dashboard", [DashboardSize.Content], Allowed: v => v.Role is not null);
 
     /// <summary>
     /// Whether a card of that kind takes its kinds (<c>todo-dashboard-card-guide</c> — either
