@@ -14,9 +14,9 @@ public class EmploymentPeriod
     public int UserId { get; set; }
     public DateTime? StartDate { get; set; }
     /// <summary>
-    /// Not nullable, unlike StartDate, so a row always carries an end date.
+    /// Null while the period is still open, which marks the current position.
     /// </summary>
-    public DateTime EndDate { get; set; }
+    public DateTime? EndDate { get; set; }
     public DateTime? LastWorkingDay { get; set; }
     public string? Reason { get; set; }
     public EmploymentType? EmploymentType { get; set; }
