@@ -18,10 +18,11 @@ public static class AttendanceRules
     public const string GpsIsWrong = "GPS is wrong";
 
     /// <summary>
-    /// BootCounter, Anchor and GpsTime count as checked; Receipt and DeviceOnly do not.
+    /// BootCounter, Anchor, GpsTime and Receipt (the server's own arrival time) count as checked;
+    /// DeviceOnly does not.
     /// </summary>
     private static bool Checked(ClockVerifiedBy? by)
-        => by is ClockVerifiedBy.BootCounter or ClockVerifiedBy.Anchor or ClockVerifiedBy.GpsTime;
+        => by is ClockVerifiedBy.BootCounter or ClockVerifiedBy.Anchor or ClockVerifiedBy.GpsTime or ClockVerifiedBy.Receipt;
 
     public static string? NotClean(Attendance a, IReadOnlyCollection<Found> found,
         IEnumerable<ApptAttendanceEvent> live)
