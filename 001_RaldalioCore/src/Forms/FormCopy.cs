@@ -70,8 +70,8 @@ public static class FormCopy
 
     private static FormCondition? Kept(FormCondition? when, IReadOnlySet<string> kept)
     {
-        // Only a condition on a kept field survives; dropping one leaves the item shown
-        // unconditionally.
-        return when == null || !kept.Contains(when.Field) ? null : when;
+        // Only a condition whose fields, its chained ones too, are all kept survives; dropping one
+        // leaves the item shown unconditionally.
+        return when == null || !kept.Contains(when.Field) || when.And != null && Kept(when.And, kept) == null ? null : when;
     }
 }
