@@ -68,7 +68,7 @@ public static class PayRunLedger
             var key = ExpenseKey(e.Source, e.Id);
             // A claim with no claimant is recorded against staff 0.
             result.Add(new Source(PaySourceKind.Expense, key, null, e.ClaimantId ?? 0, null,
-                paidExpenses.Contains(key) ? PaySourceVerdict.Lines : PaySourceVerdict.NoLine));
+                paidExpenses.Contains(key) ? PaySourceVerdict.Lines : PaySourceVerdict.NotPaid));
         }
 
         return result;

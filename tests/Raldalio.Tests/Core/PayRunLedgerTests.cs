@@ -16,8 +16,18 @@ public class PayRunLedgerTests
 
         var sources = PayRunLedger.Sources([], new HashSet<string>(), expenses, lines);
 
-        Assert.Equal([PaySourceVerdict.NoLine, PaySourceVerdict.Lines], sources.Select(s => s.Verdict));
+        Assert.Equal([PaySourceVerdict.NotPaid, PaySourceVerdict.Lines], sources.Select(s => s.Verdict));
         Assert.NotEqual(PayRunLedger.ExpenseKey(PayExpenseSource.Claim, 42), PayRunLedger.ExpenseKey(PayExpenseSource.OtherMileage, 42));
+    }
+
+    [Fact]
+    public void An_approved_expense_with_no_line_in_the_file_remains_for_the_next_run()
+    {
+        var expenses = new[] { new PayExpense(PayExpenseSource.Claim, 5, 7, "W7", "Ana", "Smith", 10m) };
+
+        var sources = PayRunLedger.Sources([], new HashSet<string>(), expenses, []);
+
+        Assert.Equal(PaySourceVerdict.NotPaid, Assert.Single(sources).Verdict);
     }
 
     [Fact]
