@@ -388,7 +388,7 @@ public sealed partial class AreaCardReads
             if (timesheets.Contains(team.Team!))
             {
                 // Where the roster's own summary disagrees with the supervisor's lines, say so on the row.
-                var summary = team.HasSales ? summaries[timesheets.IndexOf(team.Team!)] : null;
+                var summary = team.HasSales ? summaries[timesheets.Where(t => t.HasSales).ToList().IndexOf(team.Team!)] : null;
                 var state = TimesheetVerdict(team, summary);
                 rows.Add(new AreaRow($"   {team.TimesheetWorkers} working under {team.TimesheetSupervisors}",
                     $"{team.TimesheetSignedLines}/{team.TimesheetLines} signed" + (summary is { LineSubtotals: { } s } && Roster.Worksheet.OutOfBalance(s) is not null ? " · summary does not balance" : "") + (state is null ? "" : $" · {state}"),

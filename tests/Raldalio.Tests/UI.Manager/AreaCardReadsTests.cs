@@ -1,5 +1,9 @@
+using System.Reflection;
 using EvtaRel.UI.Manager;
+using Raldalio.Application.DTOs.Dashboard;
 using Raldalio.Application.DTOs.Forms;
+using Raldalio.Application.DTOs.Services;
+using Raldalio.Application.DTOs.Teams;
 using Raldalio.Application.DTOs.Training;
 using Raldalio.Application.DTOs.Users;
 using Raldalio.Tests.UI.Roster;
@@ -57,5 +61,28 @@ public class AreaCardReadsTests
 
         await Assert.ThrowsAsync<ArgumentOutOfRangeException>(() => reads.ReadAsync("no-such-card", api));
         await Assert.ThrowsAsync<ArgumentNullException>(() => reads.LevelAsync("pay-run", "2025-03-10", api));
+    }
+
+    [Fact]
+    public async Task Your_teams_give_a_team_with_sales_its_own_summary_when_an_earlier_team_has_none()
+    {
+        DashboardOverviewTeamDto Team(int id, string name, bool sales) => new()
+        {
+            Team = new ServiceTeamRef { Id = id, ServiceId = 10, Value = name, HasSales = sales }, TeamName = name, ManagerId = 7, TimesheetLines = 2,
+        };
+        var api = ApiStub.With((name, _) => name switch
+        {
+            "GetCurrentUserPermissionsAsync" => Task.FromResult(new UserPermissionsDto { UserId = 7 }),
+            "GetDashboardOverviewAsync" => Task.FromResult(new DashboardOverviewDto { Teams = [Team(1, "Alpha", false), Team(2, "Bravo", true)] }),
+            "GetServiceTimesheetApprovalLinesAsync" => Task.FromResult(new List<TimesheetApprovalLineDto> { new() { UserId = 7, RosteredHours = 8 } }),
+            "GetTimesheetSummaryAsync" => Task.FromResult(new TimesheetSummaryDto { LineSubtotals = [new() { Total = 0 }, new() { Total = 0 }] }),
+            "GetTeamParticipationAsync" => Task.FromResult(new TeamParticipationDto()),
+            _ => null,
+        });
+        var read = typeof(AreaCardReads).GetMethod("PeopleMyManagerAsync", BindingFlags.NonPublic | BindingFlags.Instance)!;
+
+        var figure = await (Task<AreaFigure>)read.Invoke(new AreaCardReads(), [api])!;
+
+        Assert.Equal("0/2 signed", figure.Rows[3].Note);
     }
 }
