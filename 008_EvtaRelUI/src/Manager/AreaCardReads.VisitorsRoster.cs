@@ -242,7 +242,7 @@ public sealed partial class AreaCardReads
         // The week is the seven dates from Monday to Sunday, one row each, even when a day has no
         // shift.
         var week = Enumerable.Range(0, 7).Select(i => monday.AddDays(i)).ToList();
-        var mine = r.Shifts.Where(s => s.WorkerId == me && RosterBits.Live(s)).ToList();
+        var mine = r.Shifts.Where(s => s.WorkerId == me && RosterBits.Live(s) && s.Start >= monday && s.End <= monday.AddDays(7)).ToList();
         var leave = r.Absences.Where(a => a.PersonId == me).ToList();
         var hours = TotalHours(mine);
         // Days and absences are compared as dates only, with both the first and last day of an

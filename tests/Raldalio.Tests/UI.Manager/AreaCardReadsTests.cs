@@ -1,11 +1,14 @@
 using System.Reflection;
 using EvtaRel.UI.Manager;
+using Raldalio.Application.DTOs.AppointmentCentre;
 using Raldalio.Application.DTOs.Dashboard;
 using Raldalio.Application.DTOs.Forms;
 using Raldalio.Application.DTOs.Services;
 using Raldalio.Application.DTOs.Teams;
 using Raldalio.Application.DTOs.Training;
 using Raldalio.Application.DTOs.Users;
+using Raldalio.Core.Roster;
+using Raldalio.Core.Time;
 using Raldalio.Tests.UI.Roster;
 
 namespace Raldalio.Tests.UI.Manager;
@@ -61,6 +64,25 @@ public class AreaCardReadsTests
 
         await Assert.ThrowsAsync<ArgumentOutOfRangeException>(() => reads.ReadAsync("no-such-card", api));
         await Assert.ThrowsAsync<ArgumentNullException>(() => reads.LevelAsync("pay-run", "2025-03-10", api));
+    }
+
+    [Fact]
+    public async Task Your_week_counts_only_the_shifts_of_this_week()
+    {
+        var monday = NzClock.Today.AddDays(-(((int)NzClock.Today.DayOfWeek + 6) % 7));
+        ApptShiftCardDto Shift(DateTime start, int hours) => new() { WorkerId = 7, State = ShiftState.Planned, Start = start, End = start.AddHours(hours) };
+        var roster = new ApptRosterDto { Shifts = [Shift(monday.AddHours(-2), 8), Shift(monday.AddDays(2).AddHours(9), 3)] };
+        var api = ApiStub.With((name, _) => name switch
+        {
+            "GetCurrentUserPermissionsAsync" => Task.FromResult(new UserPermissionsDto { UserId = 7 }),
+            "GetRosterAsync" => Task.FromResult(roster),
+            _ => null,
+        });
+
+        var figure = await new AreaCardReads().ReadAsync("roster-my-week", api);
+
+        Assert.Equal("1", figure.Number);
+        Assert.Equal("3", figure.Counts.Single(c => c.Word == "hours").Number);
     }
 
     [Fact]
