@@ -1,7 +1,14 @@
+using System.Reflection;
 using EvtaRel.UI.Manager;
+using Raldalio.Application.DTOs.AppointmentCentre;
+using Raldalio.Application.DTOs.Dashboard;
 using Raldalio.Application.DTOs.Forms;
+using Raldalio.Application.DTOs.Services;
+using Raldalio.Application.DTOs.Teams;
 using Raldalio.Application.DTOs.Training;
 using Raldalio.Application.DTOs.Users;
+using Raldalio.Core.Roster;
+using Raldalio.Core.Time;
 using Raldalio.Tests.UI.Roster;
 
 namespace Raldalio.Tests.UI.Manager;
@@ -57,5 +64,47 @@ public class AreaCardReadsTests
 
         await Assert.ThrowsAsync<ArgumentOutOfRangeException>(() => reads.ReadAsync("no-such-card", api));
         await Assert.ThrowsAsync<ArgumentNullException>(() => reads.LevelAsync("pay-run", "2025-03-10", api));
+    }
+
+    [Fact]
+    public async Task Your_week_counts_only_the_shifts_of_this_week()
+    {
+        var monday = NzClock.Today.AddDays(-(((int)NzClock.Today.DayOfWeek + 6) % 7));
+        ApptShiftCardDto Shift(DateTime start, int hours) => new() { WorkerId = 7, State = ShiftState.Planned, Start = start, End = start.AddHours(hours) };
+        var roster = new ApptRosterDto { Shifts = [Shift(monday.AddHours(-2), 8), Shift(monday.AddDays(2).AddHours(9), 3)] };
+        var api = ApiStub.With((name, _) => name switch
+        {
+            "GetCurrentUserPermissionsAsync" => Task.FromResult(new UserPermissionsDto { UserId = 7 }),
+            "GetRosterAsync" => Task.FromResult(roster),
+            _ => null,
+        });
+
+        var figure = await new AreaCardReads().ReadAsync("roster-my-week", api);
+
+        Assert.Equal("1", figure.Number);
+        Assert.Equal("3", figure.Counts.Single(c => c.Word == "hours").Number);
+    }
+
+    [Fact]
+    public async Task Your_teams_give_a_team_with_sales_its_own_summary_when_an_earlier_team_has_none()
+    {
+        DashboardOverviewTeamDto Team(int id, string name, bool sales) => new()
+        {
+            Team = new ServiceTeamRef { Id = id, ServiceId = 10, Value = name, HasSales = sales }, TeamName = name, ManagerId = 7, TimesheetLines = 2,
+        };
+        var api = ApiStub.With((name, _) => name switch
+        {
+            "GetCurrentUserPermissionsAsync" => Task.FromResult(new UserPermissionsDto { UserId = 7 }),
+            "GetDashboardOverviewAsync" => Task.FromResult(new DashboardOverviewDto { Teams = [Team(1, "Alpha", false), Team(2, "Bravo", true)] }),
+            "GetServiceTimesheetApprovalLinesAsync" => Task.FromResult(new List<TimesheetApprovalLineDto> { new() { UserId = 7, RosteredHours = 8 } }),
+            "GetTimesheetSummaryAsync" => Task.FromResult(new TimesheetSummaryDto { LineSubtotals = [new() { Total = 0 }, new() { Total = 0 }] }),
+            "GetTeamParticipationAsync" => Task.FromResult(new TeamParticipationDto()),
+            _ => null,
+        });
+        var read = typeof(AreaCardReads).GetMethod("PeopleMyManagerAsync", BindingFlags.NonPublic | BindingFlags.Instance)!;
+
+        var figure = await (Task<AreaFigure>)read.Invoke(new AreaCardReads(), [api])!;
+
+        Assert.Equal("0/2 signed", figure.Rows[3].Note);
     }
 }
