@@ -5,11 +5,11 @@ namespace Raldalio.Application.Search;
 public sealed class NoOpSmartSearchPredicateExtractor : ISmartSearchPredicateExtractor
 {
     /// <summary>
-    /// Always returns null, which callers see as no extraction rather than an extraction with empty
-    /// dates.
+    /// Always falls back: no dates, and the whole residual text left as the name text, so callers
+    /// search that text as before.
     /// </summary>
-    public Task<SearchPredicateExtraction?> ExtractAsync(
+    public Task<SearchPredicateExtraction> ExtractAsync(
         string residualText,
         CancellationToken cancellationToken = default) =>
-            Task.FromResult<SearchPredicateExtraction?>(null);
+            Task.FromResult(new SearchPredicateExtraction(new SearchDatePredicates(), residualText, string.Empty));
 }

@@ -40,4 +40,13 @@ public class SmartSearchParserV2Tests
     [Fact]
     public void Normalize_keeps_email_marks_and_splits_other_punctuation()
         => Assert.Equal("ann@x.co bob", SmartSearchParserV2.Normalize("  Ann@X.co, (Bob) "));
+
+    [Fact]
+    public async Task The_no_op_extractor_falls_back_to_the_text_it_was_given()
+    {
+        ISmartSearchPredicateExtractor extractor = new NoOpSmartSearchPredicateExtractor();
+        var result = await extractor.ExtractAsync("born after 1960");
+        Assert.False(result.Dates.HasAny);
+        Assert.Equal("born after 1960", result.NameText);
+    }
 }
