@@ -191,11 +191,14 @@ namespace ValraNix.Audit.Models
         /// </summary>
         public Dictionary<string, string>? GetTemplateArgsAsDictionary()
         {
-            // Throws when any argument serialized as a non-string JSON value, such as a number or
-            // object, because every value must be a JSON string.
+            // A string or null argument is read as itself; any other JSON value, such as a number
+            // or object, as its JSON text, for example "3" or "{\"a\":1}".
             return string.IsNullOrEmpty(TemplateArgs)
                 ? null
-                : JsonSerializer.Deserialize<Dictionary<string, string>>(TemplateArgs);
+                : JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(TemplateArgs)?
+                    .ToDictionary(a => a.Key, a => a.Value.ValueKind is JsonValueKind.String or JsonValueKind.Null
+                        ? a.Value.GetString()!
+                        : a.Value.GetRawText());
         }
     }
 }
