@@ -154,7 +154,8 @@ public static class FormDesignCards
     /// is information the card does not otherwise carry.
     public sealed record SearchHit(string? AsksLine);
 
-    public static SearchHit Match(FormTypeSummaryDto t, string text)
+    /// <summary>Null when the text matches no name, step name or question label.</summary>
+    public static SearchHit? Match(FormTypeSummaryDto t, string text)
     {
         if (string.IsNullOrWhiteSpace(text))
             return new SearchHit(null);
@@ -167,7 +168,7 @@ public static class FormDesignCards
         // Only the first matching question label is reported. Questions switched off are searched
         // too.
         var field = t.Body.AllFields().FirstOrDefault(f => H(f.Label));
-        return field is not null ? new SearchHit("Asks: " + field.Label) : null!;
+        return field is not null ? new SearchHit("Asks: " + field.Label) : null;
     }
 
     public static IEnumerable<FormTypeSummaryDto> Sorted(IEnumerable<FormTypeSummaryDto> types, FormDesignSort sort) =>
