@@ -11,5 +11,5 @@ public sealed class NoOpSmartSearchPredicateExtractor : ISmartSearchPredicateExt
     public Task<SearchPredicateExtraction> ExtractAsync(
         string residualText,
         CancellationToken cancellationToken = default) =>
-            Task.FromResult(new SearchPredicateExtraction(new SearchDatePredicates(), residualText, string.Empty));
+            Task.FromResult(SearchPredicateExtraction.Fell(residualText));
 }
