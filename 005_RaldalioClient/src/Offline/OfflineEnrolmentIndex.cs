@@ -102,9 +102,9 @@ public static class OfflineEnrolmentIndexFormat
         }
         catch (System.Text.Json.JsonException)
         {
-            // Bytes that are not valid JSON count as no index. That differs from a newer format,
-            // which counts as a failure.
-            return (OfflineReadOutcome.Absent, null);
+            // Bytes that are not valid JSON are Failed, as a newer format is: the file is there
+            // but cannot say which accounts are kept.
+            return (OfflineReadOutcome.Failed, null);
         }
     }
 }

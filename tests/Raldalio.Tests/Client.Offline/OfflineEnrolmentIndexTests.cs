@@ -15,4 +15,12 @@ public class OfflineEnrolmentIndexTests
         Assert.Equal(OfflineReadOutcome.Found, outcome);
         Assert.Equal(kept, Assert.Single(body!.Accounts).AccountId);
     }
+
+    [Fact]
+    public void A_file_that_is_not_json_reads_as_failed_not_as_no_account()
+    {
+        var (outcome, body) = OfflineEnrolmentIndexFormat.Read(Encoding.UTF8.GetBytes("{\"format\":1,\"accounts\":["));
+        Assert.Equal(OfflineReadOutcome.Failed, outcome);
+        Assert.Null(body);
+    }
 }
