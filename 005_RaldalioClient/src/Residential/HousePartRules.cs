@@ -68,7 +68,7 @@ public static class HousePartRules
         var home = roster.Residents.FirstOrDefault(r => r.ClientId == time.ClientId)?.PlaceId;
         // Place-less shifts are the centre on a centre site and home on a house site —
         // the list's home tab reads them back the same way, so the card must too.
-        var sitePlaces = roster.Places.Where(p => p.HouseId is null)
+        var sitePlaces = roster.Places.Where(p => p.HouseId is null && !roster.IsSite)
             .Select(p => p.PlaceId).ToHashSet();
         // Site and house rosters can list the same shift, so rows are deduplicated by Key before
         // filtering, and the first copy seen is the one kept.
