@@ -29,7 +29,7 @@ public static partial class ResidentialCentreRules
 
         // Removed assets drop out of every asset figure, including the repairing count.
         var assets = p.Assets.Where(a => !a.Removed).ToList();
-        var repairing = assets.Count(a => a.LatestEvent == AssetEventType.Removed);
+        var repairing = assets.Count(a => a.LatestEvent == AssetEventType.Damaged);
         var belongings = p.Belongings.Where(b => !b.Removed).ToList();
         // Owners are distinct client ids among the belongings still held, so one person with
         // several items counts once.

@@ -1,5 +1,7 @@
 using Raldalio.Application.DTOs.Medications;
+using Raldalio.Application.DTOs.ResidentialHouses;
 using Raldalio.Client.Residential;
+using Raldalio.Core.Houses;
 using Raldalio.Core.Medications;
 
 namespace Raldalio.Tests.Client.Rules;
@@ -48,5 +50,14 @@ public class ResidentialCentreRulesTests
         var events = ResidentialCentreRules.DueRoundsNow(Board(9)).ToList();
         Assert.Equal(2, events.Count);
         Assert.StartsWith("1 of 2 given", Assert.IsType<ResidentialCentreRules.TodayRound>(events[0].Entry).Sub);
+    }
+
+    // The property bar counts as repairing the assets whose rows read "Repairing": latest event Damaged.
+    [Fact]
+    public void The_property_bar_counts_damaged_assets_as_repairing()
+    {
+        var property = new HousePropertyDto { Assets = [new() { LatestEvent = AssetEventType.Damaged }, new() { LatestEvent = AssetEventType.Repaired }] };
+        var assets = ResidentialCentreRules.PropertyBar(property)[0];
+        Assert.Equal(("1 repairing", "warn"), (assets.Fact, assets.Tone));
     }
 }
