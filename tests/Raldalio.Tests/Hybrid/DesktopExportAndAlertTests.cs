@@ -35,4 +35,10 @@ public class DesktopExportAndAlertTests : IDisposable
         Assert.False(File.Exists(path));
         Assert.Equal(2, changes);
     }
+
+    [Fact]
+    public async Task A_downloaded_file_that_would_run_as_a_program_is_not_opened()
+    {
+        await Assert.ThrowsAsync<NotSupportedException>(() => new ShellFileOpener().OpenAsync("setup.exe", "application/octet-stream", [1]));
+    }
 }
