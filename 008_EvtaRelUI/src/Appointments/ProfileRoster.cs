@@ -196,8 +196,9 @@ namespace EvtaRel.UI.Appointments
             _dayFor = InitialDate;
             _slide = null;
             _draft = null;
-            // A centre already read is kept when the person changes; it is not read again here.
-            if (_centre is null)
+            // A centre already read is kept when the person changes, unless the viewer is a client:
+            // then it is read again, so the shut-out is checked for the new person.
+            if (_centre is null || _centre.Viewer.IsClient)
             {
                 await LoadAsync();
             }

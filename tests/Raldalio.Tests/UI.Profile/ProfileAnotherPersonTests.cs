@@ -1,8 +1,10 @@
 using Bunit;
+using EvtaRel.UI.Appointments;
 using EvtaRel.UI.Profile;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Raldalio.Application.DTOs.Access;
+using Raldalio.Application.DTOs.AppointmentCentre;
 using Raldalio.Application.DTOs.Services;
 using Raldalio.Application.DTOs.StaffReviews;
 using Raldalio.Client;
@@ -79,5 +81,18 @@ public class ProfileAnotherPersonTests
 
         cell.WaitForAssertion(() => Assert.Contains("$20.00 a day", cell.Markup));
         Assert.DoesNotContain("$10.00", cell.Markup);
+    }
+
+    [Fact]
+    public void The_roster_of_another_client_is_shut_to_a_client_viewer()
+    {
+        var centre = new ApptCentreDto { Now = DateTime.Today, Viewer = new ApptViewerDto { UserId = 1, IsClient = true } };
+        using var ctx = Ui((_, _) => null);
+        ctx.Services.AddSingleton(WaitingApi.With(name => name == "GetAppointmentCentreAsync" ? Task.FromResult(centre) : null));
+        var roster = ctx.Render<ProfileRoster>(p => p.Add(r => r.PersonId, 1).Add(r => r.IsClient, true));
+
+        roster.Render(p => p.Add(r => r.PersonId, 2));
+
+        Assert.Contains("The roster is not switched on for you.", roster.Markup);
     }
 }
