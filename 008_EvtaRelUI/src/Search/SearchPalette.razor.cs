@@ -406,13 +406,15 @@ public class SearchPalette : ComponentBase, IAsyncDisposable
     }
 
     /// <summary>Open with no query: the commands, led by anyone just opened, since returning to
-    /// someone is the commonest jump and typing for them is what this palette is slowest at.</summary>
+    /// someone is the commonest jump and typing for them is what this palette is slowest at.
+    /// In commands-only mode no one is listed.</summary>
     private void ShowDefault()
     {
         var rows = new List<PaletteItem>();
-        // At most five recent people, in whatever order the trail returns them.
+        // At most five recent people, in whatever order the trail returns them, and none in
+        // commands-only mode.
         var recent = Trail.Since()
-            .Where(e => e.Kind == TrailKind.Person)
+            .Where(e => !ActionsOnly && e.Kind == TrailKind.Person)
             .Take(5)
             .ToList();
         bool first = true;
