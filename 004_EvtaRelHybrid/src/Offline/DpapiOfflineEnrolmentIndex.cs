@@ -89,7 +89,8 @@ public sealed class DpapiOfflineEnrolmentIndex : IOfflineEnrolmentIndex
 
     /// <summary>
     /// Absent for no file, or one that can never be opened here (another user's, another
-    /// computer's, or not this file at all); Failed for one that cannot be read just now.
+    /// computer's, or not this file at all); Failed for one that cannot be read just now, or
+    /// whose opened body is not an index this build can read.
     /// </summary>
     private (OfflineReadOutcome, OfflineEnrolmentIndexBody?) Load()
     {
