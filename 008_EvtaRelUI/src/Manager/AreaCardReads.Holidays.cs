@@ -55,9 +55,9 @@ public sealed partial class AreaCardReads
     {
         var me = await MeAsync(api);
         var monday = RosterBits.Monday(Today);
-        // The cache key includes today's date, so a new day fetches a fresh grid rather than
-        // reusing yesterday's.
-        var roster = await Shared($"roster-mine-{Today:yyyyMMdd}", () => api.GetRosterAsync(monday, monday.AddDays(6), ApptRosterScope.Mine));
+        // Two weeks from this Monday, as the next shifts card lists them. The cache key includes
+        // today's date, so a new day fetches a fresh grid rather than reusing yesterday's.
+        var roster = await Shared($"roster-mine-{Today:yyyyMMdd}", () => api.GetRosterAsync(monday, monday.AddDays(13), ApptRosterScope.Mine));
         return (roster, me);
     }
 

@@ -86,6 +86,23 @@ public class AreaCardReadsTests
     }
 
     [Fact]
+    public async Task Your_next_shifts_reach_into_next_week()
+    {
+        var monday = NzClock.Today.AddDays(-(((int)NzClock.Today.DayOfWeek + 6) % 7));
+        var nextWeek = new ApptShiftCardDto { WorkerId = 7, State = ShiftState.Planned, Start = monday.AddDays(9).AddHours(9), End = monday.AddDays(9).AddHours(12) };
+        var api = ApiStub.With((name, args) => name switch
+        {
+            "GetCurrentUserPermissionsAsync" => Task.FromResult(new UserPermissionsDto { UserId = 7 }),
+            "GetRosterAsync" => Task.FromResult(new ApptRosterDto { Shifts = nextWeek.Start <= ((DateTime)args![1]!).AddDays(1) ? [nextWeek] : [] }),
+            _ => null,
+        });
+
+        var figure = await new AreaCardReads().ReadAsync("roster-my-next-shifts", api);
+
+        Assert.Single(figure.Rows);
+    }
+
+    [Fact]
     public async Task Your_teams_give_a_team_with_sales_its_own_summary_when_an_earlier_team_has_none()
     {
         DashboardOverviewTeamDto Team(int id, string name, bool sales) => new()
