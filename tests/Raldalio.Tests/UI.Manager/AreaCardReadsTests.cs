@@ -66,12 +66,14 @@ public class AreaCardReadsTests
         await Assert.ThrowsAsync<ArgumentNullException>(() => reads.LevelAsync("pay-run", "2025-03-10", api));
     }
 
+    // The Monday that starts this week, as the roster cards count it.
+    private static DateTime ThisMonday => NzClock.Today.AddDays(-(((int)NzClock.Today.DayOfWeek + 6) % 7));
+
     [Fact]
     public async Task Your_week_counts_only_the_shifts_of_this_week()
     {
-        var monday = NzClock.Today.AddDays(-(((int)NzClock.Today.DayOfWeek + 6) % 7));
         ApptShiftCardDto Shift(DateTime start, int hours) => new() { WorkerId = 7, State = ShiftState.Planned, Start = start, End = start.AddHours(hours) };
-        var roster = new ApptRosterDto { Shifts = [Shift(monday.AddHours(-2), 8), Shift(monday.AddDays(2).AddHours(9), 3)] };
+        var roster = new ApptRosterDto { Shifts = [Shift(ThisMonday.AddHours(-2), 8), Shift(ThisMonday.AddDays(2).AddHours(9), 3)] };
         var api = ApiStub.With((name, _) => name switch
         {
             "GetCurrentUserPermissionsAsync" => Task.FromResult(new UserPermissionsDto { UserId = 7 }),
@@ -88,8 +90,7 @@ public class AreaCardReadsTests
     [Fact]
     public async Task Your_next_shifts_reach_into_next_week()
     {
-        var monday = NzClock.Today.AddDays(-(((int)NzClock.Today.DayOfWeek + 6) % 7));
-        var nextWeek = new ApptShiftCardDto { WorkerId = 7, State = ShiftState.Planned, Start = monday.AddDays(9).AddHours(9), End = monday.AddDays(9).AddHours(12) };
+        var nextWeek = new ApptShiftCardDto { WorkerId = 7, State = ShiftState.Planned, Start = ThisMonday.AddDays(9).AddHours(9), End = ThisMonday.AddDays(9).AddHours(12) };
         var api = ApiStub.With((name, args) => name switch
         {
             "GetCurrentUserPermissionsAsync" => Task.FromResult(new UserPermissionsDto { UserId = 7 }),
