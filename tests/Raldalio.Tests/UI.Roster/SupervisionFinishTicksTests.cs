@@ -54,4 +54,30 @@ public class SupervisionFinishTicksTests
         page.WaitForAssertion(() => Assert.Single(claims));
         Assert.Equal([(7, 3), (8, 1)], claims[0].Clients.Select(c => (c.ClientId, c.Quarters)));
     }
+
+    [Fact]
+    public void Moving_to_another_supervision_leaves_the_note_typed_on_the_last()
+    {
+        var api = ApiStub.With((name, args) => name == "GetSupervisionAsync"
+            ? Task.FromResult(new ApptSupervisionAnswerDto
+            {
+                Page = new() { Key = (string)args![0]!, Version = 1, IsManager = true, CanCompose = true, Stage = SupervisionStage.Open },
+            })
+            : null);
+        using var ctx = new BunitContext();
+        ctx.JSInterop.Mode = JSRuntimeMode.Loose;
+        ctx.Services.Options.ValidateScopes = false;
+        var config = new ConfigurationBuilder()
+            .AddInMemoryCollection(new Dictionary<string, string?> { ["ApiSettings:BaseUrl"] = "http://127.0.0.1:9/" }).Build();
+        ctx.Services.AddSingleton<IConfiguration>(config);
+        ctx.Services.AddWebHead(config);
+        ctx.Services.AddSingleton(api);
+        ctx.Services.GetRequiredService<AuthFlow>().Authenticated(Guid.NewGuid(), "manager", []);
+
+        var page = ctx.Render<SupervisionPage>(p => p.Add(s => s.Key, "s1"));
+        page.WaitForAssertion(() => page.Find("textarea.sv-inp").Input("Talked about the rosters"));
+        page.Render(p => p.Add(s => s.Key, "s2"));
+
+        page.WaitForAssertion(() => Assert.Equal("", page.Find("textarea.sv-inp").GetAttribute("value")));
+    }
 }

@@ -129,6 +129,12 @@ public partial class SupervisionPage : ComponentBase, IDisposable
         _staff = 0;
         _kind = null;
         _records = null;
+        // The note being written, its stored draft and a claim being redone belong to the last key.
+        _draftRestored = false;
+        _reclaim = false;
+        _body = ""; _title = ""; _quote = null;
+        _aboutChoice = null;
+        _typeChoice = null; _tierChoice = null; _supOnly = false; _readByChoice = null;
         await LoadAsync();
         // Registered once for the life of the component, not once per key, and disposed with it.
         _freshnessSource ??= Freshness?.Register(async () =>
