@@ -44,6 +44,7 @@ public class MeetingQuestionDrawer : ComponentBase, IDisposable
     private bool _busy, _deleting;
     private IDisposable? _tracked;
     private string? _loaded;
+    private MeetingQuestionDto? _for;
 
     [Inject] private EditorRegistry Editors { get; set; } = default!;
 
@@ -391,6 +392,10 @@ public class MeetingQuestionDrawer : ComponentBase, IDisposable
 
     protected override void OnParametersSet()
     {
+        // The parent renders again while the drawer is open and passes the same question each
+        // time, so the fields are read only on the first set or for a different question.
+        if (_loaded != null && ReferenceEquals(_for, Question)) return;
+        _for = Question;
         if (Question is { } q)
         {
             _kind = q.Kind;
@@ -417,8 +422,7 @@ public class MeetingQuestionDrawer : ComponentBase, IDisposable
             _points = Kind == MeetingItemKind.Poll ? 0 : DefaultPoints;
         }
         // Taking the snapshot after every field is set makes the freshly loaded state count as
-        // unchanged. Because this runs on every parameter set, a re-render from the parent resets
-        // all fields from Question and drops edits made so far.
+        // unchanged.
         _loaded = Snapshot();
     }
 
