@@ -514,6 +514,11 @@ public class MeetingCallDrawer : ComponentBase
                     break;
                 }
             }
+            // Everything sent went through, so what the form holds now is what was read back.
+            if (_problem is null)
+            {
+                _loaded = Snapshot();
+            }
             // Every shift of this person is now agreed, so put them on the roster for the
             // meeting, by the same action the roster tab offers for an agreed person.
             if (place && _problem is null && roster is not null
@@ -567,8 +572,8 @@ public class MeetingCallDrawer : ComponentBase
         builder.AddComponentParameter(3, "Kicker", "In the way of " + Meeting.Title);
         builder.AddComponentParameter(4, "Title", CallTitle);
         builder.AddComponentParameter(5, "Wide", 2);
-        // While saving, the drawer is not marked dirty. Between a save and the parent's fresh
-        // parameters the draft differs from _loaded, which was taken before the recording.
+        // While saving, the drawer is not marked dirty. Until every recording has gone through
+        // the draft differs from _loaded, which was taken before the recording.
         builder.AddComponentParameter(6, "Dirty", Snapshot() != _loaded && !_busy);
         builder.AddComponentParameter(7, "TrackAs", "Record the calls about a staff member's shifts");
         builder.AddAttribute(8, "ChildContent", (RenderFragment)DrawerBody);
