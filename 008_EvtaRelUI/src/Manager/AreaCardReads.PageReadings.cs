@@ -41,7 +41,7 @@ public sealed partial class AreaCardReads
         // The totals add up across every row in range. Rows are never averaged, so a busy team
         // weighs more than a quiet one.
         int on = inRange.Sum(r => r.OnTime), late = inRange.Sum(r => r.Late), miss = inRange.Sum(r => r.Missed),
-            fromPhone = inRange.Sum(r => r.ByComputer), byManager = inRange.Sum(r => r.EnteredByManager);
+            fromPhone = inRange.Sum(r => r.ByPhone), byManager = inRange.Sum(r => r.EnteredByManager);
         var cols = new DsChartColumn[]
         {
             new("on", on, HoursTrendBuilder.N(on), Says: "On time"),

@@ -126,16 +126,16 @@ public sealed partial class AreaCardReads
     private async Task<AreaFigure> PeopleTeamsAttentionAsync(IRaldalioApiClient api)
     {
         var c = await PeopleTrainingAsync(api);
-        // A team with both its left count and its limit uses them directly. Otherwise it takes the
+        // A team with both its left count and its limit uses its left count. Otherwise it takes the
         // largest free space among sessions that have a capacity, and a team with no such session
         // adds 0.
         var room = c.Teams.Sum(t =>
-            t.Left is { } now && t.Limit is { } of ? of - now
+            t.Left is { } now && t.Limit is not null ? now
           : t.Sessions.Where(s => s.MaxAttendees > 0).Select(s => s.MaxAttendees - s.Attendees).DefaultIfEmpty(0).Max());
         // The headline count can be zero while people are still waiting. In that case the second
         // line says no place is left, so this early return only applies when both are zero.
         if (room <= 0 && c.WaitingInTeams == 0)
-            return new AreaFigure("0", "Every course's teams still have room.");
+            return new AreaFigure("0", "No place left in open teams, nobody waiting.");
 
         return new AreaFigure(N(room), room > 0 && c.WaitingInTeams == 0 ? Plural(room, "place", "places") + " left in open teams."
             : room > 0 ? $"{Plural(room, "place", "places")} left, {c.WaitingInTeams} waiting."

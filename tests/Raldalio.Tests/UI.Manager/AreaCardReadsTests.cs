@@ -66,6 +66,19 @@ public class AreaCardReadsTests
         await Assert.ThrowsAsync<ArgumentNullException>(() => reads.LevelAsync("pay-run", "2025-03-10", api));
     }
 
+    [Theory]
+    [InlineData(3, "3", "3 places left in open teams.")]
+    [InlineData(0, "0", "No place left in open teams, nobody waiting.")]
+    public async Task Teams_health_counts_a_team_s_places_left_not_its_places_taken(int left, string number, string line)
+    {
+        var centre = new TrainingCentreDto { Teams = [new() { Name = "A", Left = left, Limit = 10 }] };
+        var api = ApiStub.With((name, _) => name == "GetTrainingCentreAsync" ? Task.FromResult<TrainingCentreDto?>(centre) : null);
+
+        var figure = await new AreaCardReads().ReadAsync("teams-health", api);
+
+        Assert.Equal((number, line), (figure.Number, figure.Line));
+    }
+
     // The Monday that starts this week, as the roster cards count it.
     private static DateTime ThisMonday => NzClock.Today.AddDays(-(((int)NzClock.Today.DayOfWeek + 6) % 7));
 
