@@ -58,7 +58,7 @@ public sealed record OwnRosterAccess(
     /// gets invoiced. Always when it is theirs to decide.
     /// </summary>
     public bool DecidesInvoices => Reach == OwnRosterReach.Owner ||
-                                   (Reach != OwnRosterReach.OwnWork && InvoicesTicked);
+                                   (Reach == OwnRosterReach.OwnWork && InvoicesTicked);
 
     /// <summary>Whether they may see what the client pays for these hours.</summary>
     public bool SeesCost => Reach is OwnRosterReach.Owner or OwnRosterReach.Helps;
