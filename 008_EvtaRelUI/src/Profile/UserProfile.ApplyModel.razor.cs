@@ -73,7 +73,9 @@ public partial class UserProfile : ComponentBase, IDisposable
                 baseline.Emails = subject.Emails
                     .Select(EmailField.ToUpdate)
                     .ToList();
-                // Only the chosen value changes. The rest of the email list goes back unchanged.
+                // Only the chosen address becomes primary, here and in Email. The rest of the email
+                // list goes back unchanged.
+                baseline.Emails.ForEach(e => e.IsPrimary = e.Email == contact.Value.Trim());
                 baseline.Email = contact.Value;
                 break;
 
@@ -88,6 +90,8 @@ public partial class UserProfile : ComponentBase, IDisposable
                 baseline.PhoneNumbers = subject.PhoneNumbers
                     .Select(PhoneField.ToUpdate)
                     .ToList();
+                // Only the chosen number becomes primary. The rest of the list goes back unchanged.
+                baseline.PhoneNumbers.ForEach(n => n.IsPrimary = n.Number == contact.Value.Trim());
                 break;
 
             case PlaceRow p:
