@@ -24,7 +24,7 @@ public class ReminderBand : ComponentBase, IDisposable
     /// <summary>
     /// The first reminder due at this moment; the list is evaluated against the clock on each read.
     /// </summary>
-    private PersonalReminderDto? Current => List.Closed(NzClock.Now).FirstOrDefault();
+    private PersonalReminderDto? Current => List.Firing(NzClock.Now).FirstOrDefault();
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
@@ -32,7 +32,7 @@ public class ReminderBand : ComponentBase, IDisposable
         if (r is null) return;
         // Counts the due list again with a second read of the clock, so this is how many more are
         // due beyond the one shown, e.g. 3 due gives 2.
-        int others = List.Closed(NzClock.Now).Count - 1;
+        int others = List.Firing(NzClock.Now).Count - 1;
 
         builder.OpenElement(0, "div");
         builder.AddAttribute(1, "class", "mx-band rm-band");
