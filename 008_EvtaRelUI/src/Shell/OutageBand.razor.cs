@@ -5,11 +5,11 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 
 /// <summary>The full-width notice that a system-wide outage is in effect.</summary>
-public class OutageBand : ComponentBase
+public class OutageBand : ComponentBase, IDisposable
 {
     /// <summary>
-    /// The band has no Changed hook of its own; it takes whatever Lead and Rest hold when its
-    /// parent re-renders it.
+    /// The band redraws on the banner's own Changed: having no parameters, it is not drawn again
+    /// when its parent re-renders.
     /// </summary>
     [Inject] private OutageBanner Outage { get; set; } = null!;
 
@@ -31,4 +31,12 @@ public class OutageBand : ComponentBase
         builder.CloseElement();
         builder.CloseElement();
     }
+
+    protected override void OnInitialized() => Outage.Changed += OnChanged;
+
+    public void Dispose() => Outage.Changed -= OnChanged;
+
+    /// <summary>Changed may be raised off the renderer's context, so the redraw is marshalled
+    /// through InvokeAsync.</summary>
+    private void OnChanged() => InvokeAsync(StateHasChanged);
 }
