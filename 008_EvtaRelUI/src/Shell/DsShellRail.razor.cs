@@ -1305,7 +1305,20 @@ public class DsShellRail : ComponentBase, IAsyncDisposable
 
     protected override async Task OnAfterRenderAsync(bool firstRender)
     {
-        if (!firstRender) return;
+        if (!firstRender)
+        {
+            // Each later render keeps the outside-press watches in step with what is open, and
+            // moves focus where a handler flagged it once the element it wants has been drawn.
+            if (_flyoutDismiss is not null)
+            {
+                await _dismiss!.SyncAsync(_menuOpen, _menuEl, _accountEl);
+                await _itemDismiss!.SyncAsync(_itemMenu is not null, _itemMenuEl, _itemMenu is { } m ? _itemRefs.GetValueOrDefault(m.Item.Key) : default);
+                await _flyoutDismiss.SyncAsync(_flyout is not null, _flyoutEl, _flyout is { } f ? _itemRefs.GetValueOrDefault(f.Key) : default);
+            }
+            if (_focusName) { _focusName = false; await _nameInput.FocusAsync(); }
+            if (_refocus is { } key) { _refocus = null; if (_itemRefs.TryGetValue(key, out var entry)) await entry.FocusAsync(); }
+            return;
+        }
         // The script module and the scroll watcher need the rendered nav box. That is why they are
         // set up only after the first render and never again.
         _shell = await Js.InvokeAsync<IJSObjectReference>("import", "./js/shell.js");

@@ -1,0 +1,24 @@
+using Bunit;
+using EvtaRel.UI.Shell;
+
+namespace Raldalio.Tests.UI;
+
+/// <summary>The left rail's entry menus.</summary>
+public class DsShellRailTests
+{
+    [Fact]
+    public void Making_a_group_puts_focus_in_the_name_field()
+    {
+        using var ctx = new BunitContext();
+        ctx.JSInterop.Mode = JSRuntimeMode.Loose;
+        ctx.ComponentFactories.AddStub<DsSessionBlock>();
+        var rail = ctx.Render<DsShellRail>(p => p
+            .Add(r => r.Items, [new DsShellRail.RailItem("people", "People", "people")])
+            .Add(r => r.OnArrange, (DsShellRail.RailArrange _) => { }));
+
+        rail.Find("button.ds-rail-item").ContextMenu();
+        rail.Find("[aria-haspopup=dialog]").Click();
+
+        ctx.JSInterop.VerifyFocusAsyncInvoke();
+    }
+}
