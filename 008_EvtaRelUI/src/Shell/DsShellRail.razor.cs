@@ -1316,6 +1316,7 @@ public class DsShellRail : ComponentBase, IAsyncDisposable
                 await _flyoutDismiss.SyncAsync(_flyout is not null, _flyoutEl, _flyout is { } f ? _itemRefs.GetValueOrDefault(f.Key) : default);
             }
             if (_focusName) { _focusName = false; await _nameInput.FocusAsync(); }
+            if (_focusFirst) { _focusFirst = false; await _shell!.InvokeVoidAsync("focusFirst", _menuEl, null); }
             if (_refocus is { } key) { _refocus = null; if (_itemRefs.TryGetValue(key, out var entry)) await entry.FocusAsync(); }
             return;
         }

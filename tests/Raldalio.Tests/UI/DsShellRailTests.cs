@@ -21,4 +21,21 @@ public class DsShellRailTests
 
         ctx.JSInterop.VerifyFocusAsyncInvoke();
     }
+
+    [Fact]
+    public void Opening_the_account_menu_puts_focus_on_its_first_item()
+    {
+        using var ctx = new BunitContext();
+        ctx.JSInterop.Mode = JSRuntimeMode.Loose;
+        var shell = ctx.JSInterop.SetupModule("./js/shell.js");
+        shell.Mode = JSRuntimeMode.Loose;
+        ctx.ComponentFactories.AddStub<DsSessionBlock>();
+        var rail = ctx.Render<DsShellRail>(p => p
+            .Add(r => r.Items, [new DsShellRail.RailItem("people", "People", "people")])
+            .Add(r => r.AccountName, "Ada"));
+
+        rail.Find("button.ds-rail-account").Click();
+
+        shell.VerifyInvoke("focusFirst");
+    }
 }
