@@ -99,15 +99,15 @@ public sealed partial class ProfileEditor
             }
             catch (Exception abandoning)
             {
-              bool offline = abandoning is ConnectivityException { Kind: ConnectivityKind.NotSent };
+              bool offline = abandoning is ConnectivityException { Kind: ConnectivityKind.NotSent or ConnectivityKind.MightAlreadyHaveCommitted };
               // Item2 of the flush outcome, or a connectivity failure that may still land, both
               // mean the record can change after this message; the user is told to wait a few
               // minutes before looking.
               bool stillThere = editor._flushOutcome.Item2
                 || abandoning is ConnectivityException { MayStillLand: true };
               string look = "Look at the client's claims" + (stillThere ? " in a few minutes" : "");
-              // With no connection the delete's fate is unknown, so the form keeps the flag saying
-              // the claim may be on the record.
+              // With no connection, or one that failed after the delete may have gone, the delete's
+              // fate is unknown, so the form keeps the flag saying the claim may be on the record.
               if (offline) editor._commitMayHaveLanded = true;
 
               // Item1 of the flush outcome takes precedence: the claim, the invoice, or both may
