@@ -18,4 +18,43 @@ public class ServiceExitFormTests
         Assert.True(editor.Open(new UserDetailDto { Id = 7, FirstName = "Ann", LastName = "Smith" }, "addexit:3"));
         Assert.Equal("Send for approval", editor.SaveLabel);
     }
+
+    // A transfer is sent as one, naming the line the support continues on.
+    [Fact]
+    public async Task A_transfer_is_sent_with_the_line_it_continues_on()
+    {
+        CreateServiceDocumentRequest? sent = null;
+        var editor = new ProfileEditor(ApiStub.With((name, args) =>
+        {
+            if (name == "CreateServiceDocumentAsync") sent = (CreateServiceDocumentRequest)args![0]!;
+            return name switch
+            {
+                "GetServiceLineTypesAsync" => Task.FromResult(new List<ServiceTypeDto>
+                {
+                    new() { Id = 20, Name = "Home support", IsActive = true, SuccessorServiceTypeId = 21 },
+                    new() { Id = 21, Name = "Respite", IsActive = true },
+                }),
+                "GetServiceLineNascsAsync" => Task.FromResult(new List<NascOptionDto>()),
+                "CreateServiceDocumentAsync" => Task.FromResult(50),
+                _ => null,
+            };
+        })) { CanExitServices = true };
+        await editor.SetServiceContextAsync(7,
+        [
+            new ServiceLineListDto { Id = 3, ServiceClientId = 7, ServiceTypeId = 20, ServiceTypeName = "Home support", Status = ServiceLineStatus.Current },
+            new ServiceLineListDto { Id = 4, ServiceClientId = 7, ServiceTypeId = 21, ServiceTypeName = "Respite", Status = ServiceLineStatus.Current, HasAuthorisation = true },
+        ]);
+        Assert.True(editor.Open(new UserDetailDto { Id = 7, FirstName = "Ann", LastName = "Smith" }, "addexit:3"));
+        var fields = editor.Items.OfType<FieldRow>().SelectMany(r => new[] { r.Left, r.Right }).OfType<EditField>().ToList();
+        ((SelectField)fields.First(f => f.Label == "What is happening")).Set("Transferring to another service");
+        var sunday = DateTime.Today.AddDays(7 - (int)DateTime.Today.DayOfWeek);
+        ((DateField)fields.First(f => f.Label == "Last day of service")).Set(sunday.ToString("yyyy-MM-dd"));
+        ((SelectField)fields.First(f => f.Label == "Reason")).SelectedIndex = 0;
+
+        await editor.SaveAsync();
+
+        Assert.Null(editor.Failure);
+        Assert.Equal(4, sent!.SuccessorServiceLineId);
+        Assert.Equal(ReasonForExit.TransferringService, sent.ReasonForExit);
+    }
 }

@@ -202,15 +202,27 @@ public sealed partial class ProfileEditor
                 StartDate = lastDayParsed ?? line.StartDate,
                 EndDate = lastDayParsed ?? line.StartDate,
                 ReceivedDate = receivedDay ?? default,
-                ReasonForExit = errorFix ? null : ExitReasons[reason.SelectedIndex],
+                ReasonForExit = errorFix ? null : transferring ? ReasonForExit.TransferringService : ExitReasons[reason.SelectedIndex],
                 OutcomesAchieved = errorFix ? null : outcomes.Blank,
+                AddedInError = errorFix,
                 Notes = errorFix ? whatWasWrong.Blank : comments.Blank,
                 OverrideRules = Overriding,
             };
 
+            // A line opened here for the transfer, so a failure can take it off again.
+            int createdLineId = 0;
             try
             {
                 int id;
+                // A transfer names the line it continues on: the one already running, or a new one
+                // that starts the day after this one ends.
+                if (transferring && transferTo is not null)
+                    request.SuccessorServiceLineId = transferTo.Selected != NewLineLabel(successorType!) ? existingSuccessor?.Id
+                        : createdLineId = await _apiClient.CreateServiceLineAsync(new CreateServiceLineRequest
+                        {
+                            ServiceClientId = clientId, ServiceTypeId = successorType!.Id, NascId = line.NascId, NascCoordinator = line.NascCoordinator,
+                            ReferralDate = line.ReferralDate ?? lastDayParsed!.Value.AddDays(1), StartDate = lastDayParsed!.Value.AddDays(1), OverrideRules = Overriding,
+                        });
                 if (correcting is not null)
                 {
                     await _apiClient.UpdateServiceDocumentAsync(correcting.Id, request);
@@ -227,7 +239,7 @@ public sealed partial class ProfileEditor
                 // message is returned as it is.
                 if (filed is not null && correcting is null)
                 {
-                    return await RollBackAsync(id, filed);
+                    return await RollBackAsync(id, filed, createdLineId);
                 }
 
                 return filed;
@@ -235,7 +247,11 @@ public sealed partial class ProfileEditor
             catch (Exception ex)
             {
                 // Any failure from the API or the file upload becomes a message on the form rather
-                // than an exception out of the save.
+                // than an exception out of the save. A line opened for the transfer is taken off
+                // again, so it is not left with nothing transferring into it.
+                if (createdLineId > 0)
+                    try { using (Continuation.Begin()) await _apiClient.DeleteServiceLineAsync(createdLineId); }
+                    catch (Exception rollback) { return $"{ex.ToUserMessage()} The {successorType?.Name} line was created before this failed and could not be removed again — it is on the record with nothing transferring into it. Removing it failed with: {rollback.ToUserMessage()}"; }
                 return Refused(ex);
             }
         };
