@@ -93,9 +93,9 @@ public sealed partial class ProfileEditor
         var union = new ItemGroup($"{heading}:");
 
         var all = _offered ?? new List<DisabilityDto>();
-        // Only the offered entry whose id equals lookup is listed, so the picker holds at most the
-        // matches for that one id.
-        var offered = all.Where(d => d.Id == lookup).ToList();
+        // The entries this kind of band offers, as the health entry form has them; the one held stays
+        // offered.
+        var offered = Raldalio.Client.Profile.ClientHealthRules.Offered(all, isMental ? Raldalio.Core.Enums.HealthEntryCard.MentalHealth : Raldalio.Core.Enums.HealthEntryCard.Condition, existingId);
         // The entry being replaced is left out of the held list up front, so it is not carried
         // into the request.
         var held = heldList.Where(e => e.DisabilityId != existingId).ToList();
