@@ -19,9 +19,11 @@ public class ServiceExitFormTests
         Assert.Equal("Send for approval", editor.SaveLabel);
     }
 
-    // A transfer is sent as one, naming the line the support continues on.
-    [Fact]
-    public async Task A_transfer_is_sent_with_the_line_it_continues_on()
+    // A transfer is sent as one, naming the line the support continues on; a line added in error is sent as that.
+    [Theory]
+    [InlineData("Transferring to another service", 4, false)]
+    [InlineData("Added in error", null, true)]
+    public async Task A_transfer_is_sent_with_the_line_it_continues_on_and_an_error_as_added_in_error(string branch, int? successor, bool inError)
     {
         CreateServiceDocumentRequest? sent = null;
         var editor = new ProfileEditor(ApiStub.With((name, args) =>
@@ -46,7 +48,8 @@ public class ServiceExitFormTests
         ]);
         Assert.True(editor.Open(new UserDetailDto { Id = 7, FirstName = "Ann", LastName = "Smith" }, "addexit:3"));
         var fields = editor.Items.OfType<FieldRow>().SelectMany(r => new[] { r.Left, r.Right }).OfType<EditField>().ToList();
-        ((SelectField)fields.First(f => f.Label == "What is happening")).Set("Transferring to another service");
+        ((SelectField)fields.First(f => f.Label == "What is happening")).Set(branch);
+        ((AreaField)fields.First(f => f.Label == "What was wrong")).Set("Loaded on the wrong client.");
         var sunday = DateTime.Today.AddDays(7 - (int)DateTime.Today.DayOfWeek);
         ((DateField)fields.First(f => f.Label == "Last day of service")).Set(sunday.ToString("yyyy-MM-dd"));
         ((SelectField)fields.First(f => f.Label == "Reason")).SelectedIndex = 0;
@@ -54,7 +57,8 @@ public class ServiceExitFormTests
         await editor.SaveAsync();
 
         Assert.Null(editor.Failure);
-        Assert.Equal(4, sent!.SuccessorServiceLineId);
-        Assert.Equal(ReasonForExit.TransferringService, sent.ReasonForExit);
+        Assert.Equal(successor, sent!.SuccessorServiceLineId);
+        Assert.Equal(inError, sent.AddedInError);
+        Assert.Equal(inError ? null : ReasonForExit.TransferringService, sent.ReasonForExit);
     }
 }
