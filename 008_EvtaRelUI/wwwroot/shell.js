@@ -177,5 +177,13 @@ export const rail = {
         const ro = new ResizeObserver(say);
         if (nav) ro.observe(nav);
         return handle(() => ro.disconnect());
+    },
+    // Puts a menu at a point, or beside the entry it opened from, kept inside the window.
+    place(menu, x, y, beside) {
+        if (!menu) return;
+        if (beside) { const r = beside.getBoundingClientRect(); x = r.right; y = r.top; }
+        menu.style.position = 'fixed';
+        menu.style.left = Math.max(0, Math.min(x, innerWidth - menu.offsetWidth)) + 'px';
+        menu.style.top = Math.max(0, Math.min(y, innerHeight - menu.offsetHeight)) + 'px';
     }
 };

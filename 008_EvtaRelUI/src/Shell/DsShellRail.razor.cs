@@ -1308,13 +1308,16 @@ public class DsShellRail : ComponentBase, IAsyncDisposable
         if (!firstRender)
         {
             // Each later render keeps the outside-press watches in step with what is open, and
-            // moves focus where a handler flagged it once the element it wants has been drawn.
+            // places menus and moves focus where a handler flagged it once the element it wants
+            // has been drawn.
             if (_flyoutDismiss is not null)
             {
                 await _dismiss!.SyncAsync(_menuOpen, _menuEl, _accountEl);
                 await _itemDismiss!.SyncAsync(_itemMenu is not null, _itemMenuEl, _itemMenu is { } m ? _itemRefs.GetValueOrDefault(m.Item.Key) : default);
                 await _flyoutDismiss.SyncAsync(_flyout is not null, _flyoutEl, _flyout is { } f ? _itemRefs.GetValueOrDefault(f.Key) : default);
             }
+            if (_placeItemMenu && _itemMenu is { } at) { _placeItemMenu = false; await _shell!.InvokeVoidAsync("rail.place", _itemMenuEl, at.X, at.Y, null); }
+            if (_placeFlyout && _flyout is { } fl) { _placeFlyout = false; await _shell!.InvokeVoidAsync("rail.place", _flyoutEl, 0, 0, _itemRefs.GetValueOrDefault(fl.Key)); }
             if (_focusName) { _focusName = false; await _nameInput.FocusAsync(); }
             if (_focusFirst) { _focusFirst = false; await _shell!.InvokeVoidAsync("focusFirst", _menuEl, null); }
             if (_refocus is { } key) { _refocus = null; if (_itemRefs.TryGetValue(key, out var entry)) await entry.FocusAsync(); }
