@@ -85,6 +85,17 @@ public class ProfileMoneyFormsTests
     [InlineData("80.00", ProfileEditor.ClaimFileRequired)]
     public async Task A_new_claim_is_refused_past_what_is_left_and_then_without_its_invoice(string amount, string refusal)
     {
+        await FillNewClaimAsync(amount);
+
+        await _editor.SaveAsync();
+
+        Assert.Equal(refusal, _editor.Failure);
+        Assert.DoesNotContain(_calls, c => c.Name == "CreateClaimAsync");
+    }
+
+    // A new claim on a service authorisation with $100.00 left, filled in but for its invoice file.
+    private async Task FillNewClaimAsync(string amount)
+    {
         await _editor.SetServiceContextAsync(41, [new ServiceLineListDto { Id = 3, ServiceTypeName = "Home support", AllowsClaims = true }]);
         _editor.SetClaims(7, new ServiceDocumentClaimsDto
         {
@@ -100,32 +111,13 @@ public class ProfileMoneyFormsTests
         Field<TextField>("Amount as invoiced").Set(amount);
         Field<SelectField>("Addressed to").SelectedIndex = 0;
         Field<TextField>("Invoice number").Set("INV-204");
-
-        await _editor.SaveAsync();
-
-        Assert.Equal(refusal, _editor.Failure);
-        Assert.DoesNotContain(_calls, c => c.Name == "CreateClaimAsync");
     }
 
     // A new claim whose invoice failed, and whose delete timed out and may still land, is not said to be on the record.
     [Fact]
     public async Task A_new_claims_delete_that_may_still_land_leaves_the_claim_said_maybe_on_the_record()
     {
-        await _editor.SetServiceContextAsync(41, [new ServiceLineListDto { Id = 3, ServiceTypeName = "Home support", AllowsClaims = true }]);
-        _editor.SetClaims(7, new ServiceDocumentClaimsDto
-        {
-            ServiceDocumentId = 7, ServiceLineId = 3, StartDate = DateTime.Today.AddDays(-30), EndDate = DateTime.Today.AddDays(60),
-            Pots = new FundingPotsDto { SupportLeft = 100m },
-        });
-        _editor.SetPayments([new PaymentArrangementDto { Id = 5, Name = "Kiri Care", ReviewStatus = PaymentReviewStatus.Approved }]);
-        Assert.True(_editor.Open(_client, "addclaim:7"));
-        Field<SelectField>("Paid to").Set("Kiri Care");
-        Field<SelectField>("Funding purpose").SelectedIndex = 0;
-        Field<DateField>("From").Set(DateTime.Today.AddDays(-14).ToString("yyyy-MM-dd"));
-        Field<DateField>("To").Set(DateTime.Today.AddDays(-7).ToString("yyyy-MM-dd"));
-        Field<TextField>("Amount as invoiced").Set("80.00");
-        Field<SelectField>("Addressed to").SelectedIndex = 0;
-        Field<TextField>("Invoice number").Set("INV-204");
+        await FillNewClaimAsync("80.00");
         _editor.Items.OfType<FilesField>().First(f => f.Heading == "Invoices").Add(new PendingFile("invoice.pdf", "application/pdf", [1]));
 
         await _editor.SaveAsync();
