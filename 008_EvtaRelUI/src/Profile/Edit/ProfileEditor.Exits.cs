@@ -217,12 +217,15 @@ public sealed partial class ProfileEditor
                 // A transfer names the line it continues on: the one already running, or a new one
                 // that starts the day after this one ends.
                 if (transferring && transferTo is not null)
-                    request.SuccessorServiceLineId = transferTo.Selected != NewLineLabel(successorType!) ? existingSuccessor?.Id
-                        : createdLineId = await _apiClient.CreateServiceLineAsync(new CreateServiceLineRequest
+                {
+                    if (transferTo.Selected == NewLineLabel(successorType!))
+                        createdLineId = await _apiClient.CreateServiceLineAsync(new CreateServiceLineRequest
                         {
                             ServiceClientId = clientId, ServiceTypeId = successorType!.Id, NascId = line.NascId, NascCoordinator = line.NascCoordinator,
                             ReferralDate = line.ReferralDate ?? lastDayParsed!.Value.AddDays(1), StartDate = lastDayParsed!.Value.AddDays(1), OverrideRules = Overriding,
                         });
+                    request.SuccessorServiceLineId = createdLineId > 0 ? createdLineId : existingSuccessor?.Id;
+                }
                 if (correcting is not null)
                 {
                     await _apiClient.UpdateServiceDocumentAsync(correcting.Id, request);
